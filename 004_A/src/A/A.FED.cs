@@ -1,0 +1,24 @@
+using System.Diagnostics;
+using Torverex.Modbus.Devices.Values;
+
+namespace A
+{
+    /// <summary>
+    /// Event arguments naming the value whose content changed.
+    /// </summary>
+    internal sealed class PED : IModbusValueChangedEventArgs
+    {
+        public PED(IModbusValue modbusValue)
+        {
+            this.modbusValue = modbusValue;
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly IModbusValue modbusValue;
+
+        public IModbusValue ModbusValueObject
+        {
+            get => modbusValue;
+        }
+    }
+}

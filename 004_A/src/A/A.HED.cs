@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Torverex.Modbus.Configs;
+using Torverex.Modbus.Devices;
+using Torverex.Modbus.Devices.Values;
+
+namespace A
+{
+    /// <summary>
+    /// The values of one device, indexed by identifier and kept in insertion order; every change to
+    /// these collections takes syncRoot.
+    /// </summary>
+    internal sealed class IED : IModbusValues
+    {
+        private readonly object syncRoot = new object();
+        private readonly Dictionary<string, IModbusValue> valuesByIdentifier;
+
+        private readonly List<IModbusValue> values;
+
+
+        private readonly Dictionary<string, List<IModbusValue>> compoundValues;
+        public readonly IModbusDevice cj;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly IReadOnlyList<IModbusValue> readOnlyValues;
+
+        public IED(IModbusDevice device, IValueConfigs valueConfigs)
+        {
+            if (valueConfigs == null)
+            {
+                throw new ArgumentNullException(@"Config must be set for this device.");
+            }
+
+            cj = device;
+            compoundValues = new Dictionary<string, List<IModbusValue>>();
+            valuesByIdentifier = new Dictionary<string, IModbusValue>();
+            values = new List<IModbusValue>();
+            readOnlyValues = values.AsReadOnly();
+            AddValuesFromConfigs(valueConfigs);
+        }
+
+        public IReadOnlyList<IModbusValue> Values
+        {
+            get => readOnlyValues;
+        }
+
+        public void Dispose()
+        {
+            lock (syncRoot)
+            {
+                foreach (IModbusValue modbusValue in values)
+                {
+                    modbusValue.Dispose();
+                }
+
+                values.Clear();
+                compoundValues.Clear();
+                valuesByIdentifier.Clear();
+            }
+        }
+
+        public bool AddValue(IModbusValue value)
+        {
+            lock (syncRoot)
+            {
+                // Identifiers are unique; a second value with the same identifier is refused and
+                // false is returned.
+                if (valuesByIdentifier.ContainsKey(value.Identifier)) return false;
+                valuesByIdentifier.Add(value.Identifier, value);
+                values.Add(value);
+            }
+
+            return true;
+        }
+
+        public bool RemoveValue(string identifier)
+        {
+            lock (syncRoot)
+            {
+                if (valuesByIdentifier.Remove(identifier))
+                {
+                    for (var i = 0; i < values.Count; i++)
+                    {
+                        IModbusValue nullable = values[i];
+                        if (nullable == null || nullable.Identifier != identifier) continue;
+                        values.RemoveAt(i);
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Only DCD configs produce a value; any other config yields null, which
+        /// AddValuesFromConfigs skips. An unlisted value type throws.
+        /// </summary>
+        public IModbusValue CreateModbusValueByValueConfig(IValueConfig valueConfig)
+        {
+            IModbusValue result = null;
+            if (valueConfig is DCD dataConfig)
+            {
+                switch (valueConfig.ValueType)
+                {
+                    case ModbusValueType.Bool:
+                        result = new CED(cj, dataConfig, false);
+                        break;
+                    case ModbusValueType.UInt16:
+                        result = new XED(cj, dataConfig, default(ushort));
+                        break;
+                    case ModbusValueType.Int16:
+                        result = new TED(cj, dataConfig, default(short));
+                        break;
+                    case ModbusValueType.UInt32:
+                        result = new QED(cj, dataConfig, default(uint));
+                        break;
+                    case ModbusValueType.Int32:
+                        result = new HED(cj, dataConfig, default(int));
+                        break;
+                    case ModbusValueType.Float32:
+                        result = new UED(cj, dataConfig, default(float));
+                        break;
+                    default:
+                        throw new ArgumentOutOfRangeException();
+                }
+            }
+
+            return result;
+        }
+
+        public IModbusValue GetValueByIdentifier(string identifier)
+        {
+            lock (syncRoot)
+            {
+                if (valuesByIdentifier.TryGetValue(identifier, out IModbusValue nullable))
+                {
+                    return nullable;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Registers a named group of existing values. Unknown identifiers are left out, so the
+        /// group may be shorter than the array or empty. A name can be registered only once.
+        /// </summary>
+        public List<IModbusValue> K(string compoundIdentifier, string[] identifiers)
+        {
+            if (string.IsNullOrWhiteSpace(compoundIdentifier))
+            {
+                throw new ArgumentOutOfRangeException(@"compoundIdentifier", @"CompoundIdentifier cannot be null or empty.");
+            }
+
+            if (identifiers == null)
+            {
+                throw new ArgumentNullException(@"compoundIdentifier", @"Array of identifiers cannot be empty.");
+            }
+
+            if (identifiers.Length == 0)
+            {
+                throw new ArgumentOutOfRangeException(@"compoundIdentifier", @"Array of identifiers cannot be empty.");
+            }
+
+            List<IModbusValue> saveList = new List<IModbusValue>();
+            lock (syncRoot)
+            {
+                if (compoundValues.ContainsKey(compoundIdentifier))
+                {
+                    throw new ArgumentException(@"CompoundIdentifier: " + compoundIdentifier + @" does already exists.", @"compoundIdentifier");
+                }
+
+                foreach (string item in identifiers)
+                {
+                    if (valuesByIdentifier.TryGetValue(item, out IModbusValue experimental))
+                    {
+                        saveList.Add(experimental);
+                    }
+                }
+
+                compoundValues.Add(compoundIdentifier, saveList);
+            }
+
+            return saveList;
+        }
+
+        public IModbusValue K(string identifier
+                            , ModbusValueType valueType
+                            , ModbusReadFunction readFunction
+                            , ModbusWriteFunction writeFunction
+                            , int byteCount
+                            , GED[] byteAddressMappings
+                            , IValueRefreshTime[] refreshReadValues
+                            , int refreshTimeInSeconds
+                            , double scaleFactor)
+        {
+            return CreateModbusValueByValueConfig(DCD.K(identifier, valueType, readFunction, writeFunction, byteCount, byteAddressMappings, refreshReadValues, refreshTimeInSeconds, scaleFactor));
+        }
+
+        /// <summary>
+        /// Called after all values exist, because S looks up other values by identifier.
+        /// </summary>
+        public void K()
+        {
+            foreach (IModbusValue value in values)
+            {
+                if (value is BED bed)
+                {
+                    bed.S();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the earliest scheduled read time among readable values, or long.MaxValue if
+        /// none, and true only when that time has already passed.
+        /// </summary>
+        public bool K(out long nextReadTicks)
+        {
+            var result = false;
+            long saveTicksNextRead = long.MaxValue;
+            lock (syncRoot)
+            {
+                foreach (IModbusValue value in Values)
+                {
+                    if (!value.IsReadable) continue;
+                    if (value.NextReadValueTimeTicks == 0) continue;
+                    if (saveTicksNextRead <= value.NextReadValueTimeTicks) continue;
+                    saveTicksNextRead = value.NextReadValueTimeTicks;
+                    result = true;
+                }
+            }
+
+            nextReadTicks = saveTicksNextRead;
+            return result && saveTicksNextRead < DateTime.UtcNow.Ticks;
+        }
+
+
+        /// <summary>
+        /// Picks the readable value with the earliest scheduled read, returned only if it is
+        /// already due; on equal times the first in list order wins.
+        /// </summary>
+        internal IModbusValue fc()
+        {
+            IModbusValue result = null;
+            long saveTicksNextRead = long.MaxValue;
+            lock (syncRoot)
+            {
+                foreach (IModbusValue modbusValue in values)
+                {
+                    if (!modbusValue.IsReadable)
+                    {
+                        continue;
+                    }
+
+                    if (modbusValue.NextReadValueTimeTicks == 0)
+                    {
+                        continue;
+                    }
+
+                    if (saveTicksNextRead <= modbusValue.NextReadValueTimeTicks) continue;
+                    result = modbusValue;
+                    saveTicksNextRead = modbusValue.NextReadValueTimeTicks;
+                }
+            }
+
+            return result != null && result.NextReadValueTimeTicks < DateTime.UtcNow.Ticks ? result : null;
+        }
+
+
+        /// <summary>
+        /// resetReadTimes clears write states and makes every polled value due now; rewriteValues
+        /// clears read states and the written flag and queues each writable value again.
+        /// </summary>
+        internal void D(bool resetReadTimes, bool rewriteValues)
+        {
+            lock (syncRoot)
+            {
+                long utcTicks = DateTime.UtcNow.Ticks;
+                for (var i = 0; i < values.Count; i++)
+                {
+                    if (!(values[i] is BED bed)) continue;
+                    if (resetReadTimes)
+                    {
+                        bed.WriteResponse = ModbusValueResponseState.None;
+                        values[i].NextReadValueTimeTicks = bed.RefreshTimeInSeconds == 0 ? 0 : utcTicks;
+                    }
+
+                    if (!rewriteValues) continue;
+                    bed.ReadResponse = ModbusValueResponseState.None;
+                    bed.O(false);
+                    bed.M();
+                }
+            }
+        }
+
+        private void AddValuesFromConfigs(IValueConfigs valueConfigs)
+        {
+            foreach (IValueConfig valueConfig in valueConfigs.Configs)
+            {
+                IModbusValue experimental = CreateModbusValueByValueConfig(valueConfig);
+                if (experimental == null) continue;
+                AddValue(experimental);
+            }
+        }
+    }
+}

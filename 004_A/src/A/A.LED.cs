@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Torverex.Modbus.Configs;
+
+namespace A
+{
+    /// <summary>
+    /// Device configurations indexed by id and by name. Both indexes are updated together under
+    /// syncRoot and each config appears in both.
+    /// </summary>
+    internal sealed class YCD : IDeviceConfigs
+    {
+        public IReadOnlyList<IDeviceConfig> Configs
+        {
+            get
+            {
+                lock (syncRoot)
+                {
+                    // Returns a snapshot copy so callers can enumerate it without holding the
+                    // lock.
+                    return configsByName.Values.ToList();
+                }
+            }
+        }
+
+        public bool AddDeviceConfig(IDeviceConfig deviceConfig)
+        {
+            if (deviceConfig == null) return false;
+            lock (syncRoot)
+            {
+                if (configsById.ContainsKey(deviceConfig.Id)) return false;
+                string baseName = deviceConfig.Name;
+                var appendNumber = 0;
+                // A name clash is resolved by renaming the incoming config with a suffix: a second
+                // "Pump" becomes "Pump_1", and a third becomes "Pump_2".
+                while (configsByName.ContainsKey(deviceConfig.Name))
+                {
+                    appendNumber++;
+                    deviceConfig.Name = baseName + @"_" + appendNumber.ToString();
+                }
+
+                // The cast throws for configs that are not KCD, after the name may already have
+                // been changed.
+                configsById.Add(deviceConfig.Id, (KCD)deviceConfig);
+                configsByName.Add(deviceConfig.Name, (KCD)deviceConfig);
+            }
+
+            return true;
+        }
+
+        public bool RemoveDeviceConfig(Guid id)
+        {
+            if (id == Guid.Empty) return false;
+            lock (syncRoot)
+            {
+                if (configsById.TryGetValue(id, out KCD experimental))
+                {
+                    configsByName.Remove(experimental.Name);
+                    configsById.Remove(experimental.Id);
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public IDeviceConfig GetDeviceConfigByName(string name)
+        {
+            lock (syncRoot)
+            {
+                if (configsByName.TryGetValue(name, out KCD nullable))
+                {
+                    return nullable;
+                }
+            }
+
+            return null;
+        }
+
+        public IDeviceConfig GetDeviceConfigById(Guid id)
+        {
+            lock (syncRoot)
+            {
+                if (configsById.TryGetValue(id, out KCD nullable))
+                {
+                    return nullable;
+                }
+            }
+
+            return null;
+        }
+
+        private readonly object syncRoot = new object();
+        private readonly Dictionary<Guid, KCD> configsById;
+
+        private readonly Dictionary<string, KCD> configsByName;
+
+        public YCD()
+        {
+            configsById = new Dictionary<Guid, KCD>();
+            configsByName = new Dictionary<string, KCD>();
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using Torverex.Modbus.Devices;
+
+namespace A
+{
+	using System;
+
+	/// <summary>
+	/// Two-byte signed attribute. Raw values are divided by ScaleFactor and truncated.
+	/// </summary>
+	internal sealed class Int16Attribute : LED<Int16>
+	{
+		public Int16Attribute(IModbusDevice parent, DCD registerConfig, Int16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
+		{
+		}
+
+		/// <summary>
+		/// Converts from raw.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <returns>System.Int16.</returns>
+		public override Int16 N(Double value)
+		{
+			// The cast truncates toward zero, so a raw 257 with ScaleFactor 10 gives 25. A
+			// ScaleFactor of 0 yields 0.
+			return (Int16)(ScaleFactor == 0 ? 0 : (value / ScaleFactor));
+		}
+
+		/// <summary>
+		/// Converts to raw.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <returns>System.Double.</returns>
+		public override Double V(Int16 value)
+		{
+			// The value is scaled back up, so 25 with ScaleFactor 10 becomes a raw 250.
+			return value * ScaleFactor;
+		}
+
+		/// <summary>
+		/// Queries raw data
+		/// </summary>
+		public override void E()
+		{
+			L(BitConverter.GetBytes(Value));
+		}
+
+		/// <summary>
+		/// Updates the value.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <param name="refVal">The reference value.</param>
+		/// <returns>true if the value has changed false otherwise</returns>
+		public override Boolean U(Int16 value, ref Int16 refVal)
+		{
+			if (value == refVal)
+			{
+				return false;
+			}
+			refVal = value;
+			return true;
+		}
+
+		public override void T(ref Int16 value, Boolean isValid)
+		{
+			if (isValid)
+			{
+				L(BitConverter.GetBytes(value));
+			}
+		}
+
+		public override String H(Int16 value)
+		{
+			return value.ToString(XUD.K(262));
+		}
+	}
+}

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using Torverex.Modbus;
+using Torverex.Modbus.Configs;
+using Torverex.Modbus.Modbus;
+
+namespace A
+{
+	internal sealed class ModbusCommandFactory
+	{
+		public ModbusCommandFactory()
+		{
+		}
+
+		/// <summary>
+		/// Returns null for empty address lists and for function codes that have no command class
+		/// here.
+		/// </summary>
+		public static ModbusCommand CreateCommand(ModbusValueCommands modbusCommands, ushort startAdress, List<ushort> addressValues, int responseTimeout)
+		{
+			if (addressValues is null || addressValues.Count == 0)
+				return null;
+
+			switch (modbusCommands.functionCode)
+			{
+				case ModbusFunctionCode.None:
+				{
+					break;
+				}
+				case ModbusFunctionCode.ReadCoils:
+				{
+					return new UCD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReadDiscreteInputs:
+				{
+					return new HCD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReadHoldingRegisters:
+				{
+					return new QCD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReadInputRegister:
+				{
+					return new PCD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.WriteSingleCoil:
+				{
+					return new SUD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.WriteSingleRegister:
+				{
+					return new ZUD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReadExceptionStatus:
+				case ModbusFunctionCode.Diagnostic:
+				case ModbusFunctionCode.GetComEventCounter:
+				case ModbusFunctionCode.GetComEventLog:
+				{
+					break;
+				}
+				case ModbusFunctionCode.WriteMultipleCoils:
+				{
+					return new WCD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.WriteMultipleRegisters:
+				{
+					return new KUD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReportServerId:
+				case ModbusFunctionCode.ReadFileRecord:
+				case ModbusFunctionCode.WriterFileRecord:
+				case ModbusFunctionCode.MaskWriteRegister:
+				{
+					break;
+				}
+				case ModbusFunctionCode.WriteReadMultipleRegisters:
+				{
+					return new DUD(modbusCommands, startAdress, addressValues, responseTimeout);
+				}
+				case ModbusFunctionCode.ReadFifoQueue:
+				case ModbusFunctionCode.Error:
+				case ModbusFunctionCode.ErrorWriteReadMultipleRegisters:
+				{
+					break;
+				}
+			}
+			return null;
+		}
+	}
+}

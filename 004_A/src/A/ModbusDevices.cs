@@ -1,0 +1,168 @@
+using Torverex.Modbus.Devices;
+
+namespace A
+{
+	using System;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Registry of all devices, keyed by id and kept in insertion order. Serial bus devices are
+	/// also handed to the bus groups, which poll them.
+	/// </summary>
+	internal sealed class ModbusDevices : IModbusDevices
+	{
+		private readonly Dictionary<Guid, OED> devicesById;
+
+		private readonly List<IModbusDevice> devices;
+
+		/// <summary>
+		/// The object used to lock to ensure thread safety.
+		/// </summary>
+		private readonly object syncRoot = new object();
+
+		private readonly SerialBusGroups serialBusGroups;
+
+		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+		private readonly IReadOnlyList<IModbusDevice> readOnlyDevices;
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="ModbusDevices" /> class.
+		/// </summary>
+		public ModbusDevices()
+		{
+			devicesById = new Dictionary<Guid, OED>();
+			devices = new List<IModbusDevice>();
+			serialBusGroups = new SerialBusGroups();
+			readOnlyDevices = devices.AsReadOnly();
+		}
+
+		/// <summary>
+		/// Releases all resources used by this <see cref="ModbusDevices" /> class.
+		/// </summary>
+		public void Dispose()
+		{
+			lock (syncRoot)
+			{
+				// Each device's removal is announced before it is disposed, so handlers still see
+				// a live device.
+				for (Int32 i = 0; i < devices.Count; i++)
+				{
+					MED device = (MED)devices[i];
+					ModbusDeviceRemoved?.Invoke(this, new ModbusDeviceEventArgs(device));
+
+					device.Dispose();
+				}
+				// Bus groups are disposed before the lists are cleared, which stops their polling
+				// threads first.
+				serialBusGroups.Dispose();
+				devices.Clear();
+				devicesById.Clear();
+			}
+		}
+
+		public IReadOnlyList<IModbusDevice> Devices => readOnlyDevices;
+
+		public event EventHandler<ModbusDeviceEventArgs> ModbusDeviceAdded;
+
+		public event EventHandler<ModbusDeviceEventArgs> ModbusDeviceRemoved;
+
+		/// <summary>
+		/// Return the modbus device which has the specified ID
+		/// </summary>
+		public IModbusDevice GetDeviceById(Guid id)
+		{
+			lock (syncRoot)
+			{
+				if (devicesById.TryGetValue(id, out OED result))
+				{
+					return result;
+				}
+			}
+
+			return null;
+		}
+
+		public Boolean AddModbusDevice(IModbusDevice device)
+		{
+			if (device == null)
+			{
+				return false;
+			}
+
+			lock (syncRoot)
+			{
+				if (devicesById.ContainsKey(device.Id))
+				{
+					return false;
+				}
+
+				// Only devices deriving from OED are stored. Any other implementation is not
+				// added, yet the call still returns true.
+				if (device is OED id)
+				{
+					devicesById.Add(device.Id, id);
+					devices.Add(device);
+
+					// A device joins a bus group only when it is a serial bus device; TCP devices
+					// are not polled here.
+					if (id is SerialBusModbusDevice sid)
+					{
+						serialBusGroups.AddDevice(sid);
+					}
+
+					ModbusDeviceAdded?.Invoke(this, new ModbusDeviceEventArgs(device));
+					return true;
+				}
+			}
+
+			return true;
+		}
+		
+		public Boolean DeleteModbusDevice(Guid id)
+		{
+			lock (syncRoot)
+			{
+				if (devicesById.TryGetValue(id, out OED device))
+				{
+					// The removal event is raised before the device leaves the bus group and is
+					// disposed.
+					ModbusDeviceRemoved?.Invoke(this, new ModbusDeviceEventArgs(device));
+
+					if (device is SerialBusModbusDevice sed)
+					{
+						serialBusGroups.RemoveDevice(sed.Id, sed.SerialBusId);
+					}
+
+					device.Dispose();
+				}
+				else
+					return false;
+
+				// The list is scanned linearly, so removal costs O(n) in the number of devices.
+				if (devicesById.Remove(id))
+				{
+					for (Int32 i = 0; i < devices.Count; i++)
+					{
+						IModbusDevice mDev = devices[i];
+						if (mDev != null && mDev.Id == id)
+						{
+							devices.RemoveAt(i);
+							return true;
+						}
+					}
+				}
+			}
+
+			return false;
+		}
+
+		public void SetDevicesActive(Boolean isActive)
+		{
+			// This iterates the read-only view without taking the lock.
+			foreach (IModbusDevice mDevice in Devices)
+			{
+				mDevice.IsActive = isActive;
+			}
+		}
+	}
+}

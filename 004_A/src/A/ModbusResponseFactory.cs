@@ -1,0 +1,87 @@
+using Torverex.Modbus.Modbus;
+
+namespace A
+{
+	internal sealed class ModbusResponseFactory
+	{
+		public ModbusResponseFactory()
+		{
+		}
+
+		public static ModbusResponse CreateResponse(ModbusFunctionCode functionCode, byte[] responseData)
+		{
+			// Arrays of one byte or less, null arrays and codes without a response class all yield
+			// an UnknownModbusResponse.
+			if (responseData is not null && responseData.Length > 1)
+			{
+				// The code passed in chooses the class; the first byte of the data is checked
+				// later, in IsValidResponse.
+				switch (functionCode)
+				{
+					case ModbusFunctionCode.None:
+					{
+						break;
+					}
+					case ModbusFunctionCode.ReadCoils:
+					{
+						return new TCD(responseData);
+					}
+					case ModbusFunctionCode.ReadDiscreteInputs:
+					{
+						return new XCD(responseData);
+					}
+					case ModbusFunctionCode.ReadHoldingRegisters:
+					{
+						return new LCD(responseData);
+					}
+					case ModbusFunctionCode.ReadInputRegister:
+					{
+						return new ACD(responseData);
+					}
+					case ModbusFunctionCode.WriteSingleCoil:
+					{
+						return new OUD(responseData);
+					}
+					case ModbusFunctionCode.WriteSingleRegister:
+					{
+						return new JUD(responseData);
+					}
+					case ModbusFunctionCode.ReadExceptionStatus:
+					case ModbusFunctionCode.Diagnostic:
+					case ModbusFunctionCode.GetComEventCounter:
+					case ModbusFunctionCode.GetComEventLog:
+					{
+						break;
+					}
+					case ModbusFunctionCode.WriteMultipleCoils:
+					{
+						return new GCD(responseData);
+					}
+					case ModbusFunctionCode.WriteMultipleRegisters:
+					{
+						return new YUD(responseData);
+					}
+					case ModbusFunctionCode.ReportServerId:
+					case ModbusFunctionCode.ReadFileRecord:
+					case ModbusFunctionCode.WriterFileRecord:
+					case ModbusFunctionCode.MaskWriteRegister:
+					{
+						break;
+					}
+					case ModbusFunctionCode.WriteReadMultipleRegisters:
+					{
+						return new MUD(responseData);
+					}
+					case ModbusFunctionCode.ReadFifoQueue:
+					case ModbusFunctionCode.Error:
+					case ModbusFunctionCode.ErrorWriteReadMultipleRegisters:
+					{
+						break;
+					}
+				}
+			}
+
+			return new UnknownModbusResponse();
+		}
+	}
+}

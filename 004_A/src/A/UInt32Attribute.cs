@@ -1,0 +1,83 @@
+using Torverex.Modbus.Devices;
+
+namespace A
+{
+	using System;
+
+	/// <summary>
+	/// Four-byte unsigned attribute. Raw values are divided by ScaleFactor and truncated.
+	/// </summary>
+	internal sealed class UInt32Attribute : LED<UInt32>
+	{
+		/// <summary>
+		/// Initializes a new instance of the <see cref="UInt32Attribute" /> class.
+		/// </summary>
+		/// <param name="parent">The parent.</param>
+		/// <param name="registerConfig">The register configuration.</param>
+		/// <param name="defaultValue">The default value.</param>
+		public UInt32Attribute(IModbusDevice parent, DCD registerConfig, UInt32 defaultValue = 0) : base(parent, registerConfig, defaultValue, 4)
+		{
+		}
+
+		/// <summary>
+		/// Converts from raw.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <returns>System.UInt32.</returns>
+		public override UInt32 N(Double value)
+		{
+			// The cast truncates, so a raw 100001 with ScaleFactor 1000 gives 100. A ScaleFactor
+			// of 0 yields 0.
+			return (UInt32)(ScaleFactor == 0 ? 0 : (value / ScaleFactor));
+		}
+
+		/// <summary>
+		/// Converts to raw.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <returns>System.Double.</returns>
+		public override Double V(UInt32 value)
+		{
+			return value * ScaleFactor;
+		}
+
+		/// <summary>
+		/// Queries raw data
+		/// </summary>
+		public override void E()
+		{
+			// The four bytes come from BitConverter, so their order follows the machine's
+			// endianness.
+			L(BitConverter.GetBytes(Value));
+		}
+
+		/// <summary>
+		/// Updates the value.
+		/// </summary>
+		/// <param name="value">The value.</param>
+		/// <param name="refVal">The reference Value.</param>
+		/// <returns>true if the value has changed false otherwise</returns>
+		public override Boolean U(UInt32 value, ref UInt32 refVal)
+		{
+			if (value == refVal)
+			{
+				return false;
+			}
+			refVal = value;
+			return true;
+		}
+
+		public override void T(ref UInt32 value, Boolean isValid)
+		{
+			if (isValid)
+			{
+				L(BitConverter.GetBytes(value));
+			}
+		}
+
+		public override String H(UInt32 value)
+		{
+			return value.ToString(XUD.K(257));
+		}
+	}
+}

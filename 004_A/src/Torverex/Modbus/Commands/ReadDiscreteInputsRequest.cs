@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Torverex.Modbus.Modbus;
+
+namespace Torverex.Modbus.Commands
+{
+    class ReadDiscreteInputsRequest : ModbusRequest
+    {
+        public ReadDiscreteInputsRequest(ModbusRequestCommandSequence commandSequence, ushort modbusStartAddress, List<ushort> modbusValues, int deviceResponseTimeoutInMilliseconds) : 
+            base(commandSequence, ModbusFunctionCode.ReadDiscreteInputs, modbusStartAddress, modbusValues, deviceResponseTimeoutInMilliseconds)
+        {
+        }
+
+        /// <summary>
+        /// Same layout as the coil read; quantity is capped at 125 here.
+        /// </summary>
+        public override byte[] CreateModbusCommandFrame()
+        {
+            List<byte> frameBytes = new List<byte>();
+            AddFunctionCodeToFrame(FunctionCode, ref frameBytes);
+            frameBytes.Add((byte)((ModbusStartAddress >> 8) & 0xff));
+            frameBytes.Add((byte)(ModbusStartAddress & 0xff));
+            int count = ModbusValues.Count > 0x7d ? 0x7d : ModbusValues.Count;  // max 125
+            frameBytes.Add((byte)((count >> 8) & 0xff));
+            frameBytes.Add((byte)(count & 0xff));
+            return frameBytes.ToArray();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using A;
+
+namespace Torverex.Modbus
+{
+    /// <summary>
+    /// Holds one shared manager, created on the first request and handed out on every later call.
+    /// </summary>
+    public static class ModbusManagerFactory
+    {
+        #region Private Fields
+
+        private static ModbusManagerImpl forWinforms;
+
+        #endregion Private Fields
+
+        #region Public Methods
+
+        public static IModbusManager GetModbusManager()
+        {
+            if (forWinforms == null)
+            {
+                forWinforms = new ModbusManagerImpl();
+            }
+            return forWinforms;
+        }
+
+        /// <summary>
+        /// Passing the shared manager disposes it but keeps it stored, so GetModbusManager returns
+        /// that same instance afterwards. Passing null disposes the shared manager and clears it,
+        /// so the next request creates a new one.
+        /// </summary>
+        public static void DisposeModbusManager(ref IModbusManager modbusManager)
+        {
+            if (modbusManager != null)
+            {
+                if (modbusManager == forWinforms)
+                {
+                    forWinforms.Dispose();
+                }
+                else
+                {
+                    modbusManager.Dispose();
+                }
+
+                // The caller's reference is cleared in every non-null case.
+                modbusManager = null;
+            }
+            else
+            {
+                if (forWinforms != null)
+                {
+                    forWinforms.Dispose();
+                    forWinforms = null;
+                }
+            }
+        }
+
+        #endregion Public Methods
+    }
+}

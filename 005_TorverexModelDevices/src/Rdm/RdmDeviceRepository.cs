@@ -1,0 +1,26 @@
+namespace Torverex.Model.Devices.Rdm;
+
+#pragma warning disable CA1825
+/// <summary>
+/// The static constructor runs once for each closed generic type, so every TRdmDeviceType gets its
+/// own configuration factory, keyed by its full type name.
+/// </summary>
+public abstract class RdmDeviceRepository<TRdmDeviceType>
+    : LiveDeviceRepository<TRdmDeviceType>
+    where TRdmDeviceType : RdmDevice
+{
+    static RdmDeviceRepository()
+    {
+        ConfiguredDevice.RegisterDeviceConfigurationInterface(
+            typeof(TRdmDeviceType).FullName,
+            device => new RdmDeviceConfiguration(device));
+    }
+
+    /// <summary>
+    /// ObjectType and CurrentVersion identify stored RDM objects; changing either affects how
+    /// existing data is matched.
+    /// </summary>
+    public const string ObjectType = "RdmDevice";
+    public const int CurrentVersion = 1;
+}
+#pragma warning restore CA1825

@@ -1,0 +1,9 @@
+using System;
+
+namespace Torverex.Contracts.Internal
+{
+    public interface IScriptServiceLocator : IDisposable
+    {
+        event EventHandler BeforeDisposing;
+    }
+}

@@ -1,0 +1,41 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torverex.Contracts.Internal
+{
+	/// <summary>
+	/// Service status codes as returned by the service control manager
+	/// </summary>
+	[SuppressMessage( "ReSharper", "UnusedMember.Global" )]
+	public enum ServiceStatus
+	{
+		/// <summary>
+		/// Unknown status
+		/// </summary>
+		None = 0,
+
+		/// <summary>
+		/// Service is not installed
+		/// </summary>
+		NotInstalled,
+
+		/// <summary>
+		/// Service is running
+		/// </summary>
+		Running,
+
+		/// <summary>
+		/// Service is paused
+		/// </summary>
+		Paused,
+
+		/// <summary>
+		/// Service is stopped
+		/// </summary>
+		Stopped,
+
+		/// <summary>
+		/// Service is stopping
+		/// </summary>
+		Stopping
+	}
+}

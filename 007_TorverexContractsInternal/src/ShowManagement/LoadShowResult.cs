@@ -1,0 +1,19 @@
+namespace Torverex.Contracts.Internal.ShowManagement
+{
+    /// <summary>
+    /// Outcome of loading a show; every value except Success means the show was not loaded as
+    /// asked.
+    /// </summary>
+    public enum LoadShowResult
+    {
+        Success,
+        ShowVersionMismatch,
+        ModelVersionMismatch,
+        InvalidContent,
+        IncompatibleContent,
+        UserCancel,
+        NotFound,
+        InvalidPatchContent,
+        ShowVersionNewer
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torverex.Contracts.Internal.UserAccess
+{
+    public interface IJobResult
+    {
+        string Message { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torverex.Contracts.Internal.UserAccess
+{
+    /// <summary>
+    /// Kinds of background job.
+    /// </summary>
+    public enum UserJobTypeInternal
+    {
+        FileDownload,
+        VideoImport
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torverex.Contracts.Internal.UserAccess
+{
+    public enum UserLocationInternal
+    {
+        UserStorage
+    }
+}

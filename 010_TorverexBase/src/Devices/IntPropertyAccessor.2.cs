@@ -1,0 +1,42 @@
+using Torverex.Contracts.Internal.Devices;
+
+namespace Torverex.Base.Devices
+{
+  internal sealed class IntPropertyAccessor : PropertyAccessor<int>
+  {
+    public IntPropertyAccessor(PropertyDescriptor<int> descriptor)
+      : base(descriptor)
+    {
+      // Goes through the setter so the initial value is clamped, except when it equals the default
+      // of 0.
+      Value = descriptor.InitialValue;
+    }
+
+    public override int Value
+    {
+      get { return base.Value; }
+      set
+      {
+        if (base.Value != value)
+        {
+          // Values are clamped only for numeric descriptors. For example, with limits 1 to 100,
+          // setting 250 stores 100.
+          if (Descriptor is IntPropertyDescriptor numericValueDescriptor)
+          {
+            if (value < numericValueDescriptor.MinValue)
+            {
+              value = numericValueDescriptor.MinValue;
+            }
+
+            if (value > numericValueDescriptor.MaxValue)
+            {
+              value = numericValueDescriptor.MaxValue;
+            }
+          }
+
+          base.Value = value;
+        }
+      }
+    }
+  }
+}

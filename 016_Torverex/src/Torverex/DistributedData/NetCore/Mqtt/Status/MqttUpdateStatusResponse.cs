@@ -1,0 +1,11 @@
+namespace Torverex.DistributedData.NetCore.Mqtt.Status;
+
+/// <summary>
+/// Reports a status topic rename from the old topic to the new one.
+/// </summary>
+public sealed class MqttUpdateStatusResponse(string oldTopic, string newTopic) : MqttStatusResponse(StatusAction.Update)
+{
+    public string New { get; set; } = newTopic;
+
+    public string Old { get; set; } = oldTopic;
+}

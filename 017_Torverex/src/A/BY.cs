@@ -1,0 +1,736 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace A
+{
+  internal sealed class QueryMinLevelCommand : PG
+  {
+    public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      // Query commands in this file share a pattern: they use kind PG.ZG.D and pass false as the
+      // third base argument. Most of them also set K to 1. QueryMissingShortAddress sets K to 0,
+      // and QueryStatus and the Led and Colour queries leave K unset.
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 162;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryMissingShortAddressCommand : PG
+  {
+    public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 150;
+      // K is set to 0 here where the nearby queries use 1, so the reply is handled differently for
+      // this query. Keep this value if the class is copied as a template.
+      this.K = 0;
+    }
+  }
+
+  internal sealed class QueryPhysicalMinimumCommand : PG
+  {
+    public QueryPhysicalMinimumCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 154;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryPowerFailureCommand : PG
+  {
+    public QueryPowerFailureCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 155;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryPowerOnLevelCommand : PG
+  {
+    public QueryPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 163;
+      this.K = 1;
+    }
+  }
+
+  /// <summary>
+  /// The random address is read back in three parts: high (194), middle (195) and low (196). A
+  /// caller must send all three queries and put the replies together.
+  /// </summary>
+  internal sealed class QueryRandomAddressHighCommand : PG
+  {
+    public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 194;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryRandomAddressLowCommand : PG
+  {
+    public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 196;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryRandomAddressMiddleCommand : PG
+  {
+    public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 195;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryResetStateCommand : PG
+  {
+    public QueryResetStateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 149;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QuerySceneLevelCommand : PG
+  {
+    public QuerySceneLevelCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      // Scene numbers of 16 or more mark the command invalid, yet it is still built: the mask
+      // keeps only the low four bits, so scene 17 becomes scene 1 and its opcode is 177. Code that
+      // sends commands must check IsValid rather than rely on the opcode being out of range.
+      if ((int) scene >= 16)
+        this.IsValid = false;
+      scene &= (byte) 15;
+      this.O = this.K(addressType, address, true);
+      // The scene is added to a base opcode, so scenes 0 to 15 give opcodes 176 to 191. The mask
+      // above keeps the sum inside that block, never reaching into a neighbouring command.
+      this.S = (byte) (176 + (int) scene);
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryShortAddressCommand : PG
+  {
+    /// <summary>
+    /// This command is built with no address argument. Its first byte is a fixed code and not a
+    /// device address, so any device that answers does so without being addressed.
+    /// </summary>
+    public QueryShortAddressCommand() : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      // The fixed first byte takes the place of an address. The second byte is zero.
+      this.O = (byte) 187;
+      this.S = (byte) 0;
+    }
+  }
+
+  internal sealed class QueryStatusCommand : PG
+  {
+    /// <summary>
+    /// This query runs at priority2, while most of the other queries run at priority5. It also
+    /// leaves K at its default value.
+    /// </summary>
+    public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 144;
+    }
+  }
+
+  internal sealed class QuerySystemFailureLevelCommand : PG
+  {
+    public QuerySystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 164;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class QueryVersionNumberCommand : PG
+  {
+    public QueryVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 151;
+      this.K = 1;
+    }
+  }
+
+  internal sealed class RandomiseCommand : PG
+  {
+    /// <summary>
+    /// This is one of the commands built with the third base argument set to true, like the
+    /// stored-setting commands, while the search-address commands pass false.
+    /// </summary>
+    public RandomiseCommand() : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = (byte) 167;
+      this.S = (byte) 0;
+      // Other commands sent right after this one must wait 100 ms first. It is the only command
+      // here that sets a wait after sending.
+      this.AfterSentWaitTimeInMs = 100U;
+    }
+  }
+
+  internal sealed class ReadMemoryLocationCommand : PG
+  {
+    public ReadMemoryLocationCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      // The memory location to read is taken from the data transfer register, so that register
+      // must be loaded before this command is sent.
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 197;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class RecallMaxLevelCommand : PG
+  {
+    public RecallMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority4, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 5;
+    }
+  }
+
+  internal sealed class RecallMinLevelCommand : PG
+  {
+    public RecallMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority4, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 6;
+    }
+  }
+
+  internal sealed class RemoveFromGroupCommand : PG
+  {
+    public RemoveFromGroupCommand(DaliAddressType addressType, byte address, byte group) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority3, 0, (byte) 16)
+    {
+      // The same rule holds for groups: a group of 16 or more clears IsValid, and the mask still
+      // leaves a well-formed byte, so group 20 becomes group 4.
+      if ((int) group >= 16)
+        this.IsValid = false;
+      group &= (byte) 15;
+      this.O = this.K(addressType, address, true);
+      // Groups 0 to 15 give opcodes 112 to 127. Group 3, for example, gives 115.
+      this.S = (byte) (112 + (int) group);
+    }
+  }
+
+  internal sealed class RemoveFromSceneCommand : PG
+  {
+    public RemoveFromSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      // A scene out of range clears IsValid. The masked value still builds an opcode, so the check
+      // alone does not stop the frame from being sent.
+      if ((int) scene >= 16)
+        this.IsValid = false;
+      scene &= (byte) 15;
+      this.O = this.K(addressType, address, true);
+      // Scenes 0 to 15 give opcodes 80 to 95.
+      this.S = (byte) (80 + (int) scene);
+    }
+  }
+
+  internal sealed class ResetCommand : PG
+  {
+    public ResetCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 32;
+    }
+  }
+
+  /// <summary>
+  /// The search address is sent as three separate bytes: high, middle and low. Each class sends one
+  /// byte of the 24-bit value, and all three must be set before the value is complete.
+  /// </summary>
+  internal sealed class SearchAddressHighCommand : PG
+  {
+    public SearchAddressHighCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      // The fixed first byte marks which third of the search address is being sent. It is 177 for
+      // the high byte, 179 for the middle byte and 181 for the low byte.
+      this.O = (byte) 177;
+      // The second byte carries the caller's value unchanged, with no masking, so the full range
+      // of 0 to 255 is accepted.
+      this.S = value;
+    }
+  }
+
+  internal sealed class SearchAddressLowCommand : PG
+  {
+    public SearchAddressLowCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = (byte) 181;
+      this.S = value;
+    }
+  }
+
+  internal sealed class SearchAddressMiddleCommand : PG
+  {
+    public SearchAddressMiddleCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = (byte) 179;
+      this.S = value;
+    }
+  }
+
+  internal sealed class StoreDtrAsFadeRateCommand : PG
+  {
+    /// <summary>
+    /// The stored-setting commands pass true as the third base argument and set IsUsingDtr. The
+    /// value is read from the data transfer register, so the order matters: load the register
+    /// first, then store.
+    /// </summary>
+    public StoreDtrAsFadeRateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 47;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsFadeTimeCommand : PG
+  {
+    public StoreDtrAsFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 46;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsMaxLevelCommand : PG
+  {
+    public StoreDtrAsMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 42;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsMinLevelCommand : PG
+  {
+    public StoreDtrAsMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 43;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsPowerOnLevelCommand : PG
+  {
+    public StoreDtrAsPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 45;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsSceneCommand : PG
+  {
+    public StoreDtrAsSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      // A scene out of range clears IsValid and is masked the same way as in the other scene
+      // commands.
+      if ((int) scene >= 16)
+        this.IsValid = false;
+      scene &= (byte) 15;
+      this.O = this.K(addressType, address, true);
+      // Scenes 0 to 15 give opcodes 64 to 79. Scene 15, for example, gives 79.
+      this.S = (byte) (64 + (int) scene);
+      // The stored level comes from the data transfer register, so that register must already hold
+      // the level before this command is sent.
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsShortAddressCommand : PG
+  {
+    public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 128;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StoreDtrAsSystemFailureLevelCommand : PG
+  {
+    public StoreDtrAsSystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 44;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class StepDownCommand : PG
+  {
+    /// <summary>
+    /// The step and recall commands pass false as the third base argument, unlike the store
+    /// commands, which pass true.
+    /// </summary>
+    public StepDownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 4;
+    }
+  }
+
+  internal sealed class StepDownAndOffCommand : PG
+  {
+    public StepDownAndOffCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 7;
+    }
+  }
+
+  internal sealed class StepUpCommand : PG
+  {
+    public StepUpCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 3;
+    }
+  }
+
+  internal sealed class StoreActualLevelInDtrCommand : PG
+  {
+    /// <summary>
+    /// This command moves data the other way, from the device into the data transfer register. A
+    /// later query or store can then read it from there.
+    /// </summary>
+    public StoreActualLevelInDtrCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 33;
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class TerminateCommand : PG
+  {
+    /// <summary>
+    /// Terminate uses a fixed first byte and no device address, like the other discovery commands.
+    /// </summary>
+    public TerminateCommand() : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    {
+      this.O = (byte) 161;
+      this.S = (byte) 0;
+    }
+  }
+
+  /// <summary>
+  /// The Led commands reuse second-byte values that the Colour commands also use, for example 226
+  /// and 252. The byte alone does not tell the two command sets apart; the gear type of the device
+  /// decides how it is read.
+  /// </summary>
+  internal sealed class LedDisableCurrentProtectorCommand : PG
+  {
+    public LedDisableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 226;
+    }
+  }
+
+  internal sealed class LedEnableCurrentProtectorCommand : PG
+  {
+    public LedEnableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 225;
+    }
+  }
+
+  internal sealed class LedQueryCurrentProtectorActiveCommand : PG
+  {
+    public LedQueryCurrentProtectorActiveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 246;
+    }
+  }
+
+  internal sealed class LedQueryCurrentProtectorEnabledCommand : PG
+  {
+    public LedQueryCurrentProtectorEnabledCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 251;
+    }
+  }
+
+  internal sealed class LedQueryDimmingCurveCommand : PG
+  {
+    public LedQueryDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 238;
+    }
+  }
+
+  internal sealed class LedQueryExtendedVersionNumberCommand : PG
+  {
+    public LedQueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      // byte.MaxValue, which is 255, is the highest second-byte value among the Led queries.
+      this.S = byte.MaxValue;
+    }
+  }
+
+  internal sealed class LedQueryFailureStatusCommand : PG
+  {
+    public LedQueryFailureStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 241;
+    }
+  }
+
+  internal sealed class LedQueryFastFadeTimeCommand : PG
+  {
+    public LedQueryFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 253;
+    }
+  }
+
+  internal sealed class LedQueryFeaturesCommand : PG
+  {
+    public LedQueryFeaturesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 240;
+    }
+  }
+
+  internal sealed class LedQueryGearTypeCommand : PG
+  {
+    public LedQueryGearTypeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 237;
+    }
+  }
+
+  internal sealed class LedQueryLoadDecreaseCommand : PG
+  {
+    public LedQueryLoadDecreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 244;
+    }
+  }
+
+  internal sealed class LedQueryLoadIncreaseCommand : PG
+  {
+    public LedQueryLoadIncreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 245;
+    }
+  }
+
+  internal sealed class LedQueryMinFastFadeTimeCommand : PG
+  {
+    public LedQueryMinFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 254;
+    }
+  }
+
+  internal sealed class LedQueryOpenCircuitCommand : PG
+  {
+    public LedQueryOpenCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 243;
+    }
+  }
+
+  internal sealed class LedQueryOperatingModeCommand : PG
+  {
+    public LedQueryOperatingModeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 252;
+    }
+  }
+
+  internal sealed class LedQueryPossibleOperatingModesCommand : PG
+  {
+    public LedQueryPossibleOperatingModesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 239;
+    }
+  }
+
+  internal sealed class LedQueryReferenceMeasurementFailedCommand : PG
+  {
+    public LedQueryReferenceMeasurementFailedCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 250;
+    }
+  }
+
+  internal sealed class LedQueryReferenceRunningCommand : PG
+  {
+    public LedQueryReferenceRunningCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 249;
+    }
+  }
+
+  internal sealed class LedQueryShortCircuitCommand : PG
+  {
+    public LedQueryShortCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 242;
+    }
+  }
+
+  internal sealed class LedQueryThermalOverloadCommand : PG
+  {
+    public LedQueryThermalOverloadCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 248;
+    }
+  }
+
+  internal sealed class LedQueryThermalShutdownCommand : PG
+  {
+    public LedQueryThermalShutdownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 247;
+    }
+  }
+
+  internal sealed class LedReferenceSystemPowerCommand : PG
+  {
+    public LedReferenceSystemPowerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 224;
+    }
+  }
+
+  internal sealed class LedSelectDimmingCurveCommand : PG
+  {
+    /// <summary>
+    /// Unlike the other Led commands, this one passes true as the third base argument.
+    /// </summary>
+    public LedSelectDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 227;
+    }
+  }
+
+  internal sealed class LedStoreDtrAsFastFadeTimeCommand : PG
+  {
+    public LedStoreDtrAsFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 228;
+    }
+  }
+
+  internal sealed class ColourActivateCommand : PG
+  {
+    /// <summary>
+    /// This is the same second byte, 226, as LedDisableCurrentProtectorCommand. Which command takes
+    /// effect depends on the device that receives it.
+    /// </summary>
+    public ColourActivateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 226;
+    }
+  }
+
+  internal sealed class ColourAssignToLinkedChannelCommand : PG
+  {
+    /// <summary>
+    /// This is the only Colour command here that passes true as the third base argument.
+    /// </summary>
+    public ColourAssignToLinkedChannelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 245;
+    }
+  }
+
+  internal sealed class ColourTemperatureStepCoolerCommand : PG
+  {
+    public ColourTemperatureStepCoolerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 232;
+    }
+  }
+
+  internal sealed class ColourTemperatureStepWarmerCommand : PG
+  {
+    public ColourTemperatureStepWarmerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 233;
+    }
+  }
+
+  internal sealed class ColourCopyReportToTemporaryCommand : PG
+  {
+    public ColourCopyReportToTemporaryCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 238;
+    }
+  }
+
+  internal sealed class ColourQueryAssignedColourCommand : PG
+  {
+    public ColourQueryAssignedColourCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      // This is the same second byte, 252, as LedQueryOperatingModeCommand.
+      this.S = (byte) 252;
+    }
+  }
+
+  internal sealed class ColourQueryStatusCommand : PG
+  {
+    public ColourQueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    {
+      this.O = this.K(addressType, address, true);
+      // This is the same second byte, 248, as LedQueryThermalOverloadCommand.
+      this.S = (byte) 248;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+    /// <summary>
+    /// Receives one BX message at a time.
+    /// </summary>
+    internal interface IMessageHandler
+    {
+        void Handle(BX message);
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal interface IMessageObserver
+    {
+        void Handle(BX message);
+    }
+}

@@ -1,0 +1,604 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace A
+{
+	internal sealed class FMY : PG
+	{
+		/// <summary>
+		/// All 24-bit commands in this file share the ExtendedFrame type, High priority, a zero
+		/// fourth argument and a length of 24.
+		/// </summary>
+		public FMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			// In 24-bit frames the third argument of K is always false, and the value is put into
+			// N with no instance addressing.
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			// V holds the command code; classes that differ only in V share the same frame layout.
+			V = 13;
+		}
+	}
+	internal sealed class NMY : PG
+	{
+		public NMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 14;
+		}
+	}
+	internal sealed class VMY : PG
+	{
+		public VMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 10;
+		}
+	}
+	internal sealed class BMY : PG
+	{
+		public BMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 11;
+		}
+	}
+	internal sealed class EMY : PG
+	{
+		public EMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 15;
+		}
+	}
+	internal sealed class CMY : PG
+	{
+		/// <summary>
+		/// The 24-bit commands that pass ZG.K also pass true as the third base argument, except XMY
+		/// and QMY, which pass false.
+		/// </summary>
+		public CMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 1;
+		}
+	}
+	internal sealed class UMY : PG
+	{
+		public UMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 2;
+		}
+	}
+	internal sealed class TMY : PG
+	{
+		public TMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 0;
+		}
+	}
+	internal sealed class HMY : PG
+	{
+		public HMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 3;
+		}
+	}
+	internal sealed class XMY : PG
+	{
+		public XMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 36;
+		}
+	}
+	internal sealed class QMY : PG
+	{
+		public QMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 32;
+		}
+	}
+	internal sealed class LMY : PG
+	{
+		public LMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 47;
+		}
+	}
+	internal sealed class PMY : PG
+	{
+		public PMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 44;
+		}
+	}
+	internal sealed class AMY : PG
+	{
+		public AMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 45;
+		}
+	}
+	internal sealed class IMY : PG
+	{
+		public IMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 46;
+		}
+	}
+	internal sealed class WMY : PG
+	{
+		public WMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 35;
+		}
+	}
+	internal sealed class GMY : PG
+	{
+		public GMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 33;
+		}
+	}
+	internal sealed class KSY : PG
+	{
+		public KSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 34;
+		}
+	}
+	internal sealed class YSY : PG
+	{
+		public YSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 61;
+		}
+	}
+	internal sealed class DSY : PG
+	{
+		public DSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 63;
+		}
+	}
+	internal sealed class MSY : PG
+	{
+		public MSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 60;
+		}
+	}
+	internal sealed class SSY : PG
+	{
+		public SSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 62;
+		}
+	}
+	internal sealed class OSY : PG
+	{
+		public OSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 50;
+		}
+	}
+	internal sealed class ZSY : PG
+	{
+		public ZSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 49;
+		}
+	}
+	internal sealed class JSY : PG
+	{
+		public JSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 51;
+		}
+	}
+	internal sealed class RSY : PG
+	{
+		public RSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 48;
+		}
+	}
+	internal sealed class FSY : PG
+	{
+		public FSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 29;
+		}
+	}
+	internal sealed class NSY : PG
+	{
+		public NSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 30;
+		}
+	}
+	internal sealed class VSY : PG
+	{
+		public VSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 31;
+		}
+	}
+	internal sealed class BSY : PG
+	{
+		public BSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 17;
+		}
+	}
+	internal sealed class ESY : PG
+	{
+		public ESY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		{
+			F = K(addressType, address, false);
+			N = K(DaliInpInstanceAddressType.None, value);
+			V = 16;
+		}
+	}
+	internal sealed class CSY : PG
+	{
+		/// <summary>
+		/// This command is Medium priority and passes true as the third base argument, as do ISY
+		/// and GSY; the other 16-bit commands pass false.
+		/// </summary>
+		public CSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		{
+			// A value of 16 or more marks the command invalid, but the frame is still built from
+			// the low four bits, so 18 still yields a second byte of 98.
+			if (value >= 16)
+			{
+				IsValid = false;
+			}
+			// Masking to four bits keeps 96 + value within 96 to 111, so the second byte stays in
+			// this command's block even for out-of-range input.
+			value &= 15;
+			O = K(addressType, address, true);
+			S = (byte)(96 + value);
+		}
+	}
+	internal sealed class USY : PG
+	{
+		/// <summary>
+		/// USY is the only 16-bit command here with ZG.D outside the Silent group, and it runs at
+		/// Low priority.
+		/// </summary>
+		public USY() : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Low, 0, 16)
+		{
+			// This is the only command here with no address or value parameter; both bytes are
+			// fixed at 169 and 0.
+			O = 169;
+			S = (byte)(0);
+		}
+	}
+	internal sealed class TSY : PG
+	{
+		public TSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		{
+			O = K(addressType, address, false);
+			// The value is sent unmasked and unchecked, so any byte from 0 to 255 reaches the bus
+			// as given.
+			S = value;
+		}
+	}
+	internal sealed class HSY : PG
+	{
+		public HSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			// In 16-bit commands the third argument of K is true whenever the second byte is a
+			// fixed command code; TSY passes false and sends the caller's value as the second byte
+			// instead.
+			O = K(addressType, address, true);
+			S = (byte)(2);
+		}
+	}
+	internal sealed class XSY : PG
+	{
+		public XSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = 163;
+			S = value;
+			// IsUsingDtr is set on the three commands that take only a value and use a fixed first
+			// byte (163, 195, 197); it is not set on ASY, which also uses a fixed first byte 193.
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class QSY : PG
+	{
+		public QSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = 195;
+			S = value;
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class LSY : PG
+	{
+		public LSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = 197;
+			S = value;
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class PSY : PG
+	{
+		public PSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(9);
+		}
+	}
+	internal sealed class ASY : PG
+	{
+		public ASY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = 193;
+			S = value;
+			// Only 254 and 255 mark the command invalid; S is still set to the value before the
+			// check, so an invalid command carries the value unchanged.
+			if (value >= 254)
+			{
+				IsValid = false;
+			}
+		}
+	}
+	internal sealed class ISY : PG
+	{
+		public ISY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(129);
+		}
+	}
+	internal sealed class WSY : PG
+	{
+		public WSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		{
+			if (value >= 16)
+			{
+				IsValid = false;
+			}
+			// The same masking keeps 16 + value within 16 to 31; 20 gives 20 and marks the command
+			// invalid, and 15 gives 31.
+			value &= 15;
+			O = K(addressType, address, true);
+			S = (byte)(16 + value);
+		}
+	}
+	internal sealed class GSY : PG
+	{
+		public GSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		{
+			O = 165;
+			// Here the address goes in the second byte behind the fixed first byte 165, unlike the
+			// other 16-bit commands, where it goes in the first byte.
+			S = K(addressType, address);
+		}
+	}
+	internal sealed class KOY : PG
+	{
+		public KOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(0);
+		}
+	}
+	internal sealed class YOY : PG
+	{
+		public YOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(8);
+		}
+	}
+	internal sealed class DOY : PG
+	{
+		public DOY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		{
+			O = 183;
+			// Values 0 to 63 become (value << 1) | 1, so 5 gives 11 and 63 gives 127; 255 passes
+			// through unchanged as 255.
+			S = (byte)((value == 255) ? 255 : ((((value) & 63) << 1) | 1));
+			// Any value from 64 to 254 marks the command invalid, but S has already been built
+			// from the low six bits, so 70 still yields (6 << 1) | 1 = 13.
+			if (value >= 64 && value != 255)
+			{
+				IsValid = false;
+			}
+		}
+	}
+	internal sealed class MOY : PG
+	{
+		/// <summary>
+		/// The commands with ZG.D and Silent priority share one layout: the address in the first
+		/// byte and a fixed code in the second.
+		/// </summary>
+		public MOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = 160;
+			// K is set to 1 on most of the Silent-priority commands in this file; JOY leaves it at
+			// its default.
+			K = 1;
+		}
+	}
+	internal sealed class SOY : PG
+	{
+		public SOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = 152;
+			K = 1;
+			// IsUsingDtr marks commands whose second byte is 152, 156 or 157; the other Silent
+			// commands here leave it unset.
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class OOY : PG
+	{
+		public OOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = 156;
+			K = 1;
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class ZOY : PG
+	{
+		public ZOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = 157;
+			K = 1;
+			IsUsingDtr = true;
+		}
+	}
+	internal sealed class JOY : PG
+	{
+		public JOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(145);
+		}
+	}
+	internal sealed class ROY : PG
+	{
+		public ROY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(153);
+			K = 1;
+		}
+	}
+	internal sealed class FOY : PG
+	{
+		public FOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(255);
+			K = 1;
+		}
+	}
+	internal sealed class NOY : PG
+	{
+		public NOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(165);
+			K = 1;
+		}
+	}
+	internal sealed class VOY : PG
+	{
+		public VOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(192);
+			K = 1;
+		}
+	}
+	internal sealed class BOY : PG
+	{
+		public BOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(193);
+			K = 1;
+		}
+	}
+	internal sealed class EOY : PG
+	{
+		public EOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(146);
+			K = 1;
+		}
+	}
+	internal sealed class COY : PG
+	{
+		public COY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(147);
+			K = 1;
+		}
+	}
+	internal sealed class UOY : PG
+	{
+		public UOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(148);
+			K = 1;
+		}
+	}
+	internal sealed class TOY : PG
+	{
+		public TOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		{
+			O = K(addressType, address, true);
+			S = (byte)(161);
+			K = 1;
+		}
+	}
+}

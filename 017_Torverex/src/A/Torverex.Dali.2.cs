@@ -1,0 +1,843 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace A
+{
+  /// <summary>
+  /// The query-style commands in this block (this class through QueryRgbwafControlCommand) pass
+  /// protocol type 1 with width 16 and PG.ZG.D. The temporary-set, step and store commands below
+  /// pass PG.ZG.K instead, so the two groups differ in that argument only.
+  /// </summary>
+  internal sealed class QueryColourTypeFeaturesCommand : PG
+  {
+    public QueryColourTypeFeaturesCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      // The addressing byte is built by K from the caller's address type and address; the
+      // command-specific byte follows in S. Each command in this group differs only in that S
+      // value and in the arguments given to the base.
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 249);
+    }
+  }
+
+  internal sealed class QueryColourValueCommand : PG
+  {
+    public QueryColourValueCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 250);
+    }
+  }
+
+  internal sealed class QueryExtendedVersionNumberCommand : PG
+  {
+    public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 255);
+    }
+  }
+
+  internal sealed class QueryGearFeaturesStatusCommand : PG
+  {
+    public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 247);
+    }
+  }
+
+  internal sealed class QueryRgbwafControlCommand : PG
+  {
+    public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 251);
+    }
+  }
+
+  /// <summary>
+  /// From here on, set and step commands swap PG.ZG.D for PG.ZG.K but keep priority 5, width 16 and
+  /// false for the third argument.
+  /// </summary>
+  internal sealed class SetTemporaryColourTemperatureCommand : PG
+  {
+    public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 231);
+    }
+  }
+
+  internal sealed class SetTemporaryPrimaryDimLevelCommand : PG
+  {
+    public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 234);
+    }
+  }
+
+  internal sealed class SetTemporaryRgbDimLevelCommand : PG
+  {
+    public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 235);
+    }
+  }
+
+  internal sealed class SetTemporaryRgbwafControlCommand : PG
+  {
+    public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 237);
+    }
+  }
+
+  internal sealed class SetTemporaryWafDimLevelCommand : PG
+  {
+    public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 236);
+    }
+  }
+
+  internal sealed class SetTemporaryXCoordinateCommand : PG
+  {
+    public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 224);
+    }
+  }
+
+  internal sealed class SetTemporaryYCoordinateCommand : PG
+  {
+    public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 225);
+    }
+  }
+
+  /// <summary>
+  /// Start and store commands pass true as the third base argument, unlike the temporary-set and
+  /// step commands around them. Keep that flag in step with the command kind when adding new ones.
+  /// </summary>
+  internal sealed class StartAutoCalibrationCommand : PG
+  {
+    public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 246);
+    }
+  }
+
+  internal sealed class StoreColourTemperatureLimitCommand : PG
+  {
+    public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 242);
+    }
+  }
+
+  internal sealed class StoreGearFeaturesStatusCommand : PG
+  {
+    public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 243);
+    }
+  }
+
+  internal sealed class StoreTyPrimaryCommand : PG
+  {
+    public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 240);
+    }
+  }
+
+  internal sealed class StoreXyCoordinatePrimaryCommand : PG
+  {
+    public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 241);
+    }
+  }
+
+  internal sealed class XCoordinateStepDownCommand : PG
+  {
+    public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 228);
+    }
+  }
+
+  internal sealed class XCoordinateStepUpCommand : PG
+  {
+    public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 227);
+    }
+  }
+
+  internal sealed class YCoordinateStepDownCommand : PG
+  {
+    public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 230);
+    }
+  }
+
+  internal sealed class YCoordinateStepUpCommand : PG
+  {
+    public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 229);
+    }
+  }
+
+  /// <summary>
+  /// Priority 2 here, not the 5 used by the colour commands above, so this command is queued with a
+  /// different priority from them.
+  /// </summary>
+  internal sealed class UpCommand : PG
+  {
+    public UpCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 1);
+    }
+  }
+
+  internal sealed class VerifyShortAddressCommand : PG
+  {
+    /// <summary>
+    /// The short address is masked to 6 bits, shifted left one place and has its low bit set. For
+    /// example, 5 gives (5 &lt;&lt; 1) | 1 = 11. The largest result, 63, gives 127, so the shift
+    /// never overflows the byte.
+    /// </summary>
+    public VerifyShortAddressCommand(byte shortAddress)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.M, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+    {
+      this.set_O((byte) 185);
+      // The mask runs before the shift, so an out-of-range input still produces a well-formed
+      // byte. For example, 70 is masked to 6 and becomes 13, which is why the range check below is
+      // needed separately.
+      this.set_S((byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1));
+      // Only an input of 64 or more marks the command invalid. The frame bytes are written either
+      // way, so callers must check IsValid rather than the bytes.
+      if ((int) shortAddress < 64)
+        return;
+      this.IsValid = false;
+    }
+  }
+
+  internal sealed class WithdrawCommand : PG
+  {
+    /// <summary>
+    /// This command takes no address: its first byte is fixed and its second byte is always zero.
+    /// </summary>
+    public WithdrawCommand()
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+    {
+      this.set_O((byte) 171);
+      this.set_S((byte) 0);
+    }
+  }
+
+  internal sealed class WriteMemoryLocationCommand : PG
+  {
+    /// <summary>
+    /// The caller's data byte goes straight into S without passing through K or D.
+    /// </summary>
+    public WriteMemoryLocationCommand(byte data)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+    {
+      this.set_O((byte) 199);
+      this.set_S(data);
+      // IsUsingDtr is set after the bytes, in the constructor body, so it applies to every
+      // instance of this command.
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class GoToLastActiveLevelCommand : PG
+  {
+    /// <summary>
+    /// From here on the base gets 1 in the fifth argument instead of the 0 used above. Keep that
+    /// argument when copying a command from one group to the other.
+    /// </summary>
+    public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 4, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 10);
+    }
+  }
+
+  internal sealed class IdentifyDeviceCommand : PG
+  {
+    /// <summary>
+    /// Priority 4 with true in the third argument. This differs from GoToLastActiveLevelCommand
+    /// just above only in that flag and the S value.
+    /// </summary>
+    public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 37);
+    }
+  }
+
+  internal sealed class PingCommand : PG
+  {
+    /// <summary>
+    /// Priority 3 with PG.ZG.D and no address: both bytes are fixed, so every instance builds the
+    /// same frame.
+    /// </summary>
+    public PingCommand()
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 3, (byte) 1, (byte) 16)
+    {
+      this.set_O((byte) 173);
+      this.set_S((byte) 0);
+    }
+  }
+
+  internal sealed class QueryControlGearFailureCommand : PG
+  {
+    public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 170);
+    }
+  }
+
+  internal sealed class QueryExtendedFadeTimeCommand : PG
+  {
+    public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 168);
+    }
+  }
+
+  internal sealed class QueryLightSourceTypeCommand : PG
+  {
+    /// <summary>
+    /// This is the only query in this group that sets IsUsingDtr; the other queries beside it leave
+    /// it unset.
+    /// </summary>
+    public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 159);
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class QueryManufacturerSpecificModeCommand : PG
+  {
+    public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 166);
+    }
+  }
+
+  internal sealed class QueryNextDeviceTypeCommand : PG
+  {
+    public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 167);
+    }
+  }
+
+  internal sealed class QueryOperatingModeCommand : PG
+  {
+    public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 158);
+    }
+  }
+
+  internal sealed class ResetMemoryBankCommand : PG
+  {
+    /// <summary>
+    /// This command combines true in the third argument, priority 2 and IsUsingDtr, so all three
+    /// must stay together if the command is changed.
+    /// </summary>
+    public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 36);
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class SavePersistentVariablesCommand : PG
+  {
+    public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 34);
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class SetExtendedFadeTimeCommand : PG
+  {
+    public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 48);
+    }
+  }
+
+  internal sealed class SetOperatingModeCommand : PG
+  {
+    public SetOperatingModeCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+    {
+      this.set_O(this.K(addressType, address, true));
+      this.set_S((byte) 35);
+    }
+  }
+
+  internal sealed class WriteMemoryLocationNoReplyCommand : PG
+  {
+    /// <summary>
+    /// This differs from WriteMemoryLocationCommand only in the fifth base argument and the fixed
+    /// first byte. The data byte is still passed through unchanged.
+    /// </summary>
+    public WriteMemoryLocationNoReplyCommand(byte data)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 1, (byte) 16)
+    {
+      this.set_O((byte) 201);
+      this.set_S(data);
+      this.IsUsingDtr = true;
+    }
+  }
+
+  internal sealed class Frame24Value207Command : PG
+  {
+    /// <summary>
+    /// The 24-bit commands pass protocol type 2 and width 24, and write through set_J, set_D and
+    /// set_K instead of set_O and set_S. Mixing the two setter sets with the wrong width would
+    /// build the wrong frame.
+    /// </summary>
+    public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 207);
+      // The value passes through D before reaching set_K. The Frame24SetDtr commands below write
+      // their value to set_K unchanged, so the two kinds are not interchangeable.
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value206Command : PG
+  {
+    public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 206);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24CompareCommand : PG
+  {
+    /// <summary>
+    /// The compare command takes no arguments: set_M gets a fixed byte, set_D gets byte.MaxValue
+    /// and set_K gets zero.
+    /// </summary>
+    public Frame24CompareCommand()
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 169);
+      this.set_D(byte.MaxValue);
+      this.set_K((byte) 0);
+    }
+  }
+
+  internal sealed class Frame24Opcode33Command : PG
+  {
+    /// <summary>
+    /// The Opcode commands share 192 in set_D and differ only in the fixed byte given to set_K. The
+    /// name of each class matches that byte.
+    /// </summary>
+    public Frame24Opcode33Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 33);
+    }
+  }
+
+  internal sealed class Frame24Value209Command : PG
+  {
+    public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 209);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Opcode40Command : PG
+  {
+    public Frame24Opcode40Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 40);
+    }
+  }
+
+  internal sealed class Frame24SetDtr0Command : PG
+  {
+    /// <summary>
+    /// The DTR-setting commands differ only in the byte passed to set_M. The caller's value reaches
+    /// set_K without passing through D.
+    /// </summary>
+    public Frame24SetDtr0Command(byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 163);
+      this.set_D(byte.MaxValue);
+      this.set_K(value);
+    }
+  }
+
+  internal sealed class Frame24SetDtr1Command : PG
+  {
+    public Frame24SetDtr1Command(byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 195);
+      this.set_D(byte.MaxValue);
+      this.set_K(value);
+    }
+  }
+
+  internal sealed class Frame24SetDtr2Command : PG
+  {
+    public Frame24SetDtr2Command(byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 197);
+      this.set_D(byte.MaxValue);
+      this.set_K(value);
+    }
+  }
+
+  internal sealed class Frame24Value208Command : PG
+  {
+    public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 208);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Opcode39Command : PG
+  {
+    public Frame24Opcode39Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 39);
+    }
+  }
+
+  internal sealed class Frame24Opcode129Command : PG
+  {
+    public Frame24Opcode129Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 129);
+    }
+  }
+
+  internal sealed class Frame24Opcode12Command : PG
+  {
+    /// <summary>
+    /// Priority 4 and false for the third argument, unlike the Opcode commands above, which pass
+    /// priority 2 and true.
+    /// </summary>
+    public Frame24Opcode12Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 12);
+    }
+  }
+
+  internal sealed class Frame24Opcode13Command : PG
+  {
+    public Frame24Opcode13Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 13);
+    }
+  }
+
+  internal sealed class Frame24InitialiseCommand : PG
+  {
+    /// <summary>
+    /// This is the only command here that calls the two-argument K overload. Its result goes to
+    /// set_K, not set_J, because set_M already holds the fixed first byte.
+    /// </summary>
+    public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 3, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 165);
+      this.set_D(byte.MaxValue);
+      this.set_K(this.K(addressType, address));
+    }
+  }
+
+  internal sealed class Frame24PhysicalSelectionCommand : PG
+  {
+    public Frame24PhysicalSelectionCommand()
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 189);
+      this.set_D(byte.MaxValue);
+      this.set_K((byte) 0);
+    }
+  }
+
+  internal sealed class Frame24ProgramShortAddressCommand : PG
+  {
+    /// <summary>
+    /// The address type is always Short here, whatever the caller intends. The short address is the
+    /// only input, and it goes through K into set_K.
+    /// </summary>
+    public Frame24ProgramShortAddressCommand(byte shortAddress)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+    {
+      this.set_M((byte) 183);
+      this.set_D(byte.MaxValue);
+      this.set_K(this.K(DaliAddressType.Short, shortAddress, true));
+    }
+  }
+
+  internal sealed class Frame24Value203Command : PG
+  {
+    /// <summary>
+    /// The value-carrying queries use PG.ZG.D with priority 5. They differ only in the fixed byte
+    /// given to set_D.
+    /// </summary>
+    public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 203);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value201Command : PG
+  {
+    public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 201);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value198Command : PG
+  {
+    public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 198);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value196Command : PG
+  {
+    public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 196);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value205Command : PG
+  {
+    public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 205);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value193Command : PG
+  {
+    public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 193);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value194Command : PG
+  {
+    public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 194);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Value199Command : PG
+  {
+    /// <summary>
+    /// set_K is called twice, and the second call, with 1, is the last one made in this
+    /// constructor.
+    /// </summary>
+    public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 199);
+      this.set_K(this.D(value));
+      this.set_K((byte) 1);
+    }
+  }
+
+  internal sealed class Frame24Value200Command : PG
+  {
+    /// <summary>
+    /// As in Frame24Value199Command, the last set_K call here writes 1 after the value from D.
+    /// </summary>
+    public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 200);
+      this.set_K(this.D(value));
+      this.set_K((byte) 1);
+    }
+  }
+
+  internal sealed class Frame24Value204Command : PG
+  {
+    public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 204);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Opcode154Command : PG
+  {
+    public Frame24Opcode154Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 154);
+    }
+  }
+
+  internal sealed class Frame24Value202Command : PG
+  {
+    public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 202);
+      this.set_K(this.D(value));
+    }
+  }
+
+  internal sealed class Frame24Opcode158Command : PG
+  {
+    /// <summary>
+    /// After the fixed 158, set_K is called again with 1, so the last call made is the one with 1.
+    /// </summary>
+    public Frame24Opcode158Command(DaliAddressType addressType, byte address)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+    {
+      this.set_J(this.K(addressType, address, true));
+      this.set_D((byte) 192);
+      this.set_K((byte) 158);
+      this.set_K((byte) 1);
+    }
+  }
+}

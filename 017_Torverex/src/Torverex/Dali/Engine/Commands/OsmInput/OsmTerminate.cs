@@ -1,0 +1,19 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.OsmInput
+{
+    internal class OsmTerminate : DaliCommand
+    {
+        /// <summary>
+        /// Broadcast special frame that ends an addressing session; it runs at the lower A5
+        /// priority.
+        /// </summary>
+        public OsmTerminate() : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A5, 0, 24)
+        {
+            Data2 = 161;
+            Data1 = 255;
+            Data0 = 0;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using DaliProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType;
+
+namespace Torverex.Dali.Engine.Commands.StdBallast
+{
+    /// <summary>
+    /// Query Groups 8 to 15
+    /// </summary>
+    internal class Std1QueryGroups8To15 : DaliCommand
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Std1QueryGroups8To15"/> class.
+        /// </summary>
+        /// <param name="addressType">Type of the address.</param>
+        /// <param name="address">The address.</param>
+        public Std1QueryGroups8To15(DaliAddressType addressType, byte address) :
+            base(DaliProtocolType.StandardBallast, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Low, 0, 16)
+        {
+            //  Set command data
+            StdAddressCode = GetAddressByte(addressType, address, true);
+            // Opcode 0xC1 returns the membership bits for groups 8 to 15. The query is sent at low
+            // priority and may be resent once.
+            StdOpCode = 0xC1;
+
+            //  Allow retransmission
+            ResendQueryCountDown = 1;
+        }
+
+        #endregion
+    }
+}

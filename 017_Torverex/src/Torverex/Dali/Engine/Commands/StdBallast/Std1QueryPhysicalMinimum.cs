@@ -1,0 +1,34 @@
+using System;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using DaliProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType;
+
+namespace Torverex.Dali.Engine.Commands.StdBallast
+{
+    /// <summary>
+    /// Query Physical Minimum
+    /// </summary>
+    internal class Std1QueryPhysicalMinimum : DaliCommand
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Std1QueryPhysicalMinimum"/> class.
+        /// </summary>
+        /// <param name="addressType">Type of the address.</param>
+        /// <param name="address">The address.</param>
+        public Std1QueryPhysicalMinimum(DaliAddressType addressType, byte address) : 
+            base(DaliProtocolType.StandardBallast, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Low, 0, 16)
+        {
+            //  Set command data
+            StdAddressCode = GetAddressByte(addressType, address, true);
+            // Opcode 0x9A queries the physical minimum level. It is a low-priority query that may
+            // be resent once if no answer comes back.
+            StdOpCode = 0x9A;
+
+            //  Allow retransmission
+            ResendQueryCountDown = 1;
+        }
+
+        #endregion
+    }
+}

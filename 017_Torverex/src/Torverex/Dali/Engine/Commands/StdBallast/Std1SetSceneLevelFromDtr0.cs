@@ -1,0 +1,39 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+
+namespace Torverex.Dali.Engine.Commands.StdBallast
+{
+    /// <summary>
+    ///	Models the actual standard DALI command <c>SETSCENELEVELFROMDTR0</c> (OpCode from 64 to 79).
+    /// </summary>
+    internal class Std1SetSceneLevelFromDtr0: DaliCommand
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Builds one of sixteen opcodes from the scene number, with the level taken from DTR0.
+        /// </summary>
+        public Std1SetSceneLevelFromDtr0(DaliAddressType addressType, byte address, byte sceneNo)
+            : base(
+                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+                QueryMode.Command,
+                true,
+                CommandPriority.StandardCommand,
+                0,
+                16)
+        {
+            // The mask keeps only the low four bits, so 17 becomes scene 1 and 255 becomes scene
+            // 15 without any error.
+            sceneNo &= 0x0F; // limite ad un valore massimo di 15 (0x0F)
+            // After the mask sceneNo is never 16 or more, so this check never sets IsValid to
+            // false.
+            if (sceneNo >= 16) IsValid = false;
+
+            StdAddressCode = GetAddressByte(addressType, address, true);
+            // The opcode is 64 plus the scene, so scene 0 gives 64 and scene 15 gives 79.
+            StdOpCode = (byte)(0x40 + sceneNo);
+            IsUsingDtr = true;
+        }
+
+        #endregion // Constructors
+    }
+}

@@ -1,0 +1,26 @@
+using Torverex.Devices.Contracts.Internal.Dali;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdBallast
+{
+    /// <summary>
+    /// If AddressByte is fixed to 0xAD it's never send to a control gear.
+    /// </summary>
+    /// <see cref="CodeManual">DALI Manual 2015</see>
+    internal class Std2Ping : DaliCommand
+    {
+        /// <summary>
+        /// This class is a query type but has no address parameter. The frame is fixed, so every
+        /// instance is identical.
+        /// </summary>
+        public Std2Ping()
+                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Two, 1, 16)
+        {
+            // Address byte 0xAD is fixed, and the class summary says such frames never reach
+            // control gear.
+            this.StdAddressCode = 0xAD;
+            this.StdOpCode = 0x00;
+        }
+    }
+}

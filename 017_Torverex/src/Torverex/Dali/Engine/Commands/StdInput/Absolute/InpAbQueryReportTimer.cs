@@ -1,0 +1,29 @@
+using Torverex.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
+{
+	/// <summary>
+	/// Query for one absolute input instance that expects a reply and reads its report timer.
+	/// </summary>
+	internal class InpAbQueryReportTimer : DaliCommand
+	{
+		/// <summary>
+		/// Konstruktor für Objekt.
+		/// </summary>
+		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
+		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
+		/// <param name="instanceAddress">Instanz-Adresse.</param>
+		public InpAbQueryReportTimer(DaliAddressType addressType, byte address, byte instanceAddress)
+			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
+		{
+			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			// Opcode 30 also appears as stop quiescent mode, which uses the all-instances code;
+			// here the individual instance code sets them apart.
+			this.InpOpCode = 30; // Siehe Spec. 9.12.30
+		}
+	}
+}

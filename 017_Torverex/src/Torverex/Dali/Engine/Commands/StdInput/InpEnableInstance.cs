@@ -1,0 +1,16 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpEnableInstance
+    {
+        #region constructors
+
+        public InpEnableInstance()
+        {
+        }
+
+        #endregion constructors
+    }
+}

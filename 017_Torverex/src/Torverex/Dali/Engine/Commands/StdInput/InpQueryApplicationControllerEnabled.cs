@@ -1,0 +1,16 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpQueryApplicationControllerEnabled
+    {
+        #region constructors
+
+        public InpQueryApplicationControllerEnabled()
+        {
+        }
+
+        #endregion constructors
+    }
+}

@@ -1,0 +1,24 @@
+using Torverex.Dali.Engine.Data;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpQueryRandomAddressM : DaliCommand
+    {
+        #region constructors
+
+        // Command 314 / 0x3A device / 0xFE instance
+        public InpQueryRandomAddressM(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        {
+
+            // Middle part of the random address. Opcode 0x3A.
+            InpAddressCode = GetAddressByte(addressType, address, false);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpOpCode = 0x3A;
+        }
+
+        #endregion constructors
+    }
+}

@@ -1,0 +1,23 @@
+using Torverex.Dali.Engine.Data;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpQueryResolution : DaliCommand
+    {
+        #region constructors
+
+        // Command 401 / 0x81 device / 0x00 instance
+        public InpQueryResolution(DaliAddressType addressType, byte address, byte instanceAddress) : base(
+            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+        {
+            // Per-instance resolution query with opcode 0x81.
+            InpAddressCode = GetAddressByte(addressType, address, false);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpOpCode = 0x81;
+        }
+
+        #endregion constructors
+    }
+}

@@ -1,0 +1,16 @@
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpRemoveFromDeviceGroups16_31ByDtr2Dtr1
+    {
+        #region constructors
+
+        public InpRemoveFromDeviceGroups16_31ByDtr2Dtr1()
+        {
+        }
+
+        #endregion constructors
+    }
+}

@@ -1,0 +1,24 @@
+using Torverex.Dali.Engine.Data;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpReset : DaliCommand
+    {
+
+        #region constructors
+
+        public InpReset(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
+            QueryMode.Command, true, CommandPriority.P2, 0, 0x18)
+
+        {
+            // Device-level reset, sent with the third base argument set to true.
+            InpAddressCode = GetAddressByte(addressType, address, false);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpOpCode = 0x10;
+        }
+
+        #endregion constructors
+    }
+}

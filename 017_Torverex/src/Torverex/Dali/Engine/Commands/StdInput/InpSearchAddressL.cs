@@ -1,0 +1,23 @@
+using Torverex.Dali.Engine.Data;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput
+{
+    internal class InpSearchAddressL : DaliCommand
+    {
+        #region constructors
+
+        public InpSearchAddressL(byte data) : base(DaliProtocolType.DaliForward,
+            QueryMode.Command, false, CommandPriority.P2, 0, 0x18)
+
+        {
+            // Low byte of the search address, placed in Data0.
+            Data2 = 0xC1;
+            Data1 = 0x07;
+            Data0 = data;
+        }
+
+        #endregion constructors
+    }
+}

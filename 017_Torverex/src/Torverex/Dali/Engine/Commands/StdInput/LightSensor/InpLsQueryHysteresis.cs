@@ -1,0 +1,29 @@
+using Torverex.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput.LightSensor
+{
+	/// <summary>
+	/// Query for one instance that expects a reply and reads the light sensor hysteresis last set
+	/// from DTR0.
+	/// </summary>
+	internal class InpLsQueryHysteresis : DaliCommand
+	{
+		/// <summary>
+		/// Konstruktor für Objekt.
+		/// </summary>
+		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
+		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
+		/// <param name="instanceAddress">Instanz-Adresse.</param>
+		public InpLsQueryHysteresis(DaliAddressType addressType, byte address, byte instanceAddress)
+			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
+		{
+			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			// Opcode 63 reads the value written with opcode 49, so the two must stay paired.
+			this.InpOpCode = 63; // Siehe Spec. 9.12.63
+		}
+	}
+}

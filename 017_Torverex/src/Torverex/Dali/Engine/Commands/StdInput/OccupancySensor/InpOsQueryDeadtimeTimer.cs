@@ -1,0 +1,29 @@
+using Torverex.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
+{
+	/// <summary>
+	/// Query for one instance that expects a reply and reads the occupancy deadtime timer last set
+	/// from DTR0.
+	/// </summary>
+	internal class InpOsQueryDeadtimeTimer : DaliCommand
+	{
+		/// <summary>
+		/// Konstruktor für Objekt.
+		/// </summary>
+		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
+		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
+		/// <param name="instanceAddress">Instanz-Adresse.</param>
+		public InpOsQueryDeadtimeTimer(DaliAddressType addressType, byte address, byte instanceAddress)
+			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
+		{
+			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			// Opcode 44 reads the value written with opcode 35, so the two must stay paired.
+			this.InpOpCode = 44; // Siehe Spec. 9.12.44
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using Torverex.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+
+namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
+{
+	/// <summary>
+	/// Configuration write: sets the occupancy hold timer from DTR0, so DTR0 must hold the value
+	/// first.
+	/// </summary>
+	internal class InpOsSetHoldTimerByDtr0 : DaliCommand
+	{
+		/// <summary>
+		/// Konstruktor für Objekt.
+		/// </summary>
+		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
+		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
+		/// <param name="instanceAddress">Instanz-Adresse.</param>
+		public InpOsSetHoldTimerByDtr0(DaliAddressType addressType, byte address, byte instanceAddress)
+			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true,
+						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
+		{
+			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			// Opcode 33 goes to one individual instance; read the value back with opcode 45.
+			this.InpOpCode = 33; // Siehe Spec. 9.12.33
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using Torverex.Contracts.Dali;
+using static Torverex.Sympholight.Scripting.Providers.ScriptingBridge;
+
+namespace Torverex.Sympholight.Scripting.Providers
+{
+    /// <summary>
+    /// Forwards to the bridge; no licence check runs here.
+    /// </summary>
+    public class DaliConfigurations : IDaliConfigurations
+    {
+        public IDaliInputConfiguration CreateInputConfiguration(
+            InputInstanceTypes[] instances)
+        {
+            return Bridge.ConfigurationsCreateInputConfiguration(instances);
+        }
+
+        /// <summary>
+        /// The result is whatever the bridge reports for this line and short address.
+        /// </summary>
+        public bool AssignConfiguration(
+            Guid lineId,
+            byte shortAddress,
+            IDaliDeviceConfiguration configuration)
+        {
+            return Bridge.ConfigurationsAssignConfiguration(
+                lineId,
+                shortAddress,
+                configuration);
+        }
+    }
+}

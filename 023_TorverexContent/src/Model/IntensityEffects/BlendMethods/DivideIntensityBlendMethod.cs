@@ -1,0 +1,10 @@
+namespace Torverex.Content.Model.IntensityEffects.BlendMethods
+{
+	public static class DivideIntensityBlendMethod
+	{
+		/// <summary>
+		/// A blend mode with no parameters, so it is a bare type of the BlendMode class.
+		/// </summary>
+		public static readonly ContentObjectType Type = new ContentObjectType(Resources.StringTable.Get(48568), Resources.StringTable.Get(58986), IntensityEffectContentClasses.BlendMode);
+	}
+}

@@ -1,0 +1,92 @@
+namespace Torverex.Content.Model.IntensityEffects
+{
+	/// <summary>
+	/// Root classes for 1D, 2D and 3D intensity effects; render and transform classes below are
+	/// kinds of these by dimension.
+	/// </summary>
+	public static class IntensityEffectContentClasses
+	{	
+		/// <summary>
+		/// Fields are static but not readonly, so reassigning one after startup would leave earlier
+		/// derived classes pointing at the old instance.
+		/// </summary>
+		public static ContentClass IntensityEffect1D = new ContentClass(
+			name: "IntensityEffect1D",
+			identifier: "IntensityEffect1D",
+			description: ContentClassDescriptions.IntensityEffect1D
+		);
+		public static ContentClass IntensityEffect2D = new ContentClass(
+			name: "IntensityEffect2D",
+			identifier: "IntensityEffect2D",
+			description: ContentClassDescriptions.IntensityEffect2D
+		);
+		public static ContentClass IntensityEffect3D = new ContentClass(
+			name: "IntensityEffect3D",
+			identifier: "IntensityEffect3D",
+			description: ContentClassDescriptions.IntensityEffect3D
+		);
+		
+		/// <summary>
+		/// Render classes combine a dimension kind with the RenderEffect base; effect classes below
+		/// derive from these.
+		/// </summary>
+		public static ContentClass RenderEffect1D = new ContentClass(
+			name: "RenderEffect1D",
+			identifier: "RenderEffect1D",
+			description: ContentClassDescriptions.RenderEffect1D,
+			kindOf: IntensityEffect1D,
+			baseClass: RenderEffect.Class
+		);
+		public static ContentClass RenderEffect2D = new ContentClass(
+			name: "RenderEffect2D",
+			identifier: "RenderEffect2D",
+			description: ContentClassDescriptions.RenderEffect2D,
+			kindOf: IntensityEffect2D,
+			baseClass: RenderEffect.Class
+		);
+		public static ContentClass RenderEffect3D = new ContentClass(
+			name: "RenderEffect3D",
+			identifier: "RenderEffect3D",
+			description: ContentClassDescriptions.RenderEffect3D,
+			kindOf: IntensityEffect3D,
+			baseClass: RenderEffect.Class
+		);
+		
+		/// <summary>
+		/// Transform classes are what layers reference, so a layer slot accepts transforms of its
+		/// own dimension only.
+		/// </summary>
+		public static ContentClass TransformEffect1D = new ContentClass(
+			name: "TransformEffect1D",
+			identifier: "TransformEffect1D",
+			description: ContentClassDescriptions.TransformEffect1D,
+			kindOf: IntensityEffect1D,
+			baseClass: TransformEffect.Class
+		);
+		public static ContentClass TransformEffect2D = new ContentClass(
+			name: "TransformEffect2D",
+			identifier: "TransformEffect2D",
+			description: ContentClassDescriptions.TransformEffect2D,
+			kindOf: IntensityEffect2D,
+			baseClass: TransformEffect.Class
+		);
+		public static ContentClass TransformEffect3D = new ContentClass(
+			name: "TransformEffect3D",
+			identifier: "TransformEffect3D",
+			description: ContentClassDescriptions.TransformEffect3D,
+			kindOf: IntensityEffect3D,
+			baseClass: TransformEffect.Class
+		);
+		
+		/// <summary>
+		/// Has no dimension kind, so one blend mode class serves all three blended effect
+		/// dimensions.
+		/// </summary>
+		public static ContentClass BlendMode = new ContentClass(
+			name: "BlendMode",
+			identifier: "BlendMode",
+			description: ContentClassDescriptions.BlendMode,
+			baseClass: TransformEffect.Class
+		);
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using Torverex.Base.Utility;
+using Torverex.Scripting;
+
+namespace Torverex.Content.Model.RgbwColorMapping;
+
+/// <summary>
+/// Content object type for converting color to RGBW.
+/// </summary>
+internal sealed class ColorToRgbwEffectType : ContentObjectType
+{
+	/// <summary>
+	/// Initializes a new instance of the <see cref="ColorToRgbwEffectType"/> class.
+	/// </summary>
+	/// <param name="name">See <see cref="ContentObjectType.Name"/>.</param>
+	/// <param name="identifier">See <see cref="ContentObjectType.Identifier"/>.</param>
+	/// <param name="contentClass">See <see cref="ContentObjectType.Class"/>.</param>
+	public ColorToRgbwEffectType(
+		string name,
+		string identifier,
+		ContentClass contentClass)
+		: base(name, identifier, contentClass)
+	{
+	}
+
+	/// <summary>
+	/// Describes a design time content object short.
+	/// </summary>
+	/// <param name="spec">The design time content object.</param>
+	/// <returns>A short description of the design time content object.</returns>
+	public override string DescribeShort(DesignTimeContentObject spec)
+	{
+		// Custom text applies only when the object's type is this exact instance.
+		if (spec.Type == this)
+		{
+			// The prefix is followed by the short description of the nested effect slot.
+			return "To RGBW " + DescribeSlotShort(spec.FindPropertyByIdentifier(ColorToRgbwEffect.PropertyNameEffect));
+		}
+
+		return base.DescribeShort(spec);
+	}
+}

@@ -1,0 +1,15 @@
+using Torverex.Content.Model.RgbwEffects.BlendMethods;
+
+namespace Torverex.Content.Model.RgbwEffects.BlendMethods
+{
+  /// <summary>
+  /// Blend mode type. Its identifier omits "Rgbw", unlike the class name.
+  /// </summary>
+  public static class LightenRgbwBlendMethod
+  {
+    public static readonly ContentObjectType Type = new ContentObjectType(
+      BLOCKS_ContentObjectType_ThisAssembly + "LightenBlendMethod",
+      Resources.Titles.T_ContentObjectTypeIdentifier_LightenBlendMethod,
+      RgbwEffectContentClasses.BlendMode);
+  }
+}

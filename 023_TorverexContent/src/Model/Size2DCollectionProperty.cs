@@ -1,0 +1,10 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torverex.Content.Model
+{
+	[SuppressMessage("Microsoft.StyleCop.CSharp.ReadabilityRules", "SA1649:FileHeaderFileNameDocumentationMustMatchTypeName", Justification = "Public exported class must be in own file.")]
+	internal static class Size2DCollectionProperty
+	{
+		public static readonly CollectionPropertyType<global::Torverex.Scripting.Compatibility.Size2D> Type = Size2DCollectionPropertyType.Instance;
+	}
+}

@@ -1,0 +1,12 @@
+namespace Torverex.Content.Model;
+
+/// <summary>
+/// Describes a property containing a <see cref="ValueTypePropertyType{T}"/>.
+/// </summary>
+internal static class Vector2DCollectionProperty
+{
+    /// <summary>
+    /// Singleton that defines the property type.
+    /// </summary>
+    public static readonly CollectionPropertyType<Torverex.Scripting.Compatibility.Vector2D> Type = Vector2DCollectionPropertyType.Instance;
+}

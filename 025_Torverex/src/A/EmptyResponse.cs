@@ -1,0 +1,12 @@
+namespace A
+{
+    /// <summary>
+    /// Reply carrying only a function code, with no data bytes.
+    /// </summary>
+    internal sealed class EmptyResponse : NoDataResponse
+    {
+        public EmptyResponse(ITA functionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(functionCode, transactionIdentifier, unitIdentifier)
+        { }
+    }
+}

@@ -1,0 +1,16 @@
+namespace A
+{
+    /// <summary>
+    /// Error reply; carries the exception code given with the function code.
+    /// </summary>
+    internal abstract class ExceptionResponse : NoDataResponse
+    {
+        private readonly CTA exceptionCode;
+        protected ExceptionResponse(ITA functionCode, CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(functionCode, transactionIdentifier, unitIdentifier)
+        {
+            this.exceptionCode = exceptionCode;
+        }
+        public CTA ExceptionsCode => exceptionCode;
+    }
+}

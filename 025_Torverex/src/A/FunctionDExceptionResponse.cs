@@ -1,0 +1,12 @@
+namespace A
+{
+    /// <summary>
+    /// Error reply bound to function code D.
+    /// </summary>
+    internal sealed class FunctionDExceptionResponse : ExceptionResponse
+    {
+        internal FunctionDExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(ITA.D, exceptionCode, transactionIdentifier, unitIdentifier)
+        { }
+    }
+}

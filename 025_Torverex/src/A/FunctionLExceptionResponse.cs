@@ -1,0 +1,12 @@
+namespace A
+{
+    /// <summary>
+    /// Error reply bound to function code L.
+    /// </summary>
+    internal sealed class FunctionLExceptionResponse : ExceptionResponse
+    {
+        internal FunctionLExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(ITA.L, exceptionCode, transactionIdentifier, unitIdentifier)
+        { }
+    }
+}

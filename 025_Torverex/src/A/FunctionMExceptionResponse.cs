@@ -1,0 +1,12 @@
+namespace A
+{
+    /// <summary>
+    /// Error reply bound to function code M.
+    /// </summary>
+    internal sealed class FunctionMExceptionResponse : ExceptionResponse
+    {
+        internal FunctionMExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(ITA.M, exceptionCode, transactionIdentifier, unitIdentifier)
+        { }
+    }
+}

@@ -1,0 +1,12 @@
+namespace A
+{
+    /// <summary>
+    /// Error reply bound to function code W.
+    /// </summary>
+    internal sealed class FunctionWExceptionResponse : ExceptionResponse
+    {
+        internal FunctionWExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+            : base(ITA.W, exceptionCode, transactionIdentifier, unitIdentifier)
+        { }
+    }
+}

@@ -1,0 +1,60 @@
+namespace A {
+    using Torverex.Base.Utils;
+    using Torverex.Devices.Interfaces.Modbus;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Pack 1 keeps the fields back to back so the marshalled bytes match the header layout on the
+    /// wire.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    internal sealed class ModbusTcpHeader : BTA
+    {
+        public ushort TransactionId;
+
+        public ushort ProtocolId;
+
+        public ushort Length;
+
+        public byte UnitId;
+
+        public ITA FunctionCode;
+
+        /// <summary>
+        /// Copies the header into a pinned byte array; the handle is freed right after marshalling.
+        /// </summary>
+        public byte[] H()
+        {
+            var array = new byte[Marshal.SizeOf(this)];
+            var gchandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+            Marshal.StructureToPtr(this, gchandle.AddrOfPinnedObject(), false);
+            gchandle.Free();
+            return array;
+        }
+
+        public int E()
+        {
+            return Marshal.SizeOf(this);
+        }
+
+        internal static ModbusTcpHeader Create(ushort transactionId, ITA functionCode, byte[] payload)
+        {
+            var header = new ModbusTcpHeader
+            {
+                TransactionId = transactionId,
+                ProtocolId = 0,
+                UnitId = byte.MaxValue,
+                FunctionCode = functionCode
+            };
+            // Length is the payload plus the marshalled header size plus one, worked out before
+            // the byte swaps.
+            header.Length = (ushort)(payload.Length + header.E() + 1);
+            // Multi-byte fields are swapped to network byte order; reading them afterward gives
+            // swapped values.
+            ByteOrderExtension.SwapEndian(ref header.TransactionId);
+            ByteOrderExtension.SwapEndian(ref header.ProtocolId);
+            ByteOrderExtension.SwapEndian(ref header.Length);
+            return header;
+        }
+    }
+}

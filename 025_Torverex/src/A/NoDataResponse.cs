@@ -1,0 +1,11 @@
+namespace A
+{
+    /// <summary>
+    /// Responses that carry no payload pass null as data.
+    /// </summary>
+    internal abstract class NoDataResponse : ModbusResponse
+    {
+        protected NoDataResponse(ITA functionCode, ushort transactionIdentifier, byte unitIdentifier) : base(functionCode, transactionIdentifier, unitIdentifier, null)
+        { }
+    }
+}

@@ -1,0 +1,37 @@
+using Torverex.Dali.Model;
+using Torverex.Devices.Interfaces.Dali;
+using Torverex.Devices.Interfaces.Dali.Topology;
+
+namespace Torverex.Devices.Configuration
+{
+  /// <summary>
+  /// DALI device address
+  /// </summary>
+  internal sealed class DaliDeviceAddressAttribute :
+    AttributeAccessor<DaliDeviceAddress>
+  {
+    /// <summary>
+    /// Typed accessor that holds a DALI device address value for an attributed element.
+    /// </summary>
+    public DaliDeviceAddressAttribute( AttributedElement owner, DaliDeviceAddressAttributeDescriptor attributeDescriptor )
+      : base( owner, attributeDescriptor )
+    {
+    }
+  }
+
+  /// <summary>
+  /// Represents a definition for a DALI device's scene.
+  /// </summary>
+  internal sealed class DaliDeviceSceneDefinitionAttribute :
+    AttributeAccessor<DaliDeviceSceneDefinition>
+  {
+    /// <summary>
+    /// Typed accessor that holds a DALI scene definition for an attributed element.
+    /// </summary>
+    public DaliDeviceSceneDefinitionAttribute( AttributedElement owner,        
+      AttributeDescriptor<DaliDeviceSceneDefinition> attributeDescriptor )
+      : base( owner, attributeDescriptor )
+    {
+    }
+  }
+}

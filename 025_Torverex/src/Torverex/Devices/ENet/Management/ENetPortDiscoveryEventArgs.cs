@@ -1,0 +1,24 @@
+using System;
+
+namespace Torverex.Devices.ENet.Management
+{
+	/// <summary>
+	/// Pairs a discovered or changed device with the kind of discovery event.
+	/// </summary>
+	public class ENetPortDiscoveryEventArgs : EventArgs
+	{
+		private readonly RemoteENetDevice _device;
+
+		private readonly ENetDiscoveryEvent _event;
+
+		public RemoteENetDevice Device => _device;
+
+		public ENetDiscoveryEvent Event => _event;
+
+		public ENetPortDiscoveryEventArgs(RemoteENetDevice device, ENetDiscoveryEvent e)
+		{
+			_device = device;
+			_event = e;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum ENetConnectionAuthenticateMethod : byte
+  {
+    SoltaRix = 0,
+  }
+}

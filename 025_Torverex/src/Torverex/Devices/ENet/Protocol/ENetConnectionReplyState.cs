@@ -1,0 +1,10 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum ENetConnectionReplyState : byte
+  {
+    Ok = 0,
+    ErrorPassword,
+    ErrorDeviceAlreadyUsed,
+    ErrorExpired
+  }
+}

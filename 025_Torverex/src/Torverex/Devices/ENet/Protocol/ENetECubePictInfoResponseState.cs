@@ -1,0 +1,10 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum ENetECubePictInfoResponseState : byte
+  {
+    None = 0,
+    Ok,
+    Empty,
+    Invalid
+  }
+}

@@ -1,0 +1,8 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum ENetLooseConnectType : uint
+  {
+    None = 0,
+    Rdm
+  };
+}

@@ -1,0 +1,14 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+    /// <summary>
+    /// Decimal scale codes, not exponents. Deci = 1 stands for 10^-1, unlike ECubeSensorPrefix,
+    /// which stores the exponent.
+    /// </summary>
+    public enum ENetPrefix : ushort
+    {
+        None = 0,
+        Deci = 1,
+        Centi = 2,
+        Milli = 3
+    }
+}

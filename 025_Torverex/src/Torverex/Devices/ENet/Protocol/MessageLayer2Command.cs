@@ -1,0 +1,9 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum MessageLayer2Command : ushort
+  {
+    None = 0,
+    Basic = 1,
+    BasicWrongByteOrder = 0x0100
+  }
+}

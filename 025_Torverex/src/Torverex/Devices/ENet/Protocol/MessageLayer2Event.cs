@@ -1,0 +1,11 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+  internal enum MessageLayer2Event : ushort
+  {
+    None = 0,
+    Device = 1,
+    Terminal = 2,
+    Acknowledge = 3,
+    DeviceList = 4
+  }
+}

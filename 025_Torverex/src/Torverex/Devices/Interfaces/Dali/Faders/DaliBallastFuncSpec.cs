@@ -1,0 +1,12 @@
+using Torverex.Devices.Configuration;
+
+namespace Torverex.Devices.Interfaces.Dali.Faders
+{
+    /// <summary>
+    /// Function class key for ballasts.
+    /// </summary>
+    public static class DaliBallastFuncSpec
+    {
+        public static readonly DeviceFunctionClass Class = new DeviceFunctionClass("ballast");
+    }
+}

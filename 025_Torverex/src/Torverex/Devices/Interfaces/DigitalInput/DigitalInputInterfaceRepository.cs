@@ -1,0 +1,19 @@
+using Torverex.Devices.Configuration;
+using Torverex.Devices.DeviceManagement;
+
+namespace Torverex.Devices.Interfaces.DigitalInput
+{
+    /// <summary>
+    /// Represents a manager for digital input interfaces.
+    /// </summary>
+    public sealed class DigitalInputInterfaceRepository : FunctionalInterfaceRepository<IDigitalInputInterface>
+    {
+        /// <summary>
+        /// Adds no behaviour; the base class tracks digital input interfaces from the system model.
+        /// </summary>
+        public DigitalInputInterfaceRepository(SystemModel systemModel, DevicesManager devicesManager, FunctionalInterfaceProvider functionalInterfaceProvider)
+            : base(systemModel, devicesManager, functionalInterfaceProvider)
+        {
+        }
+    }
+}

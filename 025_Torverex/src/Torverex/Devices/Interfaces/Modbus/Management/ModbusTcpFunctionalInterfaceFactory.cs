@@ -1,0 +1,22 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
+using Torverex.Devices.Interfaces.Serial.LiveDevices;
+
+namespace Torverex.Devices.Interfaces.Modbus.Management;
+
+public sealed class ModbusTcpFunctionalInterfaceFactory : IFunctionalInterfaceFactory<IModbusTcpInterface>
+{
+	public IModbusTcpInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
+	{
+		IModbusTcpInterface result = null;
+		// Returns null unless the live device is a bridge and the type is the Modbus TCP type. A
+		// null systemDevice throws when its Type is read, since it is not checked first.
+		if (liveDevice is EthernetSerialBridgeDevice bridgeDevice && ModbusInterfaceTypes.IsSupportedTcpType(systemDevice.Type))
+		{
+			result = new ModbusTcpFunctionalInterface(systemDevice, bridgeDevice);
+		}
+		return result;
+	}
+}

@@ -1,0 +1,11 @@
+namespace Torverex.Devices.Interfaces.Modbus
+{
+    using System;
+
+    /// <summary>
+    /// Represents the arguments of a modbus data received event.
+    /// </summary>
+    public sealed class ModbusDataReceivedEventArgs : EventArgs
+    {
+    }
+}

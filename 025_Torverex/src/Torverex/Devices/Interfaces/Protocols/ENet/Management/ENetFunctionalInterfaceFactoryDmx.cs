@@ -1,0 +1,100 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Dmx.Topology;
+using Torverex.Devices.Interfaces.Rdm;
+using System;
+
+namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
+{
+	/// <summary>
+	/// Implements IFunctionalInterfaceFactory which provides DmxInterface instances for ENet devices throught the createFunctionalInterface method
+	/// </summary>
+	public sealed class ENetFunctionalInterfaceFactoryDmx : IFunctionalInterfaceFactory<ITorverexDmxRdmInterface>
+	{
+		private readonly SympholightRdmManager _sympholightRdmManager;
+
+		/// <summary>
+		/// Creates the factory with the rdm manager handed to the created interfaces
+		/// </summary>
+		public ENetFunctionalInterfaceFactoryDmx(SympholightRdmManager sympholightRdmManager)
+		{
+			_sympholightRdmManager = sympholightRdmManager;
+		}
+
+		/// <summary>
+		/// Creates a DmxInterface based off of the given parameters
+		/// </summary>
+		/// <param name="systemDevice">the selected hardware model this device should be based off of</param>
+		/// <returns>
+		/// a DmxInterface built off of the given parameters or null if this device does not function as a Dmx device
+		/// </returns>
+		public ITorverexDmxRdmInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
+		{
+			ENetFunctionalInterfaceBaseDmx niDmx = null;
+			// The OSG DMX check comes first, since a device that is both would otherwise get the
+			// module interface.
+			var deviceOsgDmx = liveDevice as OsgDmxInterface;
+			if (deviceOsgDmx != null)
+			{
+				niDmx = new OsgDmxNodeInterface(systemDevice, deviceOsgDmx, _sympholightRdmManager);
+			}
+			else
+			{
+				var deviceOsg = liveDevice as OsgModuleInterface;
+				if (deviceOsg != null)
+				{
+					niDmx = new OsgModuleDmxInterface(systemDevice, deviceOsg, _sympholightRdmManager);
+				}
+				else
+				{
+					var deviceSympholight = liveDevice as IEnetDeviceSympholight;
+					if (deviceSympholight != null)
+					{
+						// Hardware types not listed, such as SymplMaster, SymplPlus or
+						// MasterBlockController, get no DMX interface.
+						switch (deviceSympholight.HardwareType)
+						{
+							case SymplHardwareType.SymplServiceSlave:
+							case SymplHardwareType.SymplSlave:
+							case SymplHardwareType.SymplUsbMaster:
+							case SymplHardwareType.SymplStarLightEZ:
+							case SymplHardwareType.SymplReplicatorUnit:
+							case SymplHardwareType.SymplMasterOne:
+							case SymplHardwareType.SymplOrbitBase:
+							case SymplHardwareType.SymplOrbitSlave:
+							case SymplHardwareType.SymplOrbitSelfCompiling:
+							case SymplHardwareType.SymplOrbitFifo:
+							case SymplHardwareType.SymplOrbitStore:
+							case SymplHardwareType.Startup:
+							case SymplHardwareType.StartupUser:
+							case SymplHardwareType.StartupUserSlave:
+							case SymplHardwareType.SymplUserMaster:
+							case SymplHardwareType.SymplUserSlave:
+							case SymplHardwareType.SymplOrbitMaster:
+								niDmx = new TopologyModuleDmxInterface(systemDevice, deviceSympholight, _sympholightRdmManager);
+								break;
+						}
+					}
+				}
+			}
+			// One location per DMX master bus defined on the system device is registered, all
+			// pointing to the same interface; a count of zero adds none.
+			if (niDmx != null)
+			{
+				// The cast to ENetLiveDevice below throws InvalidCastException if a created
+				// interface belongs to another live device type.
+				var masterBusInterfaceCount = systemDevice.GetInterfaces(DmxMasterBusInterface.Type).Count;
+				for (int j = 0; j < masterBusInterfaceCount; j++)
+				{
+					((ENetLiveDevice)liveDevice).AddLocation(new DeviceInterfaceLocation(liveDevice, DmxMasterBusInterface.Type), niDmx);
+				}
+			}
+
+			return niDmx;
+		}
+	}
+}

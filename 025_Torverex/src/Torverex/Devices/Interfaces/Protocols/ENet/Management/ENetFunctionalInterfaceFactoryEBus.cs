@@ -1,0 +1,50 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
+using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.EBus.Topology;
+using System;
+
+namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
+{
+	/// <summary>
+	/// Implements IFunctionalInterfaceFactory which provides EbusInterface instances for enet devices through the createFunctionalInterface method
+	/// </summary>
+	public sealed class ENetFunctionalInterfaceFactoryEBus : IFunctionalInterfaceFactory<IEBusInterface>
+	{
+		/// <summary>
+		/// Create a EbusInterface from the given parameters
+		/// </summary>
+		/// <param name="systemDevice">the underline selected hardware model this device should be based off of</param>
+		/// <param name="liveDevice">the actual physical device to communicate to</param>
+		/// <returns>
+		/// A EbusInterface based of the given parameters or null if this device does not function as a Ebus device
+		/// </returns>
+		public IEBusInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
+		{
+			ENetFunctionalInterfaceBaseEBus enetFunctionalInterfaceBaseEBus = null;
+			var deviceOsg = liveDevice as OsgModuleInterface;
+			var deviceSympholight = liveDevice as IEnetDeviceSympholight;
+
+			// The OSG module check wins over the Sympholight check when a device matches both.
+			if (deviceOsg != null && (deviceOsg.ENetDeviceType == ENetDeviceType.Ascii || deviceOsg.ENetDeviceType == ENetDeviceType.BasicED4))
+			{
+				enetFunctionalInterfaceBaseEBus = new OsgModuleEBusInterface(systemDevice, deviceOsg);
+			}
+			else if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplMaster)
+			{
+				// Only SymplMaster hardware gets the legacy bus interface.
+				enetFunctionalInterfaceBaseEBus = new SymplMasterLegacyEBusInterface(systemDevice, deviceSympholight);
+			}
+			// A single bus location is registered; the cast to ENetLiveDevice throws if the live
+			// device is of another type.
+			if (enetFunctionalInterfaceBaseEBus != null)
+			{
+				((ENetLiveDevice)liveDevice).AddLocation(new DeviceInterfaceLocation(liveDevice, EBusMasterBusInterface.Type), enetFunctionalInterfaceBaseEBus);
+			}
+			return enetFunctionalInterfaceBaseEBus;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+
+namespace Torverex.Devices.Rdm.Logic.Args
+{
+    /// <summary>
+    /// Raised with only the identifier and port, since a lost device has no live topology element
+    /// to pass.
+    /// </summary>
+    public class RdmDeviceLostEventArgs : EventArgs
+    {
+        private readonly A.NTY _port;
+        private readonly RdmIdentifier _identifier;
+
+        internal RdmDeviceLostEventArgs(RdmIdentifier identifier, A.NTY port)
+        {
+            _identifier = identifier;
+            _port = port;
+        }
+
+        internal A.NTY Port
+        {
+            get { return _port; }
+        }
+
+        public RdmIdentifier Identifier
+        {
+            get { return _identifier; }
+        }
+    }
+}

@@ -1,0 +1,76 @@
+namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
+{
+    using System;
+    using System.Collections.Generic;
+    using Base;
+    using RunTimeModel;
+    using Structs;
+
+    /// <summary>
+    /// Attribute for access to RDM parameter of type RdmDataType
+    /// </summary>
+    public class RdmCommsStatusAttribute : RdmAttribute<RdmCommsStatus>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="RdmCommsStatusAttribute"/> class.
+        /// </summary>
+        /// <param name="identifier">The identifier.</param>
+        /// <param name="model">The model.</param>
+        /// <param name="parent">The parent.</param>
+        /// <param name="value">The value.</param>
+        /// <param name="lastChange">The last change.</param>
+        /// <param name="hiddenElement">if set to <c>true</c> [hidden element].</param>
+        /// <param name="linkedAttributes">The linked attributes.</param>
+        public RdmCommsStatusAttribute(
+            string identifier, 
+            IRdmRunTimeModel model, 
+            RdmElement parent, 
+            RdmCommsStatus value, 
+            DateTime lastChange,
+            bool hiddenElement = false, 
+            IEnumerable<RdmAttribute<RdmCommsStatus>> linkedAttributes = null)
+            : base(identifier, model, parent, value, lastChange, hiddenElement, linkedAttributes)
+        {
+        }
+
+        /// <summary>
+        /// Returns the base64 value.
+        /// </summary>
+        /// <returns></returns>
+        public override String GetBase64TextValue()
+        {
+            // Encodes the struct's ToString text; its format is defined by RdmCommsStatus.
+            return this.Value.ToString().ToBase64();
+        }
+
+        /// <summary>
+        /// Returns the string value.
+        /// </summary>
+        /// <returns></returns>
+        public override String GetTextValue()
+        {
+            return this.Value.ToString();
+        }
+
+        /// <summary>
+        /// Creates a new Attribute with the parent given.
+        /// </summary>
+        /// <param name="newParent">The new parent.</param>
+        /// <returns></returns>
+        public override RdmAttributeBase Clone(RdmElement newParent)
+        {
+            // The clone keeps identifier, value, last change, hidden flag and links but is
+            // attached to the new parent.
+            return new RdmCommsStatusAttribute(this.Identifier, this.RdmRunTimeModel, newParent, this.Value, this.LastChange, this.IsHiddenElement, this.LinkedAttributes);
+        }
+
+        /// <summary>
+        /// Clears the comm status.
+        /// </summary>
+        public void ClearCommStatus()
+        {
+            // Resets to the struct's default value via the Value setter.
+            this.Value = new RdmCommsStatus();
+        }
+    }
+}

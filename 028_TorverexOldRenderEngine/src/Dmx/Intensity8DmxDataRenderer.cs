@@ -1,0 +1,39 @@
+using Torverex.Devices.Configuration;
+using Torverex.OldRenderEngine.Rendering.Data;
+using Torverex.OldRenderEngine.Rendering.Faders;
+
+namespace Torverex.OldRenderEngine.Dmx
+{
+  /// <summary>
+  /// Lazily created singleton with a footprint of one DMX channel per intensity value; creation is
+  /// not locked.
+  /// </summary>
+  public sealed class Intensity8DmxDataRenderer : IDmxDataRenderer
+  {
+    private static Intensity8DmxDataRenderer _instance;
+    private static readonly EncodingType _encoding = new EncodingType(EngineStrings.Get(10018));
+    private Intensity8DmxDataRenderer()
+    {
+    }
+
+    public static Intensity8DmxDataRenderer Instance
+    {
+      get { return _instance ?? (_instance = new Intensity8DmxDataRenderer()); }
+    }
+
+    public EncodingType OutputEncoding
+    {
+      get { return _encoding; }
+    }
+
+    public DeviceFunctionClass FunctionClass
+    {
+      get { return IntensityFaderFuncSpec.Class; }
+    }
+
+    public int FootPrint
+    {
+      get { return 1; }
+    }
+  }
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+
+using Torverex.Content.Model;
+using Torverex.Content.Model.Animation;
+
+namespace Torverex.OldRenderEngine.Effects.Engine.Animation
+{
+    internal class GenericStepAnimationImpl<TStepValueType> : AnimationDescImpl
+    {
+        private readonly CollectionPropertyDescriptor<KeyValuePair<long, TStepValueType>> _keyFramesPropertyDescriptor;
+        private IList<KeyValuePair<long, TStepValueType>> _keyFrames;
+
+        public GenericStepAnimationImpl(RuntimeContent owner, ContentObjectType type, System.Guid id, object designTimeObjectIdentificator)
+            : base(owner, type, id, designTimeObjectIdentificator)
+        {
+            _keyFramesPropertyDescriptor = type.ContentClass.GetPropertyDescriptionByIdentifier(KeyFrameAnimationDescription.PropertyNameKeyFrames) as CollectionPropertyDescriptor<KeyValuePair<long, TStepValueType>>;
+        }
+
+        public override object Animate(long time, object previousValue)
+        {
+            if (_keyFrames == null || _keyFrames.Count == 0)
+            {
+                return previousValue;
+            }
+
+            // Before the first key frame, the first value is held. After that, the latest frame
+            // whose time is less than or equal to the given time wins, and the scan assumes the
+            // frames are in ascending time order.
+            TStepValueType result = _keyFrames[0].Value;
+
+            for (int index = 0; index < _keyFrames.Count; index++)
+            {
+                KeyValuePair<long, TStepValueType> keyFrame = _keyFrames[index];
+                if (keyFrame.Key > time)
+                {
+                    break;
+                }
+
+                result = keyFrame.Value;
+            }
+
+            return result;
+        }
+
+        protected override void OnInitialized(DesignTimeContentObject specification)
+        {
+            base.OnInitialized(specification);
+            // The element list is held by reference, not copied.
+            _keyFrames = specification.GetPropertyValue<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>, CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>(_keyFramesPropertyDescriptor)?.Elements;
+        }
+
+        protected override void OnPropertyChanged(RuntimeProperty property)
+        {
+            base.OnPropertyChanged(property);
+            if (property.Description == _keyFramesPropertyDescriptor)
+            {
+                _keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>)property).Value?.Elements;
+            }
+        }
+    }
+}

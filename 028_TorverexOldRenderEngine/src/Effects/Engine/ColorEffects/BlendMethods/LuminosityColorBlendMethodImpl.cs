@@ -1,0 +1,84 @@
+using System;
+using Torverex.Content.Model;
+using Torverex.Content.Model.ColorEffects.BlendMethods;
+using Torverex.Contracts.Internal.Utils;
+using Torverex.Scripting.Compatibility;
+
+namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
+
+/// <summary>
+/// Sets the destination colour's Luminosity from the source's and mixes the result into the
+/// destination pixel by source alpha. Each channel is handled through Vector3d rather than one by
+/// one.
+/// </summary>
+public sealed class LuminosityColorBlendMethodImpl : RuntimeContentObject, IContentBlendMethod<ProPhotoColor>
+{
+    #region construction
+    public LuminosityColorBlendMethodImpl(RuntimeContent owner, Guid id, object? designTimeObjectIdentificator)
+        : base(owner, LuminosityColorBlendMethod.Type, id, designTimeObjectIdentificator)
+    {
+    }
+
+    /// <summary>Creates LuminosityColorBlendMethodImpl instances.</summary>
+    public static readonly ContentObjectFactory Factory = new InstanceFactory();
+
+    private sealed class InstanceFactory : ContentObjectFactory
+    {
+        internal InstanceFactory()
+            : base(LuminosityColorBlendMethod.Type)
+        {
+        }
+
+        public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object? designTimeObjectIdentificator)
+        {
+            return new LuminosityColorBlendMethodImpl(owner, id, designTimeObjectIdentificator);
+        }
+    }
+    #endregion
+
+    #region IBlendMethod interface
+    public unsafe void Blend(IValueBuffer<ProPhotoColor> srcBuffer, IValueBuffer<ProPhotoColor> dstBuffer)
+    {
+        if (srcBuffer == null)
+            throw new ArgumentNullException(nameof(srcBuffer));
+        if (dstBuffer == null)
+            throw new ArgumentNullException(nameof(dstBuffer));
+
+        if (srcBuffer.Length != dstBuffer.Length)
+            throw new ArgumentException("Source and destination buffer must have the same length");
+
+        fixed (ProPhotoColor* src = srcBuffer.Data)
+        fixed (ProPhotoColor* dst = dstBuffer.Data)
+        {
+            var s = src;
+            var p = dst;
+            for (int i = 0, n = dstBuffer.Length; i < n; ++i)
+            {
+                // The adjusted colour is a separate copy, so p keeps the original destination
+                // channels that the mix below needs.
+                Vector3d source = new(s->R, s->G, s->B);
+                // The initializer runs after the constructor, so Luminosity is assigned to a
+                // vector that already holds the destination channels.
+                Vector3d destination = new(p->R, p->G, p->B)
+                                       {
+                                           Luminosity = source.Luminosity,
+                                       };
+
+                // Only source alpha weights the mix. At 0 the pixel is unchanged, and at 1 it
+                // takes the adjusted colour.
+                var sourceAlpha = s->A;
+                var destinationAlpha = 1 - sourceAlpha;
+
+                p->R = destination.R * sourceAlpha + p->R * destinationAlpha;
+                p->G = destination.G * sourceAlpha + p->G * destinationAlpha;
+                p->B = destination.B * sourceAlpha + p->B * destinationAlpha;
+                // Alpha composites as source over destination, so 0.5 over 0.5 gives 0.75.
+                p->A = sourceAlpha + p->A * destinationAlpha;
+
+                ++s;
+                ++p;
+            }
+        }
+    }
+    #endregion
+}

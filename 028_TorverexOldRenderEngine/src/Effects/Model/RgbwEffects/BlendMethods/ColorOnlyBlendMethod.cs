@@ -1,0 +1,25 @@
+using Torverex.Content.Model;
+using Torverex.OldRenderEngine.Node;
+
+namespace Torverex.OldRenderEngine.Effects.Model.RgbwEffects.BlendMethods
+{
+	/// <summary>
+	/// Contains info about the color only blend method.
+	/// </summary>
+	public static class ColorOnlyBlendMethod
+	{
+		/// <summary>
+		/// Content type of this class.
+		/// </summary>
+		public static readonly ContentObjectType Type;
+
+		/// <summary>
+		/// Registered under the BlendMode class, which makes it selectable wherever a blend mode
+		/// property is offered.
+		/// </summary>
+		static ColorOnlyBlendMethod()
+		{
+			Type = new ContentObjectType( "RgbwColorOnlyBlendMethod", "Rgbw Color Only Blend Method", RgbwEffectContentClasses.BlendMode );
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using Torverex.Content.Model;
+using Torverex.OldRenderEngine.Node;
+
+namespace Torverex.OldRenderEngine.Effects.Model.RgbwEffects.BlendMethods
+{
+	/// <summary>
+	/// Contains info about the burn blend method.
+	/// </summary>
+	public static class RgbwBurnBlendMethod
+	{
+		/// <summary>
+		/// Content type of this class.
+		/// </summary>
+		public static readonly ContentObjectType Type;
+
+		/// <summary>
+		/// Lives under the BlendMode class, so blended effects of any dimension can select it.
+		/// </summary>
+		static RgbwBurnBlendMethod()
+		{
+			Type = new ContentObjectType( "RgbwBurnBlendMethod", "Rgbw Burn Rgbw Blend Method", RgbwEffectContentClasses.BlendMode );
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using Torverex.OldRenderEngine.Rendering.Faders;
+
+namespace Torverex.OldRenderEngine.Engine.TestingTool
+{
+    /// <summary>
+    /// Represents a test pattern channel data renderer factory for intensity devices.
+    /// </summary>
+    internal sealed class IntensityTestChannelDataRendererFactory : TestChannelDataRendererFactory
+    {
+        #region Construction
+
+        /// <summary>
+        /// Registers this factory for the intensity fader function class.
+        /// </summary>
+        public IntensityTestChannelDataRendererFactory()
+            : base(IntensityFaderFuncSpec.Class)
+        {
+
+        }
+        #endregion
+
+        #region TestChannelDataRendererFactory
+
+        /// <summary>
+        /// Create an instance of the <see cref="TestChannelDataRenderer"/>.
+        /// </summary>
+        /// <param name="renderPipeline">The render content pipeline.</param>
+        /// <param name="key">The content renderer pipeline key that identifies the channels values.</param>
+        /// <returns>An instance of the <see cref="TestChannelDataRenderer"/> to render the test pattern on an specific content renderer pipeline.</returns>
+        public override TestChannelDataRenderer Create(ContentRenderPipeline renderPipeline, object key)
+        {
+            // Each call builds a new renderer bound to the given pipeline and channel key.
+            return new IntensityTestChannelDataRenderer(renderPipeline, key);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace A
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute (string companyName) { }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+
+namespace Torverex.Devices.Contracts.Internal.Enet.Protocol
+{
+    /// <summary>
+    /// EcuenetStatusPort and Enet2StatusPort share 31772, so converting that number back to a name
+    /// is ambiguous.
+    /// </summary>
+    public enum Ports
+    {
+        EcuenetStatusPort = 31772,
+        EcuenetCommandPort = 31773,
+        Enet2ServicePort = 31771,
+        Enet2StatusPort = 31772,
+    }
+
+    /// <summary>
+    /// ushort-backed because the value travels as a 16-bit field; values already in use must not be
+    /// renumbered.
+    /// </summary>
+    public enum ENetDeviceType : ushort
+    {
+        /// <summary>
+        /// Unknown or not mappable device type
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Eve LT/HT legacy device type
+        /// </summary>
+        Eve = 1,
+
+        /// <summary>
+        /// Lucy LT/HT legacy device type
+        /// </summary>
+        Lucy = 2,
+
+        /// <summary>
+        /// Terminal device type (Eve & Lucy need this now)
+        /// </summary>
+        Terminal = 3,
+
+        /// <summary>
+        /// Server device type
+        /// </summary>
+        MediaEngine = 4,
+
+        /// <summary>
+        /// Programming tool device type
+        /// </summary>
+        Programmer = 5,
+
+        /// <summary>
+        /// Designing tool device type
+        /// </summary>
+        Wysiwyg = 6,
+
+        /// <summary>
+        /// Monitoring tool device type
+        /// </summary>
+        Capture = 7,
+
+        /// <summary>
+        /// Butler i/o module device type
+        /// </summary>
+        Butler = 8,
+
+        /// <summary>
+        /// E!Console device type
+        /// </summary>
+        Nct = 9,
+
+        /// <summary>
+        /// Graphical terminal
+        /// </summary>
+        Eview = 10,
+
+        /// <summary>
+        /// Value is fixed by the protocol; existing numbers must stay as they are.
+        /// </summary>
+        EconnectIo = 11,
+        Dvi2Dmx = 12,
+        ConnectEbus = 13,
+
+        /// <summary>
+        /// New version of butler i/o module
+        /// </summary>
+        ButlerXt = 14,
+
+        Powerline = 15,
+        Vmcdmx = 16,
+
+        WallmountTouch = 17,
+        EmotionFx = 18,
+
+        /// <summary>
+        /// Device used to send Discovery Service messages on UDP port 31771
+        /// </summary>
+        DiscoveryService = 19,
+
+        /// <summary>
+        /// New version of butler i/o module
+        /// </summary>
+        ButlerXt2 = 20,
+
+        ButlerS2 = 21,
+        ButlerProDmx = 22,
+        ButlerLce = 23,
+        ButlerProEpix = 24,
+        Eth2Dali = 25,
+        Sympholight = 26,
+        GenericServer = 27,
+        Ecube = 28,
+
+        DotXlqDataInjector = 29,
+        UniversalDataInjector = 30,
+
+        RenderEngine = 31
+    }
+
+    /// <summary>
+    /// The order of members fixes their numeric values (0, 1, 2), so a new level must go at the
+    /// end.
+    /// </summary>
+    public enum ENetRunlevel
+    {
+        Bootloader,
+        Application,
+        TestMode
+    }
+}

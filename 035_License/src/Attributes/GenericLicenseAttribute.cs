@@ -1,0 +1,17 @@
+using System;
+using Torverex.License.Contracts.Internal;
+
+namespace License.Attributes {
+    /// <summary>
+    /// Allows one marker per target; a method marker takes precedence over its class's marker.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class, AllowMultiple = false)]
+    internal abstract class GenericLicenseAttribute : Attribute {
+
+        protected GenericLicenseAttribute(LicenseOptions licenseOptions) {
+            LicenseOptions = licenseOptions;
+        }
+
+        public LicenseOptions LicenseOptions { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SympholightCore.ObfuscationTest
+    {
+    /// <summary>
+    /// Empty class with no members or behavior of its own.
+    /// </summary>
+    internal class ObfuscatedClass
+        {
+        }
+    }

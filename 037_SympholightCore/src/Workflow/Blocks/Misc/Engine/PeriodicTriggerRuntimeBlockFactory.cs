@@ -1,0 +1,22 @@
+using System;
+using SympholightCore.Workflow.Blocks.Misc.Model;
+using SympholightCore.Workflow.Engine;
+using SympholightCore.Workflow.Model;
+
+namespace SympholightCore.Workflow.Blocks.Misc.Engine
+{
+    internal sealed class PeriodicTriggerRuntimeBlockFactory : RuntimeBlockFactory
+    {
+        private PeriodicTriggerRuntimeBlockFactory()
+            : base(PeriodicTriggerBlock.Type)
+        {
+        }
+
+        internal override RuntimeBlock CreateRuntimeBlock(RuntimeWorkflowModel owner, INotifyInitialized notifyInitialized, Guid blockId, object designTimeBlockIdentificator, WorkflowScheduleModes scheduleMode, Guid scheduleInstance)
+        {
+            return new PeriodicTriggerRuntimeBlock(owner, notifyInitialized, blockId, designTimeBlockIdentificator, scheduleMode, scheduleInstance);
+        }
+
+        public static PeriodicTriggerRuntimeBlockFactory Instance = new PeriodicTriggerRuntimeBlockFactory();
+    }
+}

@@ -1,0 +1,345 @@
+#pragma warning disable 1591
+
+namespace SympholightCore.TiUsb.Interop {
+    using System;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Every handler added gets its own sink helper and its own Advise cookie. So the same delegate
+    /// added twice is advised twice and needs two removes. One connection point is shared by all
+    /// five events and stays open while any helper remains.
+    /// </summary>
+    internal sealed class ITorverexTiUsbEvent_EventProvider : ITorverexTiUsbEvent_Event, System.IDisposable {
+
+        /// <summary>
+        /// Held weakly so this provider does not keep the COM container alive. If the container has
+        /// been collected, Target is null and the call in Init throws NullReferenceException.
+        /// </summary>
+        private System.WeakReference m_wkConnectionPointContainer;
+
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+
+        private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
+
+        /// <summary>
+        /// Only call while m_ConnectionPoint is null. It replaces the helper list, so calling it
+        /// with live helpers would lose their cookies.
+        /// </summary>
+        private void Init() {
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCPOut = null;
+            // The connection point is looked up by the event interface's IID.
+            System.Guid g = new System.Guid(new byte[] { (byte)76, (byte)115, (byte)11, (byte)168, (byte)245, (byte)153, (byte)28, (byte)76, (byte)151, (byte)160, (byte)93, (byte)170, (byte)137, (byte)106, (byte)24, (byte)9});
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(this.m_wkConnectionPointContainer.Target)).FindConnectionPoint(ref g, out pCPOut);
+            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCPOut));
+            this.m_aEventSinkHelpers = new System.Collections.ArrayList();
+        }
+
+        public void add_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler a) {
+            bool lockTaken = false;
+            try {
+                // Adds and removes for every event lock on this provider, because they share the
+                // list and the connection point.
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint == null)) {
+                    this.Init();
+                }
+                SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
+                int cookie = 0;
+                // Advise runs before the helper is stored. If it throws, the list is unchanged and
+                // no cookie needs undoing.
+                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                h.m_dwCookie = cookie;
+                h.m_OnUsbDeviceChangeDelegate = a;
+                this.m_aEventSinkHelpers.Add(((object)(h)));
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void remove_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                // The list is null before the first add_ and after the last handler is removed.
+                // Removing then, or removing a handler that was never added, is a silent no-op.
+                if ((this.m_aEventSinkHelpers != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < count)) {
+                        do {
+                            SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                            // A helper matches only if it was added for this event. Helpers for
+                            // the other four events have a null field here and are skipped.
+                            // Delegate.Equals matches on target and method, so a separately built
+                            // delegate for the same method still matches. A null handler never
+                            // matches, so the call does nothing.
+                            if (((null != h.m_OnUsbDeviceChangeDelegate) 
+                                        && (true == h.m_OnUsbDeviceChangeDelegate.Equals(((System.Delegate) (a)))))) {
+                                // Only the first match is removed. The loop always breaks right
+                                // after RemoveAt, so the shifted indexes and the stale count are
+                                // never used again.
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                                // The count was read before RemoveAt, so 1 < count means other
+                                // helpers remain, for this or any other event, and the shared
+                                // connection point must stay open. Only removing the very last
+                                // helper falls through to the release below.
+                                if ((1 < count)) {
+                                    break;
+                                }
+                                // Unadvise has already run for this helper, so the connection
+                                // point can be released. Both fields are nulled so the next add_
+                                // call runs Init again and starts a fresh list.
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                this.m_ConnectionPoint = null;
+                                this.m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < count));
+                    }
+                }
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void add_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint == null)) {
+                    this.Init();
+                }
+                SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
+                int cookie = 0;
+                // Same pattern as add_OnUsbDeviceChange; only the delegate field set on the helper
+                // differs.
+                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                h.m_dwCookie = cookie;
+                h.m_OnServiceShutdownDelegate = a;
+                this.m_aEventSinkHelpers.Add(((object)(h)));
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void remove_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_aEventSinkHelpers != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < count)) {
+                        do {
+                            SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                            // Same matching and release rules as remove_OnUsbDeviceChange, applied
+                            // to the shutdown delegate field.
+                            if (((null != h.m_OnServiceShutdownDelegate) 
+                                        && (true == h.m_OnServiceShutdownDelegate.Equals(((System.Delegate) (a)))))) {
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                                if ((1 < count)) {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                this.m_ConnectionPoint = null;
+                                this.m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < count));
+                    }
+                }
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void add_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint == null)) {
+                    this.Init();
+                }
+                SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
+                int cookie = 0;
+                // Same pattern as add_OnUsbDeviceChange, storing the display OK key delegate.
+                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                h.m_dwCookie = cookie;
+                h.m_OnPressDisplayKeyOkDelegate = a;
+                this.m_aEventSinkHelpers.Add(((object)(h)));
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void remove_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_aEventSinkHelpers != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < count)) {
+                        do {
+                            SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                            // Same matching and release rules as remove_OnUsbDeviceChange, applied
+                            // to the display OK key delegate field.
+                            if (((null != h.m_OnPressDisplayKeyOkDelegate) 
+                                        && (true == h.m_OnPressDisplayKeyOkDelegate.Equals(((System.Delegate) (a)))))) {
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                                if ((1 < count)) {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                this.m_ConnectionPoint = null;
+                                this.m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < count));
+                    }
+                }
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void add_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint == null)) {
+                    this.Init();
+                }
+                SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
+                int cookie = 0;
+                // Same pattern as add_OnUsbDeviceChange, storing the file upload delegate.
+                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                h.m_dwCookie = cookie;
+                h.m_OnUsbDeviceFileUploadDelegate = a;
+                this.m_aEventSinkHelpers.Add(((object)(h)));
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void remove_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_aEventSinkHelpers != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < count)) {
+                        do {
+                            SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                            // Same matching and release rules as remove_OnUsbDeviceChange, applied
+                            // to the file upload delegate field.
+                            if (((null != h.m_OnUsbDeviceFileUploadDelegate) 
+                                        && (true == h.m_OnUsbDeviceFileUploadDelegate.Equals(((System.Delegate) (a)))))) {
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                                if ((1 < count)) {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                this.m_ConnectionPoint = null;
+                                this.m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < count));
+                    }
+                }
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void add_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint == null)) {
+                    this.Init();
+                }
+                SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
+                int cookie = 0;
+                // Same pattern as add_OnUsbDeviceChange, storing the page change delegate.
+                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                h.m_dwCookie = cookie;
+                h.m_OnBeforeChangeCurrentPageDelegate = a;
+                this.m_aEventSinkHelpers.Add(((object)(h)));
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public void remove_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler a) {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_aEventSinkHelpers != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < count)) {
+                        do {
+                            SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                            // Same matching and release rules as remove_OnUsbDeviceChange, applied
+                            // to the page change delegate field.
+                            if (((null != h.m_OnBeforeChangeCurrentPageDelegate) 
+                                        && (true == h.m_OnBeforeChangeCurrentPageDelegate.Equals(((System.Delegate) (a)))))) {
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                                if ((1 < count)) {
+                                    break;
+                                }
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                this.m_ConnectionPoint = null;
+                                this.m_aEventSinkHelpers = null;
+                                break;
+                            }
+                            index = (index + 1);
+                        }
+                        while ((index < count));
+                    }
+                }
+            }
+            finally {
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        public ITorverexTiUsbEvent_EventProvider(object container) {
+            // The cast throws InvalidCastException if container does not implement
+            // IConnectionPointContainer. So a bad container fails here rather than at the first
+            // add_.
+            this.m_wkConnectionPointContainer = new System.WeakReference(((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(container)), false);
+        }
+
+        public void Dispose() {
+            this.Finalize();
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}
+
+#pragma warning restore 1591

@@ -1,0 +1,52 @@
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.IdentityModel.Tokens;
+
+using System.Security.Cryptography;
+using System.Text;
+using System;
+
+namespace SympholightWebApi.Extensions
+{
+    internal static class JwtAuthenticationServices
+    {
+        /// <summary>
+        /// The token signing key is built once from a fixed string and shared, so every issued
+        /// token and every validation use the same bytes.
+        /// </summary>
+        internal static readonly SymmetricSecurityKey Key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("<JWT_SIGNING_KEY_PLACEHOLDER>"));
+
+        public static void AddJwtAuthentication(this IServiceCollection services)
+        {
+            // Registers "Bearer" as the default scheme, so the [Authorize] checks and the upload
+            // authorization below rely on it.
+            services.AddAuthentication("Bearer").AddJwtBearer(options =>
+            {
+                // Tokens must be signed, carry an expiry and match both issuer and audience
+                // exactly; expiry is accepted up to five minutes late.
+                options.TokenValidationParameters = new TokenValidationParameters
+                {
+                    ClockSkew = TimeSpan.FromMinutes(5),
+                    IssuerSigningKey = Key,
+                    RequireSignedTokens = true,
+                    RequireExpirationTime = true,
+                    ValidateLifetime = true,
+                    ValidateAudience = true,
+                    ValidateIssuer = true,
+                    ValidateIssuerSigningKey = true,
+                    ValidIssuer = "Sympholight REST API",
+                    ValidAudience = "Sympholight REST API Client"
+                };
+            });
+        }
+
+        public static IApplicationBuilder UseJwtAuthentication(this IApplicationBuilder app)
+        {
+            // Must run before anything that reads HttpContext.User, such as the licence check and
+            // the upload handler.
+            app.UseAuthentication();
+            return app;
+        }
+    }
+}
