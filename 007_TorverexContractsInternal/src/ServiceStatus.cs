@@ -36,6 +36,20 @@ namespace Torverex.Contracts.Internal
 		/// <summary>
 		/// Service is stopping
 		/// </summary>
-		Stopping
+		Stopping,
+
+		/// <summary>
+		/// Service is starting
+		/// </summary>
+		StartPending,
+
+		/// <summary>
+		/// Service failed
+		/// </summary>
+		Error,
+
+		// Other names under which callers report the same states.
+		Initializing = StartPending,
+		StopPending = Stopping
 	}
 }

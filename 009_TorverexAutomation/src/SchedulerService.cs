@@ -1,5 +1,4 @@
 using Torverex.Automation.Scheduler;
-using Torverex.DistributedData.HostedServices;
 using Torverex.Fundamentals.DependencyInjection;
 using Torverex.Fundamentals.Information;
 using Microsoft.Extensions.Logging;

@@ -1,8 +1,5 @@
 global using Torverex.Fundamentals;
-global using Torverex.Fundamentals.Sensors;
-global using Torverex.Fundamentals.Data;
 global using Torverex.Fundamentals.DependencyInjection;
-global using Torverex.Fundamentals.Measurements;
 global using Torverex.Fundamentals.Timing;
 global using Torverex.DistributedData;
 global using Torverex.DistributedData.NetCore;

@@ -69,7 +69,7 @@ namespace Torverex.DistributedData
             _currentList.Clear();
         }
 
-        public (bool HasValue, byte[] Value) GetAndClearUncommittedValue()
+        public (bool Updated, byte[] Value) GetAndClearUncommittedValue()
         {
             var newValue = Interlocked.Exchange(ref _uncommittedList, null);
             if (newValue != null)

@@ -4,11 +4,9 @@ using Torverex.Content.AbstractionLayer;
 using Torverex.Content.MediaLibrary;
 using Torverex.Content.MediaLibrary.Importer;
 using Torverex.Contracts.Content;
-using Torverex.Contracts.Generic;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Providers;
 using Torverex.Contracts.Internal.Content;
-using Torverex.Contracts.Internal.Controllers.Platform;
 using Torverex.Content.Model;
 
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Torverex.Base.Timing;
+using ITimer = Torverex.Base.Timing.ITimer;
 using Torverex.Base.Utils;
 using Torverex.Content.Model;
 using Torverex.RenderEngine.Core;

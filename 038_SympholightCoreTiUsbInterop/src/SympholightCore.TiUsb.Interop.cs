@@ -250,5 +250,15 @@ namespace SympholightCore.TiUsb.Interop {
         /// </summary>
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern void DevUploadFile([In()] ref ulong phHandle, [In()] [MarshalAs(UnmanagedType.BStr)] ref string psSourceFile, [In()] [MarshalAs(UnmanagedType.BStr)] ref string psDestinationFile, out uint piId);
+        
+        public virtual extern event ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler OnUsbDeviceChange;
+        
+        public virtual extern event ITorverexTiUsbEvent_OnServiceShutdownEventHandler OnServiceShutdown;
+        
+        public virtual extern event ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler OnPressDisplayKeyOk;
+        
+        public virtual extern event ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler OnUsbDeviceFileUpload;
+        
+        public virtual extern event ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler OnBeforeChangeCurrentPage;
     }
 }

@@ -336,8 +336,63 @@ namespace SympholightCore.TiUsb.Interop {
         }
 
         public void Dispose() {
-            this.Finalize();
+            this.UnadviseAll();
             System.GC.SuppressFinalize(this);
+        }
+
+        ~ITorverexTiUsbEvent_EventProvider() {
+            this.UnadviseAll();
+        }
+
+        /// <summary>
+        /// Unadvises every sink helper still held and releases the connection point; errors from a
+        /// service that is already gone are ignored.
+        /// </summary>
+        private void UnadviseAll() {
+            bool lockTaken = false;
+            try {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint != null)) {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    for (int index = 0; (index < count); index = (index + 1)) {
+                        SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                        this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                }
+            }
+            catch (System.Exception) {
+            }
+            finally {
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
+                if (lockTaken) System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        event ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler ITorverexTiUsbEvent_Event.OnUsbDeviceChange {
+            add { this.add_OnUsbDeviceChange(value); }
+            remove { this.remove_OnUsbDeviceChange(value); }
+        }
+
+        event ITorverexTiUsbEvent_OnServiceShutdownEventHandler ITorverexTiUsbEvent_Event.OnServiceShutdown {
+            add { this.add_OnServiceShutdown(value); }
+            remove { this.remove_OnServiceShutdown(value); }
+        }
+
+        event ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler ITorverexTiUsbEvent_Event.OnPressDisplayKeyOk {
+            add { this.add_OnPressDisplayKeyOk(value); }
+            remove { this.remove_OnPressDisplayKeyOk(value); }
+        }
+
+        event ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler ITorverexTiUsbEvent_Event.OnUsbDeviceFileUpload {
+            add { this.add_OnUsbDeviceFileUpload(value); }
+            remove { this.remove_OnUsbDeviceFileUpload(value); }
+        }
+
+        event ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler ITorverexTiUsbEvent_Event.OnBeforeChangeCurrentPage {
+            add { this.add_OnBeforeChangeCurrentPage(value); }
+            remove { this.remove_OnBeforeChangeCurrentPage(value); }
         }
     }
 }

@@ -20,11 +20,11 @@ namespace A
     internal abstract class LED<TValue> : BED, IModbusValue, IDisposable, EED, INotifyPropertyChanged where TValue : struct, IComparable
     {
         private readonly object syncRoot;
-        private readonly DCD config;
+        private readonly ModbusValueConfig config;
         public readonly int bn;
 
         public readonly IModbusDevice bo;
-        public readonly YED bp;
+        public readonly MemoryCellMap bp;
         protected readonly Dictionary<int, CellAddressByteMapping> bq;
         /// <summary>
         /// Values whose next read is rescheduled when this value changes, each paired with its
@@ -90,7 +90,7 @@ namespace A
 
         public abstract void T(ref TValue value, bool write);
 
-        public abstract void K(SortedDictionary<ushort, CCD> cells, bool write);
+        public abstract void K(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
 
         public abstract string H(TValue value);
 
@@ -98,12 +98,12 @@ namespace A
         /// Each byte address mapping is handed to bp with its position, counting from 0 in config
         /// order, so that position is the byte index of the value.
         /// </summary>
-        internal LED([NotNull] IModbusDevice device, [NotNull] DCD valueConfig, TValue initialValue, int byteCount)
+        internal LED([NotNull] IModbusDevice device, [NotNull] ModbusValueConfig valueConfig, TValue initialValue, int byteCount)
         {
             syncRoot = new object();
             config = valueConfig ?? throw new ArgumentNullException(@"b");
             bo = device ?? throw new ArgumentNullException(@"a");
-            bp = new YED();
+            bp = new MemoryCellMap();
             bx = 0.0d;
 
             isReadable = config.ReadFunction != ModbusReadFunction.None;
@@ -121,7 +121,7 @@ namespace A
             var byteIndex = 0;
             foreach (IByteAddressMapping byteAddressMapping in valueConfig.ByteAddressMappings)
             {
-                bp.K(byteAddressMapping.Address, byteAddressMapping.MapToValueByte, byteIndex, this);
+                bp.MapAddress(byteAddressMapping.Address, byteAddressMapping.MapToValueByte, byteIndex, this);
                 byteIndex++;
             }
 
@@ -165,7 +165,7 @@ namespace A
                 // Repeated equal states are dropped so the device sees only real transitions.
                 if (readResponse == value) return;
                 readResponse = value;
-                if (bo is MED med) med.D(this, ReadWriteType.Read, readResponse);
+                if (bo is ModbusDeviceBase med) med.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Read, readResponse);
             }
         }
 
@@ -176,7 +176,7 @@ namespace A
             {
                 if (writeResponse == value) return;
                 writeResponse = value;
-                if (bo is MED med) med.D(this, ReadWriteType.Write, writeResponse);
+                if (bo is ModbusDeviceBase med) med.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Write, writeResponse);
             }
         }
 
@@ -327,9 +327,12 @@ namespace A
         /// </summary>
         protected void L(byte[] bytes)
         {
+            // BitConverter gives the least significant byte first on little-endian machines, while
+            // byte index 0 is the most significant byte of the value.
+            if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
             if (bytes.Length != bq.Count || config.WriteFunction == ModbusWriteFunction.None) return;
             // Sorted by address so the cells of one write come out in register order.
-            SortedDictionary<ushort, CCD> saveDictionary = new SortedDictionary<ushort, CCD>();
+            SortedDictionary<ushort, ModbusRegisterValue> saveDictionary = new SortedDictionary<ushort, ModbusRegisterValue>();
             for (var i = 0; i < bn; i++)
             {
                 if (!bq.TryGetValue(i, out CellAddressByteMapping cell))
@@ -337,27 +340,53 @@ namespace A
                     return;
                 }
 
-                if (!saveDictionary.TryGetValue(cell.ModbusAddress, out CCD ccd))
+                if (!saveDictionary.TryGetValue(cell.ModbusAddress, out ModbusRegisterValue ccd))
                 {
-                    ccd = new CCD(cell.ModbusAddress);
-                    saveDictionary.Add(ccd.ei, ccd);
+                    ccd = new ModbusRegisterValue(cell.ModbusAddress);
+                    saveDictionary.Add(ccd.Address, ccd);
                 }
 
                 switch (cell.ByteMapping)
                 {
                     case HighLow.Low:
-                        ccd.ej = bytes[i];
+                        ccd.LowByte = bytes[i];
                         break;
                     case HighLow.High:
-                        ccd.D = bytes[i];
+                        ccd.HighByte = bytes[i];
                         break;
                 }
             }
 
-            // The write is queued only on OED devices, but the value counts as written either way.
-            if (bo is OED oed)
-                oed.V(new ICD(this, config.WriteFunction, saveDictionary));
+            // The write is queued only on ModbusDeviceBase devices, but the value counts as written either way.
+            if (bo is ModbusDeviceBase oed)
+                oed.EnqueueCommand(new ICD(this, config.WriteFunction, saveDictionary));
             isWritten = true;
+        }
+
+        /// <summary>
+        /// Gathers the value bytes from the registers read: byte i comes from the half of the
+        /// register that mapping i names, byte 0 being the most significant byte. The bytes are
+        /// returned in BitConverter order. False when a mapping or its register is missing.
+        /// </summary>
+        protected bool TryGetValueBytes(SortedDictionary<ushort, ModbusRegisterValue> cells, out byte[] bytes)
+        {
+            bytes = new byte[bn];
+            if (cells == null) return false;
+            lock (syncRoot)
+            {
+                for (var i = 0; i < bn; i++)
+                {
+                    if (!bq.TryGetValue(i, out CellAddressByteMapping mapping) || !cells.TryGetValue(mapping.ModbusAddress, out ModbusRegisterValue cell))
+                    {
+                        return false;
+                    }
+
+                    bytes[i] = cell.GetByte(mapping.ByteMapping);
+                }
+            }
+
+            if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
+            return true;
         }
 
         protected virtual void Q([CallerMemberName] string propertyName = null)
@@ -391,8 +420,8 @@ namespace A
             // Dependent reads are rescheduled only when this value has a positive refresh time;
             // otherwise they are set to 0, which unschedules them.
             UpdateDependentReadTimes();
-            if (bo is MED med)
-                med.K(this);
+            if (bo is ModbusDeviceBase med)
+                med.RaiseModbusValueChanged(this);
         }
 
         private void UpdateDependentReadTimes()

@@ -94,33 +94,33 @@ namespace A
         }
 
         /// <summary>
-        /// Only DCD configs produce a value; any other config yields null, which
+        /// Only ModbusValueConfig configs produce a value; any other config yields null, which
         /// AddValuesFromConfigs skips. An unlisted value type throws.
         /// </summary>
         public IModbusValue CreateModbusValueByValueConfig(IValueConfig valueConfig)
         {
             IModbusValue result = null;
-            if (valueConfig is DCD dataConfig)
+            if (valueConfig is ModbusValueConfig dataConfig)
             {
                 switch (valueConfig.ValueType)
                 {
                     case ModbusValueType.Bool:
-                        result = new CED(cj, dataConfig, false);
+                        result = new BooleanAttribute(cj, dataConfig, false);
                         break;
                     case ModbusValueType.UInt16:
-                        result = new XED(cj, dataConfig, default(ushort));
+                        result = new UInt16Attribute(cj, dataConfig, default(ushort));
                         break;
                     case ModbusValueType.Int16:
-                        result = new TED(cj, dataConfig, default(short));
+                        result = new Int16Attribute(cj, dataConfig, default(short));
                         break;
                     case ModbusValueType.UInt32:
-                        result = new QED(cj, dataConfig, default(uint));
+                        result = new UInt32Attribute(cj, dataConfig, default(uint));
                         break;
                     case ModbusValueType.Int32:
-                        result = new HED(cj, dataConfig, default(int));
+                        result = new Int32Attribute(cj, dataConfig, default(int));
                         break;
                     case ModbusValueType.Float32:
-                        result = new UED(cj, dataConfig, default(float));
+                        result = new FloatAttribute(cj, dataConfig, default(float));
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -196,7 +196,7 @@ namespace A
                             , int refreshTimeInSeconds
                             , double scaleFactor)
         {
-            return CreateModbusValueByValueConfig(DCD.K(identifier, valueType, readFunction, writeFunction, byteCount, byteAddressMappings, refreshReadValues, refreshTimeInSeconds, scaleFactor));
+            return CreateModbusValueByValueConfig(ModbusValueConfig.DataTypeToValueConfig(identifier, valueType, readFunction, writeFunction, byteCount, byteAddressMappings, refreshReadValues, refreshTimeInSeconds, scaleFactor));
         }
 
         /// <summary>

@@ -18,13 +18,13 @@ namespace A
                 throw new ArgumentException(@"Id was not set.");
             }
 
-            valueConfigs = new OCD();
+            valueConfigs = new ModbusValueConfigs();
             responseTimeout = responseTimeoutInMilliseconds < 150 ? 150 : responseTimeoutInMilliseconds > 60000 ? 60000 : responseTimeoutInMilliseconds;
             this.id = id;
             Name = name;
         }
 
-        private readonly OCD valueConfigs;
+        private readonly ModbusValueConfigs valueConfigs;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly Guid id;

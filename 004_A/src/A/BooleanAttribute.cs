@@ -15,7 +15,7 @@ namespace A
 		/// <param name="parent">The parent.</param>
 		/// <param name="registerConfig">The register configuration.</param>
 		/// <param name="defaultValue">if set to <c>true</c> [default value].</param>
-		public BooleanAttribute(IModbusDevice parent, DCD registerConfig, Boolean defaultValue = false) : base(parent, registerConfig, defaultValue, 2)
+		public BooleanAttribute(IModbusDevice parent, ModbusValueConfig registerConfig, Boolean defaultValue = false) : base(parent, registerConfig, defaultValue, 2)
 		{
 		}
 		
@@ -46,8 +46,7 @@ namespace A
 		/// </summary>
 		public override void E()
 		{
-		    // True is written as 0xFF00 and false as 0. The bytes come from BitConverter, so their
-		    // order follows the machine's endianness.
+		    // True is written as 0xFF00 and false as 0.
 		    L(BitConverter.GetBytes(Value ? (UInt16)0xFF00 : UInt16.MinValue));
 		}
 		
@@ -83,6 +82,22 @@ namespace A
 		public override String H(Boolean value)
 		{
 			return value ? XUD.K(248) : XUD.K(239);
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			Boolean value = BitConverter.ToUInt16(bytes, 0) != 0;
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

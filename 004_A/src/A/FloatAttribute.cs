@@ -15,7 +15,7 @@ namespace A
 		/// <param name="parent">The parent.</param>
 		/// <param name="registerConfig">The register configuration.</param>
 		/// <param name="defaultValue">The default value.</param>
-		public FloatAttribute(IModbusDevice parent, DCD registerConfig, Single defaultValue = 0f) : base(parent, registerConfig, defaultValue, 4)
+		public FloatAttribute(IModbusDevice parent, ModbusValueConfig registerConfig, Single defaultValue = 0f) : base(parent, registerConfig, defaultValue, 4)
 		{
 		}
 
@@ -77,6 +77,22 @@ namespace A
 		public override String H(Single value)
 		{
 			return value.ToString(XUD.K(257));
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			Single value = BitConverter.ToSingle(bytes, 0);
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

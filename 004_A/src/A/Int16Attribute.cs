@@ -9,7 +9,7 @@ namespace A
 	/// </summary>
 	internal sealed class Int16Attribute : LED<Int16>
 	{
-		public Int16Attribute(IModbusDevice parent, DCD registerConfig, Int16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
+		public Int16Attribute(IModbusDevice parent, ModbusValueConfig registerConfig, Int16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
 		{
 		}
 
@@ -71,6 +71,22 @@ namespace A
 		public override String H(Int16 value)
 		{
 			return value.ToString(XUD.K(262));
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			Int16 value = BitConverter.ToInt16(bytes, 0);
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

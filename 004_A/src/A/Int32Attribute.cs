@@ -15,7 +15,7 @@ namespace A
 		/// <param name="parent">The parent.</param>
 		/// <param name="registerConfig">The register configuration.</param>
 		/// <param name="defaultValue">The default value.</param>
-		public Int32Attribute(IModbusDevice parent, DCD registerConfig, Int32 defaultValue = 0) : base(parent, registerConfig, defaultValue, 4)
+		public Int32Attribute(IModbusDevice parent, ModbusValueConfig registerConfig, Int32 defaultValue = 0) : base(parent, registerConfig, defaultValue, 4)
 		{
 		}
 
@@ -78,6 +78,22 @@ namespace A
 		public override String H(Int32 value)
 		{
 			return value.ToString(XUD.K(257));
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			Int32 value = BitConverter.ToInt32(bytes, 0);
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

@@ -8,7 +8,6 @@ using Torverex.Modbus.Commands;
 using Torverex.Modbus.Configs;
 using Torverex.Modbus.Devices;
 using Torverex.Modbus.Devices.Values;
-using Torverex.Modbus.Logging;
 using Torverex.Modbus.Modbus;
 
 namespace A
@@ -59,18 +58,18 @@ namespace A
 
 		public abstract byte[] BuildRequest();
 
-		public void WriteModbusRequest(MED clientService)
+		public void WriteModbusRequest(ModbusDeviceBase clientService)
 		{
 			// One tick is 100 ns, so 10000 ticks make one millisecond; a 150 ms timeout sets the
 			// deadline 1,500,000 ticks from now.
 			this.responseDeadline = DateTime.UtcNow.Ticks + 10000L * this.timeout;
 			// The deadline is set before the request is sent, so the time spent sending counts
 			// against the timeout.
-			clientService.M(this.BuildRequest());
+			clientService.ProcessOutgoingData(this.BuildRequest());
 			this.CommandState = ModbusCommandState.WaitForResponse;
 		}
 
-		public RequestState ReadModbusResponse(MED clientService)
+		public RequestState ReadModbusResponse(ModbusDeviceBase clientService)
 		{
 			if (!clientService.ResponseCommands.TryDequeue(out ModbusResponse modbusResponse))
 			{
@@ -92,6 +91,7 @@ namespace A
 				case ModbusResponseResult.ValidData:
 				{
 					this.SetResponseState(ModbusValueResponseState.Ok);
+					this.CommandState = ModbusCommandState.RequestFinished;
 					return RequestState.Finished;
 				}
 				case ModbusResponseResult.ValidErrorCode:

@@ -17,19 +17,19 @@ namespace A
     /// Shared device logic: tracks name and active state, queues commands, groups register
     /// addresses into requests and raises value, state and frame events.
     /// </summary>
-    internal abstract class ModbusDeviceBase : MED, IModbusDevice, INotifyPropertyChanged, IDisposable
+    internal abstract class ModbusDeviceBase : IModbusDevice, INotifyPropertyChanged, IDisposable
     {
         private readonly IED modbusValues;
         private readonly LimitedConcurrentQueue<ICD> pendingCommands;
         private readonly int responseTimeoutInMilliseconds;
-        private NCD currentRequest;
+        private ModbusValueCommands currentRequest;
         private bool disposed;
         private bool isActive;
         private string name;
         private bool canDoValueProcessing;
         private long valueProcessingBlockedUntilTicks;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly LimitedConcurrentQueue<BCD> responseCommands;
+        private readonly LimitedConcurrentQueue<ModbusResponse> responseCommands;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly Guid id;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -53,7 +53,7 @@ namespace A
             modbusValues = new IED(this, deviceConfig.ValueConfigs);
             modbusValues.K();
             // Bounded queues: 10 parsed responses and 100 pending commands.
-            responseCommands = new LimitedConcurrentQueue<BCD>(10, false);
+            responseCommands = new LimitedConcurrentQueue<ModbusResponse>(10, false);
             pendingCommands = new LimitedConcurrentQueue<ICD>(100, false);
         }
 
@@ -70,7 +70,7 @@ namespace A
                 ModbusValues.Dispose();
             }
         }
-        public LimitedConcurrentQueue<BCD> ResponseCommands => responseCommands;
+        public LimitedConcurrentQueue<ModbusResponse> ResponseCommands => responseCommands;
         public string Name
         {
             get => name;
@@ -129,6 +129,22 @@ namespace A
             return (false);
         }
         /// <summary>
+        /// Picks the next request: the oldest queued write first, else the readable value whose
+        /// read is due. A write that yields no request is dropped and a read is tried instead.
+        /// Returns false, with no current request, when there is nothing to do or processing is
+        /// not allowed.
+        /// </summary>
+        public bool SelectNextRequest()
+        {
+            currentRequest = null;
+            if (!CanDoValueProcessing()) return (false);
+            if (pendingCommands.TryDequeue(out ICD command)) currentRequest = CreateWriteRequest(command, responseTimeoutInMilliseconds);
+            if (currentRequest != null) return (true);
+            IModbusValue modbusValue = modbusValues.fc();
+            if (modbusValue != null) currentRequest = CreateReadRequest(modbusValue, responseTimeoutInMilliseconds);
+            return (currentRequest != null);
+        }
+        /// <summary>
         /// Returns false only when the current request is abandoned. The request is then cleared
         /// and queued responses are dropped, so late replies cannot match it. Otherwise delay is 0
         /// or 100 depending on the request state.
@@ -138,11 +154,11 @@ namespace A
             delay = 0;
             if (currentRequest != null)
             {
-                switch (currentRequest.K(this))
+                switch (currentRequest.ProcessNextCommand(this))
                 {
-                    case NCD.FCD.K: delay = 0; break;
-                    case NCD.FCD.D: delay = 100; break;
-                    case NCD.FCD.M: currentRequest?.ModbusValue.D(); currentRequest = null; ResponseCommands.Clear(); return false;
+                    case ModbusValueCommands.RequestState.Finished: delay = 0; break;
+                    case ModbusValueCommands.RequestState.Pending: delay = 100; break;
+                    case ModbusValueCommands.RequestState.Error: currentRequest?.ModbusValue.D(); currentRequest = null; ResponseCommands.Clear(); return false;
                 }
             }
             return (true);
@@ -163,9 +179,9 @@ namespace A
             // Replies are dropped when empty or when no request is outstanding, since the
             // request's function code is needed to parse them.
             if (data.Length == 0) return;
-            RCD request = currentRequest?.K();
+            ModbusCommand request = currentRequest?.GetCurrentCommand();
             if (request == null) { return; }
-            BCD response = ECD.K(request.FunctionCode, data);
+            ModbusResponse response = ModbusResponseFactory.CreateResponse(request.FunctionCode, data);
             if (response != null) { ResponseCommands.Enqueue(response); WorkAvailable?.Invoke(this, EventArgs.Empty); }
         }
         void IModbusDevice.SetCanDoValueProcessing(bool canDoValueProcessing, long delayInMilliseconds)
@@ -176,30 +192,30 @@ namespace A
             if (this.canDoValueProcessing) valueProcessingBlockedUntilTicks = DateTime.UtcNow.Ticks + delayInMilliseconds * 10000;
             else valueProcessingBlockedUntilTicks = 0L;
         }
-        private static NCD CreateWriteRequest(ICD command, int argument)
+        private static ModbusValueCommands CreateWriteRequest(ICD command, int argument)
         {
             if (command == null) return (null);
             ModbusFunctionCode functionCode = (ModbusFunctionCode)command.K.ValueConfig.WriteFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
-            NCD request = new NCD(command.K, functionCode);
+            ModbusValueCommands request = new ModbusValueCommands(command.K, functionCode);
             AddCommands(request, command.el, argument);
             // Null means there is nothing to send, either because no write function is configured
             // or because no commands resulted.
             return (request.ModbusCommands.Count > 0 ? request : null);
         }
-        private static NCD CreateReadRequest(IModbusValue modbusValue, int argument)
+        private static ModbusValueCommands CreateReadRequest(IModbusValue modbusValue, int argument)
         {
             if (modbusValue == null) return (null);
             if (modbusValue is BED value) value.D();
             ModbusFunctionCode functionCode = (ModbusFunctionCode)modbusValue.ValueConfig.ReadFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
-            NCD request = new NCD((BED)modbusValue, functionCode);
+            ModbusValueCommands request = new ModbusValueCommands((BED)modbusValue, functionCode);
             // Sorted and deduplicated, so several byte mappings on one register produce one
             // address and AddCommands sees ascending order.
-            SortedDictionary<ushort, CCD> addresses = new SortedDictionary<ushort, CCD>();
+            SortedDictionary<ushort, ModbusRegisterValue> addresses = new SortedDictionary<ushort, ModbusRegisterValue>();
             foreach (IByteAddressMapping mapping in modbusValue.ValueConfig.ByteAddressMappings)
             {
-                if (!addresses.TryGetValue(mapping.Address, out CCD address)) { address = new CCD(mapping.Address); addresses.Add(address.ei, address); }
+                if (!addresses.TryGetValue(mapping.Address, out ModbusRegisterValue address)) { address = new ModbusRegisterValue(mapping.Address); addresses.Add(address.Address, address); }
             }
             AddCommands(request, addresses, argument);
             return (request.ModbusCommands.Count > 0 ? request : null);
@@ -209,14 +225,14 @@ namespace A
         /// example, 10, 11 and 12 become one command starting at 10 with three entries. All other
         /// codes get one command per address.
         /// </summary>
-        private static void AddCommands(NCD request, SortedDictionary<ushort, CCD> addresses, int argument)
+        private static void AddCommands(ModbusValueCommands request, SortedDictionary<ushort, ModbusRegisterValue> addresses, int argument)
         {
             ushort expectedAddress = 0;
             ushort startAddress = 0;
             bool startNewGroup = true;
             List<ushort> group = null;
             bool singleCommandPerAddress = true;
-            switch (request.eb)
+            switch (request.functionCode)
             {
                 case ModbusFunctionCode.ReadCoils:
                 case ModbusFunctionCode.ReadDiscreteInputs:
@@ -227,19 +243,26 @@ namespace A
                     singleCommandPerAddress = false;
                     break;
             }
-            foreach (KeyValuePair<ushort, CCD> entry in addresses)
+            foreach (KeyValuePair<ushort, ModbusRegisterValue> entry in addresses)
             {
-                if (startNewGroup) { startAddress = entry.Value.ei; expectedAddress = startAddress; startNewGroup = false; group = new List<ushort>(); }
+                if (startNewGroup) { startAddress = entry.Value.Address; expectedAddress = startAddress; startNewGroup = false; group = new List<ushort>(); }
                 else
                 {
                     expectedAddress++;
+                    if (expectedAddress != entry.Value.Address)
+                    {
+                        // The address breaks the sequence: the group so far becomes one command
+                        // and this address starts the next group.
+                        request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, argument));
+                        startAddress = entry.Value.Address; expectedAddress = startAddress; group = new List<ushort>();
+                    }
                 }
-                group.Add(entry.Value.K);
-                // A group is flushed when ranges are not allowed, when the address breaks the
-                // sequence, or at the last key so the final group is never lost.
-                if (!(!singleCommandPerAddress && expectedAddress == entry.Value.ei) || entry.Key == addresses.Last().Key)
+                group.Add(entry.Value.Value);
+                // A group is flushed when ranges are not allowed, or at the last key so the final
+                // group is never lost.
+                if (!(!singleCommandPerAddress && expectedAddress == entry.Value.Address) || entry.Key == addresses.Last().Key)
                 {
-                    request.K(VCD.K(request, startAddress, group, argument));
+                    request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, argument));
                     startNewGroup = true;
                 }
             }

@@ -11,7 +11,7 @@ namespace A
 	/// </summary>
 	internal sealed class ModbusDevices : IModbusDevices
 	{
-		private readonly Dictionary<Guid, OED> devicesById;
+		private readonly Dictionary<Guid, ModbusDeviceBase> devicesById;
 
 		private readonly List<IModbusDevice> devices;
 
@@ -30,7 +30,7 @@ namespace A
 		/// </summary>
 		public ModbusDevices()
 		{
-			devicesById = new Dictionary<Guid, OED>();
+			devicesById = new Dictionary<Guid, ModbusDeviceBase>();
 			devices = new List<IModbusDevice>();
 			serialBusGroups = new SerialBusGroups();
 			readOnlyDevices = devices.AsReadOnly();
@@ -47,7 +47,7 @@ namespace A
 				// a live device.
 				for (Int32 i = 0; i < devices.Count; i++)
 				{
-					MED device = (MED)devices[i];
+					ModbusDeviceBase device = (ModbusDeviceBase)devices[i];
 					ModbusDeviceRemoved?.Invoke(this, new ModbusDeviceEventArgs(device));
 
 					device.Dispose();
@@ -73,7 +73,7 @@ namespace A
 		{
 			lock (syncRoot)
 			{
-				if (devicesById.TryGetValue(id, out OED result))
+				if (devicesById.TryGetValue(id, out ModbusDeviceBase result))
 				{
 					return result;
 				}
@@ -96,9 +96,9 @@ namespace A
 					return false;
 				}
 
-				// Only devices deriving from OED are stored. Any other implementation is not
+				// Only devices deriving from ModbusDeviceBase are stored. Any other implementation is not
 				// added, yet the call still returns true.
-				if (device is OED id)
+				if (device is ModbusDeviceBase id)
 				{
 					devicesById.Add(device.Id, id);
 					devices.Add(device);
@@ -122,7 +122,7 @@ namespace A
 		{
 			lock (syncRoot)
 			{
-				if (devicesById.TryGetValue(id, out OED device))
+				if (devicesById.TryGetValue(id, out ModbusDeviceBase device))
 				{
 					// The removal event is raised before the device leaves the bus group and is
 					// disposed.

@@ -3,7 +3,6 @@ using Torverex.Modbus.Configs;
 using Torverex.Modbus.Devices;
 using Torverex.Modbus.Devices.Values;
 using Torverex.Modbus.Modbus;
-using Torverex.Modbus.Values;
 using System;
 using System.Collections.Generic;
 
@@ -54,10 +53,10 @@ namespace A
                 }
             }
 
-            var v = DCD.K(identifier, valueType, readFunction,
+            var v = ModbusValueConfig.DataTypeToValueConfig(identifier, valueType, readFunction,
                 writeFunction, refreshTimeInSeconds, vals.ToArray(), refreshReadValuesOnValueChanged,
                 responseTimeoutInMilliseconds, scaleFactor);
-            // Unit, scaled unit and description are not passed to DCD.K, so they are set on the
+            // Unit, scaled unit and description are not passed to DataTypeToValueConfig, so they are set on the
             // result afterwards.
             v.Unit = unit;
             v.ScaledUnit = scaledUnit;
@@ -72,12 +71,12 @@ namespace A
 
         public IValueConfigGroup CreateValueConfigGroup(string identifier, string[] valueIdentifiers)
         {
-            return new MCD(identifier, valueIdentifiers);
+            return new ModbusValueConfigGroup(identifier, valueIdentifiers);
         }
 
-        public IByteAddressMapping CreateByteAddressMapping(ushort address, Torverex.Modbus.HighLow mapToValueByte)
+        public IByteAddressMapping CreateByteAddressMapping(int address, Torverex.Modbus.HighLow mapToValueByte)
         {
-            return new GED(address, mapToValueByte);
+            return new GED((ushort)address, mapToValueByte);
         }
 
         public IDeviceConfig CreateDeviceConfig(Guid id, string name, int responseTimeoutInMilliseconds)

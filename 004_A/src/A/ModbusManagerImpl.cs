@@ -30,7 +30,7 @@ namespace A
             // through DeviceConfigs.
             this.fac = new ModbusFactoryImpl(this);
             this.configs = new YCD();
-            this.devices = new ZED();
+            this.devices = new ModbusDevices();
         }
 
         public void Dispose()
@@ -47,7 +47,7 @@ namespace A
 
         public void SetAllDevicesIsActive(bool isActive)
         {
-            (this.ModbusDevices as ZED)?.K(isActive);
+            (this.ModbusDevices as ModbusDevices)?.SetDevicesActive(isActive);
         }
 
         #endregion Public Properties
@@ -79,16 +79,16 @@ namespace A
             // An unknown configuration id yields null rather than an exception.
             if (deviceConfig == null) return null;
 
-            OED modbusDevice = null;
+            ModbusDeviceBase modbusDevice = null;
             switch (protocolType)
             {
                 case Torverex.Modbus.ModbusProtocolType.ModbusRtu:
-                    modbusDevice = new FED(id, deviceConfig, 0, name);
+                    modbusDevice = new SerialBusModbusDevice(id, deviceConfig, 0, name);
                     break;
                 case Torverex.Modbus.ModbusProtocolType.ModbusTcp:
                     // TCP devices start with IPAddress.None and port 0, and the name argument is
                     // not passed to them.
-                    modbusDevice = new NED(id, deviceConfig, System.Net.IPAddress.None, 0u);
+                    modbusDevice = new ModbusTcpDevice(id, deviceConfig, System.Net.IPAddress.None, 0u);
                     break;
                 default:
                     // Any other protocol value throws, even when the configuration exists.

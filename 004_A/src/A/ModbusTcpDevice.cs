@@ -7,9 +7,10 @@ namespace A
 	using System.Net;
 	
 	/// <summary>
-	/// Device reached over TCP. Replies come through O, so J is never used.
+	/// Device reached over TCP. Requests leave as the plain PDU, without bus address and CRC;
+	/// HandleIncomingData is never used.
 	/// </summary>
-	internal sealed class ModbusTcpDevice : OED, SED
+	internal sealed class ModbusTcpDevice : ModbusDeviceBase, Torverex.Modbus.Devices.ITcpModbusDevice
 	{
 		/// <summary>
 		/// The IP address of the modbus device.
@@ -51,12 +52,12 @@ namespace A
 		public UInt32 PortNo => portNo;
 
 		/// <summary>
-		/// Processes the raw read.
+		/// Sends the request PDU unchanged.
 		/// </summary>
 		/// <param name="data">The data.</param>
-		protected override void O(Byte[] data)
+		protected override void HandleOutgoingData(Byte[] data)
 		{
-			V(data);
+			SendDataFrame(data);
 		}
 
 		/// <summary>
@@ -64,7 +65,7 @@ namespace A
 		/// TCP devices do not use this.
 		/// </summary>
 		/// <param name="resp">The resp.</param>
-		protected override void J(Byte[] resp)
+		protected override void HandleIncomingData(Byte[] resp)
 		{
 		}
 	}

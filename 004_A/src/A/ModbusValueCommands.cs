@@ -61,7 +61,7 @@ namespace A
 				return ModbusValueCommands.RequestState.Error;
 			}
 
-			if (device is MED clientService)
+			if (device is ModbusDeviceBase clientService)
 			{
 				switch (commandInfo.CommandState)
 				{

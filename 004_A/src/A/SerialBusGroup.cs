@@ -97,7 +97,7 @@ namespace A
 				}
 
 				// Value updates on any member wake the polling thread early.
-				device.V += OnDeviceValueUpdated;
+				device.WorkAvailable += OnDeviceValueUpdated;
 				device.SerialBusGroup = this;
 			}
 		}
@@ -111,7 +111,7 @@ namespace A
 
 			lock (syncRoot)
 			{
-				device.V -= OnDeviceValueUpdated;
+				device.WorkAvailable -= OnDeviceValueUpdated;
 				devices.Remove(device.Id);
 				device.SerialBusGroup = null;
 			}
@@ -197,12 +197,12 @@ namespace A
 					{
 						// The selected device stays active until its work loop reports no more. It
 						// is then cleared, so the next pass selects a new device.
-						if (activeDevice.ey())
+						if (activeDevice.SelectNextRequest())
 						{
 							Boolean more;
 							do
 							{
-								more = activeDevice.V(out Int32 sleepTime);
+								more = activeDevice.UpdateRequestState(out Int32 sleepTime);
 
 								if (more && sleepTime > 0 && !isDisposed)
 								{
@@ -237,7 +237,7 @@ namespace A
 			{
 				foreach (KeyValuePair<Guid, SerialBusModbusDevice> kvp in devices)
 				{
-					kvp.Value.V();
+					kvp.Value.ClearCommands();
 				}
 			}
 		}
@@ -266,8 +266,8 @@ namespace A
 		}
 
 		/// <summary>
-		/// Picks the device with the smallest time value, first among those for which E reports
-		/// true. Only if none qualifies does it try again with V. Inactive devices and devices that
+		/// Picks the device with the smallest time value, first among those with a queued write
+		/// (TryGetNextCommandTime). Only if none qualifies does it try again with due reads (TryGetNextValueTime). Inactive devices and devices that
 		/// cannot process values are skipped.
 		/// </summary>
 		private SerialBusModbusDevice SelectNextDevice()
@@ -284,7 +284,7 @@ namespace A
 						continue;
 					}
 
-					if (kv.E(out Int64 timeToDo))
+					if (kv.TryGetNextCommandTime(out Int64 timeToDo))
 					{
 						if (timeToDo < best)
 						{
@@ -309,7 +309,7 @@ namespace A
 						continue;
 					}
 
-					if (kv.V(out Int64 timeToDo))
+					if (kv.TryGetNextValueTime(out Int64 timeToDo))
 					{
 						if (timeToDo < best)
 						{

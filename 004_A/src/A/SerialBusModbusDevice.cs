@@ -11,7 +11,7 @@ namespace A
 	/// Device reached over a serial bus with RTU framing. BusId is the byte expected as the first
 	/// byte of each reply.
 	/// </summary>
-	internal sealed class SerialBusModbusDevice : OED, ISerialModbusDevice
+	internal sealed class SerialBusModbusDevice : ModbusDeviceBase, ISerialModbusDevice
 	{
 		/// <summary>
 		/// The GUID of the bus group to which this device is allocated
@@ -32,14 +32,14 @@ namespace A
 			serialBusId = Guid.Empty;
 		}
 
-		protected override void S(Boolean disposing)
+		protected override void Dispose(Boolean disposing)
 		{
 			if (disposing)
 			{
 				SerialBusGroup = null;
 			}
 
-			base.S(disposing);
+			base.Dispose(disposing);
 		}
 
 		/// <summary>
@@ -71,9 +71,20 @@ namespace A
 
 		public SerialBusGroup SerialBusGroup { get; set; }
 
-		protected override void J(Byte[] resp)
+		protected override void HandleIncomingData(Byte[] resp)
 		{
-			U(ExtractData(resp));
+			HandleResponse(ExtractData(resp));
+		}
+
+		/// <summary>
+		/// Frames the request for the bus: the bus address goes first and the CRC last, e.g. PDU
+		/// [03 00 10 00 02] with BusId 5 becomes [05 03 00 10 00 02 CRC CRC].
+		/// </summary>
+		protected override void HandleOutgoingData(Byte[] data)
+		{
+			List<Byte> query = new List<Byte>(data);
+			query.Insert(0, BusId);
+			SendDataFrame(AppendCrc(query.ToArray()));
 		}
 
 		private static Byte[] AppendCrc(Byte[] query)
@@ -84,7 +95,7 @@ namespace A
 				return new Byte[0];
 			}
 
-			UInt16 crc = DED.K(query, -1);
+			UInt16 crc = Crc16.Compute(query, -1);
 
 			// The checksum is appended high byte first, after the query bytes.
 			List<Byte> l = new List<Byte>(query)
@@ -109,12 +120,12 @@ namespace A
 				return new Byte[0];
 			}
 
-			if (!DED.K(response))
+			if (!Crc16.Check(response))
 			{
 				return new Byte[0];
 			}
 			
-			return DED.ep(response);
+			return Crc16.ExtractData(response);
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace A
 		/// <param name="parent">The parent.</param>
 		/// <param name="registerConfig">The register configuration.</param>
 		/// <param name="defaultValue">The default value.</param>
-		public UInt16Attribute(IModbusDevice parent, DCD registerConfig, UInt16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
+		public UInt16Attribute(IModbusDevice parent, ModbusValueConfig registerConfig, UInt16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
 		{
 		}
 
@@ -78,6 +78,22 @@ namespace A
 		public override String H(UInt16 value)
 		{
 			return value.ToString(XUD.K(267));
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			UInt16 value = BitConverter.ToUInt16(bytes, 0);
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

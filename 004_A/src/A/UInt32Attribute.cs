@@ -15,7 +15,7 @@ namespace A
 		/// <param name="parent">The parent.</param>
 		/// <param name="registerConfig">The register configuration.</param>
 		/// <param name="defaultValue">The default value.</param>
-		public UInt32Attribute(IModbusDevice parent, DCD registerConfig, UInt32 defaultValue = 0) : base(parent, registerConfig, defaultValue, 4)
+		public UInt32Attribute(IModbusDevice parent, ModbusValueConfig registerConfig, UInt32 defaultValue = 0) : base(parent, registerConfig, defaultValue, 4)
 		{
 		}
 
@@ -46,8 +46,6 @@ namespace A
 		/// </summary>
 		public override void E()
 		{
-			// The four bytes come from BitConverter, so their order follows the machine's
-			// endianness.
 			L(BitConverter.GetBytes(Value));
 		}
 
@@ -78,6 +76,22 @@ namespace A
 		public override String H(UInt32 value)
 		{
 			return value.ToString(XUD.K(257));
+		}
+
+		/// <summary>
+		/// Takes the value from the registers read; nothing changes when a mapped register is
+		/// missing.
+		/// </summary>
+		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		{
+			if (!TryGetValueBytes(cells, out Byte[] bytes))
+			{
+				return;
+			}
+
+			UInt32 value = BitConverter.ToUInt32(bytes, 0);
+			bx = V(value);
+			L(value, write);
 		}
 	}
 }

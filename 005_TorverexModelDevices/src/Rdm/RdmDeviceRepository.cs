@@ -1,3 +1,5 @@
+using Torverex.DistributedData;
+
 namespace Torverex.Model.Devices.Rdm;
 
 #pragma warning disable CA1825
@@ -14,6 +16,14 @@ public abstract class RdmDeviceRepository<TRdmDeviceType>
         ConfiguredDevice.RegisterDeviceConfigurationInterface(
             typeof(TRdmDeviceType).FullName,
             device => new RdmDeviceConfiguration(device));
+    }
+
+    /// <summary>
+    /// Uses the "RdmDevices" store.
+    /// </summary>
+    protected RdmDeviceRepository(InstanceRepositoryPool instanceRepositoryPool, ConfiguredDeviceRepository configuredDeviceRepository, IEnumerable<FunctionRepository> functionRepositories, bool enableObserver)
+        : base(instanceRepositoryPool, "RdmDevices", configuredDeviceRepository, functionRepositories, enableObserver, CurrentVersion)
+    {
     }
 
     /// <summary>

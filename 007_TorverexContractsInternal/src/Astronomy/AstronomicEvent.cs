@@ -12,6 +12,11 @@ namespace Torverex.Contracts.Internal.Astronomy
         TwilightPm,
         Sunrise,
         Sunset,
-        Noon
+        Noon,
+
+        // Other names under which callers use the same values.
+        TwilightBegin = TwilightAm,
+        TwilightEnd = TwilightPm,
+        CivilDawn = TwilightAm
     }
 }

@@ -11,6 +11,10 @@ namespace Torverex.Contracts.Internal.Astronomy
         /// </summary>
         Civil = 6,
         Nautic = 12,
-        Astronomic = 18
+        Astronomic = 18,
+
+        // Other names under which callers use the same values.
+        Nautical = Nautic,
+        Astronomical = Astronomic
     }
 }

@@ -6,7 +6,7 @@ namespace Torverex.Contracts.Internal.Common
     /// This class is a general wrapper to pass any value to an event subscriber.
     /// </summary>
     /// <typeparam name="TValueType">The type of the value to wrap.</typeparam>
-    public sealed class ValueEventArgs<TValueType> : EventArgs
+    public sealed class ValueEventArgs<TValueType> : System.EventArgs
     {
         /// <summary>
         /// Assigned once in the constructor; the setter is private, so subscribers cannot replace

@@ -7,43 +7,43 @@ namespace Torverex.Contracts.Internal.Content
     /// <summary>
     /// Interface describing a media tree item.
     /// </summary>
-    public interface IMediaLibraryItemInternal : IEquatable<IMediaLibraryItemInternal>
+    public interface IMediaLibraryItemInternal : IMediaLibraryItem, IEquatable<IMediaLibraryItemInternal>
     {
         /// <summary>
         /// Gets or sets the child elements of this tree item.
         /// </summary>
-        IEnumerable<IMediaLibraryItemInternal> Children { get; set; }
+        new IEnumerable<IMediaLibraryItemInternal> Children { get; set; }
 
         /// <summary>
         /// Gets the number of child elements.
         /// </summary>
-        int ChildrenCount { get; }
+        new int ChildrenCount { get; }
 
         /// <summary>
         /// Gets or sets the parent element  of this tree item.
         /// </summary>
-        IMediaLibraryItemInternal Parent { get; set; }
+        new IMediaLibraryItemInternal Parent { get; set; }
 
         /// <summary>
         /// Gets or sets the human-readable name of the media tree item.
         /// </summary>
-        string DisplayName { get; set; }
+        new string DisplayName { get; set; }
 
 
         /// <summary>
         /// Gets or sets the unique (unchangeable, never re-used) id of the media tree item.
         /// </summary>
-        Guid Id { get; set; }
+        new Guid Id { get; set; }
 
         /// <summary>
         /// Gets or sets the type of this media tree item.
         /// </summary>
-        MediaTopologyType ItemType { get; set; }
+        new MediaTopologyType ItemType { get; set; }
 
         /// <summary>
         /// Gets or sets the category of this media tree item.
         /// </summary>
-        MediaFileType Category { get; set; }
+        new MediaFileType Category { get; set; }
 
         /// <summary>
         /// Adds a child element to this tree item.

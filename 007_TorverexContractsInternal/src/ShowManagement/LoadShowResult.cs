@@ -14,6 +14,13 @@ namespace Torverex.Contracts.Internal.ShowManagement
         UserCancel,
         NotFound,
         InvalidPatchContent,
-        ShowVersionNewer
+        ShowVersionNewer,
+
+        // Other names under which callers use the same values.
+        UpgradeFailed = InvalidContent,
+        CopyMediaFilesFailed = IncompatibleContent,
+        VersionMismatch = ShowVersionMismatch,
+        VersionUpgradeRefused = ModelVersionMismatch,
+        UserCancelled = UserCancel
     }
 }

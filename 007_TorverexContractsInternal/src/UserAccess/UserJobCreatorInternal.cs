@@ -7,6 +7,14 @@ namespace Torverex.Contracts.Internal.UserAccess
     {
         Scripting,
         RestApi,
-        Workflow
+        Workflow,
+
+        // Other names under which callers use the same values.
+        Script = Scripting,
+        Api = RestApi,
+        ExternalUser = RestApi,
+        Default = Scripting,
+        Generic = Scripting,
+        User = Scripting
     }
 }

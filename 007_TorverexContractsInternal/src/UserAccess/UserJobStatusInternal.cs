@@ -10,6 +10,11 @@ namespace Torverex.Contracts.Internal.UserAccess
         Warning,
         Cancelled,
         Waiting,
-        InProgress
+        InProgress,
+
+        // Other names under which callers use the same values.
+        Canceled = Cancelled,
+        Failed = Error,
+        Pending = Waiting
     }
 }

@@ -6,6 +6,10 @@ namespace Torverex.Contracts.Internal.UserAccess
     public enum UserJobTypeInternal
     {
         FileDownload,
-        VideoImport
+        VideoImport,
+
+        // Other names under which callers use the same values.
+        ImportVideo = VideoImport,
+        Import = VideoImport
     }
 }

@@ -13,24 +13,34 @@ namespace Torverex.Automation.Actions;
 /// Provides methods for constructing main action instances and manages related dependencies and configuration options.
 /// </summary>
 [SingletonService(typeof(ActionsRepositoryImplementation), typeof(DistributedRepository))]
-public class ActionsRepositoryImplementation(ILoggerFactory loggerFactory, InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories, 
-    IOptionsMonitor<ActionsOptions> options) 
-    : ActionsRepository<MainAction>(instanceRepositoryPool, functionRepositories), IDisposable
+public class ActionsRepositoryImplementation : ActionsRepository<MainAction>, IDisposable
 {
-    private readonly ILoggerFactory? _loggerFactory = loggerFactory;
+    private readonly ILoggerFactory? _loggerFactory;
     /// <summary>
     /// The change subscription is held so Dispose can detach it; without disposal the monitor keeps
     /// this repository alive.
     /// </summary>
-    private readonly IDisposable? _optionsReloadToken = options.OnChange(ReloadOptions);
-    private ActionsOptions _options = options.CurrentValue;
+    private readonly IDisposable? _optionsReloadToken;
+    private ActionsOptions _options;
 
     /// <summary>
     /// Either repository may be null here if not yet registered in the pool; each action then tries
     /// to resolve it again when it runs.
     /// </summary>
-    private readonly SequenceRepositoryImplementation? _sequenceRepository = instanceRepositoryPool.GetRepository<SequenceRepositoryImplementation>();
-    private readonly DaliGroupRepositoryImplementation? _daliGroupRepository = instanceRepositoryPool.GetRepository<DaliGroupRepositoryImplementation>();
+    private readonly SequenceRepositoryImplementation? _sequenceRepository;
+    private readonly DaliGroupRepositoryImplementation? _daliGroupRepository;
+
+    public ActionsRepositoryImplementation(ILoggerFactory loggerFactory, InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories, 
+        IOptionsMonitor<ActionsOptions> options) 
+        : base(instanceRepositoryPool, functionRepositories)
+    {
+        _loggerFactory       = loggerFactory;
+        // ReloadOptions is an instance method, so the subscription is made here, not in a field initializer.
+        _optionsReloadToken  = options.OnChange(ReloadOptions);
+        _options             = options.CurrentValue;
+        _sequenceRepository  = instanceRepositoryPool.GetRepository<SequenceRepositoryImplementation>();
+        _daliGroupRepository = instanceRepositoryPool.GetRepository<DaliGroupRepositoryImplementation>();
+    }
 
     public void Dispose()
     {

@@ -1,6 +1,5 @@
 using Torverex.Automation.Properties;
 using Torverex.DistributedData;
-using Torverex.Fundamentals.Collections;
 using Torverex.Model.Automation.Actions;
 using Torverex.Model.Automation.Scheduler;
 using Microsoft.Extensions.Logging;

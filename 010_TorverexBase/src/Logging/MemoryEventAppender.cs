@@ -261,7 +261,7 @@ namespace Torverex.Base.Logging
                     {
                         filteredEvents.Add(logEntry);
                     }
-                    else if (severityFilter.HasFlag(LogSeverityFilter.Warning) && logEntry.Severity == LogSeverity.Warning)
+                    else if (severityFilter.HasFlag(LogSeverityFilter.Warn) && logEntry.Severity == LogSeverity.Warn)
                     {
                         filteredEvents.Add(logEntry);
                     }

@@ -62,8 +62,14 @@ namespace Torverex.Base.Protection
     {
         NotLicensed = 0x00,
         DemoLicense = 0x10,
+        // The shared-licence device reports this level while nothing is shared, where the readable
+        // stack reports DemoLicense; both must leave the consolidated level unraised.
+        StandardLicense = DemoLicense,
         FullLicense = 0x11,
         FullLicenseContentManagementSystem = 0x12,
+        // The two stacks name the content management level differently.
+        ContentManagementLicense = FullLicenseContentManagementSystem,
+        ProfessionalLicense = FullLicenseContentManagementSystem,
         DeveloperLicense = 0x14
     }
 

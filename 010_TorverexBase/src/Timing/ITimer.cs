@@ -9,5 +9,6 @@ namespace Torverex.Base.Timing
         bool IsRunning { get; }
         bool Start();
         void Stop();
+        event System.EventHandler Tick;
     }
 }

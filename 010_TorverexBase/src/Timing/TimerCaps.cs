@@ -9,7 +9,7 @@ namespace Torverex.Base.Timing
   [StructLayout(LayoutKind.Sequential)]
   internal struct TimerCaps
   {
-    public int periodMin;
-    public int periodMax;
+    public int PeriodMin;
+    public int PeriodMax;
   }
 }

@@ -22,13 +22,13 @@ namespace Torverex.Base.Timing {
 		private readonly TimeCallback lowLevelCallback;
 		private volatile bool disposed;
 
-		private static TimeCaps capabilities;
+		private static TimerCaps capabilities;
 		private static bool isCapabilitiesFetched;
 
 		private bool isRunning;
 
 		[DllImport("winmm.dll", CallingConvention = CallingConvention.StdCall)]
-		static extern int timeGetDevCaps(ref TimeCaps capabilities, int size);
+		static extern int timeGetDevCaps(ref TimerCaps capabilities, int size);
 
 		[DllImport("winmm.dll", CallingConvention = CallingConvention.StdCall)]
 		static extern int timeSetEvent(int msDelay, int msResolution, TimeCallback callback, int user, int eventType);
@@ -120,7 +120,7 @@ namespace Torverex.Base.Timing {
 			private set => this.isRunning = value;
 		}
 
-		public static TimeCaps Capabilities => capabilities;
+		public static TimerCaps Capabilities => capabilities;
 
 		public bool Start() {
 			if (this.disposed) {

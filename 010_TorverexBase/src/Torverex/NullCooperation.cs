@@ -1,7 +1,6 @@
 using Autofac;
 using Torverex.Base.Cooperation;
 using Torverex.Contracts;
-using Torverex.Contracts.Scripting;
 
 
 

@@ -1,4 +1,5 @@
 using System;
+using Torverex.Base.Properties;
 
 // ReSharper disable once CheckNamespace
 namespace Torverex.Base.Utils

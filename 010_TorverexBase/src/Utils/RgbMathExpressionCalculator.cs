@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Flee.PublicTypes;
+using Torverex.Base.Properties;
 
 namespace Torverex.Base.Utils
 {

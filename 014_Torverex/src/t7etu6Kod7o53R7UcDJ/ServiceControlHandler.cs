@@ -1,7 +1,7 @@
 using Torverex.HostedService.ServiceInterop;
 using System;
 
-namespace t7etu6Kod7o53R7UcDJ
+namespace Torverex.HostedService.ServiceInterop
 {
     internal delegate int ServiceControlHandler(ServiceControlCommand control, uint eventType, IntPtr eventData, IntPtr eventContext);
 }

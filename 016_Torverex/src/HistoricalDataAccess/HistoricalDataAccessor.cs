@@ -6,6 +6,7 @@ using Torverex.DistributedData;
 using Torverex.DistributedData.NetCore;
 using Torverex.Fundamentals;
 using Torverex.Fundamentals.DependencyInjection;
+using Torverex.Fundamentals.Information;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -35,6 +36,21 @@ namespace HistoricalDataAccess
         private readonly IDisposable dataHubClientOptionsSubscription;
         private DataHubClientOptions dataHubClientOptions;
         private HistoricalDataOptions historicalDataOptions;
+
+        #endregion
+
+        #region Constructors
+
+        public HistoricalDataAccessor(IInstanceInformationProvider instanceInformationProvider, IOptionsMonitor<HistoricalDataOptions> historicalDataOptions, IOptionsMonitor<DataHubClientOptions> dataHubClientOptions)
+            : base(instanceInformationProvider.InstanceId, () => new HttpClient(new HttpClientHandler(), true), true)
+        {
+            this.historicalDataOptions = historicalDataOptions.CurrentValue;
+            this.dataHubClientOptions = dataHubClientOptions.CurrentValue;
+            this.historicalDataOptionsSubscription = historicalDataOptions.OnChange(this.OnHistoricalDataOptionsChanged);
+            this.dataHubClientOptionsSubscription = dataHubClientOptions.OnChange(this.OnDataHubClientOptionsChanged);
+
+            this.ConfigureClient();
+        }
 
         #endregion
 
@@ -76,19 +92,23 @@ namespace HistoricalDataAccess
             if (dataHub.IsEnabled && dataHub.Server != null)
             {
                 var serverUri = new Uri(dataHub.Server, UriKind.Absolute);
-                var scheme = serverUri.Scheme.Replace("http", "ws", StringComparison.OrdinalIgnoreCase);
 
-                base.SetupClient(true, $"{scheme}://{serverUri.Authority}/historicalDataHub", true, dataHub.UserName, dataHub.Password is null ? null : AesEncryption.Decrypt(Convert.FromBase64String(dataHub.Password), EncryptionKey, EncryptionIV), TimeSpan.FromDays(1d), TimeSpan.FromDays(30d), attempt, () => new HttpClient(new HttpClientHandler(), true));
+                base.SetupClient(true, $"{serverUri.Scheme}://{serverUri.Authority}", true, dataHub.UserName, dataHub.Password is null ? null : AesEncryption.Decrypt(Convert.FromBase64String(dataHub.Password), EncryptionKey, EncryptionIV), ToInfluxDuration(TimeSpan.FromDays(1d)), ToInfluxDuration(TimeSpan.FromDays(30d)), attempt);
             }
             else if (historical.IsEnabled)
             {
-                base.SetupClient(true, historical.RemoteUrl, false, historical.UserName, historical.Password is null ? null : AesEncryption.Decrypt(Convert.FromBase64String(historical.Password), EncryptionKey, EncryptionIV), historical.DataDownsampleAge ?? TimeSpan.FromDays(1d), historical.DataRetentionAge ?? TimeSpan.FromDays(30d), attempt, () => new HttpClient(new HttpClientHandler(), true));
+                base.SetupClient(true, historical.RemoteUrl, false, historical.UserName, historical.Password is null ? null : AesEncryption.Decrypt(Convert.FromBase64String(historical.Password), EncryptionKey, EncryptionIV), ToInfluxDuration(historical.DataDownsampleAge ?? TimeSpan.FromDays(1d)), ToInfluxDuration(historical.DataRetentionAge ?? TimeSpan.FromDays(30d)), attempt);
             }
             else
             {
-                base.SetupClient(false, default, false, default, default, TimeSpan.FromDays(1d), TimeSpan.FromDays(30d), attempt);
+                base.SetupClient(false, default, false, default, default, ToInfluxDuration(TimeSpan.FromDays(1d)), ToInfluxDuration(TimeSpan.FromDays(30d)), attempt);
             }
         }
+
+        /// <summary>
+        /// Writes a duration the way InfluxQL reads it, in whole hours (for example "24h").
+        /// </summary>
+        private static string ToInfluxDuration(TimeSpan timeSpan) => $"{(long)Math.Ceiling(timeSpan.TotalHours)}h";
 
         #endregion
     }

@@ -409,7 +409,7 @@ namespace A
 					var device = DeviceList[index];
 					if (device != null ? device.ProtocolType == protocolType : false)
 					{
-						if (addressType == DaliAddressType.ShortAddress && device.DY(address))
+						if (addressType == DaliAddressType.Single && device.DY(address))
 						{
 							return true;
 						}
@@ -816,7 +816,7 @@ namespace A
 			{
 				switch (device.ProtocolType)
 				{
-					case DaliProtocolType.D1:
+					case DaliProtocolType.DaliStandard:
 						countD1++;
 						break;
 
@@ -969,7 +969,7 @@ namespace A
 					}
 					break;
 
-				case DaliAddressType.ShortAddress:
+				case DaliAddressType.Single:
 					if (device.DY(address))
 					{
 						addressed = true;

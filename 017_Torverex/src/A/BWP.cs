@@ -74,17 +74,17 @@ namespace A
         if (protocolSetting == J)
         {
           scanAllProtocols = false;
-          protocolType = DaliProtocolType.ControlGear;
+          protocolType = DaliProtocolType.DaliStandard;
         }
         else if (protocolSetting == lp)
         {
           scanAllProtocols = false;
-          protocolType = DaliProtocolType.ControlDevice;
+          protocolType = DaliProtocolType.DaliInput;
         }
         else
         {
           scanAllProtocols = true;
-          protocolType = DaliProtocolType.ControlGear;
+          protocolType = DaliProtocolType.DaliStandard;
         }
       }
 
@@ -177,7 +177,7 @@ namespace A
     public BWP(VWP owner)
         : base(CRP.P(10742), owner)
     {
-      protocolType = DaliProtocolType.ControlGear;
+      protocolType = DaliProtocolType.DaliStandard;
       scanAllProtocols = false;
       deviceInfo = 0;
       shortAddress = 0;
@@ -202,11 +202,11 @@ namespace A
 
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           condition.Sequence = new FPP(null, this.LineEngine.get_F(), DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           condition.Sequence = new GKP(null, this.LineEngine.get_F(), DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
@@ -240,10 +240,10 @@ namespace A
       DaliDeviceType deviceType = default(DaliDeviceType);
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           deviceType = DaliDeviceType.ControlGear;
           break;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           deviceType = DaliDeviceType.ControlDevice;
           break;
       }
@@ -259,10 +259,10 @@ namespace A
     {
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           lastAddResult = this.LineEngine.Devices.S(new GWP(shortAddress, deviceInfo, this.LineEngine.Id, state, isGenericType, false, deviceType));
           return;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           lastAddResult = this.LineEngine.Devices.S(new KCP(shortAddress, deviceInfo, this.LineEngine.Id, state, isGenericType, false, deviceType));
           return;
       }
@@ -285,11 +285,11 @@ namespace A
 
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           condition.Sequence = new XPP(null, this.LineEngine.get_F(), DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           condition.Sequence = new HKP(null, this.LineEngine.get_F(), DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
@@ -363,9 +363,9 @@ namespace A
       // already has. Only control devices read a type code here.
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           return new UH((int)ScanTrigger.DeviceTypeRead, null);
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           if (!condition.Sequence.HasErrors && !condition.Sequence.HasCollisions)
           {
             deviceTypeCode = condition.Sequence.get_W();
@@ -433,7 +433,7 @@ namespace A
           return new UH((int)ScanTrigger.ProtocolChanged, null);
         }
 
-        if (protocolType == DaliProtocolType.ControlGear)
+        if (protocolType == DaliProtocolType.DaliStandard)
         {
           if (shortAddress == 0)
           {
@@ -456,7 +456,7 @@ namespace A
         // Moves from control gear to control devices only when all protocols are scanned.
         // ResetScan runs before the increment, so the reset is applied to the protocol that just
         // finished.
-        if (scanAllProtocols && protocolType < DaliProtocolType.ControlDevice)
+        if (scanAllProtocols && protocolType < DaliProtocolType.DaliInput)
         {
           this.ResetScan();
           protocolType++;
@@ -464,7 +464,7 @@ namespace A
           found = true;
         }
 
-        if (protocolType == DaliProtocolType.ControlDevice)
+        if (protocolType == DaliProtocolType.DaliInput)
         {
           if (shortAddress == 0)
           {
@@ -513,10 +513,10 @@ namespace A
           string protocolName = string.Empty;
           switch (protocolType)
           {
-            case DaliProtocolType.ControlGear:
+            case DaliProtocolType.DaliStandard:
               protocolName = CRP.P(10503);
               break;
-            case DaliProtocolType.ControlDevice:
+            case DaliProtocolType.DaliInput:
               protocolName = CRP.P(10518);
               break;
           }
@@ -574,14 +574,14 @@ namespace A
       mb = true;
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
-          this.LineEngine.Devices.S(DaliProtocolType.ControlGear, shortAddress, true);
-          condition.Sequence = new GPP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress, DaliAddressType.Broadcast, 255);
+        case DaliProtocolType.DaliStandard:
+          this.LineEngine.Devices.S(DaliProtocolType.DaliStandard, shortAddress, true);
+          condition.Sequence = new GPP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress, DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
-        case DaliProtocolType.ControlDevice:
-          this.LineEngine.Devices.S(DaliProtocolType.ControlDevice, shortAddress, true);
-          condition.Sequence = new MKP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress, DaliAddressType.Broadcast, 255);
+        case DaliProtocolType.DaliInput:
+          this.LineEngine.Devices.S(DaliProtocolType.DaliInput, shortAddress, true);
+          condition.Sequence = new MKP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress, DaliAddressType.Broadcast, 255);
           this.L(condition.Sequence);
           return;
       }
@@ -627,11 +627,11 @@ namespace A
 
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           condition.Sequence = new IPP(null, this.LineEngine.get_F(), shortAddress);
           this.L(condition.Sequence);
           return;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           condition.Sequence = new EKP(null, this.LineEngine.get_F(), shortAddress);
           this.L(condition.Sequence);
           return;
@@ -647,16 +647,16 @@ namespace A
 
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
+        case DaliProtocolType.DaliStandard:
           // Progress is reported as the current address within the range 0 to 64 before that
           // address is queried.
           this.LineEngine.S(DaliLineEngineEventArgs.DaliLineEngineEventType.ControlGearScanProgress, new DaliLineEngineEventArgs.DaliLineProgress(shortAddress, 0, 64));
-          condition.Sequence = new XPP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress);
+          condition.Sequence = new XPP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress);
           this.L(condition.Sequence);
           break;
-        case DaliProtocolType.ControlDevice:
+        case DaliProtocolType.DaliInput:
           this.LineEngine.S(DaliLineEngineEventArgs.DaliLineEngineEventType.ControlDeviceScanProgress, new DaliLineEngineEventArgs.DaliLineProgress(shortAddress, 0, 64));
-          condition.Sequence = new HKP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress);
+          condition.Sequence = new HKP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress);
           this.L(condition.Sequence);
           return;
       }
@@ -714,8 +714,8 @@ namespace A
       var protocol = protocolType;
       switch (protocol)
       {
-        case DaliProtocolType.ControlDevice:
-          condition.Sequence = new NKP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress);
+        case DaliProtocolType.DaliInput:
+          condition.Sequence = new NKP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress);
           this.L(condition.Sequence);
           return;
       }
@@ -730,11 +730,11 @@ namespace A
     {
       switch (protocolType)
       {
-        case DaliProtocolType.ControlGear:
-          this.L(new UPP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress));
+        case DaliProtocolType.DaliStandard:
+          this.L(new UPP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress));
           return;
-        case DaliProtocolType.ControlDevice:
-          this.L(new VAP(null, this.LineEngine.get_F(), DaliAddressType.Short, shortAddress));
+        case DaliProtocolType.DaliInput:
+          this.L(new VAP(null, this.LineEngine.get_F(), DaliAddressType.Single, shortAddress));
           return;
       }
     }

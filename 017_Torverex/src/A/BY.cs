@@ -5,7 +5,7 @@ namespace A
 {
   internal sealed class QueryMinLevelCommand : PG
   {
-    public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       // Query commands in this file share a pattern: they use kind PG.ZG.D and pass false as the
       // third base argument. Most of them also set K to 1. QueryMissingShortAddress sets K to 0,
@@ -18,7 +18,7 @@ namespace A
 
   internal sealed class QueryMissingShortAddressCommand : PG
   {
-    public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 150;
@@ -30,7 +30,7 @@ namespace A
 
   internal sealed class QueryPhysicalMinimumCommand : PG
   {
-    public QueryPhysicalMinimumCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryPhysicalMinimumCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 154;
@@ -40,7 +40,7 @@ namespace A
 
   internal sealed class QueryPowerFailureCommand : PG
   {
-    public QueryPowerFailureCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryPowerFailureCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 155;
@@ -50,7 +50,7 @@ namespace A
 
   internal sealed class QueryPowerOnLevelCommand : PG
   {
-    public QueryPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 163;
@@ -64,7 +64,7 @@ namespace A
   /// </summary>
   internal sealed class QueryRandomAddressHighCommand : PG
   {
-    public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 194;
@@ -74,7 +74,7 @@ namespace A
 
   internal sealed class QueryRandomAddressLowCommand : PG
   {
-    public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 196;
@@ -84,7 +84,7 @@ namespace A
 
   internal sealed class QueryRandomAddressMiddleCommand : PG
   {
-    public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 195;
@@ -94,7 +94,7 @@ namespace A
 
   internal sealed class QueryResetStateCommand : PG
   {
-    public QueryResetStateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryResetStateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 149;
@@ -104,7 +104,7 @@ namespace A
 
   internal sealed class QuerySceneLevelCommand : PG
   {
-    public QuerySceneLevelCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QuerySceneLevelCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       // Scene numbers of 16 or more mark the command invalid, yet it is still built: the mask
       // keeps only the low four bits, so scene 17 becomes scene 1 and its opcode is 177. Code that
@@ -126,7 +126,7 @@ namespace A
     /// This command is built with no address argument. Its first byte is a fixed code and not a
     /// device address, so any device that answers does so without being addressed.
     /// </summary>
-    public QueryShortAddressCommand() : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    public QueryShortAddressCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The fixed first byte takes the place of an address. The second byte is zero.
       this.O = (byte) 187;
@@ -140,7 +140,7 @@ namespace A
     /// This query runs at priority2, while most of the other queries run at priority5. It also
     /// leaves K at its default value.
     /// </summary>
-    public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 144;
@@ -149,7 +149,7 @@ namespace A
 
   internal sealed class QuerySystemFailureLevelCommand : PG
   {
-    public QuerySystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QuerySystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 164;
@@ -159,7 +159,7 @@ namespace A
 
   internal sealed class QueryVersionNumberCommand : PG
   {
-    public QueryVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public QueryVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 151;
@@ -173,7 +173,7 @@ namespace A
     /// This is one of the commands built with the third base argument set to true, like the
     /// stored-setting commands, while the search-address commands pass false.
     /// </summary>
-    public RandomiseCommand() : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public RandomiseCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 167;
       this.S = (byte) 0;
@@ -185,7 +185,7 @@ namespace A
 
   internal sealed class ReadMemoryLocationCommand : PG
   {
-    public ReadMemoryLocationCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority2, 0, (byte) 16)
+    public ReadMemoryLocationCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The memory location to read is taken from the data transfer register, so that register
       // must be loaded before this command is sent.
@@ -197,7 +197,7 @@ namespace A
 
   internal sealed class RecallMaxLevelCommand : PG
   {
-    public RecallMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority4, 0, (byte) 16)
+    public RecallMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 5;
@@ -206,7 +206,7 @@ namespace A
 
   internal sealed class RecallMinLevelCommand : PG
   {
-    public RecallMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority4, 0, (byte) 16)
+    public RecallMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 6;
@@ -215,7 +215,7 @@ namespace A
 
   internal sealed class RemoveFromGroupCommand : PG
   {
-    public RemoveFromGroupCommand(DaliAddressType addressType, byte address, byte group) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority3, 0, (byte) 16)
+    public RemoveFromGroupCommand(DaliAddressType addressType, byte address, byte group) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority3, 0, (byte) 16)
     {
       // The same rule holds for groups: a group of 16 or more clears IsValid, and the mask still
       // leaves a well-formed byte, so group 20 becomes group 4.
@@ -230,7 +230,7 @@ namespace A
 
   internal sealed class RemoveFromSceneCommand : PG
   {
-    public RemoveFromSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public RemoveFromSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       // A scene out of range clears IsValid. The masked value still builds an opcode, so the check
       // alone does not stop the frame from being sent.
@@ -245,7 +245,7 @@ namespace A
 
   internal sealed class ResetCommand : PG
   {
-    public ResetCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public ResetCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 32;
@@ -258,7 +258,7 @@ namespace A
   /// </summary>
   internal sealed class SearchAddressHighCommand : PG
   {
-    public SearchAddressHighCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public SearchAddressHighCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The fixed first byte marks which third of the search address is being sent. It is 177 for
       // the high byte, 179 for the middle byte and 181 for the low byte.
@@ -271,7 +271,7 @@ namespace A
 
   internal sealed class SearchAddressLowCommand : PG
   {
-    public SearchAddressLowCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public SearchAddressLowCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 181;
       this.S = value;
@@ -280,7 +280,7 @@ namespace A
 
   internal sealed class SearchAddressMiddleCommand : PG
   {
-    public SearchAddressMiddleCommand(byte value) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public SearchAddressMiddleCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 179;
       this.S = value;
@@ -294,7 +294,7 @@ namespace A
     /// value is read from the data transfer register, so the order matters: load the register
     /// first, then store.
     /// </summary>
-    public StoreDtrAsFadeRateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsFadeRateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 47;
@@ -304,7 +304,7 @@ namespace A
 
   internal sealed class StoreDtrAsFadeTimeCommand : PG
   {
-    public StoreDtrAsFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 46;
@@ -314,7 +314,7 @@ namespace A
 
   internal sealed class StoreDtrAsMaxLevelCommand : PG
   {
-    public StoreDtrAsMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 42;
@@ -324,7 +324,7 @@ namespace A
 
   internal sealed class StoreDtrAsMinLevelCommand : PG
   {
-    public StoreDtrAsMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 43;
@@ -334,7 +334,7 @@ namespace A
 
   internal sealed class StoreDtrAsPowerOnLevelCommand : PG
   {
-    public StoreDtrAsPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 45;
@@ -344,7 +344,7 @@ namespace A
 
   internal sealed class StoreDtrAsSceneCommand : PG
   {
-    public StoreDtrAsSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       // A scene out of range clears IsValid and is masked the same way as in the other scene
       // commands.
@@ -362,7 +362,7 @@ namespace A
 
   internal sealed class StoreDtrAsShortAddressCommand : PG
   {
-    public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 128;
@@ -372,7 +372,7 @@ namespace A
 
   internal sealed class StoreDtrAsSystemFailureLevelCommand : PG
   {
-    public StoreDtrAsSystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreDtrAsSystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 44;
@@ -386,7 +386,7 @@ namespace A
     /// The step and recall commands pass false as the third base argument, unlike the store
     /// commands, which pass true.
     /// </summary>
-    public StepDownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public StepDownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 4;
@@ -395,7 +395,7 @@ namespace A
 
   internal sealed class StepDownAndOffCommand : PG
   {
-    public StepDownAndOffCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public StepDownAndOffCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 7;
@@ -404,7 +404,7 @@ namespace A
 
   internal sealed class StepUpCommand : PG
   {
-    public StepUpCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public StepUpCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 3;
@@ -417,7 +417,7 @@ namespace A
     /// This command moves data the other way, from the device into the data transfer register. A
     /// later query or store can then read it from there.
     /// </summary>
-    public StoreActualLevelInDtrCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority2, 0, (byte) 16)
+    public StoreActualLevelInDtrCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 33;
@@ -430,7 +430,7 @@ namespace A
     /// <summary>
     /// Terminate uses a fixed first byte and no device address, like the other discovery commands.
     /// </summary>
-    public TerminateCommand() : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority2, 0, (byte) 16)
+    public TerminateCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 161;
       this.S = (byte) 0;
@@ -444,7 +444,7 @@ namespace A
   /// </summary>
   internal sealed class LedDisableCurrentProtectorCommand : PG
   {
-    public LedDisableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedDisableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 226;
@@ -453,7 +453,7 @@ namespace A
 
   internal sealed class LedEnableCurrentProtectorCommand : PG
   {
-    public LedEnableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedEnableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 225;
@@ -462,7 +462,7 @@ namespace A
 
   internal sealed class LedQueryCurrentProtectorActiveCommand : PG
   {
-    public LedQueryCurrentProtectorActiveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryCurrentProtectorActiveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 246;
@@ -471,7 +471,7 @@ namespace A
 
   internal sealed class LedQueryCurrentProtectorEnabledCommand : PG
   {
-    public LedQueryCurrentProtectorEnabledCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryCurrentProtectorEnabledCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 251;
@@ -480,7 +480,7 @@ namespace A
 
   internal sealed class LedQueryDimmingCurveCommand : PG
   {
-    public LedQueryDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 238;
@@ -489,7 +489,7 @@ namespace A
 
   internal sealed class LedQueryExtendedVersionNumberCommand : PG
   {
-    public LedQueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // byte.MaxValue, which is 255, is the highest second-byte value among the Led queries.
@@ -499,7 +499,7 @@ namespace A
 
   internal sealed class LedQueryFailureStatusCommand : PG
   {
-    public LedQueryFailureStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryFailureStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 241;
@@ -508,7 +508,7 @@ namespace A
 
   internal sealed class LedQueryFastFadeTimeCommand : PG
   {
-    public LedQueryFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 253;
@@ -517,7 +517,7 @@ namespace A
 
   internal sealed class LedQueryFeaturesCommand : PG
   {
-    public LedQueryFeaturesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryFeaturesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 240;
@@ -526,7 +526,7 @@ namespace A
 
   internal sealed class LedQueryGearTypeCommand : PG
   {
-    public LedQueryGearTypeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryGearTypeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 237;
@@ -535,7 +535,7 @@ namespace A
 
   internal sealed class LedQueryLoadDecreaseCommand : PG
   {
-    public LedQueryLoadDecreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryLoadDecreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 244;
@@ -544,7 +544,7 @@ namespace A
 
   internal sealed class LedQueryLoadIncreaseCommand : PG
   {
-    public LedQueryLoadIncreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryLoadIncreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 245;
@@ -553,7 +553,7 @@ namespace A
 
   internal sealed class LedQueryMinFastFadeTimeCommand : PG
   {
-    public LedQueryMinFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryMinFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 254;
@@ -562,7 +562,7 @@ namespace A
 
   internal sealed class LedQueryOpenCircuitCommand : PG
   {
-    public LedQueryOpenCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryOpenCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 243;
@@ -571,7 +571,7 @@ namespace A
 
   internal sealed class LedQueryOperatingModeCommand : PG
   {
-    public LedQueryOperatingModeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryOperatingModeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 252;
@@ -580,7 +580,7 @@ namespace A
 
   internal sealed class LedQueryPossibleOperatingModesCommand : PG
   {
-    public LedQueryPossibleOperatingModesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryPossibleOperatingModesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 239;
@@ -589,7 +589,7 @@ namespace A
 
   internal sealed class LedQueryReferenceMeasurementFailedCommand : PG
   {
-    public LedQueryReferenceMeasurementFailedCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryReferenceMeasurementFailedCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 250;
@@ -598,7 +598,7 @@ namespace A
 
   internal sealed class LedQueryReferenceRunningCommand : PG
   {
-    public LedQueryReferenceRunningCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryReferenceRunningCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 249;
@@ -607,7 +607,7 @@ namespace A
 
   internal sealed class LedQueryShortCircuitCommand : PG
   {
-    public LedQueryShortCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryShortCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 242;
@@ -616,7 +616,7 @@ namespace A
 
   internal sealed class LedQueryThermalOverloadCommand : PG
   {
-    public LedQueryThermalOverloadCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryThermalOverloadCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 248;
@@ -625,7 +625,7 @@ namespace A
 
   internal sealed class LedQueryThermalShutdownCommand : PG
   {
-    public LedQueryThermalShutdownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedQueryThermalShutdownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 247;
@@ -634,7 +634,7 @@ namespace A
 
   internal sealed class LedReferenceSystemPowerCommand : PG
   {
-    public LedReferenceSystemPowerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedReferenceSystemPowerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 224;
@@ -646,7 +646,7 @@ namespace A
     /// <summary>
     /// Unlike the other Led commands, this one passes true as the third base argument.
     /// </summary>
-    public LedSelectDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority5, 0, (byte) 16)
+    public LedSelectDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 227;
@@ -655,7 +655,7 @@ namespace A
 
   internal sealed class LedStoreDtrAsFastFadeTimeCommand : PG
   {
-    public LedStoreDtrAsFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public LedStoreDtrAsFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 228;
@@ -668,7 +668,7 @@ namespace A
     /// This is the same second byte, 226, as LedDisableCurrentProtectorCommand. Which command takes
     /// effect depends on the device that receives it.
     /// </summary>
-    public ColourActivateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourActivateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 226;
@@ -680,7 +680,7 @@ namespace A
     /// <summary>
     /// This is the only Colour command here that passes true as the third base argument.
     /// </summary>
-    public ColourAssignToLinkedChannelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, true, CommandPriority.priority5, 0, (byte) 16)
+    public ColourAssignToLinkedChannelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 245;
@@ -689,7 +689,7 @@ namespace A
 
   internal sealed class ColourTemperatureStepCoolerCommand : PG
   {
-    public ColourTemperatureStepCoolerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourTemperatureStepCoolerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 232;
@@ -698,7 +698,7 @@ namespace A
 
   internal sealed class ColourTemperatureStepWarmerCommand : PG
   {
-    public ColourTemperatureStepWarmerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourTemperatureStepWarmerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 233;
@@ -707,7 +707,7 @@ namespace A
 
   internal sealed class ColourCopyReportToTemporaryCommand : PG
   {
-    public ColourCopyReportToTemporaryCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.K, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourCopyReportToTemporaryCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 238;
@@ -716,7 +716,7 @@ namespace A
 
   internal sealed class ColourQueryAssignedColourCommand : PG
   {
-    public ColourQueryAssignedColourCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourQueryAssignedColourCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // This is the same second byte, 252, as LedQueryOperatingModeCommand.
@@ -726,7 +726,7 @@ namespace A
 
   internal sealed class ColourQueryStatusCommand : PG
   {
-    public ColourQueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.dali, PG.ZG.D, false, CommandPriority.priority5, 0, (byte) 16)
+    public ColourQueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // This is the same second byte, 248, as LedQueryThermalOverloadCommand.

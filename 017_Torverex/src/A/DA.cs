@@ -9,7 +9,7 @@ namespace A
 		internal DA(LH deviceAccessor, int commandNo, byte brightness_value)
 			: base(deviceAccessor, commandNo, null)
 		{
-			base.AddCommand(new JMY(brightness_value){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.High});
+			base.AddCommand(new JMY(brightness_value){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority4});
 		}
 	}
 }

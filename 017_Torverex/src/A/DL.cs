@@ -33,10 +33,10 @@ namespace A
 				switch (change)
 				{
 				case DL.BitChange.Set:
-					this.AddCommand(new CSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId, (byte)i));
+					this.AddCommand(new CSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId, (byte)i));
 					break;
 				case DL.BitChange.Cleared:
-					this.AddCommand(new FZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId, (byte)i));
+					this.AddCommand(new FZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId, (byte)i));
 					break;
 				}
 			}

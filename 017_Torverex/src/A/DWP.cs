@@ -152,7 +152,7 @@ namespace A {
                 _deviceState = value;
                 // The board counts as available only for Dali1 devices that are online; every
                 // state change recomputes it.
-                IsBoardAvailable = ProtocolType == DaliProtocolType.Dali1 && _deviceState == DaliDeviceState.Online;
+                IsBoardAvailable = ProtocolType == DaliProtocolType.DaliStandard && _deviceState == DaliDeviceState.Online;
                 // The visualization is told only about actual changes, because equal values return
                 // early above.
                 if (DeviceVisualization != null) {
@@ -729,7 +729,7 @@ namespace A {
                 return false;
             }
             switch (@as) {
-                case DaliAddressType.ShortAddress:
+                case DaliAddressType.Single:
                     if (by == ShortAddress) {
                         return true;
                     }

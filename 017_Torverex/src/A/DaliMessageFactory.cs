@@ -66,19 +66,19 @@ namespace A
           GWP group = dbo as GWP;
           if (group != null)
           {
-            returnMessage.W(new IG(DaliAddressType.GroupAddress, (byte)group.PropObjShortAddress.L, (byte)group.pc.L));
+            returnMessage.W(new IG(DaliAddressType.Group, (byte)group.PropObjShortAddress.L, (byte)group.pc.L));
           }
           break;
         case EBP.W:
-          returnMessage.W(new XE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new XE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.S:
-          returnMessage.W(new DE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new YE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new TE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new DE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new YE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new TE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.V:
-          returnMessage.W(new RE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new RE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.J:
           GWP gap = dbo as GWP;
@@ -95,40 +95,40 @@ namespace A
           }
           break;
         case EBP.U:
-          returnMessage.W(new EE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new LE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new EE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new LE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.O:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new FN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new FN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.F:
-          returnMessage.W(new ME(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new ME(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.M:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new XN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new XN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.Q:
-          returnMessage.W(new FE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new FE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.H:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new MN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new MN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.N:
-          returnMessage.W(new HE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new HE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.E:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new QN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new QN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.L:
-          returnMessage.W(new QE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new QE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.T:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new HN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new HN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.D:
           // This case drops the message created above and returns a JKP that carries only the
@@ -137,7 +137,7 @@ namespace A
           break;
         case EBP.I:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new GN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new GN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.BP:
           // This case drops the message created above and returns a UKP that carries only the
@@ -145,10 +145,10 @@ namespace A
           returnMessage = new UKP(command, messageId, (byte)dbo.PropObjShortAddress.L);
           break;
         case EBP.PP:
-          returnMessage.W(new IN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new IN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.KP:
-          returnMessage.W(new VE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new VE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.AP:
           GWP keyInstanceParent = dbo as GWP;
@@ -171,12 +171,12 @@ namespace A
               {
                 break;
               }
-              returnMessage.W(new EN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance));
+              returnMessage.W(new EN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance));
             }
             else
             {
               returnMessage.W(new KL(keyInstanceParent.pt[keyInstance].L));
-              returnMessage.W(new NN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance));
+              returnMessage.W(new NN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance));
             }
           }
           break;
@@ -188,45 +188,45 @@ namespace A
           byte keyInstance2 = (byte)command.P["KeyInstanceNumber"];
           if (keyInstance2 < 16)
           {
-            returnMessage.W(new NE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance2));
+            returnMessage.W(new NE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance2));
           }
           break;
         case EBP.RP:
           returnMessage.W(new XL((byte)6));
-          returnMessage.W(new YL(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new YL(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.CP:
           returnMessage.W(new KL((byte)command.T));
           returnMessage.W(new XL((byte)6));
-          returnMessage.W(new EL(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new EL(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.SP:
           returnMessage.W(new XL((byte)6));
-          returnMessage.W(new DL(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new DL(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.VP:
           returnMessage.W(new XL((byte)6));
-          returnMessage.W(new UT(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new UT(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.JP:
           returnMessage.W(new KL((byte)command.T));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new SY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new SY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.UP:
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new JY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new JY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.ZP:
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new OY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new OY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.OP:
           returnMessage.W(new KL((byte)2));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new XY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new SE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new UE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new XY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new SE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new UE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           // The values -1, 0 and 1 are appended to ib in this order after the three queries XY, SE
           // and UE. AddColourValueQuery uses the same queries and the same ib values, so a change
           // here should likely be mirrored there.
@@ -252,7 +252,7 @@ namespace A
             {
               break;
             }
-            returnMessage.W(new EN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance3));
+            returnMessage.W(new EN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance3));
             break;
           }
           ZCP levelCommand = command as ZCP;
@@ -265,9 +265,9 @@ namespace A
           returnMessage.W(new KL((byte)(level & 0xFF)));
           returnMessage.W(new FL((byte)((level >> 8) & 0xFF)));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new TT(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new TT(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           returnMessage.W(new KL(keyInstanceParent2.pt[keyInstance3].L));
-          returnMessage.W(new NN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance3));
+          returnMessage.W(new NN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance3));
           break;
         case EBP.MP:
           AddColourValueSetter(returnMessage, dbo, command, GG.FG.S);
@@ -296,14 +296,14 @@ namespace A
         case EBP.YP:
           returnMessage.W(new KL((byte)command.T));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new KY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new KY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.DP:
           returnMessage.W(new KL((byte)command.T));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new VY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new VY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new HT(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new HT(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.IP:
           GWP ligApp2 = dbo as GWP;
@@ -322,7 +322,7 @@ namespace A
             {
               break;
             }
-            returnMessage.W(new EN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance4));
+            returnMessage.W(new EN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance4));
             break;
           }
           byte red, green, blue, white;
@@ -336,36 +336,36 @@ namespace A
           returnMessage.W(new FL(DaliGeneric.ConvertArcPercentToByte(dbo.CurrentDimmingCurve, green / 2.55, false)));
           returnMessage.W(new ML(DaliGeneric.ConvertArcPercentToByte(dbo.CurrentDimmingCurve, blue / 2.55, false)));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new BY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new BY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           returnMessage.W(new KL(DaliGeneric.ConvertArcPercentToByte(dbo.CurrentDimmingCurve, white / 2.55, false)));
           returnMessage.W(new XL((byte)8));
-          returnMessage.W(new PY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new PY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           // The stored key instance value is loaded last, so that NN refers to the colour values
           // set just before it.
           returnMessage.W(new KL(ligApp2.pt[keyInstance4].L));
-          returnMessage.W(new NN(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, keyInstance4));
+          returnMessage.W(new NN(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, keyInstance4));
           break;
         case EBP.PK:
           returnMessage.W(new KL((byte)command.T));
-          returnMessage.W(new TY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new TY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.KK:
-          returnMessage.W(new PD(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new PD(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.AK:
-          returnMessage.W(new ZI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new VI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new SI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new ZI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new VI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new SI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.WK:
-          returnMessage.W(new LD(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new LD(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.CK:
-          returnMessage.W(new YD(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new YD(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.RK:
-          returnMessage.W(new AI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new TD(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new AI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new TD(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           // The values 1 and 0 are appended to ib in this order after the AI and TD queries.
           returnMessage.ib.Add(1);
           returnMessage.ib.Add(0);
@@ -382,31 +382,31 @@ namespace A
           byte lowByte = (byte)(wordCommand.L & 0xFF);
           returnMessage.W(new DI(highByte));
           returnMessage.W(new OI(lowByte));
-          returnMessage.W(new CBP(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, 0));
+          returnMessage.W(new CBP(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, 0));
           break;
         case EBP.VK:
-          returnMessage.W(new MD(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new MD(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.ZK:
-          returnMessage.W(new RI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new RI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.JK:
-          returnMessage.W(new CI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new CI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         case EBP.UK:
-          returnMessage.W(new CI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-          returnMessage.W(new RI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new CI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new RI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           // The values 1 and 0 are appended to ib in this order after the CI and RI queries, the
           // same as in the RK case.
           returnMessage.ib.Add(1);
           returnMessage.ib.Add(0);
           break;
         case EBP.OK:
-          returnMessage.W(new KBP(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, 0));
-          returnMessage.W(new PBP(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L, 0));
+          returnMessage.W(new KBP(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, 0));
+          returnMessage.W(new PBP(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L, 0));
           break;
         case EBP.XK:
-          returnMessage.W(new BI(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+          returnMessage.W(new BI(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
           break;
         // Any sequence type without a case throws, and this includes EBP.P. Where default sits
         // among the cases does not change which case is matched.
@@ -473,7 +473,7 @@ namespace A
         message.W(new FL((byte)((level >> 8) & 0xFF)));
         message.W(new ML((byte)valueType));
         message.W(new XL((byte)8));
-        message.W(new RY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+        message.W(new RY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
       }
     }
 
@@ -487,9 +487,9 @@ namespace A
       {
         message.W(new KL((byte)valueType));
         message.W(new XL((byte)8));
-        message.W(new XY(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-        message.W(new SE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
-        message.W(new UE(DaliAddressType.GroupAddress, (byte)dbo.PropObjShortAddress.L));
+        message.W(new XY(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+        message.W(new SE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
+        message.W(new UE(DaliAddressType.Group, (byte)dbo.PropObjShortAddress.L));
         message.ib.Add(-1);
         message.ib.Add(0);
         message.ib.Add(1);
@@ -779,7 +779,7 @@ namespace A
     {
       // The KL and YN pair is added only when GG.P yields an address. Otherwise the message is
       // created with an empty sequence.
-      if (GG.P(targetAddressType, groupOrShortAddress, true, DaliProtocolType.DALI, out byte adr))
+      if (GG.P(targetAddressType, groupOrShortAddress, true, DaliProtocolType.DaliStandard, out byte adr))
       {
         W(new KL(adr));
         W(new YN(addressType, ownerShortAddress));
@@ -847,9 +847,9 @@ namespace A
                         : base(command, messageId, null)
     {
       // These are the same three objects, in the same order, as the EBP.S case of TBP.P.
-      W(new DE(DaliAddressType.GroupAddress, shortAddress));
-      W(new YE(DaliAddressType.GroupAddress, shortAddress));
-      W(new TE(DaliAddressType.GroupAddress, shortAddress));
+      W(new DE(DaliAddressType.Group, shortAddress));
+      W(new YE(DaliAddressType.Group, shortAddress));
+      W(new TE(DaliAddressType.Group, shortAddress));
     }
   }
 

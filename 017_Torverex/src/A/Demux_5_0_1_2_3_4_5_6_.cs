@@ -257,7 +257,7 @@ namespace A
 			Byte encoded;
 			// Commands are only queued when the source address can be encoded; otherwise the
 			// command stays empty.
-			if(GG.P(sourceType, sourceAddress, true, DaliProtocolType.ControlDevice, out encoded))
+			if(GG.P(sourceType, sourceAddress, true, DaliProtocolType.DaliInput, out encoded))
 			{
 				W(new OI(encoded));
 				W(new XD(targetType, targetAddress));

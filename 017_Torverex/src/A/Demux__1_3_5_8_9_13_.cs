@@ -202,7 +202,7 @@ namespace A
 		/// Properties are built with their defaults and ranges. Levels run 0..254, except the
 		/// failure and power-on levels, which allow 255; fade time and fade rate run 0..15.
 		/// </summary>
-		public XAP(Byte address, Guid id, DaliDeviceType deviceType) : base(DaliProtocolType.ControlGear, address, id, deviceType)
+		public XAP(Byte address, Guid id, DaliDeviceType deviceType) : base(DaliProtocolType.DaliStandard, address, id, deviceType)
 		{
 			ja = new ZCP(Properties, DaliDevicePropertyIds.PropIdMemberOfGroups, DH.YH.P, TBP.EBP.P, TBP.EBP.P, 0, 0, 65535, DH.TH.U, 0, false, null);
 			jb = new FWP(Properties, DaliDevicePropertyIds.PropIdMinLevel, DH.YH.P, TBP.EBP.P, TBP.EBP.P, ((Byte)0), ((Byte)0), ((Byte)254), DH.TH.W, 0, false, null, 0.00001);

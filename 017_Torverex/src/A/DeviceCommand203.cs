@@ -9,7 +9,7 @@ namespace A
     /// </summary>
     internal sealed class DeviceCommand203 : GG
     {
-        public DeviceCommand203(DaliAddressType addressType, byte address, byte instance) : base(DaliProtocolType.Dali24Bit, GG.VG.K, false, CommandPriority.Priority5, 0, 24)
+        public DeviceCommand203(DaliAddressType addressType, byte address, byte instance) : base(DaliProtocolType.DaliInput, GG.VG.K, false, CommandPriority.Priority5, 0, 24)
         {
             set_J(this.P(addressType, address, true));
             set_K((byte)203);

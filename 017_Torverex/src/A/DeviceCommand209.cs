@@ -9,7 +9,7 @@ namespace A
     /// </summary>
     internal sealed class DeviceCommand209 : GG
     {
-        public DeviceCommand209(DaliAddressType addressType, byte address, byte instance) : base(DaliProtocolType.Dali24Bit, GG.VG.P, true, CommandPriority.Priority2, 0, 24)
+        public DeviceCommand209(DaliAddressType addressType, byte address, byte instance) : base(DaliProtocolType.DaliInput, GG.VG.P, true, CommandPriority.Priority2, 0, 24)
         {
             set_J(this.P(addressType, address, true));
             set_K((byte)209);

@@ -10,9 +10,9 @@ namespace A
 			: base(deviceAccessor, commandNo, null)
 		{
 			// All three go to the same device, and the queue order is the send order.
-			base.AddCommand(new VVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
-			base.AddCommand(new BVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
-			base.AddCommand(new NVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
+			base.AddCommand(new VVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
+			base.AddCommand(new BVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
+			base.AddCommand(new NVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
 		}
 	}
 }

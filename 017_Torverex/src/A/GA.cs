@@ -93,7 +93,7 @@ namespace A
             updateMode = AI.PI.S;
             deviceIndex = -1;
             continueLoop = false;
-            discoveryProtocol = DaliProtocolType.IEC;
+            discoveryProtocol = DaliProtocolType.DaliStandard;
             discoveryDueTime = -1;
             addressMemoryByte = true;
         }
@@ -280,7 +280,7 @@ namespace A
             // Setting the due time to 0 makes the next device selection start a discovery. This
             // method also restarts the discovery at IEC, whereas P keeps the current protocol.
             discoveryDueTime = 0;
-            discoveryProtocol = DaliProtocolType.IEC;
+            discoveryProtocol = DaliProtocolType.DaliStandard;
         }
 
         // Requests a discovery of unaddressed devices.
@@ -302,7 +302,7 @@ namespace A
             // For DALI24 devices, a closing sequence is sent for the bank that was just written.
             // This happens before the cursor moves on, because the sequence is built from the
             // current memoryBank.
-            if (protocolType == DaliProtocolType.DALI24)
+            if (protocolType == DaliProtocolType.DaliInput)
             {
                 stateCondition.Sequence = new YA(null,
                     LineEngine.NextSequenceTransactionId,
@@ -349,7 +349,7 @@ namespace A
 
             switch (SelectedDevice.ProtocolType)
             {
-                case DaliProtocolType.DALI24:
+                case DaliProtocolType.DaliInput:
                     if (addressMemoryByte)
                     {
                         stateCondition.Sequence = new KA(null,
@@ -386,7 +386,7 @@ namespace A
             {
                 switch (SelectedDevice.ProtocolType)
                 {
-                    case DaliProtocolType.DALI24:
+                    case DaliProtocolType.DaliInput:
                         stateCondition.Sequence = new KA(null,
                             LineEngine.NextSequenceTransactionId,
                             SelectedDevice.PropObjShortAddress.get_L(),
@@ -464,7 +464,7 @@ namespace A
         /// </summary>
         private JH EvaluateInstance(object state, KH leaveEdge)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.DALI24)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliInput)
             {
                 return new JH(
                     (int)WA.InstancesDone, null);
@@ -493,7 +493,7 @@ namespace A
         /// </summary>
         private JH EvaluateInstanceCount(object state, KH leaveEdge)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.DALI24)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliInput)
             {
                 return new JH(
                     (int)WA.InstancesDone, null);
@@ -518,7 +518,7 @@ namespace A
         /// </summary>
         private void CompleteInstanceQuery(object state, FH transition, JH input)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.DALI24)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliInput)
             {
                 return;
             }
@@ -545,12 +545,12 @@ namespace A
             var stateCondition = (UH.BH)transition.FinalState.ActionStateCondition ??
                 throw new NullReferenceException(QBY.K(9525));
 
-            if (SelectedDevice.ProtocolType == DaliProtocolType.DALI24
+            if (SelectedDevice.ProtocolType == DaliProtocolType.DaliInput
                 && instanceTypes.Count < 32 && instanceTypes.Count < instanceCount)
             {
                 stateCondition.Sequence = new RP(null,
                     LineEngine.NextSequenceTransactionId,
-                    DaliAddressType.ShortAddress,
+                    DaliAddressType.Single,
                     SelectedDevice.get_ShortAddress(),
                     (byte)instanceTypes.Count);
                 L(stateCondition.Sequence);
@@ -564,11 +564,11 @@ namespace A
 
             var stateCondition = (UH.BH)transition.FinalState.ActionStateCondition ??
                 throw new NullReferenceException(QBY.K(9525));
-            if (SelectedDevice.ProtocolType == DaliProtocolType.DALI24)
+            if (SelectedDevice.ProtocolType == DaliProtocolType.DaliInput)
             {
                 stateCondition.Sequence = new JP(null,
                     LineEngine.NextSequenceTransactionId,
-                    DaliAddressType.ShortAddress,
+                    DaliAddressType.Single,
                     SelectedDevice.get_ShortAddress());
                 L(stateCondition.Sequence);
             }
@@ -588,21 +588,21 @@ namespace A
                 throw new NullReferenceException(QBY.K(9525));
             switch (discoveryProtocol)
             {
-                case DaliProtocolType.IEC:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new JQ(null,
                         LineEngine.NextSequenceTransactionId,
                         DaliAddressType.Broadcast,
                         byte.MaxValue);
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI12:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new VL(null,
                         LineEngine.NextSequenceTransactionId,
                         DaliAddressType.Broadcast,
                         byte.MaxValue);
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI24:
+                case DaliProtocolType.DaliInput:
                     stateCondition.Sequence = new FP(null,
                         LineEngine.NextSequenceTransactionId,
                         DaliAddressType.Broadcast,
@@ -631,12 +631,12 @@ namespace A
                 result = true;
             // Discovery ends after a result with no errors, or after the fallback protocol has
             // also been tried. Only an IEC attempt that fails gets one retry.
-            if (result || discoveryProtocol != DaliProtocolType.IEC)
+            if (result || discoveryProtocol != DaliProtocolType.DaliStandard)
             {
                 // The discovery state is reset to IEC with no due time, so a new discovery only
                 // starts after L or P is called.
                 LineEngine.UnaddressedDevicesPresent = result;
-                discoveryProtocol = DaliProtocolType.IEC;
+                discoveryProtocol = DaliProtocolType.DaliStandard;
                 discoveryDueTime = -1;
                 return new JH(
                     (int)WA.Idle, null);
@@ -647,11 +647,11 @@ namespace A
 
             if (LineEngine.LineInputType == DaliLineInputType.High)
             {
-                discoveryProtocol = DaliProtocolType.DALI24;
+                discoveryProtocol = DaliProtocolType.DaliInput;
             }
             else
             {
-                discoveryProtocol = DaliProtocolType.DALI12;
+                discoveryProtocol = DaliProtocolType.DaliStandard;
             }
 
             return new JH(
@@ -672,19 +672,19 @@ namespace A
                 throw new NullReferenceException(QBY.K(9525));
             switch (SelectedDevice.ProtocolType)
             {
-                case DaliProtocolType.IEC:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new XQ(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.get_ShortAddress());
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI12:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new EL(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.get_ShortAddress());
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI24:
+                case DaliProtocolType.DaliInput:
                     stateCondition.Sequence = new VP(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.get_ShortAddress());
@@ -717,9 +717,9 @@ namespace A
                             SelectedDevice.PropObjRandomAddress.L(randomAddress, LH.QH.S, false, Guid.Empty);
                         switch (SelectedDevice.ProtocolType)
                         {
-                            case DaliProtocolType.IEC:
+                            case DaliProtocolType.DaliStandard:
                                 return new JH((int)WA.QueryDeviceTypes, null);
-                            case DaliProtocolType.DALI24:
+                            case DaliProtocolType.DaliInput:
                                 return new JH((int)WA.QueryInstances, null);
                         }
                     }
@@ -738,7 +738,7 @@ namespace A
         /// </summary>
         private void CompleteDeviceTypeQuery(object state, FH transition, JH input)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.IEC)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -765,7 +765,7 @@ namespace A
         /// </summary>
         private void QueryNextDeviceType(object state, FH transition, JH input)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.IEC)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -779,7 +779,7 @@ namespace A
             DaliRealBallastDeviceType ballastType = deviceTypesToQuery[deviceTypeIndex].K;
             stateCondition.Sequence = new FQ(null,
                 LineEngine.NextSequenceTransactionId,
-                DaliAddressType.ShortAddress,
+                DaliAddressType.Single,
                 SelectedDevice.get_ShortAddress(),
                 ballastType);
             L(stateCondition.Sequence);
@@ -790,7 +790,7 @@ namespace A
         /// </summary>
         private void QueryDeviceTypes(object state, FH transition, JH input)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.IEC)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -802,7 +802,7 @@ namespace A
             supportedDeviceTypes.Clear();
             stateCondition.Sequence = new RQ(null,
                 LineEngine.NextSequenceTransactionId,
-                DaliAddressType.ShortAddress,
+                DaliAddressType.Single,
                 SelectedDevice.get_ShortAddress());
             L(stateCondition.Sequence);
         }
@@ -812,7 +812,7 @@ namespace A
         /// </summary>
         private JH EvaluateNextDeviceType(object state, KH leaveEdge)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.IEC)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliStandard)
             {
                 return new JH(
                     (int)WA.DeviceTypesDone, null);
@@ -849,7 +849,7 @@ namespace A
         /// </summary>
         private JH EvaluateDeviceTypeQuery(object state, KH leaveEdge)
         {
-            if (SelectedDevice.ProtocolType != DaliProtocolType.IEC)
+            if (SelectedDevice.ProtocolType != DaliProtocolType.DaliStandard)
             {
                 return new JH(
                     (int)WA.DeviceTypesDone, null);
@@ -926,7 +926,7 @@ namespace A
         /// </summary>
         private void SelectNextDevice(object state, FH transition, JH input)
         {
-            SelectedDevice = LineEngine.Devices.S(ref deviceIndex, DaliProtocolType.Unknown, PropertyUpdatePriority,
+            SelectedDevice = LineEngine.Devices.S(ref deviceIndex, DaliProtocolType.None, PropertyUpdatePriority,
                 out updateMode);
             if (SelectedDevice != null)
             {
@@ -962,21 +962,21 @@ namespace A
                 throw new NullReferenceException(QBY.K(9525));
             switch (SelectedDevice.ProtocolType)
             {
-                case DaliProtocolType.IEC:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new GQ(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.PropObjShortAddress.get_L(),
                         memoryBank, memoryOffset);
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI12:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new GL(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.PropObjShortAddress.get_L(),
                         memoryBank, memoryOffset);
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI24:
+                case DaliProtocolType.DaliInput:
                     stateCondition.Sequence = new IP(null,
                         LineEngine.NextSequenceTransactionId,
                         SelectedDevice.PropObjShortAddress.get_L(),
@@ -1007,7 +1007,7 @@ namespace A
             }
             switch (SelectedDevice.ProtocolType)
             {
-                case DaliProtocolType.IEC:
+                case DaliProtocolType.DaliStandard:
                     if (addressMemoryByte)
                     {
                         stateCondition.Sequence = new GQ(null,
@@ -1023,7 +1023,7 @@ namespace A
                     }
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI12:
+                case DaliProtocolType.DaliStandard:
                     if (addressMemoryByte)
                     {
                         stateCondition.Sequence = new GL(null,
@@ -1039,7 +1039,7 @@ namespace A
                     }
                     L(stateCondition.Sequence);
                     break;
-                case DaliProtocolType.DALI24:
+                case DaliProtocolType.DaliInput:
                     if (addressMemoryByte)
                     {
                         stateCondition.Sequence = new IP(null,
@@ -1230,7 +1230,7 @@ namespace A
             // selected device.
             if (discoveryDueTime == 0L || (discoveryDueTime > 0L && discoveryDueTime < HighResolutionCounter.Microseconds))
             {
-                discoveryProtocol = DaliProtocolType.IEC;
+                discoveryProtocol = DaliProtocolType.DaliStandard;
                 return new JH(
                     (int)WA.Discover, null);
             }
@@ -1464,7 +1464,7 @@ namespace A
             {
                 switch (SelectedDevice.ProtocolType)
                 {
-                    case DaliProtocolType.IEC:
+                    case DaliProtocolType.DaliStandard:
                         if (CurrentProperty.Id ==
                             DaliDevicePropertyIds.PropIdStatus ||
                             CurrentProperty.Id ==
@@ -1474,7 +1474,7 @@ namespace A
                         }
                         break;
 
-                    case DaliProtocolType.DALI12:
+                    case DaliProtocolType.DaliStandard:
                         if (CurrentProperty.Id ==
                             DaliDevicePropertyIds.PropIdStatus ||
                             CurrentProperty.Id ==
@@ -1484,7 +1484,7 @@ namespace A
                         }
                         break;
 
-                    case DaliProtocolType.DALI24:
+                    case DaliProtocolType.DaliInput:
                         if (CurrentProperty.Id ==
                             DaliDevicePropertyIds.PropIdStatus ||
                             CurrentProperty.Id ==

@@ -72,7 +72,7 @@ namespace A
 
             switch (config.ProtocolType)
             {
-               case DaliProtocolType.ControlGear:
+               case DaliProtocolType.DaliStandard:
                   {
                      newDevice = new GWP
                      (
@@ -86,7 +86,7 @@ namespace A
                      );
                      break;
                   }
-               case DaliProtocolType.ControlDevice:
+               case DaliProtocolType.DaliInput:
                   {
                      newDevice = new KCP
                      (
@@ -363,7 +363,7 @@ namespace A
             {
                if (config.DeviceId == deviceId)
                {
-                  if (protocolType != DaliProtocolType.Unknown && protocolType != config.ProtocolType)
+                  if (protocolType != DaliProtocolType.None && protocolType != config.ProtocolType)
                   {
                      return null;
                   }

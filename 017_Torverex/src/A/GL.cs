@@ -13,7 +13,7 @@ namespace A
 			// Both value commands must be queued before XVY.
 			base.AddCommand(new KNY(startAddress));
 			base.AddCommand(new YNY(addressHigh));
-			base.AddCommand(new XVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, addressLow));
+			base.AddCommand(new XVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, addressLow));
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace A
 			// The order matters: both value commands must be in place before ZZY is sent.
 			base.AddCommand(new XSY(startAddress));
 			base.AddCommand(new QSY(addressHigh));
-			base.AddCommand(new ZZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, addressLow));
+			base.AddCommand(new ZZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, addressLow));
 		}
 	}
 }

@@ -470,7 +470,7 @@ internal sealed class GWP:DWP
     /// cell positions for GTIN, firmware and id.
     /// </summary>
     public GWP(byte address, uint randomAddress, Guid deviceGuid, DaliDeviceState state, bool flagA, bool flagB, DaliDeviceType deviceType)
-        : base(DaliProtocolType.ControlGear, address, randomAddress, deviceGuid, state, flagA, flagB, deviceType)
+        : base(DaliProtocolType.DaliStandard, address, randomAddress, deviceGuid, state, flagA, flagB, deviceType)
     {
         fadeKind = FadeKind.Configured;
         fadeRunningFlag = false;

@@ -11,7 +11,7 @@ namespace A
 		{
 			base.AddCommand(new OKY(dtr, l_address));
 			// Only RDY is marked high priority; OKY keeps the default priority.
-			base.AddCommand(new RDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, h_address){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.High});
+			base.AddCommand(new RDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, h_address){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority4});
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace A
 			// Both values must be queued before RRY so they are in place when it is sent.
 			base.AddCommand(new XSY((byte)level));
 			base.AddCommand(new ASY(8));
-			base.AddCommand(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, sceneIndex));
+			base.AddCommand(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, sceneIndex));
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace A
 		internal KL(LH deviceAccessor, int commandNo, byte deviceId)
 			: base(deviceAccessor, commandNo, null)
 		{
-			base.AddCommand(new ZZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
+			base.AddCommand(new ZZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace A
         public static string lk = QBY.K(8836);
         public static string N = QBY.K(8857);
         public static string ll = QBY.K(13174);
-        private DaliProtocolType protocolType = DaliProtocolType.Dalli;
+        private DaliProtocolType protocolType = DaliProtocolType.DaliStandard;
         private bool scanAllProtocols = false;
         private byte shortAddress = 0;
         private uint searchAddress = 0;
@@ -72,17 +72,17 @@ namespace A
                 if (string1 == J)
                 {
                     this.scanAllProtocols = false;
-                    this.protocolType = DaliProtocolType.Dalli;
+                    this.protocolType = DaliProtocolType.DaliStandard;
                 }
                 else if (string1 == lk)
                 {
                     this.scanAllProtocols = false;
-                    this.protocolType = DaliProtocolType.DaliDT6;
+                    this.protocolType = DaliProtocolType.DaliStandard;
                 }
                 else if (string1 == N)
                 {
                     this.scanAllProtocols = false;
-                    this.protocolType = DaliProtocolType.DaliDT8;
+                    this.protocolType = DaliProtocolType.DaliStandard;
                 }
                 else if (string1 == ll)
                 {
@@ -90,20 +90,20 @@ namespace A
                     switch (LineEngine.LineInputType)
                     {
                         case DaliLineInputType.Dalli:
-                            this.protocolType = DaliProtocolType.DaliDT6;
+                            this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                         case DaliLineInputType.DaliDT6:
-                            this.protocolType = DaliProtocolType.DaliDT8;
+                            this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                         default:
-                            this.protocolType = DaliProtocolType.DaliDT;
+                            this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                     }
                 }
                 else
                 {
                     this.scanAllProtocols = true;
-                    this.protocolType = DaliProtocolType.Dalli;
+                    this.protocolType = DaliProtocolType.DaliStandard;
                 }
             }
 
@@ -194,7 +194,7 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                 {
                     if (LineEngine.LineInputType != DaliLineInputType.Dalli)
                         break;
@@ -203,7 +203,7 @@ namespace A
                     this.L(bh.Sequence);
                     break;
                 }
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                 {
                     if (LineEngine.LineInputType != DaliLineInputType.DaliDT6)
                         break;
@@ -230,15 +230,15 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new JQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new VL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new FP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
@@ -254,7 +254,7 @@ namespace A
             if (_bX != null && (!_bX.HasErrors || _bX.HasCollisions))
                 this.unaddressedFound = true;
 
-            return this.protocolType == DaliProtocolType.DaliDT6 || this.protocolType == DaliProtocolType.DaliDT8 ? new JH(15) : new JH(16);
+            return this.protocolType == DaliProtocolType.DaliStandard || this.protocolType == DaliProtocolType.DaliStandard ? new JH(15) : new JH(16);
         }
 
         private void AddCollidingDevice(object e, FH fh2, JH jh2)
@@ -262,13 +262,13 @@ namespace A
             DaliDeviceType deviceType = DaliDeviceType.Unknown;
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     deviceType = DaliDeviceType.Dali;
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     deviceType = DaliDeviceType.DaliBallast;
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     deviceType = DaliDeviceType.DaliLedDriver;
                     break;
             }
@@ -279,13 +279,13 @@ namespace A
         {
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     addressStatus = LineEngine.Devices.S(new EI(shortAddress, searchAddress, LineEngine.Id, e, by, false, @as));
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     addressStatus = LineEngine.Devices.S(new II(shortAddress, searchAddress, LineEngine.Id, e, by, false, @as));
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     addressStatus = LineEngine.Devices.S(new WI(shortAddress, searchAddress, LineEngine.Id, e, by, false, @as, new byte[0]));
                     break;
             }
@@ -301,15 +301,15 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new ZQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new NL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new BX(null, LineEngine.NextSequenceTransactionId, null);
                     bh.Sequence.M(new YDY(DaliAddressType.Broadcast, byte.MaxValue));
                     this.L(bh.Sequence);
@@ -357,9 +357,9 @@ namespace A
             BH stateCondition = (BH)kh.State.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     return new JH(5);
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     if (stateCondition.Sequence != null && !stateCondition.Sequence.HasErrors &&
                         !stateCondition.Sequence.HasCollisions)
                     {
@@ -367,7 +367,7 @@ namespace A
                         return new JH(5);
                     }
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     return new JH(5);
             }
             return new JH(6);
@@ -407,7 +407,7 @@ namespace A
                 if (this.presenceQueryPending)
                     return new JH(13);
                 
-                if (this.protocolType == DaliProtocolType.Dalli)
+                if (this.protocolType == DaliProtocolType.DaliStandard)
                 {
                     if (this.shortAddress == (byte)0)
                         LA.Log.Info(QBY.K(12393) + LineEngine.DisplayName + QBY.K(12482));
@@ -418,22 +418,22 @@ namespace A
                 if (this.shortAddress < (byte)64)
                     return new JH(2);
                 LineEngine.Devices.adq(this.protocolType);
-                if (this.scanAllProtocols && this.protocolType == DaliProtocolType.Dalli)
+                if (this.scanAllProtocols && this.protocolType == DaliProtocolType.DaliStandard)
                 {
                     this.ResetScan();
                     switch (LineEngine.LineInputType)
                     {
                         case DaliLineInputType.Dalli:
-                            this.protocolType = DaliProtocolType.DaliDT6;
+                            this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                         case DaliLineInputType.DaliDT6:
-                            this.protocolType = DaliProtocolType.DaliDT8;
+                            this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                     }
                     this.presenceQueryPending = true;
                     by = true;
                 }
-                if (this.protocolType == DaliProtocolType.DaliDT6 || this.protocolType == DaliProtocolType.DaliDT8)
+                if (this.protocolType == DaliProtocolType.DaliStandard || this.protocolType == DaliProtocolType.DaliStandard)
                 {
                     if (this.shortAddress == (byte)0)
                     {
@@ -478,13 +478,13 @@ namespace A
                     string str = string.Empty;
                     switch (this.protocolType)
                     {
-                        case DaliProtocolType.Dalli:
+                        case DaliProtocolType.DaliStandard:
                             str = QBY.K(12738);
                             break;
-                        case DaliProtocolType.DaliDT6:
+                        case DaliProtocolType.DaliStandard:
                             str = QBY.K(12753);
                             break;
-                        case DaliProtocolType.DaliDT8:
+                        case DaliProtocolType.DaliStandard:
                             str = QBY.K(12776);
                             break;
                     }
@@ -512,19 +512,19 @@ namespace A
             this.lx = true;
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
-                    LineEngine.Devices.S(DaliProtocolType.Dalli, this.shortAddress, true);
-                    bh.Sequence = new VQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
+                case DaliProtocolType.DaliStandard:
+                    LineEngine.Devices.S(DaliProtocolType.DaliStandard, this.shortAddress, true);
+                    bh.Sequence = new VQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT6:
-                    LineEngine.Devices.S(DaliProtocolType.DaliDT6, this.shortAddress, true);
-                    bh.Sequence = new RL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
+                case DaliProtocolType.DaliStandard:
+                    LineEngine.Devices.S(DaliProtocolType.DaliStandard, this.shortAddress, true);
+                    bh.Sequence = new RL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT8:
-                    LineEngine.Devices.S(DaliProtocolType.DaliDT6, this.shortAddress, true);
-                    bh.Sequence = new BP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
+                case DaliProtocolType.DaliStandard:
+                    LineEngine.Devices.S(DaliProtocolType.DaliStandard, this.shortAddress, true);
+                    bh.Sequence = new BP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Broadcast, byte.MaxValue);
                     this.L(bh.Sequence);
                     break;
             }
@@ -555,15 +555,15 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new XQ(null, LineEngine.NextSequenceTransactionId, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new EL(null, LineEngine.NextSequenceTransactionId, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     bh.Sequence = new VP(null, LineEngine.NextSequenceTransactionId, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
@@ -575,20 +575,20 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
+                case DaliProtocolType.DaliStandard:
                     LineEngine.M(DaliLineEngineEventArgs.DaliLineEngineEventType.Progress, new DaliLineEngineEventArgs.DaliLineProgress(this.shortAddress, 0.0, 64.0));
-                    bh.Sequence = new ZQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress);
+                    bh.Sequence = new ZQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT6:
+                case DaliProtocolType.DaliStandard:
                     LineEngine.M(DaliLineEngineEventArgs.DaliLineEngineEventType.Progress2, new DaliLineEngineEventArgs.DaliLineProgress(this.shortAddress, 0.0, 64.0));
-                    bh.Sequence = new NL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress);
+                    bh.Sequence = new NL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
-                case DaliProtocolType.DaliDT8:
+                case DaliProtocolType.DaliStandard:
                     LineEngine.M(DaliLineEngineEventArgs.DaliLineEngineEventType.Progress2, new DaliLineEngineEventArgs.DaliLineProgress(this.shortAddress, 0.0, 64.0));
                     bh.Sequence = new BX(null, LineEngine.NextSequenceTransactionId, null)
-                        .M(new YDY(DaliAddressType.Short, this.shortAddress));
+                        .M(new YDY(DaliAddressType.Single, this.shortAddress));
                     this.L(bh.Sequence);
                     break;
             }
@@ -624,8 +624,8 @@ namespace A
             BH bh = (BH)fh2.FinalState.ActionStateCondition ?? throw new NullReferenceException(QBY.K(9525));
             switch (this.protocolType)
             {
-                case DaliProtocolType.DaliDT6:
-                    bh.Sequence = new BL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress);
+                case DaliProtocolType.DaliStandard:
+                    bh.Sequence = new BL(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
                     this.L(bh.Sequence);
                     break;
             }
@@ -637,14 +637,14 @@ namespace A
         {
             switch (this.protocolType)
             {
-                case DaliProtocolType.Dalli:
-                    this.L(new SQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress));
+                case DaliProtocolType.DaliStandard:
+                    this.L(new SQ(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress));
                     break;
-                case DaliProtocolType.DaliDT6:
-                    this.L(new YP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress));
+                case DaliProtocolType.DaliStandard:
+                    this.L(new YP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress));
                     break;
-                case DaliProtocolType.DaliDT8:
-                    this.L(new EP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Short, this.shortAddress));
+                case DaliProtocolType.DaliStandard:
+                    this.L(new EP(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress));
                     break;
             }
         }

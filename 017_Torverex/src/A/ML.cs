@@ -15,7 +15,7 @@ namespace A
 			{
 				throw new ArgumentNullException(QBY.K(8784));
 			}
-			base.AddCommand(new NOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, group));
+			base.AddCommand(new NOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, group));
 		}
 
 		protected override void CompleteQuery()

@@ -9,49 +9,49 @@ namespace A
 		/// All 24-bit commands in this file share the ExtendedFrame type, High priority, a zero
 		/// fourth argument and a length of 24.
 		/// </summary>
-		public FMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public FMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			// In 24-bit frames the third argument of K is always false, and the value is put into
 			// N with no instance addressing.
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			// V holds the command code; classes that differ only in V share the same frame layout.
 			V = 13;
 		}
 	}
 	internal sealed class NMY : PG
 	{
-		public NMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public NMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 14;
 		}
 	}
 	internal sealed class VMY : PG
 	{
-		public VMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public VMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 10;
 		}
 	}
 	internal sealed class BMY : PG
 	{
-		public BMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public BMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 11;
 		}
 	}
 	internal sealed class EMY : PG
 	{
-		public EMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public EMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 15;
 		}
 	}
@@ -61,235 +61,235 @@ namespace A
 		/// The 24-bit commands that pass ZG.K also pass true as the third base argument, except XMY
 		/// and QMY, which pass false.
 		/// </summary>
-		public CMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public CMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 1;
 		}
 	}
 	internal sealed class UMY : PG
 	{
-		public UMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public UMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 2;
 		}
 	}
 	internal sealed class TMY : PG
 	{
-		public TMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public TMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 0;
 		}
 	}
 	internal sealed class HMY : PG
 	{
-		public HMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public HMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 3;
 		}
 	}
 	internal sealed class XMY : PG
 	{
-		public XMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.High, 0, 24)
+		public XMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 36;
 		}
 	}
 	internal sealed class QMY : PG
 	{
-		public QMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.High, 0, 24)
+		public QMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 32;
 		}
 	}
 	internal sealed class LMY : PG
 	{
-		public LMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public LMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 47;
 		}
 	}
 	internal sealed class PMY : PG
 	{
-		public PMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public PMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 44;
 		}
 	}
 	internal sealed class AMY : PG
 	{
-		public AMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public AMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 45;
 		}
 	}
 	internal sealed class IMY : PG
 	{
-		public IMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public IMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 46;
 		}
 	}
 	internal sealed class WMY : PG
 	{
-		public WMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public WMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 35;
 		}
 	}
 	internal sealed class GMY : PG
 	{
-		public GMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public GMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 33;
 		}
 	}
 	internal sealed class KSY : PG
 	{
-		public KSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public KSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 34;
 		}
 	}
 	internal sealed class YSY : PG
 	{
-		public YSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public YSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 61;
 		}
 	}
 	internal sealed class DSY : PG
 	{
-		public DSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public DSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 63;
 		}
 	}
 	internal sealed class MSY : PG
 	{
-		public MSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public MSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 60;
 		}
 	}
 	internal sealed class SSY : PG
 	{
-		public SSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public SSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 62;
 		}
 	}
 	internal sealed class OSY : PG
 	{
-		public OSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public OSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 50;
 		}
 	}
 	internal sealed class ZSY : PG
 	{
-		public ZSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public ZSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 49;
 		}
 	}
 	internal sealed class JSY : PG
 	{
-		public JSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public JSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 51;
 		}
 	}
 	internal sealed class RSY : PG
 	{
-		public RSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public RSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 48;
 		}
 	}
 	internal sealed class FSY : PG
 	{
-		public FSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public FSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 29;
 		}
 	}
 	internal sealed class NSY : PG
 	{
-		public NSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public NSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 30;
 		}
 	}
 	internal sealed class VSY : PG
 	{
-		public VSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.High, 0, 24)
+		public VSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 31;
 		}
 	}
 	internal sealed class BSY : PG
 	{
-		public BSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public BSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 17;
 		}
 	}
 	internal sealed class ESY : PG
 	{
-		public ESY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.High, 0, 24)
+		public ESY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
 			F = K(addressType, address, false);
-			N = K(DaliInpInstanceAddressType.None, value);
+			N = K(DaliInpInstanceAddressType.Device, value);
 			V = 16;
 		}
 	}
@@ -299,7 +299,7 @@ namespace A
 		/// This command is Medium priority and passes true as the third base argument, as do ISY
 		/// and GSY; the other 16-bit commands pass false.
 		/// </summary>
-		public CSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		public CSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Priority3, 0, 16)
 		{
 			// A value of 16 or more marks the command invalid, but the frame is still built from
 			// the low four bits, so 18 still yields a second byte of 98.
@@ -320,7 +320,7 @@ namespace A
 		/// USY is the only 16-bit command here with ZG.D outside the Silent group, and it runs at
 		/// Low priority.
 		/// </summary>
-		public USY() : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Low, 0, 16)
+		public USY() : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			// This is the only command here with no address or value parameter; both bytes are
 			// fixed at 169 and 0.
@@ -330,7 +330,7 @@ namespace A
 	}
 	internal sealed class TSY : PG
 	{
-		public TSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		public TSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
 			O = K(addressType, address, false);
 			// The value is sent unmasked and unchecked, so any byte from 0 to 255 reaches the bus
@@ -340,7 +340,7 @@ namespace A
 	}
 	internal sealed class HSY : PG
 	{
-		public HSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public HSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			// In 16-bit commands the third argument of K is true whenever the second byte is a
 			// fixed command code; TSY passes false and sends the caller's value as the second byte
@@ -351,7 +351,7 @@ namespace A
 	}
 	internal sealed class XSY : PG
 	{
-		public XSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public XSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = 163;
 			S = value;
@@ -362,7 +362,7 @@ namespace A
 	}
 	internal sealed class QSY : PG
 	{
-		public QSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public QSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = 195;
 			S = value;
@@ -371,7 +371,7 @@ namespace A
 	}
 	internal sealed class LSY : PG
 	{
-		public LSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public LSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = 197;
 			S = value;
@@ -380,7 +380,7 @@ namespace A
 	}
 	internal sealed class PSY : PG
 	{
-		public PSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		public PSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(9);
@@ -388,7 +388,7 @@ namespace A
 	}
 	internal sealed class ASY : PG
 	{
-		public ASY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public ASY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = 193;
 			S = value;
@@ -402,7 +402,7 @@ namespace A
 	}
 	internal sealed class ISY : PG
 	{
-		public ISY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		public ISY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Priority3, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(129);
@@ -410,7 +410,7 @@ namespace A
 	}
 	internal sealed class WSY : PG
 	{
-		public WSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.High, 0, 16)
+		public WSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
 			if (value >= 16)
 			{
@@ -425,7 +425,7 @@ namespace A
 	}
 	internal sealed class GSY : PG
 	{
-		public GSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Medium, 0, 16)
+		public GSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Priority3, 0, 16)
 		{
 			O = 165;
 			// Here the address goes in the second byte behind the fixed first byte 165, unlike the
@@ -435,7 +435,7 @@ namespace A
 	}
 	internal sealed class KOY : PG
 	{
-		public KOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public KOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(0);
@@ -443,7 +443,7 @@ namespace A
 	}
 	internal sealed class YOY : PG
 	{
-		public YOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public YOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(8);
@@ -451,7 +451,7 @@ namespace A
 	}
 	internal sealed class DOY : PG
 	{
-		public DOY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Low, 0, 16)
+		public DOY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = 183;
 			// Values 0 to 63 become (value << 1) | 1, so 5 gives 11 and 63 gives 127; 255 passes
@@ -471,7 +471,7 @@ namespace A
 		/// The commands with ZG.D and Silent priority share one layout: the address in the first
 		/// byte and a fixed code in the second.
 		/// </summary>
-		public MOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public MOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = 160;
@@ -482,7 +482,7 @@ namespace A
 	}
 	internal sealed class SOY : PG
 	{
-		public SOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public SOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = 152;
@@ -494,7 +494,7 @@ namespace A
 	}
 	internal sealed class OOY : PG
 	{
-		public OOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public OOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = 156;
@@ -504,7 +504,7 @@ namespace A
 	}
 	internal sealed class ZOY : PG
 	{
-		public ZOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public ZOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = 157;
@@ -514,7 +514,7 @@ namespace A
 	}
 	internal sealed class JOY : PG
 	{
-		public JOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public JOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(145);
@@ -522,7 +522,7 @@ namespace A
 	}
 	internal sealed class ROY : PG
 	{
-		public ROY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public ROY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(153);
@@ -531,7 +531,7 @@ namespace A
 	}
 	internal sealed class FOY : PG
 	{
-		public FOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public FOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(255);
@@ -540,7 +540,7 @@ namespace A
 	}
 	internal sealed class NOY : PG
 	{
-		public NOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public NOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(165);
@@ -549,7 +549,7 @@ namespace A
 	}
 	internal sealed class VOY : PG
 	{
-		public VOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public VOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(192);
@@ -558,7 +558,7 @@ namespace A
 	}
 	internal sealed class BOY : PG
 	{
-		public BOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public BOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(193);
@@ -567,7 +567,7 @@ namespace A
 	}
 	internal sealed class EOY : PG
 	{
-		public EOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public EOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(146);
@@ -576,7 +576,7 @@ namespace A
 	}
 	internal sealed class COY : PG
 	{
-		public COY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public COY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(147);
@@ -585,7 +585,7 @@ namespace A
 	}
 	internal sealed class UOY : PG
 	{
-		public UOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public UOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(148);
@@ -594,7 +594,7 @@ namespace A
 	}
 	internal sealed class TOY : PG
 	{
-		public TOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Silent, 0, 16)
+		public TOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
 			O = K(addressType, address, true);
 			S = (byte)(161);

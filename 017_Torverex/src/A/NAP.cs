@@ -37,7 +37,7 @@ namespace A
       internal CG M;
 
       public NAP(byte shortAddress, Guid deviceId, DaliDeviceType deviceType)
-         : base(DaliProtocolType.ControlDevice, shortAddress, deviceId, deviceType)
+         : base(DaliProtocolType.DaliInput, shortAddress, deviceId, deviceType)
       {
          this.P = new CG
          (

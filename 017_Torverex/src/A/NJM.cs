@@ -258,7 +258,7 @@ namespace A
         this.deviceState = value;
         // Protocol-online is derived from the state here. It holds only for Db1 devices that are
         // Online, and it is recomputed only when the state actually changes.
-        this.IsProtocolOnline = this.ProtocolType == DaliProtocolType.Db1 && this.deviceState == DaliDeviceState.Online;
+        this.IsProtocolOnline = this.ProtocolType == DaliProtocolType.DaliStandard && this.deviceState == DaliDeviceState.Online;
         // The state is passed twice, as field and as property; by this point both hold the new
         // value.
         this.stateListener?.M(this.ProtocolType, this.DeviceIdsSetNotInitialised, this.deviceState, this.isCommissioned, this.DeviceState, this.DeviceId, this.DeviceType);
@@ -1061,7 +1061,7 @@ namespace A
 
       switch (addressType)
       {
-        case DaliAddressType.ShortAddress:
+        case DaliAddressType.Single:
           // A short address that does not match falls through to return false.
           if ((int)protocolAddress == (int)this.ShortAddress)
           {
@@ -1071,7 +1071,7 @@ namespace A
           break;
         case DaliAddressType.Group:
           return this.VrifyGroupAndGetResponse(protocolAddress);
-        case DaliAddressType.BroadCast:
+        case DaliAddressType.Broadcast:
           // Broadcast reaches every device of the matching protocol.
           return true;
       }

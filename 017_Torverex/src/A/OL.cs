@@ -27,7 +27,7 @@ namespace A
 				this.sceneNo = (byte)value;
 				// The device id is queued in XSY before LZY, so it is in place when LZY is sent.
 				base.AddCommand(new XSY((byte)deviceAccessor.DeviceID));
-				base.AddCommand(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, sceneIndex, this.SceneNo));
+				base.AddCommand(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, sceneIndex, this.SceneNo));
 			}
 		}
 		// Properties

@@ -554,7 +554,7 @@ namespace A
 
         /// <summary>
         /// Gets first empty or offline slot in the device list \n
-        /// <see cref="DaliProtocolType.DALI"/>
+        /// <see cref="DaliProtocolType.DaliStandard"/>
         /// </summary>
         public byte V(DaliProtocolType protocol, byte startAddress)
         {
@@ -917,7 +917,7 @@ namespace A
             {
                 switch (dev.ProtocolType)
                 {
-                    case DaliProtocolType.DALI:
+                    case DaliProtocolType.DaliStandard:
                         dali++;
                         break;
 
@@ -1081,7 +1081,7 @@ namespace A
 
                     break;
 
-                case DaliAddressType.Short:
+                case DaliAddressType.Single:
                     if (device.J(address))
                     {
                         isFound = true;
@@ -1116,7 +1116,7 @@ namespace A
             // Protocol filtering applies only when DALI or DALI_2 is requested. Any other value,
             // None included, accepts devices of every protocol.
             if (protocol != DaliProtocolType.None &&
-                (protocol == DaliProtocolType.DALI ||
+                (protocol == DaliProtocolType.DaliStandard ||
                 protocol == DaliProtocolType.DALI_2) &&
                 device.ProtocolType != protocol)
             {
@@ -1142,7 +1142,7 @@ namespace A
             }
 
             if (protocol != DaliProtocolType.None &&
-                (protocol == DaliProtocolType.DALI ||
+                (protocol == DaliProtocolType.DaliStandard ||
                 protocol == DaliProtocolType.DALI_2) &&
                 device.ProtocolType != protocol)
             {

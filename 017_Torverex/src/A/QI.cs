@@ -1086,9 +1086,9 @@ namespace A
 
             switch (addressType)
             {
-                case DaliAddressType.ShortAddress:
+                case DaliAddressType.Single:
                     return value == ShortAddress;
-                case DaliAddressType.GroupAdress:
+                case DaliAddressType.Group:
                     return IsMemberOfGroup(value);
                 case DaliAddressType.Broadcast:
                     // Broadcast matches every device of the protocol, whatever value is passed.

@@ -677,7 +677,7 @@ namespace A
     {
       this.set_M((byte) 183);
       this.set_D(byte.MaxValue);
-      this.set_K(this.K(DaliAddressType.Short, shortAddress, true));
+      this.set_K(this.K(DaliAddressType.Single, shortAddress, true));
     }
   }
 

@@ -10,7 +10,7 @@ namespace A
   internal sealed class CompareCommand : PG
   {
     public CompareCommand()
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 3;
@@ -24,7 +24,7 @@ namespace A
     /// Offset and value are stored without checks, so every byte value from 0 to 255 is accepted.
     /// </summary>
     public DirectWriteMemoryCommand(byte offset, byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 197;
       D = offset;
@@ -35,7 +35,7 @@ namespace A
   internal sealed class SetDtr0Command : PG
   {
     public SetDtr0Command(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 48;
@@ -50,7 +50,7 @@ namespace A
     /// follow the parameter names, not the order of the assignments.
     /// </summary>
     public SetDtr1Dtr0Command(byte dtr0, byte dtr1)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 199;
       D = dtr1;
@@ -61,7 +61,7 @@ namespace A
   internal sealed class SetDtr1Command : PG
   {
     public SetDtr1Command(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 49;
@@ -76,7 +76,7 @@ namespace A
     /// assigned second.
     /// </summary>
     public SetDtr2Dtr1Command(byte dtr1, byte dtr2)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 201;
       D = dtr2;
@@ -87,7 +87,7 @@ namespace A
   internal sealed class SetDtr2Command : PG
   {
     public SetDtr2Command(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 50;
@@ -98,7 +98,7 @@ namespace A
   internal sealed class EnableWriteMemoryCommand : PG
   {
     public EnableWriteMemoryCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -109,7 +109,7 @@ namespace A
   internal sealed class IdentifyDeviceCommand : PG
   {
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Lowest, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -124,16 +124,16 @@ namespace A
     /// program and verify commands in this file act only on those devices.
     /// </summary>
     public InitialiseCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 1;
       switch (addressType)
       {
-        case DaliAddressType.BroadcastUnaddressed:
+        case DaliAddressType.Unaddressed:
           K = 127;
           return;
-        case DaliAddressType.Short:
+        case DaliAddressType.Single:
           // Only the low six bits are kept, so 0 to 63 pass unchanged and larger values wrap
           // instead of failing: 70 gives 6 and 64 gives 0.
           K = (byte)(address & 63);
@@ -157,7 +157,7 @@ namespace A
     /// VerifyShortAddressCommand can confirm the result.
     /// </summary>
     public ProgramShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 8;
@@ -168,7 +168,7 @@ namespace A
   internal sealed class QueryDeviceCapabilitiesCommand : PG
   {
     public QueryDeviceCapabilitiesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -179,7 +179,7 @@ namespace A
   internal sealed class QueryDeviceStatusCommand : PG
   {
     public QueryDeviceStatusCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -195,7 +195,7 @@ namespace A
     /// and 0x80 from 16To23 give 0x800001.
     /// </summary>
     public QueryEventFilter0To7Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -206,7 +206,7 @@ namespace A
   internal sealed class QueryEventFilter16To23Command : PG
   {
     public QueryEventFilter16To23Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.M, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -217,7 +217,7 @@ namespace A
   internal sealed class QueryEventFilter8To15Command : PG
   {
     public QueryEventFilter8To15Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.M, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -228,7 +228,7 @@ namespace A
   internal sealed class QueryEventPriorityCommand : PG
   {
     public QueryEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -239,7 +239,7 @@ namespace A
   internal sealed class QueryEventSchemeCommand : PG
   {
     public QueryEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -250,7 +250,7 @@ namespace A
   internal sealed class QueryFeatureTypeCommand : PG
   {
     public QueryFeatureTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -261,7 +261,7 @@ namespace A
   internal sealed class QueryInputValueCommand : PG
   {
     public QueryInputValueCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -272,11 +272,11 @@ namespace A
   internal sealed class QueryInputValueLatchCommand : PG
   {
     /// <summary>
-    /// This is the only command in this file at CommandPriority.Highest and the only one that sets
+    /// This is the only command in this file at CommandPriority.Priority4 and the only one that sets
     /// yp.
     /// </summary>
     public QueryInputValueLatchCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.M, false, CommandPriority.Highest, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority4, 0, 24)
     {
       yp = true;
       F = K(addressType, address, false);
@@ -288,7 +288,7 @@ namespace A
   internal sealed class QueryInstanceGroup1Command : PG
   {
     public QueryInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -299,7 +299,7 @@ namespace A
   internal sealed class QueryInstanceGroup2Command : PG
   {
     public QueryInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -310,7 +310,7 @@ namespace A
   internal sealed class QueryInstanceStatusCommand : PG
   {
     public QueryInstanceStatusCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -321,7 +321,7 @@ namespace A
   internal sealed class QueryInstanceTypeCommand : PG
   {
     public QueryInstanceTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -332,7 +332,7 @@ namespace A
   internal sealed class QueryMissingShortAddressCommand : PG
   {
     public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -343,7 +343,7 @@ namespace A
   internal sealed class QueryNumberOfInstancesCommand : PG
   {
     public QueryNumberOfInstancesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -354,7 +354,7 @@ namespace A
   internal sealed class QueryPrimaryInstanceGroupCommand : PG
   {
     public QueryPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -369,7 +369,7 @@ namespace A
     /// 0x12, M 0x34 and L 0x56 give 0x123456.
     /// </summary>
     public QueryRandomAddressHCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -380,7 +380,7 @@ namespace A
   internal sealed class QueryRandomAddressLCommand : PG
   {
     public QueryRandomAddressLCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -391,7 +391,7 @@ namespace A
   internal sealed class QueryRandomAddressMCommand : PG
   {
     public QueryRandomAddressMCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -402,7 +402,7 @@ namespace A
   internal sealed class QueryResolutionCommand : PG
   {
     public QueryResolutionCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -413,7 +413,7 @@ namespace A
   internal sealed class QueryShortAddressCommand : PG
   {
     public QueryShortAddressCommand()
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 10;
@@ -424,7 +424,7 @@ namespace A
   internal sealed class QueryVersionNumberCommand : PG
   {
     public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -435,7 +435,7 @@ namespace A
   internal sealed class RandomiseCommand : PG
   {
     public RandomiseCommand()
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 2;
@@ -450,7 +450,7 @@ namespace A
     /// through the bank.
     /// </summary>
     public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Medium, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority3, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -461,7 +461,7 @@ namespace A
   internal sealed class ResetCommand : PG
   {
     public ResetCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -476,7 +476,7 @@ namespace A
     /// tests. Send all three before comparing, because a stale byte shifts the searched range.
     /// </summary>
     public SearchAddrHCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 5;
@@ -487,7 +487,7 @@ namespace A
   internal sealed class SearchAddrLCommand : PG
   {
     public SearchAddrLCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 7;
@@ -498,7 +498,7 @@ namespace A
   internal sealed class SearchAddrMCommand : PG
   {
     public SearchAddrMCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 6;
@@ -509,7 +509,7 @@ namespace A
   internal sealed class SendTestframeCommand : PG
   {
     public SendTestframeCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 51;
@@ -524,7 +524,7 @@ namespace A
     /// transfer registers, so the DTR commands must be sent just before this one.
     /// </summary>
     public SetEventFilterCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -538,7 +538,7 @@ namespace A
     /// The new priority is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -552,7 +552,7 @@ namespace A
     /// The new scheme is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -566,7 +566,7 @@ namespace A
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -580,7 +580,7 @@ namespace A
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -594,7 +594,7 @@ namespace A
     /// The primary group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -608,7 +608,7 @@ namespace A
     /// The new short address is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -619,7 +619,7 @@ namespace A
   internal sealed class StartQuiescentModeCommand : PG
   {
     public StartQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -630,7 +630,7 @@ namespace A
   internal sealed class StopQuiescentModeCommand : PG
   {
     public StopQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, true, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -645,7 +645,7 @@ namespace A
     /// response until InitialiseCommand is sent again.
     /// </summary>
     public TerminateCommand()
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 0;
@@ -656,7 +656,7 @@ namespace A
   internal sealed class VerifyShortAddressCommand : PG
   {
     public VerifyShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 9;
@@ -671,7 +671,7 @@ namespace A
     /// stays in initialisation. The next search then finds the remaining devices.
     /// </summary>
     public WithdrawCommand()
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 4;
@@ -686,7 +686,7 @@ namespace A
     /// DTR0 by one. Write access must first be enabled with EnableWriteMemoryCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 32;
@@ -701,7 +701,7 @@ namespace A
   internal sealed class WriteMemoryLocationNoReplyCommand : PG
   {
     public WriteMemoryLocationNoReplyCommand(byte value)
-      : base(DaliProtocolType.InputDevice, PG.ZG.K, false, CommandPriority.High, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 33;
@@ -712,7 +712,7 @@ namespace A
   internal sealed class InstanceSpecificCommand : PG
   {
     public InstanceSpecificCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.InputDevice, PG.ZG.D, false, CommandPriority.Low, 0, 24)
+      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);

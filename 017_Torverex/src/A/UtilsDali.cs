@@ -198,7 +198,7 @@ namespace A
                     if (pelD != null)
                     {
                         //execute arc command               
-                        retval.M(new TSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pelD.PropObjShortAddress.L, pelD.pn.L));
+                        retval.M(new TSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pelD.PropObjShortAddress.L, pelD.pn.L));
                     }
 
                     break;
@@ -206,21 +206,21 @@ namespace A
 
                 case EDaliCommandQueueType.Std1GetArcValue:
                 {
-                    retval.M(new MOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new MOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetRandomAddress:
                 {
-                    retval.M(new IOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new WOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new AOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new IOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new WOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new AOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetVersionNo:
                 {
-                    retval.M(new SZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new SZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -245,8 +245,8 @@ namespace A
 
                 case EDaliCommandQueueType.Std1GetGroup:
                 {
-                    retval.M(new VOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new BOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new VOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new BOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -256,59 +256,59 @@ namespace A
                     // then the addressed store follows. The cast to byte keeps only the low 8 bits
                     // of P, so 300 would become 44.
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new XZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new XZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetMinLevel:
                 {
-                    retval.M(new HOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new HOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1SetMaxLevel:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new HZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new HZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetMaxLevel:
                 {
-                    retval.M(new TOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new TOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1SetSystemFailureLevel:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new AZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new AZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetSystemFailureLevel:
                 {
-                    retval.M(new MZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new MZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1SetPowerOnLevel:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new QZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new QZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetPowerOnLevel:
                 {
-                    retval.M(new POY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new POY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1SetFadeTime:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new TZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new TZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -321,7 +321,7 @@ namespace A
                 case EDaliCommandQueueType.Std1SetFadeRate:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new UZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new UZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -333,13 +333,13 @@ namespace A
 
                 case EDaliCommandQueueType.Std1GetStatus:
                 {
-                    retval.M(new DZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new DZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1GetDeviceType:
                 {
-                    retval.M(new ROY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new ROY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -365,7 +365,7 @@ namespace A
                                 //idle scene, write mask
                                 if (((A.LH)mel.qe[byScene]).L != A.LH.QH.S)
                                 {
-                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                                 }
                             }
                             else
@@ -374,7 +374,7 @@ namespace A
                                 // command. Swapping the two would make the store act on whatever
                                 // value was loaded before.
                                 retval.M(new XSY((byte)mel.qe[byScene].L));
-                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                             }
                         }
                     }
@@ -392,7 +392,7 @@ namespace A
 
                         if (byScene < 16)
                         {
-                            retval.M(new KZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                            retval.M(new KZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                         }
                     }
 
@@ -404,7 +404,7 @@ namespace A
                     // Each device-type-specific command has to come straight after the device-type
                     // selection. Putting any other command between them would break that pairing.
                     retval.M(new ASY(6));    //select device type
-                    retval.M(new ZJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new ZJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -414,21 +414,21 @@ namespace A
                 {
                     retval.M(new XSY((byte)setValue.P));
                     retval.M(new ASY(6));    //select device type
-                    retval.M(new WJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new WJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt6GetPossibleOperatingModes:
                 {
                     retval.M(new ASY(6));    //select device type
-                    retval.M(new HJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new HJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt6GetOperatingMode:
                 {
                     retval.M(new ASY(6));    //select device type
-                    retval.M(new TJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new TJY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -436,21 +436,21 @@ namespace A
                 {
                     retval.M(new XSY((byte)setValue.P));
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new PRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new PRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetGearFeaturesStatus:
                 {
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new NRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new NRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetColorTypeFeatures:
                 {
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new JRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new JRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -460,11 +460,11 @@ namespace A
                     // back.
                     retval.M(new XSY(2));    //read mask of feature type
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
 
                     //read dim physcical min/max if present
-                    retval.M(new SOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new OOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new SOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new OOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
 
                     // These three entries go into hq in the same order as the three responses
                     // queued above it. The consumer of hq depends on that order, so the two lists
@@ -491,7 +491,7 @@ namespace A
                                 //idle scene, write mask
                                 if ((int)((A.LH)mel.qe[byScene]).L < 2)
                                 {
-                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                                 }
                             }
                             else
@@ -505,13 +505,13 @@ namespace A
                                 retval.M(new QSY((byte)((ui >> 8) & 0xFF))); //temp MSB   
 
                                 retval.M(new ASY(8));    //select device type
-                                retval.M(new BRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
+                                retval.M(new BRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
 
                                 // The scene level is loaded last. That way the store-scene command
                                 // that follows picks up the level and not the colour bytes loaded
                                 // before it.
                                 retval.M(new XSY(mel.qe[byScene].L));
-                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                             }
                         }
                     }
@@ -572,7 +572,7 @@ namespace A
                     retval.M(new XSY((byte)setValue.P)); //data byte
 
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new URY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
+                    retval.M(new URY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
 
                     break;
                 }
@@ -582,12 +582,12 @@ namespace A
                     retval.M(new XSY((byte)setValue.P)); //data byte
 
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new YRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
+                    retval.M(new YRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
 
                     // The device type is selected again here because each device-type-specific
                     // command needs its own selection directly in front of it.
                     retval.M(new ASY(8));    //select device type
-                    retval.M(new KRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
+                    retval.M(new KRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0                           
 
                     break;
                 }
@@ -607,7 +607,7 @@ namespace A
                                 //idle scene, write mask
                                 if ((int)((A.LH)mel.qe[byScene]).L < 2)
                                 {
-                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                    retval.M(new NZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                                 }
                             }
                             else
@@ -623,7 +623,7 @@ namespace A
                                 retval.M(new LSY(Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(pqdCurrent.CurrentDimmingCurve, (((double)byB) / 2.55), false))); //DTR2 BLUE               
 
                                 retval.M(new ASY(8));    //select device type
-                                retval.M(new CRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0 to RGB RED
+                                retval.M(new CRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0 to RGB RED
 
                                 // The white byte reuses the first data slot. This only works
                                 // because the RGB values were already taken by the command queued
@@ -631,12 +631,12 @@ namespace A
                                 retval.M(new XSY(Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(pqdCurrent.CurrentDimmingCurve, (((double)byW) / 2.55), false))); //DTR0                                               
 
                                 retval.M(new ASY(8));    //select device type
-                                retval.M(new TRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L)); //DTR0 to RGB WAF
+                                retval.M(new TRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L)); //DTR0 to RGB WAF
 
                                 // As in the colour temperature scene case, the scene level is
                                 // loaded last so the scene store uses it.
                                 retval.M(new XSY(mel.qe[byScene].L));
-                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, byScene));
+                                retval.M(new LZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, byScene));
                             }
                         }
                     }
@@ -647,39 +647,39 @@ namespace A
                 case EDaliCommandQueueType.Std2SetExtendedFadeTime:
                 {
                     retval.M(new XSY((byte)setValue.P));
-                    retval.M(new HFY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new HFY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.Std2GetExtendedFadeTime:
                 {
-                    retval.M(new NFY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new NFY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
                 case EDaliCommandQueueType.OsmGetRandomAddress:
                 {
-                    retval.M(new VVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new BVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new NVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new VVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new BVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new NVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetVersionNo:
                 {
-                    retval.M(new TVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new TVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetPlugAndPlayType:
                 {
-                    retval.M(new RVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new RVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetConfigurationFeatures:
                 {
-                    retval.M(new INY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new GNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new INY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new GNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     // These two entries match, in order, the two queries queued above them.
                     retval.hq.Add(1);
                     retval.hq.Add(0);
@@ -701,33 +701,33 @@ namespace A
 
                     retval.M(new YNY(byHbHigh));
                     retval.M(new KNY(byHbLow));
-                    retval.M(new KBY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, 0));
+                    retval.M(new KBY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, 0));
 
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetStatus:
                 {
-                    retval.M(new UVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new UVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetEventLow:
                 {
-                    retval.M(new SVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new SVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetEventHigh:
                 {
-                    retval.M(new MVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new MVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetEventHighLow:
                 {
-                    retval.M(new MVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new SVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new MVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new SVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     // The high event is queued before the low one, and the markers 1 and 0 follow
                     // that same order.
                     retval.hq.Add(1);
@@ -739,35 +739,35 @@ namespace A
                 case EDaliCommandQueueType.OsmGetInputChannel0:
                 {
                     // Select Input Device 0
-                    retval.M(new HNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, 0));
+                    retval.M(new HNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, 0));
 
                     // Deselect Input Device
-                    retval.M(new TNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, 0));
+                    retval.M(new TNY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, 0));
                     break;
                 }
 
                 case EDaliCommandQueueType.OsmGetMasterResolution:
                 {
-                    retval.M(new ZVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new ZVY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
                 case EDaliCommandQueueType.InpGetRandomAddress:
                 {
-                    retval.M(new YDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new DDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
-                    retval.M(new KDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new YDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new DDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new KDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetVersionNo:
                 {
-                    retval.M(new ZDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new ZDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetDeviceStatus:
                 {
-                    retval.M(new YYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L));
+                    retval.M(new YYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L));
                     break;
                 }
 
@@ -777,27 +777,27 @@ namespace A
                     // first, and the three reads after it run at Response priority so their
                     // answers are collected right after it.
                     retval.hw = BX.VX.D;
-                    retval.M(new NYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new NYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     // The three reads are identical, so their number is part of how the answer is
                     // built. Adding or removing one changes that.
-                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L)
+                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L)
                     {
-                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Response
+                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority0
                     });
-                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L)
+                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L)
                     {
-                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Response
+                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority0
                     });
-                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L)
+                    retval.M(new VYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L)
                     {
-                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Response
+                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority0
                     });
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceResolution:
                 {
-                    retval.M(new SDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new SDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
@@ -806,26 +806,26 @@ namespace A
                     // Input device setters load their data byte with SKY and not XSY. The instance
                     // to address is taken from setValue.L.
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new PDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new PDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceEventScheme:
                 {
-                    retval.M(new ZYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new ZYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceEventPriority:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new LDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new LDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceEventPriority:
                 {
-                    retval.M(new OYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new OYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
@@ -838,20 +838,20 @@ namespace A
 
                     retval.M(new OKY((byte)(uiEventFilter & 0xff), (byte)((uiEventFilter >> 8) & 0xff)));
                     retval.M(new RKY((byte)((uiEventFilter >> 16) & 0xff)));
-                    retval.M(new QDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new QDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceEventFilter:
                 {
-                    retval.M(new DYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
-                    retval.M(new SYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L)
+                    retval.M(new DYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new SYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L)
                     {
-                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Response
+                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority0
                     });
-                    retval.M(new MYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L)
+                    retval.M(new MYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L)
                     {
-                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Response
+                        Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority0
                     });
                     break;
                 }
@@ -859,238 +859,238 @@ namespace A
                 case EDaliCommandQueueType.InpSetInstancePrimaryGroup:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new GDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new GDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePrimaryGroup:
                 {
-                    retval.M(new WYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new WYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceGroup1:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new ADY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new ADY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceGroup1:
                 {
-                    retval.M(new CYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new CYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceGroup2:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new IDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new IDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceGroup2:
                 {
-                    retval.M(new UYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new UYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceFeaturesSupported:
                 {
-                    retval.M(new RYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new RYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceStatus:
                 {
-                    retval.M(new TYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new TYY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceLsHysteresis:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new ZSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new ZSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceLsHysteresis:
                 {
-                    retval.M(new DSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new DSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceLsHysteresisMin:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new JSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new JSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceLsHysteresisMin:
                 {
-                    retval.M(new MSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new MSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceLsReportTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new RSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new RSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceLsReportTimer:
                 {
-                    retval.M(new SSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new SSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceLsDeadtimeTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new OSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new OSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceLsDeadtimeTimer:
                 {
-                    retval.M(new YSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new YSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceOsHoldTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new GMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new GMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceOsHoldTimer:
                 {
-                    retval.M(new AMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new AMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceOsReportTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new KSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new KSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceOsReportTimer:
                 {
-                    retval.M(new IMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new IMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceOsDeadtimeTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new WMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new WMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceOsDeadtimeTimer:
                 {
-                    retval.M(new PMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new PMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbShortTimerMin:
                 {
-                    retval.M(new BMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new BMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbDoubleTimerMin:
                 {
-                    retval.M(new FMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new FMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstancePbShortTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new TMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new TMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbShortTimer:
                 {
-                    retval.M(new VMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new VMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstancePbDoubleTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new CMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new CMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbDoubleTimer:
                 {
-                    retval.M(new RMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new RMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstancePbRepeatTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new UMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new UMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbRepeatTimer:
                 {
-                    retval.M(new NMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new NMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstancePbStuckTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new HMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new HMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstancePbStuckTimer:
                 {
-                    retval.M(new EMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new EMY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceAbIsSwitch:
                 {
-                    retval.M(new VSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new VSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceAbReportTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new ESY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new ESY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceAbReportTimer:
                 {
-                    retval.M(new NSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new NSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpSetInstanceAbDeadtimeTimer:
                 {
                     retval.M(new SKY((byte)setValue.P));
-                    retval.M(new BSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new BSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
                 case EDaliCommandQueueType.InpGetInstanceAbDeadtimeTimer:
                 {
-                    retval.M(new FSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqdCurrent.PropObjShortAddress.L, setValue.L));
+                    retval.M(new FSY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqdCurrent.PropObjShortAddress.L, setValue.L));
                     break;
                 }
 
@@ -1169,7 +1169,7 @@ namespace A
 
                 retval.M(new LSY((byte)tcVal));
                 retval.M(new ASY(8));    //select device type
-                retval.M(new LRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqd.PropObjShortAddress.L));
+                retval.M(new LRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqd.PropObjShortAddress.L));
             }
         }
 
@@ -1184,11 +1184,11 @@ namespace A
             {
                 retval.M(new XSY((byte)emVal));
                 retval.M(new ASY(8));    //select device type
-                retval.M(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqd.PropObjShortAddress.L));
+                retval.M(new RRY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqd.PropObjShortAddress.L));
 
                 //read dim physcical min/max if present
-                retval.M(new SOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqd.PropObjShortAddress.L));
-                retval.M(new OOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Short, pqd.PropObjShortAddress.L));
+                retval.M(new SOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqd.PropObjShortAddress.L));
+                retval.M(new OOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, pqd.PropObjShortAddress.L));
 
                 retval.hq.Add(-1);
                 retval.hq.Add(0);

@@ -9,9 +9,9 @@ namespace A
 		internal VP(LH deviceAccessor, int commandNo, byte deviceId)
 			: base(deviceAccessor, commandNo, null)
 		{
-			base.AddCommand(new YDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
-			base.AddCommand(new DDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
-			base.AddCommand(new KDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId));
+			base.AddCommand(new YDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
+			base.AddCommand(new DDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
+			base.AddCommand(new KDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId));
 		}
 	}
 }

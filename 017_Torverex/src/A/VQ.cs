@@ -12,7 +12,7 @@ namespace A
 		{
 			byte queryAddressByte;
 			// When PG.K rejects the query address, nothing is queued and the sequence stays empty.
-			if (PG.K(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.ControlGear, out queryAddressByte))
+			if (PG.K(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard, out queryAddressByte))
 			{
 				base.AddCommand(new XSY(queryAddressByte));
 				base.AddCommand(new PZY(addressType, address));

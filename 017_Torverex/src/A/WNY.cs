@@ -10,7 +10,7 @@ namespace A
     internal sealed class QueryLightSourceTypeCommand : PG
     {
         public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -27,7 +27,7 @@ namespace A
     internal sealed class QueryContentDtrCommand : PG
     {
         public QueryContentDtrCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -44,7 +44,7 @@ namespace A
     internal sealed class QueryContentDtr1Command : PG
     {
         public QueryContentDtr1Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -60,7 +60,7 @@ namespace A
     internal sealed class QueryContentDtr2Command : PG
     {
         public QueryContentDtr2Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -76,7 +76,7 @@ namespace A
     internal sealed class QueryControlGearPresentCommand : PG
     {
         public QueryControlGearPresentCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -92,7 +92,7 @@ namespace A
     internal sealed class QueryActualLevelCommand : PG
     {
         public QueryActualLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -104,7 +104,7 @@ namespace A
     internal sealed class QueryMaxLevelCommand : PG
     {
         public QueryMaxLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -119,7 +119,7 @@ namespace A
     internal sealed class QueryResetStateCommand : PG
     {
         public QueryResetStateCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -134,7 +134,7 @@ namespace A
     internal sealed class QueryPowerFailureCommand : PG
     {
         public QueryPowerFailureCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -150,7 +150,7 @@ namespace A
     internal sealed class QueryMissingShortAddressCommand : PG
     {
         public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -163,7 +163,7 @@ namespace A
     internal sealed class QueryDeviceTypeCommand : PG
     {
         public QueryDeviceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -179,7 +179,7 @@ namespace A
     internal sealed class QueryLimitErrorCommand : PG
     {
         public QueryLimitErrorCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -195,7 +195,7 @@ namespace A
     internal sealed class QueryRandomAddressHighCommand : PG
     {
         public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -208,7 +208,7 @@ namespace A
     internal sealed class QueryRandomAddressLowCommand : PG
     {
         public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -221,7 +221,7 @@ namespace A
     internal sealed class QueryRandomAddressMiddleCommand : PG
     {
         public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -238,7 +238,7 @@ namespace A
     internal sealed class QueryShortAddressCommand : PG
     {
         public QueryShortAddressCommand()
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             M = 187;
             D = 255;
@@ -249,7 +249,7 @@ namespace A
     internal sealed class QueryLampPowerOnCommand : PG
     {
         public QueryLampPowerOnCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -264,7 +264,7 @@ namespace A
     internal sealed class QueryStatusCommand : PG
     {
         public QueryStatusCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -276,7 +276,7 @@ namespace A
     internal sealed class QueryVersionNumberCommand : PG
     {
         public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -292,7 +292,7 @@ namespace A
     internal sealed class RandomiseCommand : PG
     {
         public RandomiseCommand()
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             M = 167;
             D = 255;
@@ -307,7 +307,7 @@ namespace A
     internal sealed class ReadMemoryLocationCommand : PG
     {
         public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -322,7 +322,7 @@ namespace A
     internal sealed class ResetCommand : PG
     {
         public ResetCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -338,7 +338,7 @@ namespace A
     internal sealed class SearchAddressHighCommand : PG
     {
         public SearchAddressHighCommand(byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 177;
             D = 255;
@@ -349,7 +349,7 @@ namespace A
     internal sealed class SearchAddressLowCommand : PG
     {
         public SearchAddressLowCommand(byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 181;
             D = 255;
@@ -360,7 +360,7 @@ namespace A
     internal sealed class SearchAddressMiddleCommand : PG
     {
         public SearchAddressMiddleCommand(byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 179;
             D = 255;
@@ -374,7 +374,7 @@ namespace A
     internal sealed class SetDtr1Command : PG
     {
         public SetDtr1Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 195;
@@ -389,7 +389,7 @@ namespace A
     internal sealed class ConfigurationCommand41 : PG
     {
         public ConfigurationCommand41(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -400,7 +400,7 @@ namespace A
     internal sealed class ConfigurationCommand42 : PG
     {
         public ConfigurationCommand42(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -414,7 +414,7 @@ namespace A
     internal sealed class SetDtr2Command : PG
     {
         public SetDtr2Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 197;
@@ -429,7 +429,7 @@ namespace A
     internal sealed class StoreDtrAsShortAddressCommand : PG
     {
         public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -444,7 +444,7 @@ namespace A
     internal sealed class TerminateCommand : PG
     {
         public TerminateCommand()
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
         {
             M = 161;
             D = 255;
@@ -460,11 +460,11 @@ namespace A
     internal sealed class VerifyShortAddressCommand : PG
     {
         public VerifyShortAddressCommand(byte shortAddress)
-            : base(DaliProtocolType.Iec60929, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             M = 185;
             D = 255;
-            K = K(DaliAddressType.Short, shortAddress, true);
+            K = K(DaliAddressType.Single, shortAddress, true);
         }
     }
 
@@ -474,7 +474,7 @@ namespace A
     internal sealed class WithdrawCommand : PG
     {
         public WithdrawCommand()
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 171;
             D = 255;
@@ -489,7 +489,7 @@ namespace A
     internal sealed class WriteMemoryLocationCommand : PG
     {
         public WriteMemoryLocationCommand(byte value)
-            : base(DaliProtocolType.Iec60929, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 199;
             D = 255;

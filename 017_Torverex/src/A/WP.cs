@@ -9,7 +9,7 @@ namespace A
 		internal WP(LH deviceAccessor, int commandNo, byte deviceId)
 			: base(deviceAccessor, commandNo, null)
 		{
-			base.AddCommand(new RDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, deviceId){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.High});
+			base.AddCommand(new RDY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, deviceId){Priority = Torverex.Devices.Contracts.Internal.Dali.Engine.CommandPriority.Priority4});
 		}
 	}
 }

@@ -10,9 +10,9 @@ namespace A
 			: base(deviceAccessor, commandNo, null)
 		{
 			// errorType is passed in the address slot; all three commands use the same value.
-			base.AddCommand(new IOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, errorType));
-			base.AddCommand(new WOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, errorType));
-			base.AddCommand(new AOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, errorType));
+			base.AddCommand(new IOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, errorType));
+			base.AddCommand(new WOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, errorType));
+			base.AddCommand(new AOY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, errorType));
 		}
 	}
 }

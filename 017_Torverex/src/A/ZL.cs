@@ -23,7 +23,7 @@ namespace A
 			if (UX.K(deviceAccessor.Id, ref value))
 			{
 				this.sceneNo = (byte)value;
-				base.AddCommand(new KZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.ShortAddress, sceneIndex, this.SceneNo));
+				base.AddCommand(new KZY(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, sceneIndex, this.SceneNo));
 			}
 		}
 		// Properties

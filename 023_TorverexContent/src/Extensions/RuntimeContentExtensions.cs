@@ -1,4 +1,3 @@
-using Torverex.Base.Extensions;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Sequencer;
 

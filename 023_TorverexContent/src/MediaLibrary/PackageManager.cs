@@ -151,7 +151,7 @@ namespace Torverex.Content.MediaLibrary
                         {
                             mediaLibraryItemInternal = new MediaLibraryVideoItem
                             {
-                                ItemType = MediaTopologyType.Image,
+                                ItemType = MediaTopologyType.File,
                                 Category = videoItem.Category,
                                 DisplayName = videoItem.DisplayName,
                                 Id = videoItem.Id,
@@ -172,7 +172,7 @@ namespace Torverex.Content.MediaLibrary
                     {
                         mediaLibraryItemInternal = new MediaLibraryImageItem
                         {
-                            ItemType = MediaTopologyType.Image,
+                            ItemType = MediaTopologyType.File,
                             Category = mediaItem.Category,
                             DisplayName = mediaItem.DisplayName,
                             Id = mediaItem.Id,
@@ -458,7 +458,7 @@ namespace Torverex.Content.MediaLibrary
                 {
                     result = new MediaLibraryVideoItem
                     {
-                        ItemType = MediaTopologyType.Image,
+                        ItemType = MediaTopologyType.File,
                         Category = videoItem.Category,
                         DisplayName = videoItem.DisplayName,
                         Id = videoItem.Id,
@@ -484,7 +484,7 @@ namespace Torverex.Content.MediaLibrary
                 {
                     result = new MediaLibraryImageItem
                     {
-                        ItemType = MediaTopologyType.Image,
+                        ItemType = MediaTopologyType.File,
                         Category = image.Category,
                         DisplayName = image.DisplayName,
                         Id = image.Id,
@@ -500,7 +500,7 @@ namespace Torverex.Content.MediaLibrary
             }
             // Checked last on purpose: any node whose ItemType is not Image becomes a plain
             // folder, even if a media item was built above.
-            if (mediaLibraryItem.ItemType != MediaTopologyType.Image)
+            if (mediaLibraryItem.ItemType != MediaTopologyType.File)
             {
                 result = new MediaLibraryItem
                 {

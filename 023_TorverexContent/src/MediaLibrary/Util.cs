@@ -6,7 +6,6 @@ using System.Drawing;
 
 using log4net;
 using Torverex.Contracts;
-using Torverex.Devices.Contracts.Internal.VideoInput;
 using Torverex.Scripting.Compatibility;
 using Torverex.Contracts.Internal.Content;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Torverex.Base.Threading;
 using log4net;
-using Torverex.Devices.Contracts.Internal.VideoInput.Mpeg;
 
 namespace Torverex.Content.MediaLibrary
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Torverex.Log.Utilities;
 using log4net;
 
 namespace Torverex.Content.MediaLibrary

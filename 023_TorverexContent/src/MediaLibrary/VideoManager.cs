@@ -8,7 +8,6 @@ namespace Torverex.Content.MediaLibrary
   using ModuleContracts;
   using ModuleContracts.Content;
   using ModuleContracts.Internal.Content;
-  using Scripting.Services;
 
   using BE;
 

@@ -1,5 +1,4 @@
 using System;
-using Torverex.Contracts.Internal.ContentObjects;
 
 namespace Torverex.Content.Model;
 

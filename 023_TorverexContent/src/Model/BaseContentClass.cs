@@ -31,7 +31,7 @@ namespace Torverex.Content.Model {
                 BaseContentClass.PropertyDisplayName.AddAttributes(new ContentObjectPropertyAttribute[] {
                     new Torverex.Content.Model.Attributes.ContentObjectPropertyInspectableAttribute() })
             };
-            BaseContentClass.Instance = ContentClass.CreateWithDefaultMethods(A.HC.K(1180), A.HC.K(1225), A.HC.K(1180), properties, null);
+            BaseContentClass.Instance = ContentClass.Create(A.HC.K(1180), A.HC.K(1225), A.HC.K(1180), properties, null);
         }
 
     }

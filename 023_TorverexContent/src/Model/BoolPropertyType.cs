@@ -1,5 +1,4 @@
 using Torverex.Base.Data.Serialization;
-using Torverex.Base.Scripting;
 using Torverex.Base.Collections;
 using Torverex.Content.Model.Attributes;
 

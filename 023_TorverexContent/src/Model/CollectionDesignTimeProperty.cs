@@ -24,7 +24,7 @@ namespace Torverex.Content.Model
         /// A null collection writes nothing and still reports success, leaving the target's Values
         /// unchanged.
         /// </summary>
-        public override bool SavePersistentValue(Scripting.IPersistentContentObjectProperty target)
+        public override bool SavePersistentValue(IPersistentContentObjectProperty target)
         {
             var value = this.Value;
 
@@ -54,7 +54,7 @@ namespace Torverex.Content.Model
         /// A null list loads as a null value, while an empty list loads as an empty collection; the
         /// two are kept distinct.
         /// </summary>
-        public override bool LoadPersistentValue(Scripting.IPersistentContentObjectProperty source, out bool needsValueResolve)
+        public override bool LoadPersistentValue(IPersistentContentObjectProperty source, out bool needsValueResolve)
         {
             needsValueResolve = false;
 

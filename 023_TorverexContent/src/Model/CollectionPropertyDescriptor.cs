@@ -2,7 +2,6 @@ using Torverex.Content.Model.Attributes;
 using Torverex.Content.Model;
 using Torverex.Base.Data.Serialization;
 using Torverex.Base.Collections;
-using Torverex.Base.Scripting;
 
 namespace Torverex.Content.Model
 {

@@ -1,5 +1,4 @@
 using Torverex.Base.Data.Serialization;
-using Torverex.Content.Contracts;
 
 namespace Torverex.Content.Model
 {

@@ -141,6 +141,15 @@ namespace Torverex.Content.Model {
 		/// <summary>
 		/// Unique identifier of this Content Object class type.
 		/// </summary>
+		/// <summary>
+		/// Name of this Content Object class type; the same as its display name.
+		/// </summary>
+		public string Name {
+			get {
+				return DisplayName;
+			}
+		}
+
 		public string Identifier {
 			get {
 				return identifier;

@@ -18,6 +18,11 @@ namespace Torverex.Content.Model
 
         RuntimeReadWrite = RuntimeOwnerWrite | 8,
 
-        FullAccess = RuntimeReadWrite | DesignTimeOnly
+        FullAccess = RuntimeReadWrite | DesignTimeOnly,
+
+        /// <summary>
+        /// The bit that every access with a runtime property carries.
+        /// </summary>
+        RuntimeOnly = 2
     }
 }

@@ -33,7 +33,7 @@ namespace Torverex.Content.Model
                 default:
                     // The message is formatted from a resource with the offending value, which
                     // keeps the actual number visible in the exception.
-                    throw new InvalidEnumArgumentException(string.Format(Resources.InvalidCueMode, cueMode));
+                    throw new InvalidEnumArgumentException(string.Format(Properties.Resources.InvalidCueMode, cueMode));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Torverex.Content.Model
                 default:
                     // This reuses the InvalidCueMode resource even though the rejected value here
                     // is a CueEndBehavior.
-                    throw new InvalidEnumArgumentException(string.Format(Resources.InvalidCueMode, cueEndBehavior));
+                    throw new InvalidEnumArgumentException(string.Format(Properties.Resources.InvalidCueMode, cueEndBehavior));
             }
         }
     }

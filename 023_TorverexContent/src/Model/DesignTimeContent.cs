@@ -670,7 +670,7 @@ namespace Torverex.Content.Model
 			{
 				// Reference counts are updated even during silent updates; only the event is
 				// suppressed.
-				PropertyChanging?.Invoke(this, new DesignTimePropertyEventArgs(property));
+				PropertyChanged?.Invoke(this, new DesignTimePropertyEventArgs(property));
 			}
 		}
 
@@ -704,7 +704,7 @@ namespace Torverex.Content.Model
 
 			if (!_silentUpdateActive)
 			{
-				PropertyChanged?.Invoke(this, new DesignTimePropertyEventArgs(property));
+				PropertyChanging?.Invoke(this, new DesignTimePropertyEventArgs(property));
 			}
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using Torverex.Base.Data.Serialization;
-using Torverex.Base.Primitives;
 
 namespace Torverex.Content.Model
 {

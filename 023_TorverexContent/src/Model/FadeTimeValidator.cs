@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Torverex.Base.Extensions;
 
 namespace Torverex.Content.Model
 {

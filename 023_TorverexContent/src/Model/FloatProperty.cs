@@ -5,6 +5,6 @@ namespace Torverex.Content.Model
 		/// <summary>
 		/// All float properties share this one type instance, read from the holder.
 		/// </summary>
-		public static readonly ValueTypePropertyType<float> Type = FloatPropertyTypeHolder.Instance;
+		public static readonly ValueTypePropertyType<float> Type = FloatPropertyType.Instance;
 	}
 }

@@ -1,4 +1,3 @@
-using Torverex.Utility.PropertyExpressions;
 
 namespace Torverex.Content.Model;
 
@@ -10,5 +9,5 @@ public static class IntProperty
     /// <summary>
     /// Gets a <see cref="ValueTypePropertyType{TValue}"/> with this <see cref="int"/> as value type.
     /// </summary>
-    public static readonly ValueTypePropertyType<int> Type = new();
+    public static readonly ValueTypePropertyType<int> Type = IntPropertyType.Instance;
 }

@@ -1,4 +1,3 @@
-using Torverex.Utility.PropertyExpressions;
 
 namespace Torverex.Content.Model;
 
@@ -10,5 +9,5 @@ public static class LongProperty
     /// <summary>
     /// Gets a <see cref="ValueTypePropertyType{TValue}"/> with this <see cref="long"/> as value type.
     /// </summary>
-    public static readonly ValueTypePropertyType<long> Type = new();
+    public static readonly ValueTypePropertyType<long> Type = LongPropertyType.Instance;
 }

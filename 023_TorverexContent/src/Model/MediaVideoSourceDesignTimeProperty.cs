@@ -1,5 +1,4 @@
 using System;
-using Torverex.Base.Data.MediaLibrary;
 using Torverex.Base.Data.Serialization;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Content.MediaLibrary;

@@ -1,4 +1,3 @@
-using Torverex.Base.Data.MediaLibrary;
 using Torverex.Base.Data.Serialization;
 using Torverex.VideoInput.Contracts.SourcesManagement;
 

@@ -115,7 +115,7 @@ namespace Torverex.Content.Model
         /// <summary>
         /// コンテンツオブジェクトクラス規定。
         /// </summary>
-        public static readonly ContentClass Class = new ContentClass(BaseContentClass.Identifier, ContentResources.MutexGroupName, ContentResources.MutexGroupDescription,
+        public static readonly ContentClass Class = new ContentClass(ContentResources.MutexGroupName, ContentResources.MutexGroupName, ContentResources.MutexGroupDescription,
             new ContentObjectPropertyDescriptor[]
             {
                 PropertyDescriptorMutexId,
@@ -135,7 +135,7 @@ namespace Torverex.Content.Model
         /// <summary>
         /// コンテンツオブジェクト型規定。
         /// </summary>
-        public static readonly ContentObjectType Type = new ContentObjectType(BaseContentClass.Identifier, ContentResources.MutexGroupName, MutexGroup.Class);
+        public static readonly ContentObjectType Type = new ContentObjectType(ContentResources.MutexGroupName, ContentResources.MutexGroupName, MutexGroup.Class);
 
         #endregion
     }

@@ -1,5 +1,5 @@
+using System.Linq;
 using System.Collections.Generic;
-using Torverex.Model;
 
 namespace Torverex.Content.Model
 {
@@ -25,6 +25,37 @@ namespace Torverex.Content.Model
             get { return _contentClass; }
         }
 
+        /// <summary>
+        /// The text form names the referenced object by its id.
+        /// </summary>
+        public override string GetTextValueForDesignTime(CollectionPropertyValue<DesignTimeContentObject> value)
+        {
+            return value == null ? null : string.Join(",", value.Elements.Select(e => e == null ? string.Empty : e.ID.ToString()));
+        }
+
+        /// <summary>
+        /// References cannot be resolved from text without the content, so parsing always fails.
+        /// </summary>
+        public override bool ParseTextValueForDesignTime(string textValue, CollectionPropertyValue<DesignTimeContentObject> fallbackValue, out CollectionPropertyValue<DesignTimeContentObject> value)
+        {
+            value = fallbackValue;
+            return false;
+        }
+
+        /// <summary>
+        /// The text form names the referenced object by its identifier.
+        /// </summary>
+        public override string GetTextValueForRuntime(IList<RuntimeContentObject> value)
+        {
+            return value == null ? null : string.Join(",", value.Select(e => e == null ? string.Empty : e.Identifier));
+        }
+
+        public override bool ParseTextValueForRuntime(string textValue, IList<RuntimeContentObject> fallbackValue, out IList<RuntimeContentObject> value)
+        {
+            value = fallbackValue;
+            return false;
+        }
+
         protected override DesignTimeProperty<CollectionPropertyValue<DesignTimeContentObject>> CreateDesignTimeInstance(DesignTimeContentObject owner, ContentObjectPropertyDescriptor<CollectionPropertyValue<DesignTimeContentObject>, IList<RuntimeContentObject>> description)
         {
             return new ObjectRefCollectionDesignTimeProperty(owner, description);
@@ -45,7 +76,7 @@ namespace Torverex.Content.Model
                 {
                     rtObjects[i] = owner.Owner.EnforceInstance(dtObjects[i]);
                 }
-                var rt = new RuntimeObjectRefCollectionProperty(owner, description, rtObjects);
+                var rt = new ObjectRefCollectionRuntimeProperty(owner, description, rtObjects);
                 // Runs after the property is built, so this method still holds every object while
                 // it is handed over. Each reference from EnforceInstance is released once.
                 for (int i = 0; i < rtObjects.Length; i++)
@@ -56,7 +87,7 @@ namespace Torverex.Content.Model
             }
             else
             {
-                return new RuntimeObjectRefCollectionProperty(owner, description, null);
+                return new ObjectRefCollectionRuntimeProperty(owner, description, null);
             }
         }
 

@@ -1,4 +1,4 @@
-using Torverex.Model;
+using System.Linq;
 
 namespace Torverex.Content.Model
 {
@@ -25,6 +25,37 @@ namespace Torverex.Content.Model
             get { return _contentClass; }
         }
 
+        /// <summary>
+        /// The text form names the referenced object by its id.
+        /// </summary>
+        public override string GetTextValueForDesignTime(DesignTimeContentObject value)
+        {
+            return value == null ? null : value.ID.ToString();
+        }
+
+        /// <summary>
+        /// References cannot be resolved from text without the content, so parsing always fails.
+        /// </summary>
+        public override bool ParseTextValueForDesignTime(string textValue, DesignTimeContentObject fallbackValue, out DesignTimeContentObject value)
+        {
+            value = fallbackValue;
+            return false;
+        }
+
+        /// <summary>
+        /// The text form names the referenced object by its identifier.
+        /// </summary>
+        public override string GetTextValueForRuntime(RuntimeContentObject value)
+        {
+            return value == null ? null : value.Identifier;
+        }
+
+        public override bool ParseTextValueForRuntime(string textValue, RuntimeContentObject fallbackValue, out RuntimeContentObject value)
+        {
+            value = fallbackValue;
+            return false;
+        }
+
         protected override DesignTimeProperty<DesignTimeContentObject> CreateDesignTimeInstance(DesignTimeContentObject owner, ContentObjectPropertyDescriptor<DesignTimeContentObject, RuntimeContentObject> description)
         {
             return new ObjectRefDesignTimeProperty(owner, description);
@@ -38,7 +69,7 @@ namespace Torverex.Content.Model
             if (initVal != null)
             {
                 var val = owner.Owner.EnforceInstance(initVal);
-                var rt = new RuntimeObjectRefProperty(owner, description, val);
+                var rt = new ObjectRefRuntimeProperty(owner, description, val);
                 // Releases the reference from EnforceInstance only after the property has received
                 // it, so the object stays held during the hand-over.
                 RuntimeContentObject.SafeRelease(val);
@@ -46,7 +77,7 @@ namespace Torverex.Content.Model
             }
             else
             {
-                return new RuntimeObjectRefProperty(owner, description, null);
+                return new ObjectRefRuntimeProperty(owner, description, null);
             }
         }
 

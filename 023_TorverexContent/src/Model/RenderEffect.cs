@@ -1,4 +1,3 @@
-using Torverex.Contracts.Metadata;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
@@ -63,14 +62,12 @@ namespace Torverex.Content.Model
     public static class RenderEffect
     {
         /// <summary>
-        /// The content class is passed null for its property and method descriptors. Name and
-        /// description come from FlowEngineServices.RenderEffect.
+        /// The content class is passed null for its property and method descriptors.
         /// </summary>
         public static readonly ContentClass Class = new ContentClass(
-           FlowEngineServices.RenderEffect.ContentClass.Name,
-           FlowEngineServices.RenderEffect.ContentClass.Description,
-           ContentClassIcons.RenderEffect,
-           RenderEffectFactory.Instance,
+           "RenderEffect",
+           "TORVEREX.RenderEffect",
+           "Render effect",
            (IEnumerable<ContentObjectPropertyDescriptor>)null,
            (IEnumerable<ContentObjectMethodDescriptor>)null);
     }

@@ -67,7 +67,7 @@ namespace Torverex.Content.Model
         /// Items, SequenceCues and TriggerPoints each start from a new empty collection value as
         /// their default.
         /// </summary>
-        public static readonly ObjectRefCollectionPropertyDescriptor PropertyItems = new ObjectRefCollectionPropertyDescriptor("Items", "Items", ContentObjectPropertyAccess.FullAccess, PropertyAnimator.PropertyItems, new CollectionPropertyValue<DesignTimeContentObject>(), Strings.PropertyDescriptionSequenceItems, null);
+        public static readonly ObjectRefCollectionPropertyDescriptor PropertyItems = new ObjectRefCollectionPropertyDescriptor("Items", "Items", ContentObjectPropertyAccess.FullAccess, SequenceItemsProperty.Type, new CollectionPropertyValue<DesignTimeContentObject>(), Strings.PropertyDescriptionSequenceItems, null);
 
         /// <summary>
         /// Reading SequenceCue.PropertySequenceCues.Instance runs the SequenceCue static
@@ -75,7 +75,7 @@ namespace Torverex.Content.Model
         /// </summary>
         public static readonly ObjectRefCollectionPropertyDescriptor PropertyCues = new ObjectRefCollectionPropertyDescriptor("SequenceCues", "SequenceCues", ContentObjectPropertyAccess.FullAccess, SequenceCue.PropertySequenceCues.Instance, new CollectionPropertyValue<DesignTimeContentObject>(), Strings.PropertyDescriptionSequenceCues, null);
 
-        public static readonly ObjectRefCollectionPropertyDescriptor PropertyTriggerPoints = new ObjectRefCollectionPropertyDescriptor("TriggerPoints", "TriggerPoints", ContentObjectPropertyAccess.FullAccess, PropertyAnimator.PropertyTriggerPoints, new CollectionPropertyValue<DesignTimeContentObject>(), Strings.PropertyDescriptionSequenceTriggerPoints, null);
+        public static readonly ObjectRefCollectionPropertyDescriptor PropertyTriggerPoints = new ObjectRefCollectionPropertyDescriptor("TriggerPoints", "TriggerPoints", ContentObjectPropertyAccess.FullAccess, SequenceTriggerPointsProperty.Type, new CollectionPropertyValue<DesignTimeContentObject>(), Strings.PropertyDescriptionSequenceTriggerPoints, null);
 
         public static readonly TimePropertyDescriptor PropertyStart = new TimePropertyDescriptor("Start", "Start", ContentObjectPropertyAccess.FullAccess, 0, Strings.PropertyDescriptionSequenceStart, null);
 
@@ -199,7 +199,7 @@ namespace Torverex.Content.Model
             /// The identifier is the PropertyAnimator class identifier with ".Sequence" appended,
             /// and it is used as both the name and the identifier of the class and type.
             /// </summary>
-            public static readonly string Class = PropertyAnimator.Identifiers.Class + ".Sequence";
+            public static readonly string Class = PropertyAnimator.Class.Identifier + ".Sequence";
         }
 
         #endregion Class Identifiers

@@ -118,6 +118,12 @@ namespace Torverex.Content.Properties {
             }
         }
         
+        internal static string InvalidCueMode {
+            get {
+                return ResourceManager.GetString("InvalidCueMode", resourceCulture);
+            }
+        }
+        
         internal static string MediaPackageImportCancelled {
             get {
                 return ResourceManager.GetString("MediaPackageImportCancelled", resourceCulture);

@@ -9,6 +9,10 @@ namespace Torverex.Contracts.Logging
         Error,
         Warn,
         Info,
-        Debug
+        Debug,
+
+        // Other names under which callers use the same values.
+        Warning = Warn,
+        Information = Info
     }
 }

@@ -13,6 +13,9 @@ namespace Torverex.Contracts.Logging
         Error = 1 << 1,
         Warn = 1 << 2,
         Info = 1 << 3,
-        Debug = 1 << 4
+        Debug = 1 << 4,
+
+        // Other names under which callers use the same values.
+        Nothing = None
     }
 }

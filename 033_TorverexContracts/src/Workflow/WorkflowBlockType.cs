@@ -8,6 +8,10 @@ namespace Torverex.Contracts.Workflow
         /// <summary>
         /// This is the only block type currently defined.
         /// </summary>
-        Value
+        Value,
+
+        // Other names under which callers use the same values.
+        ValueBlock = Value,
+        ValueWorkflowBlock = Value
     }
 }

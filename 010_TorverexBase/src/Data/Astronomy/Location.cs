@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Torverex.Contracts.Internal.Astronomy;
 
 namespace Torverex.Base.Data.Astronomy
 {

@@ -5,7 +5,7 @@ namespace Torverex.Base.Data.Serialization
     /// <summary>
     /// Extends the single-value serializer so one value can map to several strings instead of one.
     /// </summary>
-    public interface IArrayValueTypeSerializer<TArrayValueType> : IValueTypeSerializer<TArrayValueType>
+    public interface IArrayValueTypeSerializer<TArrayValueType> : IValueTypeSerializer<TArrayValueType>, Torverex.Contracts.Internal.IArrayValueTypeSerializer<TArrayValueType>
     {
         /// <summary>
         /// Returns a named list of string representations for the given value.

@@ -4,7 +4,7 @@ namespace Torverex.Base.Data.Serialization
     /// Two-way text conversion for one value type; GetTextValue output should parse back through
     /// ParseTextValue.
     /// </summary>
-    public interface IValueTypeSerializer<TValueType>
+    public interface IValueTypeSerializer<TValueType> : Torverex.Contracts.Internal.IValueTypeSerializer<TValueType>
     {
         /// <summary>
         /// Returns a string representation of the given value.

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Torverex.Fundamentals;
 using Torverex.Fundamentals.DependencyInjection;
-using Torverex.Fundamentals.Net;
+using Torverex.Devices.Network;
 using Microsoft.Extensions.Hosting;
 
 namespace Torverex.HostedService
@@ -63,7 +63,7 @@ namespace Torverex.HostedService
             {
                 foreach (var localAddress in adapterInfo.Ipv4Addresses)
                 {
-                    subjectAlternativeNames.AddIpAddress(localAddress.Address);
+                    subjectAlternativeNames.AddIpAddress(localAddress.address);
                 }
             }
 

@@ -134,7 +134,7 @@ namespace Torverex.HostedService
                                             {
                                                 // The root is published in PEM form so clients can
                                                 // fetch and trust the CA.
-                                                _host.Services.GetRequiredService<RootCertificatePublisher>().CurrentRootCertificateData = System.Text.Encoding.UTF8.GetBytes(PemEncoding.Write("CERTIFICATE", CustomCertificateProvider.RootCertificate.RawData));
+                                                _host.Services.GetRequiredService<RootCertificatePublisher>().CurrentRootCertificateData = System.Text.Encoding.UTF8.GetBytes(System.Security.Cryptography.PemEncoding.Write("CERTIFICATE", CustomCertificateProvider.RootCertificate.RawData));
                                             }
 
                                             https.ServerCertificateSelector = CustomCertificateProvider.ServerCertificateSelector;

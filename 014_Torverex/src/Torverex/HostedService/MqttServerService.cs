@@ -18,6 +18,7 @@ using MQTTnet.AspNetCore;
 using MQTTnet.Certificates;
 using MQTTnet.Implementations;
 using MQTTnet.Server;
+using MQTTnet.Server.Internal.Adapter;
 
 namespace Torverex.HostedService {
   [HostedService]
@@ -88,6 +89,7 @@ namespace Torverex.HostedService {
     private static void AddCommonMqttServerOptions(IConfiguration configuration, AspNetMqttServerOptionsBuilder serverOptionsBuilder) {
       if (IsTcpServerEnabled(configuration, out int unencryptedMqttTcpPort, out int encryptedMqttTcpPort)) {
         if (unencryptedMqttTcpPort > 0) {
+          serverOptionsBuilder.WithDefaultEndpoint();
           serverOptionsBuilder.WithDefaultEndpointPort(unencryptedMqttTcpPort);
 				} else {
           serverOptionsBuilder.WithoutDefaultEndpoint();
@@ -121,7 +123,7 @@ namespace Torverex.HostedService {
         services.AddSingleton<MqttTcpServerAdapter>();
 				// The TCP adapter is exposed as the server adapter through the same singleton, so
 				// that socket-open failures are logged as warnings.
-				services.AddSingleton<MQTTnet.Adapter.IMqttServerAdapter>(static s => {
+				services.AddSingleton<MQTTnet.Server.IMqttServerAdapter>(static s => {
 					MqttTcpServerAdapter result = s.GetRequiredService<MqttTcpServerAdapter>();
 					result.TreatSocketOpeningErrorAsWarning = true; // https://github.com/dotnet/runtime/issues/16035: Not all devices, OSs and VM's support IPV6 and can lead to exceptions
 
@@ -140,7 +142,7 @@ namespace Torverex.HostedService {
       // WebSockets.
       if (IsTcpServerEnabled(configuration, out int unencryptedMqttTcpPort, out int encryptedMqttTcpPort)) {
         services.AddSingleton<MqttTcpServerAdapter>();
-        services.AddSingleton<MQTTnet.Adapter.IMqttServerAdapter>(static s => {
+        services.AddSingleton<MQTTnet.Server.IMqttServerAdapter>(static s => {
           MqttTcpServerAdapter result = s.GetRequiredService<MqttTcpServerAdapter>();
           result.TreatSocketOpeningErrorAsWarning = true;  // https://github.com/dotnet/runtime/issues/16035: Not all devices, OSs and VM's support IPV6 and can lead to exceptions
           

@@ -24,6 +24,28 @@ internal sealed class ServiceInstanceInformationProvider : IInstanceInformationP
     private int _lastNameHash;
 
     /// <summary>
+    /// Initializes a new instance of the <see cref="ServiceInstanceInformationProvider"/> class. The instance id is derived from the MAC address
+    /// of the first operational network adapter (the machine name if there is none), so it stays the same across restarts.
+    /// </summary>
+    /// <param name="instanceOptions">The instance options.</param>
+    public ServiceInstanceInformationProvider(IOptionsMonitor<InstanceOptions> instanceOptions)
+    {
+        var macAddress = NetworkInterface.GetAllNetworkInterfaces()
+            .Where(nic => nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && nic.OperationalStatus == OperationalStatus.Up)
+            .Select(nic => nic.GetPhysicalAddress().ToString())
+            .FirstOrDefault(address => address.Length > 0 && address.Length % 2 == 0);
+        var idSource = macAddress != null ? StringToByteArray(macAddress) : System.Text.Encoding.UTF8.GetBytes(Environment.MachineName);
+        InstanceId = new Guid(MD5.HashData(idSource));
+
+        InstanceType = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? string.Empty;
+        InstanceVersion = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0);
+        UserDirectory = GetUserDirectory();
+
+        _instanceOptionsReloadToken = instanceOptions.OnChange(ReloadInstanceOptions);
+        ReloadInstanceOptions(instanceOptions.CurrentValue);
+    }
+
+    /// <summary>
     /// Cleans up all resources that are being used.
     /// </summary>
     public void Dispose()

@@ -275,7 +275,7 @@ namespace EvbeBex.Dali
         /// </summary>
         public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber)
         {
-            return CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliProtocolType1, 0, highestAddress, gtin, firmwareVersion, serialNumber);
+            return CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace EvbeBex.Dali
         /// </summary>
         public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID, byte ratedVoltageMaxCurrent, byte ratedVoltageMinCurrent, byte ratedWorkingVoltageMaxCurrent, byte ratedWorkingVoltageMinCurrent, byte optimalGear, byte optimalGearVoltage, byte optimalGearCurrent, byte optimalGearPower, byte overheatTemperature)
         {
-            var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliProtocolType1, 0, highestAddress, gtin, firmwareVersion, serialNumber);
+            var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
             ret.Add(new JI((byte)((serialNumber >> 32) & 0xFF), true));
             ret.Add(new JI((byte)((serialNumber >> 40) & 0xFF), true));
             ret.Add(new JI((byte)((serialNumber >> 48) & 0xFF), true));
@@ -305,7 +305,7 @@ namespace EvbeBex.Dali
         public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID,
             byte ratedVoltageMaxCurrent_gear0, byte ratedVoltageMinCurrent_gear0, byte ratedWorkingVoltageMaxCurrent_gear0, byte ratedWorkingVoltageMinCurrent_gear0)
         {
-            var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliProtocolType1, 0, highestAddress, gtin, firmwareVersion, serialNumber);
+            var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
             ret.Add(new JI(ratedVoltageMaxCurrent_gear0, true));
             ret.Add(new JI(ratedVoltageMinCurrent_gear0, true));
             ret.Add(new JI(ratedWorkingVoltageMaxCurrent_gear0, true));
@@ -323,7 +323,7 @@ namespace EvbeBex.Dali
             var protocolVersion = default(byte);
             switch (protocolType)
             {
-                case DaliProtocolType.DaliProtocolType1: // Version 1
+                case DaliProtocolType.DaliStandard: // Version 1
                     // Bank 0 gets 14 and any other bank gets 26.
                     if (bankIndex == 0x00) protocolVersion = 14;
                     else protocolVersion = 26;

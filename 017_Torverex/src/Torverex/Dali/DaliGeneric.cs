@@ -146,6 +146,20 @@ namespace Torverex.Dali
         };
 
         /// <summary>
+        /// The standard fade times in milliseconds, indexed by the DALI fade time code 0-15.
+        /// </summary>
+        internal static uint[] DaliStdFadeTimesInMs = new uint[16] {
+            0, 707, 1000, 1414, 2000, 2828, 4000, 5657, 8000, 11314, 16000, 22627, 32000, 45255, 64000, 90510
+        };
+
+        /// <summary>
+        /// The standard fade rates in steps per second, indexed by the DALI fade rate code 0-15.
+        /// </summary>
+        internal static double[] DaliStdFadeRates = new double[16] {
+            357.796, 357.796, 253.0, 178.898, 126.5, 89.449, 63.25, 44.725, 31.625, 22.362, 15.813, 11.181, 7.906, 5.591, 3.953, 2.795
+        };
+
+        /// <summary>
         /// The list of CT value step widths corresponding to their ranges.
         /// </summary>
         internal static uint[] CtStepWidths = new uint[16] {
@@ -632,7 +646,7 @@ namespace Torverex.Dali
             double fValue;
 
             // Any curve type other than TorveRex falls back to the logarithmic curve.
-            if (curveType == DaliBallastDimmingCurveType.TorveRex)
+            if (curveType == DaliBallastDimmingCurveType.Linear)
             {
                 fValue = ConvertArcTorverexByteToPercent(byteValue, supportMask);
             }
@@ -655,7 +669,7 @@ namespace Torverex.Dali
         {
             double fValue;
 
-            if (curveType == DaliBallastDimmingCurveType.TorveRex)
+            if (curveType == DaliBallastDimmingCurveType.Linear)
             {
                 // This is the same percentage divided by 100, so the mask value comes back as
                 // -0.01 rather than -1.
@@ -680,7 +694,7 @@ namespace Torverex.Dali
         {
             byte fValue;
 
-            if (curveType == DaliBallastDimmingCurveType.TorveRex)
+            if (curveType == DaliBallastDimmingCurveType.Linear)
             {
                 fValue = ConvertArcPercentToTorverexByte(percentValue, supportMask);
             }

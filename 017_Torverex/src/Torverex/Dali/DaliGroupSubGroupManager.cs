@@ -1627,7 +1627,7 @@ namespace Torverex.Dali
                                 // above when missing.
                                 if (subGroupAssignment.Lines.TryGetValue(line.Value.LineId, out lineAddresses))
                                 {
-                                    lineAddresses.Addresses.Add(new DaliDeviceAddress(line.Value.LineId, DaliProtocolType.Iec62386_102, DaliAddressType.GroupAddress, (byte)groupAddress.Key));
+                                    lineAddresses.Addresses.Add(new DaliDeviceAddress(line.Value.LineId, DaliProtocolType.Iec62386_102, DaliAddressType.Group, (byte)groupAddress.Key));
                                 }
                             }
                         }
@@ -1657,7 +1657,7 @@ namespace Torverex.Dali
                                 lineAddresses = new LineDeviceAddresses(line.Value.LineId);
                                 subGroupAssignment.Lines.Add(line.Value.LineId, lineAddresses);
                             }
-                            lineAddresses.Addresses.Add(new DaliDeviceAddress(line.Value.LineId, DaliProtocolType.Iec62386_102, DaliAddressType.ShortAddress, subGroup.Value.ShortAddress));
+                            lineAddresses.Addresses.Add(new DaliDeviceAddress(line.Value.LineId, DaliProtocolType.Iec62386_102, DaliAddressType.Single, subGroup.Value.ShortAddress));
                         }
                     }
                 }

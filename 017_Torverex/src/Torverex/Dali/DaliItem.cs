@@ -27,7 +27,7 @@ namespace Torverex.Dali
              , DaliDeviceType deviceType
              , byte[] searchAddresses
                 )
-            : base(DaliProtocolType.Input, busNumber, addressID, serialNumber, deviceState, isNewDevice, isParameterValid, deviceType)
+            : base(DaliProtocolType.DaliInput, busNumber, addressID, serialNumber, deviceState, isNewDevice, isParameterValid, deviceType)
         {
             _timeCommandShortAddressResend = 0;
             _timeStampLastUpdate = 0;
@@ -359,7 +359,7 @@ namespace Torverex.Dali
                 case DaliAddressType.Broadcast:
                     break;
 
-                case DaliAddressType.BroadcastUnad:
+                case DaliAddressType.Unaddressed:
                     break;
             }
             return success;

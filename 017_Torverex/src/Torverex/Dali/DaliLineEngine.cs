@@ -337,7 +337,7 @@ namespace Torverex.Dali
                 SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineConnected, null);
             }
 
-            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.Unknown, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineConnected, 0u, 0));
+            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineConnected, 0u, 0));
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Torverex.Dali
 
             LineNo = 255;
             SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineDisconnected, null);
-            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.Unknown, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineDisconnected, 0u, 0));
+            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineDisconnected, 0u, 0));
             _nextTask = EngineTaskType.Undefined;
             TaskManageMode = TaskManageType.AdcStart;
             NextTask(TaskManageMode);
@@ -475,7 +475,7 @@ namespace Torverex.Dali
 
             switch (daliProtocolType)
             {
-                case DaliProtocolType.Dali:
+                case DaliProtocolType.DaliStandard:
                     SetBroadcastLight(enable);
                     break;
                 case DaliProtocolType.KnxDali:
@@ -509,7 +509,7 @@ namespace Torverex.Dali
                                                         new DaliKeyValuePair(DaliDevicePropertyIds.PropIdMemberOfGroups, memberInGroups)
                                                     };
             _limitedConcurrentQueueDeviceConfigOperation.Enqueue(new DeviceConfigOperation(DeviceConfigOperation.ActionType.UpdateDeviceConfigProperties,
-                                                                                           DaliProtocolType.Dali, 0xFF, 0xFF, deviceId, DaliDeviceType.Undefined,
+                                                                                           DaliProtocolType.DaliStandard, 0xFF, 0xFF, deviceId, DaliDeviceType.Undefined,
                                                                                            null, parameters));
         }
 
@@ -797,21 +797,21 @@ namespace Torverex.Dali
         {
             if (on)
             {
-                _transmitter.SendTransaction(new LightOnTransaction(null, NextSequenceTransactionId, DaliAddressType.ShortAddress, shortAddress));
+                _transmitter.SendTransaction(new LightOnTransaction(null, NextSequenceTransactionId, DaliAddressType.Single, shortAddress));
                 return;
             }
 
-            _transmitter.SendTransaction(new LightOffTransaction(null, NextSequenceTransactionId, DaliAddressType.ShortAddress, shortAddress));
+            _transmitter.SendTransaction(new LightOffTransaction(null, NextSequenceTransactionId, DaliAddressType.Single, shortAddress));
         }
 
         internal void StartDeviceIdentification(byte shortAddress)
         {
-            _transmitter.SendTransaction(new IdentifyStartTransaction(null, NextSequenceTransactionId, DaliAddressType.ShortAddress, shortAddress));
+            _transmitter.SendTransaction(new IdentifyStartTransaction(null, NextSequenceTransactionId, DaliAddressType.Single, shortAddress));
         }
 
         internal void StopDeviceIdentification(byte shortAddress)
         {
-            _transmitter.SendTransaction(new IdentifyStopTransaction(null, NextSequenceTransactionId, DaliAddressType.ShortAddress, shortAddress));
+            _transmitter.SendTransaction(new IdentifyStopTransaction(null, NextSequenceTransactionId, DaliAddressType.Single, shortAddress));
         }
 
         internal void EnqueueTransaction(DaliTransaction transaction)
@@ -995,7 +995,7 @@ namespace Torverex.Dali
 
         private void LightToggle(byte shortAddress)
         {
-            var currentDevice = (DaliDevice)_devices.GetDeviceFromList(DaliProtocolType.Dali, shortAddress);
+            var currentDevice = (DaliDevice)_devices.GetDeviceFromList(DaliProtocolType.DaliStandard, shortAddress);
             if (currentDevice == null) return;
 
             currentDevice.ActualLevel.Value = currentDevice.ActualLevel.Value == 0
@@ -1036,7 +1036,7 @@ namespace Torverex.Dali
 
         private static DeviceStateUpdate CreateStateUpdate(DaliInstantDeviceCommand command, DeviceStateUpdate.UpdateType updateType)
         {
-            return new DeviceStateUpdate(DaliProtocolType.Dali, command.AddressType, command.Address, updateType);
+            return new DeviceStateUpdate(DaliProtocolType.DaliStandard, command.AddressType, command.Address, updateType);
         }
 
         private void HandleDeviceInstantCommands()
@@ -1054,7 +1054,7 @@ namespace Torverex.Dali
                         SetLastScanTimesInFuture();
                         break;
                     case DaliInstantDeviceCommand.InstantCommandType.Identify:
-                        if (command.AddressType == DaliAddressType.ShortAddress)
+                        if (command.AddressType == DaliAddressType.Single)
                         {
                             SetSingleDeviceIdentifying(command.ProtocolType, command.Address, command.ValueAsByte0 != 0);
                         }
@@ -1064,7 +1064,7 @@ namespace Torverex.Dali
                         }
                         break;
                     case DaliInstantDeviceCommand.InstantCommandType.ToggleLight:
-                        if (command.AddressType == DaliAddressType.ShortAddress)
+                        if (command.AddressType == DaliAddressType.Single)
                         {
                             LightToggle(command.Address);
                         }
@@ -1126,7 +1126,7 @@ namespace Torverex.Dali
                     case DaliInstantDeviceCommand.InstantCommandType.MemberInGroupsReceived:
                         foreach (var device in Devices.DeviceList)
                         {
-                            if (device.MatchesAddress(DaliProtocolType.Dali, command.AddressType, command.Address))
+                            if (device.MatchesAddress(DaliProtocolType.DaliStandard, command.AddressType, command.Address))
                             {
                                 (device as DaliDevice)?.PropObjMemberOfGroups.AssignValue(PropertyMapper.InstanceType.Received, command.ValueAsUint);
                             }
@@ -1437,7 +1437,7 @@ namespace Torverex.Dali
                         {
                             switch (deviceConfigOperation.ProtocolType)
                             {
-                                case DaliProtocolType.Dali:
+                                case DaliProtocolType.DaliStandard:
                                     localLineDeviceConfiguration = new LocalDeviceConfiguration(deviceConfigOperation.ShortAddress,
                                         deviceConfigOperation.DeviceId, deviceConfigOperation.DeviceType);
                                     deviceConfigurationChanged = true;
@@ -1508,17 +1508,17 @@ namespace Torverex.Dali
 
                         switch (deviceConfigOperation.ProtocolType)
                         {
-                            case DaliProtocolType.Dali:
+                            case DaliProtocolType.DaliStandard:
                                 sequence.AddCommand(new SetDtr0Command(0xFF));
-                                sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
                             case DaliProtocolType.KnxDali:
                                 sequence.AddCommand(new KnxDaliSetDtrCommand(0xFF));
-                                sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
                             case DaliProtocolType.Mtp:
                                 sequence.AddCommand(new MtpSetDtrCommand(0xFF));
-                                sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
                         }
 
@@ -1536,24 +1536,24 @@ namespace Torverex.Dali
                                 var newDevice = Devices.GetDeviceFromList(deviceConfigOperation.ProtocolType, newShortAddress);
                                 if (device != null && newDevice == null)
                                 {
-                                    DaliCommand.MakeShortAddressToHalf(DaliAddressType.ShortAddress, newShortAddress, true, deviceConfigOperation.ProtocolType, out byte halfValue);
+                                    DaliCommand.MakeShortAddressToHalf(DaliAddressType.Single, newShortAddress, true, deviceConfigOperation.ProtocolType, out byte halfValue);
                                     Configs.RemoveItem(deviceConfigOperation.ProtocolType, deviceConfigOperation.ShortAddress, 0xFF);
                                     Devices.ChangeDeviceIdentificationState(deviceConfigOperation.ProtocolType, deviceConfigOperation.ShortAddress, false);
                                     DaliTransaction sequence = new DaliTransaction(null, NextSequenceTransactionId, null);
 
                                     switch (deviceConfigOperation.ProtocolType)
                                     {
-                                        case DaliProtocolType.Dali:
+                                        case DaliProtocolType.DaliStandard:
                                             sequence.AddCommand(new SetDtr0Command(halfValue));
-                                            sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                            sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
                                         case DaliProtocolType.KnxDali:
                                             sequence.AddCommand(new KnxDaliSetDtrCommand(halfValue));
-                                            sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                            sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
                                         case DaliProtocolType.Mtp:
                                             sequence.AddCommand(new MtpSetDtrCommand(newShortAddress));
-                                            sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                            sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
                                     }
 
@@ -1587,24 +1587,24 @@ namespace Torverex.Dali
                             DaliTransaction sequence = new DaliTransaction(null, NextSequenceTransactionId, null);
                             switch (deviceConfigOperation.ProtocolType)
                             {
-                                case DaliProtocolType.Dali:
-                                    sequence.AddCommand(new ResetCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                case DaliProtocolType.DaliStandard:
+                                    sequence.AddCommand(new ResetCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new DelayCommand());
-                                    sequence.AddCommand(new QueryResetStateCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                    sequence.AddCommand(new QueryResetStateCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new TerminateCommand());
                                     sequence.AddCommand(new DelayCommand());
                                     break;
                                 case DaliProtocolType.KnxDali:
-                                    sequence.AddCommand(new KnxDaliResetCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                    sequence.AddCommand(new KnxDaliResetCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new KnxDaliDelayCommand());
-                                    sequence.AddCommand(new KnxDaliQueryResetStateCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                    sequence.AddCommand(new KnxDaliQueryResetStateCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new KnxDaliTerminateCommand());
                                     sequence.AddCommand(new KnxDaliDelayCommand());
                                     break;
                                 case DaliProtocolType.Mtp:
-                                    sequence.AddCommand(new MtpResetCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                    sequence.AddCommand(new MtpResetCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new MtpDelayCommand());
-                                    sequence.AddCommand(new MtpQueryResetStateCommand(DaliAddressType.ShortAddress, deviceConfigOperation.ShortAddress));
+                                    sequence.AddCommand(new MtpQueryResetStateCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new MtpTerminateCommand());
                                     sequence.AddCommand(new MtpDelayCommand());
                                     break;

@@ -133,7 +133,7 @@ namespace Torverex.Dali {
         }
       }
       // Reads Data[0..2] without a length check, so the frame data must hold at least three bytes.
-      sResult += QBY.K(7657) + frame.AddressType.ToString() + QBY.K(7692) + ((frame.AddressType == (DaliAddressType)DaliAddressType.Individual) ? (QBY.K(7722) + frame.Address.ToString()) : QBY.K(7713)) + QBY.K(7725) + frame.Data[0].ToString() + QBY.K(7734) + frame.Data[1].ToString() + QBY.K(7743) + frame.Data[2].ToString() + QBY.K(7752) + frame.IsSentTwice.ToString() + QBY.K(4925);
+      sResult += QBY.K(7657) + frame.AddressType.ToString() + QBY.K(7692) + ((frame.AddressType == (DaliAddressType)DaliAddressType.Single) ? (QBY.K(7722) + frame.Address.ToString()) : QBY.K(7713)) + QBY.K(7725) + frame.Data[0].ToString() + QBY.K(7734) + frame.Data[1].ToString() + QBY.K(7743) + frame.Data[2].ToString() + QBY.K(7752) + frame.IsSentTwice.ToString() + QBY.K(4925);
       return sResult;
     }
     internal AH K(IDaliCommandFrame frame, bool skipProcessors) {
@@ -395,10 +395,10 @@ namespace Torverex.Dali {
       if((addressByte & 252) == 252) {
         addressType = (addressByte & 2) == 2 ? ((DaliAddressType)DaliAddressType.Broadcast) : ((DaliAddressType)DaliAddressType.Special);
       } else if((addressByte & 224) == 128) {
-        addressType = (DaliAddressType)DaliAddressType.ShortGroup;
+        addressType = (DaliAddressType)DaliAddressType.Group;
         address = (byte)((addressByte >> 1) & 15);
       } else {
-        addressType = (DaliAddressType)DaliAddressType.Individual;
+        addressType = (DaliAddressType)DaliAddressType.Single;
         address = (byte)((addressByte >> 1) & 63);
       }
       // Bit0 separates a command, set S, from a direct arc level, set M.
@@ -436,7 +436,7 @@ namespace Torverex.Dali {
       switch(t) {
         case AH.PH.J: {
           address = short_address;
-          addressType = isBroadcastAddress ? ((DaliAddressType)DaliAddressType.Broadcast) : ((DaliAddressType)DaliAddressType.Individual);
+          addressType = isBroadcastAddress ? ((DaliAddressType)DaliAddressType.Broadcast) : ((DaliAddressType)DaliAddressType.Single);
           break;
         }
 
@@ -446,7 +446,7 @@ namespace Torverex.Dali {
             // set. Otherwise the address stays Special at 255.
             if(((data[0] & 1) == 1) && (data[0] & 128) == 128) {
               address = (byte)((data[0] >> 1) & 63);
-              addressType = (DaliAddressType)DaliAddressType.Individual;
+              addressType = (DaliAddressType)DaliAddressType.Single;
             }
           }
           break;
@@ -454,13 +454,13 @@ namespace Torverex.Dali {
 
         case AH.PH.N: {
           address = short_address;
-          addressType = isBroadcastAddress ? ((DaliAddressType)DaliAddressType.Broadcast) : ((DaliAddressType)DaliAddressType.Individual);
+          addressType = isBroadcastAddress ? ((DaliAddressType)DaliAddressType.Broadcast) : ((DaliAddressType)DaliAddressType.Single);
           break;
         }
 
         case AH.PH.V: {
           address = short_address;
-          addressType = (DaliAddressType)DaliAddressType.Individual;
+          addressType = (DaliAddressType)DaliAddressType.Single;
           break;
         }
       }
@@ -474,7 +474,7 @@ namespace Torverex.Dali {
       if(frame == null) {
         return;
       }
-      frame.ProtocolType = (DaliProtocolType)DaliProtocolType.Part101;
+      frame.ProtocolType = (DaliProtocolType)DaliProtocolType.DaliInput;
       frame.CommandSetType = (AH.PH)(isStandardCommand ? ((uint)AH.PH.S) : ((uint)AH.PH.M));
       frame.IsValid = true;
     }
@@ -488,7 +488,7 @@ namespace Torverex.Dali {
       }
       byte[] data = source.Data;
       byte iSub = 0;
-      DaliAddressType iType = (DaliAddressType)DaliAddressType.Individual;
+      DaliAddressType iType = (DaliAddressType)DaliAddressType.Single;
       AH.PH t = K(out iSub, out iType, data[1]);
       frame.K(iType, iSub);
       switch(t) {
@@ -550,7 +550,7 @@ namespace Torverex.Dali {
       byte[] data = source.Data;
       byte iSub = 0, iMaster = 0;
       uint value2 = 0u;
-      DaliAddressType iType = (DaliAddressType)DaliAddressType.Individual;
+      DaliAddressType iType = (DaliAddressType)DaliAddressType.Single;
       DaliSubAddressType sSub;
       AH.PH t = K(out iSub, out iType, out iMaster, out sSub, out value2, data);
       frame.K(iType, iSub);
@@ -620,7 +620,7 @@ namespace Torverex.Dali {
         return;
       }
 
-      frame.K(DaliProtocolType.Part100, AH.PH.M, 0u);
+      frame.K(DaliProtocolType.DaliStandard, AH.PH.M, 0u);
     }
     private static void ParseGenericCommandFrame(AH frame, IDaliCommandFrame source) {
       // Unknown command bytes leave the frame unset, which can make the caller discard it as
@@ -628,13 +628,13 @@ namespace Torverex.Dali {
       if(!Enum.IsDefined(typeof(PG.DaliStdGenericCommandType), source.Data[0])) {
         return;
       }
-      frame.K(DaliProtocolType.Part100, AH.PH.S, (uint)source.Data[0]);
+      frame.K(DaliProtocolType.DaliStandard, AH.PH.S, (uint)source.Data[0]);
     }
     private static void ParseSpecialCommandFrame(AH frame, IDaliCommandFrame source) {
       if(!Enum.IsDefined(typeof(PG.DaliStdSpecialCommandType), source.Data[1])) {
         return;
       }
-      frame.K(DaliProtocolType.Part100, AH.PH.O, (uint)source.Data[1]);
+      frame.K(DaliProtocolType.DaliStandard, AH.PH.O, (uint)source.Data[1]);
       // For command 165 the data byte selects the target instead of a value. 255 means Special, 0
       // means Broadcast, and an odd byte below 128 is an individual address in bits 1–6. Example:
       // 0x0B gives device 5.
@@ -646,7 +646,7 @@ namespace Torverex.Dali {
         } else if((source.Data[0] & 128) == 0 && (source.Data[0] & 1) == 1) {
           byte device = (byte)((source.Data[0] >> 1) & 63);
           frame.Address = device;
-          frame.AddressType = (DaliAddressType)DaliAddressType.Individual;
+          frame.AddressType = (DaliAddressType)DaliAddressType.Single;
         } else {
           frame.AddressType = (DaliAddressType)DaliAddressType.Special;
         }

@@ -70,7 +70,7 @@ namespace Torverex.Dali
             bool syncFunctions,
             bool controlValuesChanged,
             DaliDeviceType type)
-            : base(DaliProtocolType.Syrovio, shortAddress, randomAddress, deviceId, state, syncFunctions, controlValuesChanged, type)
+            : base(DaliProtocolType.SyrovioInput, shortAddress, randomAddress, deviceId, state, syncFunctions, controlValuesChanged, type)
         {
             this.inputDeviceType = DaliRealInputDeviceType.None;
 
@@ -805,12 +805,12 @@ namespace Torverex.Dali
 
         private bool HandlePlugAndPlay(BG command, PCP busForm)
         {
-            if (command.ProtocolType != DaliProtocolType.Syrovio)
+            if (command.ProtocolType != DaliProtocolType.SyrovioInput)
             {
                 return true;
             }
 
-            if (command.AddressType != DaliAddressType.Individual)
+            if (command.AddressType != DaliAddressType.Single)
             {
                 return true;
             }
@@ -951,7 +951,7 @@ namespace Torverex.Dali
 
             PCP parent = this.Parent;
             parent?.tk.O(new DaliInputSignalEventArgs(DaliInputSignalEventArgs.InputSignalType.LightSensorSolution, 
-                parent.tk.Id, this.DeviceId, parent.tk.LineNo, DaliProtocolType.Syrovio, this.ShortAddress, ClampToInt(this.PropObjInputValue.L), this.Bitmask, this.Cylcles));
+                parent.tk.Id, this.DeviceId, parent.tk.LineNo, DaliProtocolType.SyrovioInput, this.ShortAddress, ClampToInt(this.PropObjInputValue.L), this.Bitmask, this.Cylcles));
 
             this.UpdateCurrentLuxValue(currentLux);
         }

@@ -521,10 +521,10 @@ namespace Torverex.Dali
 
             switch (protocol)
             {
-                case DaliProtocolType.DaliInp:
+                case DaliProtocolType.DaliInput:
                     switch (destinationType)
                     {
-                        case DaliAddressType.Short:
+                        case DaliAddressType.Single:
                             // A short address is 0 to 63 and is shifted left one bit, which leaves
                             // bit 0 free for the reply flag. For example, address 5 becomes 0x0A,
                             // or 0x0B when reply is set.
@@ -544,10 +544,10 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliProtocolType.DaliStd:
+                case DaliProtocolType.DaliStandard:
                     switch (destinationType)
                     {
-                        case DaliAddressType.Short:
+                        case DaliAddressType.Single:
                             if (address < 64)
                             {
                                 outputDaliAddress = (byte)((address & 0x3f) << 1);
@@ -579,10 +579,10 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliProtocolType.DaliOsm:
+                case DaliProtocolType.SyrovioInput:
                     switch (destinationType)
                     {
-                        case DaliAddressType.Short:
+                        case DaliAddressType.Single:
                             if (address < 64)
                             {
                                 // For the OSM variant bit 0 is always set at this point, which is
@@ -619,7 +619,7 @@ namespace Torverex.Dali
             if (!validAddr)
                 isValidCommand = false;
 
-            else if (reply && protocol != DaliProtocolType.DaliOsm)
+            else if (reply && protocol != DaliProtocolType.SyrovioInput)
                 outputDaliAddress |= 0x01;
 
             return isValidCommand;
@@ -950,7 +950,7 @@ namespace Torverex.Dali
 
             switch (dAdr)
             {
-                case DaliAddressType.Short:
+                case DaliAddressType.Single:
                     // This always sets bit 0 and has no range check, because the mask drops the
                     // high bits. For example, b = 70 gives ((70 & 0x3F) << 1) | 1 = 0x0D.
                     addr = (byte)((b & 0x3f) << 1 | 0x1);

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
-using Torverex.Content.MediaLibrary.Importer.Package;
 using log4net;
 using Ionic.Zip;
 using IVideoEncoder = Torverex.Contracts.Content.IVideoEncoder;

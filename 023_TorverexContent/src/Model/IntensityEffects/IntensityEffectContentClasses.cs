@@ -11,17 +11,17 @@ namespace Torverex.Content.Model.IntensityEffects
 		/// derived classes pointing at the old instance.
 		/// </summary>
 		public static ContentClass IntensityEffect1D = new ContentClass(
-			name: "IntensityEffect1D",
+			displayName: "IntensityEffect1D",
 			identifier: "IntensityEffect1D",
 			description: ContentClassDescriptions.IntensityEffect1D
 		);
 		public static ContentClass IntensityEffect2D = new ContentClass(
-			name: "IntensityEffect2D",
+			displayName: "IntensityEffect2D",
 			identifier: "IntensityEffect2D",
 			description: ContentClassDescriptions.IntensityEffect2D
 		);
 		public static ContentClass IntensityEffect3D = new ContentClass(
-			name: "IntensityEffect3D",
+			displayName: "IntensityEffect3D",
 			identifier: "IntensityEffect3D",
 			description: ContentClassDescriptions.IntensityEffect3D
 		);
@@ -31,21 +31,21 @@ namespace Torverex.Content.Model.IntensityEffects
 		/// derive from these.
 		/// </summary>
 		public static ContentClass RenderEffect1D = new ContentClass(
-			name: "RenderEffect1D",
+			displayName: "RenderEffect1D",
 			identifier: "RenderEffect1D",
 			description: ContentClassDescriptions.RenderEffect1D,
 			kindOf: IntensityEffect1D,
 			baseClass: RenderEffect.Class
 		);
 		public static ContentClass RenderEffect2D = new ContentClass(
-			name: "RenderEffect2D",
+			displayName: "RenderEffect2D",
 			identifier: "RenderEffect2D",
 			description: ContentClassDescriptions.RenderEffect2D,
 			kindOf: IntensityEffect2D,
 			baseClass: RenderEffect.Class
 		);
 		public static ContentClass RenderEffect3D = new ContentClass(
-			name: "RenderEffect3D",
+			displayName: "RenderEffect3D",
 			identifier: "RenderEffect3D",
 			description: ContentClassDescriptions.RenderEffect3D,
 			kindOf: IntensityEffect3D,
@@ -57,21 +57,21 @@ namespace Torverex.Content.Model.IntensityEffects
 		/// own dimension only.
 		/// </summary>
 		public static ContentClass TransformEffect1D = new ContentClass(
-			name: "TransformEffect1D",
+			displayName: "TransformEffect1D",
 			identifier: "TransformEffect1D",
 			description: ContentClassDescriptions.TransformEffect1D,
 			kindOf: IntensityEffect1D,
 			baseClass: TransformEffect.Class
 		);
 		public static ContentClass TransformEffect2D = new ContentClass(
-			name: "TransformEffect2D",
+			displayName: "TransformEffect2D",
 			identifier: "TransformEffect2D",
 			description: ContentClassDescriptions.TransformEffect2D,
 			kindOf: IntensityEffect2D,
 			baseClass: TransformEffect.Class
 		);
 		public static ContentClass TransformEffect3D = new ContentClass(
-			name: "TransformEffect3D",
+			displayName: "TransformEffect3D",
 			identifier: "TransformEffect3D",
 			description: ContentClassDescriptions.TransformEffect3D,
 			kindOf: IntensityEffect3D,
@@ -83,7 +83,7 @@ namespace Torverex.Content.Model.IntensityEffects
 		/// dimensions.
 		/// </summary>
 		public static ContentClass BlendMode = new ContentClass(
-			name: "BlendMode",
+			displayName: "BlendMode",
 			identifier: "BlendMode",
 			description: ContentClassDescriptions.BlendMode,
 			baseClass: TransformEffect.Class

@@ -1,6 +1,5 @@
 using System;
 using Torverex.Content.Model.Attributes;
-using Torverex.Content.Model.Inspection;
 
 namespace Torverex.Content.Model.PositionMappedEffects
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torverex.Content.Model.Attributes;
 using Torverex.Content.Model.ColorEffects;
-using Torverex.Content.Model.Inspection;
 
 namespace Torverex.Content.Model.PositionMappedEffects
 {

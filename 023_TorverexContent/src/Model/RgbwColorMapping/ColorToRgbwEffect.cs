@@ -6,7 +6,6 @@ using Torverex.Content.Model.ColorEffects;
 using Torverex.Content.Model.RgbwColorMapping;
 using Torverex.Content.Model.RgbwEffects;
 using Torverex.Content.Model.RgbwEffects.Effects;
-using Torverex.Content.Model.Validation;
 
 namespace Torverex.Content.Model.RgbwColorMapping
 {

@@ -1,4 +1,3 @@
-using Torverex.Content.Model.Lights;
 
 
 namespace Torverex.Content.Model.Scenes

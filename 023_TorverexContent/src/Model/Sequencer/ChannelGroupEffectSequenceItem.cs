@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Torverex.Content.Model.Attributes;
-using Torverex.Content.Model.ChannelGroups;
 using Torverex.Content.Model.ColorEffects;
 using Torverex.Content.Model.IntensityEffects;
 using Torverex.Content.Model.RgbwEffects;

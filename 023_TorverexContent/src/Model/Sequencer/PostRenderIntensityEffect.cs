@@ -1,4 +1,3 @@
-using Torverex.Content.Model.Effects;
 using Torverex.Content.Model.IntensityEffects;
 using System;
 

@@ -1,5 +1,4 @@
 using Torverex.Content.Model.ColorEffects;
-using Torverex.Content.Model.Effects;
 using Torverex.Content.Model.RgbwEffects;
 using Torverex.Scripting.Compatibility;
 

@@ -1,5 +1,3 @@
-using Torverex.Contracts.Internal.Dmx;
-
 namespace Torverex.Devices.Contracts.Internal.Enet.Management
 {
     public interface IRemoteENet1Device : IRemoteENetDevice

@@ -603,7 +603,7 @@ namespace Torverex.Dali.Engine
             }
             // A single byte has no protocol or address of its own. An 8-bit frame is taken as a
             // query response.
-            interpretation.ProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Unknown;
+            interpretation.ProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.None;
             interpretation.CommandSetType = isQuery8BitResponse ? DaliCommandInterpretation.DaliCommandSetType.Query8BitResponse : DaliCommandInterpretation.DaliCommandSetType.None;
             interpretation.IsValid = true;
         }
@@ -702,17 +702,17 @@ namespace Torverex.Dali.Engine
                 case DaliCommandInterpretation.DaliCommandSetType.InpGenericCommand:
                     // Generic input commands are widened to uint, while special commands pass
                     // their value unchanged.
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Input, setType, (uint)command);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, setType, (uint)command);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.InpSpecialCommand:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Input, setType, command);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, setType, command);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.InpGenericEvent:
                     // Events carry no command code. Their payload stays in the raw data bytes.
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Input, setType, 0);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, setType, 0);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.InpPowerCycleEvent:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Input, setType, 0);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, setType, 0);
                     break;
                 default:
                     break;
@@ -733,21 +733,21 @@ namespace Torverex.Dali.Engine
             switch (setType)
             {
                 case DaliCommandInterpretation.DaliCommandSetType.OsmInputValue:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSMInput, setType, 0);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, setType, 0);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.OsmGenericCommand:
                     // The command code sits in a different byte for each set: byte 0 for generic,
                     // byte 2 for special, and byte 1 for channel.
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSMInput, setType, data[0]);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, setType, data[0]);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.OsmSpecialCommand:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSMInput, setType, data[2]);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, setType, data[2]);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.OsmChannelCommand:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSMInput, setType, data[1]);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, setType, data[1]);
                     break;
                 case DaliCommandInterpretation.DaliCommandSetType.OsmInputDeviceCheck:
-                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSMInput, setType, 0);
+                    interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, setType, 0);
                     break;
                 default:
                     break;
@@ -762,7 +762,7 @@ namespace Torverex.Dali.Engine
             {
                 return;
             }
-            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Std, DaliCommandInterpretation.DaliCommandSetType.StdDapc, 0);
+            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard, DaliCommandInterpretation.DaliCommandSetType.StdDapc, 0);
         }
 
         private static void EvaluateDoubleBytesStdGenericCommands(DaliCommandInterpretation interpretation, IDaliCommandFrame commandFrame)
@@ -774,7 +774,7 @@ namespace Torverex.Dali.Engine
             {
                 return;
             }
-            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Std,
+            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 DaliCommandInterpretation.DaliCommandSetType.StdGenericCommand, data[0]);
         }
 
@@ -785,7 +785,7 @@ namespace Torverex.Dali.Engine
             {
                 return;
             }
-            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Std,
+            interpretation.SetCommand(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 DaliCommandInterpretation.DaliCommandSetType.StdSpecialCommand, data[1]);
             // Randomise overrides the broadcast address from the address byte using the first
             // byte. 0xff gives None and 0 gives All. An odd value below 0x80 is a device, so 0x0b

@@ -157,7 +157,7 @@ namespace Torverex.Dali.Engine
             return new DaliCommandFrame(data0, data1, data2, bitCount,
                                         HighResolutionCounter.Microseconds,
                                         false,
-                                        CommandPriority.Low,
+                                        CommandPriority.Priority5,
                                         BusReflectionState.OutgoingCommand,
                                         timestampInMs, lineNo, signalDirection);
         }
@@ -174,7 +174,7 @@ namespace Torverex.Dali.Engine
                                         8,
                                         HighResolutionCounter.Microseconds,
                                         false,
-                                        CommandPriority.Low,
+                                        CommandPriority.Priority5,
                                         BusReflectionState.OutgoingCommand,
                                        GetTickCount(),
                                        lineNo, signalDirection);

@@ -681,9 +681,9 @@ namespace Torverex.Dali.Engine
                     sequence.Add(new InpQueryInputValue(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo));
                     // The follow-up queries run at Normal priority, as do those of the event
                     // filter read.
-                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Normal });
-                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Normal });
-                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Normal });
+                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Priority2 });
+                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Priority2 });
+                    sequence.Add(new InpQueryInputValueLatch(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Priority2 });
                     break;
 
                 case DaliCommandSequenceType.InpGetInstanceResolution:
@@ -720,8 +720,8 @@ namespace Torverex.Dali.Engine
                 case DaliCommandSequenceType.InpGetInstanceEventFilter:
                     // The 24-bit filter is read as three byte queries, bits 0 to 7 first.
                     sequence.Add(new InpQueryEventFilter0_7(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo));
-                    sequence.Add(new InpQueryEventFilter8_15(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Normal });
-                    sequence.Add(new InpQueryEventFilter16_23(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Normal });
+                    sequence.Add(new InpQueryEventFilter8_15(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Priority2 });
+                    sequence.Add(new InpQueryEventFilter16_23(DaliAddressType.Broadcast, realDevice.PropObjShortAddress.Value, daliProperty.InstanceNo) { Priority = CommandPriority.Priority2 });
                     break;
 
                 case DaliCommandSequenceType.InpSetInstancePrimaryGroup:

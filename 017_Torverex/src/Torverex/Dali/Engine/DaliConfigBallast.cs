@@ -50,7 +50,7 @@ namespace Torverex.Dali.Engine
         private bool _isDisposed;
 
         public DaliConfigBallast(byte shortAddress, Guid deviceId, DaliDeviceType deviceType)
-            : base(DaliProtocolType.Dali, shortAddress, 0xFF, deviceId, deviceType)
+            : base(DaliProtocolType.DaliStandard, shortAddress, 0xFF, deviceId, deviceType)
         {
             // Group membership is a 16-bit mask, range 0 to 0xFFFF, one bit per group. It has the
             // highest update priority of all the ballast properties.

@@ -54,13 +54,13 @@ namespace Torverex.Dali.Engine {
             // placeholder and leave realDevice null.
             if (realDevice == null) {
                 switch (device.ProtocolType) {
-                    case DaliProtocolType.Ballast:
+                    case DaliProtocolType.DaliStandard:
                         realDeviceTemp = new DaliRealBallast(device.ShortAddress, 0, LineEngine.Id, DaliDeviceState.Offline, false, false, device.DeviceType);
                         break;
-                    case DaliProtocolType.InputOsmInput:
+                    case DaliProtocolType.SyrovioInput:
                         realDeviceTemp = new DaliRealOsmInput(device.ShortAddress, 0, LineEngine.Id, DaliDeviceState.Offline, false, false, device.DeviceType);
                         break;
-                    case DaliProtocolType.InputStdInput:
+                    case DaliProtocolType.DaliInput:
                         // A std-input placeholder needs the instance types, so it is created only
                         // when the config really is a DaliConfigStdInput.
                         if ((device as DaliConfigStdInput) is DaliConfigStdInput deviceAsStdInpDeviceConfig)

@@ -24,7 +24,7 @@ namespace Torverex.Dali.Engine {
         internal DaliByteProperty PropObjLsSendTimeMax;
         internal DaliByteProperty PropObjLsHighResolution;
 
-        public DaliConfigOsmInput(byte shortAddress, Guid deviceId, DaliDeviceType deviceType) : base(DaliProtocolType.InputOsmInput, shortAddress, 255, deviceId, deviceType) {
+        public DaliConfigOsmInput(byte shortAddress, Guid deviceId, DaliDeviceType deviceType) : base(DaliProtocolType.SyrovioInput, shortAddress, 255, deviceId, deviceType) {
             // Arguments after the sequence types read as default, minimum and maximum. Only
             // plug-and-play uses Initial update priority.
             PropObjIsPlugAndPlay = new DaliByteProperty(Properties, DaliDevicePropertyIds.PropIdIsPlugAndPlay, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 1, 0, 255, DaliBaseProperty.UpdatePriority.Initial);

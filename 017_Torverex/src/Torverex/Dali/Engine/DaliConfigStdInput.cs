@@ -16,7 +16,7 @@ namespace Torverex.Dali.Engine {
 
         public DaliUIntProperty PropObjClearInstanceId { get; protected set; }
 
-        public DaliConfigStdInput(byte shortAddress, Guid deviceId, Dictionary<byte, Tuple<DaliInputInstanceType, Guid>> instances) : base(DaliProtocolType.InputStdInput, shortAddress, 255, deviceId, DaliDeviceType.InpStdInput) {
+        public DaliConfigStdInput(byte shortAddress, Guid deviceId, Dictionary<byte, Tuple<DaliInputInstanceType, Guid>> instances) : base(DaliProtocolType.DaliInput, shortAddress, 255, deviceId, DaliDeviceType.InpStdInput) {
             // The property is created before Instances, which receives this config, so it already
             // exists when UpdateInstances runs.
             PropObjClearInstanceId = new DaliUIntProperty(Properties, DaliDevicePropertyIds.PropIdInpClearInstanceIds, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0, 0, uint.MaxValue, DaliBaseProperty.UpdatePriority.None);

@@ -80,7 +80,7 @@ namespace Torverex.Dali.Engine
         {
             _lastMultipleFailedSearchAddress = UInt32.MaxValue;
 
-            _currentProtocolType = DaliProtocolType.Standard;
+            _currentProtocolType = DaliProtocolType.DaliStandard;
             _addressAll = false;
 
             _initialiseAddressType = DaliAddressType.DaliAddressTypeRandom;
@@ -107,7 +107,7 @@ namespace Torverex.Dali.Engine
                 {
                     case "Standard":
                         _addressAll = false;
-                        _currentProtocolType = DaliProtocolType.Standard;
+                        _currentProtocolType = DaliProtocolType.DaliStandard;
                         break;
 
                     case "SyrovioInput":
@@ -123,7 +123,7 @@ namespace Torverex.Dali.Engine
                     case "All":
                     default:
                         _addressAll = true;
-                        _currentProtocolType = DaliProtocolType.Standard;
+                        _currentProtocolType = DaliProtocolType.DaliStandard;
                         break;
                 }
                 // The values in startParams are cast directly. A value of the wrong boxed type
@@ -141,11 +141,11 @@ namespace Torverex.Dali.Engine
                         _initialiseShortAddress = 255;
                         break;
 
-                    case DaliAddressType.DaliAddressTypeShort:
+                    case DaliAddressType.Single:
                         _initialiseShortAddress = (byte)(startParams.ContainsKey(ParamIdInitialiseDeviceAddress) ? startParams[ParamIdInitialiseDeviceAddress] : (byte)255);
                         break;
 
-                    case DaliAddressType.DaliAddressTypeBroadcast:
+                    case DaliAddressType.Broadcast:
                         _initialiseShortAddress = 0;
                         break;
                 }
@@ -165,7 +165,7 @@ namespace Torverex.Dali.Engine
             DaliDeviceType deviceType = DaliDeviceType.Undefined;
             switch (protocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     deviceType = DaliDeviceType.Ballast;
                     break;
 
@@ -362,14 +362,14 @@ namespace Torverex.Dali.Engine
                 {
                     switch (_currentProtocolType)
                     {
-                        case DaliProtocolType.Standard:
-                            AddCommandSequence(new DaliStd1SetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress, DaliAddressType.DaliAddressTypeBroadcast, 255));
+                        case DaliProtocolType.DaliStandard:
+                            AddCommandSequence(new DaliStd1SetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress, DaliAddressType.Broadcast, 255));
                             break;
                         case DaliProtocolType.SyrovioInput:
-                            AddCommandSequence(new DaliOsmSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress, DaliAddressType.DaliAddressTypeBroadcast, 255));
+                            AddCommandSequence(new DaliOsmSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress, DaliAddressType.Broadcast, 255));
                             break;
                         case DaliProtocolType.DaliInput:
-                            AddCommandSequence(new DaliInpSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress, DaliAddressType.DaliAddressTypeBroadcast, 255));
+                            AddCommandSequence(new DaliInpSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress, DaliAddressType.Broadcast, 255));
                             break;
                     }
 
@@ -404,7 +404,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     if (_freeBallastShortAddresses <= 0)
                     {
                         if (_addressAll)
@@ -458,20 +458,20 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
-                    stateCondition.Sequence = new DaliStd1QueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                case DaliProtocolType.DaliStandard:
+                    stateCondition.Sequence = new DaliStd1QueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
 
                     break;
 
                 case DaliProtocolType.SyrovioInput:
-                    stateCondition.Sequence = new DaliOsmQueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                    stateCondition.Sequence = new DaliOsmQueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
 
                     break;
 
                 case DaliProtocolType.DaliInput:
-                    stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                    stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
 
                     break;
@@ -515,18 +515,18 @@ namespace Torverex.Dali.Engine
             WaitForSequenceEvaluatedStateCondition stateCondition = (WaitForSequenceEvaluatedStateCondition)transition.FinalState.ActionStateCondition ?? throw new NullReferenceException("stateCondition");
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
-                    stateCondition.Sequence = new DaliStd1QueryDeviceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                case DaliProtocolType.DaliStandard:
+                    stateCondition.Sequence = new DaliStd1QueryDeviceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
 
                 case DaliProtocolType.SyrovioInput:
-                    stateCondition.Sequence = new DaliOsmQueryPlugAndPlayTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                    stateCondition.Sequence = new DaliOsmQueryPlugAndPlayTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
 
                 case DaliProtocolType.DaliInput:
-                    stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.DaliAddressTypeShort, _currentNewShortAddress);
+                    stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentNewShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
             }
@@ -537,7 +537,7 @@ namespace Torverex.Dali.Engine
             WaitForSequenceEvaluatedStateCondition stateCondition = (WaitForSequenceEvaluatedStateCondition)transition.FinalState.ActionStateCondition ?? throw new NullReferenceException("stateCondition");
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new DaliStd1QueryShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
@@ -605,7 +605,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     AddCommandSequence(new DaliStd1TerminateCmdSeq(null, LineEngine.NextSequenceTransactionId));
                     _logbook.Info("Finish ballast addressing");
                     break;
@@ -630,7 +630,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     LineEngine.FireLineEngineChangedEvent(DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingBallasts, new DaliLineEngineEventArgs.DaliLineProgress(LineEngine.Devices.CountDevicesByProtocolType(_currentProtocolType), 0, 64));
                     AddCommandSequence(new DaliStd1WithdrawCmdSeq(null, LineEngine.NextSequenceTransactionId));
                     break;
@@ -651,7 +651,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Renewal reuses the address type and short address given to Start, so only
                     // the same set of devices is re-initialised.
                     AddCommandSequence(new DaliStd1InitialiseCmdSeq(null, LineEngine.NextSequenceTransactionId, _initialiseAddressType, _initialiseShortAddress));
@@ -683,7 +683,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     AddCommandSequence(new DaliStd1ProgramShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, _currentNewShortAddress));
                     break;
 
@@ -736,7 +736,7 @@ namespace Torverex.Dali.Engine
             WaitForSequenceEvaluatedStateCondition stateCondition = (WaitForSequenceEvaluatedStateCondition)transition.FinalState.ActionStateCondition ?? throw new NullReferenceException("stateCondition");
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     stateCondition.Sequence = new DaliStd1CompareCmdSeq(null, LineEngine.NextSequenceTransactionId);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
@@ -762,7 +762,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     if (_initialiseSearchAddress)
                     {
                         _initialiseSearchAddress = false;
@@ -821,14 +821,14 @@ namespace Torverex.Dali.Engine
             {
                 // When a single device is readdressed, its old entry is removed first, so the
                 // address can be handed out again by GetNextAdressableShortAddress.
-                case DaliAddressType.DaliAddressTypeShort:
+                case DaliAddressType.Single:
                     /* Remove the current short address */
                     LineEngine.Devices.RemoveByShortAddress(_currentProtocolType, _initialiseShortAddress, true);
                     break;
 
                 // When everything is readdressed, all devices of this protocol lose their scan
                 // confirmation before the search, and the confirmation state is then re-evaluated.
-                case DaliAddressType.DaliAddressTypeBroadcast:
+                case DaliAddressType.Broadcast:
                     LineEngine.Devices.SetIsScanConfirmedByProtocolType(_currentProtocolType, false);
                     LineEngine.Devices.EvaluateIsScanConfirmed(_currentProtocolType);
                     break;
@@ -838,23 +838,23 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     {
                         switch (_initialiseAddressType)
                         {
-                            case DaliAddressType.DaliAddressTypeBroadcast:
+                            case DaliAddressType.Broadcast:
                                 _logbook.Info("Start addressing all Ballast Devices on Line '" + LineEngine.DisplayName + "'");
                                 // Writing 255 via DTR0 to every device clears their short
                                 // addresses. That makes all of them take part in the search that
                                 // follows.
                                 seq.Add(new Std1Dtr0(255));
-                                seq.Add(new Std1SetShortAddressFromDtr0(DaliAddressType.DaliAddressTypeBroadcast, 255));
+                                seq.Add(new Std1SetShortAddressFromDtr0(DaliAddressType.Broadcast, 255));
                                 break;
 
-                            case DaliAddressType.DaliAddressTypeShort:
+                            case DaliAddressType.Single:
                                 _logbook.Info("Start addressing single Ballast Device #" + _initialiseShortAddress.ToString() + " on Line '" + LineEngine.DisplayName + "'");
                                 seq.Add(new Std1Dtr0(255));
-                                seq.Add(new Std1SetShortAddressFromDtr0(DaliAddressType.DaliAddressTypeShort, _initialiseShortAddress));
+                                seq.Add(new Std1SetShortAddressFromDtr0(DaliAddressType.Single, _initialiseShortAddress));
                                 break;
 
                             case DaliAddressType.DaliAddressTypeRandom:
@@ -874,16 +874,16 @@ namespace Torverex.Dali.Engine
                     {
                         switch (_initialiseAddressType)
                         {
-                            case DaliAddressType.DaliAddressTypeBroadcast:
+                            case DaliAddressType.Broadcast:
                                 _logbook.Info("Start Addressing all SYROVIO Input Devices on Line '" + LineEngine.DisplayName + "'");
                                 seq.Add(new OsmDtr0(255));
-                                seq.Add(new OsmStoreDtr0AsShortAddress(DaliAddressType.DaliAddressTypeBroadcast, 255));
+                                seq.Add(new OsmStoreDtr0AsShortAddress(DaliAddressType.Broadcast, 255));
                                 break;
 
-                            case DaliAddressType.DaliAddressTypeShort:
+                            case DaliAddressType.Single:
                                 _logbook.Info("Start Addressing single SYROVIO Input Device #" + _initialiseShortAddress.ToString() + " on Line '" + LineEngine.DisplayName + "'");
                                 seq.Add(new OsmDtr0(255));
-                                seq.Add(new OsmStoreDtr0AsShortAddress(DaliAddressType.DaliAddressTypeShort, _initialiseShortAddress));
+                                seq.Add(new OsmStoreDtr0AsShortAddress(DaliAddressType.Single, _initialiseShortAddress));
                                 break;
 
                             case DaliAddressType.DaliAddressTypeRandom:
@@ -900,16 +900,16 @@ namespace Torverex.Dali.Engine
                     {
                         switch (_initialiseAddressType)
                         {
-                            case DaliAddressType.DaliAddressTypeBroadcast:
+                            case DaliAddressType.Broadcast:
                                 _logbook.Info("Start Addressing all DALI Input Devices on Line '" + LineEngine.DisplayName + "'");
                                 seq.Add(new InpDtr0(255));
-                                seq.Add(new InpSetShortAddressByDtr0(DaliAddressType.DaliAddressTypeBroadcast, 255));
+                                seq.Add(new InpSetShortAddressByDtr0(DaliAddressType.Broadcast, 255));
                                 break;
 
-                            case DaliAddressType.DaliAddressTypeShort:
+                            case DaliAddressType.Single:
                                 _logbook.Info("Start Addressing single DALI Input Device #" + _initialiseShortAddress.ToString() + " on Line '" + LineEngine.DisplayName + "'");
                                 seq.Add(new InpDtr0(255));
-                                seq.Add(new InpSetShortAddressByDtr0(DaliAddressType.DaliAddressTypeShort, _initialiseShortAddress));
+                                seq.Add(new InpSetShortAddressByDtr0(DaliAddressType.Single, _initialiseShortAddress));
                                 break;
 
                             case DaliAddressType.DaliAddressTypeRandom:
@@ -991,7 +991,7 @@ namespace Torverex.Dali.Engine
                 return new TransitionEventArgs((int)TransitionEvents.OnEnableSignaling);
             }
 
-            if (_addressAll && _currentProtocolType == DaliProtocolType.Standard)
+            if (_addressAll && _currentProtocolType == DaliProtocolType.DaliStandard)
             {
                 switch (LineEngine.LineInputType)
                 {
@@ -1056,7 +1056,7 @@ namespace Torverex.Dali.Engine
                 {
                     switch (_currentProtocolType)
                     {
-                        case DaliProtocolType.Standard:
+                        case DaliProtocolType.DaliStandard:
                             // The random address is printed in hex and padded to six digits, for
                             // example 0x00ABC.
                             _logbook.Error("Abort Ballast addressing because there are massive problems on addressing the ballast with random address #0x" + _currentSearchAddress.ToString("X3").PadLeft(6, '0') + " to  short address #" + _currentNewShortAddress.ToString());
@@ -1079,7 +1079,7 @@ namespace Torverex.Dali.Engine
                     _lastMultipleFailedSearchAddress = _currentSearchAddress;
                     switch (_currentProtocolType)
                     {
-                        case DaliProtocolType.Standard:
+                        case DaliProtocolType.DaliStandard:
                             _logbook.Error("Problems on addressing the ballast with random address #0x" + _currentSearchAddress.ToString("X3").PadLeft(6, '0') + " to  short address #" + _currentNewShortAddress.ToString());
                             break;
 
@@ -1105,7 +1105,7 @@ namespace Torverex.Dali.Engine
 
                 switch (_currentProtocolType)
                 {
-                    case DaliProtocolType.Standard:
+                    case DaliProtocolType.DaliStandard:
                     case DaliProtocolType.SyrovioInput:
                         // For ballasts and SYROVIO inputs, a zero reply byte is rejected before
                         // decoding. The decoded address must also equal the one just programmed.
@@ -1232,7 +1232,7 @@ namespace Torverex.Dali.Engine
             {
                 switch (_currentProtocolType)
                 {
-                    case DaliProtocolType.Standard:
+                    case DaliProtocolType.DaliStandard:
                         // Ballasts are added without checking HasErrors.
                         // GetDeviceTypeFromRawDeviceTypeByte maps every Standard reply to Ballast,
                         // so any collision-free reply registers it.

@@ -89,7 +89,7 @@ namespace Torverex.Dali.Engine
         public DaliDeviceScanProcessor(DaliLineEngine lineEngine)
             : base("DeviceScanProcessor", lineEngine)
         {
-            _currentProtocolType = DaliProtocolType.Standard;
+            _currentProtocolType = DaliProtocolType.DaliStandard;
             _scanAll = false;
             _currentRandomAddress = 0;
             _currentShortAddress = 0;
@@ -108,7 +108,7 @@ namespace Torverex.Dali.Engine
 
         public override void Start(ProcessorStartParams startParams)
         {
-            _currentProtocolType = DaliProtocolType.Standard;
+            _currentProtocolType = DaliProtocolType.DaliStandard;
             _scanAll = false;
             _currentRandomAddress = 0;
             _currentShortAddress = 0;
@@ -137,7 +137,7 @@ namespace Torverex.Dali.Engine
                 if (protocolTypeString == ParamValueProtocolTypeStandard)
                 {
                     _scanAll = false;
-                    _currentProtocolType = DaliProtocolType.Standard;
+                    _currentProtocolType = DaliProtocolType.DaliStandard;
                 }
                 else if (protocolTypeString == ParamValueProtocolTypeSyrovioInput)
                 {
@@ -172,7 +172,7 @@ namespace Torverex.Dali.Engine
                     // Any protocol string not listed above, including a missing one, means a scan
                     // of all protocols starting with ballasts.
                     _scanAll = true;
-                    _currentProtocolType = DaliProtocolType.Standard;
+                    _currentProtocolType = DaliProtocolType.DaliStandard;
                 }
             }
 
@@ -392,7 +392,7 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Check Unaddressed Ballasts
                     stateCondition.Sequence = new DaliStd1QueryMissingShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast);
                     AddCommandSequence(stateCondition.Sequence);
@@ -448,7 +448,7 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     deviceType = DaliDeviceType.DaliBallast;
                     break;
                 case DaliProtocolType.SyrovioInput:
@@ -467,7 +467,7 @@ namespace Torverex.Dali.Engine
         {
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     _lastAddResult = LineEngine.Devices.Add(new DaliRealBallast(_currentShortAddress, _currentRandomAddress, LineEngine.Id, daliDeviceState, isCollisionDetected, false, deviceType));
                     break;
                 case DaliProtocolType.SyrovioInput:
@@ -496,7 +496,7 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Check Ballasts On Bus
                     stateCondition.Sequence = new DaliStd1QueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Broadcast);
                     AddCommandSequence(stateCondition.Sequence);
@@ -609,7 +609,7 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     return new TransitionEventArgs((int)TransitionEvents.OnSingleDeviceFound);
 
                 case DaliProtocolType.SyrovioInput:
@@ -697,7 +697,7 @@ namespace Torverex.Dali.Engine
                     return new TransitionEventArgs((int)TransitionEvents.OnCheckCurrentScanProtocol);
                 }
 
-                if (_currentProtocolType == DaliProtocolType.Standard)
+                if (_currentProtocolType == DaliProtocolType.DaliStandard)
                 {
                     // Info for Level 1
                     if (_currentShortAddress == 0)
@@ -722,7 +722,7 @@ namespace Torverex.Dali.Engine
                 // With _scanAll, once ballasts are finished the scan switches to the line's input
                 // protocol and starts again at address 0; if the line input type is neither Syrovio
                 // nor Dali, the protocol stays Standard and the ballast check runs once more.
-                if (_scanAll && (_currentProtocolType == DaliProtocolType.Standard))
+                if (_scanAll && (_currentProtocolType == DaliProtocolType.DaliStandard))
                 {
                     switch (LineEngine.LineInputType)
                     {
@@ -794,7 +794,7 @@ namespace Torverex.Dali.Engine
                     string typeString = string.Empty;
                     switch (_currentProtocolType)
                     {
-                        case DaliProtocolType.Standard:
+                        case DaliProtocolType.DaliStandard:
                             typeString = "Ballast";
                             break;
                         case DaliProtocolType.SyrovioInput:
@@ -865,12 +865,12 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Remove Ballast !
-                    LineEngine.Devices.RemoveByShortAddress(DaliProtocolType.Standard, _currentShortAddress, true);
+                    LineEngine.Devices.RemoveByShortAddress(DaliProtocolType.DaliStandard, _currentShortAddress, true);
 
                     // RE-SCAN with same ShortAddress !
-                    stateCondition.Sequence = new DaliStd1SetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress, DaliAddressType.Broadcast);
+                    stateCondition.Sequence = new DaliStd1SetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress, DaliAddressType.Broadcast);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
 
@@ -879,7 +879,7 @@ namespace Torverex.Dali.Engine
                     LineEngine.Devices.RemoveByShortAddress(DaliProtocolType.SyrovioInput, _currentShortAddress, true);
 
                     // RE-SCAN with same ShortAddress !
-                    stateCondition.Sequence = new DaliOsmSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress, DaliAddressType.Broadcast);
+                    stateCondition.Sequence = new DaliOsmSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress, DaliAddressType.Broadcast);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
                 case DaliProtocolType.DaliInput:
@@ -887,7 +887,7 @@ namespace Torverex.Dali.Engine
                     LineEngine.Devices.RemoveByShortAddress(DaliProtocolType.DaliInput, _currentShortAddress, true);
 
                     // RE-SCAN with same ShortAddress !
-                    stateCondition.Sequence = new DaliInpSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress, DaliAddressType.Broadcast);
+                    stateCondition.Sequence = new DaliInpSetShortAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress, DaliAddressType.Broadcast);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
             }
@@ -931,7 +931,7 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Read Random Address of Device (most Types are not able to use broadcast Adress here StdCommandProcessingSettings!!)
                     stateCondition.Sequence = new DaliStd1QueryRandomAddressCmdSeq(null, LineEngine.NextSequenceTransactionId, _currentShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
@@ -958,12 +958,12 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                     // Fire Event
                     LineEngine.FireLineEngineChangedEvent(DaliLineEngineEventArgs.DaliLineEngineEventType.DeviceScanStdDeviceProgress, new DaliLineEngineEventArgs.DaliLineProgress(_currentShortAddress, 0, 64));
 
                     // Query Ballast Device with digital select short address!
-                    stateCondition.Sequence = new DaliStd1QueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress);
+                    stateCondition.Sequence = new DaliStd1QueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
                 case DaliProtocolType.SyrovioInput:
@@ -971,7 +971,7 @@ namespace Torverex.Dali.Engine
                     LineEngine.FireLineEngineChangedEvent(DaliLineEngineEventArgs.DaliLineEngineEventType.DeviceScanOsmDeviceProgress, new DaliLineEngineEventArgs.DaliLineProgress(_currentShortAddress, 0, 64));
 
                     // Query Input Device !
-                    stateCondition.Sequence = new DaliOsmQueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress);
+                    stateCondition.Sequence = new DaliOsmQueryControlGearPresentCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
                 case DaliProtocolType.DaliInput:
@@ -981,7 +981,7 @@ namespace Torverex.Dali.Engine
                     stateCondition.Sequence = new DaliCommandSequence(null, LineEngine.NextSequenceTransactionId, null);
                     // For DALI inputs, presence is found by reading part of the random address
                     // rather than by a presence query.
-                    stateCondition.Sequence.Add(new InpQueryRandomAddressL(DaliAddressType.ShortAddress, _currentShortAddress));
+                    stateCondition.Sequence.Add(new InpQueryRandomAddressL(DaliAddressType.Single, _currentShortAddress));
                     AddCommandSequence(stateCondition.Sequence);
                     break;
             }
@@ -1059,13 +1059,13 @@ namespace Torverex.Dali.Engine
 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
+                case DaliProtocolType.DaliStandard:
                 case DaliProtocolType.DaliInput:
                     // Nothing todo at this point !
                     break;
                 case DaliProtocolType.SyrovioInput:
                     // Read Plug and Play Type of Device
-                    stateCondition.Sequence = new DaliOsmQueryPlugAndPlayTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress);
+                    stateCondition.Sequence = new DaliOsmQueryPlugAndPlayTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress);
                     AddCommandSequence(stateCondition.Sequence);
                     break;
             }
@@ -1082,14 +1082,14 @@ namespace Torverex.Dali.Engine
             // Reset to Get the RandomAddress checked again after reset and to see if there are other devices under these Short ADR 
             switch (_currentProtocolType)
             {
-                case DaliProtocolType.Standard:
-                    AddCommandSequence(new DaliStd1ResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress));
+                case DaliProtocolType.DaliStandard:
+                    AddCommandSequence(new DaliStd1ResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress));
                     break;
                 case DaliProtocolType.SyrovioInput:
-                    AddCommandSequence(new DaliOsmResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress));
+                    AddCommandSequence(new DaliOsmResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress));
                     break;
                 case DaliProtocolType.DaliInput:
-                    AddCommandSequence(new DaliInpResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, _currentShortAddress));
+                    AddCommandSequence(new DaliInpResetCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, _currentShortAddress));
                     break;
             }
         }

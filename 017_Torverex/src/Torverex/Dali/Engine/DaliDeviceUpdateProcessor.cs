@@ -526,7 +526,7 @@ namespace Torverex.Dali.Engine
                 return;
 
             // The channel queried is Count, the next index that has no entry yet.
-            stateCondition.Sequence = new DaliInpQueryInstanceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, CurrentDevice.ShortAddress, (byte)_daliInputChannelTypes.Count);
+            stateCondition.Sequence = new DaliInpQueryInstanceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, CurrentDevice.ShortAddress, (byte)_daliInputChannelTypes.Count);
             AddCommandSequence(stateCondition.Sequence);
         }
 
@@ -544,7 +544,7 @@ namespace Torverex.Dali.Engine
                 // no needed for Std1 and DeviceType independed devices, go to next state!
                 return;
 
-            stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, CurrentDevice.ShortAddress);
+            stateCondition.Sequence = new DaliInpQueryNumberOfInstancesCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, CurrentDevice.ShortAddress);
             AddCommandSequence(stateCondition.Sequence);
         }
 
@@ -698,7 +698,7 @@ namespace Torverex.Dali.Engine
                 return;
 
             var deviceType = _checkBallastDeviceTypeList[_currentRealBallastDeviceTypeIndex].DeviceType;
-            stateCondition.Sequence = new DaliStd1QueryDeviceTypeVersionCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, CurrentDevice.ShortAddress, deviceType);
+            stateCondition.Sequence = new DaliStd1QueryDeviceTypeVersionCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, CurrentDevice.ShortAddress, deviceType);
             AddCommandSequence(stateCondition.Sequence);
         }
 
@@ -713,7 +713,7 @@ namespace Torverex.Dali.Engine
             _currentRealBallastDeviceTypeIndex = 0;
             _ballastDeviceTypes.Clear();
 
-            stateCondition.Sequence = new DaliStd1QueryDeviceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.ShortAddress, CurrentDevice.ShortAddress);
+            stateCondition.Sequence = new DaliStd1QueryDeviceTypeCmdSeq(null, LineEngine.NextSequenceTransactionId, DaliAddressType.Single, CurrentDevice.ShortAddress);
             AddCommandSequence(stateCondition.Sequence);
         }
 
@@ -807,7 +807,7 @@ namespace Torverex.Dali.Engine
         {
             // Returns the next device that needs an update and the mode it should be handled in.
             // When this is null the line is idle, which is reported as progress.
-            CurrentDevice = LineEngine.Devices.GetNextMostImportantUpdateDevice(ref _currentDeviceIndex, DaliProtocolType.NotDefined, PropertyUpdatePriority, out _currentUpdateMode);
+            CurrentDevice = LineEngine.Devices.GetNextMostImportantUpdateDevice(ref _currentDeviceIndex, DaliProtocolType.None, PropertyUpdatePriority, out _currentUpdateMode);
             if (CurrentDevice != null)
             {
                 // The search for a property begins again for each newly selected device.

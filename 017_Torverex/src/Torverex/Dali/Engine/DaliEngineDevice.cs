@@ -78,7 +78,7 @@ namespace Torverex.Dali.Engine
         #endregion
 
         public DaliEngineDevice(byte shortAddress, uint serialNumber, Guid deviceGuid, DaliDeviceState deviceState, bool isSimulated, bool isPersistent, DaliDeviceType deviceType)
-            : base(DaliProtocolType.ControlGear, shortAddress, serialNumber, deviceGuid, deviceState, isSimulated, isPersistent, deviceType)
+            : base(DaliProtocolType.DaliStandard, shortAddress, serialNumber, deviceGuid, deviceState, isSimulated, isPersistent, deviceType)
         {
             lookupTableFadeUsage = LookupTableFadeUsageType.FadeInPwm;
             fadeRunning = false;

@@ -124,7 +124,7 @@ namespace Torverex.Dali.Engine
       // the location through them.
       Add(new OsmDtr0(cellIndex));
       Add(new OsmDtr1(bankIndex));
-      Add(new OsmReadMemoryLocationFromDtr0Dtr1(DaliAddressType.ShortAddress, shortAddress));
+      Add(new OsmReadMemoryLocationFromDtr0Dtr1(DaliAddressType.Single, shortAddress));
     }
   }
 
@@ -137,7 +137,7 @@ namespace Torverex.Dali.Engine
     internal DaliOsmReadMemoryLocationFromDtr0Dtr1CmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) :
         base(daliProperty, transactionId)
     {
-      Add(new OsmReadMemoryLocationFromDtr0Dtr1(DaliAddressType.ShortAddress, shortAddress));
+      Add(new OsmReadMemoryLocationFromDtr0Dtr1(DaliAddressType.Single, shortAddress));
     }
   }
 
@@ -250,9 +250,9 @@ namespace Torverex.Dali.Engine
     internal DaliInpQueryRandomAddressCmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) :
         base(daliProperty, transactionId)
     {
-      Add(new InpQueryRandomAddressL(DaliAddressType.ShortAddress, shortAddress));
-      Add(new InpQueryRandomAddressM(DaliAddressType.ShortAddress, shortAddress));
-      Add(new InpQueryRandomAddressH(DaliAddressType.ShortAddress, shortAddress));
+      Add(new InpQueryRandomAddressL(DaliAddressType.Single, shortAddress));
+      Add(new InpQueryRandomAddressM(DaliAddressType.Single, shortAddress));
+      Add(new InpQueryRandomAddressH(DaliAddressType.Single, shortAddress));
     }
   }
 
@@ -265,7 +265,7 @@ namespace Torverex.Dali.Engine
       byte shortAddresData;
       // The new address is encoded into a DALI address byte first; if encoding fails, no commands
       // are added and the sequence stays empty.
-      if (DaliCommand.GenerateAddressByte(newAddressType, newAddress, true, DaliProtocolType.Osm, out shortAddresData))
+      if (DaliCommand.GenerateAddressByte(newAddressType, newAddress, true, DaliProtocolType.SyrovioInput, out shortAddresData))
       {
         // The new address goes into DTR0, and then the device at the old address is told to take
         // its short address from DTR0, so the order of the two commands matters.
@@ -414,7 +414,7 @@ namespace Torverex.Dali.Engine
     {
       // Sets the cell index and the bank index in one step before the read that uses them.
       Add(new InpDtr0Dtr1(cellIndex, bankIndex));
-      Add(new InpReadMemoryLocationByDtr1Dtr0(DaliAddressType.ShortAddress, shortAddress) {Priority = CommandPriority.High});
+      Add(new InpReadMemoryLocationByDtr1Dtr0(DaliAddressType.Single, shortAddress) {Priority = CommandPriority.Priority4});
     }
   }
 
@@ -425,7 +425,7 @@ namespace Torverex.Dali.Engine
         : base(daliProperty, transactionId)
     {
       // Relies on DTR0/DTR1 having been set by an earlier sequence.
-      Add(new InpReadMemoryLocationByDtr1Dtr0(DaliAddressType.ShortAddress, shortAddress) { Priority = CommandPriority.High });
+      Add(new InpReadMemoryLocationByDtr1Dtr0(DaliAddressType.Single, shortAddress) { Priority = CommandPriority.Priority4 });
     }
   }
 
@@ -435,7 +435,7 @@ namespace Torverex.Dali.Engine
     internal DaliInpEnableWriteMemoryCmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) :
         base(daliProperty, transactionId)
     {
-      Add(new InpEnableWriteMemory(DaliAddressType.ShortAddress, shortAddress));
+      Add(new InpEnableWriteMemory(DaliAddressType.Single, shortAddress));
     }
   }
 
@@ -446,17 +446,17 @@ namespace Torverex.Dali.Engine
     {
       // Write mode is enabled first and then each location is selected through DTR0/DTR1 before
       // the write.
-      Add(new InpEnableWriteMemory(DaliAddressType.ShortAddress, shortAddress));
+      Add(new InpEnableWriteMemory(DaliAddressType.Single, shortAddress));
       // Cell 0x02 of the bank holds the lock byte; writing 0x55 there clears write protection
       // before the data write.
       if (disableWriteProtection)
       {
         const byte lockByte = 0x55;
-        Add(new InpDtr0Dtr1(0x02, bankIndex) { Priority = CommandPriority.High });
-        Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(lockByte) { Priority = CommandPriority.High });
+        Add(new InpDtr0Dtr1(0x02, bankIndex) { Priority = CommandPriority.Priority4 });
+        Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(lockByte) { Priority = CommandPriority.Priority4 });
       }
-      Add(new InpDtr0Dtr1(cellIndex, bankIndex) { Priority = CommandPriority.High });
-      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(data) { Priority = CommandPriority.High });
+      Add(new InpDtr0Dtr1(cellIndex, bankIndex) { Priority = CommandPriority.Priority4 });
+      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(data) { Priority = CommandPriority.Priority4 });
     }
   }
 
@@ -467,10 +467,10 @@ namespace Torverex.Dali.Engine
     {
       // The same lock-byte cell 0x02 is written, here to set or clear protection depending on
       // isWriteProtection.
-      Add(new InpEnableWriteMemory(DaliAddressType.ShortAddress, shortAddress));
-      Add(new InpDtr0Dtr1(0x02, bankIndex) { Priority = CommandPriority.High });
+      Add(new InpEnableWriteMemory(DaliAddressType.Single, shortAddress));
+      Add(new InpDtr0Dtr1(0x02, bankIndex) { Priority = CommandPriority.Priority4 });
       // write protect lock byte = 0x00, reset write protect lock byte = 0x55
-      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(isWriteProtection ? (byte)0x00 : (byte)0x55) { Priority = CommandPriority.High });
+      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(isWriteProtection ? (byte)0x00 : (byte)0x55) { Priority = CommandPriority.Priority4 });
     }
   }
 
@@ -484,7 +484,7 @@ namespace Torverex.Dali.Engine
     internal DaliInpWriteMemoryLocationFromDtr0Dtr1CmdSeq(DaliBaseProperty daliProperty, int transactionId, byte data) :
         base(daliProperty, transactionId)
     {
-      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(data) { Priority = CommandPriority.High });
+      Add(new InpWriteMemoryLocationNoReplyByDtr1Dtr0(data) { Priority = CommandPriority.Priority4 });
     }
   }
 }

@@ -299,7 +299,7 @@ namespace Torverex.Dali.Engine
 
             // 连接DALI网络后，触发读取网络信息至本地数据库应用
             ExecuteDeviceInstantCommand(
-                new DaliInstantDeviceCommand(DaliProtocolType.Unknown, DaliAddressType.Controller, 0xFF,
+                new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Controller, 0xFF,
                     DaliInstantDeviceCommand.InstantCommandType.PullNetworkDeviceData, 0u, 0));
         }
 
@@ -316,7 +316,7 @@ namespace Torverex.Dali.Engine
 
             // 断开DALI网络，触发清除数据库数据变更
             ExecuteDeviceInstantCommand(
-                new DaliInstantDeviceCommand(DaliProtocolType.Unknown, DaliAddressType.Controller, 0xFF,
+                new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Controller, 0xFF,
                     DaliInstantDeviceCommand.InstantCommandType.ClearLocalDevices, 0u, 0));
 
             // Any pending task is dropped, and the engine switches to the LineCheck chain through
@@ -470,7 +470,7 @@ namespace Torverex.Dali.Engine
                 case DaliProtocolType.DALI_1:
                     SetAllGearIdentify(faultTestBit);
                     return;
-                case DaliProtocolType.DT8:
+                case DaliProtocolType.DaliStandard:
                     StopInputDevicesIdentify();
                     return;
                 default:
@@ -766,16 +766,16 @@ namespace Torverex.Dali.Engine
         {
             if (isEnabled)
             {
-                COperator.Enqueue(new StartIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.ShortAddress, shortAddress));
+                COperator.Enqueue(new StartIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.Single, shortAddress));
                 return;
             }
 
-            COperator.Enqueue(new StopIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.ShortAddress, shortAddress));
+            COperator.Enqueue(new StopIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.Single, shortAddress));
         }
 
         internal void IdentifyInputDevice(byte shortAddress)
         {
-            COperator.Enqueue(new InputDeviceIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.ShortAddress, shortAddress));
+            COperator.Enqueue(new InputDeviceIdentifyCommandFrames(null, GetNextMessageSeq(), DaliAddressType.Single, shortAddress));
         }
 
         internal void SendCommandFramesImmediately(CommandFrames cmdFrames)
@@ -1020,7 +1020,7 @@ namespace Torverex.Dali.Engine
                         // The short-address form identifies a single device, the controller form
                         // runs the fault test for all devices, and any other address type is
                         // ignored.
-                        if (cmd.AddressType == DaliAddressType.ShortAddress)
+                        if (cmd.AddressType == DaliAddressType.Single)
                         {// set single device FaultTestBit
                             SetSingleDeviceIdentifying(cmd.ProtocolType, cmd.Address, cmd.ValueAsByte0 != 0);
                         }
@@ -1030,7 +1030,7 @@ namespace Torverex.Dali.Engine
                         }
                         break;
                     case DaliInstantDeviceCommand.InstantCommandType.FlashDevice:
-                        if (cmd.AddressType == DaliAddressType.ShortAddress)
+                        if (cmd.AddressType == DaliAddressType.Single)
                         {
                             FlashDevice(cmd.Address);
                         }
@@ -1329,7 +1329,7 @@ namespace Torverex.Dali.Engine
                                     dev = new DaliDeviceConfig(cmd.Address, cmd.DeviceId, cmd.DeviceType);
                                     isNewConfig = true;
                                     break;
-                                case DaliProtocolType.DT8:
+                                case DaliProtocolType.DaliStandard:
                                     dev = new Dt8DeviceConfig(cmd.Address, cmd.DeviceId, cmd.DeviceType);
                                     isNewConfig = true;
                                     break;
@@ -1386,11 +1386,11 @@ namespace Torverex.Dali.Engine
                         {
                             case DaliProtocolType.DALI_1:
                                 cmdFrames.Append(new Dtr0Frame(0xFF));
-                                cmdFrames.Append(new SetShortAddressFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                cmdFrames.Append(new SetShortAddressFrame(DaliAddressType.Single, cmd.Address));
                                 break;
-                            case DaliProtocolType.DT8:
+                            case DaliProtocolType.DaliStandard:
                                 cmdFrames.Append(new InputDeviceDtr0Frame(0xFF));
-                                cmdFrames.Append(new InputDeviceSetShortAddressFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                cmdFrames.Append(new InputDeviceSetShortAddressFrame(DaliAddressType.Single, cmd.Address));
                                 break;
                         }
                         COperator.Enqueue(cmdFrames);
@@ -1409,7 +1409,7 @@ namespace Torverex.Dali.Engine
                             if (dev != null && otherDev == null)
                             {
                                 byte deltaVal;
-                                DaliFrame.ConvertDaliAddressToValue(DaliAddressType.ShortAddress, newAddressValue, true, cmd.ProtocolType, out deltaVal);
+                                DaliFrame.ConvertDaliAddressToValue(DaliAddressType.Single, newAddressValue, true, cmd.ProtocolType, out deltaVal);
                                 // The old configuration and the local device are removed before
                                 // the store frames are sent. The device is then added as pending
                                 // at the new address, so the next scan picks it up there.
@@ -1421,11 +1421,11 @@ namespace Torverex.Dali.Engine
                                 {
                                     case DaliProtocolType.DALI_1:
                                         cmdFrames.Append(new Dtr0Frame(deltaVal));
-                                        cmdFrames.Append(new SetShortAddressFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                        cmdFrames.Append(new SetShortAddressFrame(DaliAddressType.Single, cmd.Address));
                                         break;
-                                    case DaliProtocolType.DT8:
+                                    case DaliProtocolType.DaliStandard:
                                         cmdFrames.Append(new InputDeviceDtr0Frame(deltaVal));
-                                        cmdFrames.Append(new InputDeviceSetShortAddressFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                        cmdFrames.Append(new InputDeviceSetShortAddressFrame(DaliAddressType.Single, cmd.Address));
                                         break;
                                 }
                                 COperator.Enqueue(cmdFrames);
@@ -1464,16 +1464,16 @@ namespace Torverex.Dali.Engine
                                     // After the factory reset, the frames pause and query the
                                     // reset state, then pause again. The device is then marked for
                                     // rescan so its new data is read back.
-                                    cmdFrames.Append(new FactoryResetFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                    cmdFrames.Append(new FactoryResetFrame(DaliAddressType.Single, cmd.Address));
                                     cmdFrames.Append(new PauseFrame());
-                                    cmdFrames.Append(new QueryResetStateFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                    cmdFrames.Append(new QueryResetStateFrame(DaliAddressType.Single, cmd.Address));
                                     cmdFrames.Append(new LongPauseFrame());
                                     cmdFrames.Append(new PauseFrame());
                                     break;
-                                case DaliProtocolType.DT8:
-                                    cmdFrames.Append(new InputDeviceFactoryResetFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                case DaliProtocolType.DaliStandard:
+                                    cmdFrames.Append(new InputDeviceFactoryResetFrame(DaliAddressType.Single, cmd.Address));
                                     cmdFrames.Append(new InputDevicePauseFrame());
-                                    cmdFrames.Append(new InputDeviceQueryResetStateFrame(DaliAddressType.ShortAddress, cmd.Address));
+                                    cmdFrames.Append(new InputDeviceQueryResetStateFrame(DaliAddressType.Single, cmd.Address));
                                     cmdFrames.Append(new InputDeviceLongPauseFrame());
                                     cmdFrames.Append(new InputDevicePauseFrame());
                                     break;

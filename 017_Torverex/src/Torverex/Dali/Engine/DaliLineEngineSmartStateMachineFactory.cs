@@ -464,7 +464,7 @@ namespace Torverex.Dali.Engine
             }
 
             DaliRealBallastDeviceType physicalType = this._devTypList[this._nextDeviceTypeIndex].NumType;
-            state.Sequence = new DeviceTypeSeq(null, this.LineEngine.Fake, DaliAddressType.ShortAddress, this.CurrentDevice.ShortAddress, physicalType);
+            state.Sequence = new DeviceTypeSeq(null, this.LineEngine.Fake, DaliAddressType.Single, this.CurrentDevice.ShortAddress, physicalType);
             this.SendCommand(state.Sequence);
         }
 
@@ -487,7 +487,7 @@ namespace Torverex.Dali.Engine
             this._nextDeviceTypeIndex = 0;
             this._foundDeviceTypes.Clear();
 
-            state.Sequence = new SearchByDevTypeSeq(null, this.LineEngine.Fake, DaliAddressType.ShortAddress, this.CurrentDevice.ShortAddress);
+            state.Sequence = new SearchByDevTypeSeq(null, this.LineEngine.Fake, DaliAddressType.Single, this.CurrentDevice.ShortAddress);
             this.SendCommand(state.Sequence);
         }
 

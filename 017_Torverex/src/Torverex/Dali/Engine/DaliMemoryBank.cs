@@ -442,7 +442,7 @@ namespace Torverex.Dali.Engine
         /// <returns>List with memory cells for bank 0.</returns>
         public static List<DaliMemoryCell> CreateDefaultStd1MemoryBank0(byte lastBankIndex, ulong gtin, ushort firmware, ulong id)
         {
-            return CreateDefaultMemoryBank0(DaliProtocolType.Std1, 0, lastBankIndex, gtin, firmware, id);
+            return CreateDefaultMemoryBank0(DaliProtocolType.DaliStandard, 0, lastBankIndex, gtin, firmware, id);
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace Torverex.Dali.Engine
         {
             // Built from the Std1 version-0 layout, so cell 0 still holds 14 although cells up to
             // 26 are filled.
-            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.Std1, 0, lastBankIndex, gtin, firmware, id);
+            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.DaliStandard, 0, lastBankIndex, gtin, firmware, id);
             // Adds twelve null slots (indices 15..26), which are then overwritten. The list then
             // holds 27 cells.
             cells.AddRange(new DaliMemoryCell[12]);
@@ -513,7 +513,7 @@ namespace Torverex.Dali.Engine
         {
             // The checksum cell stays 0x00 and cell 0 stays 14, so cells 15..18 lie beyond the
             // stated last cell.
-            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.Std1, 0, lastBankIndex, gtin, firmware, id);
+            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.DaliStandard, 0, lastBankIndex, gtin, firmware, id);
             cells.AddRange(new DaliMemoryCell[4]);
             cells[15] = new DaliMemoryCell(maximumCurrentConsumption, true);
             cells[16] = new DaliMemoryCell(suppliedInterfaceCurrent, true);
@@ -539,7 +539,7 @@ namespace Torverex.Dali.Engine
             // An unlisted protocol type leaves the last cell at 0.
             switch (protocolType)
             {
-                case DaliProtocolType.Std1:
+                case DaliProtocolType.DaliStandard:
                     if (protocolVersion == 0)
                         lastCell = 14;
                     else

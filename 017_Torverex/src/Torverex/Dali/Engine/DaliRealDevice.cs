@@ -765,11 +765,11 @@ namespace Torverex.Dali.Engine
             {
                 // The protocol must match first. Broadcast then matches every device, and a group
                 // match depends on the subclass's IsMemberOfGroup.
-                case DaliAddressType.ShortAddress when shortAddressOrGroup == ShortAddress:
+                case DaliAddressType.Single when shortAddressOrGroup == ShortAddress:
                     return true;
-                case DaliAddressType.GroupAddress when IsMemberOfGroup(shortAddressOrGroup):
+                case DaliAddressType.Group when IsMemberOfGroup(shortAddressOrGroup):
                     return true;
-                case DaliAddressType.BroadcastAddress:
+                case DaliAddressType.Broadcast:
                     return true;
             }
 

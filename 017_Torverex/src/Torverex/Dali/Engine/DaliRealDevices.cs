@@ -239,7 +239,7 @@ namespace Torverex.Dali.Engine
       {
         var device = DeviceList[i];
         if (device == null) { continue; }
-        if (device.ProtocolType != DaliProtocolType.SyrovioInputAddress && device.ProtocolType != DaliProtocolType.DaliInputAddress) { continue; }
+        if (device.ProtocolType != DaliProtocolType.SyrovioInput && device.ProtocolType != DaliProtocolType.DaliInput) { continue; }
         RemoveAt(i, removeOnlyWithoutConfig);
       }
     }
@@ -360,7 +360,7 @@ namespace Torverex.Dali.Engine
         var device = DeviceList[i];
         if (device?.ProtocolType != protocolType) { continue; }
         // Only single short addressing is checked. Any other address type always returns false.
-        if ((addressType == DaliAddressType.SingleShortAddress) && device.IsSingleShortAddress(shortAddress))
+        if ((addressType == DaliAddressType.Single) && device.IsSingleShortAddress(shortAddress))
         {
           return true;
         }
@@ -663,9 +663,9 @@ namespace Torverex.Dali.Engine
       {
         switch (device.ProtocolType)
         {
-          case DaliProtocolType.BallastAddress: usedBallastShortAddresses++; break;
-          case DaliProtocolType.SyrovioInputAddress: usedSyrovioInputShortAddresses++; break;
-          case DaliProtocolType.DaliInputAddress: usedDaliInputShortAddresses++; break;
+          case DaliProtocolType.DaliStandard: usedBallastShortAddresses++; break;
+          case DaliProtocolType.SyrovioInput: usedSyrovioInputShortAddresses++; break;
+          case DaliProtocolType.DaliInput: usedDaliInputShortAddresses++; break;
         }
       }
     }
@@ -782,7 +782,7 @@ namespace Torverex.Dali.Engine
           }
           break;
 
-        case DaliAddressType.SingleShortAddress:
+        case DaliAddressType.Single:
           if (device.IsSingleShortAddress(address))
           {
             result = true;
@@ -826,7 +826,7 @@ namespace Torverex.Dali.Engine
       if (!device.IsOnline) { return false; }
       // For the three listed protocol types the device must match. For any other type, devices of
       // every protocol type qualify.
-      if (protocolType == DaliProtocolType.BallastAddress || protocolType == DaliProtocolType.SyrovioInputAddress || protocolType == DaliProtocolType.DaliInputAddress)
+      if (protocolType == DaliProtocolType.DaliStandard || protocolType == DaliProtocolType.SyrovioInput || protocolType == DaliProtocolType.DaliInput)
       {
         if (device.ProtocolType != protocolType) { return false; }
       }
@@ -838,8 +838,8 @@ namespace Torverex.Dali.Engine
     {
       if (device == null) { return false; }
       if (!device.IsOnline) { return false; }
-      if (protocolType == DaliProtocolType.BallastAddress || protocolType == DaliProtocolType.SyrovioInputAddress ||
-        protocolType == DaliProtocolType.DaliInputAddress)
+      if (protocolType == DaliProtocolType.DaliStandard || protocolType == DaliProtocolType.SyrovioInput ||
+        protocolType == DaliProtocolType.DaliInput)
       {
         if (device.ProtocolType != protocolType) { return false; }
       }

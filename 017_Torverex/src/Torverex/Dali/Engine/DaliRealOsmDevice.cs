@@ -1104,7 +1104,7 @@ namespace Torverex.Dali.Engine
 			{
 				return true;
 			}
-			if (command.AddressType != DaliAddressType.BroadcastUnaddressed)
+			if (command.AddressType != DaliAddressType.Unaddressed)
 			{
 				return true;
 			}

@@ -43,7 +43,7 @@ namespace Torverex.Dali.Engine
         #region Public Constructors
 
         public DaliRealStdInput(byte shortAddress, uint randomAddress, Guid lineId, DaliDeviceState state, bool isCollisionDetected, bool isSimulatorDevice, DaliDeviceType deviceType, byte[] instanceTypes) :
-            base(DaliProtocolType.DaliRealStdInput, shortAddress, randomAddress, lineId, state, isCollisionDetected, isSimulatorDevice, deviceType)
+            base(DaliProtocolType.DaliInput, shortAddress, randomAddress, lineId, state, isCollisionDetected, isSimulatorDevice, deviceType)
         {
             _nextSendIdentifyDevice = 0;
             _writeEnableState = false;

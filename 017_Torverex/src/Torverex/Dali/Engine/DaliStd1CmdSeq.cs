@@ -207,7 +207,7 @@ internal class DaliStd1SetShortAddressCmdSeq : DaliCommandSequence
 {
     internal DaliStd1SetShortAddressCmdSeq(DaliBaseProperty daliProperty, int transactionId, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType oldAddressType, byte oldAddress, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType newAddressType, byte newAddress) : base(daliProperty, transactionId, null)
     {
-        if (DaliCommand.GenerateAddressByte(newAddressType, newAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.STANDARD, out byte addressByte))
+        if (DaliCommand.GenerateAddressByte(newAddressType, newAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard, out byte addressByte))
         {
             base.Add(new Std1Dtr0(addressByte));
             base.Add(new Std1SetShortAddressFromDtr0(oldAddressType, oldAddress));
@@ -274,9 +274,9 @@ internal class DaliStd1QueryRandomAddressCmdSeq : DaliCommandSequence
 {
     internal DaliStd1QueryRandomAddressCmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) : base(daliProperty, transactionId, null)
     {
-        base.Add(new Std1QueryRandomAddressL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
-        base.Add(new Std1QueryRandomAddressM(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
-        base.Add(new Std1QueryRandomAddressH(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1QueryRandomAddressL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
+        base.Add(new Std1QueryRandomAddressM(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
+        base.Add(new Std1QueryRandomAddressH(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 }
 
@@ -396,7 +396,7 @@ internal class DaliStd1ReadInitialMemoryBankCellCmdSeq : DaliCommandSequence
     {
         base.Add(new Std1Dtr0(cellIndex));
         base.Add(new Std1Dtr1(bankIndex));
-        base.Add(new Std1ReadMemoryLocationFromDtr0Dtr1(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1ReadMemoryLocationFromDtr0Dtr1(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 }
 
@@ -408,7 +408,7 @@ internal class DaliStd1ReadMemoryLocationFromDtr0Dtr1CmdSeq : DaliCommandSequenc
 {
     internal DaliStd1ReadMemoryLocationFromDtr0Dtr1CmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) : base(daliProperty, transactionId, null)
     {
-        base.Add(new Std1ReadMemoryLocationFromDtr0Dtr1(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1ReadMemoryLocationFromDtr0Dtr1(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 }
 
@@ -452,12 +452,12 @@ internal class DaliStd1SetterGroupsCmdSeq : DaliCommandSequence
             {
                 case GroupAction.Add:
                     {
-                        base.Add(new Std1AddToGroup(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress, (byte)i));
+                        base.Add(new Std1AddToGroup(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, (byte)i));
                         break;
                     }
                 case GroupAction.Remove:
                     {
-                        base.Add(new Std1RemoveFromGroup(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress, (byte)i));
+                        base.Add(new Std1RemoveFromGroup(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, (byte)i));
                         break;
                     }
             }
@@ -474,7 +474,7 @@ internal class DaliStd1GetterFadeTimeCmdSeq : DaliCommandSequence
             throw new ArgumentNullException("daliProperty");
         }
 
-        base.Add(new Std1QueryFadeTimeFadeRate(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1QueryFadeTimeFadeRate(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 
     /// <summary>
@@ -496,7 +496,7 @@ internal class DaliStd1GetterFadeRateCmdSeq : DaliCommandSequence
             throw new ArgumentNullException("daliProperty");
         }
 
-        base.Add(new Std1QueryFadeTimeFadeRate(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1QueryFadeTimeFadeRate(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 
     /// <summary>
@@ -539,7 +539,7 @@ internal class DaliStd1SetterSceneLevelCmdSeq : DaliCommandSequence
             // The scene level to store is the property's current value, cast to a byte. It goes
             // into DTR0 first because the following command reads it from there.
             base.Add(new Std1Dtr0((byte)daliProperty.Value));
-            base.Add(new Std1SetSceneLevelFromDtr0(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress, SceneNo));
+            base.Add(new Std1SetSceneLevelFromDtr0(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, SceneNo));
         }
     }
 }
@@ -566,7 +566,7 @@ internal class DaliStd1GetterSceneLevelCmdSeq : DaliCommandSequence
         if (DaliCommandSequenceFactory.ExtractPosfixNumberAsInt(daliProperty.Id, ref sceneNoInt))
         {
             SceneNo = (byte)sceneNoInt;
-            base.Add(new Std1QuerySceneLevel(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress, SceneNo));
+            base.Add(new Std1QuerySceneLevel(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, SceneNo));
         }
     }
 }
@@ -586,7 +586,7 @@ internal class DaliStd1Type8QueryColorValueCmdSeq : DaliCommandSequence
 
         base.Add(new Std1Dtr0((byte)colorValueCommandType));
         base.Add(new Std1EnableDeviceType(8));
-        base.Add(new Std1Type8QueryColorValueByDtr0(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Std1Type8QueryColorValueByDtr0(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 }
 
@@ -598,7 +598,7 @@ internal class DaliOsmSetShortAddressCmdSeq : DaliCommandSequence
 {
     internal DaliOsmSetShortAddressCmdSeq(DaliBaseProperty daliProperty, int transactionId, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType oldAddressType, byte oldAddress, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType newAddressType, byte newAddres) : base(daliProperty, transactionId, null)
     {
-        if (DaliCommand.GenerateAddressByte(newAddressType, newAddres, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.OSM, out byte addressByte))
+        if (DaliCommand.GenerateAddressByte(newAddressType, newAddres, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput, out byte addressByte))
         {
             base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmDtr0(addressByte));
             base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmStoreDtr0AsShortAddress(oldAddressType, oldAddress));
@@ -658,9 +658,9 @@ internal class DaliOsmQueryRandomAddressCmdSeq : DaliCommandSequence
 {
     internal DaliOsmQueryRandomAddressCmdSeq(DaliBaseProperty daliProperty, int transactionId, byte shortAddress) : base(daliProperty, transactionId, null)
     {
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressM(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressH(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.SHORT, shortAddress));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressM(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmQueryRandomAddressH(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress));
     }
 }
 
@@ -672,9 +672,9 @@ internal class DaliOsmDisableAllSignalingCmdSeq : DaliCommandSequence
 {
     internal DaliOsmDisableAllSignalingCmdSeq(DaliBaseProperty daliProperty, int transactionId) : base(daliProperty, transactionId, null)
     {
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmStartQuiescentMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmDisableChannelSignalMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue, 0));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmDisableSignal(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmStartQuiescentMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmDisableChannelSignalMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue, 0));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmDisableSignal(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue));
     }
 }
 
@@ -685,9 +685,9 @@ internal class DaliOsmEnableAllSignalingCmdSeq : DaliCommandSequence
 {
     internal DaliOsmEnableAllSignalingCmdSeq(DaliBaseProperty daliProperty, int transactionId) : base(daliProperty, transactionId, null)
     {
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmStopQuiescentMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmEnableChannelSignalMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue, 0));
-        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmEnableSignal(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.BROADCAST, byte.MaxValue));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmStopQuiescentMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmEnableChannelSignalMode(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue, 0));
+        base.Add(new Torverex.Dali.Engine.Commands.OsmInput.OsmEnableSignal(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, byte.MaxValue));
     }
 }
 

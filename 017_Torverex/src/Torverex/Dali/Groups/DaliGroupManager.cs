@@ -2081,7 +2081,7 @@ namespace Torverex.Dali.Groups
                         if (subGroupMapping.Lines.TryGetValue (mappedLine.Value.LineId, out lineMapping))
                         {
                             lineMapping.DeviceAddresses.Add (new DaliMappedAddress (mappedLine.Value.LineId, DaliProtocolType.DaliTwo,
-                                DaliAddressType.GroupAddress, (byte)mappedAddressGroupKvp.Key));
+                                DaliAddressType.Group, (byte)mappedAddressGroupKvp.Key));
                         }
                     }
                 }
@@ -2116,7 +2116,7 @@ namespace Torverex.Dali.Groups
                             subGroupMapping.Lines.Add (mappedLine.Value.LineId, lineMapping);
                         }
                         lineMapping.DeviceAddresses.Add (new DaliMappedAddress (mappedLine.Value.LineId, DaliProtocolType.DaliTwo,
-                            DaliAddressType.ShortAddress, deviceKvp.Value.ShortAddress));
+                            DaliAddressType.Single, deviceKvp.Value.ShortAddress));
                     }
                 }
             }

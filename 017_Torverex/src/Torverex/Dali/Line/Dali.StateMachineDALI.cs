@@ -53,7 +53,7 @@ namespace Torverex.Dali.Line
             // UInt32.MaxValue marks that no program attempt has failed yet. It sits outside the
             // 24-bit search range, so it can never equal a real search address.
             _lastFailedRandomAddress = UInt32.MaxValue;
-            _protocol = DaliProtocolType.Dali1;
+            _protocol = DaliProtocolType.DaliStandard;
             _usingDoubleQuery = false;
             _addressType = DaliAddressType.None;
             _address = 255;
@@ -74,7 +74,7 @@ namespace Torverex.Dali.Line
                 if (protocol == StateMachineDALI.DALI1)
                 {
                     _usingDoubleQuery = false;
-                    _protocol = DaliProtocolType.Dali1;
+                    _protocol = DaliProtocolType.DaliStandard;
                 }
                 else if (protocol == StateMachineDALI.DALI2)
                 {
@@ -84,7 +84,7 @@ namespace Torverex.Dali.Line
                 else
                 {
                     _usingDoubleQuery = true;
-                    _protocol = DaliProtocolType.Dali1;
+                    _protocol = DaliProtocolType.DaliStandard;
                 }
 
                 if (properties.ContainsKey(StateMachineDALI.USE_RANDOM))
@@ -112,7 +112,7 @@ namespace Torverex.Dali.Line
                     case DaliAddressType.None:
                         _address = byte.MaxValue;
                         break;
-                    case DaliAddressType.Short:
+                    case DaliAddressType.Single:
                         // The stored value must be a boxed byte, because unboxing a boxed int to
                         // byte throws. When the key is absent, 255 is used.
                         _address = (byte)(properties.ContainsKey(StateMachineDALI.ADDRESS) ? properties[StateMachineDALI.ADDRESS] : byte.MaxValue);
@@ -235,7 +235,7 @@ namespace Torverex.Dali.Line
             DaliDeviceType result = DaliDeviceType.None;
             switch (protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     result = DaliDeviceType.ControlGear;
                     break;
                 case DaliProtocolType.Dali2:
@@ -264,12 +264,12 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
-                    state.Sequence = new QueryAddressSequenceDali1(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress);
+                case DaliProtocolType.DaliStandard:
+                    state.Sequence = new QueryAddressSequenceDali1(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress);
                     RunSink(state.Sequence);
                     break;
                 case DaliProtocolType.Dali2:
-                    state.Sequence = new QueryAddressSequenceDali2(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress);
+                    state.Sequence = new QueryAddressSequenceDali2(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress);
                     RunSink(state.Sequence);
                     break;
             }
@@ -341,7 +341,7 @@ namespace Torverex.Dali.Line
             // untouched. Those fields therefore carry over into the next pass.
             ResetRandomFailures();
 
-            if (_addressType == DaliAddressType.Short)
+            if (_addressType == DaliAddressType.Single)
             {
                 // For Short addressing only the one address is released in the registry. For
                 // Broadcast every address is released and every device of this protocol is
@@ -355,7 +355,7 @@ namespace Torverex.Dali.Line
             }
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     MultiMessageSequenceSink sink = new MultiMessageSequenceSink(null, LineEngine.Socket, null);
                     if (_addressType == DaliAddressType.Broadcast)
                     {
@@ -365,13 +365,13 @@ namespace Torverex.Dali.Line
                         sink.Add(new SetDtrDali1(255));
                         sink.Add(new StoreDtrAsShortAddressDali1(DaliAddressType.Broadcast, 255));
                     }
-                    else if (_addressType == DaliAddressType.Short)
+                    else if (_addressType == DaliAddressType.Single)
                     {
                         // The arguments are reversed against the placeholders, so {0} shows the
                         // address and {1} shows the line name.
                         Log.InfoFormat("DALI Line: {0} DALI1 Resetting on Memory Bank with address[{1}]", _address, LineEngine.DisplayName);
                         sink.Add(new SetDtrDali1(255));
-                        sink.Add(new StoreDtrAsShortAddressDali1(DaliAddressType.Short, _address));
+                        sink.Add(new StoreDtrAsShortAddressDali1(DaliAddressType.Single, _address));
                     }
                     else if (_addressType == DaliAddressType.None)
                     {
@@ -393,11 +393,11 @@ namespace Torverex.Dali.Line
                         sink2.Add(new SetDtrDali2(255));
                         sink2.Add(new StoreDtrAsShortAddressDali2(DaliAddressType.Broadcast, 255));
                     }
-                    else if (_addressType == DaliAddressType.Short)
+                    else if (_addressType == DaliAddressType.Single)
                     {
                         Log.InfoFormat("DALI Line: {0} DALI2 Resetting on Memory Bank with address[{1}]", _address, LineEngine.DisplayName);
                         sink2.Add(new SetDtrDali2(255));
-                        sink2.Add(new StoreDtrAsShortAddressDali2(DaliAddressType.Short, _address));
+                        sink2.Add(new StoreDtrAsShortAddressDali2(DaliAddressType.Single, _address));
                     }
                     else if (_addressType == DaliAddressType.None)
                     {
@@ -418,7 +418,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     if (_initRandom)
                     {
                         _initRandom = false;
@@ -456,7 +456,7 @@ namespace Torverex.Dali.Line
                 throw new NullReferenceException("state must be defined.");
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     state.Sequence = new CompareSequenceDali1(null, LineEngine.Socket);
                     RunSink(state.Sequence);
                     break;
@@ -492,7 +492,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     RunSink(new ProgramShortAddressDali1(null, LineEngine.Socket, _shortAddress));
                     break;
                 case DaliProtocolType.Dali2:
@@ -513,7 +513,7 @@ namespace Torverex.Dali.Line
                 throw new NullReferenceException("state must be defined.");
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     state.Sequence = new QueryShortAddressSequenceDali1(null, LineEngine.Socket);
                     RunSink(state.Sequence);
                     break;
@@ -530,7 +530,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     // DALI2 devices also need quiescent mode started again after the
                     // re-initialise.
                     RunSink(new InitializeDali1(null, LineEngine.Socket, _addressType, _address));
@@ -548,7 +548,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     // Progress is reported as the number of devices registered so far, on a scale
                     // of 0 to 64 short addresses.
                     LineEngine.SendLineEngineStatus(DaliLineEngineEventArgs.DaliLineEngineEventType.Dali1AddressingProgress, new DaliLineEngineEventArgs.DaliLineProgress((double)LineEngine.Devices.CountDevices(_protocol), 0.0, 64.0));
@@ -571,12 +571,12 @@ namespace Torverex.Dali.Line
                 throw new NullReferenceException("state must be defined.");
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
-                    state.Sequence = new QueryDeviceTypeSequenceDali1(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress);
+                case DaliProtocolType.DaliStandard:
+                    state.Sequence = new QueryDeviceTypeSequenceDali1(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress);
                     RunSink(state.Sequence);
                     break;
                 case DaliProtocolType.Dali2:
-                    state.Sequence = new QueryDeviceTypeSequenceDali2(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress);
+                    state.Sequence = new QueryDeviceTypeSequenceDali2(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress);
                     RunSink(state.Sequence);
                     break;
                 default:
@@ -588,7 +588,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     RunSink(new TerminateDali1(null, LineEngine.Socket));
                     Log.Info("DALI1 addressing terminated.");
                     break;
@@ -633,7 +633,7 @@ namespace Torverex.Dali.Line
         {
             switch (_protocol)
             {
-                case DaliProtocolType.Dali1:
+                case DaliProtocolType.DaliStandard:
                     if (_numDali1Devices > 0)
                         return new MachineEvent((int)DaliEvents.START_MACHINE, null);
                     if (_usingDoubleQuery && _numDali2Devices > 0)
@@ -765,7 +765,7 @@ namespace Torverex.Dali.Line
                 {
                     switch (_protocol)
                     {
-                        case DaliProtocolType.Dali1:
+                        case DaliProtocolType.DaliStandard:
                             Log.Error(String.Format("Collision At Address {0} Occurred", _highestAddress.ToString(PaddingUtils.P(2276)).PadLeft(6, '0') + PaddingUtils.P(2281) + _shortAddress.ToString()));
                             break;
                         case DaliProtocolType.Dali2:
@@ -777,7 +777,7 @@ namespace Torverex.Dali.Line
 
                 switch (_protocol)
                 {
-                    case DaliProtocolType.Dali1:
+                    case DaliProtocolType.DaliStandard:
                         Log.Error(String.Format("Communications Error While Attempting to Assign Address {0} Occurred", _highestAddress.ToString(PaddingUtils.P(2276)).PadLeft(6, '0') + PaddingUtils.P(2281) + _shortAddress.ToString()));
                         break;
                     case DaliProtocolType.Dali2:
@@ -817,7 +817,7 @@ namespace Torverex.Dali.Line
             {
                 switch (_protocol)
                 {
-                    case DaliProtocolType.Dali1:
+                    case DaliProtocolType.DaliStandard:
                         byte dali1Type = state.Sequence.Response;
                         DaliDeviceType deviceType1 = ToDeviceType(_protocol, dali1Type);
                         if (deviceType1 != DaliDeviceType.None)
@@ -866,11 +866,11 @@ namespace Torverex.Dali.Line
             {
                 switch (_protocol)
                 {
-                    case DaliProtocolType.Dali1:
-                        RunSink(new ResetShortAddressDali1(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress, DaliAddressType.Broadcast, 255));
+                    case DaliProtocolType.DaliStandard:
+                        RunSink(new ResetShortAddressDali1(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress, DaliAddressType.Broadcast, 255));
                         break;
                     case DaliProtocolType.Dali2:
-                        RunSink(new ResetShortAddressDali2(null, LineEngine.Socket, DaliAddressType.Short, _shortAddress, DaliAddressType.Broadcast, 255));
+                        RunSink(new ResetShortAddressDali2(null, LineEngine.Socket, DaliAddressType.Single, _shortAddress, DaliAddressType.Broadcast, 255));
                         break;
                 }
                 return new MachineEvent((int)DaliEvents.PROGRAM_SHORT_ADDRESS, null);

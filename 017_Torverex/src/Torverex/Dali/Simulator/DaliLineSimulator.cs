@@ -64,7 +64,7 @@ namespace Torverex.Dali.Simulator
         /// </summary>
         public void SetBallastDt6Properties(byte shortAddress, DaliBallastDimmingCurveType curveType)
         {
-            var device = (DaliSimulatorBallastDevice)SimulatorEngine.Devices.GetDeviceByShortAddress(DaliProtocolType.Dali, shortAddress);
+            var device = (DaliSimulatorBallastDevice)SimulatorEngine.Devices.GetDeviceByShortAddress(DaliProtocolType.DaliStandard, shortAddress);
             if (device == null)
             {
                 return;
@@ -77,7 +77,7 @@ namespace Torverex.Dali.Simulator
 
         public void SetBallastDt8Properties(byte shortAddress, byte colorType)
         {
-            var device = (DaliSimulatorBallastDevice)SimulatorEngine.Devices.GetDeviceByShortAddress(DaliProtocolType.Dali, shortAddress);
+            var device = (DaliSimulatorBallastDevice)SimulatorEngine.Devices.GetDeviceByShortAddress(DaliProtocolType.DaliStandard, shortAddress);
             if (device == null)
             {
                 return;

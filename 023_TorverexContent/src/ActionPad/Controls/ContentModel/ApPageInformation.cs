@@ -1,5 +1,3 @@
-using Torverex.Content.ActionPad.Controls.Helper;
-using Torverex.Content.ActionPad.Controls.View;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
 using Torverex.Scripting.Compatibility.Api;

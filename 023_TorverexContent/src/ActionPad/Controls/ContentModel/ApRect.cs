@@ -1,6 +1,4 @@
 using System;
-using Torverex.Content.ActionPad.Controls.Helper;
-using Torverex.Content.ActionPad.Controls.View;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
 using Torverex.Scripting.Compatibility;

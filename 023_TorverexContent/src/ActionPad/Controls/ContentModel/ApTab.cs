@@ -1,11 +1,7 @@
 using System;
-using Torverex.Content.ActionPad.Controls.Helper;
-using Torverex.Content.ActionPad.Controls.View;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
-using Torverex.Content.Controls.TypeEditors;
-using Torverex.Content.Controls.Interfaces;
 using Torverex.Scripting.Compatibility;
 using Torverex.Scripting.Compatibility.Api;
 

@@ -3,12 +3,7 @@ using Torverex.Content.ActionPad.Controls.ContentModel;
 using System;
 using Torverex.Content.Model;
 using Torverex.Contracts.Content;
-using Torverex.Content.ContentSpecExtensionMethods;
-using Torverex.Composition;
-using Torverex.Messaging.Global.ContentCategory;
-using Torverex.Content.ActionPad.Editorlets.ViewModel;
 using Torverex.Content.MediaLibrary;
-using Torverex.Content.Configuration;
 using Torverex.Contracts.Internal.Content;
 
 namespace Torverex.Content.ActionPad.Controls.ViewModel

@@ -1,6 +1,5 @@
 using System;
 using Torverex.Content.Model.Animation;
-using Torverex.Content.Model.ColorEffects.ColorModels;
 
 namespace Torverex.Content.Model.ColorEffects.BlendMethods
 {

@@ -8,7 +8,6 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Internal.Content;
 	using Torverex.Content.Model.PositionMappedEffects;
 	using Scripting.Compatibility;
-	using Torverex.Contracts.Internal.Content.ColorEffects.Effects;
 
 	/// <summary>
 	///   Descriptions of the properties of the Media Image Render 2D effect for external use (aka the Contentclass Media Image Render 2D

@@ -5,7 +5,6 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Content;
 	using Contracts.Internal.Content;
 	using Torverex.Content.Model.PositionMappedEffects;
-	using Torverex.Contracts.Internal.Content.ColorEffects.Effects;
 
 	/// <summary>
 	///   Descriptions of the properties of the Media Video Render 2D effect for external use (aka the Content Class Media Video

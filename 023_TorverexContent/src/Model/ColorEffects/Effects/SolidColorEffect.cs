@@ -8,7 +8,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Internal.Content;
 	using Scripting.Compatibility;
 	using Torverex.Content.Model.PositionMappedEffects;
-	using DescriptionHelper = Contracts.ContentDescriptionHelper;
+	using DescriptionHelper = Torverex.Content.Model.ContentDescriptionHelper;
 
 	/// <summary>
 	///   Descriptions of the properties of the Solid Render 1D/2D/3D effect for external use (aka the Content Class Standard Render

@@ -5,7 +5,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Content;
 	using Torverex.Content.Properties;
 	using Scripting.Compatibility;
-	using DescriptionHelper = Contracts.ContentDescriptionHelper;
+	using DescriptionHelper = Torverex.Content.Model.ContentDescriptionHelper;
 
 	/// <summary>
 	///   Descriptions of the properties of the Solid Fade Render 1D/2D/3D effect for external use (aka the Content Class Standard

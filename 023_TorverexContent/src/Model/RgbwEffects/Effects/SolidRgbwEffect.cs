@@ -1,4 +1,3 @@
-using Torverex.Content.Model.PropertyTypes;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.Content.Model.RgbwEffects.Effects

@@ -50,7 +50,7 @@ internal static partial class UnixNativeMethods
     public static unsafe partial nint RecvFrom(int sockfd, void* buf, nint len, int flags, SockAddrIn* srcAddr, ref int addrlen);
 }
 
-internal sealed class UnixUdpPort : NativeUdpPort
+internal sealed partial class UnixUdpPort : NativeUdpPort
 {
     private const int InvalidSocket = -1;
 

@@ -1,6 +1,8 @@
 using Autofac;
 using Torverex.Contracts.Internal.KeyValueStore;
 using Torverex.Contracts.Internal.PublishSubscribe;
+using Torverex.Sympholight.RedisKeyValueStore.Configuration;
+using Torverex.Sympholight.RedisKeyValueStore.PublishSubscribe;
 using Torverex.Sympholight.RedisKeyValueStore.Redis;
 
 namespace Torverex.Sympholight.RedisKeyValueStore
@@ -25,7 +27,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			// With SingleInstance, one shared connector serves both interfaces, so both see the
 			// same connection state.
-			builder.RegisterType<DataStoreConnector>()
+			builder.RegisterType<RedisConnector>()
 				.As<IDataStoreConnector>()
 				.As<IPublishSubscribeConnector>()
 				.SingleInstance();
@@ -34,11 +36,11 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 				.As<ITypeAnalyzer>()
 				.SingleInstance();
 
-			builder.RegisterType<DataStore>()
+			builder.RegisterType<RedisDataStore>()
 				.As<IDataStore>()
 				.SingleInstance();
 
-			builder.RegisterType<PublishSubscribe.PublishSubscribe>()
+			builder.RegisterType<RedisPublishSubscribe>()
 				.As<IPublishSubscribe>()
 				.SingleInstance();
 
@@ -61,7 +63,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 				.As<ISubscriptionObserver>()
 				.SingleInstance();
 
-			builder.RegisterType<KeyValueStoreAccessor>()
+			builder.RegisterType<RedisKeyValueStoreAccessor>()
 				.As<IKeyValueStoreAccessor<string>>()
 				.SingleInstance();
 
@@ -79,33 +81,33 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			// Several types are registered as IMessageHandler. Resolving
 			// IEnumerable<IMessageHandler> yields all of them, while resolving a single
-			// IMessageHandler gives the last one registered, GetStoredValueMessageHandler. Adding
+			// IMessageHandler gives the last one registered, RemovePropertySetValueMessageHandler. Adding
 			// a handler after it changes which one that is.
-			builder.RegisterType<GetConfigurationMessageHandler>()
+			builder.RegisterType<NewMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<GetRepositoryMessageHandler>()
+			builder.RegisterType<UpdateMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<GetRepositoryListingMessageHandler>()
+			builder.RegisterType<DeleteMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<RepositoriesMessageHandler>()
+			builder.RegisterType<CommandMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<SetRepositoryMessageHandler>()
+			builder.RegisterType<AddPropertySetValueMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<GetStoredValueMessageHandler>()
+			builder.RegisterType<RemovePropertySetValueMessageHandler>()
 				.As<IMessageHandler>()
 				.SingleInstance();
 
-			builder.RegisterType<ConfigurationMessageHandler>()
+			builder.RegisterType<ConfigUpdateMessageHandler>()
 				.As<IConfigurationMessageHandler>()
 				.SingleInstance();
 		}

@@ -1,7 +1,7 @@
 namespace Torverex.Sympholight.RedisKeyValueStore
 {
 	using System;
-	using Contracts.Internal.KeyValueStore;
+	using Torverex.Contracts.Internal.KeyValueStore;
 	using Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions;
 	using Torverex.Sympholight.RedisKeyValueStore.Properties;
 

@@ -1,8 +1,9 @@
 namespace Torverex.Sympholight.RedisKeyValueStore
 {
 	using System;
+	using A;
 	using System.Collections.Generic;
-	using Contracts.Internal.KeyValueStore;
+	using Torverex.Contracts.Internal.KeyValueStore;
 	using Torverex.Sympholight.RedisKeyValueStore.Contracts;
 	using Torverex.Sympholight.RedisKeyValueStore.Properties;
 
@@ -82,13 +83,13 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 		/// </summary>
 		public IStoredProperty<T> CreateProperty<T>(string type, string propertyIdentifier)
 		{
-			IStoredPropertyInternal<T> newProperty = null;
+			IStoredProperty<T> newProperty = null;
 
 			if (!this._properties.ContainsKey(propertyIdentifier))
 			{
 				// The cast throws InvalidCastException if T does not match the property class the
 				// type name produces, and in that case nothing is added to the dictionary.
-				newProperty = (IStoredPropertyInternal<T>)this._propertyFactory.Create(type, this._storedRepositoryAccessor, this.RepositoryIdentifier,this.NamespaceIdentifier,this.ObjectIdentifier,propertyIdentifier);
+				newProperty = (IStoredProperty<T>)this._propertyFactory.Create(type, this._storedRepositoryAccessor, this.RepositoryIdentifier,this.NamespaceIdentifier,this.ObjectIdentifier,propertyIdentifier);
 				this._properties.Add(propertyIdentifier, newProperty);
 			}
 			
@@ -111,7 +112,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 				this._properties.Add(propertyIdentifier, tmpNewProperty);
 				newProperty = (IStoredProperty<T>)tmpNewProperty;
 				// The value goes through the public SetStageValue, while the change handlers use
-				// SetStageValueInternal.
+				// TrySetStageValue.
 				newProperty.SetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
@@ -127,9 +128,9 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 		{
 			if (!this._properties.ContainsKey(propertyIdentifier))
 			{
-				IStoredPropertyInternal<T> newProperty = (IStoredPropertyInternal<T>)this._propertyFactory.Create(type, this._storedRepositoryAccessor, this.RepositoryIdentifier, this.NamespaceIdentifier, this.ObjectIdentifier, propertyIdentifier);
+				IStoredProperty newProperty = this._propertyFactory.Create(type, this._storedRepositoryAccessor, this.RepositoryIdentifier, this.NamespaceIdentifier, this.ObjectIdentifier, propertyIdentifier);
 				this._properties.Add(propertyIdentifier, newProperty);
-				newProperty.SetStageValueInternal(value);
+				((IStageable<T>)newProperty).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 		}
@@ -336,7 +337,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			if (this._properties.TryGetValue(propertyIdentifier, out property))
 			{
-				((IStoredPropertyInternal<string>)property).SetStageValueInternal(value);
+				((IStageable<string>)property).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 			else
@@ -351,7 +352,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			if (this._properties.TryGetValue(propertyIdentifier, out property))
 			{
-				((IStoredPropertyInternal<bool>)property).SetStageValueInternal(value);
+				((IStageable<bool>)property).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 			else
@@ -366,7 +367,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			if (this._properties.TryGetValue(propertyIdentifier, out property))
 			{
-				((IStoredPropertyInternal<long>)property).SetStageValueInternal(value);
+				((IStageable<long>)property).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 			else
@@ -381,7 +382,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			if (this._properties.TryGetValue(propertyIdentifier, out property))
 			{
-				((IStoredPropertyInternal<double>)property).SetStageValueInternal(value);
+				((IStageable<double>)property).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 			else
@@ -396,7 +397,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
 			if (this._properties.TryGetValue(propertyIdentifier, out property))
 			{
-				((IStoredPropertyInternal<byte[]>)property).SetStageValueInternal(value);
+				((IStageable<byte[]>)property).TrySetStageValue(value);
 				this._dirtyProperties.Add(propertyIdentifier);
 			}
 			else
@@ -579,7 +580,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 					// as an error.
 					if (this._properties.TryGetValue(propertyIdentifier, out property))
 					{
-						((IStageable)property).Commit();
+						((ICommittable)property).Commit();
 					}
 				}
 				// Clearing happens only after the loop; if a Commit throws, the dirty set is kept,

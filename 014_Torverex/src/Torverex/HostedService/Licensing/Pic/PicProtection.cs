@@ -4,6 +4,7 @@ using Torverex.Fundamentals.DependencyInjection;
 using Torverex.Fundamentals.Information;
 using Torverex.Fundamentals.Licensing;
 using Torverex.HostedService.Properties;
+using Torverex.Base.Protection.Pic;
 using System.Net.Http;
 using System.Text;
 using Microsoft.AspNetCore.SignalR;

@@ -25,7 +25,7 @@ public interface IMqttAccessor
     /// <summary>
     /// A null requiredFeature means no licensed feature is named for this publish.
     /// </summary>
-    Task PublishAsync(MqttApplicationMessage applicationMessage, LicensableFeatures? requiredFeature);
+    Task PublishAsync(MqttApplicationMessage applicationMessage, LicensableFeatures? requiredFeature = null);
 
     Task SubscribeAsync(params MqttTopicFilter[] topicFilters);
 

@@ -939,10 +939,10 @@ namespace Torverex.Dali.Engine.Commands
 
             switch (protocolType)
             {
-                case (DaliProtocolType.Osm):
+                case (DaliProtocolType.SyrovioInput):
                     switch (addressType)
                     {
-                        case (DaliAddressType.ShortAddress):
+                        case (DaliAddressType.Single):
                             if (address < 64)
                             {
                                 // Keeps the low six bits of the address and shifts them left by
@@ -966,10 +966,10 @@ namespace Torverex.Dali.Engine.Commands
 
                     break;
 
-                case (DaliProtocolType.Std):
+                case (DaliProtocolType.DaliStandard):
                     switch (addressType)
                     {
-                        case (DaliAddressType.ShortAddress):
+                        case (DaliAddressType.Single):
                             if (address < 64)
                             {
                                 // Same short-address layout as the output-module branch: the six
@@ -981,7 +981,7 @@ namespace Torverex.Dali.Engine.Commands
 
                             break;
 
-                        case (DaliAddressType.GroupAddress):
+                        case (DaliAddressType.Group):
                             if (address < 16)
                             {
                                 // Group addresses keep four bits, sit in bits 1-4 and set bit 7.
@@ -1006,10 +1006,10 @@ namespace Torverex.Dali.Engine.Commands
 
                     break;
 
-                case (DaliProtocolType.Inp):
+                case (DaliProtocolType.DaliInput):
                     switch (addressType)
                     {
-                        case (DaliAddressType.ShortAddress):
+                        case (DaliAddressType.Single):
                             if (address < 64)
                             {
                                 // Input-device short addresses always set bit 0, and the command
@@ -1021,7 +1021,7 @@ namespace Torverex.Dali.Engine.Commands
 
                             break;
 
-                        case (DaliAddressType.GroupAddress):
+                        case (DaliAddressType.Group):
                             if (address < 32)
                             {
                                 // Input-device groups allow 32 entries, so five bits are kept, and
@@ -1057,7 +1057,7 @@ namespace Torverex.Dali.Engine.Commands
                 // Bit 0 marks a command rather than a direct level for lamp gear and output
                 // modules. Input-device bytes already carry bit 0 from the branches above, so they
                 // are left as built.
-                if (isCommand && protocolType != DaliProtocolType.Inp)
+                if (isCommand && protocolType != DaliProtocolType.DaliInput)
                     addressByte |= byte.MaxValue >> 7;
             }
 
@@ -1082,58 +1082,58 @@ namespace Torverex.Dali.Engine.Commands
 
             switch (instanceType)
             {
-                case (DaliInpInstanceAddressType.InputDevice):
+                case (DaliInpInstanceAddressType.InstanceNumber):
                     if (instanceAddress < 32)
                     {
                         // The enum value is used as a base offset, so each instance kind owns a
                         // block of 32 codes. Addresses of 32 and above are rejected because they
                         // would run into the next block.
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.InputDevice);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.InstanceNumber);
                         isValidInstanceByte = true;
                     }
 
                     break;
 
-                case (DaliInpInstanceAddressType.ButtonInstance):
+                case (DaliInpInstanceAddressType.InstanceType):
                     if (instanceAddress < 32)
                     {
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.ButtonInstance);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.InstanceType);
                         isValidInstanceByte = true;
                     }
 
                     break;
 
-                case (DaliInpInstanceAddressType.AbsoluteInputDevice):
+                case (DaliInpInstanceAddressType.FeatureOnInstanceTypeLevel):
                     if (instanceAddress < 32)
                     {
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.AbsoluteInputDevice);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.FeatureOnInstanceTypeLevel);
                         isValidInstanceByte = true;
                     }
 
                     break;
 
-                case (DaliInpInstanceAddressType.OccupancyInstance):
+                case (DaliInpInstanceAddressType.InstanceGroup):
                     if (instanceAddress < 32)
                     {
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.OccupancyInstance);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.InstanceGroup);
                         isValidInstanceByte = true;
                     }
 
                     break;
 
-                case (DaliInpInstanceAddressType.LightSensorInstance):
+                case (DaliInpInstanceAddressType.FeatureOnInstanceGroupLevel):
                     if (instanceAddress < 32)
                     {
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.LightSensorInstance);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.FeatureOnInstanceGroupLevel);
                         isValidInstanceByte = true;
                     }
 
                     break;
 
-                case (DaliInpInstanceAddressType.FeatureInstance):
+                case (DaliInpInstanceAddressType.FeatureOnInstanceNumberLevel):
                     if (instanceAddress < 32)
                     {
-                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.FeatureInstance);
+                        instanceByte = (byte)(instanceAddress + DaliInpInstanceAddressType.FeatureOnInstanceNumberLevel);
                         isValidInstanceByte = true;
                     }
 
@@ -1141,27 +1141,27 @@ namespace Torverex.Dali.Engine.Commands
 
                 // These fixed codes ignore instanceAddress entirely. Any instance type not listed
                 // here returns false with a byte of 0.
-                case (DaliInpInstanceAddressType.Terminate):
+                case (DaliInpInstanceAddressType.FeatureBroadcast):
                     instanceByte = byte.MaxValue - 6;
                     isValidInstanceByte = true;
                     break;
 
-                case (DaliInpInstanceAddressType.SendTestFrame):
+                case (DaliInpInstanceAddressType.FeatureInstanceBroadcastLevel):
                     instanceByte = byte.MaxValue - 2; //was 253
                     isValidInstanceByte = true;
                     break;
 
-                case (DaliInpInstanceAddressType.BroadcastInstance):
+                case (DaliInpInstanceAddressType.InstanceBroadcast):
                     instanceByte = byte.MaxValue; //was 255
                     isValidInstanceByte = true;
                     break;
 
-                case (DaliInpInstanceAddressType.UnaddressedInstance):
+                case (DaliInpInstanceAddressType.FeatureOnBroadcastLevel):
                     instanceByte = byte.MaxValue - 3; //was 252
                     isValidInstanceByte = true;
                     break;
 
-                case (DaliInpInstanceAddressType.Randomise):
+                case (DaliInpInstanceAddressType.Device):
                     instanceByte = byte.MaxValue - 1; //was 254
                     isValidInstanceByte = true;
                     break;
@@ -1312,7 +1312,7 @@ namespace Torverex.Dali.Engine.Commands
             byte initByte = 0;
             switch (addressType)
             {
-                case (DaliAddressType.ShortAddress):
+                case (DaliAddressType.Single):
                     // A short address here has the same layout as a command short address, with
                     // bit 0 always set. Broadcast gives 0 and unaddressed gives 0xFF. Any other
                     // address type also falls through to 0, the same as broadcast.

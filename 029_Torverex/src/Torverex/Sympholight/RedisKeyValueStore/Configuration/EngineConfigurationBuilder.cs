@@ -68,10 +68,10 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
 			// Enum defaults are stored by member name, so readers must parse the name back into
 			// the enum.
 			configuration.SetPropertyDefaultValue(EngineConfigurationProperties.RenderTargetPropertyIdentifier,
-				System.Enum.GetName(typeof(RenderTarget), RenderTarget.Default));
+				System.Enum.GetName(typeof(RenderTarget), RenderTarget.live_content));
 
 			configuration.SetPropertyDefaultValue(EngineConfigurationProperties.ChannelMergeMethodPropertyIdentifier,
-				System.Enum.GetName(typeof(ChannelMergeMethod), ChannelMergeMethod.Default));
+				System.Enum.GetName(typeof(ChannelMergeMethod), ChannelMergeMethod.dynamic_priority_blending));
 
 			// The frame rate is a double; registering it as an integer would place it under a
 			// different value type.

@@ -116,12 +116,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             {
                 // A null string value is accepted and stored here; only the identifier is checked.
                 _stringProperties.Add(propertyIdentifier, propertyValue);
-                GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Insert, propertyValue));
+                GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Add, propertyValue));
                 return;
             }
 
             _stringProperties[propertyIdentifier] = propertyValue;
-            GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Update, propertyValue));
+            GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Change, propertyValue));
         }
 
         public void SetProperty(string propertyIdentifier, bool propertyValue)
@@ -134,12 +134,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             if (!_boolProperties.ContainsKey(propertyIdentifier))
             {
                 _boolProperties.Add(propertyIdentifier, propertyValue);
-                GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Insert, propertyValue));
+                GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Add, propertyValue));
                 return;
             }
 
             _boolProperties[propertyIdentifier] = propertyValue;
-            GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Update, propertyValue));
+            GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Change, propertyValue));
         }
 
         public void SetProperty(string propertyIdentifier, double propertyValue)
@@ -152,12 +152,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             if (!_doubleProperties.ContainsKey(propertyIdentifier))
             {
                 _doubleProperties.Add(propertyIdentifier, propertyValue);
-                GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Insert, propertyValue));
+                GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Add, propertyValue));
                 return;
             }
 
             _doubleProperties[propertyIdentifier] = propertyValue;
-            GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Update, propertyValue));
+            GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Change, propertyValue));
         }
 
         public void SetProperty(string propertyIdentifier, long propertyValue)
@@ -170,12 +170,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             if (!_longProperties.ContainsKey(propertyIdentifier))
             {
                 _longProperties.Add(propertyIdentifier, propertyValue);
-                GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Insert, propertyValue));
+                GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Add, propertyValue));
                 return;
             }
 
             _longProperties[propertyIdentifier] = propertyValue;
-            GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Update, propertyValue));
+            GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Change, propertyValue));
         }
 
         public void SetProperty(string propertyIdentifier, byte[] propertyValue)
@@ -188,12 +188,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             if (!_binaryProperties.ContainsKey(propertyIdentifier))
             {
                 _binaryProperties.Add(propertyIdentifier, propertyValue);
-                GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Insert, propertyValue));
+                GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Add, propertyValue));
                 return;
             }
 
             _binaryProperties[propertyIdentifier] = propertyValue;
-            GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Update, propertyValue));
+            GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Change, propertyValue));
         }
 
         /// <summary>
@@ -204,28 +204,28 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
         {
             if (_stringProperties.Remove(propertyIdentifier))
             {
-                GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Delete, string.Empty));
+                GlobalStringPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<string>(propertyIdentifier, ChangeAction.Remove, string.Empty));
             }
             else if (_boolProperties.Remove(propertyIdentifier))
             {
-                GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Delete, false));
+                GlobalBoolPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<bool>(propertyIdentifier, ChangeAction.Remove, false));
             }
             else if (_longProperties.Remove(propertyIdentifier))
             {
-                GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Delete, default(long)));
+                GlobalLongPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<long>(propertyIdentifier, ChangeAction.Remove, default(long)));
             }
             else if (_doubleProperties.Remove(propertyIdentifier))
             {
                 // Deleted doubles are reported as NaN, while deleted longs and bools use zero and
                 // false, so a double listener can tell a delete from a real value.
-                GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Delete, double.NaN));
+                GlobalDoublePropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<double>(propertyIdentifier, ChangeAction.Remove, double.NaN));
             }
             else
             {
                 // This branch raises a binary Delete event even when no dictionary held the key,
                 // so an unknown key still produces one notification.
                 _binaryProperties.Remove(propertyIdentifier);
-                GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Delete, null));
+                GlobalBinaryPropertyChanged?.Invoke(this, new EngineConfigurationPropertyChangedEventArgs<byte[]>(propertyIdentifier, ChangeAction.Remove, null));
             }
         }
 

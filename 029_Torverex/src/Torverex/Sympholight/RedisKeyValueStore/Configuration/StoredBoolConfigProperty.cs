@@ -101,7 +101,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Configuration
             }
             if (string.IsNullOrEmpty(propertyIdentifier))
             {
-                throw new ArgumentException(ADM.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(2337));
+                throw new ArgumentException(Resources.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(2337));
             }
             globalConfiguration = globalEngineConfiguration;
             identifier = propertyIdentifier;

@@ -16,18 +16,18 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
             #region Validation
 
             if (string.IsNullOrEmpty(propertyIdentifier))
-                throw new ArgumentException(ADM.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(2337));
+                throw new ArgumentException(Resources.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(2337));
 
             if (storedRepositoryAccessor == null) //Just in case.
                 throw new ArgumentNullException(UMM.K(1841));
             if (string.IsNullOrEmpty(repositoryIdentifier)) //Just in case.
-                throw new ArgumentException(ADM.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1921));
+                throw new ArgumentException(Resources.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1921));
 
             if (string.IsNullOrEmpty(objectIdentifier)) // JIC
-                throw new ArgumentException(ADM.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1962));
+                throw new ArgumentException(Resources.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1962));
 
             if (string.IsNullOrEmpty(namespaceIdentifier)) //  JIC
-                throw new ArgumentException(ADM.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1995));
+                throw new ArgumentException(Resources.ArgumentExceptionIdentifierNullOrEmpty, UMM.K(1995));
 
             #endregion Validation
 
@@ -89,7 +89,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
                 return;
             }
 
-            if (N(value))
+            if (((IStageable<byte[]>)this).TrySetStageValue(value))
             {
                 _storedRepositoryAccessor.SetProperty(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertyIdentifier, value);
             }

@@ -1,3 +1,4 @@
+using A;
 using Torverex.Contracts.Internal.KeyValueStore;
 using System;
 

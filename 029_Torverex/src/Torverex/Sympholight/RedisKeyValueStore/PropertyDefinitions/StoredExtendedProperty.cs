@@ -1,3 +1,4 @@
+using A;
 using Torverex.Contracts.Internal.KeyValueStore;
 
 namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions

@@ -1,4 +1,5 @@
 using System;
+using A;
 using Torverex.Contracts.Internal.KeyValueStore;
 
 namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions

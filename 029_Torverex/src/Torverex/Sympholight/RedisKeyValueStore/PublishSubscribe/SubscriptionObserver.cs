@@ -1,4 +1,5 @@
 using Autofac;
+using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.PublishSubscribe;
 using Torverex.Sympholight.RedisKeyValueStore.Redis;
 using log4net;

@@ -25,7 +25,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PublishSubscribe
 					value = receivedValue.SubArray(startIndex, receivedValue.Length - startIndex + 1);
 					return typeof(Byte[]);
 				case '!':
-					if (startIndex >= receivedValue.Length - 1)
+					if (startIndex >= receivedValue.Length)
 					{
 						value = "";
 					}

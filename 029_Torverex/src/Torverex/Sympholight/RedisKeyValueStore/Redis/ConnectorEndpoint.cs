@@ -43,7 +43,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 
             // Only negative ports are rejected, so 0 and values above 65535 pass this check.
             if (port < 0)
-                throw new ArgumentException(ADM.ArgumentExceptionPortBelowZero);
+                throw new ArgumentException(Resources.ArgumentExceptionPortBelowZero);
 
             this.ip = ip;
             this.port = port;
@@ -64,7 +64,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
                 throw new ArgumentNullException(nameof(host));
 
             if (port < 0)
-                throw new ArgumentException(ADM.ArgumentExceptionPortBelowZero);
+                throw new ArgumentException(Resources.ArgumentExceptionPortBelowZero);
 
             this.host = host;
             this.port = port;

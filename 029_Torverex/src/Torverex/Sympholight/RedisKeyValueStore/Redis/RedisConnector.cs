@@ -296,9 +296,18 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 				}
 			}
 
-			// Connect throws if the server cannot be reached, so the handlers below are attached
-			// only after a successful connection.
-			_connectionMultiplexer = ConnectionMultiplexer.Connect( configurationOptions );
+			// A server that cannot be reached is reported to the caller as a failed connect, and
+			// the handlers below are attached only after a successful connection.
+			try
+			{
+				_connectionMultiplexer = ConnectionMultiplexer.Connect( configurationOptions );
+			}
+			catch ( RedisConnectionException exception )
+			{
+				_logger.Error( string.Format( Resources.InvalidOperationExceptionRedisConnectionFailed, exception.FailureType ), exception );
+
+				return false;
+			}
 
 			_connectionMultiplexer.ConnectionFailed += OnConnectionFailed;
 

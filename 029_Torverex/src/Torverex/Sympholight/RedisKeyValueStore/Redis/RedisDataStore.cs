@@ -102,7 +102,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 				.AsParallel()
 				.Select( x => new KeyValuePair<RedisKey, RedisValue>( x.Key, x.Value ) )
 				.ToArray()
-				.Partition( 500000 ) )
+				.Split( 500000 ) )
 			{
 				_database.StringSet( pairsPage, flags: CommandFlags.FireAndForget );
 			}

@@ -2,7 +2,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 {
     using System;
 
-    using Contracts.Internal.KeyValueStore;
+    using Torverex.Contracts.Internal.KeyValueStore;
 
     /// <summary>
     /// Represents a Redis repository.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Torverex.Contracts.Internal.KeyValueStore;
+using Torverex.Sympholight.RedisKeyValueStore.Contracts;
 
 namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 {
@@ -9,7 +10,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     /// readers see through GetActiveSet and Count. Subclasses push each change to the repository as
     /// it is made, while Commit only swaps the local snapshot.
     /// </summary>
-    public abstract class StageSet<T> : IStagedSet<T>
+    public abstract class StageSet<T> : IStagedSet<T>, IStagedSetInternal<T>, IStageable
     {
         #region Declarations
 

@@ -1,3 +1,4 @@
+using System.Buffers;
 using System.Text.Json;
 using MQTTnet;
 
@@ -19,7 +20,7 @@ public sealed class MqttCommandReceivedArgs
         {
             try
             {
-                return MqttJsonSerializer.Deserialize<MqttCommandRequest>(applicationMessage.PayloadSegment);
+                return MqttJsonSerializer.Deserialize<MqttCommandRequest>(applicationMessage.Payload.ToArray());
             }
             catch (JsonException)
             {

@@ -119,7 +119,7 @@ namespace MOD.Device.DALI.Engine.State
           case DaliAddressType.Broadcast:
             this.address = byte.MaxValue;
             break;
-          case DaliAddressType.Individual:
+          case DaliAddressType.Single:
             // An individual target with no address given falls back to 255.
             this.address = (byte) (e.ContainsKey(AddressingStateMachine.S) ? e[AddressingStateMachine.S] : (object) byte.MaxValue);
             break;
@@ -306,13 +306,13 @@ namespace MOD.Device.DALI.Engine.State
           switch (this.protocol)
           {
             case DaliProtocolType.DALI_NORMAL:
-              this.L(new VQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress, DaliAddressType.Device, 255));
+              this.L(new VQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Device, 255));
               break;
             case DaliProtocolType.DALI_FUN:
-              this.L(new RL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress, DaliAddressType.Device, 255));
+              this.L(new RL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Device, 255));
               break;
             case DaliProtocolType.DALI_PHI:
-              this.L(new BP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress, DaliAddressType.Device, 255));
+              this.L(new BP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress, DaliAddressType.Device, 255));
               break;
           }
           return new JH((int) SearchEvent.ProgramAddress, null);
@@ -379,15 +379,15 @@ namespace MOD.Device.DALI.Engine.State
       switch (this.protocol)
       {
         case DaliProtocolType.DALI_NORMAL:
-          K.Sequence = new ZQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          K.Sequence = new ZQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(K.Sequence);
           break;
         case DaliProtocolType.DALI_FUN:
-          K.Sequence = new NL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          K.Sequence = new NL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(K.Sequence);
           break;
         case DaliProtocolType.DALI_PHI:
-          K.Sequence = new JP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          K.Sequence = new JP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(K.Sequence);
           break;
       }
@@ -426,15 +426,15 @@ namespace MOD.Device.DALI.Engine.State
       switch (this.protocol)
       {
         case DaliProtocolType.DALI_NORMAL:
-          actionState.Sequence = new RQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          actionState.Sequence = new RQ(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(actionState.Sequence);
           break;
         case DaliProtocolType.DALI_FUN:
-          actionState.Sequence = new BL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          actionState.Sequence = new BL(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(actionState.Sequence);
           break;
         case DaliProtocolType.DALI_PHI:
-          actionState.Sequence = new JP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Individual, this.shortAddress);
+          actionState.Sequence = new JP(null, this.LineEngine.NextSequenceTransactionId, DaliAddressType.Single, this.shortAddress);
           this.L(actionState.Sequence);
           break;
       }
@@ -692,7 +692,7 @@ namespace MOD.Device.DALI.Engine.State
       this.ResetSearch();
       switch (this.addressType)
       {
-        case DaliAddressType.Individual:
+        case DaliAddressType.Single:
           // For an individual target, only that device's entry in the device list is updated, and
           // it is marked with the flag true.
           this.LineEngine.Devices.S(this.protocol, this.address, true);
@@ -715,10 +715,10 @@ namespace MOD.Device.DALI.Engine.State
               normalSequence.M(new XSY(255));
               normalSequence.M(new PZY(DaliAddressType.Device, 255));
               break;
-            case DaliAddressType.Individual:
+            case DaliAddressType.Single:
               AddressingStateMachine.Log.Info((object) (QBY.K(9814) + this.address.ToString() + QBY.K(9895) + this.LineEngine.DisplayName + QBY.K(6247)));
               normalSequence.M(new XSY(255));
-              normalSequence.M(new PZY(DaliAddressType.Individual, this.address));
+              normalSequence.M(new PZY(DaliAddressType.Single, this.address));
               break;
             case DaliAddressType.Broadcast:
               AddressingStateMachine.Log.Info((object) (QBY.K(9916) + this.LineEngine.DisplayName + QBY.K(6247)));
@@ -738,10 +738,10 @@ namespace MOD.Device.DALI.Engine.State
               funSequence.M(new KNY(255));
               funSequence.M(new YBY(DaliAddressType.Device, 255));
               break;
-            case DaliAddressType.Individual:
+            case DaliAddressType.Single:
               AddressingStateMachine.Log.Info((object) (QBY.K(10126) + this.address.ToString() + QBY.K(9895) + this.LineEngine.DisplayName + QBY.K(6247)));
               funSequence.M(new KNY(255));
-              funSequence.M(new YBY(DaliAddressType.Individual, this.address));
+              funSequence.M(new YBY(DaliAddressType.Single, this.address));
               break;
             case DaliAddressType.Broadcast:
               AddressingStateMachine.Log.Info((object) (QBY.K(10215) + this.LineEngine.DisplayName + QBY.K(6247)));
@@ -761,10 +761,10 @@ namespace MOD.Device.DALI.Engine.State
               phiSequence.M(new SKY(255));
               phiSequence.M(new KMY(DaliAddressType.Device, 255));
               break;
-            case DaliAddressType.Individual:
+            case DaliAddressType.Single:
               AddressingStateMachine.Log.Info((object) (QBY.K(10431) + this.address.ToString() + QBY.K(9895) + this.LineEngine.DisplayName + QBY.K(6247)));
               phiSequence.M(new SKY(255));
-              phiSequence.M(new KMY(DaliAddressType.Individual, this.address));
+              phiSequence.M(new KMY(DaliAddressType.Single, this.address));
               break;
             case DaliAddressType.Broadcast:
               AddressingStateMachine.Log.Info((object) (QBY.K(10518) + this.LineEngine.DisplayName + QBY.K(6247)));

@@ -16,7 +16,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// command and Data0 holds the channel.
         /// </summary>
         public OsmChannelDisableActiveMode(DaliAddressType addressType, byte address, byte channel)
-            : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+            : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xCF is one above the enable value 0xCE. Swapping them reverses the effect of the

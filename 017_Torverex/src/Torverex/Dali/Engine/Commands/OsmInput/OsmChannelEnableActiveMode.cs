@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// layout and base parameters. Only Data1 differs.
         /// </summary>
         public OsmChannelEnableActiveMode(DaliAddressType addressType, byte address, byte channel)
-                 : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+                 : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // Data1 0xCE enables the channel; 0xCF disables it.

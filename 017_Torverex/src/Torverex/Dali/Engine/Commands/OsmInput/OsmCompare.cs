@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// make every instance identical.
         /// </summary>
         public OsmCompare() :
-                base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.One, 0, 24)
+                base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority1, 0, 24)
         {
             // Data2 0xA9 is the compare code. The random address compared against comes from
             // earlier search steps, not from this frame.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// even though the frame layout is the same.
         /// </summary>
         public OsmDisableChannelSignalMode(DaliAddressType addressType, byte address, byte channel)
-                : base(DaliProtocolType.Osm, QueryMode.Command, true, CommandPriority.One, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority1, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xD1 is one above the enable signal value 0xD0. The two must stay paired.

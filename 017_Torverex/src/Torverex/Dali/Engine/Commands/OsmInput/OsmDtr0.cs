@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// 0xFF, and the raw value goes in Data0.
         /// </summary>
         public OsmDtr0(byte data)
-                : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             // Data2 0xA3 is the DTR0 class, alongside 0xC3 for DTR1 and 0xC5 for DTR2.
             Data2 = 0xA3;

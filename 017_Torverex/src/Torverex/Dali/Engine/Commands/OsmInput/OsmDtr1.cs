@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// in a single byte.
         /// </summary>
         public OsmDtr1(byte data)
-                : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             // Data2 0xC3 is the DTR1 class. Keep it distinct from 0xA3 and 0xC5.
             Data2 = 0xC3;

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// goes in Data0 unchanged.
         /// </summary>
         public OsmDtr2(byte data)
-                    : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+                    : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             // Data2 0xC5 is the DTR2 class. A mix-up here would load the wrong register without
             // any error.

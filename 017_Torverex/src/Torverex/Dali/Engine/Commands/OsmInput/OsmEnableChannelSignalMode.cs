@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// parameters and layout. Only Data1 differs.
         /// </summary>
         public OsmEnableChannelSignalMode(DaliAddressType addressType, byte address, byte channel)
-                : base(DaliProtocolType.Osm, QueryMode.Command, true, CommandPriority.One, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority1, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // Data1 0xD0 enables channel signal mode; 0xD1 disables it.

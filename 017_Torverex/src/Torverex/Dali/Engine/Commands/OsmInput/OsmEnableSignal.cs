@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// device commands.
         /// </summary>
         public OsmEnableSignal(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Osm, QueryMode.Command, true, CommandPriority.One, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority1, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             Data1 = 0xC0;

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// selects identify-all.
         /// </summary>
         public OsmIdentifyDevices(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.Three, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority3, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             Data1 = 0xC0;

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// choose which devices enter initialisation.
         /// </summary>
         public OsmInitialise(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Osm, QueryMode.Command, true, CommandPriority.Two, 0, 24)
+                : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 0xA5;
             Data1 = 0xFF;

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// fixed.
         /// </summary>
         public OsmPhysicalSelection() :
-         base(DaliProtocolType.Osm, QueryMode.Command, false, CommandPriority.One, 0, 24)
+         base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority1, 0, 24)
         {
             // Data2 0xBD is the physical selection command. Data1 and Data0 are fixed filler
             // values.

@@ -15,13 +15,13 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// address encoding in Data0.
         /// </summary>
         public OsmProgramShortAddress(byte address) :
-                base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.One, 0, 24)
+                base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority1, 0, 24)
         {
             Data2 = 0xB7;
             Data1 = 0xFF;
             // The address is always encoded as a short address, whatever type the caller may have
             // in mind elsewhere.
-            Data0 = this.GetAddressByte(DaliAddressType.Short, address, true);
+            Data0 = this.GetAddressByte(DaliAddressType.Single, address, true);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// and disable commands it reports on.
         /// </summary>
         public OsmQueryChannelActiveMode(DaliAddressType addressType, byte address, byte channel)
-                 : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+                 : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xCB is 203 in decimal. The channel byte in Data0 selects which logical channel

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// mean other configuration features. Decode it bit by bit.
         /// </summary>
         public OsmQueryChannelConfigurationFeatureToDtr0(DaliAddressType addressType, byte address, byte channel)
-            : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+            : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xC9 is 201 in decimal. Do not confuse it with the 0xC6 and 0xC7 channel queries

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// the reply.
         /// </summary>
         public OsmQueryChannelConfigurationIdToDtr0Dtr1(DaliAddressType addressType, byte address, byte channel)
-            : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+            : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xC6 is 198 in decimal, one below the plug and play query value 0xC7.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// other channel queries.
         /// </summary>
         public OsmQueryChannelDisplayValue(DaliAddressType addressType, byte address, byte channel)
-          : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+          : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // Data1 0xC4 selects the display value query for the channel in Data0.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// the full reading.
         /// </summary>
         public OsmQueryChannelInputValueLow(DaliAddressType addressType, byte address, byte channel)
-            : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+            : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             // 0xC2 is 194 in decimal, one above the high value query 0xC1.

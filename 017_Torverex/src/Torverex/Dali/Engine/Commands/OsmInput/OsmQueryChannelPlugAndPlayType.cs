@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// that sets a resend countdown.
         /// </summary>
         public OsmQueryChannelPlugAndPlayType(DaliAddressType addressType, byte address, byte channel)
-             : base(DaliProtocolType.Osm, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 0, 24)
+             : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 24)
         {
             OsmAddressCode = this.GetAddressByte(addressType, address, true);
             Data1 = 0xC7;

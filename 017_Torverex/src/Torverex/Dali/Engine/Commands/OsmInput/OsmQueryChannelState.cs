@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Per-channel state query; the channel byte from GetChannelByte selects which input
         /// answers.
         /// </summary>
-        public OsmQueryChannelState(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryChannelState(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 202;

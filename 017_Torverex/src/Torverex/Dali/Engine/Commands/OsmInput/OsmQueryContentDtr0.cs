@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// <summary>
         /// Reads back DTR0 so a value staged there can be checked before a store command uses it.
         /// </summary>
-        public OsmQueryContentDtr0(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryContentDtr0(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

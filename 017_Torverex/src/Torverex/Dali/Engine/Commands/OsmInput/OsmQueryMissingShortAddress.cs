@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Resend count is set to zero on purpose so a missing answer is reported at once and never
         /// retried.
         /// </summary>
-        public OsmQueryMissingShortAddress(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryMissingShortAddress(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

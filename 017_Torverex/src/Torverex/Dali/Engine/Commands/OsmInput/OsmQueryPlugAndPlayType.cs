@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Reads the plug-and-play type; one resend allows a retry before the answer is treated as
         /// missing.
         /// </summary>
-        public OsmQueryPlugAndPlayType(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryPlugAndPlayType(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

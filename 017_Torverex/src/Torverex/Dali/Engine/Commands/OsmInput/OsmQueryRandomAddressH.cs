@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Reads the high byte of the random address; combine it with the M and L queries for the
         /// full value.
         /// </summary>
-        public OsmQueryRandomAddressH(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryRandomAddressH(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Reads the middle byte of the random address; it uses the same resend rule as the H and L
         /// reads.
         /// </summary>
-        public OsmQueryRandomAddressM(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryRandomAddressM(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Special frame with Data1 255 and no target address, so it is sent to all devices on the
         /// bus.
         /// </summary>
-        public OsmQueryShortAddress() : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A2, 0, 24)
+        public OsmQueryShortAddress() : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 187;
             Data1 = 255;

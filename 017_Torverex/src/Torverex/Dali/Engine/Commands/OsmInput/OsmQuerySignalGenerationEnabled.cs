@@ -5,7 +5,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
 {
     internal class OsmQuerySignalGenerationEnabled : DaliCommand
     {
-        public OsmQuerySignalGenerationEnabled(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQuerySignalGenerationEnabled(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

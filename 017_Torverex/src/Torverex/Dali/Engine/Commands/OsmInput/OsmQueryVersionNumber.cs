@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// <summary>
         /// Reads the device version number; it sets no resend count, so the base default applies.
         /// </summary>
-        public OsmQueryVersionNumber(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A5, 0, 24)
+        public OsmQueryVersionNumber(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Broadcast special frame flagged true in the base call, like reset and store, unlike
         /// plain queries.
         /// </summary>
-        public OsmRandomise() : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A2, 0, 24)
+        public OsmRandomise() : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 167;
             Data1 = 255;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Addressed reset flagged true in the base call, like the other commands that change
         /// device state.
         /// </summary>
-        public OsmReset(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A2, 0, 24)
+        public OsmReset(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Sets the high byte of the search address; set the H, M and L bytes before a compare
         /// step.
         /// </summary>
-        public OsmSearchAddressH(byte data) : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A2, 0, 24)
+        public OsmSearchAddressH(byte data) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 177;
             Data1 = 255;

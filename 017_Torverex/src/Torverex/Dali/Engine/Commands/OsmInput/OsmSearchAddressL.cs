@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Sets the low byte of the search address; it is sent as a special frame with no target
         /// address.
         /// </summary>
-        public OsmSearchAddressL(byte data) : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A2, 0, 24)
+        public OsmSearchAddressL(byte data) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 181;
             Data1 = 255;

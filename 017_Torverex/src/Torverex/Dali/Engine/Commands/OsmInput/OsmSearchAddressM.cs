@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Sets the middle byte of the search address; the caller's byte goes out unchanged in
         /// Data0.
         /// </summary>
-        public OsmSearchAddressM(byte data) : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A2, 0, 24)
+        public OsmSearchAddressM(byte data) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 179;
             Data1 = 255;

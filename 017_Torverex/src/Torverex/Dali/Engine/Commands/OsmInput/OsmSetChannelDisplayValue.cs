@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Per-channel command using opcode 195 in Data1; the channel byte in Data0 chooses the
         /// target input.
         /// </summary>
-        public OsmSetChannelDisplayValue(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A5, 0, 24)
+        public OsmSetChannelDisplayValue(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 195;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Starts quiescent mode; it runs at A2 priority and is flagged true like other
         /// state-changing commands.
         /// </summary>
-        public OsmStartQuiescentMode(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A2, 0, 24)
+        public OsmStartQuiescentMode(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// <summary>
         /// Ends quiescent mode; use the quiescent mode query to confirm the new state.
         /// </summary>
-        public OsmStopQuiescentMode(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A2, 0, 24)
+        public OsmStopQuiescentMode(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Stores a channel configuration id taken from DTR0 and DTR1, so both registers must be
         /// loaded before sending.
         /// </summary>
-        public OsmStoreChannelConfigurationIdFromDtr0Dtr1(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A5, 0, 24)
+        public OsmStoreChannelConfigurationIdFromDtr0Dtr1(DaliAddressType addressType, byte address, byte channel) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority5, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 197;

@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Makes the device adopt DTR0 as its short address; load DTR0 first, or a stale value is
         /// stored.
         /// </summary>
-        public OsmStoreDtr0AsShortAddress(DaliAddressType addressType, byte address) : base(DaliProtocolType.Dali, QueryMode.Command, true, CommandPriority.A2, 0, 24)
+        public OsmStoreDtr0AsShortAddress(DaliAddressType addressType, byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
         {
             OsmAddressCode = GetAddressByte(addressType, address, true);
             Data1 = 192;

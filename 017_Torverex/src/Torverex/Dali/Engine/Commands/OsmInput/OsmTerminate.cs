@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Broadcast special frame that ends an addressing session; it runs at the lower A5
         /// priority.
         /// </summary>
-        public OsmTerminate() : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A5, 0, 24)
+        public OsmTerminate() : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority5, 0, 24)
         {
             Data2 = 161;
             Data1 = 255;

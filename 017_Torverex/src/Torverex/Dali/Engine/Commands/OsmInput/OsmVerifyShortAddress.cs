@@ -9,11 +9,11 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Special frame whose short address travels in Data0, encoded with GetAddressByte in short
         /// mode.
         /// </summary>
-        public OsmVerifyShortAddress(byte address) : base(DaliProtocolType.Dali, QueryMode.QueryWithExceptAnswer, false, CommandPriority.A2, 0, 24)
+        public OsmVerifyShortAddress(byte address) : base(DaliProtocolType.SyrovioInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 185;
             Data1 = 255;
-            Data0 = GetAddressByte(DaliAddressType.Short, address, true);
+            Data0 = GetAddressByte(DaliAddressType.Single, address, true);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// <summary>
         /// Broadcast special frame with a fixed zero data byte and no target address.
         /// </summary>
-        public OsmWithdraw() : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A2, 0, 24)
+        public OsmWithdraw() : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 171;
             Data1 = 255;

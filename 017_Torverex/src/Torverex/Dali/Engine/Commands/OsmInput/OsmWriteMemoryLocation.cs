@@ -9,7 +9,7 @@ namespace Torverex.Dali.Engine.Commands.OsmInput
         /// Special frame whose write target is set elsewhere; this frame carries only the data
         /// byte.
         /// </summary>
-        public OsmWriteMemoryLocation(byte data) : base(DaliProtocolType.Dali, QueryMode.Command, false, CommandPriority.A2, 0, 24)
+        public OsmWriteMemoryLocation(byte data) : base(DaliProtocolType.SyrovioInput, QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
         {
             Data2 = 199;
             Data1 = 255;

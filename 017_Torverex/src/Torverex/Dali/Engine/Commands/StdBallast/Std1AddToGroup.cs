@@ -19,7 +19,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="address">The address.</param>
         /// <param name="groupNo">The group no.</param>
         public Std1AddToGroup(DaliAddressType addressType, byte address, byte groupNo)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, true, CommandPriority.High, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             //  Validate input parameters
             if (groupNo >= 16) { IsValid = false; }

@@ -14,7 +14,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// Initializes a new instance of the <see cref="Std1Compare"/> class.
         /// </summary>
         public Std1Compare()
-            : base(DaliProtocolType.StandardBallast, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Normal, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = 0xA9;

@@ -19,7 +19,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="address">The address.</param>
         /// <param name="arcValue">The arc value.</param>
         public Std1DirectArcPowerControl(DaliAddressType addressType, byte address, byte arcValue)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Highest, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             //  Set command data
             StdAddressCode = GetAddressByte(addressType, address);

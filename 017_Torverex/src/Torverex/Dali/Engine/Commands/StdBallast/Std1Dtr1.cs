@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         /// <param name="data">The data.</param>
         public Std1Dtr1(byte data)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Normal, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = 0xC3;

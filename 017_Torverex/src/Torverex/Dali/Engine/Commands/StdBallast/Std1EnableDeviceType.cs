@@ -16,7 +16,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         /// <param name="data">The data.</param>
         public Std1EnableDeviceType(byte data)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Normal, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority2, 0, 16)
         {
             //  Validate input parameters
             if (data >= 0xFE) { IsValid = false; }

@@ -19,7 +19,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="address">The address.</param>
         /// <param name="sceneNo">The scene no.</param>
         public Std1GoToScene(DaliAddressType addressType, byte address, byte sceneNo)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Highest, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             //  Validate input parameters
             if (sceneNo >= 16) { IsValid = false; }

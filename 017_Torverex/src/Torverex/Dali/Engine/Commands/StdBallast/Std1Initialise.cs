@@ -18,7 +18,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="addressType">Type of the address.</param>
         /// <param name="address">The address.</param>
         public Std1Initialise(DaliAddressType addressType, byte address) :
-            base(DaliProtocolType.StandardBallast, QueryMode.Command, true, CommandPriority.High, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             //  Set command data
             StdAddressCode = 0xA5;

@@ -17,7 +17,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="addressType">Type of the address.</param>
         /// <param name="address">The address.</param>
         public Std1OnAndStepUp(DaliAddressType addressType, byte address) : 
-            base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Normal, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = GetAddressByte(addressType, address, true);

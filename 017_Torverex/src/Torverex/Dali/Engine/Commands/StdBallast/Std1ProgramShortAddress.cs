@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         /// <param name="shortAddress">The short address.</param>
         public Std1ProgramShortAddress(byte shortAddress) : 
-            base(DaliProtocolType.StandardBallast, QueryMode.Command, false, CommandPriority.Normal, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = 0xB7;

@@ -17,7 +17,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="addressType">Type of the address.</param>
         /// <param name="address">The address.</param>
         public Std1QueryLampPowerOn(DaliAddressType addressType, byte address) : 
-            base(DaliProtocolType.StandardBallast, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Low, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 16)
         {
             //  Set command data
             StdAddressCode = GetAddressByte(addressType, address, true);

@@ -18,7 +18,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="address">The address.</param>
         /// <param name="sceneNo">The scene no.</param>
         public Std1QuerySceneLevel(DaliAddressType addressType, byte address, byte sceneNo) :
-            base(DaliProtocolType.StandardBallast, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Low, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 16)
         {
             //  Validate input parameters
             if (sceneNo >= 16) { IsValid = false; }

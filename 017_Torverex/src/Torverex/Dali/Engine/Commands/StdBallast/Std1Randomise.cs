@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// Initializes a new instance of the <see cref="Std1Randomise"/> class.
         /// </summary>
         public Std1Randomise() :
-            base(DaliProtocolType.StandardBallast, QueryMode.Command, true, CommandPriority.Normal, 0, 16)
+            base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = 0xA7;

@@ -20,7 +20,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="address">The address.</param>
         /// <param name="sceneNo">The scene no.</param>
         public Std1RemoveFromScene(DaliAddressType addressType, byte address, byte sceneNo)
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, true, CommandPriority.Normal, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority2, 0, 16)
         {
             //  Validate input parameters
             if (sceneNo >= 16) { IsValid = false; }

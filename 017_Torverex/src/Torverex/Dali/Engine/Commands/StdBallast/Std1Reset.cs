@@ -18,7 +18,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="addressType">Type of the address.</param>
         /// <param name="address">The address.</param>
         public Std1Reset(DaliAddressType addressType, byte address) 
-            : base(DaliProtocolType.StandardBallast, QueryMode.Command, true, CommandPriority.Normal, 0, 16)
+            : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority2, 0, 16)
         {
             //  Set command data
             StdAddressCode = GetAddressByte(addressType, address, true);

@@ -15,10 +15,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// <param name="data">Byte data value to use in calculating the OpCode action for the long address search.</param>
         public Std1SearchAddressM(byte data)
             : base(
-                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 QueryMode.Command,
                 false,
-                CommandPriority.StandardCommand,
+                CommandPriority.Priority2,
                 0,
                 16)
         {

@@ -15,10 +15,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         public Std1SetFadeTimeFromDtr0(DaliAddressType addressType, byte address)
             : base(
-                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 QueryMode.Command,
                 true,
-                CommandPriority.StandardCommand,
+                CommandPriority.Priority2,
                 0,
                 16)
         {

@@ -14,10 +14,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         public Std1SetSceneLevelFromDtr0(DaliAddressType addressType, byte address, byte sceneNo)
             : base(
-                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 QueryMode.Command,
                 true,
-                CommandPriority.StandardCommand,
+                CommandPriority.Priority2,
                 0,
                 16)
         {

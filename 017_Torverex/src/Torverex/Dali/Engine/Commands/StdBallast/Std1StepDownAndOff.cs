@@ -14,10 +14,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         public Std1StepDownAndOff(DaliAddressType addressType, byte address)
             : base(
-                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+                Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
                 QueryMode.Command,
                 false,
-                CommandPriority.StandardCommand,
+                CommandPriority.Priority2,
                 0,
                 16)
         {

@@ -14,10 +14,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
 		/// </summary>
 		public Std1Terminate()
 			: base(
-				Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+				Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
 				QueryMode.Command,
 				false,
-				CommandPriority.StandardCommand, // viene mandato in priorità per evitare attese di reply dai dispositivi
+				CommandPriority.Priority2, // viene mandato in priorità per evitare attese di reply dai dispositivi
 				0,
 				16)
 		{

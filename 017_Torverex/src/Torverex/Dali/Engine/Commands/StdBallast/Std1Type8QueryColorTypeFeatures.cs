@@ -14,10 +14,10 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// </summary>
         public Std1Type8QueryColorTypeFeatures(DaliAddressType addressType, byte address)
             : base(
-            Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Standard1,
+            Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard,
             QueryMode.QueryWithExceptAnswer,
             false,
-            CommandPriority.DaliSyncCommand | CommandPriority.DeviceCommand,
+            CommandPriority.Priority5,
             0,
             16)
         {

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// Priority Four puts this behind the level commands, which use priority One.
         /// </summary>
         public Std1Type8SetTemporaryWafDimlevel(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xEC takes the value from DTR0. It only sets the temporary value; the gear

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// before this frame goes out. Otherwise the gear reads stale register contents.
         /// </summary>
         public Std1Type8SetTemporaryXCoordinate(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xE0 is the X partner of 0xE1 for Y. The two differ in one bit, so keep them

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// precondition, and uses the same priority and frame size.
         /// </summary>
         public Std1Type8SetTemporaryYCoordinate(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xE1 sits one above the X coordinate opcode 0xE0.

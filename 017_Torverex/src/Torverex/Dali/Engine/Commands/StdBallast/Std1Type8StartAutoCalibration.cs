@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// a configuration command in the same way as the store commands.
         /// </summary>
         public Std1Type8StartAutoCalibration(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xF6 only starts the calibration, which runs for seconds. A caller must poll

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// features and status entry from DTR0, so DTR0 must be prepared beforehand.
         /// </summary>
         public Std1Type8StoreGearFeaturesStatus(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xF3 is the last member of the 0xF0 to 0xF3 store block. The address byte is

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// primary N; nothing in this class sets it.
         /// </summary>
         public Std1Type8StoreTyPrimaryN(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xF0 is the first opcode of the store block, with 0xF1 as the xy coordinate

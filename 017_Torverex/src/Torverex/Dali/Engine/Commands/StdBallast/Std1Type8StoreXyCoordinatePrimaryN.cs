@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// base argument is true, matching the other store commands.
         /// </summary>
         public Std1Type8StoreXyCoordinatePrimaryN(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xF1 sits directly after the TY primary store at 0xF0.

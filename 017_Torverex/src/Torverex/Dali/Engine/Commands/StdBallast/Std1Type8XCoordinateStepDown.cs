@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// larger change needs repeated sends.
         /// </summary>
         public Std1Type8XCoordinateStepDown(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xE4 is the step-down partner of 0xE3. The Y pair uses 0xE6 for down and 0xE5

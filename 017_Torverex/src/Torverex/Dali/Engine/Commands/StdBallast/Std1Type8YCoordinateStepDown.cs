@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// by exactly one step.
         /// </summary>
         public Std1Type8YCoordinateStepDown(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Four, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority4, 0, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xE6 is the step-down for Y. It is above its step-up partner 0xE5, the

@@ -11,7 +11,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
     internal class Std1VerifyShortAddress : DaliCommand
     {
         public Std1VerifyShortAddress(byte shortAddress)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.One, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.Priority1, 0, 16)
         {
             // Address byte 0xB9 is a special command used during addressing. The short address
             // travels in the opcode, not in the address byte.

@@ -11,7 +11,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
     internal class Std1Withdraw : DaliCommand
     {
         public Std1Withdraw()
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.One, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority1, 0, 16)
         {
             // Address byte 0xAB is a fixed special command that takes no target address. It always
             // goes out with opcode 0x00.

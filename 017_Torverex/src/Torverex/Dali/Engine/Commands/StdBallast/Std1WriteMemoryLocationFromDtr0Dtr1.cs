@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
     internal class Std1WriteMemoryLocationFromDtr0Dtr1 : DaliCommand
     {
         public Std1WriteMemoryLocationFromDtr0Dtr1(byte data)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.One, 0, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority1, 0, 16)
         {
             // Address byte 0xC7 is fixed. The data byte is sent as the opcode, and the memory
             // location comes from DTR0 and DTR1.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// the Std1 classes pass 0.
         /// </summary>
         public Std2GoToLastActiveLevel(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, false, CommandPriority.Three, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority3, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0x0A sends no DTR data. Priority Three places it between the level steps and

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// 1, as for the other Std2 commands.
         /// </summary>
         public Std2IdentifyDevice(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Three, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority3, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0x25 goes to the address built above, and that address may also be a group or

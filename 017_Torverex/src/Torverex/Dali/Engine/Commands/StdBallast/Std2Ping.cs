@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// instance is identical.
         /// </summary>
         public Std2Ping()
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Two, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 1, 16)
         {
             // Address byte 0xAD is fixed, and the class summary says such frames never reach
             // control gear.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// backward frame, so its parser must expect more than one byte.
         /// </summary>
         public Std2QueryExtendedFadeTime(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xA8 sits beside 0xA6 and 0xA7 in the Std2 query block.

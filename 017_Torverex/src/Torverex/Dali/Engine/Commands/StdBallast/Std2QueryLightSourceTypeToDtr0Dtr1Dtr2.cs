@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// must be read afterwards rather than taken from the direct reply.
         /// </summary>
         public Std2QueryLightSourceTypeToDtr0Dtr1Dtr2(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             this.StdOpCode = 0x9F;

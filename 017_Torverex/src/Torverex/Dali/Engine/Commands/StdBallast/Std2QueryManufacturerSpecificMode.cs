@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// Std2 queries.
         /// </summary>
         public Std2QueryManufacturerSpecificMode(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xA6 asks whether manufacturer-specific mode is active.

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// and per the summary the reply 255 ends the list.
         /// </summary>
         public Std2QueryNextDeviceType(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Four, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             // Opcode 0xA7 sits between 0xA6 and 0xA8 in the Std2 query block.

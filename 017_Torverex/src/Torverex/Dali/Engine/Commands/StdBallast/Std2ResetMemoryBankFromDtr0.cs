@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// selected by DTR0, which must be loaded first.
         /// </summary>
         public Std2ResetMemoryBankFromDtr0(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.One, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority1, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             this.StdOpCode = 0x24;

@@ -15,7 +15,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// describes no DTR value.
         /// </summary>
         public Std2SavePersistentVariables(DaliAddressType addressType, byte address)
-                : base(DaliProtocolType.Std1, QueryMode.Command, true, CommandPriority.Three, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, true, CommandPriority.Priority3, 1, 16)
         {
             this.StdAddressCode = this.GetAddressByte(addressType, address, true);
             this.StdOpCode = 0x22;

@@ -12,7 +12,7 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         /// argument of 1, as in the other Std2 classes.
         /// </summary>
         public Std2WriteMemoryLocationNoReplyFromDtr0Dtr1(byte data)
-                : base(DaliProtocolType.Std1, QueryMode.QueryWithExceptAnswer, false, CommandPriority.One, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority1, 1, 16)
         {
             // Address byte 0xC9 differs from the 0xC7 of the replying write. The data byte again
             // travels as the opcode.

@@ -12,8 +12,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         /// The same C1 first byte as the other special commands; only the 0x03 middle byte sets it
         /// apart.
         /// </summary>
-        public InpCompare() : base(DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false,
-            CommandPriority.P2, 0, 0x18)
+        public InpCompare() : base(DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false,
+            CommandPriority.Priority2, 0, 0x18)
 
         {
             Data2 = 0xC1;

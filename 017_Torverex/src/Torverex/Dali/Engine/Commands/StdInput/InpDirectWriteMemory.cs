@@ -13,8 +13,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         /// The caller supplies both the offset and the value. Nothing here limits their range
         /// beyond the byte type.
         /// </summary>
-        public InpDirectWriteMemory(byte offset, byte data) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        public InpDirectWriteMemory(byte offset, byte data) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
 
         {
             Data2 = 0xC5;

@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
         
         // Command 304 / 0xC1 0x30
-        public InpDtr0(byte data) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P3, 0, 0x18)
+        public InpDtr0(byte data) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority3, 0, 0x18)
         {
             // Sets DTR0 on the addressed devices. Data0 carries the value unchanged.
             Data2 = 0xC1;

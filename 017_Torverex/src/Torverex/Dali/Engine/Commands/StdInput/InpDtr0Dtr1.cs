@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
         
         // Command 307 / 0xC7 
-        public InpDtr0Dtr1(byte data0, byte data1) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P3, 0, 0x18)
+        public InpDtr0Dtr1(byte data0, byte data1) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority3, 0, 0x18)
         {
             // Both values go in one frame. data1 lands in the middle byte and data0 in the last
             // byte.

@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
         
         // Command 305 / 0xC1 0x31
-        public InpDtr1(byte data) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P3, 0, 0x18)
+        public InpDtr1(byte data) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority3, 0, 0x18)
         {
             // Differs from InpDtr0 only in the 0x31 middle byte. Both use the same priority and
             // mode.

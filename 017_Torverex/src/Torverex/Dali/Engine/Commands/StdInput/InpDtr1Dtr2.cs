@@ -7,8 +7,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
         
-        public InpDtr1Dtr2(byte data1, byte data2) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P3, 0, 0x18)
+        public InpDtr1Dtr2(byte data1, byte data2) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority3, 0, 0x18)
         {
             // Parameter order and byte order are crossed on purpose. data2 goes in the middle byte
             // and data1 in the last, matching the DTR2-then-DTR1 layout.

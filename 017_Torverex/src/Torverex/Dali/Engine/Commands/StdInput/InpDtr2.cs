@@ -7,8 +7,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
         
-        public InpDtr2(byte data) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P3, 0, 0x18)
+        public InpDtr2(byte data) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority3, 0, 0x18)
         {
             // Same frame shape as InpDtr0 and InpDtr1, with 0x32 as the middle byte.
             Data2 = 0xC1;

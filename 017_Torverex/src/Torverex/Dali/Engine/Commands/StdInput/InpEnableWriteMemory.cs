@@ -9,15 +9,15 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         #region constructors
 
-        public InpEnableWriteMemory(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, true, CommandPriority.P2, 0, 0x18)
+        public InpEnableWriteMemory(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, true, CommandPriority.Priority2, 0, 0x18)
 
         {
             // The third argument to GetAddressByte is false, as in every addressed constructor in
             // these files.
             InpAddressCode = GetAddressByte(addressType, address, false);
             // Addresses the whole device rather than a single instance.
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x15;
         }
 

@@ -11,11 +11,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         /// <summary>
         /// Runs at P5 priority. No other shown command uses a priority lower than P4.
         /// </summary>
-        public InpIdentifyDevice(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, true, CommandPriority.P5, 0, 0x18)
+        public InpIdentifyDevice(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, true, CommandPriority.Priority5, 0, 0x18)
         {
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x00;
         }
 

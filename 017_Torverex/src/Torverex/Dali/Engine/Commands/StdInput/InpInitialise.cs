@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         #region constructors
 
-        public InpInitialise(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, true, CommandPriority.P2, 0, 0x18)
+        public InpInitialise(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, true, CommandPriority.Priority2, 0, 0x18)
         {
             // The address goes in the last byte, and only the switch below decides its value.
             Data2 = 0xC1;
@@ -20,7 +20,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
                     // Any address type without its own case falls to the default 0x80.
                     Data0 = 0x7F;
                     break;
-                case DaliAddressType.Short:
+                case DaliAddressType.Single:
                     // The mask keeps short addresses in 0..63; for example, 0x45 becomes 0x05.
                     // Higher bits of the address are dropped, not rejected.
                     Data0 = (byte) (address & 0x3F);

@@ -6,8 +6,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     internal class InpProgramShortAddress : DaliCommand
     {
         #region constructors
-        public InpProgramShortAddress(byte address) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P2, 0, 0x18)
+        public InpProgramShortAddress(byte address) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority2, 0, 0x18)
         {
             // The address goes out exactly as passed, with no mask. Compare InpInitialise, which
             // masks it.

@@ -8,12 +8,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
 
-        public InpQueryDeviceCapabilities(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+        public InpQueryDeviceCapabilities(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
         {
             // Answers about the device as a whole, so no instance number is taken.
             InpAddressCode = this.GetAddressByte(addressType, address, false);
-            InpInstanceCode = this.GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = this.GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x46;
         }
 

@@ -10,12 +10,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 400 / 0x30 device / 0xFE instance
         public InpQueryDeviceStatus(DaliAddressType addressType, byte address) :
-            base(DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+            base(DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             // Device-level status uses NoInstance. The instance-level status query uses
             // InstanceByNumber.
             InpAddressCode = this.GetAddressByte(addressType, address, false);
-            InpInstanceCode = this.GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = this.GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x30;
         }
 

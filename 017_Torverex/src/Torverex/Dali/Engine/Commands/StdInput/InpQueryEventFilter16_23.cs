@@ -10,12 +10,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 418 / 0x92 device / 0x00 instance
         public InpQueryEventFilter16_23(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
         {
             // Uses QueryWithoutExceptAnswer, while the 0..7 filter query uses
             // QueryWithExceptAnswer.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x92;
         }
 

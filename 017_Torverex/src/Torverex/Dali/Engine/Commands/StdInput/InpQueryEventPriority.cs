@@ -10,11 +10,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 388 / 0x84 device / 0x00 instance
         public InpQueryEventPriority(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
         {
             // Per-instance query. The caller chooses the instance through instanceAddress.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x84;
         }
 

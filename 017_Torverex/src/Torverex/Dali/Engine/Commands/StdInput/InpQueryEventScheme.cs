@@ -10,11 +10,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 395 / 0x8B device / 0x00 instance
         public InpQueryEventScheme(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
         {
             // Per-instance query that uses opcode 0x8B for the event scheme.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x8B;
         }
 

@@ -10,11 +10,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 412 / 0x8C device / 0x00 instance
         public InpQueryInputValue(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
         {
             // Reads the instance value at P4 priority. The latched variant below uses P1.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x8C;
         }
 

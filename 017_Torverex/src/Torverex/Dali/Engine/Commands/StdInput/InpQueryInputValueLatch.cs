@@ -10,13 +10,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 413 / 0x8D device / 0x00 instance
         public InpQueryInputValueLatch(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.P1, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.Priority1, 0, 0x18)
         {
             // Set before the address bytes. When this query gets no answer, the surrounding
             // sequence stops.
             DoStopSequenceOnNoAnswer = true;
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 
             InpOpCode = 0x8D;
         }

@@ -10,10 +10,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 384 / 0x80 device / 0x00 instance
         public InpQueryInstanceType(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x80;
             // Sets the resend countdown to 1. InpQueryNumberOfInstances is the only other command
             // shown here that sets it.

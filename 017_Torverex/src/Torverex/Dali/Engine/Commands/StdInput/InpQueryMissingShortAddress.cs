@@ -10,11 +10,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 309 / 0x33 device / 0xFE instance
         public InpQueryMissingShortAddress(DaliAddressType addressType, byte address) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             // Device-level query that uses NoInstance.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x33;
         }
 

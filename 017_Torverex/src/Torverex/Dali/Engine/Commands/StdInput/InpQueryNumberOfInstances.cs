@@ -9,10 +9,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         public InpQueryNumberOfInstances(DaliAddressType addressType, byte address) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x35;
             // Resend countdown of 1, the same as InpQueryInstanceType.
             ResendQueryCountDown = 1;

@@ -10,12 +10,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 392 / 0x88 device / 0x00 instance
         public InpQueryPrimaryInstanceGroup(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4, 0, 0x18)
 
         {
             // Per-instance query for the primary instance group.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x88;
         }
 

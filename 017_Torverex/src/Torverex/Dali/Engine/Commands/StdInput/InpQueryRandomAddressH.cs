@@ -9,13 +9,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         // Command 313 / 0x39 device / 0xFE instance
-        public InpQueryRandomAddressH(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        public InpQueryRandomAddressH(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             // The H, M and L random-address queries differ only in their opcodes: 0x39, 0x3A and
             // 0x3B.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x39;
         }
 

@@ -9,12 +9,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         // Command 315 / 0x3B device / 0xFE instance
-        public InpQueryRandomAddressL(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        public InpQueryRandomAddressL(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             // Low part of the random address. Opcode 0x3B.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x3B;
         }
 

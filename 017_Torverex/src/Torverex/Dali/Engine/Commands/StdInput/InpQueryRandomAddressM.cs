@@ -9,13 +9,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         // Command 314 / 0x3A device / 0xFE instance
-        public InpQueryRandomAddressM(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        public InpQueryRandomAddressM(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
 
             // Middle part of the random address. Opcode 0x3A.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x3A;
         }
 

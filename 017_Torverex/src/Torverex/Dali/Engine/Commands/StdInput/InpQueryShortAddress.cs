@@ -11,8 +11,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
 
-        public InpQueryShortAddress() : base(DaliProtocolType.DaliForward, QueryMode.QueryWithExceptAnswer, false,
-            CommandPriority.P2, 0, 0x18)
+        public InpQueryShortAddress() : base(DaliProtocolType.DaliInput, QueryMode.QueryWithExceptAnswer, false,
+            CommandPriority.Priority2, 0, 0x18)
         {
             // Data2, Data1 and Data0 hold the three bytes of the forward frame, from first to
             // last.

@@ -9,12 +9,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         // Command 308 / 0x34 device / 0xFE instance
-        public InpQueryVersionNumber(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.QueryWithExceptAnswer, false, CommandPriority.P2, 0, 0x18)
+        public InpQueryVersionNumber(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 0, 0x18)
         {
             // Device-level version query with opcode 0x34.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x34;
         }
 

@@ -8,7 +8,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         #region constructors
 
-        public InpRandomise() : base(DaliProtocolType.DaliForward, QueryMode.Command, true, CommandPriority.P2, 0,
+        public InpRandomise() : base(DaliProtocolType.DaliInput, QueryMode.Command, true, CommandPriority.Priority2, 0,
             0x18)
         {
             // Takes no address, and the last byte is always zero.

@@ -8,13 +8,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
         #region constructors
 
         public InpReadMemoryLocationByDtr1Dtr0(DaliAddressType addressType, byte address) : base(
-            DaliProtocolType.DaliForward, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.P3, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.QueryWithoutExceptAnswer, false, CommandPriority.Priority3, 0, 0x18)
 
         {
             // Memory location is not in the frame. The Dtr1Dtr0 suffix names the registers this
             // command depends on.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x3C;
         }
 

@@ -9,13 +9,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         #region constructors
 
-        public InpReset(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, true, CommandPriority.P2, 0, 0x18)
+        public InpReset(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, true, CommandPriority.Priority2, 0, 0x18)
 
         {
             // Device-level reset, sent with the third base argument set to true.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.NoInstance);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Device);
             InpOpCode = 0x10;
         }
 

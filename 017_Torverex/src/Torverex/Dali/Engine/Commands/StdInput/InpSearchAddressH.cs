@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
 
-        public InpSearchAddressH(byte data) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, false, CommandPriority.P2, 0, 0x18)
+        public InpSearchAddressH(byte data) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, false, CommandPriority.Priority2, 0, 0x18)
 
         {
             // Search address bytes use these middle bytes: H is 0x05, M is 0x06 and L is 0x07.

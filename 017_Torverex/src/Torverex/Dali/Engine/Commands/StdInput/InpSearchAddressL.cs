@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
     {
         #region constructors
 
-        public InpSearchAddressL(byte data) : base(DaliProtocolType.DaliForward,
-            QueryMode.Command, false, CommandPriority.P2, 0, 0x18)
+        public InpSearchAddressL(byte data) : base(DaliProtocolType.DaliInput,
+            QueryMode.Command, false, CommandPriority.Priority2, 0, 0x18)
 
         {
             // Low byte of the search address, placed in Data0.

@@ -8,8 +8,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         #region constructors
 
-        public InpSendTestFrame(byte data) : base(DaliProtocolType.DaliForward, QueryMode.Command, false,
-            CommandPriority.P2, 0, 0x18)
+        public InpSendTestFrame(byte data) : base(DaliProtocolType.DaliInput, QueryMode.Command, false,
+            CommandPriority.Priority2, 0, 0x18)
         {
             // The caller's byte goes out unchanged after the fixed prefix C1 33.
             Data2 = 0xC1;

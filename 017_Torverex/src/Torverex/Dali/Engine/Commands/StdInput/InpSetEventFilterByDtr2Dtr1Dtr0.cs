@@ -10,12 +10,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 
         // Command 360 / 0x68 device / 0x00 instance
         public InpSetEventFilterByDtr2Dtr1Dtr0(DaliAddressType addressType, byte address, byte instanceAddress) : base(
-            DaliProtocolType.DaliForward, QueryMode.Command, true, CommandPriority.P4, 0, 0x18)
+            DaliProtocolType.DaliInput, QueryMode.Command, true, CommandPriority.Priority4, 0, 0x18)
         {
             // The Dtr2Dtr1Dtr0 suffix names the registers this command depends on. No filter value
             // travels in this frame.
             InpAddressCode = GetAddressByte(addressType, address, false);
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceByNumber, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             InpOpCode = 0x68;
         }
 

@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		/// <param name="instanceAddress">Instanz-Adresse.</param>
 		public InpSetEventSchemeByDtr0(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 103 goes to one individual instance only; the scheme value itself is not part
 			// of this frame.
 			this.InpOpCode = 103; // Siehe Spec. 9.12.101

@@ -18,11 +18,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		/// <param name="instanceAddress">Instanz-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		public InpSetInstanceGroup2ByDtr0(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 102 goes to one individual instance only; the group value is read from DTR0,
 			// not from this frame.
 			this.InpOpCode = 102; // Siehe Spec. 9.12.100

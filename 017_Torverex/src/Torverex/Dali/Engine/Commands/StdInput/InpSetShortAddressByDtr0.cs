@@ -15,13 +15,13 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		public InpSetShortAddressByDtr0(DaliAddressType addressType, byte address)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority2 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
 			// The instance byte addresses all instances because a short address belongs to the
 			// whole device.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.AllInstances /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 20; // Siehe Spec. 9.12.19.
 		}
 	}

@@ -16,12 +16,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		public InpStartQuiescentMode(DaliAddressType addressType, byte address)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
 			// Quiescent mode applies to the whole device, so the instance byte is set to all
 			// instances and the instance number 0 has no effect.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.AllInstances /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 29; // Siehe Spec. 9.12.31.
 		}
 	}

@@ -16,12 +16,12 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// <param name="addressType">Typ der DALI-Adresse (free, short oder broadcast).</param>
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		public InpStopQuiescentMode(DaliAddressType addressType, byte address)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
 			// The instance byte addresses all instances so the whole device leaves quiescent mode,
 			// matching the start command.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.AllInstances /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 30; // Siehe Spec. 9.12.32
 		}
 	}

@@ -19,7 +19,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// Konstruktor für das Objekt
 		/// </summary>
 		public InpTerminate()
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
 		{
 			// A special command has no device or instance address; the first byte 0xC1 and the
 			// second byte select it, and the third byte 0x00 is unused.

@@ -12,7 +12,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// Konstruktor für das Objekt.
 		/// </summary>
 		public InpVerifyShortAddress(byte address)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer,
 						 false, CommandPriority.Priority2, 0, 24)
 		{
 			// The first byte 0xC1 and the second byte 0x09 select the command; the third byte

@@ -13,7 +13,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// Konstruktor für Objekt.
 		/// </summary>
 		public InpWithdraw()
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, false, CommandPriority.Priority2, 0, 24)
 		{
 			// Unaddressed special command, so the base flag is false; the first byte 0xC1 and the
 			// second byte 0x04 select it.

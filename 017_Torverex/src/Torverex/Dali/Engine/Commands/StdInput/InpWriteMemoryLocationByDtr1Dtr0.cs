@@ -14,7 +14,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// </summary>
 		/// <param name="data">Zu schreibender Wert.</param>
 		public InpWriteMemoryLocationByDtr1Dtr0(byte data)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer,
 						 false, CommandPriority.Priority2, 0, 24)
 		{
 			// The first byte 0xC1 and the second byte 0x20 select the write; only the value

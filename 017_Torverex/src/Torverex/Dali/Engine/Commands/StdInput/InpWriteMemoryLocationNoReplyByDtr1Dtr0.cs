@@ -14,7 +14,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		/// </summary>
 		/// <param name="data">Zu schreibender Wert.</param>
 		public InpWriteMemoryLocationNoReplyByDtr1Dtr0(byte data)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command,
 						 false, CommandPriority.Priority2, 0, 24)
 		{
 			// The second byte 0x21 selects the no-reply variant; the bank and location still come

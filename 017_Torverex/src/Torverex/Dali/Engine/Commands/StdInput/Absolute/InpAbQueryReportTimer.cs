@@ -16,11 +16,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		/// <param name="instanceAddress">Instanz-Adresse.</param>
 		public InpAbQueryReportTimer(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 30 also appears as stop quiescent mode, which uses the all-instances code;
 			// here the individual instance code sets them apart.
 			this.InpOpCode = 30; // Siehe Spec. 9.12.30

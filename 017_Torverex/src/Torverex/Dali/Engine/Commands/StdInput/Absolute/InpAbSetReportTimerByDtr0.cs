@@ -19,7 +19,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
         /// <param name="address">The address.</param>
         /// <param name="instanceAddress">The instance address.</param>
         public InpAbSetReportTimerByDtr0(DaliAddressType addressType, byte address, byte instanceAddress) :
-            base(DaliProtocolType.StandardInputDevice, QueryMode.Command, true, CommandPriority.Highest, 0, 24)
+            base(DaliProtocolType.DaliInput, QueryMode.Command, true, CommandPriority.Priority4, 0, 24)
         {
             //  Set command data
             InpAddressCode = GetAddressByte(addressType, address);

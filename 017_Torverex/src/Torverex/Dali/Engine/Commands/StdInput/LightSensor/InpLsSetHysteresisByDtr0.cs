@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.LightSensor
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		/// <param name="instanceAddress">Instanz-Adresse.</param>
 		public InpLsSetHysteresisByDtr0(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, true,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 49 goes to one individual instance; read the value back with opcode 63.
 			this.InpOpCode = 49; // Siehe Spec. 9.12.49
 		}

@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		/// <param name="instanceAddress">Instanz-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		public InpOsCancelHoldTimer(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, false,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 36 acts on one individual instance only; other instances keep their hold
 			// timers running.
 			this.InpOpCode = 36; // Siehe Spec. 9.12.36

@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		/// <param name="instanceAddress">Instanz-Adresse.</param>
 		public InpOsCatchMovement(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.Command, false,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 32 acts on one individual instance; query the result with InpOsQueryCatching.
 			this.InpOpCode = 32; // Siehe Spec. 9.12.32
 		}

@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
 		/// <param name="address">Optionale DALI-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		/// <param name="instanceAddress">Instanz-Adresse.</param>
 		public InpOsQueryReportTimer(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 46 reads the value written with opcode 34, so the two must stay paired.
 			this.InpOpCode = 46; // Siehe Spec. 9.12.46
 		}

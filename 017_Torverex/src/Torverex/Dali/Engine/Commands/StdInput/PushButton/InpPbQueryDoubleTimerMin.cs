@@ -17,11 +17,11 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		/// <param name="instanceAddress">Instanz-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		public InpPbQueryDoubleTimerMin(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 13 reads the lower limit; check a value against it before writing it with
 			// InpPbSetDoubleTimerByDtr0.
 			this.InpOpCode = 13; // Siehe Spec. 9.12.13

@@ -17,10 +17,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 		/// <param name="address">Optionale DALI-Adresse.</param>
 		/// <param name="instanceAddress">Instanz-Adresse. Bei Bedarf muss der Aufrufer die DALI-Adresse ergänzen.</param>
 		public InpPbQueryShortTimerMin(DaliAddressType addressType, byte address, byte instanceAddress)
-			: base(DaliProtocolType.Dali, DaliCommand.QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
+			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
 			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.IndividualInstance, instanceAddress);
+			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 11 reads the lower limit that a short timer value written from DTR0 must
 			// respect.
 			this.InpOpCode = 11; // Siehe Spec. 9.12.11

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using Torverex.Modbus.Devices.Values;
+
+namespace A
+{
+    /// <summary>
+    /// Internal side of a device value, used by the device, its value collection and the commands.
+    /// </summary>
+    internal interface BED : IModbusValue
+    {
+        new ModbusValueResponseState ReadResponse { get; set; }
+
+        new ModbusValueResponseState WriteResponse { get; set; }
+
+        /// <summary>
+        /// Schedules the next read one refresh time from now (0 when not polled).
+        /// </summary>
+        void D();
+
+        /// <summary>
+        /// Resolves the values to be read again when this value changes.
+        /// </summary>
+        void S();
+
+        /// <summary>
+        /// Queues a write of the current value when the value is writable.
+        /// </summary>
+        void M();
+
+        /// <summary>
+        /// Sets whether the current value counts as written.
+        /// </summary>
+        void O(bool written);
+
+        /// <summary>
+        /// Takes the value from the registers read from the device.
+        /// </summary>
+        void K(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
+    }
+}

@@ -1,0 +1,12 @@
+using Torverex.Modbus.Commands;
+
+namespace A
+{
+    /// <summary>
+    /// A value that learns which register byte each of its bytes maps to.
+    /// </summary>
+    internal interface EED
+    {
+        bool J(CellAddressByteMapping mapping);
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using Torverex.Modbus.Configs;
+
+namespace A
+{
+    /// <summary>
+    /// A queued write of one value: the register contents to send, by address, and the time the
+    /// write was queued, so the oldest write goes first.
+    /// </summary>
+    internal sealed class ICD
+    {
+        /// <summary>
+        /// The value to write.
+        /// </summary>
+        public readonly BED K;
+
+        public readonly ModbusWriteFunction WriteFunction;
+
+        /// <summary>
+        /// The register contents to send, by address.
+        /// </summary>
+        public readonly SortedDictionary<ushort, ModbusRegisterValue> el;
+
+        /// <summary>
+        /// When the write was queued (UTC ticks).
+        /// </summary>
+        public readonly long em;
+
+        public ICD(BED modbusValue, ModbusWriteFunction writeFunction, SortedDictionary<ushort, ModbusRegisterValue> registerValues)
+        {
+            K = modbusValue;
+            WriteFunction = writeFunction;
+            el = registerValues;
+            em = DateTime.UtcNow.Ticks;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torverex.Modbus.Devices.Values
+{
+    public interface IModbusValueChangedEventArgs
+    {
+        IModbusValue ModbusValueObject { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torverex.Modbus.Devices.Values
+{
+    public enum ReadWriteType
+    {
+        Read,
+        Write
+    }
+}

@@ -1,0 +1,13 @@
+namespace Torverex.Contracts.Internal.Environment.IO
+{
+    /// <summary>
+    /// Contracts of environment inputs and outputs.
+    /// </summary>
+    /// <remarks>
+    /// The namespace holds no public type; this class gives it its documentation and lets the
+    /// using directives that name it resolve.
+    /// </remarks>
+    internal static class NamespaceDoc
+    {
+    }
+}

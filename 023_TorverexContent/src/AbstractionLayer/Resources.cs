@@ -1,0 +1,11 @@
+namespace Torverex.Content.AbstractionLayer
+{
+    /// <summary>
+    /// Stand-in for hidden strings of this namespace: the original text is not available, so each
+    /// key gives a placeholder made from the key itself.
+    /// </summary>
+    internal static class Resources
+    {
+        public static string KS_PG63C => "KS_PG63C";
+    }
+}

@@ -1,0 +1,24 @@
+namespace Torverex.Content.Model.Attributes
+{
+    /// <summary>
+    /// Marks a text property that is edited over several lines.
+    /// </summary>
+    public sealed class ContentObjectPropertyMultiLineAttribute : ContentObjectPropertyAttribute
+    {
+        private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyMultiLineAttribute));
+
+        public ContentObjectPropertyMultiLineAttribute()
+        {
+        }
+
+        public static int AttributeID
+        {
+            get { return AttributeTypeID; }
+        }
+
+        public override int ID
+        {
+            get { return AttributeID; }
+        }
+    }
+}

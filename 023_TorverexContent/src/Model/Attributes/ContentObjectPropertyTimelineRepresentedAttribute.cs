@@ -1,0 +1,24 @@
+namespace Torverex.Content.Model.Attributes
+{
+    /// <summary>
+    /// Marks a property that the timeline shows on its item.
+    /// </summary>
+    public sealed class ContentObjectPropertyTimelineRepresentedAttribute : ContentObjectPropertyAttribute
+    {
+        private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyTimelineRepresentedAttribute));
+
+        public ContentObjectPropertyTimelineRepresentedAttribute()
+        {
+        }
+
+        public static int AttributeID
+        {
+            get { return AttributeTypeID; }
+        }
+
+        public override int ID
+        {
+            get { return AttributeID; }
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+
+namespace Torverex.Content.Model.Attributes
+{
+    /// <summary>
+    /// Limits the value of a property to a range; both bounds belong to the range.
+    /// </summary>
+    public class ContentObjectPropertyValueRangeAttribute : ContentObjectPropertyAttribute
+    {
+        private readonly IComparable _min;
+        private readonly IComparable _max;
+
+        private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyValueRangeAttribute));
+
+        public ContentObjectPropertyValueRangeAttribute(IComparable min, IComparable max)
+        {
+            _min = min;
+            _max = max;
+
+            if (min.CompareTo(max) > 0)
+                throw new ArgumentException("The range maximum cannot be smaller than the range minimum.");
+        }
+
+        public IComparable Min
+        {
+            get { return _min; }
+        }
+
+        public IComparable Max
+        {
+            get { return _max; }
+        }
+
+        /// <summary>
+        /// Gets whether the value lies inside the range; a value of another type than the bounds
+        /// is outside.
+        /// </summary>
+        public bool IsInRange(object value)
+        {
+            if (value == null || value.GetType() != _min.GetType())
+            {
+                return false;
+            }
+
+            return _min.CompareTo(value) <= 0 && _max.CompareTo(value) >= 0;
+        }
+
+        public static int AttributeID
+        {
+            get { return AttributeTypeID; }
+        }
+
+        public override int ID
+        {
+            get { return AttributeID; }
+        }
+    }
+}
