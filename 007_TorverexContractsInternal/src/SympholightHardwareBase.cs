@@ -67,31 +67,6 @@ namespace Torverex.Contracts.Internal
         /// Fathom Luminaire (v1)
         /// </summary>
         [Description("Fathom v1 Luminaire")]
-        FathomLuminaire = 0x83,
-
-        // Other names under which callers name the same platforms (the display names they give
-        // match the descriptions above).
-        Undefined = Unknown,
-        Application = Desktop,
-        AppsSympholight = Desktop,
-        Daemon = Desktop,
-        Lce = Lce2,
-        AppsLce = Lce2,
-        Service = Lce2,
-        LightingControlEngine = Lce2,
-        TestAdapter = TestAdapterUi,
-        AppsSympholightTestAdapter = TestAdapterUi,
-        Glass = FathomUi,
-        AppsFathomGateway = FathomUi,
-        SympholightServer = Server,
-        SymplCore = Server,
-        UglyIsForTemperature = Server,
-        CoreS = SymplCoreS,
-        SymplCoreServer = SymplCoreS,
-        SympholightCoreLplP4 = SymplCoreS,
-        SLControllerSL = SymplCoreS,
-        SymplCoreMini = SymplCoreM,
-        SympholightCoreLplP8 = SymplCoreM,
-        SLControllerMD = SymplCoreM
+        FathomLuminaire = 0x83
     }
 }

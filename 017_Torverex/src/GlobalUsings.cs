@@ -5,3 +5,6 @@ global using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 global using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 global using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 global using Torverex.Dali;
+
+// The command files' usings name this namespace; the property classes meant for it are not written yet.
+namespace Torverex.Dali.Engine.Data { }

@@ -10,6 +10,7 @@ using Torverex.Fundamentals.UserManagement;
 using Torverex.Sympholight.Backend.Properties;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using WebServer = Torverex.DistributedData.NetCore.WebServerOptions;
 
 #endregion
 

@@ -12,11 +12,6 @@ namespace Torverex.Contracts.Internal.Astronomy
         TwilightPm,
         Sunrise,
         Sunset,
-        Noon,
-
-        // Other names under which callers use the same values.
-        TwilightBegin = TwilightAm,
-        TwilightEnd = TwilightPm,
-        CivilDawn = TwilightAm
+        Noon
     }
 }

@@ -9,10 +9,6 @@ namespace Torverex.Contracts.Internal.Astronomy
         /// The values +1 and -1 can serve directly as a multiplier on the unsigned latitude.
         /// </summary>
         North = 1,
-        South = -1,
-
-        // Other names under which callers use the same values.
-        N = North,
-        S = South
+        South = -1
     }
 }

@@ -9,10 +9,6 @@ namespace Torverex.Contracts.Internal.Astronomy
         /// West is +1 and East is -1, so multiplying gives west-positive longitudes.
         /// </summary>
         East = -1,
-        West = 1,
-
-        // Other names under which callers use the same values.
-        E = East,
-        W = West
+        West = 1
     }
 }

@@ -11,10 +11,6 @@ namespace Torverex.Contracts.Internal.Astronomy
         /// </summary>
         Civil = 6,
         Nautic = 12,
-        Astronomic = 18,
-
-        // Other names under which callers use the same values.
-        Nautical = Nautic,
-        Astronomical = Astronomic
+        Astronomic = 18
     }
 }

@@ -20,13 +20,6 @@ namespace Torverex.Contracts.Internal.Data
         /// <summary>
         /// Store bytes in a corresponding octet string (8 bit without any defined character set)
         /// </summary>
-        Binary,
-
-        // Other names under which callers use the same encodings.
-        Ascii = ASCII,
-        AnsiWithNull0 = ANSI,
-        AsciiWithNull0 = ASCII,
-        Utf8WithNull0 = UTF8,
-        HexWithNull0 = Binary
+        Binary
     }
 }

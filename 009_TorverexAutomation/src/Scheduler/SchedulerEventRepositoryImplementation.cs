@@ -50,6 +50,14 @@ namespace Torverex.Automation.Scheduler
             return new SchedulerEventImplementation(this, type, identifier, _loggerFactory, _actionsRepository, _scheduler);
         }
 
+        /// <summary>
+        /// A deleted event takes its Quartz job with it (the event's Dispose deletes the job).
+        /// </summary>
+        protected override void OnObjectDeleted(SchedulerEventImplementation oldObject)
+        {
+            oldObject.Dispose();
+        }
+
         private void ReloadOptions(SchedulerOptions options)
         {
             _options = options;

@@ -17,7 +17,7 @@ namespace Torverex.Sympholight.PublicApi.ArtNet
 		/// </summary>
 		/// <param name="instanceRepositoryPool">Instance repository pool.</param>
 		/// <param name="functionRepositories">Collection of function repositories.</param>
-		public ArtNetDeviceRepository(InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories) : base(instanceRepositoryPool, functionRepositories)
+		public ArtNetDeviceRepository(InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories) : base(instanceRepositoryPool, functionRepositories, false)
 		{
 		}
 

@@ -16,7 +16,7 @@ namespace Torverex.Sympholight.PublicApi.ArtNet
 		/// </summary>
 		/// <param name="instanceRepositoryPool">Instance repository pool.</param>
 		/// <param name="functionRepositories">Collection of function repositories.</param>
-		public ArtNetUniverseRepository(InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories) : base(instanceRepositoryPool, functionRepositories)
+		public ArtNetUniverseRepository(InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories) : base(instanceRepositoryPool, functionRepositories, false)
 		{
 		}
 

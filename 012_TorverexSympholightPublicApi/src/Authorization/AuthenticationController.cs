@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Torverex.DistributedData.NetCore;
 using Torverex.Fundamentals.UserManagement;
 using Torverex.Sympholight.PublicApi.Properties;
 using Microsoft.AspNetCore.Authorization;
@@ -11,6 +12,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
+using ICredentials = Torverex.Fundamentals.UserManagement.ICredentials;
 
 namespace Torverex.Sympholight.PublicApi.Authorization;
 
@@ -68,7 +70,7 @@ public sealed class AuthenticationController : Controller
             if (claims is not null)
             {
                 SigningCredentials signingCredentials =
-                    new SigningCredentials(JwtAuthenticationServices.Key, SecurityAlgorithms.HmacSha256);
+                    new SigningCredentials(JwtAuthenticationServices.GetKey(_configuration), SecurityAlgorithms.HmacSha256);
 
                 // DateTime.Now is local time; the token stores expiry as UTC seconds, but the
                 // response returns this local value. Example: a login at 14:00 local expires at

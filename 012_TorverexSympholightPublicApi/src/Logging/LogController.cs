@@ -59,10 +59,10 @@ namespace Torverex.Sympholight.PublicApi.Logging
                 // fewer.
                 return count.HasValue
                     ? Json(_localPool.LoggingInformationProvider
-                        .GetLastMessages(null, connectionAge, minimumLevel).Where(x=>x.LogLevel!= DistributedDataLogLevel.Debug)
+                        .GetLastMessages(null, connectionAge, (DistributedDataLogLevel?)minimumLevel).Where(x=>x.LogLevel!= DistributedDataLogLevel.Debug)
                         .Select(m => new LogMessageInfo(m)).Take(count.Value))
                     : Json(_localPool.LoggingInformationProvider
-                        .GetLastMessages(null, connectionAge, minimumLevel).Where(x => x.LogLevel != DistributedDataLogLevel.Debug)
+                        .GetLastMessages(null, connectionAge, (DistributedDataLogLevel?)minimumLevel).Where(x => x.LogLevel != DistributedDataLogLevel.Debug)
                         .Select(m => new LogMessageInfo(m)));
 
             } else
@@ -73,7 +73,7 @@ namespace Torverex.Sympholight.PublicApi.Logging
                     .GetLastMessages(
                         count: count,
                         maxConnectionAge: connectionAge,
-                        minimumLevel: minimumLevel)
+                        minimumLevel: (DistributedDataLogLevel?)minimumLevel)
                     .Select(m => new LogMessageInfo(m)));
             }
         }

@@ -40,7 +40,7 @@ namespace Torverex.Sympholight.PublicApi.Modbus
             .ModbusValueInformation.Values
             .Select(valueInformation => valueInformation.ValueType switch
             {
-                "Bool" => _modbusDevice.GetProperty<bool>(valueInformation.ValueIdentifier)?.Value,
+                "Bool" => (object)_modbusDevice.GetProperty<bool>(valueInformation.ValueIdentifier)?.Value,
                 "Float32" => _modbusDevice.GetProperty<float>(valueInformation.ValueIdentifier)?.Value,
                 "UInt16" => _modbusDevice.GetProperty<ushort>(valueInformation.ValueIdentifier)?.Value,
                 "Int16" => _modbusDevice.GetProperty<short>(valueInformation.ValueIdentifier)?.Value,

@@ -228,7 +228,7 @@ namespace Torverex.Sympholight.PublicApi.Modbus
             {
                 // The payload is copied into an array before the handler runs, so the handler
                 // never holds the receive buffer.
-                action(e.ApplicationMessage.PayloadSegment.ToArray());
+                action(System.Buffers.BuffersExtensions.ToArray(e.ApplicationMessage.Payload));
             }
         }
     }

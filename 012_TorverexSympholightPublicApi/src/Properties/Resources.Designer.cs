@@ -256,5 +256,32 @@ namespace Torverex.Sympholight.PublicApi.Properties {
                 return ResourceManager.GetString("UniverseNotFound", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RDM device not found..
+        /// </summary>
+        internal static string RdmDeviceNotFound {
+            get {
+                return ResourceManager.GetString("RdmDeviceNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RDM sensor not found..
+        /// </summary>
+        internal static string RdmSensorNotFound {
+            get {
+                return ResourceManager.GetString("RdmSensorNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RDM configuration not found..
+        /// </summary>
+        internal static string RdmConfigurationNotFound {
+            get {
+                return ResourceManager.GetString("RdmConfigurationNotFound", resourceCulture);
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Torverex.Sympholight.PublicApi.Rdm
     /// <summary>
     /// Controller for requests on RDM devices.
     /// </summary>
-    [Authorize("Administrator", "ProjectMaintainer", "ContentMaintainer")]
+    [RequireUserRoles("Administrator", "ProjectMaintainer", "ContentMaintainer")]
     [ApiController]
     [Route("api/[controller]")]
     public class RdmController : Controller
@@ -223,7 +223,7 @@ namespace Torverex.Sympholight.PublicApi.Rdm
             // The configuration identifier is a fresh GUID string. This matches the Guid route
             // constraint used by the delete and update routes, which look it up through its
             // ToString form.
-            var configuredDevice = _configurations.Create(@"RdmDevice", Guid.NewGuid().ToString());
+            var configuredDevice = _configurations.CreateDevice(@"RdmDevice", Guid.NewGuid().ToString());
             var rdmDeviceConfiguration = configuredDevice.GetConfiguration<RdmDeviceConfiguration>();
 
             // Values are assigned before Commit, so nothing set on the configuration counts as
@@ -298,8 +298,8 @@ namespace Torverex.Sympholight.PublicApi.Rdm
             }
 
             // The existence check comes first so that a missing identifier gets a 404 rather than
-            // passing to RemoveByIdentifier.
-            _configurations.RemoveByIdentifier(strIdentifier);
+            // passing to DeleteDevice.
+            _configurations.DeleteDevice(strIdentifier);
 
             return ApiResponse.ResultFromMessage(204, Resources.RequestSuccessful);
         }
@@ -349,7 +349,7 @@ namespace Torverex.Sympholight.PublicApi.Rdm
                         continue;
                     }
 
-                    _configurations.RemoveByIdentifier(identifier);
+                    _configurations.DeleteDevice(identifier);
                     removed++;
                 }
             }

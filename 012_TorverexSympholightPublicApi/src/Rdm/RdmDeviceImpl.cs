@@ -1,4 +1,4 @@
-using Torverex.DistributedData; using Torverex.DistributedData.NetCore; using Torverex.Model.Devices.Rdm;
+using Torverex.DistributedData; using Torverex.DistributedData.NetCore; using Torverex.DistributedData.NetCore.Mqtt; using Torverex.Model.Devices.Rdm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,12 +23,12 @@ public class RdmDeviceImpl : RdmDevice
         _mqttAccessor = mqttAccessor;
         // Label and manufacturer use fixed topic names, while the other forwarded properties
         // derive theirs from the property name.
-        DeviceLabelProperty.ForwardChangesToMqtt(mqttAccessor, Prefix("label"));
-        ManufacturerLabelProperty.ForwardChangesToMqtt(mqttAccessor, Prefix("manufacturer"));
-        DeviceHoursProperty.ForwardChangesToMqtt(mqttAccessor, PrefixProperty(DeviceHoursProperty));
-        DevicePowerCyclesProperty.ForwardChangesToMqtt(mqttAccessor, PrefixProperty(DevicePowerCyclesProperty));
-        LampStateProperty.ForwardChangesToMqtt(mqttAccessor, PrefixProperty(LampStateProperty));
-        DmxStartAddressProperty.ForwardChangesToMqtt(mqttAccessor, PrefixProperty(DmxStartAddressProperty));
+        DeviceLabelProperty.ForwardChangesToMqtt(mqttAccessor, null, Prefix("label"));
+        ManufacturerLabelProperty.ForwardChangesToMqtt(mqttAccessor, null, Prefix("manufacturer"));
+        DeviceHoursProperty.ForwardChangesToMqtt(mqttAccessor, null, PrefixProperty(DeviceHoursProperty));
+        DevicePowerCyclesProperty.ForwardChangesToMqtt(mqttAccessor, null, PrefixProperty(DevicePowerCyclesProperty));
+        LampStateProperty.ForwardChangesToMqtt(mqttAccessor, null, PrefixProperty(LampStateProperty));
+        DmxStartAddressProperty.ForwardChangesToMqtt(mqttAccessor, null, PrefixProperty(DmxStartAddressProperty));
     }
 
     internal IReadOnlyList<IDistributedObjectProperty<double?>> SensorProperties => _sensorProperties;
@@ -81,7 +81,7 @@ public class RdmDeviceImpl : RdmDevice
             }
             // Forwarding is set up on each reload for the freshly registered property, on topic
             // "<prefix>/<sensor id>/value".
-            _sensorProperties[i].ForwardChangesToMqtt(_mqttAccessor, identifier + "/value");
+            _sensorProperties[i].ForwardChangesToMqtt(_mqttAccessor, null, identifier + "/value");
         }
     }
 
@@ -112,8 +112,7 @@ public class RdmDeviceImpl : RdmDevice
             new MqttApplicationMessageBuilder()
                 .WithTopic(topic)
                 .WithPayload(message.ToString()!)
-                .Build(),
-            CancellationToken.None);
+                .Build());
     }
 
     private static string ToSnakeCase(string identifier)

@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Linq; using Torverex.DistributedData; using Torverex.DistributedData.NetCore; using Torverex.Fundamentals.DependencyInjection; using Torverex.Model.Devices;
+using System; using System.Collections.Generic; using System.Linq; using Torverex.DistributedData; using Torverex.DistributedData.NetCore; using Torverex.DistributedData.NetCore.Mqtt; using Torverex.Fundamentals.DependencyInjection; using Torverex.Model.Devices;
 using Torverex.Model.Devices.Rdm;
 
 namespace Torverex.Sympholight.PublicApi.Rdm;

@@ -137,9 +137,9 @@ namespace Torverex.Sympholight.PublicApi.Sequences
             sequence.SetStartTimestamp(playbackTs);
             sequence.Play();
 
-            // The state is forced to Playing in the response, even if Play changes the shared
+            // The state is forced to Running in the response, even if Play changes the shared
             // state later.
-            var sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Playing, playbackTs);
+            var sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Running, playbackTs);
             return Json(sequenceInfo);
         }
 
@@ -262,7 +262,7 @@ namespace Torverex.Sympholight.PublicApi.Sequences
             
             // Playing is reported even when the sequence was not paused and Play was skipped, so
             // the response may not match the actual state.
-            var sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Playing);
+            var sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Running);
             return Json(sequenceInfo);
         }
 

@@ -95,7 +95,7 @@ namespace StreamingAcnBridge
 			return udpPort.SendMessage(o);
 		}
 
-		public unsafe bool SendMessageAsync(SendBufferAsync* o)
+		public unsafe bool SendMessageAsync(SendBuffer* o)
 		{
 			return udpPort.SendMessageAsync(o);
 		}

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using Torverex.Dali;
-using Torverex.Dali.DaliLineEngineEventArgs;
+using static Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs;
 using Torverex.Dali.Engine;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using log4net;
 
 namespace A

@@ -698,7 +698,7 @@ namespace A {
             if (command != null) {
                 // Marks the frame as having no bus reflection, so no answer from the bus is
                 // expected for it.
-                command.ReflectionState = BusReflectionState.NoReflectionFrameReceived;
+                command.ReflectionState = BusReflectionState.Timeout;
                 requiresUserInteraction = false;
                 return true;
             }

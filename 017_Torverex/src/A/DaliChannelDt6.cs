@@ -1,7 +1,7 @@
 using System;
 using Torverex.Dali;
 using Torverex.Dali.Engine;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 
 namespace A
 {

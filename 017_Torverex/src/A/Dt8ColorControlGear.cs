@@ -373,20 +373,20 @@ internal sealed class Dt8ColorControlGear : NWP
                 break;
 
             case GG.XG.AP:
-                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(gearFeaturesStatus.L, 255, SignalDirection.BackwardFrame);
+                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(gearFeaturesStatus.L, 255, SignalDirection.ToEngine);
                 b = false;
 
                 break;
 
             case GG.XG.CP:
-                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(GetColorTypeFeatures(), 255, SignalDirection.BackwardFrame);
+                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(GetColorTypeFeatures(), 255, SignalDirection.ToEngine);
                 b = false;
 
                 break;
 
             case GG.XG.ZP:
                 // This query always answers with the fixed value 2.
-                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(2, 255, SignalDirection.BackwardFrame);
+                cp.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(2, 255, SignalDirection.ToEngine);
                 b = false;
 
                 break;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Torverex.Dali;
 using Torverex.Dali.Engine;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Base.Utils;
 
 namespace A

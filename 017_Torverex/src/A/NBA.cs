@@ -6,7 +6,7 @@ namespace A
     using Torverex.Base.Utils;
     using Torverex.Dali;
     using Torverex.Dali.Engine;
-    using Torverex.Dali.Model;
+    using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 
     internal abstract class NBA : LCA, IDisposable
     {

@@ -24,13 +24,13 @@ namespace A
         }
 
         public readonly SEA H;
-        public readonly Torverex.Dali.DaliProtocolType lx;
+        public readonly Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType lx;
         public readonly byte ly;
         public readonly System.Guid lz;
-        public readonly Torverex.Dali.DaliDeviceType ma;
-        public readonly List<Torverex.Dali.Engine.DaliKeyValuePair> mb;
+        public readonly Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType ma;
+        public readonly List<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliKeyValuePair> mb;
 
-        public NEA(SEA result, Torverex.Dali.DaliProtocolType protocol, byte insaddr, System.Guid id, Torverex.Dali.DaliDeviceType deviceType, List<Torverex.Dali.Engine.DaliKeyValuePair> dtrList)
+        public NEA(SEA result, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType protocol, byte insaddr, System.Guid id, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType deviceType, List<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliKeyValuePair> dtrList)
         {
             H = result;
             ma = deviceType;

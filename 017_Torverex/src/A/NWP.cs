@@ -65,25 +65,25 @@ namespace A
 				// with the reply.
 				if (!DWP.I(response.SendResponseFrame, ref handled))
 				{
-					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetDimmingCurve(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.In);
+					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetDimmingCurve(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.ToEngine);
 				}
 				break;
 			case GG.OG.O:
 				if (!DWP.I(response.SendResponseFrame, ref handled))
 				{
-					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetPossibleOperatingModes(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.In);
+					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetPossibleOperatingModes(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.ToEngine);
 				}
 				break;
 			case GG.OG.KP:
 				if (!DWP.I(response.SendResponseFrame, ref handled))
 				{
-					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetOperatingMode(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.In);
+					response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(GetOperatingMode(), 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.ToEngine);
 				}
 				break;
 			case GG.OG.CP:
 				// The capability query always answers 2 but reports itself unhandled so other
 				// handlers can still see it.
-				response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(2, 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.In);
+				response.SendResponseFrame = Torverex.Dali.Engine.DaliCommandFrame.CreateBusReflectionFrame8Bit(2, 255, Torverex.Devices.Contracts.Internal.Dali.Engine.SignalDirection.ToEngine);
 				handled = false;
 				break;
 			default:

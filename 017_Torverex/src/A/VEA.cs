@@ -78,12 +78,12 @@ namespace A
         private int retries;                        /*  Reintentos de intentos totales para encontrar el dispositivo del que no se ha detectado respuesta */
 
         /*  PARAMETROS BALLASTS */
-        private Torverex.Dali.DaliAddressType addressType;
+        private Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType addressType;
         private byte addressValue;
         /*  Control inicialización*/
         private bool firstSearch;
 
-        private Torverex.Dali.DaliProtocolType protocol;      /*  Protocolo DALI a utilizar durante la enumeración */
+        private Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType protocol;      /*  Protocolo DALI a utilizar durante la enumeración */
         private bool autoDetectProtocol;                  /*  Indicador de si hay que auto-detectar el protocolo */
 
         /*  Número de dispositivos de cada protocolo */
@@ -105,11 +105,11 @@ namespace A
             loopAddress = 0xFFFFFFFF;
 
             /*  Por defecto DALI standard */
-            protocol = Torverex.Dali.DaliProtocolType.DaliStandard;
+            protocol = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
             autoDetectProtocol = false;
 
             /*  Inicialización parámetros ballasts */ 
-            addressType = Torverex.Dali.DaliAddressType.Unaddressed;
+            addressType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Unaddressed;
             addressValue = 0xFF;
             firstSearch = true; // Comienzo en true por defecto
 
@@ -138,17 +138,17 @@ namespace A
                 if (q == XIA.H(7375))
                 {
                     autoDetectProtocol = false;
-                    protocol = Torverex.Dali.DaliProtocolType.DaliStandard;
+                    protocol = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
                 }
                 else if (q == XIA.H(7392))
                 {
                     autoDetectProtocol = false;
-                    protocol = Torverex.Dali.DaliProtocolType.SyrovioInput;
+                    protocol = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput;
                 }
                 else
                 {
                     autoDetectProtocol = true;
-                    protocol = Torverex.Dali.DaliProtocolType.DaliStandard;
+                    protocol = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
                 }
 
                 /*   Comprobar si hay que enviar un Stop previo a la búsqueda */
@@ -165,7 +165,7 @@ namespace A
                 onlyNewDevices = (bool)(e.ContainsKey(F) ? e[F] : false);
 
                 /* Evaluar los parámetros de ballasts */
-                addressType = (Torverex.Dali.DaliAddressType)(e.ContainsKey(I) ? e[I] : Torverex.Dali.DaliAddressType.Unaddressed);
+                addressType = (Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType)(e.ContainsKey(I) ? e[I] : Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Unaddressed);
                 // Cleared first so that an address type with no matching case below leaves the
                 // value at 0.
                 addressValue = 0;
@@ -173,17 +173,17 @@ namespace A
                 /* En función de si es dirección corta/sin dirección/broadcast, hay que establecer el parámetro Address con el valor correspondiente */
                 switch (addressType)
                 {
-                    case Torverex.Dali.DaliAddressType.Unaddressed:
+                    case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Unaddressed:
                         addressValue = 0xFF;
                         break;
 
-                    case Torverex.Dali.DaliAddressType.Single:
+                    case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single:
                         // The stored value must be a boxed byte, because unboxing an int here
                         // throws. With no value, 0xFF is used.
                         addressValue = (byte)(e.ContainsKey(K) ? e[K] : (byte)0xFF);
                         break;
                     
-                    case Torverex.Dali.DaliAddressType.Broadcast:
+                    case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast:
                         addressValue = 0x00;
                         break;
                 }
@@ -198,28 +198,28 @@ namespace A
         /* Fin del método M */
 
         /* Función que devuelve el tipo de dispositivo dependiendo del protocolo y el modelo del dispositivo */
-        public static Torverex.Dali.DaliDeviceType O(Torverex.Dali.DaliProtocolType protocolType, int nDeviceConfig)
+        public static Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType O(Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType protocolType, int nDeviceConfig)
         {
             /* Saco el tipo de dispositivo para añadirlo */
-            Torverex.Dali.DaliDeviceType deviceType = Torverex.Dali.DaliDeviceType.None;
+            Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType deviceType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.None;
             switch (protocolType)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
-                    deviceType = Torverex.Dali.DaliDeviceType.StdBallast;
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
+                    deviceType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.StdBallast;
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     // Only device configurations 1 to 3 map to a type. Any other value stays None,
                     // and registerDevice then skips registration.
                     switch (nDeviceConfig)
                     {
                         case 1:
-                            deviceType = Torverex.Dali.DaliDeviceType.OsmButtonSwitchInput;
+                            deviceType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.OsmButtonSwitchInput;
                             break;
                         case 2:
-                            deviceType = Torverex.Dali.DaliDeviceType.OsmMotionDetectorInput;
+                            deviceType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.OsmMotionDetectorInput;
                             break;
                         case 3:
-                            deviceType = Torverex.Dali.DaliDeviceType.OsmLightSensorInput;
+                            deviceType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.OsmLightSensorInput;
                             break;
                     }
                     break;
@@ -369,13 +369,13 @@ namespace A
                 switch (protocol)
                 {
                     /* Si hay colisión se envía el comando al dispositivo y a todos por broadcast */
-                    case Torverex.Dali.DaliProtocolType.DaliStandard:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                         // On a collision, the command goes both to the single short address and to
                         // broadcast 0xFF before the address is assigned again.
-                        O(new RHA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress, Torverex.Dali.DaliAddressType.Broadcast, 0xFF));
+                        O(new RHA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 0xFF));
                         break;
-                    case Torverex.Dali.DaliProtocolType.SyrovioInput:
-                        O(new WAA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress, Torverex.Dali.DaliAddressType.Broadcast, 0xFF));
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
+                        O(new WAA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 0xFF));
                         break;
                 }
                 return new QW((int)EnumerationEvent.AddDevice, null);
@@ -398,7 +398,7 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                 {
                     // DaliStandard is preferred. The input protocol is used only when
                     // auto-detection is on and no standard devices exist.
@@ -406,13 +406,13 @@ namespace A
                         return new QW((int)EnumerationEvent.Start, null);
                     else if (autoDetectProtocol == true && inputCount > 0)
                     {
-                        protocol = Torverex.Dali.DaliProtocolType.SyrovioInput;
+                        protocol = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput;
                         return new QW((int)EnumerationEvent.Start, null);
                     }
 
                     break;
                 }
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                 {
                     if (inputCount > 0)
                     {
@@ -436,12 +436,12 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
-                    mW.Sequence = new MHA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress);
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
+                    mW.Sequence = new MHA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress);
                     O(mW.Sequence);
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
-                    mW.Sequence = new LAA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress);
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
+                    mW.Sequence = new LAA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress);
                     O(mW.Sequence);
                     break;
             }
@@ -483,12 +483,12 @@ namespace A
 
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
-                    mW.Sequence = new WHA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress);
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
+                    mW.Sequence = new WHA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress);
                     O(mW.Sequence);
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
-                    mW.Sequence = new PAA(null, LineEngine.M, Torverex.Dali.DaliAddressType.Single, shortAddress);
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
+                    mW.Sequence = new PAA(null, LineEngine.M, Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, shortAddress);
                     O(mW.Sequence);
                     break;
             }
@@ -500,11 +500,11 @@ namespace A
             if (mW == null) throw new NullReferenceException("Error al evaluar MW");
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     mW.Sequence = new NHA(null, LineEngine.M);
                     O(mW.Sequence);
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     mW.Sequence = new CEA(null, LineEngine.M);
                     O(mW.Sequence);
                     break;
@@ -535,11 +535,11 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     O(new PHA(null, LineEngine.M));
                     log.Info("VEA (addingState2MW) - Enviando comando ACTIVATE para activar y salir de busqueda");
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     O(new SAA(null, LineEngine.M));
                     log.Info("VEA (addingState2MW) - Enviando comando ACTIVATE(poniendo a 0xFF direcciones no utilizadas) para activar y salir de busqueda");
                     break;
@@ -550,14 +550,14 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
-                    LineEngine.K(Torverex.Dali.DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingBallasts, new Torverex.Dali.DaliLineEngineEventArgs.DaliLineProgress(LineEngine.Devices.K(protocol), 0d, 64d));
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
+                    LineEngine.K(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingBallasts, new Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineProgress(LineEngine.Devices.K(protocol), 0d, 64d));
 
                     /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs DALI */
                     O(new EAA(null, LineEngine.M));
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
-                    LineEngine.K(Torverex.Dali.DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingInputs, new Torverex.Dali.DaliLineEngineEventArgs.DaliLineProgress(LineEngine.Devices.K(protocol), 0d, 64d));
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
+                    LineEngine.K(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingInputs, new Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineProgress(LineEngine.Devices.K(protocol), 0d, 64d));
 
                     /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs SYROVIO */
                     O(new XEA(null, LineEngine.M));
@@ -569,12 +569,12 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     // The same address filter as setup is sent again after the time window runs
                     // out, so devices can be queried again.
                     O(new JHA(null, LineEngine.M, addressType, addressValue));
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     O(new NAA(null, LineEngine.M, addressType, addressValue));
                     O(new OAA(null, LineEngine.M));
                     break;
@@ -594,10 +594,10 @@ namespace A
             /* Se envía el comando para añadir el dispositivo actual con la dirección corta */
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     O(new AAA(null, LineEngine.M, shortAddress));
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     O(new BEA(null, LineEngine.M, shortAddress));
                     break;
             }
@@ -631,11 +631,11 @@ namespace A
 
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     mW.Sequence = new VHA(null, LineEngine.M);
                     O(mW.Sequence);
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     mW.Sequence = new EEA(null, LineEngine.M);
                     O(mW.Sequence);
                     break;
@@ -646,7 +646,7 @@ namespace A
         {
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     /* Hacer el mensaje de búsqueda con el valor siguiente */
                     if (firstSearch)
                     {
@@ -655,7 +655,7 @@ namespace A
                     }
                     else O(new BAA((HZ)null, LineEngine.M, nextAddress, searchAddress));
                     break;
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     /* Hacer el mensaje de búsqueda con el valor siguiente */
                     if (firstSearch)
                     {
@@ -683,10 +683,10 @@ namespace A
 
             switch (addressType)
             {
-                case Torverex.Dali.DaliAddressType.Single:
+                case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single:
                     LineEngine.Devices.K(protocol, addressValue, true);
                     break;
-                case Torverex.Dali.DaliAddressType.Broadcast:
+                case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast:
                     LineEngine.Devices.K(protocol, false);
                     // A broadcast search also clears every device already registered for the
                     // protocol before it starts.
@@ -698,33 +698,33 @@ namespace A
 
             switch (protocol)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                 {
                     /* Al principio siempre hay que enviar el comando para iniciliar */
                     PN mW = new PN(null, LineEngine.M, null);
                     switch (addressType)
                     {
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs DALI por broadcast DA=0xFF*/
-                        case Torverex.Dali.DaliAddressType.Broadcast:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast:
                         {
                             log.Info(XIA.H(8263) + LineEngine.DisplayName + XIA.H(5330));
                             // For single and broadcast modes, an extra pair of commands comes
                             // before the common sequence. Unaddressed mode sends only the common
                             // part.
                             mW.I(new CP(0xFF));
-                            mW.I(new NL(Torverex.Dali.DaliAddressType.Broadcast, 0xFF));
+                            mW.I(new NL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 0xFF));
                             break;
                         }
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs. DALI por single DA=x */
-                        case Torverex.Dali.DaliAddressType.Single:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single:
                         {
                             log.Info(XIA.H(8356) + addressValue + XIA.H(8437) + LineEngine.DisplayName + XIA.H(5330));
                             mW.I(new CP(0xFF));
-                            mW.I(new NL(Torverex.Dali.DaliAddressType.Single, addressValue));
+                            mW.I(new NL(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, addressValue));
                             break;
                         }
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs. */
-                        case Torverex.Dali.DaliAddressType.Unaddressed:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Unaddressed:
                         {
                             log.Info(XIA.H(8458) + LineEngine.DisplayName + XIA.H(5330));
                             break;
@@ -738,30 +738,30 @@ namespace A
                     O(mW);
                     break;
                 } 
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                 {
                     /* Al principio siempre hay que enviar el comando para iniciliar */
                     PN mW = new PN(null, LineEngine.M, null);
                     switch (addressType)
                     {
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs SYROVIO por broadcast DA=0xFF*/
-                        case Torverex.Dali.DaliAddressType.Broadcast:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast:
                         {
                             log.Info(XIA.H(8567) + LineEngine.DisplayName + XIA.H(5330));
                             mW.I(new QS(0xFF));
-                            mW.I(new DV(Torverex.Dali.DaliAddressType.Broadcast, 0xFF));
+                            mW.I(new DV(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 0xFF));
                             break;
                         }
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs SYROVIO por single */
-                        case Torverex.Dali.DaliAddressType.Single:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single:
                         {
                             log.Info(XIA.H(8656) + addressValue + XIA.H(8437) + LineEngine.DisplayName + XIA.H(5330));
                             mW.I(new QS(0xFF));
-                            mW.I(new DV(Torverex.Dali.DaliAddressType.Single, addressValue));
+                            mW.I(new DV(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, addressValue));
                             break;
                         }
                         /* Funcionamiento INITIALISATION, RANDOMISE, READ MSBs. */
-                        case Torverex.Dali.DaliAddressType.Unaddressed:
+                        case Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Unaddressed:
                         {
                             log.Info(XIA.H(8733) + LineEngine.DisplayName + XIA.H(5330));
                             break;
@@ -812,7 +812,7 @@ namespace A
             }
 
             /* Si hay que auto-detectar el protocolo se pasa al siguiente */
-            if (autoDetectProtocol && protocol < Torverex.Dali.DaliProtocolType.Threeway && inputCount > 0)
+            if (autoDetectProtocol && protocol < Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Threeway && inputCount > 0)
             {
                 protocol++;
                 return new QW((int)EnumerationEvent.Initialise, null);
@@ -850,10 +850,10 @@ namespace A
                 {
                     switch (protocol)
                     {
-                        case Torverex.Dali.DaliProtocolType.DaliStandard:
+                        case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                             log.Error(XIA.H(8838) + searchAddress.ToString(XIA.H(9058)).PadLeft(0x06, '0') + XIA.H(9063) + shortAddress);
                             break;
-                        case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                        case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                             log.Error(XIA.H(9104) + searchAddress.ToString(XIA.H(9058)).PadLeft(0x06, '0') + XIA.H(9063) + shortAddress);
                             break;
                     }
@@ -862,10 +862,10 @@ namespace A
 
                 switch (protocol)
                 {
-                    case Torverex.Dali.DaliProtocolType.DaliStandard:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                         log.Error(XIA.H(9316) + searchAddress.ToString(XIA.H(9058)).PadLeft(0x06, '0') + XIA.H(9063) + shortAddress);
                         break;
-                    case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                         log.Error(XIA.H(9433) + searchAddress.ToString(XIA.H(9058)).PadLeft(0x06, '0') + XIA.H(9063) + shortAddress);
                         break;
                 }
@@ -972,17 +972,17 @@ namespace A
             {
                 switch (protocol)
                 {
-                    case Torverex.Dali.DaliProtocolType.DaliStandard:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                         byte I = mW.Sequence.get_I();
-                        Torverex.Dali.DaliDeviceType DaliDeviceType = O(protocol, I);
-                        if (DaliDeviceType != Torverex.Dali.DaliDeviceType.None) LineEngine.Devices.K(new RBA(shortAddress, searchAddress, LineEngine.Id, Torverex.Dali.Engine.DaliDeviceState.Online, false, false, DaliDeviceType));
+                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType DaliDeviceType = O(protocol, I);
+                        if (DaliDeviceType != Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.None) LineEngine.Devices.K(new RBA(shortAddress, searchAddress, LineEngine.Id, Torverex.Dali.Engine.DaliDeviceState.Online, false, false, DaliDeviceType));
                         break;
-                    case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                         if (!mW.Sequence.HasErrors)
                         {
                             byte I2 = mW.Sequence.get_I();
-                            Torverex.Dali.DaliDeviceType DaliDeviceType2 = O(protocol, I2);
-                            if (DaliDeviceType2 != Torverex.Dali.DaliDeviceType.None) LineEngine.Devices.K(new BCA(shortAddress, searchAddress, LineEngine.Id, Torverex.Dali.Engine.DaliDeviceState.Online, false, false, DaliDeviceType2));
+                            Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType DaliDeviceType2 = O(protocol, I2);
+                            if (DaliDeviceType2 != Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.None) LineEngine.Devices.K(new BCA(shortAddress, searchAddress, LineEngine.Id, Torverex.Dali.Engine.DaliDeviceState.Online, false, false, DaliDeviceType2));
                         }
                         break;
                 }

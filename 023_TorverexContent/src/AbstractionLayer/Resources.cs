@@ -7,5 +7,15 @@ namespace Torverex.Content.AbstractionLayer
     internal static class Resources
     {
         public static string KS_PG63C => "KS_PG63C";
+
+        public static string ArgumentExceptionWrongEffectType => Properties.Resources.ArgumentExceptionWrongEffectType;
+
+        public static string ArgumentExceptionUnknownEffectId => Properties.Resources.ArgumentExceptionUnknownEffectId;
+
+        public static string ArgumentExceptionUnknownMediaId => Properties.Resources.ArgumentExceptionUnknownMediaId;
+
+        public static string ArgumentExceptionWrongMediaType => Properties.Resources.ArgumentExceptionWrongMediaType;
+
+        public static string InvalidOperationFailedToCloneEffect => Properties.Resources.InvalidOperationFailedToCloneEffect;
     }
 }

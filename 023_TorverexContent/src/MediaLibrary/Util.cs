@@ -244,7 +244,7 @@ namespace Torverex.Content.MediaLibrary
                         {
                             unsafe
                             {
-                                ImageCopier.CopyImage(videoLibraryDecoderWrapper.FrameBuffer, (byte*)bitmapScan0.ToPointer(),
+                                Yuv420ToRgb8888Converter.ConvertFrame(videoLibraryDecoderWrapper.FrameBuffer, (byte*)bitmapScan0.ToPointer(),
                                     videoInfo.Width, videoInfo.Height, imageScanlines, imageStrides, imageIsPacked);
                             }
                         }

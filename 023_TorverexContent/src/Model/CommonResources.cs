@@ -6,8 +6,8 @@ namespace Torverex.Content.Model
     /// </summary>
     internal static class CommonResources
     {
-        public static readonly string Torverex_Content_Model_DateTimePropertyType_ToString_Formatter = "Torverex Content Model Date Time Property Type To String Formatter";
+        public static readonly string Torverex_Content_Model_DateTimePropertyType_ToString_Formatter = "yyyy-MM-dd HH:mm:ss";
 
-        public static readonly string Torverex_Content_Model_DayTimePropertyType_ToString_Formatter = "Torverex Content Model Day Time Property Type To String Formatter";
+        public static readonly string Torverex_Content_Model_DayTimePropertyType_ToString_Formatter = "HH:mm:ss";
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using Torverex.Content.Resources;
+using static Torverex.Content.Resources;
 
 namespace Torverex.Content.Model
 {

@@ -297,6 +297,31 @@ namespace Torverex.Content.Model
             return internalReferences.AsReadOnly();
         }
 
+        /// <summary>
+        /// Gets the chain of reference properties from a root object down to this object, first
+        /// the property of the root; empty for an object that nothing refers to. Where several
+        /// properties refer to an object, the first one found is followed.
+        /// </summary>
+        public LinkedList<DesignTimeProperty> GetPath()
+        {
+            var path = new LinkedList<DesignTimeProperty>();
+            var visited = new HashSet<DesignTimeContentObject> { this };
+            DesignTimeContentObject current = this;
+            while (current.internalReferences.Count > 0)
+            {
+                DesignTimeProperty referrer = current.internalReferences[0];
+                if (!visited.Add(referrer.OwnerObject))
+                {
+                    break;
+                }
+
+                path.AddFirst(referrer);
+                current = referrer.OwnerObject;
+            }
+
+            return path;
+        }
+
         #endregion
 
         #region Lifetime

@@ -290,9 +290,21 @@ namespace Torverex.Content.Model
         /// <summary>Releases a reference; the last one releases the object.</summary>
         public void Release()
         {
-            if (Interlocked.Decrement(ref referenceCount) == 0)
+            if (Interlocked.Decrement(ref referenceCount) == 0 && InternalReferenceCount == 0)
             {
                 ReleaseInstance();
+            }
+        }
+
+        /// <summary>Gets the number of references held by properties of other objects.</summary>
+        public int InternalReferenceCount
+        {
+            get
+            {
+                lock (internalReferences)
+                {
+                    return internalReferences.Count;
+                }
             }
         }
 
@@ -314,9 +326,17 @@ namespace Torverex.Content.Model
         /// <summary>Removes one record of a property referring to this object.</summary>
         internal void RemoveOneInternalReferenceTo(RuntimeProperty property)
         {
+            bool unused;
             lock (internalReferences)
             {
                 internalReferences.Remove(property);
+                unused = internalReferences.Count == 0;
+            }
+
+            // An object that only properties kept alive goes when the last of them lets it go.
+            if (unused && ReferenceCount == 0 && initialized)
+            {
+                ReleaseInstance();
             }
         }
 

@@ -70,10 +70,10 @@ namespace Torverex.Content.Model
             PropertyLength = new TimePropertyDescriptor(Resources.SequenceItem.PropertyNameLength, Resources.SequenceItem.PropertyDisplayNameLength, ContentObjectPropertyAccess.FullAccess, 1000000L, Resources.SequenceItem.PropertyDescriptionLength);
             PropertyOffset = new TimePropertyDescriptor(Resources.SequenceItem.PropertyNameOffset, Resources.SequenceItem.PropertyDisplayNameOffset, ContentObjectPropertyAccess.FullAccess, 0L, Resources.SequenceItem.PropertyDescriptionOffset);
             PropertyIsEnabled = new BoolPropertyDescriptor(Resources.SequenceItem.PropertyNameIsEnabled, Resources.SequenceItem.PropertyDisplayNameIsEnabled, ContentObjectPropertyAccess.FullAccess, true, Resources.SequenceItem.PropertyDescriptionIsEnabled);
-            // Fade configurations start as ObjectRef.Unset, so a new item has no fade-in or
+            // Fade configurations start unset, so a new item has no fade-in or
             // fade-out object until one is assigned.
-            PropertyFadeInConfiguration = new ObjectRefPropertyDescriptor(Resources.SequenceItem.PropertyNameFadeInConfiguration, Resources.SequenceItem.PropertyDisplayNameFadeInConfiguration, ContentObjectPropertyAccess.FullAccess, ObjectRef.Unset, Resources.SequenceItem.PropertyDescriptionFadeInConfiguration);
-            PropertyFadeOutConfiguration = new ObjectRefPropertyDescriptor(Resources.SequenceItem.PropertyNameFadeOutConfiguration, Resources.SequenceItem.PropertyDisplayNameFadeOutConfiguration, ContentObjectPropertyAccess.FullAccess, ObjectRef.Unset, Resources.SequenceItem.PropertyDescriptionFadeOutConfiguration);
+            PropertyFadeInConfiguration = new ObjectRefPropertyDescriptor(Resources.SequenceItem.PropertyNameFadeInConfiguration, Resources.SequenceItem.PropertyDisplayNameFadeInConfiguration, ContentObjectPropertyAccess.FullAccess, FadeConfigurationProperty.Type, Resources.SequenceItem.PropertyDescriptionFadeInConfiguration);
+            PropertyFadeOutConfiguration = new ObjectRefPropertyDescriptor(Resources.SequenceItem.PropertyNameFadeOutConfiguration, Resources.SequenceItem.PropertyDisplayNameFadeOutConfiguration, ContentObjectPropertyAccess.FullAccess, FadeConfigurationProperty.Type, Resources.SequenceItem.PropertyDescriptionFadeOutConfiguration);
 
             // Array of property descriptors.
             var properties = new ContentObjectPropertyDescriptor[]

@@ -8,6 +8,6 @@ namespace Torverex.Content.Model
 		/// <summary>
 		/// A reference on the content class describing a transform effect.
 		/// </summary>
-		public static readonly ContentClass Class = new ContentClass(Resources.TransformEffectClassIdentifier, Resources.TransformEffectClassDisplayName, Resources.GeneralCategory, Resources.TransformEffectClassDescription);
+		public static readonly ContentClass Class = new ContentClass(Resources.TransformEffectClassDisplayName, Resources.TransformEffectClassIdentifier, Resources.TransformEffectClassDescription);
 	}
 }

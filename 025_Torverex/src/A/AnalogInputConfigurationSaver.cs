@@ -8,6 +8,10 @@ using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 
 namespace A
 {

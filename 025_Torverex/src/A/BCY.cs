@@ -94,7 +94,7 @@ namespace A
                 // The sub-device index arrives in wire byte order, so it is swapped on
                 // little-endian hosts before being compared; without the swap, index 1 would read
                 // as 256.
-                ushort subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(rawResponse.SubDeviceIndex) : rawResponse.SubDeviceIndex;
+                ushort subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rawResponse.SubDeviceIndex) : rawResponse.SubDeviceIndex;
 
                 // Index 0 addresses the root device itself; any other value is a sub-device.
                 if (subDeviceIndex == 0)
@@ -180,7 +180,7 @@ namespace A
             // set.
             if ((response.ParameterId == RdmParameterId.DeviceInfo) && (this.m_lostSubDevices.Count > 0))
             {
-                ushort subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(response.SubDeviceIndex) : response.SubDeviceIndex;
+                ushort subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(response.SubDeviceIndex) : response.SubDeviceIndex;
 
                 if (this.m_lostSubDevices.Contains(subDeviceIndex))
                 {

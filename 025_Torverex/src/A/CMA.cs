@@ -10,6 +10,7 @@ using Torverex.Devices.Description;
 using Torverex.Devices.Interfaces.SymplTrace;
 using log4net;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 
 namespace A
 {

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

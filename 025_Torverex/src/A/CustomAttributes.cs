@@ -5,6 +5,9 @@ using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using System.Collections;
 using System.Globalization;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
 
 
 namespace A

@@ -1,3 +1,6 @@
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Contracts.Internal.EventArgs;
 namespace A {
     using Torverex.Base.Utils;
     using Torverex.Devices.Configuration;

@@ -1,3 +1,8 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Accessors;
 namespace A
 {
     using Torverex.Base;

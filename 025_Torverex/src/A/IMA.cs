@@ -10,6 +10,10 @@ using Torverex.Devices.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using log4net;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace A
 {

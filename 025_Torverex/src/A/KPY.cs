@@ -1,3 +1,4 @@
+using ITimer = Torverex.Base.Timing.ITimer;
 namespace A
 {
     using System;

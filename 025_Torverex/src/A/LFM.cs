@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 namespace A {
     using System;
     using System.Linq;

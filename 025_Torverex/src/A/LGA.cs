@@ -10,6 +10,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

@@ -1,3 +1,4 @@
+using Torverex.Contracts.Internal.EventArgs;
 namespace A
 {
     using System;

@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.Enums;
 namespace A
 {
     using Torverex.Contracts.Internal.Common;

@@ -10,6 +10,7 @@ using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
 using Torverex.Devices.Interfaces.EBus;
 using Torverex.Devices.Interfaces.EBus.Topology;
+using Torverex.Devices.Configuration.Types;
 
 namespace A
 {

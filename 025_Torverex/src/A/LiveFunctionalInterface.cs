@@ -1,4 +1,5 @@
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
 
 namespace A
 {

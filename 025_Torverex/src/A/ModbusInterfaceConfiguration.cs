@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
 namespace A {
     using Torverex.Base.Devices;
     using Torverex.Contracts.Internal.Devices;

@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Configuration.Accessors;
 namespace A {
     using Torverex.Base.Utils;
     using Torverex.Devices.Configuration;

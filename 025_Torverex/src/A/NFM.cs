@@ -56,7 +56,7 @@ namespace A {
         public static void E(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId) {
             // Subdevice and parameter values are swapped on little-endian hosts, so they go on the
             // wire in big-endian order.
-            subDeviceId = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceId) : subDeviceId;
+            subDeviceId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceId) : subDeviceId;
             ZDM rdmRequestDiscoveryMute = new ZDM(broker);
             UPM request = rdmRequestDiscoveryMute.E(deviceId, null, null, subDeviceId);
             broker.E(new SFM(request, broker, request.RequestStruct.cc, 5, 150));
@@ -70,7 +70,7 @@ namespace A {
         /// <param name="broker">The broker.</param>
         /// <param name="subDeviceId">The sub device identifier.</param>
         public static void M(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, ushort manufacturerId, LFM broker, ushort subDeviceId) {
-            subDeviceId = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceId) : subDeviceId;
+            subDeviceId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceId) : subDeviceId;
             UDM rdmRequestDiscoveryUnMute = new UDM(broker);
             byte[] manufacturerIdBytes = new byte[2];
             ByteConversion.GetBytes(manufacturerId, manufacturerIdBytes, 2);
@@ -87,7 +87,7 @@ namespace A {
         /// <param name="broker">The broker.</param>
         /// <param name="subDeviceId">The sub device identifier.</param>
         public static void M(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId) {
-            subDeviceId = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceId) : subDeviceId;
+            subDeviceId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceId) : subDeviceId;
             JDM rdmRequestIdentifyDevice = new JDM(broker);
             UPM request = rdmRequestIdentifyDevice.E(deviceId, null, null, subDeviceId);
             broker.E(new SFM(request, broker, request.RequestStruct.cc, 5, 150));
@@ -101,7 +101,7 @@ namespace A {
         /// <param name="subDeviceId">The sub device identifier.</param>
         /// <param name="resetMode">The reset mode.</param>
         public static void K(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, ushort resetMode) {
-            resetMode = Endian.IsLittleEndian ? Endian.SwapUInt16(resetMode) : resetMode;
+            resetMode = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(resetMode) : resetMode;
             EDM rdmRequestResetDevice = new EDM(broker);
             // For reset, subDeviceId is passed in the third argument without a swap, and the
             // swapped resetMode goes in the fourth.
@@ -118,7 +118,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void E(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, byte[] data, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             UPM request = new MDM(broker).E(deviceId, data, subDeviceId, rdmParameterId);
             broker.E(new SFM(request, broker, request.RequestStruct.cc, 5, 150));
         }
@@ -132,7 +132,7 @@ namespace A {
         /// <param name="rdmParameterId">The parameter identifier sent as data.</param>
         /// <param name="rdmParameterIdType">The requested parameter identifier.</param>
         public static void K(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, ushort rdmParameterId, ushort rdmParameterIdType) {
-            rdmParameterIdType = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterIdType) : rdmParameterIdType;
+            rdmParameterIdType = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterIdType) : rdmParameterIdType;
             MDM rdmRequestSetParameter = new MDM(broker);
             byte[] parameterIdBytes = new byte[2];
             // The parameter id carried as data is not swapped here, unlike rdmParameterIdType.
@@ -149,7 +149,7 @@ namespace A {
         /// <param name="subDeviceId">The sub device identifier.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void J(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             UPM request = new KDM(broker).E(deviceId, null, subDeviceId, rdmParameterId);
             broker.E(new SFM(request, broker, request.RequestStruct.cc, 5, 150));
         }
@@ -163,7 +163,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void M(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, byte[] data, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             UPM request = new XDM(broker).E(deviceId, data, subDeviceId, rdmParameterId);
             broker.E(new SFM(request, broker, request.RequestStruct.cc, 5, 150));
         }
@@ -177,7 +177,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void E(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, ushort[] data, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             XDM rdmRequestChangeParameter = new XDM(broker);
             // Each ushort takes 2 bytes in the order that GetBytes produces, so 3 values give 6
             // bytes. A null array throws.
@@ -201,7 +201,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void E(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, uint[] data, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             XDM rdmRequestChangeParameter = new XDM(broker);
             byte[] transportData = new byte[(sizeof(uint)) * data.Length];
             for (int i = 0; i < data.Length; i++) {
@@ -222,7 +222,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void E(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, string data, ushort rdmParameterId) {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             XDM rdmRequestChangeParameter = new XDM(broker);
             byte[] asciiData = ByteConversion.StringToByteArray(data);
             // Text is cut to 32 bytes, and shorter text is sent as it is, with no padding.
@@ -266,7 +266,7 @@ namespace A {
         /// <param name="data">The data.</param>
         /// <param name="rdmParameterId">The parameter identifier.</param>
         public static void E<T>(Torverex.Devices.Contracts.Internal.Interfaces.Rdm.RdmUniqueId deviceId, LFM broker, ushort subDeviceId, T data, ushort rdmParameterId) where T : struct {
-            rdmParameterId = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmParameterId) : rdmParameterId;
+            rdmParameterId = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmParameterId) : rdmParameterId;
             XDM rdmRequestChangeParameter = new XDM(broker);
             byte[] structData = ByteConversion.StructureToBytes<T>(data);
             UPM request = rdmRequestChangeParameter.E(deviceId, structData, subDeviceId, rdmParameterId);

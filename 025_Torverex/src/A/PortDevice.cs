@@ -2,6 +2,7 @@ using System;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Structs;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

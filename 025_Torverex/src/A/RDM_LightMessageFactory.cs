@@ -1,6 +1,7 @@
 using System;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

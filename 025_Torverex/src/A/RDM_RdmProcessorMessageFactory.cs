@@ -2,6 +2,7 @@ using System;
 using Torverex.Devices.Rdm.Structs;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Enum;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

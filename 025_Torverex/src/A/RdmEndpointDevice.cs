@@ -1,3 +1,10 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 namespace A {
     using Torverex.Base.Utils;
     using Torverex.Contracts.Internal.Devices;

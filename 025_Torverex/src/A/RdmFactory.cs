@@ -12,6 +12,9 @@ using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.SymplTrace;
 using Torverex.Devices.Rdm.AbstractionLayer;
 using Torverex.Devices.Rdm.Logic;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace A
 {

@@ -6,6 +6,8 @@ using Torverex.Devices.Rdm.Logic.Args;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
 
 namespace A
 {

@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 namespace A {
     using Torverex.Devices.Configuration;
     using Torverex.Devices.DeviceManagement;
@@ -32,7 +34,7 @@ namespace A {
             {
                 for (int i = 0; i < busInterface.Attributes.Count; i++)
                 {
-                    if (busInterface.Attributes[i] is BoolAttribute boolAttribute && boolAttribute.Descriptor.Identifier.StartsWith(KAE.H(37420), StringComparison.Ordinal))
+                    if (busInterface.Attributes[i] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor boolAttribute && boolAttribute.Descriptor.Identifier.StartsWith(KAE.H(37420), StringComparison.Ordinal))
                     {
                         relayCount++;
                     }
@@ -81,7 +83,7 @@ namespace A {
                 int index = 0;
                 for (int i = 0; i < busInterface.Attributes.Count; i++)
                 {
-                    if (busInterface.Attributes[i] is BoolAttribute boolAttribute && boolAttribute.Descriptor.Identifier.StartsWith(KAE.H(37420), StringComparison.Ordinal))
+                    if (busInterface.Attributes[i] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor boolAttribute && boolAttribute.Descriptor.Identifier.StartsWith(KAE.H(37420), StringComparison.Ordinal))
                     {
                         // Example: with relays at bit 0 and 2 set on, 1 off, mask is 0b111 and
                         // state is 0b101. A 33rd relay would shift past the 32-bit range.

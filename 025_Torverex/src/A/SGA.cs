@@ -11,6 +11,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

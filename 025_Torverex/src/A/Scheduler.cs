@@ -7,6 +7,7 @@ using Torverex.Devices.Rdm.Model;
 using log4net;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace A
 {

@@ -1,3 +1,9 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
+using Torverex.Contracts.Internal.EventArgs;
 namespace A
 {
 	using Torverex.Base;

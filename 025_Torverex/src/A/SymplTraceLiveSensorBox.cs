@@ -11,6 +11,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
+using Torverex.Devices.Configuration.Types;
 
 namespace A
 {

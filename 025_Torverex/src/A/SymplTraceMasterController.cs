@@ -11,6 +11,7 @@ using Torverex.Devices.Interfaces.Protocols.MDns.Topology;
 using Torverex.Devices.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Configuration.Types;
 
 namespace A
 {

@@ -719,9 +719,9 @@ internal class RdmControllerStateMachine : JCY
     {
         if (!Enum.IsDefined(typeof(RdmParameterId), parameterId))
         {
-            if (global::Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian)
+            if (global::Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian)
             {
-                parameterId = global::Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(parameterId);
+                parameterId = global::Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(parameterId);
             }
 
             // The id is brought into host byte order before its range is classified: up to 32767,

@@ -6,6 +6,10 @@ using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
+using Torverex.Devices.Configuration.Types;
 
 namespace A
 {

@@ -7,6 +7,7 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using EventArgs = System.EventArgs;
 using System.IO;
 using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 
 namespace A
 {

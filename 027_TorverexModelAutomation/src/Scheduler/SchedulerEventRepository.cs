@@ -174,8 +174,7 @@ namespace Torverex.Model.Automation.Scheduler
         public virtual SchedulerEvent CreateEventWeekly(string name, string description, int weekPeriod,
             WeekDays weekDays, int position = -1)
         {
-            // The period written here is Daily, the same as CreateEventDaily.
-            var schedulerEvent = CreateEventInstance(name, description, Period.Daily, position);
+            var schedulerEvent = CreateEventInstance(name, description, Period.Weekly, position);
 
             if (schedulerEvent != null)
             {

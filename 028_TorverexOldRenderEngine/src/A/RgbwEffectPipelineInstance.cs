@@ -1,7 +1,7 @@
 namespace A
 {
     using System;
-    using Torverex.Base.Data.Rendering;
+    using Torverex.Scripting.Compatibility;
     using Torverex.Base.Utils;
     using Torverex.Content.Model;
     using Torverex.OldRenderEngine.Engine.Core;

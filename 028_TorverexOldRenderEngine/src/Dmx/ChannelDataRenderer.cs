@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             for (int universeIndex = 0; universeIndex < universes.Count; universeIndex++)
             {
-                var mappings = universes[universeIndex].GetMappings();
+                var mappings = universes[universeIndex].GetMergeData();
                 if (mappings != null)
                 {
                     foreach (var mapping in mappings)
@@ -40,7 +40,7 @@ namespace Torverex.OldRenderEngine.Dmx
             }
         }
 
-        internal void Render(IStageState currentState, DmxFrame frame)
+        internal void Render(IStageState currentState, ZID frame)
         {
             // Values are computed once per frame and shared by every renderer. Null skips the
             // whole frame and leaves the buffers untouched.

@@ -61,7 +61,7 @@ namespace Torverex.OldRenderEngine.Dmx
 			{
 				return;
 			}
-			_dispatcher.UnMapUniverse(this, port);
+			_dispatcher.UnmapUniverse(this, port);
 		}
 
 		/// <summary>
@@ -73,7 +73,7 @@ namespace Torverex.OldRenderEngine.Dmx
 			var portCount = Universes.Length;
 			for (var i = 0; i < portCount; i++)
 			{
-				_dispatcher.UnMapUniverse(this, i);
+				_dispatcher.UnmapUniverse(this, i);
 			}
 		}
 

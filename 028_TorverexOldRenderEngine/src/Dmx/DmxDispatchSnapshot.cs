@@ -3,7 +3,7 @@ using A;
 using Torverex.Devices.Contracts.Internal.eDMX;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 using Torverex.Base;
-using Torverex.Base.Licensing;
+using Torverex.Base.Protection;
 
 namespace Torverex.OldRenderEngine.Dmx
 {
@@ -34,7 +34,7 @@ namespace Torverex.OldRenderEngine.Dmx
       byte[][] buffers = outputData.Buffers;
       // Below the Staff licence level, every buffer is zeroed before scheduling, so devices
       // receive blank channel data.
-      if (buffers != null && _licenseInfo.LicenseLevel < LicenseLevel.Staff)
+      if (buffers != null && _licenseInfo.LicenseLevel < LicenseLevel.FullLicense)
       {
         for (int i = 0; i < buffers.Length; i++)
         {

@@ -21,7 +21,7 @@ namespace Torverex.OldRenderEngine.Dmx
     /// rebuilt the snapshot.
     /// </summary>
     private bool _mappingsChanged;
-    private readonly List<KID> _interfaceMappings = new(); // interfaces and their associated universe mappings
+    private readonly List<DispatchableDmxInterface> _interfaceMappings = new(); // interfaces and their associated universe mappings
     private DmxDispatchSnapshot _currentSnapshot;
     private SID _lastTopology;
 
@@ -115,8 +115,8 @@ namespace Torverex.OldRenderEngine.Dmx
       // interleaving with a dispatch.
       lock (_dispatchLock)
       {
-        SID topology = state.FindDetail(SID.yy) as SID;
-        ZID outputData = state.FindDetail(ZID.zd) as ZID;
+        SID topology = state.FindDetail(SID.Key) as SID;
+        ZID outputData = state.FindDetail(ZID.Key) as ZID;
         // If the stage state lacks either detail, the frame is skipped and the snapshot is left as
         // it is.
         if (topology == null || outputData == null)
@@ -175,9 +175,9 @@ namespace Torverex.OldRenderEngine.Dmx
       }
     }
 
-    internal KID AddInterface(IDmxInterface dmxInterface)
+    internal DispatchableDmxInterface AddInterface(IDmxInterface dmxInterface)
     {
-      KID item = new(this, dmxInterface);
+      DispatchableDmxInterface item = new(this, dmxInterface);
       lock (_mappingLock)
       {
         _interfaceMappings.Add(item);
@@ -186,14 +186,14 @@ namespace Torverex.OldRenderEngine.Dmx
       return item;
     }
 
-    internal IEnumerable<KID> AddInterfaces(IEnumerable<ITorverexDmxRdmInterface> interfaces)
+    internal IEnumerable<DispatchableDmxInterface> AddInterfaces(IEnumerable<ITorverexDmxRdmInterface> interfaces)
     {
-      List<KID> list = new();
+      List<DispatchableDmxInterface> list = new();
       lock (_mappingLock)
       {
         foreach (ITorverexDmxRdmInterface item2 in interfaces)
         {
-          KID item = new(this, item2);
+          DispatchableDmxInterface item = new(this, item2);
           _interfaceMappings.Add(item);
           list.Add(item);
         }
@@ -204,7 +204,7 @@ namespace Torverex.OldRenderEngine.Dmx
       return list;
     }
 
-    internal void RemoveInterface(KID mapping)
+    internal void RemoveInterface(DispatchableDmxInterface mapping)
     {
       lock (_mappingLock)
       {
@@ -214,11 +214,11 @@ namespace Torverex.OldRenderEngine.Dmx
       }
     }
 
-    internal void RemoveInterfaces(IEnumerable<KID> mappings)
+    internal void RemoveInterfaces(IEnumerable<DispatchableDmxInterface> mappings)
     {
       lock (_mappingLock)
       {
-        foreach (KID item in mappings)
+        foreach (DispatchableDmxInterface item in mappings)
         {
           bool num = _interfaceMappings.Remove(item);
           _mappingsChanged |= num;
@@ -226,20 +226,20 @@ namespace Torverex.OldRenderEngine.Dmx
       }
     }
 
-    internal void MapUniverse(KID mapping, int port, DmxOutputUniverse universe)
+    internal void MapUniverse(DispatchableDmxInterface mapping, int port, DmxOutputUniverse universe)
     {
       lock (_mappingLock)
       {
-        mapping.D(port, universe);
+        mapping.InternalMapUniverse(port, universe);
         _mappingsChanged = true;
       }
     }
 
-    internal void UnmapUniverse(KID mapping, int port)
+    internal void UnmapUniverse(DispatchableDmxInterface mapping, int port)
     {
       lock (_mappingLock)
       {
-        mapping.D(port);
+        mapping.InternalUnMapUniverse(port);
         _mappingsChanged = true;
       }
     }
@@ -257,7 +257,7 @@ namespace Torverex.OldRenderEngine.Dmx
       int[][] array2 = new int[num2][];
       for (int num3 = 0; num3 < num2; num3++)
       {
-        KID mapping = _interfaceMappings[num3];
+        DispatchableDmxInterface mapping = _interfaceMappings[num3];
         DmxOutputUniverse[] universes2 = mapping.Universes;
         int num4 = universes2.Length;
         array2[num3] = new int[num4];

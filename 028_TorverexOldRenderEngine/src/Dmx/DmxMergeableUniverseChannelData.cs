@@ -1,5 +1,4 @@
 using System;
-using A;
 using Torverex.Contracts.Dmx;
 
 namespace Torverex.OldRenderEngine.Dmx
@@ -8,7 +7,7 @@ namespace Torverex.OldRenderEngine.Dmx
   /// Channel data whose per-channel merge type decides how it combines with data already in the
   /// destination.
   /// </summary>
-  public class DmxMergeableUniverseChannelData : EID, BID
+  public class DmxMergeableUniverseChannelData : IDmxMergeableUniverseChannelData
   {
     #region Fields
 

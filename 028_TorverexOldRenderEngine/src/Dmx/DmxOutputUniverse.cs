@@ -92,20 +92,20 @@ namespace Torverex.OldRenderEngine.Dmx
 
     internal void AddChannelMapping(int[] channels, int[] dmxBaseAddresses, int[] dmxChannelOffsets, IDmxDataRenderer renderer)
     {
-      GetRendererData(renderer).K(channels, dmxBaseAddresses, dmxChannelOffsets);
+      GetRendererData(renderer).Add(channels, dmxBaseAddresses, dmxChannelOffsets);
       Invalidate();
     }
 
     internal void RemoveChannelMapping(int[] channels, int[] dmxBaseAddresses, int[] dmxChannelOffsets, IDmxDataRenderer renderer)
     {
-      GetRendererData(renderer).D(channels, dmxBaseAddresses, dmxChannelOffsets);
+      GetRendererData(renderer).Remove(channels, dmxBaseAddresses, dmxChannelOffsets);
       Invalidate();
     }
 
     internal void RemoveAllChannelMappings(IDmxDataRenderer renderer)
     {
       // Invalidates only when the renderer actually had mappings to remove.
-      if (GetRendererData(renderer).K())
+      if (GetRendererData(renderer).RemoveAll())
       {
         Invalidate();
       }
@@ -122,7 +122,7 @@ namespace Torverex.OldRenderEngine.Dmx
         _length = length;
         foreach (RID item in _rendererData)
         {
-          item.afu();
+          item.MarkForRebuild();
         }
         Invalidate();
       }
@@ -136,7 +136,7 @@ namespace Torverex.OldRenderEngine.Dmx
         var list = new List<OID>(count);
         for (int i = 0; i < count; i++)
         {
-          OID item = _rendererData[i].aft();
+          OID item = _rendererData[i].GetRenderOID();
           if (item != null)
           {
             list.Add(item);

@@ -48,7 +48,7 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             for (int i = 0; i < _renderers.Length; i++)
             {
-                _renderers[i].Execute(state, dataStateDetail);
+                _renderers[i].Render(state, dataStateDetail);
             }
         }
     }

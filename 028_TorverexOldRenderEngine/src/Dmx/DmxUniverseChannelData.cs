@@ -1,12 +1,11 @@
 using System;
-using A;
 
 namespace Torverex.OldRenderEngine.Dmx
 {
   /// <summary>
   /// Plain channel data that overwrites the destination outright, with no per-channel merge rule.
   /// </summary>
-  internal sealed class DmxUniverseChannelData : CID, BID
+  internal sealed class DmxUniverseChannelData : IDmxMergeableUniverseRawData
   {
     #region Fields
 

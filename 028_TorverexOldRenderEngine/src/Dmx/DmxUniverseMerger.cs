@@ -12,7 +12,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
+using System.Threading.Tasks;
 
 namespace Torverex.OldRenderEngine.Dmx
 {
@@ -22,7 +22,7 @@ namespace Torverex.OldRenderEngine.Dmx
   /// </summary>
   public class DmxUniverseMerger : EngineModule, IDmxUniverseMerger, IDisposable
   {
-    private readonly DmxMergeContext _dmxMergeContext;
+    private readonly DmxMergeableUniverses _dmxMergeContext;
     private readonly ISystemModel _systemModel;
     private readonly Dictionary<string, IDmxUniverse> _universes = new Dictionary<string, IDmxUniverse>();
     private readonly object _lockable = new object();
@@ -37,7 +37,7 @@ namespace Torverex.OldRenderEngine.Dmx
       : base(EngineStrings.Get(9979))
     {
       _logBook = LogManager.GetLogger(EngineStrings.Get(113), EngineStrings.Get(2470));
-      _dmxMergeContext = new DmxMergeContext();
+      _dmxMergeContext = new DmxMergeableUniverses();
       _systemModel = systemModel;
       _systemModel.BusCreated += SystemModelOnBusCreated;
       _systemModel.BusDeleted += SystemModelOnBusDeleted;
@@ -99,11 +99,11 @@ namespace Torverex.OldRenderEngine.Dmx
     public override void RenderOutput(IStageState state)
     {
       // get dmx stage detail if exists
-      DmxStageContext dmxStageState = state.FindDetail(DmxStageContext.Key) as DmxStageContext;
+      SID dmxStageState = state.FindDetail(SID.Key) as SID;
 
       // get dmx render buffers if exists
-      DmxUniverseRenderBuffers renderBuffers =
-        state.FindDetail(DmxUniverseRenderBuffers.Key) as DmxUniverseRenderBuffers;
+      ZID renderBuffers =
+        state.FindDetail(ZID.Key) as ZID;
 
       // When either detail is missing, nothing is merged and Rendered is not raised for this
       // stage.
@@ -112,16 +112,16 @@ namespace Torverex.OldRenderEngine.Dmx
           renderBuffers.Buffers != null)
       {
         // With no active merges the buffers go out as rendered and DmxOutputMerged is not raised.
-        if (_dmxMergeContext.ActiveMergesCount > 0)
+        if (_dmxMergeContext.Count > 0)
         {
           // For each buffer
           for (int i = 0; i < renderBuffers.Buffers.Length; i++)
           {
             // Get the universe
-            IDmxMergingUniverse universe;
+            IDmxMergeableUniverse universe;
             // UniverseIds, Buffers and StartBytes are parallel arrays indexed by the same
             // position; buffers of universes without a merge are left untouched.
-            if (_dmxMergeContext.TryGetValue(renderBuffers.UniverseIds[i], out universe))
+            if (_dmxMergeContext.GetUniverse(renderBuffers.UniverseIds[i], out universe))
             {
               if (universe != null)
               {
@@ -164,7 +164,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
     public void StartMergeUniverse(Guid universeId, byte[] dmxChannels, byte startByte)
     {
-      _dmxMergeContext.AddMerge(new SimpleDmxMergeableUniverseChannelData(
+      _dmxMergeContext.SetUniverse(new DmxUniverseChannelData(
         universeId, dmxChannels, startByte));
     }
 
@@ -181,7 +181,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
     public void StartMergeUniverse(Guid universeId, DmxMergeableChannel[] dmxChannels, byte startByte)
     {
-      _dmxMergeContext.AddMerge(new DmxMergeableUniverseChannelData(
+      _dmxMergeContext.SetUniverse(new DmxMergeableUniverseChannelData(
         universeId, dmxChannels, startByte));
     }
 
@@ -194,7 +194,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
     public void StopMergeUniverse(Guid universeId)
     {
-      _dmxMergeContext.RemoveMergeUniverse(universeId);
+      _dmxMergeContext.RemoveUniverse(universeId);
     }
 
     public void StopMergeUniverse(string universeName)
@@ -225,15 +225,15 @@ namespace Torverex.OldRenderEngine.Dmx
       if (_onDmxUniverseChange != null)
       {
         // Each handler runs asynchronously on the thread pool, so a slow or throwing handler does
-        // not block the caller; EventCompleted ends each call.
+        // not block the caller (Delegate.BeginInvoke does not run on .NET 10).
         foreach (EventHandler @delegate in _onDmxUniverseChange.GetInvocationList().Cast<EventHandler>())
         {
-          @delegate.BeginInvoke(this, EventArgs.Empty, EventCompleted, null);
+          Task.Run(() => @delegate(this, EventArgs.Empty));
         }
       }
     }
 
-    private void OnRenderComplete(DmxStageContext ctx, DmxUniverseRenderBuffers renderBuffers)
+    private void OnRenderComplete(SID ctx, ZID renderBuffers)
     {
       EventHandler<DmxRenderCompleteEventArgs> handler = _renderComplete;
       if (handler != null)
@@ -323,23 +323,9 @@ namespace Torverex.OldRenderEngine.Dmx
       {
         foreach (EventHandler<long> @delegate in handler.GetInvocationList().Cast<EventHandler<long>>())
         {
-          @delegate.BeginInvoke(this, outputTime, OutputMergedCompleted, null);
+          Task.Run(() => @delegate(this, outputTime));
         }
       }
-    }
-
-    /// <summary>
-    /// EndInvoke completes each BeginInvoke call and rethrows any exception the handler raised,
-    /// here on the pool thread.
-    /// </summary>
-    private static void EventCompleted(IAsyncResult asyncResult)
-    {
-      ((EventHandler)((AsyncResult)asyncResult).AsyncDelegate)?.EndInvoke(asyncResult);
-    }
-
-    private static void OutputMergedCompleted(IAsyncResult asyncResult)
-    {
-      ((EventHandler<long>)((AsyncResult)asyncResult).AsyncDelegate)?.EndInvoke(asyncResult);
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace RenderBuffers
     using System;
     using System.Runtime.CompilerServices;
 
-    using Torverex.Base.Data.Rendering;
+    using Torverex.Scripting.Compatibility;
     using Torverex.Base.Utils;
     using Torverex.Content.Model;
     using Torverex.OldRenderEngine.Engine.Core;

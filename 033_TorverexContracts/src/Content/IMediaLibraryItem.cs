@@ -31,6 +31,11 @@ namespace Torverex.Contracts.Content
         /// Browsable(false) only hides Source from property grids; the value still exists.
         /// </summary>
         [Browsable(false)] Source,
+
+        // Other names under which callers use the same values.
+        [Browsable(false)] LeafNode = File,
+        [Browsable(false)] MediaLibraryItem = File,
+        [Browsable(false)] Container = Folder
     }
 
     public enum MediaFileType
@@ -41,6 +46,9 @@ namespace Torverex.Contracts.Content
         /// <summary>
         /// Image is 0, so a default MediaFileType means Image, not Unset.
         /// </summary>
-        Unset
+        Unset,
+
+        // Other names under which callers use the same values.
+        [Browsable(false)] VideoFile = Video
     }
 }

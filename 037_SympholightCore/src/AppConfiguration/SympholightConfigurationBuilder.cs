@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
+using IPathHelper = Torverex.Base.Utils.IPathHelper;
 
 namespace SympholightCore.AppConfiguration
 {
@@ -43,7 +44,7 @@ namespace SympholightCore.AppConfiguration
         public ISympholightConfigurationInternal Build()
         {
             // Load the Core application settings.
-            string settingsFile = _pathHelper.GetPath(RootPathKind.Local, VersionedPath.NonVersioned, "CoreSettings.xml");
+            string settingsFile = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml");
             _pathHelper.UpdateSettingsFile("CoreSettings.xml");
             // Stays true only when no saved settings file exists, so the first-run defaults below
             // never overwrite values a user has saved.
@@ -60,13 +61,13 @@ namespace SympholightCore.AppConfiguration
                     // path, the same as a missing file.
                     if (string.IsNullOrEmpty(_configuration.UserStorageDirectory))
                     {
-                        _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.Data, VersionedPath.NonVersioned, "userstorage");
+                        _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "userstorage");
                     }
                 }
             }
             else
             {
-                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.Data, VersionedPath.NonVersioned, "userstorage");
+                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "userstorage");
             }
 
             // Failing to create the log folder is ignored so startup still finishes; logging may
@@ -83,11 +84,11 @@ namespace SympholightCore.AppConfiguration
                 // No log directory? Better than crashing on setup.
             }
 
-            if (HardwarePlatformSignatures.S_LINUXARM == _platformInformation.HardwareBase)
+            if (SympholightHardwareBase.SymplCoreS == _platformInformation.HardwareBase)
             {
                 // On this platform the storage folder is always reset to the data path, even over
                 // a value from the saved file.
-                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.Data, VersionedPath.NonVersioned, "userstorage");
+                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "userstorage");
 
                 if (isInitialSettingsFile)
                 {
@@ -107,9 +108,9 @@ namespace SympholightCore.AppConfiguration
                     }
                 }
             }
-            else if (HardwarePlatformSignatures.M_LINUXARM == _platformInformation.HardwareBase)
+            else if (SympholightHardwareBase.SymplCoreM == _platformInformation.HardwareBase)
             {
-                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.Data, VersionedPath.NonVersioned, "userstorage");
+                _configuration.UserStorageDirectory = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "userstorage");
 
                 if (isInitialSettingsFile)
                 {

@@ -77,7 +77,7 @@ namespace SympholightCore.AppConfiguration {
 			Frontend = sympholightFrontend;
 
 			// Parse the command line settings
-			if (!Parser.Default.ParseArguments(CommandLineArgs, Core.CommandLineOptions))
+			if (!Core.CommandLineOptions.Parse(CommandLineArgs))
 			{
 				// Parsing can fail without recorded errors; only recorded errors make Run exit
 				// with code 1.

@@ -4,6 +4,7 @@ using System.IO;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
 using log4net;
+using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
 
 namespace SympholightCore.AppConfiguration {
 	/// <summary>
@@ -35,7 +36,7 @@ namespace SympholightCore.AppConfiguration {
 		
 		public void PerformCheck()
 		{
-			if (_platformInformation.HardwareBase != SympholightHardwareBase.CoreS)
+			if (_platformInformation.HardwareBase != SympholightHardwareBase.SymplCoreS)
 			{
 				_log.Info($"Ignoring TimezoneUpdateCheck. Platform is not a CoreS");
 				return;

@@ -7,7 +7,7 @@ using Torverex.Contracts.Internal.Common;
 using Torverex.Base.Collections;
 using Torverex.Base.Utils;
 using Torverex.Dali.Engine;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using HighResolutionCounter = Torverex.Base.Utils.HighResolutionCounter;
 
 #endregion

@@ -619,7 +619,7 @@ namespace Torverex.Dali
         public void EnqueueReceivedDaliCommandFrame(IDaliCommandFrame daliCommandFrame)
         {
             if (daliCommandFrame == null || 
-                daliCommandFrame.Direction != SignalDirection.Received || 
+                daliCommandFrame.Direction != SignalDirection.ToEngine || 
                 _disposed) return;
 
             if (daliCommandFrame.LineNo != LineNo) return;
@@ -641,7 +641,7 @@ namespace Torverex.Dali
         {
             if (daliCommandFrame == null || Observer == null) return;
 
-            if (daliCommandFrame.Direction != SignalDirection.Transmitted || _disposed) return;
+            if (daliCommandFrame.Direction != SignalDirection.ToController || _disposed) return;
 
             daliCommandFrame.LineNo = LineNo;
 
@@ -681,7 +681,7 @@ namespace Torverex.Dali
                             sourceDcf.BitCount,
                             DateTime.Now.Ticks, sourceDcf.SendTwice, sourceDcf.CommandPriority,
                             BusReflectionState.Reflected, DaliCommandFrame.GetTickCount(),
-                            sourceDcf.LineNo, SignalDirection.Transmitted);
+                            sourceDcf.LineNo, SignalDirection.ToController);
 
                         SendDaliCommandFrameToController(dcf);
                         _frameReceiver.ProcessReceivedFrame(sourceDcf, true);
@@ -690,7 +690,7 @@ namespace Torverex.Dali
                         {
                             if (Devices.SendResponseFrame.ReflectionState != BusReflectionState.ErrorDetected)
                                 Devices.SendResponseFrame.ReflectionState = BusReflectionState.Ok;
-                            Devices.SendResponseFrame.Direction = SignalDirection.Transmitted;
+                            Devices.SendResponseFrame.Direction = SignalDirection.ToController;
                             Devices.SendResponseFrame.LineNo = LineNo;
                             SendDaliCommandFrameToController(Devices.SendResponseFrame);
                             Devices.SendResponseFrame = null;

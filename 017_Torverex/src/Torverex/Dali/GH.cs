@@ -150,8 +150,8 @@ namespace Torverex.Dali {
         return null;
       }
       if(skipProcessors) {
-        frame.fv = BusReflectionState.CollisionResponse;
-      } else if(frame.fv != BusReflectionState.CollisionResponse && frame.fv != BusReflectionState.CollisionToFrameResponse && frame.fv != BusReflectionState.FrameErrorResponse && frame.fv != BusReflectionState.SentWithNoDetectedResponse) {
+        frame.fv = BusReflectionState.Collision;
+      } else if(frame.fv != BusReflectionState.Collision && frame.fv != BusReflectionState.Collision && frame.fv != BusReflectionState.FrameErrorResponse && frame.fv != BusReflectionState.Timeout) {
         return null;
       }
       // Send-twice flags must be set before the repeat check. Collision handling and processors
@@ -179,7 +179,7 @@ namespace Torverex.Dali {
         return null;
       }
       AH cmdResult = new AH(frame.TimestampInMicros, frame.ReflectionState);
-      if(frame.Direction == SignalDirection.FromDevice) {
+      if(frame.Direction == SignalDirection.ToEngine) {
         // The controller millisecond timestamp is copied only for frames that come from a device.
         cmdResult.ControllerTimestampInMs = frame.TimestampInMs;
       }
@@ -516,7 +516,7 @@ namespace Torverex.Dali {
       if(frame == null) {
         return;
       }
-      if(frame.fv != BusReflectionState.CollisionResponse && frame.fv != BusReflectionState.CollisionToFrameResponse) {
+      if(frame.fv != BusReflectionState.Collision && frame.fv != BusReflectionState.Collision) {
         return;
       }
       if(deviceManager == null) {

@@ -1097,7 +1097,7 @@ namespace Torverex.Dali
                             if (busForm.SendResponseFrame == null)
                             {
                                 busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(0xFF, 0, 0, 8,
-                                    DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                    DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                             }
                             else
                             {
@@ -1158,7 +1158,7 @@ namespace Torverex.Dali
                         if (shortAddress != 0)
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(shortAddress, 0, 0, 8,
-                                DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                             startFrameTime = false;
                         }
                         break;
@@ -1171,7 +1171,7 @@ namespace Torverex.Dali
                         if (physSel != 0)
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(physSel, 0, 0, 8,
-                                DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                             startFrameTime = false;
                         }
                         break;
@@ -1278,7 +1278,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetStatus(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1288,7 +1288,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetSignalGenerationEnabled(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1298,7 +1298,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetQuiescentModeEnabled(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1308,7 +1308,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetMissingShortAddress(), 0, 0, 8,
-                                             DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                             DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1318,7 +1318,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetVersionNumber(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1328,7 +1328,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetDtr0(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1338,7 +1338,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetPlugAndPlayType(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1348,7 +1348,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetDtr1(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1358,7 +1358,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetDtr2(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1368,7 +1368,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetConfigurationFeatureHigh(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1378,7 +1378,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetConfigurationFeatureLow(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1388,7 +1388,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetEventHigh(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1398,7 +1398,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetEventLow(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1408,7 +1408,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetRandomAddressH(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1418,7 +1418,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetRandomAddressM(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }
@@ -1428,7 +1428,7 @@ namespace Torverex.Dali
                         if (!DWP.I(busForm.SendResponseFrame, ref startFrameTime))
                         {
                             busForm.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(this.GetRandomAddressL(), 0, 0, 8,
-                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.BackwardFrame);
+                                            DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         }
                         break;
                     }

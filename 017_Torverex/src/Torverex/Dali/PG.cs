@@ -472,18 +472,18 @@ namespace Torverex.Dali
         public static uint GetValue(int number)
         {
             // Negative input gives 0 without reading the table, and anything above 15 is clamped
-            // to entry 15, so the PgCommandList index always stays between 0 and 15.
+            // to entry 15, so the fade time table index always stays between 0 and 15.
             if (number < 0)
             {
                 return 0;
             }
             else if (number > 15)
             {
-                return DaliGeneric.PgCommandList[15];
+                return DaliGeneric.DaliStdFadeTimesInMs[15];
             }
             else
             {
-                return DaliGeneric.PgCommandList[number];
+                return DaliGeneric.DaliStdFadeTimesInMs[number];
             }
         }
 
@@ -570,8 +570,8 @@ namespace Torverex.Dali
                             validAddr = true;
                             break;
 
-                        case DaliAddressType.None:
-                            // For the Std variant, None maps to 252 and Broadcast maps to 254.
+                        case DaliAddressType.Unaddressed:
+                            // For the Std variant, Unaddressed maps to 252 and Broadcast maps to 254.
                             // Both are even, so the reply bit can still be ORed in afterwards.
                             outputDaliAddress = 252;
                             validAddr = true;
@@ -607,7 +607,7 @@ namespace Torverex.Dali
                             validAddr = true;
                             break;
 
-                        case DaliAddressType.None:
+                        case DaliAddressType.Unaddressed:
                             outputDaliAddress = 253;
                             validAddr = true;
                             break;
@@ -659,9 +659,9 @@ namespace Torverex.Dali
 
             switch (inpInstanceType)
             {
-                case DaliInpInstanceAddressType.SingleInputDevice:
+                case DaliInpInstanceAddressType.InstanceNumber:
                     // Each instance kind owns a 32-value block starting at its base. For example,
-                    // MotionSensor 3 gives 0x80 + 3 = 0x83. Data values of 32 or more are
+                    // InstanceGroup 3 gives 0x80 + 3 = 0x83. Data values of 32 or more are
                     // rejected, so no block can run into the next.
                     if (data < 32)
                     {
@@ -670,7 +670,7 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.MotionSensor:
+                case DaliInpInstanceAddressType.InstanceGroup:
                     if (data < 32)
                     {
                         outInpAddress = (byte)(data + 0x80);
@@ -678,7 +678,7 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.LuminanceSensor:
+                case DaliInpInstanceAddressType.InstanceType:
                     if (data < 32)
                     {
                         outInpAddress = (byte)(data + 0xc0);
@@ -686,7 +686,7 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.PushbuttonReferenced:
+                case DaliInpInstanceAddressType.FeatureOnInstanceNumberLevel:
                     if (data < 32)
                     {
                         outInpAddress = (byte)(data + 0x20);
@@ -694,7 +694,7 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.IlluminanceSensorReferenced:
+                case DaliInpInstanceAddressType.FeatureOnInstanceGroupLevel:
                     if (data < 32)
                     {
                         outInpAddress = (byte)(data + 0xa0);
@@ -702,7 +702,7 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.OccupancySensor:
+                case DaliInpInstanceAddressType.FeatureOnInstanceTypeLevel:
                     if (data < 32)
                     {
                         outInpAddress = (byte)(data + 0x60);
@@ -710,29 +710,29 @@ namespace Torverex.Dali
                     }
                     break;
 
-                case DaliInpInstanceAddressType.All:
+                case DaliInpInstanceAddressType.FeatureBroadcast:
                     // The fixed codes from 0xF9 upward lie above the highest block value, 0xC0 +
                     // 31 = 0xDF, so they never collide with an instance number.
                     outInpAddress = 0xf9;
                     validAddr = true;
                     break;
 
-                case DaliInpInstanceAddressType.Default:
+                case DaliInpInstanceAddressType.FeatureInstanceBroadcastLevel:
                     outInpAddress = 0xfd;
                     validAddr = true;
                     break;
 
-                case DaliInpInstanceAddressType.Ignore:
+                case DaliInpInstanceAddressType.InstanceBroadcast:
                     outInpAddress = 0xff;
                     validAddr = true;
                     break;
 
-                case DaliInpInstanceAddressType.Empty:
+                case DaliInpInstanceAddressType.FeatureOnBroadcastLevel:
                     outInpAddress = 0xfc;
                     validAddr = true;
                     break;
 
-                case DaliInpInstanceAddressType.WebSwitch:
+                case DaliInpInstanceAddressType.Device:
                     outInpAddress = 0xfe;
                     validAddr = true;
                     break;
@@ -885,9 +885,9 @@ namespace Torverex.Dali
             // Input is capped at 2000 before scaling. For example, time 1000 with a coefficient of
             // 254 gives 1000 * 254 / 2540 = 100.
             double maxSeconds = time > 2000 ? 2000 : time;
-            // The enum value is used directly as an index into SpeedCoef, so an undefined mode
+            // The enum value is used directly as an index into DaliStdFadeRates, so an undefined mode
             // value can throw IndexOutOfRangeException.
-            double rate = DaliGeneric.SpeedCoef[(byte)mode];
+            double rate = DaliGeneric.DaliStdFadeRates[(byte)mode];
             return (maxSeconds * rate) / 2540;
         }
 
@@ -899,7 +899,7 @@ namespace Torverex.Dali
         /// <returns>time in 10th of seconds</returns>
         public static byte GetDataTimeFromSeconds(DaliFadeSpeedType mode, long time)
         {
-            double rate = DaliGeneric.SpeedCoef[(byte)mode];
+            double rate = DaliGeneric.DaliStdFadeRates[(byte)mode];
             // maxTime is the input that would yield exactly 254 before the 0.98 factor. A
             // coefficient of 0 makes it infinity, so no cap applies.
             double maxTime = (254 / rate) * 2000;
@@ -958,7 +958,7 @@ namespace Torverex.Dali
                 case DaliAddressType.Broadcast:
                     addr = 0;
                     break;
-                case DaliAddressType.None:
+                case DaliAddressType.Unaddressed:
                     addr = 255;
                     break;
             }

@@ -11,7 +11,7 @@ namespace Torverex.Dali
         private string lastPropertyName;
         private int deviceIndex;
         private ECA.ACA updateMode;
-        private Torverex.Dali.DaliProtocolType probeProtocolType;
+        private Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType probeProtocolType;
         /// <summary>
         /// Protocol probe schedule in microseconds of HighResolutionCounter. -1 means no probe is
         /// scheduled. 0 means probe on the next pass through the select state. A positive value is
@@ -56,7 +56,7 @@ namespace Torverex.Dali
             // at the start of the list.
             deviceIndex = -1;
             keepScanning = false;
-            probeProtocolType = Torverex.Dali.DaliProtocolType.DaliStandard;
+            probeProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
             // Protocol probing is off until O or V sets the due time to 0.
             protocolProbeDueTime = -1L;
         }
@@ -257,7 +257,7 @@ namespace Torverex.Dali
         internal void O()
         {
             protocolProbeDueTime = 0L;
-            probeProtocolType = Torverex.Dali.DaliProtocolType.DaliStandard;
+            probeProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
         }
         /// <summary>
         /// Requests an immediate protocol probe but keeps the protocol type currently selected for
@@ -278,15 +278,15 @@ namespace Torverex.Dali
             // nothing, and the condition keeps its previous sequence.
             switch (probeProtocolType)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     {
-                        condition.Sequence = new DHA(null, LineEngine.get_M(), Torverex.Dali.DaliAddressType.Broadcast, 255);
+                        condition.Sequence = new DHA(null, LineEngine.get_M(), Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 255);
                         O(condition.Sequence);
                         break;
                     }
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     {
-                        condition.Sequence = new RAA(null, LineEngine.get_M(), Torverex.Dali.DaliAddressType.Broadcast, 255);
+                        condition.Sequence = new RAA(null, LineEngine.get_M(), Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Broadcast, 255);
                         O(condition.Sequence);
                         break;
                     }
@@ -313,16 +313,16 @@ namespace Torverex.Dali
             }
             // After SyrovioInput has also been tried, the result is stored even when it is false.
             // This keeps the probe from alternating between the two protocols forever.
-            if (answered || probeProtocolType == Torverex.Dali.DaliProtocolType.SyrovioInput)
+            if (answered || probeProtocolType == Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput)
             {
                 LineEngine.set_D(answered);
-                probeProtocolType = Torverex.Dali.DaliProtocolType.DaliStandard;
+                probeProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
                 protocolProbeDueTime = Torverex.Base.Utils.HighResolutionCounter.AddMinutesToMicros(Torverex.Base.Utils.HighResolutionCounter.MicrosValue, 5L);
                 return new QW(0, null);
             }
             // 0 keeps the probe due, so the retry is not delayed.
             protocolProbeDueTime = 0L;
-            probeProtocolType = Torverex.Dali.DaliProtocolType.SyrovioInput;
+            probeProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput;
             return new QW(10, null);
         }
         private void do___roo_state_idle_scan_line_engine_OnEntry_Addressing(object sender, DW transition, QW message)
@@ -336,13 +336,13 @@ namespace Torverex.Dali
             // protocol.
             switch (CurrentDevice.ProtocolType)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     {
                         condition.Sequence = new HAA(null, LineEngine.get_M(), CurrentDevice.get_ShortAddress());
                         O(condition.Sequence);
                         break;
                     }
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     {
                         condition.Sequence = new JAA(null, LineEngine.get_M(), CurrentDevice.get_ShortAddress());
                         O(condition.Sequence);
@@ -391,7 +391,7 @@ namespace Torverex.Dali
         /// </summary>
         private void do___root_state_apply_device_types(object sender, DW transition, QW message)
         {
-            if (CurrentDevice.ProtocolType != Torverex.Dali.DaliProtocolType.DaliStandard)
+            if (CurrentDevice.ProtocolType != Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -418,7 +418,7 @@ namespace Torverex.Dali
         /// </summary>
         private void do___root_state_idle_scan_OnEntry_UpdateDevicesProperties_OnEntry_DetectProtocolType(object sender, DW transition, QW message)
         {
-            if (CurrentDevice.ProtocolType != Torverex.Dali.DaliProtocolType.DaliStandard)
+            if (CurrentDevice.ProtocolType != Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -432,7 +432,7 @@ namespace Torverex.Dali
                 return;
             }
             Torverex.Dali.Engine.DaliRealBallastDeviceType id = candidateDeviceTypes[deviceTypeIndex].H;
-            condition.Sequence = new ZHA(null, LineEngine.get_M(), Torverex.Dali.DaliAddressType.Single, CurrentDevice.get_ShortAddress(), id);
+            condition.Sequence = new ZHA(null, LineEngine.get_M(), Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, CurrentDevice.get_ShortAddress(), id);
             O(condition.Sequence);
         }
 
@@ -442,7 +442,7 @@ namespace Torverex.Dali
         /// </summary>
         private void do___roo_state_idle_scan_line_engine_reigt_memory_bank_0_step_1_output_OnEntry(object sender, DW transition, QW message)
         {
-            if (CurrentDevice.ProtocolType != Torverex.Dali.DaliProtocolType.DaliStandard)
+            if (CurrentDevice.ProtocolType != Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard)
             {
                 return;
             }
@@ -454,7 +454,7 @@ namespace Torverex.Dali
             deviceTypeValue = -1;
             deviceTypeIndex = 0;
             detectedDeviceTypes.Clear();
-            condition.Sequence = new WHA(null, LineEngine.get_M(), Torverex.Dali.DaliAddressType.Single, CurrentDevice.get_ShortAddress());
+            condition.Sequence = new WHA(null, LineEngine.get_M(), Torverex.Devices.Contracts.Internal.Dali.Engine.DaliAddressType.Single, CurrentDevice.get_ShortAddress());
             O(condition.Sequence);
         }
 
@@ -465,7 +465,7 @@ namespace Torverex.Dali
         /// </summary>
         private QW do___device_operation____append_ballast_operation(object sender, XW context)
         {
-            if (CurrentDevice.ProtocolType != Torverex.Dali.DaliProtocolType.DaliStandard)
+            if (CurrentDevice.ProtocolType != Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard)
             {
                 return new QW(14, null);
             }
@@ -496,7 +496,7 @@ namespace Torverex.Dali
         /// </summary>
         private QW do___roo_state_idle_scan_line_engine_reigt_memory_bank_0_step_1_output_OnExit(object sender, XW context)
         {
-            if (CurrentDevice.ProtocolType != Torverex.Dali.DaliProtocolType.DaliStandard)
+            if (CurrentDevice.ProtocolType != Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard)
             {
                 return new QW(14, null);
             }
@@ -562,14 +562,14 @@ namespace Torverex.Dali
         /// </summary>
         private void do___root_state_select_next_device(object sender, DW transition, QW message)
         {
-            CurrentDevice = LineEngine.Devices.K(ref deviceIndex, Torverex.Dali.DaliProtocolType.None, PropertyUpdatePriority, out updateMode);
+            CurrentDevice = LineEngine.Devices.K(ref deviceIndex, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.None, PropertyUpdatePriority, out updateMode);
             if (CurrentDevice != null)
             {
                 // The property round robin starts again for each newly selected device.
                 LastPropertyName = string.Empty;
                 return;
             }
-            LineEngine.K(Torverex.Dali.DaliLineEngineEventArgs.DaliLineEngineEventType.Ready, new Torverex.Dali.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
+            LineEngine.K(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineEngineEventType.Ready, new Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
         }
 
         private void do___memory_bank_start(object sender, DW transition, QW message)
@@ -587,13 +587,13 @@ namespace Torverex.Dali
             CurrentMemoryCellIndex = 0;
             switch (CurrentDevice.ProtocolType)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     {
                         condition.Sequence = new KAA(null, LineEngine.get_M(), CurrentDevice.PropObjShortAddress.get_O(), CurrentMemoryBankIndex, 0);
                         O(condition.Sequence);
                         break;
                     }
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     {
                         condition.Sequence = new KEA(null, LineEngine.get_M(), CurrentDevice.PropObjShortAddress.get_O(), CurrentMemoryBankIndex, 0);
                         O(condition.Sequence);
@@ -611,13 +611,13 @@ namespace Torverex.Dali
             }
             switch (CurrentDevice.ProtocolType)
             {
-                case Torverex.Dali.DaliProtocolType.DaliStandard:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
                     {
                         condition.Sequence = new FAA(null, LineEngine.get_M(), CurrentDevice.PropObjShortAddress.get_O());
                         O(condition.Sequence);
                         break;
                     }
-                case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                     {
                         condition.Sequence = new FEA(null, LineEngine.get_M(), CurrentDevice.PropObjShortAddress.get_O());
                         O(condition.Sequence);
@@ -710,7 +710,7 @@ namespace Torverex.Dali
             // A due time of -1 never probes.
             if (protocolProbeDueTime == 0L || protocolProbeDueTime > 0L && protocolProbeDueTime < Torverex.Base.Utils.HighResolutionCounter.MicrosValue)
             {
-                probeProtocolType = Torverex.Dali.DaliProtocolType.DaliStandard;
+                probeProtocolType = Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard;
                 return new QW(10, null);
             }
             if (CurrentDevice != null)
@@ -757,7 +757,7 @@ namespace Torverex.Dali
                     // Jobs flagged with H report the line as Initializing before they run.
                     if (job.H)
                     {
-                        LineEngine.K(Torverex.Dali.DaliLineEngineEventArgs.DaliLineEngineEventType.Initializing, new Torverex.Dali.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
+                        LineEngine.K(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineEngineEventType.Initializing, new Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
                     }
                     switch (job.Job)
                     {
@@ -856,7 +856,7 @@ namespace Torverex.Dali
             {
                 if (CurrentProperty.get_O() != HZ.VW.H)
                 {
-                    LineEngine.K(Torverex.Dali.DaliLineEngineEventArgs.DaliLineEngineEventType.Initializing, new Torverex.Dali.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
+                    LineEngine.K(Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineEngineEventType.Initializing, new Torverex.Devices.Contracts.Internal.Dali.Engine.DaliLineEngineEventArgs.DaliLineProgress(0d, 0d, 64d));
                 }
                 switch (CurrentProperty.get_O())
                 {
@@ -943,8 +943,8 @@ namespace Torverex.Dali
             {
                 switch (CurrentDevice.ProtocolType)
                 {
-                    case Torverex.Dali.DaliProtocolType.DaliStandard:
-                    case Torverex.Dali.DaliProtocolType.SyrovioInput:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard:
+                    case Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.SyrovioInput:
                         // Only the status and random address reads are used to judge whether the
                         // device is online.
                         if (CurrentProperty.Id == Torverex.Dali.DaliDevicePropertyIds.PropIdStatus || CurrentProperty.Id == Torverex.Dali.DaliDevicePropertyIds.PropIdRandomAddress)

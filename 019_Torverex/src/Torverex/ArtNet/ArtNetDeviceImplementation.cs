@@ -14,7 +14,7 @@ namespace Torverex.ArtNet;
 /// <summary>
 /// Implementation of an ArtNet device.
 /// </summary>
-public sealed class ArtNetDeviceImplementation : ArtNetDevice
+public sealed partial class ArtNetDeviceImplementation : ArtNetDevice
 {
     /// <summary>
     /// Lifetime in poll cycles; each local poll takes one off.

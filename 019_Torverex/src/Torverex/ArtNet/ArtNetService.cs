@@ -2,7 +2,7 @@ using System.Net;
 using Torverex.Devices.Net;
 using Torverex.Fundamentals.DependencyInjection;
 using Torverex.Fundamentals.Information;
-using Torverex.Fundamentals.Net;
+using Torverex.Devices.Network;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System.Net.NetworkInformation;

@@ -57,9 +57,9 @@ public sealed partial class ArtNetUniverseImplementation : ArtNetUniverse, IDmxO
     public bool SupportsEpix => false;
     public bool SupportsDmxInput => true;
     public IReadOnlyList<bool> IsEpixEnabled { get; } = new []{ false };
-    public IReadOnlyList<bool> IsConfiguredAsDmxInput { get; } = new []{ false };
-    public IReadOnlyList<int> DmxUniverses { get; } = new []{ 0 };
-    public IReadOnlyList<int> DmxSendLength { get; } = new []{ 0 };
+    public IReadOnlyList<bool> IsConfiguredAsDmxInput => _isConfiguredAsInput;
+    public IReadOnlyList<int> DmxUniverses => _dmxUniverses;
+    public IReadOnlyList<int> DmxSendLength => _dmxSendLength;
 
     public void SendCustomDmxFrame(int port, byte startByte, byte[] data)
     {

@@ -15,5 +15,15 @@ namespace Torverex.Content.MediaLibrary.Importer
         public static string KS_i9kuF => "KS_i9kuF";
 
         public static string KS_XG_SS => "KS_XG_SS";
+
+        public static string MediaPackageImportCancelled => Properties.Resources.MediaPackageImportCancelled;
+
+        public static string Importing0 => Properties.Resources.Importing0;
+
+        public static string ErrorImporting0 => Properties.Resources.ErrorImporting0;
+
+        public static string ImportOfMediaPackageCompleted => Properties.Resources.ImportOfMediaPackageCompleted;
+
+        public static string ImportOfMediaPackageStarted => Properties.Resources.ImportOfMediaPackageStarted;
     }
 }

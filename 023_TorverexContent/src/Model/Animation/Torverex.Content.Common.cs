@@ -17,11 +17,11 @@ namespace Torverex.Content.Model.Animation {
         /// type has no linear variant here.
         /// </summary>
         public static ContentObjectType BoolStepAnimation = KeyFrameAnimationDescription.CreateType<bool>("BoolStepAnimation", "StepKeyframing",
-            ContentModelClassDescriptions.BooleanStepAnimation, KeyFrameAnimationDescription.StepAnimation, BoolKeyframeArrayProperty.Type, null);
+            ContentModelClassDescriptions.BooleanStepAnimation, KeyFrameAnimationDescription.StepAnimation, BoolKeyframesProperty.Type, null);
 
         public static ContentObjectType IntStepAnimation = KeyFrameAnimationDescription.CreateType<int>(
             "IntStepAnimation", "Int32StepKeyframing", ContentModelClassDescriptions.IntegerStepAnimation,
-            KeyFrameAnimationDescription.StepAnimation, Int32KeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.StepAnimation, IntegerKeyframesProperty.Type, null);
 
         public static ContentObjectType LongStepAnimation = KeyFrameAnimationDescription.CreateType<long>(
             "LongStepAnimation", "Int64StepKeyframing", ContentModelClassDescriptions.LongStepAnimation,
@@ -29,11 +29,11 @@ namespace Torverex.Content.Model.Animation {
 
         public static ContentObjectType FloatStepAnimation = KeyFrameAnimationDescription.CreateType<float>(
             "FloatStepAnimation", "SingleStepKeyframing", ContentModelClassDescriptions.SingleStepAnimation,
-            KeyFrameAnimationDescription.StepAnimation, SingleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.StepAnimation, FloatKeyframesProperty.Type, null);
 
         public static ContentObjectType DoubleStepAnimation = KeyFrameAnimationDescription.CreateType<double>(
             "DoubleStepAnimation", "DoubleStepKeyframing", ContentModelClassDescriptions.DoubleStepAnimation,
-            KeyFrameAnimationDescription.StepAnimation, DoubleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.StepAnimation, DoubleKeyframesProperty.Type, null);
 
         /// <summary>
         /// Angles are keyed as double values but use their own keyframe array type, separate from
@@ -41,7 +41,7 @@ namespace Torverex.Content.Model.Animation {
         /// </summary>
         public static ContentObjectType AngleStepAnimation = KeyFrameAnimationDescription.CreateType<double>(
             "AngleStepAnimation", "AngleStepKeyframing", ContentModelClassDescriptions.AngleStepAnimation,
-            KeyFrameAnimationDescription.StepAnimation, AngleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.StepAnimation, AngleKeyframesProperty.Type, null);
 
         /// <summary>
         /// The vector variants also pass VectorAnimation.Class. This adds the component and
@@ -53,7 +53,7 @@ namespace Torverex.Content.Model.Animation {
 
         public static ContentObjectType IntLinearAnimation = KeyFrameAnimationDescription.CreateType<int>(
             "IntLinearAnimation", "Int32LinearKeyframing", ContentModelClassDescriptions.IntegerLinearAnimation,
-            KeyFrameAnimationDescription.LinearAnimation, Int32KeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.LinearAnimation, IntegerKeyframesProperty.Type, null);
 
         public static ContentObjectType LongLinearAnimation = KeyFrameAnimationDescription.CreateType<long>(
             "LongLinearAnimation", "Int64LinearKeyframing", ContentModelClassDescriptions.LongLinearAnimation,
@@ -61,15 +61,15 @@ namespace Torverex.Content.Model.Animation {
 
         public static ContentObjectType FloatLinearAnimation = KeyFrameAnimationDescription.CreateType<float>(
             "FloatLinearAnimation", "SingleLinearKeyframing", ContentModelClassDescriptions.SingleLinearAnimation,
-            KeyFrameAnimationDescription.LinearAnimation, SingleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.LinearAnimation, FloatKeyframesProperty.Type, null);
 
         public static ContentObjectType DoubleLinearAnimation = KeyFrameAnimationDescription.CreateType<double>(
             "DoubleLinearAnimation", "DoubleLinearKeyframing", ContentModelClassDescriptions.DoubleLinearAnimation,
-            KeyFrameAnimationDescription.LinearAnimation, DoubleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.LinearAnimation, DoubleKeyframesProperty.Type, null);
 
         public static ContentObjectType AngleLinearAnimation = KeyFrameAnimationDescription.CreateType<double>(
             "AngleLinearAnimation", "AngleLinearKeyframing", ContentModelClassDescriptions.AngleLinearAnimation,
-            KeyFrameAnimationDescription.LinearAnimation, AngleKeyframeArrayProperty.Type, null);
+            KeyFrameAnimationDescription.LinearAnimation, AngleKeyframesProperty.Type, null);
 
         public static ContentObjectType VectorLinearAnimation = KeyFrameAnimationDescription.CreateType<double>(
             "VectorLinearAnimation", "VectorLinearKeyframing", ContentModelClassDescriptions.VectorLinearAnimation,

@@ -11,6 +11,13 @@ namespace Torverex.Content.Model.Attributes
         /// </summary>
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyMarkerAttribute));
 
+        /// <summary>
+        /// Keeps the registration above ahead of the first instance, which the base constructor checks.
+        /// </summary>
+        static ContentObjectPropertyMarkerAttribute()
+        {
+        }
+
         public ContentObjectPropertyMarkerAttribute()
         {
         }

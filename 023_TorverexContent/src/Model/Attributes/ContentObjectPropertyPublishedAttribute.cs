@@ -7,6 +7,14 @@ namespace Torverex.Content.Model.Attributes
     {
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyPublishedAttribute));
 
+        /// <summary>
+        /// An explicit static constructor makes the registration above run before the first
+        /// instance is built, which the base constructor checks.
+        /// </summary>
+        static ContentObjectPropertyPublishedAttribute()
+        {
+        }
+
         public ContentObjectPropertyPublishedAttribute()
         {
         }

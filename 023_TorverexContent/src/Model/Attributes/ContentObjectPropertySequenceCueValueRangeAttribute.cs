@@ -14,6 +14,13 @@ namespace Torverex.Content.Model.Attributes
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertySequenceCueValueRangeAttribute));
 
         /// <summary>
+        /// Keeps the registration above ahead of the first instance, which the base constructor checks.
+        /// </summary>
+        static ContentObjectPropertySequenceCueValueRangeAttribute()
+        {
+        }
+
+        /// <summary>
         /// Both bounds must be non-null and comparable with each other. Equal bounds are allowed,
         /// giving a single-value range, but min greater than max throws.
         /// </summary>

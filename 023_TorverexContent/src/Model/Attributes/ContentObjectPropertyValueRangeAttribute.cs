@@ -12,6 +12,14 @@ namespace Torverex.Content.Model.Attributes
 
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyValueRangeAttribute));
 
+        /// <summary>
+        /// An explicit static constructor makes the registration above run before the first
+        /// instance is built, which the base constructor checks.
+        /// </summary>
+        static ContentObjectPropertyValueRangeAttribute()
+        {
+        }
+
         public ContentObjectPropertyValueRangeAttribute(IComparable min, IComparable max)
         {
             _min = min;

@@ -28,6 +28,13 @@ namespace Torverex.Content.Model.Attributes
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyValueValidationAttribute));
 
         /// <summary>
+        /// Keeps the registration above ahead of the first instance, which the base constructor checks.
+        /// </summary>
+        static ContentObjectPropertyValueValidationAttribute()
+        {
+        }
+
+        /// <summary>
         /// The callback is required and a null one throws at once. The error message may be null,
         /// in which case the message comes from whatever the callback returns.
         /// </summary>

@@ -34,22 +34,22 @@ namespace Torverex.Content.Model.IntensityEffects
 			displayName: "RenderEffect1D",
 			identifier: "RenderEffect1D",
 			description: ContentClassDescriptions.RenderEffect1D,
-			kindOf: IntensityEffect1D,
-			baseClass: RenderEffect.Class
+			parentA: IntensityEffect1D,
+			parentB: RenderEffect.Class
 		);
 		public static ContentClass RenderEffect2D = new ContentClass(
 			displayName: "RenderEffect2D",
 			identifier: "RenderEffect2D",
 			description: ContentClassDescriptions.RenderEffect2D,
-			kindOf: IntensityEffect2D,
-			baseClass: RenderEffect.Class
+			parentA: IntensityEffect2D,
+			parentB: RenderEffect.Class
 		);
 		public static ContentClass RenderEffect3D = new ContentClass(
 			displayName: "RenderEffect3D",
 			identifier: "RenderEffect3D",
 			description: ContentClassDescriptions.RenderEffect3D,
-			kindOf: IntensityEffect3D,
-			baseClass: RenderEffect.Class
+			parentA: IntensityEffect3D,
+			parentB: RenderEffect.Class
 		);
 		
 		/// <summary>
@@ -60,22 +60,22 @@ namespace Torverex.Content.Model.IntensityEffects
 			displayName: "TransformEffect1D",
 			identifier: "TransformEffect1D",
 			description: ContentClassDescriptions.TransformEffect1D,
-			kindOf: IntensityEffect1D,
-			baseClass: TransformEffect.Class
+			parentA: IntensityEffect1D,
+			parentB: TransformEffect.Class
 		);
 		public static ContentClass TransformEffect2D = new ContentClass(
 			displayName: "TransformEffect2D",
 			identifier: "TransformEffect2D",
 			description: ContentClassDescriptions.TransformEffect2D,
-			kindOf: IntensityEffect2D,
-			baseClass: TransformEffect.Class
+			parentA: IntensityEffect2D,
+			parentB: TransformEffect.Class
 		);
 		public static ContentClass TransformEffect3D = new ContentClass(
 			displayName: "TransformEffect3D",
 			identifier: "TransformEffect3D",
 			description: ContentClassDescriptions.TransformEffect3D,
-			kindOf: IntensityEffect3D,
-			baseClass: TransformEffect.Class
+			parentA: IntensityEffect3D,
+			parentB: TransformEffect.Class
 		);
 		
 		/// <summary>
@@ -86,7 +86,7 @@ namespace Torverex.Content.Model.IntensityEffects
 			displayName: "BlendMode",
 			identifier: "BlendMode",
 			description: ContentClassDescriptions.BlendMode,
-			baseClass: TransformEffect.Class
+			parent: TransformEffect.Class
 		);
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices
 {

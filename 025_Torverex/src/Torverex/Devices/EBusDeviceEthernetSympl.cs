@@ -13,6 +13,7 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.EBus;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 
 namespace Torverex.Devices
 {

@@ -84,7 +84,7 @@ namespace Torverex.Devices
 			// The PID is swapped before the range test, so the command stores it in the other byte
 			// order; a PID in 0x8000 to 0xFFDF is treated as manufacturer-specific and may not go
 			// to all manufacturers.
-			if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 			
 			IRdmSenderId senderId = new RdmSenderId
@@ -110,7 +110,7 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
@@ -135,7 +135,7 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
@@ -156,7 +156,7 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
@@ -181,7 +181,7 @@ namespace Torverex.Devices
 				throw new ArgumentNullException(nameof(command));
 			if (rdmDeviceId == null)
 				throw new ArgumentNullException(nameof(rdmDeviceId));
-			if (rdmDeviceId.ManufacturerId == RdmDeviceId.AllManufacturerId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (rdmDeviceId.ManufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId

@@ -97,7 +97,7 @@ namespace Torverex.Devices
 				throw new ArgumentNullException(nameof(command));
 			// Same guard as the port's broadcast check, applied even though this command goes to
 			// one device.
-			if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			// PortIndex and ControllerId are each a model lookup, so the sender is resolved when
@@ -114,7 +114,7 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId

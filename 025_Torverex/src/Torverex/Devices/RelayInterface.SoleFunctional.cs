@@ -11,6 +11,7 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Relay.Topology;
+using Timer = System.Timers.Timer;
 
 namespace Torverex.Devices
 {

@@ -1,5 +1,5 @@
 using System;
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Base.Utils;
 using Torverex.Content.Model;
 using Torverex.OldRenderEngine.Engine.Core;

@@ -77,13 +77,13 @@ namespace Torverex.OldRenderEngine.Engine.Core
         /// </summary>
         private long m_fPosition;
         private OutputThread m_thdOutput;
-        private UpdateThread m_thdUpdate;
+        private RenderThread m_thdUpdate;
         private int m_iErrCount;
         private readonly List<IEngineModule> m_arrModules = new List<IEngineModule>();
         private readonly object m_mtxEngine = new object();
         private readonly ILog m_logger = LogManager.GetLogger("Torverex.OldRenderEngine.Engine.EngineCore");
         private readonly TaskPool m_taskPool = new TaskPool();
-        private volatile EngineState m_eState = EngineState.Stopped;
+        private volatile EngineState m_eState = EngineState.Halted;
 
         public TaskPool Pool
         {
@@ -494,7 +494,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
             lock (m_mtxEngine)
             {
                 // engine has's already been started
-                if (EngineState.Stopped != m_eState)
+                if (EngineState.Halted != m_eState)
                 {
                     return;
                 }
@@ -510,7 +510,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
             lock (m_mtxEngine)
             {
                 // engine has already been started
-                if (EngineState.Stopped != m_eState)
+                if (EngineState.Halted != m_eState)
                 {
                     return;
                 }
@@ -573,7 +573,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
             // prevent variable from changing while accessing it
             lock (m_mtxEngine)
             {
-                if (EngineState.Stopped == m_eState)
+                if (EngineState.Halted == m_eState)
                 {
                     #region Initialization
 
@@ -597,7 +597,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
 
                     #region Threads & Flags
 
-                    m_thdUpdate = new UpdateThread(this);
+                    m_thdUpdate = new RenderThread(this);
                     m_thdOutput = new OutputThread(this);
                     // Wired before any state is queued so that updated states flow into the output
                     // thread's channel.
@@ -645,7 +645,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
             // prevent variable from changing while accessing it
             lock (m_mtxEngine)
             {
-                if (EngineState.Stopped != m_eState)
+                if (EngineState.Halted != m_eState)
                 {
                     // Stopping blocks further Start/Stop work in between, and threads end before
                     // modules deinitialize so no module runs during teardown.
@@ -668,7 +668,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
                     m_fStartTime = 0;
                     m_fPosition = 0;
 
-                    m_eState = EngineState.Stopped;
+                    m_eState = EngineState.Halted;
 
                     m_logger.Info("Rendering worker stopped");
                     OnStopped();
@@ -706,7 +706,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
                     // Adding the paused duration to the start time keeps show time frozen over the
                     // pause.
                     m_fStartTime += HighResolutionCounter.Microseconds - m_fPaused;
-                    m_thdUpdate.Resume();
+                    m_thdUpdate.Continue();
 
                     m_eState = EngineState.Running;
 

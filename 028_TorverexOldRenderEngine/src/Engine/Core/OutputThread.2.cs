@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Torverex.Base.Threading;
 using Torverex.Base.Timing;
+using ITimer = Torverex.Base.Timing.ITimer;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.Engine;
 using log4net;

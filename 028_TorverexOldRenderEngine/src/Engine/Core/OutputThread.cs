@@ -6,6 +6,7 @@ using log4net;
 using Torverex.Base;
 using Torverex.Base.Threading;
 using Torverex.Base.Timing;
+using ITimer = Torverex.Base.Timing.ITimer;
 using Torverex.Base.Utils;
 
 namespace Torverex.OldRenderEngine.Engine.Core

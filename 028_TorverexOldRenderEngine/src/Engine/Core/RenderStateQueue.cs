@@ -5,6 +5,7 @@ using System.Threading;
 using Torverex.Base;
 using Torverex.Base.Threading;
 using Torverex.Base.Timing;
+using ITimer = Torverex.Base.Timing.ITimer;
 using Torverex.Base.Utils;
 using log4net;
 

@@ -53,7 +53,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
 				{
 					foreach (IStageState buffer in _pendingBuffers)
 					{
-						_player.Schedule(buffer);
+						_player.QueueStageState(buffer);
 					}
 					_pendingBuffers.Clear();
 					_paused = false;
@@ -90,11 +90,11 @@ namespace Torverex.OldRenderEngine.Engine.Core
 						// instead.
 						if (clockTime - HighResolutionCounter.Microseconds < _player.OutputLatency + _player.MinRenderLatency)
 						{
-							_player.Schedule(stageState);
+							_player.QueueStageState(stageState);
 						}
 						else
 						{
-							_player.UpdateStage(stageState);
+							_player.ProcessStageState(stageState);
 							OutputQueue.Send(stageState);
 						}
 					}
@@ -102,7 +102,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
 				catch (Exception e)
 				{
 					_log.Error("Engine Render thread has stopped working: " + e.Message, e);
-					_player.NotifyFailed();
+					_player.ThreadErrorHandling();
 				}
 			}
 		}

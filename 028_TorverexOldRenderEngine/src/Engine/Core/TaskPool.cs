@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Torverex.OldRenderEngine.Threads.Output;
 
 namespace Torverex.OldRenderEngine.Engine.Core
 {

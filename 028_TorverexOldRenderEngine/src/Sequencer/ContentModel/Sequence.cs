@@ -2,7 +2,7 @@ using System;
 using Torverex.Common;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
-using Torverex.OldRenderEngine.Effects.Model.Animation;
+using Torverex.Content.Model.Animation;
 
 namespace Torverex.OldRenderEngine.Sequencer.ContentModel
 {

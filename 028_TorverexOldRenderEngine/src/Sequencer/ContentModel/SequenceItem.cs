@@ -1,7 +1,7 @@
 using System;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
-using Torverex.OldRenderEngine.Effects.Model.Animation;
+using Torverex.Content.Model.Animation;
 
 namespace Torverex.OldRenderEngine.Sequencer.ContentModel
 {

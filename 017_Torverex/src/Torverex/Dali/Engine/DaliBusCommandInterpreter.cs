@@ -200,7 +200,7 @@ namespace Torverex.Dali.Engine
                 return null;
             }
             var interpretation = new DaliCommandInterpretation(commandFrame.TimestampInMicros, commandFrame.ReflectionState);
-            if (commandFrame.Direction == SignalDirection.ControllerToDevice)
+            if (commandFrame.Direction == SignalDirection.ToController)
             {
                 // The controller timestamp is filled only for frames sent towards devices. It is
                 // left unset for responses.

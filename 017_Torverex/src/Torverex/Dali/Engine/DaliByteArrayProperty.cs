@@ -4,7 +4,7 @@ using System.Linq;
 using Torverex.Base;
 using Torverex.Base.Interfaces;
 using Torverex.Base.Utils;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Base.Interfaces;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;

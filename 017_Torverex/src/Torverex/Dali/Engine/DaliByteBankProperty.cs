@@ -1,7 +1,7 @@
 using Torverex.Base;
 using Torverex.Base.Interfaces;
 using Torverex.Base.Utils;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Base.Interfaces;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torverex.Base;
 using Torverex.Base.Interfaces;
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 

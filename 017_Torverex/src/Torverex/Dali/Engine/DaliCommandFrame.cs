@@ -144,7 +144,7 @@ namespace Torverex.Dali.Engine
             return new DaliCommandFrame(data0, data1, data2, bitCount,
                                         HighResolutionCounter.Microseconds,
                                         sendTwice,
-                                        commandPriority, BusReflectionState.OutgoingCommand, 0, lineNo, signalDirection);
+                                        commandPriority, BusReflectionState.None, 0, lineNo, signalDirection);
         }
         public static DaliCommandFrame CreateBusReflectionFrame(byte data0,
                                                                 byte data1,
@@ -158,7 +158,7 @@ namespace Torverex.Dali.Engine
                                         HighResolutionCounter.Microseconds,
                                         false,
                                         CommandPriority.Priority5,
-                                        BusReflectionState.OutgoingCommand,
+                                        BusReflectionState.None,
                                         timestampInMs, lineNo, signalDirection);
         }
 
@@ -175,7 +175,7 @@ namespace Torverex.Dali.Engine
                                         HighResolutionCounter.Microseconds,
                                         false,
                                         CommandPriority.Priority5,
-                                        BusReflectionState.OutgoingCommand,
+                                        BusReflectionState.None,
                                        GetTickCount(),
                                        lineNo, signalDirection);
         }

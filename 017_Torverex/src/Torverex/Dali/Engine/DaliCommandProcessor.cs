@@ -473,7 +473,7 @@ namespace Torverex.Dali.Engine
             daliCommand.IsCommandError = false;
 
             var commandFrame = DaliCommandFrame.CreateCommandFrame(daliCommand.Data0, daliCommand.Data1, daliCommand.Data2, daliCommand.BitCount, daliCommand.IsSendTwice, daliCommand.Priority, 50);
-            commandFrame.Direction = SignalDirection.Out;
+            commandFrame.Direction = SignalDirection.ToController;
            // Flags are cleared before sending, so a resend starts with fresh error state.
            _lineEngine.SendDaliFrameToController(commandFrame);
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using Torverex.Dali.Engine.Commands;
-using Torverex.Dali.Engine.Commands.DaliCommand;
+using static Torverex.Dali.Engine.Commands.DaliCommand;
 using Torverex.Dali.Engine.Commands.OsmInput;
 using Torverex.Dali.Engine.Commands.StdBallast;
 using Torverex.Dali.Engine.Commands.StdInput;

@@ -3,9 +3,6 @@ namespace Torverex.Dali.Engine
     using System;
     using System.Collections.Generic;
 
-    using Contracts.Internal.Dali.Engine;
-    using Contracts.Internal.Interfaces.Dali;
-    using Contracts.Internal.Interfaces.Dali.Model;
 
     using Torverex.Devices.Contracts.Internal.Dali.Engine;
     using Torverex.Devices.Contracts.Internal.Interfaces.Dali;

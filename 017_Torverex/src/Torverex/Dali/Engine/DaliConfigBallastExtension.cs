@@ -2,7 +2,6 @@ namespace Torverex.Dali.Engine
 {
     using System;
 
-    using Contracts.Internal.Dali.Engine;
 
     using Torverex.Devices.Contracts.Internal.Dali.Engine;
 

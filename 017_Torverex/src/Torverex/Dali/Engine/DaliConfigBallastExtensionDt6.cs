@@ -1,6 +1,5 @@
 namespace Torverex.Dali.Engine
 {
-    using Contracts.Internal.Dali.Engine;
 
     using Torverex.Devices.Contracts.Internal.Dali.Engine;
 

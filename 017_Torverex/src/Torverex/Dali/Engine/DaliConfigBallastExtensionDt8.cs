@@ -2,8 +2,6 @@ namespace Torverex.Dali.Engine
 {
     using System.Collections.Generic;
 
-    using Contracts.Internal.Dali.Engine;
-    using Contracts.Internal.Interfaces.Dali.Model;
 
     using Torverex.Devices.Contracts.Internal.Dali.Engine;
 

@@ -1995,7 +1995,7 @@ namespace Torverex.Dali.Engine
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
                         // Send to session.
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetStatusReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetStatusReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     else
                     {
@@ -2006,31 +2006,31 @@ namespace Torverex.Dali.Engine
                 case DaliStdGenericCommandType.QueryControlGearPresent:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(255, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(255, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryLampFailure:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLampFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLampFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryLampPowerOn:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLampPowerOnReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLampPowerOnReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryLimitError:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLimitErrorReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLimitErrorReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryResetState:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetResetStateReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetResetStateReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryMissingShortAddress:
@@ -2038,19 +2038,19 @@ namespace Torverex.Dali.Engine
                     // replies, the reply frame carries 255 in place of 0.
                     if (this.ShortAddress == 255 && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMissingShortAddressReply(), 255, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMissingShortAddressReply(), 255, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryVersionNo:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetVersionNumberReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetVersionNumberReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryContentDtr0:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr0Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr0Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryDeviceType:
@@ -2061,105 +2061,105 @@ namespace Torverex.Dali.Engine
                         // type is reported as 255.
                         if (deviceType >= 0 && deviceType <= 255 && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                         {
-                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame((byte)deviceType, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame((byte)deviceType, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                         }
                         break;
                     }
                 case DaliStdGenericCommandType.QueryPhysicalMinimum:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPhysicalMinimumReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPhysicalMinimumReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryPowerFailure:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPowerFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPowerFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryContentDtr1:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr1Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr1Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryContentDtr2:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr2Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetContentDtr2Reply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryOperatingMode:
                     // These queries are answered only when the version number is above 1.
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetOperatingModeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetOperatingModeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryLightSourceType:
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLightSourceTypeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetLightSourceTypeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryActualLevel:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetActualLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetActualLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryMaxLevel:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMaxLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMaxLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryMinLevel:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMinLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetMinLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryPowerOnLevel:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPowerOnLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetPowerOnLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QuerySystemFailureLevel:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetSystemFailureLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetSystemFailureLevelReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryFadeTimeFadeRate:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetFadeTimeFadeRateReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetFadeTimeFadeRateReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryManufacturerSpecificMode:
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetManufacturerSpecificModeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetManufacturerSpecificModeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryNextDeviceType:
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetNextDeviceTypeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetNextDeviceTypeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryExtendedFadeTime:
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetExtendedFadeTimeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetExtendedFadeTimeReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryControlGearFailure:
                     if (HasVersion20() && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetControlGearFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetControlGearFailureReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QuerySceneLevel0:
@@ -2184,38 +2184,38 @@ namespace Torverex.Dali.Engine
                         byte sceneValue;
                         if (GetSceneLevel(number, out sceneValue) && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                         {
-                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(sceneValue, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(sceneValue, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                         }
                         break;
                     }
                 case DaliStdGenericCommandType.QueryGroup0To7:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetGroupsLowReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetGroupsLowReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryGroup8To15:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetGroupsHighReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetGroupsHighReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryRandomAddressH:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressHReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressHReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryRandomAddressM:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressMReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressMReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.QueryRandomAddressL:
                     if (!HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressLReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(GetRandomAddressLReply(), 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdGenericCommandType.ReadMemoryLocationFromDtr0Dtr1:
@@ -2227,7 +2227,7 @@ namespace Torverex.Dali.Engine
                             // result is forced to false, whatever HasOriginalAnswer reported. The
                             // call is kept only for its effect on ret before the overwrite.
                             HasOriginalAnswer(result.SendResponseFrame, ref ret);
-                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(data1, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                            result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(data1, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                             ret = false;
                         }
                         break;
@@ -2364,7 +2364,7 @@ namespace Torverex.Dali.Engine
                     if (CompareSearchAddress(address) && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
                         // Send to session.
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(255, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(255, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdSpecialCommandType.Withdraw:
@@ -2395,7 +2395,7 @@ namespace Torverex.Dali.Engine
                     if (validAddress != 0 && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
                         // Send to session.
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(validAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(validAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdSpecialCommandType.QueryShortAddress:
@@ -2403,7 +2403,7 @@ namespace Torverex.Dali.Engine
                     if (queryShortAddress != 0 && !HasOriginalAnswer(result.SendResponseFrame, ref ret))
                     {
                         // Send to session.
-                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(queryShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.CommingFromBus);
+                        result.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(queryShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), Byte.MaxValue, SignalDirection.ToEngine);
                     }
                     break;
                 case DaliStdSpecialCommandType.EnableDeviceType:

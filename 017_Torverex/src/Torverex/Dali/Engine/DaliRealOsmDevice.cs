@@ -776,21 +776,21 @@ namespace Torverex.Dali.Engine
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropStatus(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropStatus(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QuerySignalGenerationEnabled:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropEnabled(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropEnabled(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryQuiescentModeEnabled:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropQuiescent(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropQuiescent(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryMissingShortAddress:
@@ -801,7 +801,7 @@ namespace Torverex.Dali.Engine
 						if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 						{
 							extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-								UpdatePropShortAddress(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+								UpdatePropShortAddress(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 						}
 					}
 					break;
@@ -809,84 +809,84 @@ namespace Torverex.Dali.Engine
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropVersionNo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropVersionNo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryContentDtr0:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdateProp0(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdateProp0(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryPlugAndPlayType:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropPlugAndPlayType(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropPlugAndPlayType(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryContentDtr1:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdateProp1(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdateProp1(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryContentDtr2:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdateProp2(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdateProp2(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryConfigurationFeatureHigh:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropConfigFeaturesHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropConfigFeaturesHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryConfigurationFeatureLow:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropConfigFeaturesLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropConfigFeaturesLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryEventHigh:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdateCommandHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdateCommandHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryEventLow:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdateCommandLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdateCommandLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryRandomAddressH:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropRandomAddressHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropRandomAddressHi(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryRandomAddressM:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropRandomAddressMid(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropRandomAddressMid(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 				case DaliCommand.CommandOpcode.QueryRandomAddressL:
 					if (!QueryResponseAlreadySet(extra.SendResponseFrame, ref ignoreMessage))
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							UpdatePropRandomAddressLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							UpdatePropRandomAddressLo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 					}
 					break;
 			}
@@ -1028,7 +1028,7 @@ namespace Torverex.Dali.Engine
 						if (extra.SendResponseFrame == null)
 						{
 							extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							0xFF, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							0xFF, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 						}
 						else
 						{
@@ -1064,7 +1064,7 @@ namespace Torverex.Dali.Engine
 					if (addressMatch != 0)
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							addressMatch, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							addressMatch, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 						ignoreMessage = false;
 					}
 					break;
@@ -1073,7 +1073,7 @@ namespace Torverex.Dali.Engine
 					if (responseMatch != 0)
 					{
 						extra.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-							responseMatch, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.Transmit);
+							responseMatch, 0, 0, 8, DaliCommandFrame.GetTickCount(), 0xFF, SignalDirection.ToController);
 						ignoreMessage = false;
 					}
 					break;

@@ -1070,82 +1070,82 @@ namespace Torverex.Dali.Engine
                 case DaliCommand.DaliOsmGenericCommandType.QueryStatus:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryStatus(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryStatus(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QuerySignalGenerationEnabled:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
                             BusCmdQuerySignalGenerationEnabled(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255,
-                            SignalDirection.Input);
+                            SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryQuiescentModeEnabled:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
                             BusCmdQueryQuiescentModeEnabled(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255,
-                            SignalDirection.Input);
+                            SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryMissingShortAddress:
                     // Only a device still without a short address answers this query.
                     if (ShortAddress == (byte)SpecialShortAddress.Unaddressed && !CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryMissingShortAddress(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryMissingShortAddress(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryVersionNumber:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryVersionNo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryVersionNo(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryContentDtr0:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryContentDtr0(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryContentDtr0(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryPlugAndPlayType:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryPlugAndPlayType(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryPlugAndPlayType(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryContentDtr1:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryContentDtr1(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryContentDtr1(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryContentDtr2:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryContentDtr2(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryContentDtr2(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryConfigurationFeatureHigh:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryConfigurationFeatureHigh(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryConfigurationFeatureHigh(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryConfigurationFeatureLow:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryConfigurationFeatureLow(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryConfigurationFeatureLow(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryEventHigh:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryEventHigh(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryEventHigh(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryEventLow:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryEventLow(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryEventLow(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryBrightnessValue:
@@ -1154,19 +1154,19 @@ namespace Torverex.Dali.Engine
                 case DaliCommand.DaliOsmGenericCommandType.QueryRandomAddressH:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryRandomAddressH(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryRandomAddressH(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryRandomAddressM:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryRandomAddressM(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryRandomAddressM(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmGenericCommandType.QueryRandomAddressL:
                     if (!CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            BusCmdQueryRandomAddressL(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            BusCmdQueryRandomAddressL(), 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
             }
 
@@ -1271,7 +1271,7 @@ namespace Torverex.Dali.Engine
                     uint randomToCompare = (uint)((VarSearchAddressH << 16) | (VarSearchAddressM << 8) | VarSearchAddressL);
                     if (BusCmdCompare(randomToCompare) && !CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            (byte)0xFF, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            (byte)0xFF, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmSpecialCommandType.Withdraw:
@@ -1306,7 +1306,7 @@ namespace Torverex.Dali.Engine
                     if (verifiedShortAddress != 0)
                     {
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            verifiedShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            verifiedShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                         commandIsClaimed = false;
                     }
                     break;
@@ -1315,7 +1315,7 @@ namespace Torverex.Dali.Engine
                     byte queryedShortAddress;
                     if (BusCmdQueryShortAddress(VarSearchAddress, out queryedShortAddress) && !CheckResponseFrameForCollision(devices.SendResponseFrame, ref commandIsClaimed))
                         devices.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame(
-                            queryedShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.Input);
+                            queryedShortAddress, 0, 0, 8, DaliCommandFrame.GetTickCount(), 255, SignalDirection.ToEngine);
                     break;
 
                 case DaliCommand.DaliOsmSpecialCommandType.Dtr1:

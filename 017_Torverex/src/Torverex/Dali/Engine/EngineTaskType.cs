@@ -1,4 +1,4 @@
-using Torverex.Dali.Model;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Contracts.Internal.Common;
 
 namespace Torverex.Dali.Engine

@@ -12,7 +12,7 @@ namespace Torverex.Dali.Model
 	/// </summary>
 	internal class DaliEngineTaskNode
 	{
-		Torverex.Dali.Engine.EngineTaskType taskType;
+		Torverex.Devices.Contracts.Internal.Dali.Engine.EngineTaskType taskType;
 
 		/// <summary>
 		/// Node the engine moves to next. TaskId.None means no explicit jump.
@@ -27,7 +27,7 @@ namespace Torverex.Dali.Model
 
 		public readonly List<DaliEngineTaskNode> Children;
 
-		public Torverex.Dali.Engine.EngineTaskType TaskType
+		public Torverex.Devices.Contracts.Internal.Dali.Engine.EngineTaskType TaskType
 		{
 			get
 			{
@@ -87,7 +87,7 @@ namespace Torverex.Dali.Model
 			}
 		}
 
-		internal DaliEngineTaskNode(DaliEngineTaskNode.TaskId id, DaliEngineTaskNode.TaskId jumpToId, Torverex.Dali.Engine.EngineTaskType taskType, JW.ZW startParams)
+		internal DaliEngineTaskNode(DaliEngineTaskNode.TaskId id, DaliEngineTaskNode.TaskId jumpToId, Torverex.Devices.Contracts.Internal.Dali.Engine.EngineTaskType taskType, JW.ZW startParams)
 		{
 			this.Children = new List<DaliEngineTaskNode>();
 			this.Parent = null;
@@ -190,7 +190,7 @@ namespace Torverex.Dali.Model
 		/// <summary>
 		/// JumpToId starts as None and is only decided in OnFinish.
 		/// </summary>
-		public FastScanBranchTaskNode(DaliEngineTaskNode.TaskId id, Torverex.Dali.Engine.EngineTaskType taskType, JW.ZW startParams, YBA owner) : base(id, DaliEngineTaskNode.TaskId.None, taskType, startParams)
+		public FastScanBranchTaskNode(DaliEngineTaskNode.TaskId id, Torverex.Devices.Contracts.Internal.Dali.Engine.EngineTaskType taskType, JW.ZW startParams, YBA owner) : base(id, DaliEngineTaskNode.TaskId.None, taskType, startParams)
 		{
 			this.owner = owner;
 		}

@@ -29,7 +29,7 @@ namespace Torverex.Content.ActionPad.Controls.Data
                 {
                     return "";
                 }
-                var name = Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier);
+                var name = Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier);
                 // fallback to type name
                 if (string.IsNullOrEmpty(name))
                 {

@@ -152,26 +152,26 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
         {
             base.LoadDefaultProperty();
 
-            SetId(Spec.GetPropertyValue<string>(ApBasic.PropertyId));
-            SetParentId(Spec.GetPropertyValue<string>(ApBasic.PropertyParentId));
-            SetTag(Spec.GetPropertyValue<string>(ApBasic.PropertyTag));
+            SetId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyId));
+            SetParentId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyParentId));
+            SetTag(Spec.GetPropertyValue<string, string>(ApBasic.PropertyTag));
 
-            SetZIndex(Spec.GetPropertyValue<int>(ApRect.PropertyZIndex));
-            SetVisible(Spec.GetPropertyValue<bool>(ApRect.PropertyVisible));
+            SetZIndex(Spec.GetPropertyValue<int, int>(ApRect.PropertyZIndex));
+            SetVisible(Spec.GetPropertyValue<bool, bool>(ApRect.PropertyVisible));
 
-            SetActionPadId(Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier));
-            SetActionPadDisplayName(Spec.GetPropertyValue<string>(BaseContentClass.PropertyDisplayName));
-            SetPosition(Spec.GetPropertyValue<Size2D>(ApRect.PropertyPosition));
-            SetWidthHeight(Spec.GetPropertyValue<Size2D>(ApRect.PropertySize));
-            SetDefaultColor(Spec.GetPropertyValue<ProPhotoColor>(ApBasicColorPicker.PropertyColor));
-            SetHsvColor(Spec.GetPropertyValue<string>(ApBasicColorPicker.PropertyHsv));
+            SetActionPadId(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier));
+            SetActionPadDisplayName(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyDisplayName));
+            SetPosition(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertyPosition));
+            SetWidthHeight(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertySize));
+            SetDefaultColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApBasicColorPicker.PropertyColor));
+            SetHsvColor(Spec.GetPropertyValue<string, string>(ApBasicColorPicker.PropertyHsv));
             // Gives null when Spec has no mapped action; SetMapToRgb receives that null.
-            SetActionMaptoRgb((ApActionObject)Spec.GetPropertyValue<ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
-            SetBackground(Spec.GetPropertyValue<ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
-            SetShapeMode(Spec.GetPropertyValue<ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
-            SetBorder(Spec.GetPropertyValue<ProPhotoColor>(ApAdvanceColorPickerWheel.PropertyBorderColor));
-            SetRingWidth(Spec.GetPropertyValue<int>(ApAdvanceColorPickerWheel.PropertyRingWidth));
-            SetShowPreview(Spec.GetPropertyValue<bool>(ApAdvanceColorPickerWheel.PropertyShowPreview));
+            SetActionMaptoRgb((ApActionObject)Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
+            SetBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
+            SetShapeMode(Spec.GetPropertyValue<ApColorPickerShapeMode, ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
+            SetBorder(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApAdvanceColorPickerWheel.PropertyBorderColor));
+            SetRingWidth(Spec.GetPropertyValue<int, int>(ApAdvanceColorPickerWheel.PropertyRingWidth));
+            SetShowPreview(Spec.GetPropertyValue<bool, bool>(ApAdvanceColorPickerWheel.PropertyShowPreview));
         }
 
         private void SetId(string id)

@@ -146,27 +146,27 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
         protected override void LoadDefaultProperty() 
         {
             base.LoadDefaultProperty();
-            UpdateId(Spec.GetPropertyValue<string>(ApBasic.PropertyId));
-            UpdateParentId(Spec.GetPropertyValue<string>(ApBasic.PropertyParentId));
-            UpdateTag(Spec.GetPropertyValue<string>(ApBasic.PropertyTag));
-            UpdateZIndex(Spec.GetPropertyValue<int>(ApRect.PropertyZIndex));
-            UpdateVisible(Spec.GetPropertyValue<bool>(ApRect.PropertyVisible));
-            UpdateActionPadId(Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier));
-            UpdateActionPadDisplayName(Spec.GetPropertyValue<string>(BaseContentClass.PropertyDisplayName));
-            UpdatePosition(Spec.GetPropertyValue<Size2D>(ApRect.PropertyPosition));
-            UpdateSize(Spec.GetPropertyValue<Size2D>(ApRect.PropertySize));
-            UpdateClearTriggerCount(Spec.GetPropertyValue<int>(ApPasswordText.PropertyClearTextTriggerCount));
-            UpdatePasswordTriggerCount(Spec.GetPropertyValue<int>(ApPasswordText.PropertyGetTextTriggerCount));
-            UpdateTextByEnterKey(Spec.GetPropertyValue<bool>(ApPasswordText.PropertyAcceptEnterKeyTextUpdate));
-            UpdateShowEyeIcon(Spec.GetPropertyValue<bool>(ApPasswordText.PropertyShowEyeIcon));
-            UpdatePattern(Spec.GetPropertyValue<string>(ApPasswordText.PropertyPattern));
-            UpdatePatternWarning(Spec.GetPropertyValue<string>(ApPasswordText.PropertyPatternWarning));
-            UpdatePlaceholder(Spec.GetPropertyValue<string>(ApPasswordText.PropertyPlaceholder));
-            UpdateRequired(Spec.GetPropertyValue<bool>(ApPasswordText.PropertyFill));
+            UpdateId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyId));
+            UpdateParentId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyParentId));
+            UpdateTag(Spec.GetPropertyValue<string, string>(ApBasic.PropertyTag));
+            UpdateZIndex(Spec.GetPropertyValue<int, int>(ApRect.PropertyZIndex));
+            UpdateVisible(Spec.GetPropertyValue<bool, bool>(ApRect.PropertyVisible));
+            UpdateActionPadId(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier));
+            UpdateActionPadDisplayName(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyDisplayName));
+            UpdatePosition(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertyPosition));
+            UpdateSize(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertySize));
+            UpdateClearTriggerCount(Spec.GetPropertyValue<int, int>(ApPasswordText.PropertyClearTextTriggerCount));
+            UpdatePasswordTriggerCount(Spec.GetPropertyValue<int, int>(ApPasswordText.PropertyGetTextTriggerCount));
+            UpdateTextByEnterKey(Spec.GetPropertyValue<bool, bool>(ApPasswordText.PropertyAcceptEnterKeyTextUpdate));
+            UpdateShowEyeIcon(Spec.GetPropertyValue<bool, bool>(ApPasswordText.PropertyShowEyeIcon));
+            UpdatePattern(Spec.GetPropertyValue<string, string>(ApPasswordText.PropertyPattern));
+            UpdatePatternWarning(Spec.GetPropertyValue<string, string>(ApPasswordText.PropertyPatternWarning));
+            UpdatePlaceholder(Spec.GetPropertyValue<string, string>(ApPasswordText.PropertyPlaceholder));
+            UpdateRequired(Spec.GetPropertyValue<bool, bool>(ApPasswordText.PropertyFill));
             // MinLength and MaxLength are copied as they are. Nothing here checks that the minimum
             // does not exceed the maximum.
-            UpdateMinLength(Spec.GetPropertyValue<int>(ApPasswordText.PropertyMinLength));
-            UpdateMaxLength(Spec.GetPropertyValue<int>(ApPasswordText.PropertyMaxLength));
+            UpdateMinLength(Spec.GetPropertyValue<int, int>(ApPasswordText.PropertyMinLength));
+            UpdateMaxLength(Spec.GetPropertyValue<int, int>(ApPasswordText.PropertyMaxLength));
         }
         #endregion
 

@@ -1,4 +1,4 @@
-using Torverex.Content.Resources;
+using static Torverex.Content.Resources;
 
 using HdrIntensity = global::Torverex.Scripting.Compatibility.HdrIntensity;
 

@@ -1,5 +1,10 @@
 using System;
 using Torverex.Base.Data.Serialization;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
+using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Configuration
 {

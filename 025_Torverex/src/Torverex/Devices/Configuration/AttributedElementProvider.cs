@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Torverex.Base.Data.Serialization;
+using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
+using Torverex.Devices.Configuration.Descriptors;
 
 namespace Torverex.Devices.Configuration
 {

@@ -5,7 +5,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
-using Torverex.Devices.Contracts.Internal.Configuration.Rules;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,4 +1,6 @@
 using Torverex.Base.Data.Serialization;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
 
 namespace Torverex.Devices.Configuration
 {

@@ -3,7 +3,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
-using Torverex.Devices.Contracts.Internal.Configuration.Rules;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using System;
 

@@ -1,3 +1,6 @@
+using Torverex.Devices.Configuration.Attributes;
+using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 namespace Torverex.Devices.Configuration
 {
     /// <summary>

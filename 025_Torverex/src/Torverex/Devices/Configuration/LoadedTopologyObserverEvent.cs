@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 namespace Torverex.Devices.Configuration
 {
     using System;

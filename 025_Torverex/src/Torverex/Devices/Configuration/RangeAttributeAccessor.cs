@@ -1,3 +1,5 @@
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
 namespace Torverex.Devices.Configuration
 {
     using System;

@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Descriptors;
 namespace Torverex.Devices.Configuration
 {
     using System;

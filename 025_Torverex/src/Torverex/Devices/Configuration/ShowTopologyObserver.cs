@@ -2,7 +2,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
-using Torverex.Devices.Contracts.Internal.Configuration.Rules;
 using System;
 
 namespace Torverex.Devices.Configuration;

@@ -1,3 +1,8 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
 namespace Torverex.Devices.Configuration
 {
 	using System;

@@ -1,6 +1,9 @@
 using Torverex.Dali.Model;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Attributes;
+using Torverex.Devices.Configuration.Descriptors;
 
 namespace Torverex.Devices.Configuration
 {

@@ -2,6 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Configuration
 {

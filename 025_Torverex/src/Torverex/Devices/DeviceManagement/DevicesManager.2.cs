@@ -10,6 +10,11 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement.Handlers;
 using Torverex.Sympholight.Live.Shared;
 using Torverex.Contracts.Internal;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -1,4 +1,6 @@
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Descriptors;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -4,6 +4,10 @@ using System.Collections.ObjectModel;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -6,6 +6,10 @@ using Torverex.Devices.Interfaces.EBus.Topology;
 using Torverex.Devices.Interfaces.Protocols.MDns.Topology;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Descriptors;
 
 namespace Torverex.Devices.DeviceManagement
 {

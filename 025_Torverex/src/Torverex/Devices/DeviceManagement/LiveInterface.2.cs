@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -3,6 +3,9 @@ using System.Linq;
 using Torverex.Base.Data;
 using Torverex.Base.Threading;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -2,6 +2,7 @@ using System;
 using Torverex.Base.Devices;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.Devices;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace Torverex.Devices.DeviceManagement
 {

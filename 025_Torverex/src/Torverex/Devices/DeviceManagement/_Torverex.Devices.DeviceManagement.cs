@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Dmx
 {

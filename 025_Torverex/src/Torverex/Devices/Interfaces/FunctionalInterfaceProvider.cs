@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces;
 namespace Torverex.Devices.Interfaces
 {
 	using System;

@@ -4,6 +4,11 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Base.Utils;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace Torverex.Devices.Interfaces
 {

@@ -7,6 +7,8 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.Interfaces.Serial.Topology;
 using log4net;
 using SerialDataReceivedEventArgs = Torverex.Devices.Interfaces.Serial.SerialDataReceivedEventArgs;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Internal;
 

@@ -5,6 +5,10 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.Serial;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Internal;
 

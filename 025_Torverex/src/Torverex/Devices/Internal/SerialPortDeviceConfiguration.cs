@@ -2,6 +2,9 @@ using System;
 using Torverex.Base.Devices;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Internal;
 

@@ -4,6 +4,9 @@ using Torverex.Contracts;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace Torverex.Devices.Internal;
 

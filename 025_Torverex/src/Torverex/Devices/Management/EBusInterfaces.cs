@@ -16,6 +16,7 @@ using Timer = System.Timers.Timer;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.EBus;
+using Torverex.Devices.Contracts.Internal.Interfaces;
 
 namespace Torverex.Devices.Management
 {

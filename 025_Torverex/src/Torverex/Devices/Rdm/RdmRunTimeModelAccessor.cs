@@ -7,6 +7,8 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
 
 namespace Torverex.Devices.Rdm
 {

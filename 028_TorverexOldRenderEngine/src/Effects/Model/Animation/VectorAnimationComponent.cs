@@ -1,6 +1,6 @@
 namespace Torverex.OldRenderEngine.Effects.Model.Animation
 {
-    using Torverex.Base.Data.Rendering.CoordinateSpaces;
+    using Torverex.Scripting.Compatibility;
 
     /// <summary>
     /// Defines an enum specifying the three components of any <see cref="Vector"/> instance.

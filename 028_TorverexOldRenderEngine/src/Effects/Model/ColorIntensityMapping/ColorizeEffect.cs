@@ -1,4 +1,4 @@
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
 using Torverex.OldRenderEngine.Effects.Model.ColorEffects;

@@ -1,6 +1,6 @@
 namespace Torverex.OldRenderEngine.Effects.Model.ColorIntensityMapping
 {
-    using Torverex.Base.Data.Rendering;
+    using Torverex.Scripting.Compatibility;
 
     /// <summary>
     /// Defines an enum that identifies the color channels defined by the <see cref="RgbaIntensity"/> type.

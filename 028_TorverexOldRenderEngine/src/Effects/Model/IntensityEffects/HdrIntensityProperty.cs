@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Design;
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 
 namespace Torverex.OldRenderEngine.Effects.Model.IntensityEffects

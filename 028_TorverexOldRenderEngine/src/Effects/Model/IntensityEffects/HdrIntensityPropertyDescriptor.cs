@@ -1,5 +1,5 @@
 using System;
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 
 namespace Torverex.OldRenderEngine.Effects.Model.IntensityEffects

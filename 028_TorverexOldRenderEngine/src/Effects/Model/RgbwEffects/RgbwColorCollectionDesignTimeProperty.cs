@@ -1,4 +1,4 @@
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 using System.Globalization;
 namespace Torverex.OldRenderEngine.Effects.Model.RgbwEffects

@@ -919,7 +919,7 @@ namespace Torverex.Dali.Engine.Commands
             return ms;
         }
 
-        public byte GetAddressByte(DaliAddressType addressType, byte address, bool isCommand)
+        public byte GetAddressByte(DaliAddressType addressType, byte address, bool isCommand = false)
         {
             // Sets IsValid as a side effect, so an invalid address marks the whole command
             // invalid, not just this byte. On failure the method returns 0.
@@ -1064,7 +1064,7 @@ namespace Torverex.Dali.Engine.Commands
             return isValid;
         }
 
-        public byte GetInpInstanceByte(DaliInpInstanceAddressType instanceType, byte instanceAddress)
+        public byte GetInpInstanceByte(DaliInpInstanceAddressType instanceType, byte instanceAddress = 0)
         {
             IsValid = GenerateInpInstanceByte(instanceType, instanceAddress, out var instanceByte);
 

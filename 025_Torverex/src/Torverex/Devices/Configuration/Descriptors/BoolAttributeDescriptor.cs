@@ -20,7 +20,7 @@ namespace Torverex.Devices.Configuration.Descriptors
         /// </summary>
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
-            return new BoolAttribute(owner, this);
+            return new Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor(owner, this);
         }
     }
 }

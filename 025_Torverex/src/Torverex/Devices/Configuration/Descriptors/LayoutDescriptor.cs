@@ -1,6 +1,4 @@
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
-using Torverex.Devices.Contracts.Internal.Services.ConfigurationImport.XmlSerialization;
-using Torverex.Utils.Delegates;
 
 namespace Torverex.Devices.Configuration.Descriptors
 {

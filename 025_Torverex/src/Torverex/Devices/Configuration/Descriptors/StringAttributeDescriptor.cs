@@ -3,8 +3,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
-using Torverex.Devices.Contracts.Internal.Services.ConfigurationImport.XmlSerialization;
-using Torverex.Utils.Delegates;
 using Torverex.Base.Data.Serialization;
 
 namespace Torverex.Devices.Configuration.Descriptors

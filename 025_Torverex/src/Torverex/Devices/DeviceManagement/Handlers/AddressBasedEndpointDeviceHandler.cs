@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using Torverex.Base.Threading;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Reflection;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
 {

@@ -4,6 +4,9 @@ using Torverex.Base.Threading;
 using Torverex.Dali.Model;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
 {

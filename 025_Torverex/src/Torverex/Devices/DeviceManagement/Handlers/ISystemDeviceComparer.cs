@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Collections.Generic;

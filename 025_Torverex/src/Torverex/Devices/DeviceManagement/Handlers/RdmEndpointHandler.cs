@@ -1,3 +1,7 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Configuration.Accessors;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using Torverex.Base.Threading;

@@ -1,3 +1,6 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Accessors;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Linq;

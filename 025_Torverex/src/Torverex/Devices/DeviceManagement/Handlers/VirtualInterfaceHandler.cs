@@ -1,3 +1,8 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Configuration.Types;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System;

@@ -1,6 +1,10 @@
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using System.Collections.Generic;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
 {

@@ -1,3 +1,4 @@
+using Timer = System.Timers.Timer;
 namespace Torverex.Devices.ENet.Management
 {
     using System;

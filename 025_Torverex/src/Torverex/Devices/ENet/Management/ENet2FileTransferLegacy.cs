@@ -5,6 +5,11 @@ using System.Timers;
 using Torverex.Base.Utils;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Resources;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Timer = System.Timers.Timer;
+using Torverex.Contracts.Internal.EventArgs;
 
 // ReSharper disable InconsistentNaming
 

@@ -6,6 +6,7 @@ using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;
+using Timer = System.Timers.Timer;
 namespace Torverex.Devices.ENet.Management
 {
 	/// <summary>

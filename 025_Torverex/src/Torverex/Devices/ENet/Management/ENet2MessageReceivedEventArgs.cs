@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.ENet.Management
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 
 namespace Torverex.Devices.ENet.Management
 {

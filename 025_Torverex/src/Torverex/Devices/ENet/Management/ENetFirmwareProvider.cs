@@ -11,6 +11,7 @@ using Torverex.Base.Time;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Maxxyz.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.ENet.Management;
 

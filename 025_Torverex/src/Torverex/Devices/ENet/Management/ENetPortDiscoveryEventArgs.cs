@@ -1,4 +1,6 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 
 namespace Torverex.Devices.ENet.Management
 {

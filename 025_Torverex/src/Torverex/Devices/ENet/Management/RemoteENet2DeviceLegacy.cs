@@ -10,6 +10,8 @@ using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using ITimer = Torverex.Base.Timing.ITimer;
 
 namespace Torverex.Devices.ENet.Management
 {

@@ -12,6 +12,7 @@ using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;
+using ITimer = Torverex.Base.Timing.ITimer;
 
 namespace Torverex.Devices.ENet.Management
 {

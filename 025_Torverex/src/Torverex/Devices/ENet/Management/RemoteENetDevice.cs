@@ -8,6 +8,7 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using ITimer = Torverex.Base.Timing.ITimer;
 
 namespace Torverex.Devices.ENet.Management
 {

@@ -1,8 +1,10 @@
 using Torverex.Devices.ENet.Protocol;
 using System;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
 
 namespace Torverex.Devices.ENet.Management
 {
+#if REPEAT_OF_030 // repeat of 030's Enet.Management ENetDiscoveryEvent and ENetFileTransferState, left out
     public enum ENetDiscoveryEvent
     {
         DeviceFound,
@@ -25,6 +27,8 @@ namespace Torverex.Devices.ENet.Management
         Completed,
         Failed
     }
+
+#endif
 
     public interface IInstanceSelectedEventSource
     {

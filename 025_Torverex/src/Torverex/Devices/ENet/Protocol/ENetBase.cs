@@ -63,6 +63,7 @@ namespace Torverex.Devices.ENet.Protocol
 		FathomLuminaire = 0x80 + 0x3
 	};
 
+#if REPEAT_OF_007 // repeat of 007's Torverex.Contracts.Internal.NetworkPortConfiguration, left out
 	/// <summary>
 	/// Art der Netzwerkportkonfiguration
 	/// </summary>
@@ -83,4 +84,5 @@ namespace Torverex.Devices.ENet.Protocol
 		/// </summary>
 		AutoDhcp = 0x3,
 	}
+#endif
 }

@@ -1,3 +1,4 @@
+using Torverex.Devices.Rdm.Structs;
 namespace Torverex.Devices.ENet.Protocol
 {
   internal enum MessageLayer2Dmx : ushort

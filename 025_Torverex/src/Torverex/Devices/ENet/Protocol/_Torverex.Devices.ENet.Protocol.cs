@@ -1,5 +1,6 @@
 using Torverex.Base.Utils;
 using System;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.ENet.Protocol
 {

@@ -3,6 +3,8 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Internal;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
+using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.AnalogIo
 {

@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 
 namespace Torverex.Devices.Interfaces.AnalogIo
 {

@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 namespace Torverex.Devices.Interfaces.AnalogIo
 {
     public interface IAnalogIoInterface : IFunctionalInterface

@@ -3,6 +3,8 @@ using Torverex.Contracts.Internal.Common;
 using Torverex.Dali.Engine;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

@@ -1,5 +1,6 @@
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

@@ -2,6 +2,7 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

@@ -9,6 +9,13 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Properties;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

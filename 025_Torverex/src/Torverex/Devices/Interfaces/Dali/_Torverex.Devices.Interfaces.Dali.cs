@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using Torverex.Dali.Engine;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.DigitalInput
 {

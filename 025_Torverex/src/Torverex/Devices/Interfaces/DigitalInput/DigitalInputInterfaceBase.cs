@@ -4,6 +4,8 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.DigitalInput.Topology;
 using Torverex.Devices.Interfaces.DigitalInput.Topology.Extension;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.DigitalInput
 {

@@ -1,5 +1,6 @@
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.DigitalInput
 {

@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 namespace Torverex.Devices.Interfaces.DigitalInput
 {
 	/// <summary>

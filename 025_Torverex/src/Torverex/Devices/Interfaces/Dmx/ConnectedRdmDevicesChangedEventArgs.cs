@@ -1,6 +1,8 @@
 using System;
 
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {

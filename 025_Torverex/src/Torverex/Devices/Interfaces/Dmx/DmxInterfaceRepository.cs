@@ -11,6 +11,11 @@ using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {
@@ -157,7 +162,7 @@ namespace Torverex.Devices.Interfaces.Dmx
                 if (attribute.Descriptor == DmxBus.AttributeIsEpix)
                 {
                     var bus = (Bus)attribute.Owner;
-                    var isEpix = ((BoolAttribute)attribute).Value;
+                    var isEpix = ((Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor)attribute).Value;
 
                     SystemDevice master = null;
 

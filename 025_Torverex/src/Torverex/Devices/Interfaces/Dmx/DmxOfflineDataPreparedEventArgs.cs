@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {

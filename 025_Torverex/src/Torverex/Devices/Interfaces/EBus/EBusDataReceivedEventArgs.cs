@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
 namespace Torverex.Devices.Interfaces.EBus {
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System;
 
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.Interfaces.EBus {
 

@@ -10,6 +10,12 @@ using System.Linq;
 using System.Timers;
 
 using Torverex.Contracts.Internal;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
+using Timer = System.Timers.Timer;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.EBus {
 	/// <summary>

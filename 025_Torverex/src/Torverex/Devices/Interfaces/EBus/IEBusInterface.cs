@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
 
 namespace Torverex.Devices.Interfaces.EBus
 {

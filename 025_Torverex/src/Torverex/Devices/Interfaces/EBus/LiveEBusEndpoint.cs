@@ -11,6 +11,12 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.EBus.Topology;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.EBus
 {

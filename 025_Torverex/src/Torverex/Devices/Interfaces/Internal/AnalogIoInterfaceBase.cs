@@ -8,6 +8,9 @@ using Torverex.Devices.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Structs;
 using SympholightCore.TiUsb.Interop;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.Internal
 {

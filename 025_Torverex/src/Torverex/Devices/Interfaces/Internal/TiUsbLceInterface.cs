@@ -10,6 +10,9 @@ using Torverex.Devices.Interfaces.Protocols.TiUsb;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Internal
 {

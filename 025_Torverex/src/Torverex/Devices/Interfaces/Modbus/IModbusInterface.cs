@@ -1,4 +1,6 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
 
 namespace Torverex.Devices.Interfaces.Modbus
 {

@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Accessors;
 namespace Torverex.Devices.Interfaces.Modbus
 {
     using Configuration;

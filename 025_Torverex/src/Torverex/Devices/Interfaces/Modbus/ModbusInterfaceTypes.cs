@@ -3,6 +3,7 @@ using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Modbus;
 

@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 namespace Torverex.Devices.Interfaces.Modbus
 {
   using System;

@@ -11,6 +11,8 @@ using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Dmx;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Rdm
 {

@@ -11,6 +11,7 @@ using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Structs;
 using log4net;
+using Torverex.Contracts.Internal.Rdm.Enum;
 
 namespace Torverex.Devices.Interfaces.Rdm
 {

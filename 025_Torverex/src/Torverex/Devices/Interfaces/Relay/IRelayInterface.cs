@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 namespace Torverex.Devices.Interfaces.Relay
 {
 	/// <summary>

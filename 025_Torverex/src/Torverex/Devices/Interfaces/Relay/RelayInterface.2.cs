@@ -36,7 +36,7 @@ namespace Torverex.Devices.Interfaces.Relay
             {
                 for (int index = 0; index < relayBus.Attributes.Count; ++index)
                 {
-                    if (!(relayBus.Attributes[index] is BoolAttribute relay) ||
+                    if (!(relayBus.Attributes[index] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor relay) ||
                         !relay.Descriptor.Identifier.StartsWith(RelayBusInterface.RelayAttributePrefix, StringComparison.Ordinal))
                     {
                         continue;
@@ -100,7 +100,7 @@ namespace Torverex.Devices.Interfaces.Relay
             int mask = 0;
             for (int index = 0; index < configuration.Attributes.Count; ++index)
             {
-                if (!(configuration.Attributes[index] is BoolAttribute relay) || 
+                if (!(configuration.Attributes[index] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor relay) || 
                     !relay.Descriptor.Identifier.StartsWith(RelayBusInterface.RelayAttributePrefix, StringComparison.Ordinal))
                 {
                     continue;

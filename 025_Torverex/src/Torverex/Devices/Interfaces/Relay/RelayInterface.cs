@@ -31,7 +31,7 @@ namespace Torverex.Devices.Interfaces.Relay
             {
                 for (var i = 0; i < interfaceInstance.Attributes.Count; i++)
                 {
-                    if (interfaceInstance.Attributes[i] is BoolAttribute attr && attr.Descriptor.Identifier.StartsWith("RelayValue", StringComparison.Ordinal))
+                    if (interfaceInstance.Attributes[i] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor attr && attr.Descriptor.Identifier.StartsWith("RelayValue", StringComparison.Ordinal))
                         relayCount++;
                 }
             }
@@ -60,7 +60,7 @@ namespace Torverex.Devices.Interfaces.Relay
             // take no bit. Example: relay values true, false, true give bitmask 7 and state 5.
             for (var i = 0; i < relayInterface.Attributes.Count; i++)
             {
-                if (relayInterface.Attributes[i] is BoolAttribute attr && attr.Descriptor.Identifier.StartsWith("RelayValue", StringComparison.Ordinal))
+                if (relayInterface.Attributes[i] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor attr && attr.Descriptor.Identifier.StartsWith("RelayValue", StringComparison.Ordinal))
                 {
                     bitmask |= 1u << relayIndex;
                     state |= (attr.Value ? 1u : 0u) << relayIndex;

@@ -2,6 +2,7 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces;
 using A;
+using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 
 namespace Torverex.Devices.Interfaces.Relay
 {

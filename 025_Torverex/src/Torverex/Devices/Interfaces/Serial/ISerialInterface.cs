@@ -1,4 +1,6 @@
 using Torverex.Base.Data;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 
 namespace Torverex.Devices.Interfaces.Serial
 {

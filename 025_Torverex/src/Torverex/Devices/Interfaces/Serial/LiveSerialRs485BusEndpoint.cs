@@ -20,6 +20,7 @@ using Torverex.Devices.Interfaces.Serial.Topology;
 using log4net;
 using System.ComponentModel;
 using Torverex.Base.Utils;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Serial
 {

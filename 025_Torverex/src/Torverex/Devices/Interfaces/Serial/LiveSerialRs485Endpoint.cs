@@ -17,6 +17,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Interfaces.Serial.Topology;
 using log4net;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Serial
 {

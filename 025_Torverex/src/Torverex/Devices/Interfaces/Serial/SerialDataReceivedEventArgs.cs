@@ -1,5 +1,7 @@
 using System;
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 
 namespace Torverex.Devices.Interfaces.Serial;
 

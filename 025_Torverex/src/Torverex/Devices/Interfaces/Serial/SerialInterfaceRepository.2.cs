@@ -5,6 +5,9 @@ using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Serial.Local;
 using Torverex.Devices.Interfaces.Serial.Topology;
 using Torverex.Devices.Internal;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Serial;
 

@@ -1,3 +1,5 @@
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
 	/// <summary>

@@ -12,6 +12,7 @@ using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Protocols.MDns.Topology;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.SymplTrace {
     internal sealed class LiveSymplTraceController : LiveInterface<string>, IManagedSymplTraceMasterDevice {

@@ -1,3 +1,9 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
+using Torverex.Devices.Configuration.Accessors;
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
     using System;

@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
     using System;

@@ -86,7 +86,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // test. Example: PID 0x8001 is stored as 0x0180 and swaps back to 0x8001. It falls
             // inside the manufacturer-specific range 0x8000–0xFFDF and is rejected for an
             // all-manufacturer broadcast.
-            if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -110,7 +110,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // Manufacturer-specific PIDs are allowed when a concrete manufacturer is targeted,
             // because only that manufacturer's devices receive them.
             if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
-                && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+                && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -133,7 +133,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // The same PID rule applies to unicast: a manufacturer-specific PID is refused only
             // when the manufacturer id is the broadcast id.
             if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
-                && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+                && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -156,7 +156,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             if (command == null) { throw new ArgumentNullException("command"); }
             // The same PID rule as above. This overload also addresses a subdevice.
             if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
-                && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+                && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -182,7 +182,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
 
             // The PID rule is checked against the id as given, before it is copied.
             if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId
-                && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+                && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -470,7 +470,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // methods swap it back to test the manufacturer range.
             return new RdmCommand()
             {
-                Pid = Endian.SwapUInt16(pid),
+                Pid = RdmEndian.SwapUInt16(pid),
                 IsGetCommand = isGetCommand,
                 Payload = payload,
             };
@@ -489,7 +489,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // numeric overload.
             return new RdmCommand()
             {
-                Pid = Endian.SwapUInt16((ushort)pid),
+                Pid = RdmEndian.SwapUInt16((ushort)pid),
                 IsGetCommand = isGetCommand,
                 Payload = payload,
             };

@@ -64,7 +64,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             // The range test uses the swapped Pid, not the raw value. PIDs in 0x8000–0xFFDF are
             // treated as manufacturer-specific and are never allowed in an all-manufacturer
             // broadcast.
-            if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -79,7 +79,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // The block applies only when every manufacturer is addressed. A broadcast limited to
             // one manufacturer may carry that manufacturer's own PIDs.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -93,7 +93,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // A manufacturer id of 0xFFFF counts as broadcast whatever deviceId is, so the
             // manufacturer-PID rule still applies.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -105,7 +105,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -118,7 +118,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             }
 
             // rdmDeviceId must not be null; it is read here without a check.
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 

@@ -69,7 +69,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // Same manufacturer-PID rule as the controller: on the swapped Pid, 0x8000–0xFFDF is
             // refused for an all-manufacturer broadcast.
-            if (Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -85,7 +85,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // Only the all-manufacturer id triggers the block. Broadcasting to one manufacturer's
             // devices may use its specific PIDs.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -99,7 +99,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // An explicit 0xFFFF manufacturer is treated as broadcast even with a concrete
             // deviceId.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -111,7 +111,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -128,7 +128,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("rdmDeviceId");
             }
 
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && Endian.SwapUInt16(command.Pid) >= 0x8000 && Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 

@@ -82,7 +82,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // This check does not depend on the target, so manufacturer-range PIDs are refused for
             // every device sent through this object.
-            if (Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -97,7 +97,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 

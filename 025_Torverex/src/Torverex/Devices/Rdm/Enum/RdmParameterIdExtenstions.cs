@@ -18,7 +18,7 @@ namespace Torverex.Devices.Rdm.Enum
             ushort id = (ushort)pid;
             // On a big-endian host the value is returned unchanged, so calling this twice is not
             // an inverse there.
-            return Endian.IsLittleEndian ? Endian.SwapUInt16(id) : id;
+            return RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(id) : id;
         }
 
         /// <summary>

@@ -97,7 +97,7 @@ namespace Torverex.Devices.Rdm.Logic
                                 if (retUInt16 < 0xFFE0)
                                 {
                                     //swap bytes after all testing is complete
-                                    retVal.Add(Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(retUInt16));
+                                    retVal.Add(Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(retUInt16));
                                 }
                             }
                         }

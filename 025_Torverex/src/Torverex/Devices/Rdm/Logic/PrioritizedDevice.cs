@@ -395,7 +395,7 @@ internal sealed class RdmPortDevice : IDisposable, IRdmControllerDeviceExternalS
             var uniqueId = new RdmUniqueId(outputUniquePacket.Request.RequestStruct.DestinationUid);
             // The sub-device field is held in wire order and is swapped only for display in the
             // log.
-            var responseType =  Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Base.Utils.ByteOrderExtension.ReverseBytes(outputUniquePacket.Request.RequestStruct.SubDevice) : outputUniquePacket.Request.RequestStruct.SubDevice;
+            var responseType =  Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Base.Utils.ByteOrderExtension.ReverseBytes(outputUniquePacket.Request.RequestStruct.SubDevice) : outputUniquePacket.Request.RequestStruct.SubDevice;
 
             // The port is shown counting from 1.
             debugInformation = $"[{outputUniquePacket.PortDevice.RdmControllerDevice.Guid}-{outputUniquePacket.PortDevice.PortId + 1}] ";

@@ -4,6 +4,8 @@ using Torverex.Base.Utils;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic
 {

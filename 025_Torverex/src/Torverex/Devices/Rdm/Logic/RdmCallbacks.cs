@@ -1,5 +1,6 @@
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic
 {

@@ -790,9 +790,9 @@ namespace Torverex.Devices.Rdm.Logic
 			{
 				// The ID did not match a known parameter, so it is taken as arriving in wire byte
 				// order. It is swapped on little-endian hosts before its range is classified.
-				if (Endian.IsLittleEndian)
+				if (RdmEndian.IsLittleEndian)
 				{
-					parameterId = Endian.SwapUInt16(parameterId);
+					parameterId = RdmEndian.SwapUInt16(parameterId);
 				}
 
 				string parameterIdType;

@@ -70,7 +70,7 @@ namespace Torverex.Devices.Rdm.Logic
         {
             // The parameter id goes on the wire most significant byte first; on a little-endian
             // host it is byte-swapped here, e.g. 0x0060 is stored as 0x6000.
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericGetRootCommand genericCommand = new GenericGetRootCommand(rdmDeviceController);
             var request = genericCommand.Clone(uid, null, null, param);
             // Get and set requests get 5 tries of 500 ms each, so a silent device is reported as
@@ -89,7 +89,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void GenericSetUInt16(RdmUniqueId uid, ushort param1, RdmPortDevice rdmDeviceController, ushort param2)
         {
             // Only the parameter id is swapped here; param1 is reordered separately below.
-            param2 = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param2) : param2;
+            param2 = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param2) : param2;
             GenericSetUInt16Command genericUInt16Command = new GenericSetUInt16Command(rdmDeviceController);
             byte[] param1Bytes = new byte[2];
             ByteConversion.GetBytes(param1, param1Bytes, 2);
@@ -107,7 +107,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSetRoot(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetRootCommand genericCommand = new GenericSetRootCommand(rdmDeviceController);
             var request = genericCommand.Clone(uid, null, null, param);
             var outputUniquePacket = new OutputUniqueBranchPacket(request, rdmDeviceController, request.RequestStruct.ParameterId, 5, 500);
@@ -123,7 +123,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericGet(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericGetCommand genericCommand = new GenericGetCommand(rdmDeviceController);
             var request = genericCommand.Clone(uid, null, subdevice, param);
             var outputUniquePacket = new OutputUniqueBranchPacket(request, rdmDeviceController, request.RequestStruct.ParameterId, 5, 500);
@@ -140,7 +140,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericGetWithData(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, byte[] data, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericGetWithDataCommand getCommand = new GenericGetWithDataCommand(rdmDeviceController);
             var request = getCommand.Clone(uid, data, subdevice, param);
             var outputUniquePacket = new OutputUniqueBranchPacket(request, rdmDeviceController, request.RequestStruct.ParameterId, 5, 500);
@@ -157,7 +157,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericGetUInt16(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, ushort value, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericGetWithDataCommand getCommand = new GenericGetWithDataCommand(rdmDeviceController);
             byte[] valueBytes = new byte[2];
             // Unlike GenericSetUInt16, these bytes are passed in the order GetBytes gives them,
@@ -177,7 +177,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSetNoData(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetNoDataCommand genericCommand = new GenericSetNoDataCommand(rdmDeviceController);
             var request = genericCommand.Clone(uid, null, subdevice, param);
             var outputUniquePacket = new OutputUniqueBranchPacket(request, rdmDeviceController, request.RequestStruct.ParameterId, 5, 500);
@@ -194,7 +194,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSet(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, byte[] data, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetCommand setCommand = new GenericSetCommand(rdmDeviceController);
             var request = setCommand.Clone(uid, data, subdevice, param);
             var outputUniquePacket = new OutputUniqueBranchPacket(request, rdmDeviceController, request.RequestStruct.ParameterId, 5, 500);
@@ -211,7 +211,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSet(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, ushort[] data, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetCommand setCommand = new GenericSetCommand(rdmDeviceController);
             // Each ushort takes two bytes, e.g. 3 values give a 6-byte payload; a null array
             // throws before anything is sent.
@@ -238,7 +238,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSet(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, uint[] data, ushort param)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetCommand setCommand = new GenericSetCommand(rdmDeviceController);
             // Each uint takes four bytes in the order GetBytes writes them, e.g. 2 values give 8
             // bytes.
@@ -266,7 +266,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="byteLimit">byteLimit.</param>
         public static void GenericSetString(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, string data, ushort param, int byteLimit)
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetCommand setCommand = new GenericSetCommand(rdmDeviceController);
             var dataBytes = ByteConversion.StringToByteArray(data);
             // A negative limit means the default of 32 bytes; a limit of 0 sends an empty payload.
@@ -322,7 +322,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="param">param.</param>
         public static void GenericSet<T>(RdmUniqueId uid, RdmPortDevice rdmDeviceController, ushort subdevice, T data, ushort param) where T : struct
         {
-            param = Torverex.Devices.Rdm.Logic.Endian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.Endian.SwapUInt16(param) : param;
+            param = Torverex.Devices.Rdm.Logic.RdmEndian.IsLittleEndian == true ? Torverex.Devices.Rdm.Logic.RdmEndian.SwapUInt16(param) : param;
             GenericSetCommand setCommand = new GenericSetCommand(rdmDeviceController);
             // The payload is the struct's marshalled bytes, so field order and packing in T decide
             // the wire layout.

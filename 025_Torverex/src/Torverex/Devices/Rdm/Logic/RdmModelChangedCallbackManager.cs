@@ -6,6 +6,7 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace Torverex.Devices.Rdm.Logic
 {

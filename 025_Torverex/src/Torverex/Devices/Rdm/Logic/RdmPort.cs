@@ -103,7 +103,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             // Pid is held byte-swapped and is swapped back before the range check. After the swap,
             // 0x8000 to 0xFFDF is rejected, so such a command cannot go out to all manufacturers.
-            if (Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -135,7 +135,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -165,7 +165,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -196,7 +196,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -233,7 +233,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(rdmDeviceId));
             }
 
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }

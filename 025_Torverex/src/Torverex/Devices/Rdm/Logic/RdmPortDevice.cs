@@ -344,7 +344,7 @@ namespace Torverex.Devices.Rdm.Logic
                 RdmUniqueId deviceId        = new RdmUniqueId(job.Request.RequestStruct.Destination);
                 // The sub-device index is reversed on little-endian hosts before it goes into the
                 // log text.
-                ushort      subDeviceIndex  = Endian.IsLittleEndian ? job.Request.RequestStruct.SubDeviceIndex.ReverseBytes() : job.Request.RequestStruct.SubDeviceIndex;
+                ushort      subDeviceIndex  = RdmEndian.IsLittleEndian ? job.Request.RequestStruct.SubDeviceIndex.ReverseBytes() : job.Request.RequestStruct.SubDeviceIndex;
 
                 portDesc = $"{{{job.PortDevice.RdmControllerDevice.Guid}}}, Port {job.PortDevice.PortId + 1}";
 

@@ -79,7 +79,7 @@ namespace Torverex.Devices.Rdm.Logic
             // The sub-device index is swapped on little-endian hosts, so BuildRequest receives it
             // in big-endian order. Callers pass it in host order and must not swap it themselves.
             // The same step opens every get and set sender below.
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
 
             // No payload and no request type are given: the PID comes from RdmSuppParamsRequest
             // itself.
@@ -97,7 +97,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendGetParameterDescription(RdmUniqueId deviceCurrentlyDiscovered, ushort pid,
                                                        RdmPortDevice portDevice, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var desc = new RdmGetParamDescRequest(portDevice);
             var bPID = new byte[2];
             ByteConversion.GetBytes(pid, bPID, 2);
@@ -116,7 +116,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <param name="subDeviceIndex">Sub Device Index</param>
         public static void SendGetDeviceInfo(RdmUniqueId id, RdmPortDevice portDevice, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // Like SUPPORTED_PARAMETERS, the PID comes from the request type and no parameter data
             // is sent.
             var rdmRequest = new RdmGetDeviceInfoRequest(portDevice).BuildRequest(id, null, null, subDeviceIndex);
@@ -133,7 +133,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendDefaultGetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                           ushort requestType, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // requestType supplies the PID, and a null payload means no parameter data is sent.
             var rdmRequest = new RdmDefaultGetParameterRequest(portDevice).BuildRequest(id, null, requestType,
                                                                                         subDeviceIndex);
@@ -151,7 +151,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendBytePayloadGetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice, ushort requestType,
                                                               byte[] payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // The payload array is handed to BuildRequest as given, with no length check or byte
             // reordering.
             var rdmRequest = new DefaultBytePayloadGetParameterRequest(portDevice).BuildRequest(id, payload,
@@ -171,7 +171,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendUShortPayloadGetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                                 ushort requestType, ushort payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var req = new DefaultBytePayloadGetParameterRequest(portDevice);
             var requestBytes = new byte[2];
             // The ushort payload goes to BuildRequest in the byte order GetBytes produces, with no
@@ -192,7 +192,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendDefaultSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                           ushort requestType, ushort subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // A SET with no parameter data. Only the PID in requestType and the sub-device index
             // are sent.
             var rdmRequest = new RdmDefaultSetParameterRequest(portDevice).BuildRequest(id, null, requestType, subDeviceIndex);
@@ -210,7 +210,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendBytePayloadSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                               ushort requestType, byte[] payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // Like the byte GET above, the payload is passed through unchanged.
             var rdmRequest = new RdmDefaultPayloadSetParameterRequest(portDevice).BuildRequest(id, payload, requestType,
                                                                                                 subDeviceIndex);
@@ -228,7 +228,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendUShortPayloadSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                                 ushort requestType, ushort[] payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var req = new RdmDefaultPayloadSetParameterRequest(portDevice);
             // Each ushort takes two bytes, with element i at offset 2 * i. For example, three
             // values give a 6-byte payload with the third value at offset 4. An empty array gives
@@ -256,7 +256,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendDWordPayloadSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice,
                                                                ushort requestType, UInt32[] payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var req = new RdmDefaultPayloadSetParameterRequest(portDevice);
             // Each UInt32 takes four bytes, with element i at offset 4 * i. For example, two
             // values give an 8-byte payload with the second value at offset 4. An empty array
@@ -285,7 +285,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendAsciiTextSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice, ushort requestType,
                                                             string payload, UInt16 subDeviceIndex, int maxLength)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var req = new RdmDefaultPayloadSetParameterRequest(portDevice);
             var bytePayload = ByteConversion.StringToByteArray(payload);
             // A negative maxLength falls back to 32 bytes. A maxLength of zero keeps zero bytes,
@@ -317,7 +317,7 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendDateTimeSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice, ushort requestType,
                                                            DateTime payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // Each DateTime field fits its cast: Day, Hour, Minute, Month and Second are at most
             // 59, and Year is at most 9999, which is within ushort. The byte layout on the wire
             // follows the field declaration order of RdmRealTimeClock, not the order of this
@@ -348,7 +348,7 @@ namespace Torverex.Devices.Rdm.Logic
                                                                        ushort requestType, TStructType payload,
                                                                        UInt16 subDeviceIndex) where TStructType : struct
         {
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             var req = new RdmDefaultPayloadSetParameterRequest(portDevice);
             // The payload bytes are whatever StructureToBytes produces from TStructType's layout.
             // Any byte order inside the struct must already be set by the caller.

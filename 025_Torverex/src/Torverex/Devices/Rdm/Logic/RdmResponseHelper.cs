@@ -136,7 +136,7 @@ namespace Torverex.Devices.Rdm.Logic
                             }
 
                             // Bytes of pid are mixed up
-                            resultPidList.Add(Endian.SwapUInt16(pid));
+                            resultPidList.Add(RdmEndian.SwapUInt16(pid));
                         }
                     }
                 }

@@ -1,6 +1,7 @@
 using System;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic
 {

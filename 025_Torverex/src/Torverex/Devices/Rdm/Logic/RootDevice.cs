@@ -137,7 +137,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -162,7 +162,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (Logic.Endian.SwapUInt16(command.Pid) >= 0x8000 && Logic.Endian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }

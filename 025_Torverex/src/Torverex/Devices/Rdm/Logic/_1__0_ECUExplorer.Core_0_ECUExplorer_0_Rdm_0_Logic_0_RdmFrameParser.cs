@@ -7,6 +7,7 @@ using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Structs;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace Torverex.Devices.Rdm.Logic
 {

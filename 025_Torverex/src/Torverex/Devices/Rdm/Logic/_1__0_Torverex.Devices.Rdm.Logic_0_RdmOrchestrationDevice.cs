@@ -15,6 +15,8 @@ using Torverex.Devices.Rdm.Providers;
 using Torverex.Devices.Rdm.Structs;
 using Torverex.Devices.Rdm.Utilities;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
 
 namespace Torverex.Devices.Rdm.Logic
 {

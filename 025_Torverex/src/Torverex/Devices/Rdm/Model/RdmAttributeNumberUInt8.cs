@@ -4,7 +4,7 @@ namespace Torverex.Devices.Rdm.Model
     using System.Collections.Generic;
     using System.Globalization;
     using Torverex.Contracts.Rdm;
-    using Torverex.Common.Rdm.Logic;
+    using Torverex.Devices.Rdm.Logic;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace Torverex.Devices.Rdm.Model
     using System;
     using System.Collections.Generic;
     using Torverex.Devices.Rdm.Enum;
-    using Torverex.Common.Rdm.Logic;
+    using Torverex.Devices.Rdm.Logic;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
 
     /// <summary>

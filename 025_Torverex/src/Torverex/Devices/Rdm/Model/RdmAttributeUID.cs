@@ -2,7 +2,7 @@ namespace Torverex.Devices.Rdm.Model
 {
     using System;
     using Torverex.Contracts.Rdm;
-    using Torverex.Common.Rdm.Logic;
+    using Torverex.Devices.Rdm.Logic;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
     using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 

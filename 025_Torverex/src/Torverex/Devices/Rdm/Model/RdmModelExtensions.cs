@@ -254,7 +254,7 @@ namespace Torverex.Devices.Rdm.Model
             var id = new RdmUniqueId(fr.DeviceId);
             // The received index is in network byte order (big-endian), so it is swapped on
             // little-endian hosts before comparing to 0.
-            var subdeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(fr.SubDeviceIndex) : fr.SubDeviceIndex;
+            var subdeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(fr.SubDeviceIndex) : fr.SubDeviceIndex;
 
             var elementId = ToRootDeviceModelElementId(id, transport);
 

@@ -761,7 +761,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 // The PID was read in network byte order, so it is swapped on little-endian hosts
                 // before the range check and the log. The ranges are: up to 0x7FFF, 0x8000 to
                 // 0xFFDF, and 0xFFE0 and above.
-                if (Endian.IsLittleEndian) parameterId = Endian.SwapUInt16(parameterId);
+                if (RdmEndian.IsLittleEndian) parameterId = RdmEndian.SwapUInt16(parameterId);
 
                 string range;
                 if (parameterId <= 0x7fff)

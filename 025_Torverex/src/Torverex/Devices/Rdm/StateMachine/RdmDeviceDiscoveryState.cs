@@ -707,9 +707,9 @@ namespace Torverex.Devices.Rdm.StateMachine
                 // are swapped before it is classified. For example, 0x8123 falls in 0x8000 to
                 // 0xFFDF and is logged as manufacturer-specific, while 0xFFE0 and above is logged
                 // as reserved.
-                if (Endian.IsLittleEndian)
+                if (RdmEndian.IsLittleEndian)
                 {
-                    parameterId = Endian.SwapUInt16(parameterId);
+                    parameterId = RdmEndian.SwapUInt16(parameterId);
                 }
 
                 string info;

@@ -95,7 +95,7 @@ namespace Torverex.Devices.Rdm.StateMachine
         return;
       }
 
-      ushort responseSubDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmMessage.SubDeviceIndex) : rdmMessage.SubDeviceIndex;
+      ushort responseSubDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmMessage.SubDeviceIndex) : rdmMessage.SubDeviceIndex;
 
       if (responseSubDeviceIndex == 0) // we are talking with the root device itself
       {
@@ -155,7 +155,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     {
       if (rdmMessage.ParameterId == RdmParameterId.DeviceInfo && _subDeviceIndicesBeforeScan.Count > 0)
       {
-        ushort responseSubDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(rdmMessage.SubDeviceIndex) : rdmMessage.SubDeviceIndex;
+        ushort responseSubDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(rdmMessage.SubDeviceIndex) : rdmMessage.SubDeviceIndex;
         if (_subDeviceIndicesBeforeScan.Contains(responseSubDeviceIndex))
         {
           CheckNextKnownSubDevice();

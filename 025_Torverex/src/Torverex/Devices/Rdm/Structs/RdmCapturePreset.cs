@@ -43,32 +43,32 @@ namespace Torverex.Devices.Rdm.Structs
 
         #region Properties
         /// <summary>
-        /// Each field holds the value with its bytes swapped when Endian.IsLittleEndian is true,
+        /// Each field holds the value with its bytes swapped when RdmEndian.IsLittleEndian is true,
         /// e.g. scene 1 (0x0001) is held as 0x0100. The getter swaps back, so callers always see
         /// plain values.
         /// </summary>
         public ushort SceneNumber
         {
-            get { return Endian.IsLittleEndian ? Endian.SwapUInt16(_sceneNumber) : _sceneNumber; }
-            set { _sceneNumber = Endian.IsLittleEndian ? Endian.SwapUInt16(value) : value; }
+            get { return RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(_sceneNumber) : _sceneNumber; }
+            set { _sceneNumber = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(value) : value; }
         }
 
         public ushort FadeUpTime
         {
-            get { return Endian.IsLittleEndian ? Endian.SwapUInt16(_fadeUpTime) : _fadeUpTime; }
-            set { _fadeUpTime = Endian.IsLittleEndian ? Endian.SwapUInt16(value) : value; }
+            get { return RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(_fadeUpTime) : _fadeUpTime; }
+            set { _fadeUpTime = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(value) : value; }
         }
 
         public ushort FadeDownTime
         {
-            get { return Endian.IsLittleEndian ? Endian.SwapUInt16(_fadeDownTime) : _fadeDownTime; }
-            set { _fadeDownTime = Endian.IsLittleEndian ? Endian.SwapUInt16(value) : value; }
+            get { return RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(_fadeDownTime) : _fadeDownTime; }
+            set { _fadeDownTime = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(value) : value; }
         }
 
         public ushort WaitTime
         {
-            get { return Endian.IsLittleEndian ? Endian.SwapUInt16(_waitTime) : _waitTime; }
-            set { _waitTime = Endian.IsLittleEndian ? Endian.SwapUInt16(value) : value; }
+            get { return RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(_waitTime) : _waitTime; }
+            set { _waitTime = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(value) : value; }
         }
         #endregion
     }

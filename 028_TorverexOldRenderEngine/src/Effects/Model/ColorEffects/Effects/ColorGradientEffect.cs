@@ -1,6 +1,6 @@
 namespace Torverex.OldRenderEngine.Effects.Model.ColorEffects.Effects
 {
-    using Torverex.Base.Data.Rendering;
+    using Torverex.Scripting.Compatibility;
     using Torverex.Content.Model;
     using Torverex.Content.Model.Attributes;
     using Torverex.OldRenderEngine.Resources;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Attributes;
 

@@ -1,4 +1,4 @@
-using Torverex.Base.Data.Rendering;
+using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
 using Res = Torverex.OldRenderEngine.ResBinder;
 using ResBinder = Torverex.OldRenderEngine.Effects.Model.ResBinder;

@@ -21,8 +21,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 102 goes to one individual instance only; the group value is read from DTR0,
 			// not from this frame.
 			this.InpOpCode = 102; // Siehe Spec. 9.12.100

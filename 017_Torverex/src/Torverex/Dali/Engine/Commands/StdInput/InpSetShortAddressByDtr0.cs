@@ -18,10 +18,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority2 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpAddressCode = GetAddressByte(addressType, address);
 			// The instance byte addresses all instances because a short address belongs to the
 			// whole device.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 20; // Siehe Spec. 9.12.19.
 		}
 	}

@@ -18,10 +18,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		public InpStartQuiescentMode(DaliAddressType addressType, byte address)
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpAddressCode = GetAddressByte(addressType, address);
 			// Quiescent mode applies to the whole device, so the instance byte is set to all
 			// instances and the instance number 0 has no effect.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 29; // Siehe Spec. 9.12.31.
 		}
 	}

@@ -18,10 +18,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput
 		public InpStopQuiescentMode(DaliAddressType addressType, byte address)
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true, CommandPriority.Priority2, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
+			this.InpAddressCode = GetAddressByte(addressType, address);
 			// The instance byte addresses all instances so the whole device leaves quiescent mode,
 			// matching the start command.
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceBroadcast /* (N.B.) All instances. */, 0);
 			this.InpOpCode = 30; // Siehe Spec. 9.12.32
 		}
 	}

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {

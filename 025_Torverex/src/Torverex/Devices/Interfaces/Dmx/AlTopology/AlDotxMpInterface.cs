@@ -21,6 +21,14 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Dmx.AlTopology
 {

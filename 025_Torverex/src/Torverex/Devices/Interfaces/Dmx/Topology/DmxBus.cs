@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 namespace Torverex.Devices.Interfaces.Dmx.Topology
 {
     using System;

@@ -9,6 +9,7 @@ using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Interfaces.Rdm.RdmRequests;
 using log4net;
 using SympholightCore.TiUsb.Interop;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb
 {

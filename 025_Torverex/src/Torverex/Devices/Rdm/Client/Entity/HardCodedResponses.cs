@@ -1,5 +1,6 @@
 using A;
 using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Client.Entity
 {

@@ -6,6 +6,7 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using System;
 using System.Collections.Generic;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Client.Entity
 {

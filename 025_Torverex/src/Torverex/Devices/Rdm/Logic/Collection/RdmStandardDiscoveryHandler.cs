@@ -12,6 +12,7 @@ using Torverex.Devices.Rdm.Serialization;
 using Torverex.Devices.Rdm.Serialization.ByteArrayReader;
 using Torverex.Devices.Rdm.Structs;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 
 namespace Torverex.Devices.Rdm.Logic.Collection
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic.PamHandlers;
 

@@ -5,6 +5,7 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Exceptions;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic.PamHandlers;
 

@@ -8,6 +8,7 @@ using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Model;
 using System.Linq;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Rdm.Logic.PamHandlers;
 
@@ -98,7 +99,7 @@ internal sealed class RediscoveryHandler : DiscoveryHandler
 		{
 			// The sub-device field is swapped on little-endian hosts because it is held in network
 			// byte order; for example, raw 0x0100 is read as sub-device 1.
-			ushort subDevice = (Endian.IsLittleEndian ? Endian.SwapUInt16(packet.SubDevice) : packet.SubDevice);
+			ushort subDevice = (RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(packet.SubDevice) : packet.SubDevice);
 			if (expectedSubDevices.Contains(subDevice))
 			{
 				ContinueWithNextSubDevice();

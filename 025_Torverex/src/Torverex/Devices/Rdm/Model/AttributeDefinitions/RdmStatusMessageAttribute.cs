@@ -4,7 +4,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
     using System.Collections.Generic;
     using Torverex.Contracts.Rdm;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
-    using Torverex.Common.Rdm.Logic;
+    using Torverex.Devices.Rdm.Logic;
 
     /// <summary>
     /// Text and Base64 forms both come from the wrapper's own ToString(), so changing that method

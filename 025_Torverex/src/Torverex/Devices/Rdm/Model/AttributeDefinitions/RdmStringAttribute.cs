@@ -4,7 +4,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
     using System.Collections.Generic;
     using System.Globalization;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
-    using Torverex.Common.Rdm.Logic;
+    using Torverex.Devices.Rdm.Logic;
 
     /// <summary>
     /// Text form is the stored string itself. The Base64 form encodes the same characters.

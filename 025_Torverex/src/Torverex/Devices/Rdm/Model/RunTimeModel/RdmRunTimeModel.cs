@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Torverex.Devices.Rdm.Enum;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
 
 namespace Torverex.Devices.Rdm.Model.RunTimeModel
 {

@@ -21,6 +21,7 @@ using Torverex.Devices.Rdm.Model.ElementCriteria;
 using Torverex.Devices.Rdm.Parameters;
 using Torverex.Devices.Rdm.Parameters.API;
 using Torverex.Utilities;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Rdm.Model.RunTimeModel
 {

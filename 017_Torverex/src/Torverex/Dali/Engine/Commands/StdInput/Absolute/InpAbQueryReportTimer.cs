@@ -19,8 +19,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 30 also appears as stop quiescent mode, which uses the all-instances code;
 			// here the individual instance code sets them apart.
 			this.InpOpCode = 30; // Siehe Spec. 9.12.30

@@ -27,7 +27,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
             // always treated as an index. Unlike the ballast commands, GetAddressByte is called
             // here without the third argument. The command is sent repeatable at highest priority
             // in a 24-bit frame.
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Address7, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             // Opcode 0x11 makes the device copy DTR0 into its deadtime timer. DTR0 must already
             // hold the value, so a DTR0 write has to be sent before this command.
             InpOpCode = 0x11;

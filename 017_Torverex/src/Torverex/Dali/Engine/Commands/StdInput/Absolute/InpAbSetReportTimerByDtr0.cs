@@ -23,10 +23,10 @@ namespace Torverex.Dali.Engine.Commands.StdInput.Absolute
         {
             //  Set command data
             InpAddressCode = GetAddressByte(addressType, address);
-            // The instance byte uses the 7-bit instance address form. The address byte is built
+            // The instance byte uses the instance number form. The address byte is built
             // without the third GetAddressByte argument that the ballast commands pass. The
             // command is sent in a 24-bit frame at highest priority and marked repeatable.
-            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.Address7, instanceAddress);
+            InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
             // Opcode 0x10 makes the device copy DTR0 into its report timer. The value has to be
             // written to DTR0 first, or the device stores whatever DTR0 held before.
             InpOpCode = 0x10;

@@ -20,8 +20,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 32 acts on one individual instance; query the result with InpOsQueryCatching.
 			this.InpOpCode = 32; // Siehe Spec. 9.12.32
 		}

@@ -20,8 +20,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.OccupancySensor
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 45 reads the value written with opcode 33, so the two must stay paired.
 			this.InpOpCode = 45; // Siehe Spec. 9.12.45
 		}

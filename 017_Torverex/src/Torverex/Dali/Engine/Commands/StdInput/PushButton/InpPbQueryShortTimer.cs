@@ -20,8 +20,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 10 is sent to one individual instance; read the minimum with opcode 11 before
 			// setting a new value.
 			this.InpOpCode = 10; // Siehe Spec. 9.12.10

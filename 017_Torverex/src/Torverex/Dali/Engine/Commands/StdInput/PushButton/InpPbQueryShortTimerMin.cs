@@ -19,8 +19,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 		public InpPbQueryShortTimerMin(DaliAddressType addressType, byte address, byte instanceAddress)
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 11 reads the lower limit that a short timer value written from DTR0 must
 			// respect.
 			this.InpOpCode = 11; // Siehe Spec. 9.12.11

@@ -19,8 +19,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 				CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 1 goes to one individual instance; the value should not be below the minimum
 			// returned by opcode 13.
 			this.InpOpCode = 1; // Siehe Spec. 9.12.1

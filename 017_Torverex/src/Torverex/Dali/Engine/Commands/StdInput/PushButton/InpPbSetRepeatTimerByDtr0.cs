@@ -18,8 +18,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 		public InpPbSetRepeatTimerByDtr0(DaliAddressType addressType, byte address, byte instanceAddress)
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true, CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 2 goes to one individual instance only; the timer value itself is not part of
 			// this frame.
 			this.InpOpCode = 2; // Siehe Spec. 9.12.2

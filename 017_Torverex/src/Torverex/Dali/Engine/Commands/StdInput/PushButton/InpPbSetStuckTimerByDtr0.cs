@@ -19,8 +19,8 @@ namespace Torverex.Dali.Engine.Commands.StdInput.PushButton
 			: base(DaliProtocolType.DaliInput, DaliCommand.QueryMode.Command, true,
 						 CommandPriority.Priority4 /* Configuration Command. */, 0, 24)
 		{
-			this.InpAddressCode = DaliCommand.GetAddressByte(addressType, address);
-			this.InpInstanceCode = DaliCommand.GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
+			this.InpAddressCode = GetAddressByte(addressType, address);
+			this.InpInstanceCode = GetInpInstanceByte(DaliInpInstanceAddressType.InstanceNumber, instanceAddress);
 			// Opcode 3 goes to one individual instance only; the timer value itself is not part of
 			// this frame.
 			this.InpOpCode = 3; // Siehe Spec. 9.12.3

@@ -6,6 +6,7 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.DeviceManagement.Interfaces;
 using Torverex.Devices.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 

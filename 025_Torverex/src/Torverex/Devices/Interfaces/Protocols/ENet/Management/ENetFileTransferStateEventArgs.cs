@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 

@@ -1,5 +1,6 @@
 using System;
 using Torverex.Base.Logging;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 

@@ -12,6 +12,8 @@ using log4net;
 using System;
 using System.Linq;
 using System.Threading;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using ITimer = Torverex.Base.Timing.ITimer;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

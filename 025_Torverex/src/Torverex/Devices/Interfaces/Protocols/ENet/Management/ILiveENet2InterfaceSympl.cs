@@ -1,3 +1,4 @@
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
     using System;

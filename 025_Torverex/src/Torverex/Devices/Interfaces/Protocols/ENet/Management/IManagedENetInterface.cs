@@ -9,6 +9,15 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.Enums;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

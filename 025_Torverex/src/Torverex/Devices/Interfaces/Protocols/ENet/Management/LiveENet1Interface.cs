@@ -13,6 +13,10 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.Devices.SystemDevice.Management;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 

@@ -1,3 +1,6 @@
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
 	using Torverex.Contracts.Internal;

@@ -9,6 +9,13 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.Enums;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

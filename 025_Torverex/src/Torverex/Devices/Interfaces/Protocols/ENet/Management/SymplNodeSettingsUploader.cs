@@ -16,6 +16,10 @@ using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.ENet.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using A;
+using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 

@@ -8,6 +8,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.E
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

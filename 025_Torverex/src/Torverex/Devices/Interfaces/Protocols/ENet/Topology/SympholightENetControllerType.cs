@@ -1,3 +1,5 @@
+using Torverex.Devices.Configuration.Types;
+using Torverex.Devices.Configuration.Attributes;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
 {
 	using Torverex.Devices.Configuration;

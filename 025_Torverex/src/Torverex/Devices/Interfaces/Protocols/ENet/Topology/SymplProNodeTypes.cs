@@ -7,6 +7,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Description;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Dmx.Topology;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 #endregion
 

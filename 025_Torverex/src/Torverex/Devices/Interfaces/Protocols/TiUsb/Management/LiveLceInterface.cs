@@ -5,6 +5,8 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using A;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {

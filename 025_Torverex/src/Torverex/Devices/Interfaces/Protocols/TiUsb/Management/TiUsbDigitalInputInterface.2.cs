@@ -2,6 +2,9 @@ using System;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.DigitalInput;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {

@@ -8,6 +8,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 using Torverex.Devices.Interfaces.Relay.Topology;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Log4Net = log4net.ILog;
+using Torverex.Devices.Contracts.Internal.Interfaces;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {

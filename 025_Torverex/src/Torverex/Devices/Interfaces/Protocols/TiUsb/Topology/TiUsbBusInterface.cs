@@ -1,5 +1,6 @@
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Topology
 {

@@ -6,6 +6,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Interfaces.DigitalInput.Topology;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Relay.Topology;
+using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Topology
 {

@@ -4,6 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Contracts.Internal.Rdm.Enum;
+using Torverex.Devices.Configuration.Accessors;
 
 namespace Torverex.Devices.Interfaces.Rdm.Common.Dmx
 {

@@ -44,7 +44,7 @@ namespace Torverex.Devices.Abstract.Rdm.Internal.Client.Commands
                 {
                     // The sub-device index is stored in big-endian order, so it is swapped on
                     // little-endian hosts.
-                    subDeviceIndex = (Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex);
+                    subDeviceIndex = (RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex);
                     // Payload must be non-null and at most 231 bytes, which also fits the byte
                     // length cast; an empty payload is accepted despite the message text.
                     if (data != null && data.Length >= 0 && data.Length <= 231)

@@ -13,6 +13,8 @@ using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.AnalogIo;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Timer = System.Timers.Timer;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
 {

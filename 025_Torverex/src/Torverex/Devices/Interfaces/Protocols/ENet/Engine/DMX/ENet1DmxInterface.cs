@@ -6,6 +6,7 @@ using Torverex.Devices.ENet;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Structs;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
 {
     /// <summary>

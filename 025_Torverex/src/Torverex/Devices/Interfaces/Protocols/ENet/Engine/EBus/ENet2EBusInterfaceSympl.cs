@@ -10,6 +10,8 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.EBus;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus
 {

@@ -12,6 +12,7 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Relay.Topology;
 
 using Timer = System.Timers.Timer;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay
 {

@@ -36,7 +36,7 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Tasks.Misc
 
             // RDM header fields are big-endian, so on a little-endian host the sub-device index is
             // swapped before it goes into the request.
-            subDeviceIndex = Endian.IsLittleEndian ? Endian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
+            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
 
             // A null payload or one over 231 bytes is rejected, so the length always fits the byte
             // length field passed below.

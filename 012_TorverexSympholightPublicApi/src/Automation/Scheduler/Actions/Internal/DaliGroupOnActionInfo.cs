@@ -1,0 +1,15 @@
+using System;
+using Torverex.Model.Automation.Actions;
+
+namespace Torverex.Sympholight.PublicApi.Automation.Scheduler.Actions.Internal;
+
+/// <summary>
+/// The data of a <see cref="DaliGroupOnAction"/> to create.
+/// </summary>
+public class DaliGroupOnActionInfo : MainActionInfo
+{
+    /// <summary>
+    /// Represents the <seealso cref="DaliGroupBaseAction.DaliGroupIdentifier"/>
+    /// </summary>
+    public Guid DaliGroupIdentifier { get; set; }
+}

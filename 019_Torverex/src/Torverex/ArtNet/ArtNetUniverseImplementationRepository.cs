@@ -1,0 +1,165 @@
+using Torverex.ArtNet.Protocol;
+using Torverex.Devices.Dmx;
+using Torverex.DistributedData;
+using Torverex.Fundamentals.DependencyInjection;
+using Torverex.Fundamentals.Timing;
+using Torverex.Model.Dmx.ArtNet;
+using Microsoft.Extensions.Options;
+
+namespace Torverex.ArtNet;
+
+/// <summary>
+/// Repository of the Art-Net universes this instance outputs or receives. It keeps the open ports,
+/// resolves for each universe its destination address and port, and hands received DMX of input
+/// universes to the <see cref="IDmxInReceiver"/>.
+/// </summary>
+[SingletonService(typeof(ArtNetUniverseImplementationRepository), typeof(DistributedRepository))]
+public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniverseRepository<ArtNetUniverseImplementation>
+{
+    /// <summary>
+    /// Number of 15-bit port-addresses.
+    /// </summary>
+    private const int PortAddressCount = 0x8000;
+
+    private readonly bool[] _dmxInAllowed = new bool[PortAddressCount];
+    private readonly DmxFunctionRepository? _dmxFunctionRepository;
+    private readonly IDmxInReceiver _dmxInReceiver;
+    private readonly object _portsLock = new object();
+    private readonly List<ArtNetPort> _ports = new List<ArtNetPort>();
+    private readonly IDisposable? _optionsReloadToken;
+    private IReadOnlyDictionary<ushort, IReadOnlyList<uint>> _devicesIPsPerUniverse = new Dictionary<ushort, IReadOnlyList<uint>>();
+
+    /// <summary>
+    /// Universes are created by the instances that configure them, so remote requests may create
+    /// and delete them here.
+    /// </summary>
+    public ArtNetUniverseImplementationRepository(InstanceRepositoryPool instanceRepositoryPool, IEnumerable<FunctionRepository> functionRepositories,
+        IDmxInReceiver dmxInReceiver, IOptionsMonitor<ArtNetOptions> options)
+        : this(instanceRepositoryPool, functionRepositories?.ToArray() ?? Array.Empty<FunctionRepository>(), dmxInReceiver, options)
+    {
+    }
+
+    private ArtNetUniverseImplementationRepository(InstanceRepositoryPool instanceRepositoryPool, FunctionRepository[] functionRepositories,
+        IDmxInReceiver dmxInReceiver, IOptionsMonitor<ArtNetOptions> options)
+        : base(instanceRepositoryPool, functionRepositories, false)
+    {
+        _dmxFunctionRepository = functionRepositories.OfType<DmxFunctionRepository>().FirstOrDefault();
+        _dmxInReceiver = dmxInReceiver;
+        ApplyOptions(options.CurrentValue);
+        _optionsReloadToken = options.OnChange(ApplyOptions);
+    }
+
+    /// <summary>
+    /// Adds an opened port and re-resolves every universe, which may now reach its device through it.
+    /// </summary>
+    internal void AddPort(ArtNetPort port)
+    {
+        lock (_portsLock)
+        {
+            _ports.Add(port);
+        }
+        ResolveIpAndPortForAllUniverses();
+    }
+
+    /// <summary>
+    /// Removes a port before it is disposed; universes sending through it are resolved again.
+    /// </summary>
+    internal void RemovePort(ArtNetPort port)
+    {
+        lock (_portsLock)
+        {
+            _ports.Remove(port);
+        }
+        ResolveIpAndPortForAllUniverses();
+    }
+
+    internal void ResolveIpAndPortForAllUniverses()
+    {
+        foreach (var universe in Objects)
+        {
+            ResolveUniverseIpAndPort(universe);
+        }
+    }
+
+    /// <summary>
+    /// The destination is the universe's unicast address, else the one device that outputs the
+    /// universe, else (0) the subnet broadcast. The port is the one whose subnet holds the
+    /// destination; null sends through the default port.
+    /// </summary>
+    internal void ResolveUniverseIpAndPort(ArtNetUniverseImplementation universe)
+    {
+        var ip = universe.UnicastIp;
+        if (ip == 0 && universe.UniverseId >= 0 && _devicesIPsPerUniverse.TryGetValue((ushort)universe.UniverseId, out var deviceIps) && deviceIps.Count == 1)
+        {
+            ip = deviceIps[0];
+        }
+
+        ArtNetPort? port = null;
+        if (ip != 0)
+        {
+            lock (_portsLock)
+            {
+                port = _ports.FirstOrDefault(p => (ip & p.SubnetMask) == (p.IpAddress & p.SubnetMask));
+            }
+        }
+
+        universe.ResolvedOutputIp = ip;
+        universe.Port = port;
+    }
+
+    internal void UpdateDevicesIPsPerUniverse(IReadOnlyDictionary<ushort, IReadOnlyList<uint>> devicesIPsPerUniverse)
+    {
+        _devicesIPsPerUniverse = devicesIPsPerUniverse;
+        ResolveIpAndPortForAllUniverses();
+    }
+
+    /// <summary>
+    /// Turns the reception of a port-address on or off; it stays on while any input universe uses it.
+    /// </summary>
+    internal void AllowDmxIn(int universe, bool isAllowed)
+    {
+        if (universe < 0 || universe >= PortAddressCount)
+        {
+            return;
+        }
+        _dmxInAllowed[universe] = isAllowed || Objects.Any(u => u.IsInput && u.UniverseId == universe);
+    }
+
+    /// <summary>
+    /// Hands the data of a received ArtDmx of an input universe to the DMX input receiver.
+    /// </summary>
+    internal void HandleDmxIn(ArtDmx* artDmx)
+    {
+        var universe = artDmx->PortAddress;
+        if (!_dmxInAllowed[universe])
+        {
+            return;
+        }
+        var length = Math.Min((artDmx->LengthHigh << 8) | artDmx->LengthLow, ArtDmx.MaxDataLength);
+        _dmxInReceiver.HandleReceivedFrame(universe, HighResolutionCounter.Microseconds, 0, length, artDmx->Data);
+    }
+
+    ///<inheritdoc/>
+    protected override ArtNetUniverseImplementation Construct(string type, string identifier) => new ArtNetUniverseImplementation(this, _dmxFunctionRepository, type, identifier);
+
+    ///<inheritdoc/>
+    protected override void OnObjectCreated(ArtNetUniverseImplementation newObject)
+    {
+        AllowDmxIn(newObject.UniverseId, newObject.IsInput);
+        ResolveUniverseIpAndPort(newObject);
+    }
+
+    ///<inheritdoc/>
+    protected override void OnObjectDeleted(ArtNetUniverseImplementation oldObject)
+    {
+        oldObject.Dispose();
+        AllowDmxIn(oldObject.UniverseId, false);
+    }
+
+    private static void ApplyOptions(ArtNetOptions options)
+    {
+        ArtNetUniverseImplementation.SendDmxSync = options.SendDmxSync;
+        ArtNetUniverseImplementation.UseOptimizedTiming = options.UseOptimizedTiming;
+        ArtNetUniverseImplementation.ForceDmxBroadcast = options.ForceDmxBroadcast;
+    }
+}

@@ -1,0 +1,19 @@
+namespace Torverex.OldRenderEngine
+{
+    /// <summary>
+    /// Stand-in for the assembly's hidden string holder <c>OYE</c>. The original strings are not
+    /// available; each key yields a fixed placeholder made from the key, never the original text.
+    /// </summary>
+    internal static class OYE
+    {
+        /// <summary>
+        /// Gets the placeholder for the given key.
+        /// </summary>
+        /// <param name="key">The key of the string.</param>
+        /// <returns>"str_" followed by the key.</returns>
+        public static string H(int key)
+        {
+            return "str_" + key;
+        }
+    }
+}

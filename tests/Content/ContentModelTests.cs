@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Torverex.Content.Model;
+using Torverex.Content.Model.ColorEffects.Effects;
+using Torverex.Content.Model.IntensityEffects.Effects;
+using Torverex.Scripting.Compatibility;
+using Xunit;
+
+namespace Torverex.Tests.Content
+{
+    public class ContentModelTests
+    {
+        /// <summary>Runtime object of any content type, as the engine's factories build them.</summary>
+        private sealed class GenericRuntimeObject : RuntimeContentObject
+        {
+            public GenericRuntimeObject(RuntimeContent owner, ContentObjectType type, Guid id, object designTimeObjectIdentificator)
+                : base(owner, type, id, designTimeObjectIdentificator)
+            {
+            }
+
+            public int ChangeCount { get; private set; }
+
+            protected override void OnPropertyChanged(RuntimeProperty property)
+            {
+                base.OnPropertyChanged(property);
+                ChangeCount++;
+            }
+        }
+
+        private sealed class GenericFactory : ContentObjectFactory
+        {
+            public GenericFactory(ContentObjectType type) : base(type)
+            {
+            }
+
+            public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
+            {
+                return new GenericRuntimeObject(owner, ManufacturedType, id, designTimeObjectIdentificator);
+            }
+        }
+
+        private static ValueTypePropertyDescriptor<T> ValueOf<T>(ContentClass contentClass)
+        {
+            return contentClass.Properties.OfType<ValueTypePropertyDescriptor<T>>().Single();
+        }
+
+        private static RuntimeContent RuntimeFor(params ContentObjectType[] types)
+        {
+            var runtime = new RuntimeContent();
+            foreach (var type in types)
+            {
+                runtime.Register(new GenericFactory(type));
+            }
+
+            return runtime;
+        }
+
+        [Fact]
+        public void EffectPropertiesAreSetAtDesignTimeAndReachTheRuntimeObject()
+        {
+            var content = new DesignTimeContent("Show");
+            var color = content.CreateObject(SolidColorEffect.Type2D);
+            var intensity = content.CreateObject(SolidIntensityEffect.Type1D);
+            var colorValue = ValueOf<ProPhotoColor>(SolidColorEffect.Class2D);
+            var intensityValue = ValueOf<HdrIntensity>(SolidIntensityEffect.Class1D);
+
+            Assert.Equal(ProPhotoColors.Black, color.GetPropertyValue(colorValue));
+            Assert.Equal(HdrIntensity.Full, intensity.GetPropertyValue(intensityValue));
+
+            var red = new ProPhotoColor(1f, 0f, 0f, 1f);
+            color.SetPropertyValue(colorValue, red);
+            color.SetPropertyValue(BaseContentClass.PropertyIdentifier, "RedWash");
+            Assert.True(content.IsDirty);
+            Assert.Same(color, content.GetObjectByIdentifier("RedWash"));
+            Assert.Equal(2, content.GetElementsByClass(SolidChannelValueEffect.Class).Count);
+
+            var runtime = RuntimeFor(SolidColorEffect.Type2D, SolidIntensityEffect.Type1D);
+            var runtimeColor = runtime.EnforceInstance(color);
+            Assert.IsType<GenericRuntimeObject>(runtimeColor);
+            Assert.Equal(color.ID, runtimeColor.ID);
+            Assert.Equal(red, runtimeColor.GetPropertyValue(colorValue));
+            Assert.Equal("RedWash", runtimeColor.Identifier);
+            Assert.Same(runtimeColor, runtime.GetObjectByIdentifier("RedWash"));
+            Assert.Same(runtimeColor, runtime.EnforceInstance(color));
+        }
+
+        [Fact]
+        public void TextValuesParseThroughThePropertyType()
+        {
+            var content = new DesignTimeContent("Show");
+            var intensity = content.CreateObject(SolidIntensityEffect.Type1D);
+            var property = intensity.GetProperty(ValueOf<HdrIntensity>(SolidIntensityEffect.Class1D));
+
+            string text = property.GetTextValue();
+            Assert.False(string.IsNullOrEmpty(text));
+            Assert.False(property.TryParse("not an intensity"));
+            Assert.Equal(HdrIntensity.Full, property.Value);
+            Assert.True(property.TryParse(text));
+        }
+
+        [Fact]
+        public void SequenceWithCuesInAMutexGroupBuildsItsRuntimeObjects()
+        {
+            var content = new DesignTimeContent("Show");
+            var sequence = content.CreateObject(Sequence.Type);
+            var first = content.CreateObject(SequenceCue.Type);
+            var second = content.CreateObject(SequenceCue.Type);
+            first.SetPropertyValue(SequenceCue.PropertyLength, 5000000L);
+            second.SetPropertyValue(SequenceCue.PropertyFadeInTime, 2000000L);
+            sequence.SetPropertyValue(Sequence.PropertyCues, new CollectionPropertyValue<DesignTimeContentObject>(new[] { first, second }));
+            sequence.SetPropertyValue(Sequence.PropertyExcludeCollection, 3);
+            var group = content.CreateObject(MutexGroup.Type);
+            group.SetPropertyValue(MutexGroup.PropertyDescriptorMutexId, 3);
+            group.SetPropertyValue(MutexGroup.PropertySequences, new CollectionPropertyValue<DesignTimeContentObject>(new[] { sequence }));
+
+            Assert.Equal(100.0f, sequence.GetPropertyValue(Sequence.PropertyOpacity));
+            Assert.True(sequence.GetPropertyValue(Sequence.PropertyLoop));
+            Assert.Equal(2, first.InternalReferenceCount + second.InternalReferenceCount);
+
+            var runtime = RuntimeFor(Sequence.Type, SequenceCue.Type, MutexGroup.Type);
+            var runtimeGroup = runtime.EnforceInstance(group);
+            var runtimeSequence = runtimeGroup.GetPropertyValue(MutexGroup.PropertySequences).Single();
+            Assert.Equal(sequence.ID, runtimeSequence.ID);
+            var cues = runtimeSequence.GetPropertyValue(Sequence.PropertyCues);
+            Assert.Equal(new[] { first.ID, second.ID }, cues.Select(c => c.ID));
+            Assert.Equal(5000000L, cues[0].GetPropertyValue(SequenceCue.PropertyLength));
+            Assert.Equal(3, runtime.GetAllInstances(SequenceCue.Class).Count + runtime.GetAllInstances(MutexGroup.Class).Count);
+
+            runtimeSequence.SetPropertyValue(Sequence.PropertyOpacity, 50f);
+            Assert.Equal(1, ((GenericRuntimeObject)runtimeSequence).ChangeCount);
+        }
+
+        [Fact]
+        public void CleanupRemovesOnlyObjectsThatNothingReaches()
+        {
+            var content = new DesignTimeContent("Show");
+            var sequence = content.CreateObject(Sequence.Type);
+            var cue = content.CreateObject(SequenceCue.Type);
+            var loose = content.CreateObject(SequenceCue.Type);
+            sequence.SetPropertyValue(Sequence.PropertyCues, new CollectionPropertyValue<DesignTimeContentObject>(new[] { cue }));
+            cue.Release();
+            loose.Release();
+            var removed = new List<Guid>();
+            content.CleanupFinished += (s, e) => removed.AddRange(e.Items);
+
+            content.Cleanup();
+
+            Assert.Equal(new[] { loose.ID }, removed);
+            Assert.Same(cue, content.Find(cue.ID));
+            Assert.Null(content.Find(loose.ID));
+        }
+
+        [Fact]
+        public void PropertyChangeEventsSeeOldValueBeforeAndNewValueAfter()
+        {
+            var content = new DesignTimeContent("Show");
+            var cue = content.CreateObject(SequenceCue.Type);
+            var seen = new List<string>();
+            content.PropertyChanging += (s, e) => seen.Add("changing " + e.Property.Value);
+            content.PropertyChanged += (s, e) => seen.Add("changed " + e.Property.Value);
+
+            cue.SetPropertyValue(SequenceCue.PropertyLength, 42L);
+            cue.SetPropertyValue(SequenceCue.PropertyLength, 42L);
+
+            Assert.Equal(new[] { "changing " + SequenceCue.PropertyLength.InitialValue, "changed 42" }, seen);
+        }
+    }
+}
