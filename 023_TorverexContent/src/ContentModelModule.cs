@@ -26,7 +26,7 @@ namespace Torverex.Content
             // the local root's "MediaLibrary" folder with no versioned subpath.
             builder.Register(c =>
                              { return new MediaManager(
-                                 c.Resolve<IPathHelper>().GetPath(RootPathKind.Local, VersionedPath.None, "MediaLibrary")); })
+                                 c.Resolve<IPathHelper>().GetPath(RootPathKind.LocalData, VersionedPath.None, "MediaLibrary")); })
             .SingleInstance();
 
 

@@ -15,6 +15,12 @@ namespace License {
     internal class LicenseManager : ILicenseManager, IDisposable {
         #region private fields
 
+        // The tiers of this manager on the levels of the protection service, in their order:
+        // demo mode and no licence are below the lowest tier.
+        private const LicenseLevel Lite = LicenseLevel.FullLicense;
+        private const LicenseLevel Pro = LicenseLevel.FullLicenseContentManagementSystem;
+        private const LicenseLevel Standard = LicenseLevel.DeveloperLicense;
+
         private readonly IProtectionService _protectionService;
         private readonly HashSet<LicenseOptions> _scriptingLicenses;
         private readonly HashSet<LicenseOptions> _restLicenses;
@@ -63,9 +69,9 @@ namespace License {
                 throw new ArgumentNullException(nameof(methodBase));
             }
 
-            // GetCustomAttributes also matches both derived attributes, so a Rest marker and a
+            // GetCustomAttributes also matches every derived attribute, so a Rest marker and a
             // Script marker are read alike and checked against whichever api is passed.
-            var attribute = (GenericLicenseAttribute[])methodBase.GetCustomAttributes(typeof(GenericLicenseAttribute));
+            var attribute = (LicenseAttribute[])methodBase.GetCustomAttributes(typeof(LicenseAttribute));
 
             //check method attributes
             if (attribute.Length == 1) {
@@ -76,7 +82,7 @@ namespace License {
             }
 
             //check attribute on class
-            attribute = (GenericLicenseAttribute[])methodBase.DeclaringType?.GetCustomAttributes(typeof(GenericLicenseAttribute));
+            attribute = (LicenseAttribute[])methodBase.DeclaringType?.GetCustomAttributes(typeof(LicenseAttribute));
             if (attribute != null && attribute.Length == 1) {
                 if (!HasLicense(api, attribute[0].LicenseOptions)) {
                     throw new AccessViolationException("You have not the required permissions for this class: " + methodBase.DeclaringType.Name);
@@ -109,7 +115,7 @@ namespace License {
         #region private methods
 
         /// <summary>
-        /// The scripting interface always gets the five base features, even below Lite, while the
+        /// The scripting interface always gets the base features, even below Lite, while the
         /// web interface gets nothing below Lite. Tier comparisons rely on the enum's numeric
         /// order.
         /// </summary>
@@ -118,27 +124,29 @@ namespace License {
                 // Clearing first drops features when the tier goes down, e.g. Pro to Lite removes
                 // Alarmhandling.
                 _restLicenses.Clear();
-                if (level >= LicenseLevel.Lite) {
+                if (level >= Lite) {
+                    _restLicenses.Add(LicenseOptions.None);
                     _restLicenses.Add(LicenseOptions.Device);
                     _restLicenses.Add(LicenseOptions.Alarm);
                     _restLicenses.Add(LicenseOptions.History);
                     _restLicenses.Add(LicenseOptions.Recording);
                     _restLicenses.Add(LicenseOptions.Enduro);
                 }
-                if (level >= LicenseLevel.Pro) {
+                if (level >= Pro) {
                     _restLicenses.Add(LicenseOptions.Alarmhandling);
                 }
 
                 _scriptingLicenses.Clear();
+                _scriptingLicenses.Add(LicenseOptions.None);
                 _scriptingLicenses.Add(LicenseOptions.Device);
                 _scriptingLicenses.Add(LicenseOptions.Alarm);
                 _scriptingLicenses.Add(LicenseOptions.History);
                 _scriptingLicenses.Add(LicenseOptions.Recording);
                 _scriptingLicenses.Add(LicenseOptions.Enduro);
-                if (level >= LicenseLevel.Pro) {
+                if (level >= Pro) {
                     _scriptingLicenses.Add(LicenseOptions.Alarmhandling);
                 }
-                if (level >= LicenseLevel.Standard) {
+                if (level >= Standard) {
                     _scriptingLicenses.Add(LicenseOptions.ManagementApi);
                 }
             }

@@ -23,15 +23,15 @@ namespace SympholightConsole {
 
         /// <summary>
         /// Checked again on every read, with no caching. The server marker wins over the mini
-        /// marker, and when neither file is present the result is SymplCore.
+        /// marker, and when neither file is present the result is Server.
         /// </summary>
         public SympholightHardwareBase HardwareBase {
             get {
-                SympholightHardwareBase hardwareBase = SympholightHardwareBase.SymplCore;
+                SympholightHardwareBase hardwareBase = SympholightHardwareBase.Server;
                 if (File.Exists("/etc/torverex/SymplCoreS")) {
-                    hardwareBase = SympholightHardwareBase.SymplCoreServer;
+                    hardwareBase = SympholightHardwareBase.SymplCoreS;
                 } else if (File.Exists("/etc/torverex/SymplCoreM")) {
-                    hardwareBase = SympholightHardwareBase.SymplCoreMini;
+                    hardwareBase = SympholightHardwareBase.SymplCoreM;
                 }
 
                 return hardwareBase;
@@ -44,6 +44,6 @@ namespace SympholightConsole {
         /// Resolved through the path helper on every access, so it follows whatever data root the
         /// helper was built with.
         /// </summary>
-        public string ConfigurationPath => _pathHelper.GetPath(RootPathKind.Data, VersionedPath.Versioned, "CoreSettings.xml");
+        public string ConfigurationPath => _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml");
     }
 }

@@ -76,7 +76,24 @@ namespace SympholightCore
                                       p.Named<string>("commonRootDirectory"),
                                       p.Named<string>("settingsRootDirectory"),
                                       p.Named<string>("dataRootDirectory"));
-                              }).As<IPathHelper>().SingleInstance();
+                              }).As<IPathHelper>().As<Torverex.Base.Utils.IPathHelper>().SingleInstance();
+
+            // A second launch hands its command line to the running instance through this.
+            builder.RegisterType<SingleInstanceControl>()
+                   .As<Torverex.Base.SingleInstance.ISingleInstanceControl>()
+                   .AsSelf()
+                   .SingleInstance();
+
+            // The core's pool of distributed repositories; its show-saved repositories are an
+            // editable model of the show.
+            builder.RegisterType<Torverex.DistributedData.NetFramework.DataHubClient>()
+                   .As<Torverex.DistributedData.InstanceRepositoryPool>()
+                   .AsSelf()
+                   .SingleInstance();
+
+            builder.RegisterType<Torverex.DistributedData.NetFramework.ServiceRunner>()
+                   .AsSelf()
+                   .SingleInstance();
 
             builder.RegisterType<SympholightConfiguration>()
                       .As<ISympholightConfigurationInternal, ISympholightConfiguration>()
@@ -142,7 +159,7 @@ namespace SympholightCore
                                      c.Resolve<ArtNetUniverseRepositorySympholight>(),
                                      c.Resolve<StreamingAcnUniverseRepositorySympholight>(),
                                      c.Resolve<SequenceRepositorySympholight>(),
-                                     createRuntimeWorkflowModel: !(c.Resolve<IPlatformInformation>().HardwareBase.HasFlag(SympholightHardwareBase.SympholightServer)));
+                                     createRuntimeWorkflowModel: !(c.Resolve<IPlatformInformation>().HardwareBase.HasFlag(SympholightHardwareBase.Server)));
                              }).SingleInstance();
 
             // The lifetime manager is set in OnActivated rather than passed to the constructor,

@@ -56,11 +56,11 @@ namespace SympholightCore
                 {
                     case SympholightHardwareBase.AppsSympholight:
                         return "e:cue Sympholight Application";
-                    case SympholightHardwareBase.AppsLce:
+                    case SympholightHardwareBase.Lce2:
                         return "e:cue LCE";
                     case SympholightHardwareBase.AppsSympholightTestAdapter:
                         return "e:cue Sympholight Test Adapter UI";
-                    case SympholightHardwareBase.SympholightServer:
+                    case SympholightHardwareBase.Server:
                         return "e:cue Sympholight Server";
                     case SympholightHardwareBase.SymplCoreS:
                         return "e:cue SYMPL Core S";

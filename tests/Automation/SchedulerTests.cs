@@ -172,16 +172,19 @@ namespace Torverex.Tests.Automation
         public async Task DailyRepeatsEvery24HoursTimesDayPeriod()
         {
             await using var host = await AutomationHost.StartAsync();
-            var schedulerEvent = NewEvent(host, Period.Daily, e => e.DayPeriod = 1);
+            var begin = DateTime.Today.AddDays(1).AddHours(6);
+            var daily = NewEvent(host, Period.Daily, e => { e.BeginDateTime = begin; e.DayPeriod = 1; });
+            var everyThirdDay = NewEvent(host, Period.Daily, e => { e.BeginDateTime = begin; e.DayPeriod = 3; });
 
-            var trigger = Assert.IsAssignableFrom<IDailyTimeIntervalTrigger>(await BeginTriggerOf(host, schedulerEvent));
-            Assert.Equal(24, trigger.RepeatInterval);
-            Assert.Equal(IntervalUnit.Hour, trigger.RepeatIntervalUnit);
+            var trigger = Assert.IsAssignableFrom<ICalendarIntervalTrigger>(await BeginTriggerOf(host, daily));
+            Assert.Equal(1, trigger.RepeatInterval);
+            Assert.Equal(IntervalUnit.Day, trigger.RepeatIntervalUnit);
 
-            schedulerEvent.DayPeriod = 3;
-            schedulerEvent.Commit();
-            var threeDays = Assert.IsAssignableFrom<IDailyTimeIntervalTrigger>(schedulerEvent.GetBeginTrigger());
-            Assert.Equal(72, threeDays.RepeatInterval);
+            var third = Assert.IsAssignableFrom<ICalendarIntervalTrigger>(await BeginTriggerOf(host, everyThirdDay));
+            Assert.Equal(3, third.RepeatInterval);
+            var first = third.GetFireTimeAfter(DateTimeOffset.Now)!.Value;
+            Assert.Equal(new DateTimeOffset(begin), first);
+            Assert.Equal(TimeSpan.FromHours(72), third.GetFireTimeAfter(first)!.Value - first);
         }
 
         [Fact]
@@ -229,6 +232,8 @@ namespace Torverex.Tests.Automation
 
             var end = await host.Quartz.Scheduler.GetTrigger(new TriggerKey("End", schedulerEvent.Identifier));
             Assert.Equal(fireTime.AddMinutes(90).UtcDateTime, end.StartTimeUtc.UtcDateTime, TimeSpan.FromSeconds(1));
+            // the recurring begin trigger stays scheduled beside the end trigger
+            Assert.NotNull(await BeginTriggerOf(host, schedulerEvent));
         }
 
         [Fact]
@@ -242,7 +247,7 @@ namespace Torverex.Tests.Automation
             schedulerEvent.Period = Period.Daily;
             schedulerEvent.DayPeriod = 1;
             schedulerEvent.Commit();
-            Assert.IsAssignableFrom<IDailyTimeIntervalTrigger>(await BeginTriggerOf(host, schedulerEvent));
+            Assert.IsAssignableFrom<ICalendarIntervalTrigger>(await BeginTriggerOf(host, schedulerEvent));
 
             Assert.True(host.Events.DeleteEvent(schedulerEvent));
             Assert.False(await host.Quartz.Scheduler.CheckExists(jobKey));

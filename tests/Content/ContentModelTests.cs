@@ -125,10 +125,14 @@ namespace Torverex.Tests.Content
             var cues = runtimeSequence.GetPropertyValue(Sequence.PropertyCues);
             Assert.Equal(new[] { first.ID, second.ID }, cues.Select(c => c.ID));
             Assert.Equal(5000000L, cues[0].GetPropertyValue(SequenceCue.PropertyLength));
+            Assert.Null(cues[1].GetProperty(SequenceCue.PropertyFadeInTime));
             Assert.Equal(3, runtime.GetAllInstances(SequenceCue.Class).Count + runtime.GetAllInstances(MutexGroup.Class).Count);
 
+            int changesAfterInitialize = ((GenericRuntimeObject)runtimeSequence).ChangeCount;
             runtimeSequence.SetPropertyValue(Sequence.PropertyOpacity, 50f);
-            Assert.Equal(1, ((GenericRuntimeObject)runtimeSequence).ChangeCount);
+            runtimeSequence.SetPropertyValue(Sequence.PropertyOpacity, 50f);
+            Assert.Equal(changesAfterInitialize + 1, ((GenericRuntimeObject)runtimeSequence).ChangeCount);
+            Assert.Equal(100.0f, sequence.GetPropertyValue(Sequence.PropertyOpacity));
         }
 
         [Fact]

@@ -18,15 +18,7 @@ namespace Torverex.Tests.Content
 
         public MediaLibraryTests()
         {
-            AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);
-            // The media classes log into named log4net repositories that the host creates.
-            foreach (string repository in new[] { "VideoEditingSession", "TORVEREX.MediaLibrary.Util" })
-            {
-                if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                {
-                    log4net.LogManager.CreateRepository(repository);
-                }
-            }
+            ContentTestSetup.Prepare();
 
             Directory.CreateDirectory(_root);
         }
@@ -51,7 +43,7 @@ namespace Torverex.Tests.Content
         private static IMediaLibraryImageItemInternal Import(MediaManager manager, string imagePath)
         {
             Guid folder = manager.CreatePath("Stage/Backgrounds", MediaFileType.Image);
-            return (IMediaLibraryImageItemInternal)manager.Add(manager, Guid.NewGuid(), imagePath, folder, MediaTopologyType.File, MediaFileType.Image);
+            return (IMediaLibraryImageItemInternal)manager.Add(manager, Path.GetFileNameWithoutExtension(imagePath), imagePath, folder, MediaTopologyType.File, MediaFileType.Image);
         }
 
         [Fact]

@@ -89,6 +89,32 @@ namespace Torverex.Tests.Controller
         }
 
         /// <summary>
+        /// A universe without unicast address that exactly one discovered node outputs is sent to
+        /// that node.
+        /// </summary>
+        [Fact]
+        public unsafe void UniverseOfOneDiscoveredNodeIsSentToTheNode()
+        {
+            using var host = new ControllerHost();
+            using var capture = new LoopbackCapture(6454);
+            host.StartArtNet();
+            using var node = new StandInNode("127.0.0.2");
+            var universe = CreateUniverse(host, "u3", 0x0105, dataLength: 2);
+
+            node.Send(ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105));
+            Assert.NotNull(WaitUntil(() => universe.ResolvedOutputIp == node.UnicastIp ? universe : null));
+
+            var data = new byte[] { 200, 100 };
+            fixed (byte* pointer = data)
+            {
+                Assert.True(((IDmxOutputDevice)universe).ScheduleNextFrame(pointer, new[] { 0 }, new byte[] { 0 }, HighResolutionCounter.Microseconds, 1));
+            }
+            var dmx = capture.WaitFor(p => p.OpCode == 0x5000);
+            Assert.NotNull(dmx);
+            Assert.Equal(node.Address, dmx.Destination);
+        }
+
+        /// <summary>
         /// The service polls every 2.75 s on its ports.
         /// </summary>
         [Fact]
@@ -133,6 +159,7 @@ namespace Torverex.Tests.Controller
             Assert.Equal(0x1234, device.OemCode);
             Assert.Equal(new ushort[] { 0x0105 }, device.OutputPortUniverses);
             Assert.Contains(host.Mqtt.Published, m => m.Topic == $"art_net_devices/{node.UnicastIp}/ip" && m.Payload == "127.0.0.2" && m.Feature == LicensableFeatures.RuntimeCore);
+            Assert.All(host.Mqtt.Published.Where(m => m.Topic.StartsWith("art_net_devices/")), m => Assert.Equal(LicensableFeatures.RuntimeCore, m.Feature));
 
             // Each poll that the controller itself sends (heard from its own address) ages the device.
             using var self = new StandInNode("127.0.0.1");

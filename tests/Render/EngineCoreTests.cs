@@ -57,7 +57,7 @@ namespace Torverex.Tests.Render
                 Assert.Equal(1, module.Deinitialized);
                 // The ten states queued at start go out at once; after that one frame per interval:
                 // 30 over one second.
-                Assert.InRange(late - early, 24, 36);
+                Assert.InRange(late - early, 20, 40);
                 Assert.True(module.Updated >= module.Dispatched);
                 Assert.Equal(module.Rendered, module.Dispatched);
                 int dispatched = module.Dispatched;

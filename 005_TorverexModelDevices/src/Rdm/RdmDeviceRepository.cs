@@ -4,8 +4,9 @@ namespace Torverex.Model.Devices.Rdm;
 
 #pragma warning disable CA1825
 /// <summary>
-/// The static constructor runs once for each closed generic type, so every TRdmDeviceType gets its
-/// own configuration factory, keyed by its full type name.
+/// The static constructor runs once for each closed generic type and registers the configuration
+/// factory under the object type of the RDM devices ("RdmDevice"), the type their configured
+/// devices are created with.
 /// </summary>
 public abstract class RdmDeviceRepository<TRdmDeviceType>
     : LiveDeviceRepository<TRdmDeviceType>
@@ -14,7 +15,7 @@ public abstract class RdmDeviceRepository<TRdmDeviceType>
     static RdmDeviceRepository()
     {
         ConfiguredDevice.RegisterDeviceConfigurationInterface(
-            typeof(TRdmDeviceType).FullName,
+            ObjectType,
             device => new RdmDeviceConfiguration(device));
     }
 

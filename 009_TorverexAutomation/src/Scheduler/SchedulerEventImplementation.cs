@@ -347,15 +347,12 @@ namespace Torverex.Automation.Scheduler
                     if (endTriggerTime is not null)
                         triggerBuilder.EndAt(endTriggerTime);
 
-                    triggerBuilder.WithDailyTimeIntervalSchedule(builder =>
+                    // Every DayPeriod days at the start time of day; a daily time interval schedule
+                    // rejects intervals above 24 hours, so a calendar interval is used.
+                    triggerBuilder.WithCalendarIntervalSchedule(builder =>
                                                                  {
                                                                      builder
-                                                                        .StartingDailyAt(
-                                                                             TimeOfDay.HourMinuteAndSecondOfDay(
-                                                                                 startTriggerTime.Hour,
-                                                                                 startTriggerTime.Minute,
-                                                                                 startTriggerTime.Second))
-                                                                        .WithIntervalInHours(24 * DayPeriod)
+                                                                        .WithIntervalInDays(DayPeriod)
                                                                         .InTimeZone(TimeZoneInfo.Local)
                                                                         .WithMisfireHandlingInstructionDoNothing();
                                                                  });

@@ -4,47 +4,11 @@ namespace A
     /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
     /// so each member gives a placeholder made from its name.
     /// </summary>
-    internal static class BB
-    {
-        public static string K => "BB.K";
-    }
-
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
-    internal static class CB
-    {
-        public static string K => "CB.K";
-    }
-
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
     internal static class DE
     {
         public static string D => "DE.D";
 
         public static string O => "DE.O";
-    }
-
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
-    internal static class KE
-    {
-        public static string K => "KE.K";
-    }
-
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
-    internal static class LB
-    {
-        public static string K => "LB.K";
     }
 
     /// <summary>
@@ -70,15 +34,6 @@ namespace A
         public static string S => "ME.S";
 
         public static string SY => "ME.SY";
-    }
-
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
-    internal static class PB
-    {
-        public static string K => "PB.K";
     }
 
     /// <summary>
@@ -128,12 +83,4 @@ namespace A
         public static string XY => "SE.XY";
     }
 
-    /// <summary>
-    /// Stand-in for a hidden-string holder of the assembly: the original text is not available,
-    /// so each member gives a placeholder made from its name.
-    /// </summary>
-    internal static class TB
-    {
-        public static string K => "TB.K";
-    }
 }

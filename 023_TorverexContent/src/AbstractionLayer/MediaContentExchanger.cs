@@ -219,7 +219,7 @@ namespace Torverex.Content.AbstractionLayer
 
                 if (blackLevel != null)
                 {
-                    clonedEffect.SetPropertyValue(MediaVideoEffect.PropertyBlackThreshold, blackLevel.Value.Clamp(0d, 100d));
+                    clonedEffect.SetPropertyValue(MediaVideoEffect.PropertyBlackThreshold, Math.Clamp(blackLevel.Value, 0d, 100d));
                 }
             }
             else if (newMedium.Category == MediaFileType.Image && clonedEffect.Type.ContentClass.IsKindOf(MediaImageEffect.Class))
@@ -228,7 +228,7 @@ namespace Torverex.Content.AbstractionLayer
 
                 if (blackLevel != null)
                 {
-                    clonedEffect.SetPropertyValue(MediaImageEffect.PropertyBlackThreshold, blackLevel.Value.Clamp(0d, 100d));
+                    clonedEffect.SetPropertyValue(MediaImageEffect.PropertyBlackThreshold, Math.Clamp(blackLevel.Value, 0d, 100d));
                 }
             }
             else
@@ -260,7 +260,7 @@ namespace Torverex.Content.AbstractionLayer
                     clonedObject = _clonedDesignTimeModel.CreateDeepClone(contentObject, out mapping);
                     if (clonedObject != null)
                     {
-                        _clonedObjectsMapping.AddRange(mapping);
+                        foreach (var pair in mapping) _clonedObjectsMapping[pair.Key] = pair.Value;
                     }
                 }
 

@@ -244,13 +244,15 @@ namespace Torverex.Content.MediaLibrary
         }
 
         /// <summary>
-        /// Imports a file into the library under the given parent and saves the library. Images
-        /// are copied into the library root (converted to PNG when their pixel format needs it)
-        /// and get a thumbnail; other topology types become plain folders.
+        /// Imports a file into the library under the given parent, with a new id and the given
+        /// display name, and saves the library. Images are copied into the library root
+        /// (converted to PNG when their pixel format needs it) and get a thumbnail; other
+        /// topology types become plain folders.
         /// </summary>
         /// <returns>The new item, or null when the parent does not exist or the file could not be imported.</returns>
-        public IMediaLibraryItemInternal Add(object sender, Guid id, string path, Guid parentId, MediaTopologyType itemType, MediaFileType category)
+        public IMediaLibraryItemInternal Add(object sender, string name, string path, Guid parentId, MediaTopologyType itemType, MediaFileType category)
         {
+            Guid id = Guid.NewGuid();
             IMediaLibraryItemInternal parent = parentId == Guid.Empty ? null : FindById(parentId);
             if (parentId != Guid.Empty && parent == null)
             {
@@ -260,7 +262,7 @@ namespace Torverex.Content.MediaLibrary
             IMediaLibraryItemInternal item;
             if (itemType == MediaTopologyType.File && category == MediaFileType.Image)
             {
-                item = ImportImage(id, path);
+                item = ImportImage(id, name, path);
                 if (item == null)
                 {
                     return null;
@@ -271,7 +273,7 @@ namespace Torverex.Content.MediaLibrary
                 item = new MediaLibraryItem
                 {
                     Id = id,
-                    DisplayName = Path.GetFileName(path),
+                    DisplayName = name,
                     ItemType = itemType,
                     Category = category
                 };
@@ -295,7 +297,7 @@ namespace Torverex.Content.MediaLibrary
             return item;
         }
 
-        private MediaLibraryImageItem ImportImage(Guid id, string sourcePath)
+        private MediaLibraryImageItem ImportImage(Guid id, string name, string sourcePath)
         {
             try
             {
@@ -309,7 +311,7 @@ namespace Torverex.Content.MediaLibrary
                 return new MediaLibraryImageItem
                 {
                     Id = id,
-                    DisplayName = Path.GetFileNameWithoutExtension(sourcePath),
+                    DisplayName = name,
                     ItemType = MediaTopologyType.File,
                     Category = MediaFileType.Image,
                     OriginalFilePath = sourcePath,

@@ -3,7 +3,7 @@ namespace Torverex.Content.Model;
 public static class AngleProperty
 {
     /// <summary>
-    /// Same instance as SinglePointAngleProperty.Type, not a separate type.
+    /// Same instance as AnglePropertyType.Instance, not a separate type.
     /// </summary>
-    public static readonly ValueTypePropertyType<double> Type = SinglePointAngleProperty.Type;
+    public static readonly ValueTypePropertyType<double> Type = AnglePropertyType.Instance;
 }

@@ -11,7 +11,7 @@ namespace Torverex.Content.Model
     {
 	    public DayTimePropertyDescriptor(string identifier, string displayName, ContentObjectPropertyAccess access,
 			DateTime initialValue, string description = null, string category = null)
-		    : base(identifier, displayName, SystemTypes.Instance.DayTime,
+		    : base(identifier, displayName, DayTimePropertyTypeProvider.Instance,
 				initialValue, access, description, category)
 	    { }
 
@@ -20,7 +20,7 @@ namespace Torverex.Content.Model
 	    /// </summary>
 	    public DayTimePropertyDescriptor(string name, ContentObjectPropertyAccess access,
 			DateTime initialValue, string description = null, string category = null)
-		    : base(name, SystemTypes.Instance.DayTime,
+		    : base(name, DayTimePropertyTypeProvider.Instance,
 				initialValue, access, description, category)
 	    { }
     }

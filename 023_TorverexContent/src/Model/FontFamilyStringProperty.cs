@@ -5,6 +5,6 @@ namespace Torverex.Content.Model
 		/// <summary>
 		/// Font family names use this single shared string type, read from the holder.
 		/// </summary>
-		public static readonly ValueTypePropertyType<string> Type = FontFamilyStringPropertyTypeHolder.Instance;
+		public static readonly ValueTypePropertyType<string> Type = FontFamilyStringPropertyType.Instance;
 	}
 }

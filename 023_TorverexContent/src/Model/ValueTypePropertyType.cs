@@ -20,6 +20,14 @@ namespace Torverex.Content.Model
             this.serializer = serializer;
         }
 
+        /// <summary>
+        /// A type without serializer: its values have no text form.
+        /// </summary>
+        protected ValueTypePropertyType(string name)
+            : this(name, null)
+        {
+        }
+
         /// <summary>Gets the serializer of the text form, or null.</summary>
         public IValueTypeSerializer<TValueType> Serializer
         {

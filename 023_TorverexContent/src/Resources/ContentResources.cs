@@ -14,6 +14,14 @@ namespace Torverex.Content
 
         public static string GeneralCategory => "General";
 
+        public static string MapToRgbDescription => "Map to RGB";
+
+        public static string BorderColorDescription => "Border color";
+
+        public static string RingWidthDescription => "Ring width";
+
+        public static string ShowPreviewDescription => "Show preview";
+
         public static string Torverex_LayeredEffect_Description => "Layered effect";
 
         public static string Torverex_LayeredEffect_BackgroundVisible_Description => "Background visible";
@@ -342,6 +350,77 @@ namespace Torverex.Content
             public static string ExceptionMessageFormatInvalidCueSkipBehavior => "Invalid cue skip behavior {0}";
 
             public static string ExceptionMessageFormatInvalidSkipFadeModeValue => "Invalid skip fade mode value {0}";
+        }
+        /// <summary>
+        /// Name of the SequenceItem property type, worded plainly from its key.
+        /// </summary>
+        internal static class SequenceItemPropertyType
+        {
+            public static string SequenceName => "SequenceItem";
+        }
+
+        /// <summary>
+        /// Name of the Sequence property type, worded plainly from its key.
+        /// </summary>
+        internal static class SequencePropertyType
+        {
+            public static string SequenceName => "Sequence";
+        }
+
+        /// <summary>
+        /// Name of the SequenceTriggerPointCollection property type, worded plainly from its key.
+        /// </summary>
+        internal static class SequenceTriggerPointCollectionPropertyType
+        {
+            public static string SequenceTriggerPointCollectionName => "SequenceTriggerPointCollection";
+        }
+
+        /// <summary>
+        /// Name of the Short property type, worded plainly from its key.
+        /// </summary>
+        internal static class ShortPropertyType
+        {
+            public static string Name => "Short";
+        }
+
+        /// <summary>
+        /// Name of the Size2DCollection property type, worded plainly from its key.
+        /// </summary>
+        internal static class Size2DCollectionPropertyType
+        {
+            public static string Name => "Size2DCollection";
+        }
+
+        /// <summary>
+        /// Name of the Size2D property type, worded plainly from its key.
+        /// </summary>
+        internal static class Size2DPropertyType
+        {
+            public static string Name => "Size2D";
+        }
+
+        /// <summary>
+        /// Name of the Size3DCollection property type, worded plainly from its key.
+        /// </summary>
+        internal static class Size3DCollectionPropertyType
+        {
+            public static string Name => "Size3DCollection";
+        }
+
+        /// <summary>
+        /// Name of the Size3D property type, worded plainly from its key.
+        /// </summary>
+        internal static class Size3DPropertyType
+        {
+            public static string Name => "Size3D";
+        }
+
+        /// <summary>
+        /// Name of the StringEncoding property type, worded plainly from its key.
+        /// </summary>
+        internal static class StringEncodingPropertyType
+        {
+            public static string Name => "StringEncoding";
         }
     }
 }

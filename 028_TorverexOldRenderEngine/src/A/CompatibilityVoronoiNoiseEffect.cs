@@ -5,6 +5,7 @@ using Torverex.Content.Model.IntensityEffects.Effects;
 using Torverex.Contracts.Internal.Utils;
 
 using Torverex.Scripting.Compatibility;
+using Torverex.OldRenderEngine.Effects.Engine;
 
 namespace A
 {

@@ -4,6 +4,7 @@ using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Utils;
 
 using Torverex.Scripting.Compatibility;
+using Torverex.OldRenderEngine.Effects.Engine;
 
 namespace A
 {

@@ -4,6 +4,7 @@ using Torverex.Content.Model.RgbwEffects;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping;
 using Torverex.Scripting.Compatibility;
+using Torverex.OldRenderEngine.Effects.Engine;
 
 namespace A
 {

@@ -12,6 +12,7 @@ using Torverex.Content.Model.ColorEffects;
 using Torverex.Content.Model.ColorEffects.Effects;
 using Torverex.Content.MediaLibrary;
 using Torverex.Scripting.Compatibility;
+using Torverex.OldRenderEngine.Effects.Engine;
 
 namespace A
 {

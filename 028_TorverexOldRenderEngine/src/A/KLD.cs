@@ -10,6 +10,7 @@ using Torverex.Content.Model.IntensityEffects;
 using Torverex.Content.Model.IntensityEffects.Effects;
 using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
 using Torverex.Scripting.Compatibility;
+using Torverex.OldRenderEngine.Effects.Engine;
 using log4net;
 
 namespace A

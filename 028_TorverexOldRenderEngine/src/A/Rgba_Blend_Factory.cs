@@ -26,7 +26,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
     /// Blends the source over the destination using the source alpha for R, G and B only. The
     /// destination's W is never touched.
     /// </summary>
-    public class ColorOnlyBlendMethodImpl : Torverex.Content.Model.RuntimeContentObject, A.EHD<Torverex.Scripting.Compatibility.RgbwColor>, Torverex.Content.Model.IRuntimeContentObject
+    public class ColorOnlyBlendMethodImpl : Torverex.Content.Model.RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<Torverex.Scripting.Compatibility.RgbwColor>, Torverex.Content.Model.IRuntimeContentObject
     {
         public ColorOnlyBlendMethodImpl(Torverex.Content.Model.RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
             : base(owner, ColorOnlyBlendMethod.Type, id, designTimeObjectIdentificator)

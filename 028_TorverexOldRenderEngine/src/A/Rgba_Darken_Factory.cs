@@ -24,7 +24,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
     /// Darken blend: for each of R, G, B and W, the source mixes in only where it is darker than
     /// the destination.
     /// </summary>
-    public sealed class DarkenRgbwBlendMethodImpl : Torverex.Content.Model.RuntimeContentObject, A.EHD<Torverex.Scripting.Compatibility.RgbwColor>, Torverex.Content.Model.IRuntimeContentObject
+    public sealed class DarkenRgbwBlendMethodImpl : Torverex.Content.Model.RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<Torverex.Scripting.Compatibility.RgbwColor>, Torverex.Content.Model.IRuntimeContentObject
     {
         public DarkenRgbwBlendMethodImpl(Torverex.Content.Model.RuntimeContent owner, Guid id, object designTimeObjectIdentificator) : base(owner, DarkenRgbwBlendMethod.Type, id, designTimeObjectIdentificator)
         {

@@ -524,7 +524,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class ColorBurnColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class ColorBurnColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.ColorBurnColorBlendMethodFactory();
 
@@ -630,7 +630,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class ColorColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class ColorColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.ColorColorBlendMethodFactory();
 
@@ -704,7 +704,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class ColorDodgeColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class ColorDodgeColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.ColorDodgeColorBlendMethodFactory();
 
@@ -803,7 +803,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class DarkenColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class DarkenColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.DarkenColorBlendMethodFactory();
 
@@ -872,7 +872,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class DifferenceColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class DifferenceColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.DifferenceColorBlendMethodFactory();
 
@@ -944,7 +944,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public class DivideColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public class DivideColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.DivideColorBlendMethodFactory();
 
@@ -1031,7 +1031,7 @@ namespace A
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
 {
-    public sealed class ExclusionColorBlendMethodImpl : RuntimeContentObject, A.EHD<ProPhotoColor>, IRuntimeContentObject
+    public sealed class ExclusionColorBlendMethodImpl : RuntimeContentObject, Torverex.OldRenderEngine.Effects.Engine.IContentBlendMethod<ProPhotoColor>, IRuntimeContentObject
     {
         public static readonly ContentObjectFactory Factory = new A.ExclusionColorBlendMethodFactory();
 

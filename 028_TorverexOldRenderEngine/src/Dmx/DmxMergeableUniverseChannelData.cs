@@ -53,12 +53,12 @@ namespace Torverex.OldRenderEngine.Dmx
       {
         switch (DmxChannels[i].MergeType)
         {
-          case DmxChannelMergeType.DmxChannelMergeOff:
+          case DmxChannelMergeType.Ignore:
             break;
-          case DmxChannelMergeType.DmxChannelMergeRequired:
+          case DmxChannelMergeType.Copy:
             dmxData[i] = DmxChannels[i].Data;
             break;
-          case DmxChannelMergeType.DmxChannelMergeOptional:
+          case DmxChannelMergeType.Htp:
             // The optional merge keeps the higher value (highest takes precedence). For example, a
             // destination of 100 and a source of 80 stays 100.
             if (dmxData[i] < DmxChannels[i].Data)

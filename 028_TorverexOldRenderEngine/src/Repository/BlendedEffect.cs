@@ -67,7 +67,7 @@ namespace Torverex.OldRenderEngine.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(StoredPropertyType.Int64.Identifier, LengthProperty, value);
+                    _configNamespace.CreateProperty(StoredPropertyType.Int.Identifier, LengthProperty, value);
                 }
             }
         }
@@ -88,7 +88,7 @@ namespace Torverex.OldRenderEngine.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(StoredPropertyType.Int64.Identifier, OffsetProperty, value);
+                    _configNamespace.CreateProperty(StoredPropertyType.Int.Identifier, OffsetProperty, value);
                 }
             }
         }
@@ -109,7 +109,7 @@ namespace Torverex.OldRenderEngine.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(StoredPropertyType.Int64.Identifier, PriorityProperty, value);
+                    _configNamespace.CreateProperty(StoredPropertyType.Int.Identifier, PriorityProperty, value);
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace Torverex.OldRenderEngine.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(StoredPropertyType.Int64.Identifier, TargetGroupIdProperty, value);
+                    _configNamespace.CreateProperty(StoredPropertyType.Int.Identifier, TargetGroupIdProperty, value);
                 }
             }
         }

@@ -1,5 +1,4 @@
 namespace Torverex.VideoInput.LibraryWrapper;
-using Devices.Contracts.Internal.Resources;
 
 using System;
 using System.Collections.ObjectModel;

@@ -6,12 +6,9 @@ namespace License.Attributes {
     /// Allows one marker per target; a method marker takes precedence over its class's marker.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class, AllowMultiple = false)]
-    internal abstract class GenericLicenseAttribute : Attribute {
+    internal abstract class GenericLicenseAttribute : LicenseAttribute {
 
-        protected GenericLicenseAttribute(LicenseOptions licenseOptions) {
-            LicenseOptions = licenseOptions;
+        protected GenericLicenseAttribute(LicenseOptions licenseOptions) : base(licenseOptions) {
         }
-
-        public LicenseOptions LicenseOptions { get; }
     }
 }

@@ -5,6 +5,6 @@ namespace License.Attributes {
     /// Marks a method or class as needing the given feature.
     /// </summary>
     internal class RestLicenseAttribute : GenericLicenseAttribute {
-        public RestLicenseAttribute(LicenseOptions licenseOptions) : base(licenseOptions) {}
+        public RestLicenseAttribute(LicenseOptions licenseOptions = LicenseOptions.None) : base(licenseOptions) {}
     }
 }

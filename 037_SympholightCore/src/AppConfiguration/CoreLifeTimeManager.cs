@@ -73,41 +73,25 @@ using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Interfaces.SymplTrace;
 
 using Torverex.Sympholight.Rdm;
-using Torverex.Sympholight.Modbus;
-using Torverex.Sympholight.Devices.DaliSL;
-using Torverex.Sympholight.Devices.DaliSL.Info;
 
 using Torverex.Devices.Repository;
-using Torverex.Devices.Modules;
-using Torverex.Devices.Rdm.Model.Connection;
 using Torverex.Devices.Rdm.Model;
 
 using SympholightCore.AppConfiguration.Locations;
-using SympholightCore.ExtendedDmx;
 using SympholightCore.Http.WebUi;
 using SympholightCore.Http.Core;
-using SympholightCore.Http.WebUi.Globalization;
-using SympholightCore.Http.PermissionManagement;
-using SympholightCore.Http.PermissionManagement.FromShowSettings;
 using SympholightCore.Workflow.Engine;
-using SympholightCore.Workflow.Blocks.Dmx;
-using SympholightCore.Workflow.Blocks.Debug;
 using SympholightCore.Workflow.Blocks.Misc.Engine;
 using SympholightCore.Workflow.Blocks.Rdm.Engine;
 using SympholightCore.ShowManagement.Persistence;
 
-using SympholightCore.Rdm;
-using SympholightCore.Rdm.RdmCommands.Definition;
 using SympholightCore.ContentModel;
 using SympholightCore.Arrangement;
-using SympholightCore.Devices.Repository.RdmDevice;
 using SympholightCore.DaliSL;
 using SympholightCore.Modbus;
 using SympholightCore.Scripting.Management;
 
-using Torverex.Sympholight.Devices.DaliSL;
 
-using HttpMultipartParser;
 
 using log4net;
 

@@ -31,7 +31,7 @@ namespace SympholightCore.Arrangement
                                 {
                                     {
                                         RgbFaderFuncSpec.Class,
-                                        new SceneInitializer<ProPhotoColor>(SceneEffectTypes.ColorType, new ProPhotoColor(0, 0, 0, 1), new ProPhotoColor(0, 0, 0, 0))
+                                        new SceneInitializer<ProPhotoColor>(SceneEffectTypes.ColorType, new ProPhotoColor(0, 0, 0, 1f), new ProPhotoColor(0, 0, 0, 0))
                                     },
                                     {
                                         IntensityFaderFuncSpec.Class,

@@ -5,6 +5,7 @@ using Torverex.OldRenderEngine.Effects;
 using Torverex.OldRenderEngine.Engine.Core;
 using System.Collections.Generic;
 using SympholightCore.AppConfiguration;
+using Torverex.Scripting.Compatibility;
 
 namespace SympholightCore.ContentModel
 {

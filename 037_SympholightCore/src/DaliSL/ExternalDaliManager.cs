@@ -43,7 +43,6 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.OldRenderEngine.Engine.Channels.Specification;
 using Torverex.OldRenderEngine.Engine.Targeting;
 using EventArgs = System.EventArgs;
-using Torverex.Scripting.Compatibility.Entities;
 using ColorTemperaturePreference = Torverex.Dali.ColorTemperaturePreference;
 using Torverex.Scripting.Compatibility;
 

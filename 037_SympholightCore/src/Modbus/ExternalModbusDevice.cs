@@ -11,7 +11,6 @@ using Torverex.Devices.Interfaces.Modbus.Topology;
 using Torverex.Devices.Interfaces.Serial;
 using Torverex.Modbus;
 using Torverex.Modbus.Devices;
-using Torverex.Modbus.Devices.Converters.Bitmask;
 using Torverex.Modbus.Devices.Values;
 using ValueChangedEventArgs = Torverex.Contracts.Internal.EventArgs.ValueChangedEventArgs<string>;
 

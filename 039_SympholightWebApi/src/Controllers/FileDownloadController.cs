@@ -110,7 +110,7 @@ namespace SympholightWebApi.Controllers
             
             // An empty destination is allowed and is passed to GetPath unvalidated; only a
             // non-empty destination is checked.
-            if (!string.IsNullOrEmpty(arguments.Destination) && !FilePathHelper.ValidateRelativePath(arguments.Destination))
+            if (!string.IsNullOrEmpty(arguments.Destination.ToString()) && !FilePathHelper.ValidateRelativePath(arguments.Destination.ToString()))
             {
                 return new ApiBadRequest("The destination must be a relative sub path of the user storage directory.");
             }

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using NSwag.Annotations;
 using SympholightWebApi.Properties;
+using SympholightWebApi.Entities;
 using SympholightWebApi.ResponseCodes;
 
 namespace SympholightWebApi.Controllers

@@ -246,7 +246,7 @@ namespace SympholightWebApi.Controllers
             string completeSourcePath = Path.Combine(_storage.GetPath(importVideoArguments.Source),
                 importVideoArguments.SourceFilename);
 
-            if (!File.Exists(completeSourcePath))
+            if (!System.IO.File.Exists(completeSourcePath))
             {
                 return new ApiNotFound(Properties.Resources.SourceFileNotFoundInSourceLocation);
             }

@@ -106,7 +106,7 @@ namespace SympholightWebApi.Controllers
             var realPath = Path.Combine(_configuration.UserStorageDirectory, path);
 
             var directoryExists = Directory.Exists(realPath);
-            var fileExists = File.Exists(realPath);
+            var fileExists = System.IO.File.Exists(realPath);
 
             try
             {
@@ -129,9 +129,9 @@ namespace SympholightWebApi.Controllers
                             }
                             else
                             {
-                                if (File.Exists(fileInfo.PhysicalPath))
+                                if (System.IO.File.Exists(fileInfo.PhysicalPath))
                                 {
-                                    File.Delete(fileInfo.PhysicalPath);
+                                    System.IO.File.Delete(fileInfo.PhysicalPath);
                                 }
                             }
                         }
@@ -146,9 +146,9 @@ namespace SympholightWebApi.Controllers
                 else if (fileExists)
                 {
                     var file = _fileProvider.GetFileInfo(path);
-                    if (File.Exists(file.PhysicalPath))
+                    if (System.IO.File.Exists(file.PhysicalPath))
                     {
-                        File.Delete(file.PhysicalPath);
+                        System.IO.File.Delete(file.PhysicalPath);
                     }
                 }
                 else
@@ -215,7 +215,7 @@ namespace SympholightWebApi.Controllers
 
             // A missing source returns 404, unlike the 400 that Delete returns for the same
             // condition.
-            if (!File.Exists(sourceRealPath) && !isDirectory)
+            if (!System.IO.File.Exists(sourceRealPath) && !isDirectory)
             {
                 return new ApiNotFound("No file or directory existing at the specified path.");
             }
@@ -226,7 +226,7 @@ namespace SympholightWebApi.Controllers
 
             // Existing destinations are refused up front so neither Move overwrites or merges; a
             // target created after this check still surfaces as an IOException below.
-            if (File.Exists(destinationRealPath) || Directory.Exists(destinationRealPath))
+            if (System.IO.File.Exists(destinationRealPath) || Directory.Exists(destinationRealPath))
             {
                 return new ApiBadRequest("The destination file/directory name already exists.");
             }
@@ -246,7 +246,7 @@ namespace SympholightWebApi.Controllers
                         return new ApiBadRequest("Invalid characters in destination file name.");
                     }
 
-                    File.Move(sourceRealPath, destinationRealPath);
+                    System.IO.File.Move(sourceRealPath, destinationRealPath);
                 }
             }
             catch (System.ArgumentException ex)

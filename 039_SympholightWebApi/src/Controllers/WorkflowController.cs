@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using NSwag.Annotations;
 using SympholightWebApi.Entities.Workflow;
+using SympholightWebApi.Entities;
 using SympholightWebApi.ResponseCodes;
 
 // ReSharper disable IdentifierTypo

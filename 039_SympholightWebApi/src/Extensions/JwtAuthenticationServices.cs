@@ -13,9 +13,10 @@ namespace SympholightWebApi.Extensions
     {
         /// <summary>
         /// The token signing key is built once from a fixed string and shared, so every issued
-        /// token and every validation use the same bytes.
+        /// token and every validation use the same bytes; it is the services' key
+        /// (Torverex.HostedService.JwtAuthenticationServices), so their tokens are accepted here.
         /// </summary>
-        internal static readonly SymmetricSecurityKey Key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("<JWT_SIGNING_KEY_PLACEHOLDER>"));
+        internal static readonly SymmetricSecurityKey Key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("REPLACE_WITH_JWT_SIGNING_KEY_OF_AT_LEAST_32_BYTES"));
 
         public static void AddJwtAuthentication(this IServiceCollection services)
         {

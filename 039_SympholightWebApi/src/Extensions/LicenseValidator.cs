@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 
 using SympholightWebApi.Entities;
-using SympholightWebApi.License.Attributes;
+using License.Attributes;
 
 using System;
 using System.Collections.Generic;

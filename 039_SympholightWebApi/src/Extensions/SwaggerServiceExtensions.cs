@@ -36,7 +36,7 @@ namespace SympholightWebApi.Extensions
         {
             // Serves only the interactive UI; the document itself must be registered via
             // AddSwaggerDocumentation.
-            app.UseSwaggerUi3();
+            app.UseSwaggerUi();
             return app;
         }
     }

@@ -31,7 +31,7 @@ namespace SympholightWebApi.Extensions
         {
             // Uploads are staged in a "tusupload" subfolder of the default user storage, then
             // moved into its root when complete.
-            var userStorageDirectory = app.ApplicationServices.GetService<IUserStorage>().GetPath(UserLocation.Default);
+            var userStorageDirectory = app.ApplicationServices.GetService<IUserStorage>().GetPath(UserLocation.UserStorage);
 
             var tusDirectory = Path.Combine(userStorageDirectory, "tusupload");
             if (!Directory.Exists(tusDirectory))

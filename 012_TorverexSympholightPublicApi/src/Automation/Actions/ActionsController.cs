@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Linq; using System.Threading.Tasks; using Torverex.Model.Automation.Actions; using Microsoft.AspNetCore.Authorization; using Microsoft.AspNetCore.Mvc; using Torverex.DistributedData; using Torverex.Model; using Torverex.Sympholight.PublicApi.Automation.Scheduler; using Torverex.Sympholight.PublicApi.Properties;
+using System; using System.Collections.Generic; using System.Linq; using System.Threading.Tasks; using Torverex.Model.Automation.Actions; using Microsoft.AspNetCore.Authorization; using Microsoft.AspNetCore.Mvc; using Torverex.DistributedData; using Torverex.Model; using Torverex.Sympholight.PublicApi.Automation.Scheduler; using Torverex.Sympholight.PublicApi.Automation.Scheduler.Actions; using Torverex.Sympholight.PublicApi.Properties;
 
 namespace Torverex.Sympholight.PublicApi.Automation.Actions;
 
@@ -49,7 +49,7 @@ public sealed class ActionsController : Controller
     [ProducesResponseType(typeof(ICollection<MainActionInfo>), 200)]
     [HttpGet]
     [ProducesResponseType(typeof(ApiResponse), 401)]
-    public ActionResult<SchedulerEventInfo> GetActions()
+    public IActionResult GetActions()
     {
         // The cast to object lets one array hold both info types, so each element is serialized by
         // its runtime type and sequence actions keep their extra fields.

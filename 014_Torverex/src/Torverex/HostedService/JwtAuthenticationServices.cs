@@ -16,8 +16,13 @@ namespace Torverex.HostedService {
     /// </summary>
     internal static readonly SymmetricSecurityKey Key = new("REPLACE_WITH_JWT_SIGNING_KEY_OF_AT_LEAST_32_BYTES"u8.ToArray());
 
+    /// <summary>
+    /// The setting that holds the signing key shared with the token issuers; without it the key above is used.
+    /// </summary>
+    internal const string JwtSigningKeySetting = "WebServer:JwtSigningKey";
+
     public static AuthenticationBuilder? AddJwtAuthentication(this IServiceCollection services, params string[]? signalRPaths) {
-      return services.AddAuthentication("Bearer").AddJwtBearer(options => {
+      AuthenticationBuilder builder = services.AddAuthentication("Bearer").AddJwtBearer(options => {
         options.TokenValidationParameters = new TokenValidationParameters {
           ClockSkew = TimeSpan.FromMinutes(5),
           IssuerSigningKey = Key,
@@ -55,6 +60,14 @@ namespace Torverex.HostedService {
 				  };
 			  }
       });
+      // Registered after AddJwtBearer, so the configured key replaces the default one.
+      services.AddOptions<JwtBearerOptions>("Bearer").Configure<Microsoft.Extensions.Configuration.IConfiguration>((options, configuration) => {
+        string? key = configuration[JwtSigningKeySetting];
+        if (!string.IsNullOrEmpty(key)) {
+          options.TokenValidationParameters.IssuerSigningKey = new SymmetricSecurityKey(System.Text.Encoding.UTF8.GetBytes(key));
+        }
+      });
+      return builder;
     }
   }
 }

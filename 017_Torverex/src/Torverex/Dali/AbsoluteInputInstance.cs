@@ -19,7 +19,7 @@ namespace Torverex.Dali
         /// <param name="instanceIndex">Index of the hosting instance.</param>
         /// <param name="parentDevice">The parent device of this instance.</param>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="parentDevice"/> parameter is null.</exception>
-        public AbsoluteInputInstance(byte instanceIndex, [NotNull] Device parentDevice)
+        public AbsoluteInputInstance(byte instanceIndex, [NotNull] DaliDevice parentDevice)
             : base(instanceIndex, 2, parentDevice)
         {
             // Absolute input instance specific properties

@@ -27,7 +27,7 @@ namespace Torverex.Dali
         /// <summary>
         /// The gateway device that hosts this DALI instance device.
         /// </summary>
-        protected readonly Device ParentDevice;
+        protected readonly DaliDevice ParentDevice;
 
         /// <summary>
         /// The full property name start.
@@ -63,7 +63,7 @@ namespace Torverex.Dali
         /// <param name="instanceType">Type of the instance.</param>
         /// <param name="parentDevice">The parent device of this instance.</param>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="parentDevice"/> parameter is null.</exception>
-        public DaliInstance(byte instanceIndex, byte instanceType, [NotNull] Device parentDevice)
+        public DaliInstance(byte instanceIndex, byte instanceType, [NotNull] DaliDevice parentDevice)
         {
             this.InstanceIndex = instanceIndex;
             this.InstanceType = instanceType;

@@ -167,7 +167,7 @@ namespace Torverex.Dali
                 return null;
             }
 
-            IDaliLineEngine lineEngine = DaliLineEngine.Create(this, lineId, lineInputType);
+            IDaliLineEngine lineEngine = DaliObjectFactory.CreateDaliLineEngine(this, lineId, lineInputType);
             LineEngines.Add(lineId, lineEngine);
             // Short-address changes reported by the engine flow back into the virtual ballast
             // configs via OnVirtualDevicesChanged.

@@ -17,7 +17,7 @@ namespace Torverex.Dali
         /// <param name="instanceIndex">Index of the hosting instance.</param>
         /// <param name="parentDevice">The parent device of this instance.</param>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="parentDevice"/> parameter is null.</exception>
-        public GeneralSensorInstance(byte instanceIndex, [NotNull] Device parentDevice)
+        public GeneralSensorInstance(byte instanceIndex, [NotNull] DaliDevice parentDevice)
             : base(instanceIndex, 0, parentDevice)
         {
         }

@@ -13,14 +13,14 @@ internal sealed class InstancesContainer : System.IDisposable
         private bool isDisposed;
         private readonly Dictionary<byte, DaliInstance> daliInstances;
 
-        public readonly Device ParentDevice;
+        public readonly DaliDevice ParentDevice;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="InstancesContainer" /> class.
         /// </summary>
         /// <param name="parentDevice">Parent device.</param>
         /// <exception cref="System.ArgumentNullException">Thrown if <paramref name="parentDevice"/> is null.</exception>
-        public InstancesContainer(Device parentDevice)
+        public InstancesContainer(DaliDevice parentDevice)
         {
             this.ParentDevice = parentDevice ?? throw new System.ArgumentNullException(nameof(parentDevice));
             this.daliInstances = new Dictionary<byte, DaliInstance>();
@@ -94,7 +94,7 @@ internal sealed class InstancesContainer : System.IDisposable
                 DaliInstance daliInstance;
 
                 // Assign special types
-                if (Enum.IsDefined(typeof(DaliInputInstanceType), (int)instanceType) == true)
+                if (Enum.IsDefined(typeof(DaliInputInstanceType), instanceType) == true)
                 {
                     switch ((DaliInputInstanceType)instanceType)
                     {
@@ -113,7 +113,7 @@ internal sealed class InstancesContainer : System.IDisposable
                             daliInstance = new OccupancySensorInstance(instanceIndex, this.ParentDevice);
                             break;
 
-                        case DaliInputInstanceType.GeneralSensor:
+                        case DaliInputInstanceType.Generic:
 
                             daliInstance = new GeneralSensorInstance(instanceIndex, this.ParentDevice);
                             break;

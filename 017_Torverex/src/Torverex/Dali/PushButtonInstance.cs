@@ -19,7 +19,7 @@ namespace Torverex.Dali
         /// <param name="instanceIndex">Index of the hosting instance.</param>
         /// <param name="parentDevice">The parent device of this instance.</param>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="parentDevice"/> parameter is null.</exception>
-        public PushButtonInstance(byte instanceIndex, [NotNull] Device parentDevice)
+        public PushButtonInstance(byte instanceIndex, [NotNull] DaliDevice parentDevice)
             : base(instanceIndex, 1, parentDevice)
         {
             // Push button instance specific properties

@@ -18,7 +18,7 @@ namespace Torverex.Dali
         /// <param name="instanceType">Type of the instance.</param>
         /// <param name="parentDevice">The parent device of this instance.</param>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="parentDevice"/> parameter is null.</exception>
-        public StandardInstance(byte instanceIndex, byte instanceType, [NotNull] Device parentDevice)
+        public StandardInstance(byte instanceIndex, byte instanceType, [NotNull] DaliDevice parentDevice)
             : base(instanceIndex, instanceType, parentDevice)
         {
         }

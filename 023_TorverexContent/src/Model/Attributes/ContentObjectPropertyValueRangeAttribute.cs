@@ -7,8 +7,8 @@ namespace Torverex.Content.Model.Attributes
     /// </summary>
     public class ContentObjectPropertyValueRangeAttribute : ContentObjectPropertyAttribute
     {
-        private readonly IComparable _min;
-        private readonly IComparable _max;
+        private readonly object _min;
+        private readonly object _max;
 
         private static readonly int AttributeTypeID = RegisterAttributeType(typeof(ContentObjectPropertyValueRangeAttribute));
 
@@ -20,21 +20,25 @@ namespace Torverex.Content.Model.Attributes
         {
         }
 
-        public ContentObjectPropertyValueRangeAttribute(IComparable min, IComparable max)
+        /// <summary>
+        /// Bounds that are not comparable (for example sizes) are kept as given and not checked
+        /// against each other.
+        /// </summary>
+        public ContentObjectPropertyValueRangeAttribute(object min, object max)
         {
             _min = min;
             _max = max;
 
-            if (min.CompareTo(max) > 0)
+            if (min is IComparable comparableMin && comparableMin.CompareTo(max) > 0)
                 throw new ArgumentException("The range maximum cannot be smaller than the range minimum.");
         }
 
-        public IComparable Min
+        public object Min
         {
             get { return _min; }
         }
 
-        public IComparable Max
+        public object Max
         {
             get { return _max; }
         }
@@ -45,12 +49,12 @@ namespace Torverex.Content.Model.Attributes
         /// </summary>
         public bool IsInRange(object value)
         {
-            if (value == null || value.GetType() != _min.GetType())
+            if (value == null || value.GetType() != _min.GetType() || !(_min is IComparable min) || !(_max is IComparable max))
             {
                 return false;
             }
 
-            return _min.CompareTo(value) <= 0 && _max.CompareTo(value) >= 0;
+            return min.CompareTo(value) <= 0 && max.CompareTo(value) >= 0;
         }
 
         public static int AttributeID

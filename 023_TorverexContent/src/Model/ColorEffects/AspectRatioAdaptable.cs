@@ -14,8 +14,7 @@ namespace Torverex.Content.Model.ColorEffects
 			"Aspect Ratio",
 			ContentObjectPropertyAccess.FullAccess,
 			AspectRatioModeType,
-			AspectRatioMode.Stretch,
-			sortKey: "YD");
+			AspectRatioMode.Stretch);
 
 		public static readonly ContentClass Class =
 			new ContentClass(

@@ -14,8 +14,7 @@ namespace Torverex.Content.Model.ColorIntensityMapping
 			"Channel",
 			ContentObjectPropertyAccess.FullAccess,
 			RgbaChannelEffectTypes.Channel,
-			defaultValue: RgbaChannel.Alpha,
-			sortKey: "VF");
+			initialValue: RgbaChannel.Alpha);
 
 		public static readonly string PropertyNameEffect = "Effect";
 
@@ -62,8 +61,7 @@ namespace Torverex.Content.Model.ColorIntensityMapping
 						new ObjectRefPropertyDescriptor(
 							PropertyNameEffect,
 							ContentObjectPropertyAccess.FullAccess,
-							renderEffect,
-							sortKey: "YN")
+							renderEffect)
 						.AddAttributes(
 							new ContentObjectPropertyInspectableAttribute(),
 							new ContentObjectPropertyTimelineRepresentedAttribute())

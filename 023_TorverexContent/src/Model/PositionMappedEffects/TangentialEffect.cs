@@ -15,10 +15,10 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// any class not of this kind.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			name: "TangentialEffect",
+			displayName: "TangentialEffect",
 			identifier: PropertyNameEffect,
 			description: ContentClassDescriptions.TangentialEffect,
-			baseClass: RatioAdaptable.Class
+			parent: RatioAdaptable.Class
 		);
 
 		/// <summary>
@@ -52,11 +52,11 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				name: name,
+				displayName: name,
 				identifier: identifier,
 				description: description,
 				kindOf: Class,
-				baseClass: baseClass,
+				parent: baseClass,
 
 				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (

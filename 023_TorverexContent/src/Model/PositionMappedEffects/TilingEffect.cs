@@ -15,7 +15,7 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// use that string.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			name: "TilingEffect",
+			displayName: "TilingEffect",
 			identifier: "LinearEffect",
 			description: ContentClassDescriptions.TilingEffect
 		);
@@ -51,11 +51,11 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				name: name,
+				displayName: name,
 				identifier: identifier,
 				description: description,
 				kindOf: Class,
-				baseClass: baseClass,
+				parent: baseClass,
 
 				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (

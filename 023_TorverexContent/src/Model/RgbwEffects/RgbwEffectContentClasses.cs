@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using Torverex.Content.Model.ColorEffects;
 using Torverex.Content.Model.RgbwEffects.Effects;
 using Torverex.Scripting.Compatibility;

@@ -7,6 +7,7 @@ using Torverex.Devices.DeviceManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using A;
 
 namespace Torverex.Devices
 {

@@ -1,3 +1,4 @@
+using A;
 using System.Collections.Generic;
 using Autofac;
 using Torverex.Base.Utils;
@@ -77,12 +78,12 @@ namespace Torverex.Devices
             builder.RegisterType<TiUsbDeviceManager>().As<PZD>().SingleInstance();
             builder.RegisterType<TiDmx8DeviceManager>().As<PZD>().SingleInstance();
 
-            // Two SerialManager singletons share one service type and differ only in the bus
+            // Two PJD singletons share one service type and differ only in the bus
             // interface type passed in. Because they are built by lambda, each is its own
             // registration and both appear in IEnumerable<PZD>.
-            builder.Register(c => new SerialManager(
+            builder.Register(c => new PJD(
                 c.Resolve<IDevicesManager>(), SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
-            builder.Register(c => new SerialManager(
+            builder.Register(c => new PJD(
                 c.Resolve<IDevicesManager>(), ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
 
             builder.RegisterType<TiDmx4DeviceManager>().As<PZD>().SingleInstance();
@@ -99,11 +100,11 @@ namespace Torverex.Devices
                 )).OnActivated(e =>
             {
                 // The PZD managers resolved here must not depend on DevicesManager themselves;
-                // each SerialManager already asks for IDevicesManager, so this relies on Autofac
+                // each PJD already asks for IDevicesManager, so this relies on Autofac
                 // allowing it while the shared instance is still being activated.
                 foreach (PZD pzd in e.Context.Resolve<IEnumerable<PZD>>())
                 {
-                    e.Instance.RegisterDeviceManager(pzd);
+                    e.Instance.RegisterAdapter(pzd);
                 }
             }).AsSelf().As<IDevicesManager>().As<IDevicesManagerInternal>().SingleInstance();
 

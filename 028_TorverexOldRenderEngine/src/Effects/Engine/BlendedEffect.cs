@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Torverex.Base.Diagnostics;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Utils;
 using log4net;

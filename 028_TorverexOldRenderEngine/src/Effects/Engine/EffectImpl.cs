@@ -1,5 +1,4 @@
 using System;
-using Torverex.Base.Diagnostics;
 using Torverex.Content.Model;
 
 namespace Torverex.OldRenderEngine.Effects.Engine

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torverex.Base.Diagnostics;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Effects.Engine.Animation;

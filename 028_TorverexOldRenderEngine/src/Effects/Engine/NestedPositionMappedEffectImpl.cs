@@ -1,5 +1,4 @@
 using System;
-using Torverex.Base.Diagnostics;
 using Torverex.Content.Model;
 
 namespace Torverex.OldRenderEngine.Effects.Engine
@@ -121,7 +120,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 					// A new child has not yet received size or positions, so both are marked
 					// unapplied.
 					_effect = (IPositionDependentEffect<TNestedPositionType>)property.Value;
-					RuntimeContentObject.SafeRelease(_effect);
+					RuntimeContentObject.SafeRelease(_effect as RuntimeContentObject);
 					_mappedSizeApplied = false;
 					_mappedPositionsApplied = false;
 				}

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.Content.Model;
-using Torverex.OldRenderEngine.Properties;
 
 namespace Torverex.OldRenderEngine.Effects.Engine
 {

@@ -53,10 +53,10 @@ namespace SympholightCore.Controllers.Temperature
         /// </summary>
         private readonly Dictionary<Tuple<SympholightHardwareBase,TemperatureSensorLocation>, Tuple<double,double>> _temperatureRangesByDeviceType = new Dictionary<Tuple<SympholightHardwareBase, TemperatureSensorLocation>, Tuple<double, double>>() 
         {
-            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SLControllerMD, TemperatureSensorLocation.LedBoard), new Tuple<double, double>(0, 80) },
-            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SLControllerMD, TemperatureSensorLocation.PowerSupply), new Tuple<double, double>(0, 55) },
-            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SLControllerSL, TemperatureSensorLocation.LedBoard), new Tuple<double, double>(0, 110) },
-            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SLControllerSL, TemperatureSensorLocation.PowerSupply), new Tuple<double, double>(0, 60) },
+            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SymplCoreM, TemperatureSensorLocation.LedBoard), new Tuple<double, double>(0, 80) },
+            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SymplCoreM, TemperatureSensorLocation.PowerSupply), new Tuple<double, double>(0, 55) },
+            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SymplCoreS, TemperatureSensorLocation.LedBoard), new Tuple<double, double>(0, 110) },
+            { new Tuple<SympholightHardwareBase, TemperatureSensorLocation>(SympholightHardwareBase.SymplCoreS, TemperatureSensorLocation.PowerSupply), new Tuple<double, double>(0, 60) },
         };
 
         /// <summary>

@@ -69,7 +69,7 @@ internal static class ScriptCompiler
                 {
                     parameters.ReferencedAssemblies.Add(generatedScriptingAssembly.Location);
                 }
-                var results = compiler.CompileAssemblyFromSource(parameters, sources);
+                var results = RoslynCompiler.CompileAssemblyFromSource(parameters, sources);
                 return results;
             }
         }

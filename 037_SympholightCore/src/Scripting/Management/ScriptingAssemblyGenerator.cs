@@ -132,7 +132,7 @@ namespace SympholightCore.Scripting.Management
 				$"{ContentClassCode}" +
 				$"}}\n";
 			//Compile it!
-			var results = cDomProvider.CompileAssemblyFromSource(compilerParameters, new[] { codeNs });
+			var results = RoslynCompiler.CompileAssemblyFromSource(compilerParameters, new[] { codeNs });
 			return results;
 		}
 		/// <summary>

@@ -9,6 +9,7 @@ using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Common;
 using SympholightCore.Workflow.Model;
+using ITimer = Torverex.Base.Timing.ITimer;
 
 namespace SympholightCore.Workflow.Engine
 {

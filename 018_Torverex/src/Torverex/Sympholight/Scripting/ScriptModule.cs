@@ -1,5 +1,5 @@
 using Autofac;
-using Torverex.Sympholight.Scripting.Internal;
+using Torverex.Sympholight.Scripting.Management;
 using Autofac.Core;
 using Torverex.License.Contracts.Internal;
 using Torverex.Contracts.Devices;
@@ -42,8 +42,8 @@ namespace Torverex.Sympholight.Scripting
         private static void OnScriptServiceLocatorActivated(IActivatedEventArgs<ScriptServiceLocator> e)
         {
             ScriptServiceLocator.LicenseManager = e.Context.Resolve<ILicenseManager>();
-            ScriptServiceLocator.ControllerInfos = e.Context.Resolve<IControllerInfos>();
-            ScriptServiceLocator.Devices = e.Context.Resolve<IDevices>();
+            ScriptServiceLocator.ControllerInfoProvider = e.Context.Resolve<IControllerInfos>();
+            ScriptServiceLocator.DevicesProvider = e.Context.Resolve<IDevices>();
             ScriptServiceLocator.LayoutContentProvider = e.Context.Resolve<ILayoutContentProvider>();
             ScriptServiceLocator.LogAccessProvider = e.Context.Resolve<ILogAccessProvider>();
             ScriptServiceLocator.MediaLibraryProvider = e.Context.Resolve<IMediaLibraryProvider>();
@@ -54,7 +54,7 @@ namespace Torverex.Sympholight.Scripting
             ScriptServiceLocator.RdmCommandBuilder = e.Context.Resolve<IRdmCommandBuilder>();
             ScriptServiceLocator.DmxUniverseMerger = e.Context.Resolve<IDmxUniverseMerger>();
             ScriptServiceLocator.Scripting = e.Context.Resolve<IScripting>();
-            ScriptServiceLocator.SympholightConfiguration = e.Context.Resolve<ISympholightConfiguration>();
+            ScriptServiceLocator.Configuration = e.Context.Resolve<ISympholightConfiguration>();
             ScriptServiceLocator.UserJobFactory = e.Context.Resolve<IUserJobFactory>();
             ScriptServiceLocator.UserJobs = e.Context.Resolve<IUserJobs>();
             ScriptServiceLocator.UserStorage = e.Context.Resolve<IUserStorage>();

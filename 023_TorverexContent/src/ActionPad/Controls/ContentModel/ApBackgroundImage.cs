@@ -15,15 +15,15 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         public static readonly MediaImagePropertyDescriptor PropertyActiveBackgroundImage =
             new MediaImagePropertyDescriptor("ActiveBackgroundImage", "ActiveBackgroundImage"?.Localize(),
                 ContentObjectPropertyAccess.FullAccess,
-                displayCategory: A.DE.D,
-                displayDescription: A.SE.I);
+                category: A.DE.D,
+                description: A.SE.I);
 
         public static readonly MediaImagePropertyDescriptor PropertyInactiveBackgroundImage =
             new MediaImagePropertyDescriptor("InactiveBackgroundImage",
                 "InactiveBackgroundImage"?.Localize(),
                 ContentObjectPropertyAccess.FullAccess,
-                displayCategory: A.DE.D,
-                displayDescription: A.SE.KY);
+                category: A.DE.D,
+                description: A.SE.KY);
 
         static ApBackgroundImage()
         {

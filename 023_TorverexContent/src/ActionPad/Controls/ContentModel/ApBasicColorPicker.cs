@@ -17,7 +17,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "Color",
                 ContentObjectPropertyAccess.FullAccess,
                 Scripting.Compatibility.ProPhotoColors.Black,
-                displayDescription: A.SE.PY);
+                description: A.SE.PY);
 
         public static readonly ProPhotoGradientPropertyDescriptor PropertyBackground =
             new ProPhotoGradientPropertyDescriptor(
@@ -25,7 +25,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "Background",
                 ContentObjectPropertyAccess.FullAccess,
                 Scripting.Compatibility.ProPhotoGradient.GrayGradient,
-                displayDescription: A.SE.AY);
+                description: A.SE.AY);
 
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 ContentObjectPropertyAccess.FullAccess,
                 ApColorPickerShapeModeType.Type,
                 ApColorPickerShapeMode.RoundRectangle,
-                displayDescription: A.SE.IY);
+                description: A.SE.IY);
 
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "Hsv",
                 "Hsv",
                 ContentObjectPropertyAccess.FullAccess,
-                "", displayDescription: A.SE.PY);
+                "", description: A.SE.PY);
 
         static ApBasicColorPicker()
         {

@@ -19,21 +19,21 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         /// </summary>
         public static readonly StringPropertyDescriptor PropertyText =
             new StringPropertyDescriptor("Text", A.HC.K(56781),
-                ContentObjectPropertyAccess.FullAccess, null, displayDescription: A.SE.NY);
+                ContentObjectPropertyAccess.FullAccess, null, description: A.SE.NY);
 
         public static readonly StringPropertyDescriptor PropertyActiveText =
             new StringPropertyDescriptor("ActiveText", "ActiveText"?.Localize(),
-                ContentObjectPropertyAccess.FullAccess, null, displayDescription: A.SE.NY);
+                ContentObjectPropertyAccess.FullAccess, null, description: A.SE.NY);
 
         public static readonly StateActionObjectPropertyDescriptor PropertyState =
             new StateActionObjectPropertyDescriptor(A.HC.K(70802), "State".Localize(),
-                ContentObjectPropertyAccess.FullAccess, displayDescription: A.SE.VY);
+                ContentObjectPropertyAccess.FullAccess, description: A.SE.VY);
 
         public static readonly ApFontFamilyStringPropertyDescriptor PropertyFont =
             new ApFontFamilyStringPropertyDescriptor("Font",
                 "Font",
                 ContentObjectPropertyAccess.FullAccess, A.HC.K(56822),
-                displayDescription: A.SE.BY);
+                description: A.SE.BY);
 
         /// <summary>
         /// FontSize defaults to 18, and the range attribute added below limits it to 1 through 200.
@@ -41,7 +41,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         public static readonly IntPropertyDescriptor PropertyFontSize =
             new IntPropertyDescriptor("FontSize",
                 "FontSize".Localize(),
-                ContentObjectPropertyAccess.FullAccess, 18, displayDescription: A.SE.EY);
+                ContentObjectPropertyAccess.FullAccess, 18, description: A.SE.EY);
 
         public static readonly EnumPropertyDescriptor<ApShapeMode> PropertyShape = new EnumPropertyDescriptor<ApShapeMode>(
             A.HC.K(72410),
@@ -49,14 +49,14 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             ContentObjectPropertyAccess.FullAccess,
             A.PB.K,
             ApShapeMode.RoundRectangle,
-            displayDescription: A.SE.CY);
+            description: A.SE.CY);
 
         public static readonly ProPhotoGradientPropertyDescriptor PropertyActiveBackground =
             new ProPhotoGradientPropertyDescriptor("ActiveBackground",
                 "ActiveBackground".Localize(),
                 ContentObjectPropertyAccess.FullAccess,
                 Scripting.Compatibility.ProPhotoGradient.GrayGradient,
-                displayDescription: A.SE.UY);
+                description: A.SE.UY);
 
         public static readonly ProPhotoGradientPropertyDescriptor PropertyInactiveBackground =
             new ProPhotoGradientPropertyDescriptor(
@@ -64,7 +64,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "InactiveBackground".Localize(),
                 ContentObjectPropertyAccess.FullAccess,
                 Scripting.Compatibility.ProPhotoGradient.GrayGradient,
-                displayDescription: A.SE.HY);
+                description: A.SE.HY);
 
         public static readonly ProPhotoColorPropertyDescriptor PropertyBorderColor =
             new ProPhotoColorPropertyDescriptor(
@@ -72,7 +72,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "BorderColor".Localize(),
                 ContentObjectPropertyAccess.FullAccess,
                 Scripting.Compatibility.ProPhotoColors.Black,
-                displayDescription: A.SE.XY);
+                description: A.SE.XY);
 
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 ContentObjectPropertyAccess.FullAccess,
                 A.LB.K,
                 ApPreviewMode.Inactive,
-                displayDescription: A.SE.QY);
+                description: A.SE.QY);
 
         /// <summary>
         /// New buttons start enabled.

@@ -34,7 +34,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             "Items",
             ContentObjectPropertyAccess.FullAccess,
             A.TB.K,
-            new CollectionPropertyValue<DesignTimeContentObject>(), displayDescription: A.HC.K(73034));
+            new CollectionPropertyValue<DesignTimeContentObject>(), description: A.HC.K(73034));
 
         /// <summary>
         /// Active defaults to true and is not inspectable, so the editor never shows it.
@@ -86,15 +86,15 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         public static readonly ProPhotoGradientPropertyDescriptor PropertyBackground =
             new ProPhotoGradientPropertyDescriptor("Background", A.HC.K(72578),
                 ContentObjectPropertyAccess.FullAccess, DefaultGradient,
-                displayCategory: A.DE.O,
-                displayDescription: A.SE.QD);
+                category: A.DE.O,
+                description: A.SE.QD);
 
         public static readonly MediaImagePropertyDescriptor PropertyBackgroundImage =
             new MediaImagePropertyDescriptor("BackgroundImage",
                 "BackgroundImage".Localize(),
                 ContentObjectPropertyAccess.FullAccess,
-                displayCategory: A.DE.O,
-                displayDescription: A.SE.MM);
+                category: A.DE.O,
+                description: A.SE.MM);
 
         /// <summary>
         /// By default the background image is aligned right and centered vertically, and arranged
@@ -104,22 +104,22 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             new EnumPropertyDescriptor<ApHorizontalAlignmentMode>("BackgroundImageHAlign",
                 "BackgroundImageHAlign".Localize(),
                 ContentObjectPropertyAccess.FullAccess, A.CB.K,
-                ApHorizontalAlignmentMode.Right, displayDescription: A.SE.LD,
-                displayCategory: A.DE.O);
+                ApHorizontalAlignmentMode.Right, description: A.SE.LD,
+                category: A.DE.O);
 
         public static readonly EnumPropertyDescriptor<ApVerticalAlignmentMode> PropertyBackgroundImageVAlign =
             new EnumPropertyDescriptor<ApVerticalAlignmentMode>("BackgroundImageVAlign",
                 "BackgroundImageVAlign".Localize(),
                 ContentObjectPropertyAccess.FullAccess, A.KE.K,
-                ApVerticalAlignmentMode.Center, displayDescription: A.SE.PD,
-                displayCategory: A.DE.O);
+                ApVerticalAlignmentMode.Center, description: A.SE.PD,
+                category: A.DE.O);
 
         public static readonly EnumPropertyDescriptor<ApArrangementMode> PropertyBackgroundImageStyle =
             new EnumPropertyDescriptor<ApArrangementMode>("BackgroundImageStyle",
                 "BackgroundImageStyle".Localize(),
                 ContentObjectPropertyAccess.FullAccess, A.BB.K,
-                ApArrangementMode.Fit, displayDescription: A.SE.AD,
-                displayCategory: A.DE.O);
+                ApArrangementMode.Fit, description: A.SE.AD,
+                category: A.DE.O);
 
 
         static ApContent()

@@ -9,7 +9,9 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
     public enum ApShapeMode
     {
         Rectangle,
-        Ellipse
+        Ellipse,
+        RoundRectangle,
+        Box
     }
 
     /// <summary>

@@ -76,7 +76,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 		/// current version. A missing file returns false rather than throwing.
 		/// </summary>
 		public static bool IsAvailable(IPathHelper pathHelper) {
-			var path = pathHelper.GetPath(RootPathKind.User, VersionedPath.Version, @"BasicEmitter\LiveParticleEffectLib.dll");
+			var path = pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, @"BasicEmitter\LiveParticleEffectLib.dll");
 			return File.Exists(path);
 		}
 

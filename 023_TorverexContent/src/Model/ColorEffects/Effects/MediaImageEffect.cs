@@ -81,9 +81,8 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 				"Black threshold",
 				"-",
 				ContentObjectPropertyAccess.FullAccess,
-				defaultValue: 0,
-				description: "Schwarzschwelle",
-				globalIdentifier: null);
+				initialValue: 0,
+				description: "Schwarzschwelle");
 
 			// The three gamma descriptors default to 1 and are each limited to 0 to 15 in the
 			// class below.

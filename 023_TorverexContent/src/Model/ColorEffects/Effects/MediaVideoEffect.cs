@@ -110,9 +110,8 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 				"Black threshold",
 				"-",
 				ContentObjectPropertyAccess.FullAccess,
-				defaultValue: 0,
-				description: "Schwarzschwelle",
-				globalIdentifier: null);
+				initialValue: 0,
+				description: "Schwarzschwelle");
 
 			// Each gamma channel defaults to 1 and is limited to 0 to 15 in the class below.
 			PropertyGammaRed = new DoublePropertyDescriptor(

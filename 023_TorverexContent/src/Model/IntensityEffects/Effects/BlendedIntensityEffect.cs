@@ -23,10 +23,10 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         static BlendedIntensityEffect()
         {
             Class = new ContentClass(
-                name: "BlendedEffect",
+                displayName: "BlendedEffect",
                 identifier: "BlendedEffect",
                 description: ContentClassDescriptions.BlendedIntensityEffect,
-                baseClass: BlendedEffect.Class
+                parent: BlendedEffect.Class
             );
 
             // Order of base classes may matter to how CreateClass resolves inherited properties,

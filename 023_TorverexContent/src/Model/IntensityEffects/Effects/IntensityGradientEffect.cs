@@ -17,7 +17,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "Gradient",
                 name: Strings.IntensityGradient,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: IntensityGradient.BlackAndWhiteGradient,
+                initialValue: IntensityGradient.BlackAndWhiteGradient,
                 description: Strings.IntensityGradient
             );
 
@@ -29,7 +29,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "GradientWidth",
                 name: Strings.PropertyGradientWidth,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: 1.0,
+                initialValue: 1.0,
                 description: Strings.PropertyGradientWidthDescr
             );
 
@@ -41,7 +41,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "CyclesPerSecond",
                 name: Strings.PropertyCyclesPerSecond,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: 0.25,
+                initialValue: 0.25,
                 description: Strings.Repetition
             );
 
@@ -50,7 +50,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "InvertDirection",
                 name: Strings.PropertyInvertDirection,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: false,
+                initialValue: false,
                 description: Strings.PropertyInvertDirectionDescr
             );
 
@@ -61,10 +61,10 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         static IntensityGradientEffect()
         {
             Class = new ContentClass(
-                name: Strings.IntensityGradient,
+                displayName: Strings.IntensityGradient,
                 identifier: "IntensityGradientEffect",
                 description: ContentClassDescriptions.IntensityGradientEffect,
-                baseClass: IntensityEffectContentClasses.RenderEffect1D,
+                parent: IntensityEffectContentClasses.RenderEffect1D,
                 propertyDescriptors: new ContentObjectPropertyDescriptor[] 
                 {
                     PropertyGradient.AddAttributes(

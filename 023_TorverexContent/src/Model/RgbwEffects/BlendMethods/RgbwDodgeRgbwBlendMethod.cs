@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using Torverex.Content.Model.RgbwEffects.BlendMethods;
 
 namespace Torverex.Content.Model.RgbwEffects.BlendMethods

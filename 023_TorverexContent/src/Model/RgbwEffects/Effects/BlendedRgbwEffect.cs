@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using System.Collections.Generic;
 
 namespace Torverex.Content.Model.RgbwEffects.Effects

@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using System;
 using System.Collections.Generic;
 using Torverex.Content.Model.Attributes;

@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 namespace Torverex.Content.Model.RgbwEffects.Effects
 {
   /// <summary>

@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.Content.Model.RgbwEffects.Effects

@@ -1,3 +1,4 @@
+using static Torverex.Content.Model.ContentIdentifierPrefixes;
 using Torverex.Content.Model.PositionMappedEffects;
 
 namespace Torverex.Content.Model.RgbwEffects.Effects

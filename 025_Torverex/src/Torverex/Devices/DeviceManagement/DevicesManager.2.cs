@@ -15,6 +15,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -12,6 +12,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

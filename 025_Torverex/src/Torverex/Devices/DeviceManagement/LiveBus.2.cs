@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -8,6 +8,7 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -10,6 +10,7 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Configuration.Accessors;
 using Torverex.Devices.Configuration.Descriptors;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

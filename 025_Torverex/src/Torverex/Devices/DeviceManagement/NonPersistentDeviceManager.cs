@@ -6,6 +6,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using System.Collections.Generic;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.DeviceManagement
 {

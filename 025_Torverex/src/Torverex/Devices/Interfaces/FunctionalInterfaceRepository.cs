@@ -9,6 +9,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Contracts.Internal.EventArgs;
+using A;
 
 namespace Torverex.Devices.Interfaces
 {

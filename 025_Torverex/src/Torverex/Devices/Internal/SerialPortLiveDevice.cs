@@ -7,6 +7,7 @@ using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Contracts.Internal.EventArgs;
+using A;
 
 namespace Torverex.Devices.Internal;
 

@@ -17,6 +17,7 @@ using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.EBus;
 using Torverex.Devices.Contracts.Internal.Interfaces;
+using A;
 
 namespace Torverex.Devices.Management
 {

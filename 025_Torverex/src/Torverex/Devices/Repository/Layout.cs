@@ -72,7 +72,7 @@ namespace Torverex.Devices.Repository
             {
                 // Stages a new blob on the existing property and creates the property only if it
                 // is missing. The value must not be null, because it is serialized right away.
-                if (_configNamespace.TryGetProperty<byte[]>(ArrangementProperty, out var property))
+                if (_configNamespace.TryGetProperty(ArrangementProperty, out IStoredProperty<byte[]> property))
                 {
                     property.SetStageValue(value.ToByteArray());
                 }
@@ -91,7 +91,7 @@ namespace Torverex.Devices.Repository
             get
             {
                 // A missing name property reads as an empty string rather than null.
-                if (_configNamespace.TryGetProperty<string>(NameProperty, out var property))
+                if (_configNamespace.TryGetProperty(NameProperty, out IStoredProperty<string> property))
                 {
                     return property.Value;
                 }
@@ -103,7 +103,7 @@ namespace Torverex.Devices.Repository
 
             set
             {
-                if (_configNamespace.TryGetProperty<string>(NameProperty, out var property))
+                if (_configNamespace.TryGetProperty(NameProperty, out IStoredProperty<string> property))
                 {
                     // Stages the value on the existing property, so a second Name property is
                     // never created.
@@ -123,7 +123,7 @@ namespace Torverex.Devices.Repository
         {
             get
             {
-                if (!_configNamespace.TryGetPropertySet<long>(GroupsProperty, out var groups))
+                if (!_configNamespace.TryGetPropertySet(GroupsProperty, out IStagedSet<long> groups))
                 {
                     // A missing group set reads as an empty collection, never null.
                     return new ReadOnlyCollection<long>(new List<long>());
@@ -177,7 +177,7 @@ namespace Torverex.Devices.Repository
         /// </summary>
         internal bool AddGroup(long group)
         {
-            if (!_configNamespace.TryGetPropertySet<long>(GroupsProperty, out var groupSet))
+            if (!_configNamespace.TryGetPropertySet(GroupsProperty, out IStagedSet<long> groupSet))
             {
                 return false;
             }
@@ -193,7 +193,7 @@ namespace Torverex.Devices.Repository
         /// </summary>
         internal bool AddGroups(ISet<long> groups)
         {
-            if (!_configNamespace.TryGetPropertySet<long>(GroupsProperty, out var groupSet))
+            if (!_configNamespace.TryGetPropertySet(GroupsProperty, out IStagedSet<long> groupSet))
             {
                 return false;
             }
@@ -213,7 +213,7 @@ namespace Torverex.Devices.Repository
         /// </summary>
         internal bool RemoveGroup(long group)
         {
-            if (!_configNamespace.TryGetPropertySet<long>(GroupsProperty, out var groupSet))
+            if (!_configNamespace.TryGetPropertySet(GroupsProperty, out IStagedSet<long> groupSet))
             {
                 return false;
             }
@@ -229,7 +229,7 @@ namespace Torverex.Devices.Repository
         /// </summary>
         internal bool RemoveGroups(ISet<long> groups)
         {
-            if (!_configNamespace.TryGetPropertySet<long>(GroupsProperty, out var groupSet))
+            if (!_configNamespace.TryGetPropertySet(GroupsProperty, out IStagedSet<long> groupSet))
             {
                 return false;
             }

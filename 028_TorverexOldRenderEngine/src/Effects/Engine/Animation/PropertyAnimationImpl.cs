@@ -38,7 +38,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 				var property = _targetObject.FindPropertyByIdentifier(_targetPropertyID);
 				// The animation gets the current value, which lets vector animations keep the
 				// components they do not animate.
-				property.Value = _animationFunction.Animate(time, property.Value);
+				property.SetValue(_animationFunction.Animate(time, property.Value));
 			}
 		}
 	}

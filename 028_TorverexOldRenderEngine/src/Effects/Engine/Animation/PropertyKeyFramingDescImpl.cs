@@ -35,7 +35,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         this.animation = (AnimationDescImpl)base.GetPropertyValue<DesignTimeContentObject, RuntimeContentObject>(PropertyKeyframing.PropertyAnimationSpec);
         RuntimeProperty runtimeProperty = this.target.FindPropertyByIdentifier(this.targetPropertyId);
         // The animation receives the current value so it can keep parts it does not animate.
-        runtimeProperty.Value = this.animation.Animate(time, runtimeProperty.Value);
+        runtimeProperty.SetValue(this.animation.Animate(time, runtimeProperty.Value));
       }
     }
 

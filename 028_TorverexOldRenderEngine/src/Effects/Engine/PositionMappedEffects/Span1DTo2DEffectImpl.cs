@@ -2,7 +2,6 @@ using System;
 using Torverex.Content.Model;
 using Torverex.Content.Model.PositionMappedEffects;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Effects.Engine.Manager;
 using Torverex.Scripting.Compatibility;
 using log4net;
 

@@ -2,7 +2,6 @@ using System;
 using Torverex.Content.Model;
 using Torverex.Content.Model.PositionMappedEffects;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Effects.Engine.Manager;
 using Torverex.Scripting.Compatibility;
 using log4net;
 
@@ -99,7 +98,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
         public override void AfterUpdate()
         {
-            RuntimeContentObject.SafeRelease(_preparedEffect);
+            RuntimeContentObject.SafeRelease(_preparedEffect as RuntimeContentObject);
 
             base.AfterUpdate();
         }
@@ -121,7 +120,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                     _effect1D = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
                     // The reference is released straight after the field is assigned, so _effect1D
                     // is held without an extra reference.
-                    RuntimeContentObject.SafeRelease(_effect1D);
+                    RuntimeContentObject.SafeRelease(_effect1D as RuntimeContentObject);
                 }
                 else if (ReferenceEquals(property.Description, SpiralEffect.PropertyRadius))
                 {

@@ -96,10 +96,10 @@ namespace SympholightCore.Http.WebUi.Modules
 			// Hardware bases not listed here keep the "unknown" name.
 			switch (_hardwareBase)
 			{
-				case SympholightHardwareBase.Application:
+				case SympholightHardwareBase.Desktop:
 					hardwareName = "e:cue Sympholight Application";
 					break;
-				case SympholightHardwareBase.Lce:
+				case SympholightHardwareBase.Lce2:
 					hardwareName = "e:cue LCE";
 					break;
 				case SympholightHardwareBase.TestAdapter:
@@ -114,7 +114,7 @@ namespace SympholightCore.Http.WebUi.Modules
 				case SympholightHardwareBase.SymplCoreM:
 					hardwareName = "e:cue SYMPL Core M";
 					break;
-				case SympholightHardwareBase.Glass:
+				case SympholightHardwareBase.FathomUi:
 					hardwareName = "Fathom UI / Gateway";
 					break;
 			}

@@ -11,7 +11,7 @@ namespace Torverex.Sympholight.Scripting.Api
     /// <summary>
     ///     This abstract class offers an easy way to implement a DMX scheduler job.
     /// </summary>
-    [A.WRM(LicenseOptions.DmxOut)]
+    [WRM(LicenseOptions.DmxOut)]
     public abstract class DmxOutSchedulerJob : SchedulerJob
     {
         /// <summary>
@@ -60,7 +60,7 @@ namespace Torverex.Sympholight.Scripting.Api
             // can call Trigger. Subscribing earlier could trigger a job that is not yet running.
             base.OnStarting();
 
-            ((A.SSM)torverex.Dmx).K += OnDmxOut;
+            ((Providers.Dmx)torverex.Dmx).DmxOutputMerged += OnDmxOut;
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Torverex.Sympholight.Scripting.Api
         /// </summary>
         protected override void OnStopping()
         {
-            ((A.SSM)torverex.Dmx).K -= OnDmxOut;
+            ((Providers.Dmx)torverex.Dmx).DmxOutputMerged -= OnDmxOut;
 
             // The handler is removed before the base stops, so no DMX output event can call
             // Trigger on a job that is already stopping. Reversing this order reopens that window.

@@ -1,5 +1,4 @@
 using Torverex.Contracts.Exceptions;
-using Torverex.Contracts.Extensions;
 using Torverex.Contracts.Rdm;
 using Torverex.License.Contracts.Internal;
 using Torverex.Sympholight.Scripting.Management;

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Autofac;
 using Torverex.Contracts.Scheduler;
+using Torverex.License.Contracts.Internal;
 
 namespace Torverex.Sympholight.Scripting.Api
 {
@@ -21,7 +22,7 @@ namespace Torverex.Sympholight.Scripting.Api
 		protected SchedulerJob(string identifier)
 		{
 			_identifier = identifier;
-			((SchedulerManager)torverex.Scheduler)?.Register(this);
+			((Providers.Scheduler)torverex.Scheduler)?.AddSchedulerJob(this);
 		}
 
 		public void Dispose()
@@ -39,7 +40,7 @@ namespace Torverex.Sympholight.Scripting.Api
 
 				Stop();
 
-				((SchedulerManager)torverex.Scheduler)?.UnRegister(this);
+				((Providers.Scheduler)torverex.Scheduler)?.RemoveSchedulerJob(this);
 
 				_manualResetEvent.Reset();
 				_manualResetEvent.Dispose();

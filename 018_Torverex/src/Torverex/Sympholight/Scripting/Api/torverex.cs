@@ -10,6 +10,7 @@ using Torverex.Contracts.Devices;
 using Torverex.Contracts.UserAccess;
 using Torverex.License.Contracts.Internal;
 using System.Reflection;
+using Torverex.Sympholight.Scripting.Management;
 
 namespace Torverex.Sympholight.Scripting.Api;
 
@@ -20,23 +21,23 @@ namespace Torverex.Sympholight.Scripting.Api;
 /// </summary>
 public static class torverex
 {
-    private static readonly IUserStorage _userStorage = new ScriptUserStorage();
-    private static readonly IFileDownload _fileDownload = new ScriptFileDownload();
-    private static readonly ISympholightConfiguration _configuration = new ScriptConfiguration();
-    private static readonly IContentManagement _contentManagement = new ScriptContentManagement();
-    private static readonly IControllerInfos _controllerInfos = new ScriptControllerInfos();
-    private static readonly IDevices _devices = new ScriptDevices();
-    private static readonly IDmx _dmx = new ScriptDmx();
-    private static readonly IDali _dali = new ScriptDali();
-    private static readonly IGrandmaster _grandmaster = new ScriptGrandmaster();
-    private static readonly ILogging _logging = new ScriptLogging();
-    private static readonly IMediaLibrary _mediaLibrary = new ScriptMediaLibrary();
-    private static readonly IMutexGroups _mutexGroups = new ScriptMutexGroups();
-    private static readonly IRdm _rdm = new ScriptRdm();
-    private static readonly IScheduler _scheduler = new ScriptScheduler();
-    private static readonly ISequences _sequences = new ScriptSequences();
-    private static readonly ISystemInformation _systemInformation = new ScriptSystemInformation();
-    private static readonly IWorkflowBlocks _workflowBlocks = new ScriptWorkflowBlocks();
+    private static readonly IUserStorage _userStorage = new Providers.UserStorage();
+    private static readonly IFileDownload _fileDownload = new Providers.FileDownload();
+    private static readonly ISympholightConfiguration _configuration = new Providers.Configuration();
+    private static readonly IContentManagement _contentManagement = new Providers.ContentManagement();
+    private static readonly IControllerInfos _controllerInfos = new Providers.ControllerInfos();
+    private static readonly IDevices _devices = new Providers.Devices();
+    private static readonly IDmx _dmx = new Providers.Dmx();
+    private static readonly IDali _dali = new Providers.Dali();
+    private static readonly IGrandmaster _grandmaster = new Providers.Grandmaster();
+    private static readonly ILogging _logging = new Providers.Logging();
+    private static readonly IMediaLibrary _mediaLibrary = new Providers.MediaLibrary();
+    private static readonly IMutexGroups _mutexGroups = new Providers.MutexGroups();
+    private static readonly IRdm _rdm = new Providers.Rdm();
+    private static readonly IScheduler _scheduler = new Providers.Scheduler();
+    private static readonly ISequences _sequences = new Providers.Sequences();
+    private static readonly ISystemInformation _systemInformation = new Providers.SystemInformation();
+    private static readonly IWorkflowBlocks _workflowBlocks = new Providers.WorkflowBlocks();
 
     /// <summary>
     /// Every getter checks the licence before returning, so a script without the scripting licence
@@ -49,7 +50,7 @@ public static class torverex
         {
             // MethodBase.GetCurrentMethod names this getter, so the check must stay inside it;
             // moving it into a shared helper would report the helper instead.
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _userStorage;
         }
     }
@@ -58,7 +59,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _fileDownload;
         }
     }
@@ -67,7 +68,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _configuration;
         }
     }
@@ -76,7 +77,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _contentManagement;
         }
     }
@@ -85,7 +86,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _controllerInfos;
         }
     }
@@ -94,7 +95,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _devices;
         }
     }
@@ -103,7 +104,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _dmx;
         }
     }
@@ -112,7 +113,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _dali;
         }
     }
@@ -121,7 +122,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _grandmaster;
         }
     }
@@ -130,7 +131,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _logging;
         }
     }
@@ -139,7 +140,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _mediaLibrary;
         }
     }
@@ -148,7 +149,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _mutexGroups;
         }
     }
@@ -157,7 +158,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _rdm;
         }
     }
@@ -166,7 +167,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _scheduler;
         }
     }
@@ -175,7 +176,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _sequences;
         }
     }
@@ -184,7 +185,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _systemInformation;
         }
     }
@@ -193,7 +194,7 @@ public static class torverex
     {
         get
         {
-            ScriptLicense.Validator.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
+            ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
             return _workflowBlocks;
         }
     }

@@ -5,7 +5,6 @@ using Torverex.Contracts.Internal;
 using Torverex.Contracts.Providers;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Contracts.Devices;
-using Torverex.Contracts.ExtensionMethods;
 using Torverex.License.Contracts.Internal;
 
 namespace Torverex.Sympholight.Scripting.Management {

@@ -417,7 +417,9 @@ namespace Torverex.Sympholight.Scripting.Providers
 					License.Contracts.Internal.LicenseApi.Getter,
 					System.Reflection.MethodBase.GetCurrentMethod());
 
-				return ScriptServiceLocator.Configuration.IsLocalHistoryDatabaseEnabled;
+				// 033's ISympholightConfiguration (and 037's configuration behind it) has no local
+				// history database setting yet, so the program has none enabled.
+				return false;
 			}
 		}
 	}

@@ -88,9 +88,9 @@ namespace Torverex.Sympholight.Scripting.Providers
 
 			var list = ScriptServiceLocator.ControllerInfoProvider.GetControllerInfos();
 
-			var result = new IControllerInfo[list.Count];
+			var result = new IControllerInfo[list.Length];
 
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < list.Length; i++)
 			{
 				result[i] = new ControllerInfo(list[i]);
 			}

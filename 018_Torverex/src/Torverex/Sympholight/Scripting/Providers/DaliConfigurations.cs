@@ -1,6 +1,6 @@
 using System;
 using Torverex.Contracts.Dali;
-using static Torverex.Sympholight.Scripting.Providers.ScriptingBridge;
+using Torverex.Sympholight.Scripting.Management;
 
 namespace Torverex.Sympholight.Scripting.Providers
 {
@@ -12,7 +12,7 @@ namespace Torverex.Sympholight.Scripting.Providers
         public IDaliInputConfiguration CreateInputConfiguration(
             InputInstanceTypes[] instances)
         {
-            return Bridge.ConfigurationsCreateInputConfiguration(instances);
+            return ScriptServiceLocator.DaliAccessProvider.ConfigurationsCreateInputConfiguration(instances);
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace Torverex.Sympholight.Scripting.Providers
             byte shortAddress,
             IDaliDeviceConfiguration configuration)
         {
-            return Bridge.ConfigurationsAssignConfiguration(
+            return ScriptServiceLocator.DaliAccessProvider.ConfigurationsAssignConfiguration(
                 lineId,
                 shortAddress,
                 configuration);

@@ -90,8 +90,8 @@ namespace Torverex.Sympholight.Scripting.Providers
             var devices = ScriptServiceLocator.DevicesProvider.GetDevices();
             // Capacity is the provider count, but devices that are not IENetDevice are dropped, so
             // the result can be shorter.
-            var result = new List<IDevice>(devices.Count);
-            for (var i = 0; i < devices.Count; i++)
+            var result = new List<IDevice>(devices.Length);
+            for (var i = 0; i < devices.Length; i++)
             {
                 var device = CreateDevice(devices[i]);
                 if(device != null)
@@ -105,8 +105,8 @@ namespace Torverex.Sympholight.Scripting.Providers
         {
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.GetCurrent, MethodBase.GetCurrentMethod());
             var devices = ScriptServiceLocator.DevicesProvider.GetENetDevices();
-            var result = new List<IENetDevice>(devices.Count);
-            for (var i = 0; i < devices.Count; i++)
+            var result = new List<IENetDevice>(devices.Length);
+            for (var i = 0; i < devices.Length; i++)
             {
                 // The pattern test also drops the nulls CreateDevice gives for devices that are
                 // not IENetDevice.

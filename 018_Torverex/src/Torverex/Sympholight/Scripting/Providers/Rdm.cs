@@ -26,9 +26,9 @@ namespace Torverex.Sympholight.Scripting.Providers
                 // objects around the same underlying controllers.
                 var controllers = ScriptServiceLocator.Rdm.Controllers;
 
-                // The array is sized from Count before iterating. If the collection grew during
+                // The array is sized from Length before iterating. If the collection grew during
                 // enumeration, the index would run past the end.
-                var wrapped = new IRdmController[controllers.Count];
+                var wrapped = new IRdmController[controllers.Length];
                 var i = 0;
                 foreach (var controller in controllers)
                 {
@@ -230,7 +230,7 @@ namespace Torverex.Sympholight.Scripting.Providers
             if (string.IsNullOrEmpty(universeName)) throw new ArgumentNullException(nameof(universeName));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
             var port = ScriptServiceLocator.Rdm.GetPortsByUniverseName(universeName);
-            var wrapped = new IRdmPort[port.Count];
+            var wrapped = new IRdmPort[port.Length];
             var i = 0;
             foreach (var rdmPort in port)
             {
@@ -255,7 +255,7 @@ namespace Torverex.Sympholight.Scripting.Providers
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
 
             var ports = ScriptServiceLocator.Rdm.GetPortsByUniverseId(universeId);
-            var wrapped = new IRdmPort[ports.Count];
+            var wrapped = new IRdmPort[ports.Length];
             var i = 0;
             foreach (var rdmPort in ports)
             {

@@ -1,4 +1,5 @@
 using System.Net.NetworkInformation;
+using A;
 
 namespace Torverex.Devices.Bus.Accessors
 {

@@ -1,3 +1,4 @@
+using A;
 namespace Torverex.Devices.Bus.Accessors
 {
 	/// <summary>

@@ -7,6 +7,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.Protocols.MDns.Topology;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
+using A;
 
 namespace Torverex.Devices.Bus.Accessors
 {

@@ -5,6 +5,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
+using A;
 
 namespace Torverex.Devices.Bus.Accessors
 {

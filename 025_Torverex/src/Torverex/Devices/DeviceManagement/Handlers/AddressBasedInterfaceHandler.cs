@@ -7,6 +7,7 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
 {

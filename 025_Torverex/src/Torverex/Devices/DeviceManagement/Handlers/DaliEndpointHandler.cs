@@ -7,6 +7,7 @@ using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
 {

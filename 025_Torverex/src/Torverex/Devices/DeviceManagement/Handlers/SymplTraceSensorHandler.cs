@@ -1,6 +1,7 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Linq;

@@ -3,6 +3,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Configuration.Accessors;
 using Torverex.Devices.Configuration.Types;
+using A;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System;

@@ -1,7 +1,6 @@
 using Torverex.Base.Devices;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
-using Torverex.Devices.ENet.Management.ENet2ConfigurationAdapters;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces;
 using System;
@@ -202,7 +201,7 @@ namespace Torverex.Devices.ENet.Management
         /// Null until SetAdapter is called. While it is null, nothing can be written and saving
         /// does nothing.
         /// </summary>
-        internal UnifiedZeroDeviceAdapter ConfigurationAdapter { get;  private set; }
+        internal ISymplConfigurationAdapter ConfigurationAdapter { get;  private set; }
 
         #region Management container
 
@@ -301,7 +300,7 @@ namespace Torverex.Devices.ENet.Management
         /// Disposes the previous adapter, if it is disposable, before replacing it. Passing null
         /// detaches the adapter and makes every property read-only.
         /// </summary>
-        internal virtual void SetAdapter(UnifiedZeroDeviceAdapter adapter)
+        internal virtual void SetAdapter(ISymplConfigurationAdapter adapter)
         {
             (ConfigurationAdapter as IDisposable)?.Dispose();
             ConfigurationAdapter = adapter;

@@ -5,6 +5,7 @@ using Torverex.Devices.Interfaces.Internal;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.Interfaces.AnalogIo
 {

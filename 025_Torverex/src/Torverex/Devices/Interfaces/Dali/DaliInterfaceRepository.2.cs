@@ -1,6 +1,7 @@
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+using A;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

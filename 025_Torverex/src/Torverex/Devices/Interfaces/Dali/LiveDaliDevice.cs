@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

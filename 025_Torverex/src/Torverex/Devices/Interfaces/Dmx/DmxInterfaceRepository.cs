@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Contracts.Internal.Rdm.Enum;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {

@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
 using Timer = System.Timers.Timer;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.Interfaces.EBus {
 	/// <summary>

@@ -17,6 +17,7 @@ using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.Interfaces.EBus
 {

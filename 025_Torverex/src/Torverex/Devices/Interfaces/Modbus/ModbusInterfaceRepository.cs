@@ -1,4 +1,5 @@
 using Torverex.Devices.Configuration.Accessors;
+using A;
 namespace Torverex.Devices.Interfaces.Modbus
 {
     using Configuration;

@@ -15,6 +15,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.RemoteControl;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.ENet.Protocol;
+using A;
 
 namespace Torverex.Devices.Interfaces.RemoteControl
 {

@@ -8,6 +8,7 @@ using Torverex.Devices.Internal;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 
 namespace Torverex.Devices.Interfaces.Serial;
 

@@ -4,6 +4,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
+using A;
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
     using System;

@@ -1,3 +1,4 @@
+using A;
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
     using Torverex.Contracts.Internal.Common;

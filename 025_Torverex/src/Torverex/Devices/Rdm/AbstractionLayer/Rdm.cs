@@ -88,14 +88,14 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             // all-manufacturer broadcast.
             if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
             // Both device and manufacturer are set to their broadcast ids, so every device on the
             // bus is addressed.
             _rdmAccessor.ScheduleCommand(new RdmDeviceId
             {
-                DeviceId = RdmDeviceId.DeviceBroadcastId,
-                ManufacturerId = RdmDeviceId.ManufacturerBroadcastId
+                DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices,
+                ManufacturerId = RdmDeviceId.BroadcastManufacturerIdAllRdmDevices
             }, command);
         }
 
@@ -109,14 +109,14 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             if (command == null) { throw new ArgumentNullException("command"); }
             // Manufacturer-specific PIDs are allowed when a concrete manufacturer is targeted,
             // because only that manufacturer's devices receive them.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices
                 && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
             _rdmAccessor.ScheduleCommand(new RdmDeviceId
             {
-                DeviceId = RdmDeviceId.DeviceBroadcastId,
+                DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices,
                 ManufacturerId = manufacturerId
             }, command);
         }
@@ -132,10 +132,10 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             if (command == null) { throw new ArgumentNullException("command"); }
             // The same PID rule applies to unicast: a manufacturer-specific PID is refused only
             // when the manufacturer id is the broadcast id.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices
                 && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
             _rdmAccessor.ScheduleCommand(new RdmDeviceId
             {
@@ -155,10 +155,10 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
         {
             if (command == null) { throw new ArgumentNullException("command"); }
             // The same PID rule as above. This overload also addresses a subdevice.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices
                 && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
             _rdmAccessor.ScheduleCommand(new RdmDeviceId
             {
@@ -181,10 +181,10 @@ namespace Torverex.Devices.Rdm.AbstractionLayer
             { throw new ArgumentNullException("rdmDeviceId"); }
 
             // The PID rule is checked against the id as given, before it is copied.
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices
                 && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // The values are copied into a new id, so later changes to the caller's object do not

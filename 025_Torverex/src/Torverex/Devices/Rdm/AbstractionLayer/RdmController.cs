@@ -65,11 +65,11 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             // treated as manufacturer-specific and are never allowed in an all-manufacturer
             // broadcast.
             if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // SubDeviceIndex stays 0 here, not SubDeviceBroadcastId.
-            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = RdmDeviceId.ManufacturerBroadcastId, DeviceId = RdmDeviceId.DeviceBroadcastId }, command);
+            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = RdmDeviceId.BroadcastManufacturerIdAllRdmDevices, DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices }, command);
         }
 
         public void SendBroadcast(IRdmCommand command, ushort manufacturerId) {
@@ -79,11 +79,11 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // The block applies only when every manufacturer is addressed. A broadcast limited to
             // one manufacturer may carry that manufacturer's own PIDs.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
-            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = RdmDeviceId.DeviceBroadcastId }, command);
+            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices }, command);
         }
 
         public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId) {
@@ -93,8 +93,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // A manufacturer id of 0xFFFF counts as broadcast whatever deviceId is, so the
             // manufacturer-PID rule still applies.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = deviceId }, command);
@@ -105,8 +105,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Id }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = deviceId, SubDeviceIndex = subDeviceId }, command);
@@ -118,8 +118,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             }
 
             // rdmDeviceId must not be null; it is read here without a check.
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // The target is copied, so later changes to the caller's object do not alter the id

@@ -70,12 +70,12 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             // Same manufacturer-PID rule as the controller: on the swapped Pid, 0x8000–0xFFDF is
             // refused for an all-manufacturer broadcast.
             if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // Setting PortId confines the broadcast to this port, unlike the controller overload,
             // which leaves it null.
-            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = RdmDeviceId.ManufacturerBroadcastId, DeviceId = RdmDeviceId.DeviceBroadcastId }, command);
+            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = RdmDeviceId.BroadcastManufacturerIdAllRdmDevices, DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices }, command);
         }
 
         public void SendBroadcast(IRdmCommand command, ushort manufacturerId) {
@@ -85,11 +85,11 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // Only the all-manufacturer id triggers the block. Broadcasting to one manufacturer's
             // devices may use its specific PIDs.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
-            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = RdmDeviceId.DeviceBroadcastId }, command);
+            this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = RdmDeviceId.BroadcastDeviceIdAllRdmDevices }, command);
         }
 
         public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId) {
@@ -99,8 +99,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
 
             // An explicit 0xFFFF manufacturer is treated as broadcast even with a concrete
             // deviceId.
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = deviceId }, command);
@@ -111,8 +111,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (manufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (manufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             this._rdmAccessor.ScheduleCommand(new RdmSenderId { ControllerId = this.Controller.Id, PortId = this.Index }, new RdmDeviceId { ManufacturerId = manufacturerId, DeviceId = deviceId, SubDeviceIndex = subDeviceId }, command);
@@ -128,8 +128,8 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("rdmDeviceId");
             }
 
-            if (rdmDeviceId.ManufacturerId == RdmDeviceId.ManufacturerBroadcastId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+            if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // The caller's id is copied field by field, so the scheduled target does not follow

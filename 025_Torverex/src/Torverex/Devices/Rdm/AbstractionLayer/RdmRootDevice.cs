@@ -83,7 +83,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             // This check does not depend on the target, so manufacturer-range PIDs are refused for
             // every device sent through this object.
             if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // ControllerId and PortIndex are each read at send time. Every read is a separate
@@ -98,7 +98,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
             }
 
             if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
-                throw new InvalidOperationException(StringResource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId sender = new RdmSenderId { PortId = this.PortIndex, ControllerId = this.ControllerId };

@@ -105,7 +105,7 @@ namespace Torverex.Devices.Rdm.Logic
             // 0x8000 to 0xFFDF is rejected, so such a command cannot go out to all manufacturers.
             if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()
@@ -137,7 +137,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()
@@ -167,7 +167,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()
@@ -198,7 +198,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()
@@ -235,7 +235,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()

@@ -139,7 +139,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             // ControllerId and PortIndex each do a runtime-model lookup at the moment of sending.
@@ -164,7 +164,7 @@ namespace Torverex.Devices.Rdm.Logic
 
             if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
-                throw new InvalidOperationException(Resource.InvalidOperationExceptionManufacturerPidAsBroadcast);
+                throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
             IRdmSenderId rdmSenderId = new RdmSenderId()

@@ -8,7 +8,7 @@ namespace Torverex.Devices.Rdm.Structs
 	/// read on this host.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	internal struct RdmStatusMessage
+	public struct RdmStatusMessage
 	{
 		public ushort SubDeviceId;
 		public RdmStatusMessageType StatusType;

@@ -7,7 +7,7 @@ using Torverex.Scripting.Compatibility;
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
 
 /// <summary>
-/// Mixes a colour built by Vector3d.SetHue from the destination and source channels into the
+/// Mixes a colour built by SRgbColor.CopyHue from the destination and source channels into the
 /// destination pixel, weighted by source alpha.
 /// </summary>
 public sealed class HueColorBlendMethodImpl : RuntimeContentObject, IContentBlendMethod<ProPhotoColor>
@@ -55,9 +55,9 @@ public sealed class HueColorBlendMethodImpl : RuntimeContentObject, IContentBlen
             {
                 // Both vectors are copies, so p still holds the untouched destination channels for
                 // the alpha mix below.
-                Vector3d source = new(s->R, s->G, s->B);
-                Vector3d destination = new(p->R, p->G, p->B);
-                destination.SetHue(source);
+                SRgbColor source = new(s->R, s->G, s->B);
+                SRgbColor destination = new(p->R, p->G, p->B);
+                destination.CopyHue(source);
 
                 // Source alpha is the only weight. The destination's own alpha does not scale the
                 // colour mix.

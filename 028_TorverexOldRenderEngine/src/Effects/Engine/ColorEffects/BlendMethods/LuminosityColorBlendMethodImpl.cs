@@ -8,7 +8,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
 
 /// <summary>
 /// Sets the destination colour's Luminosity from the source's and mixes the result into the
-/// destination pixel by source alpha. Each channel is handled through Vector3d rather than one by
+/// destination pixel by source alpha. Each channel is handled through SRgbColor rather than one by
 /// one.
 /// </summary>
 public sealed class LuminosityColorBlendMethodImpl : RuntimeContentObject, IContentBlendMethod<ProPhotoColor>
@@ -56,10 +56,10 @@ public sealed class LuminosityColorBlendMethodImpl : RuntimeContentObject, ICont
             {
                 // The adjusted colour is a separate copy, so p keeps the original destination
                 // channels that the mix below needs.
-                Vector3d source = new(s->R, s->G, s->B);
+                SRgbColor source = new(s->R, s->G, s->B);
                 // The initializer runs after the constructor, so Luminosity is assigned to a
                 // vector that already holds the destination channels.
-                Vector3d destination = new(p->R, p->G, p->B)
+                SRgbColor destination = new(p->R, p->G, p->B)
                                        {
                                            Luminosity = source.Luminosity,
                                        };

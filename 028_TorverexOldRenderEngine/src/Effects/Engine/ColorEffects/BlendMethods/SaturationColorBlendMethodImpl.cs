@@ -56,10 +56,10 @@ public sealed class SaturationColorBlendMethodImpl : RuntimeContentObject, ICont
             {
                 // The adjusted colour is a copy, so p keeps the original destination channels that
                 // the alpha mix below needs.
-                Vector3d source = new(s->R, s->G, s->B);
+                SRgbColor source = new(s->R, s->G, s->B);
                 // The initializer runs after the constructor, so Saturation is assigned to a
                 // vector that already holds the destination channels.
-                Vector3d destination = new(p->R, p->G, p->B)
+                SRgbColor destination = new(p->R, p->G, p->B)
                                        {
                                            Saturation = source.Saturation,
                                        };

@@ -11,24 +11,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.BlendMethods
   /// Blends a source intensity layer onto a destination layer with the screen formula, weighted by
   /// the source alpha; the result is written back into the destination buffer in place.
   /// </summary>
-  public sealed class ScreenIntensityBlendMethodImpl : RuntimeContentObject, IIntensityBlendMethodImpl<HdrIntensity>
+  public sealed partial class ScreenIntensityBlendMethodImpl : RuntimeContentObject, IIntensityBlendEffectMethod<HdrIntensity>
   {
-    /// <summary>
-    /// Der die Instanzen erzeugende ContentObjectFactory.
-    /// </summary>
-    public static readonly ContentObjectFactory Factory = new ScreenIntensityBlendMethodImplFactory();
-
-    /// <summary>
-    /// Erzeugt ein neues ScreenIntensityBlendMethodImpl-Objekt.
-    /// </summary>
-    /// <param name="owner">Besitzer.</param>
-    /// <param name="id">Id.</param>
-    /// <param name="designTimeObjectIdentificator">Bezeichner im DesignTime-Inhalt.</param>
-    public ScreenIntensityBlendMethodImpl(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
-      : base(owner, ScreenIntensityBlendMethod.Type, id, designTimeObjectIdentificator)
-    {
-    }
-
     #region IIntensityBlendMethodImpl members
 
     /// <summary>

@@ -40,7 +40,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.BlendMethods
   /// Blends a source intensity layer onto a destination layer with the soft-light formula, weighted
   /// by source alpha, writing into the destination buffer in place.
   /// </summary>
-  public sealed class SoftLightIntensityBlendMethodImpl : RuntimeContentObject, IIntensityBlendMethodImpl<HdrIntensity>
+  public sealed class SoftLightIntensityBlendMethodImpl : RuntimeContentObject, IIntensityBlendEffectMethod<HdrIntensity>
   {
     /// <summary>
     /// Der die Instanzen erzeugende ContentObjectFactory.

@@ -1,7 +1,6 @@
 using Torverex.Content.Model;
 using Torverex.Content.Model.IntensityEffects.Effects;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Effects.Engine.Manager;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects

@@ -11,6 +11,7 @@ using SympholightCore.Logging;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 {

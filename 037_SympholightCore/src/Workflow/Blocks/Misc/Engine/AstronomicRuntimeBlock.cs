@@ -37,7 +37,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
 			: base(owner, notifyInitialized, type, blockId, designTimeBlockIdentifier, scheduleMode, scheduleInstance, null) {
 			// Placeholder place used only until UpdateConfiguration supplies the configured
 			// location on initialization.
-			var defaultLocation = new Location("Bleiwäsche", "Sauerland", 51, 28, LatitudeSign.N, 8, 42, LongitudeSign.W, "W. Europe Standard Time", "(UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna", "W. Europe Daylight Time");
+			var defaultLocation = new Location("Bleiwäsche", "Sauerland", 51, 28, LatitudeSign.North, 8, 42, LongitudeSign.West, "W. Europe Standard Time", "(UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna", "W. Europe Daylight Time");
 			this._sunriseCalculatorYesterday = new SunriseCalculator(defaultLocation, dateTimeProvider.Now.AddDays(-1).Date, 0, dateTimeProvider);
 			this._sunriseCalculatorToday = new SunriseCalculator(defaultLocation, dateTimeProvider.Now.Date, 0, dateTimeProvider);
 			this._sunriseCalculatorTomorrow = new SunriseCalculator(defaultLocation, dateTimeProvider.Now.AddDays(1).Date, 0, dateTimeProvider);
@@ -217,23 +217,23 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
 			switch (this._astronomicEvent) {
 				case AstronomicEvent.Noon:
 					return sunriseCalculator.NoonTime;
-				case AstronomicEvent.TwilightBegin:
+				case AstronomicEvent.TwilightAm:
 					switch (this._twilight) {
-						case Twilight.Nautical:
+						case Twilight.Nautic:
 							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightBegin : (double?)null;
 						case Twilight.Civil:
 							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightBegin : (double?)null;
-						case Twilight.Astronomical:
+						case Twilight.Astronomic:
 							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightBegin : (double?)null;
 					}
 					break;
-				case AstronomicEvent.TwilightEnd:
+				case AstronomicEvent.TwilightPm:
 					switch (this._twilight) {
-						case Twilight.Nautical:
+						case Twilight.Nautic:
 							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightEnd : (double?)null;
 						case Twilight.Civil:
 							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightEnd : (double?)null;
-						case Twilight.Astronomical:
+						case Twilight.Astronomic:
 							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightEnd : (double?)null;
 					}
 					break;

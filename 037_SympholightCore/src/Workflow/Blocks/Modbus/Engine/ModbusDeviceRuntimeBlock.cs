@@ -6,6 +6,7 @@ using SympholightCore.Modbus;
 using SympholightCore.Workflow.Blocks.Modbus.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
+using Torverex.Contracts.Internal.EventArgs;
 
 namespace SympholightCore.Workflow.Blocks.Modbus.Engine
 {

@@ -1,7 +1,7 @@
 using Torverex.Contracts.Internal.Rdm;
 using Torverex.Contracts.Rdm;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
-using Torverex.Devices.Rdm.Model.Entities;
+using IRdmAttribute = Torverex.Contracts.Internal.Rdm.IRdmAttribute;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -23,13 +23,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		public IAnalogIoInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
 			// Only Ethernet master hardware offers analog I/O; every other device yields null.
-			ENetFunctionalInterfaceBaseAnalogIo niAnalogIo = null;
+			ENetAnalogIoInterface niAnalogIo = null;
 
-			var deviceSympholight = liveDevice as IEnetDeviceSympholight;
+			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 			// The cast fails for non-Sympholight devices, which then also get null.
 			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplEthernetMaster)
 			{
-				niAnalogIo = new EthernetMasterAnalogIoInterface(systemDevice, deviceSympholight);
+				niAnalogIo = new ENet2AnalogIoInterfaceSympl(systemDevice, deviceSympholight);
 			}
 			return niAnalogIo;
 		}

@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Dali;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -23,12 +23,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		{
 			// DALI is offered only by the slave replicator hardware; every other device,
 			// Sympholight or not, yields null.
-			ENetFunctionalInterfaceBaseDali niDali = null;
-			var deviceSympholight = liveDevice as IEnetDeviceSympholight;
-			// A device that is not an IEnetDeviceSympholight is skipped by the null check.
+			ENetDaliInterface niDali = null;
+			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
+			// A device that is not an LiveENet2InterfaceSympl is skipped by the null check.
 			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplSlaveReplicator)
 			{
-				niDali = new SymplSlaveReplicatorDaliInterface(systemDevice, deviceSympholight);
+				niDali = new ENet2DaliInterfaceSympl(systemDevice, deviceSympholight);
 			}
 			return niDali;
 		}

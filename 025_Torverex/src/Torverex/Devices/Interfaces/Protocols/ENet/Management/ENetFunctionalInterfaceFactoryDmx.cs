@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Rdm;
 using System;
@@ -34,63 +34,33 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public ITorverexDmxRdmInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			ENetFunctionalInterfaceBaseDmx niDmx = null;
-			// The OSG DMX check comes first, since a device that is both would otherwise get the
-			// module interface.
-			var deviceOsgDmx = liveDevice as OsgDmxInterface;
-			if (deviceOsgDmx != null)
+			ENetDmxInterface niDmx = null;
+			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
+			if (deviceSympholight != null)
 			{
-				niDmx = new OsgDmxNodeInterface(systemDevice, deviceOsgDmx, _sympholightRdmManager);
-			}
-			else
-			{
-				var deviceOsg = liveDevice as OsgModuleInterface;
-				if (deviceOsg != null)
+				// Hardware types not listed, such as SymplMaster, SymplPlus or
+				// MasterBlockController, get no DMX interface.
+				switch (deviceSympholight.HardwareType)
 				{
-					niDmx = new OsgModuleDmxInterface(systemDevice, deviceOsg, _sympholightRdmManager);
-				}
-				else
-				{
-					var deviceSympholight = liveDevice as IEnetDeviceSympholight;
-					if (deviceSympholight != null)
-					{
-						// Hardware types not listed, such as SymplMaster, SymplPlus or
-						// MasterBlockController, get no DMX interface.
-						switch (deviceSympholight.HardwareType)
-						{
-							case SymplHardwareType.SymplServiceSlave:
-							case SymplHardwareType.SymplSlave:
-							case SymplHardwareType.SymplUsbMaster:
-							case SymplHardwareType.SymplStarLightEZ:
-							case SymplHardwareType.SymplReplicatorUnit:
-							case SymplHardwareType.SymplMasterOne:
-							case SymplHardwareType.SymplOrbitBase:
-							case SymplHardwareType.SymplOrbitSlave:
-							case SymplHardwareType.SymplOrbitSelfCompiling:
-							case SymplHardwareType.SymplOrbitFifo:
-							case SymplHardwareType.SymplOrbitStore:
-							case SymplHardwareType.Startup:
-							case SymplHardwareType.StartupUser:
-							case SymplHardwareType.StartupUserSlave:
-							case SymplHardwareType.SymplUserMaster:
-							case SymplHardwareType.SymplUserSlave:
-							case SymplHardwareType.SymplOrbitMaster:
-								niDmx = new TopologyModuleDmxInterface(systemDevice, deviceSympholight, _sympholightRdmManager);
-								break;
-						}
-					}
-				}
-			}
-			// One location per DMX master bus defined on the system device is registered, all
-			// pointing to the same interface; a count of zero adds none.
-			if (niDmx != null)
-			{
-				// The cast to ENetLiveDevice below throws InvalidCastException if a created
-				// interface belongs to another live device type.
-				var masterBusInterfaceCount = systemDevice.GetInterfaces(DmxMasterBusInterface.Type).Count;
-				for (int j = 0; j < masterBusInterfaceCount; j++)
-				{
-					((ENetLiveDevice)liveDevice).AddLocation(new DeviceInterfaceLocation(liveDevice, DmxMasterBusInterface.Type), niDmx);
+					case SymplHardwareType.SymplServiceSlave:
+					case SymplHardwareType.SymplSlave:
+					case SymplHardwareType.SymplUsbMaster:
+					case SymplHardwareType.SymplStarLightEZ:
+					case SymplHardwareType.SymplReplicatorUnit:
+					case SymplHardwareType.SymplMasterOne:
+					case SymplHardwareType.SymplOrbitBase:
+					case SymplHardwareType.SymplOrbitSlave:
+					case SymplHardwareType.SymplOrbitSelfCompiling:
+					case SymplHardwareType.SymplOrbitFifo:
+					case SymplHardwareType.SymplOrbitStore:
+					case SymplHardwareType.Startup:
+					case SymplHardwareType.StartupUser:
+					case SymplHardwareType.StartupUserSlave:
+					case SymplHardwareType.SymplUserMaster:
+					case SymplHardwareType.SymplUserSlave:
+					case SymplHardwareType.SymplOrbitMaster:
+						niDmx = new ENet2DmxInterfaceSympl(systemDevice, deviceSympholight, _sympholightRdmManager);
+						break;
 				}
 			}
 

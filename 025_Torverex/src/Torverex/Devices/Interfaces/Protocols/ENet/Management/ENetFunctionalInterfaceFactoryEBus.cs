@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus;
 using Torverex.Devices.Interfaces.EBus.Topology;
 using System;
 
@@ -24,25 +24,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public IEBusInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			ENetFunctionalInterfaceBaseEBus enetFunctionalInterfaceBaseEBus = null;
-			var deviceOsg = liveDevice as OsgModuleInterface;
-			var deviceSympholight = liveDevice as IEnetDeviceSympholight;
+			ENetEBusInterface enetFunctionalInterfaceBaseEBus = null;
+			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 
-			// The OSG module check wins over the Sympholight check when a device matches both.
-			if (deviceOsg != null && (deviceOsg.ENetDeviceType == ENetDeviceType.Ascii || deviceOsg.ENetDeviceType == ENetDeviceType.BasicED4))
+			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplMaster)
 			{
-				enetFunctionalInterfaceBaseEBus = new OsgModuleEBusInterface(systemDevice, deviceOsg);
-			}
-			else if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplMaster)
-			{
-				// Only SymplMaster hardware gets the legacy bus interface.
-				enetFunctionalInterfaceBaseEBus = new SymplMasterLegacyEBusInterface(systemDevice, deviceSympholight);
-			}
-			// A single bus location is registered; the cast to ENetLiveDevice throws if the live
-			// device is of another type.
-			if (enetFunctionalInterfaceBaseEBus != null)
-			{
-				((ENetLiveDevice)liveDevice).AddLocation(new DeviceInterfaceLocation(liveDevice, EBusMasterBusInterface.Type), enetFunctionalInterfaceBaseEBus);
+				// Only SymplMaster hardware gets the EBus interface.
+				enetFunctionalInterfaceBaseEBus = new ENet2EBusInterfaceSympl(systemDevice, deviceSympholight);
 			}
 			return enetFunctionalInterfaceBaseEBus;
 		}

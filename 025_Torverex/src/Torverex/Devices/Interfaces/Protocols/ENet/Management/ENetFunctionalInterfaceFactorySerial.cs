@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Serial;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -23,12 +23,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         {
             // Serial access is offered only by master block controller hardware; every other
             // device yields null.
-            ENetFunctionalInterfaceBaseSerial niSerial = null;
-            var deviceEnet = liveDevice as IEnetDeviceSympholight;
+            ENetSerialInterface niSerial = null;
+            var deviceEnet = liveDevice as LiveENet2InterfaceSympl;
             // Non-Sympholight devices fail the cast and are skipped by the null check.
             if (deviceEnet != null && deviceEnet.HardwareType == SymplHardwareType.MasterBlockController)
             {
-                niSerial = new MasterBlockControlModuleSerialInterface(systemDevice, deviceEnet);
+                niSerial = new ENet2SerialInterfaceSympl(systemDevice, deviceEnet);
             }
             return niSerial;
         }

@@ -4,6 +4,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using System;
+using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

@@ -18,6 +18,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.E
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Configuration.Types;
+using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

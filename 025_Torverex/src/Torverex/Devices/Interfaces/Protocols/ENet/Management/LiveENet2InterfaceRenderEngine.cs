@@ -1,6 +1,7 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using A;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
 	using Torverex.Contracts.Internal;

@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Contracts.Internal.EventArgs;
+using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.Enums;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 using Torverex.Contracts.Internal.EventArgs;
+using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {

@@ -1,0 +1,170 @@
+namespace Torverex.Dali
+{
+    using System.Collections.Generic;
+
+    using static Torverex.Dali.DaliMethods;
+
+    /// <summary>
+    /// Encapsulates a DALI instance property, of type UInt32.
+    /// </summary>
+    internal class UInt32TypedDaliInstanceProperty : DaliInstanceProperty
+    {
+        #region · Private fields ·
+
+        private uint minValue;
+        private uint maxValue;
+        private List<uint> exceptionalValues;
+
+        #endregion
+
+        #region · Constructors ·
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UInt32TypedDaliInstanceProperty" /> class; the value is clamped to
+        /// minValue..maxValue.
+        /// </summary>
+        public UInt32TypedDaliInstanceProperty(
+            DaliInstancePropertyContainer owner, string fullName, DaliInstancePropertyValueSource sid, DaliMethodIds setValueMethodId, DaliMethodIds getValueMethodId, uint value, uint minValue, uint maxValue, DaliInstancePropertyValueReportingFrequencyType reportingFrequencyType, uint reportingFrequency, bool persistable, byte instanceIndex = 255, Dictionary<string, object> setValueMethodParams = default)
+            : base(
+                  owner,
+                  fullName,
+                  sid,
+                  setValueMethodId,
+                  getValueMethodId,
+                  ValidateValue(value, minValue, maxValue, default),
+                  reportingFrequencyType,
+                  reportingFrequency,
+                  persistable,
+                  instanceIndex,
+                  setValueMethodParams)
+        {
+            this.MinValue = minValue;
+            this.MaxValue = maxValue;
+        }
+
+        #endregion
+
+        #region · Public properties ·
+
+        /// <summary>
+        /// Gets the minimum value that this property can get or be set to.
+        /// </summary>
+        public uint MinValue
+        {
+            get => this.minValue;
+
+            private set => this.minValue = value;
+        }
+
+        /// <summary>
+        /// Gets the maximum value that this property can get or be set to.
+        /// </summary>
+        public uint MaxValue
+        {
+            get => this.maxValue;
+
+            private set => this.maxValue = value;
+        }
+
+        /// <summary>
+        /// Optional values accepted outside the range; null means none.
+        /// </summary>
+        public List<uint> ExceptionalValues
+        {
+            get => this.exceptionalValues;
+
+            set => this.exceptionalValues = value;
+        }
+
+        /// <summary>
+        /// Gets or sets the value of the property; writes are clamped to the range.
+        /// </summary>
+        public new uint Value
+        {
+            get => System.Convert.ToUInt32(base.Value);
+
+            set => base.Value = ValidateValue(value, this.MinValue, this.MaxValue, this.ExceptionalValues);
+        }
+
+        /// <summary>
+        /// Gets or sets the stored value of the property; writes are clamped to the range.
+        /// </summary>
+        public new uint StoredValue
+        {
+            get => System.Convert.ToUInt32(base.StoredValue);
+
+            set => base.StoredValue = ValidateValue(value, this.MinValue, this.MaxValue, this.ExceptionalValues);
+        }
+
+        #endregion
+
+        #region · Public methods ·
+
+        /// <summary>
+        /// Sets the minimum and maximum values, given in either order, and re-validates the value.
+        /// </summary>
+        public void SetMinMax(uint minValue, uint maxValue)
+        {
+            this.MinValue = minValue < maxValue ? minValue : maxValue;
+            this.MaxValue = minValue < maxValue ? maxValue : minValue;
+
+            this.Value = ValidateValue(this.Value, this.MinValue, this.MaxValue, this.ExceptionalValues);
+        }
+
+        /// <summary>
+        /// Determines whether the specified object holds a value equal to the value of this instance.
+        /// </summary>
+        public override bool ValueEquals(object obj)
+        {
+            if (obj == null || this.GetType() != obj.GetType())
+            {
+                return false;
+            }
+
+            return this.Value == ((UInt32TypedDaliInstanceProperty)obj).Value;
+        }
+
+        /// <summary>
+        /// Sets the value of the property and the source.
+        /// </summary>
+        public void SetValueAndSource(uint value, DaliInstancePropertyValueSource sid, bool trackChangeForPersistenceIfSameValue = default, System.Guid reportingSourceId = default)
+        {
+            this.SetValueAndSource((object)ValidateValue(value, this.MinValue, this.MaxValue, this.ExceptionalValues), sid, trackChangeForPersistenceIfSameValue, reportingSourceId);
+        }
+
+        /// <summary>
+        /// Updates the property value from the 4 byte(s) read from the device.
+        /// </summary>
+        /// <exception cref="System.ArgumentNullException">Thrown if <paramref name="valueAsByteList"/> is null.</exception>
+        public override void UpdateFromByteList(List<byte> valueAsByteList)
+        {
+            if (valueAsByteList == null)
+            {
+                throw new System.ArgumentNullException(nameof(valueAsByteList));
+            }
+
+            CheckByteArrayLength(valueAsByteList, 4, 0);
+
+            this.SetValueAndSource(System.BitConverter.ToUInt32(valueAsByteList.ToArray(), 0), DaliInstancePropertyValueSource.SourcedFromDevice, false, this.GetReportingSourceId());
+        }
+
+        /// <summary>
+        /// Copies the value of a source property of the same type; other types are ignored.
+        /// </summary>
+        /// <exception cref="System.ArgumentNullException">Thrown when <paramref name="source"/> is null.</exception>
+        public override void CopyCoreFrom(DaliInstanceProperty source)
+        {
+            if (source == null)
+            {
+                throw new System.ArgumentNullException(nameof(source));
+            }
+
+            if (source is UInt32TypedDaliInstanceProperty typedSource)
+            {
+                this.Value = typedSource.Value;
+            }
+        }
+
+        #endregion
+    }
+}

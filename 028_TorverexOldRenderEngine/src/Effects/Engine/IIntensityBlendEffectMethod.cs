@@ -1,0 +1,13 @@
+using Torverex.Contracts.Internal.Utils ;
+using Torverex.Content.Model ;
+
+namespace Torverex.OldRenderEngine.Effects.Engine
+{
+  /// <summary>
+  /// A blend method content object of the intensity effects; blends a source layer onto a
+  /// destination.
+  /// </summary>
+  internal interface IIntensityBlendEffectMethod<TValueType> : IBlendMethod<TValueType>
+  {
+  }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using Torverex.Content.Model;
+using Torverex.Content.Model.Animation;
+using Xunit;
+
+namespace Torverex.Tests.Content
+{
+    public class KeyframeAnimationTests
+    {
+        private sealed class StoredProperty : IPersistentContentObjectProperty
+        {
+            public string Name { get; set; }
+
+            public string Value { get; set; }
+
+            public List<string> Keys { get; set; }
+
+            public List<string> Values { get; set; }
+        }
+
+        private static DesignTimeProperty KeyFrames(DesignTimeContentObject animation)
+        {
+            return animation.FindPropertyByIdentifier(KeyFrameAnimationDescription.PropertyNameKeyFrames)
+                ?? animation.FindPropertyByDisplayName(KeyFrameAnimationDescription.PropertyNameKeyFrames);
+        }
+
+        [Fact]
+        public void LinearAnimationKeyframesAreStoredAsTimesAndValuesAndReadBack()
+        {
+            var content = new DesignTimeContent("Show");
+            var animation = content.CreateObject(KeyFrameAnimationTypes.DoubleLinearAnimation);
+            Assert.True(animation.Type.ContentClass.IsKindOf(KeyFrameAnimationDescription.LinearAnimation));
+            Assert.False(animation.Type.ContentClass.IsKindOf(KeyFrameAnimationDescription.StepAnimation));
+
+            var keyFrames = KeyFrames(animation);
+            keyFrames.SetValue(new CollectionPropertyValue<KeyValuePair<long, double>>(new[]
+            {
+                new KeyValuePair<long, double>(0L, 0.0),
+                new KeyValuePair<long, double>(10000000L, 0.5),
+                new KeyValuePair<long, double>(20000000L, 1.25),
+            }));
+
+            var stored = new StoredProperty();
+            Assert.True(keyFrames.SavePersistentValue(stored));
+            Assert.Equal(new[] { "0", "10000000", "20000000" }, stored.Keys);
+            Assert.Equal(new[] { "0", "0.5", "1.25" }, stored.Values);
+
+            var copy = KeyFrames(content.CreateObject(KeyFrameAnimationTypes.DoubleLinearAnimation));
+            Assert.True(copy.LoadPersistentValue(stored, out bool needsResolve));
+            Assert.False(needsResolve);
+            var frames = ((CollectionPropertyValue<KeyValuePair<long, double>>)copy.GetValue()).Elements;
+            Assert.Equal(1.25, frames.Single(f => f.Key == 20000000L).Value);
+        }
+
+        [Fact]
+        public void KeyframesWithUnequalTimesAndValuesLoadAsNoKeyframes()
+        {
+            var content = new DesignTimeContent("Show");
+            var keyFrames = KeyFrames(content.CreateObject(KeyFrameAnimationTypes.IntStepAnimation));
+            var stored = new StoredProperty { Keys = new List<string> { "0", "5" }, Values = new List<string> { "1" } };
+
+            Assert.True(keyFrames.LoadPersistentValue(stored, out _));
+            Assert.Null(keyFrames.GetValue());
+
+            stored = new StoredProperty { Keys = new List<string> { "soon" }, Values = new List<string> { "1" } };
+            Assert.False(keyFrames.LoadPersistentValue(stored, out _));
+        }
+    }
+}

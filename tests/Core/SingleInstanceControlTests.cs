@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SympholightCore.AppConfiguration;
+using Xunit;
+
+namespace Torverex.Tests.Core
+{
+    public class SingleInstanceControlTests
+    {
+        public SingleInstanceControlTests()
+        {
+            // The "Log" repository is created by the core's log configuration at start.
+            lock (typeof(log4net.LogManager))
+            {
+                if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
+                {
+                    log4net.LogManager.CreateRepository("Log");
+                }
+            }
+        }
+
+        [Fact]
+        public void Second_Launch_Hands_Its_File_To_The_Running_Instance()
+        {
+            string key = "CoreTest" + Guid.NewGuid().ToString("N");
+            string showFile = Path.GetTempFileName();
+            using (var running = new SingleInstanceControl())
+            using (var received = new ManualResetEventSlim())
+            {
+                string args = null;
+                running.NewCommandArgsReady += (s, e) => { args = e.Value; received.Set(); };
+                Assert.True(running.RegisterInstance(key, new string[0]));
+
+                var second = new SingleInstanceControl();
+                Assert.False(second.RegisterInstance(key, new[] { showFile }));
+
+                Assert.True(received.Wait(5000));
+                Assert.Equal("\"" + Path.GetFullPath(showFile) + "\"", args);
+                // The mutex is re-entrant on its owner thread, so the check runs on another one.
+                Assert.True(System.Threading.Tasks.Task.Run(() => second.IsAnotherInstanceRunning(key)).Result);
+            }
+            File.Delete(showFile);
+        }
+    }
+}
