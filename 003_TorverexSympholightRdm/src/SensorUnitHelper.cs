@@ -21,30 +21,30 @@ namespace Torverex.Sympholight.Rdm
             _unitDictionary.Add(RdmSensorUnit.VoltsDc, "V DC");
             _unitDictionary.Add(RdmSensorUnit.VoltsAcPeak, "V AC Peak");
             _unitDictionary.Add(RdmSensorUnit.VoltsAcRms, "V AC RMS");
-            _unitDictionary.Add(RdmSensorUnit.AmpsDc, "A DC");
-            _unitDictionary.Add(RdmSensorUnit.AmpsAcPeak, "A AC Peak");
-            _unitDictionary.Add(RdmSensorUnit.AmpsAcRms, "A AC RMS");
+            _unitDictionary.Add(RdmSensorUnit.AmpereDc, "A DC");
+            _unitDictionary.Add(RdmSensorUnit.AmpereAcPeak, "A AC Peak");
+            _unitDictionary.Add(RdmSensorUnit.AmpereAcRms, "A AC RMS");
             _unitDictionary.Add(RdmSensorUnit.Hertz, "Hz");
-            _unitDictionary.Add(RdmSensorUnit.Ohms, "Ω");
-            _unitDictionary.Add(RdmSensorUnit.Watts, "W");
-            _unitDictionary.Add(RdmSensorUnit.Kilograms, "kg");
+            _unitDictionary.Add(RdmSensorUnit.Ohm, "Ω");
+            _unitDictionary.Add(RdmSensorUnit.Watt, "W");
+            _unitDictionary.Add(RdmSensorUnit.Kilogram, "kg");
             _unitDictionary.Add(RdmSensorUnit.Meters, "m");
             _unitDictionary.Add(RdmSensorUnit.MetersSquared, "m²");
             _unitDictionary.Add(RdmSensorUnit.MetersCubed, "m³");
-            _unitDictionary.Add(RdmSensorUnit.KilogramsPerMeterSquared, "kg/m²");
+            _unitDictionary.Add(RdmSensorUnit.KilogrammesPerMeterCubed, "kg/m³");
             _unitDictionary.Add(RdmSensorUnit.MetersPerSecond, "m/s");
             _unitDictionary.Add(RdmSensorUnit.MetersPerSecondSquared, "m/s²");
-            _unitDictionary.Add(RdmSensorUnit.KilogramsMetersPerSecondSquared, "N");
-            _unitDictionary.Add(RdmSensorUnit.KilogramsMetersSquaredPerSecondSquared, "J");
-            _unitDictionary.Add(RdmSensorUnit.Pascals, "Pa");
-            _unitDictionary.Add(RdmSensorUnit.Seconds, "s");
-            _unitDictionary.Add(RdmSensorUnit.Degrees, "°");
-            _unitDictionary.Add(RdmSensorUnit.Steradians, "sr");
+            _unitDictionary.Add(RdmSensorUnit.Newton, "N");
+            _unitDictionary.Add(RdmSensorUnit.Joule, "J");
+            _unitDictionary.Add(RdmSensorUnit.Pascal, "Pa");
+            _unitDictionary.Add(RdmSensorUnit.Second, "s");
+            _unitDictionary.Add(RdmSensorUnit.Degree, "°");
+            _unitDictionary.Add(RdmSensorUnit.Steradian, "sr");
             _unitDictionary.Add(RdmSensorUnit.Candela, "cd");
             _unitDictionary.Add(RdmSensorUnit.Lumen, "lm");
             _unitDictionary.Add(RdmSensorUnit.Lux, "lx");
             _unitDictionary.Add(RdmSensorUnit.Ire, "Ire");
-            _unitDictionary.Add(RdmSensorUnit.Bytes, "Byte");
+            _unitDictionary.Add(RdmSensorUnit.Byte, "Byte");
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Torverex.Sympholight.Rdm
 
             switch (unit)
             {
-                case RdmSensorUnit.Kilograms:
+                case RdmSensorUnit.Kilogram:
                     if ((prefix >= RdmSensorPrefix.Micro) && (prefix <= RdmSensorPrefix.Yocto))
                     {
                         unitString = "g";
@@ -74,19 +74,19 @@ namespace Torverex.Sympholight.Rdm
                     {
                         unitString = "g";
                         // One millikilogram is exactly one gram, so no scaling is needed.
-                        prefix = RdmSensorPrefix.BaseOrNone;
+                        prefix = RdmSensorPrefix.None;
                     }
                     else if (prefix == RdmSensorPrefix.Centi)
                     {
                         unitString = "g";
-                        prefix = RdmSensorPrefix.BaseOrNone;
+                        prefix = RdmSensorPrefix.None;
                         // One centikilogram is 10 g, so a raw 3 is displayed as 30 g.
                         scaleFactor = (10);
                     }
                     else if (prefix == RdmSensorPrefix.Deci)
                     {
                         unitString = "g";
-                        prefix = RdmSensorPrefix.BaseOrNone;
+                        prefix = RdmSensorPrefix.None;
                         // One decikilogram is 100 g, so a raw 3 is displayed as 300 g.
                         scaleFactor = (100);
                     }
@@ -94,13 +94,13 @@ namespace Torverex.Sympholight.Rdm
                     {
                         // The unit text stays kilograms. A raw 3 dekakilograms becomes 30 kg.
                         scaleFactor = (10);
-                        prefix = RdmSensorPrefix.BaseOrNone;
+                        prefix = RdmSensorPrefix.None;
                     }
                     else if (prefix == RdmSensorPrefix.Kilo)
                     {
                         unitString = "t";
                         // One kilokilogram is exactly one tonne.
-                        prefix = RdmSensorPrefix.BaseOrNone;
+                        prefix = RdmSensorPrefix.None;
                     }
                     else if ((prefix >= RdmSensorPrefix.Mega) && (prefix <= RdmSensorPrefix.Yotta))
                     {
@@ -120,27 +120,27 @@ namespace Torverex.Sympholight.Rdm
                             if (unit != RdmSensorUnit.Meters)
                             {
                                 scaleFactor = (0.01);
-                                prefix = RdmSensorPrefix.BaseOrNone;
+                                prefix = RdmSensorPrefix.None;
                             }
                             break;
 
                         case RdmSensorPrefix.Deci:
                             scaleFactor = (0.1);
-                            prefix = RdmSensorPrefix.BaseOrNone;
+                            prefix = RdmSensorPrefix.None;
                             break;
 
                         case RdmSensorPrefix.Deca:
                             scaleFactor = (10);
-                            prefix = RdmSensorPrefix.BaseOrNone;
+                            prefix = RdmSensorPrefix.None;
                             break;
 
                         case RdmSensorPrefix.Hecto:
                             // Hectopascals stay as a prefix. For other units, a raw 2 with Hecto
                             // becomes 200 of the base unit.
-                            if (unit != RdmSensorUnit.Pascals)
+                            if (unit != RdmSensorUnit.Pascal)
                             {
                                 scaleFactor = (100);
-                                prefix = RdmSensorPrefix.BaseOrNone;
+                                prefix = RdmSensorPrefix.None;
                             }
                             break;
                     }

@@ -7,6 +7,7 @@ using Torverex.Contracts.Content;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Providers;
 using Torverex.Contracts.Internal.Content;
+using Torverex.Contracts.Internal.Controllers.Platform;
 using Torverex.Content.Model;
 
 

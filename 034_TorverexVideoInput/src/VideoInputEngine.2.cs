@@ -231,11 +231,11 @@ namespace Torverex.VideoInput
 
             // Only capture devices are supported; deviceType is assigned only on this branch
             // because the other one throws.
-            if (item.Type == VideoSourceType.CaptureDevice)
+            if (item.Type == VideoSourceType.CaptureDeviceSource)
             {
                 deviceType = _videoSourceInterfaceTypes.CaptureDeviceInterfaceType;
                 systemDevice = new LiveVideoSourceCaptureDeviceInterface(_devicesManager,
-                    LiveDeviceType.VideoSourceCapture, new RemoteVideoSourceCaptureDevice(item as IVideoCaptureDeviceSource),
+                    LiveDeviceType.VideoInput, new RemoteVideoSourceCaptureDevice(item as IVideoCaptureDeviceSource),
                     _captureDeviceBusInterface);
             }
             else

@@ -6,6 +6,10 @@ using Torverex.VideoInput.Contracts.DeviceManagement;
 using Torverex.VideoInput.Contracts.Providers;
 using Torverex.VideoInput.Contracts.SourcesManagement;
 using Torverex.VideoInput.DeviceManagement;
+using Torverex.VideoInput.DeviceManagement.Types;
+using Torverex.VideoInput.LibraryWrapper;
+using Torverex.VideoInput.Providers;
+using Torverex.VideoInput.SourcesManagement;
 
 namespace Torverex.VideoInput
 {
@@ -35,12 +39,12 @@ namespace Torverex.VideoInput
                    .SingleInstance();
 
             //NOTE: Must have at least one live device registration for live manager resolution
-            builder.RegisterType<VideoSourceCaptureDeviceBusInterfaceParameters>()
+            builder.RegisterType<RemoteVideoSourceCaptureDevice>()
                    .As<IRemoteVideoSourceCaptureDevice>()
                    .AsSelf()
                    .InstancePerDependency();
 
-            builder.RegisterType<VideoSourceCaptureDevice>()
+            builder.RegisterType<LiveVideoSourceCaptureDeviceInterface>()
                    .AsSelf()
                    .InstancePerDependency();
 
@@ -68,7 +72,7 @@ namespace Torverex.VideoInput
                    .As<IVideoFrameGenerator>()
                    .SingleInstance();
 
-            builder.RegisterType<VideoInputTypes>()
+            builder.RegisterType<VideoSourceInterfaceTypes>()
                    .AsSelf()
                    .As<IVideoSourceInterfaceTypes>()
                    .SingleInstance();
@@ -77,7 +81,7 @@ namespace Torverex.VideoInput
                    .As<IVideoSourceInterfaceRepository>()
                    .SingleInstance();
 
-            builder.RegisterType<VideoSourceInterfaceFactory>()
+            builder.RegisterType<VideoSourceFunctionalInterfaceFactory>()
                    .As<IFunctionalInterfaceFactory<IVideoSourceInterface>>()
                    .SingleInstance();
 

@@ -73,7 +73,7 @@ namespace Torverex.VideoInput
 
         private void RegisterInterfaceTypes()
         {
-			CaptureDeviceInterfaceType = _systemDeviceTypeFactory.Create("Generic", null, "VideoCaptureDevice", "Video Capture Device", "VideoCaptureDevice", false);
+			CaptureDeviceInterfaceType = _systemDeviceTypeFactory.Create("Generic", null, "VideoCaptureDevice", "Video Capture Device", "VideoCaptureDevice", false, null, null);
 
 			// The capture device type gets a bus interface of the capture bus type, which lets
 			// descriptors read the identifier from that interface later.

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Torverex.Tests.Content
 {
+    [Collection(ContentTestSetup.MediaPropertyCollection)]
     public class ActionPadJsonTests
     {
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.ColorEffects.Effects;
 using Torverex.Content.Model.IntensityEffects.Effects;
+using Torverex.Content.Model.RgbwEffects.Effects;
 using Torverex.Scripting.Compatibility;
 using Xunit;
 
@@ -83,6 +84,21 @@ namespace Torverex.Tests.Content
             Assert.Equal("RedWash", runtimeColor.Identifier);
             Assert.Same(runtimeColor, runtime.GetObjectByIdentifier("RedWash"));
             Assert.Same(runtimeColor, runtime.EnforceInstance(color));
+        }
+
+        [Fact]
+        public void RgbwEffectKeepsItsFourChannelValueOnTheWayToRuntime()
+        {
+            var content = new DesignTimeContent("Show");
+            var rgbw = content.CreateObject(SolidRgbwEffect.Type3D);
+            var value = ValueOf<RgbwColor>(SolidRgbwEffect.Class3D);
+            var warmWhite = new RgbwColor(0.2f, 0.1f, 0f, 0.9f, 1f);
+
+            rgbw.SetPropertyValue(value, warmWhite);
+
+            var runtime = RuntimeFor(SolidRgbwEffect.Type3D);
+            Assert.Equal(warmWhite, runtime.EnforceInstance(rgbw).GetPropertyValue(value));
+            Assert.True(rgbw.Type.ContentClass.IsKindOf(SolidChannelValueEffect.Class));
         }
 
         [Fact]

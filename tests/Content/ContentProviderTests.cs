@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Torverex.Tests.Content
 {
+    [Collection(ContentTestSetup.MediaPropertyCollection)]
     public class ContentProviderTests : IDisposable
     {
         private sealed class InlineSynchronizationTarget : ISynchronizationTarget

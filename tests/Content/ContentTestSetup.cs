@@ -9,6 +9,12 @@ namespace Torverex.Tests.Content
     /// </summary>
     internal static class ContentTestSetup
     {
+        /// <summary>
+        /// Tests that set the shared media manager of the media property types run one after
+        /// another.
+        /// </summary>
+        public const string MediaPropertyCollection = "Content media property types";
+
         private static readonly object Sync = new object();
 
         public static void Prepare()

@@ -39,7 +39,11 @@ namespace Torverex.Tests.Core
                 Assert.True(received.Wait(5000));
                 Assert.Equal("\"" + Path.GetFullPath(showFile) + "\"", args);
                 // The mutex is re-entrant on its owner thread, so the check runs on another one.
-                Assert.True(System.Threading.Tasks.Task.Run(() => second.IsAnotherInstanceRunning(key)).Result);
+                bool isRunning = false;
+                var checkThread = new Thread(() => isRunning = second.IsAnotherInstanceRunning(key));
+                checkThread.Start();
+                checkThread.Join();
+                Assert.True(isRunning);
             }
             File.Delete(showFile);
         }

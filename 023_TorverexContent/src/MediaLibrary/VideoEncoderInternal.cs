@@ -208,7 +208,7 @@ namespace Torverex.Content.MediaLibrary
             {
                 if(_encodeWrapper != null)
                 {
-                    if(_encodeWrapper.LastResult != VideoLibraryEncodingResult.OK)
+                    if(_encodeWrapper.LastResult != VideoLibraryEncodingResult.ErrNone)
                     {
                         _log.Error(string.Format(
                             "VideoEncoder.OnAsyncCompleted: source file = {0} + result: {1}",

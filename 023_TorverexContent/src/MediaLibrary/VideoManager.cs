@@ -5,11 +5,7 @@ namespace Torverex.Content.MediaLibrary
 
   using log4net;
 
-  using ModuleContracts;
-  using ModuleContracts.Content;
-  using ModuleContracts.Internal.Content;
 
-  using BE;
 
   using Contracts.Content;
   using Contracts.Internal.Content;
@@ -31,7 +27,7 @@ namespace Torverex.Content.MediaLibrary
     #endregion
 
     private bool disposed = false;
-    private VideoMainActor videoMainActor;
+    private EncodeVideosThread videoMainActor;
     private ILog logger;
     private bool warning = false;
     private bool smooth = false;
@@ -42,7 +38,7 @@ namespace Torverex.Content.MediaLibrary
     public VideoManager(string libraryRootPath)
     {
       this.videoRootPath = libraryRootPath;
-      this.videoMainActor = new VideoMainActor();
+      this.videoMainActor = new EncodeVideosThread();
       this.videoMainActor.Start();
     }
 
@@ -98,10 +94,10 @@ namespace Torverex.Content.MediaLibrary
       string destPath = Path.Combine(this.videoRootPath, string.Format("Torverex_{0}.mp4", id));
 
       /* Use external encoding tool */
-      string ffmpeg = Registry.GetValue(RegistryAddressSubtree, RegistryAddressFFmpeg, null) as string;
-      // GetValue returns null when the subtree key itself is missing. That case is treated as 0
-      // below.
-      object dowarn = Registry.GetValue(RegistryAddressSubtree, RegistryAddressFFmpegWarn, 0);
+      string ffmpeg = OperatingSystem.IsWindows() ? Registry.GetValue(RegistryAddressSubtree, RegistryAddressFFmpeg, null) as string : null;
+      // GetValue returns null when the subtree key itself is missing (and off Windows, where there
+      // is no registry). That case is treated as 0 below.
+      object dowarn = OperatingSystem.IsWindows() ? Registry.GetValue(RegistryAddressSubtree, RegistryAddressFFmpegWarn, 0) : null;
       int iMinVersion = dowarn != null ? (int)dowarn : 0;
 
       // When no tool path is set, or the file does not exist, the internal encoder is used and no

@@ -23,7 +23,7 @@ namespace Torverex.Content.Model
             PropertyNameEffect = "Effect";
 
             // Opacity starts at 100, and CreateClass limits it to the range 0 to 100.
-            PropertyOpacity = new FloatPropertyDescriptor("Opacity", ContentObjectPropertyAccess.FullAccess, 100.0f, 100, null);
+            PropertyOpacity = new FloatPropertyDescriptor("Opacity", ContentObjectPropertyAccess.FullAccess, 100.0f, null, null);
 
             // Root of the blended-effect hierarchy; CreateType rejects any class that is not a
             // kind of this one.
@@ -37,10 +37,10 @@ namespace Torverex.Content.Model
         public static ContentClass CreateClass(string name, string identifier, string description, ObjectRefPropertyType effectPropertyType, ObjectRefPropertyType blendModePropertyType)
         {
             return new ContentClass(name, identifier, description, Class, new ContentObjectPropertyDescriptor[] {
-                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameEffect, ContentObjectPropertyAccess.FullAccess, effectPropertyType, 0, null)
+                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameEffect, ContentObjectPropertyAccess.FullAccess, effectPropertyType, null, null)
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute())
                 .AddAttributes(new Attributes.ContentObjectPropertyTimelineRepresentedAttribute()),
-                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameBlendmode, ContentObjectPropertyAccess.FullAccess, blendModePropertyType, 1, null)
+                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameBlendmode, ContentObjectPropertyAccess.FullAccess, blendModePropertyType, null, null)
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute()),
                 PropertyOpacity
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute())
@@ -78,10 +78,10 @@ namespace Torverex.Content.Model
 
             return new ContentClass(name, identifier, description, parentsList,
             new ContentObjectPropertyDescriptor[] {
-                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameEffect, ContentObjectPropertyAccess.FullAccess, effectPropertyType, 0, null)
+                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameEffect, ContentObjectPropertyAccess.FullAccess, effectPropertyType, null, null)
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute())
                 .AddAttributes(new Attributes.ContentObjectPropertyTimelineRepresentedAttribute()),
-                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameBlendmode, ContentObjectPropertyAccess.FullAccess, blendModePropertyType, 1, null)
+                new ObjectRefPropertyDescriptor(BlendedEffect.PropertyNameBlendmode, ContentObjectPropertyAccess.FullAccess, blendModePropertyType, null, null)
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute()),
                 PropertyOpacity
                 .AddAttributes(new Attributes.ContentObjectPropertyInspectableAttribute())

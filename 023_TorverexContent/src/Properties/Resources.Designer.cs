@@ -124,6 +124,30 @@ namespace Torverex.Content.Properties {
             }
         }
         
+        internal static string MapToRgbDescription {
+            get {
+                return ResourceManager.GetString("MapToRgbDescription", resourceCulture);
+            }
+        }
+        
+        internal static string BorderColorDescription {
+            get {
+                return ResourceManager.GetString("BorderColorDescription", resourceCulture);
+            }
+        }
+        
+        internal static string RingWidthDescription {
+            get {
+                return ResourceManager.GetString("RingWidthDescription", resourceCulture);
+            }
+        }
+        
+        internal static string ShowPreviewDescription {
+            get {
+                return ResourceManager.GetString("ShowPreviewDescription", resourceCulture);
+            }
+        }
+        
         internal static string MediaPackageImportCancelled {
             get {
                 return ResourceManager.GetString("MediaPackageImportCancelled", resourceCulture);

@@ -23,7 +23,7 @@ namespace Torverex.VideoInput.DeviceManagement
 
         public IBusInterfaceType Type { get; }
 
-        public IStringAttributeDescriptor AttributeIdentifier { get; } = new StringAttributeDescriptor("Device Link", Resources.SystemModelAttributeDescripton_VideoCapture_Identifier);
+        public IStringAttributeDescriptor AttributeIdentifier { get; } = new StringAttributeDescriptor("Device Link", Resources.SystemModelAttributeDescripton_VideoCapture_Identifier, null);
 
         public IVideoCaptureFormatAttributeDescriptor AttributeCaptureFormat { get; } = new VideoCaptureFormatAttributeDescriptor("Capture Format", Resources.SystemModelAttributeDescripton_VideoCapture_CaptureFormat, _initialCaptureFormat);
 

@@ -6,6 +6,7 @@ using Torverex.VideoInput.Contracts.DeviceManagement;
 using Torverex.VideoInput.DeviceManagement.Types;
 using VideoCaptureDeviceBusInterfaceType = Torverex.VideoInput.Contracts.DeviceManagement.IVideoSourceCaptureDeviceBusInterface;
 using VideoNetworkStreamBusInterfaceType = Torverex.VideoInput.Contracts.DeviceManagement.IVideoSourceNetworkStreamBusInterface;
+using SystemDeviceTypeMapping = Torverex.VideoInput.VideoSourceInterfaceTypes;
 
 namespace Torverex.VideoInput.DeviceManagement
 {

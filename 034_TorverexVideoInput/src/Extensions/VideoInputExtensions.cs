@@ -50,8 +50,8 @@ namespace Torverex.VideoInput.Extensions
             {
                 ResolutionDiff resDiff;
 
-                resDiff.WidthDiff = item.FrameSize.Width - requestedWidth;
-                resDiff.HeightDiff = item.FrameSize.Height - requestedHeight;
+                resDiff.WidthDiff = (long)item.FrameSize.Width - requestedWidth;
+                resDiff.HeightDiff = (long)item.FrameSize.Height - requestedHeight;
                 resDiff.FrameRateDiff = item.FrameRate - Math.Abs(requestedFrameRate);
 
                 orderedCaptureFormats.Add(new Tuple<ResolutionDiff, IVideoCaptureFormat>(resDiff, item));

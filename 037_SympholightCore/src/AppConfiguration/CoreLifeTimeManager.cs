@@ -286,7 +286,7 @@ namespace SympholightCore.AppConfiguration
             // The settings file is updated before its path is resolved, so LocationLibrary loads
             // the updated versioned file.
             PathHelper.UpdateSettingsFile("LocationLibrary.xml");
-            string locationLibraryFilePath = PathHelper.GetPath(RootPathKind.Settings, VersionedPath.Instance, "LocationLibrary.xml");
+            string locationLibraryFilePath = PathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.Settings, Torverex.Contracts.Internal.VersionedPath.Included, "LocationLibrary.xml");
             LocationLibrary = new Locations.LocationLibrary(locationLibraryFilePath);
 
             PlatformFeatures = platformFeatures;
@@ -419,7 +419,7 @@ namespace SympholightCore.AppConfiguration
             bool instanceIdExists = false;
 
             // We have to use a version independend path so no InstanceHandled needed
-            var path = pathHelper.GetPath(RootPathKind.Data, VersionedPath.Unversioned, "config");
+            var path = pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.None, "config");
 
             try
             {

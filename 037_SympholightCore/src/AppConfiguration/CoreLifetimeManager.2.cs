@@ -91,8 +91,8 @@ namespace SympholightCore.AppConfiguration {
             DataCollector.Target = DataTarget.CreateFromConfigData(_configuration.DataCollectionConfiguration);
 
             DataCollector.SetStorageDirectory(PathHelper.GetPath(
-                RootPathKind.Documents,
-                VersionedPath.LocalApplicationDataDirectory,
+                Torverex.Contracts.Internal.RootPathKind.LocalData,
+                Torverex.Contracts.Internal.VersionedPath.Included,
                 "CollectedData"));
 
             _configuration.ConfigurationChanged += HandleConfigurationChanged;
@@ -106,7 +106,7 @@ namespace SympholightCore.AppConfiguration {
             _systemDeviceTypeRegistration.RegisterSystemModelTypes();
 
             PackageManager = new PackageManager(MediaManager, PlatformFeatures is SymplCoreSPlatform);
-            CacheManager = new CacheManager(PathHelper.GetPath(RootPathKind.Documents, VersionedPath.LocalApplicationDataDirectory, "Cache"));
+            CacheManager = new CacheManager(PathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, "Cache"));
             _rdmCommandTemplateLibraryManager.LoadPersistentLibraries();
 
             Engine.Failed += HandleEngineFailed;
@@ -308,7 +308,7 @@ namespace SympholightCore.AppConfiguration {
             // absent.
             if (!_hardwareBase.HasFlag(SympholightHardwareBase.SingleInstance))
             {
-                var singleInstanceControl = IoC.Get<ISingleInstanceControl>();
+                var singleInstanceControl = IoC.Get<SingleInstanceControl>();
                 singleInstanceControl.NewCommandArgsReady += HandleSingleInstanceControlNewCommandArgsReady;
             }
 

@@ -723,7 +723,7 @@ namespace SympholightCore.AppConfiguration
             }
 
             // add handlers to webserver
-            var actionPadHandler2 = new ActionPad2Handler(((EngineCore)this.Engine).RuntimeContent, MediaManager, ShowFileManager, PathHelper.GetPath(RootPathKind.ResourceRoot, VersionedPath.GuiEditor, "GuiEditor"));
+            var actionPadHandler2 = new ActionPad2Handler(((EngineCore)this.Engine).RuntimeContent, MediaManager, ShowFileManager, PathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.CommonData, Torverex.Contracts.Internal.VersionedPath.None, "GuiEditor"));
             WebServer.AddHandler(new ActionPadHandler());
             WebServer.AddHandler(actionPadHandler2);
             WebServer.AddHandler(new UpnPServiceHandler(((EngineCore)this.Engine).RuntimeContent));

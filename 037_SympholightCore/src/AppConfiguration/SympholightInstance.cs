@@ -290,7 +290,7 @@ namespace SympholightCore.AppConfiguration {
 			// persistence.
 			try
 			{
-				var settingsDir = Core.PathHelper.GetPath(RootPathKind.Settings, VersionedPath.Application);
+				var settingsDir = Core.PathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.Settings, Torverex.Contracts.Internal.VersionedPath.Included);
 				if (!Directory.Exists(settingsDir))
 				{
 					Directory.CreateDirectory(settingsDir);
@@ -344,10 +344,10 @@ namespace SympholightCore.AppConfiguration {
 							                                               // Seeds a missing autosave directory only when it
 							                                               // lies under the current versioned user storage.
 							                                               if (!Directory.Exists(Core.ShowFileManager.AutoSaveDirectory) &&
-							                                                   Core.ShowFileManager.AutoSaveDirectory.StartsWith(PathHelper.GetPath(RootPathKind.UserStorage, VersionedPath.Application), StringComparison.OrdinalIgnoreCase)
+							                                                   Core.ShowFileManager.AutoSaveDirectory.StartsWith(PathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included), StringComparison.OrdinalIgnoreCase)
 							                                                  )
 							                                               {
-								                                               var currentShowPath = PathHelper.GetAllVersionedPaths(RootPathKind.UserStorage, "CurrentShow");
+								                                               var currentShowPath = PathHelper.GetAllVersionedPaths(Torverex.Contracts.Internal.RootPathKind.LocalData, "CurrentShow");
 
 								                                               Directory.CreateDirectory(Core.ShowFileManager.AutoSaveDirectory);
 								                                               // Walks from the last versioned path back to the

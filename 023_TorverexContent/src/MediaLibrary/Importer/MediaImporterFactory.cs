@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using log4net;
 using Ionic.Zip;
-using IVideoEncoder = Torverex.Contracts.Content.IVideoEncoder;
 
 namespace Torverex.Content.MediaLibrary.Importer
 {

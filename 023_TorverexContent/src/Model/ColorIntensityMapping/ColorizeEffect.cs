@@ -33,15 +33,15 @@ namespace Torverex.Content.Model.ColorIntensityMapping
 		/// <summary>
 		/// The effect slot accepts only an intensity effect of the matching dimension.
 		/// </summary>
-		public static readonly ObjectRefPropertyDescriptor Property1DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffects.IntensityEffectPropertyTypes.RenderEffect1D, PropertyDescriptions.F);
+		public static readonly ObjectRefPropertyDescriptor Property1DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffectPropertyTypes.RenderEffect1D, PropertyDescriptions.F);
 
 		public static readonly ProPhotoGradientPropertyDescriptor Property2DGradient = new ProPhotoGradientPropertyDescriptor(PropertyNameGradient, ContentObjectPropertyAccess.FullAccess, ProPhotoGradient.GrayGradient, PropertyDescriptions.J);
 
-		public static readonly ObjectRefPropertyDescriptor Property2DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffects.IntensityEffectPropertyTypes.RenderEffect2D, PropertyDescriptions.F);
+		public static readonly ObjectRefPropertyDescriptor Property2DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffectPropertyTypes.RenderEffect2D, PropertyDescriptions.F);
 
 		public static readonly ProPhotoGradientPropertyDescriptor Property3DGradient = new ProPhotoGradientPropertyDescriptor(PropertyNameGradient, ContentObjectPropertyAccess.FullAccess, ProPhotoGradient.GrayGradient, PropertyDescriptions.J);
 
-		public static readonly ObjectRefPropertyDescriptor Property3DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffects.IntensityEffectPropertyTypes.RenderEffect3D, PropertyDescriptions.F);
+		public static readonly ObjectRefPropertyDescriptor Property3DEffect = new ObjectRefPropertyDescriptor(PropertyNameEffect, StringTable.Get(59738), ContentObjectPropertyAccess.FullAccess, IntensityEffectPropertyTypes.RenderEffect3D, PropertyDescriptions.F);
 
 		/// <summary>
 		/// These must come after the descriptors and after Class; if they were moved above them,

@@ -15,10 +15,10 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// any class not of this kind.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			displayName: "TangentialEffect",
+			name: "TangentialEffect",
 			identifier: PropertyNameEffect,
 			description: ContentClassDescriptions.TangentialEffect,
-			parent: RatioAdaptable.Class
+			baseClass: RatioAdaptable.Class
 		);
 
 		/// <summary>
@@ -52,11 +52,11 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				displayName: name,
+				name: name,
 				identifier: identifier,
 				description: description,
 				kindOf: Class,
-				parent: baseClass,
+				baseClass: baseClass,
 
 				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (

@@ -15,7 +15,7 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// use that string.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			displayName: "TilingEffect",
+			name: "TilingEffect",
 			identifier: "LinearEffect",
 			description: ContentClassDescriptions.TilingEffect
 		);
@@ -51,11 +51,11 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				displayName: name,
+				name: name,
 				identifier: identifier,
 				description: description,
 				kindOf: Class,
-				parent: baseClass,
+				baseClass: baseClass,
 
 				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (

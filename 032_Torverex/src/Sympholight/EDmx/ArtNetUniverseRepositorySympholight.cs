@@ -159,7 +159,7 @@ namespace Torverex.Sympholight.EDmx
 			// Credits go to consumers in universe-number order; subtraction works because ids stay
 			// small. Sorting a copy leaves Objects untouched.
 			list.Sort((x, y) => x.UniverseId.Value - y.UniverseId.Value);
-			_creditManager.SetConsumers(this, list);
+			_creditManager.OnAssignedCreditsChanged(this, list);
 		}
 
 

@@ -24,8 +24,8 @@ namespace Torverex.Sympholight.EDmx
             _artNetUniverseRepository = artNetUniverseRepository;
             _streamingAcnUniverseRepository = streamingAcnUniverseRepository;
             _artNetUniverseRepository.Owner.ClientOnlineInformationReceived += HandleDataPoolClientOnlineInformationReceived;
-            _artNetUniverseRepository.ReloadUniverseMappingRequested += HandleReloadUniverseMappingRequested;
-            _streamingAcnUniverseRepository.ReloadUniverseMappingRequested += HandleReloadUniverseMappingRequested;
+            _artNetUniverseRepository.UniverseMappingChanged += HandleReloadUniverseMappingRequested;
+            _streamingAcnUniverseRepository.UniverseMappingReloaded += HandleReloadUniverseMappingRequested;
         }
 
         public bool ScheduleUpdate(byte[][] dmxData, byte[] startBytes, long outputTime, uint frameId, Guid[] universeIds)
@@ -44,7 +44,7 @@ namespace Torverex.Sympholight.EDmx
 
             // The argument is null while the mapping is unchanged, so the mapping only goes out
             // with the first frame after a change, reconnect or reload request.
-            _artNetUniverseRepository.ScheduleDmxData(tempUniverseIds, dmxData, outputTime, frameId);
+            _artNetUniverseRepository.SetDmxValuesRemoteInvocable(tempUniverseIds, dmxData, outputTime, frameId);
 
             return true;
         }
@@ -56,8 +56,8 @@ namespace Torverex.Sympholight.EDmx
         public void Dispose()
         {
             _artNetUniverseRepository.Owner.ClientOnlineInformationReceived -= HandleDataPoolClientOnlineInformationReceived;
-            _artNetUniverseRepository.ReloadUniverseMappingRequested -= HandleReloadUniverseMappingRequested;
-            _streamingAcnUniverseRepository.ReloadUniverseMappingRequested -= HandleReloadUniverseMappingRequested;
+            _artNetUniverseRepository.UniverseMappingChanged -= HandleReloadUniverseMappingRequested;
+            _streamingAcnUniverseRepository.UniverseMappingReloaded -= HandleReloadUniverseMappingRequested;
         }
 
         private void HandleDataPoolClientOnlineInformationReceived(object sender, DataHubClientOnlineEventArgs e)

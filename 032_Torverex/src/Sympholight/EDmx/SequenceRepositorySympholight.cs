@@ -47,7 +47,7 @@ namespace Torverex.Sympholight.EDmx
 
 			// The entry is created before the inputs are checked, so when either lookup returns
 			// null it exists but is never initialized or committed.
-			var repositorySequence = CreateObject(Encore.StateSequence, contentGuid.ToString());
+			var repositorySequence = CreateObject(Torverex.Encore.Properties.Encore.StateSequence, contentGuid.ToString());
 			if (repositorySequence is not null && designTime is not null && sequence is not null)
 			{
 				repositorySequence.Initialize(designTime, sequence);

@@ -10,7 +10,7 @@ namespace Torverex.Sympholight.EDmx
 	/// Bridges one shared sequence object and the local playback engine in both directions: engine
 	/// events update the shared state, and shared-state changes drive the engine.
 	/// </summary>
-	public class SequenceSympholight : Sequence, IDisposable
+	public class SequenceSympholight : Model.Dmx.Content.Sequence, IDisposable
 	{
 		private DesignTimeContentObject? _contentObject;
 		private SequenceImpl? _sequence;

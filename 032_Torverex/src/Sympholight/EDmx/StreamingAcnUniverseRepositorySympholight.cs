@@ -69,7 +69,7 @@ namespace Torverex.Sympholight.EDmx
 
 		public void CreateUniverse(int universeId, Guid sympholightUniverse, IPAddress? unicastIp, bool useCredit)
 		{
-			var universe = CreateObject(StreamingAcnUniverseSympholight.Type, Guid.NewGuid().ToString());
+			var universe = CreateObject("universe", Guid.NewGuid().ToString());
 			universe.UniverseId.Value = universeId;
 			universe.SympholightUniverse.Value = sympholightUniverse;
 			if (unicastIp != null)
@@ -145,7 +145,7 @@ namespace Torverex.Sympholight.EDmx
 			// Subtraction ordering relies on universe IDs staying small; IDs far apart could
 			// overflow the int difference. Sorting makes the lowest numbers take credits first.
 			universes.Sort((u1, u2) => u1.UniverseId.Value - u2.UniverseId.Value);
-			_creditManager.RequestApply(this, universes);
+			_creditManager.OnAssignedCreditsChanged(this, universes);
 		}
 
 		[RemoteInvocable("ReloadUniverseMapping")]

@@ -9,7 +9,7 @@ namespace SympholightCore.Controllers.Platform
     /// Platform features of the SYMPL Core S controller (Linux): restart, power-off, date and NTP
     /// time through the system commands, processor and memory values from /proc.
     /// </summary>
-    public class SymplCoreSPlatform : UnknownPlatform
+    public class SymplCoreSPlatform : UnknownPlatform, Torverex.Contracts.Internal.Controllers.Platform.ISymplCorePlatform
     {
         private string _ntpServer;
 

@@ -56,38 +56,38 @@ namespace Torverex.DistributedData.NetFramework
             }
         }
 
-        protected override void PublishRequestSynchronizeRepository(DistributedRepository distributedRepository)
+        protected internal override void PublishRequestSynchronizeRepository(DistributedRepository distributedRepository)
         {
         }
 
-        protected override void PublishStartBulkUpdate(DistributedRepository distributedRepository)
+        protected internal override void PublishStartBulkUpdate(DistributedRepository distributedRepository)
         {
             distributedRepository.StartBulkUpdateFromPool();
         }
 
-        protected override void PublishRepositoryUpdated(DistributedRepository distributedRepository, int oldVersion, int newVersion)
+        protected internal override void PublishRepositoryUpdated(DistributedRepository distributedRepository, int oldVersion, int newVersion)
         {
         }
 
-        protected override void PublishCreateObject(DistributedRepository distributedRepository, string objectType, string objectIdentifier)
+        protected internal override void PublishCreateObject(DistributedRepository distributedRepository, string objectType, string objectIdentifier)
         {
             distributedRepository.CreateObjectFromPool(objectType, objectIdentifier, true);
             MarkDirty();
         }
 
-        protected override void PublishChangeObjectProperty(DistributedRepository distributedRepository, string objectIdentifier, string changedProperty, byte[] newValue)
+        protected internal override void PublishChangeObjectProperty(DistributedRepository distributedRepository, string objectIdentifier, string changedProperty, byte[] newValue)
         {
             distributedRepository.ChangeObjectPropertyFromPool(objectIdentifier, changedProperty, newValue, true);
             MarkDirty();
         }
 
-        protected override void PublishChangeObjectProperties(DistributedRepository distributedRepository, string objectIdentifier, byte[] changedProperties)
+        protected internal override void PublishChangeObjectProperties(DistributedRepository distributedRepository, string objectIdentifier, byte[] changedProperties)
         {
             distributedRepository.ChangeObjectPropertiesFromPool(objectIdentifier, changedProperties, true);
             MarkDirty();
         }
 
-        protected override void PublishInvokeObjectMethod(Guid targetInstance, DistributedRepository distributedRepository, string objectIdentifier, string methodName, byte[] parameters)
+        protected internal override void PublishInvokeObjectMethod(Guid targetInstance, DistributedRepository distributedRepository, string objectIdentifier, string methodName, byte[] parameters)
         {
             if (targetInstance == Guid.Empty || targetInstance == InstanceId)
             {
@@ -95,7 +95,7 @@ namespace Torverex.DistributedData.NetFramework
             }
         }
 
-        protected override void PublishInvokeRepositoryMethod(Guid targetInstance, DistributedRepository distributedRepository, string methodName, byte[] parameters)
+        protected internal override void PublishInvokeRepositoryMethod(Guid targetInstance, DistributedRepository distributedRepository, string methodName, byte[] parameters)
         {
             if (targetInstance == Guid.Empty || targetInstance == InstanceId)
             {
@@ -103,28 +103,28 @@ namespace Torverex.DistributedData.NetFramework
             }
         }
 
-        protected override void PublishDeleteObject(DistributedRepository distributedRepository, string objectIdentifier)
+        protected internal override void PublishDeleteObject(DistributedRepository distributedRepository, string objectIdentifier)
         {
             distributedRepository.DeleteObjectFromPool(objectIdentifier, true);
             MarkDirty();
         }
 
-        protected override void PublishClearRepository(DistributedRepository distributedRepository)
+        protected internal override void PublishClearRepository(DistributedRepository distributedRepository)
         {
             distributedRepository.ClearRepositoryFromPool(true);
             MarkDirty();
         }
 
-        protected override void PublishEndBulkUpdate(DistributedRepository distributedRepository)
+        protected internal override void PublishEndBulkUpdate(DistributedRepository distributedRepository)
         {
             distributedRepository.EndBulkUpdateFromPool();
         }
 
-        protected override void PublishLogMessage(Guid instanceId, string instanceType, DistributedDataLogLevel logLevel, DateTime timestamp, string categoryName, string threadInfo, string message)
+        protected internal override void PublishLogMessage(Guid instanceId, string instanceType, DistributedDataLogLevel logLevel, DateTime timestamp, string categoryName, string threadInfo, string message)
         {
         }
 
-        protected override void NotifyRepositoryInconsistency(string details)
+        protected internal override void NotifyRepositoryInconsistency(string details)
         {
         }
         #endregion

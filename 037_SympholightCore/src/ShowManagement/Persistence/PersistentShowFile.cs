@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.IO;
 using System.Xml;
-using SympholightCore.ShowManagement.ModelSerializer;
 
 namespace SympholightCore.ShowManagement.Persistence
 {

@@ -17,6 +17,7 @@ using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.ShowManagement.Persistence.FixtureLibrary;
 using Torverex.Scripting.Compatibility;
 using SympholightCore.AppConfiguration;
+using SympholightCore.ShowManagement.Persistence.FixtureLibrary;
 using SympholightCore.Workflow;
 using SympholightCore.Workflow.Engine;
 using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
@@ -31,7 +32,8 @@ namespace SympholightCore.ShowManagement.Persistence
     /// after every change of the whole show. A show with media (.hfp) is a zip archive holding the
     /// show and the media package of the <see cref="PackageManager"/>; a show without (.lprj) is
     /// the XML alone. The show last loaded from a file is kept in <see cref="AutoSaveDirectory"/>,
-    /// from where the next start restores it.
+    /// from where the next start restores it. A show with media also carries the custom fixture
+    /// library (<see cref="FixtureLibraryManager"/>).
     /// </summary>
     public sealed class ShowFileManager : IShowFileManager
     {
@@ -95,6 +97,10 @@ namespace SympholightCore.ShowManagement.Persistence
             _runtimeWorkflowModel = runtimeWorkflowModel;
             _fixtureDeviceTypeRegistration = fixtureDeviceTypeRegistration;
             ShowId = Guid.NewGuid();
+
+            // The fixture library travels with shows that carry media.
+            LibraryManager = new FixtureLibraryManager(pathHelper, modelLifetimeManager.SystemModel, fixtureDeviceTypeRegistration);
+            LibraryManager.LibraryImported += (sender, e) => FixtureLibraryImported?.Invoke(this, e);
         }
         #endregion
 
@@ -121,7 +127,7 @@ namespace SympholightCore.ShowManagement.Persistence
         /// </summary>
         public bool IsMigratedShow { get; private set; }
 
-        public IFixtureLibraryManager LibraryManager { get; set; }
+        public IFixtureLibraryManager LibraryManager { get; }
 
         public Guid ShowId { get; private set; }
 
@@ -629,6 +635,9 @@ namespace SympholightCore.ShowManagement.Persistence
                     MediaImported?.Invoke(this, EventArgs.Empty);
                 }
 
+                // Without a library in the archive the default library is used.
+                LibraryManager.ImportFromFile(zipFile);
+
                 using (var showStream = new MemoryStream())
                 {
                     showEntry.Extract(showStream);
@@ -642,6 +651,10 @@ namespace SympholightCore.ShowManagement.Persistence
         private void SaveShowWithMedia(Stream stream, PersistentShowFile showFile)
         {
             Dictionary<string, Stream> mediaStreams = _packageManager.ExportToFile(GetUsedMediaItems()) ?? new Dictionary<string, Stream>();
+            if (LibraryManager.UsesCustomLibrary)
+            {
+                LibraryManager.ExportToFile(ref mediaStreams);
+            }
             try
             {
                 using (var showStream = new MemoryStream())

@@ -25,7 +25,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             const string identifier = "AdvanceColorPicker";
             const string displayName = "Advance Color Picker";
 
-            Class = new ContentClass(displayName, identifier, ContentClass.Type,  propertyDescriptors);
+            Class = new ContentClass(displayName, identifier, displayName, propertyDescriptors);
             // Takes its name and identifier from Class so the two stay the same.
             Type = new ContentObjectType(Class.DisplayName, Class.Identifier, Class);
 

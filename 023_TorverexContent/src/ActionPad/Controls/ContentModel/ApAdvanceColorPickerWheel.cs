@@ -40,7 +40,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             const string identifier = "AdvanceColorPickerWheel";
             const string displayName = "Advance Color Picker Wheel";
 
-            Class = new ContentClass(displayName, identifier, ApImage.Class, propertyDescriptors);
+            Class = new ContentClass(displayName, identifier, displayName, ApImage.Class, propertyDescriptors);
             Type = new ContentObjectType(Class.DisplayName, Class.Identifier, Class);
         }
     }

@@ -142,22 +142,22 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             // OnPropertyChanged branches, and no update report is sent from here.
             base.LoadDefaultProperty();
 
-            UpdateId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyId));
-            UpdateParentId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyParentId));
-            UpdateTag(Spec.GetPropertyValue<string, string>(ApBasic.PropertyTag));
-            UpdateZIndex(Spec.GetPropertyValue<int, int>(ApRect.PropertyZIndex));
-            UpdateVisible(Spec.GetPropertyValue<bool, bool>(ApRect.PropertyVisible));
-            UpdateActionPadId(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier));
-            UpdateActionPadDisplayName(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyDisplayName));
-            UpdatePosition(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertyPosition));
-            UpdateSize(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertySize));
-            UpdateColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApBasicColorPicker.PropertyColor));
-            UpdateHsv(Spec.GetPropertyValue<string, string>(ApBasicColorPicker.PropertyHsv));
+            UpdateId(Spec.GetPropertyValue<string>(ApBasic.PropertyId));
+            UpdateParentId(Spec.GetPropertyValue<string>(ApBasic.PropertyParentId));
+            UpdateTag(Spec.GetPropertyValue<string>(ApBasic.PropertyTag));
+            UpdateZIndex(Spec.GetPropertyValue<int>(ApRect.PropertyZIndex));
+            UpdateVisible(Spec.GetPropertyValue<bool>(ApRect.PropertyVisible));
+            UpdateActionPadId(Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier));
+            UpdateActionPadDisplayName(Spec.GetPropertyValue<string>(BaseContentClass.PropertyDisplayName));
+            UpdatePosition(Spec.GetPropertyValue<Size2D>(ApRect.PropertyPosition));
+            UpdateSize(Spec.GetPropertyValue<Size2D>(ApRect.PropertySize));
+            UpdateColor(Spec.GetPropertyValue<ProPhotoColor>(ApBasicColorPicker.PropertyColor));
+            UpdateHsv(Spec.GetPropertyValue<string>(ApBasicColorPicker.PropertyHsv));
 			// May be null when no colour action has been linked; the value goes to SetMapToRgb
 			// unchanged.
-			UpdateMapToRgb(Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
-            UpdateBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
-            UpdateShape(Spec.GetPropertyValue<ApColorPickerShapeMode, ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
+			UpdateMapToRgb(Spec.GetPropertyValue<ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
+            UpdateBackground(Spec.GetPropertyValue<ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
+            UpdateShape(Spec.GetPropertyValue<ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
         }
 
         /// <summary>

@@ -152,23 +152,23 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
 			// with the wheel-only values last; nothing is reported from here.
 			base.LoadDefaultProperty();
 
-			UpdateId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyId));
-			UpdateParentId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyParentId));
-			UpdateTag(Spec.GetPropertyValue<string, string>(ApBasic.PropertyTag));
-			UpdateZIndex(Spec.GetPropertyValue<int, int>(ApRect.PropertyZIndex));
-			UpdateVisible(Spec.GetPropertyValue<bool, bool>(ApRect.PropertyVisible));
-			UpdateActionPadId(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier));
-			UpdateActionPadDisplayName(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyDisplayName));
-			UpdatePosition(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertyPosition));
-			UpdateSize(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertySize));
-			UpdateColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApBasicColorPicker.PropertyColor));
-			UpdateHsv(Spec.GetPropertyValue<string, string>(ApBasicColorPicker.PropertyHsv));
-			UpdateMapToRgb(Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
-			UpdateBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
-			UpdateShape(Spec.GetPropertyValue<ApColorPickerShapeMode, ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
-			UpdateBorderColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApAdvanceColorPickerWheel.PropertyBorderColor));
-			UpdateRingWidth(Spec.GetPropertyValue<int, int>(ApAdvanceColorPickerWheel.PropertyRingWidth));
-			UpdatePreview(Spec.GetPropertyValue<bool, bool>(ApAdvanceColorPickerWheel.PropertyShowPreview));
+			UpdateId(Spec.GetPropertyValue<string>(ApBasic.PropertyId));
+			UpdateParentId(Spec.GetPropertyValue<string>(ApBasic.PropertyParentId));
+			UpdateTag(Spec.GetPropertyValue<string>(ApBasic.PropertyTag));
+			UpdateZIndex(Spec.GetPropertyValue<int>(ApRect.PropertyZIndex));
+			UpdateVisible(Spec.GetPropertyValue<bool>(ApRect.PropertyVisible));
+			UpdateActionPadId(Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier));
+			UpdateActionPadDisplayName(Spec.GetPropertyValue<string>(BaseContentClass.PropertyDisplayName));
+			UpdatePosition(Spec.GetPropertyValue<Size2D>(ApRect.PropertyPosition));
+			UpdateSize(Spec.GetPropertyValue<Size2D>(ApRect.PropertySize));
+			UpdateColor(Spec.GetPropertyValue<ProPhotoColor>(ApBasicColorPicker.PropertyColor));
+			UpdateHsv(Spec.GetPropertyValue<string>(ApBasicColorPicker.PropertyHsv));
+			UpdateMapToRgb(Spec.GetPropertyValue<ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
+			UpdateBackground(Spec.GetPropertyValue<ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
+			UpdateShape(Spec.GetPropertyValue<ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
+			UpdateBorderColor(Spec.GetPropertyValue<ProPhotoColor>(ApAdvanceColorPickerWheel.PropertyBorderColor));
+			UpdateRingWidth(Spec.GetPropertyValue<int>(ApAdvanceColorPickerWheel.PropertyRingWidth));
+			UpdatePreview(Spec.GetPropertyValue<bool>(ApAdvanceColorPickerWheel.PropertyShowPreview));
 		}
 
 		/// <summary>

@@ -161,31 +161,31 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
         protected override void LoadDefaultProperty()
         {
             base.LoadDefaultProperty();
-            UpdateId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyId));
-            UpdateParentId(Spec.GetPropertyValue<string, string>(ApBasic.PropertyParentId));
-            UpdateTag(Spec.GetPropertyValue<string, string>(ApBasic.PropertyTag));
-            UpdateZIndex(Spec.GetPropertyValue<int, int>(ApRect.PropertyZIndex));
-            UpdateVisible(Spec.GetPropertyValue<bool, bool>(ApRect.PropertyVisible));
-            UpdateActionPadId(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyIdentifier));
-            UpdateActionPadDisplayName(Spec.GetPropertyValue<string, string>(BaseContentClass.PropertyDisplayName));
-            UpdatePosition(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertyPosition));
-            UpdateSize(Spec.GetPropertyValue<Size2D, Size2D>(ApRect.PropertySize));
+            UpdateId(Spec.GetPropertyValue<string>(ApBasic.PropertyId));
+            UpdateParentId(Spec.GetPropertyValue<string>(ApBasic.PropertyParentId));
+            UpdateTag(Spec.GetPropertyValue<string>(ApBasic.PropertyTag));
+            UpdateZIndex(Spec.GetPropertyValue<int>(ApRect.PropertyZIndex));
+            UpdateVisible(Spec.GetPropertyValue<bool>(ApRect.PropertyVisible));
+            UpdateActionPadId(Spec.GetPropertyValue<string>(BaseContentClass.PropertyIdentifier));
+            UpdateActionPadDisplayName(Spec.GetPropertyValue<string>(BaseContentClass.PropertyDisplayName));
+            UpdatePosition(Spec.GetPropertyValue<Size2D>(ApRect.PropertyPosition));
+            UpdateSize(Spec.GetPropertyValue<Size2D>(ApRect.PropertySize));
             // Max is applied before min and step. Each is a plain assignment, so the order doesn't
             // enforce min ≤ max or a positive step.
-            UpdateMaxValue(Spec.GetPropertyValue<double, double>(ApSlider.PropertyMaxValue));
-            UpdateMinValue(Spec.GetPropertyValue<double, double>(ApSlider.PropertyMinValue));
-            UpdateStepValue(Spec.GetPropertyValue<double, double>(ApSlider.PropertyStepValue));
-            UpdateOrientation(Spec.GetPropertyValue<ApSliderOrientationMode, ApSliderOrientationMode>(ApSlider.PropertyOrientation));
+            UpdateMaxValue(Spec.GetPropertyValue<double>(ApSlider.PropertyMaxValue));
+            UpdateMinValue(Spec.GetPropertyValue<double>(ApSlider.PropertyMinValue));
+            UpdateStepValue(Spec.GetPropertyValue<double>(ApSlider.PropertyStepValue));
+            UpdateOrientation(Spec.GetPropertyValue<ApSliderOrientationMode>(ApSlider.PropertyOrientation));
             // Default images may be unset. What the setter does with a null item depends on
             // ApSliderData.
-            UpdateBackgroundImage(Spec.GetPropertyValue<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>(ApSlider.PropertyBackground));
-            UpdateTrackbarBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApSlider.PropertyTrackbarBackground));
-            UpdateTrackbarHighlight(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApSlider.PropertyTrackbarHighlight));
-            UpdateThumbImage(Spec.GetPropertyValue<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>(ApSlider.PropertyThumbImage));
-            UpdateIsTrackBarVisible(Spec.GetPropertyValue<bool, bool>(ApSlider.PropertyTrackbarVisible));
-            UpdateShape(Spec.GetPropertyValue<ApSliderShapeMode, ApSliderShapeMode>(ApSlider.PropertyShape));
-            UpdateBorderColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApSlider.PropertyThumbColor));
-            UpdateTrackWidth(Spec.GetPropertyValue<int, int>(ApSlider.PropertyTrackWidth));
+            UpdateBackgroundImage(Spec.GetPropertyValue<IMediaLibraryImageItemInternal>(ApSlider.PropertyBackground));
+            UpdateTrackbarBackground(Spec.GetPropertyValue<ProPhotoGradient>(ApSlider.PropertyTrackbarBackground));
+            UpdateTrackbarHighlight(Spec.GetPropertyValue<ProPhotoGradient>(ApSlider.PropertyTrackbarHighlight));
+            UpdateThumbImage(Spec.GetPropertyValue<IMediaLibraryImageItemInternal>(ApSlider.PropertyThumbImage));
+            UpdateIsTrackBarVisible(Spec.GetPropertyValue<bool>(ApSlider.PropertyTrackbarVisible));
+            UpdateShape(Spec.GetPropertyValue<ApSliderShapeMode>(ApSlider.PropertyShape));
+            UpdateBorderColor(Spec.GetPropertyValue<ProPhotoColor>(ApSlider.PropertyThumbColor));
+            UpdateTrackWidth(Spec.GetPropertyValue<int>(ApSlider.PropertyTrackWidth));
         }
         #endregion
 

@@ -5,6 +5,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Content;
 	using Contracts.Internal.Content;
 	using Torverex.Content.Model.PositionMappedEffects;
+	using Torverex.Contracts.Internal.Content.ColorEffects.Effects;
 	using VideoInput.Contracts.SourcesManagement;
 
 	/// <summary>

@@ -53,7 +53,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect1D",
                 identifier: "BlendedEffect1D",
                 description: ContentClassDescriptions.BlendedEffect1D,
-                baseClasses: list1,
+                parents: list1,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect1D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );
@@ -62,7 +62,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect2D",
                 identifier: "BlendedEffect2D",
                 description: ContentClassDescriptions.BlendedEffect2D,
-                baseClasses: list2,
+                parents: list2,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect2D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );
@@ -71,7 +71,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect3D",
                 identifier: "BlendedEffect3D",
                 description: ContentClassDescriptions.BlendedEffect3D,
-                baseClasses: list3,
+                parents: list3,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect3D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );

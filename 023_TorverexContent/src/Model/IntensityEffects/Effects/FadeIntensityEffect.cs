@@ -16,14 +16,14 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         public static readonly HdrIntensityPropertyDescriptor PropertyStartintensity = new HdrIntensityPropertyDescriptor(
             identifier: Strings.PropertyNameStartintensity,
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: new HdrIntensity(0f),
+            defaultValue: new HdrIntensity(0f),
             description: PropertyDescriptions.StartIntensity
         );
 
         public static readonly HdrIntensityPropertyDescriptor PropertyStopintensity = new HdrIntensityPropertyDescriptor(
             identifier: Strings.PropertyNameStopintensity,
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: new HdrIntensity(1f),
+            defaultValue: new HdrIntensity(1f),
             description: PropertyDescriptions.StopIntensity
         );
 
@@ -33,7 +33,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// by being of this kind.
         /// </summary>
         public static readonly ContentClass Class = new ContentClass(
-            displayName: "FadeEffect",
+            name: "FadeEffect",
             identifier: "FadeEffect",
             description: ContentClassDescriptions.FadeEffect,
             propertyDescriptors: new ContentObjectPropertyDescriptor[]
@@ -52,25 +52,25 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// above the types.
         /// </summary>
         public static readonly ContentClass Class1D = new ContentClass(
-            displayName: "FadeEffect1D",
+            name: "FadeEffect1D",
             identifier: "FadeEffect1D",
             description: ContentClassDescriptions.FadeEffect1D,
             kindOf: Class,
-            parent: IntensityEffectContentClasses.RenderEffect1D
+            baseClass: IntensityEffectContentClasses.RenderEffect1D
         );
         public static readonly ContentClass Class2D = new ContentClass(
-            displayName: "FadeEffect2D",
+            name: "FadeEffect2D",
             identifier: "FadeEffect2D",
             description: ContentClassDescriptions.FadeEffect2D,
             kindOf: Class,
-            parent: IntensityEffectContentClasses.RenderEffect2D
+            baseClass: IntensityEffectContentClasses.RenderEffect2D
         );
         public static readonly ContentClass Class3D = new ContentClass(
-            displayName: "FadeEffect3D",
+            name: "FadeEffect3D",
             identifier: "FadeEffect3D",
             description: ContentClassDescriptions.FadeEffect3D,
             kindOf: Class,
-            parent: IntensityEffectContentClasses.RenderEffect3D
+            baseClass: IntensityEffectContentClasses.RenderEffect3D
         );
 
         /// <summary>

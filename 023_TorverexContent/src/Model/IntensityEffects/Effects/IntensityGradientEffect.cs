@@ -17,7 +17,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "Gradient",
                 name: Strings.IntensityGradient,
                 access: ContentObjectPropertyAccess.FullAccess,
-                initialValue: IntensityGradient.BlackAndWhiteGradient,
+                defaultValue: IntensityGradient.BlackAndWhiteGradient,
                 description: Strings.IntensityGradient
             );
 
@@ -29,7 +29,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "GradientWidth",
                 name: Strings.PropertyGradientWidth,
                 access: ContentObjectPropertyAccess.FullAccess,
-                initialValue: 1.0,
+                defaultValue: 1.0,
                 description: Strings.PropertyGradientWidthDescr
             );
 
@@ -41,7 +41,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "CyclesPerSecond",
                 name: Strings.PropertyCyclesPerSecond,
                 access: ContentObjectPropertyAccess.FullAccess,
-                initialValue: 0.25,
+                defaultValue: 0.25,
                 description: Strings.Repetition
             );
 
@@ -50,7 +50,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "InvertDirection",
                 name: Strings.PropertyInvertDirection,
                 access: ContentObjectPropertyAccess.FullAccess,
-                initialValue: false,
+                defaultValue: false,
                 description: Strings.PropertyInvertDirectionDescr
             );
 
@@ -61,10 +61,10 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         static IntensityGradientEffect()
         {
             Class = new ContentClass(
-                displayName: Strings.IntensityGradient,
+                name: Strings.IntensityGradient,
                 identifier: "IntensityGradientEffect",
                 description: ContentClassDescriptions.IntensityGradientEffect,
-                parent: IntensityEffectContentClasses.RenderEffect1D,
+                baseClass: IntensityEffectContentClasses.RenderEffect1D,
                 propertyDescriptors: new ContentObjectPropertyDescriptor[] 
                 {
                     PropertyGradient.AddAttributes(

@@ -32,25 +32,25 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
             identifier: "Velocity",
             name: Strings.PropertyVelocity,
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: 1.0,
+            defaultValue: 1.0,
             description: PropertyDescriptions.Velocity);
 
         public static readonly DoublePropertyDescriptor PropertyChainPaddingFactor = new DoublePropertyDescriptor(
             identifier: "ChainPaddingFactor",
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: 1.0,
+            defaultValue: 1.0,
             description: PropertyDescriptions.ChainPaddingFactor);
 
         public static readonly StringPropertyDescriptor PropertyText = new StringPropertyDescriptor(
             identifier: "Text",
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: Strings.TextDefaultValue,
+            defaultValue: Strings.TextDefaultValue,
             description: PropertyDescriptions.Text);
 
         public static readonly FontFamilyStringPropertyDescriptor PropertyFont = new FontFamilyStringPropertyDescriptor(
             identifier: "Font",
             access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: Strings.FontDefaultValue,
+            defaultValue: Strings.FontDefaultValue,
             description: PropertyDescriptions.Font);
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
             identifier: "RenderMode",
 			access: ContentObjectPropertyAccess.FullAccess,
             propertyType: s_runningTextRenderModessPropertyType,
-			initialValue: RunningTextRenderModes.Single, 
+			defaultValue: RunningTextRenderModes.Single, 
             description: PropertyDescriptions.RenderMode);
 		
 		public static readonly DoublePropertyDescriptor PropertySize = new DoublePropertyDescriptor (
@@ -84,7 +84,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
 			identifier: "Height", 
 			name: Strings.Height,
            access: ContentObjectPropertyAccess.FullAccess,
-            initialValue: 1.0,
+            defaultValue: 1.0,
 			description: PropertyDescriptions.Height);
 		
 		
@@ -93,7 +93,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 identifier: "Alignment",
                 access: ContentObjectPropertyAccess.FullAccess,
                 propertyType: s_runningTextAlignmentPropertyType,
-                initialValue: RunningTextAlignment.Center,
+                defaultValue: RunningTextAlignment.Center,
                 description: PropertyDescriptions.Alignment);
 
         /// <summary>
@@ -105,10 +105,10 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
             // Property order in this array is the order given to the class, likely the order shown
             // in the inspector.
             Class = new ContentClass(
-                displayName: Strings.NameRunningTextEffect,
+                name: Strings.NameRunningTextEffect,
                 identifier: "RunningTextEffect",
                 description: ContentClassDescriptions.RunningTextEffect,
-                parent: IntensityEffectContentClasses.RenderEffect2D,
+                baseClass: IntensityEffectContentClasses.RenderEffect2D,
                 propertyDescriptors: new ContentObjectPropertyDescriptor[] 
                 {
                     PropertyVelocity.AddAttributes(

@@ -5,6 +5,7 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using SystemDeviceTypeMapping = Torverex.VideoInput.VideoSourceInterfaceTypes;
 
 namespace Torverex.VideoInput.DeviceManagement.Metadata.Specification
 {

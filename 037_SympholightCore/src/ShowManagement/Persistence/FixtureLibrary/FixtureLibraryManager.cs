@@ -24,7 +24,7 @@ namespace SympholightCore.ShowManagement.Persistence.FixtureLibrary
             _systemModel = systemModel;
             _fixtureDeviceTypeRegistration = fixtureDeviceTypeRegistration;
             _pathHelper = pathHelper;
-            _libraryPath = pathHelper.GetPath(RootPathKind.App, VersionedPath.Local, FixtureLibraryFileName);
+            _libraryPath = pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, FixtureLibraryFileName);
             _isCustomLibraryLoaded = false;
         }
 
