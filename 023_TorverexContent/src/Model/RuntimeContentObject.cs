@@ -314,6 +314,12 @@ namespace Torverex.Content.Model
             o?.Release();
         }
 
+        /// <summary>Releases the object when it is not null.</summary>
+        public static void SafeRelease(IRuntimeContentObject o)
+        {
+            o?.Release();
+        }
+
         /// <summary>Records that a property of another object refers to this object.</summary>
         internal void AddInternalReference(RuntimeProperty property)
         {
@@ -374,12 +380,18 @@ namespace Torverex.Content.Model
                 property.ReleaseRuntimeObjectInstance(this);
             }
 
+            OnDestroy();
             owner?.RemoveReleased(this);
             Dispose();
         }
 
         /// <summary>Called when the last reference is released.</summary>
         protected virtual void OnReleasing()
+        {
+        }
+
+        /// <summary>Called after the references held by other objects were dropped, before the object is disposed.</summary>
+        protected virtual void OnDestroy()
         {
         }
 

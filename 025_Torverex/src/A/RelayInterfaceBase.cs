@@ -52,6 +52,7 @@ namespace A {
             }
         }
 
+        Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice Torverex.Devices.Contracts.Internal.Interfaces.IFunctionalInterface.LiveInterface => LiveInterface;
         public LiveDevice LiveInterface
         {
             get

@@ -44,17 +44,17 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
             switch (_interpolation)
             {
-                case InterpolationType.None:
+                case InterpolationType.Linear:
                     return startOpacity * (1.0f - relativePos) + endOpacity * relativePos;
 
                 // Quadratic weights, for example position at half gives 0.25 of each end, so the
                 // curve dips below linear.
-                case InterpolationType.Exponantial:
+                case InterpolationType.PositiveSquared:
                     return startOpacity * (1.0f - relativePos) * (1.0f - relativePos) + endOpacity * relativePos * relativePos;
 
                 // Eased weights, for example at half it gives 0.75 of each end, so it rises above
                 // linear.
-                case InterpolationType.Logarithmic:
+                case InterpolationType.NegativeSquared:
                     return endOpacity * (1.0f - (1.0f - relativePos) * (1.0f - relativePos)) + startOpacity * (1.0f - relativePos * relativePos);
 
                 // Any other interpolation value jumps straight to the end opacity.

@@ -1,4 +1,3 @@
-using Torverex.Base.Validation;
 using Torverex.Contracts.Internal.Engine;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Engine.Channels;

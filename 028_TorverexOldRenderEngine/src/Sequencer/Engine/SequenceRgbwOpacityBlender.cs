@@ -1,5 +1,4 @@
 using Torverex.Base.Utils;
-using Torverex.Base.Validation;
 using Torverex.Contracts.Internal.Engine;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Engine.Channels;

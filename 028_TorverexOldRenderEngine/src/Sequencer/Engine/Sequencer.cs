@@ -26,7 +26,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         private readonly SequenceEventArgs _sequenceEventArgs = new SequenceEventArgs();
         private readonly List<SequenceImpl> _activeSequences = new List<SequenceImpl>();
 
-        private readonly List<EffectBridge.HTD> _effects = new List<EffectBridge.HTD>();
+        private readonly List<SequenceOpacityBlender> _effects = new List<SequenceOpacityBlender>();
 
         /// <summary>
         /// Inverted flag: false means the list must be re-sorted on the next frame. UpdateStage
@@ -46,9 +46,9 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
             _managers.AddRange(channelManages);
             // The order of these entries is the order in which the hooks run for every frame and
             // every sequence.
-            _effects.Add(new EffectBridge.RTD());
-            _effects.Add(new EffectBridge.CTD());
-            _effects.Add(new EffectBridge.QTD());
+            _effects.Add(new SequenceColorOpacityBlender());
+            _effects.Add(new SequenceIntensityOpacityBlender());
+            _effects.Add(new SequenceRgbwOpacityBlender());
         }
 
         #endregion
@@ -249,7 +249,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                 actions = new List<Action>(_activeSequences.Count);
 
                 for (var i = 0; i < _effects.Count; ++i) {
-                    _effects[i].UpdatePre(this, state);
+                    _effects[i].PrepareStage(this, state);
                 }
 
                 for(var i = 0; i < _activeSequences.Count; ++i) {
@@ -262,7 +262,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                     }
                     else {
                         for(var j = 0; j < _effects.Count; ++j) {
-                            _effects[j].Before(this, state, _activeSequences[i]);
+                            _effects[j].PrepareRender(this, state, _activeSequences[i]);
                         }
 
                         actions.Add(
@@ -270,13 +270,13 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                             );
 
                         for (var j = 0; j < _effects.Count; ++j) {
-                            _effects[j].After(this, state, _activeSequences[i]);
+                            _effects[j].BlendResult(this, state, _activeSequences[i]);
                         }
                     }
                 }
 
                 for (var i = 0; i < _effects.Count; ++i) {
-                    _effects[i].UpdatePost(this, state);
+                    _effects[i].FinishUpdateStage(this, state);
                 }
                 _showInformation?.UpdateShow(this, state);
             }

@@ -20,7 +20,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         /// </summary>
         private readonly object _sync = new object();
 
-        private readonly List<PostRenderStepImpl> _postRenderSteps = new List<PostRenderStepImpl>();
+        private readonly List<PostRenderEffectImpl> _postRenderSteps = new List<PostRenderEffectImpl>();
 
         private readonly IDateTimeProvider _dateTimeProvider;
 
@@ -60,7 +60,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 for (int i = 0; i < _postRenderSteps.Count; i++)
                 {
                     var step = _postRenderSteps[i];
-                    step.Update(sequencer, state, opacity);
+                    step.Transform(sequencer, state, opacity);
                 }
             }
         }
@@ -94,8 +94,8 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             {
                 for (int i = 0; i < value.Count; i++)
                 {
-                    // Entries that are not PostRenderStepImpl are skipped without error.
-                    var step = value[i] as PostRenderStepImpl;
+                    // Entries that are not PostRenderEffectImpl are skipped without error.
+                    var step = value[i] as PostRenderEffectImpl;
 
                     if (step != null)
                     {

@@ -12,5 +12,7 @@ namespace Torverex.Devices.Contracts.Internal.Configuration.Enums
         AutoAddressCommand,
 
         AddDaliDeviceCommand,
+
+        External,
     }
 }

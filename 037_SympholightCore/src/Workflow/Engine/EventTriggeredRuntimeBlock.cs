@@ -1,7 +1,6 @@
 using System;
 using Autofac;
 using SympholightCore.Workflow.Model;
-using SympholightCore.Workflow.Model.BlockTypes;
 using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Engine

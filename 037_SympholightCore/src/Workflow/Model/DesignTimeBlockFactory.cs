@@ -1,5 +1,4 @@
 using System;
-using Torverex.Base.Diagnostics;
 using Torverex.Contracts;
 using Torverex.Contracts.Logging;
 using SympholightCore.Workflow.Model.DataTypes;

@@ -1,12 +1,10 @@
 using System;
-using Torverex.Base.Diagnostics;
 using Torverex.Contracts;
 using Torverex.Contracts.Internal.EventArgs;
 using log4net;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using SympholightCore.Workflow.Persistence;
-using SympholightCore.Workflow.Persistence.Compatibility;
 
 namespace SympholightCore.Workflow.Model
 {

@@ -1,6 +1,6 @@
 namespace SympholightCore.Workflow.Model
 {
-    using Blocks.Misc.Model;
+    using SympholightCore.Workflow.Blocks.Misc.Model;
     using DataTypes;
 
     /// <summary>

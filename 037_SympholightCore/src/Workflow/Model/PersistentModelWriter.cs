@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SympholightCore.Workflow.Blocks.Misc.Model;
-using Torverex.Contracts.Internal.Editor;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
-using Torverex.Utils;
-using Torverex.Log;
 using SympholightCore.ShowManagement.Persistence.WorkflowModel;
 using Torverex.Content;
 

@@ -3,7 +3,6 @@ using Torverex.Contracts.Internal.EventArgs;
 using Newtonsoft.Json.Linq;
 using SympholightCore.Workflow.Blocks.Interfaces.Model;
 using SympholightCore.Workflow.Blocks.Misc.Model;
-using SympholightCore.Workflow.Blocks.RenderEngine.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 using System;

@@ -1,9 +1,6 @@
 using Torverex.Base;
 using Torverex.Base.Data;
 using Torverex.Contracts.Internal.EventArgs;
-using Torverex.Contracts.Internal.ShowManagement.Interfaces;
-using Torverex.Contracts.Internal.ShowManagement.Revertability;
-using Torverex.Devices.Logic.Interfaces;
 using Newtonsoft.Json.Serialization;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using System;

@@ -1,7 +1,5 @@
 using System;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
-using Torverex.Contracts.Internal.ShowManagement.Revertability;
-using Torverex.Contracts.Internal.ShowManagement.Workflow;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using Torverex.Contracts.Internal.EventArgs;
 

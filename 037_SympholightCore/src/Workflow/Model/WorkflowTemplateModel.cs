@@ -22,7 +22,7 @@ namespace SympholightCore.Workflow.Model
             // Creates a new template block on this tab, with an empty target, at position zero and
             // with no schedule instance.
             this.TemplateBlock = (TemplateDesignTimeBlock)TemplateDesignTimeBlockFactory.Instance.CreateDesignTimeBlock(model, string.Empty,
-                0, 0, Guid.Empty, TabIdentifier, Engine.WorkflowScheduleModes.Automatic, Guid.Empty);
+                0, 0, Guid.Empty, TabIdentifier, WorkflowScheduleModes.Automatic, Guid.Empty);
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace SympholightCore.Workflow.Model
         public WorkflowTemplateModel(IDesignTimeWorkflowModel model, string templateName, Guid identifier) : base(templateName, identifier)
         {
             this.TemplateBlock = (TemplateDesignTimeBlock)TemplateDesignTimeBlockFactory.Instance.CreateDesignTimeBlock(model, string.Empty,
-                0, 0, Guid.Empty, TabIdentifier, Engine.WorkflowScheduleModes.Automatic, Guid.Empty);
+                0, 0, Guid.Empty, TabIdentifier, WorkflowScheduleModes.Automatic, Guid.Empty);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement
 	/// <summary>
 	/// One interface of a live device, connected to at most one bus role at a time.
 	/// </summary>
-	internal sealed class LiveBusInterface : ILiveBusInterface
+	public sealed class LiveBusInterface : ILiveBusInterface
 	{
 		readonly ILiveDevice          mDevice;
 		readonly IBusInterfaceType    mType;

@@ -8,7 +8,7 @@ namespace Torverex.Devices.DeviceManagement
 	/// <summary>
 	/// Adds a typed identifier, such as an address or serial, to the live device.
 	/// </summary>
-	internal abstract class LiveDevice<T> : LiveDevice, ILiveDevice<T>
+	public abstract class LiveDevice<T> : LiveDevice, ILiveDevice<T>
 	{
 		private T mIdentifier;
 

@@ -14,7 +14,7 @@ namespace Torverex.Devices.DeviceManagement
 	/// Base for every discovered device: its name, type, bus interfaces and change events;
 	/// subclasses supply online state, configuration and system device binding.
 	/// </summary>
-	internal abstract class LiveDevice : ILiveDevice
+	public abstract class LiveDevice : ILiveDevice
 	{
 		private readonly List<ILiveBusInterface>      mBusInterfaces;
 		private readonly LiveDeviceType               mDeviceType;

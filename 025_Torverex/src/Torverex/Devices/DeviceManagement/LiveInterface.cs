@@ -5,7 +5,7 @@ namespace Torverex.Devices.DeviceManagement
     /// A live device that is itself a bus interface, can be muted, and owns the devices reached
     /// through its bus.
     /// </summary>
-    internal abstract class LiveInterface<T> : LiveDevice<T>,
+    public abstract class LiveInterface<T> : LiveDevice<T>,
                                                ILiveInterface
     {
         private bool mIsMuted;
@@ -22,7 +22,7 @@ namespace Torverex.Devices.DeviceManagement
                 // still see the old value.
                 if (value != mIsMuted)
                 {
-                    OnIsMutedChanging(value);
+                    OnIsMutedChanged(value);
                 }
                 mIsMuted = value;
             }
@@ -60,7 +60,7 @@ namespace Torverex.Devices.DeviceManagement
             }
         }
 
-        protected virtual void OnIsMutedChanging( bool muted )
+        protected virtual void OnIsMutedChanged( bool muted )
         {
         }
 

@@ -4,7 +4,7 @@ using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.DeviceManagement;
 
 namespace Torverex.Devices.Interfaces {
-    internal sealed class DefaultDeviceConfiguration : DeviceConfiguration {
+    public sealed class DefaultDeviceConfiguration : DeviceConfiguration {
         private readonly LiveDevice _device;
         private bool _disposed;
 

@@ -19,7 +19,7 @@ namespace Torverex.Devices.Interfaces
 	/// </summary>
 	public abstract class FunctionalInterfaceRepository<TInterfaceType> : ShowTopologyObserver, IDisposable where TInterfaceType : IFunctionalInterface
     {
-        private readonly DevicesManager _devicesManager;
+        private readonly IDevicesManager _devicesManager;
         private readonly FunctionalInterfaceProvider _functionalInterfaceProvider;
         private readonly List<IFunctionalInterfaceFactory<TInterfaceType>> _functionalInterfaceFactories;
 
@@ -36,8 +36,8 @@ namespace Torverex.Devices.Interfaces
         private EventHandler<ValueEventArgs<TInterfaceType>> _interfaceRemoved;
 
         protected FunctionalInterfaceRepository(
-            SystemModel systemModel, 
-            DevicesManager devicesManager, 
+            ISystemModel systemModel, 
+            IDevicesManager devicesManager, 
             FunctionalInterfaceProvider functionalInterfaceProvider) : base(systemModel)
         {
             this._interfaces = new Dictionary<ISystemDevice, TInterfaceType>();
@@ -47,8 +47,8 @@ namespace Torverex.Devices.Interfaces
             this._readOnlyInterfacesView = this._interfaces.Values;
 
             this._devicesManager.InterfacesChanged += _devicesManagerInterfacesChanged;
-            this._devicesManager.SystemDevicesAdded += _devicesManagerSystemDevicesAdded;
-            this._devicesManager.SystemDevicesRemoved += _devicesManagerSystemDevicesRemoved;
+            ((IDevicesManagerInternal)this._devicesManager).SystemDevicesAdded += _devicesManagerSystemDevicesAdded;
+            ((IDevicesManagerInternal)this._devicesManager).SystemDevicesRemoved += _devicesManagerSystemDevicesRemoved;
 
             // Event handlers are attached before Activate, so changes raised during activation are
             // already seen.
@@ -69,8 +69,8 @@ namespace Torverex.Devices.Interfaces
                     Deactivate();
 
                     this._devicesManager.InterfacesChanged -= _devicesManagerInterfacesChanged;
-                    this._devicesManager.SystemDevicesAdded -= _devicesManagerSystemDevicesAdded;
-                    this._devicesManager.SystemDevicesRemoved -= _devicesManagerSystemDevicesRemoved;
+                    ((IDevicesManagerInternal)this._devicesManager).SystemDevicesAdded -= _devicesManagerSystemDevicesAdded;
+                    ((IDevicesManagerInternal)this._devicesManager).SystemDevicesRemoved -= _devicesManagerSystemDevicesRemoved;
 
                     // Once the handlers are detached, a synthetic Clear tears down and announces
                     // every remaining interface. A Clear carries no items, so the null lists are
@@ -198,7 +198,7 @@ namespace Torverex.Devices.Interfaces
                                 // Observers are told only after the interface is stored, outside
                                 // the lock, so handlers can read the repository without
                                 // deadlocking.
-                                this._functionalInterfaceProvider.NotifyInterfaceAdded(@interface);
+                                this._functionalInterfaceProvider.RegisterFunctionalInterface(@interface);
                                 OnInterfaceAdded(@interface);
                                 _interfaceAdded?.Invoke(this, new ValueEventArgs<TInterfaceType>(@interface));
                             }
@@ -243,7 +243,7 @@ namespace Torverex.Devices.Interfaces
                         // listeners only see it after cleanup.
                         if (@interface != null)
                         {
-                            this._functionalInterfaceProvider.NotifyInterfaceRemoved(@interface);
+                            this._functionalInterfaceProvider.UnregisterFunctionalInterface(@interface);
 
                             OnInterfaceRemoved(@interface);
 
@@ -295,7 +295,7 @@ namespace Torverex.Devices.Interfaces
                         {
                             if (@interface != null)
                             {
-                                this._functionalInterfaceProvider.NotifyInterfaceRemoved(@interface);
+                                this._functionalInterfaceProvider.UnregisterFunctionalInterface(@interface);
 
                                 OnInterfaceRemoved(@interface);
 
@@ -321,7 +321,7 @@ namespace Torverex.Devices.Interfaces
                                         this._interfaces.Remove(@interface.Device);
                                 }
 
-                                this._functionalInterfaceProvider.NotifyInterfaceRemoved(@interface);
+                                this._functionalInterfaceProvider.UnregisterFunctionalInterface(@interface);
 
                                 OnInterfaceRemoved(@interface);
 
@@ -352,7 +352,7 @@ namespace Torverex.Devices.Interfaces
                                     this._interfaces.Add(systemDevice, @interface);
                                 }
 
-                                this._functionalInterfaceProvider.NotifyInterfaceAdded(@interface);
+                                this._functionalInterfaceProvider.RegisterFunctionalInterface(@interface);
 
                                 OnInterfaceAdded(@interface);
 
@@ -375,7 +375,7 @@ namespace Torverex.Devices.Interfaces
                     {
                         var @interface = interfaces[i];
 
-                        this._functionalInterfaceProvider.NotifyInterfaceRemoved(@interface);
+                        this._functionalInterfaceProvider.UnregisterFunctionalInterface(@interface);
 
                         OnInterfaceRemoved(@interface);
 

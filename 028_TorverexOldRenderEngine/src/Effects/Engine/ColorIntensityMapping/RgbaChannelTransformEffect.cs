@@ -66,22 +66,22 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
         // Kanal fremziehen
         switch (channel)
         {
-          case RgbaChannel.A:
+          case RgbaChannel.Alpha:
             for (int i = 0; i < channelCount; ++i)
               intensities[i].I = colors[i].A;
             break;
 
-          case RgbaChannel.R:
+          case RgbaChannel.Red:
             for (int i = 0; i < channelCount; ++i)
               intensities[i].I = colors[i].R;
             break;
 
-          case RgbaChannel.G:
+          case RgbaChannel.Green:
             for (int i = 0; i < channelCount; ++i)
               intensities[i].I = colors[i].G;
             break;
 
-          case RgbaChannel.B:
+          case RgbaChannel.Blue:
             for (int i = 0; i < channelCount; ++i)
               intensities[i].I = colors[i].B;
             break;
@@ -103,22 +103,22 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
         {
           // The written value is I*A, so an inner effect that lowers alpha scales the channel
           // down; I 0.8 with A 0.5 gives 0.4.
-          case RgbaChannel.A:
+          case RgbaChannel.Alpha:
             for (int i = 0; i < channelCount; ++i)
               colors[i].A = intensities[i].I*intensities[i].A;
             break;
 
-          case RgbaChannel.R:
+          case RgbaChannel.Red:
             for (int i = 0; i < channelCount; ++i)
               colors[i].R = intensities[i].I*intensities[i].A;
             break;
 
-          case RgbaChannel.G:
+          case RgbaChannel.Green:
             for (int i = 0; i < channelCount; ++i)
               colors[i].G = intensities[i].I*intensities[i].A;
             break;
 
-          case RgbaChannel.B:
+          case RgbaChannel.Blue:
             for (int i = 0; i < channelCount; ++i)
               colors[i].B = intensities[i].I*intensities[i].A;
             break;

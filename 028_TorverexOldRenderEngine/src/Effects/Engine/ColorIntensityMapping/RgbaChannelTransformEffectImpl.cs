@@ -33,16 +33,16 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
                 ProPhotoColor[] pixels = transformBuffer.Data;
                 switch (_channel)
                 {
-                    case RgbaChannel.A:
+                    case RgbaChannel.Alpha:
                         for (int i = 0; i < colorCount; i++) pixelValues[i].I = pixels[i].A;
                         break;
-                    case RgbaChannel.R:
+                    case RgbaChannel.Red:
                         for (int i = 0; i < colorCount; i++) pixelValues[i].I = pixels[i].R;
                         break;
-                    case RgbaChannel.G:
+                    case RgbaChannel.Green:
                         for (int i = 0; i < colorCount; i++) pixelValues[i].I = pixels[i].G;
                         break;
-                    case RgbaChannel.B:
+                    case RgbaChannel.Blue:
                         for (int i = 0; i < colorCount; i++) pixelValues[i].I = pixels[i].B;
                         break;
                 }
@@ -56,16 +56,16 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
                 // nested transform having changed that array in place.
                 switch (_channel)
                 {
-                    case RgbaChannel.A:
+                    case RgbaChannel.Alpha:
                         for (int i = 0; i < colorCount; i++) pixels[i].A = (pixelValues[i].I * pixelValues[i].A);
                         break;
-                    case RgbaChannel.R:
+                    case RgbaChannel.Red:
                         for (int i = 0; i < colorCount; i++) pixels[i].R = (pixelValues[i].I * pixelValues[i].A);
                         break;
-                    case RgbaChannel.G:
+                    case RgbaChannel.Green:
                         for (int i = 0; i < colorCount; i++) pixels[i].G = (pixelValues[i].I * pixelValues[i].A);
                         break;
-                    case RgbaChannel.B:
+                    case RgbaChannel.Blue:
                         for (int i = 0; i < colorCount; i++) pixels[i].B = (pixelValues[i].I * pixelValues[i].A);
                         break;
                 }

@@ -3,11 +3,9 @@ using Torverex.OldRenderEngine.Engine.Core;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.Contracts.Internal.Engine;
 using Torverex.OldRenderEngine.Sequencer.Engine;
-using Torverex.OldRenderEngine.Sequencer.Engine.Design;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Sequencer;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Properties;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer

@@ -9,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 	/// Base class for postrendering effects that fade the channel values of one value type.
 	/// </summary>
 	/// <typeparam name="TValue">The type of channel value.</typeparam>
-	internal abstract class PostRenderEffect<TValue> : PostRenderItem
+	internal abstract class PostRenderEffect<TValue> : Torverex.OldRenderEngine.Sequencer.Engine.PostRenderEffectImpl
 	{
 		/// <summary>
 		/// This lock is per instance, so it only serialises post-render passes of this one effect,
@@ -26,7 +26,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 		/// Does nothing when the stage state has no channel values for this value type, so an
 		/// effect of an unused type is harmless.
 		/// </summary>
-		protected override void PostRender(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState state, float alpha)
+		protected override void OnTransform(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState state, float alpha)
 		{
 			lock (this._syncRoot)
 			{

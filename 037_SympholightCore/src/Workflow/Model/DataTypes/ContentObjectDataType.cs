@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
 using Torverex.Content.Model;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 

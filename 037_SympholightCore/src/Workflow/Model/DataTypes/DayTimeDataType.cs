@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 
@@ -36,7 +35,7 @@ namespace SympholightCore.Workflow.Model.DataTypes
 		}
 		protected override DateTime DoConvert<TOtherType>(TOtherType other)
 		{
-			return Convert.ToDateTime(other, CultureInfo.InvariantCulture);
+			return System.Convert.ToDateTime(other, CultureInfo.InvariantCulture);
 		}
 		public override RuntimePort CreateRuntimeInstance(RuntimeBlock owner, IPortDescriptor description, IPortAttribute[] attributes)
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 
@@ -43,9 +42,9 @@ namespace SympholightCore.Workflow.Model.DataTypes
 				// Boxing is needed because a generic TOtherType cannot be cast to DateTime
 				// directly.
 				object otherObject = other;
-				return Convert.ToDouble(((DateTime)otherObject).Ticks / TimeSpan.TicksPerMillisecond);
+				return System.Convert.ToDouble(((DateTime)otherObject).Ticks / TimeSpan.TicksPerMillisecond);
 			}
-			return Convert.ToDouble(other, CultureInfo.InvariantCulture);
+			return System.Convert.ToDouble(other, CultureInfo.InvariantCulture);
 		}
 		public override RuntimePort CreateRuntimeInstance(RuntimeBlock owner, IPortDescriptor description, IPortAttribute[] attributes)
 		{
@@ -72,8 +71,8 @@ namespace SympholightCore.Workflow.Model.DataTypes
 			DoubleBlockPropertyDescriptor result;
 			if (rangeAttribute != null)
 			{
-				var min = Convert.ToDouble(rangeAttribute.Min);
-				var max = Convert.ToDouble(rangeAttribute.Max);
+				var min = System.Convert.ToDouble(rangeAttribute.Min);
+				var max = System.Convert.ToDouble(rangeAttribute.Max);
 				initialValue = Limit(initialValue, min, max);
 
 				result = new DoubleBlockPropertyDescriptor(source.Identifier, source.DisplayName, initialValue, source.Access, source.Description, source.Category, availableTypes.ToArray());

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
 using Torverex.Scripting.Compatibility;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Torverex.Base.Data.Serialization;
-using SympholightCore.Serialization;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model.Descriptors;
 
@@ -39,11 +38,11 @@ namespace SympholightCore.Workflow.Model.DataTypes
 			if (other is DateTime)
 			{
 				object otherObject = other;
-				return Convert.ToInt64(((DateTime)otherObject).Ticks / TimeSpan.TicksPerMillisecond);
+				return System.Convert.ToInt64(((DateTime)otherObject).Ticks / TimeSpan.TicksPerMillisecond);
 			}
 			// Convert.ToInt64 rounds doubles to the nearest even integer (2.5 becomes 2) and
 			// throws OverflowException for values outside the long range.
-			return Convert.ToInt64(other);
+			return System.Convert.ToInt64(other);
 		}
 		public override RuntimePort CreateRuntimeInstance(RuntimeBlock owner, IPortDescriptor description, IPortAttribute[] attributes)
 		{

@@ -52,7 +52,7 @@ namespace SympholightCore.Workflow.Model.DataTypes
 
         protected override double? DoConvert<TOtherType>(TOtherType other)
         {
-            return Convert.ToDouble(other);
+            return System.Convert.ToDouble(other);
         }
 
         public override RuntimePort CreateRuntimeInstance(RuntimeBlock owner, IPortDescriptor description,

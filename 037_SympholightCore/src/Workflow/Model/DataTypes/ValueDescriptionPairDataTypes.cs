@@ -13,7 +13,7 @@ namespace SympholightCore.Workflow.Model.DataTypes
     internal abstract class ValueDescriptionPairDataType<TValueType> : ValueTypeBlockDataType<TValueType>
         where TValueType : ValueDescriptionPair
     {
-        protected ValueDescriptionPairDataType(string name, bool isNumericType, IValueTypeSerializer<TValueType> serializer) : base(name, isNumericType, serializer)
+        protected ValueDescriptionPairDataType(string name, bool isNumericType, Torverex.Contracts.Internal.IValueTypeSerializer<TValueType> serializer) : base(name, isNumericType, serializer)
         {
         }
 

@@ -30,7 +30,7 @@ namespace Torverex.Devices.Configuration.Descriptors
 
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
-            return new ByteAttribute(owner, this);
+            return new Torverex.Devices.Configuration.Accessors.ByteAttributeAccessor(owner, this);
         }
     }
 }

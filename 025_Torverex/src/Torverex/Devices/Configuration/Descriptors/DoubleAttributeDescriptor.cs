@@ -34,7 +34,7 @@ namespace Torverex.Devices.Configuration.Descriptors
         /// </summary>
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
-            return new DoubleAttribute(owner, this);
+            return new Torverex.Devices.Configuration.Accessors.DoubleAttributeAccessor(owner, this);
         }
     }
 }

@@ -9,11 +9,22 @@ using Torverex.Base.Data.Serialization;
 namespace Torverex.Devices.Configuration.Descriptors
 {
     /// <summary>
-    /// The descriptor for an enum attribute. SaveAsInt is get-only and is not set here, so it keeps
-    /// its default of false.
+    /// The descriptor for an enum attribute; with SaveAsInt the value is stored as its number,
+    /// otherwise as its name.
     /// </summary>
     public sealed class EnumAttributeDescriptor<TEnumType> : AttributeDescriptor<TEnumType>, IEnumAttributeDescriptor<TEnumType> where TEnumType : struct, IConvertible
     {
+        public EnumAttributeDescriptor(string identifier, string description, TEnumType defaultValue)
+            : this(identifier, description, defaultValue, false)
+        {
+        }
+
+        public EnumAttributeDescriptor(string identifier, string description, TEnumType defaultValue, bool saveAsInt)
+            : base(identifier, description, defaultValue, saveAsInt ? (IValueTypeSerializer<TEnumType>)EnumIntSerializer<TEnumType>.Instance : EnumSerializer<TEnumType>.Instance)
+        {
+            SaveAsInt = saveAsInt;
+        }
+
         #region IEnumAttributeDescriptor<TEnumType> Members
 
         public bool SaveAsInt { get; }
@@ -23,7 +34,7 @@ namespace Torverex.Devices.Configuration.Descriptors
         /// </summary>
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
-            return new EnumAttribute<TEnumType>(owner, this);
+            return new Torverex.Devices.Configuration.Accessors.EnumAttributeAccessor<TEnumType>(owner, this);
         }
 
         #endregion

@@ -25,7 +25,7 @@ namespace Torverex.Devices.Configuration.Descriptors
         /// </summary>
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
-            return new GuidAttribute(owner, this);
+            return new Torverex.Devices.Configuration.Accessors.GuidAttributeAccessor(owner, this);
         }
 
         #endregion

@@ -35,6 +35,7 @@ namespace Torverex.Devices.Interfaces.DigitalInput
 
         public ISystemDevice Device => this._device;
 
+        Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice Torverex.Devices.Contracts.Internal.Interfaces.IFunctionalInterface.LiveInterface => LiveInterface;
         public LiveDevice LiveInterface => this._liveInterface;
 
         public int InputCount => this._inputCount;

@@ -41,6 +41,7 @@ namespace Torverex.Devices.Interfaces.Internal
 
         public ISystemDevice Device => _device;
 
+        Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice Torverex.Devices.Contracts.Internal.Interfaces.IFunctionalInterface.LiveInterface => LiveInterface;
         public LiveDevice LiveInterface => _liveInterface;
 
         public int InputCount => _numberOfInputs;

@@ -16,12 +16,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
       var mode = effect.GetPropertyValue(AspectRatioAdaptable.PropertyRatio);
       var effectRatio = effectWidth / effectHeight;
 
-      // AreaBased and any mode not handled below leave both sizes unchanged.
-      if (mode != AspectRatioMode.AreaBased)
+      // Stretch and any mode not handled below leave both sizes unchanged.
+      if (mode != AspectRatioMode.Stretch)
       {
-        if (mode == AspectRatioMode.Height)
+        if (mode == AspectRatioMode.Crop)
         {
-          // Only one side grows: effect 1.0 with target ratio 2.0 in Height mode doubles the
+          // Only one side grows: effect 1.0 with target ratio 2.0 in Crop mode doubles the
           // width; a zero height gives an infinite or NaN ratio.
           if (effectRatio < ratio)
           {
@@ -34,7 +34,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             effectHeight = effectHeight * effectRatio / ratio;
           }
         }
-        else if (mode == AspectRatioMode.Width)
+        else if (mode == AspectRatioMode.Fit)
         {
           if (effectRatio < ratio)
           {

@@ -7,6 +7,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Torverex.Devices.TiUsb.Management;
+using Torverex.Devices.DeviceManagement;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {

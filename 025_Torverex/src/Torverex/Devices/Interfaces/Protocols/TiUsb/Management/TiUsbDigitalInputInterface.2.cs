@@ -28,6 +28,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
         public ISystemDevice Device => this.device;
 
+        Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice Torverex.Devices.Contracts.Internal.Interfaces.IFunctionalInterface.LiveInterface => LiveInterface;
         public LiveDevice LiveInterface => this.liveDevice;
 
         /// <summary>

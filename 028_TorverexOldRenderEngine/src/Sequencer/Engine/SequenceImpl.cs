@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using Torverex.Base;
+using Torverex.Content.Model;
+using Torverex.Contracts.Content;
+using Torverex.Contracts.Internal.Engine;
+using Torverex.Scripting.Compatibility;
+
+namespace Torverex.OldRenderEngine.Sequencer.Engine
+{
+    /// <summary>
+    /// Runtime sequence. Play registers it with its <see cref="Sequencer"/>, which calls
+    /// <see cref="RenderLayer"/> once per frame; the layer advances the position from the stage
+    /// output time (microseconds, as the time properties of the model), renders the items that
+    /// cover that position and loops, finishes or completes at the end of the sequence.
+    /// Transport calls only set flags; the position is taken up on the next frame.
+    /// </summary>
+    public sealed class SequenceImpl : RuntimeContentObject, ISequence
+    {
+        #region Fields
+
+        private readonly object _sync = new object();
+
+        private bool _isActive;
+        private bool _isPaused;
+        private bool _isStopping;
+        private bool _isFinishing;
+
+        /// <summary>Output time at which position 0 was passed; -1 until the next frame sets it.</summary>
+        private long _startTime = -1;
+        private long _position;
+        private int _currentCueIndex;
+
+        #endregion
+
+        #region Construction
+
+        public SequenceImpl(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
+            : base(owner, Sequence.Type, id, designTimeObjectIdentificator)
+        {
+        }
+
+        #endregion
+
+        #region Events
+
+        /// <summary>Raised when the sequence starts playing.</summary>
+        public event EventHandler Started;
+
+        /// <summary>Raised when the sequence is stopped, by Stop or on completion.</summary>
+        public event EventHandler Stopped;
+
+        /// <summary>Raised when the sequence is paused.</summary>
+        public event EventHandler Paused;
+
+        /// <summary>Raised when a paused sequence resumes.</summary>
+        public event EventHandler Resumed;
+
+        /// <summary>Raised when the sequence reached its end without looping.</summary>
+        public event EventHandler Completed;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>Gets or sets the sequencer that renders this sequence.</summary>
+        public Sequencer Sequencer { get; set; }
+
+        public int Priority => this.GetPropertyValue(Sequence.PropertyPriority);
+
+        /// <summary>Gets the id of the mutex group (the exclude collection); 0 is none.</summary>
+        public int MutexId => this.GetPropertyValue(Sequence.PropertyExcludeCollection);
+
+        /// <summary>Gets whether the sequence blends its layer with its own opacity.</summary>
+        public bool DoSequenceBlending => this.GetPropertyValue(Sequence.PropertyBlendMode) != SequenceBlendMode.EffectBased;
+
+        /// <summary>Gets or sets the opacity in percent (100 is opaque).</summary>
+        public float Opacity
+        {
+            get { return this.GetPropertyValue(Sequence.PropertyOpacity); }
+            set { this.SetPropertyValue(Sequence.PropertyOpacity, value); }
+        }
+
+        public bool IsLooping
+        {
+            get { return this.GetPropertyValue(Sequence.PropertyLoop); }
+            set { this.SetPropertyValue(Sequence.PropertyLoop, value); }
+        }
+
+        public bool IsActive => _isActive;
+
+        public bool IsPaused => _isPaused;
+
+        public bool IsStopping => _isStopping;
+
+        /// <summary>Gets the length in microseconds: the sum of the cue lengths, else the end of the last item.</summary>
+        public long LengthMicroseconds
+        {
+            get
+            {
+                long length = 0;
+                var cues = this.GetCueImpls();
+                foreach (var cue in cues)
+                {
+                    length += cue.Length;
+                }
+                if (cues.Count > 0)
+                {
+                    return length;
+                }
+                foreach (var item in this.GetItems())
+                {
+                    length = Math.Max(length, item.Start + item.Length);
+                }
+                return length;
+            }
+        }
+
+        /// <summary>Gets the current position in microseconds.</summary>
+        public long PositionMicroseconds => _position;
+
+        public TimeSpan Length => new TimeSpan(this.LengthMicroseconds * 10L);
+
+        public TimeSpan Position => new TimeSpan(_position * 10L);
+
+        public string Identifier => this.GetPropertyValue(BaseContentClass.PropertyIdentifier);
+
+        public ICue CurrentCue
+        {
+            get
+            {
+                var cues = this.GetCueImpls();
+                var index = _currentCueIndex;
+                return index >= 0 && index < cues.Count ? cues[index] : null;
+            }
+        }
+
+        public string CurrentCueName => (this.CurrentCue as SequenceCueImpl)?.DisplayName;
+
+        public ICue[] Cues => this.GetCueImpls().ToArray();
+
+        public int MutexGroupId => this.MutexId;
+
+        public IMutexGroup MutexGroup => this.FindMutexGroup();
+
+        public int MutexGroupIndex
+        {
+            get
+            {
+                var group = this.FindMutexGroup();
+                return group == null ? -1 : group.Sequences.IndexOf(this);
+            }
+        }
+
+        #endregion
+
+        #region Transport
+
+        public void Play()
+        {
+            var sequencer = this.Sequencer;
+            lock (_sync)
+            {
+                if (_isActive && !_isPaused)
+                {
+                    return;
+                }
+                if (!_isActive)
+                {
+                    _position = 0;
+                    _currentCueIndex = 0;
+                }
+                _startTime = -1;
+                _isActive = true;
+                _isPaused = false;
+                _isStopping = false;
+                _isFinishing = false;
+            }
+            this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Playing);
+            if (sequencer != null)
+            {
+                sequencer.StopMutexGroup(this);
+                sequencer.RegisterSequence(this);
+                sequencer.OnSequenceStarted(this);
+            }
+            this.Started?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Stop()
+        {
+            lock (_sync)
+            {
+                if (!_isActive)
+                {
+                    return;
+                }
+                _isStopping = true;
+                _isActive = false;
+                _isPaused = false;
+            }
+            this.Sequencer?.UnregisterSequence(this);
+            lock (_sync)
+            {
+                _isStopping = false;
+                _position = 0;
+                _startTime = -1;
+            }
+            this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Stopped);
+            this.Sequencer?.OnSequenceStopped(this);
+            this.Stopped?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Lets a looping sequence run to its end once more and then stop.</summary>
+        public void Finish()
+        {
+            _isFinishing = true;
+        }
+
+        public void Pause()
+        {
+            lock (_sync)
+            {
+                if (!_isActive || _isPaused)
+                {
+                    return;
+                }
+                _isPaused = true;
+            }
+            this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Paused);
+            this.Sequencer?.OnSequencePaused(this);
+            this.Paused?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Resume()
+        {
+            lock (_sync)
+            {
+                if (!_isActive || !_isPaused)
+                {
+                    return;
+                }
+                _isPaused = false;
+                _startTime = -1;
+            }
+            this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Playing);
+            this.Sequencer?.OnSequenceResumed(this);
+            this.Resumed?.Invoke(this, EventArgs.Empty);
+        }
+
+        #endregion
+
+        #region Cues
+
+        public void GoToCue(ICue cue)
+        {
+            var index = this.GetCueImpls().IndexOf(cue as SequenceCueImpl);
+            if (index >= 0)
+            {
+                this.GoToCueIndex(index);
+            }
+        }
+
+        public void GoToNextCue()
+        {
+            var cues = this.GetCueImpls();
+            var index = _currentCueIndex + 1;
+            // Cues marked as skipped are passed over on NextCue.
+            while (index < cues.Count && cues[index].IsSkippedOnNext)
+            {
+                index++;
+            }
+            if (index < cues.Count)
+            {
+                this.GoToCueIndex(index);
+            }
+        }
+
+        public void GoToPreviousCue()
+        {
+            if (_currentCueIndex > 0)
+            {
+                this.GoToCueIndex(_currentCueIndex - 1);
+            }
+        }
+
+        public ICue GetCueByIdentifier(string identifier)
+        {
+            return this.GetCueImpls().Find(c => c.Identifier == identifier);
+        }
+
+        public ICue GetCueByDisplayName(string displayName)
+        {
+            return this.GetCueImpls().Find(c => c.DisplayName == displayName);
+        }
+
+        private void GoToCueIndex(int index)
+        {
+            var cues = this.GetCueImpls();
+            long start = 0;
+            for (var i = 0; i < index; i++)
+            {
+                start += cues[i].Length;
+            }
+            lock (_sync)
+            {
+                _currentCueIndex = index;
+                _position = start;
+                _startTime = -1;
+            }
+        }
+
+        private int CueIndexAt(List<SequenceCueImpl> cues, long position)
+        {
+            long end = 0;
+            for (var i = 0; i < cues.Count; i++)
+            {
+                end += cues[i].Length;
+                if (position < end)
+                {
+                    return i;
+                }
+            }
+            return cues.Count - 1;
+        }
+
+        #endregion
+
+        #region Rendering
+
+        /// <summary>
+        /// Advances the position to the output time of <paramref name="state"/> and returns the work that
+        /// renders the items at that position; the sequencer runs it after releasing its lock.
+        /// </summary>
+        internal Action RenderLayer(IStageState state, float opacity)
+        {
+            var now = state.OutputTime;
+            var length = this.LengthMicroseconds;
+            var completed = false;
+            long position;
+
+            lock (_sync)
+            {
+                if (_startTime < 0 || _isPaused)
+                {
+                    // Rebase so the position continues from where it was set or paused.
+                    _startTime = now - _position;
+                }
+                _position = now - _startTime;
+
+                if (length > 0 && _position >= length)
+                {
+                    if (this.IsLooping && !_isFinishing)
+                    {
+                        _startTime += length * ((_position) / length);
+                        _position = now - _startTime;
+                    }
+                    else
+                    {
+                        _position = length;
+                        completed = true;
+                    }
+                }
+                position = _position;
+                var cues = this.GetCueImpls();
+                if (cues.Count > 0)
+                {
+                    _currentCueIndex = this.CueIndexAt(cues, position);
+                }
+            }
+
+            this.SetPropertyValue(Sequence.PropertyPlayerPosition, position);
+
+            var sequencer = this.Sequencer;
+            var items = this.GetItems();
+            return () =>
+            {
+                if (!completed)
+                {
+                    foreach (var item in items)
+                    {
+                        if (position >= item.Start && position < item.Start + item.Length)
+                        {
+                            item.UpdateStage(sequencer, state, position - item.Start + item.Offset, opacity);
+                        }
+                    }
+                    return;
+                }
+
+                this.Stop();
+                sequencer?.OnSequenceCompleted(this);
+                this.Completed?.Invoke(this, EventArgs.Empty);
+            };
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private List<SequenceItemImpl> GetItems()
+        {
+            var result = new List<SequenceItemImpl>();
+            var items = this.GetPropertyValue(Sequence.PropertyItems);
+            if (items != null)
+            {
+                foreach (var item in items)
+                {
+                    if (item is SequenceItemImpl sequenceItem)
+                    {
+                        result.Add(sequenceItem);
+                    }
+                }
+            }
+            return result;
+        }
+
+        private List<SequenceCueImpl> GetCueImpls()
+        {
+            var result = new List<SequenceCueImpl>();
+            var cues = this.GetPropertyValue(Sequence.PropertyCues);
+            if (cues != null)
+            {
+                foreach (var cue in cues)
+                {
+                    if (cue is SequenceCueImpl cueImpl)
+                    {
+                        result.Add(cueImpl);
+                    }
+                }
+            }
+            return result;
+        }
+
+        private MutexGroupImpl FindMutexGroup()
+        {
+            var mutexId = this.MutexId;
+            if (mutexId == 0)
+            {
+                return null;
+            }
+            foreach (var instance in IoC.Get<RuntimeContent>().GetAllInstances(Torverex.Content.Model.MutexGroup.Class))
+            {
+                var group = instance as MutexGroupImpl;
+                if (group != null && group.GetPropertyValue(Torverex.Content.Model.MutexGroup.PropertyDescriptorMutexId) == mutexId)
+                {
+                    return group;
+                }
+            }
+            return null;
+        }
+
+        #endregion
+    }
+}
