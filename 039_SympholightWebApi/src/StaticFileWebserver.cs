@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net.Http.Headers;
 using System.Text;
 
@@ -23,108 +22,47 @@ namespace SympholightWebApi
     /// port, registered as the "StaticFileWebserver" web host integration. When a password is
     /// configured, every request needs it through HTTP Basic authentication.
     /// </summary>
-    public class StaticFileWebserver : IWebHostBuilderIntegration
+    public class StaticFileWebserver : HostedWebHostIntegration
     {
         private const string PublicFolderName = "public_html";
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(StaticFileWebserver));
-
-        private readonly object _syncRoot = new object();
-        private readonly ILifetimeScope _lifetimeScope;
-        private IHost _host;
-
         public StaticFileWebserver(ILifetimeScope lifetimeScope)
+            : base(lifetimeScope, LogManager.GetLogger(typeof(StaticFileWebserver)), "The static file webserver could not be started.")
         {
-            _lifetimeScope = lifetimeScope;
         }
 
         /// <inheritdoc />
-        public bool IsRunning
+        protected override IHost BuildHost(string[] args, bool hasUrls)
         {
-            get
-            {
-                lock (_syncRoot)
-                {
-                    return _host != null;
-                }
-            }
-        }
+            ISympholightConfigurationInternal configuration = LifetimeScope.Resolve<ISympholightConfigurationInternal>();
+            string publicDirectory = Path.Combine(configuration.UserStorageDirectory, PublicFolderName);
+            Directory.CreateDirectory(publicDirectory);
 
-        /// <inheritdoc />
-        public void Start(string[] args)
-        {
-            lock (_syncRoot)
-            {
-                if (_host != null)
+            return Host.CreateDefaultBuilder(args)
+                .ConfigureWebHostDefaults(webBuilder =>
                 {
-                    return;
-                }
-
-                args = args ?? new string[0];
-                bool hasUrls = args.Any(a => a.StartsWith("--urls", StringComparison.OrdinalIgnoreCase));
-                IHost host = null;
-                try
-                {
-                    ISympholightConfigurationInternal configuration = _lifetimeScope.Resolve<ISympholightConfigurationInternal>();
-                    string publicDirectory = Path.Combine(configuration.UserStorageDirectory, PublicFolderName);
-                    Directory.CreateDirectory(publicDirectory);
-
-                    host = Host.CreateDefaultBuilder(args)
-                        .ConfigureWebHostDefaults(webBuilder =>
+                    if (!hasUrls)
+                    {
+                        webBuilder.UseKestrel(options => options.ListenAnyIP(configuration.StaticFileWebserverPort));
+                    }
+                    webBuilder.Configure(app =>
+                    {
+                        app.Use(async (context, next) =>
                         {
-                            if (!hasUrls)
+                            if (!IsAuthorized(context.Request, configuration))
                             {
-                                webBuilder.UseKestrel(options => options.ListenAnyIP(configuration.StaticFileWebserverPort));
+                                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                                context.Response.Headers["WWW-Authenticate"] = "Basic realm=\"Sympholight\"";
+                                return;
                             }
-                            webBuilder.Configure(app =>
-                            {
-                                app.Use(async (context, next) =>
-                                {
-                                    if (!IsAuthorized(context.Request, configuration))
-                                    {
-                                        context.Response.StatusCode = StatusCodes.Status401Unauthorized;
-                                        context.Response.Headers["WWW-Authenticate"] = "Basic realm=\"Sympholight\"";
-                                        return;
-                                    }
-                                    await next();
-                                });
-                                var fileProvider = new PhysicalFileProvider(publicDirectory);
-                                app.UseDefaultFiles(new DefaultFilesOptions { FileProvider = fileProvider });
-                                app.UseStaticFiles(new StaticFileOptions { FileProvider = fileProvider });
-                            });
-                        })
-                        .Build();
-                    host.Start();
-                    _host = host;
-                }
-                catch (Exception e)
-                {
-                    Log.Error("The static file webserver could not be started.", e);
-                    host?.Dispose();
-                }
-            }
-        }
-
-        /// <inheritdoc />
-        public void Stop()
-        {
-            lock (_syncRoot)
-            {
-                if (_host == null)
-                {
-                    return;
-                }
-
-                try
-                {
-                    _host.StopAsync(TimeSpan.FromSeconds(5)).GetAwaiter().GetResult();
-                }
-                finally
-                {
-                    _host.Dispose();
-                    _host = null;
-                }
-            }
+                            await next();
+                        });
+                        var fileProvider = new PhysicalFileProvider(publicDirectory);
+                        app.UseDefaultFiles(new DefaultFilesOptions { FileProvider = fileProvider });
+                        app.UseStaticFiles(new StaticFileOptions { FileProvider = fileProvider });
+                    });
+                })
+                .Build();
         }
 
         /// <summary>
