@@ -59,6 +59,7 @@ namespace Torverex.Content
                 .SingleInstance();
             builder.RegisterType<MediaLibraryProvider>()
                 .As<IMediaLibraryProvider>()
+                .WithParameter(TypedParameter.From(log4net.LogManager.GetLogger(typeof(MediaLibraryProvider))))
                 .SingleInstance();
 
             builder.RegisterType<MediaImporterFactory>()

@@ -59,5 +59,10 @@ namespace Torverex.Contracts
         bool SacnEnabled { get; }
         bool SacnUseOptimizedTiming { get; }
         string SacnLocalInterface { get; }
+        /// <summary>
+        /// Whether historical values are kept in a database on this controller. A configuration
+        /// without that setting answers false.
+        /// </summary>
+        bool IsLocalHistoryDatabaseEnabled => false;
     }
 }

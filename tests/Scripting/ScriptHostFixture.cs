@@ -73,7 +73,7 @@ namespace Torverex.Tests.Scripting
     public MemoryEventAppender LogWindow { get; }
 
     /// <summary>
-    /// The program's job factory is not built yet; this one records the jobs asked of it.
+    /// Stands in for the program's job factory (010's UserJobsModule, see UserJobsTests) and records the jobs asked of it.
     /// </summary>
     public IUserJobFactory UserJobFactory { get; }
 

@@ -7,6 +7,7 @@ namespace Torverex.Contracts.Internal.UserAccess
     {
         FileDownload,
         VideoImport,
+        UserDefined,
 
         // Other names under which callers use the same values.
         ImportVideo = VideoImport,

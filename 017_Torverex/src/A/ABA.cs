@@ -15,7 +15,7 @@ namespace A
     {
         #region Variables
 
-        private static readonly ILog Log = LogManager.GetLogger(XIA.H(4019), XIA.H(4026));
+        private static readonly ILog Log = LogManager.GetLogger(DaliLogRepositories.Ensure(XIA.H(4019)), XIA.H(4026));
 
         #region Inner vars
         private DaliProtocolType protocol;

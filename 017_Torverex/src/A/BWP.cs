@@ -15,7 +15,7 @@ namespace A
     /// </summary>
     internal sealed class BWP : NH
     {
-      private static readonly ILog Logger = LogManager.GetLogger(CRP.P(4019), CRP.P(4026));
+      private static readonly ILog Logger = LogManager.GetLogger(DaliLogRepositories.Ensure(CRP.P(4019)), CRP.P(4026));
       public static string lo = CRP.P(10781);
       public static string K = CRP.P(10850);
       public static string W = CRP.P(10885);

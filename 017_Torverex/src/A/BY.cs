@@ -8,11 +8,11 @@ namespace A
     public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       // Query commands in this file share a pattern: they use kind PG.ZG.D and pass false as the
-      // third base argument. Most of them also set K to 1. QueryMissingShortAddress sets K to 0,
-      // and QueryStatus and the Led and Colour queries leave K unset.
+      // third base argument. Most of them also set DestType to 1. QueryMissingShortAddress sets it to 0,
+      // and QueryStatus and the Led and Colour queries leave it unset.
       this.O = this.K(addressType, address, true);
       this.S = (byte) 162;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -22,9 +22,9 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 150;
-      // K is set to 0 here where the nearby queries use 1, so the reply is handled differently for
+      // DestType is set to 0 here where the nearby queries use 1, so the reply is handled differently for
       // this query. Keep this value if the class is copied as a template.
-      this.K = 0;
+      this.DestType = 0;
     }
   }
 
@@ -34,7 +34,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 154;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -44,7 +44,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 155;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -54,7 +54,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 163;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -68,7 +68,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 194;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -78,7 +78,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 196;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -88,7 +88,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 195;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -98,7 +98,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 149;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -116,7 +116,7 @@ namespace A
       // The scene is added to a base opcode, so scenes 0 to 15 give opcodes 176 to 191. The mask
       // above keeps the sum inside that block, never reaching into a neighbouring command.
       this.S = (byte) (176 + (int) scene);
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -138,7 +138,7 @@ namespace A
   {
     /// <summary>
     /// This query runs at priority2, while most of the other queries run at priority5. It also
-    /// leaves K at its default value.
+    /// leaves DestType at its default value.
     /// </summary>
     public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
@@ -153,7 +153,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 164;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 
@@ -163,7 +163,7 @@ namespace A
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 151;
-      this.K = 1;
+      this.DestType = 1;
     }
   }
 

@@ -93,7 +93,7 @@ internal abstract class DaliDeviceProperty : BW, IComparable, IDisposable
 
 	private long expireTimeAfterInMicros;
 
-	private static readonly ILog Log = LogManager.GetLogger(QBY.K(4942), QBY.K(4949));
+	private static readonly ILog Log = LogManager.GetLogger(DaliLogRepositories.Ensure(QBY.K(4942)), QBY.K(4949));
 
 	public InstantUpdateType CurrentInstantUpdateType => GetInstantUpdateType();
 

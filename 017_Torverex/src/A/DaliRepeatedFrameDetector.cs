@@ -48,14 +48,14 @@ internal sealed class DaliRepeatedFrameDetector
 				return entry.ExpireTimeoutInMicros >= timestampInMicros;
 			}
 		}
-		// A new frame is remembered for 100 microseconds after its timestamp.
+		// A new frame is remembered for 100 milliseconds after its timestamp.
 		entries.Add(new Entry(value, PG.K(timestampInMicros, 100L)));
 		return false;
 	}
 
 	private void RemoveExpiredEntries()
 	{
-		// Entries are kept until 50 microseconds past their expiry, longer than the match check
+		// Entries are kept until 50 milliseconds past their expiry, longer than the match check
 		// itself allows.
 		long limit = PG.K(HighResolutionCounter.Microseconds, 50L);
 		for (int i = entries.Count - 1; i >= 0; i--)

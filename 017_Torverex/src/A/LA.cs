@@ -32,7 +32,7 @@ namespace A
             W
         }
 
-        private static readonly ILog Log = LogManager.GetLogger(QBY.K(4942), QBY.K(4949));
+        private static readonly ILog Log = LogManager.GetLogger(DaliLogRepositories.Ensure(QBY.K(4942)), QBY.K(4949));
         public static string lj = QBY.K(13049);
         public static string D = QBY.K(13118);
         public static string M = QBY.K(13153);

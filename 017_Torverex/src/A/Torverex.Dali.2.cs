@@ -16,8 +16,8 @@ namespace A
       // The addressing byte is built by K from the caller's address type and address; the
       // command-specific byte follows in S. Each command in this group differs only in that S
       // value and in the arguments given to the base.
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 249);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 249;
     }
   }
 
@@ -26,8 +26,8 @@ namespace A
     public QueryColourValueCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 250);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 250;
     }
   }
 
@@ -36,8 +36,8 @@ namespace A
     public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 255);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 255;
     }
   }
 
@@ -46,8 +46,8 @@ namespace A
     public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 247);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 247;
     }
   }
 
@@ -56,8 +56,8 @@ namespace A
     public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 251);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 251;
     }
   }
 
@@ -70,8 +70,8 @@ namespace A
     public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 231);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 231;
     }
   }
 
@@ -80,8 +80,8 @@ namespace A
     public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 234);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 234;
     }
   }
 
@@ -90,8 +90,8 @@ namespace A
     public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 235);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 235;
     }
   }
 
@@ -100,8 +100,8 @@ namespace A
     public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 237);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 237;
     }
   }
 
@@ -110,8 +110,8 @@ namespace A
     public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 236);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 236;
     }
   }
 
@@ -120,8 +120,8 @@ namespace A
     public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 224);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 224;
     }
   }
 
@@ -130,8 +130,8 @@ namespace A
     public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 225);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 225;
     }
   }
 
@@ -144,8 +144,8 @@ namespace A
     public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 246);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 246;
     }
   }
 
@@ -154,8 +154,8 @@ namespace A
     public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 242);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 242;
     }
   }
 
@@ -164,8 +164,8 @@ namespace A
     public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 243);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 243;
     }
   }
 
@@ -174,8 +174,8 @@ namespace A
     public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 240);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 240;
     }
   }
 
@@ -184,8 +184,8 @@ namespace A
     public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 241);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 241;
     }
   }
 
@@ -194,8 +194,8 @@ namespace A
     public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 228);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 228;
     }
   }
 
@@ -204,8 +204,8 @@ namespace A
     public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 227);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 227;
     }
   }
 
@@ -214,8 +214,8 @@ namespace A
     public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 230);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 230;
     }
   }
 
@@ -224,8 +224,8 @@ namespace A
     public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 229);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 229;
     }
   }
 
@@ -238,8 +238,8 @@ namespace A
     public UpCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 1);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 1;
     }
   }
 
@@ -253,11 +253,11 @@ namespace A
     public VerifyShortAddressCommand(byte shortAddress)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.M, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.set_O((byte) 185);
+      this.O = (byte) 185;
       // The mask runs before the shift, so an out-of-range input still produces a well-formed
       // byte. For example, 70 is masked to 6 and becomes 13, which is why the range check below is
       // needed separately.
-      this.set_S((byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1));
+      this.S = (byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1);
       // Only an input of 64 or more marks the command invalid. The frame bytes are written either
       // way, so callers must check IsValid rather than the bytes.
       if ((int) shortAddress < 64)
@@ -274,8 +274,8 @@ namespace A
     public WithdrawCommand()
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.set_O((byte) 171);
-      this.set_S((byte) 0);
+      this.O = (byte) 171;
+      this.S = (byte) 0;
     }
   }
 
@@ -287,8 +287,8 @@ namespace A
     public WriteMemoryLocationCommand(byte data)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.set_O((byte) 199);
-      this.set_S(data);
+      this.O = (byte) 199;
+      this.S = data;
       // IsUsingDtr is set after the bytes, in the constructor body, so it applies to every
       // instance of this command.
       this.IsUsingDtr = true;
@@ -304,8 +304,8 @@ namespace A
     public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 10);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 10;
     }
   }
 
@@ -318,8 +318,8 @@ namespace A
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 37);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 37;
     }
   }
 
@@ -332,8 +332,8 @@ namespace A
     public PingCommand()
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 3, (byte) 1, (byte) 16)
     {
-      this.set_O((byte) 173);
-      this.set_S((byte) 0);
+      this.O = (byte) 173;
+      this.S = (byte) 0;
     }
   }
 
@@ -342,8 +342,8 @@ namespace A
     public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 170);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 170;
     }
   }
 
@@ -352,8 +352,8 @@ namespace A
     public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 168);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 168;
     }
   }
 
@@ -366,8 +366,8 @@ namespace A
     public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 159);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 159;
       this.IsUsingDtr = true;
     }
   }
@@ -377,8 +377,8 @@ namespace A
     public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 166);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 166;
     }
   }
 
@@ -387,8 +387,8 @@ namespace A
     public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 167);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 167;
     }
   }
 
@@ -397,8 +397,8 @@ namespace A
     public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 158);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 158;
     }
   }
 
@@ -411,8 +411,8 @@ namespace A
     public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 36);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 36;
       this.IsUsingDtr = true;
     }
   }
@@ -422,8 +422,8 @@ namespace A
     public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 34);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 34;
       this.IsUsingDtr = true;
     }
   }
@@ -433,8 +433,8 @@ namespace A
     public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 48);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 48;
     }
   }
 
@@ -443,8 +443,8 @@ namespace A
     public SetOperatingModeCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.set_O(this.K(addressType, address, true));
-      this.set_S((byte) 35);
+      this.O = this.K(addressType, address, true);
+      this.S = (byte) 35;
     }
   }
 
@@ -457,8 +457,8 @@ namespace A
     public WriteMemoryLocationNoReplyCommand(byte data)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.set_O((byte) 201);
-      this.set_S(data);
+      this.O = (byte) 201;
+      this.S = data;
       this.IsUsingDtr = true;
     }
   }
@@ -466,18 +466,18 @@ namespace A
   internal sealed class Frame24Value207Command : PG
   {
     /// <summary>
-    /// The 24-bit commands pass protocol type 2 and width 24, and write through set_J, set_D and
-    /// set_K instead of set_O and set_S. Mixing the two setter sets with the wrong width would
+    /// The 24-bit commands pass protocol type 2 and width 24, and write through Address, Instance and
+    /// Opcode instead of O and S. Mixing the two setter sets with the wrong width would
     /// build the wrong frame.
     /// </summary>
     public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 207);
-      // The value passes through D before reaching set_K. The Frame24SetDtr commands below write
-      // their value to set_K unchanged, so the two kinds are not interchangeable.
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 207;
+      // The value passes through D before reaching Opcode. The Frame24SetDtr commands below write
+      // their value to Opcode unchanged, so the two kinds are not interchangeable.
+      this.Opcode = this.D(value);
     }
   }
 
@@ -486,39 +486,39 @@ namespace A
     public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 206);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 206;
+      this.Opcode = this.D(value);
     }
   }
 
   internal sealed class Frame24CompareCommand : PG
   {
     /// <summary>
-    /// The compare command takes no arguments: set_M gets a fixed byte, set_D gets byte.MaxValue
-    /// and set_K gets zero.
+    /// The compare command takes no arguments: Address gets a fixed byte, Instance gets byte.MaxValue
+    /// and Opcode gets zero.
     /// </summary>
     public Frame24CompareCommand()
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 169);
-      this.set_D(byte.MaxValue);
-      this.set_K((byte) 0);
+      this.Address = (byte) 169;
+      this.Instance = byte.MaxValue;
+      this.Opcode = (byte) 0;
     }
   }
 
   internal sealed class Frame24Opcode33Command : PG
   {
     /// <summary>
-    /// The Opcode commands share 192 in set_D and differ only in the fixed byte given to set_K. The
+    /// The Opcode commands share 192 in Instance and differ only in the fixed byte given to Opcode. The
     /// name of each class matches that byte.
     /// </summary>
     public Frame24Opcode33Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 33);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 33;
     }
   }
 
@@ -527,9 +527,9 @@ namespace A
     public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 209);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 209;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -538,24 +538,24 @@ namespace A
     public Frame24Opcode40Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 40);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 40;
     }
   }
 
   internal sealed class Frame24SetDtr0Command : PG
   {
     /// <summary>
-    /// The DTR-setting commands differ only in the byte passed to set_M. The caller's value reaches
-    /// set_K without passing through D.
+    /// The DTR-setting commands differ only in the byte passed to Address. The caller's value reaches
+    /// Opcode without passing through D.
     /// </summary>
     public Frame24SetDtr0Command(byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 163);
-      this.set_D(byte.MaxValue);
-      this.set_K(value);
+      this.Address = (byte) 163;
+      this.Instance = byte.MaxValue;
+      this.Opcode = value;
     }
   }
 
@@ -564,9 +564,9 @@ namespace A
     public Frame24SetDtr1Command(byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 195);
-      this.set_D(byte.MaxValue);
-      this.set_K(value);
+      this.Address = (byte) 195;
+      this.Instance = byte.MaxValue;
+      this.Opcode = value;
     }
   }
 
@@ -575,9 +575,9 @@ namespace A
     public Frame24SetDtr2Command(byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 197);
-      this.set_D(byte.MaxValue);
-      this.set_K(value);
+      this.Address = (byte) 197;
+      this.Instance = byte.MaxValue;
+      this.Opcode = value;
     }
   }
 
@@ -586,9 +586,9 @@ namespace A
     public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 208);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 208;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -597,9 +597,9 @@ namespace A
     public Frame24Opcode39Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 39);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 39;
     }
   }
 
@@ -608,24 +608,24 @@ namespace A
     public Frame24Opcode129Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 129);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 129;
     }
   }
 
   internal sealed class Frame24Opcode12Command : PG
   {
     /// <summary>
-    /// Priority 4 and false for the third argument, unlike the Opcode commands above, which pass
+    /// Priority 4 and false for the third argument, unlike the Address commands above, which pass
     /// priority 2 and true.
     /// </summary>
     public Frame24Opcode12Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 12);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 12;
     }
   }
 
@@ -634,9 +634,9 @@ namespace A
     public Frame24Opcode13Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 13);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 13;
     }
   }
 
@@ -644,14 +644,14 @@ namespace A
   {
     /// <summary>
     /// This is the only command here that calls the two-argument K overload. Its result goes to
-    /// set_K, not set_J, because set_M already holds the fixed first byte.
+    /// Opcode, not Address, because Address already holds the fixed first byte.
     /// </summary>
     public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 3, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 165);
-      this.set_D(byte.MaxValue);
-      this.set_K(this.K(addressType, address));
+      this.Address = (byte) 165;
+      this.Instance = byte.MaxValue;
+      this.Opcode = this.K(addressType, address);
     }
   }
 
@@ -660,9 +660,9 @@ namespace A
     public Frame24PhysicalSelectionCommand()
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 189);
-      this.set_D(byte.MaxValue);
-      this.set_K((byte) 0);
+      this.Address = (byte) 189;
+      this.Instance = byte.MaxValue;
+      this.Opcode = (byte) 0;
     }
   }
 
@@ -670,14 +670,14 @@ namespace A
   {
     /// <summary>
     /// The address type is always Short here, whatever the caller intends. The short address is the
-    /// only input, and it goes through K into set_K.
+    /// only input, and it goes through K into Opcode.
     /// </summary>
     public Frame24ProgramShortAddressCommand(byte shortAddress)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.set_M((byte) 183);
-      this.set_D(byte.MaxValue);
-      this.set_K(this.K(DaliAddressType.Single, shortAddress, true));
+      this.Address = (byte) 183;
+      this.Instance = byte.MaxValue;
+      this.Opcode = this.K(DaliAddressType.Single, shortAddress, true);
     }
   }
 
@@ -685,14 +685,14 @@ namespace A
   {
     /// <summary>
     /// The value-carrying queries use PG.ZG.D with priority 5. They differ only in the fixed byte
-    /// given to set_D.
+    /// given to Instance.
     /// </summary>
     public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 203);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 203;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -701,9 +701,9 @@ namespace A
     public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 201);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 201;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -712,9 +712,9 @@ namespace A
     public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 198);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 198;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -723,9 +723,9 @@ namespace A
     public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 196);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 196;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -734,9 +734,9 @@ namespace A
     public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 205);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 205;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -745,9 +745,9 @@ namespace A
     public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 193);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 193;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -756,40 +756,40 @@ namespace A
     public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 194);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 194;
+      this.Opcode = this.D(value);
     }
   }
 
   internal sealed class Frame24Value199Command : PG
   {
     /// <summary>
-    /// set_K is called twice, and the second call, with 1, is the last one made in this
+    /// Opcode is called twice, and the second call, with 1, is the last one made in this
     /// constructor.
     /// </summary>
     public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 199);
-      this.set_K(this.D(value));
-      this.set_K((byte) 1);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 199;
+      this.Opcode = this.D(value);
+      this.Opcode = (byte) 1;
     }
   }
 
   internal sealed class Frame24Value200Command : PG
   {
     /// <summary>
-    /// As in Frame24Value199Command, the last set_K call here writes 1 after the value from D.
+    /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from D.
     /// </summary>
     public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 200);
-      this.set_K(this.D(value));
-      this.set_K((byte) 1);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 200;
+      this.Opcode = this.D(value);
+      this.Opcode = (byte) 1;
     }
   }
 
@@ -798,9 +798,9 @@ namespace A
     public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 204);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 204;
+      this.Opcode = this.D(value);
     }
   }
 
@@ -809,9 +809,9 @@ namespace A
     public Frame24Opcode154Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 154);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 154;
     }
   }
 
@@ -820,24 +820,24 @@ namespace A
     public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 202);
-      this.set_K(this.D(value));
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 202;
+      this.Opcode = this.D(value);
     }
   }
 
   internal sealed class Frame24Opcode158Command : PG
   {
     /// <summary>
-    /// After the fixed 158, set_K is called again with 1, so the last call made is the one with 1.
+    /// After the fixed 158, Opcode is called again with 1, so the last call made is the one with 1.
     /// </summary>
     public Frame24Opcode158Command(DaliAddressType addressType, byte address)
       : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.set_J(this.K(addressType, address, true));
-      this.set_D((byte) 192);
-      this.set_K((byte) 158);
-      this.set_K((byte) 1);
+      this.Address = this.K(addressType, address, true);
+      this.Instance = (byte) 192;
+      this.Opcode = (byte) 158;
+      this.Opcode = (byte) 1;
     }
   }
 }

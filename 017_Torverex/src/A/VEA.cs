@@ -58,7 +58,7 @@ namespace A
         /// The logger name comes from XIA.H, so log output sorts under that name and not under the
         /// class type.
         /// </summary>
-        private static readonly ILog log = LogManager.GetLogger(XIA.H(4019), XIA.H(4026)); /*  Definimos la variable para registrar errores */
+        private static readonly ILog log = LogManager.GetLogger(DaliLogRepositories.Ensure(XIA.H(4019)), XIA.H(4026)); /*  Definimos la variable para registrar errores */
 
         /*  Variables locales  */
         private uint searchAddress;					/*  Almacena el valor que hay que buscar en el bus   */

@@ -10,7 +10,7 @@ namespace Torverex.Content.Model
     /// </summary>
     public static class MediaImageProperty
     {
-        public static readonly ValueTypePropertyType<IMediaLibraryImageItemInternal> Type = MediaImagePropertyType.Instance;
+        public static readonly MediaImagePropertyType Type = MediaImagePropertyType.Instance;
     }
 
     public sealed class MediaImagePropertyDescriptor : ValueTypePropertyDescriptor<IMediaLibraryImageItemInternal>

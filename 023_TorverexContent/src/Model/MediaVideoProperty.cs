@@ -10,7 +10,7 @@ namespace Torverex.Content.Model
     /// </summary>
     public static class MediaVideoProperty
     {
-        public static readonly ValueTypePropertyType<IMediaLibraryVideoItemInternal> Type = MediaVideoPropertyType.Instance;
+        public static readonly MediaVideoPropertyType Type = MediaVideoPropertyType.Instance;
     }
 
     public sealed class MediaVideoPropertyDescriptor : ValueTypePropertyDescriptor<IMediaLibraryVideoItemInternal>

@@ -16,7 +16,7 @@ namespace Torverex.Content.Model
         /// <summary>
         /// プロパティ型。
         /// </summary>
-        public static readonly ValueTypePropertyType<IVideoSourceDescriptor> Type = MediaVideoSourcePropertyType.Instance;
+        public static readonly MediaVideoSourcePropertyType Type = MediaVideoSourcePropertyType.Instance;
     }
 
     /// <summary>

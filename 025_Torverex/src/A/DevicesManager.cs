@@ -20,7 +20,7 @@ namespace A
     /// private implementation of <see cref="IDevicesManager"/> interface
     /// and SystemManager internal interface
     /// </summary>
-    internal sealed class DevicesManager : AZD, IDevicesManager
+    internal sealed partial class DevicesManager : AZD, IDevicesManager
     {
         #region devices manager private declarations
         /// <summary>
@@ -236,7 +236,7 @@ namespace A
             // knows the device. The loop runs without SyncRoot.
             for (int i = 0; i < _adapters.Count; i++)
             {
-                var accessor = _adapters[i].U(systemDevice);
+                var accessor = _adapters[i].GetAddressAttributeForSystemDevice(systemDevice);
                 if (accessor != null)
                 {
                     return accessor;
@@ -256,7 +256,7 @@ namespace A
         {
             for (int i = 0; i < _adapters.Count; i++)
             {
-                if (_adapters[i].E(systemDevice, out emptyAddress))
+                if (_adapters[i].GetEmptyAddress(systemDevice, out emptyAddress))
                 {
                     return true;
                 }
@@ -273,7 +273,7 @@ namespace A
             {
                 // A null result means the adapter has no opinion, and the next adapter is asked.
                 // If no adapter answers, the result is false.
-                var wasAdded = _adapters[i].T(busInterface);
+                var wasAdded = _adapters[i].IsAddressUnset(busInterface);
                 if (wasAdded is not null)
                 {
                     return wasAdded.Value;
@@ -633,7 +633,7 @@ namespace A
             {
                 for (int i = 0; i < _adapters.Count; i++)
                 {
-                    if (_adapters[i].V(managedDevice, systemDevice))
+                    if (_adapters[i].MatchLiveDeviceToOfflineDevice(managedDevice, systemDevice))
                     {
                         return true;
                     }
@@ -667,7 +667,7 @@ namespace A
             // The adapter receives the manager's own collections rather than copies and mutates
             // them directly. Callers must hold SyncRoot while it does so, which is why every
             // adapter call here runs under the lock.
-            adapter.K(_interfaces, _interfacesByLiveDevice, _interfacesBySystemDevice, _endpoints, _endpointsByLiveDevice, _endpointsBySystemDevice);
+            adapter.Setup(_interfaces, _interfacesByLiveDevice, _interfacesBySystemDevice, _endpoints, _endpointsByLiveDevice, _endpointsBySystemDevice);
             _adapters.Add(adapter);
         }
 
@@ -729,7 +729,7 @@ namespace A
                     // so the order of registration decides which adapter wins. The four lists
                     // collect interfaces added, interfaces modified, endpoints added and endpoints
                     // modified, in that order, as the events below show.
-                    if (_adapters[i].M(liveDevice, type, list, list2, list3, list4, out systemDevice))
+                    if (_adapters[i].AddLiveDevice(liveDevice, type, list, list2, list3, list4, out systemDevice))
                     {
                         break;
                     }
@@ -822,7 +822,7 @@ namespace A
             {
                 for (int i = 0; i < _adapters.Count; i++)
                 {
-                    if (_adapters[i].J(liveDevice, list, list2, list3, list4))
+                    if (_adapters[i].RemoveLiveDevice(liveDevice, list, list2, list3, list4))
                     {
                         break;
                     }
@@ -939,7 +939,7 @@ namespace A
                 {
                     for (int i = 0; i < _adapters.Count; i++)
                     {
-                        if (_adapters[i].D(systemDevice, list, list2, list3, list4))
+                        if (_adapters[i].AddSystemDevice(systemDevice, list, list2, list3, list4))
                         {
                             break;
                         }
@@ -992,7 +992,7 @@ namespace A
             }
         }
 
-        void AZD.CY(ILiveDevice liveDevice, ISystemDevice systemDevice)
+        void AZD.AddVirtualLiveDevice(ILiveDevice liveDevice, ISystemDevice systemDevice)
         {
             OnLiveDeviceResolved(liveDevice, systemDevice);
         }
@@ -1013,7 +1013,7 @@ namespace A
             {
                 for (int i = 0; i < _adapters.Count; i++)
                 {
-                    if (_adapters[i].S(liveDevice, systemDevice, list, list2, list3, list4))
+                    if (_adapters[i].AddVirtualLiveDevice(liveDevice, systemDevice, list, list2, list3, list4))
                     {
                         break;
                     }
@@ -1081,7 +1081,7 @@ namespace A
                 {
                     for (int i = 0; i < _adapters.Count; i++)
                     {
-                        if (_adapters[i].O(item, list, list2, list3, list4))
+                        if (_adapters[i].RemoveSystemDevice(item, list, list2, list3, list4))
                         {
                             break;
                         }
@@ -1208,7 +1208,7 @@ namespace A
                 {
                     // No events are raised here. Any adapter changes caused by an attribute change
                     // are not announced by this method.
-                    if (_adapters[i].F(accessor))
+                    if (_adapters[i].HandleAddressChanging(accessor))
                     {
                         break;
                     }
@@ -1247,7 +1247,7 @@ namespace A
                     // interfaces removed, endpoints added, endpoints modified and endpoints
                     // removed. This matches the events raised below, where removals are announced
                     // before modifications.
-                    if (_adapters[i].N(accessor, list, list2, list3, list4, list5, list6))
+                    if (_adapters[i].HandleAddressChanged(accessor, list, list2, list3, list4, list5, list6))
                     {
                         break;
                     }

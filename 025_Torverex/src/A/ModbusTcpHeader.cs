@@ -46,9 +46,9 @@ namespace A {
                 UnitId = byte.MaxValue,
                 FunctionCode = functionCode
             };
-            // Length is the payload plus the marshalled header size plus one, worked out before
-            // the byte swaps.
-            header.Length = (ushort)(payload.Length + header.E() + 1);
+            // Length counts the unit identifier, the function code and the payload, worked out
+            // before the byte swaps.
+            header.Length = (ushort)(payload.Length + 2);
             // Multi-byte fields are swapped to network byte order; reading them afterward gives
             // swapped values.
             ByteOrderExtension.SwapEndian(ref header.TransactionId);

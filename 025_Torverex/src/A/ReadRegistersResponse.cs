@@ -17,7 +17,7 @@ namespace A
             for (var index = 1; index <= byteCount; index += 2)
             {
                 // Register values arrive big-endian and are byte-reversed into host order.
-                var value = BitConverter.ToUInt16(data, index).ReverseBytes();
+                var value = ByteOrderExtension.ReverseBytes(BitConverter.ToUInt16(data, index));
                 values.Add(value);
             }
             registerValues = values.ToArray();

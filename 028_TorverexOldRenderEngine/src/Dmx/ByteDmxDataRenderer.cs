@@ -27,5 +27,17 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             get { return 1; }
         }
+
+        /// <summary>
+        /// Copies each byte channel value to base address plus offset.
+        /// </summary>
+        public void Render(object channelValues, byte[] dmxData, int[] channels, int[] dmxBaseAddresses, int[] dmxChannelOffsets)
+        {
+            var values = (byte[])channelValues;
+            for (int i = 0; i < channels.Length; i++)
+            {
+                dmxData[dmxBaseAddresses[i] + dmxChannelOffsets[i]] = values[channels[i]];
+            }
+        }
     }
 }

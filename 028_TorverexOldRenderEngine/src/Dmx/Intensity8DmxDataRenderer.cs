@@ -35,5 +35,25 @@ namespace Torverex.OldRenderEngine.Dmx
     {
       get { return 1; }
     }
+
+    /// <summary>
+    /// Writes each intensity (clamped to 0..1) as one 8-bit DMX channel at base address plus
+    /// offset.
+    /// </summary>
+    public void Render(object channelValues, byte[] dmxData, int[] channels, int[] dmxBaseAddresses, int[] dmxChannelOffsets)
+    {
+      var values = (Scripting.Compatibility.HdrIntensity[])channelValues;
+      for (int i = 0; i < channels.Length; i++)
+      {
+        dmxData[dmxBaseAddresses[i] + dmxChannelOffsets[i]] = ToDmx(values[channels[i]].I);
+      }
+    }
+
+    private static byte ToDmx(float value)
+    {
+      if (value <= 0f) return 0;
+      if (value >= 1f) return 255;
+      return (byte)(value * 255f + 0.5f);
+    }
   }
 }

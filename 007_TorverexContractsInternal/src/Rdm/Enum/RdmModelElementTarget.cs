@@ -8,6 +8,11 @@ namespace Torverex.Contracts.Internal.Rdm.Enum
         Controller,
         Port,
         RootDevice,
-        SubDevice
+        SubDevice,
+
+        /// <summary>
+        /// Above the controllers: the whole topology.
+        /// </summary>
+        All
     }
 }

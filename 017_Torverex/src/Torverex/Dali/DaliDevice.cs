@@ -4,7 +4,7 @@ namespace Torverex.Dali
     /// A gateway device that hosts DALI instances: holds the instance properties of all its
     /// instances and the instances themselves.
     /// </summary>
-    internal class DaliDevice : System.IDisposable
+    internal partial class DaliDevice : System.IDisposable
     {
         #region · Constructors ·
 

@@ -18,7 +18,7 @@ namespace Torverex.Dali
     {
         private readonly ManualResetEvent workSignal = new ManualResetEvent(false);
 
-        private static readonly ILog Logger = LogManager.GetLogger("Dali", "DaliGroupManager");
+        private static readonly ILog Logger = LogManager.GetLogger(DaliLogRepositories.Ensure("Dali"), "DaliGroupManager");
 
         private static int instanceCounter;
 

@@ -48,7 +48,7 @@ namespace Torverex.Dali
         private bool _deviceIdentifying;
         private long _identifyIdleTicks;
         private bool _unaddressedDevicesPresent;
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("Torverex.Dali", "DaliLine");
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(DaliLogRepositories.Ensure("Torverex.Dali"), "DaliLine");
 
         public static bool GlobalFlag = false;
 

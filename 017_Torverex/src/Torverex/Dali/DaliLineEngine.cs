@@ -24,7 +24,7 @@ namespace Torverex.Dali
 
         private const string DefaultScanMode = "Default";
 
-        private static readonly ILog Log = LogManager.GetLogger("Log#1", "DaliLineEngine");
+        private static readonly ILog Log = LogManager.GetLogger(DaliLogRepositories.Ensure("Log#1"), "DaliLineEngine");
         public static bool MuteLog = false;
 
         private long _lastTimePeriodSendTime;

@@ -8,7 +8,7 @@ namespace Torverex.Dali {
   /// Manages DALI packet commandframe processing that is independent of specific impementations
   /// </summary>
   sealed partial class GH {
-    private static readonly ILog logbook = LogManager.GetLogger(QBY.K(4942), QBY.K(4949));
+    private static readonly ILog logbook = LogManager.GetLogger(DaliLogRepositories.Ensure(QBY.K(4942)), QBY.K(4949));
     private readonly List<NW> processors;
     private readonly MI line;
     private readonly string name;

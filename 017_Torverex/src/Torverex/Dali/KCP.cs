@@ -58,7 +58,7 @@ namespace Torverex.Dali
         public static readonly string IdInWorkingState = "InWorkingState";
         public static readonly string IdConfig = CRP.P(2853);
         public static readonly string IdConfigValues = CRP.P(2896);
-        private static readonly ILog _logger = LogManager.GetLogger("DALI", "KCP");
+        private static readonly ILog _logger = LogManager.GetLogger(DaliLogRepositories.Ensure("DALI"), "KCP");
 
         #endregion
 

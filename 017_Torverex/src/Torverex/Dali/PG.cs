@@ -7,7 +7,7 @@ namespace Torverex.Dali
     /// <summary>
     /// class for dali pg command base
     /// </summary>
-    internal abstract class PG : IDisposable
+    internal abstract partial class PG : IDisposable
     {
         public static byte Value0;
         public static byte Value1;

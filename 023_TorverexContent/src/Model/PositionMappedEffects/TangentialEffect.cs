@@ -15,10 +15,10 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// any class not of this kind.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			name: "TangentialEffect",
+			displayName: "TangentialEffect",
 			identifier: PropertyNameEffect,
 			description: ContentClassDescriptions.TangentialEffect,
-			baseClass: RatioAdaptable.Class
+			parent: RatioAdaptable.Class
 		);
 
 		/// <summary>
@@ -26,16 +26,16 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// this same object again.
 		/// </summary>
 		public static readonly DoublePropertyDescriptor PropertyCycles = new DoublePropertyDescriptor (
-			identifier: "Cycles",
+			name: "Cycles",
 			access: ContentObjectPropertyAccess.FullAccess,
-			defaultValue: 0.0,
+			initialValue: 0.0,
 			description: PropertyDescriptions.Cycles
 		);
 
 		public static readonly BoolPropertyDescriptor PropertyFillExterior = new BoolPropertyDescriptor (
-			identifier: "FillExterior",
+			name: "FillExterior",
 			access: ContentObjectPropertyAccess.FullAccess,
-			defaultValue: true,
+			initialValue: true,
 			description: PropertyDescriptions.FillExterior
 		);
 
@@ -52,18 +52,18 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				name: name,
+				displayName: name,
 				identifier: identifier,
 				description: description,
-				kindOf: Class,
-				baseClass: baseClass,
+				parentA: Class,
+				parentB: baseClass,
 
-				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
+				properties: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (
 						identifier: PropertyNameEffect, 
-                        refClassIdentifier: "TangentialEffect",
+                        displayName: "TangentialEffect",
 						access: ContentObjectPropertyAccess.FullAccess,
-                        refPropertyType: effectPropertyType,
+                        type: effectPropertyType,
 						description: PropertyDescriptions.TangentialEffectType
 					)
 					.AddAttributes(

@@ -15,7 +15,7 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// use that string.
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
-			name: "TilingEffect",
+			displayName: "TilingEffect",
 			identifier: "LinearEffect",
 			description: ContentClassDescriptions.TilingEffect
 		);
@@ -25,16 +25,16 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// at 1 or more.
 		/// </summary>
 		public static readonly IntPropertyDescriptor PropertyColumns = new IntPropertyDescriptor (
-			identifier: "Columns",
+			name: "Columns",
 			access: ContentObjectPropertyAccess.FullAccess,
-			defaultValue: 2,
+			initialValue: 2,
 			description: PropertyDescriptions.Columns
 		);
 
 		public static readonly IntPropertyDescriptor PropertyRows = new IntPropertyDescriptor (
-			identifier: "Rows",
+			name: "Rows",
 			access: ContentObjectPropertyAccess.FullAccess,
-			defaultValue: 2,
+			initialValue: 2,
 			description: PropertyDescriptions.Rows
 		);
 
@@ -51,18 +51,18 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		)
 		{
 			return new ContentClass(
-				name: name,
+				displayName: name,
 				identifier: identifier,
 				description: description,
-				kindOf: Class,
-				baseClass: baseClass,
+				parentA: Class,
+				parentB: baseClass,
 
-				propertyDescriptors: new ContentObjectPropertyDescriptor[] {
+				properties: new ContentObjectPropertyDescriptor[] {
 					new ObjectRefPropertyDescriptor (
 						identifier: PropertyNameEffect, 
-                        refClassIdentifier: "IntensityEffect",
+                        displayName: "IntensityEffect",
 						access: ContentObjectPropertyAccess.FullAccess,
-                        refPropertyType: effectPropertyType,
+                        type: effectPropertyType,
 						description: PropertyDescriptions.TilingEffectType
 					)
 					.AddAttributes(
@@ -72,15 +72,15 @@ namespace Torverex.Content.Model.PositionMappedEffects
 					PropertyColumns.AddAttributes(
 						new ContentObjectPropertyInspectableAttribute(),
 						new ContentObjectPropertyValueRangeAttribute(
-							minimumValue: 1,
-							maximumValue: Int32.MaxValue
+							min: 1,
+							max: Int32.MaxValue
 						)
 					),
 					PropertyRows.AddAttributes(
 						new ContentObjectPropertyInspectableAttribute(),
 						new ContentObjectPropertyValueRangeAttribute(
-							minimumValue: 1,
-							maximumValue: Int32.MaxValue
+							min: 1,
+							max: Int32.MaxValue
 						)
 					)
 				}

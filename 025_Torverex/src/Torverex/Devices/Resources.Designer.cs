@@ -93,5 +93,150 @@ namespace Torverex.Devices
                 return ResourceManager.GetString("InvalidOperationExceptionPropertyNamespaceAlreadyExisting", resourceCulture);
             }
         }
+    
+        
+        internal static string BusTypeService_Role_Master {
+            get {
+                return ResourceManager.GetString("BusTypeService_Role_Master", resourceCulture);
+            }
+        }
+        
+        internal static string BusTypeService_Role_Slave {
+            get {
+                return ResourceManager.GetString("BusTypeService_Role_Slave", resourceCulture);
+            }
+        }
+        
+        internal static string BusTypeService_TypeName {
+            get {
+                return ResourceManager.GetString("BusTypeService_TypeName", resourceCulture);
+            }
+        }
+        
+        internal static string DshRDMElementName_Root {
+            get {
+                return ResourceManager.GetString("DshRDMElementName_Root", resourceCulture);
+            }
+        }
+        
+        internal static string EthernetSerialBridgeDefaultName {
+            get {
+                return ResourceManager.GetString("EthernetSerialBridgeDefaultName", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDaliDevice_BallastTitlePrefix {
+            get {
+                return ResourceManager.GetString("LiveDaliDevice_BallastTitlePrefix", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDaliDevice_CollisionOccuredOnAddress {
+            get {
+                return ResourceManager.GetString("LiveDaliDevice_CollisionOccuredOnAddress", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDaliDevice_GroupTitlePrefix {
+            get {
+                return ResourceManager.GetString("LiveDaliDevice_GroupTitlePrefix", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDaliDevice_TitlePostfix {
+            get {
+                return ResourceManager.GetString("LiveDaliDevice_TitlePostfix", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDaliDevice_TitlePrefix {
+            get {
+                return ResourceManager.GetString("LiveDaliDevice_TitlePrefix", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDevice_Assigned {
+            get {
+                return ResourceManager.GetString("LiveDevice_Assigned", resourceCulture);
+            }
+        }
+        
+        internal static string LiveDevice_NotConnected {
+            get {
+                return ResourceManager.GetString("LiveDevice_NotConnected", resourceCulture);
+            }
+        }
+        
+        internal static string ManagedInterfaceNotFoundErrorMessage {
+            get {
+                return ResourceManager.GetString("ManagedInterfaceNotFoundErrorMessage", resourceCulture);
+            }
+        }
+        
+        internal static string SocketConnectionExtensions_ReceiveInvalidReadSize {
+            get {
+                return ResourceManager.GetString("SocketConnectionExtensions_ReceiveInvalidReadSize", resourceCulture);
+            }
+        }
+        
+        internal static string SporadicTokenFormat {
+            get {
+                return ResourceManager.GetString("SporadicTokenFormat", resourceCulture);
+            }
+        }
+        
+        internal static string TelnetSocketConnection_InvalidSystemDevice {
+            get {
+                return ResourceManager.GetString("TelnetSocketConnection_InvalidSystemDevice", resourceCulture);
+            }
+        }
+        
+        internal static string Torverex_Devices_ENet_Devices_ReconnectTimeoutFormat {
+            get {
+                return ResourceManager.GetString("Torverex_Devices_ENet_Devices_ReconnectTimeoutFormat", resourceCulture);
+            }
+        }
+        
+        internal static string UdpFailCreateHandles {
+            get {
+                return ResourceManager.GetString("UdpFailCreateHandles", resourceCulture);
+            }
+        }
+        
+        internal static string UdpFailCreateIoPort {
+            get {
+                return ResourceManager.GetString("UdpFailCreateIoPort", resourceCulture);
+            }
+        }
+        
+        internal static string UdpFailCreateSocket {
+            get {
+                return ResourceManager.GetString("UdpFailCreateSocket", resourceCulture);
+            }
+        }
+        
+        internal static string UdpFailJoinMulticastGroup {
+            get {
+                return ResourceManager.GetString("UdpFailJoinMulticastGroup", resourceCulture);
+            }
+        }
+        
+        internal static string UdpReceiveError {
+            get {
+                return ResourceManager.GetString("UdpReceiveError", resourceCulture);
+            }
+        }
+        
+        internal static string UdpReceiveThreadName {
+            get {
+                return ResourceManager.GetString("UdpReceiveThreadName", resourceCulture);
+            }
+        }
+        
+        internal static string UdpRecovered {
+            get {
+                return ResourceManager.GetString("UdpRecovered", resourceCulture);
+            }
+        }
     }
 }

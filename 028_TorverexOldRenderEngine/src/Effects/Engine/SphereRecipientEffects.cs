@@ -11,6 +11,8 @@ using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.OldRenderEngine.Engine.Core;
 using Torverex.OldRenderEngine.Sequencer.Engine;
+using Torverex.OldRenderEngine.Sequencer.Engine.Design;
+using Torverex.OldRenderEngine.Effects.Engine.Sequencer;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine
@@ -332,7 +334,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
     /// </summary>
     /// <typeparam name="T">dataType used in sphere</typeparam>
     /// <typeparam name="_">internal DataType</typeparam>
-    internal abstract class QHD<T, _> : VHD, IRenderEffect<T, _>, IPositionDependentEffect<T>, IEffect, IRuntimeContentObject
+    internal abstract class QHD<T, _> : EffectImpl, IRenderEffect<T, _>, IPositionDependentEffect<T>, IEffect, IRuntimeContentObject
     {
         private readonly IValueBufferManager<_> _bufferManager;
 
@@ -476,7 +478,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
     /// Base Class for a 2D color effect on a sphere
     /// </summary>
     /// <typeparam name="T">renderdata to be blended</typeparam>
-    internal abstract class LHD<T> : TTD<T>
+    internal abstract class LHD<T> : SequenceItemImpl<T>
     {
         private readonly object _lock;
         private readonly TaskPool _taskPool;
@@ -563,7 +565,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
             }
         }
 
-        protected override void E(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState stageState, long time, float blend)
+        protected override void OnUpdateStage(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState stageState, long time, float blend)
         {
             lock (_lock)
             {
@@ -576,9 +578,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine
                     return;
                 }
 
-                CHD<Vector2D, T> effect =
+                ITransformEffect<Vector2D, T> effect =
                     FindPropertyByIdentifier(ChannelGroupEffectSequenceItem.PropertyEffect).Value as
-                        CHD<Vector2D, T>;
+                        ITransformEffect<Vector2D, T>;
 
                 if (effect == null)
                 {
@@ -594,10 +596,10 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
                     if (_channelIds != null && _channelIds.Length != 0 && _extendedMultiThreading)
                     {
-                        // Aims for about UTD.K blocks, rounded up, clamped to the min and max
+                        // Aims for about _cpuCount blocks, rounded up, clamped to the min and max
                         // block size. Example: 1000 channels with K = 8 gives (1000 + 8) / 8 = 126
                         // per block.
-                        _bufferSize = (_channelIds.Length + UTD.K) / UTD.K;
+                        _bufferSize = (_channelIds.Length + _cpuCount) / _cpuCount;
 
                         if (_bufferSize < _minBufferSize)
                         {
@@ -620,7 +622,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
                     // The preparing task acts as parent for every block task. The block tasks are
                     // created under it and wait on it.
-                    using (TaskHost parentTaskHost = _taskPool.CreateTask(new SXD(
+                    using (TaskHost parentTaskHost = _taskPool.CreateTask(new PrepareTask(
                         effect, position, Length), null))
                     {
                         TaskHost[] parent = { parentTaskHost };
@@ -637,7 +639,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
                             int delta = amount - copyIndex;
                             int count = (delta > step) ? step : delta;
 
-                            taskHosts.Add(_taskPool.CreateTask(new JXD<Vector2D, T>(this, effect,
+                            taskHosts.Add(_taskPool.CreateTask(new TransformTask<Vector2D, T>(this, effect,
                                 position, Length, copyIndex, count, channelValues.Values,
                                 _channelIds, blend), parent));
 
@@ -730,7 +732,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
     /// Base Class for a 3D color effect on a sphere
     /// </summary>
     /// <typeparam name="T">renderdata to be blended</typeparam>
-    internal abstract class PHD<T> : TTD<T>
+    internal abstract class PHD<T> : SequenceItemImpl<T>
     {
         private readonly object _lock;
         private readonly TaskPool _taskPool;
@@ -824,7 +826,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
             }
         }
 
-        protected override void E(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState stageState, long time, float blend)
+        protected override void OnUpdateStage(Torverex.OldRenderEngine.Sequencer.Engine.Sequencer sequencer, IStageState stageState, long time, float blend)
         {
             lock (_lock)
             {
@@ -837,9 +839,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine
                     return;
                 }
 
-                CHD<Vector3D, T> effect =
+                ITransformEffect<Vector3D, T> effect =
                     FindPropertyByIdentifier(ChannelGroupEffectSequenceItem.PropertyEffect).Value as
-                        CHD<Vector3D, T>;
+                        ITransformEffect<Vector3D, T>;
 
                 if (effect == null)
                 {
@@ -853,9 +855,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
                     if (_channelIds != null && _channelIds.Length != 0 && _extendedMultiThreading)
                     {
-                        // Same block sizing as the 2D version: about UTD.K blocks, clamped to the
+                        // Same block sizing as the 2D version: about _cpuCount blocks, clamped to the
                         // min and max block size.
-                        _bufferSize = (_channelIds.Length + UTD.K) / UTD.K;
+                        _bufferSize = (_channelIds.Length + _cpuCount) / _cpuCount;
 
                         if (_bufferSize < _minBufferSize)
                         {
@@ -876,7 +878,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
                 {
                     long position = time + Offset;
 
-                    using (TaskHost parentTaskHost = _taskPool.CreateTask(new SXD(
+                    using (TaskHost parentTaskHost = _taskPool.CreateTask(new PrepareTask(
                         effect, position, Length), null))
                     {
                         TaskHost[] parent = { parentTaskHost };
@@ -891,7 +893,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
                             int delta = amount - copyIndex;
                             int count = (delta > step) ? step : delta;
 
-                            taskHosts.Add(_taskPool.CreateTask(new JXD<Vector3D, T>(this, effect,
+                            taskHosts.Add(_taskPool.CreateTask(new TransformTask<Vector3D, T>(this, effect,
                                 position, Length, copyIndex, count, channelValues.Values,
                                 _channelIds, blend), parent));
 

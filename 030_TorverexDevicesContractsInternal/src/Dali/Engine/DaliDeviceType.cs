@@ -16,6 +16,11 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
         StdInputPushButton,
         StdInputAbsoluteInput,
         StdInputOccupancySensor,
-        StdInputLightSensor
+        StdInputLightSensor,
+
+        /// <summary>
+        /// No device type known yet (the name the DALI line engine uses for <see cref="None"/>).
+        /// </summary>
+        Undefined = None
     }
 }

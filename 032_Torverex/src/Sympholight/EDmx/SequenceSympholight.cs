@@ -104,11 +104,11 @@ namespace Torverex.Sympholight.EDmx
 
 			switch (newState.Value)
 			{
-				case PlaybackState.Inactive:
+				case PlaybackState.Stopped:
 					if (_sequence.IsActive)
 						_sequence.Stop();
 					break;
-				case PlaybackState.Playing:
+				case PlaybackState.Running:
 					// Resume only when coming out of Paused; any other earlier state starts
 					// playback from the beginning.
 					if (oldState.HasValue)
@@ -164,18 +164,18 @@ namespace Torverex.Sympholight.EDmx
 		{
 			// These guards stop a state change that came from the engine from being committed
 			// again, which would otherwise echo back to the engine.
-			if (PlaybackState != PlaybackState.Playing)
+			if (PlaybackState != PlaybackState.Running)
 			{
-				PlaybackStateProperty.Value = PlaybackState.Playing;
+				PlaybackStateProperty.Value = PlaybackState.Running;
 				Commit();
 			}
 		}
 
 		private void SequenceStopped(object? sender, EventArgs e)
 		{
-			if (PlaybackState != PlaybackState.Inactive)
+			if (PlaybackState != PlaybackState.Stopped)
 			{
-				PlaybackStateProperty.Value = PlaybackState.Inactive;
+				PlaybackStateProperty.Value = PlaybackState.Stopped;
 				Commit();
 			}
 		}
@@ -191,9 +191,9 @@ namespace Torverex.Sympholight.EDmx
 
 		private void SequenceResumed(object? sender, EventArgs e)
 		{
-			if (PlaybackState != PlaybackState.Playing)
+			if (PlaybackState != PlaybackState.Running)
 			{
-				PlaybackStateProperty.Value = PlaybackState.Playing;
+				PlaybackStateProperty.Value = PlaybackState.Running;
 				Commit();
 			}
 		}

@@ -520,6 +520,11 @@ namespace SympholightCore.Http.Core
                 }
                 catch (Exception ex)
                 {
+                    // On Linux a stopped listener throws ObjectDisposedException rather than
+                    // HttpListenerException; the thread ends there as well.
+                    if (_listener == null)
+                        break;
+
                     Log.Error("Uncaught exception in listener thread.", ex);
 
                 }

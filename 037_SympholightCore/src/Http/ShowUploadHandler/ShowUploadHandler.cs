@@ -11,8 +11,6 @@ using Torverex.Contracts.Internal.Content;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Contracts.Internal.ShowManagement;
 using Torverex.Contracts.Content;
-using Torverex.Content.Persistence.Internal;
-using Torverex.Contracts.Media;
 using log4net;
 using SympholightCore.Backup;
 using SympholightCore.Http.Core;

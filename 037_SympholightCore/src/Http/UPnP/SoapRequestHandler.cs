@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torverex.Content.Model;
-using Torverex.Content.Communication.Writer;
 using log4net;
 using SympholightCore.Http.Core;
 using SympholightCore.Http.Soap;

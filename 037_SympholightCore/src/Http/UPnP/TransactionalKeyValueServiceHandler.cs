@@ -643,7 +643,7 @@ namespace SympholightCore.Http.UPnP
 									Type = property.Description.Type.RuntimeValueType.Name,
 									Min = minValue,
 									Max = maxValue,
-									Direction = ((property.Description.Access & PropertyAccess.WriteLive) == PropertyAccess.WriteLive ? "readWrite" : "read")
+									Direction = ((property.Description.Access & ContentObjectPropertyAccess.RuntimeReadWrite) == ContentObjectPropertyAccess.RuntimeReadWrite ? "readWrite" : "read")
 								};
 							index++;
 						}

@@ -238,7 +238,7 @@ namespace SympholightCore.Http.WebUi
                     if (resStream != null)
                     {
                         // Content-Length is set for HEAD as well, but only GET copies the body.
-                        context.Response.ContentLength = resStream.Length;
+                        context.Response.ContentLength64 = resStream.Length;
                         context.Response.ContentType = MimeTypeUtility.GetMimeType(name);
 
                         if (HttpMethod.Get == context.Request.HttpMethod)

@@ -105,6 +105,25 @@ namespace SympholightCore.Workflow.Engine
         public abstract bool SetValue(object value);
 
         /// <summary>
+        /// Gets the current value, boxed.
+        /// </summary>
+        public object GetValue()
+        {
+            return GetBoxedValue();
+        }
+
+        /// <summary>
+        /// Reads the value for a run of the block; a property always has its value.
+        /// </summary>
+        /// <returns><c>true</c>: the value is always available.</returns>
+        public bool GetValue(RuntimeBlockProperty caller, out object value, out List<RuntimeBlock> waitingForBlocks)
+        {
+            waitingForBlocks = null;
+            value = GetBoxedValue();
+            return true;
+        }
+
+        /// <summary>
         /// Takes the value of the design-time property.
         /// </summary>
         public void UpdatePropertyFromDesignTime(IDesignTimeBlockProperty source)

@@ -297,7 +297,19 @@ namespace SympholightCore.Workflow.Engine
         public event EventHandler<ValueChangedEventArgs<object>> ValueChanged;
 
         /// <summary>
-        /// Removes the oldest received value, once its block has run for it.
+        /// Reads the value for a run of the block, boxed; see the typed overload.
+        /// </summary>
+        /// <returns><c>true</c> if the value is available; <c>false</c> if blocks must run first.</returns>
+        public abstract bool GetValue(RuntimePort caller, out object value, out List<RuntimeBlock> waitingForBlocks);
+
+        /// <summary>
+        /// Gets the current value, boxed, without reading queued or connected values.
+        /// </summary>
+        public object GetCurrentValue() => CurrentValue;
+
+        /// <summary>
+        /// Takes the oldest received value from the queue and makes it the current value, for
+        /// the run of the block that handles its event.
         /// </summary>
         public abstract void Dequeue();
 
@@ -390,37 +402,39 @@ namespace SympholightCore.Workflow.Engine
         }
 
         /// <summary>
-        /// Reads the value for a run of the block: the oldest queued value, else the value of a
-        /// connected out port, else the current value.
+        /// Reads the value for a run of the block: the value taken from the queue for the event
+        /// being run (or received directly), else the value of a connected passive out port,
+        /// which is read when needed.
         /// </summary>
         /// <param name="caller">The port asking (usually this port).</param>
         /// <param name="value">The value.</param>
         /// <param name="waitingForBlocks">Blocks that must run first; <c>null</c> here, values are always present.</param>
-        public void GetValue(RuntimePort caller, out TRuntimeValueType value, out List<RuntimeBlock> waitingForBlocks)
+        /// <returns><c>true</c>: the value is always available.</returns>
+        public bool GetValue(RuntimePort caller, out TRuntimeValueType value, out List<RuntimeBlock> waitingForBlocks)
         {
             waitingForBlocks = null;
-            lock (_queue)
-            {
-                if (_queue.Count > 0)
-                {
-                    value = _queue.Peek();
-                    SetCurrent(value);
-                    return;
-                }
-            }
             if ((Direction & PortDirection.In) != 0)
             {
                 foreach (var connection in Connections)
                 {
-                    if (connection.InPort == this && connection.OutPort is RuntimeDataPort outPort && outPort.LastSetTime != 0)
+                    if (connection.InPort == this && connection.OutPort is RuntimeDataPort outPort
+                        && outPort.CurrentPortMode == PortMode.Passive && outPort.LastSetTime != 0)
                     {
                         value = Convert(outPort.CurrentValue);
                         SetCurrent(value);
-                        return;
+                        return true;
                     }
                 }
             }
             value = _currentValue;
+            return true;
+        }
+
+        public override bool GetValue(RuntimePort caller, out object value, out List<RuntimeBlock> waitingForBlocks)
+        {
+            var result = GetValue(caller, out TRuntimeValueType typedValue, out waitingForBlocks);
+            value = typedValue;
+            return result;
         }
 
         public override void SetValueFromOwner(RuntimeBlock caller, object value)
@@ -430,13 +444,16 @@ namespace SympholightCore.Workflow.Engine
 
         public override void Dequeue()
         {
+            TRuntimeValueType value;
             lock (_queue)
             {
-                if (_queue.Count > 0)
+                if (_queue.Count == 0)
                 {
-                    _queue.Dequeue();
+                    return;
                 }
+                value = _queue.Dequeue();
             }
+            SetCurrent(value);
         }
 
         public override void SetValueOnConnect(RuntimeBlock caller, object value, long lastSetTime)
@@ -448,7 +465,17 @@ namespace SympholightCore.Workflow.Engine
         internal override void ReceiveValue(RuntimeDataPort source, object value)
         {
             var converted = Convert(value);
-            if (CurrentPortMode == PortMode.Passive)
+            if (HasAttribute(PortInputValuesUnqueuedAttribute.AttributeID))
+            {
+                // Read in place: the newest value counts, nothing is queued.
+                SetCurrent(converted);
+                LastSetTime = Stopwatch.GetTimestamp();
+                if (CurrentPortMode == PortMode.Passive)
+                {
+                    Owner.ScheduleBlock(this, source);
+                }
+            }
+            else if (CurrentPortMode == PortMode.Passive)
             {
                 lock (_queue)
                 {
@@ -500,6 +527,17 @@ namespace SympholightCore.Workflow.Engine
     }
 
     /// <summary>
+    /// A data port whose values are of any type, handed on unchanged.
+    /// </summary>
+    public class RuntimeObjectDataPort : RuntimeDataPort<object>
+    {
+        public RuntimeObjectDataPort(RuntimeBlock owner, DataPortDescriptor portDescriptor, IBlockDataType dataType, IPortAttribute[] attributes)
+            : base(owner, portDescriptor, dataType, attributes)
+        {
+        }
+    }
+
+    /// <summary>
     /// An event input: an event arriving schedules the block.
     /// </summary>
     public class RuntimeEventInPort : RuntimePort
@@ -523,9 +561,17 @@ namespace SympholightCore.Workflow.Engine
             Owner.ScheduleBlock(this, null);
         }
 
-        internal void ReceiveEvent(RuntimeEventOutPort source)
+        /// <summary>
+        /// Sets the event of this input as if it came from the given output (or none).
+        /// </summary>
+        public void SetEvent(RuntimeEventOutPort source)
         {
             Owner.ScheduleBlock(this, source);
+        }
+
+        internal bool ReceiveEvent(RuntimeEventOutPort source)
+        {
+            return Owner.ScheduleBlock(this, source);
         }
     }
 
@@ -553,15 +599,18 @@ namespace SympholightCore.Workflow.Engine
         /// <summary>
         /// Fires the event to all connected event inputs.
         /// </summary>
-        public void FireEvent()
+        /// <returns><c>false</c> if a connected block could not be scheduled (workflow not running).</returns>
+        public bool FireEvent()
         {
+            var fired = true;
             foreach (var connection in Connections)
             {
                 if (connection.OutPort == this && connection.InPort is RuntimeEventInPort inPort)
                 {
-                    inPort.ReceiveEvent(this);
+                    fired &= inPort.ReceiveEvent(this);
                 }
             }
+            return fired;
         }
     }
 }

@@ -435,7 +435,7 @@ namespace SympholightCore.Workflow.Engine
 									{
 										runtimeBlock.RemovePort(runtimePort.PortDescriptor);
 									}
-									else if (runtimePort.PortDescriptor.PortClass == PortClass.Data)
+									else if (runtimePort.PortDescriptor.PortClass == PortClass.DataPort)
 									{
 										RuntimeDataPort runtimeDataPort = (RuntimeDataPort)runtimePort;
 										IDesignTimeDataPort designTimeDataPort;

@@ -1404,7 +1404,7 @@ namespace SympholightCore.Workflow.Model
 		/// Creates a design time port for each of the given descriptors.
 		/// </summary>
 		/// <param name="portDescriptors"> The  descriptors for which ports should be created. </param>
-		protected List<IDesignTimePort> CreateDesignTimePorts(IList<IPortDescriptor> portDescriptors)
+		protected List<IDesignTimePort> CreateDesignTimePorts(params IList<IPortDescriptor> portDescriptors)
 		{
 		    // In the constructor, _isDestroyed is still false, so this check does not stop the
 		    // creation methods from being called there.
@@ -1427,7 +1427,7 @@ namespace SympholightCore.Workflow.Model
         /// </summary>
         /// <param name="propertyDescriptors"> The descriptors for which properties should be created. </param>
 		protected List<IDesignTimeBlockProperty> CreateDesignTimeProperties(
-                                IList<BlockPropertyDescriptor> propertyDescriptors)
+                                params IList<BlockPropertyDescriptor> propertyDescriptors)
 		{
 		    if (_isDestroyed)
 		    {
@@ -1451,7 +1451,7 @@ namespace SympholightCore.Workflow.Model
 		/// </summary>
 		/// <param name="interchangeableInputDescriptors"> The  descriptors for which inputs should be created. </param>
 		protected List<IDesignTimeInterchangeableInput> CreateDesignTimeInterchangableInputs(
-																 IList<InterchangeableInputDescriptor> interchangeableInputDescriptors)
+																 params IList<InterchangeableInputDescriptor> interchangeableInputDescriptors)
 		{
 		    if (_isDestroyed)
 		    {

@@ -289,7 +289,7 @@ namespace SympholightCore.Workflow.Model
 		/// Fills both the untyped and the typed lists so either view shows the same entries; null
 		/// clears both but still marks available values as used.
 		/// </summary>
-		internal void SetAvailableValues(IList<TDesignTimeValueType> availableValues)
+		internal void SetAvailableValues(params IList<TDesignTimeValueType> availableValues)
 		{
 			if (availableValues != null)
 			{

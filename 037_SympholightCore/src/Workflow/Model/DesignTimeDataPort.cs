@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torverex.Contracts.Internal.EventArgs;
 using log4net;
+using SympholightCore.Workflow.Model.Blocks;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using SympholightCore.Workflow.Persistence;
@@ -160,7 +161,7 @@ namespace SympholightCore.Workflow.Model
 				? "NullOrEmpty"
 				: source.DisplayName;
 
-			if (source.Type != InterchangeableInputType.Port)
+			if (source.Type != PortClass.DataPort)
 			{
 				logTarget.ErrorFormat(
 					"Port with Identifier '{0}' and DisplayName '{1}' has invalid Type: {2}",

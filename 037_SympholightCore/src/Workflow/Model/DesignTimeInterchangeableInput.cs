@@ -151,9 +151,9 @@ namespace SympholightCore.Workflow.Model
 
 					CurrentContentType = InterchangeableInputType.Port;
 
-					// A port entry whose nested type is not Port is left unloaded and the method
+					// A port entry whose nested port is not a data port is left unloaded and the method
 					// returns false.
-					if (source.Port.Type == InterchangeableInputType.Port)
+					if (source.Port.Type == PortClass.DataPort)
 					{
 						var isLoadedSuccessfully = ((IDesignTimePort)CurrentContent)
 							.LoadPersistentPort(source.Port, logTarget);

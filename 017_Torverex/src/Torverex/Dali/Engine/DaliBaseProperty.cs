@@ -20,7 +20,7 @@ namespace Torverex.Dali.Engine
     [SuppressMessage("ReSharper", "InconsistentlySynchronizedField")]
     internal abstract class DaliBaseProperty : IDaliCommandSequenceObserver, IComparable, IDisposable
     {
-        private static readonly log4net.ILog _logbook = LogManager.GetLogger("Log", "DALI");
+        private static readonly log4net.ILog _logbook = LogManager.GetLogger(DaliLogRepositories.Ensure("Log"), "DALI");
 
         public enum UpdatePriority
         {

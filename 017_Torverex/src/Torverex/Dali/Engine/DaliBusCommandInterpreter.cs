@@ -26,7 +26,7 @@ namespace Torverex.Dali.Engine
         /// <summary>
         /// A single shared logger is used for every interpreter instance.
         /// </summary>
-        public static ILog Logbook { get; } = LogManager.GetLogger("Log", "DALI");
+        public static ILog Logbook { get; } = LogManager.GetLogger(DaliLogRepositories.Ensure("Log"), "DALI");
 
         #region Properties
 

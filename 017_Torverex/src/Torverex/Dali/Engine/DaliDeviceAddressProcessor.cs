@@ -43,7 +43,7 @@ namespace Torverex.Dali.Engine
             OnTerminate
         }
 
-        private static readonly ILog _logbook = LogManager.GetLogger("Log", "DALI");
+        private static readonly ILog _logbook = LogManager.GetLogger(DaliLogRepositories.Ensure("Log"), "DALI");
 
         public static string ParamIdProtocolType = "ProtocolType";
         public static string ParamIdCompareTwice = "CompareTwice";

@@ -24,7 +24,7 @@ namespace Torverex.Dali.Engine
     /// </summary>
     internal class DaliDeviceUpdateProcessor : DaliBaseProcessor
     {
-        private static readonly ILog _logbook = LogManager.GetLogger("Log", "DALI");
+        private static readonly ILog _logbook = LogManager.GetLogger(DaliLogRepositories.Ensure("Log"), "DALI");
 
         internal enum TransitionEvents
         {

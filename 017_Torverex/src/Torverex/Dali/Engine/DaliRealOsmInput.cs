@@ -55,7 +55,7 @@ namespace Torverex.Dali.Engine
         private long _disableSignalingUntilInMicros;
         private bool _notifyToggle;
         private bool _isPressed;
-        private static readonly log4net.ILog _logbook = LogManager.GetLogger("Log", "DALI");
+        private static readonly log4net.ILog _logbook = LogManager.GetLogger(DaliLogRepositories.Ensure("Log"), "DALI");
 
         // ------------------------------------------------------------
 

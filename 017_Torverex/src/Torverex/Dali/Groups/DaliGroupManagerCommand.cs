@@ -20,8 +20,8 @@ namespace Torverex.Dali.Groups
       Error
     }
 
-    protected static readonly ILog _logbook = LogManager.GetLogger("txlog", "DaliGroupEngine");
-    protected static readonly ILog _notify = LogManager.GetLogger("notify", "DaliGroupEngine");
+    protected static readonly ILog _logbook = LogManager.GetLogger(DaliLogRepositories.Ensure("txlog"), "DaliGroupEngine");
+    protected static readonly ILog _notify = LogManager.GetLogger(DaliLogRepositories.Ensure("notify"), "DaliGroupEngine");
 
     public readonly string CommandDisplayName;
     private DaliGroupManager _grpMgr;

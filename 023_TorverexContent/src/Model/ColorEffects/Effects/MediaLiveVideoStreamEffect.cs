@@ -5,7 +5,6 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Content;
 	using Contracts.Internal.Content;
 	using Torverex.Content.Model.PositionMappedEffects;
-	using Torverex.Contracts.Internal.Content.ColorEffects.Effects;
 	using VideoInput.Contracts.SourcesManagement;
 
 	/// <summary>
@@ -78,9 +77,9 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 				"Black threshold",
 				"-",
 				ContentObjectPropertyAccess.FullAccess,
-				defaultValue: 0,
+				initialValue: 0,
 				description: "Schwarzschwelle",
-				globalIdentifier: null);
+				category: null);
 
 			// Each gamma channel defaults to 1 and is limited to 0 to 15 in the class below.
 			PropertyGammaRed = new DoublePropertyDescriptor(

@@ -14,16 +14,16 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// Defaults fade from 0 to 1 intensity; HdrIntensity lets values go beyond that on edit.
         /// </summary>
         public static readonly HdrIntensityPropertyDescriptor PropertyStartintensity = new HdrIntensityPropertyDescriptor(
-            identifier: Strings.PropertyNameStartintensity,
+            name: Strings.PropertyNameStartintensity,
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: new HdrIntensity(0f),
+            initialValue: new HdrIntensity(0f),
             description: PropertyDescriptions.StartIntensity
         );
 
         public static readonly HdrIntensityPropertyDescriptor PropertyStopintensity = new HdrIntensityPropertyDescriptor(
-            identifier: Strings.PropertyNameStopintensity,
+            name: Strings.PropertyNameStopintensity,
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: new HdrIntensity(1f),
+            initialValue: new HdrIntensity(1f),
             description: PropertyDescriptions.StopIntensity
         );
 
@@ -33,10 +33,10 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// by being of this kind.
         /// </summary>
         public static readonly ContentClass Class = new ContentClass(
-            name: "FadeEffect",
+            displayName: "FadeEffect",
             identifier: "FadeEffect",
             description: ContentClassDescriptions.FadeEffect,
-            propertyDescriptors: new ContentObjectPropertyDescriptor[]
+            properties: new ContentObjectPropertyDescriptor[]
             {
                 PropertyStartintensity.AddAttributes(
                     new ContentObjectPropertyInspectableAttribute()
@@ -52,25 +52,25 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// above the types.
         /// </summary>
         public static readonly ContentClass Class1D = new ContentClass(
-            name: "FadeEffect1D",
+            displayName: "FadeEffect1D",
             identifier: "FadeEffect1D",
             description: ContentClassDescriptions.FadeEffect1D,
-            kindOf: Class,
-            baseClass: IntensityEffectContentClasses.RenderEffect1D
+            parentA: Class,
+            parentB: IntensityEffectContentClasses.RenderEffect1D
         );
         public static readonly ContentClass Class2D = new ContentClass(
-            name: "FadeEffect2D",
+            displayName: "FadeEffect2D",
             identifier: "FadeEffect2D",
             description: ContentClassDescriptions.FadeEffect2D,
-            kindOf: Class,
-            baseClass: IntensityEffectContentClasses.RenderEffect2D
+            parentA: Class,
+            parentB: IntensityEffectContentClasses.RenderEffect2D
         );
         public static readonly ContentClass Class3D = new ContentClass(
-            name: "FadeEffect3D",
+            displayName: "FadeEffect3D",
             identifier: "FadeEffect3D",
             description: ContentClassDescriptions.FadeEffect3D,
-            kindOf: Class,
-            baseClass: IntensityEffectContentClasses.RenderEffect3D
+            parentA: Class,
+            parentB: IntensityEffectContentClasses.RenderEffect3D
         );
 
         /// <summary>

@@ -15,9 +15,9 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         public static readonly IntensityGradientPropertyDescriptor PropertyGradient =
             new IntensityGradientPropertyDescriptor(
                 identifier: "Gradient",
-                name: Strings.IntensityGradient,
+                displayName: Strings.IntensityGradient,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: IntensityGradient.BlackAndWhiteGradient,
+                initialValue: IntensityGradient.BlackAndWhiteGradient,
                 description: Strings.IntensityGradient
             );
 
@@ -27,9 +27,9 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         public static readonly DoublePropertyDescriptor PropertyGradientWidth =
             new DoublePropertyDescriptor(
                 identifier: "GradientWidth",
-                name: Strings.PropertyGradientWidth,
+                displayName: Strings.PropertyGradientWidth,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: 1.0,
+                initialValue: 1.0,
                 description: Strings.PropertyGradientWidthDescr
             );
 
@@ -39,18 +39,18 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         public static readonly DoublePropertyDescriptor PropertyCyclesPerSecond =
             new DoublePropertyDescriptor(
                 identifier: "CyclesPerSecond",
-                name: Strings.PropertyCyclesPerSecond,
+                displayName: Strings.PropertyCyclesPerSecond,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: 0.25,
+                initialValue: 0.25,
                 description: Strings.Repetition
             );
 
         public static readonly BoolPropertyDescriptor PropertyInvertDirection =
             new BoolPropertyDescriptor(
                 identifier: "InvertDirection",
-                name: Strings.PropertyInvertDirection,
+                displayName: Strings.PropertyInvertDirection,
                 access: ContentObjectPropertyAccess.FullAccess,
-                defaultValue: false,
+                initialValue: false,
                 description: Strings.PropertyInvertDirectionDescr
             );
 
@@ -61,11 +61,11 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         static IntensityGradientEffect()
         {
             Class = new ContentClass(
-                name: Strings.IntensityGradient,
+                displayName: Strings.IntensityGradient,
                 identifier: "IntensityGradientEffect",
                 description: ContentClassDescriptions.IntensityGradientEffect,
-                baseClass: IntensityEffectContentClasses.RenderEffect1D,
-                propertyDescriptors: new ContentObjectPropertyDescriptor[] 
+                parent: IntensityEffectContentClasses.RenderEffect1D,
+                properties: new ContentObjectPropertyDescriptor[] 
                 {
                     PropertyGradient.AddAttributes(
                         new ContentObjectPropertyInspectableAttribute()
@@ -73,15 +73,15 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                     PropertyGradientWidth.AddAttributes(
                         new ContentObjectPropertyInspectableAttribute(),
                         new ContentObjectPropertyValueRangeAttribute(
-                            minimumValue: 0.0,
-                            maximumValue: 1.0
+                            min: 0.0,
+                            max: 1.0
                         )
                     ),
                     PropertyCyclesPerSecond.AddAttributes(
                         new ContentObjectPropertyInspectableAttribute(),
                         new ContentObjectPropertyValueRangeAttribute(
-                            minimumValue: 0.0,
-                            maximumValue: 60.0
+                            min: 0.0,
+                            max: 60.0
                         )
                     ),
                     PropertyInvertDirection.AddAttributes(

@@ -31,25 +31,25 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "LayeredEffect1D",
                 identifier: "LayeredEffect1D",
                 description: ContentClassDescriptions.LayeredEffect1D,
-                baseClass: IntensityEffectContentClasses.RenderEffect1D,
-                layerPropertyType: propertyLayer1D,
-                effectPropertyType: IntensityEffectPropertyTypes.RenderEffect1D
+                parent: IntensityEffectContentClasses.RenderEffect1D,
+                layersPropertyType: propertyLayer1D,
+                backgroundEffectPropertyType: IntensityEffectPropertyTypes.RenderEffect1D
             );
             Class2D = LayeredEffect.CreateClass(
                 name: "LayeredEffect2D",
                 identifier: "LayeredEffect2D",
                 description: ContentClassDescriptions.LayeredEffect2D,
-                baseClass: IntensityEffectContentClasses.RenderEffect2D,
-                layerPropertyType: propertyLayer2D,
-                effectPropertyType: IntensityEffectPropertyTypes.RenderEffect2D
+                parent: IntensityEffectContentClasses.RenderEffect2D,
+                layersPropertyType: propertyLayer2D,
+                backgroundEffectPropertyType: IntensityEffectPropertyTypes.RenderEffect2D
             );
             Class3D = LayeredEffect.CreateClass(
                 name: "LayeredEffect3D",
                 identifier: "LayeredEffect3D",
                 description: ContentClassDescriptions.LayeredEffect3D,
-                baseClass: IntensityEffectContentClasses.RenderEffect3D,
-                layerPropertyType: propertyLayer3D,
-                effectPropertyType: IntensityEffectPropertyTypes.RenderEffect3D
+                parent: IntensityEffectContentClasses.RenderEffect3D,
+                layersPropertyType: propertyLayer3D,
+                backgroundEffectPropertyType: IntensityEffectPropertyTypes.RenderEffect3D
             );
 
 

@@ -30,27 +30,27 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// </summary>
         public static readonly DoublePropertyDescriptor PropertyVelocity = new DoublePropertyDescriptor(
             identifier: "Velocity",
-            name: Strings.PropertyVelocity,
+            displayName: Strings.PropertyVelocity,
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: 1.0,
+            initialValue: 1.0,
             description: PropertyDescriptions.Velocity);
 
         public static readonly DoublePropertyDescriptor PropertyChainPaddingFactor = new DoublePropertyDescriptor(
-            identifier: "ChainPaddingFactor",
+            name: "ChainPaddingFactor",
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: 1.0,
+            initialValue: 1.0,
             description: PropertyDescriptions.ChainPaddingFactor);
 
         public static readonly StringPropertyDescriptor PropertyText = new StringPropertyDescriptor(
-            identifier: "Text",
+            name: "Text",
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: Strings.TextDefaultValue,
+            initialValue: Strings.TextDefaultValue,
             description: PropertyDescriptions.Text);
 
         public static readonly FontFamilyStringPropertyDescriptor PropertyFont = new FontFamilyStringPropertyDescriptor(
-            identifier: "Font",
+            name: "Font",
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: Strings.FontDefaultValue,
+            initialValue: Strings.FontDefaultValue,
             description: PropertyDescriptions.Font);
 
         /// <summary>
@@ -58,42 +58,42 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
         /// the renderer unchanged.
         /// </summary>
         public static readonly IntPropertyDescriptor PropertyResolution = new IntPropertyDescriptor (
-            identifier: "Resolution", 
+            name: "Resolution", 
             access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: 72,
+            initialValue: 72,
             description: PropertyDescriptions.Resolution);
 
         /// <summary>
         /// Defaults to a single run of the text, with center alignment below.
         /// </summary>
         public static readonly EnumPropertyDescriptor<RunningTextRenderModes> PropertyRenderMode = new EnumPropertyDescriptor<RunningTextRenderModes>(
-            identifier: "RenderMode",
+            name: "RenderMode",
 			access: ContentObjectPropertyAccess.FullAccess,
-            propertyType: s_runningTextRenderModessPropertyType,
-			defaultValue: RunningTextRenderModes.Single, 
+            type: s_runningTextRenderModessPropertyType,
+			initialValue: RunningTextRenderModes.Single, 
             description: PropertyDescriptions.RenderMode);
 		
 		public static readonly DoublePropertyDescriptor PropertySize = new DoublePropertyDescriptor (
             identifier: "Size", 
-			name: Strings.Size,
+			displayName: Strings.Size,
 			access: ContentObjectPropertyAccess.FullAccess,
-			defaultValue: 1.0,
+			initialValue: 1.0,
 			description: PropertyDescriptions.Size);
 
         public static readonly DoublePropertyDescriptor PropertyHeight = new DoublePropertyDescriptor(
 			identifier: "Height", 
-			name: Strings.Height,
+			displayName: Strings.Height,
            access: ContentObjectPropertyAccess.FullAccess,
-            defaultValue: 1.0,
+            initialValue: 1.0,
 			description: PropertyDescriptions.Height);
 		
 		
         public static readonly EnumPropertyDescriptor<RunningTextAlignment> PropertyAlignment =
             new EnumPropertyDescriptor<RunningTextAlignment>(
-                identifier: "Alignment",
+                name: "Alignment",
                 access: ContentObjectPropertyAccess.FullAccess,
-                propertyType: s_runningTextAlignmentPropertyType,
-                defaultValue: RunningTextAlignment.Center,
+                type: s_runningTextAlignmentPropertyType,
+                initialValue: RunningTextAlignment.Center,
                 description: PropertyDescriptions.Alignment);
 
         /// <summary>
@@ -105,11 +105,11 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
             // Property order in this array is the order given to the class, likely the order shown
             // in the inspector.
             Class = new ContentClass(
-                name: Strings.NameRunningTextEffect,
+                displayName: Strings.NameRunningTextEffect,
                 identifier: "RunningTextEffect",
                 description: ContentClassDescriptions.RunningTextEffect,
-                baseClass: IntensityEffectContentClasses.RenderEffect2D,
-                propertyDescriptors: new ContentObjectPropertyDescriptor[] 
+                parent: IntensityEffectContentClasses.RenderEffect2D,
+                properties: new ContentObjectPropertyDescriptor[] 
                 {
                     PropertyVelocity.AddAttributes(
                         new ContentObjectPropertyInspectableAttribute()

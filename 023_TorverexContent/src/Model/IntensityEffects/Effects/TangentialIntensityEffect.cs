@@ -1,4 +1,4 @@
-using Torverex.Content.Resources;
+using static Torverex.Content.Resources;
 
 using Torverex.Content.Model.PositionMappedEffects;
 

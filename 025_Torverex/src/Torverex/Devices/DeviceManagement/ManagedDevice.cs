@@ -17,7 +17,7 @@ namespace Torverex.Devices.DeviceManagement
 
         #region ** fields
 
-        private readonly DeviceManagerImpl deviceManager;
+        private readonly IDevicesManagerInternal deviceManager;
         private readonly ISynchronizationTarget synchronizationTarget;
         private ILiveDevice liveDevice;
         private bool isDeviceNotificationEnabled;
@@ -36,7 +36,7 @@ namespace Torverex.Devices.DeviceManagement
         /// <param name="synchronizationTarget">A synchronization target to synchronize events with.</param>
         /// <exception cref="ArgumentNullException">The parameter <paramref name="deviceManagerInternal"/> is <c>null</c>.</exception>
         /// <exception cref="ArgumentNullException">The parameter <paramref name="systemDevice"/> is <c>null</c>.</exception>
-        internal ManagedDevice([NotNull] DeviceManagerImpl deviceManagerInternal, [NotNull] ISystemDevice systemDevice, [NotNull] ISynchronizationTarget synchronizationTarget)
+        internal ManagedDevice([NotNull] IDevicesManagerInternal deviceManagerInternal, [NotNull] ISystemDevice systemDevice, [NotNull] ISynchronizationTarget synchronizationTarget)
         {
             // Throws without a parameter name, so the exception does not say which argument was
             // null. synchronizationTarget is not checked even though it is marked NotNull.
@@ -64,7 +64,7 @@ namespace Torverex.Devices.DeviceManagement
         /// <param name="liveDevice">The live device to be registered on this device.</param>
         /// <param name="systemDeviceType">The system device type that relates to this device.</param>
         /// <param name="synchronizationTarget">A synchronization target to synchronize events with.</param>
-        internal ManagedDevice([NotNull] DeviceManagerImpl deviceManagerInternal, [NotNull] ILiveDevice liveDevice, [NotNull] ISystemDeviceType systemDeviceType, [NotNull] ISynchronizationTarget synchronizationTarget)
+        internal ManagedDevice([NotNull] IDevicesManagerInternal deviceManagerInternal, [NotNull] ILiveDevice liveDevice, [NotNull] ISystemDeviceType systemDeviceType, [NotNull] ISynchronizationTarget synchronizationTarget)
         {
             if (deviceManagerInternal == null)
                 throw new ArgumentNullException();
@@ -306,7 +306,7 @@ namespace Torverex.Devices.DeviceManagement
         {
             if (this.SystemDevice == null)
             {
-                deviceManager.AddManagedDeviceForDisplay(this, desiredSystemDeviceId);
+                deviceManager.ConnectToShow(this, desiredSystemDeviceId);
 
                 if (this.SystemDevice != null)
                 {
@@ -335,7 +335,7 @@ namespace Torverex.Devices.DeviceManagement
                     this.busInterfaceConnectionCache[busInterface.Descriptor.Name] = null;
                 }
 
-                deviceManager.RemoveManagedDeviceFromDisplay(this);
+                deviceManager.RemoveFromShow(this);
             }
         }
 

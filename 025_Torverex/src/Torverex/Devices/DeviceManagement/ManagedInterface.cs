@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Torverex.Base.Data;
-using Torverex.Base.Threading;
+using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
@@ -9,9 +9,9 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
 namespace Torverex.Devices.DeviceManagement
 {
-	public class ManagedInterface : ManagedDevice, IManagedInterface
+	public class ManagedInterface : ManagedDevice, IManagedInterfaceInternal
 	{
-		internal ManagedInterface( IDevicesManager owner, ISystemDevice systemDevice, ISynchronizationTarget synchronizationTarget )
+		internal ManagedInterface( IDevicesManagerInternal owner, ISystemDevice systemDevice, ISynchronizationTarget synchronizationTarget )
 			: base( owner, systemDevice, synchronizationTarget )
 		{
 			// Live device may not have been created yet
@@ -20,7 +20,7 @@ namespace Torverex.Devices.DeviceManagement
 		/// <summary>
 		/// This overload requires a live device and throws on null.
 		/// </summary>
-		internal ManagedInterface( IDevicesManager owner, LiveDevice liveDevice, ISystemDeviceType deviceType, ISynchronizationTarget synchronizationTarget )
+		internal ManagedInterface( IDevicesManagerInternal owner, ILiveDevice liveDevice, ISystemDeviceType deviceType, ISynchronizationTarget synchronizationTarget )
 			: base( owner, liveDevice, deviceType, synchronizationTarget )
 		{
 			if ( liveDevice == null ) throw new ArgumentNullException();
@@ -40,8 +40,8 @@ namespace Torverex.Devices.DeviceManagement
 			if ( liveDevice.BusInterfaces.Count != systemDevice.BusInterfaces.Count ) return;
 			for ( int busIndex = 0 ; busIndex < liveDevice.BusInterfaces.Count ; busIndex++ )
 			{
-				LiveBusInterface liveBusInterface = liveDevice.BusInterfaces[busIndex];
-				BusInterface systemInterface = systemDevice.BusInterfaces[busIndex];
+				ILiveBusInterface liveBusInterface = liveDevice.BusInterfaces[busIndex];
+				IBusInterface systemInterface = systemDevice.BusInterfaces[busIndex];
 				if ( liveBusInterface.Type == systemInterface.Descriptor.Type
 					&& liveBusInterface.BusConnection != null )
 				{
@@ -51,15 +51,15 @@ namespace Torverex.Devices.DeviceManagement
 					if ( systemInterface.BusConnection != null )
 					{
 						// Create bus
-						Bus bus = systemDevice.Model.Create( liveBusInterface.BusConnection.Bus.Type );
-						UniqueNameComponent nameRule = bus.Model.FindUniqueNameComponent( bus.Type );
+						IBus bus = systemDevice.Model.Create( liveBusInterface.BusConnection.Bus.Type );
+						Torverex.Contracts.Internal.IUniqueNameComponent nameRule = bus.Model.FindUniqueNameComponent( bus.Type );
 						string desiredBusName = String.Format(Localizer.Localize("predefinedTopologyItemName", "{0} {1}"), DisplayName, busIndex + 1);
 						if ( nameRule != null )
 						{
 							desiredBusName = nameRule.SuggestName( desiredBusName, false );
 						}
 						bus.Name = desiredBusName;
-						BusRole role = bus.GetRole( liveBusInterface.BusConnection.Descriptor );
+						IBusRole role = bus.GetRole( liveBusInterface.BusConnection.Descriptor );
 						systemInterface.BusConnection = role;
 					}
 					if ( systemInterface.BusConnection != null )
@@ -67,12 +67,12 @@ namespace Torverex.Devices.DeviceManagement
 						// There's at least one bus that welcomes our interface
 						for ( int roleIndex = 0 ; roleIndex < liveBusInterface.BusConnection.Bus.Roles.Count ; roleIndex++ )
 						{
-							LiveBusRole busRole = liveBusInterface.BusConnection.Bus.Roles[roleIndex];
+							ILiveBusRole busRole = liveBusInterface.BusConnection.Bus.Roles[roleIndex];
 							// Skips a role whose first device is this interface; since the devices
 							// are a hash set, "first" follows no fixed order.
 							if ( busRole.Devices.FirstOrDefault() != liveBusInterface )
 							{
-								foreach ( LiveBusInterface connectedDevice in busRole.Devices )
+								foreach ( ILiveBusInterface connectedDevice in busRole.Devices )
 								{
 									ManagedDevice connectedManagedDevice = (ManagedDevice)connectedDevice.Device.Owner.GetManagedEndpointDevice( connectedDevice.Device );
 									// Live partners that have no system device get one created

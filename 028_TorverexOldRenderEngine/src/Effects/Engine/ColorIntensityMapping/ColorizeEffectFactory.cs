@@ -36,7 +36,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
     {
       // Each instance gets the factory's colour buffer manager, so all colorize effects from one
       // factory allocate from the same pool.
-      return new ColorizeEffect<TPositionType>(owner, ManufacturedType, id, BufferManager,
+      return new ColorizeEffectImpl<TPositionType>(owner, ManufacturedType, id, BufferManager,
         designTimeObjectIdentificator);
     }
   }

@@ -36,7 +36,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
     {
       // Each instance gets the factory's intensity buffer manager, so all decolorize effects from
       // one factory allocate from the same pool.
-      return new DecolorizeEffect<TPositiontype>(owner, ManufacturedType, id, BufferManager,
+      return new DecolorizeEffectImpl<TPositiontype>(owner, ManufacturedType, id, BufferManager,
         designTimeObjectIdentificator);
     }
   }

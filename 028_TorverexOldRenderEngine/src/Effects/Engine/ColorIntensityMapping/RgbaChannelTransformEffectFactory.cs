@@ -45,7 +45,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
     {
       // The effect works in place on the caller's colour buffer, so it is given only the intensity
       // manager.
-      return new RgbaChannelTransformEffect<TPositionType>(owner, ManufacturedType, id, intensityBufferManager,
+      return new RgbaChannelTransformEffectImpl<TPositionType>(owner, ManufacturedType, id, intensityBufferManager,
         designTimeObjectIdentificator);
     }
   }

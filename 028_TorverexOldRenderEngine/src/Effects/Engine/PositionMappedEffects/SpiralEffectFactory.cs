@@ -17,7 +17,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
         /// </summary>
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, System.Guid id, object designTimeObjectIdentificator)
         {
-            return new Effects.Engine.PositionMappedEffects.SpiralEffect<TValueType>(owner, ManufacturedType, id, BufferManager, designTimeObjectIdentificator);
+            return new Effects.Engine.PositionMappedEffects.SpiralEffectImpl<TValueType>(owner, ManufacturedType, id, BufferManager, designTimeObjectIdentificator);
         }
     }
 }

@@ -4,6 +4,7 @@ using Torverex.Content.Model.RgbwEffects;
 using Torverex.Content.Model.RgbwIntensityMapping;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping;
+using Torverex.OldRenderEngine.Effects.Engine;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping

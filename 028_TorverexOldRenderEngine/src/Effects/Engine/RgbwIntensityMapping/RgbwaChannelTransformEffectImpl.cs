@@ -43,7 +43,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
         // the intensity data keeps whatever the buffer already holds.
         switch (_channel)
         {
-          case RgbwaChannel.A:
+          case RgbwaChannel.Alpha:
             for (var i = 0; i < channelCount; i++)
             {
               intensityData[i].I = colorData[i].A;
@@ -51,7 +51,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.R:
+          case RgbwaChannel.Red:
             for (var i = 0; i < channelCount; i++)
             {
               intensityData[i].I = colorData[i].R;
@@ -59,7 +59,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.G:
+          case RgbwaChannel.Green:
             for (var i = 0; i < channelCount; i++)
             {
               intensityData[i].I = colorData[i].G;
@@ -67,14 +67,14 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.B:
+          case RgbwaChannel.Blue:
             for (var i = 0; i < channelCount; i++)
             {
               intensityData[i].I = colorData[i].B;
             }
             break;
 
-          case RgbwaChannel.W:
+          case RgbwaChannel.White:
             for (var i = 0; i < channelCount; i++)
             {
               intensityData[i].I = colorData[i].W;
@@ -98,7 +98,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
         switch (_channel)
         {
-          case RgbwaChannel.A:
+          case RgbwaChannel.Alpha:
             for (var i = 0; i < channelCount; i++)
             {
               // Alpha is folded into the value: I = 0.8 with A = 0.5 writes 0.4 into the channel.
@@ -107,7 +107,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.R:
+          case RgbwaChannel.Red:
             for (var i = 0; i < channelCount; i++)
             {
               colorData[i].R = transformedData[i].I * transformedData[i].A;
@@ -115,7 +115,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.G:
+          case RgbwaChannel.Green:
             for (var i = 0; i < channelCount; i++)
             {
               colorData[i].G = transformedData[i].I * transformedData[i].A;
@@ -123,7 +123,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.B:
+          case RgbwaChannel.Blue:
             for (var i = 0; i < channelCount; i++)
             {
               colorData[i].B = transformedData[i].I * transformedData[i].A;
@@ -131,7 +131,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
             break;
 
-          case RgbwaChannel.W:
+          case RgbwaChannel.White:
             for (var i = 0; i < channelCount; i++)
             {
               colorData[i].W = transformedData[i].I * transformedData[i].A;

@@ -10,7 +10,6 @@ using Torverex.OldRenderEngine.Sequencer.Engine.Design;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Sequencer;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Properties;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
@@ -153,7 +152,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 
               // Every transform block depends on the prepare task, so the effect is prepared
               // before any block renders.
-              using (TaskHost prepareTask = _pool.CreateTask(new PrepareTask(effect, effectPos, Length)))
+              using (TaskHost prepareTask = _pool.CreateTask(new PrepareTask(effect, effectPos, Length), null))
               {
                 var dependencies = new[] {prepareTask};
                 var tasks = new List<TaskHost>();

@@ -57,7 +57,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
             object designTimeObjectIdentificator)
         {
             // Every instance gets the fixed 2D colour type, whatever type the caller has in mind.
-            return new AHD(owner, ColorEffect2DSequenceItem.Type, id,
+            return new ColorEffect2DSequenceItemImpl(owner, ColorEffect2DSequenceItem.Type, id,
                 _bufferManager, _taskPool, _extendedMultiThreading, _minBufferSize, _maxBufferSize,
                 designTimeObjectIdentificator);
         }

@@ -9,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 	/// <summary>
 	/// Color effect item of a 3D sequencer.
 	/// </summary>
-	internal sealed class ColorEffect3DSequenceItem : SequencingEffect3D<ProPhotoColor>
+	internal sealed class ColorEffect3DSequenceItem : ChannelGroupEffect3DSequenceItemImpl<ProPhotoColor>
 	{
 		public ColorEffect3DSequenceItem(Torverex.Content.Model.RuntimeContent owner, Torverex.Content.Model.ContentObjectType type, Guid id, IValueBufferManager<ProPhotoColor> colorBufferManager, TaskPool pool, bool extendedMultiThreading, int minBufferSize, int maxBufferSize, object designTimeObjectIdentificator) : base(owner, type, id, colorBufferManager, pool, extendedMultiThreading, minBufferSize, maxBufferSize, designTimeObjectIdentificator)
 		{ }

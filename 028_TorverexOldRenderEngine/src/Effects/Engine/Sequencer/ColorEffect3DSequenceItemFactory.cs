@@ -49,7 +49,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
         {
             // Every instance is created with the fixed 3D colour type and shares this factory's
             // pool and limits.
-            return new IHD(owner, ColorEffect3DSequenceItem.Type, id,
+            return new ColorEffect3DSequenceItemImpl(owner, ColorEffect3DSequenceItem.Type, id,
                 _bufferManager, _taskPool, _extendedMultiThreading, _minBufferSize, _maxBufferSize,
                 designTimeObjectIdentificator);
         }

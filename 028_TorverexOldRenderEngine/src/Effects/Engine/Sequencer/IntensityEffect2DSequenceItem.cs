@@ -2,7 +2,6 @@ using System;
 
 using Torverex.Content.Model.Sequencer;
 using Torverex.Contracts.Internal;
-using Torverex.Contracts.Internal.Engine.Maps;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.OldRenderEngine.Engine.Core;
@@ -56,7 +55,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 	/// <summary>
 	/// Intensity effect item of a 2D sequencer.
 	/// </summary>
-	internal sealed class IntensityEffect2DSequenceItem : SequencingEffect2D<HdrIntensity>
+	internal sealed class IntensityEffect2DSequenceItem : ChannelGroupEffect2DSequenceItemImpl<HdrIntensity>
 	{
 		public IntensityEffect2DSequenceItem(Torverex.Content.Model.RuntimeContent owner, Torverex.Content.Model.ContentObjectType type, Guid id, IValueBufferManager<HdrIntensity> intensityBufferManager, TaskPool pool, bool extendedMultiThreading, int minBufferSize, int maxBufferSize, object designTimeObjectIdentificator) : base(owner, type, id, intensityBufferManager, pool, extendedMultiThreading, minBufferSize, maxBufferSize, designTimeObjectIdentificator)
 		{ }

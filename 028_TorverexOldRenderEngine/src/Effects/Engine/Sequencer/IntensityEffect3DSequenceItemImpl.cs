@@ -7,7 +7,6 @@ using Torverex.OldRenderEngine.Sequencer.Engine.Design;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Sequencer;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Properties;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer

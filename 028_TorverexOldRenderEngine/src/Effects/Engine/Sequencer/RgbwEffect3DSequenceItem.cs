@@ -2,7 +2,6 @@ using System;
 
 using Torverex.Content.Model.Sequencer;
 using Torverex.Contracts.Internal;
-using Torverex.Contracts.Internal.Engine.Maps;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.OldRenderEngine.Engine.Core;
@@ -56,7 +55,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Sequencer
 	/// <summary>
 	/// Rgbw effect item of a 3D sequencer.
 	/// </summary>
-	internal sealed class RgbwEffect3DSequenceItem : SequencingEffect3D<RgbwColor>
+	internal sealed class RgbwEffect3DSequenceItem : ChannelGroupEffect3DSequenceItemImpl<RgbwColor>
 	{
 		public RgbwEffect3DSequenceItem(Torverex.Content.Model.RuntimeContent owner, Torverex.Content.Model.ContentObjectType type, Guid id, IValueBufferManager<RgbwColor> intensityBufferManager, TaskPool pool, bool extendedMultiThreading, int minBufferSize, int maxBufferSize, object designTimeObjectIdentificator) : base(owner, type, id, intensityBufferManager, pool, extendedMultiThreading, minBufferSize, maxBufferSize, designTimeObjectIdentificator)
 		{ }

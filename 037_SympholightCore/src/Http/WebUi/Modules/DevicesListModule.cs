@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Net;
 using Torverex.Base;
-using Torverex.Base.Utility;
 using Torverex.Devices;
 using Torverex.Devices.Contracts.Internal;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
@@ -11,7 +10,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Utility;
 using SympholightCore.Http.Core;
 using SympholightCore.Http.WebUi.Templates;
 

@@ -127,7 +127,7 @@ namespace SympholightCore.Http.WebUi.Modules
         {
             try
             {
-                var path = _pathHelper.GetPath(RootPathKind.ProgramData, VersionedPath.Versioned, "CoreSettings.xml");
+                var path = _pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml");
 
                 using (var stream = new FileInfo(path).Open(FileMode.Create, FileAccess.Write, FileShare.Read))
                 {

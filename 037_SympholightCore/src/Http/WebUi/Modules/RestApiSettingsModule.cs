@@ -80,8 +80,8 @@ namespace SympholightCore.Http.WebUi.Modules
 			// POST, only renders the page.
 			bool isMultipartRequest = shortUri.EndsWith("multipartFormData", StringComparison.InvariantCultureIgnoreCase);
 
-			// False for both emulator hardware bases; it is passed to the page template.
-			bool allowConfigurationChange = this._hardwareBase != SympholightHardwareBase.Emulator && this._hardwareBase != SympholightHardwareBase.XboxEmulator;
+			// Would be false for emulator hardware bases, but SympholightHardwareBase has none; it is passed to the page template.
+			bool allowConfigurationChange = true;
 
 			if (context.Request.HttpMethod == HttpMethod.Post && isMultipartRequest)
 			{
@@ -160,7 +160,7 @@ namespace SympholightCore.Http.WebUi.Modules
 		{
 			try
 			{
-				FileInfo targetFile = new FileInfo(this._pathHelper.GetPath(RootPathKind.Persistence, VersionedPath.Unversioned, "CoreSettings.xml"));
+				FileInfo targetFile = new FileInfo(this._pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml"));
 				// FileMode.Create truncates an existing file. FileShare.Read lets other readers
 				// open it during the write.
 				using (FileStream stream = targetFile.Open(FileMode.Create, FileAccess.Write, FileShare.Read))

@@ -105,7 +105,7 @@ namespace SympholightCore.Http.WebUi.Modules
         {
             try
             {
-                FileInfo targetFile = new FileInfo(this._pathHelper.GetPath(RootPathKind.Persistence, VersionedPath.Unversioned, "CoreSettings.xml"));
+                FileInfo targetFile = new FileInfo(this._pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml"));
                 using (FileStream stream = targetFile.Open(FileMode.Create, FileAccess.Write, FileShare.Read))
                 {
                     this._configuration.SaveToXml(stream);

@@ -178,7 +178,7 @@ namespace SympholightCore.Http.WebUi.Modules
 		{
 			try
 			{
-				var file = new FileInfo(_pathHelper.GetPath(RootPathKind.ApplicationData, VersionedPath.Settings, "CoreSettings.xml"));
+				var file = new FileInfo(_pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml"));
 				// FileShare.Read lets others read the file while it is written, but blocks other
 				// writers.
 				using (var stream = file.Open(FileMode.Create, FileAccess.Write, FileShare.Read))

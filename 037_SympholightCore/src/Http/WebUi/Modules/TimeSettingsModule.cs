@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using Torverex.Contracts.Internal;
-using Torverex.Contracts.Internal.Config;
 using log4net;
 using SympholightCore.AppConfiguration;
 using SympholightCore.Http.Core;
@@ -202,7 +201,7 @@ namespace SympholightCore.Http.WebUi.Modules
 			try
 			{
 				// FileMode.Create truncates any existing file before the configuration is written.
-				using var fileStream = new FileInfo(_pathHelper.GetPath(RootPathKind.CommonRoot, VersionedPath.VersionFolder, "CoreSettings.xml")).Open(FileMode.Create, FileAccess.Write, FileShare.Read);
+				using var fileStream = new FileInfo(_pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, "CoreSettings.xml")).Open(FileMode.Create, FileAccess.Write, FileShare.Read);
 				_configuration.SaveToXml(fileStream);
 				return true;
 			}

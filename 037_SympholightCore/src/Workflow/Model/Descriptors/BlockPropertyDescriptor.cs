@@ -343,8 +343,8 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class StringDescriptionPairBlockPropertyDescriptor : BlockPropertyDescriptor<StringDescriptionPair, StringDescriptionPair>
     {
-        public StringDescriptionPairBlockPropertyDescriptor(string id, string name, StringDescriptionPair defaultValue, WorkflowPropertyAccess access, string description = null, string category = null)
-            : base(id, name, StringDescriptionPairDataType.Instance, defaultValue, access, description, category)
+        public StringDescriptionPairBlockPropertyDescriptor(string id, string name, StringDescriptionPair defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+            : base(id, name, StringDescriptionPairDataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }
     }

@@ -203,7 +203,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class BoolPortDescriptor : DataPortDescriptor<bool, bool>
     {
-        public BoolPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes, string category = null, int minCount = 0, int maxCount = -1)
+        public BoolPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, BoolDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -211,7 +211,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class Int64PortDescriptor : DataPortDescriptor<long, long>
     {
-        public Int64PortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes, string category = null, int minCount = 0, int maxCount = -1)
+        public Int64PortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, Int64DataType.Instance, category, minCount, maxCount)
         {
         }
@@ -219,7 +219,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class DoublePortDescriptor : DataPortDescriptor<double, double>
     {
-        public DoublePortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes, string category = null, int minCount = 0, int maxCount = -1)
+        public DoublePortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, DoubleDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -227,7 +227,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class StringPortDescriptor : DataPortDescriptor<string, string>
     {
-        public StringPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes, string category = null, int minCount = 0, int maxCount = -1)
+        public StringPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, StringDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -235,7 +235,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class ObjectPortDescriptor : DataPortDescriptor<object, object>
     {
-        public ObjectPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes, string category = null, int minCount = 0, int maxCount = -1)
+        public ObjectPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, ObjectDataType.Instance, category, minCount, maxCount)
         {
         }

@@ -416,10 +416,7 @@ namespace Torverex.Sympholight.Scripting.Providers
 				ScriptServiceLocator.LicenseManager.CheckMethodLicense(
 					License.Contracts.Internal.LicenseApi.Getter,
 					System.Reflection.MethodBase.GetCurrentMethod());
-
-				// 033's ISympholightConfiguration (and 037's configuration behind it) has no local
-				// history database setting yet, so the program has none enabled.
-				return false;
+				return ScriptServiceLocator.Configuration.IsLocalHistoryDatabaseEnabled;
 			}
 		}
 	}

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-using Torverex.Base.Threading;
+using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Configuration;
-using Torverex.Devices.Reflection;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using A;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
@@ -33,7 +33,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <typeparam name="TAddressType">
     /// The type of the addresses of the handled endpoint devices.
     /// </typeparam>
-    public abstract class AddressBasedEndpointDeviceHandler<TAddressType> : IDeviceHandler
+    internal abstract class AddressBasedEndpointDeviceHandler<TAddressType> : IDeviceHandler
     {
         #region Private fields
 
@@ -41,7 +41,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// The <see cref="DevicesManager"/> object that is added this handler. All the managed devices and interfaces
         /// are managed by this instance.
         /// </summary>
-        protected readonly DevicesManager _parent;
+        protected readonly IDevicesManagerInternal _parent;
 
         /// <summary>
         /// The synchronization target that is used to protect any modification to the device management objects.
@@ -59,19 +59,19 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// A reference to the list of all the endpoint devices in the <see cref="DevicesManager"/> that was added this
         /// handler.
         /// </summary>
-        private List<IManagedDevice> endpointDevices = new List<IManagedDevice>();
+        private List<IManagedDeviceInternal> endpointDevices = new List<IManagedDeviceInternal>();
 
         /// <summary>
         /// A reference to the dictionary of all the available live endpoint devices in the <see cref="DevicesManager"/>
         /// that was added this handler.
         /// </summary>
-        private Dictionary<ILiveDevice, ManagedDevice> endpointDevicesAvailable = new Dictionary<ILiveDevice, ManagedDevice>();
+        private Dictionary<ILiveDevice, IManagedDeviceInternal> endpointDevicesAvailable = new Dictionary<ILiveDevice, IManagedDeviceInternal>();
 
         /// <summary>
         /// A reference to the dictionary of all the registered endpoint devices in the <see cref="DevicesManager"/>
         /// that was added this handler.
         /// </summary>
-        private Dictionary<ISystemDevice, ManagedDevice> endpointDevicesInShow = new Dictionary<ISystemDevice, ManagedDevice>(new SystemDeviceEqualityComparer());
+        private Dictionary<ISystemDevice, IManagedDeviceInternal> endpointDevicesInShow = new Dictionary<ISystemDevice, IManagedDeviceInternal>(new SystemDeviceEqualityComparer());
 
         #endregion
 
@@ -101,7 +101,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <see langword="null"/> if the specified system device does not have an address attribute.
         /// </para>
         /// </returns>
-        public abstract AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice);
+        public abstract IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice);
 
         /// <summary>
         ///     Returns the address of the live device or the configured system device, if one such exists.
@@ -152,7 +152,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// The parent and synchronization target are handed to every ManagedDevice this handler
         /// creates. The shared device collections are only bound later, in Setup.
         /// </summary>
-        protected AddressBasedEndpointDeviceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        protected AddressBasedEndpointDeviceHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
         {
             this._parent = parent;
             this.synchronizationTarget = synchronizationTarget;
@@ -164,12 +164,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public void Setup(
-            List<IManagedInterface> interfaces,
-            Dictionary<ILiveDevice, IManagedInterface> interfacesAvailable,
-            Dictionary<ISystemDevice, ManagedInterface> interfacesInShow,
-            List<IManagedDevice> endpointDevices,
-            Dictionary<ILiveDevice, ManagedDevice> endpointDevicesAvailable,
-            Dictionary<ISystemDevice, ManagedDevice> endpointDevicesInShow)
+            List<IManagedInterfaceInternal> interfaces,
+            Dictionary<ILiveDevice, IManagedInterfaceInternal> interfacesAvailable,
+            Dictionary<ISystemDevice, IManagedInterfaceInternal> interfacesInShow,
+            List<IManagedDeviceInternal> endpointDevices,
+            Dictionary<ILiveDevice, IManagedDeviceInternal> endpointDevicesAvailable,
+            Dictionary<ISystemDevice, IManagedDeviceInternal> endpointDevicesInShow)
         {
             // These replace the private placeholder collections with the manager's own instances,
             // so every later add or remove is seen by the manager. Setup must run before any Add
@@ -182,10 +182,10 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <inheritdoc/>
         public bool AddSystemDevice(
             ISystemDevice systemDevice,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // A device that has no address attribute of this handler's kind belongs to another
             // handler. Returning false lets the caller offer it elsewhere.
@@ -259,12 +259,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool AddLiveDevice(
-            LiveDevice liveDevice,
+            ILiveDevice liveDevice,
             ISystemDeviceType type,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices,
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices,
             out ISystemDevice systemDeviceToAssign)
         {
             // Live devices of another address type belong to other handlers.
@@ -320,12 +320,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool AddVirtualLiveDevice(
-            LiveDevice liveDevice,
+            ILiveDevice liveDevice,
             ISystemDevice systemDevice,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Virtual live devices are never handled here.
             return false;
@@ -334,10 +334,10 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <inheritdoc/>
         public bool RemoveSystemDevice(
             ISystemDevice systemDevice,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Only devices recorded in the show are removed. An unknown device leaves all
             // collections untouched.
@@ -380,7 +380,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                             pair.Value.LiveDevice = liveDevice;
                             // The indexer overwrites the old map entry for this address, unlike
                             // Add, which would throw.
-                            managedDevicesMap[compareAddress] = pair.Value;
+                            managedDevicesMap[compareAddress] = (ManagedDevice)pair.Value;
                             endpointDevices.Remove(managedDevice);
                             changedEndpointDevices.Add(pair.Value);
                             removedEndpointDevices.Add(managedDevice);
@@ -415,11 +415,11 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool RemoveLiveDevice(
-            LiveDevice liveDevice,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            ILiveDevice liveDevice,
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Non-matching live device types are left for other handlers.
             if (!(liveDevice is LiveDevice<TAddressType> endpointLiveDevice))
@@ -458,7 +458,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// that HandleAddressChanged can register the new one. It returns true only when a mapping
         /// was actually removed.
         /// </summary>
-        public bool HandleAddressChanging(AttributeAccessorBase attribute)
+        public bool HandleAddressChanging(IAttributeAccessorBase attribute)
         {
             // The owner cast assumes address attributes always belong to a BusInterface.
             return attribute is AttributeAccessor<TAddressType> addressAttribute &&
@@ -469,13 +469,13 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool HandleAddressChanged(
-            AttributeAccessorBase attribute,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices,
-            List<IManagedDevice> removedEndpointDevices)
+            IAttributeAccessorBase attribute,
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices,
+            List<IManagedDeviceInternal> removedEndpointDevices)
         {
             // This runs after the value has changed, so typedAttribute.Value is the new address.
             var typedAttribute = attribute as AttributeAccessor<TAddressType>;
@@ -519,7 +519,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                     {
                         // This Add relies on HandleAddressChanging having removed the old address,
                         // and on the new address being absent, which the lookup above showed.
-                        managedDevicesMap.Add(typedAttribute.Value, interfaceToFix);
+                        managedDevicesMap.Add(typedAttribute.Value, (ManagedDevice)interfaceToFix);
                     }
 
                     // Check if there was a live device attached to the ManagedDevice
@@ -566,7 +566,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                         {
                             // This re-registers the old address that HandleAddressChanging
                             // removed, now for the live-only device that stays there.
-                            managedDevicesMap.Add(liveDevice.Identifier, interfaceToFix);
+                            managedDevicesMap.Add(liveDevice.Identifier, (ManagedDevice)interfaceToFix);
                         }
                     }
 
@@ -605,7 +605,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// Copies the live device's bus address onto an offline configuration so that the two match
         /// by address.
         /// </summary>
-        public bool MatchLiveDeviceToOfflineDevice(IManagedDevice managedLiveDevice, ISystemDevice systemDevice)
+        public bool MatchLiveDeviceToOfflineDevice(IManagedDeviceInternal managedLiveDevice, ISystemDevice systemDevice)
         {
             if (!IsSystemDeviceTypeSupported(managedLiveDevice.DeviceType))
             {
@@ -652,7 +652,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         private ManagedDevice FindManagedEndpointDeviceBySystemDevice(ISystemDevice systemDevice)
         {
             this.endpointDevicesInShow.TryGetValue(systemDevice, out var managedDevice);
-            return managedDevice;
+            return (ManagedDevice)managedDevice;
         }
 
         #endregion

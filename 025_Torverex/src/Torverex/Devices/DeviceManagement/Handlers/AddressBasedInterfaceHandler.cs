@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-using Torverex.Base.Threading;
+using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Configuration;
-using Torverex.Devices.Reflection;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using A;
 
 namespace Torverex.Devices.DeviceManagement.Handlers
@@ -32,7 +32,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <typeparam name="TAddressType">
     /// The type of the addresses of the handled interfaces.
     /// </typeparam>
-    public abstract class AddressBasedInterfaceHandler<TAddressType> : IDeviceHandler
+    internal abstract class AddressBasedInterfaceHandler<TAddressType> : IDeviceHandler
     {
         #region Private fields
 
@@ -40,7 +40,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// The <see cref="DevicesManager"/> object that is added this handler. All the managed devices are managed by
         /// this instance.
         /// </summary>
-        private readonly DevicesManager parent;
+        private readonly IDevicesManagerInternal parent;
 
         /// <summary>
         /// The synchronization target that is used to protect any modification to the device management objects.
@@ -58,19 +58,19 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// A reference to the list of all the interfaces in the <see cref="DevicesManager"/> that was added this
         /// handler.
         /// </summary>
-        private List<IManagedInterface> interfaces = new List<IManagedInterface>();
+        private List<IManagedInterfaceInternal> interfaces = new List<IManagedInterfaceInternal>();
 
         /// <summary>
         /// A reference to the dictionary of all the available live interfaces in the <see cref="DevicesManager"/> that
         /// was added this handler.
         /// </summary>
-        private Dictionary<ILiveDevice, IManagedInterface> interfacesAvailable = new Dictionary<ILiveDevice, IManagedInterface>();
+        private Dictionary<ILiveDevice, IManagedInterfaceInternal> interfacesAvailable = new Dictionary<ILiveDevice, IManagedInterfaceInternal>();
 
         /// <summary>
         /// A reference to the dictionary of all the registered interfaces in the <see cref="DevicesManager"/> that was
         /// added this handler.
         /// </summary>
-        private Dictionary<ISystemDevice, ManagedInterface> interfacesInShow = new Dictionary<ISystemDevice, ManagedInterface>(new SystemDeviceEqualityComparer());
+        private Dictionary<ISystemDevice, IManagedInterfaceInternal> interfacesInShow = new Dictionary<ISystemDevice, IManagedInterfaceInternal>(new SystemDeviceEqualityComparer());
 
         #endregion
 
@@ -99,7 +99,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <see langword="null"/> if the specified system device does not have an address attribute.
         /// </para>
         /// </returns>
-        public abstract AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice);
+        public abstract IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice);
 
         /// <summary>
         ///     Returns the address of the live device or the configured system device, if one such exists.
@@ -149,7 +149,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// The parent and synchronization target are passed to every ManagedInterface created here.
         /// The shared collections are bound later, in Setup.
         /// </summary>
-        protected AddressBasedInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        protected AddressBasedInterfaceHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
         {
             this.parent = parent;
             this.synchronizationTarget = synchronizationTarget;
@@ -161,12 +161,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public void Setup(
-            List<IManagedInterface> interfaces,
-            Dictionary<ILiveDevice, IManagedInterface> interfacesAvailable,
-            Dictionary<ISystemDevice, ManagedInterface> interfacesInShow,
-            List<IManagedDevice> endpointDevices,
-            Dictionary<ILiveDevice, ManagedDevice> endpointDevicesAvailable,
-            Dictionary<ISystemDevice, ManagedDevice> endpointDevicesInShow)
+            List<IManagedInterfaceInternal> interfaces,
+            Dictionary<ILiveDevice, IManagedInterfaceInternal> interfacesAvailable,
+            Dictionary<ISystemDevice, IManagedInterfaceInternal> interfacesInShow,
+            List<IManagedDeviceInternal> endpointDevices,
+            Dictionary<ILiveDevice, IManagedDeviceInternal> endpointDevicesAvailable,
+            Dictionary<ISystemDevice, IManagedDeviceInternal> endpointDevicesInShow)
         {
             // These are the manager's own collections, so every change made here is seen by it.
             // Setup must precede any Add or Remove call.
@@ -178,10 +178,10 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <inheritdoc/>
         public bool AddSystemDevice(
             ISystemDevice systemDevice,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Devices without an address of this handler's kind are left to other handlers, which
             // is what the false return signals.
@@ -255,12 +255,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool AddLiveDevice(
-            LiveDevice liveDevice,
+            ILiveDevice liveDevice,
             ISystemDeviceType type,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices,
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices,
             out ISystemDevice systemDeviceToAssign)
         {
             // Live devices of another address type are left for other handlers.
@@ -317,12 +317,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool AddVirtualLiveDevice(
-            LiveDevice liveDevice,
+            ILiveDevice liveDevice,
             ISystemDevice systemDevice,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Virtual live devices are never handled by this handler.
             return false;
@@ -331,10 +331,10 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <inheritdoc/>
         public bool RemoveSystemDevice(
             ISystemDevice systemDevice,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Unknown configurations are rejected without changing anything.
             ManagedInterface managedInterface = FindManagedInterfaceBySystemDevice(systemDevice);
@@ -376,7 +376,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                             pair.Value.LiveDevice = liveDevice;
                             // The indexer replaces the existing map entry for this address,
                             // whereas Add would throw.
-                            managedInterfacesMap[compareAddress] = pair.Value;
+                            managedInterfacesMap[compareAddress] = (ManagedInterface)pair.Value;
                             interfaces.Remove(managedInterface);
                             changedInterfaces.Add(pair.Value);
                             removedInterfaces.Add(managedInterface);
@@ -410,11 +410,11 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool RemoveLiveDevice(
-            LiveDevice liveDevice,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices)
+            ILiveDevice liveDevice,
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Live devices of another type are left for other handlers.
             if (!(liveDevice is LiveDevice<TAddressType> interfaceLiveDevice))
@@ -453,7 +453,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// Runs before the address changes and removes the old address from the map. True means a
         /// mapping was removed.
         /// </summary>
-        public bool HandleAddressChanging(AttributeAccessorBase attribute)
+        public bool HandleAddressChanging(IAttributeAccessorBase attribute)
         {
             // The owner cast assumes address attributes belong to a BusInterface.
             return attribute is AttributeAccessor<TAddressType> addressAttribute &&
@@ -464,13 +464,13 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 
         /// <inheritdoc/>
         public bool HandleAddressChanged(
-            AttributeAccessorBase attribute,
-            List<IManagedDevice> addedInterfaces,
-            List<IManagedDevice> changedInterfaces,
-            List<IManagedDevice> removedInterfaces,
-            List<IManagedDevice> addedEndpointDevices,
-            List<IManagedDevice> changedEndpointDevices,
-            List<IManagedDevice> removedEndpointDevices)
+            IAttributeAccessorBase attribute,
+            List<IManagedDeviceInternal> addedInterfaces,
+            List<IManagedDeviceInternal> changedInterfaces,
+            List<IManagedDeviceInternal> removedInterfaces,
+            List<IManagedDeviceInternal> addedEndpointDevices,
+            List<IManagedDeviceInternal> changedEndpointDevices,
+            List<IManagedDeviceInternal> removedEndpointDevices)
         {
             // This runs after the change, so typedAttribute.Value holds the new address.
             var typedAttribute = attribute as AttributeAccessor<TAddressType>;
@@ -512,14 +512,13 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                     {
                         // This works only because HandleAddressChanging removed the old key and
                         // the new address was absent.
-                        managedInterfacesMap.Add(typedAttribute.Value, interfaceToFix);
+                        managedInterfacesMap.Add(typedAttribute.Value, (ManagedInterface)interfaceToFix);
                     }
 
                     // Check if there was a live device attached to the ManagedInterface
                     if (liveDevice != null)
                     {
-                        (liveDevice as IDaliInterface)?.UnregisterGearControllers();
-                        // Gear controllers and bus interfaces of the live device are reset before
+                        // The bus interfaces of the live device are reset before
                         // it is wrapped as a fresh live-only interface.
                         liveDevice.ResetBusInterfaces();
 
@@ -560,7 +559,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                         {
                             // Adds the old address back to the map for the live-only interface
                             // that stays there.
-                            managedInterfacesMap.Add(liveDevice.Identifier, interfaceToFix);
+                            managedInterfacesMap.Add(liveDevice.Identifier, (ManagedInterface)interfaceToFix);
                         }
                     }
 
@@ -600,7 +599,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// Writes the live interface's bus address into an offline configuration so that the two
         /// match.
         /// </summary>
-        public bool MatchLiveDeviceToOfflineDevice(IManagedDevice managedLiveDevice, ISystemDevice systemDevice)
+        public bool MatchLiveDeviceToOfflineDevice(IManagedDeviceInternal managedLiveDevice, ISystemDevice systemDevice)
         {
             if (!IsSystemDeviceTypeSupported(managedLiveDevice.DeviceType))
             {
@@ -647,7 +646,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         private ManagedInterface FindManagedInterfaceBySystemDevice(ISystemDevice systemDevice)
         {
             this.interfacesInShow.TryGetValue(systemDevice, out var managedInterface);
-            return managedInterface;
+            return (ManagedInterface)managedInterface;
         }
 
         #endregion

@@ -27,7 +27,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     ///     The address of a bus interface should be unique among all the bus connections on the same bus.
     /// </para>
     /// </summary>
-    public sealed class DaliEndpointHandler : AddressBasedEndpointDeviceHandler<DaliDeviceAddress>
+    internal sealed class DaliEndpointHandler : AddressBasedEndpointDeviceHandler<DaliDeviceAddress>
     {
         public DaliEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget) : base(parent, synchronizationTarget)
         {

@@ -13,7 +13,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for managing endpoints on an EBus network.
     /// </summary>
-    public sealed class EBusEndpointHandler : AddressBasedEndpointDeviceHandler<ulong>
+    internal sealed class EBusEndpointHandler : AddressBasedEndpointDeviceHandler<ulong>
     {
         public EBusEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

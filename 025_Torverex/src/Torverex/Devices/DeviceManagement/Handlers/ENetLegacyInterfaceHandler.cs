@@ -14,7 +14,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for managing the addresses of all legacy ENet controllers.
     /// </summary>
-    public sealed class ENetLegacyInterfaceHandler : AddressBasedInterfaceHandler<PhysicalAddress>
+    internal sealed class ENetLegacyInterfaceHandler : AddressBasedInterfaceHandler<PhysicalAddress>
     {
         public ENetLegacyInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

@@ -13,7 +13,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for managing endpoints on an RDM-capable DMX network.
     /// </summary>
-    public sealed class RdmEndpointHandler : AddressBasedEndpointDeviceHandler<RdmIdentifier>
+    internal sealed class RdmEndpointHandler : AddressBasedEndpointDeviceHandler<RdmIdentifier>
     {
         public RdmEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

@@ -14,7 +14,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for managing the addresses of all Sympl nodes.
     /// </summary>
-    public sealed class SymplInterfaceHandler : AddressBasedInterfaceHandler<Guid>
+    internal sealed class SymplInterfaceHandler : AddressBasedInterfaceHandler<Guid>
     {
         public SymplInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

@@ -14,7 +14,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for all SymplTrace controllers.
     /// </summary>
-    public sealed class SymplTraceControllerHandler : AddressBasedInterfaceHandler<string>
+    internal sealed class SymplTraceControllerHandler : AddressBasedInterfaceHandler<string>
     {
         public SymplTraceControllerHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

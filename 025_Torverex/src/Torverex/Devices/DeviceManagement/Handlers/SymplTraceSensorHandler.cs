@@ -13,7 +13,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for all SymplTrace sensors.
     /// </summary>
-    public sealed class SymplTraceSensorHandler : AddressBasedEndpointDeviceHandler<string>
+    internal sealed class SymplTraceSensorHandler : AddressBasedEndpointDeviceHandler<string>
     {
         public SymplTraceSensorHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

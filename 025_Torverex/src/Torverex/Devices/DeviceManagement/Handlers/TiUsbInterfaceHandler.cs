@@ -11,7 +11,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// <summary>
     /// Device handler which is responsible for all TiUsb interfaces.
     /// </summary>
-    public sealed class TiUsbInterfaceHandler : AddressBasedInterfaceHandler<string>
+    internal sealed class TiUsbInterfaceHandler : AddressBasedInterfaceHandler<string>
     {
         public TiUsbInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)

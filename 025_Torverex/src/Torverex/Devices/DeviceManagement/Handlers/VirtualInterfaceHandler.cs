@@ -2,6 +2,7 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Configuration.Types;
 using A;
 namespace Torverex.Devices.DeviceManagement.Handlers
@@ -9,13 +10,13 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     using System;
     using System.Collections.Generic;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
 
     /// <summary>
     /// Device handler which is responsible for the virtual interface
     /// </summary>
-    public sealed class VirtualInterfaceHandler : IDeviceHandler
+    internal sealed class VirtualInterfaceHandler : IDeviceHandler
     {
         #region Fields (7)
 
@@ -23,30 +24,30 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// The handler only reacts to system devices that carry a sole interface of
         /// m_interfaceType.
         /// </summary>
-        private readonly DevicesManager m_parent;
+        private readonly IDevicesManagerInternal m_parent;
         private readonly BusInterfaceType m_interfaceType;
         readonly ISynchronizationTarget m_synchronizationTarget;
 
         // this collection is initially set in Setup, but then gets updated as necessary
-        List<IManagedInterface> m_interfaces = new List<IManagedInterface>();
+        List<IManagedInterfaceInternal> m_interfaces = new List<IManagedInterfaceInternal>();
 
         // this collection is initially set in Setup, but then gets updated as necessary
-        Dictionary<ILiveDevice, IManagedInterface> m_interfacesAvailable = new Dictionary<ILiveDevice, IManagedInterface>();
+        Dictionary<ILiveDevice, IManagedInterfaceInternal> m_interfacesAvailable = new Dictionary<ILiveDevice, IManagedInterfaceInternal>();
 
         // this collection is initially set in Setup, but then gets updated as necessary
-        Dictionary<ISystemDevice, ManagedInterface> m_interfacesInShow = new Dictionary<ISystemDevice, ManagedInterface>(new ISystemDeviceComparer());
+        Dictionary<ISystemDevice, IManagedInterfaceInternal> m_interfacesInShow = new Dictionary<ISystemDevice, IManagedInterfaceInternal>(new ISystemDeviceComparer());
 
         /// <summary>
         /// Holds the live devices this handler attached itself. RemoveLiveDevice ignores any live
         /// device that is not in this list.
         /// </summary>
-        List<LiveDevice> m_availableLiveDevices = new List<LiveDevice>();
+        List<ILiveDevice> m_availableLiveDevices = new List<ILiveDevice>();
 
         #endregion Fields
 
         #region Constructors (1)
 
-        public VirtualInterfaceHandler(DevicesManager parent, BusInterfaceType requiredBusInterface, ISynchronizationTarget synchronizationTarget)
+        public VirtualInterfaceHandler(IDevicesManagerInternal parent, BusInterfaceType requiredBusInterface, ISynchronizationTarget synchronizationTarget)
         {
             m_parent = parent;
             m_interfaceType = requiredBusInterface;
@@ -68,8 +69,8 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="endpointDevices">The list of managed endpoint devices.</param>
         /// <param name="endpointDevicesAvailable">The collection of managed endpoint devices, indexed by the live device they manage.</param>
         /// <param name="endpointDevicesInShow">The collection of managed endpoint devices, indexed by the system device they manage.</param>
-        public void Setup(List<IManagedInterface> interfaces, Dictionary<ILiveDevice, IManagedInterface> interfacesAvailable, Dictionary<ISystemDevice, ManagedInterface> interfacesInShow,
-            List<IManagedDevice> endpointDevices, Dictionary<ILiveDevice, ManagedDevice> endpointDevicesAvailable, Dictionary<ISystemDevice, ManagedDevice> endpointDevicesInShow)
+        public void Setup(List<IManagedInterfaceInternal> interfaces, Dictionary<ILiveDevice, IManagedInterfaceInternal> interfacesAvailable, Dictionary<ISystemDevice, IManagedInterfaceInternal> interfacesInShow,
+            List<IManagedDeviceInternal> endpointDevices, Dictionary<ILiveDevice, IManagedDeviceInternal> endpointDevicesAvailable, Dictionary<ISystemDevice, IManagedDeviceInternal> endpointDevicesInShow)
         {
             // The collections are shared by reference with the caller, so every Add or Remove
             // below changes the caller's state. The endpoint collections are ignored because this
@@ -88,13 +89,13 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="addedEndpointDevices">A list of endpoint devices that were added.</param>
         /// <param name="changedEndpointDevices">A list of endpoint devices that were changed.</param>
         /// <returns>True if the controller handled the system device.</returns>
-        public bool AddSystemDevice(ISystemDevice systemDevice, List<IManagedDevice> addedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> addedEndpointDevices, List<IManagedDevice> changedEndpointDevices)
+        public bool AddSystemDevice(ISystemDevice systemDevice, List<IManagedDeviceInternal> addedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> addedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices)
         {
             bool handled = false;
 
             // A system device without a sole interface of the required type is left for other
             // handlers and is reported as not handled.
-            BusInterface busInterface = systemDevice.FindSoleInterface(m_interfaceType);
+            IBusInterface busInterface = systemDevice.FindSoleInterface(m_interfaceType);
 
             if (busInterface != null)
             {
@@ -145,7 +146,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="changedEndpointDevices">A list of endpoint devices that were changed.</param>
         /// <param name="systemDeviceToAssign">If not null, contains a system device that should be associated with this live device.</param>
         /// <returns>True if the controller handled the interface.</returns>
-        public bool AddLiveDevice(LiveDevice liveDevice, ISystemDeviceType type, List<IManagedDevice> addedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> addedEndpointDevices, List<IManagedDevice> changedEndpointDevices, out ISystemDevice systemDeviceToAssign)
+        public bool AddLiveDevice(ILiveDevice liveDevice, ISystemDeviceType type, List<IManagedDeviceInternal> addedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> addedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices, out ISystemDevice systemDeviceToAssign)
         {
             // We never allow a system device to be created for a virtual interface
             systemDeviceToAssign = null;
@@ -159,7 +160,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// already added. Returns false when the device lacks the required interface. Throws when
         /// AddSystemDevice was never called for it.
         /// </summary>
-        public bool AddVirtualLiveDevice(LiveDevice liveDevice, ISystemDevice systemDevice, List<IManagedDevice> addedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> addedEndpointDevices, List<IManagedDevice> changedEndpointDevices)
+        public bool AddVirtualLiveDevice(ILiveDevice liveDevice, ISystemDevice systemDevice, List<IManagedDeviceInternal> addedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> addedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices)
         {
             if (systemDevice.FindSoleInterface(m_interfaceType) == null)
             {
@@ -198,12 +199,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="removedEndpointDevices">A list of endpoint devices that were removed.</param>
         /// <param name="changedEndpointDevices">A list of endpoint devices that were changed.</param>
         /// <returns>True if the controller handled the system device.</returns>
-        public bool RemoveSystemDevice(ISystemDevice systemDevice, List<IManagedDevice> removedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> removedEndpointDevices, List<IManagedDevice> changedEndpointDevices)
+        public bool RemoveSystemDevice(ISystemDevice systemDevice, List<IManagedDeviceInternal> removedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> removedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices)
         {
             bool handled = false;
 
             // Determine if this is our bus interface type
-            BusInterface busInterface = systemDevice.FindSoleInterface(m_interfaceType);
+            IBusInterface busInterface = systemDevice.FindSoleInterface(m_interfaceType);
 
             if (busInterface != null)
             {
@@ -250,12 +251,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="removedEndpointDevices">A list of endpoint devices that were removed.</param>
         /// <param name="changedEndpointDevices">A list of endpoint devices that were changed.</param>
         /// <returns>True if the controller handled the system device.</returns>
-        public bool RemoveLiveDevice(LiveDevice liveDevice, List<IManagedDevice> removedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> removedEndpointDevices, List<IManagedDevice> changedEndpointDevices)
+        public bool RemoveLiveDevice(ILiveDevice liveDevice, List<IManagedDeviceInternal> removedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> removedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices)
         {
             // Only live devices attached through AddVirtualLiveDevice are handled here.
             if (m_availableLiveDevices.Contains(liveDevice))
             {
-                if (m_interfacesAvailable.TryGetValue(liveDevice, out IManagedInterface managedInterface))
+                if (m_interfacesAvailable.TryGetValue(liveDevice, out IManagedInterfaceInternal managedInterface))
                 {
                     m_availableLiveDevices.Remove(liveDevice);
 
@@ -295,7 +296,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// </summary>
         /// <param name="attribute">The attribute that will change.</param>
         /// <returns>True if the handler handled the change.</returns>
-        public bool HandleAddressChanging(AttributeAccessorBase attribute)
+        public bool HandleAddressChanging(IAttributeAccessorBase attribute)
         {
             // Virtual interfaces have no address, so all the address hooks below decline.
             return false;
@@ -312,7 +313,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="changedEndpointDevices">A list of managed endpoint devices that were changed.</param>
         /// <param name="removedEndpointDevices">A list of managed endpoint devices that were removed.</param>
         /// <returns>True if the controller had some effect on the change.</returns>
-        public bool HandleAddressChanged(AttributeAccessorBase attribute, List<IManagedDevice> addedInterfaces, List<IManagedDevice> changedInterfaces, List<IManagedDevice> removedInterfaces, List<IManagedDevice> addedEndpointDevices, List<IManagedDevice> changedEndpointDevices, List<IManagedDevice> removedEndpointDevices)
+        public bool HandleAddressChanged(IAttributeAccessorBase attribute, List<IManagedDeviceInternal> addedInterfaces, List<IManagedDeviceInternal> changedInterfaces, List<IManagedDeviceInternal> removedInterfaces, List<IManagedDeviceInternal> addedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices, List<IManagedDeviceInternal> removedEndpointDevices)
         {
             return false;
         }
@@ -323,7 +324,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// <param name="managedLiveDevice">The live device.</param>
         /// <param name="systemDevice">The offline device.</param>
         /// <returns>True, if the live device was matched with the offline device.</returns>
-        public bool MatchLiveDeviceToOfflineDevice(IManagedDevice managedLiveDevice, ISystemDevice systemDevice)
+        public bool MatchLiveDeviceToOfflineDevice(IManagedDeviceInternal managedLiveDevice, ISystemDevice systemDevice)
         {
             return false;
         }
@@ -351,7 +352,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// attribute should be retrieved.</param>
         /// <returns>Returns the <see cref="AttributeAccessorBase"/> object that
         /// represents the system device's address attribute.</returns>
-        public AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             return null;
         }
@@ -400,8 +401,8 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         private ManagedInterface FindSystemDevice(ISystemDevice systemDevice)
         {
             // Try to lookup in the global list
-            m_interfacesInShow.TryGetValue(systemDevice, out ManagedInterface deviceInGlobalList);
-            return deviceInGlobalList;
+            m_interfacesInShow.TryGetValue(systemDevice, out IManagedInterfaceInternal deviceInGlobalList);
+            return (ManagedInterface)deviceInGlobalList;
         }
 
         #endregion Private Methods

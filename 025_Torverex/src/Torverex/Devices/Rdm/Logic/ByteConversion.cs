@@ -22,15 +22,15 @@ namespace Torverex.Devices.Rdm.Logic
 				destination[i] = (byte)(value >> (8 * (count - 1 - i)));
 		}
 
-		public static short ToInt16(byte[] value, int startIndex) => BitConverter.ToInt16(value, startIndex);
+		public static short ToInt16(this byte[] value, int startIndex) => BitConverter.ToInt16(value, startIndex);
 
-		public static ushort ToUInt16(byte[] value, int startIndex) => BitConverter.ToUInt16(value, startIndex);
+		public static ushort ToUInt16(this byte[] value, int startIndex) => BitConverter.ToUInt16(value, startIndex);
 
-		public static int ToInt32(byte[] value, int startIndex) => BitConverter.ToInt32(value, startIndex);
+		public static int ToInt32(this byte[] value, int startIndex) => BitConverter.ToInt32(value, startIndex);
 
-		public static uint ToUInt32(byte[] value, int startIndex) => BitConverter.ToUInt32(value, startIndex);
+		public static uint ToUInt32(this byte[] value, int startIndex) => BitConverter.ToUInt32(value, startIndex);
 
-		public static long ToInt64(byte[] value, int startIndex) => BitConverter.ToInt64(value, startIndex);
+		public static long ToInt64(this byte[] value, int startIndex) => BitConverter.ToInt64(value, startIndex);
 
 		/// <summary>
 		/// Reads the text up to the first zero byte as ASCII.
@@ -53,6 +53,13 @@ namespace Torverex.Devices.Rdm.Logic
 		}
 
 		public static BitArray ToBitArray(byte[] data) => new BitArray(data);
+
+		/// <summary>
+		/// The value with its bytes in reverse order.
+		/// </summary>
+		public static ushort ReverseBytes(this ushort value) => System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(value);
+
+		public static uint ReverseBytes(this uint value) => System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(value);
 
 		/// <summary>
 		/// Lays the structure out as in memory (sequential, packed); multi byte fields stay in

@@ -57,7 +57,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// Keyed by Task.Id. It holds the port processing tasks started in ScheduleTask so that
         /// Disable can wait for them.
         /// </summary>
-        private readonly ConcurrentDictionary<int, Task> _schedulerTasks = new ConcurrentDictionary<int, Task>();
+        private readonly ConcurrentDictionary<int, System.Threading.Tasks.Task> _schedulerTasks = new ConcurrentDictionary<int, System.Threading.Tasks.Task>();
 
         // States
         private RdmParameterValuesDiscoveryState _updateParametersDiscoveryState;
@@ -210,7 +210,7 @@ namespace Torverex.Devices.Rdm.Logic
                 _cts.Cancel();
 
                 // As a work-around the Tasks are waiting.
-                Task.WaitAll(_schedulerTasks.Values.ToArray());
+                System.Threading.Tasks.Task.WaitAll(_schedulerTasks.Values.ToArray());
 
                 // Cleared after the wait. Continuations share the cancelled token and may not have
                 // removed their entries.
@@ -260,7 +260,7 @@ namespace Torverex.Devices.Rdm.Logic
                     {
                         // Inside the started loop both flags become true, which overrides the
                         // false set just above.
-                        Task schedulerTask = new Task(() =>
+                        System.Threading.Tasks.Task schedulerTask = new System.Threading.Tasks.Task(() =>
                         {
                             if (_schedulerBasedDiscoveryType != null)
                             {
@@ -421,7 +421,7 @@ namespace Torverex.Devices.Rdm.Logic
                         var id = new RdmUniqueId(devId.ManufacturerId.Value, devId.DeviceId.Value);
                         
                         // Neue Geräte aktuell immer gleich scheduln
-                        if ((e.DiscoveryType == DiscoveryTypes.DiscoveryType.Full) || e.DeviceWasLost)
+                        if ((e.DiscoveryType == Torverex.Devices.Rdm.Enum.DiscoveryType.CompleteDiscovery) || e.DeviceWasLost)
                         {
                             _updateParametersDiscoveryState.ScheduleRdmDevice(id);
                         }

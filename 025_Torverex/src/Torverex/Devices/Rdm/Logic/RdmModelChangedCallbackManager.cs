@@ -173,7 +173,7 @@ namespace Torverex.Devices.Rdm.Logic
 				rdmParameterId = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Identifier) ?? RdmStaticDefs.GetRdmParameterIdByIdentifier(modelElement.Parent.Identifier);
 				if (rdmParameterId.HasValue)
 				{
-					ushort? manufacturerId = modelElement.Parent.Parent.RdmModelElementId.ManufacturerId;
+					ushort? manufacturerId = modelElement.Parent.Parent.Id.ManufacturerId;
 					if (manufacturerId.HasValue)
 					{
 						updateLease = GetRootDeviceEventChecking(rdmParameterId.Value, manufacturerId.Value, e.EventType);
@@ -184,7 +184,7 @@ namespace Torverex.Devices.Rdm.Logic
 			{
 				// Renews the lease of the device two levels above the changed attribute before
 				// announcing it, so listeners see the renewed state.
-				RdmModelElementId deviceModelElementId = e.Parent.Parent.RdmModelElementId;
+				RdmModelElementId deviceModelElementId = e.Parent.Parent.Id;
 				RdmModelHelper.RenewLease(deviceModelElementId, _runTimeModel, true);
 				RdmIdentifier? fixtureIdentifier = RdmModelExtensions.ToFixtureIdentifier(deviceModelElementId);
 				// Models with no fixture identifier renew the lease but raise no event.

@@ -122,9 +122,9 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 foreach (var parameterIdAttribute in supportedParametersElement.AttributesReadOnly.Values)
                 {
-                    if (parameterIdAttribute is RdmUnsignedWordAttribute)
+                    if (parameterIdAttribute is RdmUInt16Attribute)
                     {
-                        var parameterId = (RdmParameterId)((RdmUnsignedWordAttribute)parameterIdAttribute).Value;
+                        var parameterId = (RdmParameterId)((RdmUInt16Attribute)parameterIdAttribute).Value;
                         if (parameterId.IsWellKnownRdmParameterId())
                         {
                             var parameterDefinition = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(parameterId);
@@ -200,14 +200,14 @@ namespace Torverex.Devices.Rdm.Logic
 
         #region Response Handler Implementation
 
-        internal static void CheckRdmResponse(RdmModelElementId id, RdmResponsePackageBase package, RdmModelManager rdmModelManager)
+        internal static void CheckRdmResponse(RdmModelElementId id, RdmResponse package, RdmModelManager rdmModelManager)
         {
             // Responses with an empty controller GUID are ignored silently.
             if (id.ControllerGuid != Guid.Empty)
             {
                 if (package != null)
                 {
-                    var messageStruct = (RdmMessageStruct)package.MessageStruct;
+                    var messageStruct = (RdmMessage)package.MessageStruct;
 
                     // Only GET responses update the model, and any other command class is logged
                     // and dropped.
@@ -258,7 +258,7 @@ namespace Torverex.Devices.Rdm.Logic
             element.AddElement(lockStateDescriptionElement);
         }
 
-        internal static RdmRawDeviceInfo? ParseDeviceInfo(RdmResponsePackageBase package)
+        internal static RdmRawDeviceInfo? ParseDeviceInfo(RdmResponse package)
         {
             if (package?.PayloadBytes != null)
             {
@@ -277,9 +277,9 @@ namespace Torverex.Devices.Rdm.Logic
             return null;
         }
 
-        internal static void SaveStatusIdDescription(RdmModelElementId id, RdmResponsePackageBase package, RdmStatusMessageId statusMessageId, RdmModelManager rdmModelManager)
+        internal static void SaveStatusIdDescription(RdmModelElementId id, RdmResponse package, RdmStatusMessageId statusMessageId, RdmModelManager rdmModelManager)
         {
-            if (package != null && ((RdmMessageStruct)package.MessageStruct).CommandClass == RdmCommandClass.GetResponse)
+            if (package != null && ((RdmMessage)package.MessageStruct).CommandClass == RdmCommandClass.GetResponse)
             {
                 var element = rdmModelManager.RunTimeModel.GetTopologyElement(id);
                 if (element != null)
@@ -301,7 +301,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        internal static void SaveStatusMessage(RdmUniqueId uniqueId, RdmControllerPort port, RdmStatusMessageWrapper statusMessage, RdmModelManager rdmModelManager)
+        internal static void SaveStatusMessage(RdmUniqueId uniqueId, RdmPortDevice port, RdmStatusMessageWrapper statusMessage, RdmModelManager rdmModelManager)
         {
             // Sub-device 0 is the root device, and any other value addresses that sub-device under
             // the same unique ID and port.
@@ -311,7 +311,7 @@ namespace Torverex.Devices.Rdm.Logic
             SaveStatusMessage(rdmModelManager.RunTimeModel.GetTopologyElement(id), port, statusMessage);
         }
 
-        internal static void SaveStatusMessage(RdmTopologyElement element, RdmControllerPort port, RdmStatusMessageWrapper statusMessage)
+        internal static void SaveStatusMessage(RdmTopologyElement element, RdmPortDevice port, RdmStatusMessageWrapper statusMessage)
         {
             if (statusMessage == null)
             {
@@ -378,14 +378,14 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseLockStateDescription(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLockStateDescription(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
                 return;
             }
 
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             // The payload must hold 1 to 33 bytes: a 1-byte lock state ID plus 0 to 32 description
             // bytes.
             if (messageStruct.PdlSize < 1 || messageStruct.PdlSize > 33)
@@ -401,7 +401,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseLockState(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLockState(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -429,7 +429,7 @@ namespace Torverex.Devices.Rdm.Logic
             element.AddElement(lockStateElement);
         }
 
-        private static void ParseSelfTest(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSelfTest(RdmTopologyElement element, RdmResponse package)
         {
             if (element != null)
             {
@@ -450,7 +450,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseSupportedParameters(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSupportedParameters(RdmTopologyElement element, RdmResponse package)
         {
             var parameterList = RdmPropertyHandlerBase.ReadUnsignedWordList(package.PayloadBytes);
             ParseSupportedParameterByPid(element, parameterList.Cast<RdmParameterId>().ToList());
@@ -488,13 +488,13 @@ namespace Torverex.Devices.Rdm.Logic
                 }
 
                 var attributeKey = RdmStaticDefs.GetSupportedParameterKey(parameter);
-                supportedParametersElement.AddAttribute(new RdmUnsignedWordAttribute(attributeKey, element.RdmRunTimeModel, supportedParametersElement, (ushort)parameter, DateTime.Now));
+                supportedParametersElement.AddAttribute(new RdmUInt16Attribute(attributeKey, element.RdmRunTimeModel, supportedParametersElement, (ushort)parameter, DateTime.Now));
             }
 
             element.AddElement(supportedParametersElement);
         }
 
-        private static void ParseDeviceInfo(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseDeviceInfo(RdmTopologyElement element, RdmResponse package)
         {
             var deviceInfo = ParseDeviceInfo(package);
 
@@ -504,9 +504,9 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseLampState(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLampState(RdmTopologyElement element, RdmResponse package)
         {
-            if (((RdmMessageStruct)package.MessageStruct).PdlSize != 1)
+            if (((RdmMessage)package.MessageStruct).PdlSize != 1)
             {
                 _log.Error("ParseLampState(): Package payload size is invalid");
                 return;
@@ -525,14 +525,14 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseDmxPersonality(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseDmxPersonality(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
                 return;
             }
 
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             // Byte 0 is the current personality and byte 1 is the number of personalities.
             if (messageStruct.PdlSize != 2)
             {
@@ -582,14 +582,14 @@ namespace Torverex.Devices.Rdm.Logic
             element.AddElement(personalityElement);
         }
 
-        private static void ParseDmxPersonalityDescription(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseDmxPersonalityDescription(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
                 return;
             }
 
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             // The payload must hold 3 to 35 bytes: a 1-byte personality index, a 2-byte slot
             // count, and 0 to 32 description bytes.
             if (messageStruct.PdlSize < 3 || messageStruct.PdlSize > 35)//personality, DMX slot count + description length
@@ -610,12 +610,12 @@ namespace Torverex.Devices.Rdm.Logic
             // element.
             var personalityElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.PersonalityIndexKey, rawPersonalityDescription.PersonalityIndex), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
             personalityElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityIdKey, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.PersonalityIndex, DateTime.Now));
-            personalityElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.NumberOfSlotsUsedKey, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.DmxSlotCount, DateTime.Now));
+            personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.NumberOfSlotsUsedKey, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.DmxSlotCount, DateTime.Now));
             personalityElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, personalityElement, ByteConversion.ByteArrayToString(rawPersonalityDescription.PersonalityDescription).Trim(), DateTime.Now));
             element.AddElement(personalityElement);
         }
 
-        private static void ParseSlotInfo(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSlotInfo(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -639,14 +639,14 @@ namespace Torverex.Devices.Rdm.Logic
                 // reuses and updates the existing element.
                 var personalityElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotInfoKey, slotInfo.slotOffset))
                     ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotInfoKey, slotInfo.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
-                personalityElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotOffset, DateTime.Now));
+                personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotOffset, DateTime.Now));
                 personalityElement.AddAttribute(new RdmSlotTypeAttribute(RdmStaticDefs.SlotTypeKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotType, DateTime.Now));
                 personalityElement.AddAttribute(new RdmSlotCategoryAttribute(RdmStaticDefs.SlotLabelIDKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotLabelID, DateTime.Now));
                 element.AddElement(personalityElement);
             }
         }
 
-        private static void ParseSlotDescription(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSlotDescription(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -654,7 +654,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
 
 
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             // The payload must hold 2 to 34 bytes: a 2-byte slot number plus 0 to 32 description
             // bytes.
             if (messageStruct.PdlSize < 2 || messageStruct.PdlSize > 34)//2 slot number, 32 description
@@ -670,12 +670,12 @@ namespace Torverex.Devices.Rdm.Logic
             var description = ByteConversion.ByteArrayToString(ByteConversion.SubArray(package.PayloadBytes, 2, package.PdlSize - 2));
             var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotDescriptionKey, slotNumber))
                 ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotDescriptionKey, slotNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
-            slotElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.SlotNumberKey, element.RdmRunTimeModel, slotElement, slotNumber, DateTime.Now));
+            slotElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotNumberKey, element.RdmRunTimeModel, slotElement, slotNumber, DateTime.Now));
             slotElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, slotElement, description, DateTime.Now));
             element.AddElement(slotElement);
         }
 
-        private static void ParseDefaultSlotValue(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseDefaultSlotValue(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -697,13 +697,13 @@ namespace Torverex.Devices.Rdm.Logic
                 var slotDefaultValue = ByteConversion.ReadStructFromBytes<RdmRawDmxSlotValue>(ByteConversion.SubArray(package.PayloadBytes, currentSlot, 3));
                 var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.DefaultSlotValueKey, slotDefaultValue.slotOffset))
                     ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.DefaultSlotValueKey, slotDefaultValue.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
-                slotElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, slotElement, slotDefaultValue.slotOffset, DateTime.Now));
+                slotElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, slotElement, slotDefaultValue.slotOffset, DateTime.Now));
                 slotElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.DefaultSlotValueKey, element.RdmRunTimeModel, slotElement, slotDefaultValue.DefaultValue, DateTime.Now));
                 element.AddElement(slotElement);
             }
         }
 
-        private static void ParseSelfTestElement(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSelfTestElement(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -727,7 +727,7 @@ namespace Torverex.Devices.Rdm.Logic
             element.AddElement(selfTestElement);
         }
 
-        private static void ParsePresetPlayback(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParsePresetPlayback(RdmTopologyElement element, RdmResponse package)
         {
             if (package.PdlSize == 3)
             {
@@ -776,7 +776,7 @@ namespace Torverex.Devices.Rdm.Logic
             return new DateTime(clock.Year, clock.Month, clock.Day, clock.Hour, clock.Minute, clock.Second);
         }
 
-        private static void ParseRealTimeClock(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseRealTimeClock(RdmTopologyElement element, RdmResponse package)
         {
             // The payload must be exactly 7 bytes, the size of the raw clock structure read below.
             if (package.PdlSize == 7)
@@ -813,7 +813,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseLanguage(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLanguage(RdmTopologyElement element, RdmResponse package)
         {
             if (package.PdlSize == 2)
             {
@@ -840,7 +840,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseProductDetailIdList(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseProductDetailIdList(RdmTopologyElement element, RdmResponse package)
         {
             // The payload must hold 2 to 12 bytes, which is 1 to 6 IDs.
             if (package.PdlSize >= 2 && package.PdlSize <= 12) //min 1 detail/max 6 details
@@ -870,7 +870,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseLanguageCapabilitiesElement(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLanguageCapabilitiesElement(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -899,7 +899,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseSensorDefinition(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSensorDefinition(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -921,10 +921,10 @@ namespace Torverex.Devices.Rdm.Logic
                 sensorDefinitionElement.AddAttribute(new RdmSensorTypeAttribute(RdmStaticDefs.SensorTypeKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorType, DateTime.Now));
                 sensorDefinitionElement.AddAttribute(new RdmSensorUnitAttribute(RdmStaticDefs.SensorUnitKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorUnit, DateTime.Now));
                 sensorDefinitionElement.AddAttribute(new RdmPrefixAttribute(RdmStaticDefs.PrefixKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorPrefix, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.RangeMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMin, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.RangeMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMax, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.NormalMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMin, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.NormalMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMax, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMin, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMax, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMin, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMax, DateTime.Now));
                 sensorDefinitionElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.RecordSensorsKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorSupported, DateTime.Now));
                 sensorDefinitionElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, sensorDefinitionElement, ByteConversion.ByteArrayToString(sensorDefinition.Description), DateTime.Now));
 
@@ -936,7 +936,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseSensorValue(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseSensorValue(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -952,10 +952,10 @@ namespace Torverex.Devices.Rdm.Logic
                     ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SensorKey, rawSensorValue.SensorNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
                 sensorValueElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorNumberKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorNumber, DateTime.Now, true));
-                sensorValueElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.PresentValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValuePresent, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.LowestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueLowest, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.HighestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueHighest, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmSignedWordAttribute(RdmStaticDefs.RecordedValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueRecorded, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.PresentValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValuePresent, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.LowestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueLowest, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.HighestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueHighest, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RecordedValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueRecorded, DateTime.Now));
 
                 element.AddElement(sensorValueElement);
                 // If the current sensor is outside its normal range, the warning is set at once.
@@ -974,7 +974,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseProxiedDeviceCount(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseProxiedDeviceCount(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -982,7 +982,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
 
             //PDL must be 3
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             if (messageStruct.PdlSize != 3)
             {
                 _log.Error(string.Format("Package payload size is invalid from device Manufacturer: {0}, Device: {1}", element.Id.ManufacturerId, element.Id.DeviceId));
@@ -995,11 +995,11 @@ namespace Torverex.Devices.Rdm.Logic
 
             //ParseData to device count struct:
             var proxiedDeviceCount = ByteConversion.ReadStructFromBytes<RdmRawProxiedDevices>(package.PayloadBytes);
-            proxiedDeviceCountElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.ProxiedDeviceCount, element.RdmRunTimeModel, proxiedDeviceCountElement, proxiedDeviceCount.DeviceCount, DateTime.Now));
+            proxiedDeviceCountElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.ProxiedDeviceCount, element.RdmRunTimeModel, proxiedDeviceCountElement, proxiedDeviceCount.DeviceCount, DateTime.Now));
             element.AddElement(proxiedDeviceCountElement);
         }
 
-        private static void ParseProxiedDevices(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseProxiedDevices(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -1035,7 +1035,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseCommsStatus(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseCommsStatus(RdmTopologyElement element, RdmResponse package)
         {
             if (element == null)
             {
@@ -1059,9 +1059,9 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseFactoryDefaults(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseFactoryDefaults(RdmTopologyElement element, RdmResponse package)
         {
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             if (messageStruct.PdlSize == 1 && messageStruct.ParameterId.IsWellKnownRdmParameterId())
             {
                 var identifier = RdmStaticDefs.GetIdentifierByPid(messageStruct.ParameterId);
@@ -1075,9 +1075,9 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        private static void ParseUnsignedByte(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseUnsignedByte(RdmTopologyElement element, RdmResponse package)
         {
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             if (messageStruct.PdlSize == 1 && messageStruct.ParameterId.IsWellKnownRdmParameterId())
             {
                 var identifier = RdmStaticDefs.GetIdentifierByPid(messageStruct.ParameterId);
@@ -1089,9 +1089,9 @@ namespace Torverex.Devices.Rdm.Logic
             _log.Error("ParseLampState(): Package payload size is invalid");
         }
 
-        private static void ParseUnsignedDword(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseUnsignedDword(RdmTopologyElement element, RdmResponse package)
         {
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             if (messageStruct.PdlSize == 4 && messageStruct.ParameterId.IsWellKnownRdmParameterId())
             {
                 var identifier = RdmStaticDefs.GetIdentifierByPid(messageStruct.ParameterId);
@@ -1103,9 +1103,9 @@ namespace Torverex.Devices.Rdm.Logic
             _log.Error("ParseUnsignedDword(): Package payload size is invalid");
         }
 
-        private static void ParseUnsignedWord(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseUnsignedWord(RdmTopologyElement element, RdmResponse package)
         {
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             if (messageStruct.PdlSize == 2 && messageStruct.ParameterId.IsWellKnownRdmParameterId())
             {
                 var identifier = RdmStaticDefs.GetIdentifierByPid(messageStruct.ParameterId);
@@ -1117,11 +1117,11 @@ namespace Torverex.Devices.Rdm.Logic
             _log.Error("ParseUnsignedWord(): Package payload size is invalid");
         }
 
-        private static void ParseLabel(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void ParseLabel(RdmTopologyElement element, RdmResponse package)
         {
             if (package.PdlSize <= 32)
             {
-                var messageStruct = (RdmMessageStruct)package.MessageStruct;
+                var messageStruct = (RdmMessage)package.MessageStruct;
                 var label = ByteConversion.ByteArrayToString(package.PayloadBytes);
                 // The label is stored only for well-known PIDs, and manufacturer PIDs reach the
                 // error log below.
@@ -1146,16 +1146,16 @@ namespace Torverex.Devices.Rdm.Logic
                 // it come only from this response.
                 var infoElement = new RdmElement(DateTime.Now, RdmStaticDefs.DeviceInfo, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
-                var dmxStartAddressAttribute = new RdmUnsignedWordAttribute(RdmStaticDefs.DmxStartAddressKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxStartAddress, DateTime.Now);
+                var dmxStartAddressAttribute = new RdmUInt16Attribute(RdmStaticDefs.DmxStartAddressKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxStartAddress, DateTime.Now);
                 infoElement.AddAttribute(new RdmVersionAttribute(RdmStaticDefs.ProtocolMajorVersionKey, element.RdmRunTimeModel, infoElement, deviceInfo.ProtocolVersion, DateTime.Now));
-                infoElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.DeviceModelIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.DeviceModelId, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.DeviceModelIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.DeviceModelId, DateTime.Now));
                 infoElement.AddAttribute(new RdmProductCategoryAttribute(RdmStaticDefs.ProductCategoryKey, element.RdmRunTimeModel, infoElement, deviceInfo.ProductCategory, DateTime.Now));
-                infoElement.AddAttribute(new RdmUnsignedDwordAttribute(RdmStaticDefs.SoftwareVersionIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.SoftwareVersionId, DateTime.Now));
-                infoElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.DmxFootprintKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxFootprint, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt32Attribute(RdmStaticDefs.SoftwareVersionIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.SoftwareVersionId, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.DmxFootprintKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxFootprint, DateTime.Now));
                 infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityKey, element.RdmRunTimeModel, infoElement, deviceInfo.CurrentPersonality, DateTime.Now));
                 infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.PersonalityCount, DateTime.Now));
                 infoElement.AddAttribute(dmxStartAddressAttribute);
-                infoElement.AddAttribute(new RdmUnsignedWordAttribute(RdmStaticDefs.SubDeviceCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.SubDeviceCount, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SubDeviceCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.SubDeviceCount, DateTime.Now));
                 infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.SensorCount, DateTime.Now));
 
                 // These PIDs are recorded as supported for every device that sends device info,
@@ -1260,9 +1260,9 @@ namespace Torverex.Devices.Rdm.Logic
             return parameterList;
         }
 
-        private static void SaveManSpecificAsync(RdmTopologyElement element, RdmResponsePackageBase package)
+        private static void SaveManSpecificAsync(RdmTopologyElement element, RdmResponse package)
         {
-            var messageStruct = (RdmMessageStruct)package.MessageStruct;
+            var messageStruct = (RdmMessage)package.MessageStruct;
             var parameterIdValue = (ushort)messageStruct.ParameterId;
 
             if (element == null)
@@ -1322,7 +1322,7 @@ namespace Torverex.Devices.Rdm.Logic
                         for (var currentSlot = 0; currentSlot < package.PdlSize; currentSlot++)
                         {
                             // The unchecked cast keeps the bit pattern, so 0xFF becomes -1.
-                            resultAttributesList.Add(new RdmSignedByteAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, unchecked((sbyte)package.PayloadBytes[currentSlot]), DateTime.Now));
+                            resultAttributesList.Add(new RdmSByteAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, unchecked((sbyte)package.PayloadBytes[currentSlot]), DateTime.Now));
                         }
                         break;
                     case RdmDataType.SignedDword:
@@ -1330,7 +1330,7 @@ namespace Torverex.Devices.Rdm.Logic
                         // 10 yields 2 values, and the last 2 bytes are ignored.
                         for (var currentSlot = 0; currentSlot < package.PdlSize / 4; currentSlot++)
                         {
-                            resultAttributesList.Add(new RdmSignedDwordAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToInt32(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 4, 4), 0), DateTime.Now));
+                            resultAttributesList.Add(new RdmInt32Attribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToInt32(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 4, 4), 0), DateTime.Now));
                         }
                         break;
                     case RdmDataType.SignedWord:
@@ -1338,7 +1338,7 @@ namespace Torverex.Devices.Rdm.Logic
                         // 5 yields 2 values, and the last byte is ignored.
                         for (var currentSlot = 0; currentSlot < package.PdlSize / 2; currentSlot++)
                         {
-                            resultAttributesList.Add(new RdmSignedWordAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToInt16(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 2, 2), 0), DateTime.Now));
+                            resultAttributesList.Add(new RdmInt16Attribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToInt16(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 2, 2), 0), DateTime.Now));
                         }
                         break;
                     case RdmDataType.UnsignedByte:
@@ -1350,13 +1350,13 @@ namespace Torverex.Devices.Rdm.Logic
                     case RdmDataType.UnsignedDword:
                         for (var currentSlot = 0; currentSlot < package.PdlSize / 4; currentSlot++)
                         {
-                            resultAttributesList.Add(new RdmUnsignedDwordAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToUInt32(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 4, 4), 0), DateTime.Now));
+                            resultAttributesList.Add(new RdmUInt32Attribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToUInt32(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 4, 4), 0), DateTime.Now));
                         }
                         break;
                     case RdmDataType.UnsignedWord:
                         for (var currentSlot = 0; currentSlot < package.PdlSize / 2; currentSlot++)
                         {
-                            resultAttributesList.Add(new RdmUnsignedWordAttribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToUInt16(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 2, 2), 0), DateTime.Now));
+                            resultAttributesList.Add(new RdmUInt16Attribute(string.Format("{0} {1}", valueName, currentSlot), element.RdmRunTimeModel, dataElement, ByteConversion.ToUInt16(ByteConversion.SubArray(package.PayloadBytes, currentSlot * 2, 2), 0), DateTime.Now));
                         }
                         break;
                     default:
@@ -1367,7 +1367,7 @@ namespace Torverex.Devices.Rdm.Logic
             }
         }
 
-        internal static bool ConfirmAttributeValues(RdmModelElementId id, RdmResponsePackageBase package, RdmMessageStruct messageStruct, RdmModelManager rdmModelManager)
+        internal static bool ConfirmAttributeValues(RdmModelElementId id, RdmResponse package, RdmMessage messageStruct, RdmModelManager rdmModelManager)
         {
             var pid = messageStruct.ParameterId;
             var parameterElement = QuerryManufacturerElement(id, pid, rdmModelManager.RunTimeModel);
@@ -1448,7 +1448,7 @@ namespace Torverex.Devices.Rdm.Logic
             return null;
         }
 
-        internal static IEnumerable<RdmTopologyElement> GetPortDevices(RdmControllerPort port, RdmModelScheduler runTimeModel)
+        internal static IEnumerable<RdmTopologyElement> GetPortDevices(RdmPortDevice port, RdmRunTimeModel runTimeModel)
         {
             var portDevices = new List<RdmTopologyElement>();
             RdmTopologyElement portElement;
@@ -1464,7 +1464,7 @@ namespace Torverex.Devices.Rdm.Logic
                     id = element.Id;
                     // Only direct children of the port that are devices are returned, and
                     // sub-devices below them are not included.
-                    if (id.TargetModelElement == RdmModelElementTarget.Device)
+                    if (id.TargetModelElement == RdmModelElementTarget.RootDevice)
                     {
                         portDevices.Add(element);
                     }
@@ -1540,7 +1540,7 @@ namespace Torverex.Devices.Rdm.Logic
             var hasInvalidValue = false;
             if (element.IsConnected)
             {
-                var presentValue = (element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorKey, sensorNumber))?.GetAttribute(RdmStaticDefs.PresentValueKey)) as RdmSignedWordAttribute;
+                var presentValue = (element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorKey, sensorNumber))?.GetAttribute(RdmStaticDefs.PresentValueKey)) as RdmInt16Attribute;
                 if (presentValue != null)
                 {
                     hasInvalidValue = IsSensorValueOutOfRange(element, sensorNumber, presentValue.Value);
@@ -1558,8 +1558,8 @@ namespace Torverex.Devices.Rdm.Logic
                 var sensorDefinitionElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorDefinitionKey, sensorNumber));
                 if (sensorDefinitionElement != null)
                 {
-                    var normalMinValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMinValueKey) as RdmSignedWordAttribute;
-                    var normalMaxValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMaxValueKey) as RdmSignedWordAttribute;
+                    var normalMinValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMinValueKey) as RdmInt16Attribute;
+                    var normalMaxValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMaxValueKey) as RdmInt16Attribute;
                     if (normalMinValue != null && normalMaxValue != null)
                     {
                         // The normal range is inclusive. With a normal range of 10 to 50, the
@@ -1643,11 +1643,11 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 foreach (var parameterIdAttribute in supportedParametersElement.AttributesReadOnly.Values)
                 {
-                    if (parameterIdAttribute is RdmUnsignedWordAttribute)
+                    if (parameterIdAttribute is RdmUInt16Attribute)
                     {
-                        // Only attributes of type RdmUnsignedWordAttribute count as PIDs, and the
+                        // Only attributes of type RdmUInt16Attribute count as PIDs, and the
                         // others are skipped.
-                        var parameterIdUint = ((RdmUnsignedWordAttribute)parameterIdAttribute).Value;
+                        var parameterIdUint = ((RdmUInt16Attribute)parameterIdAttribute).Value;
                         var parameterId = (RdmParameterId)parameterIdUint;
                         if (parameterId.IsManufacturerSpecificParameterId())
                         {
@@ -1684,11 +1684,11 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 var manId = element.Id.ManufacturerId.Value;
                 var infoElement = element.GetElement(RdmStaticDefs.DeviceInfo);
-                var deviceModelID = infoElement?.GetAttribute(RdmStaticDefs.DeviceModelIdKey) as RdmUnsignedWordAttribute;
+                var deviceModelID = infoElement?.GetAttribute(RdmStaticDefs.DeviceModelIdKey) as RdmUInt16Attribute;
                 if (deviceModelID != null)
                 {
                     var deviceModelIdentifier = deviceModelID.Value;
-                    var softwareVersion = infoElement.GetAttribute(RdmStaticDefs.SoftwareVersionIdKey) as RdmUnsignedDwordAttribute;
+                    var softwareVersion = infoElement.GetAttribute(RdmStaticDefs.SoftwareVersionIdKey) as RdmUInt32Attribute;
                     if (softwareVersion != null)
                     {
                         var softwareVersionValue = softwareVersion.Value;
@@ -1700,7 +1700,7 @@ namespace Torverex.Devices.Rdm.Logic
             return false;
         }
 
-        private static void ParseWellKnownParameter(RdmTopologyElement element, RdmResponsePackageBase package, RdmMessageStruct messageStruct)
+        private static void ParseWellKnownParameter(RdmTopologyElement element, RdmResponse package, RdmMessage messageStruct)
         {
             switch (messageStruct.ParameterId)
             {
@@ -1861,7 +1861,7 @@ namespace Torverex.Devices.Rdm.Logic
                 // in place; new entries are not announced here.
                 if (attributeToDelete != null)
                 {
-                    ((RdmModelScheduler)element.RdmRunTimeModel).NotifyModelElementHistoryChange(attributeToDelete, true);
+                    ((RdmRunTimeModel)element.RdmRunTimeModel).NotifyModelElementHistoryChange(attributeToDelete, true);
                 }
             }
 
@@ -1946,14 +1946,14 @@ namespace Torverex.Devices.Rdm.Logic
                 element.AddElement(flagElement);
             }
 
-            var flagAttribute = flagElement.GetAttribute(RdmStaticDefs.DeviceFlagKey) as RdmBooleanAttribute;
+            var flagAttribute = flagElement.GetAttribute(RdmStaticDefs.DeviceFlagKey) as RdmBoolAttribute;
             if (flagAttribute != null)
             {
                 flagAttribute.SetValue(value);
                 return;
             }
 
-            flagElement.AddAttribute(new RdmBooleanAttribute(RdmStaticDefs.DeviceFlagKey, element.RdmRunTimeModel, flagElement, value, DateTime.Now));
+            flagElement.AddAttribute(new RdmBoolAttribute(RdmStaticDefs.DeviceFlagKey, element.RdmRunTimeModel, flagElement, value, DateTime.Now));
         }
 
         #endregion

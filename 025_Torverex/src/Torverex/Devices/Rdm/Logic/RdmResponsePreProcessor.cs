@@ -131,7 +131,7 @@ namespace Torverex.Devices.Rdm.Logic
                     PortId = portDevice.PortId,
                     DeviceId = deviceId,
                     ManufacturerId = manufacturerId,
-                    TargetModelElement = RdmModelElementTarget.Device
+                    TargetModelElement = RdmModelElementTarget.RootDevice
                 };
 
                 // If the topology element, DeviceInfo or either attribute is missing or of another

@@ -33,7 +33,7 @@ namespace Torverex.Devices.Rdm.Model
         public override IAttributeAccessorBase CreateAttribute(IAttributedElement owner)
         {
             // Each owner gets its own accessor, bound to this descriptor.
-            return new YUY(owner, this);
+            return new RdmFixtureIdentifierAttribute(owner, this);
         }
     }
 

@@ -220,28 +220,28 @@ namespace Torverex.Devices.Rdm.Model
             };
         }
 
-        internal static RdmModelElementId ToPortModelElementId(this INyansaTransport transport)
+        internal static RdmModelElementId ToPortModelElementId(this RdmPortDevice transport)
         {
             return new RdmModelElementId(transport.RdmControllerDevice.Guid, RdmModelElementTarget.Port) {
                 PortId = transport.PortId
             };
         }
 
-        internal static RdmModelElementId ToModelElementId(this RdmIdentifier identifier, INyansaTransport transport)
+        internal static RdmModelElementId ToModelElementId(this RdmIdentifier identifier, RdmPortDevice transport)
         {
             return ToModelElementId(identifier,
                                     transport.RdmControllerDevice.Guid,
                                     transport.PortId);
         }
 
-        internal static RdmModelElementId ToRootDeviceModelElementId(this RdmIdentifier identifier, INyansaTransport transport)
+        internal static RdmModelElementId ToRootDeviceModelElementId(this RdmIdentifier identifier, RdmPortDevice transport)
         {
             return ToRootDeviceModelElementId(identifier,
                                               transport.RdmControllerDevice.Guid,
                                               transport.PortId);
         }
 
-        internal static RdmModelElementId ToModelElementId(this RdmUniqueId id, INyansaTransport transport, ushort subdeviceIndex)
+        internal static RdmModelElementId ToModelElementId(this RdmUniqueId id, RdmPortDevice transport, ushort subdeviceIndex)
         {
             return ToModelElementId(id,
                                     transport.RdmControllerDevice.Guid,
@@ -249,9 +249,9 @@ namespace Torverex.Devices.Rdm.Model
                                     subdeviceIndex);
         }
 
-        internal static RdmModelElementId ToModelElementId(this ForefrontInitializationReceivedEvent fr, INyansaTransport transport)
+        internal static RdmModelElementId GetModelIdFromMessage(this Structs.RdmMessage fr, RdmPortDevice transport)
         {
-            var id = new RdmUniqueId(fr.DeviceId);
+            var id = new RdmUniqueId(fr.Source);
             // The received index is in network byte order (big-endian), so it is swapped on
             // little-endian hosts before comparing to 0.
             var subdeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(fr.SubDeviceIndex) : fr.SubDeviceIndex;
@@ -268,14 +268,14 @@ namespace Torverex.Devices.Rdm.Model
             return elementId;
         }
 
-        internal static RdmModelElementId ToRootDeviceModelElementId(this RdmUniqueId id, INyansaTransport transport)
+        internal static RdmModelElementId ToRootDeviceModelElementId(this RdmUniqueId id, RdmPortDevice transport)
         {
             return ToRootDeviceModelElementId(id,
                                               transport.RdmControllerDevice.Guid,
                                               transport.PortId);
         }
 
-        internal static RdmModelElementId ToSubDeviceModelElementId(this RdmUniqueId id, INyansaTransport transport, ushort subdeviceIndex)
+        internal static RdmModelElementId ToSubDeviceModelElementId(this RdmUniqueId id, RdmPortDevice transport, ushort subdeviceIndex)
         {
             return ToSubDeviceModelElementId(id,
                                              transport.RdmControllerDevice.Guid,

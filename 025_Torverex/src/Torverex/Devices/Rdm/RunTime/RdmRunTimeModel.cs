@@ -282,7 +282,7 @@ namespace Torverex.Devices.Rdm.RunTime
             }
             RdmModelElementId rdmModelElementId = new RdmModelElementId(
                 rootDevice.ControllerId,
-                RdmModelElementTarget.Device)
+                RdmModelElementTarget.RootDevice)
             {
                 PortId = rootDevice.PortIndex,
                 ManufacturerId = rootDevice.ManufacturerId,
@@ -603,7 +603,7 @@ namespace Torverex.Devices.Rdm.RunTime
             }
             RdmModelElementId rdmModelElementId = new RdmModelElementId(
                 rootDevice.ControllerId,
-                RdmModelElementTarget.Device)
+                RdmModelElementTarget.RootDevice)
             {
                 PortId = rootDevice.PortIndex,
                 ManufacturerId = rootDevice.ManufacturerId,
@@ -638,7 +638,7 @@ namespace Torverex.Devices.Rdm.RunTime
 
             RdmModelElementId rdmModelElementId = new RdmModelElementId(
                 controllerId,
-                RdmModelElementTarget.Device)
+                RdmModelElementTarget.RootDevice)
             {
                 PortId = portId,
                 ManufacturerId = deviceId.ManufacturerId,
@@ -675,7 +675,7 @@ namespace Torverex.Devices.Rdm.RunTime
                     {
                         RdmModelElementId rdmModelElementDeviceId = new RdmModelElementId(
                             controllerId,
-                            RdmModelElementTarget.Device)
+                            RdmModelElementTarget.RootDevice)
                         {
                             PortId = ports.Key.PortId,
                             ManufacturerId = deviceId.ManufacturerId,
@@ -913,14 +913,14 @@ namespace Torverex.Devices.Rdm.RunTime
                     id.PortId = null;
                     id.TargetModelElement = RdmModelElementTarget.ConnectionPoint;
                     break;
-                case RdmModelElementTarget.Device:
+                case RdmModelElementTarget.RootDevice:
                     id.DeviceId = null;
                     id.ManufacturerId = null;
                     id.TargetModelElement = RdmModelElementTarget.Port;
                     break;
                 case RdmModelElementTarget.SubDevice:
                     id.SubDeviceIndex = null;
-                    id.TargetModelElement = RdmModelElementTarget.Device;
+                    id.TargetModelElement = RdmModelElementTarget.RootDevice;
                     break;
             }
             RdmTopologyElement parent = GetTopologyElement(id);
@@ -950,14 +950,14 @@ namespace Torverex.Devices.Rdm.RunTime
                         id.PortId = null;
                         id.TargetModelElement = RdmModelElementTarget.ConnectionPoint;
                         break;
-                    case RdmModelElementTarget.Device:
+                    case RdmModelElementTarget.RootDevice:
                         id.DeviceId = null;
                         id.ManufacturerId = null;
                         id.TargetModelElement = RdmModelElementTarget.Port;
                         break;
                     case RdmModelElementTarget.SubDevice:
                         id.SubDeviceIndex = null;
-                        id.TargetModelElement = RdmModelElementTarget.Device;
+                        id.TargetModelElement = RdmModelElementTarget.RootDevice;
                         break;
                 }
                 RdmTopologyElement parent = GetTopologyElement(id);

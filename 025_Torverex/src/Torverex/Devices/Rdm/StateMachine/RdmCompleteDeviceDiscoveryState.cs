@@ -676,7 +676,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             _currentSubDeviceIndex = detectedSubDeviceIndex;
 
             _currentModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid,
-                RdmModelElementTarget.Device)
+                RdmModelElementTarget.RootDevice)
             {
                 PortId = PortDevice.PortId,
                 ManufacturerId = _currentDevice.ManufacturerId,
@@ -874,7 +874,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 {
                     var existingSubDeviceId =
                         new RdmModelElementId(PortDevice.RdmControllerDevice.Guid,
-                            RdmModelElementTarget.Device)
+                            RdmModelElementTarget.RootDevice)
                         {
                             ManufacturerId = _currentDevice.ManufacturerId,
                             DeviceId = _currentDevice.DeviceId,
@@ -902,7 +902,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 {
                     var existingSubDeviceId =
                         new RdmModelElementId(PortDevice.RdmControllerDevice.Guid,
-                            RdmModelElementTarget.Device)
+                            RdmModelElementTarget.RootDevice)
                         {
                             ManufacturerId = _currentDevice.ManufacturerId,
                             DeviceId = _currentDevice.DeviceId,

@@ -10,14 +10,11 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Model;
-using Torverex.Contracts.Logic;
 using Torverex.Contracts.Internal.Rdm;
-using Torverex.Base.Util;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.Logic.Args;
 using Torverex.Devices.Rdm.Logic.Scheduler.Tasks;
 using Torverex.Devices.Rdm.Model.AttributeDefinitions;
-using Torverex.Contracts.Logic.Rdm;
 
 namespace Torverex.Devices.Rdm.StateMachine
 {

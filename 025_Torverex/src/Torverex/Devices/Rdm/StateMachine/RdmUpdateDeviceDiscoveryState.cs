@@ -222,7 +222,7 @@ namespace Torverex.Devices.Rdm.StateMachine
         var lostSubdevices = new List<RdmIdentifier>();
         foreach (IRdmTopologyElementId id in deviceElement.ReadOnlyChildrenCollection.Keys)
         {
-          if (id.TargetModelElement == RdmModelElementTarget.Subdevice)
+          if (id.TargetModelElement == RdmModelElementTarget.SubDevice)
           {
             var subDeviceIdentifier = new RdmIdentifier(identifier.RdmUniqueId, id.SubDeviceIndex);
             lostSubdevices.Add(subDeviceIdentifier);
@@ -289,7 +289,7 @@ namespace Torverex.Devices.Rdm.StateMachine
         foreach (RdmTopologyElement subdeviceElement in deviceElement.ReadOnlyChildrenCollection.Values)
         {
           IRdmTopologyElementId id = subdeviceElement.Id;
-          if (id.TargetModelElement == RdmModelElementTarget.Subdevice && id.SubDeviceIndex.HasValue)
+          if (id.TargetModelElement == RdmModelElementTarget.SubDevice && id.SubDeviceIndex.HasValue)
           {
             _knownSubDeviceIndices.Enqueue(id.SubDeviceIndex.Value);
           }
@@ -339,7 +339,7 @@ namespace Torverex.Devices.Rdm.StateMachine
       }
 
       RdmModelElementId subDeviceModelId = id.ToRootDeviceModelElementId(PortDevice);
-      subDeviceModelId.TargetModelElement = RdmModelElementTarget.Subdevice;
+      subDeviceModelId.TargetModelElement = RdmModelElementTarget.SubDevice;
       subDeviceModelId.SubDeviceIndex = subDeviceIndex;
       return RdmModelManager.RunTimeModel.GetTopologyElement(subDeviceModelId) != null;
     }
@@ -381,7 +381,7 @@ namespace Torverex.Devices.Rdm.StateMachine
         foreach (RdmTopologyElement subdeviceInfo in topologyElement.ReadOnlyChildrenCollection.Values)
         {
           IRdmTopologyElementId subDeviceId = subdeviceInfo.Id;
-          if (subDeviceId.TargetModelElement == RdmModelElementTarget.Subdevice && subdeviceInfo.IsConnected)
+          if (subDeviceId.TargetModelElement == RdmModelElementTarget.SubDevice && subdeviceInfo.IsConnected)
           {
             subDeviceCount++;
             if (!subdeviceInfo.IsDiscoveredCompletely)
@@ -466,7 +466,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     /// </summary>
     private void RaiseRootDeviceDiscoveryCompleted()
     {
-      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.Device)
+      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.RootDevice)
       {
         PortId = PortDevice.PortId,
         ManufacturerId = _currentDevice.ManufacturerId,
@@ -481,7 +481,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     /// </summary>
     private void RaiseRootDeviceDiscoveryStarted()
     {
-      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.Device)
+      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.RootDevice)
       {
         PortId = PortDevice.PortId,
         ManufacturerId = _currentDevice.ManufacturerId,
@@ -496,7 +496,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     /// </summary>
     private void RaiseRdmSubDeviceDiscoveryStarted(ushort subDeviceIndex)
     {
-      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.Subdevice)
+      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.SubDevice)
       {
         PortId = PortDevice.PortId,
         ManufacturerId = _currentDevice.ManufacturerId,
@@ -512,7 +512,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     /// </summary>
     private void RaiseSubDeviceDiscoveryCompleted(ushort subDeviceIndex)
     {
-      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.Subdevice)
+      var deviceModelElementId = new RdmModelElementId(PortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.SubDevice)
       {
         PortId = PortDevice.PortId,
         ManufacturerId = _currentDevice.ManufacturerId,

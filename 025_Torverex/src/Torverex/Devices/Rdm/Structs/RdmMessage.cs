@@ -35,5 +35,7 @@ namespace Torverex.Devices.Rdm.Structs
 		public byte PDL;
 
 		public int PayloadLength => PDL;
+
+		public int PdlSize => PDL;
 	}
 }

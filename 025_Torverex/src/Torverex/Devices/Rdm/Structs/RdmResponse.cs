@@ -24,6 +24,8 @@ namespace Torverex.Devices.Rdm.Structs
 
 		public int PayloadLength => PayloadBytes.Length;
 
+		public int PdlSize => PayloadBytes.Length;
+
 		public ushort SourcePort { get; }
 
 		/// <summary>

@@ -23,7 +23,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, System.Guid id, object designTimeObjectIdentificator)
         {
-            return new RuntimeMediaImageEffect(owner, id, this.BufferManager, this.mediaManager, designTimeObjectIdentificator);
+            return new MediaImageEffectImpl(owner, id, this.BufferManager, this.mediaManager, designTimeObjectIdentificator);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
         {
-            return new RunningTextEffect(owner, id, BufferManager, designTimeObjectIdentificator);
+            return new RunningTextEffectImpl(owner, id, BufferManager, designTimeObjectIdentificator);
         }
     }
 }

@@ -136,7 +136,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
             // until then.
             _velocity = 1;
             _chainPaddingFactor = 1;
-            _renderMode = RunningTextRenderModes.Alternate;
+            _renderMode = RunningTextRenderModes.Single;
             _alignment = RunningTextAlignment.Center;
             _textResolution = 72;
             _relativeRenderWidth = 1;
@@ -322,7 +322,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
             int currentXOffset;
             // Chain mode wraps every width plus gap; the other mode runs a period of 2*height +
             // width starting at +height, so the text enters and leaves the visible height fully.
-            if (_renderMode == RunningTextRenderModes.Chain)
+            if (_renderMode == RunningTextRenderModes.Chained)
                 currentXOffset = -xOffset % (renderedTextWidth + chainSpace);
             else
                 currentXOffset = (height - (xOffset % (2 * height + renderedTextWidth)));
@@ -337,7 +337,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
                     {
                         fixed (int* mappingY = &mappingOffsetY[startChannel])
                         {
-                            if (_renderMode == RunningTextRenderModes.Chain)
+                            if (_renderMode == RunningTextRenderModes.Chained)
                             {
                                 for (int i = 0, len = resultBuffer.Length; i < len; i++)
                                 {

@@ -5,17 +5,16 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
 	using Torverex.Content.Model.RgbwEffects.BlendMethods;
 	using Torverex.Contracts.Internal.Utils;
 	using Torverex.Scripting.Compatibility;
-	using ValueBlenderDelegate=Torverex.OldRenderEngine.Effects.Engine.ValueBlenderDelegate<Torverex.Scripting.Compatibility.RgbwColor>;
 
 	/// <summary>
 	/// Implementation for the dodge blend method effect
 	/// </summary>
-	public sealed class RgbwDodgeRgbwBlendMethodImpl : RuntimeContentObject, IColorValueBlender<RgbwColor>
+	public sealed class RgbwDodgeRgbwBlendMethodImpl : RuntimeContentObject, IBlendMethod<RgbwColor>
 	{
 		/// <summary>
 		/// Factory for the method.
 		/// </summary>
-		public static readonly ContentObjectFactory Factory = new DodgeRgbwBlendMethodImplFactory();
+		public static readonly ContentObjectFactory Factory = new RgbwDodgeRgbwBlendMethodFactory();
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="RgbwDodgeRgbwBlendMethodImpl"/> class.

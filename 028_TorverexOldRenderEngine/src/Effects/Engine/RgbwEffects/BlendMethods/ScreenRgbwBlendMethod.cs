@@ -5,12 +5,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
 	using Torverex.Content.Model.RgbwEffects.BlendMethods;
 	using Torverex.Contracts.Internal.Utils;
 	using Torverex.Scripting.Compatibility;
-	using ValueBlenderDelegate=Torverex.OldRenderEngine.Effects.Engine.ValueBlenderDelegate<Torverex.Scripting.Compatibility.RgbwColor>;
 
 	/// <summary>
 	/// Implementation for the screen blend method effect
 	/// </summary>
-	public sealed class ScreenRgbwBlendMethodImpl : RuntimeContentObject, IColorValueBlender<RgbwColor>
+	public sealed class ScreenRgbwBlendMethodImpl : RuntimeContentObject, IBlendMethod<RgbwColor>
 	{
 		/// <summary>
 		/// Factory for the method.

@@ -5,12 +5,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
 	using Torverex.Content.Model.RgbwEffects.BlendMethods;
 	using Torverex.Contracts.Internal.Utils;
 	using Torverex.Scripting.Compatibility;
-	using ValueBlenderDelegate=Torverex.OldRenderEngine.Effects.Engine.ValueBlenderDelegate<Torverex.Scripting.Compatibility.RgbwColor>;
 
 	/// <summary>
 	/// Implementation for the white only blend method effect
 	/// </summary>
-	public class WhiteOnlyBlendMethodImpl : RuntimeContentObject, IColorValueBlender<RgbwColor>
+	public class WhiteOnlyBlendMethodImpl : RuntimeContentObject, IBlendMethod<RgbwColor>
 	{
 		/// <summary>
 		/// Factory for the method.

@@ -5,6 +5,7 @@ using Torverex.Content.Model.RgbwEffects.Effects;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects;
+using Torverex.OldRenderEngine.Effects.Engine;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects

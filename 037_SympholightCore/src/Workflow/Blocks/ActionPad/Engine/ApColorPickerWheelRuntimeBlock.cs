@@ -9,7 +9,6 @@ using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Scripting.Compatibility;
 using SympholightCore.ActionPad;
-using SympholightCore.AppLevelCode.Globals;
 using SympholightCore.Workflow.Blocks.ActionPad.Model;
 using SympholightCore.Workflow.Blocks.ContentModel.Engine;
 using SympholightCore.Workflow.Engine;

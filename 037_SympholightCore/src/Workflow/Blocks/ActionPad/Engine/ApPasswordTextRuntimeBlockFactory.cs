@@ -1,8 +1,6 @@
 using System;
 using Torverex.Base.Logging;
-using Torverex.Base.ShowManagement;
 using Torverex.Base.Timing;
-using Torverex.Content.Engine;
 using SympholightCore.Workflow.Blocks.ActionPad.Model;
 using Torverex.Contracts.Internal.Engine;
 using SympholightCore.Workflow.Engine;

@@ -9,9 +9,6 @@ using SympholightCore.Workflow.Blocks.ContentModel.Engine;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Descriptors.Blocks.UIControl;
-using SympholightCore.Workflow.Model.Descriptors.Ports;
-using SympholightCore.Workflow.Model.Descriptors.Properties;
 
 namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 {

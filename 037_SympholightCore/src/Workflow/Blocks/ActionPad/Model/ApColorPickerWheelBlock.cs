@@ -4,6 +4,7 @@ using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 {

@@ -1,8 +1,6 @@
-using Torverex.Contracts.BaseModel.DataTypes;
 using System;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.RuntimeValues;
 
 namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 {

@@ -1,9 +1,7 @@
-using Torverex.Contracts.BaseModel.DataTypes;
 using System;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.RuntimeValues;
 
 namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 {

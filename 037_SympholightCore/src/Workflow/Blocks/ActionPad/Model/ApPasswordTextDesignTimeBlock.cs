@@ -1,4 +1,3 @@
-using Torverex.Contracts.BaseModel.DataTypes;
 using System;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;

@@ -1,9 +1,8 @@
-using Torverex.Contracts.BaseModel.DataTypes;
 using System;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.RuntimeValues;
+using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 {

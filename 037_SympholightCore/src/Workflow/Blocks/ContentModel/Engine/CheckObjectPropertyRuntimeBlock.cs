@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Common;
 using SympholightCore.Workflow.Blocks.Data;
-using SympholightCore.Workflow.Blocks.Data.Engine;
 using SympholightCore.Workflow.Blocks.ContentModel.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;

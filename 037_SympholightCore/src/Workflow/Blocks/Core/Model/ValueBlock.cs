@@ -1,9 +1,11 @@
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
+using SympholightCore.Workflow.Model.Blocks;
+using SympholightCore.Workflow.Model.Blocks;
 
 
-namespace SympholightCore.Workflow.Blocks.Core.Model
+namespace SympholightCore.Workflow.Blocks.Misc.Model
 {
     /// <summary>
     /// A block that holds a value of one of the supported types, with optional persistence.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Torverex.Base.Contracts;
 using Torverex.Base.Utils;
 using Torverex.Dali;
 using Torverex.Devices.Contracts.Internal.Configuration;

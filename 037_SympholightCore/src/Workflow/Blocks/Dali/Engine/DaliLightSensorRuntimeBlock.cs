@@ -4,7 +4,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
-using Torverex.Devices.Contracts.Internal.Device;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.Dali;
 using SympholightCore.DaliSL;

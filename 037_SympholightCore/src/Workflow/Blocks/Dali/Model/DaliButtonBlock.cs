@@ -1,4 +1,3 @@
-using Torverex.Sympholight.Scripting.Types;
 using SympholightCore.Properties;
 using SympholightCore.Workflow.Blocks.Interfaces.Model;
 using SympholightCore.Workflow.Blocks.Misc.Model;

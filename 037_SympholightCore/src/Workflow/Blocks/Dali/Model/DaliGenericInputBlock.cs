@@ -1,4 +1,3 @@
-using Torverex.Sympholight.Scripting.Types;
 using SympholightCore.Properties;
 using SympholightCore.Workflow.Blocks.Interfaces.Model;
 using SympholightCore.Workflow.Blocks.Misc.Model;
@@ -12,7 +11,6 @@ using System.Windows;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using SympholightCore.Workflow.Blocks.OldRenderEngine.Model;
 
 namespace SympholightCore.Workflow.Blocks.Dali.Model
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SympholightCore.Workflow.Blocks.Other.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
 

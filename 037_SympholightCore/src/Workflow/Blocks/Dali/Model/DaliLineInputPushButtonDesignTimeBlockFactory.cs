@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SympholightCore.DaliSL;
-using SympholightCore.Workflow.Blocks.Other.Model.Targets;
 using SympholightCore.Workflow.Model;
 
 namespace SympholightCore.Workflow.Blocks.Dali.Model

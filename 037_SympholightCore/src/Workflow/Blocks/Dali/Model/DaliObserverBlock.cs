@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torverex.Base.Data;
-using Torverex.Base.Extensions;
 using Torverex.Devices.Interfaces.Dali;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;

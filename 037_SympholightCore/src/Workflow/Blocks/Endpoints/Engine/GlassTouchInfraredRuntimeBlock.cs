@@ -1,6 +1,5 @@
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.EBus;
-using Torverex.Devices.Contracts.Internal.Interfaces.Windows;
 using SympholightCore.Workflow.Blocks.Endpoints.Model;
 using SympholightCore.Workflow.Blocks.Interfaces.Engine;
 using SympholightCore.Workflow.Engine;

@@ -6,7 +6,6 @@ using Torverex.Devices.Interfaces;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using Torverex.Devices.Contracts.Internal.Utils;
 
 namespace SympholightCore.Workflow.Blocks.Endpoints.Engine
 {

@@ -1,5 +1,3 @@
-using Torverex.Devices.Dynamic.Attributes;
-using Torverex.Globalization;
 using SympholightCore.Workflow.Blocks.Interfaces.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;

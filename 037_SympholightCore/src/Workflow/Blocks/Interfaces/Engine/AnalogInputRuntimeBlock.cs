@@ -7,7 +7,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 using Torverex.Devices.Interfaces;
-using SympholightCore.Logging;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;

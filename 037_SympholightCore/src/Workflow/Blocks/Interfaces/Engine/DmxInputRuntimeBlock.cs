@@ -9,6 +9,7 @@ using Torverex.Devices.Interfaces;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
+using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 {

@@ -1,4 +1,3 @@
-using Torverex.Base.Core;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;

@@ -11,7 +11,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using Torverex.Devices.Contracts.Internal.Physical;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;

@@ -4,8 +4,6 @@ using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using Torverex.Devices.Misc.Implementation;
-using SympholightCore.Content;
 using SympholightCore.Workflow.Blocks.Interfaces.Model;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torverex.Contracts.Internal.Devices.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Contracts.Internal.Configuration;
@@ -10,7 +9,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.DigitalInput.Topology;
-using SympholightCore.Workflow.Blocks.Interfaces.Model.Manufactured;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Persistence;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Torverex.Contracts.Internal.Devices.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Contracts.Internal.Configuration;

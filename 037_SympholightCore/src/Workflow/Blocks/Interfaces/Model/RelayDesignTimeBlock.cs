@@ -4,7 +4,6 @@ using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using SympholightCore.Workflow.Persistence;
-using Torverex.Utils;
 using System.Collections.Generic;
 using Torverex.Devices.Interfaces.Relay.Topology;
 using System.Linq;

@@ -85,20 +85,20 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 			// The identifier is the persisted key and stays as written; changing its spelling
 			// would break lookups against it.
 			PropertyRingBufferSize = new Int64BlockPropertyDescriptor(
-				 identifier: "RingBufferSiize",
-				 displayName: "Buffer Size In Bytes",
+				 id: "RingBufferSiize",
+				 name: "Buffer Size In Bytes",
 				 defaultValue: 40000,
 				 access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
-				 toolTip: "The size of the intermediate buffer in bytes. This intermediate buffer is used if the hardware is currently not available.",
-				 designTimePropertyCategory: "Send Buffer");
+				 description: "The size of the intermediate buffer in bytes. This intermediate buffer is used if the hardware is currently not available.",
+				 category: "Send Buffer");
 
 			PropertyEnableBuffer = new BoolBlockPropertyDescriptor(
-				identifier: "EnableBuffering",
-				displayName: "Enable Buffering",
+				id: "EnableBuffering",
+				name: "Enable Buffering",
 				defaultValue: false,
 				access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
-				toolTip: "Turns buffering of data on/off if hardware is currently not available.",
-				designTimePropertyCategory: "Send Buffer"
+				description: "Turns buffering of data on/off if hardware is currently not available.",
+				category: "Send Buffer"
 				);
             
             ClearBuffer = new EventInPortDescriptor(

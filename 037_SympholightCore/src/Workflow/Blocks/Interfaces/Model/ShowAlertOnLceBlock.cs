@@ -4,15 +4,12 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
-using Torverex.Devices.Contracts.Internal.Interfaces.PixelMatrix;
 using Torverex.Devices.Interfaces;
-using SympholightCore.Logging;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Engine;
 
 namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 {

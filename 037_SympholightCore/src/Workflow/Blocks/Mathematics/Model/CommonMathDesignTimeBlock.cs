@@ -8,7 +8,6 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Model
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.Descriptors;
     using SympholightCore.Workflow.Model.DataTypes;
-    using SympholightCore.Workflow.Model.QueryManager;
 
     using SympholightCore.Workflow.Blocks.Mathematics.Engine;
 

@@ -2,7 +2,6 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Model
 {
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.DataTypes;
-    using SympholightCore.Workflow.Model.QueryManager;
 
     using SympholightCore.Workflow.Blocks.Misc.Model;
     using SympholightCore.Workflow.Model.Descriptors;

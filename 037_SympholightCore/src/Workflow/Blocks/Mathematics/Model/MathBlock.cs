@@ -10,7 +10,6 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Model
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.DataTypes;
     using SympholightCore.Workflow.Model.Descriptors;
-    using SympholightCore.Workflow.Model.QueryManager;
 
     /// <summary>
     /// Type definition and formula validation for the free-formula math block, whose inputs are

@@ -6,7 +6,6 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Model
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.DataTypes;
     using SympholightCore.Workflow.Model.Descriptors;
-    using SympholightCore.Workflow.Model.QueryManager;
 
     /// <summary>
     /// Design-time block for the formula block; keeps one input per formula variable and updates

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
+using SympholightCore.Workflow.Model;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Engine
 {

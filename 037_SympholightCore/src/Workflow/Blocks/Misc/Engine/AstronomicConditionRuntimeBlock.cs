@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
+using SympholightCore.Workflow.Model;
 using Torverex.Base.Utils;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Engine
@@ -20,7 +21,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             INotifyInitialized notifyInitialized,
             Guid blockId,
             object designTimeBlockIdentifier,
-            AppConfiguration.DateTimeProvider dateTimeProvider,
+            DateTimeProvider dateTimeProvider,
             WorkflowScheduleModes scheduleMode,
             Guid scheduleInstance)
             : base(owner, notifyInitialized, AstronomicConditionBlock.Type, blockId, designTimeBlockIdentifier, scheduleMode, scheduleInstance, dateTimeProvider)

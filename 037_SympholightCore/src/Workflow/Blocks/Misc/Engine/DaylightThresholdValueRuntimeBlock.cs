@@ -1,6 +1,5 @@
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
-using Torverex.Data;
 using Torverex.OldRenderEngine.Engine.Core;
 using log4net;
 using SympholightCore.Workflow.Blocks.Data;

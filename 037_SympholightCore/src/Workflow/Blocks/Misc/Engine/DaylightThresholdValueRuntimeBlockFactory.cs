@@ -1,5 +1,4 @@
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
-using Torverex.Data;
 using Torverex.OldRenderEngine.Engine.Core;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;

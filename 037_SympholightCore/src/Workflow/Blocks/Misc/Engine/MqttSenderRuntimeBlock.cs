@@ -5,12 +5,10 @@ using Torverex.Base;
 using Torverex.Base.Protection;
 using Torverex.Base.Utils;
 using Torverex.DistributedData.NetFramework;
-using Torverex.Events;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Types;
 using System;
 using System.Globalization;
 

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torverex.Base.Utils;
-using Torverex.Events;
-using SympholightCore.ConfigureDirectory.Directory;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Types;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Engine
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Mail;
 using System.Security;
 using System.Threading;
 
-using Torverex.Base.Diagnostics;
 using Torverex.Base.Net;
 
 using SympholightCore.Workflow.Blocks.Misc.Model;

@@ -5,6 +5,7 @@ using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
+using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Engine
 {

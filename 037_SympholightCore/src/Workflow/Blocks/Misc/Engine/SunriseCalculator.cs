@@ -879,6 +879,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 }
             }
 
+            // On Linux the system zones carry IANA ids; the stored Windows name is converted.
+            if (result == null && standardName != null)
+            {
+                TimeZoneInfo.TryFindSystemTimeZoneById(standardName, out result);
+            }
+
             return result;
         }
     }

@@ -77,7 +77,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             _trigger = (RuntimeEventOutPort)GetPort(TimeTriggerBlock.Trigger);
             _nextEventDateTime = GetPort(TimeTriggerBlock.NextEventDateTime) as RuntimeObjectDataPort;
 
-            _propertyPeriod = GetProperty<Period, Period>(TimeConfigurableBlock.PropertyPeriod);
+            _propertyPeriod = (EnumRuntimeBlockProperty<Period>)GetProperty(TimeConfigurableBlock.PropertyPeriod);
             _propertySpecificDate = (DateTimeRuntimeBlockProperty)GetProperty(TimeConfigurableBlock.PropertySpecificDate);
             _propertyDayPeriod = (Int64RuntimeBlockProperty)GetProperty(TimeConfigurableBlock.PropertyDayPeriod);
             _propertyDayPeriodStart = (DateTimeRuntimeBlockProperty)GetProperty(TimeConfigurableBlock.PropertyDayPeriodStart);

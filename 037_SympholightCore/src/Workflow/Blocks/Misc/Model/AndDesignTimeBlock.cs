@@ -39,7 +39,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 			else if( property.Descriptor == AndBlock.PropertyInvertOutput )
 			{
 				Boolean invert = (Boolean)property.Value;
-				IDesignTimeBlockPort outPort = GetPort(AndBlock.Output);
+				IDesignTimePort outPort = GetPort(AndBlock.Output);
 				// The prefix only marks the output as inverted; the inversion itself is a
 				// property.
 				outPort.Prefix = invert ? "Inverted" : String.Empty;

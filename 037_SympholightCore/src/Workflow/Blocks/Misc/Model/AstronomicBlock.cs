@@ -17,7 +17,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         /// The first argument is the property's identifier. The second is its label, then its
         /// default value, its access and its description.
         /// </summary>
-        public static readonly EnumBlockPropertyDescriptor<AstronomicEvent> PropertyAstronomicEvent = new EnumBlockPropertyDescriptor<AstronomicEvent>("AstronomicEvent", "Astronomic Event", AstronomicEvent.CivilDawn, WorkflowPropertyAccess.FullAccess, "Astronomic Event Property");
+        public static readonly EnumBlockPropertyDescriptor<AstronomicEvent> PropertyAstronomicEvent = new EnumBlockPropertyDescriptor<AstronomicEvent>("AstronomicEvent", "Astronomic Event", AstronomicEvent.TwilightAm, WorkflowPropertyAccess.FullAccess, "Astronomic Event Property");
         public static readonly EnumBlockPropertyDescriptor<Twilight> PropertyTwilight = new EnumBlockPropertyDescriptor<Twilight>("Twilight", "Twilight", Twilight.Civil, WorkflowPropertyAccess.FullAccess, "Twilight Type");
         public static readonly StringBlockPropertyDescriptor PropertyLocationName = new StringBlockPropertyDescriptor("LocationName", "Location Name", "Berlin", WorkflowPropertyAccess.FullAccess, "Name of the City");
         public static readonly StringBlockPropertyDescriptor PropertyLocationCountry = new StringBlockPropertyDescriptor("LocationCountry", "Location Country", "GERMANY", WorkflowPropertyAccess.FullAccess, "Name of the Country");

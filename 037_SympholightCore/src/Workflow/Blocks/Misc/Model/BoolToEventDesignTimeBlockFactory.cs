@@ -13,14 +13,14 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
             category: "Data",
-            displayName: "State To Event",
-            sortIndex: 30,
-            imageIndex: 4,
-            typeListName: string.Empty,
-            description: "Use this block to convert bool values to events.",
-            create: true,
-            edit: true,
-            deleteMe: false);
+            subCategory: "State To Event",
+            categorySortOder: 30,
+            blockSortOrder: 4,
+            itemDisplayName: string.Empty,
+            tooltipText: "Use this block to convert bool values to events.",
+            isVisible: true,
+            showCheckBoxOnLeafItem: true,
+            showSubHeaderOnlyInTemplateMode: false);
 
         /// <summary>
         /// Static instance of this class.

@@ -75,7 +75,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             PropertyCompareOperator = new EnumBlockPropertyDescriptor<CompareOperator>(
                 "Compare Operator", "Compare Operator",
                 defaultValue: CompareOperator.Equals,
-                propertyAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "The Operator the block needs to compare the 2 values.",
                 category: null);
 

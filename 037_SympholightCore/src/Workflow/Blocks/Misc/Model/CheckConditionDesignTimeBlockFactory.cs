@@ -24,14 +24,14 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
             category: "Condition",
-            displayName: "Compare Condition",
-            sortIndex: 50,
-            imageIndex: 6,
-            typeListName: string.Empty,
-            description: "Use this block to compare to values with each other.",
-            create: true,
-            edit: true,
-            deleteMe: false);
+            subCategory: "Compare Condition",
+            categorySortOder: 50,
+            blockSortOrder: 6,
+            itemDisplayName: string.Empty,
+            tooltipText: "Use this block to compare to values with each other.",
+            isVisible: true,
+            showCheckBoxOnLeafItem: true,
+            showSubHeaderOnlyInTemplateMode: false);
 
         /// <summary>
         /// Static instance of this class.

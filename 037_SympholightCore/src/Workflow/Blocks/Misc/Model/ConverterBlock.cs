@@ -212,10 +212,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                      AllowedPortModes.Passive,
                      null, 1, 1),
                 new StringBlockPropertyDescriptor(
-                     identifier: "Localization",
-                     displayName: "Localization",
+                     id: "Localization",
+                     name: "Localization",
                      defaultValue: "",
-                     propertyAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                     access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                      description: "Localization:\n" +
                      "This is used for converting to use a special localization. If empty so we use the current system localization.\n" +
                      _formatLocalization,
@@ -284,37 +284,37 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // Input and output both default to the string type. Because of this, a new block
             // starts as a string-to-string conversion.
             InputPortTypes = new StringBlockPropertyDescriptor(
-                 identifier: "InputPortTypes",
-                 displayName: "Data Type",
+                 id: "InputPortTypes",
+                 name: "Data Type",
                  defaultValue: StringDataType.Instance.Name,
-                 propertyAccess: WorkflowPropertyAccess.DesignTimeOnly,
+                 access: WorkflowPropertyAccess.DesignTimeOnly,
                  description: "The type to convert from.",
                  category: "Input Port");
 
             // Unlike the input type, the output type can still be read at run time.
             OutputPortTypes = new StringBlockPropertyDescriptor(
-                 identifier: "OutputPortTypes",
-                 displayName: "Data Type",
+                 id: "OutputPortTypes",
+                 name: "Data Type",
                  defaultValue: StringDataType.Instance.Name,
-                 propertyAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                 access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                  description: "The type to convert to.",
                  category: "Output Port");
 
             // This setting only affects parsing of strings into DateTime.
             InputDateOrder = new EnumBlockPropertyDescriptor<AvailableDateOrders>(
-                 identifier: "InputDateOrder",
-                 displayName: "Input Date Order",
+                 id: "InputDateOrder",
+                 name: "Input Date Order",
                  defaultValue: AvailableDateOrders.DayMonthYear,
-                 propertyAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                 access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                  description: $"The order in which the date is expected. It's either Day/Month/Year, Month/Day/Year or Year/Month/Day.",
                  category: "String to DateTime Conversion");
 
             // Full access means the rounding rule can also be changed at run time.
             MathRoundingRules = new EnumBlockPropertyDescriptor<RoundingRules>(
-                 identifier: "Rounding",
-                 displayName: "Rounding Rule",
+                 id: "Rounding",
+                 name: "Rounding Rule",
                  defaultValue: RoundingRules.Round,
-                 propertyAccess: WorkflowPropertyAccess.FullAccess,
+                 access: WorkflowPropertyAccess.FullAccess,
                  description: "Round:\t\t x.0 - x.49 -> x \n" +
                  "Round:\t\t x.5 - x.99 -> x+1 \n" +
                  "RoundDown:\t x.x -> x \n" +
@@ -323,10 +323,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             // An empty default means no custom format string is applied.
             DateTimeFormat = new StringBlockPropertyDescriptor(
-                 identifier: "DateTimeFormat",
-                 displayName: "Format",
+                 id: "DateTimeFormat",
+                 name: "Format",
                  defaultValue: "",
-                 propertyAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                 access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                  description: $"Format Individual:\n" +
                  "This is used for converting from DateTime to String.\n" +
                  _formatCommands,

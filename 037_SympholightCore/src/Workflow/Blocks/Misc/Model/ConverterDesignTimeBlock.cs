@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using SympholightCore.Workflow.Model;
-using SympholightCore.Workflow.Module;
 using SympholightCore.Workflow.Persistence;
+using SympholightCore.Workflow.Model.DataTypes;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model
 {

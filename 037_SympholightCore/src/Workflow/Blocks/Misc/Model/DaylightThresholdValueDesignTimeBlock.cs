@@ -1,5 +1,4 @@
 using System;
-using SympholightCore.Workflow.Blocks.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Persistence;
 

@@ -1,5 +1,4 @@
 using System;
-using SympholightCore.Workflow.Module;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Persistence;
 

@@ -1,6 +1,5 @@
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Internal;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model
 {

@@ -109,9 +109,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertySchedulingInterval = new DoubleBlockPropertyDescriptor(
                 "SchedulingInterval",
-                displayName: "Execution Interval",
-                initialValue: 60,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Execution Interval",
+                defaultValue: 60,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "The interval in seconds in which the block calculates its outputs. Minimum time is 0.1 seconds. Maximum is 86400 seconds which is the equivalent of one day.");
             // The range attribute takes IComparable boxes of type double. Both ends must be
             // doubles, which is why the upper bound is written 86400d, so they compare with the
@@ -124,9 +124,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyShowTwilightAmValueInDiagram = new BoolBlockPropertyDescriptor(
                 "ShowTwilightAmValueInDiagram",
-                displayName: "Show Twilight AM Value In Diagram",
-                initialValue: true,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Show Twilight AM Value In Diagram",
+                defaultValue: true,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             // The sun offsets and the diagram flags are hidden from the property grid and stored
             // design-time only. They shape the curve editor's display and do not reach the
             // runtime.
@@ -134,51 +134,51 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyShowSunriseValueInDiagram = new BoolBlockPropertyDescriptor(
                 "ShowSunriseValueInDiagram",
-                displayName: "Show Sunrise Value In Diagram",
-                initialValue: true,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Show Sunrise Value In Diagram",
+                defaultValue: true,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertyShowSunriseValueInDiagram.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyShowSunsetValueInDiagram = new BoolBlockPropertyDescriptor(
                 "ShowSunsetValueInDiagram",
-                displayName: "Show Sunset Value In Diagram",
-                initialValue: true,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Show Sunset Value In Diagram",
+                defaultValue: true,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertyShowSunsetValueInDiagram.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyShowTwilightPmValueInDiagram = new BoolBlockPropertyDescriptor(
                 "ShowTwilightPmValueInDiagram",
-                displayName: "Show Twilight PM Value In Diagram",
-                initialValue: true,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Show Twilight PM Value In Diagram",
+                defaultValue: true,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertyShowTwilightPmValueInDiagram.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyTwilightAmOffset = new Int64BlockPropertyDescriptor(
                 "TwilightAmOffset",
-                displayName: "Twilight AM Offset",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Twilight AM Offset",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertyTwilightAmOffset.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertySunriseOffset = new Int64BlockPropertyDescriptor(
                 "SunriseOffset",
-                displayName: "Sunrise Offset",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Sunrise Offset",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertySunriseOffset.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertySunsetOffset = new Int64BlockPropertyDescriptor(
                 "SunsetOffset",
-                displayName: "Sunset Offset",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Sunset Offset",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertySunsetOffset.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyTwilightPmOffset = new Int64BlockPropertyDescriptor(
                 "TwilightPmOffset",
-                displayName: "Twilight PM Offset",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeOnly);
+                name: "Twilight PM Offset",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.DesignTimeOnly);
             PropertyTwilightPmOffset.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             #endregion
@@ -189,16 +189,16 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // ColorTemperature out port.
             PropertyMinColorTemperature = new Int64BlockPropertyDescriptor(
                 "MinColorTemperature",
-                displayName: "Min Color Temperature",
-                initialValue: 2700,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
+                name: "Min Color Temperature",
+                defaultValue: 2700,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
             PropertyMinColorTemperature.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyMaxColorTemperature = new Int64BlockPropertyDescriptor(
                 "MaxColorTemperature",
-                displayName: "Max Color Temperature",
-                initialValue: 6500,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
+                name: "Max Color Temperature",
+                defaultValue: 6500,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
             PropertyMaxColorTemperature.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyColorTemperatureLineColor = new ProPhotoColorBlockPropertyDescriptor(
@@ -222,16 +222,16 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyMinIntensity = new DoubleBlockPropertyDescriptor(
                 "MinIntensity",
-                displayName: "Min Intensity",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
+                name: "Min Intensity",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
             PropertyMinIntensity.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             PropertyMaxIntensity = new DoubleBlockPropertyDescriptor(
                 "MaxIntensity",
-                displayName: "Max Intensity",
-                initialValue: 100,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
+                name: "Max Intensity",
+                defaultValue: 100,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
             PropertyMaxIntensity.AddAttributes(new BlockPropertyPropertyGridVisibleAttribute(visible: false));
 
             // The identifier "ColorIntensityColor" is the stored key for this property. Renaming
@@ -257,9 +257,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyEnableLivePreview = new BoolBlockPropertyDescriptor(
                 "EnableLivePreview",
-                displayName: "Enable Live Preview",
-                initialValue: false,
-                allowedAccess: WorkflowPropertyAccess.FullAccess,
+                name: "Enable Live Preview",
+                defaultValue: false,
+                access: WorkflowPropertyAccess.FullAccess,
                 description: "Specifies whether the live preview of the current human centric lighting block configuration should be enabled or not."
             );
             // Live preview state is not serialized, so every loaded block starts with preview off
@@ -275,9 +275,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // enforces this here.
             PropertyPositionLivePreview = new DoubleBlockPropertyDescriptor(
                 "PositionLivePreview",
-                displayName: "Position Live Preview",
-                initialValue: 0,
-                allowedAccess: WorkflowPropertyAccess.FullAccess,
+                name: "Position Live Preview",
+                defaultValue: 0,
+                access: WorkflowPropertyAccess.FullAccess,
                 description: "Specifies the position on the timeline which will be live previewed. Specified range 0.0 - 1.0"
             );
             PropertyPositionLivePreview.AddAttributes(
@@ -288,9 +288,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyLivePreviewPlayerActive = new BoolBlockPropertyDescriptor(
                 "LivePreviewPlayerActive",
-                displayName: "Live Preview Player Active",
-                initialValue: false,
-                allowedAccess: WorkflowPropertyAccess.FullAccess,
+                name: "Live Preview Player Active",
+                defaultValue: false,
+                access: WorkflowPropertyAccess.FullAccess,
                 description: "Specifies whether the player for the live preview is active."
             );
             PropertyLivePreviewPlayerActive.AddAttributes(
@@ -301,9 +301,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyLivePreviewPlayerRoundtripTime = new DoubleBlockPropertyDescriptor(
                 "LivePreviewPlayerRoundtripTime",
-                displayName: "Live Preview Player Roundtrip Time",
-                initialValue: 10,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Live Preview Player Roundtrip Time",
+                defaultValue: 10,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "Specifies the roundtrip time for one live preview player loop.");
             PropertyLivePreviewPlayerRoundtripTime.AddAttributes(
                 new BlockPropertyPropertyGridVisibleAttribute(visible: false)
@@ -313,9 +313,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // range attribute is attached.
             PropertyLivePreviewExecutionIntervalTime = new DoubleBlockPropertyDescriptor(
                 "LivePreviewExecutionIntervalTime",
-                displayName: "Live Preview execution interval time in seconds",
-                initialValue: 0.2d,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Live Preview execution interval time in seconds",
+                defaultValue: 0.2d,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "Specifies the execution interval time in seconds.. Minimum time is 0.1 seconds.");
             PropertyLivePreviewExecutionIntervalTime.AddAttributes(
                 new BlockPropertyPropertyGridVisibleAttribute(visible: false)
@@ -323,9 +323,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyIsDaytimeLoop = new BoolBlockPropertyDescriptor(
                 "IsDaytimeLoop",
-                displayName: "Is Daytime Loop",
-                initialValue: false,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Is Daytime Loop",
+                defaultValue: false,
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "Specifies whether the live preview should run between sunrise and sunset (true) or over the whole day (false).");
             PropertyIsDaytimeLoop.AddAttributes(
                 new BlockPropertyPropertyGridVisibleAttribute(visible: false)
@@ -336,9 +336,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // date part stays fixed for the life of the process.
             PropertyPreviewStartTime = new DateTimeBlockPropertyDescriptor(
                 "PreviewStartTime",
-                displayName: "Preview Start Time",
-                initialValue: new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 8, 0, 0),
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Preview Start Time",
+                defaultValue: new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 8, 0, 0),
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "Specifies the start time of the live preview daytime loop.");
             PropertyPreviewStartTime.AddAttributes(
                 new BlockPropertyPropertyGridVisibleAttribute(visible: false)
@@ -346,9 +346,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             PropertyPreviewEndTime = new DateTimeBlockPropertyDescriptor(
                 "PreviewEndTime",
-                displayName: "Preview End Time",
-                initialValue: new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 20, 0, 0),
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                name: "Preview End Time",
+                defaultValue: new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 20, 0, 0),
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 description: "Specifies the end time of the live preview daytime loop.");
             PropertyPreviewEndTime.AddAttributes(
                 new BlockPropertyPropertyGridVisibleAttribute(visible: false)
@@ -524,7 +524,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 identifier,
                 displayName,
                 initialValue,
-                allowedAccess: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
+                access: WorkflowPropertyAccess.DesignTimeRuntimeReadable);
         }
 
         #endregion

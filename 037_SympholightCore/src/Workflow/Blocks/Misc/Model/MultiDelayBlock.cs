@@ -1,4 +1,5 @@
 using SympholightCore.Workflow.Model;
+using SympholightCore.Workflow.Model.Blocks;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using System;

@@ -5,7 +5,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
     using SympholightCore.Workflow.Blocks.ContentModel.Model;
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.Descriptors;
-    using SympholightCore.Workflow.Model.ModelValueTypes;
     using System;
 
     /// <summary>
@@ -76,10 +75,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             CurrentSequenceDisplayNameOut = new StringPortDescriptor(nameof(CurrentSequenceDisplayNameOut), "Display Name", PortDirection.Out, AllowedPortModes.Active);
 
             ContinueWithNextSequence = new InterchangeableInputDescriptor(new BoolPortDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", PortDirection.In, AllowedPortModes.Passive),
-                                                              new BoolBlockPropertyDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", false, desc: "Continue with the next sequence when the current sequence has finished", group: "Loop Configuration"),
+                                                              new BoolBlockPropertyDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", false, description: "Continue with the next sequence when the current sequence has finished", group: "Loop Configuration"),
                                                               InterchangeableInputType.Property);
             LoopMutexGroup = new InterchangeableInputDescriptor(new BoolPortDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", PortDirection.In, AllowedPortModes.Passive),
-                                                              new BoolBlockPropertyDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", false, desc: "Loop the entire mutex group when the last sequence has finished", group: "Loop Configuration"),
+                                                              new BoolBlockPropertyDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", false, description: "Loop the entire mutex group when the last sequence has finished", group: "Loop Configuration"),
                                                               InterchangeableInputType.Property);
 
             // Enable and IsEnabled come first so this block behaves like other deactivatable

@@ -4,7 +4,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.DataTypes;
     using SympholightCore.Workflow.Model.Descriptors;
-    using SympholightCore.Workflow.Model.ModelValueTypes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -31,15 +30,15 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // The default port 5984 matches the sender's default, so an unconfigured sender and
             // receiver pair up.
             PortInput = new InterchangeableInputDescriptor(new Int64PortDescriptor("Port", "Port", PortDirection.In, AllowedPortModes.Passive),
-                                                              new Int64BlockPropertyDescriptor("Port", "Port", 5984L, desc: "The port to receive from. Must be the same value as configured at the sender(s)."),
+                                                              new Int64BlockPropertyDescriptor("Port", "Port", 5984L, description: "The port to receive from. Must be the same value as configured at the sender(s)."),
                                                               InterchangeableInputType.Property);
-            EncryptionKey = new StringBlockPropertyDescriptor(nameof(EncryptionKey), "Encryption Key", string.Empty, desc: "A key to encrypt the transferred data. Sender and Receiver must use the same key for successful transfer. Leave empty to transfer the data unencrypted.");
+            EncryptionKey = new StringBlockPropertyDescriptor(nameof(EncryptionKey), "Encryption Key", string.Empty, description: "A key to encrypt the transferred data. Sender and Receiver must use the same key for successful transfer. Leave empty to transfer the data unencrypted.");
             // Entry format: "d:" or "e:" followed by the Base64 name. For example "d:X,e:Y"
             // declares one data port named by X and one event port named by Y.
-            ConfiguredPorts = new StringBlockPropertyDescriptor(nameof(ConfiguredPorts), nameof(ConfiguredPorts), string.Empty, desc: "A comma-separated list of ports to be created. Each entry starts with d: for data or e: for event. The port name follows Base64-encoded.");
+            ConfiguredPorts = new StringBlockPropertyDescriptor(nameof(ConfiguredPorts), nameof(ConfiguredPorts), string.Empty, description: "A comma-separated list of ports to be created. Each entry starts with d: for data or e: for event. The port name follows Base64-encoded.");
             // A non-empty group list multiplies the ports. Two groups and three port entries give
             // six ports.
-            ConfiguredGroups = new StringBlockPropertyDescriptor(nameof(ConfiguredGroups), nameof(ConfiguredGroups), string.Empty, desc: "A comma-separated list of groups to be created. The group name follows Base64-encoded. If not empty, each port is created for each specified group.");
+            ConfiguredGroups = new StringBlockPropertyDescriptor(nameof(ConfiguredGroups), nameof(ConfiguredGroups), string.Empty, description: "A comma-separated list of groups to be created. The group name follows Base64-encoded. If not empty, each port is created for each specified group.");
 
             var ports = new IPortDescriptor[] { DeactivatableBlock.Enable, DeactivatableBlock.IsEnabled };
             var inputs = new InterchangeableInputDescriptor[] { PortInput };

@@ -2,7 +2,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 {
     using SympholightCore.Workflow.Model;
     using SympholightCore.Workflow.Model.Descriptors;
-    using SympholightCore.Workflow.Model.ModelValueTypes;
     using System;
 
     /// <summary>
@@ -29,17 +28,17 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // Comma-separated addresses with no spaces. An empty value means broadcast, not
             // unicast.
             IpAddressInput = new InterchangeableInputDescriptor(new StringPortDescriptor("IpAddress", "Target IP Address(es)", PortDirection.In, AllowedPortModes.Passive),
-                                                                  new StringBlockPropertyDescriptor("IpAddress", "Target IP Address(es)", string.Empty, desc: "Set one or more (comma-separated without spaces) IP addresses here to unicast to these addresses. If empty, broadcast is used."),
+                                                                  new StringBlockPropertyDescriptor("IpAddress", "Target IP Address(es)", string.Empty, description: "Set one or more (comma-separated without spaces) IP addresses here to unicast to these addresses. If empty, broadcast is used."),
                                                                   InterchangeableInputType.Property);
             // Defaults to 5984, the same as the receiver. Both sides must use the same value for
             // the data to arrive.
             PortInput = new InterchangeableInputDescriptor(new Int64PortDescriptor("Port", "Port", PortDirection.In, AllowedPortModes.Passive),
-                                                              new Int64BlockPropertyDescriptor("Port", "Port", 5984L, desc: "The port to send to. Must be the same value as configured at the receiver(s) the data is intended for."),
+                                                              new Int64BlockPropertyDescriptor("Port", "Port", 5984L, description: "The port to send to. Must be the same value as configured at the receiver(s) the data is intended for."),
                                                               InterchangeableInputType.Property);
             // Must equal the receiver's key. Leaving both keys empty sends the data unencrypted.
-            EncryptionKey = new StringBlockPropertyDescriptor(nameof(EncryptionKey), "Encryption Key", string.Empty, desc: "A key to encrypt the transferred data. Sender and Receiver must use the same key for successful transfer. Leave empty to transfer the data unencrypted.");
-            ConfiguredPorts = new StringBlockPropertyDescriptor(nameof(ConfiguredPorts), nameof(ConfiguredPorts), string.Empty, desc: "A comma-separated list of ports to be created. Each entry starts with d: for data or e: for event. The port name follows Base64-encoded.");
-            ConfiguredGroups = new StringBlockPropertyDescriptor(nameof(ConfiguredGroups), nameof(ConfiguredGroups), string.Empty, desc: "A comma-separated list of groups to be created. The group name follows Base64-encoded. If not empty, each port is created for each specified group.");
+            EncryptionKey = new StringBlockPropertyDescriptor(nameof(EncryptionKey), "Encryption Key", string.Empty, description: "A key to encrypt the transferred data. Sender and Receiver must use the same key for successful transfer. Leave empty to transfer the data unencrypted.");
+            ConfiguredPorts = new StringBlockPropertyDescriptor(nameof(ConfiguredPorts), nameof(ConfiguredPorts), string.Empty, description: "A comma-separated list of ports to be created. Each entry starts with d: for data or e: for event. The port name follows Base64-encoded.");
+            ConfiguredGroups = new StringBlockPropertyDescriptor(nameof(ConfiguredGroups), nameof(ConfiguredGroups), string.Empty, description: "A comma-separated list of groups to be created. The group name follows Base64-encoded. If not empty, each port is created for each specified group.");
 
             // Only Enable and IsEnabled are declared here. Any further ports come from the hidden
             // list properties.

@@ -1,4 +1,3 @@
-using SympholightCore.Workflow.Blocks.Lights.DynamicLight.Model;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
 
@@ -54,11 +53,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // Marked as sub-block hoster; its inputs are added later as interchangeable inputs,
             // not as fixed port descriptors.
             Type = new BlockType(
-                targetId: "OrOperator",
+                identifier: "OrOperator",
                 displayName: "OR",
-                isSubBlockHoster: true,
-                portDescriptors: outputDescriptors,
-                propertyDescriptors: propertyDescriptors);
+                fetchAndPropagatePortValuesOnConnect: true,
+                ports: outputDescriptors,
+                properties: propertyDescriptors);
         }
     }
 

@@ -45,11 +45,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             Type = new BlockType
                 (
-                    targetId: "PeriodicTriggerBlock",
+                    identifier: "PeriodicTriggerBlock",
                     displayName: "Periodic Trigger",
-                    isSubBlockHoster: false,
-                    portDescriptors: outputDescriptors,
-                    propertyDescriptors: propertyDescriptors
+                    fetchAndPropagatePortValuesOnConnect: false,
+                    ports: outputDescriptors,
+                    properties: propertyDescriptors
                 );
 
             // Allowed range 0.1 s to 86400 s (60 * 60 * 24, one day), matching the property

@@ -180,12 +180,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             // Registered as "PIDController"; the display name differs from the target id.
             Type = new BlockType(
-                targetId: "PIDController",
+                identifier: "PIDController",
                 displayName: "Measure Compare Adjust (PID)",
-                isSubBlockHoster: false,
-                portDescriptors: outputDescriptors,
-                propertyDescriptors: propertyDescriptors,
-                interchangeableInputs: interchangeableInputDescriptors);
+                fetchAndPropagatePortValuesOnConnect: false,
+                ports: outputDescriptors,
+                properties: propertyDescriptors,
+                interchangableInputs: interchangeableInputDescriptors);
         }
     }
 }

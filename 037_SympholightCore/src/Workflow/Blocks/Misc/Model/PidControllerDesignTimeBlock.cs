@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Interfaces.Configuration;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model
 {
@@ -99,7 +98,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
 			if (interchangeableInput.InputDescriptor.Equals(PidControllerBlock.TargetLightLevel))
 			{
-				if (interchangeableInput.CurrentContentType == IndirectOutputValueType.LinkedValue)
+				if (interchangeableInput.CurrentContentType == InterchangeableInputType.Port)
 				{
 					// Keeps the value of the target level content just before its type changes
 					// away from a linked value.

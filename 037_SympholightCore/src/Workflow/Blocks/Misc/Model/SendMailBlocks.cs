@@ -4,7 +4,6 @@ using Torverex.Base.Utils;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Model.Trackers;
 using SympholightCore.Workflow.Persistence;
 using System;
 

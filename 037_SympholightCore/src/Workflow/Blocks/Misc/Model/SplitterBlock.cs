@@ -1,8 +1,6 @@
 using SympholightCore.Workflow.Model;
-using SympholightCore.Workflow.Model.Analysis;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
-using SympholightCore.Workflow.Tools.DesignTime.Adorners.Decorators;
 using System;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model

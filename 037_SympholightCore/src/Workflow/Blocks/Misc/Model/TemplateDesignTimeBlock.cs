@@ -347,7 +347,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             {
                 var port = source[i];
                 IPortDescriptor descriptor;
-                if (port.Type == PortType.Data)
+                if (port.Type == PortClass.DataPort)
                 {
                     var name = port.DisplayName;
                     if (name == null)

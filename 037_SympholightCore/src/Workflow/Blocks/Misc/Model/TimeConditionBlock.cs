@@ -4,7 +4,6 @@ using SympholightCore.Workflow.Blocks.Data;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.Descriptors;
 using SympholightCore.Workflow.Persistence;
-using SympholightCore.Workflow.Updates;
 using Torverex.Base.Utils;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model

@@ -7,6 +7,7 @@ using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using log4net;
 using System.Globalization;
+using SympholightCore.Workflow.Model.Blocks;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model
 {

@@ -45,12 +45,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         }
 
         /// <summary>
-        /// Only a Load update is compared; other callers reach this class through the created and
+        /// Only a project load update is compared; other callers reach this class through the created and
         /// deleted callbacks.
         /// </summary>
         protected override void LoadFromModel(UpdateCallerType callerType)
         {
-            if (callerType != UpdateCallerType.Load)
+            if (callerType != UpdateCallerType.ProjectLoader)
             {
                 return;
             }

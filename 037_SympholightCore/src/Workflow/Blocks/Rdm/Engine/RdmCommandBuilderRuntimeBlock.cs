@@ -8,7 +8,6 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
     using Torverex.Base.Data;
     using Torverex.Contracts.Internal.RdmCommand;
     using Torverex.Contracts.Rdm;
-    using Torverex.Devices.Interfaces.Rdm.Helpers;
     using SympholightCore.Workflow.Blocks.Rdm.Model;
     using SympholightCore.Workflow.Blocks.Rdm.PersistentCommand;
     using SympholightCore.Workflow.Engine;

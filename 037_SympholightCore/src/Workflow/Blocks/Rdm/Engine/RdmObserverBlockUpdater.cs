@@ -7,7 +7,6 @@ using System.Timers;
 using Torverex.Base.Collections;
 using Torverex.Base.Utils;
 using Torverex.Devices.Arrangement;
-using Torverex.Devices.Contracts.Internal.Arrangement;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Contracts.Internal.Rdm;
 using Torverex.Contracts.Internal.Rdm.Enum;

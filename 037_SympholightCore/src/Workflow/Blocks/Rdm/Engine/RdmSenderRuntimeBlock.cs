@@ -1,4 +1,3 @@
-using Torverex.Base.Log;
 using Torverex.Contracts.Rdm;
 using SympholightCore.Workflow.Blocks.Rdm.Model;
 using SympholightCore.Workflow.Engine;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Torverex.Base.Data;
 using Torverex.Base.Utils;
-using Torverex.Base.ValQual;
 using Torverex.Devices.Arrangement;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;

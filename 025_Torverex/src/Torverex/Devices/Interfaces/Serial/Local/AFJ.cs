@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Internal;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
@@ -35,10 +36,10 @@ namespace Torverex.Devices.Interfaces.Serial.Local
             return serialPortNames;
         }
 
-        private static ProductFamilyType CreateType(string identifier, string key,
+        private static SystemDeviceType CreateType(string identifier, string key,
                 string displayName, IEnumerable<AttributeDescriptorBase> attributes)
         {
-            var type = new ProductFamilyType(displayName, null, identifier, null, key, false, attributes, null);
+            var type = new SystemDeviceType(displayName, null, identifier, null, key, false, attributes, null);
 
             var busAttributes = new List<AttributeDescriptorBase>
                     {

@@ -104,7 +104,7 @@ namespace Torverex.Devices.Interfaces.Serial.Local
         internal void SetOnline( bool isOnline )
         {
             _isOnline = isOnline;
-            FireIsOnlineChanged( EventArgs.Empty );
+            OnIsOnlineChanged( EventArgs.Empty );
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Torverex.Devices.Interfaces.Serial.Local
         internal void SetAvailable( bool isAvailable )
         {
             _isAvailable = isAvailable;
-            FireIsAvailableChanged( EventArgs.Empty );
+            OnIsAvailableChanged( EventArgs.Empty );
         }
 
         internal void SetName( string name )
@@ -126,7 +126,7 @@ namespace Torverex.Devices.Interfaces.Serial.Local
             // visible name really changed. The event reports newName as the new value.
             if( previousName != Name )
             {
-                FireDeviceNameChanged( new Contracts.Internal.EventArgs.ValueChangedEventArgs<string>(
+                OnDeviceNameChanged( new Torverex.Contracts.Internal.EventArgs.ValueChangedEventArgs<string>(
                                            previousName, newName ) );
             }
         }

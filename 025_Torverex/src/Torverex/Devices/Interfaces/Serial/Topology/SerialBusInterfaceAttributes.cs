@@ -42,7 +42,7 @@ namespace Torverex.Devices.Interfaces.Serial.Topology
         /// Attribute descriptor for serial port name
         /// </summary>
         public static readonly StringAttributeDescriptor AttributePort =
-            new StringAttributeDescriptor("Port", AttributeDescriptions.SerialPort);
+            new StringAttributeDescriptor("Port", AttributeDescriptions.SerialPort, null);
 
         /// <summary>
         /// Attribute descriptor for serial port read timeout configuration

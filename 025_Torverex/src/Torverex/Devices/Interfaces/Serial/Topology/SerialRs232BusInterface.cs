@@ -11,6 +11,6 @@ namespace Torverex.Devices.Interfaces.Serial.Topology
         /// <summary>
         /// Bus interface type for RS 232
         /// </summary>
-        public static readonly IBusInterfaceType Type = new BusInterfaceType("SERIAL-RS232-V1.0");
+        public static readonly IBusInterfaceType Type = new BusInterfaceType("SERIAL-RS232-V1.0", null);
     }
 }

@@ -16,7 +16,7 @@ namespace Torverex.Devices.Interfaces.Serial.Topology
         #endregion
 
         #region Bus interface type
-        public static readonly IBusInterfaceType Type = new BusInterfaceType("SERIAL-Rs485-ENDPOINT");
+        public static readonly IBusInterfaceType Type = new BusInterfaceType("SERIAL-Rs485-ENDPOINT", null);
         #endregion
     }
 }

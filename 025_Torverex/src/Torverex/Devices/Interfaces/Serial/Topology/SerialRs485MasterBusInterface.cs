@@ -16,6 +16,6 @@ namespace Torverex.Devices.Interfaces.Serial.Topology
         /// <summary>
         /// Bus interface type for RS 485 master
         /// </summary>
-        public static readonly IBusInterfaceType Type = new BusInterfaceType(BusInterfaceTypeName);
+        public static readonly IBusInterfaceType Type = new BusInterfaceType(BusInterfaceTypeName, null);
     }
 }

@@ -122,7 +122,7 @@ namespace Torverex.Devices.Rdm.Client.Entity
                     PortId = port.PortId,
                     DeviceId = deviceIdValue,
                     ManufacturerId = manufacturerId,
-                    TargetModelElement = RdmModelElementTarget.Device
+                    TargetModelElement = RdmModelElementTarget.RootDevice
                 };
                 var deviceInfoElement = port.RdmControllerDevice.RdmManager.RdmModelManager.RunTimeModel
                     .GetTopologyElement(modelElementId)?.GetElement(LFD.K(4386));

@@ -12,11 +12,11 @@ namespace Torverex.Devices.Rdm.Logic.Args
     {
         private readonly RdmTopologyElement _element;
         private readonly RdmDeviceDiscoveryEventType _eventType;
-        private readonly A.NTY _port;
+        private readonly RdmPortDevice _port;
         private readonly DiscoveryType _discoveryType;
         private readonly bool _deviceWasLost;
 
-        internal RdmDeviceDiscoveryEventArgs(RdmTopologyElement element, A.NTY port, DiscoveryType discoveryType, RdmDeviceDiscoveryEventType eventType, bool deviceWasLost)
+        internal RdmDeviceDiscoveryEventArgs(RdmTopologyElement element, RdmPortDevice port, DiscoveryType discoveryType, RdmDeviceDiscoveryEventType eventType, bool deviceWasLost)
         {
             _element = element;
             _port = port;
@@ -39,7 +39,7 @@ namespace Torverex.Devices.Rdm.Logic.Args
         /// Port, discovery type and lost flag stay internal, so only Element and EventType reach
         /// outside subscribers.
         /// </summary>
-        internal A.NTY Port
+        internal RdmPortDevice Port
         {
             get { return _port; }
         }

@@ -9,16 +9,16 @@ namespace Torverex.Devices.Rdm.Logic.Args
     /// </summary>
     public class RdmDeviceLostEventArgs : EventArgs
     {
-        private readonly A.NTY _port;
+        private readonly RdmPortDevice _port;
         private readonly RdmIdentifier _identifier;
 
-        internal RdmDeviceLostEventArgs(RdmIdentifier identifier, A.NTY port)
+        internal RdmDeviceLostEventArgs(RdmIdentifier identifier, RdmPortDevice port)
         {
             _identifier = identifier;
             _port = port;
         }
 
-        internal A.NTY Port
+        internal RdmPortDevice Port
         {
             get { return _port; }
         }

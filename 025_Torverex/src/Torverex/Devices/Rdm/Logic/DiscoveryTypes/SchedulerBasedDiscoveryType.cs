@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Torverex.Devices.Rdm.Logic.Endpoints;
 using Torverex.Devices.Rdm.Logic.Scheduler;
 using Torverex.Devices.Rdm.Logic.Scheduler.Tasks;
-using Torverex.Devices.Rdm.ResponseHandler.DiscoveryResponseHandler;
 using Torverex.Devices.Rdm.StateMachine;
 
 namespace Torverex.Devices.Rdm.Logic.DiscoveryTypes

@@ -12,15 +12,18 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
     /// </summary>
     public interface IRdmRunTimeModel : IDisposable
     {
-        IReadOnlyList<IRdmTopologyElement> TopologyElements { get; }
-        /// <summary>
-        /// Must be called before the members that depend on the model manager or the accessor.
-        /// </summary>
-        void SetDependencies(RdmModelManager rdmModelManager, IRdmAccessor rdmAccessor);
-        IReadOnlyDictionary<IRdmTopologyElementId, RdmTopologyElement> ReadOnlyTopologyElementDictionary { get; }
+        System.Collections.ObjectModel.ReadOnlyDictionary<RdmModelElementId, RdmTopologyElement> ReadOnlyTopologyElementDictionary { get; }
         RdmModelManager ModelManager { get; }
 
-        RdmTopologyElement GetTopologyElement(IRdmTopologyElementId id);
+        event EventHandler<RdmModelTopologyElementChangedEventArgs> TopologyElementChanged;
+
+        event EventHandler<RdmModelElementChangedEventArgs> RdmElementChanged;
+
+        event EventHandler<RdmModelAttributeChangedEventArgs> RdmAttributeChanged;
+
+        event EventHandler<RdmSchedulerPriorityChangedEventArgs> PriorityChanged;
+
+        RdmTopologyElement GetTopologyElement(RdmModelElementId id);
 
         /// <summary>
         /// Returns a collection rather than one element, so for unknown IDs the result may be
@@ -33,9 +36,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
         /// </summary>
         ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id);
 
-        IRdmAttribute GetAttribute(IRdmAttributeId attributeId);
-
-        bool ContainsTopologyElement(IRdmTopologyElementId id);
+        bool ContainsTopologyElement(RdmModelElementId id);
 
         bool ContainsTopologyElement(RdmIdentifier id);
 
@@ -57,11 +58,6 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
         void Reset();
 
         void ClearForTopologyElement(RdmTopologyElement topologyElement);
-
-        /// <summary>
-        /// Raises the device-lost notification for the given ID.
-        /// </summary>
-        void RaiseRdmDeviceLost(IRdmTopologyElementId id);
 
         /// <summary>
         /// Returns IDs only; FindTopologyElements returns the elements for the same uid.

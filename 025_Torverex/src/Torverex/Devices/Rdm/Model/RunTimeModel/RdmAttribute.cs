@@ -139,7 +139,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
             // The model is notified outside the lock, with isConfirmed set to false.
             if (isUpdated)
             {
-                ((RdmRunTimeModel)RdmRunTimeModel).AttributeValueChanged(this, value, oldValue, false);
+                ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeChanged(this, oldValue, value, false);
             }
         }
 
@@ -189,7 +189,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 
             if (hasChanged)
             {
-                ((RdmRunTimeModel)RdmRunTimeModel).AttributeValueChanged(this, value, _previousValue, true);
+                ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeChanged(this, _previousValue, value, true);
                 _previousValue = value;
             }
         }

@@ -100,7 +100,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                 {
                     // The handler and the model notification run outside the lock.
                     OnAttributeConfirmed();
-                    ((RdmRunTimeModel)RdmRunTimeModel).RdmConfirmed(this);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeConfirmed(this);
                 }
             }
         }

@@ -162,7 +162,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     {
                         _attributes.Add(rdmAttribute.Identifier, rdmAttribute);
                     }
-                    ((RdmRunTimeModel)RdmRunTimeModel).AttributeAdded(rdmAttribute);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeAdded(rdmAttribute);
                 }
                 else
                 {
@@ -282,7 +282,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     {
                         _attributes.Remove(identifier);
                     }
-                    ((RdmRunTimeModel)RdmRunTimeModel).AttributeRemoved(removeAttribute);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeRemoved(removeAttribute);
                     removeAttribute.Dispose();
                 }
             }
@@ -356,7 +356,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 
         private void RaiseRdmSchedulerPriorityChanged(RdmSchedulerPriorityChangedEventArgs e)
         {
-            Parent.RaiseRdmSchedulerPriorityChanged(e);
+            Parent.ReportRdmSchedulerPriorityEvent(e);
         }
 
         #endregion RdmSchedulerPriorityChangedEventArgs
@@ -379,8 +379,8 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     {
                         _attributes[attribute.Identifier] = attribute;
                     }
-                    ((RdmRunTimeModel)RdmRunTimeModel).AttributeRemoved(existingAttribute);
-                    ((RdmRunTimeModel)RdmRunTimeModel).AttributeAdded(attribute);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeRemoved(existingAttribute);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeAdded(attribute);
                     existingAttribute.Dispose();
                 }
             }

@@ -100,11 +100,11 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		{
 			switch (TargetModelElement)
 			{
-				case RdmModelElementTarget.Device:
+				case RdmModelElementTarget.RootDevice:
 					return false;
 				case RdmModelElementTarget.Port:
 					return
-						id.TargetModelElement == RdmModelElementTarget.Device &&
+						id.TargetModelElement == RdmModelElementTarget.RootDevice &&
 						id.ControllerGuid == ControllerGuid &&
 						id.PortId == PortId &&
 						id.ManufacturerId == ManufacturerId &&
@@ -113,13 +113,13 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 				// so matching also requires the same PortId, null included.
 				case RdmModelElementTarget.Controller:
 					return
-						(id.TargetModelElement == RdmModelElementTarget.Device ||
+						(id.TargetModelElement == RdmModelElementTarget.RootDevice ||
 						 id.TargetModelElement == RdmModelElementTarget.Port) &&
 						id.ControllerGuid == ControllerGuid &&
 						id.PortId == PortId;
 				case RdmModelElementTarget.All:
 					return
-						(id.TargetModelElement == RdmModelElementTarget.Device ||
+						(id.TargetModelElement == RdmModelElementTarget.RootDevice ||
 						 id.TargetModelElement == RdmModelElementTarget.Port ||
 						 id.TargetModelElement == RdmModelElementTarget.Controller) &&
 						id.ControllerGuid == ControllerGuid;
@@ -142,7 +142,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.All);
 				case RdmModelElementTarget.Port:
 					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Controller) { PortId = PortId };
-				case RdmModelElementTarget.Device:
+				case RdmModelElementTarget.RootDevice:
 					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Port) { PortId = PortId, ManufacturerId = ManufacturerId, DeviceId = DeviceId };
 				default:
 					throw new ArgumentException("RdmModelElementTarget unknown! Cannot calculate parent identifier!");

@@ -12,7 +12,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 	/// Zusammenhang den Aufbau des Netzwerkes, also welche Komponenten davon in welcher Weise verflochten sind.
 	/// Gleichzeitig umfasst das RDM-Running Model auch die Menge aller in diesem Netzwerk definierten fixtures.
 	/// </summary>
-	public sealed class RdmRunTimeModel : IDisposable
+	public sealed class RdmRunTimeModel : IRdmRunTimeModel
 	{
 		private readonly Dictionary<RdmModelElementId, RdmTopologyElement> model_TopologyElements
 			= new Dictionary<RdmModelElementId, RdmTopologyElement>();
@@ -219,7 +219,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		{
 			if (element != null)
 			{
-				RdmModelElementId id = element.RdmModelElementId;
+				RdmModelElementId id = element.Id;
 				// The check and the Add take the lock separately, so two threads adding the same
 				// id can both pass the check and the second Add throws ArgumentException.
 				if (!ContainsTopologyElement(id))
@@ -311,13 +311,13 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 			{
 				foreach (RdmTopologyElement element in model_TopologyElements.Values)
 				{
-					if (element.IsTreeElement(topologyElement.RdmModelElementId))
+					if (element.IsTreeElement(topologyElement.Id))
 					{
 						// The element passed in is kept; only elements that IsTreeElement matches
 						// and that differ from it are removed.
-						if (!element.RdmModelElementId.Equals(topologyElement.RdmModelElementId))
+						if (!element.Id.Equals(topologyElement.Id))
 						{
-							idsToRemove.Add(element.RdmModelElementId);
+							idsToRemove.Add(element.Id);
 						}
 					}
 				}
@@ -552,9 +552,9 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 				List<RdmModelElementId> idsToRemove = new List<RdmModelElementId>();
 				foreach (RdmTopologyElement element in model_TopologyElements.Values)
 				{
-					if (elementId.IsDescendantFrom(element.RdmModelElementId))
+					if (elementId.IsDescendantFrom(element.Id))
 					{
-						idsToRemove.Add(element.RdmModelElementId);
+						idsToRemove.Add(element.Id);
 					}
 				}
 				// Ids are gathered first and removed afterwards because a Dictionary cannot change
@@ -624,8 +624,8 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		{
 			if ((model_TopologyElements != null) && (element != null))
 			{
-				RdmModelElementId id = element.RdmModelElementId;
-				switch (element.RdmModelElementId.TargetModelElement)
+				RdmModelElementId id = element.Id;
+				switch (element.Id.TargetModelElement)
 				{
 					case RdmModelElementTarget.Controller:
 						return; //no parent elements

@@ -468,7 +468,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                         _elements.Add(rdmElement.Identifier, rdmElement);
                     }
 
-                    ((RdmRunTimeModel)RdmRunTimeModel).ReportRdmElement(rdmElement);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireElementAdded(rdmElement);
                 }
                 else
                 {
@@ -588,7 +588,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     _elements.Remove(identifier);
                 }
 
-                ((RdmRunTimeModel)RdmRunTimeModel).RemoveRdmElement(element);
+                ((RdmRunTimeModel)RdmRunTimeModel).FireElementRemoved(element);
                 element.Dispose();
             }
         }
@@ -698,7 +698,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
         /// <param name="rdmSchedulerPriorityChangedEventArgs">The event arguments to report.</param>
         internal void ReportRdmSchedulerPriorityEvent(RdmSchedulerPriorityChangedEventArgs rdmSchedulerPriorityChangedEventArgs)
         {
-            ((RdmRunTimeModel)RdmRunTimeModel).ReportRdmSchedulerPriorityEvent(rdmSchedulerPriorityChangedEventArgs);
+            ((RdmRunTimeModel)RdmRunTimeModel).FireSchedulerPriorityChanged(rdmSchedulerPriorityChangedEventArgs);
         }
 
         private void UpdateElement(RdmElement rdmElement)
@@ -722,7 +722,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                         e.Dispose();
                     }
 
-                    ((RdmRunTimeModel)RdmRunTimeModel).ReportRdmElement(rdmElement, RdmModelEventType.Changed);
+                    ((RdmRunTimeModel)RdmRunTimeModel).FireElementChanged(rdmElement, RdmModelEventType.Changed);
                 }
                 else
                 {

@@ -1,5 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using System;
 using System.Text;
 

@@ -1,7 +1,6 @@
 using Torverex.Base;
 using Torverex.Base.Protection;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
 	/// <summary>

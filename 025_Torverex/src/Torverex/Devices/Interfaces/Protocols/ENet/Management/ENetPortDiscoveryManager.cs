@@ -7,7 +7,6 @@ using Torverex.Contracts.Internal.Controllers.Temperature;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Devices.Interfaces.Protocols.ENet.Protocol;
 using log4net;
 using System;
 using System.Linq;

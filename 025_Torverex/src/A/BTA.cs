@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// A Modbus TCP header that marshals itself: H gives its bytes as laid out on the wire, E its
+    /// size.
+    /// </summary>
+    internal interface BTA
+    {
+        byte[] H();
+
+        int E();
+    }
+}

@@ -1,0 +1,14 @@
+namespace A
+{
+    /// <summary>
+    /// State of one coil in a read coils reply.
+    /// </summary>
+    internal enum DTA
+    {
+        /// <summary>Off.</summary>
+        H = 0,
+
+        /// <summary>On.</summary>
+        E = 1
+    }
+}

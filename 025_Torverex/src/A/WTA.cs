@@ -1,0 +1,9 @@
+using System.Timers;
+
+namespace A
+{
+    /// <summary>
+    /// Called when a pending request got no reply within its timeout.
+    /// </summary>
+    internal delegate void WTA(PendingRequest request, ElapsedEventArgs e);
+}

@@ -1,0 +1,53 @@
+namespace A
+{
+    /// <summary>
+    /// Builds the response objects: from a received header and its data, or, for a request that
+    /// got no reply, from the request alone.
+    /// </summary>
+    internal static class XQA
+    {
+        /// <summary>
+        /// Returns null for a function code that no response class handles.
+        /// </summary>
+        internal static ModbusResponse H(ModbusHeader header, byte[] payload)
+        {
+            var transactionIdentifier = header.TransactionIdentifier;
+            var unitIdentifier = header.UnitIdentifier;
+            // An exception reply carries the exception code as its first data byte.
+            var exceptionCode = ((byte)header.FunctionCode > 0x80) && (payload.Length != 0) ? (CTA)payload[0] : CTA.None;
+            switch (header.FunctionCode)
+            {
+                case ITA.E:
+                    return new ReadCoilsResponse(transactionIdentifier, unitIdentifier, payload);
+                case ITA.H:
+                    return new ReadDiscreteInputsResponse(transactionIdentifier, unitIdentifier, payload);
+                case ITA.U:
+                case ITA.ReadInputRegisters:
+                    return new ReadRegistersResponse(transactionIdentifier, unitIdentifier, payload);
+                case ITA.WriteSingleCoil:
+                case ITA.WriteSingleRegister:
+                case ITA.WriteMultipleCoils:
+                case ITA.WriteMultipleRegisters:
+                    return new EmptyResponse(header.FunctionCode, transactionIdentifier, unitIdentifier);
+                case ITA.D:
+                    return new FunctionDExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
+                case ITA.L:
+                    return new FunctionLExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
+                case ITA.M:
+                    return new FunctionMExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
+                case ITA.W:
+                    return new FunctionWExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// An echo of the request: its function code, transaction and unit identifiers, no data.
+        /// </summary>
+        internal static ModbusResponse H(DQA command)
+        {
+            return command == null ? null : new EmptyResponse(command.FunctionCode, command.TransactionIdentifier, command.UnitIdentifier);
+        }
+    }
+}

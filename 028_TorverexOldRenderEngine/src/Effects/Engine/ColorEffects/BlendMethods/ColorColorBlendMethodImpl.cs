@@ -1,0 +1,81 @@
+using System;
+using Torverex.Content.Model;
+using Torverex.Content.Model.ColorEffects.BlendMethods;
+using Torverex.Contracts.Internal.Utils;
+using Torverex.Scripting.Compatibility;
+
+namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
+
+/// <summary>
+/// Takes hue and saturation from the source and luminosity from the destination, mixes the result
+/// into the destination pixel by source alpha.
+/// </summary>
+public sealed class ColorColorBlendMethodImpl : RuntimeContentObject, IContentBlendMethod<ProPhotoColor>
+{
+    #region construction
+    public ColorColorBlendMethodImpl(RuntimeContent owner, Guid id, object? designTimeObjectIdentificator)
+        : base(owner, ColorColorBlendMethod.Type, id, designTimeObjectIdentificator)
+    {
+    }
+
+    /// <summary>Creates ColorColorBlendMethodImpl instances.</summary>
+    public static readonly ContentObjectFactory Factory = new InstanceFactory();
+
+    private sealed class InstanceFactory : ContentObjectFactory
+    {
+        internal InstanceFactory()
+            : base(ColorColorBlendMethod.Type)
+        {
+        }
+
+        public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object? designTimeObjectIdentificator)
+        {
+            return new ColorColorBlendMethodImpl(owner, id, designTimeObjectIdentificator);
+        }
+    }
+    #endregion
+
+    #region IBlendMethod interface
+    public unsafe void Blend(IValueBuffer<ProPhotoColor> srcBuffer, IValueBuffer<ProPhotoColor> dstBuffer)
+    {
+        if (srcBuffer == null)
+            throw new ArgumentNullException(nameof(srcBuffer));
+        if (dstBuffer == null)
+            throw new ArgumentNullException(nameof(dstBuffer));
+
+        if (srcBuffer.Length != dstBuffer.Length)
+            throw new ArgumentException("Source and destination buffer must have the same length");
+
+        fixed (ProPhotoColor* src = srcBuffer.Data)
+        fixed (ProPhotoColor* dst = dstBuffer.Data)
+        {
+            var s = src;
+            var p = dst;
+            for (int i = 0, n = dstBuffer.Length; i < n; ++i)
+            {
+                // The source colour takes the destination's luminosity; p keeps the original
+                // destination channels that the mix below needs.
+                SRgbColor destination = new(p->R, p->G, p->B);
+                SRgbColor result = new(s->R, s->G, s->B)
+                                   {
+                                       Luminosity = destination.Luminosity,
+                                   };
+
+                // Only source alpha weights the mix. At 0 the pixel is unchanged, and at 1 it
+                // takes the adjusted colour.
+                var sourceAlpha = s->A;
+                var destinationAlpha = 1 - sourceAlpha;
+
+                p->R = result.R * sourceAlpha + p->R * destinationAlpha;
+                p->G = result.G * sourceAlpha + p->G * destinationAlpha;
+                p->B = result.B * sourceAlpha + p->B * destinationAlpha;
+                // Alpha composites as source over destination, so 0.5 over 0.5 gives 0.75.
+                p->A = sourceAlpha + p->A * destinationAlpha;
+
+                ++s;
+                ++p;
+            }
+        }
+    }
+    #endregion
+}
