@@ -20,7 +20,7 @@ namespace SympholightCore
         private readonly SympholightHardwareBase _hardwareBase;
         private readonly IENetSympholightDataProvider _dataProvider;
         private readonly IEngineCoreInternal _engine;
-        private readonly IPathHelper _pathHelper;
+        private readonly Torverex.Contracts.Internal.IPathHelper _pathHelper;
         private static readonly string[] _sizeSuffixes = { "Bytes", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
 
         public SystemInformation(IPlatformFeatures platformFeatures,
@@ -28,7 +28,7 @@ namespace SympholightCore
                                  SympholightHardwareBase hardwareBase,
                                  IENetSympholightDataProvider dataProvider,
                                  IEngineCoreInternal engine,
-                                 IPathHelper pathHelper)
+                                 Torverex.Contracts.Internal.IPathHelper pathHelper)
         {
             _platformFeatures = platformFeatures;
             _configuration = configuration;
@@ -54,11 +54,11 @@ namespace SympholightCore
             {
                 switch (_hardwareBase)
                 {
-                    case SympholightHardwareBase.AppsSympholight:
+                    case SympholightHardwareBase.Desktop:
                         return "e:cue Sympholight Application";
                     case SympholightHardwareBase.Lce2:
                         return "e:cue LCE";
-                    case SympholightHardwareBase.AppsSympholightTestAdapter:
+                    case SympholightHardwareBase.TestAdapterUi:
                         return "e:cue Sympholight Test Adapter UI";
                     case SympholightHardwareBase.Server:
                         return "e:cue Sympholight Server";
@@ -66,7 +66,7 @@ namespace SympholightCore
                         return "e:cue SYMPL Core S";
                     case SympholightHardwareBase.SymplCoreM:
                         return "e:cue SYMPL Core M";
-                    case SympholightHardwareBase.AppsFathomGateway:
+                    case SympholightHardwareBase.FathomUi:
                         return "Fathom UI / Gateway";
                     default:
                         // Hardware bases not listed here give null, not an empty string.
@@ -163,7 +163,7 @@ namespace SympholightCore
         private int GetUsedSpace()
         {
             DriveInfo[] drives = DriveInfo.GetDrives();
-            DirectoryInfo driveInfo = new DirectoryInfo(_pathHelper.GetPath(RootPathKind.ShowData, VersionedPath.Data, "MediaLibrary"));
+            DirectoryInfo driveInfo = new DirectoryInfo(_pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "MediaLibrary"));
             DriveInfo curDrive = null;
             // Walks up from the media library folder until a parent equals some drive root, which
             // gives the mount point or drive that holds the folder.
@@ -203,7 +203,7 @@ namespace SympholightCore
         private string GetAvailableSpaceDescription()
         {
             DriveInfo[] drives = DriveInfo.GetDrives();
-            DirectoryInfo driveInfo = new DirectoryInfo(_pathHelper.GetPath(RootPathKind.ShowData, VersionedPath.Data, "MediaLibrary"));
+            DirectoryInfo driveInfo = new DirectoryInfo(_pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.None, "MediaLibrary"));
             DriveInfo curDrive = null;
             while (driveInfo != null && curDrive == null)
             {

@@ -21,14 +21,17 @@ namespace Torverex.Tests.Render
     internal static class RenderTestSupport
     {
         /// <summary>
-        /// Builds the container and creates the log4net repository "Log" that the engine's threads
+        /// Builds the container and creates the log4net repositories "Log" and "Notify" that the engine's threads and effects
         /// log to (the host creates only "Logger").
         /// </summary>
         public static void Bootstrap()
         {
-            if (!LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
+            foreach (var repository in new[] { "Log", "Notify" })
             {
-                LogManager.CreateRepository("Log");
+                if (!LogManager.GetAllRepositories().Any(r => r.Name == repository))
+                {
+                    LogManager.CreateRepository(repository);
+                }
             }
             IoC.BootstrapApplication();
         }

@@ -10,7 +10,7 @@ namespace Torverex.Base.Data
     /// <summary>
     /// Implements an helper class for unique names.
     /// </summary>
-    public class UniqueNameComponent : IUniqueNameComponent, IDisposable
+    public class UniqueNameComponent : IUniqueNameComponent, IDisposable, Torverex.Contracts.Internal.IUniqueNameComponent
     {
         /// <summary>
         /// Initializes a new instance of the UniqueNameComponent class.

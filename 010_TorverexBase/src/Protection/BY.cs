@@ -61,9 +61,6 @@ namespace Torverex.Base.Protection
     internal enum LicenseLevel
     {
         NotLicensed = 0x00,
-        // 025's serial interface names the unlicensed state NotActivated or Disabled.
-        NotActivated = NotLicensed,
-        Disabled = NotLicensed,
         DemoLicense = 0x10,
         // The shared-licence device reports this level while nothing is shared, where the readable
         // stack reports DemoLicense; both must leave the consolidated level unraised.

@@ -22,5 +22,10 @@ namespace Torverex.Base.Utils
         /// Gets the TimeZoneInfo object covered by a TimeZoneInfo property at a specified index
         /// </summary>
         TimeZoneInfo GetTimeZoneInfo(int index);
+
+        /// <summary>
+        /// IANA name of each time zone of <see cref="Timezones"/> that has one.
+        /// </summary>
+        System.Collections.Generic.IReadOnlyDictionary<TimeZoneInfo, string> IanaIds { get; }
     }
 }

@@ -217,7 +217,7 @@ namespace Torverex.Content
 
             public static string VValuePropertyDisplayName => "SolidChannelValueEffect.VValuePropertyDisplayName";
 
-            public static string VValuePropertyName => "SolidChannelValueEffect.VValuePropertyName";
+            public static string VValuePropertyName => "Value";
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace A
          {
             // One role is created per descriptor, in the order the type gives, so Roles keeps the
             // type's order.
-            IBusRole role = new ERD(this, descriptor);
+            IBusRole role = new Torverex.Devices.Configuration.BusRole(this, descriptor);
 
             roles.Add(role);
          }

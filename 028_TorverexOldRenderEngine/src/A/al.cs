@@ -3,6 +3,7 @@ using Torverex.Content.Model;
 using Torverex.Content.Model.ColorEffects.BlendMethods;
 using Torverex.Contracts.Internal.Utils;
 using Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
+using Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects;
 using Torverex.Scripting.Compatibility;
 using ProPhotoColor = Torverex.Scripting.Compatibility.ProPhotoColor;
 
@@ -215,9 +216,9 @@ namespace A
         ///     Creates a empty memory package that may be reused.
         /// </summary>
         /// <returns>The memory package.</returns>
-        public UPD CreateMemoryPackage()
+        public RangeSearchContext CreateMemoryPackage()
         {
-            return new UPD(maxDepth);
+            return new RangeSearchContext(maxDepth);
         }
 
         /// <summary>
@@ -306,7 +307,7 @@ namespace A
         /// <param name="query">The query.</param>
         /// <param name="memory">The memory package. May be provided empty.</param>
         /// <returns>An array containing the indices of the values found.</returns>
-        public int[] Query(EPD query, UPD memory)
+        public int[] Query(StableRectangle query, RangeSearchContext memory)
         {
             if (tree != null)
             {
@@ -666,17 +667,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods
                 {
                     // Builds a color-space value from each pixel and copies one component from the
                     // destination into the source's before the channels are mixed.
-                    A.VAD srcHSL = new A.VAD(src->R, src->G, src->B);
-                    A.VAD dstHSL = new A.VAD(dst->R, dst->G, dst->B);
+                    SRgbColor srcHSL = new SRgbColor(src->R, src->G, src->B);
+                    SRgbColor dstHSL = new SRgbColor(dst->R, dst->G, dst->B);
 
-                    srcHSL.D = dstHSL.D;
+                    srcHSL.Luminosity = dstHSL.Luminosity;
 
                     float ha = src->A;
                     float ba = 1.0f - ha;
 
-                    dst->R = srcHSL.wc * ha + dst->R * ba;
-                    dst->G = srcHSL.D * ha + dst->G * ba;
-                    dst->B = dstHSL.wb * ha + dst->B * ba;
+                    dst->R = srcHSL.R * ha + dst->R * ba;
+                    dst->G = srcHSL.G * ha + dst->G * ba;
+                    dst->B = srcHSL.B * ha + dst->B * ba;
                     dst->A = ha + dst->A * ba;
 
                     src++;

@@ -31,7 +31,7 @@ namespace Torverex.OldRenderEngine.Dmx
         // Convert the colors into channel data with the stage's live model renderer.
         RgbLiveModelRenderer conv = state.FindDetail(RgbLiveModelRenderer.Key) as RgbLiveModelRenderer;
         // Returns null when values or the converter are missing or when conversion fails.
-        if (values != null && conv != null && conv.Convert(values))
+        if (values != null && conv != null && conv.UpdateFrom(values))
           return conv.ChannelData;
       }
 

@@ -5,7 +5,7 @@ using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Dmx
 {
-  internal sealed class RgbLiveModelRenderer : LiveModelRenderer<ProPhotoColor>
+  internal sealed class RgbLiveModelRenderer : ColorChannelDataRenderer<ProPhotoColor>
   {
     /// <summary>
     /// Hides the base Key so that RGB and RGBW renderers are stored under different stage detail

@@ -5,7 +5,7 @@ using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Dmx
 {
-  internal sealed class RgbwLiveModelRenderer : LiveModelRenderer<RgbwColor>
+  internal sealed class RgbwLiveModelRenderer : ColorChannelDataRenderer<RgbwColor>
   {
     /// <summary>
     /// Separate key from the RGB renderer so that both can live in one stage state.

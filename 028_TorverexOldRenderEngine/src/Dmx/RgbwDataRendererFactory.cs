@@ -44,7 +44,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
         var conv = state.FindDetail(RgbwLiveModelRenderer.Key) as RgbwLiveModelRenderer;
         // Returns null when colours or the converter are missing or when conversion fails.
-        if (colors != null && conv != null && conv.Convert(colors))
+        if (colors != null && conv != null && conv.UpdateFrom(colors))
           return conv.ChannelData;
       }
 

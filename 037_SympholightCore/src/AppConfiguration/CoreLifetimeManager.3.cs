@@ -44,6 +44,7 @@ using Newtonsoft.Json;
 using SympholightCore.Backup;
 using SympholightCore.Http.ActionPadHandler;
 using SympholightCore.Http.Core;
+using SympholightCore.Http.FileSystemHandler;
 using SympholightCore.Http.MainHandler;
 using SympholightCore.Http.ShowUploadHandler;
 using SympholightCore.Http.UPnP;

@@ -44,8 +44,8 @@ namespace SympholightCore.Backup
                 // The old value is captured before the field is overwritten, so handlers receive
                 // both values.
                 var args = new AttributeChangedEventArgs<T>(
-                    newVal: value,
-                    oldVal: _value);
+                    newValue: value,
+                    oldValue: _value);
                 _value = value;
                 Changed?.Invoke(this, args);
             }

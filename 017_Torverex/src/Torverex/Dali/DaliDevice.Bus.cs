@@ -45,7 +45,7 @@ namespace Torverex.Dali
         /// <summary>
         /// Colour temperature (mirek) after the last ACTIVATE of a DT8 device.
         /// </summary>
-        public ushort ColourTemperatureMirek { get; private set; }
+        public ushort ColourTemperatureMirek { get; internal set; }
 
         /// <summary>
         /// Red, green, blue and white levels after the last ACTIVATE of a DT8 device.
@@ -494,6 +494,12 @@ namespace Torverex.Dali
                         if (_dtr2 == 0 || _dtr2 == 2) ColourTemperatureCoolestMirek = mirek;
                         if (_dtr2 == 1 || _dtr2 == 3) ColourTemperatureWarmestMirek = mirek;
                         return false;
+                    case 250: // QUERY COLOUR VALUE (DTR0 selects; MSB answered, LSB to DTR0)
+                        if (_dtr0 != 2) return false;
+
+                        answer = (byte)(ColourTemperatureMirek >> 8);
+                        _dtr0 = (byte)ColourTemperatureMirek;
+                        return true;
                     case 249: // QUERY COLOUR TYPE FEATURES
                         answer = GetColourTypeFeatures();
                         return true;

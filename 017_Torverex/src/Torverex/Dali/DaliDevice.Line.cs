@@ -114,6 +114,11 @@ namespace Torverex.Dali
         public IReadOnlyList<DaliRealBallastDeviceType> DeviceTypes => _deviceTypes;
 
         /// <summary>
+        /// Last value read from an input device; null before the first read.
+        /// </summary>
+        public uint? InputValue { get; set; }
+
+        /// <summary>
         /// Content of the memory banks read from (or held by) the device, by bank number.
         /// </summary>
         public IDictionary<byte, byte[]> MemoryBanks => _memoryBanks;

@@ -1059,6 +1059,19 @@ namespace Torverex.Dali
         }
 
         /// <summary>
+        /// Returns the luminance of a colour in the sense of <see cref="HslToRgb(double, double, double, out double, out double, out double)"/>,
+        /// where luminance is the value of the strongest channel.
+        /// </summary>
+        /// <param name="red">The red contribution between 0 and 1.</param>
+        /// <param name="green">The green contribution between 0 and 1.</param>
+        /// <param name="blue">The blue contribution between 0 and 1.</param>
+        /// <returns>The luminance between 0 and 1.</returns>
+        public static double RgbToLuminance(double red, double green, double blue)
+        {
+            return Math.Max(red, Math.Max(green, blue));
+        }
+
+        /// <summary>
         /// Tranforms double values helping to calculate the specific color.
         /// </summary>
         /// <param name="m1">An intermediate result.</param>

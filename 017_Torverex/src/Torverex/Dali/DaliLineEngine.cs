@@ -12,7 +12,52 @@ using Torverex.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
+using Torverex.Dali.Engine.Commands;
+using Torverex.Dali.Engine.Commands.OsmInput;
+using Torverex.Dali.Engine.Commands.StdBallast;
+using Torverex.Dali.Engine.Commands.StdInput;
 using DaliCommandFrame = Torverex.Dali.Engine.DaliCommandFrame;
+using ActivateCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type8Activate;
+using DirectArcPowerCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1DirectArcPowerControl;
+using DownCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Down;
+using EnableDeviceTypeCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1EnableDeviceType;
+using GoToLastActiveLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std2GoToLastActiveLevel;
+using KnxDaliDelayCommand = Torverex.Dali.Engine.Commands.DelayCommand;
+using KnxDaliQueryResetStateCommand = Torverex.Dali.Engine.Commands.OsmInput.OsmQueryStatus;
+using KnxDaliResetCommand = Torverex.Dali.Engine.Commands.OsmInput.OsmReset;
+using KnxDaliSetDtrCommand = Torverex.Dali.Engine.Commands.OsmInput.OsmDtr0;
+using KnxDaliStoreDtrAsShortAddressCommand = Torverex.Dali.Engine.Commands.OsmInput.OsmStoreDtr0AsShortAddress;
+using KnxDaliTerminateCommand = Torverex.Dali.Engine.Commands.OsmInput.OsmTerminate;
+using MtpDelayCommand = Torverex.Dali.Engine.Commands.DelayCommand;
+using MtpQueryResetStateCommand = Torverex.Dali.Engine.Commands.StdInput.InpQueryResetState;
+using MtpResetCommand = Torverex.Dali.Engine.Commands.StdInput.InpReset;
+using MtpSetDtrCommand = Torverex.Dali.Engine.Commands.StdInput.InpDtr0;
+using MtpStoreDtrAsShortAddressCommand = Torverex.Dali.Engine.Commands.StdInput.InpSetShortAddressByDtr0;
+using MtpTerminateCommand = Torverex.Dali.Engine.Commands.StdInput.InpTerminate;
+using OffCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Off;
+using OnAndStepUpCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1OnAndStepUp;
+using QueryResetStateCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1QueryResetState;
+using RecallMaxLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1RecallMaxLevel;
+using RecallMinLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1RecallMinLevel;
+using ResetCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Reset;
+using SelectDimmingCurveCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type6SelectDimmingCurve;
+using SetDtr0Command = Torverex.Dali.Engine.Commands.StdBallast.Std1Dtr0;
+using SetDtr1Command = Torverex.Dali.Engine.Commands.StdBallast.Std1Dtr1;
+using SetDtr2Command = Torverex.Dali.Engine.Commands.StdBallast.Std1Dtr2;
+using SetTemporaryColorTemperatureCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type8SetTemporaryColorTemperatureTc;
+using SetTemporaryRgbDimLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type8SetTemporaryRgbDimlevel;
+using SetTemporaryWafDimLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type8SetTemporaryWafDimlevel;
+using StepDownAndOffCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1StepDownAndOff;
+using StepDownCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1StepDown;
+using StepUpCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1StepUp;
+using StoreColorTemperatureLimitCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Type8StoreColorTemperatureTcLimit;
+using StoreDtrAsFadeRateCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1SetFadeRateFromDtr0;
+using StoreDtrAsFadeTimeCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1SetFadeTimeFromDtr0;
+using StoreDtrAsPowerOnLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1SetPowerOnLevelFromDtr0;
+using StoreDtrAsShortAddressCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1SetShortAddressFromDtr0;
+using StoreDtrAsSystemFailureLevelCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1SetSystemFailureLevelFromDtr0;
+using TerminateCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Terminate;
+using UpCommand = Torverex.Dali.Engine.Commands.StdBallast.Std1Up;
 
 namespace Torverex.Dali
 {
@@ -133,6 +178,11 @@ namespace Torverex.Dali
         public bool IsConnected => LineNo < 255;
 
         /// <summary>
+        /// True when this engine runs in wiring matrix mode (its devices answer the frames).
+        /// </summary>
+        internal bool IsWiringMatrixMode => _wiringMatrixMode;
+
+        /// <summary>
         /// All devices managed by DaliLineEngine.
         /// </summary>
         public AllDevices Devices => _devices;
@@ -161,7 +211,7 @@ namespace Torverex.Dali
                 if (_lineInputType == value) return;
 
                 _lineInputType = value;
-                TaskManageMode = TaskManageType.RefreshUpDown;
+                TaskManageMode = TaskManageType.RemoveAllInputsAfterInputTypeChange;
             }
         }
 
@@ -217,7 +267,7 @@ namespace Torverex.Dali
         {
             _manager = manager ?? throw new ArgumentNullException(nameof(manager));
             _wiringMatrixMode = wiringMatrixMode;
-            ThreadState = DaliThreadState.NotStarted;
+            ThreadState = DaliThreadState.BeforeExecute;
             _devices = new AllDevices(this);
             _configExtension = new LineConfigEx(this);
             Id = id;
@@ -225,13 +275,13 @@ namespace Torverex.Dali
             _limitedConcurrentQueue = new LimitedConcurrentQueue<IDaliCommandFrame>(200, true);
             _limitedConcurrentQueueDeviceConfigOperation = new LimitedConcurrentQueue<DeviceConfigOperation>(1000, true);
             _limitedConcurrentQueueDeviceInstantCommand = new LimitedConcurrentQueue<DaliInstantDeviceCommand>(100, true);
-            _currentTask = EngineTaskType.Undefined;
-            _nextTask = EngineTaskType.Undefined;
+            _currentTask = EngineTaskType.Idle;
+            _nextTask = EngineTaskType.Idle;
             _nextTransactionId = 1;
             _nextUpdateConnectionCountdownsMs = 0;
             _unaddressedDevicesPresent = false;
             HasInvalidInputDevices = false;
-            TaskManageMode = TaskManageType.Undefined;
+            TaskManageMode = TaskManageType.Manual;
             _frameReceiver = new DaliFrameReceiver(this, Devices, "Scanning");
             _transmitter = new DaliTransmitter(this);
             _taskScanning = new ScanningTaskItem(this);
@@ -239,7 +289,7 @@ namespace Torverex.Dali
             _taskAdc = new AdcTaskItem(this);
             CreateTaskItemTree(out _rootTaskItem);
             CurrentTaskItem = _rootTaskItem;
-            LastLineEngineEventType = DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineStatus;
+            LastLineEngineEventType = DaliLineEngineEventArgs.DaliLineEngineEventType.Ready;
             LineNo = 255;
             _lineInputType = DaliLineInputType.Inactive;
             _frameReceiver.RegisterNextHandler(_transmitter);
@@ -258,7 +308,7 @@ namespace Torverex.Dali
 
             _disposed = true;
 
-            SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineDisconnected,
+            SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Disconnected,
                 new DaliLineEngineEventArgs.DaliLineProgress(0, 0, 100));
 
             StopEngineThread();
@@ -334,10 +384,10 @@ namespace Torverex.Dali
             LineNo = lineNo;
             if (IsConnected)
             {
-                SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineConnected, null);
+                SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Connected, null);
             }
 
-            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineConnected, 0u, 0));
+            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.BaseMarkAllDeviceForRefreshState, 0u, 0));
         }
 
         /// <summary>
@@ -351,10 +401,10 @@ namespace Torverex.Dali
             }
 
             LineNo = 255;
-            SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineDisconnected, null);
-            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.SetDaliLineDisconnected, 0u, 0));
-            _nextTask = EngineTaskType.Undefined;
-            TaskManageMode = TaskManageType.AdcStart;
+            SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Disconnected, null);
+            ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.None, DaliAddressType.Broadcast, 255, DaliInstantDeviceCommand.InstantCommandType.BaseSetAllDevicesStateOffline, 0u, 0));
+            _nextTask = EngineTaskType.Idle;
+            TaskManageMode = TaskManageType.ContinuousLoop;
             NextTask(TaskManageMode);
         }
 
@@ -373,7 +423,7 @@ namespace Torverex.Dali
         /// </summary>
         public void OnNeedDeviceRescan(object sender, EventArgs eventArgs)
         {
-            _nextTask = EngineTaskType.Undefined;
+            _nextTask = EngineTaskType.Idle;
             NextTask(TaskManageMode);
         }
 
@@ -420,7 +470,7 @@ namespace Torverex.Dali
             catch (Exception ex)
             {
                 Log.Error($"DaliLineEngine.StopEngineThread: failed to stop engine thread: {DisplayName}, Id={Id}, : {ex.Message}"); ;
-                _engineThread?.Abort();
+                _engineThread?.Interrupt();
             }
             finally
             {
@@ -431,7 +481,7 @@ namespace Torverex.Dali
 
         public bool IsIdle()
         {
-            return _currentTask == EngineTaskType.Undefined && _nextTask == EngineTaskType.Undefined;
+            return _currentTask == EngineTaskType.Idle && _nextTask == EngineTaskType.Idle;
         }
 
         public bool IsTransmitterBusy()
@@ -478,10 +528,10 @@ namespace Torverex.Dali
                 case DaliProtocolType.DaliStandard:
                     SetBroadcastLight(enable);
                     break;
-                case DaliProtocolType.KnxDali:
+                case DaliProtocolType.SyrovioInput:
                     StartBroadcastIdentificationKnxDali();
                     break;
-                case DaliProtocolType.Mtp:
+                case DaliProtocolType.DaliInput:
                     StartBroadcastIdentificationMtp();
                     break;
                 default:
@@ -496,7 +546,7 @@ namespace Torverex.Dali
         /// </summary>
         public void ExecuteDeviceInstantCommand(DaliInstantDeviceCommand command)
         {
-            if (_currentTask == EngineTaskType.AdressingTask || _currentTask == EngineTaskType.ScanningTask || _disposed)
+            if (_currentTask == EngineTaskType.AddressDevices || _currentTask == EngineTaskType.ScanDevices || _disposed)
                 return;
             _limitedConcurrentQueueDeviceInstantCommand.Enqueue(command);
             TriggerWaiterEvent();
@@ -680,7 +730,7 @@ namespace Torverex.Dali
                         var dcf = new DaliCommandFrame(sourceDcf.Data[0], sourceDcf.Data[1], sourceDcf.Data[2],
                             sourceDcf.BitCount,
                             DateTime.Now.Ticks, sourceDcf.SendTwice, sourceDcf.CommandPriority,
-                            BusReflectionState.Reflected, DaliCommandFrame.GetTickCount(),
+                            BusReflectionState.Echo, DaliCommandFrame.GetTickCount(),
                             sourceDcf.LineNo, SignalDirection.ToController);
 
                         SendDaliCommandFrameToController(dcf);
@@ -688,8 +738,8 @@ namespace Torverex.Dali
 
                         if (Devices.SendResponseFrame != null)
                         {
-                            if (Devices.SendResponseFrame.ReflectionState != BusReflectionState.ErrorDetected)
-                                Devices.SendResponseFrame.ReflectionState = BusReflectionState.Ok;
+                            if (Devices.SendResponseFrame.ReflectionState != BusReflectionState.Collision)
+                                Devices.SendResponseFrame.ReflectionState = BusReflectionState.Bus;
                             Devices.SendResponseFrame.Direction = SignalDirection.ToController;
                             Devices.SendResponseFrame.LineNo = LineNo;
                             SendDaliCommandFrameToController(Devices.SendResponseFrame);
@@ -765,7 +815,7 @@ namespace Torverex.Dali
         private void EngineThreadEntry()
         {
             Log.Info($"DaliLineEngine thread started: Id={Id}");
-            ThreadState = DaliThreadState.Running;
+            ThreadState = DaliThreadState.Executing;
 
             if (_wiringMatrixMode)
             {
@@ -776,8 +826,8 @@ namespace Torverex.Dali
                 RunEngineLoop();
             }
 
-            _currentTask = EngineTaskType.Undefined;
-            _nextTask = EngineTaskType.Undefined;
+            _currentTask = EngineTaskType.Idle;
+            _nextTask = EngineTaskType.Idle;
             _nextTaskStartParams = null;
             ThreadState = DaliThreadState.Stopped;
             Log.Info($"DaliLineEngine thread stopped: {DisplayName}, Id={Id}");
@@ -822,66 +872,66 @@ namespace Torverex.Dali
 
         internal void CreateTaskItemTree(out TaskItem root)
         {
-            root = new TaskItem(TaskItem.ItemId.Root, TaskItem.ItemId.StartupScanning, EngineTaskType.Undefined, null);
+            root = new TaskItem(TaskItem.ItemId.Root, TaskItem.ItemId.StartupScanning, EngineTaskType.Idle, null);
 
-            TaskItem startupScanning = root.AddChild(new TaskItem(TaskItem.ItemId.StartupScanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanningTask,
+            TaskItem startupScanning = root.AddChild(new TaskItem(TaskItem.ItemId.StartupScanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamFullScan] = false,
                         [ScanningTaskItem.ParamScanMode] = DefaultScanMode
                     }));
-            startupScanning.AddChild(new TaskItem(TaskItem.ItemId.InitialCheck, TaskItem.ItemId.Monitoring, EngineTaskType.AdcTask,
+            startupScanning.AddChild(new TaskItem(TaskItem.ItemId.InitialCheck, TaskItem.ItemId.Monitoring, EngineTaskType.UpdateProperties,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [AdcTaskItem.ParamCheckMode] = PropertyMapper.CheckMode.Full
                     }));
-            startupScanning.AddChild(new MonitoringTaskItem(TaskItem.ItemId.Monitoring, EngineTaskType.AdcTask,
+            startupScanning.AddChild(new MonitoringTaskItem(TaskItem.ItemId.Monitoring, EngineTaskType.UpdateProperties,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [AdcTaskItem.ParamCheckMode] = PropertyMapper.CheckMode.Cyclic
                     }, this));
-            startupScanning.AddChild(new TaskItem(TaskItem.ItemId.Rescanning, TaskItem.ItemId.Monitoring, EngineTaskType.ScanningTask,
+            startupScanning.AddChild(new TaskItem(TaskItem.ItemId.Rescanning, TaskItem.ItemId.Monitoring, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamRescan] = true,
                         [ScanningTaskItem.ParamFullScan] = false
                     }));
 
-            root.AddChild(new TaskItem(TaskItem.ItemId.Scanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanningTask,
+            root.AddChild(new TaskItem(TaskItem.ItemId.Scanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamScanMode] = DefaultScanMode
                     }));
-            root.AddChild(new TaskItem(TaskItem.ItemId.FullScanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanningTask,
+            root.AddChild(new TaskItem(TaskItem.ItemId.FullScanning, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamFullScan] = true,
                         [ScanningTaskItem.ParamScanMode] = DefaultScanMode
                     }));
 
-            TaskItem preAddressingScanning = root.AddChild(new TaskItem(TaskItem.ItemId.PreAddressingScanning, TaskItem.ItemId.AddressingNewDevices, EngineTaskType.ScanningTask,
+            TaskItem preAddressingScanning = root.AddChild(new TaskItem(TaskItem.ItemId.PreAddressingScanning, TaskItem.ItemId.AddressingNewDevices, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamScanMode] = DefaultScanMode
                     }));
-            preAddressingScanning.AddChild(new TaskItem(TaskItem.ItemId.AddressingNewDevices, TaskItem.ItemId.InitialCheck, EngineTaskType.AdressingTask,
+            preAddressingScanning.AddChild(new TaskItem(TaskItem.ItemId.AddressingNewDevices, TaskItem.ItemId.InitialCheck, EngineTaskType.AddressDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [AdressingTaskItem.ParamAddressType] = DaliAddressType.Undefined
                     }));
 
-            root.AddChild(new TaskItem(TaskItem.ItemId.AddressingAllDevices, TaskItem.ItemId.InitialCheck, EngineTaskType.AdressingTask,
+            root.AddChild(new TaskItem(TaskItem.ItemId.AddressingAllDevices, TaskItem.ItemId.InitialCheck, EngineTaskType.AddressDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [AdressingTaskItem.ParamAddressType] = DaliAddressType.Broadcast
                     }));
 
-            TaskItem refresh = root.AddChild(new TaskItem(TaskItem.ItemId.Refresh, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanningTask,
+            TaskItem refresh = root.AddChild(new TaskItem(TaskItem.ItemId.Refresh, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamScanMode] = ScanningTaskItem.RefreshScanMode
                     }));
-            refresh.AddChild(new TaskItem(TaskItem.ItemId.RefreshRepeat, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanningTask,
+            refresh.AddChild(new TaskItem(TaskItem.ItemId.RefreshRepeat, TaskItem.ItemId.InitialCheck, EngineTaskType.ScanDevices,
                 new EngineTaskItemBase.TaskParameters
                     {
                         [ScanningTaskItem.ParamScanMode] = ScanningTaskItem.RefreshScanMode
@@ -892,11 +942,11 @@ namespace Torverex.Dali
         {
             switch (type)
             {
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineStatus:
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineConnected:
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineDisconnected:
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.LineScanStatusType:
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingStatus:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Ready:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Connected:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Disconnected:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Scanning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Addressing:
                 case DaliLineEngineEventArgs.DaliLineEngineEventType.WiringMatrixCheckStatus:
                     if (LastLineEngineEventType == type) return;
                     break;
@@ -947,16 +997,16 @@ namespace Torverex.Dali
             {
                 switch (_currentTask)
                 {
-                    case EngineTaskType.Undefined:
+                    case EngineTaskType.Idle:
                         result = true;
                         break;
-                    case EngineTaskType.ScanningTask:
+                    case EngineTaskType.ScanDevices:
                         result = _taskScanning.IsTaskFinished();
                         break;
-                    case EngineTaskType.AdressingTask:
+                    case EngineTaskType.AddressDevices:
                         result = _taskAdressing.IsTaskFinished();
                         break;
-                    case EngineTaskType.AdcTask:
+                    case EngineTaskType.UpdateProperties:
                         result = _taskAdc.IsTaskFinished();
                         break;
                 }
@@ -1047,13 +1097,13 @@ namespace Torverex.Dali
 
                 switch (command.CommandType)
                 {
-                    case DaliInstantDeviceCommand.InstantCommandType.SetDaliLineDisconnected:
+                    case DaliInstantDeviceCommand.InstantCommandType.BaseSetAllDevicesStateOffline:
                         SetAllDevicesOffline();
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetDaliLineConnected:
+                    case DaliInstantDeviceCommand.InstantCommandType.BaseMarkAllDeviceForRefreshState:
                         SetLastScanTimesInFuture();
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.Identify:
+                    case DaliInstantDeviceCommand.InstantCommandType.BaseIdentify:
                         if (command.AddressType == DaliAddressType.Single)
                         {
                             SetSingleDeviceIdentifying(command.ProtocolType, command.Address, command.ValueAsByte0 != 0);
@@ -1063,101 +1113,101 @@ namespace Torverex.Dali
                             SetBroadcastIdentifying(command.ProtocolType, command.ValueAsByte0 != 0);
                         }
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.ToggleLight:
+                    case DaliInstantDeviceCommand.InstantCommandType.BaseToggleOnOff:
                         if (command.AddressType == DaliAddressType.Single)
                         {
                             LightToggle(command.Address);
                         }
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.DirectArcPower:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetArcValue:
                         transaction = new DirectArcPowerTransaction(null, NextSequenceTransactionId, command.AddressType, command.Address, command.ValueAsByte0)
                                           {
                                               StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel)
                                           };
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetMaxLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetMaxLevel:
                         transaction = new SetMaxLevelTransaction(null, NextSequenceTransactionId, command.AddressType, command.Address, command.ValueAsByte0)
                                           {
                                               StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.MaxLevel)
                                           };
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetMinLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetMinLevel:
                         transaction = new SetMinLevelTransaction(null, NextSequenceTransactionId, command.AddressType, command.Address, command.ValueAsByte0)
                                           {
                                               StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.MinLevel)
                                           };
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.Off:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdOff:
                         transaction = CreateTransaction(new OffCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.Up:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdUp:
                         transaction = CreateTransaction(new UpCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.Down:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDown:
                         transaction = CreateTransaction(new DownCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.StepUp:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdStepUp:
                         transaction = CreateTransaction(new StepUpCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.StepDown:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdStepDown:
                         transaction = CreateTransaction(new StepDownCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.StepDownAndOff:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdStepDownAndOff:
                         transaction = CreateTransaction(new StepDownAndOffCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.OnAndStepUp:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdOnAndStepUp:
                         transaction = CreateTransaction(new OnAndStepUpCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelChanging);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.RecallMaxLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdRecallMaxLevel:
                         transaction = CreateTransaction(new RecallMaxLevelCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.RecallMinLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdRecallMinLevel:
                         transaction = CreateTransaction(new RecallMinLevelCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.MemberInGroupsReceived:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetMemberOfGroups:
                         foreach (var device in Devices.DeviceList)
                         {
                             if (device.MatchesAddress(DaliProtocolType.DaliStandard, command.AddressType, command.Address))
                             {
-                                (device as DaliDevice)?.PropObjMemberOfGroups.AssignValue(PropertyMapper.InstanceType.Received, command.ValueAsUint);
+                                (device as DaliDevice)?.PropObjMemberOfGroups.SetValueAndSource(command.ValueAsUint, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromConfiguration);
                             }
                         }
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetSystemFailureLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetSystemFailureLevel:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new StoreDtrAsSystemFailureLevelCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetPowerOnLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetPowerOnLevel:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new StoreDtrAsPowerOnLevelCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetFadeTime:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetFadeTime:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new StoreDtrAsFadeTimeCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetFadeRate:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetFadeRate:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new StoreDtrAsFadeRateCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetDimmingCurve:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdSetDimmingCurve:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new EnableDeviceTypeCommand(6),
                                                         new SelectDimmingCurveCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.GoToLastActiveLevel:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdGoToLastActiveLevel:
                         transaction = CreateTransaction(new GoToLastActiveLevelCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.DirectArcPowerDt8:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDt8SetArcValue:
                         transaction = CreateTransaction();
                         if ((command.ExtraData & 0x02) == 0x02)
                         {
@@ -1173,7 +1223,7 @@ namespace Torverex.Dali
                         transaction.AddCommand(new DirectArcPowerCommand(command.AddressType, command.Address, command.ValueAsByte0));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevelDt8);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetColorTemperature:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorTemperature:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new SetDtr1Command(command.ValueAsByte1),
                                                         new EnableDeviceTypeCommand(8),
@@ -1182,7 +1232,7 @@ namespace Torverex.Dali
                                                         new ActivateCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.Color);
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetWarmestColorTemperature:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDt8SetMinColorTemperature:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new SetDtr1Command(command.ValueAsByte1),
                                                         new SetDtr2Command(3),
@@ -1192,7 +1242,7 @@ namespace Torverex.Dali
                                                         new EnableDeviceTypeCommand(8),
                                                         new StoreColorTemperatureLimitCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetCoolestColorTemperature:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDt8SetMaxColorTemperature:
                         transaction = CreateTransaction(new SetDtr0Command(command.ValueAsByte0),
                                                         new SetDtr1Command(command.ValueAsByte1),
                                                         new SetDtr2Command(2),
@@ -1202,7 +1252,7 @@ namespace Torverex.Dali
                                                         new EnableDeviceTypeCommand(8),
                                                         new StoreColorTemperatureLimitCommand(command.AddressType, command.Address));
                         break;
-                    case DaliInstantDeviceCommand.InstantCommandType.SetColorAhsl:
+                    case DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorHsl:
                     {
                         DaliGeneric.UIntToAhsl(command.ValueAsUint, out byte alpha, out byte hue, out byte saturation, out byte lightness);
 
@@ -1255,31 +1305,31 @@ namespace Torverex.Dali
                 return;
 
             Devices.Run();
-            _nextUpdateConnectionCountdownsMs = DaliCommand.AddMillisecondsToMicros(HighResolutionCounter.Microseconds, 100);
+            _nextUpdateConnectionCountdownsMs = DaliCommand.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, 100);
         }
 
         private void ExecuteNextTask()
         {
             switch (_currentTask)
             {
-                case EngineTaskType.ScanningTask:
+                case EngineTaskType.ScanDevices:
                     _taskScanning.Run();
                     break;
-                case EngineTaskType.AdressingTask:
+                case EngineTaskType.AddressDevices:
                     _taskAdressing.Run();
                     break;
-                case EngineTaskType.AdcTask:
+                case EngineTaskType.UpdateProperties:
                     _taskAdc.Run();
                     break;
-                case EngineTaskType.Undefined:
+                case EngineTaskType.Idle:
                     break;
             }
 
             if (CheckIfCurrentTaskIsFinished())
             {
-                _currentTask = EngineTaskType.Undefined;
-                if (_nextTask == EngineTaskType.Undefined &&
-                    TaskManageMode != TaskManageType.Undefined)
+                _currentTask = EngineTaskType.Idle;
+                if (_nextTask == EngineTaskType.Idle &&
+                    TaskManageMode != TaskManageType.Manual)
                 {
                     if (!_skipNextTaskManagTypeAssignment)
                     {
@@ -1292,35 +1342,35 @@ namespace Torverex.Dali
                 }
             }
 
-            if (_currentTask == EngineTaskType.Undefined && _nextTask != EngineTaskType.Undefined)
+            if (_currentTask == EngineTaskType.Idle && _nextTask != EngineTaskType.Idle)
             {
                 switch (_nextTask)
                 {
-                    case EngineTaskType.ScanningTask:
-                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineScanStatusType, new DaliLineEngineEventArgs.DaliLineProgress(0, 0, 100));
+                    case EngineTaskType.ScanDevices:
+                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Scanning, new DaliLineEngineEventArgs.DaliLineProgress(0, 0, 100));
                         _taskScanning.StartTask(_nextTaskStartParams);
                         break;
-                    case EngineTaskType.AdressingTask:
-                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingStatus, new DaliLineEngineEventArgs.DaliLineProgress(0, 0, 100));
+                    case EngineTaskType.AddressDevices:
+                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Addressing, new DaliLineEngineEventArgs.DaliLineProgress(0, 0, 100));
                         _taskAdressing.StartTask(_nextTaskStartParams);
                         break;
-                    case EngineTaskType.AdcTask:
-                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.LineEngineStatus, null);
+                    case EngineTaskType.UpdateProperties:
+                        SetLastLineEngineEventArgsType(DaliLineEngineEventArgs.DaliLineEngineEventType.Ready, null);
                         _taskAdc.StartTask(_nextTaskStartParams);
                         break;
-                    case EngineTaskType.Undefined:
+                    case EngineTaskType.Idle:
                         break;
                 }
 
                 _currentTask = _nextTask;
-                _nextTask = EngineTaskType.Undefined;
+                _nextTask = EngineTaskType.Idle;
                 _nextTaskStartParams = null;
             }
         }
 
         private void JumpToNextTaskItem()
         {
-            if (_originalTaskManageMode == TaskManageType.Undefined)
+            if (_originalTaskManageMode == TaskManageType.Manual)
             {
                 return;
             }
@@ -1359,28 +1409,28 @@ namespace Torverex.Dali
 
             switch (type)
             {
-                case TaskManageType.Undefined:
+                case TaskManageType.Manual:
                     taskItem = null;
                     break;
-                case TaskManageType.AdcStart:
+                case TaskManageType.ContinuousLoop:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.StartupScanning);
                     break;
-                case TaskManageType.ScanningTask:
+                case TaskManageType.ScanDevices:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.Scanning);
                     break;
-                case TaskManageType.FullScanningTask:
+                case TaskManageType.ScanDevicesAndRemoveMultipleShortAddresses:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.FullScanning);
                     break;
-                case TaskManageType.AddressingTask:
+                case TaskManageType.AddressAllDevices:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.AddressingAllDevices);
                     break;
-                case TaskManageType.AddressingNewDevicesTask:
+                case TaskManageType.AddressUnaddressedDevices:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.PreAddressingScanning);
                     break;
                 case TaskManageType.StartSendContinuously:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.StartupScanning);
                     break;
-                case TaskManageType.RefreshUpDown:
+                case TaskManageType.RemoveAllInputsAfterInputTypeChange:
                     taskItem = _rootTaskItem.GetRelatedTask(TaskItem.ItemId.Refresh);
                     _devices.UpdateDevices4MainThread(true);
                     break;
@@ -1402,7 +1452,7 @@ namespace Torverex.Dali
             {
                 _sendContinuouslyTime1 = !_sendContinuouslyTime1;
                 SetBroadcastLight(_sendContinuouslyTime1);
-                _sendContinuouslyTimeMs = DaliCommand.AddMillisecondsToMicros(HighResolutionCounter.Microseconds, DaliDevice.IdentificationBlinkPeriodMs / 2);
+                _sendContinuouslyTimeMs = DaliCommand.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, DaliDevice.IdentificationBlinkPeriodMs / 2);
             }
         }
         #endregion
@@ -1442,12 +1492,12 @@ namespace Torverex.Dali
                                         deviceConfigOperation.DeviceId, deviceConfigOperation.DeviceType);
                                     deviceConfigurationChanged = true;
                                     break;
-                                case DaliProtocolType.KnxDali:
+                                case DaliProtocolType.SyrovioInput:
                                     localLineDeviceConfiguration = new KnxDaliLocalLineDeviceConfiguration(deviceConfigOperation.ShortAddress,
                                         deviceConfigOperation.DeviceId, deviceConfigOperation.DeviceType);
                                     deviceConfigurationChanged = true;
                                     break;
-                                case DaliProtocolType.Mtp:
+                                case DaliProtocolType.DaliInput:
                                     localLineDeviceConfiguration = new MtpLocalLineDeviceConfiguration(deviceConfigOperation.ShortAddress,
                                         deviceConfigOperation.InstanceNo == 0xFF ? deviceConfigOperation.DeviceId : Guid.Empty, null);
                                     deviceConfigurationChanged = true;
@@ -1463,7 +1513,7 @@ namespace Torverex.Dali
                                 Configs.AddItem(localLineDeviceConfiguration);
                             }
 
-                            if (deviceConfigOperation.ProtocolType == DaliProtocolType.Mtp && deviceConfigOperation.InputInstances != null)
+                            if (deviceConfigOperation.ProtocolType == DaliProtocolType.DaliInput && deviceConfigOperation.InputInstances != null)
                             {
                                 //Update input type and instance of input register of the input device.
                                 MtpLocalLineDeviceConfiguration inputDeviceConfiguration = (MtpLocalLineDeviceConfiguration)localLineDeviceConfiguration;
@@ -1512,11 +1562,11 @@ namespace Torverex.Dali
                                 sequence.AddCommand(new SetDtr0Command(0xFF));
                                 sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
-                            case DaliProtocolType.KnxDali:
+                            case DaliProtocolType.SyrovioInput:
                                 sequence.AddCommand(new KnxDaliSetDtrCommand(0xFF));
                                 sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
-                            case DaliProtocolType.Mtp:
+                            case DaliProtocolType.DaliInput:
                                 sequence.AddCommand(new MtpSetDtrCommand(0xFF));
                                 sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                 break;
@@ -1536,7 +1586,7 @@ namespace Torverex.Dali
                                 var newDevice = Devices.GetDeviceFromList(deviceConfigOperation.ProtocolType, newShortAddress);
                                 if (device != null && newDevice == null)
                                 {
-                                    DaliCommand.MakeShortAddressToHalf(DaliAddressType.Single, newShortAddress, true, deviceConfigOperation.ProtocolType, out byte halfValue);
+                                    DaliCommand.GenerateAddressByte(DaliAddressType.Single, newShortAddress, true, deviceConfigOperation.ProtocolType, out byte halfValue);
                                     Configs.RemoveItem(deviceConfigOperation.ProtocolType, deviceConfigOperation.ShortAddress, 0xFF);
                                     Devices.ChangeDeviceIdentificationState(deviceConfigOperation.ProtocolType, deviceConfigOperation.ShortAddress, false);
                                     DaliTransaction sequence = new DaliTransaction(null, NextSequenceTransactionId, null);
@@ -1547,11 +1597,11 @@ namespace Torverex.Dali
                                             sequence.AddCommand(new SetDtr0Command(halfValue));
                                             sequence.AddCommand(new StoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
-                                        case DaliProtocolType.KnxDali:
+                                        case DaliProtocolType.SyrovioInput:
                                             sequence.AddCommand(new KnxDaliSetDtrCommand(halfValue));
                                             sequence.AddCommand(new KnxDaliStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
-                                        case DaliProtocolType.Mtp:
+                                        case DaliProtocolType.DaliInput:
                                             sequence.AddCommand(new MtpSetDtrCommand(newShortAddress));
                                             sequence.AddCommand(new MtpStoreDtrAsShortAddressCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                             break;
@@ -1594,14 +1644,14 @@ namespace Torverex.Dali
                                     sequence.AddCommand(new TerminateCommand());
                                     sequence.AddCommand(new DelayCommand());
                                     break;
-                                case DaliProtocolType.KnxDali:
+                                case DaliProtocolType.SyrovioInput:
                                     sequence.AddCommand(new KnxDaliResetCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new KnxDaliDelayCommand());
                                     sequence.AddCommand(new KnxDaliQueryResetStateCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new KnxDaliTerminateCommand());
                                     sequence.AddCommand(new KnxDaliDelayCommand());
                                     break;
-                                case DaliProtocolType.Mtp:
+                                case DaliProtocolType.DaliInput:
                                     sequence.AddCommand(new MtpResetCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));
                                     sequence.AddCommand(new MtpDelayCommand());
                                     sequence.AddCommand(new MtpQueryResetStateCommand(DaliAddressType.Single, deviceConfigOperation.ShortAddress));

@@ -30,6 +30,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Devices.DataCollection;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.DeviceManagement.Handlers;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.Dmx;
 using Torverex.Devices.Interfaces.Modbus.Management;
@@ -74,24 +75,24 @@ namespace Torverex.Devices
             builder.RegisterType<ControllerInfos>().As<IControllerInfos>().SingleInstance();
             builder.RegisterType<DeviceManagement.Devices>().As<IDevices>().SingleInstance();
 
-            builder.RegisterType<ENetManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<TiUsbDeviceManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<TiDmx8DeviceManager>().As<PZD>().SingleInstance();
+            builder.RegisterType<ENetLegacyInterfaceHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<TiUsbInterfaceHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<SymplInterfaceHandler>().As<PZD>().SingleInstance();
 
-            // Two PJD singletons share one service type and differ only in the bus
+            // Two VirtualInterfaceHandler singletons share one service type and differ only in the bus
             // interface type passed in. Because they are built by lambda, each is its own
             // registration and both appear in IEnumerable<PZD>.
-            builder.Register(c => new PJD(
-                c.Resolve<IDevicesManager>(), SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
-            builder.Register(c => new PJD(
-                c.Resolve<IDevicesManager>(), ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+            builder.Register(c => new VirtualInterfaceHandler(
+                c.Resolve<IDevicesManagerInternal>(), SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+            builder.Register(c => new VirtualInterfaceHandler(
+                c.Resolve<IDevicesManagerInternal>(), ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
 
-            builder.RegisterType<TiDmx4DeviceManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<M2CProjektDeviceManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<TridonicDeviceManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<PcwSeriesRelay>().As<PZD>().SingleInstance();
-            builder.RegisterType<DeviceTestManager>().As<PZD>().SingleInstance();
-            builder.RegisterType<ExternalDeviceManager>().As<PZD>().SingleInstance();
+            builder.RegisterType<SymplTraceControllerHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<RdmEndpointHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<DaliEndpointHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<EBusEndpointHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<SerialRs485EndpointHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<SymplTraceSensorHandler>().As<PZD>().SingleInstance();
 
             builder.Register(c => new DevicesManager(
                 c.Resolve<ISystemModel>(),
@@ -100,7 +101,7 @@ namespace Torverex.Devices
                 )).OnActivated(e =>
             {
                 // The PZD managers resolved here must not depend on DevicesManager themselves;
-                // each PJD already asks for IDevicesManager, so this relies on Autofac
+                // each handler already asks for IDevicesManagerInternal, so this relies on Autofac
                 // allowing it while the shared instance is still being activated.
                 foreach (PZD pzd in e.Context.Resolve<IEnumerable<PZD>>())
                 {
@@ -114,7 +115,7 @@ namespace Torverex.Devices
             {
                 var cfg = c.Resolve<ISympholightConfigurationInternal>();
 
-                return new ENetBusManager(
+                return new ENetManager(
                     cfg,
                     c.Resolve<IPlatformInformation>().HardwareBase,
                     c.Resolve<IDevicesManager>(),
@@ -129,7 +130,7 @@ namespace Torverex.Devices
                 ISympholightConfigurationInternal configuration = e.Context.Resolve<ISympholightConfigurationInternal>();
 
                 // The filter is set only when the configuration lists at least one address. A null
-                // or empty list leaves InterfaceFilter at whatever ENetBusManager sets itself.
+                // or empty list leaves InterfaceFilter at whatever ENetManager sets itself.
                 if (configuration.DisabledEnetIpAddresses != null && configuration.DisabledEnetIpAddresses.Count > 0)
                 {
                     // The list is copied into an array here, so changing the configuration list
@@ -240,7 +241,7 @@ namespace Torverex.Devices
             builder.Register(c => new SympholightRdmManager(
                 c.Resolve<RdmModelManager>(), c.Resolve<DevicesManager>())).AsSelf().As<IRdmAccessor>().SingleInstance();
 
-            builder.RegisterType<RdmProtocol>().As<IRdm>().As<IRdmCommandBuilder>().SingleInstance();
+            builder.RegisterType<Torverex.Devices.Rdm.AbstractionLayer.Rdm>().As<IRdm>().As<IRdmCommandBuilder>().SingleInstance();
 
             builder.RegisterType<LayoutContentProvider>().As<ILayoutContentProvider>().As<ILayoutContentProviderInternal>().SingleInstance();
 

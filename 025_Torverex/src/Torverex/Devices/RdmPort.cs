@@ -85,7 +85,7 @@ namespace Torverex.Devices
 			// order; a PID in 0x8000 to 0xFFDF is treated as manufacturer-specific and may not go
 			// to all manufacturers.
 			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 			
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -95,8 +95,8 @@ namespace Torverex.Devices
 
 			IRdmDeviceId rdmDeviceId = new RdmDeviceId
 			{
-				ManufacturerId = RdmDeviceId.AllManufacturerId,
-				DeviceId = RdmDeviceId.AllDeviceId
+				ManufacturerId = RdmDeviceId.BroadcastManufacturerID,
+				DeviceId = RdmDeviceId.BroadcastDeviceId
 			};
 
 			_rdmAccessor.ScheduleCommand(senderId, rdmDeviceId, command);
@@ -110,8 +110,8 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -122,7 +122,7 @@ namespace Torverex.Devices
 			IRdmDeviceId rdmDeviceId = new RdmDeviceId
 			{
 				ManufacturerId = manufacturerId,
-				DeviceId = RdmDeviceId.AllDeviceId
+				DeviceId = RdmDeviceId.BroadcastDeviceId
 			};
 
 			_rdmAccessor.ScheduleCommand(senderId, rdmDeviceId, command);
@@ -135,8 +135,8 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -156,8 +156,8 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (manufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -181,8 +181,8 @@ namespace Torverex.Devices
 				throw new ArgumentNullException(nameof(command));
 			if (rdmDeviceId == null)
 				throw new ArgumentNullException(nameof(rdmDeviceId));
-			if (rdmDeviceId.ManufacturerId == RdmDeviceId.AllManufacturerId && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+			if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{

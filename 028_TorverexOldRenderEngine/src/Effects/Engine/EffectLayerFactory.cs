@@ -4,7 +4,7 @@ using Torverex.Content.Model;
 namespace Torverex.OldRenderEngine.Effects.Engine
 {
 	/// <summary>
-	/// Creates EffectLayerRuntime instances of the manufactured type.
+	/// Creates EffectLayerImpl instances of the manufactured type.
 	/// </summary>
 	public sealed class EffectLayerFactory<TPositontype, TValuetype> : ContentObjectFactory
 	{
@@ -14,7 +14,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
 		public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
 		{
-			return new Runtime.EffectLayerRuntime<TPositontype, TValuetype>(owner, id, ManufacturedType, designTimeObjectIdentificator);
+			return new EffectLayerImpl<TPositontype, TValuetype>(owner, id, ManufacturedType, designTimeObjectIdentificator);
 		}
 	}
 }

@@ -5,7 +5,7 @@ using Torverex.Contracts.Internal.Utils;
 namespace Torverex.OldRenderEngine.Effects.Engine
 {
 	/// <summary>
-	/// Creates LayeredEffectRuntime instances, passing on the factory's buffer manager.
+	/// Creates LayeredEffectImpl instances, passing on the factory's buffer manager.
 	/// </summary>
 	public sealed class LayeredEffectFactory<TPositionType, TValueType> : EffectFactory<TValueType>
 	{
@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
 		public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
 		{
-			return new Runtime.LayeredEffectRuntime<TPositionType, TValueType>(id, owner, ManufacturedType, BufferManager, designTimeObjectIdentificator);
+			return new LayeredEffectImpl<TPositionType, TValueType>(id, owner, ManufacturedType, BufferManager, designTimeObjectIdentificator);
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
         /// <summary>
         /// Alpha is position divided by Length. For position 250, Length 1000, value1 0 and value2
-        /// 1, alpha is 0.25, giving 0.25 for Linear, 0.0625 for Log and 0.4375 for Exp.
+        /// 1, alpha is 0.25, giving 0.25 for Linear, 0.0625 for PositiveSquared and 0.4375 for NegativeSquared.
         /// </summary>
         public float Interpolate(long position, float value1, float value2)
         {
@@ -55,9 +55,9 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             {
                 case InterpolationType.Linear:
                     return value1 * (1 - alpha) + value2 * alpha;
-                case InterpolationType.Log:
+                case InterpolationType.PositiveSquared:
                     return value1 * (1 - alpha) * (1 - alpha) + value2 * alpha * alpha;
-                case InterpolationType.Exp:
+                case InterpolationType.NegativeSquared:
                     return value2 * (1 - (1 - alpha) * (1 - alpha)) + value1 * (1 - alpha * alpha);
                 default:
                     // Unknown interpolation types jump straight to the target value.

@@ -10,6 +10,12 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
         Group,
         Broadcast,
         InstanceType,
-        InstanceGroup
+        InstanceGroup,
+
+        /// <summary>
+        /// No address type chosen (the DALI line engine's automatic addressing then addresses only
+        /// the devices without a short address).
+        /// </summary>
+        Undefined
     }
 }

@@ -19,8 +19,8 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
         StdInputLightSensor,
 
         /// <summary>
-        /// No device type known yet (the name the DALI line engine uses for <see cref="None"/>).
+        /// No device type given (the DALI line engine's device configuration operations).
         /// </summary>
-        Undefined = None
+        Undefined
     }
 }

@@ -30,6 +30,16 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
       CollisionDetectedChanged,
       /// <summary>IsWaitForUpdateChanged.</summary>
       IsWaitForUpdateChanged,
+
+      /// <summary>
+      /// A configured device got its short address on the line.
+      /// </summary>
+      ShortAddressSet,
+
+      /// <summary>
+      /// A configured device lost its short address on the line.
+      /// </summary>
+      ShortAddressDelete,
     }
 
     /// <summary>DataMembers.</summary>

@@ -41,7 +41,13 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
       StdDt8SetColorTemperature,
       StdDt8SetMinColorTemperature,
       StdDt8SetMaxColorTemperature,
-      StdDt8SetColorHsl
+      StdDt8SetColorHsl,
+
+      /// <summary>
+      /// Direct arc power of a DT8 gear; ExtraData bit 1: ACTIVATE the colour first, any bit set:
+      /// ENABLE DEVICE TYPE 8 before the level.
+      /// </summary>
+      StdDt8SetArcValue
     }
 
     public readonly Interfaces.Dali.DaliProtocolType ProtocolType;

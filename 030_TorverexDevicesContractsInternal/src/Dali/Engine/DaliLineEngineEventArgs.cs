@@ -53,6 +53,29 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
       AddressingBallasts,
       AddressingInputs,
       Initializing,
+
+      /// <summary>
+      /// The wiring matrix (simulated line) checks its devices.
+      /// </summary>
+      WiringMatrixCheckStatus,
+
+      /// <summary>
+      /// The line reports more errors than allowed.
+      /// </summary>
+      ErrorLimitExceed,
+
+      /// <summary>
+      /// The line has no bus power supply.
+      /// </summary>
+      ErrorPowerSupply,
+
+      InitializingDevice,
+      InitializingMemberOfGroupsBallasts,
+      InitializingRandomAddress,
+      InitializingRealBallastStatus,
+      InitializingRealBallastTemperature,
+      InitializingRealBallastVirtualShortAddress,
+      InitializingStates,
     }
 
     private IDaliLineEngine m_LineEngine;

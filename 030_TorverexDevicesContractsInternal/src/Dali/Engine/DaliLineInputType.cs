@@ -10,6 +10,16 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
         [Description("SYROVIO")]
         SyrovioInput,
         [Description("DALI 2")]
-        DaliInput
+        DaliInput,
+
+        /// <summary>
+        /// No input devices are used on the line.
+        /// </summary>
+        [Description("Inactive")]
+        Inactive,
+        [Description("Single line")]
+        SingleLine,
+        [Description("Master")]
+        Master
     }
 }

@@ -12,6 +12,11 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
         AddressAllDevices,
         AddressUnaddressedDevices,
         StopScanOrAddressDevices,
-        RemoveAllInputsAfterInputTypeChange
+        RemoveAllInputsAfterInputTypeChange,
+
+        /// <summary>
+        /// The line is flashed continuously (broadcast identification) while it is scanned again.
+        /// </summary>
+        StartSendContinuously
     }
 }

@@ -31,6 +31,10 @@ namespace SympholightCore.Http.Core
             _context = context;
             Server = server;
             Request = new HttpRequest(context.Request);
+
+            // The managed listener on Linux at times stalls the next request of a kept-alive
+            // connection after a Basic login; each answer closes its connection instead.
+            Response.KeepAlive = false;
         }
 
         /// <summary>

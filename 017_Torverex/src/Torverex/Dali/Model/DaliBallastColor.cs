@@ -1,4 +1,3 @@
-using Torverex.Base.Gui;
 using Torverex.Dali;
 using System;
 
@@ -88,7 +87,7 @@ namespace Torverex.Dali.Model
 			{
 				// Derived from the three RGB channels only. Channel and Intensity do not affect
 				// this value.
-				return DaliGeneric.H(this.Red, this.Green, this.Blue);
+				return DaliGeneric.RgbToLuminance(this.Red, this.Green, this.Blue);
 			}
 		}
 

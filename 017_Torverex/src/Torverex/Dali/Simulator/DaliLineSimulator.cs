@@ -54,7 +54,7 @@ namespace Torverex.Dali.Simulator
         public void AddBallast(byte shortAddress, uint randomAddress)
         {
             // Ballasts are added online as real ballasts on this simulator engine's line.
-            var ballast = new DaliSimulatorBallastDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.RealBallast);
+            var ballast = new DaliSimulatorBallastDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.StdBallast);
             SimulatorEngine.Devices.AddDevice(ballast);
         }
 
@@ -72,7 +72,7 @@ namespace Torverex.Dali.Simulator
 
             device.SetDeviceTypes(DaliRealBallastDeviceType.Dt6LedModules);
             // Any curve type other than Log is stored as Linear.
-            device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt6DimmingCurve).SetDevicePropertyValue(curveType == DaliBallastDimmingCurveType.Log ? (byte)DaliDimmingCurveType.Log : (byte)DaliDimmingCurveType.Linear, DaliDeviceProperty.ValueSource.Device, false, Guid.Empty);
+            device.Properties.Get(DaliDevicePropertyIds.PropIdDt6DimmingCurve).SetValueAndSource(curveType == DaliBallastDimmingCurveType.Logarithmic ? (byte)DaliDimmingCurveType.Log : (byte)DaliDimmingCurveType.Linear, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, false, Guid.Empty);
         }
 
         public void SetBallastDt8Properties(byte shortAddress, byte colorType)
@@ -89,27 +89,27 @@ namespace Torverex.Dali.Simulator
             // below.
             if (colorType == (byte)DaliSimulatorBallastDevice.CteColorType.Ct)
             {
-                device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt8SupportColorTemperature)
-                    ?.SetDevicePropertyValue(1, DaliDeviceProperty.ValueSource.Device, true, Guid.Empty);
-                device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt8ColorTypeFeatures)
-                    ?.SetDevicePropertyValue(0x02, DaliDeviceProperty.ValueSource.Device, true, Guid.Empty);
+                device.Properties.Get(DaliDevicePropertyIds.PropIdDt8SupportColorTemperature)
+                    ?.SetValueAndSource(1, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, true, Guid.Empty);
+                device.Properties.Get(DaliDevicePropertyIds.PropIdDt8ColorTypeFeatures)
+                    ?.SetValueAndSource(0x02, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, true, Guid.Empty);
             }
             else if (colorType == (byte)DaliSimulatorBallastDevice.CteColorType.Rgb)
             {
-                device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt8SupportColorRgb)
-                    ?.SetDevicePropertyValue(1, DaliDeviceProperty.ValueSource.Device, true, Guid.Empty);
-                device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt8ColorTypeFeatures)
-                    ?.SetDevicePropertyValue(0x0c, DaliDeviceProperty.ValueSource.Device, true, Guid.Empty);
+                device.Properties.Get(DaliDevicePropertyIds.PropIdDt8SupportColorRgb)
+                    ?.SetValueAndSource(1, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, true, Guid.Empty);
+                device.Properties.Get(DaliDevicePropertyIds.PropIdDt8ColorTypeFeatures)
+                    ?.SetValueAndSource(0x0c, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, true, Guid.Empty);
             }
 
-            device.Properties.GetProperty(DaliDevicePropertyIds.PropIdDt8InitColorType)?.SetDevicePropertyValue(colorType, DaliDeviceProperty.ValueSource.Device, true, Guid.Empty);
+            device.Properties.Get(DaliDevicePropertyIds.PropIdDt8InitColorType)?.SetValueAndSource(colorType, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromDevice, true, Guid.Empty);
         }
 
         public void AddMotionDetectorInput(byte shortAddress, uint randomAddress)
         {
             // All simulated inputs report object version 3; only the device type and sensor value
             // differ.
-            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.MotionDetectorInput)
+            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.OsmMotionDetectorInput)
             {
                 PropObjVersionNo =
                 {
@@ -125,7 +125,7 @@ namespace Torverex.Dali.Simulator
 
         public void AddLightSensorInput(byte shortAddress, uint randomAddress)
         {
-            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.LightSensorInput)
+            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.OsmLightSensorInput)
             {
                 PropObjVersionNo =
                 {
@@ -141,7 +141,7 @@ namespace Torverex.Dali.Simulator
 
         public void AddButtonSwitchInput(byte shortAddress, uint randomAddress)
         {
-            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.ButtonSwitch)
+            var device = new DaliSimulatorInputDevice(shortAddress, randomAddress, SimulatorEngine.Id, DaliDeviceState.Online, false, true, DaliDeviceType.OsmButtonSwitchInput)
             {
                 PropObjVersionNo =
                 {

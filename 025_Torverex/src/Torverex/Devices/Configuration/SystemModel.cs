@@ -22,8 +22,9 @@ namespace Torverex.Devices.Configuration
 	using Scripting.Compatibility;
 	using EventArgs = Contracts.Internal.Configuration.EventArgs;
 	using Internal;
+	using IUniqueNameComponent = Torverex.Contracts.Internal.IUniqueNameComponent;
 
-	using static InternalTexts;
+	using static Torverex.Devices.Internal.InternalTexts;
 
 	public sealed class SystemModel : IEditableModel, ISystemModel
 	{
@@ -549,7 +550,7 @@ namespace Torverex.Devices.Configuration
 
 		public IBus Create(IBusType type)
 		{
-			IBus bus = new Bus(this, type);
+			IBus bus = new A.Bus(this, type);
 			_busses.Add(bus);
 			// Dictionary.Add throws on a duplicate bus ID. This happens before the bus is indexed
 			// by type or announced, but after it was added to _busses.
@@ -612,7 +613,7 @@ namespace Torverex.Devices.Configuration
 
 		public IBus Create(IBusType type, Guid id, int index = -1, string name = null)
 		{
-			Bus bus = new Bus(this, type, id) { Name = name };
+			A.Bus bus = new A.Bus(this, type, id) { Name = name };
 			// A negative index appends. Otherwise the bus is inserted at that list position, which
 			// must lie within 0..Count.
 			if (index < 0)

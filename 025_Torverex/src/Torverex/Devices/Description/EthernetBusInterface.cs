@@ -1,5 +1,6 @@
 using A;
 using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 
 namespace Torverex.Devices.Description
@@ -28,7 +29,7 @@ namespace Torverex.Devices.Description
             AttributeMac = new PhysicalAddressAttributeDescriptor(LFD.K(83887), AJD.D, null);
             AttributeDescriptorBase[] attributes = {AttributeMac};
             // The MAC descriptor is the only attribute this type declares.
-            Type = new URD(LFD.K(83894), attributes, null);
+            Type = new BusInterfaceType(LFD.K(83894), attributes, null);
         }
     }
 }

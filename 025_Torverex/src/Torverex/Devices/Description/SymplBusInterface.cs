@@ -1,6 +1,7 @@
 using System;
 using A;
 using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 
 namespace Torverex.Devices.Description
@@ -30,7 +31,7 @@ namespace Torverex.Devices.Description
             AttributeDescriptorBase[] attributes = { AttributeUniqueId };
             // Each entry in the attributes array becomes an identifying attribute of this bus
             // type.
-            Type = new URD(LFD.K(83911), attributes, null);
+            Type = new BusInterfaceType(LFD.K(83911), attributes, null);
         }
     }
 }

@@ -78,13 +78,13 @@ internal sealed class SerialPortLiveDevice : LiveInterface<string>
 	internal void SetIsOnline(bool isOnline)
 	{
 		_IsOnline = isOnline;
-		FireIsOnlineChanged(EventArgs.Empty);
+		OnIsOnlineChanged(EventArgs.Empty);
 	}
 
 	internal void SetIsAvailable(bool isAvailable)
 	{
 		_IsAvailable = isAvailable;
-		FireIsAvailableChanged(EventArgs.Empty);
+		OnIsAvailableChanged(EventArgs.Empty);
 	}
 
 	internal void SetName(string name)
@@ -96,7 +96,7 @@ internal sealed class SerialPortLiveDevice : LiveInterface<string>
 		deviceConfiguration.SetPropertyValue(deviceConfiguration.NameProperty, text);
 		if (name2 != base.Name)
 		{
-			FireDeviceNameChanged(new ValueChangedEventArgs<string>(name2, text));
+			OnDeviceNameChanged(new ValueChangedEventArgs<string>(name2, text));
 		}
 	}
 

@@ -3,6 +3,7 @@ using Torverex.Base.Devices;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Configuration.Attributes;
 
 namespace Torverex.Devices.Internal
 {

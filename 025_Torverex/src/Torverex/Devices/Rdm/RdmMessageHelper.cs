@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
 using Torverex.Base.Utils;
+using A;
 
 namespace Torverex.Devices.Rdm
 {

@@ -73,7 +73,7 @@ namespace Torverex.Devices.Rdm
 
 		public static bool HearingDirectionCheck(byte[] data)
 		{
-			if (data != null && HearingDirectionResponse.FinderChildPackageOffset(data, out int senderOffset))
+			if (data != null && Logic.RdmResponseHelper.GetPreambleLength(data, out int senderOffset))
 			{
 				int responseDataLen = data.Length - senderOffset;
 				// Only a 17-byte reply starting with 0xAA is checked. Each checksum byte is the

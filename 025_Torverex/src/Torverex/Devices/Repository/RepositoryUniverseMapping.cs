@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torverex.Contracts.Devices.Repository;
 using Torverex.Devices.Contracts.Internal.Configuration;
 
 namespace Torverex.Devices.Repository

@@ -3,7 +3,6 @@ using Torverex.Content.Model.ColorEffects;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.OldRenderEngine.Engine.Channels.Specification;
 using Torverex.OldRenderEngine.Engine.Core;
-using Torverex.OldRenderEngine.Rendering.Clipping;
 using Torverex.OldRenderEngine.Rendering.Data;
 using Torverex.OldRenderEngine.Rendering.Faders;
 using Torverex.Scripting.Compatibility;

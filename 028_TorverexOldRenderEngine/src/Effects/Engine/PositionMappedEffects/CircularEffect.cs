@@ -148,7 +148,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 			lock (lck)
 			{
 				// A new input effect must be given the areas again, so the area flag is reset.
-				if (property.Description.Identifier == CircularEffect.PropertyNameEffect.Identifier)
+				if (property.Description.Identifier == CircularEffect.PropertyNameEffect)
 				{
 					effect = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
 					RuntimeContentObject.SafeRelease(effect);

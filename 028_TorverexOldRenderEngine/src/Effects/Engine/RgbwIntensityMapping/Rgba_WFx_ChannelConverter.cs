@@ -3,8 +3,8 @@ using Torverex.Content.Model;
 using Torverex.Content.Model.RgbwEffects;
 using Torverex.Content.Model.RgbwIntensityMapping;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping;
 using Torverex.OldRenderEngine.Effects.Engine;
+using Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
@@ -21,7 +21,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwIntensityMapping
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
         {
-            return new A.RgbwaChannelTransformEffectImpl<TPositionType>(owner, base.ManufacturedType, id, this.intensityBufferManager, designTimeObjectIdentificator);
+            return new RgbwaChannelTransformEffectImpl<TPositionType>(owner, base.ManufacturedType, id, this.intensityBufferManager, designTimeObjectIdentificator);
         }
     }
 }
@@ -67,31 +67,31 @@ namespace A
                 RgbwColor[] data2 = buffer.Data;
                 switch (this.channel)
                 {
-                    case RgbwaChannel.A:
+                    case RgbwaChannel.Alpha:
                         for (int i = 0; i < num; i++)
                         {
                             data[i].I = data2[i].A;
                         }
                         break;
-                    case RgbwaChannel.R:
+                    case RgbwaChannel.Red:
                         for (int j = 0; j < num; j++)
                         {
                             data[j].I = data2[j].R;
                         }
                         break;
-                    case RgbwaChannel.G:
+                    case RgbwaChannel.Green:
                         for (int k = 0; k < num; k++)
                         {
                             data[k].I = data2[k].G;
                         }
                         break;
-                    case RgbwaChannel.B:
+                    case RgbwaChannel.Blue:
                         for (int l = 0; l < num; l++)
                         {
                             data[l].I = data2[l].B;
                         }
                         break;
-                    case RgbwaChannel.W:
+                    case RgbwaChannel.White:
                         for (int m = 0; m < num; m++)
                         {
                             data[m].I = data2[m].W;
@@ -113,31 +113,31 @@ namespace A
                 // and A=0.5 give 0.4.
                 switch (this.channel)
                 {
-                    case RgbwaChannel.A:
+                    case RgbwaChannel.Alpha:
                         for (int num2 = 0; num2 < num; num2++)
                         {
                             data2[num2].A = data[num2].I * data[num2].A;
                         }
                         break;
-                    case RgbwaChannel.R:
+                    case RgbwaChannel.Red:
                         for (int num3 = 0; num3 < num; num3++)
                         {
                             data2[num3].R = data[num3].I * data[num3].A;
                         }
                         break;
-                    case RgbwaChannel.G:
+                    case RgbwaChannel.Green:
                         for (int num4 = 0; num4 < num; num4++)
                         {
                             data2[num4].G = data[num4].I * data[num4].A;
                         }
                         break;
-                    case RgbwaChannel.B:
+                    case RgbwaChannel.Blue:
                         for (int num5 = 0; num5 < num; num5++)
                         {
                             data2[num5].B = data[num5].I * data[num5].A;
                         }
                         break;
-                    case RgbwaChannel.W:
+                    case RgbwaChannel.White:
                         for (int num6 = 0; num6 < num; num6++)
                         {
                             data2[num6].W = data[num6].I * data[num6].A;

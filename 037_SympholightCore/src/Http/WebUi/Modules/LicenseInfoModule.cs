@@ -71,19 +71,19 @@ namespace SympholightCore.Http.WebUi.Modules
 					licenseLevel = "Not Licensed. Please reinstall.";
 					break;
 
-				case DirectXCapabilities.OutputDisabled:
+				case DirectXCapabilities.SoftwareRenderer:
 					licenseLevel = "Restricted version. Output is disabled.";
 					break;
 
-				case DirectXCapabilities.FullWithoutContent:
+				case DirectXCapabilities.HardwareRenderer:
 					licenseLevel = "Full version without content management.";
 					break;
 
-				case DirectXCapabilities.FullWithContent:
+				case DirectXCapabilities.HardwareRendererExtended:
 					licenseLevel = "Full version with content management.";
 					break;
 
-				case DirectXCapabilities.Developer:
+				case DirectXCapabilities.DebuggingFeaturesAvailable:
 					licenseLevel = "Developer version. God mode activated.";
 					break;
 			}

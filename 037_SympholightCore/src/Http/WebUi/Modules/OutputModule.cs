@@ -285,8 +285,8 @@ namespace SympholightCore.Http.WebUi.Modules
 				SequenceImpl sequence = sequences[i];
 
 				// Position and Length are in microseconds; times 10 gives 100 ns TimeSpan ticks.
-				long posTicks = sequence.Position * 10;
-				long lenTicks = sequence.Length * 10;
+				long posTicks = sequence.PositionMicroseconds * 10;
+				long lenTicks = sequence.LengthMicroseconds * 10;
 				TimeSpan pos = TimeSpan.FromTicks(posTicks);
 				TimeSpan len = TimeSpan.FromTicks(lenTicks);
 				// TimeSpan.Hours wraps at 24, so days are folded in: 26 hours shows as "26", not
@@ -324,11 +324,11 @@ namespace SympholightCore.Http.WebUi.Modules
 					sequence.ID.ToString(),
 					sequence.GetPropertyValue(BaseContentClass.PropertyDisplayName),
 					sequence.GetPropertyValue(Sequence.PropertyPlaybackState).ToString(),
-					sequence.IsActive ? sequence.CueName : string.Empty,
+					sequence.IsActive ? sequence.CurrentCueName : string.Empty,
 					cueInfo,
 					$"{posHours:D2}:{pos.Minutes:D2}:{pos.Seconds:D2} / {lenHours:D2}:{len.Minutes:D2}:{len.Seconds:D2}",
-					(int)(sequence.Position / 1000000),
-					(int)(sequence.Length / 1000000),
+					(int)(sequence.PositionMicroseconds / 1000000),
+					(int)(sequence.LengthMicroseconds / 1000000),
 					sequence.GetPropertyValue(Sequence.PropertyFinishing),
 					(int)sequence.Opacity,
 					i == sequences.Length - 1

@@ -44,9 +44,12 @@ namespace SympholightCore.Http.WebUi.Templates
         }
 
         /// <summary>
-        /// Builds the text of the template.
+        /// Builds the text of the template; the base gives the text written so far.
         /// </summary>
-        public abstract string TransformText();
+        public virtual string TransformText()
+        {
+            return GenerationEnvironment.ToString();
+        }
 
         /// <summary>
         /// Writes text, indenting each new line.

@@ -184,7 +184,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class BoolBlockPropertyDescriptor : BlockPropertyDescriptor<bool, bool>
     {
-        public BoolBlockPropertyDescriptor(string id, string name, bool defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+        public BoolBlockPropertyDescriptor(string id, string name, bool defaultValue, WorkflowPropertyAccess access = WorkflowPropertyAccess.DesignTimeRuntimeReadable, string description = null, string category = null, params IBlockDataType[] dataTypes)
             : base(id, name, BoolDataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }
@@ -192,7 +192,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class Int64BlockPropertyDescriptor : BlockPropertyDescriptor<long, long>
     {
-        public Int64BlockPropertyDescriptor(string id, string name, long defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+        public Int64BlockPropertyDescriptor(string id, string name, long defaultValue, WorkflowPropertyAccess access = WorkflowPropertyAccess.DesignTimeRuntimeReadable, string description = null, string category = null, params IBlockDataType[] dataTypes)
             : base(id, name, Int64DataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }
@@ -200,7 +200,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class DoubleBlockPropertyDescriptor : BlockPropertyDescriptor<double, double>
     {
-        public DoubleBlockPropertyDescriptor(string id, string name, double defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+        public DoubleBlockPropertyDescriptor(string id, string name, double defaultValue, WorkflowPropertyAccess access = WorkflowPropertyAccess.DesignTimeRuntimeReadable, string description = null, string category = null, params IBlockDataType[] dataTypes)
             : base(id, name, DoubleDataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }
@@ -208,7 +208,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class StringBlockPropertyDescriptor : BlockPropertyDescriptor<string, string>
     {
-        public StringBlockPropertyDescriptor(string id, string name, string defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+        public StringBlockPropertyDescriptor(string id, string name, string defaultValue, WorkflowPropertyAccess access = WorkflowPropertyAccess.DesignTimeRuntimeReadable, string description = null, string category = null, params IBlockDataType[] dataTypes)
             : base(id, name, StringDataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }
@@ -224,7 +224,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class DateTimeBlockPropertyDescriptor : BlockPropertyDescriptor<DateTime, DateTime>
     {
-        public DateTimeBlockPropertyDescriptor(string id, string name, DateTime defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+        public DateTimeBlockPropertyDescriptor(string id, string name, DateTime defaultValue, WorkflowPropertyAccess access = WorkflowPropertyAccess.DesignTimeRuntimeReadable, string description = null, string category = null, params IBlockDataType[] dataTypes)
             : base(id, name, DateTimeDataType.Instance, defaultValue, access, description, category, dataTypes)
         {
         }

@@ -12,13 +12,13 @@ namespace SympholightCore.Workflow.Model.Descriptors
         /// Initializes a new instance of the <see cref="InterchangeableInputDescriptor"/> class.
         /// </summary>
         /// <param name="portDescriptor">The descriptor of the input as a port.</param>
-        /// <param name="propertyDescriptor">The descriptor of the input as a property.</param>
-        /// <param name="initialType">Whether the input starts as a port or a property.</param>
-        public InterchangeableInputDescriptor(IPortDescriptor portDescriptor, BlockPropertyDescriptor propertyDescriptor, InterchangeableInputType initialType)
+        /// <param name="blockProperty">The descriptor of the input as a property.</param>
+        /// <param name="type">Whether the input starts as a port or a property.</param>
+        public InterchangeableInputDescriptor(IPortDescriptor portDescriptor, BlockPropertyDescriptor blockProperty, InterchangeableInputType type = InterchangeableInputType.Port)
         {
             PortDescriptor = portDescriptor ?? throw new ArgumentNullException(nameof(portDescriptor));
-            PropertyDescriptor = propertyDescriptor ?? throw new ArgumentNullException(nameof(propertyDescriptor));
-            InitialType = initialType;
+            PropertyDescriptor = blockProperty ?? throw new ArgumentNullException(nameof(blockProperty));
+            InitialType = type;
         }
 
         /// <summary>

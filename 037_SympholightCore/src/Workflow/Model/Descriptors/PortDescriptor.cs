@@ -29,6 +29,11 @@ namespace SympholightCore.Workflow.Model.Descriptors
         /// <param name="direction">The direction of the port.</param>
         /// <param name="portClass">The class of the port (data or event).</param>
         /// <param name="category">The category the port is shown in, or <c>null</c>.</param>
+        /// <summary>
+        /// Minimum connection count of a port that must be connected once.
+        /// </summary>
+        public const int DEFAULT_MIN_CONNECTIONS_1 = 1;
+
         protected PortDescriptor(string id, string name, PortDirection direction, PortClass portClass, string category)
         {
             if (id == null)
@@ -203,7 +208,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class BoolPortDescriptor : DataPortDescriptor<bool, bool>
     {
-        public BoolPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
+        public BoolPortDescriptor(string id, string name, PortDirection direction = PortDirection.In, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, BoolDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -211,7 +216,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class Int64PortDescriptor : DataPortDescriptor<long, long>
     {
-        public Int64PortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
+        public Int64PortDescriptor(string id, string name, PortDirection direction = PortDirection.In, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, Int64DataType.Instance, category, minCount, maxCount)
         {
         }
@@ -219,7 +224,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class DoublePortDescriptor : DataPortDescriptor<double, double>
     {
-        public DoublePortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
+        public DoublePortDescriptor(string id, string name, PortDirection direction = PortDirection.In, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, DoubleDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -227,7 +232,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class StringPortDescriptor : DataPortDescriptor<string, string>
     {
-        public StringPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
+        public StringPortDescriptor(string id, string name, PortDirection direction = PortDirection.In, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, StringDataType.Instance, category, minCount, maxCount)
         {
         }
@@ -235,7 +240,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
     public class ObjectPortDescriptor : DataPortDescriptor<object, object>
     {
-        public ObjectPortDescriptor(string id, string name, PortDirection direction, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
+        public ObjectPortDescriptor(string id, string name, PortDirection direction = PortDirection.In, AllowedPortModes modes = AllowedPortModes.Both, string category = null, int minCount = 0, int maxCount = -1)
             : base(id, name, direction, modes, ObjectDataType.Instance, category, minCount, maxCount)
         {
         }

@@ -20,7 +20,7 @@ namespace Torverex.Dali.Engine
         /// How long a query waits for its backward frame (the bus needs 22 Te, the controller and its
         /// connection add their own delay).
         /// </summary>
-        public const int AnswerTimeoutMs = 200;
+        public const int AnswerTimeoutMs = 100;
 
         private readonly DaliLineEngine _lineEngine;
         private readonly ConcurrentQueue<DaliTransaction> _queue = new ConcurrentQueue<DaliTransaction>();
@@ -117,6 +117,7 @@ namespace Torverex.Dali.Engine
             {
                 _current.SetResult(_commandIndex, DaliTransaction.CommandResult.Answer, frame.Data[0]);
                 _waitForAnswer = false;
+                _deadlineMicros = 0;
                 _retries = 0;
                 _commandIndex++;
             }
@@ -164,6 +165,7 @@ namespace Torverex.Dali.Engine
         {
             var command = _current.Commands[_commandIndex];
             _waitForAnswer = false;
+            _deadlineMicros = 0;
 
             // A collision of a value query is sent again; a YES/NO query (e.g. COMPARE) takes it as
             // YES, because at least one device answered.

@@ -319,7 +319,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         }
 
         /// <inheritdoc/>
-        public bool AddVirtualLiveDevice(
+        public virtual bool AddVirtualLiveDevice(
             ILiveDevice liveDevice,
             ISystemDevice systemDevice,
             List<IManagedDeviceInternal> addedInterfaces,

@@ -1,10 +1,11 @@
 using System;
 
-using Torverex.Base.Threading;
-using Torverex.Dali.Model;
+using Torverex.Contracts.Internal.Threading;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -29,7 +30,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class DaliEndpointHandler : AddressBasedEndpointDeviceHandler<DaliDeviceAddress>
     {
-        public DaliEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget) : base(parent, synchronizationTarget)
+        public DaliEndpointHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget) : base(parent, synchronizationTarget)
         {
         }
 
@@ -46,7 +47,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
             return false;
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // Returns null when the device has no DALI line input interface.
             return systemDevice.FindSoleInterface(DaliLineInputBusInterface.Type)?.GetAttribute<DaliDeviceAddress>(DaliLineInputBusInterface.AttributeDeviceAddress);

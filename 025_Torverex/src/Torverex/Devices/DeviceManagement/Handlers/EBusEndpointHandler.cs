@@ -1,4 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -6,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Interfaces.EBus.Topology;
 
@@ -15,7 +16,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class EBusEndpointHandler : AddressBasedEndpointDeviceHandler<ulong>
     {
-        public EBusEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public EBusEndpointHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
@@ -24,7 +25,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
         /// Returns null when the device has no sole EBus endpoint interface, so callers must treat
         /// a null accessor as "this handler has no address for the device".
         /// </summary>
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             return systemDevice.FindSoleInterface(EBusEndpointBusInterface.Type)?.GetAttribute(EBusEndpointBusInterface.AttributeUid);
         }

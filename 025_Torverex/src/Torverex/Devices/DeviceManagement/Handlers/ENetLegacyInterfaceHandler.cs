@@ -1,4 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -6,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Net.NetworkInformation;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Description;
     using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
@@ -16,7 +17,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class ENetLegacyInterfaceHandler : AddressBasedInterfaceHandler<PhysicalAddress>
     {
-        public ENetLegacyInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public ENetLegacyInterfaceHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
@@ -36,7 +37,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
             return false;
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // Returns null when the device has no sole Ethernet bus interface.
             return systemDevice.FindSoleInterface(EthernetBusInterface.Type)?.GetAttribute(EthernetBusInterface.AttributeMac);

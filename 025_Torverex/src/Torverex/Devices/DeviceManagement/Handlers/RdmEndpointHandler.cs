@@ -1,11 +1,12 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Configuration.Accessors;
 using A;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Interfaces.Dmx.Topology;
     using Torverex.Devices.Rdm.Model.RunTimeModel;
@@ -15,12 +16,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class RdmEndpointHandler : AddressBasedEndpointDeviceHandler<RdmIdentifier>
     {
-        public RdmEndpointHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public RdmEndpointHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // The RDM fixture identifier on the DMX slave interface is the endpoint address.
             return systemDevice.FindSoleInterface(DmxSlaveBusInterface.Type)?.GetAttribute(DmxSlaveBusInterface.AttributeRdmFixtureIdentifier);

@@ -16,7 +16,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 	/// </summary>
 	internal sealed class SerialRs485EndpointHandler : AddressBasedEndpointDeviceHandler<Guid>
 	{
-		public SerialRs485EndpointHandler(IDevicesManager parent, ISynchronizationTarget synchronizationTarget)
+		public SerialRs485EndpointHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
 			: base(parent, synchronizationTarget) { }
 		/// <summary>
 		/// Returns null when the device has no such interface.

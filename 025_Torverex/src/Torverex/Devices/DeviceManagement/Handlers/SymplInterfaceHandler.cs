@@ -1,4 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -6,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Description;
     using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
@@ -16,12 +17,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class SymplInterfaceHandler : AddressBasedInterfaceHandler<Guid>
     {
-        public SymplInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public SymplInterfaceHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // The Sympl unique ID (a Guid) is the node address; returns null when the interface is
             // absent.

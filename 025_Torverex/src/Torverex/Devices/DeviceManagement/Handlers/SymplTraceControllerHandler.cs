@@ -1,4 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -6,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Linq;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Interfaces.Protocols.MDns.Topology;
     using Torverex.Devices.Interfaces.SymplTrace.Topology;
@@ -16,12 +17,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class SymplTraceControllerHandler : AddressBasedInterfaceHandler<string>
     {
-        public SymplTraceControllerHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public SymplTraceControllerHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // The mDNS identifier is the address that links a configured controller to a
             // discovered one; returns null when the interface is absent.

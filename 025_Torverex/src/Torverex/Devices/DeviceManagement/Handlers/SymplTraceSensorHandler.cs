@@ -1,4 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
@@ -6,7 +7,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 {
     using System.Linq;
 
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Interfaces.SymplTrace.Topology;
 
@@ -15,12 +16,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class SymplTraceSensorHandler : AddressBasedEndpointDeviceHandler<string>
     {
-        public SymplTraceSensorHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public SymplTraceSensorHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // Returns null when the device has no sole sensor slave bus interface.
             return systemDevice.FindSoleInterface(SymplTraceSensorBus.SlaveBusInterfaceType)?.GetAttribute(SymplTraceSensorBus.AttributeIdentifier);

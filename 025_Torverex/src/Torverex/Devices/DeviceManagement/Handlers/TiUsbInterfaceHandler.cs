@@ -1,10 +1,11 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Configuration.Accessors;
 using A;
 namespace Torverex.Devices.DeviceManagement.Handlers
 {
-    using Torverex.Base.Threading;
+    using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 
@@ -13,12 +14,12 @@ namespace Torverex.Devices.DeviceManagement.Handlers
     /// </summary>
     internal sealed class TiUsbInterfaceHandler : AddressBasedInterfaceHandler<string>
     {
-        public TiUsbInterfaceHandler(DevicesManager parent, ISynchronizationTarget synchronizationTarget)
+        public TiUsbInterfaceHandler(IDevicesManagerInternal parent, ISynchronizationTarget synchronizationTarget)
             : base(parent, synchronizationTarget)
         {
         }
 
-        public override AttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
+        public override IAttributeAccessorBase GetAddressAttributeForSystemDevice(ISystemDevice systemDevice)
         {
             // The USB serial number is the address; returns null when the interface is absent.
             return systemDevice.FindSoleInterface(TiUsbBusInterface.Type)?.GetAttribute(TiUsbBusInterface.AttributeSerialNo);

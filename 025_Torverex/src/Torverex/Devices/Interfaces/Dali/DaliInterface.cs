@@ -4,7 +4,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
-using Torverex.Devices.Interfaces.Dali.Topology;
 
 namespace Torverex.Devices.Interfaces.Dali
 {

@@ -3,7 +3,6 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.DigitalInput.Topology;
-using Torverex.Devices.Interfaces.DigitalInput.Topology.Extension;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 

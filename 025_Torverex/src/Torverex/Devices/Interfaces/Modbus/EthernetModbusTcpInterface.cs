@@ -167,7 +167,7 @@ namespace Torverex.Devices.Interfaces.Modbus
       this.Open();
     }
 
-    internal override void ConfigureModbusClient(Torverex.Devices.Contracts.Internal.Configuration.Accessors.IAttributeAccessorBase attribute)
+    internal override void IndexingValuesSetup(Torverex.Devices.Contracts.Internal.Configuration.Accessors.IAttributeAccessorBase attribute)
     {
       // Only the active flag, IP address and port attributes are handled. Any other attribute is
       // ignored.

@@ -20,7 +20,7 @@ namespace Torverex.Devices.Interfaces.Modbus
     private bool _isOnline;
     private bool _isAvailable;
 
-    public LiveModbusTcpInterface(Torverex.Devices.Contracts.Internal.DeviceManagement.IDevicesManager owner, ISystemDevice device, IPEndPoint remoteEndPoint, StringPropertyDescriptor nameProperty) : base(owner, LiveDeviceType.Modbus)
+    public LiveModbusTcpInterface(Torverex.Devices.Contracts.Internal.DeviceManagement.IDevicesManager owner, ISystemDevice device, IPEndPoint remoteEndPoint, StringPropertyDescriptor nameProperty) : base(owner, LiveDeviceType.ModbusConnection)
     {
       // Fixed at construction. Later address or port changes do not update the identifier.
       this.Identifier = remoteEndPoint;
@@ -66,13 +66,13 @@ namespace Torverex.Devices.Interfaces.Modbus
     {
       // The event fires even when the value is unchanged, once per call.
       this._isOnline = isOnline;
-      this.FireIsOnlineChanged(EventArgs.Empty);
+      this.OnIsOnlineChanged(EventArgs.Empty);
     }
 
     internal void SetAvailable(bool isAvailable)
     {
       this._isAvailable = isAvailable;
-      this.FireIsAvailableChanged(EventArgs.Empty);
+      this.OnIsAvailableChanged(EventArgs.Empty);
     }
   }
 }

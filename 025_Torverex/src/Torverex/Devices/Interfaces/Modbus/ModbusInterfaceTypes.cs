@@ -34,7 +34,7 @@ public static class ModbusInterfaceTypes
 
 	private static SystemDeviceType CreateType(string manufacturerIdentifier, string deviceIdentifier, string refDesPrefix, IEnumerable<AttributeDescriptorBase> attributes)
 	{
-		SystemDeviceType systemDeviceType = new SystemDeviceType(refDesPrefix, null, manufacturerIdentifier, null, deviceIdentifier, isWildCard: false, attributes);
+		SystemDeviceType systemDeviceType = new SystemDeviceType(refDesPrefix, null, manufacturerIdentifier, null, deviceIdentifier, isLegacy: false, attributes);
 		// Every type gets the generic Modbus bus interface plus a TCP one named after the device
 		// identifier.
 		systemDeviceType.CreateBusInterface(Topology.ModbusBusGenericInterface.Type, "Modbus");

@@ -5,7 +5,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 using Torverex.Devices.Interfaces.Relay.Topology;
-using Torverex.Devices.Interfaces.Relay.Topology.Attributes;
 
 namespace Torverex.Devices.Interfaces.Relay
 {

@@ -60,7 +60,7 @@ namespace Torverex.Devices.Interfaces.Serial
         public LiveSerialRs485BusEndpoint( IDevicesManager owner, ISystemDeviceType deviceType,
                                            ISympholightConfigurationInternal configuration )
                 : base(
-                    owner, LiveDeviceType.RS485BusEndpoint )
+                    owner, LiveDeviceType.SerialModbus )
         {
             // These checks exist only in debug builds. In a release build a null deviceType fails
             // at SystemDeviceType.Name below.
@@ -79,7 +79,7 @@ namespace Torverex.Devices.Interfaces.Serial
 
             // The endpoint has exactly one bus interface, of the RS-485 endpoint type, which is
             // the type AssignSystemDevice looks for on the system device.
-            AssignBusInterfaces( new[]
+            SetInterfaces( new[]
             {
                 new LiveBusInterface( this, SerialRs485EndpointBusInterface.Type )
             } );
@@ -166,7 +166,7 @@ namespace Torverex.Devices.Interfaces.Serial
 
             Identifier = systemDevice.ID;
             // The old name is reported as null rather than as the previous name.
-            FireDeviceNameChanged( new ValueChangedEventArgs<string>( null, _systemDevice.Name ) );
+            OnDeviceNameChanged( new ValueChangedEventArgs<string>( null, _systemDevice.Name ) );
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Torverex.Devices.Interfaces.Serial
         private void SetSerialInterface( ISerialInterface serialInterface )
         {
             _serialInterface = serialInterface;
-            FireIsOnlineChanged( EventArgs.Empty );
+            OnIsOnlineChanged( EventArgs.Empty );
         }
 
         private void HandleInterfaceSerialDataReceived( object sender, SerialDataReceivedEventArgs e )

@@ -8,16 +8,16 @@ namespace Torverex.Devices.Interfaces.SymplTrace
     /// </summary>
     internal sealed class PayloadReceivedEventArgs : EventArgs
     {
-        private readonly MessageType _messageType;
+        private readonly SymplTraceMessageType _messageType;
         private readonly JObject _payload;
 
-        public PayloadReceivedEventArgs(MessageType messageType, JObject payload)
+        public PayloadReceivedEventArgs(SymplTraceMessageType messageType, JObject payload)
         {
             _messageType = messageType;
             _payload = payload;
         }
 
-        public MessageType MessageType => _messageType;
+        public SymplTraceMessageType MessageType => _messageType;
         public JObject Payload => _payload;
     }
 }

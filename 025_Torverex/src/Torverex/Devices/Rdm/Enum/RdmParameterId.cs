@@ -127,6 +127,21 @@ namespace Torverex.Devices.Rdm.Enum
 
         MaximumLevel = 0x4203,
 
-        LockPin = 0x4006
+        LockPin = 0x4006,
+
+        /// <summary>
+        /// Manufacturer-specific ids that the full-discovery trigger watches. Their real values
+        /// are not in the repository: these are placeholders, distinct values in the
+        /// manufacturer-specific range (wire 0xF001-0xF008, stored byte-swapped like the ids
+        /// above).
+        /// </summary>
+        Name = 0x01F0,
+        CapabilityList = 0x02F0,
+        RoleList = 0x03F0,
+        DetectCapabilityNames = 0x04F0,
+        DimmerHours = 0x05F0,
+        PowerUpTime = 0x06F0,
+        PowerControlStates = 0x07F0,
+        PowerUsageIndex = 0x08F0
     }
 }

@@ -7,8 +7,8 @@ namespace Torverex.Devices.Rdm.Logic
 {
 	/// <summary>
 	/// Byte helpers of the RDM code. GetBytes writes the low bytes of a value most significant
-	/// byte first (wire order); the To* readers read host order like BitConverter, so callers that
-	/// read wire values pass the bytes swapped or swap the result (see RdmEndian).
+	/// byte first (wire order), and the To* readers read most significant byte first as well, as
+	/// their callers expect (they pass wire bytes in order, e.g. checksum high byte first).
 	/// </summary>
 	internal static class ByteConversion
 	{
@@ -22,15 +22,15 @@ namespace Torverex.Devices.Rdm.Logic
 				destination[i] = (byte)(value >> (8 * (count - 1 - i)));
 		}
 
-		public static short ToInt16(this byte[] value, int startIndex) => BitConverter.ToInt16(value, startIndex);
+		public static short ToInt16(this byte[] value, int startIndex) => System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(value.AsSpan(startIndex));
 
-		public static ushort ToUInt16(this byte[] value, int startIndex) => BitConverter.ToUInt16(value, startIndex);
+		public static ushort ToUInt16(this byte[] value, int startIndex) => System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(value.AsSpan(startIndex));
 
-		public static int ToInt32(this byte[] value, int startIndex) => BitConverter.ToInt32(value, startIndex);
+		public static int ToInt32(this byte[] value, int startIndex) => System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(value.AsSpan(startIndex));
 
-		public static uint ToUInt32(this byte[] value, int startIndex) => BitConverter.ToUInt32(value, startIndex);
+		public static uint ToUInt32(this byte[] value, int startIndex) => System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(value.AsSpan(startIndex));
 
-		public static long ToInt64(this byte[] value, int startIndex) => BitConverter.ToInt64(value, startIndex);
+		public static long ToInt64(this byte[] value, int startIndex) => System.Buffers.Binary.BinaryPrimitives.ReadInt64BigEndian(value.AsSpan(startIndex));
 
 		/// <summary>
 		/// Reads the text up to the first zero byte as ASCII.

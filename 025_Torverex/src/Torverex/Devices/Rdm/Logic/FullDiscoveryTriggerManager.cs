@@ -187,7 +187,7 @@ namespace Torverex.Devices.Rdm.Logic
         {
             // The flag is saved before the event is raised, so handlers already see it. It is
             // saved even when no fixture identifier can be derived and no event follows.
-            RdmModelHelper.SaveTriggerDiscoveryAttribute(elementId, _runTimeModel, true);
+            RdmModelHelper.SetDeviceFlag(elementId, _runTimeModel, true);
 
             var fixtureIdentifier = elementId.ToFixtureIdentifier();
             if (fixtureIdentifier.HasValue)

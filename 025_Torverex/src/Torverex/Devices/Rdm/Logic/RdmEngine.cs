@@ -277,7 +277,7 @@ namespace Torverex.Devices.Rdm.Logic
                         schedulerTask.ContinueWith(
                             (antecedent) =>
                             {
-                                _schedulerTasks.TryRemove(antecedent.Id, out Task task1);
+                                _schedulerTasks.TryRemove(antecedent.Id, out System.Threading.Tasks.Task task1);
                             },
                             _cts.Token);
                         

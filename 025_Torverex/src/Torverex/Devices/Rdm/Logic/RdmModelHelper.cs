@@ -13,7 +13,7 @@ using log4net;
 
 namespace Torverex.Devices.Rdm.Logic
 {
-    public static class RdmModelHelper
+    public static partial class RdmModelHelper
     {
         /// <summary>
         /// This is the upper bound on stored status messages per device, enforced in
@@ -82,7 +82,7 @@ namespace Torverex.Devices.Rdm.Logic
                 min = wellKnownParameterDefinition.Min;
                 max = wellKnownParameterDefinition.Max;
             }
-            else if (attribute.Identifier.Contains(RdmStaticDefs.ValuePrefix))
+            else if (attribute.Identifier.Contains(RdmStaticDefs.CustomParameterValuePrefix))
             {
                 // The parameter name is the text after the first space in the parent identifier.
                 // With no space, IndexOf gives -1 and the whole identifier is used.
@@ -90,8 +90,8 @@ namespace Torverex.Devices.Rdm.Logic
                 // Min and max come from the manufacturer definition element, a sibling of the
                 // value's parent, keyed by the prefix plus that name.
                 var parentElement = attribute.Parent.Parent.GetElement(RdmStaticDefs.ManufacturerSpecificPrefix + parameterName);
-                var minAttribute = parentElement.GetAttribute(RdmStaticDefs.MinValueKey) as RdmComparableAttribute;
-                var maxAttribute = parentElement.GetAttribute(RdmStaticDefs.MaxValueKey) as RdmComparableAttribute;
+                var minAttribute = parentElement.GetAttribute(RdmStaticDefs.Min) as RdmComparableAttribute;
+                var maxAttribute = parentElement.GetAttribute(RdmStaticDefs.Max) as RdmComparableAttribute;
                 min = minAttribute == null ? null : minAttribute.Value;
                 max = maxAttribute == null ? null : maxAttribute.Value;
             }
@@ -117,7 +117,7 @@ namespace Torverex.Devices.Rdm.Logic
             HashSet<RdmParameterId> parameterIdSet
             = new HashSet<RdmParameterId>();
 
-            var supportedParametersElement = element?.GetElement(RdmStaticDefs.SupportedParameters);
+            var supportedParametersElement = element?.GetElement(RdmStaticDefs.SupportedParametersPrefix);
             if (supportedParametersElement != null)
             {
                 foreach (var parameterIdAttribute in supportedParametersElement.AttributesReadOnly.Values)
@@ -252,9 +252,9 @@ namespace Torverex.Devices.Rdm.Logic
             }
 
             var wellKnownParameter = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.LockStateDescription);
-            var lockStateDescriptionElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.LockStateDescriptionKey, lockStateDescription.LockStateId), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+            var lockStateDescriptionElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.LockStateDescription, lockStateDescription.LockStateId), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
             lockStateDescriptionElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.LockStateIdKey, element.RdmRunTimeModel, lockStateDescriptionElement, lockStateDescription.LockStateId, DateTime.Now));
-            lockStateDescriptionElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, lockStateDescriptionElement, ByteConversion.ByteArrayToString(lockStateDescription.Description).Trim(), DateTime.Now));
+            lockStateDescriptionElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Value, element.RdmRunTimeModel, lockStateDescriptionElement, ByteConversion.ByteArrayToString(lockStateDescription.Description).Trim(), DateTime.Now));
             element.AddElement(lockStateDescriptionElement);
         }
 
@@ -277,7 +277,7 @@ namespace Torverex.Devices.Rdm.Logic
             return null;
         }
 
-        internal static void SaveStatusIdDescription(RdmModelElementId id, RdmResponse package, RdmStatusMessageId statusMessageId, RdmModelManager rdmModelManager)
+        internal static void SaveStatusIdDescription(this RdmModelElementId id, RdmResponse package, RdmStatusMessageId statusMessageId, RdmModelManager rdmModelManager)
         {
             if (package != null && ((RdmMessage)package.MessageStruct).CommandClass == RdmCommandClass.GetResponse)
             {
@@ -287,7 +287,7 @@ namespace Torverex.Devices.Rdm.Logic
                     // The description is limited to 32 bytes, and longer payloads are only logged.
                     if (package.PdlSize <= 32)
                     {
-                        var statusIdDescriptionKey = RdmStaticDefs.StatusMessageIdDescription;
+                        var statusIdDescriptionKey = RdmStaticDefs.StatusIdDescription;
                         var wellKnownParameter = rdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.StatusIdDescription);
                         var statusIdDescriptionElement = element.GetElement(statusIdDescriptionKey)
                             ?? new RdmElement(DateTime.Now, statusIdDescriptionKey, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
@@ -306,8 +306,8 @@ namespace Torverex.Devices.Rdm.Logic
             // Sub-device 0 is the root device, and any other value addresses that sub-device under
             // the same unique ID and port.
             var id = statusMessage.StatusMessage.SubDeviceId == 0
-                ? RdmModelExtensions.CreateRootDeviceId(uniqueId, port)
-                : RdmModelExtensions.CreateSubDeviceId(uniqueId, port, statusMessage.StatusMessage.SubDeviceId);
+                ? RdmModelExtensions.ToRootDeviceModelElementId(uniqueId, port)
+                : RdmModelExtensions.ToSubDeviceModelElementId(uniqueId, port, statusMessage.StatusMessage.SubDeviceId);
             SaveStatusMessage(rdmModelManager.RunTimeModel.GetTopologyElement(id), port, statusMessage);
         }
 
@@ -365,15 +365,15 @@ namespace Torverex.Devices.Rdm.Logic
             switch (statusMessageAttribute.Value.StatusMessage.StatusType)
             {
                 case RdmStatusMessageType.Warning:
-                    element.StatusFilterStatus = RdmFilterStatusType.ShowWarning;
+                    element.MergeStatusFromDeviceError = RdmFilterStatusType.ShowWarning;
                     break;
 
                 case RdmStatusMessageType.Error:
-                    element.StatusFilterStatus = RdmFilterStatusType.ShowError;
+                    element.MergeStatusFromDeviceError = RdmFilterStatusType.ShowError;
                     break;
 
                 default:
-                    element.StatusFilterStatus = RdmFilterStatusType.ShowOk;
+                    element.MergeStatusFromDeviceError = RdmFilterStatusType.ShowOk;
                     break;
             }
         }
@@ -470,7 +470,7 @@ namespace Torverex.Devices.Rdm.Logic
                 return;
             }
 
-            var supportedParametersElementName = RdmStaticDefs.SupportedParameters;
+            var supportedParametersElementName = RdmStaticDefs.SupportedParametersPrefix;
             var wellKnownParameter = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.SupportedParameters);
             var supportedParametersElement = element.GetElement(supportedParametersElementName)
                 ?? new RdmElement(DateTime.Now, supportedParametersElementName, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
@@ -521,7 +521,7 @@ namespace Torverex.Devices.Rdm.Logic
             // values defined in RdmLampState.
             if (System.Enum.IsDefined(typeof(RdmLampState), lampState))
             {
-                element.LampState = (RdmLampState)lampState;
+                element.DeviceReportedLampState = (RdmLampState)lampState;
             }
         }
 
@@ -558,7 +558,7 @@ namespace Torverex.Devices.Rdm.Logic
                 return;
             }
 
-            var personalityElementIdentifaction = RdmStaticDefs.DmxPersonalityKey;
+            var personalityElementIdentifaction = RdmStaticDefs.DmxPersonality;
             var wellKnownParameter = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.DmxPersonality);
             var personalityElement = element.GetElement(personalityElementIdentifaction)
                 ?? new RdmElement(DateTime.Now, personalityElementIdentifaction, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
@@ -570,13 +570,13 @@ namespace Torverex.Devices.Rdm.Logic
             var infoElement = element.GetElement(RdmStaticDefs.DeviceInfo);
             if (infoElement != null)
             {
-                dmxRangeMin = infoElement.GetAttribute(RdmStaticDefs.PersonalityKey) as RdmByteAttribute;
-                dmxRangeMax = infoElement.GetAttribute(RdmStaticDefs.PersonalityCountKey) as RdmByteAttribute;
+                dmxRangeMin = infoElement.GetAttribute(RdmStaticDefs.CurrentDmx512Personality) as RdmByteAttribute;
+                dmxRangeMax = infoElement.GetAttribute(RdmStaticDefs.Dmx512PersonalitiesCount) as RdmByteAttribute;
             }
 
             // The current personality is linked to the device info personality attribute, and the
             // count is linked to the device info personality count.
-            personalityElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.CurrentPersonalityKey, element.RdmRunTimeModel, personalityElement, currentPersonality, DateTime.Now, false, new[] { dmxRangeMin }));
+            personalityElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.CurrentDmx512Personality, element.RdmRunTimeModel, personalityElement, currentPersonality, DateTime.Now, false, new[] { dmxRangeMin }));
             personalityElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.CountKey, element.RdmRunTimeModel, personalityElement, maxPersonalities, DateTime.Now, false, new[] { dmxRangeMax }));
             personalityElement.AddAttribute(new RdmAccessibilityClassAttribute(RdmStaticDefs.AccessibilityClassKey, element.RdmRunTimeModel, personalityElement, wellKnownParameter.CommandClass, DateTime.Now));
             element.AddElement(personalityElement);
@@ -610,8 +610,8 @@ namespace Torverex.Devices.Rdm.Logic
             // element.
             var personalityElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.PersonalityIndexKey, rawPersonalityDescription.PersonalityIndex), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
             personalityElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityIdKey, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.PersonalityIndex, DateTime.Now));
-            personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.NumberOfSlotsUsedKey, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.DmxSlotCount, DateTime.Now));
-            personalityElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, personalityElement, ByteConversion.ByteArrayToString(rawPersonalityDescription.PersonalityDescription).Trim(), DateTime.Now));
+            personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.Dmx512SlotsRequired, element.RdmRunTimeModel, personalityElement, rawPersonalityDescription.DmxSlotCount, DateTime.Now));
+            personalityElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Value, element.RdmRunTimeModel, personalityElement, ByteConversion.ByteArrayToString(rawPersonalityDescription.PersonalityDescription).Trim(), DateTime.Now));
             element.AddElement(personalityElement);
         }
 
@@ -637,11 +637,11 @@ namespace Torverex.Devices.Rdm.Logic
                 var slotInfo = ByteConversion.ReadStructFromBytes<RdmRawSlotInfo>(ByteConversion.SubArray(package.PayloadBytes, currentSlot, 5));
                 // There is one element per slot offset, so a later response for the same offset
                 // reuses and updates the existing element.
-                var personalityElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotInfoKey, slotInfo.slotOffset))
-                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotInfoKey, slotInfo.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
-                personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotOffset, DateTime.Now));
-                personalityElement.AddAttribute(new RdmSlotTypeAttribute(RdmStaticDefs.SlotTypeKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotType, DateTime.Now));
-                personalityElement.AddAttribute(new RdmSlotCategoryAttribute(RdmStaticDefs.SlotLabelIDKey, element.RdmRunTimeModel, personalityElement, slotInfo.slotLabelID, DateTime.Now));
+                var personalityElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotInfo, slotInfo.slotOffset))
+                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotInfo, slotInfo.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+                personalityElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffset, element.RdmRunTimeModel, personalityElement, slotInfo.slotOffset, DateTime.Now));
+                personalityElement.AddAttribute(new RdmSlotTypeAttribute(RdmStaticDefs.SlotType, element.RdmRunTimeModel, personalityElement, slotInfo.slotType, DateTime.Now));
+                personalityElement.AddAttribute(new RdmSlotLabelIdAttribute(RdmStaticDefs.SlotLabelId, element.RdmRunTimeModel, personalityElement, slotInfo.slotLabelID, DateTime.Now));
                 element.AddElement(personalityElement);
             }
         }
@@ -668,10 +668,10 @@ namespace Torverex.Devices.Rdm.Logic
             // description text.
             var slotNumber = ByteConversion.ToUInt16(new byte[] { package.PayloadBytes[0], package.PayloadBytes[1] }, 0);
             var description = ByteConversion.ByteArrayToString(ByteConversion.SubArray(package.PayloadBytes, 2, package.PdlSize - 2));
-            var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotDescriptionKey, slotNumber))
-                ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotDescriptionKey, slotNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+            var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotDescription, slotNumber))
+                ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotDescription, slotNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
             slotElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotNumberKey, element.RdmRunTimeModel, slotElement, slotNumber, DateTime.Now));
-            slotElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, slotElement, description, DateTime.Now));
+            slotElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Value, element.RdmRunTimeModel, slotElement, description, DateTime.Now));
             element.AddElement(slotElement);
         }
 
@@ -695,10 +695,10 @@ namespace Torverex.Devices.Rdm.Logic
             for (var currentSlot = 0; currentSlot <= package.PdlSize - 3; currentSlot += 3)
             {
                 var slotDefaultValue = ByteConversion.ReadStructFromBytes<RdmRawDmxSlotValue>(ByteConversion.SubArray(package.PayloadBytes, currentSlot, 3));
-                var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.DefaultSlotValueKey, slotDefaultValue.slotOffset))
-                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.DefaultSlotValueKey, slotDefaultValue.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
-                slotElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffsetKey, element.RdmRunTimeModel, slotElement, slotDefaultValue.slotOffset, DateTime.Now));
-                slotElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.DefaultSlotValueKey, element.RdmRunTimeModel, slotElement, slotDefaultValue.DefaultValue, DateTime.Now));
+                var slotElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SlotDefaultValue, slotDefaultValue.slotOffset))
+                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SlotDefaultValue, slotDefaultValue.slotOffset), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+                slotElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SlotOffset, element.RdmRunTimeModel, slotElement, slotDefaultValue.slotOffset, DateTime.Now));
+                slotElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SlotDefaultValue, element.RdmRunTimeModel, slotElement, slotDefaultValue.defaultSlotValue, DateTime.Now));
                 element.AddElement(slotElement);
             }
         }
@@ -723,7 +723,7 @@ namespace Torverex.Devices.Rdm.Logic
                 ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SelfTestKey, package.PayloadBytes[0]), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
             var description = ByteConversion.ByteArrayToString(ByteConversion.SubArray(package.PayloadBytes, 1, package.PdlSize - 1)).Trim();
             selfTestElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SelfTestIdKey, element.RdmRunTimeModel, selfTestElement, package.PayloadBytes[0], DateTime.Now));
-            selfTestElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, selfTestElement, description, DateTime.Now));
+            selfTestElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Value, element.RdmRunTimeModel, selfTestElement, description, DateTime.Now));
             element.AddElement(selfTestElement);
         }
 
@@ -798,7 +798,7 @@ namespace Torverex.Devices.Rdm.Logic
                         ?? new RdmElement(DateTime.Now, realTimeClockIdentification, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
                     var datetime = GetDateTimeFromNativeStruct(rawDatetime);
-                    realTimeClock.AddAttribute(new RdmDateAttribute(realTimeClockIdentification, element.RdmRunTimeModel, realTimeClock, datetime, DateTime.Now));
+                    realTimeClock.AddAttribute(new RdmDateTimeAttribute(realTimeClockIdentification, element.RdmRunTimeModel, realTimeClock, datetime, DateTime.Now));
                     realTimeClock.AddAttribute(new RdmAccessibilityClassAttribute(RdmStaticDefs.AccessibilityClassKey, element.RdmRunTimeModel, realTimeClock, wellKnownParameter.CommandClass, DateTime.Now));
                     element.AddElement(realTimeClock);
                 }
@@ -858,7 +858,7 @@ namespace Torverex.Devices.Rdm.Logic
                     var productDetail = (RdmProductCategoryDetail)(ushort)productDetailId;
                     // The attribute key includes the numeric ID, so each distinct ID gets its own
                     // attribute and a repeat overwrites it.
-                    var productDetailIdAttribute = new RdmProductDetailAttribute(string.Format("{0} {1}", RdmStaticDefs.ProductDetailIdAttributeKey, productDetailId), element.RdmRunTimeModel, productCategoryElement, productDetail, DateTime.Now);
+                    var productDetailIdAttribute = new RdmProductCategoryDetailAttribute(string.Format("{0} {1}", RdmStaticDefs.ProductDetailId, productDetailId), element.RdmRunTimeModel, productCategoryElement, productDetail, DateTime.Now);
                     productCategoryElement.AddAttribute(productDetailIdAttribute);
                 }
 
@@ -889,7 +889,7 @@ namespace Torverex.Devices.Rdm.Logic
                 for (int i = 0; i <= package.PdlSize - 2; i += 2)//step = 2 for 2 byte languages
                 {
                     var language = ByteConversion.ByteArrayToString(new[] { package.PayloadBytes[i], package.PayloadBytes[i + 1] });
-                    languages.AddAttribute(new RdmStringAttribute(RdmStaticDefs.LanguageKey + language, element.RdmRunTimeModel, languages, language, DateTime.Now));
+                    languages.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Language + language, element.RdmRunTimeModel, languages, language, DateTime.Now));
                     element.AddElement(languages);
                 }
             }
@@ -914,19 +914,19 @@ namespace Torverex.Devices.Rdm.Logic
                 var wellKnownParameter = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.SensorDefinition);
                 // A new element keyed by sensor number is built on each response, so the
                 // attributes stored in it come only from this response.
-                var sensorDefinitionElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SensorDefinitionKey, sensorDefinition.SensorNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+                var sensorDefinitionElement = new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SensorDefinitionPrefix, sensorDefinition.SensorNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
                 sensorDefinitionElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorDefinitionNumberKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNumber, DateTime.Now));
 
-                sensorDefinitionElement.AddAttribute(new RdmSensorTypeAttribute(RdmStaticDefs.SensorTypeKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorType, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmSensorUnitAttribute(RdmStaticDefs.SensorUnitKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorUnit, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmPrefixAttribute(RdmStaticDefs.PrefixKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorPrefix, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMin, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMax, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMinValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMin, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMaxValueKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMax, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.RecordSensorsKey, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorSupported, DateTime.Now));
-                sensorDefinitionElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.ValueKey, element.RdmRunTimeModel, sensorDefinitionElement, ByteConversion.ByteArrayToString(sensorDefinition.Description), DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmSensorTypeAttribute(RdmStaticDefs.Type, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorType, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmSensorUnitAttribute(RdmStaticDefs.Unit, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorUnit, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmPrefixAttribute(RdmStaticDefs.Prefix, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorPrefix, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMinimumValue, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMin, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RangeMaximumValue, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorRangeMax, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMinimumValue, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMin, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.NormalMaximumValue, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorNormalMax, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.RecordSensors, element.RdmRunTimeModel, sensorDefinitionElement, sensorDefinition.SensorSupported, DateTime.Now));
+                sensorDefinitionElement.AddAttribute(new RdmStringAttribute(RdmStaticDefs.Value, element.RdmRunTimeModel, sensorDefinitionElement, ByteConversion.ByteArrayToString(sensorDefinition.Description), DateTime.Now));
 
                 element.AddElement(sensorDefinitionElement);
             }
@@ -948,14 +948,14 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 var wellKnownParameter = element.RdmModelManager.DesignTimeModel.LookupTable.GetEntry(RdmParameterId.SensorValue);
                 var rawSensorValue = ByteConversion.ReadStructFromBytes<RdmRawSensorValue>(package.PayloadBytes);
-                var sensorValueElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorKey, rawSensorValue.SensorNumber))
-                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SensorKey, rawSensorValue.SensorNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
+                var sensorValueElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorValuePrefix, rawSensorValue.SensorNumber))
+                    ?? new RdmElement(DateTime.Now, string.Format("{0} {1}", RdmStaticDefs.SensorValuePrefix, rawSensorValue.SensorNumber), wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
-                sensorValueElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorNumberKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorNumber, DateTime.Now, true));
-                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.PresentValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValuePresent, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.LowestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueLowest, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.HighestValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueHighest, DateTime.Now));
-                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RecordedValueKey, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueRecorded, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorId, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorNumber, DateTime.Now, true));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.PresentValue, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValuePresent, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.LowestDetectedValue, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueLowest, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.HighestDetectedValue, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueHighest, DateTime.Now));
+                sensorValueElement.AddAttribute(new RdmInt16Attribute(RdmStaticDefs.RecordedValue, element.RdmRunTimeModel, sensorValueElement, rawSensorValue.SensorValueRecorded, DateTime.Now));
 
                 element.AddElement(sensorValueElement);
                 // If the current sensor is outside its normal range, the warning is set at once.
@@ -963,10 +963,10 @@ namespace Torverex.Devices.Rdm.Logic
                 // kept.
                 if (IsSensorValueOutOfRange(element, rawSensorValue.SensorNumber, rawSensorValue.SensorValuePresent))
                 {
-                    element.FilterStatus = RdmFilterStatusType.ShowWarning;
+                    element.MergeStatusFromDeviceError = RdmFilterStatusType.ShowWarning;
                     return;
                 }
-                element.FilterStatus = HasSensorWarning(element) ? RdmFilterStatusType.ShowWarning : RdmFilterStatusType.ShowOk;
+                element.MergeStatusFromDeviceError = HasSensorWarning(element) ? RdmFilterStatusType.ShowWarning : RdmFilterStatusType.ShowOk;
             }
             else
             {
@@ -1028,7 +1028,7 @@ namespace Torverex.Devices.Rdm.Logic
                 {
                     var data = ByteConversion.SubArray(package.PayloadBytes, x * 6, 6);
                     var device = new RdmUniqueId(ByteConversion.ReadStructFromBytes<RdmRawUniqueId>(data));
-                    proxiedDevicesElement.AddAttribute(new RdmRdmDeviceAttribute(string.Format("{0} {1}", RdmStaticDefs.DeviceKey, x + 1), element.RdmRunTimeModel, proxiedDevicesElement, device, DateTime.Now));
+                    proxiedDevicesElement.AddAttribute(new RdmUniqueIdAttribute(string.Format("{0} {1}", RdmStaticDefs.DeviceKey, x + 1), element.RdmRunTimeModel, proxiedDevicesElement, device, DateTime.Now));
                 }
 
                 element.AddElement(proxiedDevicesElement);
@@ -1146,17 +1146,17 @@ namespace Torverex.Devices.Rdm.Logic
                 // it come only from this response.
                 var infoElement = new RdmElement(DateTime.Now, RdmStaticDefs.DeviceInfo, wellKnownParameter.DefaultSchedulerPriority, element.RdmRunTimeModel, element);
 
-                var dmxStartAddressAttribute = new RdmUInt16Attribute(RdmStaticDefs.DmxStartAddressKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxStartAddress, DateTime.Now);
-                infoElement.AddAttribute(new RdmVersionAttribute(RdmStaticDefs.ProtocolMajorVersionKey, element.RdmRunTimeModel, infoElement, deviceInfo.ProtocolVersion, DateTime.Now));
-                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.DeviceModelIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.DeviceModelId, DateTime.Now));
-                infoElement.AddAttribute(new RdmProductCategoryAttribute(RdmStaticDefs.ProductCategoryKey, element.RdmRunTimeModel, infoElement, deviceInfo.ProductCategory, DateTime.Now));
-                infoElement.AddAttribute(new RdmUInt32Attribute(RdmStaticDefs.SoftwareVersionIdKey, element.RdmRunTimeModel, infoElement, deviceInfo.SoftwareVersionId, DateTime.Now));
-                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.DmxFootprintKey, element.RdmRunTimeModel, infoElement, deviceInfo.DmxFootprint, DateTime.Now));
-                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityKey, element.RdmRunTimeModel, infoElement, deviceInfo.CurrentPersonality, DateTime.Now));
-                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.PersonalityCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.PersonalityCount, DateTime.Now));
+                var dmxStartAddressAttribute = new RdmUInt16Attribute(RdmStaticDefs.DmxStartAddress, element.RdmRunTimeModel, infoElement, deviceInfo.DmxStartAddress, DateTime.Now);
+                infoElement.AddAttribute(new RdmVersionAttribute(RdmStaticDefs.ProtocolVersion, element.RdmRunTimeModel, infoElement, deviceInfo.ProtocolVersion, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.DeviceModelID, element.RdmRunTimeModel, infoElement, deviceInfo.DeviceModelId, DateTime.Now));
+                infoElement.AddAttribute(new RdmProductCategoryAttribute(RdmStaticDefs.ProductCategory, element.RdmRunTimeModel, infoElement, (RdmProductCategory)deviceInfo.ProductCategory, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt32Attribute(RdmStaticDefs.SoftwareVersionID, element.RdmRunTimeModel, infoElement, deviceInfo.SoftwareVersionId, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.Dmx512Footprint, element.RdmRunTimeModel, infoElement, deviceInfo.DmxFootprint, DateTime.Now));
+                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.CurrentDmx512Personality, element.RdmRunTimeModel, infoElement, deviceInfo.CurrentPersonality, DateTime.Now));
+                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.Dmx512PersonalitiesCount, element.RdmRunTimeModel, infoElement, deviceInfo.PersonalityCount, DateTime.Now));
                 infoElement.AddAttribute(dmxStartAddressAttribute);
-                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SubDeviceCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.SubDeviceCount, DateTime.Now));
-                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorCountKey, element.RdmRunTimeModel, infoElement, deviceInfo.SensorCount, DateTime.Now));
+                infoElement.AddAttribute(new RdmUInt16Attribute(RdmStaticDefs.SubDeviceCount, element.RdmRunTimeModel, infoElement, deviceInfo.SubDeviceCount, DateTime.Now));
+                infoElement.AddAttribute(new RdmByteAttribute(RdmStaticDefs.SensorCount, element.RdmRunTimeModel, infoElement, deviceInfo.SensorCount, DateTime.Now));
 
                 // These PIDs are recorded as supported for every device that sends device info,
                 // whether or not its own supported list names them.
@@ -1279,12 +1279,12 @@ namespace Torverex.Devices.Rdm.Logic
                 return;
             }
 
-            var dataTypeAttribute = parameterElement.GetAttribute(RdmStaticDefs.DataTypeKey) as RdmDataTypeAttribute;
-            var minAttribute = parameterElement.GetAttribute(RdmStaticDefs.MinValueKey) as RdmComparableAttribute;
-            var maxAttribute = parameterElement.GetAttribute(RdmStaticDefs.MaxValueKey) as RdmComparableAttribute;
+            var dataTypeAttribute = parameterElement.GetAttribute(RdmStaticDefs.DataType) as RdmDataTypeAttribute;
+            var minAttribute = parameterElement.GetAttribute(RdmStaticDefs.Min) as RdmComparableAttribute;
+            var maxAttribute = parameterElement.GetAttribute(RdmStaticDefs.Max) as RdmComparableAttribute;
             //Get the right access Class
             var accessClass = parameterElement.GetAttribute(RdmStaticDefs.AccessibilityClassKey) as RdmAccessibilityClassAttribute;
-            var sensorPrefix = parameterElement.GetAttribute(RdmStaticDefs.SensorPrefixKey) as RdmByteAttribute;
+            var sensorPrefix = parameterElement.GetAttribute(RdmStaticDefs.Prefix) as RdmByteAttribute;
 
             //Check accessibility of the value
             if (accessClass != null)
@@ -1295,7 +1295,7 @@ namespace Torverex.Devices.Rdm.Logic
                     dataType = dataTypeAttribute.Value;
                 }
 
-                var valueName = RdmStaticDefs.ValuePrefix;
+                var valueName = RdmStaticDefs.CustomParameterValuePrefix;
                 var resultAttributesList = new List<RdmAttributeBase>();
                 var min = minAttribute == null ? null : minAttribute.Value;
                 var max = maxAttribute == null ? null : maxAttribute.Value;
@@ -1385,9 +1385,9 @@ namespace Torverex.Devices.Rdm.Logic
 
             foreach (var attribute in attributeList)
             {
-                // Attributes whose value is NotAvailable keep that state, and only the others are
+                // Attributes whose value is Unknown keep that state, and only the others are
                 // marked Confirmed.
-                if (attribute.ValueState != RdmValueState.NotAvailable)
+                if (attribute.ValueState != RdmValueState.Unknown)
                 {
                     attribute.ValueState = RdmValueState.Confirmed;
                 }
@@ -1420,7 +1420,7 @@ namespace Torverex.Devices.Rdm.Logic
             return attributeList.Count > 0;
         }
 
-        internal static RdmStatusMessageIdDescription GetStatusMessageIdDescription(RdmModelElementId id, RdmStatusMessageId statusMessageId, IRdmRunTimeModel runTimeModel)
+        internal static RdmStatusMessageIdDescription GetStatusMessageIdDescription(this RdmModelElementId id, RdmStatusMessageId statusMessageId, IRdmRunTimeModel runTimeModel)
         {
             //Get predefined status message
             var statusId = RdmStatusMessageIdDescription.FindPredefinedStatusId(statusMessageId);
@@ -1435,10 +1435,10 @@ namespace Torverex.Devices.Rdm.Logic
             var topologyElement = runTimeModel.GetTopologyElement(id);
             if (topologyElement != null)
             {
-                var manElement = topologyElement.GetElement(RdmStaticDefs.StatusMessageIdDescription);
+                var manElement = topologyElement.GetElement(RdmStaticDefs.StatusIdDescription);
                 // The key must match the "StatusMessageIdDescription id" form written in
                 // SaveStatusIdDescription.
-                var statusIdDescription = manElement?.GetAttribute(string.Format("{0} {1}", RdmStaticDefs.StatusMessageIdDescription, statusMessageId)) as RdmStringAttribute;
+                var statusIdDescription = manElement?.GetAttribute(string.Format("{0} {1}", RdmStaticDefs.StatusIdDescription, statusMessageId)) as RdmStringAttribute;
                 if (statusIdDescription != null)
                 {
                     return new RdmStatusMessageIdDescription(statusMessageId, statusIdDescription.Value);
@@ -1540,7 +1540,7 @@ namespace Torverex.Devices.Rdm.Logic
             var hasInvalidValue = false;
             if (element.IsConnected)
             {
-                var presentValue = (element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorKey, sensorNumber))?.GetAttribute(RdmStaticDefs.PresentValueKey)) as RdmInt16Attribute;
+                var presentValue = (element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorValuePrefix, sensorNumber))?.GetAttribute(RdmStaticDefs.PresentValue)) as RdmInt16Attribute;
                 if (presentValue != null)
                 {
                     hasInvalidValue = IsSensorValueOutOfRange(element, sensorNumber, presentValue.Value);
@@ -1555,11 +1555,11 @@ namespace Torverex.Devices.Rdm.Logic
             // A disconnected device never reports an out-of-range sensor.
             if (element.IsConnected)
             {
-                var sensorDefinitionElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorDefinitionKey, sensorNumber));
+                var sensorDefinitionElement = element.GetElement(string.Format("{0} {1}", RdmStaticDefs.SensorDefinitionPrefix, sensorNumber));
                 if (sensorDefinitionElement != null)
                 {
-                    var normalMinValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMinValueKey) as RdmInt16Attribute;
-                    var normalMaxValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMaxValueKey) as RdmInt16Attribute;
+                    var normalMinValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMinimumValue) as RdmInt16Attribute;
+                    var normalMaxValue = sensorDefinitionElement.GetAttribute(RdmStaticDefs.NormalMaximumValue) as RdmInt16Attribute;
                     if (normalMinValue != null && normalMaxValue != null)
                     {
                         // The normal range is inclusive. With a normal range of 10 to 50, the
@@ -1574,7 +1574,7 @@ namespace Torverex.Devices.Rdm.Logic
 
         internal static bool HasSensorWarning(RdmTopologyElement element)
         {
-            var sensorCountAttribute = element.GetElement(RdmStaticDefs.DeviceInfo)?.GetAttribute(RdmStaticDefs.SensorCountKey) as RdmByteAttribute;
+            var sensorCountAttribute = element.GetElement(RdmStaticDefs.DeviceInfo)?.GetAttribute(RdmStaticDefs.SensorCount) as RdmByteAttribute;
             if (sensorCountAttribute != null)
             {
                 // This checks sensors 0 to count-1 as recorded in device info. Without device info
@@ -1600,7 +1600,7 @@ namespace Torverex.Devices.Rdm.Logic
                 return false;
             }
 
-            var supportedParameters = sourceElement.GetElement(RdmStaticDefs.SupportedParameters);
+            var supportedParameters = sourceElement.GetElement(RdmStaticDefs.SupportedParametersPrefix);
             if (supportedParameters == null)
             {
                 return false;
@@ -1637,7 +1637,7 @@ namespace Torverex.Devices.Rdm.Logic
         internal static List<ushort> GetManufacturerSpecificParameterIds(RdmModelElementId id, IRdmRunTimeModel runTimeModel)
         {
             var parameterIdList = new List<ushort>();
-            var supportedParametersElement = runTimeModel.GetTopologyElement(id)?.GetElement(RdmStaticDefs.SupportedParameters);
+            var supportedParametersElement = runTimeModel.GetTopologyElement(id)?.GetElement(RdmStaticDefs.SupportedParametersPrefix);
 
             if (supportedParametersElement != null)
             {
@@ -1684,11 +1684,11 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 var manId = element.Id.ManufacturerId.Value;
                 var infoElement = element.GetElement(RdmStaticDefs.DeviceInfo);
-                var deviceModelID = infoElement?.GetAttribute(RdmStaticDefs.DeviceModelIdKey) as RdmUInt16Attribute;
+                var deviceModelID = infoElement?.GetAttribute(RdmStaticDefs.DeviceModelID) as RdmUInt16Attribute;
                 if (deviceModelID != null)
                 {
                     var deviceModelIdentifier = deviceModelID.Value;
-                    var softwareVersion = infoElement.GetAttribute(RdmStaticDefs.SoftwareVersionIdKey) as RdmUInt32Attribute;
+                    var softwareVersion = infoElement.GetAttribute(RdmStaticDefs.SoftwareVersionID) as RdmUInt32Attribute;
                     if (softwareVersion != null)
                     {
                         var softwareVersionValue = softwareVersion.Value;
@@ -1861,7 +1861,7 @@ namespace Torverex.Devices.Rdm.Logic
                 // in place; new entries are not announced here.
                 if (attributeToDelete != null)
                 {
-                    ((RdmRunTimeModel)element.RdmRunTimeModel).NotifyModelElementHistoryChange(attributeToDelete, true);
+                    ((RdmRunTimeModel)element.RdmRunTimeModel).FireAttributeChanged(attributeToDelete, true);
                 }
             }
 
@@ -1949,7 +1949,7 @@ namespace Torverex.Devices.Rdm.Logic
             var flagAttribute = flagElement.GetAttribute(RdmStaticDefs.DeviceFlagKey) as RdmBoolAttribute;
             if (flagAttribute != null)
             {
-                flagAttribute.SetValue(value);
+                flagAttribute.Value = value;
                 return;
             }
 

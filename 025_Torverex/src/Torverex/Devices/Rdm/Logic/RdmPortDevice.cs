@@ -410,7 +410,7 @@ namespace Torverex.Devices.Rdm.Logic
                                                                                                         data.PacketId);
                             if (receivedResponse != null)
                             {
-                                if (currentJob.Request.RequestStruct.TransactionNumber == receivedResponse.MessageStruct.TransactionNumber)
+                                if (currentJob.Request.RequestStruct.TransactionNumber == ((RdmMessage)receivedResponse.MessageStruct).TransactionNumber)
                                 {
                                     response = receivedResponse;
                                 }

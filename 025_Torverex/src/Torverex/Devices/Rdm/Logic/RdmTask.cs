@@ -51,7 +51,7 @@ namespace Torverex.Devices.Rdm.Logic
         /// <summary>
         /// Flag for RDM broadcast responses
         /// </summary>
-        public bool IsBroadcast => RdmModelExtensions.IsBroadcast(Request.RequestStruct.DestinationUid);
+        public bool IsBroadcast => RdmModelExtensions.IsBroadcast(Request.RequestStruct.Destination);
 
         /// <summary>
         /// Expiring time for the execution of this task

@@ -29,6 +29,11 @@ namespace Torverex.Devices.Rdm.Model
             _designtimeModel = designTimeModel;
             // Registers this manager with the design model before the subscription below.
             DesignTimeModel.ModelManager = this;
+            // The run-time model is built before its manager, so it gets the manager here.
+            if (runTimeModel is RdmRunTimeModel rdmRunTimeModel && rdmRunTimeModel.ModelManager == null)
+            {
+                rdmRunTimeModel.ModelManager = this;
+            }
 
             RunTimeModel.RdmElementChanged += OnRdmElementChanged;
         }

@@ -159,6 +159,42 @@ namespace Torverex.Devices.Rdm.Model
 
         public static string PortId = "PortId";
         public static string PortName = "PortName";
+
+        /// <summary>
+        /// Keys of the attributes that the model helper stores inside a parameter element.
+        /// </summary>
+        public static string AccessibilityClassKey = "CommandClass";
+        public static string ManufacturerSpecificPrefix = "ManufacturerSpecific";
+        public static string CountKey = "Count";
+        public static string LockStateIdKey = "LockStateId";
+        public static string SelfTestKey = "SelfTest";
+        public static string SelfTestIdKey = "SelfTestId";
+        public static string PersonalityIndexKey = "Personality";
+        public static string PersonalityIdKey = "PersonalityId";
+        public static string SlotNumberKey = "SlotNumber";
+        public static string SensorDefinitionNumberKey = "SensorNumber";
+        public static string CurrentLanguageKey = "CurrentLanguage";
+        public static string DeviceKey = "Device";
+        public static string DeviceFlags = InternalInformation;
+        public static string DeviceFlagKey = TriggerFullDiscovery;
+
+        /// <summary>
+        /// Key of a parameter id inside the supported-parameters element: "SupportedParameters"
+        /// followed by the id as four uppercase hex digits.
+        /// </summary>
+        public static string GetSupportedParameterKey(RdmParameterId pid)
+        {
+            return string.Format("{0} {1:X4}", SupportedParametersPrefix, (ushort)pid);
+        }
+
+        /// <summary>
+        /// Same key as <see cref="GetSupportedParameterKey"/>; the discovery states and the write
+        /// task factory look a parameter up by it.
+        /// </summary>
+        public static string GetSupportedParameterIdentifierByPid(RdmParameterId pid)
+        {
+            return GetSupportedParameterKey(pid);
+        }
         
 
         /// <summary>

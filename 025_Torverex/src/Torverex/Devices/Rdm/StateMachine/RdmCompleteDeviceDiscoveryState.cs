@@ -247,7 +247,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     // coming from the device. 25 is the 24-byte message header plus that byte, and
                     // the total length passed later adds 2 for the checksum.
                     byte responseLength = 25;
-                    RdmModelHelper.SaveAttribute(_currentModelElementId,
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId,
                         new RdmResponse(new RdmMessage
                         {
                             CommandClass = RdmCommandClass.GetResponse,
@@ -255,9 +255,9 @@ namespace Torverex.Devices.Rdm.StateMachine
                             Length = responseLength,
                             MessageCount = 1,
                             ParameterId = RdmParameterId.FactoryDefaults,
-                            PayloadLength = 1,
-                            PortId = request.SourcePort,
-                            SSC = 1,
+                            PDL = 1,
+                            PortId = (byte)request.SourcePort,
+                            SubStartCode = 1,
                             Source = request.RequestStruct.Destination,
                             SubDeviceIndex = request.RequestStruct.SubDeviceIndex,
                             TransactionNumber = request.RequestStruct.TransactionNumber
@@ -500,14 +500,14 @@ namespace Torverex.Devices.Rdm.StateMachine
             switch (rdmMessage.ParameterId)
             {
                 case RdmParameterId.SupportedParameters:
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
                 case RdmParameterId.ProxiedDevices:
                 case RdmParameterId.SlotInfo:
                 case RdmParameterId.DefaultSlotValue:
                 case RdmParameterId.ProductDetailIdList:
                 case RdmParameterId.LanguageCapabilities:
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
                 case RdmParameterId.StatusMessages:
                     // Status message parts build up in _pendingStatusMessages. The closing
@@ -545,16 +545,16 @@ namespace Torverex.Devices.Rdm.StateMachine
                         isRootDevice = _currentModelElementId.Equals(_firstSubDeviceElementId);
                     }
 
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     // Marks the element as not yet completed. RequestNextSubDevice marks it
                     // completed once its parameters are done.
-                    RdmModelHelper.SetDiscoveryCompletedState(_currentModelElementId, RdmModelManager.RunTimeModel,
+                    RdmModelHelper.SetDiscovery(_currentModelElementId, RdmModelManager.RunTimeModel,
                         false);
 
                     // This count drives the personality description loop. It is 0 when device info
                     // cannot be extracted, which skips that loop.
                     _dmxPersonalityCount =
-                        (byte)(RdmModelHelper.ExtractDeviceInfoFromRdmResponse(response)?.DMX512PersonalitiesCount ??
+                        (byte)(RdmModelHelper.ParseDeviceInfo(response)?.PersonalityCount ??
                                0);
                     if (isRootDevice)
                         _currentRequestState = RequestState.RequestSupportedParameters;
@@ -566,12 +566,12 @@ namespace Torverex.Devices.Rdm.StateMachine
 
                     break;
                 case RdmParameterId.SupportedParameters:
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     // Parameter descriptions are requested only for the manufacturer-specific PIDs
                     // in the stored list.
                     _manufacturerSpecificPids =
                         new Queue<ushort>(
-                            RdmModelHelper.GetManufacturerSpecificPidList(_currentModelElementId, RdmModelManager
+                            RdmModelHelper.GetManufacturerSpecificParameterIds(_currentModelElementId, RdmModelManager
                                 .RunTimeModel));
                     _currentRequestState = RequestState.RequestManufacturerSpecificParameterDescription;
                     break;
@@ -582,14 +582,14 @@ namespace Torverex.Devices.Rdm.StateMachine
                     // The state stays as it is, so ProcessState asks for the next sensor index.
                     // Only acknowledged replies count down the sensors still to read.
                     _remainingSensors--;
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
                 case RdmParameterId.SensorValue:
                     _remainingSensors--;
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
                 case RdmParameterId.LockState:
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     _currentRequestState = RequestState.RequestLockStateDescriptions;
                     break;
 
@@ -629,7 +629,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 case RdmParameterId.DefaultSlotValue:
                 case RdmParameterId.ProductDetailIdList:
                 case RdmParameterId.LanguageCapabilities:
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     _currentRequestState = RequestState.RequestMultiParameters;
                     break;
                 case RdmParameterId.QueuedMesssage:
@@ -638,7 +638,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 default:
                     // Other parameters are saved. With the state unchanged, the next ProcessState
                     // continues the current queue.
-                    RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
             }
         }
@@ -703,7 +703,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             // Each parameter returned by GetSupportedParameterList is recorded through
             // SaveWriteOnlyAttribute before the sub-devices are walked.
             foreach (var parameter in supportedParameterIds)
-                RdmModelHelper.SaveWriteOnlyAttribute(_currentModelElementId, parameter, RdmModelManager);
+                RdmModelHelper.RequeryProperty(_currentModelElementId, parameter, RdmModelManager);
 
             RequestNextSubDevice();
         }
@@ -784,10 +784,10 @@ namespace Torverex.Devices.Rdm.StateMachine
 
             _multiGetParameterQueue =
                 new Queue<RdmParameterId>(
-                    RdmModelHelper.GetMultiGetParameterPids(_currentModelElementId, RdmModelManager));
+                    RdmModelHelper.GetSupportedParameterIdListModelElement(_currentModelElementId, RdmModelManager));
 
             var simpleGetParameters =
-                RdmModelHelper.GetSimpleGetParameterPids(_currentModelElementId, RdmModelManager);
+                RdmModelHelper.GetSupportedParameterIdList(_currentModelElementId, RdmModelManager);
             // These two PIDs are appended after the model's list, so they are always asked, and
             // always asked last.
             simpleGetParameters.Add((RdmParameterId)0xC000);
@@ -851,7 +851,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     ?.GetElement("DeviceInfo");
                 if (element != null)
                 {
-                    var attributeSubDeviceCount = element.GetAttribute("Sub-DeviceCount");
+                    var attributeSubDeviceCount = element.GetAttribute(RdmStaticDefs.SubDeviceCount);
                     if (attributeSubDeviceCount != null)
                         _remainingSubDevices = ((RdmUInt16Attribute)attributeSubDeviceCount).Value;
                     else
@@ -885,7 +885,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     var existingSubDevice = RdmModelManager.RunTimeModel.GetTopologyElement(existingSubDeviceId);
                     if (existingSubDevice != null)
                     {
-                        RdmModelHelper.SetDiscoveryCompletedState(existingSubDevice, true);
+                        RdmModelHelper.SetDiscovery(existingSubDevice, true);
                         RaiseDeviceDiscoveryCompleted(existingSubDevice, PortDevice, DiscoveryType.CompleteDiscovery,
                             false);
                     }
@@ -913,7 +913,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     var existingSubDevice = RdmModelManager.RunTimeModel.GetTopologyElement(existingSubDeviceId);
                     if (existingSubDevice != null)
                     {
-                        RdmModelHelper.SetDiscoveryCompletedState(existingSubDevice, true);
+                        RdmModelHelper.SetDiscovery(existingSubDevice, true);
                         RaiseDeviceDiscoveryCompleted(existingSubDevice, PortDevice, DiscoveryType.CompleteDiscovery,
                             false);
                     }
@@ -924,9 +924,9 @@ namespace Torverex.Devices.Rdm.StateMachine
                 var device = RdmModelManager.RunTimeModel.GetTopologyElement(existingDevice);
                 if (device != null)
                 {
-                    RdmModelHelper.SetDiscoveryCompletedState(device, true);
+                    RdmModelHelper.SetDiscovery(device, true);
                     RaiseDeviceDiscoveryCompleted(device, PortDevice, DiscoveryType.CompleteDiscovery, false);
-                    RdmModelHelper.SaveTriggerDiscoveryAttribute(existingDevice, RdmModelManager.RunTimeModel,
+                    RdmModelHelper.SetDeviceFlag(existingDevice, RdmModelManager.RunTimeModel,
                         false);
                 }
 
@@ -943,7 +943,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 var attribute =
                     RdmModelManager.RunTimeModel.GetTopologyElement(_currentModelElementId)
                         ?.GetElement("DeviceInfo")
-                        ?.GetAttribute("DMX512Footprint");
+                        ?.GetAttribute(RdmStaticDefs.Dmx512Footprint);
                 if (attribute != null)
                     _remainingSlotDesc = ((RdmUInt16Attribute)attribute).Value;
             }
@@ -1084,10 +1084,10 @@ namespace Torverex.Devices.Rdm.StateMachine
                 // the first pass instead.
                 if (_currentLockStateDescriptionIndex == 0)
                     RdmModelHelper.SaveLockStateDescription(existingDevice,
-                        new RdmLockStateDescription
+                        new RdmRawLockStateDescription
                         {
                             Description = ByteConversion.StringToByteArray("Unlocked"),
-                            LockStateRequested = 0
+                            LockStateId = 0
                         });
 
                 isFinished = _currentLockStateDescriptionIndex > lockStateCount;
@@ -1214,7 +1214,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             var attributeName = RdmStaticDefs.GetSupportedParameterIdentifierByPid(parameterId);
             var supportedParameters =
                 RdmModelManager.RunTimeModel.GetTopologyElement(_currentModelElementId)?.GetElement(
-                    "SupportedParameter");
+                    RdmStaticDefs.SupportedParametersPrefix);
             // Does nothing when the element or its supported parameter list is missing.
             if (supportedParameters != null) supportedParameters.RemoveAttribute(attributeName);
         }

@@ -111,7 +111,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 // Silence to a directed request means the device is gone. Discovery branch and
                 // unmute requests are excluded because no answer to them is an ordinary discovery
                 // outcome.
-                case RdmResponseKind.None:
+                case RdmResponseKind.Timeout:
                     //
                     // A broadcast request was sent and no responses received.
                     //
@@ -133,8 +133,8 @@ namespace Torverex.Devices.Rdm.StateMachine
             
                     break;
 
-                // Broken responses are dropped, and ResponseReceived is not raised for them.
-                case RdmResponseKind.Broken:
+                // Broken (collided) responses are dropped, and ResponseReceived is not raised for them.
+                case RdmResponseKind.Collision:
                     break;
 
                 case RdmResponseKind.Normal:
@@ -304,7 +304,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                                 // Parameters without an element in the model get no task.
                                 if (element != null)
                                 {
-                                    priority = element.GetCurrentPriority().ToSchedulerPriority();
+                                    priority = RdmParameterPriorityMapper.GetCurrentPriority(element).ToSchedulerPriority();
 
                                     if (priority != null)
                                     {
@@ -426,7 +426,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     //
                     // Save the data first.
                     //
-                    RdmModelHelper.SaveAttribute(elementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(elementId, response, RdmModelManager);
 
                     //
                     // Then send a new request with the command increased.
@@ -442,7 +442,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     //
                     // Save the data first.
                     //
-                    RdmModelHelper.SaveAttribute(elementId, response, RdmModelManager);
+                    RdmModelHelper.CheckRdmResponse(elementId, response, RdmModelManager);
 
                     //
                     // Then send a new get request with the command increased
@@ -538,7 +538,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                                 if (response.PayloadLength == 3)
                                 {
                                     var proxyDeviceCount =
-                                        ByteConversion.ReadStructFromBytes<RdmProxyDeviceCount>(response.PayloadBytes);
+                                        ByteConversion.ReadStructFromBytes<RdmRawProxiedDevices>(response.PayloadBytes);
                                     if (proxyDeviceCount.ListChanged)
                                     {
                                         RdmRequestHelper.SendDefaultGetParameterRequest(deviceId, PortDevice,
@@ -552,7 +552,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                             // A writable parameter is read back at once so the model shows what
                             // the device actually took. Write-only ones have no value to read.
                             elementId.ConfirmAttribute(response, rdmMessage, RdmModelManager);
-                            RdmAccessibilityClass? acceptanceCriteria = RdmModelHelper.GetRdmAccessibilityClassFromPid(rdmMessage.ParameterId, elementId, RdmModelManager);
+                            RdmAccessibilityClass? acceptanceCriteria = RdmModelHelper.GetAccessibilityClass(rdmMessage.ParameterId, elementId, RdmModelManager);
 
                             //
                             // When an writeable attribute is set, the value of the attribute
@@ -587,7 +587,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             //
             // Only interested if the iterated device element is one of ours...
             //
-            if (modelId.IsTreeElement(PortDevice.ToModelElementId()))
+            if (modelId.IsTreeElement(PortDevice.ToPortModelElementId()))
             {
                 RdmIdentifier? identifier = modelId.ToFixtureIdentifier();
                 if (identifier != null)
@@ -717,7 +717,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                 RdmAttributeBase modelElement = e.ModelElement;
                 if (modelElement != null &&
                     !e.FromInternal &&
-                    e.IsChildOf(PortDevice.ToModelElementId()))
+                    e.IsChildOf(PortDevice.ToPortModelElementId()))
                 {
                     RdmDeviceSchedulerTaskBase task =
                         RdmWriteParameterTaskFactory.CreateTaskFromRdmAttribute(modelElement, PortDevice);

@@ -175,7 +175,7 @@ namespace Torverex.Devices.Rdm.StateMachine
       _devicesFound.Add(currentDevice);
 
       RdmModelElementId deviceModelId = currentDevice.ToRootDeviceModelElementId(PortDevice);
-      RdmModelManager.RunTimeModel.GetTopologyElement(deviceModelId)?.ClearAllElementsRecursive();
+      RdmModelManager.RunTimeModel.GetTopologyElement(deviceModelId)?.Cleanup();
 
       base.OnRootDeviceDiscovered(currentDevice);
     }
@@ -246,7 +246,7 @@ namespace Torverex.Devices.Rdm.StateMachine
 
       RdmModelElementId deviceModelId = _currentDevice.ToRootDeviceModelElementId(PortDevice);
       RdmElement deviceInfoElement = RdmModelManager.RunTimeModel.GetTopologyElement(deviceModelId)?.GetElement("DeviceInfo");
-      if (deviceInfoElement?.GetAttribute("Sub-DeviceCount") is RdmUInt16Attribute deviceInfoCountAttribute)
+      if (deviceInfoElement?.GetAttribute(RdmStaticDefs.SubDeviceCount) is RdmUInt16Attribute deviceInfoCountAttribute)
       {
         subDeviceCount = deviceInfoCountAttribute.Value;
       }
@@ -370,7 +370,7 @@ namespace Torverex.Devices.Rdm.StateMachine
         return true; // this should never happen
       }
 
-      RdmDeviceInfo? devInfo = RdmModelHelper.ExtractDeviceInfoFromRdmResponse(response);
+      RdmRawDeviceInfo? devInfo = RdmModelHelper.ParseDeviceInfo(response);
       if (devInfo != null)
       {
         // Now compare the RDMDeviceModel with the DeviceInfo response
@@ -416,7 +416,7 @@ namespace Torverex.Devices.Rdm.StateMachine
     /// <param name="deviceInfoElement">the device info element</param>
     /// <param name="deviceInfo">the device info struct</param>
     /// <returns><c>true</c> if they are equal, otherwise <c>false</c></returns>
-    private static bool IsEqualDeviceInfo(RdmElement deviceInfoElement, RdmDeviceInfo deviceInfo)
+    private static bool IsEqualDeviceInfo(RdmElement deviceInfoElement, RdmRawDeviceInfo deviceInfo)
     {
       if (deviceInfoElement.Identifier != "DeviceInfo")
       {
@@ -433,22 +433,22 @@ namespace Torverex.Devices.Rdm.StateMachine
         return false;
       }
 
-      if (deviceInfoElement.GetAttribute("DMX512Footprint") is RdmUInt16Attribute attr3 && attr3.Value != deviceInfo.Dmx512Footprint)
+      if (deviceInfoElement.GetAttribute(RdmStaticDefs.Dmx512Footprint) is RdmUInt16Attribute attr3 && attr3.Value != deviceInfo.DmxFootprint)
       {
         return false;
       }
 
-      if (deviceInfoElement.GetAttribute("CurrentDMX512Personality") is RdmByteAttribute attr4 && attr4.Value != deviceInfo.CurrentDMX512Personality)
+      if (deviceInfoElement.GetAttribute(RdmStaticDefs.CurrentDmx512Personality) is RdmByteAttribute attr4 && attr4.Value != deviceInfo.CurrentPersonality)
       {
         return false;
       }
 
-      if (deviceInfoElement.GetAttribute("DMX512PersonalitiesCount") is RdmByteAttribute attr5 && attr5.Value != deviceInfo.DMX512PersonalitiesCount)
+      if (deviceInfoElement.GetAttribute(RdmStaticDefs.Dmx512PersonalitiesCount) is RdmByteAttribute attr5 && attr5.Value != deviceInfo.PersonalityCount)
       {
         return false;
       }
 
-      if (deviceInfoElement.GetAttribute("Sub-DeviceCount") is RdmUInt16Attribute attr6 && attr6.Value != deviceInfo.SubDeviceCount)
+      if (deviceInfoElement.GetAttribute(RdmStaticDefs.SubDeviceCount) is RdmUInt16Attribute attr6 && attr6.Value != deviceInfo.SubDeviceCount)
       {
         return false;
       }

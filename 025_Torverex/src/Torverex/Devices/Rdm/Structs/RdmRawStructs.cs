@@ -1,24 +1,35 @@
 using System.Runtime.InteropServices;
+using Torverex.Devices.Rdm.Logic;
 
 namespace Torverex.Devices.Rdm.Structs
 {
 	/// <summary>
 	/// DEVICE_INFO parameter data (19 bytes, ANSI E1.20 table 10-2); multi byte fields hold the
-	/// wire bytes as read on this host.
+	/// wire bytes and are read in host order through the properties.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	internal struct RdmRawDeviceInfo
 	{
-		public ushort ProtocolVersion;
-		public ushort DeviceModelId;
-		public ushort ProductCategory;
-		public uint SoftwareVersionId;
-		public ushort DmxFootprint;
+		private ushort _protocolVersion;
+		private ushort _deviceModelId;
+		private ushort _productCategory;
+		private uint _softwareVersionId;
+		private ushort _dmxFootprint;
 		public byte CurrentPersonality;
 		public byte PersonalityCount;
-		public ushort DmxStartAddress;
-		public ushort SubDeviceCount;
+		private ushort _dmxStartAddress;
+		private ushort _subDeviceCount;
 		public byte SensorCount;
+
+		public ushort ProtocolVersion => Swap(_protocolVersion);
+		public ushort DeviceModelId => Swap(_deviceModelId);
+		public ushort ProductCategory => Swap(_productCategory);
+		public uint SoftwareVersionId => RdmEndian.IsLittleEndian ? System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(_softwareVersionId) : _softwareVersionId;
+		public ushort DmxFootprint => Swap(_dmxFootprint);
+		public ushort DmxStartAddress => Swap(_dmxStartAddress);
+		public ushort SubDeviceCount => Swap(_subDeviceCount);
+
+		private static ushort Swap(ushort value) => RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(value) : value;
 	}
 
 	/// <summary>
@@ -46,5 +57,19 @@ namespace Torverex.Devices.Rdm.Structs
 
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
 		public byte[] Description;
+	}
+
+	/// <summary>
+	/// REAL_TIME_CLOCK parameter data as sent with a SET (7 bytes, fields in wire order).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal struct RdmRealTimeClock
+	{
+		public ushort Year;
+		public byte Month;
+		public byte Day;
+		public byte Hour;
+		public byte Minute;
+		public byte Second;
 	}
 }

@@ -30,7 +30,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects {
         /// manager.
         /// </summary>
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator) {
-            return new MediaVideoEffect(owner, id, BufferManager, _mediaManager, designTimeObjectIdentificator);
+            return new MediaVideoEffectImpl(owner, id, BufferManager, _mediaManager, designTimeObjectIdentificator);
         }
 
         #endregion

@@ -571,7 +571,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 {
                     // 4:2:0 is expected either as a Y plane plus one interleaved UV plane (two
                     // planes) or as separate Y, U and V planes (three planes).
-                    if (format != VideoLibraryImageFormat.Yuv420P
+                    if (format != VideoLibraryImageFormat.Yuv
                         || (planesSeparated && planeCount != 2)
                         || (!planesSeparated && planeCount != 3))
                     {

@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
         {
-            return new BlendedIntensityEffect<TPositionType>(owner, ManufacturedType, id, BufferManager, designTimeObjectIdentificator);
+            return new BlendedIntensityEffectImpl<TPositionType>(owner, ManufacturedType, id, BufferManager, designTimeObjectIdentificator);
         }
     }
 }

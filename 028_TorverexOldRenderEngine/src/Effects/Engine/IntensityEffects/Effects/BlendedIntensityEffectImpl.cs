@@ -1,7 +1,6 @@
 using System;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.Utils;
-using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Helpers;
 using Torverex.Scripting.Compatibility;
 using log4net;
 

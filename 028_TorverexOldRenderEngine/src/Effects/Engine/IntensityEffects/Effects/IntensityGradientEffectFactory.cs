@@ -18,7 +18,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
         {
-            return new IntensityGradientEffect(owner, id, BufferManager, designTimeObjectIdentificator);
+            return new IntensityGradientEffectImpl(owner, id, BufferManager, designTimeObjectIdentificator);
         }
     }
 }

@@ -3,9 +3,9 @@ using Torverex.Content.Model;
 using Torverex.Content.Model.RgbwEffects;
 using Torverex.Content.Model.RgbwEffects.Effects;
 using Torverex.Contracts.Internal.Utils;
+using Torverex.OldRenderEngine.Effects.Engine;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects;
 using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects;
-using Torverex.OldRenderEngine.Effects.Engine;
 using Torverex.Scripting.Compatibility;
 using Math = System.Math;
 
@@ -29,7 +29,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects
 
         public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
         {
-            return new A.ColorAndIntensityAsRgbwEffectImpl<TPositionType>(owner, base.ManufacturedType, id, base.BufferManager, this.intensityBufferManager, this.colorBufferManager, designTimeObjectIdentificator);
+            return new ColorAndIntensityAsRgbwEffectImpl<TPositionType>(owner, base.ManufacturedType, id, base.BufferManager, this.intensityBufferManager, this.colorBufferManager, designTimeObjectIdentificator);
         }
     }
 }

@@ -17,9 +17,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// it in that group next to the Color Box at order 14.
 		/// </summary>
 		private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-			containingGroup: "ActionPad", displayName: "Push Button",
-			priority: 20, order: 2, toolTipText: string.Empty,
-			description: "Use this block to use button press and release events to trigger elements in the Workflow Designer, e.g. if you want to start a Sequence from an Action Pad Button.");
+			"ActionPad", "Push Button",
+			20, 2, string.Empty,
+			"Use this block to use button press and release events to trigger elements in the Workflow Designer, e.g. if you want to start a Sequence from an Action Pad Button.");
 
 		/// <summary>
 		/// Ties the block type to the ApButton content class, so this factory makes blocks for that

@@ -16,9 +16,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// describes the block.
 		/// </summary>
 		private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-			containingGroup: "ActionPad", displayName: "Color Box",
-			priority: 20, order: 14, toolTipText: string.Empty,
-			description: "Use this block to set color");
+			"ActionPad", "Color Box",
+			20, 14, string.Empty,
+			"Use this block to set color");
 
 		/// <summary>
 		/// Binds to the ApColorPicker content class. A block produced here stands for one such

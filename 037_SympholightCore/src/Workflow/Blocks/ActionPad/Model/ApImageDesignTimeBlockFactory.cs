@@ -19,15 +19,15 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
         /// Action Pad entries, which use 8, 10 and 18.
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-            categoryLicense: "ActionPad",
-            text: "Image",
-            imageId: 20,
-            order: 6,
-            doc: string.Empty,
-            description: "Use this block to set the image item",
-            customVisible: true,
-            licenseVisible: true,
-            licenseStatus: false);
+            "ActionPad",
+            "Image",
+            20,
+            6,
+            string.Empty,
+            "Use this block to set the image item",
+            true,
+            true,
+            false);
 
         public ApImageDesignTimeBlockFactory(
             DesignTimeContent designTimeContent,

@@ -19,15 +19,15 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
         /// Action Pad category.
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-            categoryLicense: "ActionPad",
-            text: "Page Navigation",
-            imageId: 20,
-            order: 18,
-            doc: string.Empty,
-            description: "Use this block if you would like to switch to a certain Action Pad Page on all devices that are actually showing the corresponding Action Pad, e.g. if you want to show a specific page in case an emergency comes up.",
-            customVisible: true,
-            licenseVisible: true,
-            licenseStatus: false);
+            "ActionPad",
+            "Page Navigation",
+            20,
+            18,
+            string.Empty,
+            "Use this block if you would like to switch to a certain Action Pad Page on all devices that are actually showing the corresponding Action Pad, e.g. if you want to show a specific page in case an emergency comes up.",
+            true,
+            true,
+            false);
 
         public ApPageNavigationDesignTimeBlockFactory(
             DesignTimeContent designTimeContent,

@@ -117,9 +117,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 
             // On resume after a pause, the three value outputs reschedule the block. The event
             // outputs get no such attribute.
-            TextOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
-            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
-            IsMatchOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            TextOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            IsMatchOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
 
             Type = new BlockType(
                 blockTypeId: "ApPasswordTextBlock",

@@ -17,15 +17,15 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
         /// Built once and shared by every factory instance.
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-            categoryLicense: "ActionPad",
-            text: "Password Input",
-            imageId: 20,
-            order: 8,
-            doc: string.Empty,
-            description: "Use this block if you want to change the text of Action Pad labels from the Workflow Designer, e.g. if you want to display different messages on the Action Pad depending on the daytime.",
-            customVisible: true,
-            licenseVisible: true,
-            licenseStatus: false);
+            "ActionPad",
+            "Password Input",
+            20,
+            8,
+            string.Empty,
+            "Use this block if you want to change the text of Action Pad labels from the Workflow Designer, e.g. if you want to display different messages on the Action Pad depending on the daytime.",
+            true,
+            true,
+            false);
 
         public ApPasswordTextDesignTimeBlockFactory(
             DesignTimeContent designTimeContent,

@@ -108,8 +108,8 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
             IsVisibleOut.AddAttributes(new PortInputValuesUnqueuedAttribute());
             // After a pause, the fader output and the visibility output resume by scheduling the
             // block again.
-            Output.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
-            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            Output.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
 
             Type = new BlockType(
                 blockTypeId: "ApSliderBlock",

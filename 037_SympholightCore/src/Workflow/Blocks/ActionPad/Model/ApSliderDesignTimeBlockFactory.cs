@@ -18,15 +18,15 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
         /// Pad category.
         /// </summary>
         private static readonly HierarchyElement _hierarchyElement = new HierarchyElement(
-            categoryLicense: "ActionPad",
-            text: "Fader",
-            imageId: 20,
-            order: 10,
-            doc: string.Empty,
-            description: "Use this block if you want to set or receive values of Action Pad Faders in the Workflow Designer, e.g. if you want to control the Opacity of a Sequence.",
-            customVisible: true,
-            licenseVisible: true,
-            licenseStatus: false);
+            "ActionPad",
+            "Fader",
+            20,
+            10,
+            string.Empty,
+            "Use this block if you want to set or receive values of Action Pad Faders in the Workflow Designer, e.g. if you want to control the Opacity of a Sequence.",
+            true,
+            true,
+            false);
 
         public ApSliderDesignTimeBlockFactory(
             DesignTimeContent designTimeContent,

@@ -123,11 +123,11 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             // becomes the enum member with value 2, and a double 1.0 becomes 1 for an int
             // property.
             if(_targetProperty.Value.GetType().IsEnum)
-                _targetProperty.Value = Enum.ToObject(_targetProperty.Value.GetType(), newValue);
+                _targetProperty.SetValue(Enum.ToObject(_targetProperty.Value.GetType(), newValue));
             else
-                _targetProperty.Value = _targetProperty.Value.GetType() != newValue.GetType()
+                _targetProperty.SetValue(_targetProperty.Value.GetType() != newValue.GetType()
                     ? Convert.ChangeType(newValue, _targetProperty.Value.GetType())
-                    : newValue;
+                    : newValue);
         }
 
         #endregion

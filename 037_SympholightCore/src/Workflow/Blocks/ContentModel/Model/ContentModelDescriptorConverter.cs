@@ -35,7 +35,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Model
 				{
 					// Copies the content property's Min/Max so the workflow setting keeps the same
 					// range limits.
-					prop.AddAttributes(new BlockPropertyValueRangeAttribute(valueRangeAtt.Min, valueRangeAtt.Max));
+					prop.AddAttributes(new BlockPropertyValueRangeAttribute((IComparable)valueRangeAtt.Min, (IComparable)valueRangeAtt.Max));
 				}
 			}
 			return prop;

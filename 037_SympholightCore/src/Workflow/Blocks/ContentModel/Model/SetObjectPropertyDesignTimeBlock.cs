@@ -79,7 +79,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Model
                         ContentObjectPropertyDescriptor contentPropertyDescriptor = _contentObject.Type.ContentClass.InheritedProperties[index];
                         // HasFlag with both bits requires the property to be both runtime readable
                         // and writable; one of them alone is not enough.
-                        if (contentPropertyDescriptor.Access.HasFlag(ContentObjectPropertyAccess.RuntimeGet | ContentObjectPropertyAccess.RuntimeSet))
+                        if (contentPropertyDescriptor.Access.HasFlag(ContentObjectPropertyAccess.RuntimeReadWrite))
                         {
                             var newPropertyDescriptor = ContentModelDescriptorConverter.CreateWorkflowBlockPropertyDescriptor(contentPropertyDescriptor, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "New Value", "NewValue");
                             var newDataPortDescriptor = ContentModelDescriptorConverter.CreateWorkflowPortDescriptor(contentPropertyDescriptor, PortDirection.In, AllowedPortModes.Passive, "New Value", "NewValue");
@@ -140,7 +140,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Model
                 ContentObjectPropertyDescriptor contentPropertyDescriptor = contentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetProperty.Value?.Id);
                 if (contentPropertyDescriptor != null)
                 {
-                    if (contentPropertyDescriptor.Access.HasFlag(ContentObjectPropertyAccess.RuntimeGet | ContentObjectPropertyAccess.RuntimeSet))
+                    if (contentPropertyDescriptor.Access.HasFlag(ContentObjectPropertyAccess.RuntimeReadWrite))
                     {
                         var newPropertyDescriptor = ContentModelDescriptorConverter.CreateWorkflowBlockPropertyDescriptor(contentPropertyDescriptor, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "New Value", "NewValue");
                         var newDataPortDescriptor = ContentModelDescriptorConverter.CreateWorkflowPortDescriptor(contentPropertyDescriptor, PortDirection.In, AllowedPortModes.Passive, "New Value", "NewValue");

@@ -2,7 +2,6 @@ using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using SympholightCore.Workflow.Model.Blocks;
-using SympholightCore.Workflow.Model.Blocks;
 
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model

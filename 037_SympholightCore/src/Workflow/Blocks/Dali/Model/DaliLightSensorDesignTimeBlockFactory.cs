@@ -69,8 +69,8 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
             4,
             string.Empty,
             @"Use this block to process DALI Light Sensor Values in the Workflow Designer, e.g. for Daylight Harvesting.",
-            filterByTargetId:true,
-            createInstanceBasedBlock: true,
-            isOnlyForContainerEditor: false);
+            true,
+            true,
+            false);
     }
 }

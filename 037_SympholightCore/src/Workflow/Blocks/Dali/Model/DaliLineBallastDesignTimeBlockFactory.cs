@@ -20,9 +20,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
           5,
           string.Empty,
           @"Use this block to control DALI ballasts of a line in the direct way by ballast address, group address and BROADCAST.",
-          filterByTargetId: true,
-          createInstanceBasedBlock: true,
-          isOnlyForContainerEditor: false);
+          true,
+          true,
+          false);
 
         private readonly IDesignTimeWorkflowModel _workflowModel;
         private readonly ExternalDaliManager _externaldaliManager;

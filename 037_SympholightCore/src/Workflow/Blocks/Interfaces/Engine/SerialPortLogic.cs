@@ -24,13 +24,13 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
         {
             switch (encoding)
             {
-                case StringEncoding.AnsiWithNull0:
+                case StringEncoding.ANSI:
                     return System.Text.Encoding.Default.GetString(data);
-                case StringEncoding.AsciiWithNull0:
+                case StringEncoding.ASCII:
                     return System.Text.Encoding.ASCII.GetString(data);
-                case StringEncoding.Utf8WithNull0:
+                case StringEncoding.UTF8:
                     return System.Text.Encoding.UTF8.GetString(data);
-                case StringEncoding.HexWithNull0:
+                case StringEncoding.Binary:
                     // Each byte becomes "0x" plus two hex digits, separated by spaces, e.g. {0x0A,
                     // 0xFF} gives "0x0A 0xFF"; an empty array gives an empty string.
                     return (data.Length > 0 ? "0x" : String.Empty) + BitConverter.ToString(data).Replace("-", " "+"0x");

@@ -76,6 +76,6 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 		/// Static field initializers run before any instance constructor, so this is set when the
 		/// base constructor receives it.
 		/// </summary>
-		private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Device", "Relay", 100, 6, string.Empty, "Use this block to control the relay outputs of zenrezo devices, e.g. the SYMPL relay Node.", singleton: true, defaultBlockType: true);
+		private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Device", "Relay", 100, 6, string.Empty, "Use this block to control the relay outputs of zenrezo devices, e.g. the SYMPL relay Node.", true, true);
 	}
 }

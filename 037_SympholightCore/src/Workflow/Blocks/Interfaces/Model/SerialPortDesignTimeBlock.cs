@@ -186,7 +186,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                         {
                             SerialPortDescriptorSet descriptorSet = additionalDescriptorSets[serialPortIndex];
                             descriptorSet.EncodingIn = new EnumBlockPropertyDescriptor<StringEncoding>(
-                                persistentProperty.Identifier, "EncodingName", StringEncoding.Ascii, WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                                persistentProperty.Identifier, "EncodingName", StringEncoding.ASCII, WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                                 "Defines the encoding of the input messages for port " + serialPortIndex, "Send " + serialPortIndex + " (" + descriptorSet.PortType + ")");
 
                             additionalDescriptorSets[serialPortIndex] = descriptorSet;
@@ -201,7 +201,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                         {
                             SerialPortDescriptorSet descriptorSet = additionalDescriptorSets[serialPortIndex];
                             descriptorSet.EncodingOut = new EnumBlockPropertyDescriptor<StringEncoding>(
-                                persistentProperty.Identifier, "EncodingName", StringEncoding.Ascii, WorkflowPropertyAccess.DesignTimeRuntimeReadable,
+                                persistentProperty.Identifier, "EncodingName", StringEncoding.ASCII, WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                                 "Defines the encoding of the output messages for port " + serialPortIndex, "Receive " + serialPortIndex + " (" + descriptorSet.PortType + ")");
 
                             additionalDescriptorSets[serialPortIndex] = descriptorSet;
@@ -393,8 +393,8 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 
                         MessageInPort = new StringPortDescriptor(SerialPortBlock.GetDataInportIdentifier(i + 1, type), SerialPortBlock.GetDataInportName(i + 1, type), PortDirection.In, AllowedPortModes.Passive, "Send " + (i + 1) + " (" + type + ")"),
                         MessageOutPort = new StringPortDescriptor(SerialPortBlock.GetDataOutportIdentifier(i + 1, type), SerialPortBlock.GetDataOutportName(i + 1, type), PortDirection.Out, AllowedPortModes.Active, "Receive " + (i + 1) + " (" + type + ")"),
-                        EncodingIn = new EnumBlockPropertyDescriptor<StringEncoding>(SerialPortBlock.GetEncodingInIdentifier(i + 1), "EncodingName", StringEncoding.Ascii, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "Defines the encoding of the input messages for port " + (i + 1), "Send " + (i + 1) + " (" + type + ")"),
-                        EncodingOut = new EnumBlockPropertyDescriptor<StringEncoding>(SerialPortBlock.GetEncodingOutIdentifier(i + 1), "EncodingName", StringEncoding.Ascii, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "Defines the encoding of the output messages for port " + (i + 1), "Receive " + (i + 1) + " (" + type + ")"),
+                        EncodingIn = new EnumBlockPropertyDescriptor<StringEncoding>(SerialPortBlock.GetEncodingInIdentifier(i + 1), "EncodingName", StringEncoding.ASCII, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "Defines the encoding of the input messages for port " + (i + 1), "Send " + (i + 1) + " (" + type + ")"),
+                        EncodingOut = new EnumBlockPropertyDescriptor<StringEncoding>(SerialPortBlock.GetEncodingOutIdentifier(i + 1), "EncodingName", StringEncoding.ASCII, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "Defines the encoding of the output messages for port " + (i + 1), "Receive " + (i + 1) + " (" + type + ")"),
                         SearchString = new StringBlockPropertyDescriptor(SerialPortBlock.GetSearchStringNameIdentifier(i + 1), "Search String", string.Empty, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "The string to search for in the input data for port" + (i + 1), "Receive " + (i + 1) + " (" + type + ")"),
                         SeparatorString = new StringBlockPropertyDescriptor(SerialPortBlock.GetSeparatorStringNameIdentifier(i + 1), "Separator String", @"\n", WorkflowPropertyAccess.DesignTimeRuntimeReadable, "The string used to separate messages.", "Receive " + (i + 1) + " (" + type + ")"),
                         ReceiveTimeout = new Int64BlockPropertyDescriptor(SerialPortBlock.GetReceiveTimeoutNameIdentifier(i + 1), "Receive Timeout", 500, WorkflowPropertyAccess.DesignTimeRuntimeReadable, "When the specified timeout in ms elapsed, the message will be processed latest.", "Receive " + (i + 1) + " (" + type + ")"),

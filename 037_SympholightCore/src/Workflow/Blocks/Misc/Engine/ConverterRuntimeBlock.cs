@@ -175,10 +175,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
             } else if (inPort.DataType == DoubleDataType.Instance) {
                 var inValue = (double) inPort.CurrentValue;
                 var currentRule = GetProperty<RoundingRules, RoundingRules>(ConverterBlock.MathRoundingRules).Value;
-                // Each rule outputs a whole number: None rounds half to even (2.5 gives "2"),
+                // Each rule outputs a whole number: Round rounds half to even (2.5 gives "2"),
                 // RoundDown truncates toward zero (-2.7 gives "-2"), RoundUp adds 1 to any
                 // fraction (2.1 gives "3", -2.7 gives "-1").
-                if (currentRule == RoundingRules.None) {
+                if (currentRule == RoundingRules.Round) {
                     result = Convert.ToString(Math.Round(inValue), _currentCulture);
                 } else if (currentRule == RoundingRules.RoundDown) {
                     result = Convert.ToString(Math.Truncate(inValue), _currentCulture);
@@ -216,7 +216,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 }
 
                 var currentRule = GetProperty<RoundingRules, RoundingRules>(ConverterBlock.MathRoundingRules).Value;
-                if (currentRule == RoundingRules.None) {
+                if (currentRule == RoundingRules.Round) {
                     result = Convert.ToInt64(value);
                 } else if (currentRule == RoundingRules.RoundDown) {
                     result = Convert.ToInt64(Math.Truncate(value));

@@ -102,7 +102,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 {
                     ["id"] = dataPort.Identifier,
                     ["containsData"] = true,
-                    ["value"] = dataPort.GetTextValue(),
+                    ["value"] = dataPort.DataType.GetTextValueFromPort(dataPort),
                 };
             }
             else if (eventPort != null)

@@ -143,7 +143,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                         // With at least two connections on a message-type input, the current port
                         // value is seeded so data-only blocks have a value to start from.
                         if (targetPort.Connections.Count >= 2 && targetPort.PortDescriptor.Direction == PortDirection.In &&
-                            inputTargetBlock.GetPropertyValue<PortType, PortType>(TemplateInputBlock.PortTypeProperty) == PortType.Message)
+                            inputTargetBlock.GetPropertyValue<PortType, PortType>(TemplateInputBlock.PortTypeProperty) == PortType.Event)
                         {
                             try
                             {

@@ -85,10 +85,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             _invertedResultPort = GetPort(TimeFadeBlock.InvertedResultValuePort);
 
             _lastFadeDirection = FadeDirection.Down;
-            _lowerTargetValue = TimeFadeBlock.MinValueInterchangeableInput.PropertyDescriptor.InitialValue;
-            _upperTargetValue = TimeFadeBlock.MaxValueInterchangeableInput.PropertyDescriptor.InitialValue;
-            _totalFadeTime = TimeFadeBlock.FadeTimeInterchangeableInput.PropertyDescriptor.InitialValue;
-            _externalValue = TimeFadeBlock.ExternalValueInterchangeableInput.PropertyDescriptor.InitialValue;
+            _lowerTargetValue = (double)TimeFadeBlock.MinValueInterchangeableInput.PropertyDescriptor.GetInitialValue();
+            _upperTargetValue = (double)TimeFadeBlock.MaxValueInterchangeableInput.PropertyDescriptor.GetInitialValue();
+            _totalFadeTime = (double)TimeFadeBlock.FadeTimeInterchangeableInput.PropertyDescriptor.GetInitialValue();
+            _externalValue = (double)TimeFadeBlock.ExternalValueInterchangeableInput.PropertyDescriptor.GetInitialValue();
             
             // Publishes the initial external value so the output ports start defined rather than
             // at their defaults.
@@ -198,7 +198,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             if (initiatorDescriptor == TimeFadeBlock.FadeUpBoolInPort ||
                 initiatorDescriptor == TimeFadeBlock.FadeDownBoolInPort)
             {
-                if (_currentPortSetProperty.Value == FadeTriggerPortSet.BooleanTrigger ||
+                if (_currentPortSetProperty.Value == FadeTriggerPortSet.BoolDataPorts ||
                     _currentPortSetProperty.Value == FadeTriggerPortSet.All)
                 {
                     // If both boolean inputs are true, or both are false, the fade stops. A level
@@ -395,7 +395,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             {
                 if (throwOnError)
                 {
-                    throw new ArgumentException(string.Format(Properties.Resources.ArgumentExceptionFadeLowerBoundAboveUpper, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
+                    throw new ArgumentException(string.Format(SympholightCore.Properties.Resources.ArgumentExceptionFadeLowerBoundAboveUpper, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
                 }
 
                 // ignore update
@@ -413,7 +413,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             {
                 if (throwOnError)
                 {
-                    throw new ArgumentException(string.Format(Properties.Resources.ArgumentExceptionFadeHigherBoundBelowLower, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
+                    throw new ArgumentException(string.Format(SympholightCore.Properties.Resources.ArgumentExceptionFadeHigherBoundBelowLower, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
                 }
 
                 // ignore update
@@ -431,7 +431,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             {
                 if (throwOnError)
                 {
-                    throw new ArgumentException(string.Format(Properties.Resources.ArgumentExceptionFadeTimeTooLow, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
+                    throw new ArgumentException(string.Format(SympholightCore.Properties.Resources.ArgumentExceptionFadeTimeTooLow, Id), TimeFadeBlock.MinValueInterchangeableInput.PortDescriptor.Identifier);
                 }
 
                 // ignore update

@@ -8,7 +8,7 @@ using SympholightCore.Workflow.Model.Descriptors;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using DateTimeBlockProperty = SympholightCore.Workflow.Model.Descriptors.DateTimeBlockProperty;
+using DateTimeBlockProperty = SympholightCore.Workflow.Model.Blocks.DateTimeBlockProperty;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Engine
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Persistence;
 using SympholightCore.Workflow.Model.DataTypes;
+using SympholightCore.Workflow.Model.Descriptors;
 
 namespace SympholightCore.Workflow.Blocks.Misc.Model
 {

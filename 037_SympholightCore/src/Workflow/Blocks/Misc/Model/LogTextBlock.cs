@@ -54,7 +54,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                     "Workflow",
                     WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                     "The log context in which the message will be logged. E.g. Workflow"
-                )
+                ),
+                InterchangeableInputType.Property
             );
 
             // Level can be supplied either through a port or through the enum property, which
@@ -74,7 +75,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                     defaultValue: LogLevel.Message,
                     WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                     "The log level to use."
-                )
+                ),
+                InterchangeableInputType.Property
             );
 
             // The message port is passive and takes exactly one connection, the value being
@@ -91,8 +93,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // The toast is shown only when this is true; the description asks for the Error level
             // to be used with it.
             Notify = new BoolBlockPropertyDescriptor(
-                name: "Notify",
-                displayName: "Notify",
+                "Notify",
+                "Notify",
                 defaultValue: false,
                 WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 "If checked the Message will be displayed in a toast box. \nUse Error Level for this feature.",

@@ -62,12 +62,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         {
             Index = new Int64PortDescriptor(nameof(Index), nameof(Index), PortDirection.In, AllowedPortModes.Passive);
 
-            Start = new EventInPortDescriptor(nameof(Start), DisplayName: "Start", Group: null);
-            Pause = new EventInPortDescriptor(nameof(Pause), DisplayName: "Pause", Group: null);
-            Resume = new EventInPortDescriptor(nameof(Resume), DisplayName: "Resume", Group: null);
-            Stop = new EventInPortDescriptor(nameof(Stop), DisplayName: "Stop", Group: null);
-            Next = new EventInPortDescriptor(nameof(Next), DisplayName: "Next", Group: null);
-            Prev = new EventInPortDescriptor(nameof(Prev), DisplayName: "Previous", Group: null);
+            Start = new EventInPortDescriptor(nameof(Start), name: "Start", category: null);
+            Pause = new EventInPortDescriptor(nameof(Pause), name: "Pause", category: null);
+            Resume = new EventInPortDescriptor(nameof(Resume), name: "Resume", category: null);
+            Stop = new EventInPortDescriptor(nameof(Stop), name: "Stop", category: null);
+            Next = new EventInPortDescriptor(nameof(Next), name: "Next", category: null);
+            Prev = new EventInPortDescriptor(nameof(Prev), name: "Previous", category: null);
 
             CurrentMutexGroupIndexOut = new Int64PortDescriptor(nameof(CurrentMutexGroupIndexOut), "Index", PortDirection.Out, AllowedPortModes.Active);
 
@@ -75,10 +75,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             CurrentSequenceDisplayNameOut = new StringPortDescriptor(nameof(CurrentSequenceDisplayNameOut), "Display Name", PortDirection.Out, AllowedPortModes.Active);
 
             ContinueWithNextSequence = new InterchangeableInputDescriptor(new BoolPortDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", PortDirection.In, AllowedPortModes.Passive),
-                                                              new BoolBlockPropertyDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", false, description: "Continue with the next sequence when the current sequence has finished", group: "Loop Configuration"),
+                                                              new BoolBlockPropertyDescriptor(nameof(ContinueWithNextSequence), "Continue With Next Sequence", false, description: "Continue with the next sequence when the current sequence has finished", category: "Loop Configuration"),
                                                               InterchangeableInputType.Property);
             LoopMutexGroup = new InterchangeableInputDescriptor(new BoolPortDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", PortDirection.In, AllowedPortModes.Passive),
-                                                              new BoolBlockPropertyDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", false, description: "Loop the entire mutex group when the last sequence has finished", group: "Loop Configuration"),
+                                                              new BoolBlockPropertyDescriptor(nameof(LoopMutexGroup), "Loop Mutex Group", false, description: "Loop the entire mutex group when the last sequence has finished", category: "Loop Configuration"),
                                                               InterchangeableInputType.Property);
 
             // Enable and IsEnabled come first so this block behaves like other deactivatable

@@ -70,7 +70,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             PropertyEncryption = new EnumBlockPropertyDescriptor<SendMailEncryption>(
                 "Encryption",
                 "Encryption",
-                SendMailEncryption.NoEncryption,
+                SendMailEncryption.None,
                 WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                 "The encryption method to use for the mail conneciton",
                 "Mail Settings"
@@ -233,13 +233,13 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 int port = (int)portProperty.Value;
                 switch (encryption)
                 {
-                    case SendMailEncryption.NoEncryption:
+                    case SendMailEncryption.None:
                         if (port == 465 || port == 587)
                         {
                             portProperty.Value = 25;
                         }
                         break;
-                    case SendMailEncryption.SslAndTls:
+                    case SendMailEncryption.Ssl:
                         if (port == 25 || port == 587)
                         {
                             portProperty.Value = 465;

@@ -50,7 +50,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             MinValueInterchangeableInput = new InterchangeableInputDescriptor(
                 new DoublePortDescriptor(
                     "LowerTarget",
-                    "Lower Target"),
+                    "Lower Target", PortDirection.In),
                 new DoubleBlockPropertyDescriptor(
                     "LowerTarget",
                     "Lower Target",
@@ -62,7 +62,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             MaxValueInterchangeableInput = new InterchangeableInputDescriptor(
                 new DoublePortDescriptor(
                     "UpperTarget",
-                    "Upper Target"),
+                    "Upper Target", PortDirection.In),
                 new DoubleBlockPropertyDescriptor(
                     "UpperTarget",
                     "Upper Target",
@@ -74,7 +74,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // The fade time is the duration of a full sweep from the lower to the upper target, so
             // a partial fade is presumably shorter.
             FadeTimeInterchangeableInput = new InterchangeableInputDescriptor(
-                new DoublePortDescriptor("FadeTime", "Fade Time (s)"),
+                new DoublePortDescriptor("FadeTime", "Fade Time (s)", PortDirection.In),
                 new DoubleBlockPropertyDescriptor(
                     "FadeTime",
                     "Fade Time (s)",
@@ -126,8 +126,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 "Defines what happens when a fade in the opposite direction is triggered while block is already fading into one direction.",
                 "Behavior");
 
-            FadeUpBoolInPort = new BoolPortDescriptor("FadeUpInBool", "Fade Up");
-            FadeDownBoolInPort = new BoolPortDescriptor("FadeDownInBool", "Fade Down");
+            FadeUpBoolInPort = new BoolPortDescriptor("FadeUpInBool", "Fade Up", PortDirection.In);
+            FadeDownBoolInPort = new BoolPortDescriptor("FadeDownInBool", "Fade Down", PortDirection.In);
 
             FadeUpEventPort = new EventInPortDescriptor("FadeUpEvent", "Fade Up");
             FadeDownEventPort = new EventInPortDescriptor("FadeDownEvent", "Fade Down");

@@ -43,7 +43,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 {
                     // Max is kept no lower than Min, but only when Min is set as a property value;
                     // when Min comes from a connected port, no bound applies.
-                    if (GetInput(TimeFadeBlock.MinValueInterchangeableInput).CurrentContentType == WorkflowInterchangeablePortContentTypes.Property
+                    if (GetInput(TimeFadeBlock.MinValueInterchangeableInput).CurrentContentType == InterchangeableInputType.Property
                         && value < (double)((DesignTimeBlockProperty)GetInput(TimeFadeBlock.MinValueInterchangeableInput).CurrentContent).Value)
                     {
                         value = (double)((DesignTimeBlockProperty)GetInput(TimeFadeBlock.MinValueInterchangeableInput).CurrentContent).Value;
@@ -53,7 +53,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 {
                     // Mirror of the Max rule: Min is capped at Max, and only when Max is a
                     // property value rather than a port input.
-                    if (GetInput(TimeFadeBlock.MaxValueInterchangeableInput).CurrentContentType == WorkflowInterchangeablePortContentTypes.Property
+                    if (GetInput(TimeFadeBlock.MaxValueInterchangeableInput).CurrentContentType == InterchangeableInputType.Property
                         && value > (double)((DesignTimeBlockProperty)GetInput(TimeFadeBlock.MaxValueInterchangeableInput).CurrentContent).Value)
                     {
                         value = (double)((DesignTimeBlockProperty)GetInput(TimeFadeBlock.MaxValueInterchangeableInput).CurrentContent).Value;

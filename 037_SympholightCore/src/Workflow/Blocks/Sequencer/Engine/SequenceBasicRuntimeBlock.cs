@@ -142,7 +142,7 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Engine
 				}
 				else if( initiatorDescriptor == SequenceBasicBlock.FinishSequence )
 				{
-					RuntimeContentObject.SetFinish( true );
+					RuntimeContentObject.Finish();
 				}
 			}
 			// Returns true whenever a sequence exists, even for an unrecognised initiator or an

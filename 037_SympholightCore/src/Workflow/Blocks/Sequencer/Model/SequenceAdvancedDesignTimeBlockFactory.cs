@@ -10,7 +10,7 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Model
         /// <summary>
         /// Category "Sequence", sort value 4, placing it after Control Sequence with 2.
         /// </summary>
-        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Sequence", "Adjust Sequence", 80.0, 4, string.Empty, "Use this block to control some advanced parameters of a Sequence, e.g. the priority value of a Sequence.", true, true, false);
+        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Sequence", "Adjust Sequence", 80, 4, string.Empty, "Use this block to control some advanced parameters of a Sequence, e.g. the priority value of a Sequence.", true, true, false);
 
         public SequenceAdvancedDesignTimeBlockFactory(DesignTimeContent designTimeContent, IDesignTimeWorkflowModel workflowModel)
             : base(SequenceAdvancedBlock.Type, Sequence.Class, designTimeContent, workflowModel, _hierarchyElement)

@@ -10,7 +10,7 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Model
         /// <summary>
         /// Category "Sequence", sort value 2, so it is listed before Adjust Sequence.
         /// </summary>
-        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Sequence", "Control Sequence", 80.0, 2, string.Empty, "Use this block to control the opacity and play state of a sequence or to react on play state changes, e.g. to start, stop or pause a Sequence.", true, true, false);
+        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Sequence", "Control Sequence", 80, 2, string.Empty, "Use this block to control the opacity and play state of a sequence or to react on play state changes, e.g. to start, stop or pause a Sequence.", true, true, false);
 
         public SequenceBasicDesignTimeBlockFactory(DesignTimeContent designTimeContent, IDesignTimeWorkflowModel workflowModel)
             : base(SequenceBasicBlock.Type, Sequence.Class, designTimeContent, workflowModel, _hierarchyElement)

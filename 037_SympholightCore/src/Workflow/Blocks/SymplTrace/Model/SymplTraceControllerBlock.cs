@@ -26,8 +26,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.In,
             AllowedPortModes.Passive,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An input port for closing the physical relay.
@@ -54,8 +54,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An output port that outputs the physical relay state.
@@ -66,8 +66,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// The proximity sensor output port.
@@ -78,8 +78,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// A port for measuring power.
@@ -90,8 +90,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// A port for measuring voltage.
@@ -102,8 +102,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// A port for measuring amperage.
@@ -114,8 +114,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         #endregion Light Control
 
@@ -147,7 +147,7 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
                 "SymplTraceControllerBlock",
                 "SymplTrace Controller",
                 false, false,
-                ports, properties, interchangeableInputDescriptors: null);
+                ports, properties, interchangableInputs: null);
         }
     }
 }

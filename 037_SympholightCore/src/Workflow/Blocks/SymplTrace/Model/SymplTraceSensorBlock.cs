@@ -24,8 +24,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An output port for the humidity data.
@@ -36,8 +36,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An output port for the ambient light data.
@@ -48,8 +48,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An output port for the motion counter data.
@@ -60,8 +60,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             PortDirection.Out,
             AllowedPortModes.Active,
             null,
-            minConnectionCount: 1,
-            maxConnectionCount: 1);
+            minCount: 1,
+            maxCount: 1);
 
         /// <summary>
         /// An event out port for motion bing detected for the first time after a period of no motion.        
@@ -116,7 +116,7 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
                 "SymplTraceSensorBlock",
                 "SymplTrace Sensor",
                 false, false,
-                ports, properties, interchangeableInputDescriptors: null);
+                ports, properties, interchangableInputs: null);
         }
     }
 }

@@ -105,7 +105,7 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
                 "SymplTraceTagTriggerBlock",
                 "SymplTrace Tag Trigger",
                 false, false,
-                ports, properties, interchangeableInputDescriptors: null);
+                ports, properties, interchangableInputs: null);
 
         }
     }

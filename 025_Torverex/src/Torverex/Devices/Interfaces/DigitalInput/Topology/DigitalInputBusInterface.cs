@@ -1,5 +1,5 @@
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
-using Ioc = Torverex.Devices.Contracts.Internal.Ioc;
+using Torverex.Base;
 
 namespace Torverex.Devices.Interfaces.DigitalInput.Topology
 {
@@ -11,6 +11,6 @@ namespace Torverex.Devices.Interfaces.DigitalInput.Topology
         /// <summary>
         /// Descriptor of the bus interface for digital input ports.
         /// </summary>
-        public static readonly IBusInterfaceType Type = Ioc.IocContainer.Resolve<IBusInterfaceTypeFactory>().Create("fader", null);
+        public static readonly IBusInterfaceType Type = IoC.Get<IBusInterfaceTypeFactory>().Create("fader", null);
     }
 }

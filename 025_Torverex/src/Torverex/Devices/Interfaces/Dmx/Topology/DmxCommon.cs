@@ -10,7 +10,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Model;
-using Ioc = Torverex.Devices.Contracts.Internal.Ioc;
+using Torverex.Base;
 
 #region Important system definitions
 
@@ -114,7 +114,7 @@ namespace Torverex.Devices.Interfaces.Dmx.Topology
         /// <summary>
         /// DMX master port bus interface definition
         /// </summary>
-        public static readonly IBusInterfaceType Type = Ioc.IocContainer.Resolve<IBusInterfaceTypeFactory>().Create("dmxmaster", null);
+        public static readonly IBusInterfaceType Type = IoC.Get<IBusInterfaceTypeFactory>().Create("dmxmaster", null);
     }
     
     /// <summary>
@@ -141,7 +141,7 @@ namespace Torverex.Devices.Interfaces.Dmx.Topology
         /// <summary>
         /// DMX Slave port bus interface definition
         /// </summary>
-        public static readonly IBusInterfaceType Type = Ioc.IocContainer.Resolve<IBusInterfaceTypeFactory>().Create("dmxslave", new AttributeDescriptorBase[]
+        public static readonly IBusInterfaceType Type = IoC.Get<IBusInterfaceTypeFactory>().Create("dmxslave", new AttributeDescriptorBase[]
         {
             AttributeRdmFixtureIdentifier,  
             AttributeStartAddress

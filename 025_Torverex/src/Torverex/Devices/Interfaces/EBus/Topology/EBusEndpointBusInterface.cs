@@ -18,6 +18,6 @@ namespace Torverex.Devices.Interfaces.EBus.Topology
         /// <summary>
         /// Represents the EBus endpoint bus interface type.
         /// </summary>
-        public static readonly IBusInterfaceType Type = new URD(LFD.K(60720), null, null);
+        public static readonly IBusInterfaceType Type = new BusInterfaceType(LFD.K(60720), null, null);
     }
 }

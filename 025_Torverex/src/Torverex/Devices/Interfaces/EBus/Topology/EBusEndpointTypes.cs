@@ -67,7 +67,7 @@ namespace Torverex.Devices.Interfaces.EBus.Topology
         
         private static ISystemDeviceType Create(string productIdentifier, string name, string deviceIcon)
         {
-            var type = new HRD(deviceIcon, null, productIdentifier, null, name, false, null, null, 0, null);
+            var type = new SystemDeviceType(deviceIcon, null, productIdentifier, null, name, false, null, null, 0, null);
             // Every panel type gets the same endpoint bus interface carrying the UID attribute,
             // which AssignSystemDevice later fills in.
             type.CreateBusInterface(EBusEndpointBusInterface.Type, LFD.K(60720), null, new[] { EBusEndpointBusInterface.AttributeUid }, null);

@@ -12,6 +12,6 @@ namespace Torverex.Devices.Interfaces.EBus.Topology
         /// <summary>
         /// Represents the EBus master bus interface type.
         /// </summary>
-        public static readonly IBusInterfaceType Type = new URD(LFD.K(60919), null, null);
+        public static readonly IBusInterfaceType Type = new BusInterfaceType(LFD.K(60919), null, null);
     }
 }

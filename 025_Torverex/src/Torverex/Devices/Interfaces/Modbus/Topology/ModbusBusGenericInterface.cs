@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Types;
 using System;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
@@ -23,6 +24,6 @@ public static class ModbusBusGenericInterface
 	{
 		// The array order is the attribute order of the bus interface type.
 		AttributeDescriptorBase[] attributes = new AttributeDescriptorBase[4] { AttributeInstanceId, AttributeConfigId, AttributeActive, AttributeValuesSetup };
-		Type = new SimpleBusInterfaceType("Modbus", attributes, null);
+		Type = new BusInterfaceType("Modbus", attributes, null);
 	}
 }

@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 
@@ -15,6 +16,6 @@ public static class ModbusBusSerialInterface
 	static ModbusBusSerialInterface()
 	{
 		AttributeDescriptorBase[] attributes = new AttributeDescriptorBase[1] { AttributeBusId };
-		Type = new SimpleBusInterfaceType("ModbusSerial", attributes, null);
+		Type = new BusInterfaceType("ModbusSerial", attributes, null);
 	}
 }

@@ -1,3 +1,4 @@
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 
@@ -17,6 +18,6 @@ public static class ModbusBusTcpInterface
 	static ModbusBusTcpInterface()
 	{
 		AttributeDescriptorBase[] attributes = new AttributeDescriptorBase[2] { AttributeIp, AttributePort };
-		Type = new SimpleBusInterfaceType("ModbusTcp", attributes, null);
+		Type = new BusInterfaceType("ModbusTcp", attributes, null);
 	}
 }

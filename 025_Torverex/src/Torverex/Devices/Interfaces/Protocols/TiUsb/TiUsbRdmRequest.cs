@@ -1,6 +1,4 @@
-using Torverex.Devices.Rdm.Enums.Pdl;
 using Torverex.Devices.Rdm.Structs;
-using Torverex.Base.Log;
 using Torverex.Base.Utils;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Management;
 using log4net;

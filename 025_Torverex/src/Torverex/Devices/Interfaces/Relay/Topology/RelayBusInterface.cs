@@ -1,7 +1,7 @@
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
-using BusDescriptorType = Torverex.Devices.Configuration.Descriptors.BusInterfaceType;
+using BusDescriptorType = Torverex.Devices.Configuration.Types.BusInterfaceType;
 using Torverex.Devices.Configuration.Attributes;
 
 namespace Torverex.Devices.Interfaces.Relay.Topology

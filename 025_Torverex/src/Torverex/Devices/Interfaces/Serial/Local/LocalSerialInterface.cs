@@ -649,9 +649,8 @@ namespace Torverex.Devices.Interfaces.Serial.Local
         private bool IsLicensed()
         {
             var licenseLevel = _protectionService.LicenseLevel;
-            // Any level other than NotActivated and Disabled counts as licensed.
-            return licenseLevel != LicenseLevel.NotActivated
-                && licenseLevel != LicenseLevel.Disabled;
+            // Any level other than NotLicensed counts as licensed.
+            return licenseLevel != LicenseLevel.NotLicensed;
         }
     }
 }

@@ -186,12 +186,12 @@ namespace Torverex.Devices.Rdm.Logic.DiscoveryTypes
                     _stepCounter = 0;
                     StopIfInstantTaskListIsEmpty = false;
                     _portDevice.Engine.StartStandardDiscovery(
-                        notifySchedulerRoundCompleted: NotifyRoundCompletedAfterInstantTaskListIsEmpty);
+                        signalDiscoveryCompletedEvent: NotifyRoundCompletedAfterInstantTaskListIsEmpty);
                 }
                 else if (_stepCounter == 0)
                 {
                     _portDevice.Engine.StartStandardDiscovery(
-                        notifySchedulerRoundCompleted: true);
+                        signalDiscoveryCompletedEvent: true);
                 }
             }
         }
@@ -204,7 +204,7 @@ namespace Torverex.Devices.Rdm.Logic.DiscoveryTypes
         {
             StopIfInstantTaskListIsEmpty = false;
             _stepCounter = 0;
-            _portDevice.Engine.StartStandardDiscovery(notifySchedulerRoundCompleted:true);
+            _portDevice.Engine.StartStandardDiscovery(signalDiscoveryCompletedEvent:true);
         }
         #endregion
     }

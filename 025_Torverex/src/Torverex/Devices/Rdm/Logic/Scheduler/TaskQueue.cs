@@ -28,7 +28,7 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler
         /// <summary>
         /// Highest position in the priority enum, for example 4 when five values are defined.
         /// </summary>
-        private readonly int lastPriorityId = Enum.GetValues(typeof(RdmSchedulerPriority)).Length - 1;
+        private readonly int lastPriorityId = System.Enum.GetValues(typeof(RdmSchedulerPriority)).Length - 1;
     
         private ushort currentRdmIdentifierLimit;
         private RdmSchedulerPriority currentRdmMessageLimit;
@@ -41,7 +41,7 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler
         {
             // Every defined priority gets its list before first use, because Add and Restore index
             // this dictionary without checking.
-            foreach(RdmSchedulerPriority priorityId in Enum.GetValues(typeof(RdmSchedulerPriority)))
+            foreach(RdmSchedulerPriority priorityId in System.Enum.GetValues(typeof(RdmSchedulerPriority)))
             {
                 this.priorityQueues[priorityId] = new TaskPriorityQueue();
             }

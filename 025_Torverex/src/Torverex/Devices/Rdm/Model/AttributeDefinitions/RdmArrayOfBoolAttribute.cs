@@ -48,7 +48,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         {
             // The bit count follows ByteConversion.ToBitArray, not the byte length used for the
             // placeholder.
-            Value = ByteConversion.ToBitArray(value);
+            Value = Logic.ByteConversion.ToBitArray(value);
         }
 
         /// <summary>

@@ -41,9 +41,9 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         {
             get
             {
-                // Reads the supported state count from the sibling attribute "LS_NBR"; missing or
+                // Reads the supported state count from the sibling count attribute; missing or
                 // not a byte attribute gives 0.
-                var attribute = this.Parent.GetAttribute("LS_NBR") as RdmAttribute<byte>;
+                var attribute = this.Parent.GetAttribute(RdmStaticDefs.CountKey) as RdmAttribute<byte>;
                 if (attribute == null)
                 {
                     return 0;

@@ -128,7 +128,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         /// </value>
         public override Type GetValueType()
         {
-            // Returns this attribute type, not the state type, so EqualValue compares attribute
+            // Returns this attribute type, not the state type, so UpdateFromAttribute compares attribute
             // kinds only.
             return typeof(RdmPerformSelfTestStateAttribute);
         }
@@ -159,7 +159,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
             this.ValueState = RdmValueState.Unconfirmed;
             // The id is stored before the request is started so the request can read it.
             this.TestId = id;
-            ((RdmRunTimeModel)this.RdmRunTimeModel).StartRequest(this, false);
+            ((RdmRunTimeModel)this.RdmRunTimeModel).FireAttributeChanged(this, false);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         /// </summary>
         /// <param name="otherAttribute">The other attribute.</param>
         /// <returns></returns>
-        internal override bool EqualValue(RdmAttributeBase otherAttribute)
+        internal override bool UpdateFromAttribute(RdmAttributeBase otherAttribute)
         {
             // Any two self test attributes count as equal, whatever their state or test id.
             if (otherAttribute.GetValueType() != this.GetValueType())
@@ -181,7 +181,7 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         /// <summary>
         /// Set new Attribute prameter
         /// </summary>
-        internal override void SetNewValue()
+        internal override void RevertValue()
         {
         }
 

@@ -67,18 +67,18 @@ namespace Torverex.Devices.Rdm.Model.AttributeDefinitions
         {
             RecordedSensorIndex = sensorIndex;
             ValueState = Torverex.Devices.Rdm.Enum.RdmValueState.Unconfirmed;
-            ((RdmRunTimeModel)RdmRunTimeModel).OnAttributechange(this, false);
+            ((RdmRunTimeModel)RdmRunTimeModel).FireAttributeChanged(this, false);
         }
 
         /// <summary>
         /// True only when both sides report the same Type.
         /// </summary>
-        internal override bool ValidValueType(RdmAttributeBase a)
+        internal override bool UpdateFromAttribute(RdmAttributeBase a)
         {
             return string.Equals(a.GetValueType(), GetValueType());
         }
 
-        internal override void ResetToDefaultValueInternal()
+        internal override void RevertValue()
         {
         }
     }

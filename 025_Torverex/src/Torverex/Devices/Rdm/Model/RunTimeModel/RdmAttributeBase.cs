@@ -216,5 +216,14 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
         /// Restores the value held before the last change.
         /// </summary>
         internal abstract void RevertValue();
+
+        /// <summary>
+        /// Opens the value for editing: until the device confirms a value again it no longer
+        /// counts as confirmed.
+        /// </summary>
+        internal void EnableEditMode()
+        {
+            ValueState = RdmValueState.Unconfirmed;
+        }
     }
 }

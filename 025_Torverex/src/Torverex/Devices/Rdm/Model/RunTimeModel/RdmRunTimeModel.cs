@@ -20,7 +20,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		private readonly Dictionary<RdmIdentifier, HashSet<RdmModelElementId>> model_FixtureTopologyElementsByFixtureUid
 			= new Dictionary<RdmIdentifier, HashSet<RdmModelElementId>>();
 
-		private readonly RdmModelManager model_ModelManager;
+		private RdmModelManager model_ModelManager;
 
 		private bool model_IsDisposed;
 
@@ -70,6 +70,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		public RdmModelManager ModelManager
 		{
 			get { return model_ModelManager; }
+			internal set { model_ModelManager = value; }
 		}
 
 		#region event handling

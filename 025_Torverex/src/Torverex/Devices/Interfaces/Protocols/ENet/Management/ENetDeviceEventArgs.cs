@@ -4,7 +4,6 @@ using Torverex.Contracts.Internal.Common;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
-using Torverex.Devices.DeviceManagement.Interfaces;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 

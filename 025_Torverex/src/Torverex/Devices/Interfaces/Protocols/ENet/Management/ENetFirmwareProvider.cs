@@ -71,7 +71,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
          isCriticalUpdate = false;
          newerVersion = VersionNo.Empty;
 
-         bool isDevMode = IoC.Get<IProtectionService>().LicenseLevel == LicenseLevel.Development;
+         bool isDevMode = IoC.Get<IProtectionService>().LicenseLevel == LicenseLevel.DeveloperLicense;
 
          for (int i = 0; i < FirmwareCollectionEntries.Count; i++)
          {
@@ -95,7 +95,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                   continue;
                }
 
-               if (VersionNo.TryParse(entry.Version, out newerVersion) && newerVersion.CompareTo(previousVersion) > 0)
+               VersionNo parsedVersion;
+               bool isParsed = VersionNo.TryParse(entry.Version, out parsedVersion);
+               newerVersion = parsedVersion;
+               if (isParsed && newerVersion.CompareTo(previousVersion) > 0)
                {
                   isCriticalUpdate = entry.IsCritical;
                   return true;

@@ -45,7 +45,7 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Tasks.Write
 
                 // The grandparent is the same element whose Id gives the device identifier in
                 // GetDeviceIdentifierFromAttribute.
-                var supportedAttribute = attribute.Parent.Parent.GetElement("SupportedParameter");
+                var supportedAttribute = attribute.Parent.Parent.GetElement(RdmStaticDefs.SupportedParametersPrefix);
                 if (supportedAttribute != null && pid != null)
                 {
                     // Each PID maps to its own attribute name under "SupportedParameter". If that

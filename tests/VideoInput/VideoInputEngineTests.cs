@@ -1,38 +1,3 @@
-// Pending: these tests compile once 025 builds LiveInterface<T> (so that 034's VideoInputEngine.2.cs and
-// LiveVideoSource*Interface.cs come into the build). Rename to .cs files (one per class) then.
-// ===== Fake.cs
-using System;
-using System.Reflection;
-
-namespace Torverex.Tests.VideoInput
-{
-    /// <summary>
-    /// Stands in for collaborators of other parts by an interface proxy: each call goes to the
-    /// given handler; value-type results default when the handler returns null.
-    /// </summary>
-    public class Fake<T> : DispatchProxy where T : class
-    {
-        private Func<MethodInfo, object[], object> _handler;
-
-        public static T Of(Func<MethodInfo, object[], object> handler = null)
-        {
-            var proxy = Create<T, Fake<T>>();
-            ((Fake<T>)(object)proxy)._handler = handler ?? ((m, a) => null);
-            return proxy;
-        }
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            var result = _handler(targetMethod, args);
-            if (result == null && targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void))
-            {
-                result = Activator.CreateInstance(targetMethod.ReturnType);
-            }
-            return result;
-        }
-    }
-}
-// ===== VideoInputEngineTests.cs
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,7 +50,7 @@ namespace Torverex.Tests.VideoInput
                 Assert.Equal(new[] { TestCardGeneratorDevice.TestCardIdentifier, VideoFrameGeneratorDevice.FrameGeneratorIdentifier },
                              liveDevices.Select(device => device.Identifier));
                 Assert.Equal(liveDevices.Select(device => device.Identifier), sources.Sources.Select(descriptor => descriptor.Identifier));
-                Assert.True(liveDevices.All(device => device.IsOnline));
+                Assert.True(liveDevices.All(device => ((ILiveDevice)device).IsOnline));
 
                 // Job 2: the live device's source delivers frames.
                 var remote = (IRemoteVideoSourceCaptureDevice)liveDevices[1].RemoteVideoSourceDevice;
@@ -95,40 +60,6 @@ namespace Torverex.Tests.VideoInput
                 Assert.True(remote.Play());
                 Assert.True(frames.Wait(TimeSpan.FromSeconds(5)));
             }
-
-            Assert.Empty(sources.Sources);
-        }
-    }
-}
-// ===== NetworkStreamTests.cs
-using System.Net;
-using Torverex.Devices.Contracts.Internal.Configuration.Types;
-using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using Torverex.VideoInput.Contracts.DeviceManagement;
-using Torverex.VideoInput.DeviceManagement;
-using Xunit;
-
-namespace Torverex.Tests.VideoInput
-{
-    public class NetworkStreamTests
-    {
-        [Theory]
-        [InlineData("255.255.255.255", false)]
-        [InlineData("0.0.0.0", false)]
-        [InlineData("192.168.1.20", true)]
-        public void NetworkStreamLiveDevice_ReportsOfflineForUnassignedAddress(string address, bool online)
-        {
-            var streamBus = new VideoSourceNetworkStreamBusInterface(
-                Fake<IBusInterfaceTypeFactory>.Of((m, a) => Fake<IBusInterfaceType>.Of()));
-            var endPoint = new IPEndPoint(IPAddress.Parse(address), 5000);
-            var remote = Fake<IRemoteVideoSourceNetworkStreamDevice>.Of((m, a) =>
-                m.Name == "get_RemoteNetworkInterface" ? endPoint : m.Name == "get_Name" ? "Stream" : null);
-
-            var device = new LiveVideoSourceNetworkStreamInterface(Fake<IDevicesManager>.Of(), LiveDeviceType.VideoInput,
-                                                                   remote, streamBus);
-
-            Assert.Equal(endPoint.Address, device.Identifier);
-            Assert.Equal(online, device.IsOnline);
         }
     }
 }

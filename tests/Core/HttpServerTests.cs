@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using SympholightCore.AppConfiguration;
+using SympholightCore.Http.Core;
+using SympholightCore.Http.WebUi;
+using SympholightCore.Http.WebUi.Modules;
+using Xunit;
+using FileSystemHandler = SympholightCore.Http.FileSystemHandler.FileSystemHandler;
+
+namespace Torverex.Tests.Core
+{
+    public class HttpServerTests : IDisposable
+    {
+        private readonly string _root;
+        private readonly SympholightConfiguration _configuration;
+        private readonly UserAuthorization _authorization;
+        private readonly HttpServer _server;
+        private readonly HttpClient _client;
+
+        public HttpServerTests()
+        {
+            // The "Log" repository is created by the core's log configuration at start.
+            lock (typeof(log4net.LogManager))
+            {
+                try
+                {
+                    if (!System.Linq.Enumerable.Any(log4net.LogManager.GetAllRepositories(), r => r.Name == "Log"))
+                    {
+                        log4net.LogManager.CreateRepository("Log");
+                    }
+                }
+                catch (log4net.Core.LogException)
+                {
+                }
+            }
+
+            _root = Path.Combine(Path.GetTempPath(), "httptest_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(_root, "logs"));
+            File.WriteAllText(Path.Combine(_root, "logs", "Sympholight.log"), "first log line");
+
+            _configuration = new SympholightConfiguration();
+            _authorization = new UserAuthorization(_configuration);
+            int port = FreePort();
+            _configuration.WebserverIpAddress = "127.0.0.1";
+            _configuration.WebserverPort = port;
+            _server = new HttpServer(_authorization) { NetworkInterface = "127.0.0.1", Port = port };
+            _client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/"), Timeout = TimeSpan.FromSeconds(15) };
+            _client.DefaultRequestHeaders.ConnectionClose = true;
+        }
+
+        public void Dispose()
+        {
+            _client.Dispose();
+            _server.Dispose();
+            Directory.Delete(_root, true);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private void SetPassword(string user, string password)
+        {
+            _configuration.Username = user;
+            _configuration.Password = _authorization.CalculatePasswordHash(password);
+            _server.AddUser(user, _configuration.Password);
+        }
+
+        private HttpRequestMessage Get(string url, string user = null, string password = null)
+        {
+            var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
+            if (user != null)
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+            }
+            return request;
+        }
+
+        [Fact]
+        public void Logs_Are_Listed_And_Served_Only_With_The_Right_Password()
+        {
+            SetPassword("admin", "secret");
+            _server.AddHandler(new FileSystemHandler(Path.Combine(_root, "logs"), "/logs/", true, true, "application/octet-stream"));
+            _server.Start();
+
+            Assert.Equal(HttpStatusCode.Unauthorized, _client.Send(Get("logs/")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, _client.Send(Get("logs/", "admin", "wrong")).StatusCode);
+
+            var listing = _client.Send(Get("logs/", "admin", "secret"));
+            Assert.Equal(HttpStatusCode.OK, listing.StatusCode);
+            Assert.Contains("Sympholight.log", listing.Content.ReadAsStringAsync().Result);
+
+            var file = _client.Send(Get("logs/Sympholight.log", "admin", "secret"));
+            Assert.Equal("first log line", file.Content.ReadAsStringAsync().Result);
+
+            Assert.Equal(HttpStatusCode.Forbidden, _client.Send(Get("logs/..%2F..%2Fetc%2Fpasswd", "admin", "secret")).StatusCode);
+        }
+
+        [Fact]
+        public void Unknown_Url_Without_Handler_Is_Not_Implemented()
+        {
+            _server.Start();
+            Assert.Equal(HttpStatusCode.NotImplemented, _client.Send(Get("nothing/here")).StatusCode);
+        }
+
+        [Fact]
+        public void WebUi_Server_Settings_Change_Is_Applied_And_Saved()
+        {
+            var pathHelper = new PathHelper(_root, _root, _root);
+            string settingsFile = pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, "CoreSettings.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
+            var webUi = new AdministrativeWebUi(null);
+            var settingsMenu = new MenuEntry("Settings", "settings", false);
+            settingsMenu.RegisterModule(new ServerSettingsModule(_configuration, pathHelper, _authorization));
+            webUi.RegisterMenu(settingsMenu);
+            _server.AddHandler(webUi);
+            _server.Start();
+
+            var page = _client.Send(Get("webui/settings"));
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+            Assert.Contains("name=\"webServerPort\" value=\"" + _configuration.WebserverPort + "\"", page.Content.ReadAsStringAsync().Result);
+
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "settingsId", "serverSettings" },
+                { "webServerPort", _configuration.WebserverPort.ToString() },
+                { "configUser", "operator" },
+                { "configPassword", "pa55" },
+                { "configPasswordConfirm", "pa55" }
+            });
+            var answer = _client.PostAsync("webui/settings", form).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            string answerText = answer.Content.ReadAsStringAsync().Result;
+            Assert.True(answerText.Contains("The settings have been applied."), answerText);
+
+            Assert.Equal("operator", _configuration.Username);
+            Assert.True(_authorization.VerifyCredentials("operator", "pa55"));
+            string saved = File.ReadAllText(settingsFile);
+            Assert.Contains("operator", saved);
+
+            // The server takes the new login two seconds after the answer: then the settings need it.
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (_client.Send(Get("webui/settings")).StatusCode != HttpStatusCode.Unauthorized && DateTime.UtcNow < deadline)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+            Assert.Equal(HttpStatusCode.Unauthorized, _client.Send(Get("webui/settings")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, _client.Send(Get("webui/settings", "operator", "pa55")).StatusCode);
+        }
+
+        [Fact]
+        public void WebUi_Unknown_Module_Gives_404_Page()
+        {
+            var webUi = new AdministrativeWebUi(null);
+            webUi.RegisterMenu(new MenuEntry("Dashboard", string.Empty, false));
+            _server.AddHandler(webUi);
+            _server.Start();
+
+            var answer = _client.Send(Get("webui/nosuchmenu"));
+            Assert.Equal(HttpStatusCode.NotFound, answer.StatusCode);
+            Assert.Contains("The specified module was not found on this server.", answer.Content.ReadAsStringAsync().Result);
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Logic;
+using Torverex.Devices.Rdm.Logic.Args;
+using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Model.DesignTimeModel;
+using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.Rdm.StateMachine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Torverex.Tests.Devices
+{
+  public class RdmEngineTests
+  {
+    private readonly ITestOutputHelper _output;
+
+    static RdmEngineTests()
+    {
+      // The program's logging set-up creates the "Log" repository that the RDM classes log to.
+      try
+      {
+        if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
+        {
+          log4net.LogManager.CreateRepository("Log");
+        }
+      }
+      catch (log4net.Core.LogException)
+      {
+        // Another test class created it at the same moment.
+      }
+      Memory = new log4net.Appender.MemoryAppender();
+      log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository("Log"), Memory);
+      log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(RdmEngineTests).Assembly), Memory);
+    }
+
+    internal static log4net.Appender.MemoryAppender Memory;
+
+    private void DumpLog()
+    {
+      foreach (var e in Memory.PopAllEvents().GroupBy(e => e.LoggerName + e.RenderedMessage.Substring(0, Math.Min(40, e.RenderedMessage.Length))).Select(g => g.First()).Take(40))
+      {
+        _output.WriteLine($"{e.Level} {e.LoggerName}: {e.RenderedMessage} {e.ExceptionObject}");
+      }
+    }
+
+    public RdmEngineTests(ITestOutputHelper output)
+    {
+      _output = output;
+    }
+
+    private sealed class Line : IDisposable
+    {
+      public RdmRunTimeModel RunTimeModel;
+      public RdmModelManager ModelManager;
+      public RdmManager Manager;
+      public RdmStandInController Controller;
+      public RdmPortDevice Port;
+
+      public Line(params RdmStandInResponder[] responders)
+      {
+        RunTimeModel = new RdmRunTimeModel(null);
+        ModelManager = new RdmModelManager(new RdmDesignTimeModel(), RunTimeModel);
+        Manager = new RdmManager(ModelManager);
+        Controller = new RdmStandInController(Guid.NewGuid(), Manager, responders);
+        Manager.AddController(Controller);
+        Port = new RdmPortDevice(new RdmStateContext(), Controller, 0, 1);
+        Controller.Port = Port;
+        Controller.AddPort(Port);
+        // What the DMX/RDM interface does with a port's discovery events: a device whose
+        // discovery starts is added to the run-time model.
+        Port.Engine.RdmDeviceDiscoveryEvent += (sender, e) =>
+        {
+          if (e.EventType == RdmDeviceDiscoveryEventType.DiscoveryStarted)
+          {
+            RunTimeModel.AddTopologyElement(e.Element);
+          }
+        };
+        Port.Enable();
+      }
+
+      public RdmTopologyElement Device(RdmStandInResponder responder)
+        => RunTimeModel.FindTopologyElements(responder.UniqueId.ToFixtureIdentifier()).FirstOrDefault(e => e.Id.IsRootDevice());
+
+      public void Dispose()
+      {
+        Port.Disable();
+        Manager.Dispose();
+      }
+    }
+
+    private static bool WaitFor(Func<bool> condition, int milliseconds = 20000)
+    {
+      var sw = Stopwatch.StartNew();
+      while (sw.ElapsedMilliseconds < milliseconds)
+      {
+        if (condition()) return true;
+        Thread.Sleep(50);
+      }
+      return condition();
+    }
+
+    private static object Value(RdmTopologyElement device, string element, string attribute)
+      => device?.GetAttribute(element, attribute)?.GetCurrentValue();
+
+    [Fact]
+    public void Discovery_ReadsParametersAndSensors()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { Label = "Spot 1", DmxStartAddress = 17, SensorValue = 215 };
+      using (var line = new Line(a))
+      {
+        bool read = WaitFor(() => Value(line.Device(a), "SensorValue 0", "PresentValue") != null
+                                  && Value(line.Device(a), "DeviceLabel", "DeviceLabel") != null);
+        DumpLog();
+        Assert.True(read);
+        var device = line.Device(a);
+        Assert.Equal("Spot 1", Value(device, "DeviceLabel", "DeviceLabel"));
+        Assert.Equal((ushort)17, Value(device, "DmxStartAddress", "DmxStartAddress"));
+        Assert.Equal((ushort)0x0102, Value(device, "DeviceInfo", "DeviceModelID"));
+        Assert.Equal((short)215, Value(device, "SensorValue 0", "PresentValue"));
+        Assert.Equal((short)500, Value(device, "SensorDefinition 0", "NormalMaximumValue"));
+      }
+    }
+
+    [Fact]
+    public void SettingAParameterInTheModel_SendsSetToTheDevice()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { DmxStartAddress = 17 };
+      using (var line = new Line(a))
+      {
+        Assert.True(WaitFor(() => Value(line.Device(a), "DmxStartAddress", "DmxStartAddress") != null));
+        var attribute = (Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmUInt16Attribute)line.Device(a).GetAttribute("DmxStartAddress", "DmxStartAddress");
+
+        attribute.Value = 42;
+
+        bool written = WaitFor(() => a.DmxStartAddress == 42, 10000);
+        DumpLog();
+        Assert.True(written);
+        Assert.True(WaitFor(() => attribute.ValueState == Torverex.Devices.Rdm.Enum.RdmValueState.Confirmed, 10000));
+      }
+    }
+
+    [Fact]
+    public void RefusedSet_RevertsTheModelValue()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { DmxStartAddress = 17, RefuseSets = true };
+      using (var line = new Line(a))
+      {
+        Assert.True(WaitFor(() => Value(line.Device(a), "DmxStartAddress", "DmxStartAddress") != null));
+        var attribute = (Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmUInt16Attribute)line.Device(a).GetAttribute("DmxStartAddress", "DmxStartAddress");
+
+        attribute.Value = 42;
+
+        bool reverted = WaitFor(() => attribute.Value == 17 && attribute.ValueState == Torverex.Devices.Rdm.Enum.RdmValueState.Confirmed, 10000);
+        DumpLog();
+        Assert.True(reverted);
+        Assert.Equal((ushort)17, a.DmxStartAddress);
+      }
+    }
+
+    [Fact]
+    public void ResponderLeavingTheLine_IsReportedLost()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101);
+      var b = new RdmStandInResponder(0x4A4C, 0x00000202);
+      using (var line = new Line(a, b))
+      {
+        Assert.True(WaitFor(() => line.Device(a) != null && line.Device(b) != null));
+        var lost = new System.Collections.Concurrent.ConcurrentBag<RdmUniqueId>();
+        line.Port.Engine.RdmDeviceLost += (sender, e) => lost.Add(e.Identifier.RdmUniqueId);
+
+        line.Controller.Responders.Remove(b);
+
+        bool reported = WaitFor(() => lost.Contains(b.UniqueId), 30000);
+        DumpLog();
+        Assert.True(reported);
+        Assert.DoesNotContain(a.UniqueId, lost);
+      }
+    }
+
+    [Fact]
+    public void ChangedSensorValue_IsReadAgain()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { SensorValue = 215 };
+      using (var line = new Line(a))
+      {
+        Assert.True(WaitFor(() => (short?)Value(line.Device(a), "SensorValue 0", "PresentValue") == 215));
+
+        a.SensorValue = -12;
+
+        bool updated = WaitFor(() => (short?)Value(line.Device(a), "SensorValue 0", "PresentValue") == -12, 30000);
+        DumpLog();
+        Assert.True(updated);
+      }
+    }
+
+    [Fact]
+    public void Discovery_FindsEveryResponderOfTheLine()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101);
+      var b = new RdmStandInResponder(0x4A4C, 0x80000202);
+      using (var line = new Line(a, b))
+      {
+        bool found = WaitFor(() => line.Device(a) != null && line.Device(b) != null);
+        DumpLog();
+        Assert.True(found);
+      }
+    }
+  }
+}
