@@ -160,6 +160,27 @@ namespace Torverex.Tests.Core
         }
 
         [Fact]
+        public void WebUi_Page_Needing_A_Login_Is_Closed_Until_A_Password_Is_Set()
+        {
+            var pathHelper = new PathHelper(_root, _root, _root);
+            var webUi = new AdministrativeWebUi(null);
+            var protectedMenu = new MenuEntry("Network", "network", true);
+            protectedMenu.RegisterModule(new SACNSettingsModule(_configuration, pathHelper));
+            webUi.RegisterMenu(protectedMenu);
+            _server.AddHandler(webUi);
+            _server.Start();
+
+            var closed = _client.Send(Get("webui/network"));
+            Assert.Equal(HttpStatusCode.Forbidden, closed.StatusCode);
+            Assert.DoesNotContain("sacnEnabled", closed.Content.ReadAsStringAsync().Result);
+
+            SetPassword("admin", "secret");
+            var open = _client.Send(Get("webui/network", "admin", "secret"));
+            Assert.Equal(HttpStatusCode.OK, open.StatusCode);
+            Assert.Contains("name=\"sacnEnabled\"", open.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
         public void WebUi_Unknown_Module_Gives_404_Page()
         {
             var webUi = new AdministrativeWebUi(null);

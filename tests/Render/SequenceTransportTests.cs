@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Torverex.Base;
 using Torverex.Content.Model;
 using Torverex.OldRenderEngine.Engine.Channels;
@@ -50,6 +51,85 @@ namespace Torverex.Tests.Render
 
             Assert.False(sequence.IsPaused);
             Assert.Equal(0, paused);
+        }
+
+        [Fact]
+        public void PlayingASequenceStopsTheOthersOfItsMutexGroupOnly()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var runtime = IoC.Get<RuntimeContent>();
+                runtime.Register(new SequenceFactory());
+                runtime.Register(new MutexGroupFactory());
+                var sequencer = new EngineSequencer("Sequencer", new ChannelsManager[0]);
+                var design = new DesignTimeContent("Show");
+                var group = design.CreateObject(MutexGroup.Type);
+                group.SetPropertyValue(MutexGroup.PropertyDescriptorMutexId, 3);
+                runtime.Create(group);
+                SequenceImpl Create(int mutexId)
+                {
+                    var spec = design.CreateObject(Sequence.Type);
+                    spec.SetPropertyValue(Sequence.PropertyExcludeCollection, mutexId);
+                    var sequence = (SequenceImpl)runtime.Create(spec);
+                    sequence.Sequencer = sequencer;
+                    return sequence;
+                }
+                SequenceImpl first = Create(3), second = Create(3), outside = Create(0);
+
+                first.Play();
+                outside.Play();
+                second.Play();
+
+                Assert.False(first.IsActive);
+                Assert.True(second.IsActive);
+                Assert.True(outside.IsActive);
+                Assert.Equal(new[] { outside, second }, sequencer.GetSequences().OrderBy(s => s == second));
+                Assert.Same(second, Assert.Single(((MutexGroupImpl)second.MutexGroup).Sequences));
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
+
+        [Fact]
+        public void GoToCueMovesToTheCueStartAndNextCuePassesCuesMarkedToSkip()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var runtime = IoC.Get<RuntimeContent>();
+                runtime.Register(new SequenceFactory());
+                runtime.Register(new SequenceCueFactory());
+                var design = new DesignTimeContent("Show");
+                var cues = new[] { 1000000L, 2000000L, 500000L, 3000000L }.Select(length =>
+                {
+                    var cue = design.CreateObject(SequenceCue.Type);
+                    cue.SetPropertyValue(SequenceCue.PropertyLength, length);
+                    return cue;
+                }).ToArray();
+                cues[2].SetPropertyValue(SequenceCue.PropertyIsSkipStopPosition, false);
+                var spec = design.CreateObject(Sequence.Type);
+                spec.SetPropertyValue(Sequence.PropertyCues, new CollectionPropertyValue<DesignTimeContentObject>(cues));
+                var sequence = (SequenceImpl)runtime.Create(spec);
+
+                Assert.Equal(6500000L, sequence.LengthMicroseconds);
+                sequence.GoToCue(sequence.Cues[1]);
+                Assert.Equal(1000000L, sequence.PositionMicroseconds);
+                Assert.Same(sequence.Cues[1], sequence.CurrentCue);
+
+                // The third cue is marked to be passed over by NextCue.
+                sequence.GoToNextCue();
+                Assert.Same(sequence.Cues[3], sequence.CurrentCue);
+                Assert.Equal(3500000L, sequence.PositionMicroseconds);
+                sequence.GoToPreviousCue();
+                Assert.Same(sequence.Cues[2], sequence.CurrentCue);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
         }
     }
 }

@@ -18,6 +18,9 @@ namespace Torverex.Sympholight.Engine.Management.Database
 
         private readonly ServiceController? _serviceController;
 
+        // Stands in for the service where there is no service control manager (Linux).
+        private readonly RedisServerProcess? _serverProcess;
+
         private bool _disposedValue;
 
         public ServiceStatus Status => GetStatus();
@@ -28,7 +31,11 @@ namespace Torverex.Sympholight.Engine.Management.Database
         /// </summary>
         public RedisService()
         {
-            if (ServiceController.GetServices().Any(service => service.ServiceName == ServiceName))
+            if (!OperatingSystem.IsWindows())
+            {
+                _serverProcess = RedisServerProcess.Find(System.IO.Path.Combine(RedisConfiguration.DefaultPathService, RedisConfiguration.DefaultConfigFilename));
+            }
+            else if (ServiceController.GetServices().Any(service => service.ServiceName == ServiceName))
             {
                 _serviceController = new ServiceController(name: ServiceName);
             }
@@ -36,6 +43,12 @@ namespace Torverex.Sympholight.Engine.Management.Database
 
         public void Start()
         {
+            if (_serverProcess is not null)
+            {
+                _serverProcess.Start(Timeout);
+                return;
+            }
+
             CheckServiceControllerState();
 
             // ServiceController.Start throws on a running service, so the check lets Start be
@@ -52,6 +65,12 @@ namespace Torverex.Sympholight.Engine.Management.Database
 
         public void Stop()
         {
+            if (_serverProcess is not null)
+            {
+                _serverProcess.Stop(Timeout);
+                return;
+            }
+
             CheckServiceControllerState();
 
             if (_serviceController!.Status is ServiceControllerStatus.Running && !_serviceController.CanStop)
@@ -91,6 +110,11 @@ namespace Torverex.Sympholight.Engine.Management.Database
 
         private ServiceStatus GetStatus()
         {
+            if (_serverProcess is not null)
+            {
+                return _serverProcess.IsRunning ? ServiceStatus.Running : ServiceStatus.Stopped;
+            }
+
             if (_serviceController is null)
             {
                 return ServiceStatus.NotInstalled;
@@ -120,6 +144,11 @@ namespace Torverex.Sympholight.Engine.Management.Database
                 if (disposing && _serviceController is not null)
                 {
                     _serviceController.Dispose();
+                }
+
+                if (disposing)
+                {
+                    _serverProcess?.Dispose();
                 }
 
                 _disposedValue = true;

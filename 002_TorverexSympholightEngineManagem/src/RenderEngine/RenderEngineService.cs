@@ -29,7 +29,8 @@ namespace Torverex.Sympholight.Engine.Management.RenderEngine
         /// </summary>
         public RenderEngineService()
         {
-            if (ServiceController.GetServices().Any(service => service.ServiceName == ServiceName))
+            // Off Windows there is no service control manager and the render-engine host is not installed.
+            if (OperatingSystem.IsWindows() && ServiceController.GetServices().Any(service => service.ServiceName == ServiceName))
             {
                 _serviceController = new ServiceController(ServiceName);
             }

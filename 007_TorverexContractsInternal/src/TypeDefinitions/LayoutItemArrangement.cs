@@ -70,5 +70,43 @@ namespace Torverex.Contracts.Internal.TypeDefinitions
         /// Gets the rotation around Z.
         /// </summary>
         public double Roll { get; }
+
+        /// <summary>
+        /// The arrangement in its stored form: the nine values in their sequential memory layout.
+        /// </summary>
+        public byte[] ToByteArray()
+        {
+            var bytes = new byte[Marshal.SizeOf(typeof(LayoutItemArrangement))];
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                Marshal.StructureToPtr(this, handle.AddrOfPinnedObject(), false);
+            }
+            finally
+            {
+                handle.Free();
+            }
+            return bytes;
+        }
+
+        /// <summary>
+        /// Reads an arrangement from its stored form; null or too short data gives the default.
+        /// </summary>
+        public static LayoutItemArrangement FromByteArray(byte[] bytes)
+        {
+            if (bytes == null || bytes.Length < Marshal.SizeOf(typeof(LayoutItemArrangement)))
+            {
+                return default(LayoutItemArrangement);
+            }
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                return (LayoutItemArrangement)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(LayoutItemArrangement));
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
     }
 }

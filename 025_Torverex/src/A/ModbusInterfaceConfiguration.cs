@@ -46,7 +46,7 @@ namespace A {
         {
             if (e.Attribute.Descriptor == e.Attribute.Owner.NameAttributeDescriptor && e.Attribute.Owner == this._owner)
             {
-                this.SetPropertyValueInternal(this.NameProperty, ((WHE)e.Attribute).Value);
+                this.SetPropertyValueInternal(this.NameProperty, ((Torverex.Devices.Configuration.Attributes.StringAttribute)e.Attribute).Value);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace A {
 
         private int _refreshInterval = 50;
 
-        private QTA _client;
+        private ModbusTcpClient _client;
 
         private CancellationTokenSource _connectionCancellation;
 
@@ -42,7 +42,7 @@ namespace A {
         public ModbusTcpInterface(ISystemDevice systemDevice, LiveDevice liveInterface)
             : base(systemDevice, liveInterface)
         {
-            BusInterface busInterface = systemDevice.FindSoleInterface(ModbusBusInterface.Type);
+            IBusInterface busInterface = systemDevice.FindSoleInterface(ModbusBusInterface.Type);
             _lifetimeCancellation = new CancellationTokenSource();
             if (busInterface != null)
             {
@@ -145,9 +145,9 @@ namespace A {
             if (_ipAddress != null && !_ipAddress.Equals(IPAddress.Any))
             {
                 _connectionCancellation = new CancellationTokenSource();
-                _client = new QTA();
-                _client.E += OnConnectionLost;
-                _discoveryTask = _client.bxb(new IPEndPoint(IpAddress, Port));
+                _client = new ModbusTcpClient();
+                _client.ConnectionLost += OnConnectionLost;
+                _discoveryTask = _client.ConnectAsync(new IPEndPoint(IpAddress, Port));
                 // Discovery result is handled on continuation; success marks the interface online,
                 // failure schedules a retry.
                 _discoveryTask.ContinueWith(OnDiscoveryCompleted);
@@ -170,7 +170,7 @@ namespace A {
             if (_client != null)
             {
                 _logBook.InfoFormat("Closing modbus-tcp interface [{0}:{1}]", IpAddress, Port);
-                _client.E();
+                _client.Disconnect();
                 _client = null;
             }
 

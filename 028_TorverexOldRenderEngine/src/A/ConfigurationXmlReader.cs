@@ -6,6 +6,8 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Rendering.Data;
 using log4net;
+using Torverex.Devices.Contracts.Internal.Rendering;
+using IPathHelper = Torverex.Base.Utils.IPathHelper;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,5 @@
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Descriptors;
 
 namespace Torverex.OldRenderEngine.Dali
 {

@@ -5,6 +5,7 @@ using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Configuration.Types;
 
 #endregion
 

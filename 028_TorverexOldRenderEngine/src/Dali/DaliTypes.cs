@@ -2,6 +2,7 @@
 
 using System.Collections.Generic;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Rendering;
 using Torverex.OldRenderEngine.Rendering.Data;
 
 #endregion

@@ -167,7 +167,7 @@ namespace Torverex.OldRenderEngine.Dmx
             lock (_sync)
             {
                 // Note that the operation is not actually performed until the next time a state is rendered
-                universe.PrepareChange(length);
+                universe.SetLength(length);
                 _areStagesDirty = true;
             }
         }
@@ -199,8 +199,8 @@ namespace Torverex.OldRenderEngine.Dmx
                 if (state.FindDetail(SID.Key) != _stateDetail)
                 {
                     state.SetDetail(_stateDetail);
-                    state.SetDetail(new HID(ColorConversionUpdater));
-                    state.SetDetail(new XID(RgbwConversionUpdater));
+                    state.SetDetail(new RgbLiveModelRenderer(ColorConversionUpdater));
+                    state.SetDetail(new RgbwLiveModelRenderer(RgbwConversionUpdater));
                     state.SetDetail(new ZID(_stateDetail));
                 }
 
@@ -270,7 +270,7 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             lock (_sync)
             {
-                universe.MapChannels(channels, baseAddress, offset, renderer);
+                universe.AddChannelMapping(channels, baseAddress, offset, renderer);
                 _areStagesDirty = true;
             }
         }
@@ -279,7 +279,7 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             lock (_sync)
             {
-                universe.UnMapChannels(channels, baseAddress, offset, renderer);
+                universe.RemoveChannelMapping(channels, baseAddress, offset, renderer);
                 _areStagesDirty = true;
             }
         }
@@ -288,7 +288,7 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             lock (_sync)
             {
-                universe.UnMapAllChannels(renderer);
+                universe.RemoveAllChannelMappings(renderer);
                 _areStagesDirty = true;
             }
         }

@@ -1,13 +1,11 @@
 using System;
 
 using Torverex.Base;
-using Torverex.Base.Matching;
 using Torverex.Base.Utils;
 using Torverex.Content;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.KeyValueStore;
 using Torverex.Contracts.Internal.PublishSubscribe;
-using Torverex.Contracts.Internal.OpenChannel;
 
 namespace Torverex.OldRenderEngine.Repository
 {

@@ -1,3 +1,4 @@
+using Torverex.Base;
 using Torverex.Base.Utils;
 using Torverex.Content;
 using Torverex.Content.Model;

@@ -8,6 +8,7 @@ using Torverex.Devices.Rdm.Model.DesignTimeModel;
 using Torverex.Scripting.Compatibility;
 using Torverex.Sympholight.EDmx;
 using SympholightCore.Arrangement;
+using SympholightCore.Scripting.Model;
 using SympholightCore.Workflow.Model;
 using LayoutModel = Torverex.Devices.Arrangement.LayoutModel;
 
@@ -37,7 +38,7 @@ namespace SympholightCore.AppConfiguration
         {
             SystemModel = systemModel ?? throw new ArgumentNullException(nameof(systemModel));
             RdmDesignTimeModel = rdmDesignTimeModel ?? throw new ArgumentNullException(nameof(rdmDesignTimeModel));
-            ScriptModel = scriptModel ?? throw new ArgumentNullException(nameof(scriptModel));
+            ScriptModel = (ScriptModel)(scriptModel ?? throw new ArgumentNullException(nameof(scriptModel)));
             LayoutModel = layoutModel ?? throw new ArgumentNullException(nameof(layoutModel));
             ArtNetUniverseRepository = artNetUniverseRepository ?? throw new ArgumentNullException(nameof(artNetUniverseRepository));
             StreamingAcnUniverseRepository = streamingAcnUniverseRepository ?? throw new ArgumentNullException(nameof(streamingAcnUniverseRepository));
@@ -54,7 +55,7 @@ namespace SympholightCore.AppConfiguration
 
         public RdmDesignTimeModel RdmDesignTimeModel { get; }
 
-        public IScriptModel ScriptModel { get; }
+        public ScriptModel ScriptModel { get; }
 
         public LayoutModel LayoutModel { get; }
 

@@ -9,7 +9,6 @@ using Torverex.Content.Model.Scenes;
 using Torverex.Devices.Arrangement;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Scripting.Compatibility;
-using SympholightCore.Interface;
 using SceneContentClass = Torverex.Content.Model.Scenes.ContentScene;
 
 namespace SympholightCore.Arrangement

@@ -1,6 +1,5 @@
 using Torverex.Contracts.Dali;
 using Torverex.Dali;
-using Torverex.Logging;
 
 namespace SympholightCore.DaliSL
 {

@@ -11,7 +11,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
-using Torverex.Logging;
 
 namespace SympholightCore.DaliSL 
 {

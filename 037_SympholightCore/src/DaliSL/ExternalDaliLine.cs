@@ -18,7 +18,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
-using Torverex.Devices.Contracts.Internal.Latest;
 using Torverex.Devices.DataCollection;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.DtVirtual;

@@ -1,4 +1,3 @@
-using SympholightCore.Utility;
 using System;
 using System.Linq;
 using Torverex.Dali.Annotations;

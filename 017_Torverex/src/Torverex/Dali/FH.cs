@@ -1,3 +1,4 @@
+using RH = A.TransitionHandler;
 namespace Torverex.Dali
 {
   /// <summary>

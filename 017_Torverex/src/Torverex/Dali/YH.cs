@@ -1,3 +1,4 @@
+using GT = A.EventConverter;
 using System;
 
 namespace Torverex.Dali

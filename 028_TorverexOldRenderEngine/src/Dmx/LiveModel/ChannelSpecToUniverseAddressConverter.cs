@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torverex.OldRenderEngine.Common;
 using Torverex.OldRenderEngine.Engine.Channels.Specification;
 using Torverex.Devices;
 using Torverex.Devices.Contracts.Internal.Configuration;

@@ -3,7 +3,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Content;
-using Torverex.Content.References;
 using Torverex.Devices.Contracts.Internal.Rendering;
 
 namespace Torverex.OldRenderEngine.Dmx.Topology

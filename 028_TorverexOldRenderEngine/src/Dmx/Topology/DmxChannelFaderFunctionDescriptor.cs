@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Torverex.Content.References;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;

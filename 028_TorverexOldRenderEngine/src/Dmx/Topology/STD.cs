@@ -14,6 +14,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Rendering;
 using Torverex.OldRenderEngine.Rendering.Data;
 using log4net;
+using IPathHelper = Torverex.Base.Utils.IPathHelper;
 
 namespace Torverex.OldRenderEngine.Dmx.Topology
 {

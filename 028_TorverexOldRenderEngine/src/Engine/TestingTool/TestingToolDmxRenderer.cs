@@ -262,7 +262,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         {
             lock (_syncRoot)
             {
-                universe.MapChannels(channels, colorChannels, colorOffsets, function);
+                universe.AddChannelMapping(channels, colorChannels, colorOffsets, function);
                 _isDirty = true;
             }
         }
@@ -271,7 +271,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         {
             lock (_syncRoot)
             {
-                universe.UnMapChannels(channels, colorChannels, colorOffsets, function);
+                universe.RemoveChannelMapping(channels, colorChannels, colorOffsets, function);
                 _isDirty = true;
             }
         }
@@ -280,7 +280,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         {
             lock (_syncRoot)
             {
-                universe.UnMapAllChannels(function);
+                universe.RemoveAllChannelMappings(function);
                 _isDirty = true;
             }
         }

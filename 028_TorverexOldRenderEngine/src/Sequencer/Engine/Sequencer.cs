@@ -486,7 +486,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                         int setMutex = setOfMutex.GetPropertyValue(MutexGroup.PropertyDescriptorMutexId);
                         if (setMutex == instance.MutexId)
                         {
-                            foreach (var seq in setOfMutex.Sequences)
+                            foreach (var seq in new List<SequenceImpl>(setOfMutex.Sequences))
                             {
                                 if (!ReferenceEquals(instance, seq))
                                 {

@@ -11,7 +11,7 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
     /// <summary>
     /// A single TORVEREX Sensor-Box containing multiple sub-devices.
     /// </summary>
-    internal sealed class SensorBoxDeviceInfo
+    public sealed class SensorBoxDeviceInfo
     {
         /// <summary>
         /// The arguments are stored as given, with no null or range checks. A sensor needs its box
@@ -62,7 +62,7 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
     /// <summary>
     /// A single sensor of a <see cref="SensorBoxDeviceInfo"/>.
     /// </summary>
-    internal sealed class SensorDeviceInfo
+    public sealed class SensorDeviceInfo
     {
         /// <summary>
         /// No validation is done here. Parent may be null, and Index is not checked against the

@@ -1,4 +1,5 @@
 using log4net;
+using SympholightCore.Workflow.Model.Blocks;
 using SympholightCore.Workflow.Model.Descriptors;
 using System;
 using System.Collections.Generic;

@@ -12,6 +12,7 @@ using Torverex.Content.MediaLibrary;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Content;
+using Torverex.Contracts.Internal.Engine;
 using Torverex.Contracts.Internal.ShowManagement;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.ShowManagement.Persistence.FixtureLibrary;

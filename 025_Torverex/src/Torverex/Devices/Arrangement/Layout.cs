@@ -25,7 +25,7 @@ namespace Torverex.Devices.Arrangement
         /// Logger for this class. It is used only to warn about device ids that FindIndices cannot
         /// resolve.
         /// </summary>
-        private static readonly ILog log = LogManager.GetLogger("Torverex.Devices.Arrangement.Layout", "4DUwfMsgfnU=");
+        private static readonly ILog log = LogManager.GetLogger(typeof(Layout));
         /// <summary>
         /// Shared across all layouts, so layout names are unique process-wide rather than per
         /// model. Group names are kept per layout in GroupNameComponent.
@@ -539,7 +539,7 @@ namespace Torverex.Devices.Arrangement
             {
                 if (this.GetGroupByGuid(groups[i].ID) == null)
                 {
-                    groups[i].InternalSetName(checkName ? this.GroupNameComponent.SuggestName(groups[i].Name, false) : this.GroupNameComponent.RegisterNameWithoutCheck(groups[i].Name));
+                    groups[i].SetName(checkName ? this.GroupNameComponent.SuggestName(groups[i].Name, false) : this.GroupNameComponent.RegisterNameWithoutCheck(groups[i].Name));
                     this.groupList.Add(groups[i]);
                     list.Add(groups[i]);
                 }

@@ -1,4 +1,3 @@
-using Torverex.Contracts.Core;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Serialization;
 using System;

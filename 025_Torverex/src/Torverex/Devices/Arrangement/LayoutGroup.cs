@@ -486,6 +486,33 @@ namespace Torverex.Devices.Arrangement
         /// Stores the name as given; Name routes changes through the layout's name component first.
         /// Dirty flag and NameChanged are set only on a real change.
         /// </summary>
+        /// <summary>
+        /// Renumbers the members through an old-to-new index map of the layout's elements; members
+        /// mapped to -1 (removed elements) or outside the map are dropped.
+        /// </summary>
+        internal void ShiftIndices(int[] indexMap)
+        {
+            List<int> shifted = new List<int>(_list.Count);
+            foreach (int item in _list)
+            {
+                int newIndex = item < indexMap.Length ? indexMap[item] : -1;
+                if (newIndex >= 0)
+                {
+                    shifted.Add(newIndex);
+                }
+            }
+
+            _list.Clear();
+            _set.Clear();
+            foreach (int item in shifted)
+            {
+                if (_set.Add(item))
+                {
+                    _list.Add(item);
+                }
+            }
+        }
+
         internal void SetName(String pNewValue)
         {
             string oldValue = _name;

@@ -17,7 +17,7 @@ namespace Torverex.Devices.Interfaces
 	/// Keeps one functional interface per system device, created by the first registered factory
 	/// that accepts the device, and keeps that set in step with the device manager's events.
 	/// </summary>
-	public abstract class FunctionalInterfaceRepository<TInterfaceType> : ShowTopologyObserver, IDisposable where TInterfaceType : IFunctionalInterface
+	public abstract partial class FunctionalInterfaceRepository<TInterfaceType> : ShowTopologyObserver, IDisposable where TInterfaceType : IFunctionalInterface
     {
         private readonly IDevicesManager _devicesManager;
         private readonly FunctionalInterfaceProvider _functionalInterfaceProvider;

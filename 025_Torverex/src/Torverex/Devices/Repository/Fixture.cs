@@ -33,15 +33,15 @@ namespace Torverex.Devices.Repository
                 throw new InvalidOperationException (Resources.InvalidOperationExceptionPropertyNamespaceAlreadyExisting);
             }
 
-            propertyNamespace.CreateProperty<long> ("undefined", UniverseProperty, -1);
+            propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, UniverseProperty, -1);
 
-            propertyNamespace.CreateProperty<long> ("undefined", AddressProperty, -1);
+            propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, AddressProperty, -1);
 
-            propertyNamespace.CreateProperty<long> ("undefined", LayoutProperty, -1);
+            propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, LayoutProperty, -1);
 
-            propertyNamespace.CreateProperty<byte[]> ("undefined", ArrangementProperty);
+            propertyNamespace.CreateProperty<byte[]> (StoredPropertyType.Binary.Identifier, ArrangementProperty);
 
-            propertyNamespace.CreatePropertySet<long> ("undefined", GroupsProperty);
+            propertyNamespace.CreatePropertySet<long> ("LongStageSet", GroupsProperty);
         }
 
         public override void Initialize()
@@ -71,7 +71,7 @@ namespace Torverex.Devices.Repository
                 }
                 else
                 {
-                    propertyNamespace.CreateProperty<long> ("undefined", UniverseProperty, value);
+                    propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, UniverseProperty, value);
                 }
             }
         }
@@ -95,7 +95,7 @@ namespace Torverex.Devices.Repository
                 }
                 else
                 {
-                    propertyNamespace.CreateProperty<long> ("undefined", AddressProperty, value);
+                    propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, AddressProperty, value);
                 }
             }
         }
@@ -119,7 +119,31 @@ namespace Torverex.Devices.Repository
                 }
                 else
                 {
-                    propertyNamespace.CreateProperty<long> ("undefined", LayoutProperty, value);
+                    propertyNamespace.CreateProperty<long> (StoredPropertyType.Int.Identifier, LayoutProperty, value);
+                }
+            }
+        }
+
+        public LayoutItemArrangement Arrangement
+        {
+            get
+            {
+                if (propertyNamespace.TryGetProperty (ArrangementProperty, out IStoredProperty<byte[]> arrangement))
+                {
+                    return LayoutItemArrangement.FromByteArray (arrangement.Value);
+                }
+
+                return default (LayoutItemArrangement);
+            }
+            set
+            {
+                if (propertyNamespace.TryGetProperty (ArrangementProperty, out IStoredProperty<byte[]> arrangement))
+                {
+                    arrangement.SetStageValue (value.ToByteArray());
+                }
+                else
+                {
+                    propertyNamespace.CreateProperty<byte[]> (StoredPropertyType.Binary.Identifier, ArrangementProperty, value.ToByteArray());
                 }
             }
         }

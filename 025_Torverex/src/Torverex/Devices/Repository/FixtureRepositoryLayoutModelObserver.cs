@@ -34,7 +34,7 @@ namespace Torverex.Devices.Repository
             symplFixtureRepository.Clear();
         }
 
-        protected override void OnElementsMoved (Layout layout, IList<int> affectedItems)
+        protected override void OnElementsMoved (Arrangement.Layout layout, IList<int> affectedItems)
         {
             bool pendingChanges = false;
             foreach (int index in affectedItems)

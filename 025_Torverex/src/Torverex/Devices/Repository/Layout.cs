@@ -1,4 +1,5 @@
 using System;
+using A;
 using System.Collections.Generic;
 using System.Linq;
 using Torverex.Base.Utils;
@@ -78,7 +79,7 @@ namespace Torverex.Devices.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(ArrangementProperty, value.ToByteArray());
+                    _configNamespace.CreateProperty<byte[]>(StoredPropertyType.Binary.Identifier, ArrangementProperty, value.ToByteArray());
                 }
             }
         }
@@ -111,7 +112,7 @@ namespace Torverex.Devices.Repository
                 }
                 else
                 {
-                    _configNamespace.CreateProperty(NameProperty, value);
+                    _configNamespace.CreateProperty<string>(StoredPropertyType.String.Identifier, NameProperty, value);
                 }
             }
         }
@@ -148,10 +149,10 @@ namespace Torverex.Devices.Repository
                 throw new InvalidOperationException(KEY.InvalidOperationExceptionPropertyNamespaceAlreadyExisting);
             }
 
-            _configNamespace.CreateProperty(NameProperty, string.Empty);
-            _configNamespace.CreateProperty<byte[]>(ArrangementProperty);
-            _configNamespace.CreateProperty<string>(ChildrenProperty);
-            _configNamespace.CreatePropertySet<long>(GroupsProperty);
+            _configNamespace.CreateProperty<string>(StoredPropertyType.String.Identifier, NameProperty, string.Empty);
+            _configNamespace.CreateProperty<byte[]>(StoredPropertyType.Binary.Identifier, ArrangementProperty);
+            _configNamespace.CreateProperty<string>(StoredPropertyType.String.Identifier, ChildrenProperty);
+            _configNamespace.CreatePropertySet<long>("LongStageSet", GroupsProperty);
             // The identifier string must be one that RepositoryIdHelper can turn back into a
             // numeric id.
             _id = RepositoryIdHelper.GetIdFromIdentifierString(identifier);

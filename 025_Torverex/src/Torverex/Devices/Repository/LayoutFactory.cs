@@ -1,4 +1,5 @@
 using Torverex.Contracts.Internal.KeyValueStore;
+using A;
 using log4net;
 
 namespace Torverex.Devices.Repository

@@ -1,9 +1,9 @@
 using System;
+using A;
 using System.Collections.Generic;
 using Torverex.Base;
 using Torverex.Base.Utils;
 using Torverex.Devices.Arrangement;
-using Torverex.Devices.Config.Arrangement;
 
 namespace Torverex.Devices.Repository
 {

@@ -9,7 +9,6 @@ using Torverex.Devices.Arrangement;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.OldRenderEngine;
 using Torverex.OldRenderEngine.Rendering.Faders;
-using Torverex.OldRenderEngine.Rendering.FunctionSpecs;
 
 namespace SympholightCore.ShowManagement.Persistence.LayoutModel
 {
@@ -107,7 +106,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutModel
 
             foreach (var layout in updatedLayoutModel.Layouts)
             {
-                layout.IsVisible = LayoutRootLayers.Image | LayoutRootLayers.Label | LayoutRootLayers.Item;
+                layout.IsVisible = LayoutRootLayers.Images | LayoutRootLayers.Labels | LayoutRootLayers.Layout;
                 for (int i = 0; i < layout.Items.Count; i++)
                 {
                     var item = layout.Items[i];

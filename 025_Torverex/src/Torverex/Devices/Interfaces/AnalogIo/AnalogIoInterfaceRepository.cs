@@ -5,15 +5,18 @@ using Torverex.Devices.Interfaces.Internal;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using A;
 
 namespace Torverex.Devices.Interfaces.AnalogIo
 {
-    public sealed class AnalogIoInterfaceRepository : FunctionalInterfaceRepository<IAnalogIoInterface>
+    public sealed class AnalogIoInterfaceRepository : FunctionalInterfaceRepository<IAnalogIoInterface>, IAnalogIoInterfaceRepository
     {
         public AnalogIoInterfaceRepository(
-            SystemModel systemModel,
-            DevicesManager devicesManager,
+            ISystemModel systemModel,
+            IDevicesManager devicesManager,
             FunctionalInterfaceProvider functionalInterfaceProvider)
             : base(
                 systemModel,
@@ -26,7 +29,7 @@ namespace Torverex.Devices.Interfaces.AnalogIo
         /// Forwards attribute changes of analog input bus interfaces to the analog I/O interface of
         /// their device, after the base handling has run.
         /// </summary>
-        protected override void OnAttributeChanged(AttributeAccessorBase attribute)
+        protected override void OnAttributeChanged(IAttributeAccessorBase attribute)
         {
             base.OnAttributeChanged(attribute);
 

@@ -1,5 +1,7 @@
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 using A;
 
@@ -8,12 +10,12 @@ namespace Torverex.Devices.Interfaces.DigitalInput
     /// <summary>
     /// Represents a manager for digital input interfaces.
     /// </summary>
-    public sealed class DigitalInputInterfaceRepository : FunctionalInterfaceRepository<IDigitalInputInterface>
+    public sealed class DigitalInputInterfaceRepository : FunctionalInterfaceRepository<IDigitalInputInterface>, IDigitalInputInterfaceRepository
     {
         /// <summary>
         /// Adds no behaviour; the base class tracks digital input interfaces from the system model.
         /// </summary>
-        public DigitalInputInterfaceRepository(SystemModel systemModel, DevicesManager devicesManager, FunctionalInterfaceProvider functionalInterfaceProvider)
+        public DigitalInputInterfaceRepository(ISystemModel systemModel, IDevicesManager devicesManager, FunctionalInterfaceProvider functionalInterfaceProvider)
             : base(systemModel, devicesManager, functionalInterfaceProvider)
         {
         }

@@ -5,7 +5,9 @@ namespace Torverex.Devices.Interfaces.Modbus
 {
     using A;
     using Configuration;
-    using Contracts.Internal.Devices;
+    using Torverex.Contracts.Internal.Devices;
+    using Torverex.Devices.Contracts.Internal.Configuration;
+    using Torverex.Devices.Contracts.Internal.DeviceManagement;
     using DeviceManagement;
 
     /// <summary>
@@ -23,7 +25,7 @@ namespace Torverex.Devices.Interfaces.Modbus
         private bool _isAvailable;
         private bool _deviceNotificationEnabled;
 
-        public LiveModbusInterface(DevicesManager owner, ISystemDevice device, IPEndPoint remoteEndPoint, StringPropertyDescriptor nameProperty) 
+        public LiveModbusInterface(IDevicesManager owner, ISystemDevice device, IPEndPoint remoteEndPoint, StringPropertyDescriptor nameProperty) 
             : base(owner, LiveDeviceType.ModbusConnection)
         {
             Identifier = remoteEndPoint;
@@ -80,13 +82,13 @@ namespace Torverex.Devices.Interfaces.Modbus
         internal void SetOnline(bool isOnline)
         {
             _isOnline = isOnline;
-            FireIsOnlineChanged(EventArgs.Empty);
+            OnIsOnlineChanged(EventArgs.Empty);
         }
 
         internal void SetAvailable(bool isAvailable)
         {
             _isAvailable = isAvailable;
-            FireIsAvailableChanged(EventArgs.Empty);
+            OnIsAvailableChanged(EventArgs.Empty);
         }
     }
 }

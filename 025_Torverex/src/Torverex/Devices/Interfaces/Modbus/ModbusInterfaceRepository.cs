@@ -8,6 +8,9 @@ namespace Torverex.Devices.Interfaces.Modbus
     using System;
     using System.Collections.Generic;
     using System.Net;
+    using Torverex.Devices.Contracts.Internal.Configuration;
+    using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+    using Torverex.Devices.Contracts.Internal.DeviceManagement;
 
     /// <summary>
     /// Represents the repository to get or create modbus interfaces.
@@ -17,9 +20,9 @@ namespace Torverex.Devices.Interfaces.Modbus
         /// <summary>
         /// Kept to register and remove live interfaces for each Modbus device.
         /// </summary>
-        private readonly DevicesManager _devicesManager;
+        private readonly IDevicesManager _devicesManager;
 
-        public ModbusInterfaceRepository(SystemModel systemModel, DevicesManager devicesManager, FunctionalInterfaceProvider functionalInterfaceProvider) 
+        public ModbusInterfaceRepository(ISystemModel systemModel, IDevicesManager devicesManager, FunctionalInterfaceProvider functionalInterfaceProvider) 
             : base(systemModel, devicesManager, functionalInterfaceProvider)
         {
             _devicesManager = devicesManager;
@@ -42,14 +45,14 @@ namespace Torverex.Devices.Interfaces.Modbus
             _devicesManager.RemoveLiveDevice(@interface.LiveInterface);
         }
 
-        protected override void OnAttributeChanged(AttributeAccessorBase attribute)
+        protected override void OnAttributeChanged(IAttributeAccessorBase attribute)
         {
             // Base handling runs first, then the change is forwarded to the device's own
             // interface.
             base.OnAttributeChanged(attribute);
             if (attribute.Owner.Type == ModbusBusInterface.Type)
             {
-                if (attribute.Owner is BusInterface busInterface)
+                if (attribute.Owner is IBusInterface busInterface)
                 {
                     IModbusInterface @interface;
                     // The dictionary is read under its lock, but the interface call runs outside
@@ -70,20 +73,20 @@ namespace Torverex.Devices.Interfaces.Modbus
             lock (_interfaces)
             {
                 // The check is made under the lock, but creation runs after it is released.
-                isNewDevice = systemDevice != null && ModbusInterfaceTypes.IsSupportedType(systemDevice.Type) && !_interfaces.ContainsKey(systemDevice);
+                isNewDevice = systemDevice != null && ModbusInterfaceTypes.IsSupportedTcpType(systemDevice.Type) && !_interfaces.ContainsKey(systemDevice);
             }
 
             if (isNewDevice)
             {
-                BusInterface busInterface = systemDevice.FindSoleInterface(ModbusBusInterface.Type);
+                IBusInterface busInterface = systemDevice.FindSoleInterface(ModbusBusInterface.Type);
                 // Devices without a Modbus bus interface get no live interface.
                 if (busInterface != null)
                 {
                     IPAddress ipAddress = busInterface.GetAttributeValue<IPAddress>(ModbusBusInterface.AttributeIp);
                     int port = busInterface.GetAttributeValue<int>(ModbusBusInterface.AttributePort);
-                    Contracts.Internal.Devices.StringPropertyDescriptor nameDescriptor = new Contracts.Internal.Devices.StringPropertyDescriptor(A.KAE.H(35515), Contracts.Internal.Devices.PropertyAccess.ReadWrite, isRemoteEditable: true, A.KAE.H(35532), string.Empty);
+                    Torverex.Contracts.Internal.Devices.StringPropertyDescriptor nameDescriptor = new Torverex.Contracts.Internal.Devices.StringPropertyDescriptor(A.KAE.H(35515), Torverex.Contracts.Internal.Devices.PropertyAccess.ReadWrite, isPersistent: true, A.KAE.H(35532), string.Empty);
                     LiveModbusInterface liveInterface = new LiveModbusInterface(_devicesManager, systemDevice, new IPEndPoint(ipAddress, port), nameDescriptor);
-                    _devicesManager.H(liveInterface, systemDevice);
+                    ((IDevicesManagerInternal)_devicesManager).AddVirtualLiveDevice(liveInterface, systemDevice);
                 }
             }
         }

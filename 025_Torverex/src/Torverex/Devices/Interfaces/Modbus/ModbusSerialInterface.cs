@@ -16,7 +16,7 @@ namespace Torverex.Devices.Interfaces.Modbus;
 /// </summary>
 public class ModbusSerialInterface : IModbusSerialInterface, IFunctionalInterface, IDisposable
 {
-	protected readonly ILog _logBook = LogManager.GetLogger("Torverex.Devices.Modbus", "ModbusSerialInterface");
+	protected readonly ILog _logBook = LogManager.GetLogger(typeof(ModbusSerialInterface));
 
 	private byte _busId;
 

@@ -72,7 +72,7 @@ namespace Torverex.Devices.Interfaces.Modbus
 
       var modbusInterface = serialInterface as ModbusSerialInterface;
       
-      modbusInterface?.UpdateFromBusInterface(attribute);
+      modbusInterface?.OnValuesSetupChanged(attribute);
     }
 
     private void CreateLiveDeviceIfNeeded(ISystemDevice device)

@@ -15,7 +15,7 @@ namespace Torverex.Devices.Interfaces.Modbus;
 /// </summary>
 public abstract class ModbusTcpInterface : IModbusTcpInterface, IFunctionalInterface, IDisposable
 {
-	protected readonly ILog _logBook = LogManager.GetLogger("Torverex.Devices.Modbus", "ModbusSerialInterface");
+	protected readonly ILog _logBook = LogManager.GetLogger(typeof(ModbusTcpInterface));
 
 	private bool _isActive;
 

@@ -57,7 +57,7 @@ namespace Torverex.Devices.Interfaces.Modbus
       }
 
       var modbusInterface = tcpInterface as ModbusTcpInterface;
-      modbusInterface?.UpdateFromBusInterface(attribute);
+      modbusInterface?.OnValuesSetupChanged(attribute);
     }
 
     private void CreateLiveDeviceIfNeeded(ISystemDevice device)

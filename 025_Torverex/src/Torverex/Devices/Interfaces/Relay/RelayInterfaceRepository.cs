@@ -1,6 +1,5 @@
 using Torverex.Contracts.Internal.Engine;
 using Torverex.Contracts.Internal.Threading;
-using Torverex.Devices.Base;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Relay;

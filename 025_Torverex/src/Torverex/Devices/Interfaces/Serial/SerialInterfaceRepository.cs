@@ -3,13 +3,15 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Interfaces;
+using Torverex.Contracts.Internal.Devices;
+using Torverex.Devices.Interfaces.Serial.Local;
 
 namespace Torverex.Devices.Interfaces.Serial
 {
     /// <summary>
     /// Concrete implementation of a <see cref="ISerialInterfaceRepository"/>.
     /// </summary>
-    sealed class SerialInterfaceRepository : FunctionalInterfaceRepositoryBase<ISerialInterface>, ISerialInterfaceRepository
+    sealed class SerialInterfaceRepository : FunctionalInterfaceRepository<ISerialInterface>, ISerialInterfaceRepository
     {
         /// <summary>
         /// Kept so removed interfaces can have their live device removed.
@@ -26,7 +28,7 @@ namespace Torverex.Devices.Interfaces.Serial
         /// Adds one interface for each system device in the batch; an empty collection adds
         /// nothing.
         /// </summary>
-        protected override void OnInterfaceCreated(ICollection<ISystemDevice> systemDevices)
+        protected override void OnSystemDevicesCreated(ICollection<ISystemDevice> systemDevices)
         {
             foreach (var systemDevice in systemDevices)
             {
@@ -34,18 +36,40 @@ namespace Torverex.Devices.Interfaces.Serial
             }
         }
 
-        protected override void OnInterfaceRemoving(ISerialInterface functionalInterface)
+        protected override void OnInterfaceRemoved(ISerialInterface functionalInterface)
         {
             // Only SerialRs485Interface instances own a live device to remove; other
             // ISerialInterface kinds are left alone.
-            if (functionalInterface is SerialRs485Interface serialInterface)
+            if (functionalInterface is SerialRs485InterfaceBase serialInterface)
             {
                 _devicesManager.RemoveLiveDevice(serialInterface.LiveInterface);
             }
         }
 
-        protected override void OnInterfaceCreated(ISerialInterface functionalInterface)
+        protected override void OnInterfaceAdded(ISerialInterface functionalInterface)
         {
+        }
+
+        /// <summary>
+        /// Gives a local serial port device its live port, so the local serial port factory can
+        /// join the two; other device types and devices that already have an interface are skipped.
+        /// </summary>
+        private void AddInterface(ISystemDevice systemDevice)
+        {
+            bool isNewPort;
+            lock (_interfaces)
+            {
+                isNewPort = systemDevice != null && systemDevice.Type == LocalSerialPortType.LocalSerialPort && !_interfaces.ContainsKey(systemDevice);
+            }
+            if (!isNewPort)
+            {
+                return;
+            }
+            // A fresh GUID per setup makes each live port identifier unique.
+            string identifier = System.Guid.NewGuid().ToString();
+            StringPropertyDescriptor descriptor = new StringPropertyDescriptor("SerialPortDeviceName", PropertyAccess.ReadWrite, true, "Serial port device name", string.Empty, null);
+            LiveSerialPort livePort = new LiveSerialPort(_devicesManager, systemDevice, identifier, descriptor);
+            ((Torverex.Devices.DeviceManagement.IDevicesManagerInternal)_devicesManager).AddVirtualLiveDevice(livePort, systemDevice);
         }
     }
 }

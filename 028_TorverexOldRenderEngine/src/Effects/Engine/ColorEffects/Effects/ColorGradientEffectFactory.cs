@@ -3,9 +3,6 @@ using Torverex.Contracts.Internal.Utils;
 using Torverex.Content.Model;
 using Torverex.Content.Model.ColorEffects.Effects;
 using Autofac;
-using Torverex.OldRenderEngine.Exceptions;
-using Torverex.OldRenderEngine.Helpers;
-using Torverex.OldRenderEngine.Rendering.Collections;
 using Torverex.Scripting.Compatibility;
 
 namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects

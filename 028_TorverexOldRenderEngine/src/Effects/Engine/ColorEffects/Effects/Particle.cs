@@ -69,7 +69,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         {
             intBufferManager = auxBufferManager;
             doubleBufferManager = distanceBufferManager;
-            emitterKind = EmitterKind.Edge;
+            emitterKind = EmitterKind.Side;
             // Defaults below apply until OnInitializing replaces them with the spec's values;
             // times are in the same units as positions, where 1e6 is one second.
             particlesMax = 300;

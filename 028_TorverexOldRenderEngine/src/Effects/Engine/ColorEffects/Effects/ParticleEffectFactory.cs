@@ -14,7 +14,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 	public sealed class ParticleEffectFactory : EffectFactory<ProPhotoColor>
 	{
 		#region constructors
-		public ParticleEffectFactory(IValueBufferManager<ProPhotoColor> colorBufferManager, IValueBufferManager<int> intBufferManager, IValueBufferManager<double> doubleBufferManager) : base(ParticleEffect.Type, colorBufferManager)
+		public ParticleEffectFactory(IValueBufferManager<ProPhotoColor> colorBufferManager, IValueBufferManager<int> intBufferManager, IValueBufferManager<double> doubleBufferManager) : base(Torverex.Content.Model.ColorEffects.Effects.ParticleEffect.Type, colorBufferManager)
 		{
 			if (colorBufferManager == null)
 			{
@@ -34,7 +34,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 		#region create instance
 		public override RuntimeContentObject CreateInstance(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
 		{
-			return new A.FPD(owner, id, BufferManager, intBufferManager, doubleBufferManager, designTimeObjectIdentificator);
+			return new ParticleEffect(owner, id, BufferManager, intBufferManager, doubleBufferManager, designTimeObjectIdentificator);
 		}
 		#endregion // create instance
 

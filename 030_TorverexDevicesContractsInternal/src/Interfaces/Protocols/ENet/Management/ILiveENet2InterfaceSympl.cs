@@ -9,7 +9,7 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Manageme
     /// <summary>
     /// ENetInterface with Physical Interface Type MAC-SYMPL-1
     /// </summary>
-    internal interface ILiveENet2InterfaceSympl : ILiveENetInterface<Guid>
+    public interface ILiveENet2InterfaceSympl : ILiveENetInterface<Guid>
     {
         /// <summary>
         /// Hardware type.

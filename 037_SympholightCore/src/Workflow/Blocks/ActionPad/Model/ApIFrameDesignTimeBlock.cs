@@ -32,7 +32,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
             Guid blockId,
             WorkflowScheduleModes scheduleMode,
             Guid scheduleInstance)
-            : base(owner, type, targetId, posX, posY, tabView, blockId, scheduleMode, scheduleInstance, defaultSize: 80)
+            : base(owner, type, targetId, posX, posY, tabView, blockId, scheduleMode, scheduleInstance, 80)
         { }
 
         #endregion --- Construction ---

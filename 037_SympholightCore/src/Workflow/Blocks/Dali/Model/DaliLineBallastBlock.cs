@@ -143,7 +143,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 new Descriptors.EnumBlockPropertyDescriptor<DaliBallastColorControlMode>(
                     PortIdColorControlModeIn,
                     "Color Control Mode",
-                    DaliBallastColorControlMode.RGB,
+                    DaliBallastColorControlMode.ColorRgb,
                     WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                     "Color Control Mode:" +
                     "\n0 -> RGB" +

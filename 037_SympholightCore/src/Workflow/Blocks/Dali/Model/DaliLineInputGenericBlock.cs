@@ -139,7 +139,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
          InstanceTypeIn = new InterchangeableInputDescriptor(
                            new Int64PortDescriptor(
                               PortIdInstanceTypeIn, "Instance Type", PortDirection.In, AllowedPortModes.Passive),
-                           new EnumBlockPropertyDescriptor<DaliInputInstanceTypeFilter>(PortIdInstanceTypeIn, "Instance Type",DaliInputInstanceTypeFilter.AllTypes,
+                           new EnumBlockPropertyDescriptor<DaliInputInstanceTypeFilter>(PortIdInstanceTypeIn, "Instance Type",DaliInputInstanceTypeFilter.All,
                               WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                               "Instance Type Filter: 0..31 for instance type, 32 for all types -> no filter."),
                               InterchangeableInputType.Property);

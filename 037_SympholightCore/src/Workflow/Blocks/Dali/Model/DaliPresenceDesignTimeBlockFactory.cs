@@ -18,15 +18,15 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model;
 internal sealed class DaliPresenceDesignTimeBlockFactory : LayoutDeviceBasedDesignTimeBlockFactory
 {
     private static readonly HierarchyElement _hierarchyElement = new(
-        category: "DALI",
-        name: "Presence Sensor",
-        fontSize: 90,
-        friendliness: 3,
-        image: string.Empty,
-        infoDescription: "Use this block to include DALI Presence Detection Sensors in the Workflow Designer, e.g. to switch on/off lights based on presence information.",
-        design: true,
-        runtime: true,
-        debugOnly: false);
+        "DALI",
+        "Presence Sensor",
+        90,
+        3,
+        string.Empty,
+        "Use this block to include DALI Presence Detection Sensors in the Workflow Designer, e.g. to switch on/off lights based on presence information.",
+        true,
+        true,
+        false);
 
     public DaliPresenceDesignTimeBlockFactory(
         IDevicesManager devicesManager,

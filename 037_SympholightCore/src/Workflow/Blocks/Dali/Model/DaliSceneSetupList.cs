@@ -78,7 +78,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                     // Variables are stored on every enabled setup, even when its formula has
                     // errors, but only formulas without errors add to the returned set.
                     sceneSetup.SetFormulaVariables(variables);
-                    if (result == DaliSceneSetup.FormulaErrorType.None)
+                    if (result == DaliSceneSetup.FormulaErrorType.NoError)
                     {
                         foreach (string variable in variables)
                         {

@@ -113,7 +113,9 @@ namespace SympholightCore.Workflow.Blocks.Endpoints.Model
             LongPushThreshold.AddAttributes(new BlockPropertyValueRangeAttribute(0L, long.MaxValue));
 
             // Type is created last, after every descriptor has its attributes.
-            Type = new DeviceBasedBlockType("GlassTouch", "Glass Touch");
+            Type = new DeviceBasedBlockType("GlassTouch", "Glass Touch", false,
+                new IPortDescriptor[] { ButtonOnOffIsPressed, ButtonOnOffToggleOn, ButtonOnOffToggleOff, BeepOnce, LedOnOffState },
+                new BlockPropertyDescriptor[] { LedOnOffRepresentsInternalButtonState, BeepOnChange, LongPushThreshold });
         }
 
         /// <summary>

@@ -327,7 +327,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                                             break;
                                         }
                                         var destinationCode = this._functionParamConvertTypeCode[i];
-                                        var sourceCode = variable != null ? Type.GetTypeCode(variable.GetType()) : TypeCode.Empty;
+                                        var sourceCode = variable != null ? System.Type.GetTypeCode(variable.GetType()) : TypeCode.Empty;
                                         // Null values and values that are already assignable or
                                         // implicitly convertible are passed unchanged; the rest go
                                         // through Convert.ChangeType.
@@ -389,7 +389,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                                             // after the parameter plus "Out", for example "level"
                                             // writes to "levelOut".
                                             if (GetPort(param.Name + "Out") is RuntimeDataPort outPort) {
-                                                var outTypeCode = Type.GetTypeCode(outPort.DataType.RuntimeValueType);
+                                                var outTypeCode = System.Type.GetTypeCode(outPort.DataType.RuntimeValueType);
                                                 try {
                                                     // convert if necessary for out port
                                                     object portValue = outPort.DataType.RuntimeValueType.IsAssignableFrom(type) ? args[i]
@@ -408,7 +408,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                                             // type is assignable or implicitly convertible to the
                                             // port type; otherwise it is dropped without a
                                             // message.
-                                            if (returnValuePort.DataType.RuntimeValueType.IsAssignableFrom(runMethodInfo.ReturnType) || HasImplicitConversion(Type.GetTypeCode(runMethodInfo.ReturnType), Type.GetTypeCode(returnValuePort.DataType.RuntimeValueType))) {
+                                            if (returnValuePort.DataType.RuntimeValueType.IsAssignableFrom(runMethodInfo.ReturnType) || HasImplicitConversion(System.Type.GetTypeCode(runMethodInfo.ReturnType), System.Type.GetTypeCode(returnValuePort.DataType.RuntimeValueType))) {
                                                 returnValuePort.SetValueFromOwner(this, result);
                                             }
                                         }
@@ -607,7 +607,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
         /// </summary>
         private TypeCode GetPureTypeCode(Type sourceType)
         {
-            var objectCode = Type.GetTypeCode(sourceType);
+            var objectCode = System.Type.GetTypeCode(sourceType);
             if (objectCode == TypeCode.Object) {
                 if (!this._typeCodeDictionary.TryGetValue(sourceType.Name, out var typeCode)) {
                     return TypeCode.Empty;

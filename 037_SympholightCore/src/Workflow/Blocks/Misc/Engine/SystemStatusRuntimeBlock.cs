@@ -159,22 +159,22 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             // set fixed ports
             switch (hardwareBase)
             {
-                case SympholightHardwareBase.Daemon:
+                case SympholightHardwareBase.Desktop:
                     modelNamePort.SetValueFromOwner(this, "e:cue Sympholight Application");
                     break;
-                case SympholightHardwareBase.Service:
+                case SympholightHardwareBase.Lce2:
                     modelNamePort.SetValueFromOwner(this, "e:cue LCE");
                     break;
-                case SympholightHardwareBase.TestAdapter:
+                case SympholightHardwareBase.TestAdapterUi:
                     modelNamePort.SetValueFromOwner(this, "e:cue Sympholight Test Adapter UI");
                     break;
                 case SympholightHardwareBase.Server:
                     modelNamePort.SetValueFromOwner(this, "e:cue Sympholight Server");
                     break;
-                case SympholightHardwareBase.SympholightCoreLplP4:
+                case SympholightHardwareBase.SymplCoreS:
                     modelNamePort.SetValueFromOwner(this, "e:cue SYMPL Core S");
                     break;
-                case SympholightHardwareBase.SympholightCoreLplP8:
+                case SympholightHardwareBase.SymplCoreM:
                     modelNamePort.SetValueFromOwner(this, "e:cue SYMPL Core M");
                     break;
             }
@@ -232,7 +232,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 // µs gives 2.
                 _upTimePort.SetValueFromOwner(this, (HighResolutionCounter.Microseconds - _startupTimestamp) / 1000000);
                 // Load is divided by 100 to give a fraction, e.g. 37.5 becomes 0.375.
-                _cpuLoadPort.SetValueFromOwner(this, Math.Round(_platformFeatures.GetProcessorLoad() / 100, 4));
+                _cpuLoadPort.SetValueFromOwner(this, Math.Round(_platformFeatures.GetProcessorLoad() / 100d, 4));
 
                 var totalMemory = _platformFeatures.GetTotalMemory();
                 // Skipped when total memory is zero or less, which avoids division by zero; the
@@ -317,19 +317,19 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     _licenseLevelPort.SetValueFromOwner(this, "Not Licensed");
                     break;
 
-                case LicenseLevel.Restricted:
+                case LicenseLevel.DemoLicense:
                     _licenseLevelPort.SetValueFromOwner(this, "Restricted Version");
                     break;
 
-                case LicenseLevel.Full:
+                case LicenseLevel.FullLicense:
                     _licenseLevelPort.SetValueFromOwner(this, "Full Version");
                     break;
 
-                case LicenseLevel.FullPlus:
+                case LicenseLevel.FullLicenseContentManagementSystem:
                     _licenseLevelPort.SetValueFromOwner(this, "Full Version with Content Management System");
                     break;
 
-                case LicenseLevel.Developer:
+                case LicenseLevel.DeveloperLicense:
                     _licenseLevelPort.SetValueFromOwner(this, "Developer Version");
                     break;
             }

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Torverex.Base.Collections;
 using Torverex.Base.Utils;
 using Torverex.Devices.Arrangement;

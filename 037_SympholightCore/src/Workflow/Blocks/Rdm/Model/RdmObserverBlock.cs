@@ -380,13 +380,13 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
                                     {
                                         parameterNames.Add(string.Format("{0} (0x{1:X4}:{2})",
                                             parameterElement.Identifier,
-                                            pid.ReverseBytes(),
+                                            ByteOrderExtension.ReverseBytes(pid),
                                             GetIdFromIdentifier(parameterElement.Identifier)));
                                     }
                                 }
                                 else
                                 {
-                                    parameterNames.Add(string.Format("{0} (0x{1:X4})", parameterName, pid.ReverseBytes()));
+                                    parameterNames.Add(string.Format("{0} (0x{1:X4})", parameterName, ByteOrderExtension.ReverseBytes(pid)));
                                 }
                             }
                             else
@@ -398,7 +398,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
                                     var description = descriptionElement.GetAttribute("Description") as RdmAttribute<string>;
                                     // A description element without a string Description attribute
                                     // still adds an entry with an empty name.
-                                    parameterNames.Add(string.Format("{0} (0x{1:X4})", description?.Value, pid.ReverseBytes()));
+                                    parameterNames.Add(string.Format("{0} (0x{1:X4})", description?.Value, ByteOrderExtension.ReverseBytes(pid)));
                                 }
                             }
                         }

@@ -63,7 +63,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model {
             var idx = Index >= 0 ? string.Format(":{0}", Index) : string.Empty;
             // Format is "Name (0xABCD:idx)"; the ID is printed with its two bytes swapped, so an
             // enum value of 0x0010 shows as 0x1000.
-            return string.Format("{0} (0x{1:X4}{2})", DisplayName, id.ReverseBytes(), idx);
+            return string.Format("{0} (0x{1:X4}{2})", DisplayName, ByteOrderExtension.ReverseBytes(id), idx);
         }
 
         public static bool TryParse(string input, out RdmParameterIdWrapper result) {
@@ -103,7 +103,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model {
             RdmParameterId newId;
             // The hex text in the string is byte-swapped relative to the enum value, so it is
             // reversed back here to match ToString, which reverses before printing.
-            if (!Enum.TryParse(shortId.ReverseBytes().ToString(), out newId)) { return false; }
+            if (!Enum.TryParse(ByteOrderExtension.ReverseBytes(shortId).ToString(), out newId)) { return false; }
 
             var name = string.Empty;
             var indexOfId = input.IndexOf(idWithoutIdx.Value ?? "", StringComparison.InvariantCulture);

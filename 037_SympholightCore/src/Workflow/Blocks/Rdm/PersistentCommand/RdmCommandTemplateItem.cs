@@ -82,9 +82,9 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
             }
             // Values are compared with object Equals, so the byte value 5 and the same value boxed
             // again count as duplicates; entries loaded from XML are not checked here.
-            if (Entries.Count(x => Equals(x.Value, comboboxEntry.Value)) > 0)
+            if (Entries.Count(x => Equals(((IRdmCommandTemplateItemComboboxEntry<T>)x).Value, comboboxEntry.Value)) > 0)
             {
-                throw new ArgumentException("The Value of an RDM command templates combobox entry must be unique.", nameof(RdmCommandTemplateItemComboboxEntry.Value));
+                throw new ArgumentException("The Value of an RDM command templates combobox entry must be unique.", nameof(IRdmCommandTemplateItemComboboxEntry<T>.Value));
             }
         }
     }

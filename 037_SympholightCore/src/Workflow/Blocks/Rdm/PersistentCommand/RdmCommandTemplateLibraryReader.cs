@@ -46,12 +46,12 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
             // The user copy lives under roaming app data and the factory copy under common app
             // data; both use the same versioned subfolder name.
             this._userTemplateLocation = pathHelper.GetPath(
-                RootPathKind.RootPath_AppDataRoaming,
-                VersionedPath.VersionPath_FirstLevel,
+                RootPathKind.LocalData,
+                VersionedPath.Included,
                 new[] { RdmCommandDirectory });
             this._commonTemplateLocation = pathHelper.GetPath(
-                RootPathKind.RootPath_AppData,
-                VersionedPath.VersionPath_FirstLevel,
+                RootPathKind.CommonData,
+                VersionedPath.Included,
                 new[] { RdmCommandDirectory });
         }
 

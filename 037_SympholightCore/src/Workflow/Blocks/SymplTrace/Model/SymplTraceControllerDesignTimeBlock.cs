@@ -23,7 +23,7 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             WorkflowScheduleModes scheduleMode,
             Guid scheduleInstance)
             : base(owner, SymplTraceControllerBlock.Type, targetId, hardwareId, posX, posY,
-                   tabView, blockId, scheduleMode, scheduleInstance, boundsWidth: 80d)
+                   tabView, blockId, scheduleMode, scheduleInstance, 80d)
         { }
     }
 }

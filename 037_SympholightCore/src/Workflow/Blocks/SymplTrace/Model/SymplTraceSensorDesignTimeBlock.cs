@@ -22,7 +22,7 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Model
             WorkflowScheduleModes scheduleMode,
             Guid scheduleInstance)
             : base(owner, SymplTraceSensorBlock.Type, targetId, hardwareId, posX, posY,
-                   tabView, blockId, scheduleMode, scheduleInstance, boundsWidth: 80d)
+                   tabView, blockId, scheduleMode, scheduleInstance, 80d)
         { }
     }
 }

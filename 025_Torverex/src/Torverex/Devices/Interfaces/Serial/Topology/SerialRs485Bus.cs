@@ -23,7 +23,7 @@ namespace Torverex.Devices.Interfaces.Serial.Topology
         /// <summary>
         /// The name passed here must stay equal to BusTypeName.
         /// </summary>
-        public static readonly BusType Type = new BusType(BusTypeName, new IBusRoleDescriptor[] { MasterRole, EndpointRole });
+        public static readonly BusType Type = new BusType(BusTypeName, new IBusRoleDescriptor[] { MasterRole, EndpointRole }, null);
         #endregion
     }
 }

@@ -121,7 +121,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace.Topology
 
         private static ISystemDeviceType CreateSensorType(string displayName, string description, string iconKey)
         {
-            SystemDeviceType type = new SystemDeviceType(iconKey, null, displayName, null, description);
+            SystemDeviceType type = new SystemDeviceType(iconKey, null, displayName, null, description, false, null);
             // Sensor boxes attach only through the slave bus interface, so they can only sit below
             // a controller.
             type.CreateBusInterface(SymplTraceSensorBus.SlaveBusInterfaceType, SymplTraceSensorBus.SlaveBusInterfaceType.Name).CreateFunction("Sensor", SymplTraceSensorDeviceType, new DefaultDeviceFunctionAddressDescriptor(), null, null, new DeviceFunction2DMapping(0, 0, 250, 250, 0, 0));

@@ -40,7 +40,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace.Topology
         /// <summary>
         /// Role order in this array is master first, then slave.
         /// </summary>
-        public static readonly BusType Type = new BusType("SymplTrace", new IBusRoleDescriptor[] { MasterRole, SlaveRole });
+        public static readonly BusType Type = new BusType("SymplTrace", new IBusRoleDescriptor[] { MasterRole, SlaveRole }, null);
         #endregion
     }
 }

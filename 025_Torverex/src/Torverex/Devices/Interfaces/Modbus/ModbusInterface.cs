@@ -1,0 +1,123 @@
+using System;
+using System.Threading;
+using Torverex.Devices.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
+using log4net;
+
+namespace Torverex.Devices.Interfaces.Modbus;
+
+/// <summary>
+/// Base of the Modbus connections that ModbusInterfaceRepository keeps (ModbusTcpInterface in
+/// namespace A). Derived classes supply opening, closing, disposal and the handling of changed
+/// bus-interface attributes.
+/// </summary>
+public abstract class ModbusInterface : IModbusInterface, IDisposable
+{
+	protected readonly ILog _logBook = LogManager.GetLogger(typeof(ModbusInterface));
+
+	private bool _isActive;
+
+	private readonly ISystemDevice _systemDevice;
+
+	private readonly ILiveDevice _liveInterface;
+
+	private EventHandler<ModbusDataReceivedEventArgs> _dataReceived;
+
+	public bool IsActive
+	{
+		get
+		{
+			return _isActive;
+		}
+		private set
+		{
+			_isActive = value;
+		}
+	}
+
+	public ISystemDevice Device => _systemDevice;
+
+	public ILiveDevice LiveInterface => _liveInterface;
+
+	public event EventHandler<ModbusDataReceivedEventArgs> DataReceived
+	{
+		add
+		{
+			EventHandler<ModbusDataReceivedEventArgs> eventHandler = _dataReceived;
+			EventHandler<ModbusDataReceivedEventArgs> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModbusDataReceivedEventArgs> value2 = (EventHandler<ModbusDataReceivedEventArgs>)Delegate.Combine(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref _dataReceived, value2, eventHandler2);
+			}
+			while ((object)eventHandler != eventHandler2);
+		}
+		remove
+		{
+			EventHandler<ModbusDataReceivedEventArgs> eventHandler = _dataReceived;
+			EventHandler<ModbusDataReceivedEventArgs> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModbusDataReceivedEventArgs> value2 = (EventHandler<ModbusDataReceivedEventArgs>)Delegate.Remove(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref _dataReceived, value2, eventHandler2);
+			}
+			while ((object)eventHandler != eventHandler2);
+		}
+	}
+
+	/// <summary>
+	/// Nothing is activated here; derived classes call SetActive themselves.
+	/// </summary>
+	protected ModbusInterface(ISystemDevice systemDevice, ILiveDevice liveInterface)
+	{
+		_systemDevice = systemDevice;
+		_liveInterface = liveInterface;
+	}
+
+	protected virtual void OnDataReceived(ModbusDataReceivedEventArgs e)
+	{
+		_dataReceived?.Invoke(this, e);
+	}
+
+	protected void SetActive(bool value)
+	{
+		// Open or Close runs only when the state actually changes.
+		if (value == IsActive)
+		{
+			return;
+		}
+		IsActive = value;
+		if (value)
+		{
+			Open();
+		}
+		else
+		{
+			Close();
+		}
+	}
+
+	/// <summary>
+	/// Hands a changed attribute of the device's bus interface on; a null attribute is ignored.
+	/// </summary>
+	internal void H(IAttributeAccessorBase attribute)
+	{
+		if (attribute is AttributeAccessorBase attributeAccessor)
+		{
+			I(attributeAccessor);
+		}
+	}
+
+	public abstract void Dispose();
+
+	public abstract void Open();
+
+	public abstract void Close();
+
+	internal abstract void I(AttributeAccessorBase attribute);
+}
