@@ -4,6 +4,7 @@ using Torverex.DistributedData;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Description;

@@ -19,6 +19,46 @@ namespace Torverex.Contracts.Internal
         Unknown = 0x00,
 
         /// <summary>
+        /// Deprecated SH-4 based controllers; kept for persistent values. Its bit is set by none
+        /// of the platforms below.
+        /// </summary>
+        [Description("SH-4 controller (deprecated)")]
+        Sh4 = 0x10,
+
+        /// <summary>
+        /// Deprecated IP remote devices; kept for persistent values. Its bit is set by none of the
+        /// platforms below.
+        /// </summary>
+        [Description("IP Remote (deprecated)")]
+        IpRemote = 0x20,
+
+        /// <summary>
+        /// Flag of hardware that runs as a Lighting Control Engine; set by none of the platforms
+        /// below.
+        /// </summary>
+        [Description("Lighting Control Engine (flag)")]
+        LightingControlEngine = 0x04,
+
+        /// <summary>
+        /// Flag of hardware that never hands a second launch to the running instance; set by none
+        /// of the platforms below.
+        /// </summary>
+        [Description("Single instance (flag)")]
+        SingleInstance = 0x08,
+
+        /// <summary>
+        /// Deprecated controller X10301; kept for persistent values.
+        /// </summary>
+        [Description("X10301 (deprecated)")]
+        X10301 = 0x01,
+
+        /// <summary>
+        /// Deprecated controller X10302; kept for persistent values.
+        /// </summary>
+        [Description("X10302 (deprecated)")]
+        X10302 = 0x02,
+
+        /// <summary>
         /// Desktop PC
         /// </summary>
         [Description("Desktop PC")]

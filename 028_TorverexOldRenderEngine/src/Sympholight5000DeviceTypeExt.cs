@@ -1,7 +1,10 @@
 using System;
 using Torverex.Contracts.Internal;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Descriptors;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Interfaces.Dali.Faders;
 using Torverex.Dali;
 using Torverex.OldRenderEngine.Dali;
 using Torverex.OldRenderEngine.Rendering.Faders;
@@ -21,7 +24,7 @@ namespace Torverex.OldRenderEngine
         {
             FunctionType = new DeviceFunctionType(
                 OYE.H(365),
-                DaliInputFuncSpec.Class,
+                DaliOsmInputFuncSpec.Class,
                 DaliLineInputBusInterface.Type,
                 null,
                 null);

@@ -96,7 +96,7 @@ namespace SympholightCore
                    .SingleInstance();
 
             builder.RegisterType<SympholightConfiguration>()
-                      .As<ISympholightConfigurationInternal, ISympholightConfiguration>()
+                      .As<ISympholightConfigurationInternal, Torverex.Contracts.ISympholightConfiguration>()
                       .SingleInstance();
 
             builder.RegisterType<SympholightConfigurationBuilder>()

@@ -60,9 +60,8 @@ namespace Torverex.Tests.Devices
 
       Assert.True(WaitFor(() => live.IsOnline && live.IsAvailable), "interface did not come online");
 
-      _server.DropClient();
-
-      Assert.True(WaitFor(() => !live.IsOnline && !live.IsAvailable), "interface stayed online");
+      // The stand-in takes the connection on its own thread, so it may not hold it yet when the interface is online.
+      Assert.True(WaitFor(() => { _server.DropClient(); return !live.IsOnline && !live.IsAvailable; }), "interface stayed online");
     }
 
     [Fact]

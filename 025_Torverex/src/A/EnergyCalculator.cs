@@ -119,7 +119,7 @@ namespace A
 
             // The energy reported covers only the interval since the last run, not a running
             // total, and it carries the timestamp of the newest sample.
-            owner.PushSensorData(item.Key, Torverex.Devices.Description.TorverexSensorType.EnergyConsumption, 0, item.Value[item.Value.Count - 1].Item1, energy);
+            owner.PushSensorData(item.Key, Torverex.Devices.Description.TorverexSensorType.Energy, 0, item.Value[item.Value.Count - 1].Item1, energy);
          }
       }
    }

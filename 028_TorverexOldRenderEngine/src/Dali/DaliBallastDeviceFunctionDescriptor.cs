@@ -9,6 +9,8 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Interfaces.Dali.Faders;
+using Torverex.Devices.Contracts.Internal.Rendering;
 using System;
 
 namespace Torverex.OldRenderEngine.Dali

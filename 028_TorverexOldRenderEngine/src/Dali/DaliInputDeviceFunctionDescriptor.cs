@@ -4,6 +4,7 @@ using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Interfaces.Dali.Faders;
 using System;
 
 namespace Torverex.OldRenderEngine.Dali
@@ -31,8 +32,8 @@ namespace Torverex.OldRenderEngine.Dali
         static DaliInputDeviceFunctionDescriptor()
         {
             // Uses the same DALI line input bus interface as the ballast function but a separate
-            // fader specification, so input devices are rendered through DaliInputFuncSpec.
-            Type = new DeviceFunctionType(StringTable.Get(4236), DaliInputFuncSpec.Class, DaliLineInputBusInterface.Type);
+            // fader specification, so input devices are rendered through DaliOsmInputFuncSpec.
+            Type = new DeviceFunctionType(StringTable.Get(4236), DaliOsmInputFuncSpec.Class, DaliLineInputBusInterface.Type);
         }
 
         #endregion

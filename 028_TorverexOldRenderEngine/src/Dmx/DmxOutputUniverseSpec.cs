@@ -41,12 +41,12 @@ namespace Torverex.OldRenderEngine.Dmx
     public int Length
     {
       get => _length;
-      // The change is bracketed by the manager's K/D calls, like the other edits, so observers see
+      // The change is bracketed by the manager's Lock/Unlock calls, like the other edits, so observers see
       // one update.
       set {
-        Manager.K();
+        Manager.Lock();
         _length = value;
-        Manager.D();
+        Manager.Unlock();
       }
     }
 
@@ -56,13 +56,13 @@ namespace Torverex.OldRenderEngine.Dmx
     public DmxChannelMappings GetChannelMappings(DmxChannelMappingType channelMappingType)
     {
       // Even a read is bracketed, because the first request creates and stores a new mappings set.
-      Manager.K();
+      Manager.Lock();
       if (!_channelMappings.TryGetValue(channelMappingType, out var value))
       {
         value = new DmxChannelMappings(this, channelMappingType);
         _channelMappings[channelMappingType] = value;
       }
-      Manager.D();
+      Manager.Unlock();
       return value;
     }
     #endregion

@@ -64,10 +64,10 @@ namespace Torverex.OldRenderEngine.Dmx
 
     protected override void Clear()
     {
-      // The K/D pair brackets the batch of changes, so listeners see the clear as a single update.
-      _universeSpecs.K();
+      // The Lock/Unlock pair brackets the batch of changes, so listeners see the clear as a single update.
+      _universeSpecs.Lock();
       ClearUniverses();
-      _universeSpecs.D();
+      _universeSpecs.Unlock();
     }
 
     #endregion
@@ -88,7 +88,7 @@ namespace Torverex.OldRenderEngine.Dmx
         bus.GetAttribute(DmxBus.AttributeChannels).MaxValue = (!valueOrDefault ? 512 : int.MaxValue);
       }
 
-      _universeSpecs.K();
+      _universeSpecs.Lock();
       // Everything is rebuilt from scratch, so any spec that was built earlier is discarded.
       ClearUniverses();
       foreach (IBus bus2 in base.Model.Busses)
@@ -103,7 +103,7 @@ namespace Torverex.OldRenderEngine.Dmx
         Populate(fid.GetChannelMappings(DmxChannelMappingType.SingleChannel), devices);
       }
 
-      _universeSpecs.D();
+      _universeSpecs.Unlock();
       _isLoading = false;
     }
 

@@ -31,13 +31,13 @@ namespace Torverex.OldRenderEngine.Dmx
             {
                 // The setup markers wrap the change and its event as one bracketed update, so Up
                 // and Down must stay paired.
-                parent.Manager.MarkAsSetUp();
+                parent.Manager.Lock();
 
                 map[function] = new Tuple<int, int[]>(dmxStartChannel, channelOffsets);
 
-                parent.Manager.RaiseMappingEvent(DmxMappingEventKind.Added, parent, dmxStartChannel, function);
+                parent.Manager.RaiseMappingChanged(DmxMappingEventKind.Added, parent, dmxStartChannel, function);
 
-                parent.Manager.MarkAsSetDown();
+                parent.Manager.Unlock();
             }
         }
 
@@ -45,18 +45,18 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             bool result = false;
 
-            parent.Manager.MarkAsSetUp();
+            parent.Manager.Lock();
 
             Tuple<int, int[]> channelOffsetInfo;
             if (map.TryGetValue(function, out channelOffsetInfo))
             {
                 // The event is raised before removal, while the mapping is still present.
-                parent.Manager.RaiseMappingEvent(DmxMappingEventKind.Removed, parent, channelOffsetInfo.Item1, function);
+                parent.Manager.RaiseMappingChanged(DmxMappingEventKind.Removed, parent, channelOffsetInfo.Item1, function);
                 map.Remove(function);
                 result = true;
             }
 
-            parent.Manager.MarkAsSetDown();
+            parent.Manager.Unlock();
             return result;
         }
 
@@ -108,7 +108,7 @@ namespace Torverex.OldRenderEngine.Dmx
         /// </summary>
         public static readonly DmxChannelMappingType MultiChannel = new DmxChannelMappingType(DmxRgbFaderFunctionDescriptor.Type);
         public static readonly DmxChannelMappingType RgbwChannel = new DmxChannelMappingType(DmxRgbwFaderFunctionDescriptor.Type);
-        public static readonly DmxChannelMappingType SingleChannel = new DmxChannelMappingType(DmxGenericDescriptor.Type);
+        public static readonly DmxChannelMappingType SingleChannel = new DmxChannelMappingType(DmxChannelFaderFunctionDescriptor.Type);
 
         private readonly DeviceFunctionType deviceFuncType;
 

@@ -2,6 +2,7 @@ using System;
 using Torverex.Content.ActionPad;
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.Model;
+using Torverex.Content.ActionPad.Controls;
 
 namespace SympholightCore.ActionPad
 {

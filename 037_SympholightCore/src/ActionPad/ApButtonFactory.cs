@@ -4,6 +4,7 @@ using Torverex.Content.Model;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using SympholightCore.Utils;
 using System;
+using Torverex.Content.ActionPad.Controls;
 
 namespace SympholightCore.ActionPad
 {

@@ -5,16 +5,12 @@ using log4net.Core;
 using Sympholight;
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.ActionPad.Controls.Data;
-using Torverex.Content.Model.Json;
-using Torverex.Contracts.Engine;
 using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
-using Torverex.Utilities;
 using Enum = System.Enum;
 using static System.Net.Mime.MediaTypeNames;
 using Torverex.Contracts;
 using Torverex.Devices;
-using Torverex.DistributedData.Schema;
 using Newtonsoft.Json.Linq;
 
 namespace SympholightCore.ActionPad
@@ -274,7 +270,7 @@ namespace SympholightCore.ActionPad
                 {
                     // If the target has no "Value" property, the color is dropped without notice.
                     RuntimeProperty rp = rco.FindPropertyByIdentifier("Value");
-                    if (rp != null) rp.Value = crColor;
+                    if (rp != null) rp.SetValue(crColor);
                 }
             }
         }

@@ -4,16 +4,12 @@ using log4net.Core;
 using Sympholight;
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.ActionPad.Controls.Data;
-using Torverex.Content.Model.Json;
-using Torverex.Contracts.Engine;
 using Torverex.Scripting.Compatibility;
 using Torverex.Content.Model;
-using Torverex.Utilities;
 using Enum = System.Enum;
 using static System.Net.Mime.MediaTypeNames;
 using Torverex.Contracts;
 using Torverex.Devices;
-using Torverex.DistributedData.Schema;
 using Newtonsoft.Json.Linq;
 
 namespace SympholightCore.ActionPad

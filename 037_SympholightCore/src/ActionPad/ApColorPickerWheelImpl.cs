@@ -384,7 +384,7 @@ namespace SympholightCore.ActionPad
                     // colour is dropped with no error.
                     RuntimeProperty property = contentObject.FindPropertyByIdentifier("Value");
                     if (property != null)
-                        property.Value = crColor;
+                        property.SetValue(crColor);
                 }
             }
         }

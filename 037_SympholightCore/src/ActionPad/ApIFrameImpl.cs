@@ -1,7 +1,6 @@
 using Torverex.Content.ActionPad;
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.Model;
-using Torverex.Content.Core;
 using Torverex.Content.ActionPad.Controls.Data;
 using System;
 using Torverex.Scripting.Compatibility;

@@ -3,7 +3,6 @@ using Torverex.Content.ActionPad;
 using Torverex.Content.ActionPad.Controls.Data;
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.Model;
-using Torverex.Content.Core;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Scripting.Compatibility;
 

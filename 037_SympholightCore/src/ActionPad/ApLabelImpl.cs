@@ -7,6 +7,7 @@ namespace SympholightCore.ActionPad
     using Torverex.Content.ActionPad.Controls.ContentModel;
     using Torverex.Content.Model;
     using Torverex.Scripting.Compatibility;
+using Torverex.Content.ActionPad.Controls;
 
     /// <summary>
     /// Ap element implementation.

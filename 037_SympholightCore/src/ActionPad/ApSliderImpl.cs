@@ -1,10 +1,8 @@
 using Torverex.Content.ActionPad.Controls.ContentModel;
 using Torverex.Content.ActionPad.Controls.Data;
 using Torverex.Content.Model;
-using Torverex.Content.Util;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Scripting.Compatibility;
-using Torverex.Sympholight.Logic;
 using System;
 
 namespace SympholightCore.ActionPad

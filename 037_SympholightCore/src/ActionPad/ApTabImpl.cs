@@ -465,7 +465,7 @@ namespace SympholightCore.ActionPad
             // Any change to the custom size switches the mode property to Custom. The preset
             // branch above writes the custom size property, so the two handlers may trigger each
             // other depending on how FireApPropertyUpdated feeds back into OnPropertyChanged.
-            FireApPropertyUpdated(ApTab.PropertyWorkArea, ApWorkAreaMode.Custom);
+            FireApPropertyUpdated(ApTab.PropertyWorkArea, ApWorkAreaMode.WorkAreaCustom);
             FireApScriptContentUpdatedInternal();
         }
 

@@ -3,6 +3,7 @@ using Torverex.Content.ActionPad;
 using Torverex.Content.Model;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Content.ActionPad.Controls.ContentModel;
+using Torverex.Content.ActionPad.Controls;
 
 namespace SympholightCore.ActionPad
 {

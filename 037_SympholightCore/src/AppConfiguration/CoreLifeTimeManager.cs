@@ -16,6 +16,7 @@ using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.KeyValueStore;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.Utils;
+using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
 
 using Torverex.Content.MediaLibrary;
 using Torverex.Content.Model;
@@ -464,6 +465,19 @@ namespace SympholightCore.AppConfiguration
             }
 
             return inst;
+        }
+
+        /// <summary>
+        /// Turns the hex text written by GetInstanceId (two hex digits a byte) back into bytes.
+        /// </summary>
+        private static byte[] StringToByteArray(string hex)
+        {
+            var bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            }
+            return bytes;
         }
 
         /// <summary>

@@ -54,9 +54,6 @@ using SympholightCore.ShowManagement.Persistence.WorkflowModel;
 using SympholightCore.Utils;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
-using DirectControlRhythmModule = Torverex.OldRenderEngine.Rhythm.DirectControlRhythmModule;
-using LibraryManager = SympholightCore.ShowManagement.Libraries.LibraryManager;
-using SubTimeline = SympholightCore.Timeline.SubTimeline;
 
 namespace SympholightCore.AppConfiguration {
     public sealed partial class CoreLifetimeManager : IDisposable {
@@ -134,7 +131,7 @@ namespace SympholightCore.AppConfiguration {
             ShowFileManager.RegisterModel(dataHubClient);
 
             //Show Setting Readers
-            ShowFileManager.RegisterModelReader(new PersistentModelReader(ShowSettingsContainer));
+            ShowFileManager.RegisterModelReader(new SympholightCore.ShowManagement.Persistence.ShowSettings.PersistentModelReader(ShowSettingsContainer));
             ShowFileManager.RegisterModelReader(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelReader(_modelLifetimeManager.SystemModel));
             // The layout reader is kept in a property as well as registered, and it reads against
             // the system model, so the system model reader is registered before it.
@@ -153,7 +150,7 @@ namespace SympholightCore.AppConfiguration {
             ShowFileManager.RegisterModelReader(new PersistentDistributedDataReader(dataHubClient));
 
             //Show Setting Writers
-            ShowFileManager.RegisterModelWriter(new PersistentModelWriter(ShowSettingsContainer));
+            ShowFileManager.RegisterModelWriter(new SympholightCore.ShowManagement.Persistence.ShowSettings.PersistentModelWriter(ShowSettingsContainer));
             ShowFileManager.RegisterModelWriter(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelWriter(_modelLifetimeManager.SystemModel));
             ShowFileManager.RegisterModelWriter(new PersistentLayoutModelWriter(_modelLifetimeManager.LayoutModel));
             // Unlike the other writers, the content writer also takes the synchronization target.

@@ -55,19 +55,13 @@ using SympholightCore.ShowManagement.Persistence;
 using SympholightCore.Utils;
 using SympholightCore.Workflow.Model.DataTypes;
 using ContentObjectDataTypeProvider = SympholightCore.Workflow.Model.DataTypes.ContentObjectDataTypeProvider;
-using ShowSegmentQuery = SympholightCore.ShowManagement.Persistence.ShowSegmentQuery;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Sympholight.Rdm;
 using Torverex.VideoInput;
 using Torverex.VideoInput.Contracts;
 using SympholightWebApi;
-using ComponentRebuilder = Torverex.OldRenderEngine.Engine.DefaultRuntime.Core.ComponentRebuilder;
-using ContentAnalysisUpdater = Torverex.Content.Model.ContentAnalysisUpdater;
-using ContentObservationsUpdater = Torverex.Content.Model.ContentObservationsUpdater;
-using Configuration = SympholightCore.Settings.Configuration;
 using Torverex.Sympholight.Engine.Management;
-using RuntimeWorkflowModel = SympholightCore.Workflow.Model.RuntimeWorkflowModel;
-using RuntimeWorkflowModelBuilder = SympholightCore.Workflow.Model.RuntimeWorkflowModelBuilder;
+using RuntimeWorkflowModel = SympholightCore.Workflow.Engine.RuntimeWorkflowModel;
 using System.IO;
 using Torverex.Contracts;
 using Torverex.Devices.Contracts.Internal;
@@ -75,10 +69,8 @@ using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Scripting.Compatibility;
 using Newtonsoft.Json.Linq;
-using RdmModelManager = Torverex.Sympholight.Rdm.Management.RdmModelManager;
-using DmxFrameOutputFormatter = Torverex.Sympholight.EDmx.DmxFrameOutputFormatter;
+using RdmModelManager = Torverex.Devices.Rdm.Model.RdmModelManager;
 using Uri = System.Uri;
-using GenericInterfaceDevice = Torverex.Devices.Configuration.CustomClasses.GenericInterfaceDevice;
 using System.Net.Http;
 using CommandLine;
 using System.Net.Http.Headers;
@@ -408,19 +400,17 @@ namespace SympholightCore.AppConfiguration
                 case DirectXCapabilities.None:
                     _log.Fatal("Sympholight was not properly installed. Please reinstall.");
                     break;
-                case DirectXCapabilities.TrialMode:
+                case DirectXCapabilities.SoftwareRenderer:
                     _log.Warn("Sympholight is now running in Trial Mode.");
                     break;
-                case DirectXCapabilities.LicensedFullVersion:
+                case DirectXCapabilities.HardwareRenderer:
                     _log.Info("Sympholight is now running as Full Version.");
                     break;
-                case DirectXCapabilities.LicensedFullVersionWithCms:
+                case DirectXCapabilities.HardwareRendererExtended:
                     _log.Info("Sympholight is now running as Full Version with Content Management System.");
                     break;
-                case DirectXCapabilities.LicensedFullVersionInDeveloperMode:
+                case DirectXCapabilities.DebuggingFeaturesAvailable:
                     _log.Info("Sympholight is now running as Full Version in developer mode. You should know what you are doing.");
-                    break;
-                case DirectXCapabilities.TrialModeInDeveloperMode:
                     break;
             }
         }

@@ -6,12 +6,11 @@ using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Devices.Arrangement;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Interfaces.Dali.Faders;
-using Torverex.Devices.Interfaces.SymplTrace.Topology.SymplTraceDeviceTypes;
+using static Torverex.Devices.Interfaces.SymplTrace.Topology.SymplTraceDeviceTypes;
 using Torverex.OldRenderEngine.Rendering.Faders;
 using Torverex.Scripting.Compatibility;
 using SympholightCore.ShowManagement.Persistence;
 using SympholightCore.ShowManagement.Persistence.LayoutModel;
-using SympholightCore.ShowManagement.Scripting.Sml;
 
 namespace SympholightCore.Arrangement;
 

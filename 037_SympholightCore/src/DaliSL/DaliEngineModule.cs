@@ -580,14 +580,14 @@ namespace SympholightCore.DaliSL
         /// </summary>
         private void HandleLineEngineDevicePropertyChanged(object sender, DaliDevicePropertyEventArgs e)
         {
-            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.Get ||
+            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.ValueModified ||
                 e.BasePropertyId != DaliDevicePropertyIds.PropIdArgbVisualization)
                 return;
 
             if (e.Value == null)
                 return;
 
-            if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt32)
+            if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt)
                 return;
 
             _liveValuesCacheLock.EnterWriteLock();

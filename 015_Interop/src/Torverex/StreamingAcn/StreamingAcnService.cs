@@ -23,7 +23,7 @@ namespace Torverex.StreamingAcn
     /// </summary>
     [HostedService]
     [RequireOption("StreamingAcn", null)]
-    public sealed class StreamingAcnService : IInterruptibleHostedService
+    public sealed class StreamingAcnService : IInterruptibleHostedService, IDisposable
     {
         /// <summary>
         /// E1.31 universe discovery interval in milliseconds.
@@ -165,7 +165,7 @@ namespace Torverex.StreamingAcn
                 {
                     _universeRepository.DefaultPort = _ports.Where(p => new IPAddress(p.Key).Equals(defaultIp)).Select(p => p.Value).FirstOrDefault();
                 }
-                else if (PhysicalAddress.TryParse(_options.DefaultInterface, out var defaultMac))
+                else if (!string.IsNullOrEmpty(_options.DefaultInterface) && PhysicalAddress.TryParse(_options.DefaultInterface, out var defaultMac))
                 {
                     _universeRepository.DefaultPort = _ports.Values.FirstOrDefault(p => defaultMac.Equals(p.DeviceInfo.MacAddress));
                 }

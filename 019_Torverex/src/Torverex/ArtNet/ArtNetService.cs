@@ -16,7 +16,7 @@ namespace Torverex.ArtNet
     /// </summary>
     [HostedService]
     [RequireOption("ArtNet", null)]
-    public sealed class ArtNetService : IInterruptibleHostedService
+    public sealed class ArtNetService : IInterruptibleHostedService, IDisposable
     {
         /// <summary>
         /// Keyed by MAC so an adapter keeps the same info object, and its last sync timestamp,
@@ -268,7 +268,7 @@ namespace Torverex.ArtNet
                         // DefaultInterface is an ip address.
                         ArtNetUniverseImplementation.DefaultPort = _ports.Where(p => new IPAddress(p.Key).Equals(localIpAddress)).Select(p => p.Value).FirstOrDefault();
                     }
-                    else if (PhysicalAddress.TryParse(_options.DefaultInterface, out var localPhysicalAddress))
+                    else if (!string.IsNullOrEmpty(_options.DefaultInterface) && PhysicalAddress.TryParse(_options.DefaultInterface, out var localPhysicalAddress))
                     {
                         // DefaultInterface is a MAC address.
                         ArtNetUniverseImplementation.DefaultPort = _ports.Where(p => localPhysicalAddress.Equals(p.Value.AdapterInfo.MacAddress)).Select(p => p.Value).FirstOrDefault();

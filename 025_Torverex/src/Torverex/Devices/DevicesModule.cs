@@ -83,9 +83,9 @@ namespace Torverex.Devices
             // interface type passed in. Because they are built by lambda, each is its own
             // registration and both appear in IEnumerable<PZD>.
             builder.Register(c => new VirtualInterfaceHandler(
-                c.Resolve<IDevicesManagerInternal>(), SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
             builder.Register(c => new VirtualInterfaceHandler(
-                c.Resolve<IDevicesManagerInternal>(), ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
 
             builder.RegisterType<SymplTraceControllerHandler>().As<PZD>().SingleInstance();
             builder.RegisterType<RdmEndpointHandler>().As<PZD>().SingleInstance();
@@ -225,13 +225,9 @@ namespace Torverex.Devices
 
             builder.RegisterType<LiveDevicesShowTopologyObserver>().As<ILiveDevicesShowTopologyObserver>().SingleInstance();
 
-            // The model's dependencies are set after construction rather than injected.
-            // SympholightRdmManager needs RdmModelManager and DevicesManager, so this breaks a
-            // possible circular chain through IRdmAccessor.
-            builder.RegisterType<RdmRunTimeModel>().As<IRdmRunTimeModel>().As<IRdmRuntimeModelAccessor>().OnActivated(c =>
-            {
-                c.Instance.SetDependencies(c.Context.Resolve<RdmModelManager>(), c.Context.Resolve<IRdmAccessor>());
-            }).SingleInstance();
+            // The model is built without its manager; RdmModelManager links itself in when it is
+            // constructed with the model, which breaks the circular chain between the two.
+            builder.Register(c => new RdmRunTimeModel(null)).As<IRdmRunTimeModel>().SingleInstance();
 
             builder.RegisterType<RdmModelManager>().AsSelf().SingleInstance();
             builder.RegisterType<RdmDesignTimeModel>().AsSelf().SingleInstance();
@@ -243,7 +239,7 @@ namespace Torverex.Devices
 
             builder.RegisterType<Torverex.Devices.Rdm.AbstractionLayer.Rdm>().As<IRdm>().As<IRdmCommandBuilder>().SingleInstance();
 
-            builder.RegisterType<LayoutContentProvider>().As<ILayoutContentProvider>().As<ILayoutContentProviderInternal>().SingleInstance();
+            builder.RegisterType<Arrangement.LayoutContentProvider>().As<ILayoutContentProvider>().As<ILayoutContentProviderInternal>().SingleInstance();
 
             builder.RegisterType<RemoteInstanceManager>().As<IRemoteInstanceManager>().SingleInstance();
 

@@ -62,7 +62,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
 
             // This runs after the seeds are added, so any channel the call counts as selected
             // includes the highlighted origins.
-            ICollection<IDeviceFunction> unselectedChannels;
+            HashSet<IDeviceFunction> unselectedChannels;
             GetUnselectedChannelsInUniverse(channelsDictionary, out unselectedChannels);
 
             List<TestPatternChannelData> outlineChannels = new List<TestPatternChannelData>();

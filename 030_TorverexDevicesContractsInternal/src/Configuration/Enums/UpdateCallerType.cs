@@ -14,5 +14,25 @@ namespace Torverex.Devices.Contracts.Internal.Configuration.Enums
         AddDaliDeviceCommand,
 
         External,
+
+        /// <summary>
+        /// The show's persistent model is read into the system model.
+        /// </summary>
+        Model,
+
+        /// <summary>
+        /// An observer loads the topology configuration it watches (DmxOutputUniversesObserver).
+        /// </summary>
+        TopologyConfigurationUpdate,
+
+        /// <summary>
+        /// The show topology is loaded (ChannelSpecsManagerSystemModelObserver).
+        /// </summary>
+        LoadShowTopology,
+
+        /// <summary>
+        /// The show topology is loaded again in the neutral state (ChannelSpecsManagerSystemModelObserver).
+        /// </summary>
+        ReloadShowTopologyInNeutralState,
     }
 }

@@ -9,12 +9,10 @@ using System.Reflection;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using log4net;
-using Torverex.Content.Enumeration;
 using Torverex.Content.Model;
 using Torverex.Contracts.Content;
 using SympholightCore.AppConfiguration;
 using SympholightCore.Scripting.Model;
-using Torverex.Contracts.Configuration;
 
 namespace SympholightCore.Scripting.Management
 {

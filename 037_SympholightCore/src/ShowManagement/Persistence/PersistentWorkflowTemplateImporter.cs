@@ -4,10 +4,8 @@ using System.IO;
 using System.Security;
 using System.Xml;
 using System.Xml.Serialization;
-using Torverex.Sympholight.Core.Engine;
 using log4net;
 using SympholightCore.ShowManagement.Persistence.WorkflowModel;
-using SympholightCore.Workflow.Helper;
 using SympholightCore.Workflow.Model.TemplateTargetUpdater;
 using SympholightCore.Workflow.Persistence;
 

@@ -140,6 +140,11 @@ namespace SympholightCore.ShowManagement.Persistence
         public Guid ShowSavedId { get; private set; }
 
         public DateTime ShowSaveTimestamp { get; private set; }
+
+        /// <summary>
+        /// <see cref="ShowSaveTimestamp"/> of a show that was never saved or whose stored time does not parse.
+        /// </summary>
+        public static readonly DateTime InvalidSaveDate = DateTime.MinValue;
         #endregion
 
         #region Registration

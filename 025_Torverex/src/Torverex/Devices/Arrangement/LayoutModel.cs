@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using Torverex.Base.Utils;
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Scripting.Compatibility;
 
 namespace Torverex.Devices.Arrangement
 {
@@ -10,12 +12,19 @@ namespace Torverex.Devices.Arrangement
     /// Holds the layouts of the show in order, marks the model dirty on every change and passes on
     /// the group list changes of all its layouts.
     /// </summary>
-    public class LayoutModel
+    public class LayoutModel : IEditableModel
     {
         #region Variables
 
-        private readonly List<Layout> layoutList = new List<Layout>();
-        private readonly ReadOnlyCollection<Layout> layoutsView;
+        private readonly ObservableCollection<Layout> layoutList = new ObservableCollection<Layout>();
+        private readonly ReadOnlyObservableCollection<Layout> layoutsView;
+        /// <summary>
+        /// Display name of the wildcard group for each function class registered through
+        /// AddWildcardGroup.
+        /// </summary>
+        private readonly Dictionary<IDeviceFunctionClass, string> wildcardGroupNames = new Dictionary<IDeviceFunctionClass, string>();
+        private bool isDirty;
+        private long lastChange;
 
         #endregion
 
@@ -31,17 +40,23 @@ namespace Torverex.Devices.Arrangement
         /// </summary>
         public event EventHandler<NotifyCollectionChangedEventArgs> LayoutGroupsListChanged;
 
+        /// <summary>
+        /// Raised when <see cref="IsDirty"/> flips.
+        /// </summary>
+        public event EventHandler IsDirtyChanged;
+
         #endregion
 
         public LayoutModel()
         {
-            this.layoutsView = this.layoutList.AsReadOnly();
+            this.layoutsView = new ReadOnlyObservableCollection<Layout>(this.layoutList);
         }
 
         #region Properties
 
         /// <summary>
-        /// The layouts in their order.
+        /// The layouts in their order. The collection raises CollectionChanged
+        /// (INotifyCollectionChanged) on every change of the list.
         /// </summary>
         public ReadOnlyCollection<Layout> Layouts
         {
@@ -50,8 +65,37 @@ namespace Torverex.Devices.Arrangement
 
         /// <summary>
         /// Set by every change of a layout, a group or the layout list; cleared by whoever saves.
+        /// Setting true stamps LastChange; IsDirtyChanged is raised only when the value flips.
         /// </summary>
-        public bool IsDirty { get; set; }
+        public bool IsDirty
+        {
+            get { return this.isDirty; }
+            set
+            {
+                if (value)
+                {
+                    this.LastChange = HighResolutionCounter.ClockMicroseconds;
+                }
+                bool changed = this.isDirty != value;
+                this.isDirty = value;
+                if (changed)
+                {
+                    this.IsDirtyChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        public long LastChange
+        {
+            get { return this.lastChange; }
+            set
+            {
+                this.lastChange = value;
+                EditableModelCommon.LastChange = Math.Max(EditableModelCommon.LastChange, value);
+            }
+        }
+
+        public bool ModifiedDuringLoad { get; set; }
 
         #endregion
 
@@ -70,6 +114,60 @@ namespace Torverex.Devices.Arrangement
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Creates a layout with no visible or locked layers, appends it to the model and returns
+        /// it. An empty id gets a new one; checkName makes the name unique.
+        /// </summary>
+        public Layout CreateLayout(Guid id, string name, int dimensions, double gridCellSizeX, double gridCellSizeY, bool checkName)
+        {
+            Layout layout = new Layout(this, name, id == Guid.Empty ? Guid.NewGuid() : id, dimensions, gridCellSizeX, gridCellSizeY, LayoutRootLayers.None, LayoutRootLayers.None, checkName);
+            this.AddLayout(layout);
+            return layout;
+        }
+
+        /// <summary>
+        /// Registers the display name of the wildcard group of a function class and gives every
+        /// layout that holds elements of that class and has no such group yet one with all its
+        /// elements.
+        /// </summary>
+        public void AddWildcardGroup(IDeviceFunctionClass functionClass, string name)
+        {
+            if (functionClass == null)
+            {
+                throw new ArgumentNullException(nameof(functionClass));
+            }
+            this.wildcardGroupNames[functionClass] = name;
+            foreach (Layout layout in new List<Layout>(this.layoutList))
+            {
+                if (layout.GetWildcardGroup(functionClass) != null)
+                {
+                    continue;
+                }
+                bool used = false;
+                foreach (LayoutElement element in layout.Elements)
+                {
+                    LayoutItem item = element as LayoutItem;
+                    if (item?.Device?.Type?.ConnectedFunctionClasses != null && item.Device.Type.ConnectedFunctionClasses.Contains(functionClass))
+                    {
+                        used = true;
+                        break;
+                    }
+                }
+                if (!used)
+                {
+                    continue;
+                }
+                LayoutGroup group = new LayoutGroup(layout, name, layout.GetWildcardGuid(functionClass), functionClass, true, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+                layout.AddGroups(new[] { group });
+                int[] all = new int[layout.Elements.Count];
+                for (int i = 0; i < all.Length; i++)
+                {
+                    all[i] = i;
+                }
+                group.Add(all);
+            }
         }
 
         public void AddLayout(Layout layout)
@@ -128,7 +226,8 @@ namespace Torverex.Devices.Arrangement
 
         /// <summary>
         /// Gives the layout a wildcard group for every function class connected to the devices of
-        /// the new elements that has none yet. The groups are filled by the layout afterwards.
+        /// the new elements that has none yet, named as registered through AddWildcardGroup (else
+        /// after the class). The groups are filled by the layout afterwards.
         /// </summary>
         public void AddNecessaryWildcardGroups(Layout layout, List<List<IDeviceFunction>> functions, int[] newIndices)
         {
@@ -151,13 +250,27 @@ namespace Torverex.Devices.Arrangement
                     {
                         continue;
                     }
-                    newGroups.Add(new LayoutGroup(layout, functionClass.Name, layout.GetWildcardGuid(functionClass), functionClass, true, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0));
+                    string name;
+                    if (!this.wildcardGroupNames.TryGetValue(functionClass, out name))
+                    {
+                        name = functionClass.Name;
+                    }
+                    newGroups.Add(new LayoutGroup(layout, name, layout.GetWildcardGuid(functionClass), functionClass, true, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0));
                 }
             }
             if (newGroups.Count > 0)
             {
                 layout.AddGroups(newGroups.ToArray());
             }
+        }
+
+        /// <summary>
+        /// Empties the model for a new show.
+        /// </summary>
+        public void Reset()
+        {
+            this.Clear();
+            this.IsDirty = false;
         }
 
         private void OnLayoutGroupsListChanged(object sender, NotifyCollectionChangedEventArgs e)

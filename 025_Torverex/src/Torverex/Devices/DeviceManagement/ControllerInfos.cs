@@ -139,7 +139,7 @@ namespace Torverex.Devices.DeviceManagement
         }
 
         /// <inheritdoc cref="IControllerInfos.GetControllerInfosByType"/>
-        public IControllerInfo[] GetControllerInfosByType(params ControllerTypeFilter[] controllerTypeFilter)
+        public IControllerInfo[] GetControllerInfosByType(params Torverex.Contracts.Devices.ControllerTypeFilter[] controllerTypeFilter)
         {
             // Filters are first expanded into one list of system device types; a device matches if
             // its type is in that list.
@@ -155,7 +155,7 @@ namespace Torverex.Devices.DeviceManagement
                 {
                     // Group filters such as AllButlers add several types; AddSystemTypeToList
                     // keeps each type once when filters overlap.
-                    RegisterControllerTypeFilter(controllerTypeFilter[i], ref controllerSystemDeviceTypes);
+                    RegisterControllerTypeFilter((ControllerTypeFilter)controllerTypeFilter[i], ref controllerSystemDeviceTypes);
                 }
             }
 

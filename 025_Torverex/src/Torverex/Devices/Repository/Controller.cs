@@ -83,5 +83,12 @@ namespace Torverex.Devices.Repository
         {
 
         }
+
+        /// <summary>
+        /// Controllers take no object commands.
+        /// </summary>
+        public override void OnObjectCommand(string command)
+        {
+        }
     }
 }

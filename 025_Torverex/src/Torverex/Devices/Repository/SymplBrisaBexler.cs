@@ -8,14 +8,14 @@ namespace Torverex.Devices.Repository
     public class SymplBrisaBexler : Controller
     {
         /// <summary>
-        /// Registers under the type "DMX" and passes 2 as the last Controller argument, where the
+        /// Registers under ControllerTypes.SymplBrisaBexler and passes 2 as the last Controller argument, where the
         /// Pro variant passes 8.
         /// </summary>
         public SymplBrisaBexler(IStoredRepositoryAccessor database,
             IStoredPropertyFactory propertyFactory,
             IStoredPropertySetFactory propertySetFactory,
             string repositoryIdentifier, string identifier)
-            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, "DMX", identifier, 2)
+            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, ControllerTypes.SymplBrisaBexler, identifier, 2)
         {
         }
     }

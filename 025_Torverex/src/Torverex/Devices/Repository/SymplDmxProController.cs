@@ -8,14 +8,14 @@ namespace Torverex.Devices.Repository
     public class SymplDmxProController : Controller
     {
         /// <summary>
-        /// Registers under the type "DMXPro" and passes 8 as the last Controller argument, where
+        /// Registers under ControllerTypes.SymplDmxProController and passes 8 as the last Controller argument, where
         /// the plain variant passes 2.
         /// </summary>
         public SymplDmxProController(IStoredRepositoryAccessor database,
             IStoredPropertyFactory propertyFactory,
             IStoredPropertySetFactory propertySetFactory,
             string repositoryIdentifier, string identifier)
-            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, "DMXPro", identifier, 8)
+            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, ControllerTypes.SymplDmxProController, identifier, 8)
         {
         }
     }

@@ -8,14 +8,14 @@ namespace Torverex.Devices.Repository
     public class SymplEpixController : Controller
     {
         /// <summary>
-        /// Registers under the type "ePIX" and passes 2 as the last Controller argument, where the
+        /// Registers under ControllerTypes.SymplEpixController and passes 2 as the last Controller argument, where the
         /// Pro variant passes 8.
         /// </summary>
         public SymplEpixController(IStoredRepositoryAccessor database,
             IStoredPropertyFactory propertyFactory,
             IStoredPropertySetFactory propertySetFactory,
             string repositoryIdentifier, string identifier)
-            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, "ePIX", identifier, 2)
+            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, ControllerTypes.SymplEpixController, identifier, 2)
         {
         }
     }

@@ -8,14 +8,14 @@ namespace Torverex.Devices.Repository
     public class SymplEpixProController : Controller
     {
         /// <summary>
-        /// Registers under the type "ePIXPro" and passes 8 as the last Controller argument, where
+        /// Registers under ControllerTypes.SymplEpixProController and passes 8 as the last Controller argument, where
         /// the plain ePIX variant passes 2.
         /// </summary>
         public SymplEpixProController(IStoredRepositoryAccessor database,
             IStoredPropertyFactory propertyFactory,
             IStoredPropertySetFactory propertySetFactory,
             string repositoryIdentifier, string identifier)
-            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, "ePIXPro", identifier, 8)
+            : base(database, propertyFactory, propertySetFactory, repositoryIdentifier, ControllerTypes.SymplEpixProController, identifier, 8)
         {
         }
     }

@@ -10,7 +10,6 @@ using Torverex.Content.MediaLibrary;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Content.Model;
 using Torverex.Content.Model.IntensityEffects.Effects;
-using Torverex.Contracts.ObjectModel;
 using Torverex.OldRenderEngine.Effects;
 using System.Globalization;
 

@@ -133,7 +133,7 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Engine
 			// output keeps its old value.
 			if (waitingForBlocks == null)
 			{
-				double result = _parser.ProgrammaticallyParse(_formula, true, true);
+				double result = _parser.ProgrammaticallyParse(_formula);
 
 				RuntimeDataPort outPort = _outPort;
 				// With the result port removed the evaluation still runs, but the value is

@@ -29,7 +29,7 @@ namespace Torverex.Devices.Interfaces.Dmx.Topology
         /// <summary>
         /// Descriptor of attribute 'rdmenabled' - RDM settings on the port
         /// </summary>
-        public static readonly BoolAttributeDescriptor AttributeIsRdmEnabled = new BoolAttributeDescriptor("rdmenabled", AttributeDescriptions.DmxIsRdmEnabled);
+        public static readonly BoolAttributeDescriptor AttributeIsRdmEnabled = new BoolAttributeDescriptor("rdmenabled", AttributeDescriptions.DmxIsRdmEnabled, false);
 
         /// <summary>
         /// Descriptor of attribute 'direction' - DMX direction
@@ -84,32 +84,32 @@ namespace Torverex.Devices.Interfaces.Dmx.Topology
         /// <summary>
         /// Flag signalling that device has an offline image (desk 2.0)
         /// </summary>
-        public static readonly BoolAttributeDescriptor AttributeHasOfflineImage1 = new BoolAttributeDescriptor("neworflh255", AttributeDescriptions.Empty);
+        public static readonly BoolAttributeDescriptor AttributeHasOfflineImage1 = new BoolAttributeDescriptor("neworflh255", AttributeDescriptions.Empty, false);
 
         /// <summary>
         /// Hash code of the offline image 
         /// </summary>
-        public static readonly IntegerAttributeDescriptor AttributeOfflineImageHash1 = new IntegerAttributeDescriptor("flhhashcode8", AttributeDescriptions.Empty);
+        public static readonly IntegerAttributeDescriptor AttributeOfflineImageHash1 = new IntegerAttributeDescriptor("flhhashcode8", AttributeDescriptions.Empty, 0);
 
         /// <summary>
         /// Offline image content
         /// </summary>
-        public static readonly StringAttributeDescriptor AttributeOfflineImageData1 = new StringAttributeDescriptor("flhcontents", AttributeDescriptions.Empty);
+        public static readonly StringAttributeDescriptor AttributeOfflineImageData1 = new StringAttributeDescriptor("flhcontents", AttributeDescriptions.Empty, string.Empty);
 
         /// <summary>
         /// Flag signalling that device has an offline image (desk 2.0)
         /// </summary>
-        public static readonly BoolAttributeDescriptor AttributeHasOfflineImage2 = new BoolAttributeDescriptor("flhpresent", AttributeDescriptions.Empty);
+        public static readonly BoolAttributeDescriptor AttributeHasOfflineImage2 = new BoolAttributeDescriptor("flhpresent", AttributeDescriptions.Empty, false);
 
         /// <summary>
         /// Hash code of the offline image 
         /// </summary>
-        public static readonly IntegerAttributeDescriptor AttributeOfflineImageHash2 = new IntegerAttributeDescriptor("flhhashcode", AttributeDescriptions.Empty);
+        public static readonly IntegerAttributeDescriptor AttributeOfflineImageHash2 = new IntegerAttributeDescriptor("flhhashcode", AttributeDescriptions.Empty, 0);
 
         /// <summary>
         /// Offline image content
         /// </summary>
-        public static readonly StringAttributeDescriptor AttributeOfflineImageData2 = new StringAttributeDescriptor("flhdata", AttributeDescriptions.Empty);
+        public static readonly StringAttributeDescriptor AttributeOfflineImageData2 = new StringAttributeDescriptor("flhdata", AttributeDescriptions.Empty, string.Empty);
 
         /// <summary>
         /// DMX master port bus interface definition

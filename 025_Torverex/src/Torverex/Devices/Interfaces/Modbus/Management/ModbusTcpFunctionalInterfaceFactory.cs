@@ -2,7 +2,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
-using Torverex.Devices.Interfaces.Serial.LiveDevices;
 
 namespace Torverex.Devices.Interfaces.Modbus.Management;
 
@@ -11,11 +10,12 @@ public sealed class ModbusTcpFunctionalInterfaceFactory : IFunctionalInterfaceFa
 	public IModbusTcpInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 	{
 		IModbusTcpInterface result = null;
-		// Returns null unless the live device is a bridge and the type is the Modbus TCP type. A
-		// null systemDevice throws when its Type is read, since it is not checked first.
-		if (liveDevice is EthernetSerialBridgeDevice bridgeDevice && ModbusInterfaceTypes.IsSupportedTcpType(systemDevice.Type))
+		// Returns null unless the live device is the live Modbus TCP interface that
+		// ModbusTcpInterfaceRepository adds and the type is the Modbus TCP type. A null systemDevice
+		// throws when its Type is read, since it is not checked first.
+		if (liveDevice is LiveModbusTcpInterface liveTcpInterface && ModbusInterfaceTypes.IsSupportedTcpType(systemDevice.Type))
 		{
-			result = new ModbusTcpFunctionalInterface(systemDevice, bridgeDevice);
+			result = new EthernetModbusTcpInterface(systemDevice, liveTcpInterface);
 		}
 		return result;
 	}

@@ -70,7 +70,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// </summary>
         private static ISystemDeviceType CreateButlerXtControllerType(string name, string identifier, string manufacturer, uint dmxMasterCount, bool rdmSupport, bool hasPixelPort = false)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.LegacyNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.LegacyNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(EthernetBusInterface.Type, Constants.EthernetBisBusInterfaceName);
 
             // One list is shared by every DMX master of the model, so all masters carry the same
@@ -91,7 +91,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 // Numbering starts at 1 for display, so with a count of 2 the masters are
                 // formatted with 1 and 2.
                 string suffix = string.Format(Constants.DmxMasterBusInterfaceSuffixFormatString, (i + 1));
-                bd.CreateBusInterface(DmxMasterBusInterface.Type, string.Format(Constants.DmxMasterBusInterfaceNameFormatString, (i + 1)), attributeDescriptors: attrs, suffix: suffix);
+                bd.CreateBusInterface(DmxMasterBusInterface.Type, string.Format(Constants.DmxMasterBusInterfaceNameFormatString, (i + 1)), attributes: attrs, description: suffix);
             }
 
             return bd;
@@ -106,7 +106,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
             for (uint i = 0; i < digitalInputsCount; ++i)
             {
                 string suffix = string.Format(Constants.DigitalInputBusInterfaceSuffixFormatString, (i + 1));
-                type.CreateBusInterface(DigitalInputBusInterface.Type, string.Format(Constants.DigitalInputBusInterfaceNameFormatString, (i + 1)), suffix: suffix);
+                type.CreateBusInterface(DigitalInputBusInterface.Type, string.Format(Constants.DigitalInputBusInterfaceNameFormatString, (i + 1)), description: suffix);
             }
 
             return type;
@@ -125,12 +125,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
             // count of 2 yields indexes 0 and 1.
             for (uint i = 0; i < relayCount; ++i)
             {
-                relayAttrs.Add(new BoolAttributeDescriptor(string.Format(Constants.RelayAttributeNameFormatString, Constants.RelayAttributeNamePrefix, i), AttributeDescriptions.Empty));
+                relayAttrs.Add(new BoolAttributeDescriptor(string.Format(Constants.RelayAttributeNameFormatString, Constants.RelayAttributeNamePrefix, i), AttributeDescriptions.Empty, false));
             }
 
             // All relays share a single relay bus interface; they are attributes of it, not
             // separate interfaces.
-            type.CreateBusInterface(RelayBusInterface.Type, RelayBusInterface.Type.Name, attributeDescriptors: relayAttrs, suffix: Constants.RelayBusInterfaceSuffix);
+            type.CreateBusInterface(RelayBusInterface.Type, RelayBusInterface.Type.Name, attributes: relayAttrs, description: Constants.RelayBusInterfaceSuffix);
 
             return type;
         }
@@ -141,7 +141,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// </summary>
         private static ISystemDeviceType AddEBus(this ISystemDeviceType type)
         {
-            type.CreateBusInterface(EBusMasterBusInterface.Type, EBusMasterBusInterface.Type.Name, suffix: Constants.EBusBusInterfaceSuffix);
+            type.CreateBusInterface(EBusMasterBusInterface.Type, EBusMasterBusInterface.Type.Name, description: Constants.EBusBusInterfaceSuffix);
 
             return type;
         }

@@ -3,12 +3,11 @@ using Torverex.Devices.Configuration.Attributes;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
 {
 	using Torverex.Devices.Configuration;
-	using AttributedElementType = Torverex.Devices.Configuration.AttributedElementType;
 
 	/// <summary>
 	/// Holds the single Sympholight device type; identity is by reference.
 	/// </summary>
-	public static class SympholightENetControllerType
+	internal static class SympholightENetControllerType
 	{
 		public static string SympholightIdentifier;
 		public static readonly SystemDeviceType Sympholight;

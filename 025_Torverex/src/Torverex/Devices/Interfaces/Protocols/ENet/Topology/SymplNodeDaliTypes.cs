@@ -42,7 +42,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 AttributeBusPowerOnStartMode, AttributeBusPowerOffTimeout
             };
 
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, attrs, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, attrs, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
 
             // DALI lines are lettered rather than numbered.
@@ -52,7 +52,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 // from the loop index.
                 var id = (char)(Convert.ToUInt16('A') + i);
                 string suffix = string.Format(Constants.SymplDaliLineBusInterfaceSuffixFormatString, id);
-                bd.CreateBusInterface(DaliLineOutputBusInterface.Type, string.Format(Constants.SymplDaliLineBusInterfaceNameFormatString, id), suffix: suffix);
+                bd.CreateBusInterface(DaliLineOutputBusInterface.Type, string.Format(Constants.SymplDaliLineBusInterfaceNameFormatString, id), description: suffix);
             }
 
             return bd;

@@ -40,27 +40,27 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         public static readonly ISystemDeviceType AlDotXS_SP = CreateSymplBrisaBexlerType(Constants.AlDotXS_SP_ExpanderInterfaceName, Constants.AlDotXS_SP_ExpanderIdentifier, Constants.VendorUnknown, 1, hasPixelPort: true, rdmSupport: true, supportsHighOutput: false, supportsDump: false, supportsRedundancy: true);
         public static readonly ISystemDeviceType AlDot_MP = CreateSymplBrisaBexlerType(Constants.AlDot_MP_ExpanderInterfaceName, Constants.AlDot_MP_ExpanderIdentifier, Constants.VendorUnknown, 1, hasPixelPort: true, rdmSupport: true, supportsHighOutput: false, supportsDump: false, supportsRedundancy: true);
         public static readonly ISystemDeviceType AlDotXS_MP = CreateSymplBrisaBexlerType(Constants.AlDotXS_MP_ExpanderInterfaceName, Constants.AlDotXS_MP_ExpanderIdentifier, Constants.VendorUnknown, 1, hasPixelPort: true, rdmSupport: true, supportsHighOutput: false, supportsDump: false, supportsRedundancy: true);
-        public static readonly ISystemDeviceType SymplProDmx = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplProDmxInterfaceName, Constants.SymplProDmxIdentifier, Constants.VendorUnknown, 8, hasPixelPort: false, rdmSupport: true, hasOutputPoti: false, supportsHighOutput: true, supportsRedundancy: true);
-        public static readonly ISystemDeviceType SymplProEpix = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplProEpixInterfaceName, Constants.SymplProEpixIdentifier, Constants.VendorUnknown, 8, hasPixelPort: true, rdmSupport: true, hasOutputPoti: false, supportsHighOutput: true, supportsRedundancy: true);
-        public static readonly ISystemDeviceType SymplEssential = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplEssentialInterfaceName, Constants.SymplEssentialIdentifier, Constants.VendorUnknown, 8, hasPixelPort: false, rdmSupport: false, hasOutputPoti: false, supportsHighOutput: true, supportsRedundancy: true);
-        public static readonly ISystemDeviceType SymplEssential2 = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplEssential2InterfaceName, Constants.SymplEssential2Identifier, Constants.VendorUnknown, 8, hasPixelPort: true, rdmSupport: false, hasOutputPoti: false, supportsHighOutput: false, supportsRedundancy: true, startupImageSetIndex: Constants.SymplImageSetIndex_Essential2);
-        public static readonly ISystemDeviceType SymplPureSalesSample = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPureSalesSampleInterfaceName, Constants.SymplPureSalesSampleIdentifier, Constants.VendorUnknown, 8, hasPixelPort: false, rdmSupport: false, hasOutputPoti: false, supportsHighOutput: false, supportsRedundancy: false);
-        public static readonly ISystemDeviceType SymplPure = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPureInterfaceName, Constants.SymplPureIdentifier, Constants.VendorUnknown, 8, hasPixelPort: false, rdmSupport: false, hasOutputPoti: false, supportsHighOutput: false, supportsRedundancy: false);
+        public static readonly ISystemDeviceType SymplProDmx = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplProDmxInterfaceName, Constants.SymplProDmxIdentifier, Constants.VendorUnknown, 8, supportsEpix: false, supportsRdm: true, supportsCustomBaudrate: false, supportsOffline: true);
+        public static readonly ISystemDeviceType SymplProEpix = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplProEpixInterfaceName, Constants.SymplProEpixIdentifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: true, supportsCustomBaudrate: false, supportsOffline: true);
+        public static readonly ISystemDeviceType SymplEssential = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplEssentialInterfaceName, Constants.SymplEssentialIdentifier, Constants.VendorUnknown, 8, supportsEpix: false, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: true);
+        public static readonly ISystemDeviceType SymplEssential2 = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplEssential2InterfaceName, Constants.SymplEssential2Identifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: false);
+        public static readonly ISystemDeviceType SymplPureSalesSample = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPureSalesSampleInterfaceName, Constants.SymplPureSalesSampleIdentifier, Constants.VendorUnknown, 8, supportsEpix: false, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: false);
+        public static readonly ISystemDeviceType SymplPure = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPureInterfaceName, Constants.SymplPureIdentifier, Constants.VendorUnknown, 8, supportsEpix: false, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: false);
         /// <summary>
-        /// The mode dependency mask is passed through unchanged to the Pro factory.
+        /// The Pro factory of this version takes no mode dependency mask, so none is passed.
         /// </summary>
-        public static readonly ISystemDeviceType SymplBridge = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplBridgeInterfaceName, Constants.SymplBridgeIdentifier, Constants.VendorUnknown, 8, hasPixelPort: true, rdmSupport: false, hasOutputPoti: false, supportsHighOutput: false, supportsRedundancy: true, modeDependency: 0b10101011000010);
-        public static readonly ISystemDeviceType SymplFastDmx = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplFastDmxInterfaceName, Constants.SymplFastDmxIdentifier, Constants.VendorUnknown, 8, hasPixelPort: true, rdmSupport: false, hasOutputPoti: true, supportsHighOutput: true, supportsRedundancy: true, startupImageSetIndex: Constants.SymplImageSetIndex_Essential2);
+        public static readonly ISystemDeviceType SymplBridge = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplBridgeInterfaceName, Constants.SymplBridgeIdentifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: false);
+        public static readonly ISystemDeviceType SymplFastDmx = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplFastDmxInterfaceName, Constants.SymplFastDmxIdentifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: false, supportsCustomBaudrate: true, supportsOffline: true);
         /// <summary>
         /// The image-set index constant is passed here as the name suffix, so it replaces the
         /// pixel/plain default suffix in this model's DMX master names.
         /// </summary>
         public static readonly ISystemDeviceType SymplPixel = CreateSymplBrisaBexlerType(Constants.SymplPixelInterfaceName, Constants.SymplPixelIdentifier, Constants.VendorUnknown, 2, hasPixelPort: true, rdmSupport: false, supportsHighOutput: false, supportsDump: false, supportsRedundancy: false, suffix: Constants.SymplImageSetIndex_Essential2);
         /// <summary>
-        /// This model turns off incremental and bootloader-only firmware update, which the other
-        /// Pro-based types leave at their defaults.
+        /// The Pro factory of this version has no firmware update flags, so this model is built like
+        /// the other Pro-based types.
         /// </summary>
-        public static readonly ISystemDeviceType PixelDistributorPro8 = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPixelDistributorPro8Name, Constants.SymplPixelDistributorPro8Identifier, Constants.VendorUnknown, 8, hasPixelPort: false, rdmSupport: true, hasOutputPoti: false, supportsHighOutput: false, supportsRedundancy: false, supportsIncrementalFirmwareUpload: false, supportsBootloadeOnlyUpdate: false);
+        public static readonly ISystemDeviceType PixelDistributorPro8 = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplPixelDistributorPro8Name, Constants.SymplPixelDistributorPro8Identifier, Constants.VendorUnknown, 8, supportsEpix: false, supportsRdm: true, supportsCustomBaudrate: false, supportsOffline: false);
 
         /// <summary>
         /// The order here differs from the field order and does not matter, because the list is
@@ -101,9 +101,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// Note the parameter order: supportsHighOutput comes before rdmSupport, so callers use
         /// named arguments to avoid swapping them.
         /// </summary>
-        private static BaseDeviceDescriptor CreateSymplBrisaBexlerType(string name, string identifier, string manufacturer, uint dmxMasterCount, bool hasPixelPort, bool supportsHighOutput, bool rdmSupport, bool supportsDump, bool supportsRedundancy = true, string suffix = null)
+        private static SystemDeviceType CreateSymplBrisaBexlerType(string name, string identifier, string manufacturer, uint dmxMasterCount, bool hasPixelPort, bool supportsHighOutput, bool rdmSupport, bool supportsDump, bool supportsRedundancy = true, string suffix = null)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
 
             // One list is shared by all masters. The order in which attributes are appended
@@ -165,7 +165,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 // The suffix and the name are both built from suffixstr and a 1-based index, so
                 // master 1 of a pixel model uses the pixel suffix with 1.
                 string suffix_i = string.Format(Constants.SymplDmxMasterBusInterfaceSuffixFormatString, suffixstr, (i + 1));
-                bd.CreateBusInterface(DmxMasterBusInterface.Type, string.Format(Constants.SymplDmxMasterBusInterfaceNameFormatString, suffixstr, (i + 1)), attributeDescriptors: attrs, suffix: suffix_i);
+                bd.CreateBusInterface(DmxMasterBusInterface.Type, string.Format(Constants.SymplDmxMasterBusInterfaceNameFormatString, suffixstr, (i + 1)), attributes: attrs, description: suffix_i);
             }
 
             return bd;
@@ -175,9 +175,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// Every analog input gets the same four attributes: digital slot, low and high thresholds,
         /// and event delta.
         /// </summary>
-        private static BaseDeviceDescriptor CreateSymplInputControllerType(string name, string identifier, string manufacturer, uint analogInputCount)
+        private static SystemDeviceType CreateSymplInputControllerType(string name, string identifier, string manufacturer, uint analogInputCount)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
 
             var attrs = new List<AttributeDescriptorBase>()
@@ -192,7 +192,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
             for (uint i = 0; i < analogInputCount; ++i)
             {
                 string suffix = string.Format(Constants.AnalogInputBusInterfaceSuffixFormatString, (i + 1));
-                bd.CreateBusInterface(AnalogInputBusInterface.Type, string.Format(Constants.AnalogInputBusInterfaceNameFormatString, (i + 1)), attributeDescriptors: attrs, suffix: suffix);
+                bd.CreateBusInterface(AnalogInputBusInterface.Type, string.Format(Constants.AnalogInputBusInterfaceNameFormatString, (i + 1)), attributes: attrs, description: suffix);
             }
 
             return bd;
@@ -202,9 +202,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// This builds the same relay layout as AddRelays, except the attribute names are formatted
         /// inline here.
         /// </summary>
-        private static BaseDeviceDescriptor CreateSymplRelayControllerType(string name, string identifier, string manufacturer, uint relayCount)
+        private static SystemDeviceType CreateSymplRelayControllerType(string name, string identifier, string manufacturer, uint relayCount)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
 
             var attrs = new List<AttributeDescriptorBase>()
@@ -215,19 +215,19 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
             // 1 and 2.
             for (uint i = 0; i < relayCount; ++i)
             {
-                attrs.Add(new BoolAttributeDescriptor(string.Format("{0}{1}", Constants.RelayAttributeNamePrefix, i), AttributeDescriptions.Empty));
+                attrs.Add(new BoolAttributeDescriptor(string.Format("{0}{1}", Constants.RelayAttributeNamePrefix, i), AttributeDescriptions.Empty, false));
             }
 
-            bd.CreateBusInterface(RelayBusInterface.Type, RelayBusInterface.Type.Name, attributeDescriptors: attrs, suffix: Constants.RelayBusInterfaceSuffix);
+            bd.CreateBusInterface(RelayBusInterface.Type, RelayBusInterface.Type.Name, attributes: attrs, description: Constants.RelayBusInterfaceSuffix);
 
             return bd;
         }
 
-        private static BaseDeviceDescriptor CreateSymplEBusControllerType(string name, string identifier, string manufacturer)
+        private static SystemDeviceType CreateSymplEBusControllerType(string name, string identifier, string manufacturer)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
-            bd.CreateBusInterface(EBusMasterBusInterface.Type, EBusMasterBusInterface.Type.Name, suffix: Constants.EBusBusInterfaceSuffix);
+            bd.CreateBusInterface(EBusMasterBusInterface.Type, EBusMasterBusInterface.Type.Name, description: Constants.EBusBusInterfaceSuffix);
 
             return bd;
         }
@@ -235,9 +235,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         /// <summary>
         /// A serial node has a single RS-485 master and a single RS-232 port.
         /// </summary>
-        private static BaseDeviceDescriptor CreateSerialControllerType(string name, string identifier, string manufacturer)
+        private static SystemDeviceType CreateSerialControllerType(string name, string identifier, string manufacturer)
         {
-            var bd = new BaseDeviceDescriptor(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
+            var bd = new SystemDeviceType(manufacturer, null, name, null, identifier, false, null, AttributedElementType.SymplNameAttributeDescriptor, 0, null);
             bd.CreateBusInterface(SymplBusInterface.Type, Constants.SymplNodeBisBusInterfaceName);
 
             // Both ports share this one list of line settings: baud rate, data bits, parity and
@@ -250,8 +250,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 SerialBusInterfaceAttributes.AttributeStopbits,
             };
 
-            bd.CreateBusInterface(SerialRs485MasterBusInterface.Type, SerialRs485MasterBusInterface.Type.Name, attributeDescriptors: attrs, suffix: Constants.RS485InterfaceBusSuffix);
-            bd.CreateBusInterface(SerialRs232BusInterface.Type, SerialRs232BusInterface.Type.Name, attributeDescriptors: attrs, suffix: Constants.RS232InterfaceBusSuffix);
+            bd.CreateBusInterface(SerialRs485MasterBusInterface.Type, SerialRs485MasterBusInterface.Type.Name, attributes: attrs, description: Constants.RS485InterfaceBusSuffix);
+            bd.CreateBusInterface(SerialRs232BusInterface.Type, SerialRs232BusInterface.Type.Name, attributes: attrs, description: Constants.RS232InterfaceBusSuffix);
 
             return bd;
         }

@@ -2,6 +2,7 @@
 
 using System.Collections.Generic;
 using Torverex.Devices.Configuration.Attributes;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Description;
@@ -133,7 +134,7 @@ public static class SymplProNodeTypes
 
         if (supportsCustomBaudrate) deviceSettings.Add(AttributeDmxBaudrate);
 
-        var systemType = new DeviceTypeDescriptor(manufacturer, null, name, null, identifier, false, deviceSettings,
+        var systemType = new SystemDeviceType(manufacturer, null, name, null, identifier, false, deviceSettings,
             AttributedElementType.SymplNameAttributeDescriptor, oemCode);
 
         // The system bus interface is created before any port, so it is always the first interface

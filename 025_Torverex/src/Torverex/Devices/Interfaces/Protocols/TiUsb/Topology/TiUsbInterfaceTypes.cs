@@ -3,6 +3,7 @@ using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Interfaces.DigitalInput.Topology;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Relay.Topology;

@@ -20,6 +20,7 @@ namespace Torverex.Tests.Workflow
     /// Runs workflows the way the console joins them: a design-time model mirrored into the
     /// runtime model by the runtime updater, executed by the workflow scheduler.
     /// </summary>
+    [Collection("IoC")]
     public sealed class WorkflowEngineTests : IDisposable
     {
         private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();

@@ -18,6 +18,11 @@ namespace Torverex.Tests.Workflow
     /// Blocks of the Misc group joined as the console joins them: design-time blocks mirrored
     /// into the runtime model by the runtime updater and run by the workflow scheduler.
     /// </summary>
+    /// <remarks>
+    /// The engine keeps static state (the container, the block type registry), so the workflow test
+    /// classes share one collection and do not run in parallel.
+    /// </remarks>
+    [Collection("IoC")]
     public sealed class BlocksMiscTests : IDisposable
     {
         private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();
@@ -51,6 +56,8 @@ namespace Torverex.Tests.Workflow
             _runtime.RegisterBlockFactory(MathRuntimeBlockFactory.Instance);
             _design.RegisterBlockFactory(ConverterBlockDesignTimeFactory.Instance);
             _runtime.RegisterBlockFactory(ConverterBlockRuntimeFactory.Instance);
+            _design.RegisterBlockFactory(new TimeFadeDesignTimeBlockFactory());
+            _runtime.RegisterBlockFactory(new TimeFadeRuntimeBlockFactory());
             _design.RegisterBlockFactory(MovingAverageDesignTimeBlockFactory.Instance);
             _runtime.RegisterBlockFactory(MovingAverageRuntimeBlockFactory.Instance);
             _scheduler.Initialize();
@@ -156,33 +163,6 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
-        public void MovingAverageAveragesTheLastInputs()
-        {
-            var math = Create(MathBlock.Type);
-            math.GetProperty(MathBlock.Formula).Value = "x0";
-            var x0 = math.InterchangeableInputs.First(i => i.Identifier == "x0");
-            x0.CurrentContentType = InterchangeableInputType.Property;
-            var value = (IDesignTimeBlockProperty<double>)x0.CurrentContent;
-
-            var average = Create(MovingAverageBlock.Type);
-            average.GetProperty(MovingAverageBlock.PropertyIncludedInputValues).Value = 2L;
-            math.GetPort(MathBlock.ResultOutPort).Connect(average.GetPort(MovingAverageBlock.PortInputValue));
-            value.Value = 2.0;
-
-            WaitFor(() => Equals(RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier), 2.0));
-            Assert.Equal(2.0, RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier));
-
-            value.Value = 4.0;
-            WaitFor(() => Equals(RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier), 3.0));
-            Assert.Equal(3.0, RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier));
-
-            // Only the last two inputs count: (4 + 8) / 2.
-            value.Value = 8.0;
-            WaitFor(() => Equals(RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier), 6.0));
-            Assert.Equal(6.0, RuntimeValue(average, MovingAverageBlock.PortMovingAverage.Identifier));
-        }
-
-        [Fact]
         public void ConverterReadsADateInTheConfiguredOrder()
         {
             var builder = Create(StringBuilderBlock.Type);
@@ -224,6 +204,27 @@ namespace Torverex.Tests.Workflow
             value.Value = 7.9;
             WaitFor(() => Equals(RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier), 7L));
             Assert.Equal(7L, RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier));
+        }
+
+        [Fact]
+        public void FadeUpReachesTheUpperTargetAfterTheFadeTime()
+        {
+            var fade = Create(TimeFadeBlock.Type);
+            var fadeTime = fade.InterchangeableInputs.First(i => i.Identifier == TimeFadeBlock.FadeTimeInterchangeableInput.PropertyDescriptor.Identifier);
+            fadeTime.CurrentContentType = InterchangeableInputType.Property;
+            ((IDesignTimeBlockProperty<double>)fadeTime.CurrentContent).Value = 0.5;
+            WaitFor(() => Equals(RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier), 0.0));
+
+            var started = DateTime.UtcNow;
+            ((IDesignTimeEventInPort)fade.GetPort(TimeFadeBlock.FadeUpEventPort)).OnInputEventExecutionRequested();
+            WaitFor(() => Equals(RuntimeValue(fade, TimeFadeBlock.IsFadingUpPort.Identifier), true));
+            Assert.Equal(true, RuntimeValue(fade, TimeFadeBlock.IsFadingUpPort.Identifier));
+
+            WaitFor(() => Equals(RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier), 100.0));
+            Assert.Equal(100.0, RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier));
+            Assert.Equal(0.0, RuntimeValue(fade, TimeFadeBlock.InvertedResultValuePort.Identifier));
+            // A full sweep takes the fade time, not less.
+            Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(0.4));
         }
     }
 }

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Reflection;
+using Torverex.Contracts.Internal.Common;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
+using Torverex.Devices.Interfaces;
+using Torverex.Devices.Interfaces.Modbus;
+using Torverex.Devices.Interfaces.Modbus.Management;
+using Torverex.Devices.Interfaces.Modbus.Topology;
+using Xunit;
+
+namespace Torverex.Tests.Devices
+{
+  /// <summary>
+  /// A Modbus TCP device of the device model: ModbusTcpInterfaceRepository gives it its live
+  /// interface at the configured endpoint, and the factory that DevicesModule registers joins the
+  /// two into its functional interface.
+  /// </summary>
+  public class InterfacesModbusRepositoryTests
+  {
+    [Fact]
+    public void ModbusTcpDeviceGetsLiveInterfaceAtItsEndpointAndFunctionalInterface()
+    {
+      var model = new SystemModel();
+      model.RegisterEndpointDeviceType(ModbusInterfaceTypes.ModbusTcpType);
+      ISystemDevice device = model.Create(ModbusInterfaceTypes.ModbusTcpType, Guid.NewGuid());
+      IBusInterface tcp = device.FindSoleInterface(ModbusBusTcpInterface.Type);
+      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, IPAddress.Loopback);
+      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributePort, 1502);
+      var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+
+      using var repository = new ModbusTcpInterfaceRepository(model, manager, new FunctionalInterfaceProvider());
+      var added = (EventHandler<ValueEventArgs<ICollection<ISystemDevice>>>)recorder.Handlers["IDevicesManagerInternal.SystemDevicesAdded"];
+      added(manager, new ValueEventArgs<ICollection<ISystemDevice>>(new[] { device }));
+
+      object[] call = Assert.Single(recorder.AddedLiveDevices);
+      var live = Assert.IsType<LiveModbusTcpInterface>(call[0]);
+      Assert.Equal(new IPEndPoint(IPAddress.Loopback, 1502), live.Identifier);
+      Assert.Equal(LiveDeviceType.ModbusConnection, live.DeviceType);
+
+      IModbusTcpInterface functional = new ModbusTcpFunctionalInterfaceFactory().CreateFunctionalInterface(device, live);
+      Assert.Same(live, functional.LiveInterface);
+      Assert.Same(device, functional.Device);
+      ((IDisposable)functional).Dispose();
+    }
+  }
+}
