@@ -4,19 +4,27 @@ using System.Runtime.CompilerServices;
 namespace Torverex.Tests
 {
     /// <summary>
-    /// Creates the log4net repositories that several test classes share once, before any test runs, so that test
-    /// classes running in parallel do not race to create the same repository.
+    /// Creates the log4net repositories that the program's logging set-up would create and that the tested classes log
+    /// to. "Log" and "Notify" are created once before any test runs; other names through <see cref="Ensure"/>, which
+    /// test classes running in parallel may call at the same time.
     /// </summary>
     internal static class LogRepositories
     {
+        private static readonly object Sync = new object();
+
         [ModuleInitializer]
-        internal static void CreateShared()
+        internal static void CreateShared() => Ensure("Log", "Notify");
+
+        public static void Ensure(params string[] repositories)
         {
-            foreach (var repository in new[] { "Log", "Notify" })
+            lock (Sync)
             {
-                if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
+                foreach (var repository in repositories)
                 {
-                    log4net.LogManager.CreateRepository(repository);
+                    if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
+                    {
+                        log4net.LogManager.CreateRepository(repository);
+                    }
                 }
             }
         }

@@ -15,21 +15,10 @@ namespace Torverex.Tests.Content
         /// </summary>
         public const string MediaPropertyCollection = "Content media property types";
 
-        private static readonly object Sync = new object();
-
         public static void Prepare()
         {
             AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);
-            lock (Sync)
-            {
-                foreach (string repository in new[] { "VideoEditingSession", "TORVEREX.MediaLibrary.Util" })
-                {
-                    if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                    {
-                        log4net.LogManager.CreateRepository(repository);
-                    }
-                }
-            }
+            LogRepositories.Ensure("VideoEditingSession", "TORVEREX.MediaLibrary.Util");
         }
     }
 }

@@ -25,21 +25,6 @@ namespace Torverex.Tests.Core
 
         public HttpServerTests()
         {
-            // The "Log" repository is created by the core's log configuration at start.
-            lock (typeof(log4net.LogManager))
-            {
-                try
-                {
-                    if (!System.Linq.Enumerable.Any(log4net.LogManager.GetAllRepositories(), r => r.Name == "Log"))
-                    {
-                        log4net.LogManager.CreateRepository("Log");
-                    }
-                }
-                catch (log4net.Core.LogException)
-                {
-                }
-            }
-
             _root = Path.Combine(Path.GetTempPath(), "httptest_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(_root, "logs"));
             File.WriteAllText(Path.Combine(_root, "logs", "Sympholight.log"), "first log line");

@@ -9,18 +9,6 @@ namespace Torverex.Tests.Core
 {
     public class SingleInstanceControlTests
     {
-        public SingleInstanceControlTests()
-        {
-            // The "Log" repository is created by the core's log configuration at start.
-            lock (typeof(log4net.LogManager))
-            {
-                if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
-                {
-                    log4net.LogManager.CreateRepository("Log");
-                }
-            }
-        }
-
         [Fact]
         public void Second_Launch_Hands_Its_File_To_The_Running_Instance()
         {

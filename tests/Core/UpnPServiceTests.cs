@@ -45,20 +45,6 @@ namespace Torverex.Tests.Core
 
         public UpnPServiceTests()
         {
-            lock (typeof(log4net.LogManager))
-            {
-                try
-                {
-                    if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
-                    {
-                        log4net.LogManager.CreateRepository("Log");
-                    }
-                }
-                catch (log4net.Core.LogException)
-                {
-                }
-            }
-
             var content = new DesignTimeContent("Show");
             var effect = content.CreateObject(SolidIntensityEffect.Type1D);
             effect.SetPropertyValue(BaseContentClass.PropertyIdentifier, "Wash");

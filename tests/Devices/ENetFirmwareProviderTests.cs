@@ -14,16 +14,6 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void WithoutEmbeddedFirmwareNoUpdateIsOfferedAndNoImageIsFound()
     {
-      // The program's logging set-up creates the "Log" repository; other tests may create it
-      // at the same moment.
-      try
-      {
-        if (!System.Linq.Enumerable.Any(log4net.LogManager.GetAllRepositories(), r => r.Name == "Log"))
-          log4net.LogManager.CreateRepository("Log");
-      }
-      catch (log4net.Core.LogException)
-      {
-      }
       var installed = new VersionNo(1, 0, 0);
 
       Assert.Empty(ENetFirmwareProvider.FirmwareCollectionEntries);

@@ -51,16 +51,6 @@ namespace Torverex.Tests.Devices
     public void PortThatTheSystemDoesNotListStaysClosedEvenWhenItExists()
     {
       if (!OperatingSystem.IsLinux()) return;
-      // The program's logging set-up creates the "Log" repository; other tests may create it
-      // at the same moment.
-      try
-      {
-        if (!System.Linq.Enumerable.Any(log4net.LogManager.GetAllRepositories(), r => r.Name == "Log"))
-          log4net.LogManager.CreateRepository("Log");
-      }
-      catch (log4net.Core.LogException)
-      {
-      }
       using var pty = new PtyPair();
       Assert.True(File.Exists(pty.SlaveName));
       Assert.DoesNotContain(pty.SlaveName, System.IO.Ports.SerialPort.GetPortNames());

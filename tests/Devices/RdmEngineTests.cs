@@ -20,18 +20,6 @@ namespace Torverex.Tests.Devices
 
     static RdmEngineTests()
     {
-      // The program's logging set-up creates the "Log" repository that the RDM classes log to.
-      try
-      {
-        if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == "Log"))
-        {
-          log4net.LogManager.CreateRepository("Log");
-        }
-      }
-      catch (log4net.Core.LogException)
-      {
-        // Another test class created it at the same moment.
-      }
       Memory = new log4net.Appender.MemoryAppender();
       log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository("Log"), Memory);
       log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(RdmEngineTests).Assembly), Memory);

@@ -16,14 +16,7 @@ namespace Torverex.Tests.Render
         /// </summary>
         private static DmxUniverseMerger NewMerger()
         {
-            string repository = Torverex.OldRenderEngine.EngineStrings.Get(113);
-            lock (typeof(LogManager))
-            {
-                if (!LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                {
-                    LogManager.CreateRepository(repository);
-                }
-            }
+            LogRepositories.Ensure(Torverex.OldRenderEngine.EngineStrings.Get(113));
             return new DmxUniverseMerger(new SystemModel());
         }
 

@@ -21,18 +21,11 @@ namespace Torverex.Tests.Render
     internal static class RenderTestSupport
     {
         /// <summary>
-        /// Builds the container and creates the log4net repositories "Log" and "Notify" that the engine's threads and effects
-        /// log to (the host creates only "Logger").
+        /// Builds the container (the log4net repositories "Log" and "Notify" that the engine's threads and effects log to
+        /// are made by <see cref="LogRepositories"/>).
         /// </summary>
         public static void Bootstrap()
         {
-            foreach (var repository in new[] { "Log", "Notify" })
-            {
-                if (!LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                {
-                    LogManager.CreateRepository(repository);
-                }
-            }
             IoC.BootstrapApplication();
         }
     }

@@ -19,11 +19,6 @@ namespace Torverex.Tests.VideoInput
         [Fact]
         public void Start_PublishesEachSourceAsLiveDeviceWithDescriptor()
         {
-            if (log4net.LogManager.GetAllRepositories().All(r => r.Name != "Log"))
-            {
-                log4net.LogManager.CreateRepository("Log");
-            }
-
             var busTypeFactory = Fake<IBusInterfaceTypeFactory>.Of((m, a) => Fake<IBusInterfaceType>.Of());
             var captureBus = new VideoSourceCaptureDeviceBusInterface(busTypeFactory);
             var streamBus = new VideoSourceNetworkStreamBusInterface(busTypeFactory);

@@ -31,20 +31,8 @@ namespace Torverex.Tests.Workflow
         private readonly WorkflowRuntimeUpdater _updater;
         private readonly Guid _tab;
 
-        private static readonly object Sync = new object();
-
         public BlocksMiscTests()
         {
-            lock (Sync)
-            {
-                foreach (var repository in new[] { "Log", "Notify" })
-                {
-                    if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                    {
-                        log4net.LogManager.CreateRepository(repository);
-                    }
-                }
-            }
             _design = new DesignTimeWorkflowModel();
             _runtime = new RuntimeWorkflowModel(_scheduler, null);
             _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);

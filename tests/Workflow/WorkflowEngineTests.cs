@@ -29,21 +29,8 @@ namespace Torverex.Tests.Workflow
         private readonly WorkflowRuntimeUpdater _updater;
         private readonly Guid _tab;
 
-        private static readonly object Sync = new object();
-
         public WorkflowEngineTests()
         {
-            // The host creates the log4net repositories the workflow logs into.
-            lock (Sync)
-            {
-                foreach (var repository in new[] { "Log", "Notify" })
-                {
-                    if (!log4net.LogManager.GetAllRepositories().Any(r => r.Name == repository))
-                    {
-                        log4net.LogManager.CreateRepository(repository);
-                    }
-                }
-            }
             _design = new DesignTimeWorkflowModel();
             _runtime = new RuntimeWorkflowModel(_scheduler, null);
             _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);
