@@ -76,8 +76,8 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
         _rdmModelManager.RdmDeviceLost += HandleRdmDeviceLostEvent;
         _rdmModelManager.RdmManagerCleared += HandleRdmDevicesCleared;
 
-        _rdmRunTimeModel.NotifyRdmTopologyElementRemoved += HandleRdmTopologyElementRemovedEvent;
-        _rdmRunTimeModel.NotifyRdmAttributeChanged += HandleRdmAttributeChangedEvent;
+        _rdmRunTimeModel.TopologyElementChanged += HandleRdmTopologyElementRemovedEvent;
+        _rdmRunTimeModel.RdmAttributeChanged += HandleRdmAttributeChangedEvent;
     }
 
     /// <summary>
@@ -92,8 +92,8 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
         _rdmModelManager.RdmDeviceDiscoveryEvent -= HandleRdmDeviceDiscoveryEvent;
         _rdmModelManager.RdmDeviceLost -= HandleRdmDeviceLostEvent;
         _rdmModelManager.RdmManagerCleared -= HandleRdmDevicesCleared;
-        _rdmRunTimeModel.NotifyRdmTopologyElementRemoved -= HandleRdmTopologyElementRemovedEvent;
-        _rdmRunTimeModel.NotifyRdmAttributeChanged -= HandleRdmAttributeChangedEvent;
+        _rdmRunTimeModel.TopologyElementChanged -= HandleRdmTopologyElementRemovedEvent;
+        _rdmRunTimeModel.RdmAttributeChanged -= HandleRdmAttributeChangedEvent;
     }
 
     /// <summary>
@@ -105,8 +105,8 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
         object sender,
         RdmDeviceDiscoveryEventArgs e)
     {
-        // Only handle new-found root devices and subdevices
-        if(e.EventType != RdmDeviceDiscoveryEventType.Found) return;
+        // Only handle root devices and subdevices whose discovery has completed
+        if(e.EventType != RdmDeviceDiscoveryEventType.DiscoveryCompleted) return;
         // Only root devices and sub-devices map to fixtures; other topology elements such as
         // attributes are ignored.
         if(!e.Element.Id.IsRootDevice() && !e.Element.Id.IsSubDevice()) return;
@@ -148,11 +148,13 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
     /// 	Handles the event that signals a topology element was removed.
     /// </summary>
     /// <param name="sender">The sender of the event. i.e. an instance of <see cref="IRdmRunTimeModel"/></param>
-    /// <param name="e">The event args. In this case, the specific instance of <see cref="IRdmTopologyElement"/>.</param>
+    /// <param name="args">The event args; only removals of an <see cref="RdmTopologyElement"/> are handled.</param>
     private void HandleRdmTopologyElementRemovedEvent(
         object sender,
-        IRdmTopologyElement e)
+        RdmModelTopologyElementChangedEventArgs args)
     {
+        if(args.EventType != RdmModelEventType.Removed) return;
+        var e = args.ModelElement;
         // The filter mirrors the discovery handler so that only elements that could have been
         // added are removed.
         if(!e.Id.IsRootDevice() && !e.Id.IsSubDevice()) return;
@@ -166,8 +168,9 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
     /// </summary>
     private void HandleRdmAttributeChangedEvent(
         object sender,
-        IRdmAttribute e)
+        RdmModelAttributeChangedEventArgs args)
     {
+        var e = args.ModelElement;
         // Get what fixture this updated should target
         var fixtureIdentifier = e.Id.TopologyElementId.ToFixtureIdentifier();
         if(fixtureIdentifier == null) return;
@@ -343,7 +346,7 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
             sensorDefinitions[i].Unit = SensorUnitHelper.GetUnitText(unit, prefix, out scaleFactor);
             sensorDefinitions[i].Identifier = $"Sensor_{i}";
             sensorDefinitions[i].Description = ((RdmAttribute<string>)sensor.GetAttribute("Description")).Value;
-            sensorDefinitions[i].SensorType = ((RdmAttribute<Devices.Rdm.Enum.RdmSensorType>)sensor.GetAttribute("Type")).Value;
+            sensorDefinitions[i].SensorType = (SensorType)((RdmAttribute<Devices.Rdm.Enum.RdmSensorType>)sensor.GetAttribute("Type")).Value;
 
             // The extreme short values mean "not given" and become null; other limits are scaled,
             // for example a raw value of 250 with a scale factor of 0.1 gives 25.0.
@@ -401,7 +404,7 @@ public class RdmDeviceRepositoryModelObserver : IDisposable
         var deviceInfo = new DeviceInfoData
         {
             DeviceModelId = ((RdmAttribute<ushort>)deviceInfoElement.GetAttribute("DeviceModelID")).Value,
-            ProductCategory = ((RdmAttribute<Devices.Rdm.Enum.RdmProductCategory>)deviceInfoElement.GetAttribute("ProductCategory")).Value,
+            ProductCategory = (ProductCategory)((RdmAttribute<Devices.Rdm.Enum.RdmProductCategory>)deviceInfoElement.GetAttribute("ProductCategory")).Value,
             ProtocolVersion = new Model.Devices.Rdm.Version(protocolVersionAttribute.Value.Major, protocolVersionAttribute.Value.Minor),
             SoftwareVersionId = ((RdmAttribute<uint>)deviceInfoElement.GetAttribute("SoftwareVersionID")).Value,
             SubDeviceCount = ((RdmAttribute<ushort>)deviceInfoElement.GetAttribute("Sub-DeviceCount")).Value,

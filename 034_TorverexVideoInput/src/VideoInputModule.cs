@@ -62,6 +62,12 @@ namespace Torverex.VideoInput
                    .As<IVideoSourceCaptureDeviceBusInterface>()
                    .SingleInstance();
 
+            // The devices manager takes every device handler of the container; this one joins the
+            // live capture devices to the capture devices of the show.
+            builder.RegisterType<VideoSourceCaptureDeviceInterfaceHandler>()
+                   .As<Torverex.Devices.DeviceManagement.IDeviceHandler>()
+                   .SingleInstance();
+
             // Both generators register as IVideoFrameGenerator. A single resolve returns the last
             // registration, and resolving a collection returns both.
             builder.RegisterType<TestCardGeneratorDevice>()

@@ -7,6 +7,7 @@ using Torverex.Content.ActionPad.Controls.Data;
 using Torverex.Content.ActionPad.Controls.ViewModel;
 using Torverex.Content.MediaLibrary;
 using Torverex.Content.Model;
+using Torverex.Scripting.Compatibility;
 using Xunit;
 
 namespace Torverex.Tests.Content
@@ -91,6 +92,57 @@ namespace Torverex.Tests.Content
             slider.SetPropertyValue(ApSlider.PropertyMaxValue, 80.0);
             Assert.Equal(80.0, JsonHelper.Deserialize<ApSliderData>(viewModel.Json).MaxValue);
             Directory.Delete(media.LibraryRootPath, true);
+        }
+
+        [Fact]
+        public void TabLabelAndColorPickerOfTheShowAreWrittenToJsonAndFollowTheirProperties()
+        {
+            ContentTestSetup.Prepare();
+            var media = new MediaManager(Path.Combine(Path.GetTempPath(), "torverex-ap-" + Guid.NewGuid().ToString("N")));
+            MediaImagePropertyType.Instance.MediaManager = media;
+            try
+            {
+                var content = new DesignTimeContent("Show");
+                var control = new NoPropertyControl();
+                var tab = content.CreateObject(ApTab.Type);
+                tab.SetPropertyValue(ApBasic.PropertyId, "tab-1");
+                tab.SetPropertyValue(ApTab.PropertyText, "Stage");
+                var label = content.CreateObject(ApLabel.Type);
+                label.SetPropertyValue(ApBasic.PropertyParentId, "tab-1");
+                var picker = content.CreateObject(ApColorPicker.Type);
+
+                var tabModel = new ApTabViewModelFactory(control, media).CreateInstance(tab);
+                var labelModel = new ApLabelViewModelFactory(control, media).CreateInstance(label);
+                var pickerModel = new ApColorPickerViewModelFactory(control, media).CreateInstance(picker);
+                tabModel.Initialize();
+                labelModel.Initialize();
+                pickerModel.Initialize();
+
+                var tabData = JsonHelper.Deserialize<ApTabData>(tabModel.Json);
+                Assert.Equal("tab-1", tabData.ID);
+                Assert.Equal("Stage", tabData.Text);
+                Assert.Equal("tab-1", JsonHelper.Deserialize<ApLabelData>(labelModel.Json).ParentID);
+
+                var updates = new List<string>();
+                labelModel.ApScriptContentUpdatedViewModel += (s, e) => updates.Add(e.Json);
+                label.SetPropertyValue(ApLabel.PropertyText, "Dimmer");
+                Assert.Equal("Dimmer", JsonHelper.Deserialize<ApLabelData>(Assert.Single(updates)).Text);
+
+                var red = new ProPhotoColor(1f, 0f, 0f, 1f);
+                picker.SetPropertyValue(ApBasicColorPicker.PropertyColor, red);
+                Assert.Equal(red, JsonHelper.Deserialize<ApColorPickerData>(pickerModel.Json).Default.Color);
+
+                // What the web UI sends back lands in the show's objects.
+                var edited = JsonHelper.Deserialize<ApColorPickerData>(pickerModel.Json);
+                edited.HsvColor = "120,1,1";
+                pickerModel.Initialize(JsonHelper.Serialize(edited));
+                Assert.Equal("120,1,1", picker.GetPropertyValue(ApBasicColorPicker.PropertyHsv));
+                Assert.Equal(red, picker.GetPropertyValue(ApBasicColorPicker.PropertyColor));
+            }
+            finally
+            {
+                Directory.Delete(media.LibraryRootPath, true);
+            }
         }
 
         [Fact]

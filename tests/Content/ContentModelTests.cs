@@ -5,6 +5,7 @@ using Torverex.Content.Model;
 using Torverex.Content.Model.ColorEffects.Effects;
 using Torverex.Content.Model.IntensityEffects.Effects;
 using Torverex.Content.Model.RgbwEffects.Effects;
+using Torverex.Content.Model.Scenes;
 using Torverex.Scripting.Compatibility;
 using Xunit;
 
@@ -149,6 +150,33 @@ namespace Torverex.Tests.Content
             runtimeSequence.SetPropertyValue(Sequence.PropertyOpacity, 50f);
             Assert.Equal(changesAfterInitialize + 1, ((GenericRuntimeObject)runtimeSequence).ChangeCount);
             Assert.Equal(100.0f, sequence.GetPropertyValue(Sequence.PropertyOpacity));
+        }
+
+        [Fact]
+        public void ColorSceneEffectTakesItsSceneValuesAndPositionsToRuntime()
+        {
+            var content = new DesignTimeContent("Show");
+            var scene = content.CreateObject(ContentSceneTypes.ColorType);
+            var values = (CollectionPropertyDescriptor<ProPhotoColor>)ContentSceneTypes.ColorClass.GetPropertyDescriptionByIdentifier("Torverex.ContentScene.Values");
+            var red = new ProPhotoColor(1f, 0f, 0f, 1f);
+            var blue = new ProPhotoColor(0f, 0f, 1f, 1f);
+            Assert.Empty(scene.GetPropertyValue(values).Elements);
+            Assert.Null(scene.GetPropertyValue(ContentScene.PropertyFunctionPositions));
+            scene.SetPropertyValue(values, new CollectionPropertyValue<ProPhotoColor>(new[] { red, blue }));
+            scene.SetPropertyValue(ContentScene.PropertyFunctionPositions, new CollectionPropertyValue<Vector3D>(new[] { new Vector3D(1, 2, 0), new Vector3D(3, 2, 0) }));
+
+            var effect = content.CreateObject(SceneEffectTypes.ColorType);
+            var sceneRef = (ObjectRefPropertyDescriptor)SceneEffectTypes.ColorClass.GetPropertyDescriptionByIdentifier(SceneEffect.PropertyNameScene);
+            effect.SetPropertyValue(sceneRef, scene);
+            Assert.True(effect.Type.ContentClass.IsKindOf(SceneEffect.Class));
+            Assert.Equal(1, scene.InternalReferenceCount);
+
+            var runtime = RuntimeFor(ContentSceneTypes.ColorType, SceneEffectTypes.ColorType);
+            var runtimeScene = runtime.EnforceInstance(effect).GetPropertyValue(sceneRef);
+            Assert.Equal(scene.ID, runtimeScene.ID);
+            Assert.Equal(new[] { red, blue }, runtimeScene.GetPropertyValue(values).Elements);
+            Assert.Equal(3.0, runtimeScene.GetPropertyValue(ContentScene.PropertyFunctionPositions).Elements[1].X);
+            Assert.Throws<ArgumentException>(() => SceneEffect.CreateType("x", "x", ContentScene.Class));
         }
 
         [Fact]

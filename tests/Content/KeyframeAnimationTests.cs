@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
+using Torverex.OldRenderEngine.Effects.Engine.Animation;
 using Xunit;
 
 namespace Torverex.Tests.Content
@@ -65,6 +66,42 @@ namespace Torverex.Tests.Content
 
             stored = new StoredProperty { Keys = new List<string> { "soon" }, Values = new List<string> { "1" } };
             Assert.False(keyFrames.LoadPersistentValue(stored, out _));
+        }
+
+        [Fact]
+        public void RuntimeAnimationsInterpolateLinearlyBetweenKeyframesAndStepAnimationsHold()
+        {
+            var content = new DesignTimeContent("Show");
+            var linear = content.CreateObject(KeyFrameAnimationTypes.DoubleLinearAnimation);
+            KeyFrames(linear).SetValue(new CollectionPropertyValue<KeyValuePair<long, double>>(new[]
+            {
+                new KeyValuePair<long, double>(20000000L, 1.0),
+                new KeyValuePair<long, double>(0L, 0.0),
+                new KeyValuePair<long, double>(40000000L, 0.0),
+            }));
+            var step = content.CreateObject(KeyFrameAnimationTypes.IntStepAnimation);
+            KeyFrames(step).SetValue(new CollectionPropertyValue<KeyValuePair<long, int>>(new[]
+            {
+                new KeyValuePair<long, int>(0L, 10),
+                new KeyValuePair<long, int>(10000000L, 20),
+            }));
+
+            // The factories as the core registers them (CoreLifetimeManager.RegisterAnimation).
+            var runtime = new RuntimeContent();
+            runtime.Register(LinearDoubleAnimationFactory.Instance);
+            runtime.Register(new GenericStepAnimationFactory<int>(KeyFrameAnimationTypes.IntStepAnimation));
+            var linearRuntime = (AnimationDescImpl)runtime.EnforceInstance(linear);
+            var stepRuntime = (AnimationDescImpl)runtime.EnforceInstance(step);
+
+            Assert.Equal(0.5, (double)linearRuntime.Animate(10000000L, null), 9);
+            Assert.Equal(0.75, (double)linearRuntime.Animate(25000000L, null), 9);
+            Assert.Equal(1.0, (double)linearRuntime.Animate(20000000L, null), 9);
+            Assert.Equal(0.0, (double)linearRuntime.Animate(-5L, null), 9);
+            Assert.Equal(0.0, (double)linearRuntime.Animate(90000000L, null), 9);
+
+            Assert.Equal(10, stepRuntime.Animate(9999999L, 0));
+            Assert.Equal(20, stepRuntime.Animate(10000000L, 0));
+            Assert.Equal(20, stepRuntime.Animate(50000000L, 0));
         }
     }
 }

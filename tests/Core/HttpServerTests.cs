@@ -99,6 +99,66 @@ namespace Torverex.Tests.Core
             Assert.Equal(HttpStatusCode.NotImplemented, _client.Send(Get("nothing/here")).StatusCode);
         }
 
+        private sealed class Engine : Torverex.Contracts.Internal.Engine.IEngineCoreInternal
+        {
+            public event EventHandler Started { add { } remove { } }
+            public event EventHandler Failed { add { } remove { } }
+            public event EventHandler RecurringErrorOccurred { add { } remove { } }
+            public Torverex.Contracts.Internal.Engine.EngineState State => Torverex.Contracts.Internal.Engine.EngineState.Halted;
+            public long UpdateInterval { get; set; }
+            public byte MaximumEngineFps => 60;
+            public byte DefaultEngineFps => 30;
+            public float Fps => 0;
+            public long StartTime => 0;
+            public long Position => 0;
+            public bool UnloadShowOnError => false;
+        }
+
+        [Fact]
+        public void WebUi_Main_Settings_Are_Applied_And_Saved_Where_The_Builder_Loads_Them()
+        {
+            var pathHelper = new PathHelper(_root, _root, _root);
+            string settingsFile = pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, "CoreSettings.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
+            var engine = new Engine();
+            var webUi = new AdministrativeWebUi(null);
+            var settingsMenu = new MenuEntry("Settings", "settings", false);
+            settingsMenu.RegisterModule(new MainSettingsModule(_configuration, pathHelper, engine, null, null));
+            webUi.RegisterMenu(settingsMenu);
+            _server.AddHandler(webUi);
+            _server.Start();
+
+            var page = _client.Send(Get("webui/settings"));
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+            Assert.Contains("name=\"autoSaveInterval\"", page.Content.ReadAsStringAsync().Result);
+
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "settingsId", "mainSettings" },
+                { "deviceName", "Stage core" },
+                { "engineFps", "25" },
+                { "autoRestoreShow", "on" },
+                { "autoSaveInterval", "3" },
+                { "maximumLogFileAge", "30" }
+            });
+            string answerText = _client.PostAsync("webui/settings", form).Result.Content.ReadAsStringAsync().Result;
+            Assert.True(answerText.Contains("The settings have been applied."), answerText);
+            Assert.Equal(40000, engine.UpdateInterval);
+
+            SympholightConfiguration loaded;
+            using (var stream = File.OpenRead(settingsFile))
+            {
+                loaded = SympholightConfiguration.FromXml(stream);
+            }
+            Assert.Equal("Stage core", loaded.Name);
+            Assert.Equal(3, loaded.AutoSaveInterval);
+            Assert.True(loaded.IsAutoRestoreProjectEnabled);
+
+            var bad = new FormUrlEncodedContent(new Dictionary<string, string> { { "settingsId", "mainSettings" }, { "engineFps", "0" }, { "autoSaveInterval", "3" }, { "maximumLogFileAge", "30" } });
+            Assert.Contains("out of range", _client.PostAsync("webui/settings", bad).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal("Stage core", _configuration.Name);
+        }
+
         [Fact]
         public void WebUi_Server_Settings_Change_Is_Applied_And_Saved()
         {

@@ -135,6 +135,25 @@ namespace Torverex.Tests.Dali
         }
 
         [Fact]
+        public void RgbColourReachesTheDt8RgbLamp()
+        {
+            using var line = new SimulatedDaliLine(TaskManageType.ScanDevices);
+            line.Simulator.AddBallast(6, 0x123456);
+            line.Simulator.SetBallastDt8Properties(6, (byte)DaliSimulatorBallastDevice.CteColorType.Rgb);
+            line.Start();
+            Assert.True(SimulatedDaliLine.WaitUntil(() => line.Engine.CurrentTaskItem?.Id == TaskItem.ItemId.Monitoring));
+
+            // Hue 0, full saturation: red (SET TEMPORARY RGB DIMLEVEL, then ACTIVATE).
+            line.Engine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(DaliProtocolType.DaliStandard, DaliAddressType.Single, 6,
+                DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorHsl, DaliGeneric.AhslToUInt(0, 0, 255, 255)));
+
+            // The engine reads the lamp's red, green and blue levels back.
+            var ballast = line.Engine.Devices.GetDeviceFromList(DaliProtocolType.DaliStandard, 6);
+            Assert.True(SimulatedDaliLine.WaitUntil(() => ballast.RgbwLevels[0] == 254, 10000));
+            Assert.Equal(new byte[] { 254, 0, 0 }, ballast.RgbwLevels.Take(3).ToArray());
+        }
+
+        [Fact]
         public void InputDevicesRaiseTheirInputSignals()
         {
             using var line = new SimulatedDaliLine(TaskManageType.ScanDevices, DaliLineInputType.SyrovioInput);

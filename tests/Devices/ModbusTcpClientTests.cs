@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using A;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace Torverex.Tests.Devices
   /// <summary>
   /// 025's Modbus TCP client (A.QTA, ModbusTcpClient) against a Modbus TCP server on loopback.
   /// </summary>
-  public class ModbusTcpClientTests : IDisposable
+  public class ModbusTcpClientTests : IAsyncLifetime, IDisposable
   {
     /// <summary>A read holding registers request as the client sends it (no request class of its own in 025).</summary>
     private sealed class ReadHoldingRegisters : DQA
@@ -28,8 +29,14 @@ namespace Torverex.Tests.Devices
     public ModbusTcpClientTests()
     {
       _client.ResponseReceived += (s, e) => _responses.Add(e);
-      Assert.True(_client.Connect(new IPEndPoint(IPAddress.Loopback, _server.Port)));
     }
+
+    public async Task InitializeAsync()
+    {
+      Assert.True(await _client.ConnectAsync(new IPEndPoint(IPAddress.Loopback, _server.Port)));
+    }
+
+    public Task DisposeAsync() => Task.CompletedTask;
 
     public void Dispose()
     {

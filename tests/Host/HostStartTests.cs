@@ -66,12 +66,19 @@ namespace Torverex.Tests.Host
             public Exception Exception => _exception;
 
             /// <summary>
-            /// Ctrl+C
+            /// Ctrl+C (SIGINT). A test process started in the background by a script inherits SIGINT as ignored, and .NET then leaves it
+            /// ignored, so the host would never see it: there the console host's other stop signal, SIGTERM, is sent instead.
             /// </summary>
             public bool StopWithCtrlC()
             {
-                Process.Start("kill", $"-INT {Environment.ProcessId}")!.WaitForExit();
+                Process.Start("kill", $"-{(IsSigIntIgnored() ? "TERM" : "INT")} {Environment.ProcessId}")!.WaitForExit();
                 return _thread.Join(TimeSpan.FromSeconds(30));
+            }
+
+            private static bool IsSigIntIgnored()
+            {
+                var ignored = File.ReadLines("/proc/self/status").FirstOrDefault(l => l.StartsWith("SigIgn:"));
+                return ignored != null && (Convert.ToUInt64(ignored.Substring(7).Trim(), 16) & 0x2) != 0;
             }
 
             public void Dispose()

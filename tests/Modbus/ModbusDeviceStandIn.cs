@@ -38,12 +38,13 @@ namespace Torverex.Tests.Modbus
       byte[] answer = (Answer ?? AnswerFromMemory)(request);
       if (answer != null)
       {
-        // The bus answers a little later, on another thread.
-        Task.Run(() =>
+        // The bus answers a little later, on another thread (not a pool thread, which a busy
+        // machine may hand out late).
+        new Thread(() =>
         {
           Thread.Sleep(5);
           _device.ReceiveDataFrameFromDevice(answer);
-        });
+        }) { IsBackground = true }.Start();
       }
     }
 

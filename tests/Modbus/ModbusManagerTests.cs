@@ -73,10 +73,13 @@ namespace Torverex.Tests.Modbus
       standIn.Registers[0x43] = 0xDEAD;
       standIn.Registers[0x44] = 0x0000;
       standIn.Registers[0x45] = 0x4148; // 12.5f
+      // The read state turns Ok just before the value is set, so the change events are awaited.
+      var changed = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+      device.ModbusValueChanged += (s, e) => changed[e.ModbusValueObject.Identifier] = true;
 
       Start(device);
 
-      Assert.True(SpinWait.SpinUntil(() => device.ModbusValues.Values.All(v => v.ReadResponse == ModbusValueResponseState.Ok), 8000));
+      Assert.True(SpinWait.SpinUntil(() => changed.Count == 5, 8000));
       Assert.True((bool)Read(device, "Relay"));
       Assert.Equal((short)-123, (short)Read(device, "Offset"));
       Assert.Equal((ushort)0xBEEF, (ushort)Read(device, "Count"));
@@ -165,7 +168,7 @@ namespace Torverex.Tests.Modbus
 
     private ISerialModbusDevice CreateDevice(out ModbusDeviceStandIn standIn, params IValueConfig[] values)
     {
-      IDeviceConfig config = _manager.Factory.CreateDeviceConfig(Guid.NewGuid(), "Test device " + Guid.NewGuid(), 250);
+      IDeviceConfig config = _manager.Factory.CreateDeviceConfig(Guid.NewGuid(), "Test device " + Guid.NewGuid(), 1000);
       foreach (IValueConfig value in values)
       {
         Assert.True(config.ValueConfigs.AddValueConfig(value));

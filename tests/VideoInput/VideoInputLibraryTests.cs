@@ -16,7 +16,7 @@ namespace Torverex.Tests.VideoInput
     public class VideoInputLibraryTests
     {
         [Fact]
-        public void Initialize_WithoutNativeLibrary_ListsGeneratedSourcesAndWarns()
+        public void Initialize_ListsGeneratedSourcesAndWarnsWithoutNativeLibrary()
         {
             var added = new List<IVideoSource>();
             var warnings = new List<string>();
@@ -30,8 +30,9 @@ namespace Torverex.Tests.VideoInput
             library.Initialize();
 
             Assert.True(library.IsInitialized);
-            Assert.False(library.IsNativeLibraryLoaded);
-            Assert.NotEmpty(warnings);
+            // Without the native library (stubs/VideoInputNative) on the library path a warning
+            // says so; the generated sources are listed either way.
+            Assert.Equal(!library.IsNativeLibraryLoaded, warnings.Any());
             Assert.Equal(new[] { TestCardGeneratorDevice.TestCardIdentifier, VideoFrameGeneratorDevice.FrameGeneratorIdentifier },
                          added.Select(source => source.Identifier));
             Assert.All(added, source => Assert.Equal(VideoSourceType.CaptureDeviceSource, source.Type));

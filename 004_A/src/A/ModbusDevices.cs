@@ -22,6 +22,11 @@ namespace A
 
 		private readonly SerialBusGroups serialBusGroups;
 
+		/// <summary>
+		/// The connections of the TCP devices, by device id; each also polls its device.
+		/// </summary>
+		private readonly Dictionary<Guid, ModbusTcpConnection> tcpConnections;
+
 		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 		private readonly IReadOnlyList<IModbusDevice> readOnlyDevices;
 
@@ -33,6 +38,7 @@ namespace A
 			devicesById = new Dictionary<Guid, ModbusDeviceBase>();
 			devices = new List<IModbusDevice>();
 			serialBusGroups = new SerialBusGroups();
+			tcpConnections = new Dictionary<Guid, ModbusTcpConnection>();
 			readOnlyDevices = devices.AsReadOnly();
 		}
 
@@ -55,6 +61,11 @@ namespace A
 				// Bus groups are disposed before the lists are cleared, which stops their polling
 				// threads first.
 				serialBusGroups.Dispose();
+				foreach (ModbusTcpConnection connection in tcpConnections.Values)
+				{
+					connection.Dispose();
+				}
+				tcpConnections.Clear();
 				devices.Clear();
 				devicesById.Clear();
 			}
@@ -103,11 +114,15 @@ namespace A
 					devicesById.Add(device.Id, id);
 					devices.Add(device);
 
-					// A device joins a bus group only when it is a serial bus device; TCP devices
-					// are not polled here.
+					// A serial bus device joins the group of its bus; a TCP device gets a
+					// connection of its own, which polls it.
 					if (id is SerialBusModbusDevice sid)
 					{
 						serialBusGroups.AddDevice(sid);
+					}
+					else if (id is ModbusTcpDevice tid)
+					{
+						tcpConnections.Add(tid.Id, new ModbusTcpConnection(tid));
 					}
 
 					ModbusDeviceAdded?.Invoke(this, new ModbusDeviceEventArgs(device));
@@ -131,6 +146,10 @@ namespace A
 					if (device is SerialBusModbusDevice sed)
 					{
 						serialBusGroups.RemoveDevice(sed.Id, sed.SerialBusId);
+					}
+					else if (tcpConnections.Remove(device.Id, out ModbusTcpConnection connection))
+					{
+						connection.Dispose();
 					}
 
 					device.Dispose();

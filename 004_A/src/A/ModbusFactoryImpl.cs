@@ -95,6 +95,14 @@ namespace A
             return this.mgr.CreateSerialModbusDevice(id, deviceConfigId, name, busId, serialBusId);
         }
 
+        /// <summary>
+        /// Returns null when deviceConfigId matches no configuration.
+        /// </summary>
+        public ITcpModbusDevice CreateTcpModbusDevice(Guid id, Guid deviceConfigId, string name, System.Net.IPAddress ipAddress, uint portNo)
+        {
+            return this.mgr.CreateTcpModbusDevice(id, deviceConfigId, name, ipAddress, portNo);
+        }
+
         #endregion IModbusFactory Members
     }
 }

@@ -73,6 +73,18 @@ namespace A
             return serialModbusDevice;
         }
 
+        /// <summary>
+        /// Returns null when no configuration exists for deviceConfigId. The device is reached at
+        /// ipAddress and portNo once it is added to ModbusDevices.
+        /// </summary>
+        internal Torverex.Modbus.Devices.ITcpModbusDevice CreateTcpModbusDevice(Guid id, Guid deviceConfigId, string name, System.Net.IPAddress ipAddress, uint portNo)
+        {
+            var deviceConfig = this.DeviceConfigs.GetDeviceConfigById(deviceConfigId);
+            if (deviceConfig == null) return null;
+
+            return new ModbusTcpDevice(id, deviceConfig, ipAddress, portNo) { Name = name };
+        }
+
         internal Torverex.Modbus.Devices.IModbusDevice CreateModbusDevice(Guid id, Guid deviceConfigId, Torverex.Modbus.ModbusProtocolType protocolType, string name)
         {
             var deviceConfig = this.DeviceConfigs.GetDeviceConfigById(deviceConfigId);

@@ -7,8 +7,8 @@ namespace A
 	using System.Net;
 	
 	/// <summary>
-	/// Device reached over TCP. Requests leave as the plain PDU, without bus address and CRC;
-	/// HandleIncomingData is never used.
+	/// Device reached over TCP. Requests leave as the plain PDU, without bus address and CRC, and
+	/// answers come back as the plain PDU (ModbusTcpConnection adds and removes the MBAP header).
 	/// </summary>
 	internal sealed class ModbusTcpDevice : ModbusDeviceBase, Torverex.Modbus.Devices.ITcpModbusDevice
 	{
@@ -61,12 +61,12 @@ namespace A
 		}
 
 		/// <summary>
-		/// Processes the raw response.
-		/// TCP devices do not use this.
+		/// Processes the response PDU.
 		/// </summary>
 		/// <param name="resp">The resp.</param>
 		protected override void HandleIncomingData(Byte[] resp)
 		{
+			HandleResponse(resp);
 		}
 	}
 }

@@ -5,8 +5,8 @@ namespace A
 	using System.Threading;
 
 	/// <summary>
-	/// Serves one serial bus. A single thread polls its member devices one at a time, so only one
-	/// query is outstanding on the bus.
+	/// Serves one serial bus, or the connection of one Modbus TCP device. A single thread polls its
+	/// member devices one at a time, so only one query is outstanding on the bus.
 	/// </summary>
 	internal sealed class SerialBusGroup : IDisposable
 	{
@@ -16,12 +16,12 @@ namespace A
 		/// Used as a reference to the serial bus device which is active, and also waiting for 
 		/// a response from a query sent into the serial bus.
 		/// </summary>
-		private SerialBusModbusDevice activeDevice;
+		private ModbusDeviceBase activeDevice;
 
 		/// <summary>
 		/// The serial bus devices which are members of this group, by their ids.
 		/// </summary>
-		private readonly Dictionary<Guid, SerialBusModbusDevice> devices;
+		private readonly Dictionary<Guid, ModbusDeviceBase> devices;
 
 		/// <summary>
 		/// The identifier of the serial bus served by this group.
@@ -47,7 +47,7 @@ namespace A
 
 		public SerialBusGroup(Guid busId)
 		{
-			devices = new Dictionary<Guid, SerialBusModbusDevice>();
+			devices = new Dictionary<Guid, ModbusDeviceBase>();
 
 			BusId = busId;
 			activeDevice = null;
@@ -82,7 +82,7 @@ namespace A
 			}
 		}
 
-		public void AddDevice(SerialBusModbusDevice device)
+		public void AddDevice(ModbusDeviceBase device)
 		{
 			if (device == null)
 			{
@@ -98,11 +98,11 @@ namespace A
 
 				// Value updates on any member wake the polling thread early.
 				device.WorkAvailable += OnDeviceValueUpdated;
-				device.SerialBusGroup = this;
+				if (device is SerialBusModbusDevice serialDevice) serialDevice.SerialBusGroup = this;
 			}
 		}
 
-		public void RemoveDevice(SerialBusModbusDevice device)
+		public void RemoveDevice(ModbusDeviceBase device)
 		{
 			if (device == null)
 			{
@@ -113,15 +113,15 @@ namespace A
 			{
 				device.WorkAvailable -= OnDeviceValueUpdated;
 				devices.Remove(device.Id);
-				device.SerialBusGroup = null;
+				if (device is SerialBusModbusDevice serialDevice) serialDevice.SerialBusGroup = null;
 			}
 		}
 
-		public SerialBusModbusDevice GetDevice(Guid devId)
+		public ModbusDeviceBase GetDevice(Guid devId)
 		{
 			lock (syncRoot)
 			{
-				return devices.TryGetValue(devId, out SerialBusModbusDevice dredD) ? dredD : null;
+				return devices.TryGetValue(devId, out ModbusDeviceBase dredD) ? dredD : null;
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace A
 			{
 				lock (syncRoot)
 				{
-					foreach (KeyValuePair<Guid, SerialBusModbusDevice> kvp in devices)
+					foreach (KeyValuePair<Guid, ModbusDeviceBase> kvp in devices)
 					{
 						kvp.Value.ReUpdateAllValues(true, false);
 					}
@@ -235,7 +235,7 @@ namespace A
 			// Once the loop ends, each member is given a final call on the polling thread.
 			lock (syncRoot)
 			{
-				foreach (KeyValuePair<Guid, SerialBusModbusDevice> kvp in devices)
+				foreach (KeyValuePair<Guid, ModbusDeviceBase> kvp in devices)
 				{
 					kvp.Value.ClearCommands();
 				}
@@ -270,14 +270,14 @@ namespace A
 		/// (TryGetNextCommandTime). Only if none qualifies does it try again with due reads (TryGetNextValueTime). Inactive devices and devices that
 		/// cannot process values are skipped.
 		/// </summary>
-		private SerialBusModbusDevice SelectNextDevice()
+		private ModbusDeviceBase SelectNextDevice()
 		{
 			Int64 best = Int64.MaxValue;
-			SerialBusModbusDevice result = null;
+			ModbusDeviceBase result = null;
 
 			lock (syncRoot)
 			{
-				foreach (SerialBusModbusDevice kv in devices.Values)
+				foreach (ModbusDeviceBase kv in devices.Values)
 				{
 					if (!kv.IsActive || !kv.CanDoValueProcessing())
 					{
@@ -302,7 +302,7 @@ namespace A
 
 			lock (syncRoot)
 			{
-				foreach (SerialBusModbusDevice kv in devices.Values)
+				foreach (ModbusDeviceBase kv in devices.Values)
 				{
 					if (!kv.IsActive || !kv.CanDoValueProcessing())
 					{

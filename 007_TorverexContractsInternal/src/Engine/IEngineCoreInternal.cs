@@ -12,6 +12,16 @@ namespace Torverex.Contracts.Internal.Engine
 		/// </summary>
 		event EventHandler Started;
 
+		/// <summary>
+		/// Raised when the engine failed.
+		/// </summary>
+		event EventHandler Failed;
+
+		/// <summary>
+		/// Raised when the same error keeps occurring while the engine runs.
+		/// </summary>
+		event EventHandler RecurringErrorOccurred;
+
 		EngineState State { get; }
 
 		/// <summary>

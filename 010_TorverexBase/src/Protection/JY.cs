@@ -17,6 +17,11 @@ namespace Torverex.Base
             this.licenseState = licenseState;
         }
 
+        /// <summary>
+        /// Never raised: the capabilities follow the licence level, which has no surface to lose.
+        /// </summary>
+        public event System.EventHandler<Torverex.Contracts.Internal.EventArgs.ValueChangedEventArgs<DirectXCapabilities>> DirectXSurfaceLost { add { } remove { } }
+
         public DirectXCapabilities AvailableCaps
         {
             get { return (DirectXCapabilities)(int)this.licenseState.LicenseLevel; }

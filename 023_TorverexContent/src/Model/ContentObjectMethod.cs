@@ -5,16 +5,6 @@ using System.Collections.ObjectModel;
 
 namespace Torverex.Content.Model {
 	/// <summary>
-	/// Specifies passing method agument
-	/// </summary>
-	public enum ContentObjectMethodArgumentDirection {
-		/// <summary>
-		/// Specifies that argument is passed into the method
-		/// </summary>
-		In
-	}
-
-	/// <summary>
 	/// Specifies single method argument
 	/// </summary>
 	public class ContentObjectMethodArgument {

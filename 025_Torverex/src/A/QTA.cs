@@ -174,14 +174,17 @@ namespace A
                         if ((commandQueue.TryDequeue(out var command)) && (command.IsValidCommand))
                         {
                             var bytes = command.H();
-                            // A request is recorded as pending only after some bytes were sent, so
-                            // an unsent request never times out.
-                            var sent = await socket.SendTaskAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+                            // A request is recorded as pending before it is sent, so a reply that
+                            // arrives before the send completes still finds it; a request of which
+                            // no byte was sent is dropped again and never times out.
                             // TryAdd ignores a duplicate transaction identifier, so a second
                             // request with the same number gets no timeout or reply.
-                            if (sent > 0)
-                                pendingRequests.TryAdd(command.TransactionIdentifier,
-                                    new PendingRequest(command, new WTA(OnRequestTimeout), 1500));
+                            var pending = new PendingRequest(command, new WTA(OnRequestTimeout), 1500);
+                            if (!pendingRequests.TryAdd(command.TransactionIdentifier, pending))
+                                pending.Dispose();
+                            var sent = await socket.SendTaskAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+                            if ((sent <= 0) && pendingRequests.TryRemove(new System.Collections.Generic.KeyValuePair<UInt16, PendingRequest>(command.TransactionIdentifier, pending)))
+                                pending.Dispose();
                         }
                         command = null;
                     }

@@ -1,7 +1,6 @@
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Structs;
-using Torverex.Devices.Rdm.Structs.CommandClass;
 
 namespace A
 {

@@ -6,7 +6,7 @@ using Torverex.Fundamentals.DependencyInjection;
 namespace Torverex.Fundamentals.Timing;
 
 /// <summary>
-/// A periodic timer on a dedicated thread that sleeps until shortly before each tick and spins for the rest.
+/// A periodic timer on a dedicated thread that sleeps in millisecond steps until each tick.
 /// </summary>
 [SingletonService(true, typeof(IHighResolutionTimer))]
 internal sealed class HighResolutionTimer : IHighResolutionTimer, IDisposable {
@@ -55,11 +55,9 @@ internal sealed class HighResolutionTimer : IHighResolutionTimer, IDisposable {
         while (_isRunning) {
             long remaining = nextTick - stopwatch.ElapsedTicks;
 
+            // sleeping in steps of a millisecond, not spinning, leaves the cores to the rest of the program
             if (remaining > 0) {
-                if (remaining * 1000 / Stopwatch.Frequency > 1)
-                    Thread.Sleep(1);
-                else
-                    Thread.SpinWait(20);
+                Thread.Sleep(1);
                 continue;
             }
 

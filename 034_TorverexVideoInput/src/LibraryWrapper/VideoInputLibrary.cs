@@ -16,7 +16,7 @@ namespace Torverex.VideoInput.LibraryWrapper
 {
     /// <summary>
     /// Owns the capture library and the list of video sources it reports. Initialize loads the
-    /// library and fills <see cref="VideoSources"/>; Dispose empties the list (a Reset) and shuts
+    /// library and fills <see cref="VideoSources"/>; Dispose empties the list (a Reset), disposes the sources and shuts
     /// the library down.
     /// </summary>
     internal sealed class VideoInputLibrary : IDisposable
@@ -141,8 +141,17 @@ namespace Torverex.VideoInput.LibraryWrapper
                 _disposed = true;
             }
 
-            // Clearing raises a Reset; whoever tracks the sources disposes them on it.
+            // Clearing raises a Reset; whoever tracks the sources disposes them on it. The library
+            // disposes them too (disposing twice does nothing), since its owner may have stopped
+            // listening before it disposes the library.
+            var sources = new IVideoSource[_videoSources.Count];
+            _videoSources.CopyTo(sources, 0);
             _videoSources.Clear();
+
+            foreach (var source in sources)
+            {
+                source.Dispose();
+            }
 
             if (_nativeLibraryLoaded)
             {

@@ -17,6 +17,13 @@ namespace Torverex.VideoInput.LibraryWrapper
 
         private readonly object _lockObject = new object();
 
+        /// <summary>
+        /// Guards the frame buffer. GetFrame raises the buffer events under this lock only, never
+        /// under <see cref="_lockObject"/>, so a handler that blocks while a user of the source
+        /// calls Play, Pause or Stop cannot deadlock with it.
+        /// </summary>
+        private readonly object _frameLock = new object();
+
         private Timer _frameTimer;
         private byte* _frameBuffer;
         private int _frameBufferLength;
@@ -169,7 +176,7 @@ namespace Torverex.VideoInput.LibraryWrapper
             EventHandler changed;
             EventHandler received;
 
-            lock (_lockObject)
+            lock (_frameLock)
             {
                 if (!Enabled)
                 {
@@ -244,7 +251,10 @@ namespace Torverex.VideoInput.LibraryWrapper
                 _disposed = true;
                 StopTimer();
                 PlaybackState = VideoSourcePlaybackState.Stopped;
+            }
 
+            lock (_frameLock)
+            {
                 if (_frameBuffer != null)
                 {
                     NativeMemory.Free(_frameBuffer);

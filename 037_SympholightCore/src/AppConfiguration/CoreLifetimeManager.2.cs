@@ -139,7 +139,7 @@ namespace SympholightCore.AppConfiguration {
             
             // The content reader and the 2To3 content updater take the runtime content's
             // registered types, so the engine must already be constructed at this point.
-            ShowFileManager.RegisterModelReader(new SympholightCore.ContentModel.PersistentModelReader(_modelLifetimeManager.DesignTimeContent, Engine.RuntimeContent.RegisteredTypes));
+            ShowFileManager.RegisterModelReader(new SympholightCore.ContentModel.PersistentModelReader(_modelLifetimeManager.DesignTimeContent, ((EngineCore)Engine).RuntimeContent.RegisteredTypes));
 
             ShowFileManager.RegisterModelReader(new PersistentSceneModelReader(_modelLifetimeManager.SceneModel, _modelLifetimeManager.LayoutModel, _modelLifetimeManager.DesignTimeContent));
             ShowFileManager.RegisterModelReader(new SympholightCore.Rdm.Model.DesignTimeModel.PersistentRdmModelReader(_modelLifetimeManager.RdmDesignTimeModel));
@@ -190,7 +190,7 @@ namespace SympholightCore.AppConfiguration {
             ShowFileManager.RegisterModelUpdater(new PersistentWorkflowModelUpdater11To12());
             ShowFileManager.RegisterModelUpdater(new PersistentWorkflowModelUpdater12To13());
 
-            ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater2To3(_modelLifetimeManager.LayoutModel, Engine.RuntimeContent.RegisteredTypes));
+            ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater2To3(_modelLifetimeManager.LayoutModel, ((EngineCore)Engine).RuntimeContent.RegisteredTypes));
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater3To4());
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater4To5(MediaManager));
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater5To6());
@@ -227,7 +227,7 @@ namespace SympholightCore.AppConfiguration {
             MediaVideoSourceProperty.Type.SystemModel = _modelLifetimeManager.SystemModel;
 
             //Object Observers
-            ContentModelObserver = new ContentModelObserver(_modelLifetimeManager.DesignTimeContent, Engine, DateTimeProvider, !_hardwareBase.HasFlag(SympholightHardwareBase.LightingControlEngine));
+            ContentModelObserver = new ContentModelObserver(_modelLifetimeManager.DesignTimeContent, (EngineCore)Engine, DateTimeProvider, !_hardwareBase.HasFlag(SympholightHardwareBase.LightingControlEngine));
             ShowFileManager.RegisterModelObserver(ContentModelObserver);
 
             SympholightDaliManager = new ExternalDaliManager(_modelLifetimeManager.SystemModel, _modelLifetimeManager.LayoutModel, DaliInterfaceRepository, DevicesManager, ChannelGroupsManager,
@@ -254,7 +254,7 @@ namespace SympholightCore.AppConfiguration {
             
             InitializeActionPad();
 
-            InitializeAutomation(Engine.RuntimeContent);
+            InitializeAutomation(((EngineCore)Engine).RuntimeContent);
 
             // Both the database and the render engine are attempted even if the first fails. A
             // null distributed lighting system is treated the same as a failed start and only logs

@@ -176,9 +176,9 @@ namespace SympholightCore.Backup
         public static string BuildBackupFolderPath(IPathHelper pathHelper, bool isCorePlatform)
         {
             if (isCorePlatform)
-                return pathHelper.GetPath(RootPathKind.MediaRoot, VersionedPath.Yes, new []{"CurrentShow"});
+                return pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, new []{"CurrentShow"});
             else
-                return pathHelper.GetPath(RootPathKind.MediaRoot, VersionedPath.Yes, new[]{"Backup"});
+                return pathHelper.GetPath(Torverex.Contracts.Internal.RootPathKind.LocalData, Torverex.Contracts.Internal.VersionedPath.Included, new[]{"Backup"});
         }
 
         public bool ReuploadShow()

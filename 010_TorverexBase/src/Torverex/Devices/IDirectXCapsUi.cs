@@ -9,5 +9,10 @@ namespace Torverex.Devices
     public interface IDirectXCapsUi
     {
         DirectXCapabilities AvailableCaps { get; }
+
+        /// <summary>
+        /// Raised when the rendering surface is lost and the available capabilities change.
+        /// </summary>
+        event System.EventHandler<Torverex.Contracts.Internal.EventArgs.ValueChangedEventArgs<DirectXCapabilities>> DirectXSurfaceLost;
     }
 }

@@ -18,6 +18,14 @@ namespace Torverex.Dali
         /// <summary>Value of ENABLE DEVICE TYPE when no device type is enabled.</summary>
         private const byte NoEnabledDeviceType = 0xFF;
 
+        /// <summary>MASK: a DT8 temporary value that was not set, which ACTIVATE leaves alone.</summary>
+        private const byte Mask = 0xFF;
+
+        /// <summary>DT8 colour types of the temporary values (colour status bits of IEC 62386-209).</summary>
+        private const byte NoColourType = 0x00;
+        private const byte ColourTypeTc = 0x20;
+        private const byte ColourTypeRgbwaf = 0x80;
+
         #endregion
 
         #region Fields
@@ -65,7 +73,8 @@ namespace Torverex.Dali
         public bool IsIdentifying { get; private set; }
 
         private ushort _temporaryMirek;
-        private readonly byte[] _temporaryRgbw = { 0xFF, 0xFF, 0xFF, 0xFF };
+        private readonly byte[] _temporaryRgbw = { Mask, Mask, Mask, Mask };
+        private byte _temporaryColourType = NoColourType;
 
         #endregion
 
@@ -474,20 +483,40 @@ namespace Torverex.Dali
             {
                 switch (opcode)
                 {
-                    case 226: // ACTIVATE
-                        ColourTemperatureMirek = _temporaryMirek;
-                        Array.Copy(_temporaryRgbw, RgbwLevels, RgbwLevels.Length);
+                    case 226: // ACTIVATE: the colour type set last takes its temporary values; MASK keeps a value
+                        if (_temporaryColourType == ColourTypeTc)
+                        {
+                            ColourTemperatureMirek = _temporaryMirek;
+                        }
+                        else if (_temporaryColourType == ColourTypeRgbwaf)
+                        {
+                            for (int i = 0; i < RgbwLevels.Length; i++)
+                            {
+                                if (_temporaryRgbw[i] != Mask) RgbwLevels[i] = _temporaryRgbw[i];
+                            }
+                        }
+
+                        // The temporary values are used up.
+                        for (int i = 0; i < _temporaryRgbw.Length; i++) _temporaryRgbw[i] = Mask;
+                        _temporaryColourType = NoColourType;
                         return false;
                     case 231: // SET TEMPORARY COLOUR TEMPERATURE Tc (DTR1:DTR0)
                         _temporaryMirek = (ushort)Math.Min(Math.Max((_dtr1 << 8) | _dtr0, ColourTemperatureCoolestMirek), ColourTemperatureWarmestMirek);
+                        _temporaryColourType = ColourTypeTc;
                         return false;
                     case 235: // SET TEMPORARY RGB DIMLEVEL (DTR0, DTR1, DTR2)
+                        if (!SupportsRgb()) return false;
+
                         _temporaryRgbw[0] = _dtr0;
                         _temporaryRgbw[1] = _dtr1;
                         _temporaryRgbw[2] = _dtr2;
+                        _temporaryColourType = ColourTypeRgbwaf;
                         return false;
                     case 236: // SET TEMPORARY WAF DIMLEVEL (DTR0)
+                        if (!SupportsRgb()) return false;
+
                         _temporaryRgbw[3] = _dtr0;
+                        _temporaryColourType = ColourTypeRgbwaf;
                         return false;
                     case 242: // STORE COLOUR TEMPERATURE Tc LIMIT (DTR2 selects the limit)
                         ushort mirek = (ushort)((_dtr1 << 8) | _dtr0);
@@ -495,6 +524,12 @@ namespace Torverex.Dali
                         if (_dtr2 == 1 || _dtr2 == 3) ColourTemperatureWarmestMirek = mirek;
                         return false;
                     case 250: // QUERY COLOUR VALUE (DTR0 selects; MSB answered, LSB to DTR0)
+                        if (_dtr0 >= 9 && _dtr0 <= 12) // red, green, blue, white dimlevel: 8 bits, answered as they are
+                        {
+                            answer = SupportsRgb() ? RgbwLevels[_dtr0 - 9] : Mask;
+                            return true;
+                        }
+
                         if (_dtr0 != 2) return false;
 
                         answer = (byte)(ColourTemperatureMirek >> 8);
@@ -545,6 +580,16 @@ namespace Torverex.Dali
         protected virtual byte GetColourTypeFeatures()
         {
             return 0x02;
+        }
+
+        /// <summary>
+        /// True when the DT8 device has RGB(WAF) channels. The engine reads the channel count from
+        /// bits 2-4 of the colour type features (as DaliRealBallastExtensionDt8 does), and the line
+        /// simulator gives an RGB lamp 0x0C there.
+        /// </summary>
+        private bool SupportsRgb()
+        {
+            return ((GetColourTypeFeatures() >> 2) & 0x07) > 0;
         }
 
         #endregion

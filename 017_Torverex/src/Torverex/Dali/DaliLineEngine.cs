@@ -1287,7 +1287,7 @@ namespace Torverex.Dali
 
                         transaction.AddCommand(new EnableDeviceTypeCommand(8));
                         transaction.AddCommand(new ActivateCommand(command.AddressType, command.Address));
-                        transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.Color);
+                        transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ColorRgb);
                         break;
                     }
                 }

@@ -21,6 +21,11 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
     /// </summary>
     private const int PortAddressCount = 0x8000;
 
+    /// <summary>
+    /// An Art-Net universe has one port, whose data starts at the beginning of the array.
+    /// </summary>
+    private static readonly int[] UniverseDataOffsets = { 0 };
+
     private readonly bool[] _dmxInAllowed = new bool[PortAddressCount];
     private readonly DmxFunctionRepository? _dmxFunctionRepository;
     private readonly IDmxInReceiver _dmxInReceiver;
@@ -28,6 +33,8 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
     private readonly List<ArtNetPort> _ports = new List<ArtNetPort>();
     private readonly IDisposable? _optionsReloadToken;
     private IReadOnlyDictionary<ushort, IReadOnlyList<uint>> _devicesIPsPerUniverse = new Dictionary<ushort, IReadOnlyList<uint>>();
+    private Guid[] _sympholightUniverses = Array.Empty<Guid>();
+    private HashSet<string>? _creditedUniverses;
 
     /// <summary>
     /// Universes are created by the instances that configure them, so remote requests may create
@@ -139,12 +146,69 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
         _dmxInReceiver.HandleReceivedFrame(universe, HighResolutionCounter.Microseconds, 0, length, artDmx->Data);
     }
 
+    /// <summary>
+    /// Takes one rendered frame from the DMX processor of the core (its <c>SetDmxValuesRemoteInvocable</c>): every universe schedules the data
+    /// of its Sympholight universe for <paramref name="outputTime"/>. The Sympholight universe of each data array comes with the first frame
+    /// after a change of the mapping and is null while it stays the same.
+    /// </summary>
+    /// <param name="universeIds">The Sympholight universe of each entry of <paramref name="dmxData"/>, or null for the last one sent.</param>
+    /// <param name="dmxData">The DMX data per Sympholight universe.</param>
+    /// <param name="outputTime">The time in microseconds (the pool's counter) the frame is to be output.</param>
+    /// <param name="frameId">The id of the frame.</param>
+    [RemoteInvocable("SetDmxValues")]
+    internal void SetDmxValues(Guid[]? universeIds, byte[][] dmxData, long outputTime, uint frameId)
+    {
+        if (universeIds != null)
+        {
+            _sympholightUniverses = universeIds;
+        }
+        var sympholightUniverses = _sympholightUniverses;
+
+        foreach (var universe in Objects)
+        {
+            var index = Array.IndexOf(sympholightUniverses, universe.SympholightUniverse);
+            if (index < 0 || dmxData == null || index >= dmxData.Length || dmxData[index] == null)
+            {
+                continue;
+            }
+
+            // The universe reads up to a full DMX frame from the data.
+            var values = dmxData[index];
+            if (values.Length < ArtDmx.MaxDataLength)
+            {
+                Array.Resize(ref values, ArtDmx.MaxDataLength);
+            }
+            fixed (byte* data = values)
+            {
+                universe.ScheduleNextFrame(data, UniverseDataOffsets, null!, outputTime, frameId);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Takes the universes that the credit manager of the core gave a DMX credit (its <c>SetUniverseMappingRemoteInvocable</c>); only they
+    /// output frames.
+    /// </summary>
+    [RemoteInvocable("SetUniverseMapping")]
+    internal void SetUniverseMapping(List<string> identifiers)
+    {
+        _creditedUniverses = new HashSet<string>(identifiers ?? new List<string>());
+        foreach (var universe in Objects)
+        {
+            universe.HasCredit = _creditedUniverses.Contains(universe.Identifier);
+        }
+    }
+
     ///<inheritdoc/>
     protected override ArtNetUniverseImplementation Construct(string type, string identifier) => new ArtNetUniverseImplementation(this, _dmxFunctionRepository, type, identifier);
 
     ///<inheritdoc/>
     protected override void OnObjectCreated(ArtNetUniverseImplementation newObject)
     {
+        if (_creditedUniverses != null)
+        {
+            newObject.HasCredit = _creditedUniverses.Contains(newObject.Identifier);
+        }
         AllowDmxIn(newObject.UniverseId, newObject.IsInput);
         ResolveUniverseIpAndPort(newObject);
     }

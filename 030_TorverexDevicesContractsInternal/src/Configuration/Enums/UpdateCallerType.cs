@@ -34,5 +34,10 @@ namespace Torverex.Devices.Contracts.Internal.Configuration.Enums
         /// The show topology is loaded again in the neutral state (ChannelSpecsManagerSystemModelObserver).
         /// </summary>
         ReloadShowTopologyInNeutralState,
+
+        /// <summary>
+        /// The advanced show is started (RdmShowTopologyObserver).
+        /// </summary>
+        StartAdvancedShow,
     }
 }

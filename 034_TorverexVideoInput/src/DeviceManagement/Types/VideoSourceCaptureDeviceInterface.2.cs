@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 using VideoInput.Extensions;
 
 /// <summary>
-/// Functional interface for a capture device; the live interface must be an
+/// Functional interface for a capture device; the live interface's remote device must be an
 /// IRemoteVideoSourceCaptureDevice or the constructor's cast throws.
 /// </summary>
 internal class VideoSourceCaptureDeviceInterface : VideoSourceInterface, IVideoSourceCaptureDeviceInterface
@@ -22,7 +22,7 @@ internal class VideoSourceCaptureDeviceInterface : VideoSourceInterface, IVideoS
         : base(systemDevice, liveInterface)
     {
         _videoSourceCaptureDeviceBusInterface = videoSourceCaptureDeviceBusInterface;
-        _remoteDevice = (IRemoteVideoSourceCaptureDevice) LiveInterface;
+        _remoteDevice = (IRemoteVideoSourceCaptureDevice) base._remoteDevice;
     }
 
     public ReadOnlyCollection<IVideoCaptureFormat> SupportedCaptureFormats => _remoteDevice.SupportedCaptureFormats;

@@ -21,7 +21,9 @@ namespace Torverex.VideoInput.DeviceManagement.Types
 		{
 			_device = systemDevice;
 			_liveDevice = liveInterface;
-			_logger = LogManager.GetLogger(GetType().Namespace, GetType().Name);
+			// The logger is named after the class in the default repository; no repository is named
+			// after the namespace.
+			_logger = LogManager.GetLogger(GetType().Namespace + "." + GetType().Name);
 			// Throws when the live device is not a video source or has no remote device.
 			_remoteDevice = (liveInterface as ILiveVideoSourceInterface)?.RemoteVideoSourceDevice;
 			if (_remoteDevice == null)

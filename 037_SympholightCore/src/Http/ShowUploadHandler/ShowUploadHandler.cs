@@ -252,7 +252,7 @@ namespace SympholightCore.Http.ShowUploadHandler
 							var mediaItems = MediaManager.GetMediaItems(_currentMediaLibraryXml);
 							var missingItems = new StringBuilder();
 
-							for (int i = 0; i < mediaItems.Length; i++)
+							for (int i = 0; i < mediaItems.Count; i++)
 							{
 								if (_mediaManager.FindById(mediaItems[i].Id) == null)
 								{
@@ -348,7 +348,7 @@ namespace SympholightCore.Http.ShowUploadHandler
 						if (string.IsNullOrEmpty(fileName))
 							fileName = "unknown";
 
-						showTargetFolderPath = pathHelper.GetPath(RootPathKind.LocalApplicationData, VersionedPath.Machine, "CurrentShow");
+						showTargetFolderPath = pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CurrentShow");
 						showFileName = fileName;
 					}
 					else

@@ -609,9 +609,9 @@ namespace SympholightCore.Scripting.Management
 						!GetPropertyTypeName(propertyDescriptor.Type).Equals(typeof(IMediaLibraryVideoItemInternal).FullName) &&
 						!GetPropertyTypeName(propertyDescriptor.Type).Equals(typeof(IVideoSourceDescriptor).FullName))
 					{
-						// A setter is emitted only when every WriteAll flag is present; partial
+						// A setter is emitted only when every RuntimeReadWrite flag is present; partial
 						// write access still gives a read-only property.
-						if ((propertyDescriptor.Access & RuntimeContentObjectPropertyAccess.WriteAll) != RuntimeContentObjectPropertyAccess.WriteAll)
+						if ((propertyDescriptor.Access & ContentObjectPropertyAccess.RuntimeReadWrite) != ContentObjectPropertyAccess.RuntimeReadWrite)
 							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(propertyDescriptor.Identifier) + "{get;}\n";
 						else
 							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(propertyDescriptor.Identifier) + "{get; set;}\n";
@@ -768,7 +768,7 @@ namespace SympholightCore.Scripting.Management
 			if (property.Type is ObjectRefCollectionPropertyType)
 			{
 				//Collections require their own get/set code
-				sb.Append(IndentString(indent) + "public " + propertyTypeName + " " + property.Identifier + "\n");
+				sb.Append(IndentString(indent) + "public " + propertyTypeName + " " + MakeFirstCharUpperCase(property.Identifier) + "\n");
 				sb.Append(IndentString(indent) + "{\n");
 				sb.Append(CreateContentClassPropertyGetCode(property, propertyTypeName, indent + 1));
 				sb.Append(CreateContentClassPropertySetCode(property, propertyTypeName, indent + 1));
@@ -782,10 +782,10 @@ namespace SympholightCore.Scripting.Management
 					return String.Empty;
 				if (GetPropertyTypeName(property.Type).Equals(typeof(IVideoSourceDescriptor).FullName))
 					return String.Empty;
-				if ((property.Access & RuntimeContentObjectPropertyAccess.WriteAll) != RuntimeContentObjectPropertyAccess.WriteAll)
-					sb.Append(IndentString(indent) + string.Format("public {0} {1} {{ get {{return ({0})_property{1}.Value;}} }}\n", propertyTypeName, property.Identifier));
+				if ((property.Access & ContentObjectPropertyAccess.RuntimeReadWrite) != ContentObjectPropertyAccess.RuntimeReadWrite)
+					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} }}\n", propertyTypeName, property.Identifier, MakeFirstCharUpperCase(property.Identifier)));
 				else
-					sb.Append(IndentString(indent) + string.Format("public {0} {1} {{ get {{return ({0})_property{1}.Value;}} set{{ _property{1}.Value=({0})value;}} }}\n", propertyTypeName, property.Identifier));
+					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} set{{ _property{1}.SetValue(value);}} }}\n", propertyTypeName, property.Identifier, MakeFirstCharUpperCase(property.Identifier)));
 			}
 
 			return sb.ToString();
@@ -846,7 +846,7 @@ namespace SympholightCore.Scripting.Management
 		private static string CreateContentClassPropertySetCode(ContentObjectPropertyDescriptor property, string propertyType, int indent)
 		{
 			// Read-only collections get no setter, so the property has only a getter.
-			if (propertyType is null || (property.Access & RuntimeContentObjectPropertyAccess.WriteAll) != RuntimeContentObjectPropertyAccess.WriteAll)
+			if (propertyType is null || (property.Access & ContentObjectPropertyAccess.RuntimeReadWrite) != ContentObjectPropertyAccess.RuntimeReadWrite)
 				return string.Empty;
 
 			if (!(property.Type is ObjectRefCollectionPropertyType))

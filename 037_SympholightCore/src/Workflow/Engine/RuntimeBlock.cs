@@ -412,6 +412,20 @@ namespace SympholightCore.Workflow.Engine
         /// <value>The initialized.</value>
         internal bool Initialized { get; private set; }
 
+        /// <summary>
+        /// Gets a value indicating whether events wait in the queue of this block.
+        /// </summary>
+        internal bool HasIncomingEvents
+        {
+            get
+            {
+                lock (_blockUpdateLock)
+                {
+                    return _incomingEventsList.Count > 0;
+                }
+            }
+        }
+
         #endregion Public properties
 
         #region IRuntimeBlock implementation
@@ -1423,9 +1437,10 @@ namespace SympholightCore.Workflow.Engine
         /// <returns>True if the connection was established, false otherwise.</returns>
         internal bool ConnectPorts(string portIdentifier, RuntimeBlock targetBlock, string targetPortIdentifier)
         {
+            WorkflowConnection<RuntimePort> targetHookConnection = null;
+            var result = false;
             lock (_blockUpdateLock)
             {
-                var result = false;
 
                 //reset block scheduled flag
                 _blockScheduled = false;
@@ -1442,11 +1457,7 @@ namespace SympholightCore.Workflow.Engine
                         try
                         {
                             OnPortConnected(connection);
-                            // The target block's hook runs under the target's own lock, taken
-                            // while this block's lock is held. Two blocks connecting to each other
-                            // at the same time from different threads would take the two locks in
-                            // opposite orders.
-                            targetBlock.ExecuteAtomicaly(() => targetBlock.OnPortConnected(connection));
+                            targetHookConnection = connection;
                         }
                         catch (Exception)
                         {
@@ -1475,9 +1486,24 @@ namespace SympholightCore.Workflow.Engine
 
                     result = connection != null;
                 }
-
-                return result;
             }
+
+            // The target block's hook runs under the target's own lock once this block's lock is
+            // released: a value running from the target's out port into this block takes the two
+            // locks the other way round (target, then this).
+            if (targetHookConnection != null)
+            {
+                try
+                {
+                    targetBlock.ExecuteAtomicaly(() => targetBlock.OnPortConnected(targetHookConnection));
+                }
+                catch (Exception)
+                {
+                    this._notifier.Warn("The first check of your connection has failed at runtime, please check the port configurations of the connected ports " + portIdentifier + " & " + targetPortIdentifier + ".");
+                }
+            }
+
+            return result;
         }
 
         /// <summary>

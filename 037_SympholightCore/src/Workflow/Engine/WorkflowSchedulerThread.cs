@@ -207,6 +207,7 @@ namespace SympholightCore.Workflow.Engine
                     }
                     else if (!scheduled)
                     {
+                        var ranBlock = block.NodeObject;
                         lock (_blockListLock)
                         {
                             // Release block
@@ -229,11 +230,13 @@ namespace SympholightCore.Workflow.Engine
                                 block = _blockReadyList.Roots[0];
                             }
                         }
+                        RescheduleIfEventsArrived(ranBlock);
                     }
                     else
                     {
                         // A block that returns scheduled ends the inner loop, so the outer loop
                         // waits for the next root.
+                        var ranBlock = block.NodeObject;
                         lock (_blockListLock)
                         {
                             _blockReadyList.Remove(block);
@@ -243,8 +246,22 @@ namespace SympholightCore.Workflow.Engine
                             }
                         }
                         block = null;
+                        RescheduleIfEventsArrived(ranBlock);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// An event that came in between the end of a run and the removal of the block from the
+        /// ready list found the block still listed, so scheduling it added nothing; the block is
+        /// listed again. Asked outside the list lock: the block's lock is taken before it.
+        /// </summary>
+        private void RescheduleIfEventsArrived(RuntimeBlock block)
+        {
+            if (block.HasIncomingEvents)
+            {
+                ScheduleBlock(block);
             }
         }
 

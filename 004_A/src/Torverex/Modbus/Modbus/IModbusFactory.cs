@@ -39,5 +39,12 @@ namespace Torverex.Modbus.Modbus
         /// Returns null when no device configuration has the id deviceConfigId.
         /// </summary>
         ISerialModbusDevice CreateSerialModbusDevice(Guid id, Guid deviceConfigId, string name, byte busId, Guid serialBusId);
+
+        /// <summary>
+        /// Returns null when no device configuration has the id deviceConfigId. Once added to
+        /// <see cref="IModbusManager.ModbusDevices"/>, the device is polled over Modbus TCP at
+        /// ipAddress and portNo.
+        /// </summary>
+        ITcpModbusDevice CreateTcpModbusDevice(Guid id, Guid deviceConfigId, string name, System.Net.IPAddress ipAddress, uint portNo);
     }
 }

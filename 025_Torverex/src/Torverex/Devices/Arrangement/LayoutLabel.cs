@@ -2,8 +2,6 @@ using System;
 using Torverex.Base.Data.Arrangement;
 using Torverex.Contracts;
 using Torverex.Contracts.Internal.EventArgs;
-using Torverex.Contracts.Internal.Runtime;
-using Torverex.Contracts.Internal.Tools;
 using Torverex.Scripting.Compatibility;
 using IG = Torverex.Contracts.Internal.GUI;
 

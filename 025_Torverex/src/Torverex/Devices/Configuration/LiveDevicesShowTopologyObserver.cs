@@ -1,13 +1,10 @@
-using Torverex.Common.Context;
 using Torverex.Contracts.Devices;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.SymplLight.Management;
 using System.Collections.Generic;
-using Torverex.Devices.Contracts.Internal.DeviceManagement.Search;
 
 using Torverex.Devices.Description;
 using Torverex.Devices.Interfaces.Dali.Topology;

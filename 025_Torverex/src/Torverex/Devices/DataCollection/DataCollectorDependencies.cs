@@ -1,3 +1,4 @@
+using A;
 using Autofac;
 
 namespace Torverex.Devices.DataCollection

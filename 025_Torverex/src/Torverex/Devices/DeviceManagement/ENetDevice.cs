@@ -1,5 +1,4 @@
 using Torverex.Contracts.Devices;
-using Torverex.Devices.Contracts.Enet;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using System;
 using System.IO;

@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using Torverex.Base;
 using Torverex.Base.Utils;
-using Torverex.Devices.Config.Extensions;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Attributes;
-using Torverex.Devices.Configuration.Devices.Dmx;
-using Torverex.Devices.Configuration.Devices.Dmx.Bases;
-using Torverex.Devices.Configuration.Enums;
-using Torverex.Devices.Configuration.Interfaces;
-using Torverex.Devices.Configuration.Roles.Dmx;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Interfaces.Dmx.Topology;
-using Torverex.Devices.Roles.Dmx;
-using Torverex.Devices.Roles.Dmx.Bases;
 
 namespace Torverex.Devices.Repository
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using Torverex.Devices.Contracts;
-using Torverex.Devices.Hardware;
 
 namespace Torverex.Devices.SerialControlIn
 {

@@ -32,5 +32,8 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model
 
         [System.ComponentModel.Description("Channel Blue")]
         ChannelColorBlue,
+
+        [System.ComponentModel.Description("Color CIE xy (DT8)")]
+        CIE,
     }
 }

@@ -245,8 +245,8 @@ namespace SympholightCore.Http.WebUi.Modules
 		{
 			try
 			{
-				var fi = new FileInfo(_pathHelper.GetPath(RootPathKind.ApplicationData,
-					VersionedPath.AlwaysUsePath, "CoreSettings.xml"));
+				var fi = new FileInfo(_pathHelper.GetPath(RootPathKind.LocalData,
+					VersionedPath.Included, "CoreSettings.xml"));
 
 				// FileMode.Create truncates the existing file. Other processes may still read it
 				// while it is being written.

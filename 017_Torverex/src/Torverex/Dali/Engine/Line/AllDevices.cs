@@ -266,6 +266,18 @@ namespace Torverex.Dali.Engine
                         readBack.AddCommand(new Std1QueryContentDtr0(DaliAddressType.Single, device.ShortAddress));
                         readBack.AddCommand(new Std1QueryActualLevel(DaliAddressType.Single, device.ShortAddress));
                         break;
+                    case DeviceStateUpdate.UpdateType.ColorRgb:
+                        // QUERY COLOUR VALUE with DTR0 = 9..12 (red, green, blue, white dimlevel):
+                        // the level in the answer.
+                        for (byte selector = 9; selector <= 12; selector++)
+                        {
+                            readBack.AddCommand(new Std1Dtr0(selector));
+                            readBack.AddCommand(new Std1EnableDeviceType(8));
+                            readBack.AddCommand(new Std1Type8QueryColorValueByDtr0(DaliAddressType.Single, device.ShortAddress));
+                        }
+
+                        readBack.AddCommand(new Std1QueryActualLevel(DaliAddressType.Single, device.ShortAddress));
+                        break;
                     case DeviceStateUpdate.UpdateType.ActualLevelChanging:
                         readBack.AddCommand(new DelayCommand(DaliProtocolType.DaliStandard, 200));
                         readBack.AddCommand(new Std1QueryActualLevel(DaliAddressType.Single, device.ShortAddress));
@@ -284,12 +296,19 @@ namespace Torverex.Dali.Engine
             var device = transaction.Device;
             if (device == null) return;
 
+            byte colourValueSelector = 2;
             for (int i = 0; i < transaction.Commands.Count; i++)
             {
+                if (transaction.Commands[i] is Std1Dtr0 dtr0) colourValueSelector = dtr0.StdOpCode;
+
                 if (!transaction.TryGetAnswer(i, out byte answer)) continue;
 
                 switch (transaction.Commands[i])
                 {
+                    case Std1Type8QueryColorValueByDtr0 _ when colourValueSelector >= 9 && colourValueSelector <= 12:
+                        if (answer != 0xFF)
+                            device.RgbwLevels[colourValueSelector - 9] = answer;
+                        break;
                     case Std1Type8QueryColorValueByDtr0 _:
                         if (answer != 0xFF && transaction.TryGetAnswer(i + 1, out byte lsb))
                             device.ColourTemperatureMirek = (ushort)((answer << 8) | lsb);

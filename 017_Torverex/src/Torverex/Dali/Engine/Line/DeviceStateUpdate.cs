@@ -18,7 +18,8 @@ namespace Torverex.Dali.Engine
             ActualLevelDt8,
             MaxLevel,
             MinLevel,
-            Color
+            Color,
+            ColorRgb
         }
 
         #endregion

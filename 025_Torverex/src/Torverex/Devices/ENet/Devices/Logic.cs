@@ -10,17 +10,13 @@ using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
-using Torverex.Devices.Contracts.Internal.Enums;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
-using Torverex.Devices.Enet.ENetMessages.States;
-using Torverex.Devices.Enet.ENetMessages.Types;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.AnalogIo.Topology;
 using Torverex.Devices.Interfaces.Dali;
-using Torverex.Devices.Interfaces.FunctionalInterfaces.DigitalInput;
 using Torverex.Devices.Interfaces.Rdm;
 using log4net;
 

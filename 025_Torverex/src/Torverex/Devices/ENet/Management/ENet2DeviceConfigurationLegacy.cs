@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using Torverex.Base.Devices;
-using Torverex.Base.ENet;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;

@@ -1,10 +1,7 @@
-using Torverex.Devices.ENet.Detectors;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Devices.ENet.Protocol.ECube2;
 using Torverex.Devices.ENet;
-using Torverex.Devices.DeviceDiscovery;
 
 namespace Torverex.Devices.ENet.Management
 {

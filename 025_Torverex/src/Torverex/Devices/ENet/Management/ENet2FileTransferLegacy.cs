@@ -4,7 +4,6 @@ using System.Timers;
 
 using Torverex.Base.Utils;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Resources;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;

@@ -17,7 +17,7 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public NetworkPortSettings()
         {
-            _configuration = NetworkPortConfiguration.AutoConfiguration;
+            _configuration = NetworkPortConfiguration.AutoDhcp;
         }
 
         public NetworkPortSettings(NetworkPortConfiguration configuration, IIpAddress ipAddress, IIpAddress subnetMask,

@@ -5,27 +5,20 @@ using System.Net;
 using System.Threading;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Common;
-using Torverex.Contracts.Internal.Configuration;
 using Torverex.Contracts.Internal.EventArgs;
-using Torverex.Contracts.Internal.Interfaces.DataAccess;
-using Torverex.Contracts.Internal.Interfaces.Processing;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
-using Torverex.Devices.Contracts.Internal.Interfaces.FetchEngines;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Interfaces.RemoteControl;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Devices.Interfaces.FetchEngines;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.RemoteControl;
-using Torverex.Devices.Properties;
-using Torverex.Scripting.Compatibility.Interfaces;
 
 namespace Torverex.Devices.ENet.Management
 {

@@ -4,7 +4,6 @@ using System.Dynamic;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
-using Torverex.Base.Communication;
 using Torverex.Base.Utils;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;

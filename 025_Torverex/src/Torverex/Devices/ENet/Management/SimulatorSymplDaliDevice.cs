@@ -4,7 +4,6 @@ using System.Net.NetworkInformation;
 using Torverex.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
-using Torverex.Devices.ENet.Interfaces.Protocols;
 using Torverex.Devices.ENet.Protocol;
 using BusReflectionState = Torverex.Devices.Contracts.Internal.Dali.Engine.BusReflectionState;
 using ECubeSetDaliSymbolValueEvent = Torverex.Devices.ENet.Protocol.ECubeSetDaliSymbolValueEvent;

@@ -5,9 +5,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
-using Torverex.Devices.Contracts.Internal.Dali.Interfaces;
 using Torverex.Devices.Interfaces.Dali.Topology;
-using Torverex.Devices.Model.Types;
 using Torverex.Dali;
 using System;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces.Dmx.Topology;
-using Torverex.Devices.Interfaces.Dmx.Topology.Extension;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;

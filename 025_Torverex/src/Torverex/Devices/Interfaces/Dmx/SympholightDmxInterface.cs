@@ -14,20 +14,17 @@ using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Interfaces.Rdm;
-using Torverex.Devices.Rdm.Common;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Logic.Args;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
-using Torverex.Devices.Rdm.Model.RunTimeModel.Enum;
 
 namespace Torverex.Devices.Interfaces.Dmx
 {
     using System.Threading;
 
-    using Torverex.Contracts.Internal.Common.Enum;
     using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
     using Torverex.Devices.Interfaces.Dmx.Topology;
 

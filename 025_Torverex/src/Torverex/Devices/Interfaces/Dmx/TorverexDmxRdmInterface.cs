@@ -1,6 +1,5 @@
 using Torverex.Contracts.Internal.Common;
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Contracts.Internal.Devices.Debug;
 using Torverex.Contracts.Internal.Rdm;
 using Torverex.Contracts.Internal.Rdm.Enum;
 using Torverex.Devices.Contracts.Internal.Configuration;
@@ -10,7 +9,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Rdm;
-using Torverex.Devices.Rdm.Attributes;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Logic.Args;
@@ -182,14 +180,14 @@ namespace Torverex.Devices.Interfaces.Dmx
         {
             if (e.Value.ControllerGuid == Device.ID)
             {
-                if (e.Value.TargetModelElement == RdmModelElementTarget.RdmController)
+                if (e.Value.TargetModelElement == RdmModelElementTarget.Controller)
                 {
                     for (var i = 0; i < _connectedDevicesAtPort.Length; i++)
                     {
                         _connectedDevicesAtPort[i].Clear();
                     }
                 }
-                else if (e.Value.TargetModelElement == RdmModelElementTarget.RdmPort)
+                else if (e.Value.TargetModelElement == RdmModelElementTarget.Port)
                 {
                     if (e.Value.PortId.HasValue)
                     {

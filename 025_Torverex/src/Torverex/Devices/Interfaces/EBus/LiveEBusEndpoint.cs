@@ -3,7 +3,6 @@ using log4net;
 
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Base.Resources;
 using Torverex.Base.Utils;
 using Torverex.Base.Devices;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Torverex.Base.PropertyGrid;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Devices.Contracts.Internal.Configuration;
@@ -42,7 +41,7 @@ namespace Torverex.Devices.Interfaces.Rdm
             _name = SystemDeviceType.Name;
             StringPropertyDescriptor deviceProperty = new StringPropertyDescriptor("LiveName", PropertyAccess.Read, true, "The name of the device.", string.Empty);
             DeviceConfiguration = new DefaultDeviceConfiguration(this, deviceProperty);
-            AssignBusInterfaces(new LiveBusInterface(this, DmxSlaveBusInterface.Type));
+            SetInterfaces(new[] { new LiveBusInterface(this, DmxSlaveBusInterface.Type) });
         }
         /// <inheritdoc />
         public override bool IsOnline => true;
@@ -86,7 +85,7 @@ namespace Torverex.Devices.Interfaces.Rdm
             // The event carries the previous name, so _name is updated only after it fires.
             if (_name != _systemDevice.Name)
             {
-                FireDeviceNameChanged(new ValueChangedEventArgs<string>(_name, _systemDevice.Name));
+                OnDeviceNameChanged(new ValueChangedEventArgs<string>(_name, _systemDevice.Name));
                 _name = _systemDevice.Name;
             }
         }
@@ -119,7 +118,7 @@ namespace Torverex.Devices.Interfaces.Rdm
                     // The port id is stored as a byte, and indexes outside 0 to 254 yield null.
                     if (outputIdx >= 0 && outputIdx < 255)
                     {
-                        var modelElemId = new RdmModelElementId(DmxInterface.Device.ID, Contracts.Internal.Rdm.Enum.RdmModelElementTarget.Device)
+                        var modelElemId = new RdmModelElementId(DmxInterface.Device.ID, Torverex.Contracts.Internal.Rdm.Enum.RdmModelElementTarget.RootDevice)
                         {
                             DeviceId = Identifier.RdmUniqueId.DeviceId,
                             ManufacturerId = Identifier.RdmUniqueId.ManufacturerId,
@@ -127,7 +126,7 @@ namespace Torverex.Devices.Interfaces.Rdm
                         };
                         if (Identifier.IsSubDevice)
                         {
-                            modelElemId.TargetModelElement = Contracts.Internal.Rdm.Enum.RdmModelElementTarget.SubDevice;
+                            modelElemId.TargetModelElement = Torverex.Contracts.Internal.Rdm.Enum.RdmModelElementTarget.SubDevice;
                             modelElemId.SubDeviceIndex = Identifier.SubDeviceIndex;
                         }
                         return modelElemId;

@@ -2,7 +2,6 @@ using System;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.Rdm;
 using Torverex.Devices.Configuration.Attributes;
-using Torverex.Devices.Contracts.Internal.Configuration.DeviceInterfaces;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
 using Torverex.Devices.Interfaces.Dmx;
@@ -101,7 +100,7 @@ namespace Torverex.Devices.Interfaces.Rdm
                 IRdmRunTimeModel model = RdmManager?.RdmModelManager?.RunTimeModel;
                 if (model != null)
                 {
-                    RdmModelElementId id = new RdmModelElementId(DmxInterface.Device.ID, Contracts.Internal.Rdm.Enum.RdmModelElementTarget.Controller);
+                    RdmModelElementId id = new RdmModelElementId(DmxInterface.Device.ID, Torverex.Contracts.Internal.Rdm.Enum.RdmModelElementTarget.Controller);
                     // If the run-time model has no controller element or no Name attribute, the
                     // change is dropped.
                     var rdmStringAttribute = model.GetTopologyElement(id)?.GetAttribute("Name", "Name") as RdmStringAttribute;

@@ -10,17 +10,14 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Dmx;
-using Torverex.Devices.Interfaces.Dmx.Api;
-using Torverex.Devices.Interfaces.Dmx.Services;
-using Torverex.Devices.Interfaces.Dmx.Services.Rdm;
 using Torverex.Devices.Interfaces.Dmx.Topology;
-using Torverex.Devices.Interfaces.Rdm.Cluster;
 using Torverex.Devices.Rdm;
 using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Logic.Args;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
-using Torverex.Devices.Rdm.Model.RunTimeModel.RedisModel;
+using Torverex.Devices.Rdm.Logic;
+using Torverex.Devices.Rdm.RdmRequests;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -37,7 +34,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
 
         #region private fields
 
-        private readonly ClusterController _clusterController;
+        private readonly RdmManager _clusterController;
         private readonly IRdmRunTimeModel _rdmRunTimeModel;
         private readonly IDevicesManager _devicesManager;
         private readonly Dictionary<ITorverexDmxRdmInterface, RdmControllerDevice> _rdmControllerDevices =
@@ -63,7 +60,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
             _rdmRunTimeModel = rdmModelManager.RunTimeModel;
             _rdmModelManager = rdmModelManager;
             _devicesManager = devicesManager;
-            _clusterController = new ClusterController(rdmModelManager);
+            _clusterController = new RdmManager(rdmModelManager);
 
             _devicesManager.InterfacesChanged += OnManagedDevicesChanged;
             _devicesManager.EndpointDevicesChanged += OnEndpointDevicesChanged;
@@ -103,6 +100,10 @@ namespace Torverex.Devices.Interfaces.Rdm {
         public event EventHandler<RdmDeviceLostEventArgs> RdmDeviceLost;
         public event EventHandler<RdmRootDeviceRediscoveredEventArgs> RdmRootDeviceRediscovered;
         public event EventHandler<ValueEventArgs<RdmModelElementId>> RdmDisabled;
+        /// <summary>
+        /// Raised by <see cref="Clear"/> once every port and controller has been dropped.
+        /// </summary>
+        public event EventHandler RdmManagerCleared;
 
         #endregion
 
@@ -141,7 +142,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
 				// Without a PortId, the command goes to every port of the controller.
 				var port = FindPortDevice(CreateUniquePortIdentifierString(sender.ControllerId, sender.PortId.Value));
 				// An unknown port or a missing engine makes this a silent no-op.
-				port?.Engine?.ScheduleCommand(target, command);
+				port?.Engine?.ScheduleCustomCommand(target, command);
 			}
 			else
 			{
@@ -149,9 +150,9 @@ namespace Torverex.Devices.Interfaces.Rdm {
 
 				if (controller != null)
 				{
-					foreach (var portDevice in controller.ReadOnlyPortDevices)
+					foreach (var portDevice in controller.Ports)
 					{
-						portDevice?.Engine?.ScheduleCommand(target, command);
+						portDevice?.Engine?.ScheduleCustomCommand(target, command);
 					}
 				}
 			}
@@ -174,7 +175,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
 			{
 				foreach (var portDevice in _rdmPortDevices.Values)
 				{
-					portDevice?.Engine?.ScheduleCommand(target, command);
+					portDevice?.Engine?.ScheduleCustomCommand(target, command);
 				}
 			}
 		}
@@ -235,7 +236,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
                     DisablePortDevice(portDevice);
                     // The event is raised only on an actual enable-to-disable transition. It is
                     // not raised when the port was already disabled.
-                    var portId = new RdmModelElementId(controllerId, RdmModelElementTarget.RdmPort)
+                    var portId = new RdmModelElementId(controllerId, RdmModelElementTarget.Port)
                                  { PortId = portIndex };
 
                     // Returns true whenever the port exists, even when the state was already as
@@ -254,8 +255,8 @@ namespace Torverex.Devices.Interfaces.Rdm {
                 return;
 
             // Unlike ScheduleCommand, the engine is not null-checked here.
-            FindPortDevice(CreateUniquePortIdentifierString(id.ControllerGuid, id.PortId.Value))?.Engine.ExecuteInstantCommand(
-                new RdmCommandGet(pid, id));
+            FindPortDevice(CreateUniquePortIdentifierString(id.ControllerGuid, id.PortId.Value))?.Engine.ScheduleCustomCommand(
+                new RdmInstantRequest(pid, id));
         }
 
 		/// <inheritdoc />
@@ -263,8 +264,8 @@ namespace Torverex.Devices.Interfaces.Rdm {
             if(id.PortId == null)
                 return;
 
-            FindPortDevice(CreateUniquePortIdentifierString(id.ControllerGuid, id.PortId.Value))?.Engine.ExecuteInstantCommand(
-                new RdmCommandSensorGetValue(pid, id, sensorIndex));
+            FindPortDevice(CreateUniquePortIdentifierString(id.ControllerGuid, id.PortId.Value))?.Engine.ScheduleCustomCommand(
+                new RdmInstantSensorValueRequest(pid, id, sensorIndex));
         }
 
 		/// <inheritdoc />
@@ -276,6 +277,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
             DisablePortDevices();
             DisableControllerDevices();
 
+            RdmManagerCleared?.Invoke(this, EventArgs.Empty);
         }
 
         /// <inheritdoc />
@@ -294,7 +296,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
             // Only disabling raises RdmDisabled. Enabling relies on the attribute change alone.
             if (!state) {
                 RdmModelElementId rdmId =
-                    new RdmModelElementId(controllerId, RdmModelElementTarget.RdmController);
+                    new RdmModelElementId(controllerId, RdmModelElementTarget.Controller);
                 RaiseRdmDisabled(new ValueEventArgs<RdmModelElementId>(rdmId));
             }
         }
@@ -315,7 +317,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
 
             if (!state) {
                 var rdmId =
-                    new RdmModelElementId(controllerId, RdmModelElementTarget.RdmPort) { PortId = portId };
+                    new RdmModelElementId(controllerId, RdmModelElementTarget.Port) { PortId = portId };
                 RaiseRdmDisabled(new ValueEventArgs<RdmModelElementId>(rdmId));
             }
         }
@@ -398,10 +400,10 @@ namespace Torverex.Devices.Interfaces.Rdm {
                 lock (_lockControllerDevices) {
                     // A new wrapper is built on every call. The Contains check relies on the
                     // equality defined by RdmControllerDevice.
-                    var rdmControllerDevice = new RdmControllerDevice(_clusterController, dmxInterface, dmxInterface.Device.ID);
+                    var rdmControllerDevice = new SympholightRdmControllerDevice(_clusterController, dmxInterface, dmxInterface.Device.ID);
 
                     if (!_clusterController.Controller.Contains(rdmControllerDevice)) {
-                        _clusterController.AddRdmControllerDevice(rdmControllerDevice);
+                        _clusterController.AddController(rdmControllerDevice);
                     }
 
                     // The connection handler is attached only on first insertion, which keeps it
@@ -431,7 +433,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
                 }
 
                 if (rdmControllerDevice != null) {
-                    _clusterController.RemoveRdmControllerDevice(rdmControllerDevice);
+                    _clusterController.RemoveController(rdmControllerDevice);
                     rdmControllerDevice.Dispose();
                 }
 
@@ -517,7 +519,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
                 rdmPortDevice.Disable();
 
 
-                var portId = new RdmModelElementId(rdmPortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.RdmPort);
+                var portId = new RdmModelElementId(rdmPortDevice.RdmControllerDevice.Guid, RdmModelElementTarget.Port);
                 portId.PortId = rdmPortDevice.PortId;
 
                 // The runtime data for the port is cleared before its discovered state is reset.
@@ -572,7 +574,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
         }
 
         private void SetPortDiscoveeredState(RdmPortDevice port, bool discovered) {
-            var portId = new RdmModelElementId(port.RdmControllerDevice.Guid, RdmModelElementTarget.RdmPort){PortId = port.PortId};
+            var portId = new RdmModelElementId(port.RdmControllerDevice.Guid, RdmModelElementTarget.Port){PortId = port.PortId};
             var portTopoEl = ModelManager.RunTimeModel.GetTopologyElement(portId);
 
             if (portTopoEl != null) {
@@ -603,7 +605,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
                 // acts as a flag: the controller counts as discovered while at least one of its
                 // ports is.
                 foreach (var child in controllerTopoEl.ReadOnlyChildrenCollection.Values) {
-                    if (child.Id.TargetModelElement == RdmModelElementTarget.RdmPort && child.IsCurrentlyDiscovered) {
+                    if (child.Id.TargetModelElement == RdmModelElementTarget.Port && child.IsCurrentlyDiscovered) {
                         discoveredPorts++;
                         break;
                     }
@@ -653,8 +655,8 @@ namespace Torverex.Devices.Interfaces.Rdm {
                     // Output index i is paired with the i-th port device by position, which
                     // assumes both lists are in the same order. Entries for outputs without the
                     // flag, or beyond the known ports, stay null.
-                    if (outputs[i].Attributes.Any(a => a.Descriptor == DmxMasterBusInterface.AttributeIsRdmEnabled) && i < rdmController.ReadOnlyPortDevices.Count) {
-                        var port = rdmController.ReadOnlyPortDevices.ElementAt(i);
+                    if (outputs[i].Attributes.Any(a => a.Descriptor == DmxMasterBusInterface.AttributeIsRdmEnabled) && i < rdmController.Ports.Count) {
+                        var port = rdmController.Ports.ElementAt(i);
                         ret[i] = port.IsEnabled;
                     }
                 }
@@ -667,12 +669,12 @@ namespace Torverex.Devices.Interfaces.Rdm {
             var rdmController = GetControllerDevice(rdmInterface);
 
             // A negative port passes these bound checks and fails in the indexer.
-            if (rdmController != null && port < rdmController.ReadOnlyPortDevices.Count) {
+            if (rdmController != null && port < rdmController.Ports.Count) {
                 var outputs = rdmInterface.Device.FindDmxOutputs();
 
                 if (port < outputs.Count) {
                     if (outputs[port].Attributes.Any(a => a.Descriptor == DmxMasterBusInterface.AttributeIsRdmEnabled)) {
-                        var portDevice = rdmController.ReadOnlyPortDevices.ElementAt(port);
+                        var portDevice = rdmController.Ports.ElementAt(port);
 
                         return portDevice.IsEnabled;
                     }
@@ -690,7 +692,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
                     if (device != null) {
                         var foundLive = device.LiveDevice != null;
 
-                        var rdmRootElementId = new RdmModelElementId(device.SystemDeviceID, RdmModelElementTarget.RdmController);
+                        var rdmRootElementId = new RdmModelElementId(device.SystemDeviceID, RdmModelElementTarget.Controller);
                         var rdmRootElement = ModelManager.RunTimeModel.GetTopologyElement(rdmRootElementId);
 
                         if (rdmRootElement != null) {

@@ -12,7 +12,6 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.RemoteControl;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Devices.Interfaces.Devices;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 
 using log4net;

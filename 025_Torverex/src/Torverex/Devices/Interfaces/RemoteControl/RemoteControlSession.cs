@@ -1,7 +1,5 @@
 using Autofac;
 using Torverex.Base;
-using Torverex.Base.Anonymous;
-using Torverex.Base.Not2BeObfuscated;
 using Torverex.Base.Protection;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
@@ -17,8 +15,6 @@ using log4net;
 using System;
 using System.Security.Cryptography;
 using Torverex.Contracts;
-using Torverex.Contracts.ShowManagement;
-using Torverex.Contracts.Validation;
 using System.IO;
 
 namespace Torverex.Devices.Interfaces.RemoteControl

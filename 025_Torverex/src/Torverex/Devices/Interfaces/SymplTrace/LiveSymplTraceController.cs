@@ -39,7 +39,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
                 string identifier,
                 IPAddress ip,
                 string name)
-            : base(owner, LiveDeviceType.SymplTrace) {
+            : base(owner, LiveDeviceType.SymplTraceController) {
             this.SystemDeviceType = systemDeviceType;
             this.Identifier = identifier;
             this.DeviceConfiguration = new SymplTraceControllerDeviceConfiguration(identifier, ip, name);
@@ -85,7 +85,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
                 // one exists.
                 this._isDeviceNotificationEnabled = value;
 
-                this._connection?.SendMessage(SymplTraceMessageType.DeviceNotificationEnabledRequest, new JObject {
+                this._connection?.SendMessage(SymplTraceMessageType.SetIdentificationMode, new JObject {
                     ["device"] = 0,
                     ["enabled"] = value,
                 });
@@ -133,7 +133,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
             // later send a no-op.
             this._connection = connection;
             this._isAvailable = isAvailable;
-            this.FireIsAvailableChanged(EventArgs.Empty);
+            this.OnIsAvailableChanged(EventArgs.Empty);
         }
 
         internal void UpdateDeviceAlive() {
@@ -141,18 +141,18 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
         }
 
         internal void NotifyFromDevice() {
-            this.FireDeviceNotificationOccurred();
+            this.OnDeviceNotificationOccured();
         }
 
         internal void NotifyNameChange(string oldName, string newName) {
-            this.FireDeviceNameChanged(new ValueChangedEventArgs<string>(oldName, newName));
+            this.OnDeviceNameChanged(new ValueChangedEventArgs<string>(oldName, newName));
         }
 
         internal void UpdateFromDiscovery(IPAddress ip, string name) {
             // Discovery counts as a sign of life, so it refills the keep-alive budget like
             // UpdateDeviceAlive.
             this._keepAliveCounter = KeepAliveMax;
-            ((SymplTraceControllerDeviceConfiguration)this.DeviceConfiguration)?.UpdateFromDiscovery(ip, name);
+            ((SymplTraceControllerDeviceConfiguration)this.DeviceConfiguration)?.UpdateDeviceInfo(ip, name);
         }
 
         internal bool CheckAlive() {
@@ -164,7 +164,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
         }
 
         internal void EnsureBusInterfaces() {
-            this.AssignBusInterfaces(new LiveBusInterface[]
+            this.SetInterfaces(new LiveBusInterface[]
             {
                 new LiveBusInterface(this, SymplTraceSensorBus.MasterBusInterfaceType),
             });

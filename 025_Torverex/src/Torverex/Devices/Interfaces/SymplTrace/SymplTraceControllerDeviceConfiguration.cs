@@ -161,12 +161,12 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         /// Function code sent to the parent device to ask for the current configuration. It is used
         /// on access grant, on refresh and on the message handled in the last case.
         /// </summary>
-        private const A.IXY RequestConfigurationFunction = (A.IXY)0x300;
+        private const SymplTraceMessageType RequestConfigurationFunction = (SymplTraceMessageType)0x300;
 
         /// <summary>
         /// Function code sent to the parent device with the JSON object of changed settings.
         /// </summary>
-        private const A.IXY SaveConfigurationFunction = (A.IXY)0x301;
+        private const SymplTraceMessageType SaveConfigurationFunction = (SymplTraceMessageType)0x301;
 
         #endregion
 
@@ -184,7 +184,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         private readonly Dictionary<string, Tuple<string, PropertyDescriptorBase, Action<string>, Func<JToken>>[]> propertyMap;
 
         private bool hasFullAccessToDevice;
-        private A.XXY parentDevice;
+        private SymplTraceConnection parentDevice;
 
         #region constructors
 
@@ -297,12 +297,12 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 {
                     // If no parent device is attached yet, the request is skipped. Nothing here
                     // retries it once a parent is set later.
-                    this.parentDevice?.K(RequestConfigurationFunction, null);
+                    this.parentDevice?.SendMessage(RequestConfigurationFunction, null);
                 }
             }
         }
 
-        internal A.XXY ParentDevice
+        internal SymplTraceConnection ParentDevice
         {
             get => this.parentDevice;
             set
@@ -390,26 +390,26 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
             // Without a parent device nothing is sent, and the dirty flags stay set. Dirty flags
             // are cleared only when the device confirms the save.
-            this.parentDevice?.K(SaveConfigurationFunction, changeedConfig);
+            this.parentDevice?.SendMessage(SaveConfigurationFunction, changeedConfig);
         }
 
         /// <summary>
         /// Refreshes the configuration from the device.
         /// </summary>
-        public void RefreshFromDevice() => this.parentDevice?.K(RequestConfigurationFunction, null);
+        public void RefreshFromDevice() => this.parentDevice?.SendMessage(RequestConfigurationFunction, null);
 
         /// <summary>
         /// Handles various device messages.
         /// </summary>
         /// <param name="functionId">Command function that was received.</param>
         /// <param name="payload">A <see cref="JObject"/> that was received from the device.</param>
-        internal void HandleDeviceMessage(A.IXY functionId, JObject payload)
+        internal void HandleDeviceMessage(SymplTraceMessageType functionId, JObject payload)
         {
             switch (functionId)
             {
                 // Only the name and the version are taken from this message. A field that is
                 // absent or null leaves the current value untouched instead of clearing it.
-                case A.IXY.S:
+                case SymplTraceMessageType.DeviceInfoResponse:
                     if (payload != null)
                     {
                         string name = payload[A.LFD.K(1815)]?.Value<string>();
@@ -427,7 +427,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                     }
 
                     break;
-                case A.IXY.MY:
+                case SymplTraceMessageType.GetConfigResponse:
                     if (payload != null)
                     {
                         // Each key in the reply is matched against every map entry with no early
@@ -463,7 +463,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                     }
 
                     break;
-                case A.IXY.OY:
+                case SymplTraceMessageType.SetConfigResponse:
                     // The null-conditional operators make a null payload or a missing result field
                     // produce a null result. That case falls through to the error log.
                     string result = payload?[A.LFD.K(31274)]?.Value<string>();
@@ -484,10 +484,10 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                     }
 
                     break;
-                case A.IXY.NY:
+                case SymplTraceMessageType.ConfigUpdateNotify:
                     // This message makes the configuration get fetched again from the device,
                     // provided a parent device is attached.
-                    this.parentDevice?.K(RequestConfigurationFunction, null);
+                    this.parentDevice?.SendMessage(RequestConfigurationFunction, null);
                     break;
             }
         }

@@ -4,7 +4,6 @@ namespace Torverex.Devices.Interfaces.SymplTrace
     using Torverex.Contracts.Internal.Common;
     using Torverex.Contracts.Internal.Threading;
     using Torverex.Devices.Configuration;
-    using Torverex.Devices.Configuration.Topology;
     using Torverex.Devices.Contracts.Internal.Configuration;
     using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
     using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;

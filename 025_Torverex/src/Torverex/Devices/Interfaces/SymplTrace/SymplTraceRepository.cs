@@ -1,6 +1,5 @@
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
-    using Torverex.Devices.Configuration.Topology;
     using Torverex.Devices.Contracts.Internal.DeviceManagement;
     using Torverex.Devices.Interfaces.Protocols.MDns;
     using Torverex.Devices.Interfaces.SymplTrace.Topology;

@@ -158,8 +158,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects {
                     }
 
                     // Starts a resume only when the source is not live and no earlier resume is
-                    // still pending.
-                    if (_video.PlaybackState != VideoSourcePlaybackState.PlayingLive && !_captureFrameIsReset) {
+                    // still pending. 034's sources report Playing when they play, not PlayingLive.
+                    if (_video.PlaybackState != VideoSourcePlaybackState.PlayingLive && _video.PlaybackState != VideoSourcePlaybackState.Playing && !_captureFrameIsReset) {
                         _captureFrameIsReset = true;
                         CreateCaptureResumeTask().Start();
                     }
@@ -649,7 +649,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects {
             }
 
             lock (s.Instance._syncRoot) {
-                if (s.Instance._video != null && s.Instance._video.PlaybackState != VideoSourcePlaybackState.PlayingLive && s.Instance._video.Enabled) {
+                if (s.Instance._video != null && s.Instance._video.PlaybackState != VideoSourcePlaybackState.PlayingLive && s.Instance._video.PlaybackState != VideoSourcePlaybackState.Playing && s.Instance._video.Enabled) {
                     try {
                         _logger.Info("Resuming live stream for " + s.Instance._video.Name + ".");
                         // Play's result decides whether the continuation retries. Any exception

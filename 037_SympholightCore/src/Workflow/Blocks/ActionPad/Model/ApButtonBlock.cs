@@ -18,7 +18,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor ButtonText = new InterchangeableInputDescriptor(
 			new StringPortDescriptor("ButtonText", "Text", PortDirection.In, AllowedPortModes.Both),
-			new StringBlockPropertyDescriptor("ButtonText", "Text", "", showInspector: true)
+			new StringBlockPropertyDescriptor("ButtonText", "Text", "")
 		);
 
 		/// <summary>
@@ -26,7 +26,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor ActiveButtonText = new InterchangeableInputDescriptor(
 			new StringPortDescriptor("ActiveButtonText", "Is Pressed Text", PortDirection.In, AllowedPortModes.Both),
-			new StringBlockPropertyDescriptor("ActiveButtonText", "Is Pressed Text", "", showInspector: true)
+			new StringBlockPropertyDescriptor("ActiveButtonText", "Is Pressed Text", "")
 		);
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor ToolTipText = new InterchangeableInputDescriptor(
 			new StringPortDescriptor("ToolTipText", "Tool Tip", PortDirection.In, AllowedPortModes.Both),
-			new StringBlockPropertyDescriptor("ToolTipText", "Tool Tip", "", showInspector: true)
+			new StringBlockPropertyDescriptor("ToolTipText", "Tool Tip", "")
 		);
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor PressIn = new InterchangeableInputDescriptor(
 			new BoolPortDescriptor("PressIn", "Press", PortDirection.In, AllowedPortModes.Both),
-			new BoolBlockPropertyDescriptor("PressIn", "Press", true, showInspector: true)
+			new BoolBlockPropertyDescriptor("PressIn", "Press", true)
 		);
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor VisibleIn = new InterchangeableInputDescriptor(
 			new BoolPortDescriptor("VisibleIn", "Visible", PortDirection.In, AllowedPortModes.Both),
-			new BoolBlockPropertyDescriptor("VisibleIn", "Visible", true, showInspector: true)
+			new BoolBlockPropertyDescriptor("VisibleIn", "Visible", true)
 		);
 
 		/// <summary>

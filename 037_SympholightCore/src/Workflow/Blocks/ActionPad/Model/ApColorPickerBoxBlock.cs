@@ -21,13 +21,13 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// A dynamic port holding a ProPhotoColorBlockTypeProperty value which will be copied to the input of the ColorBox control of the ActionPad.
 		/// </summary>
 		public static readonly DynamicPortDescriptor ColorIn = new DynamicPortDescriptor("ColorIn", "Color In", SympholightCore.Workflow.Model.PortDirection.In, AllowedPortModes.Both, (string)null,
-			SympholightCore.Workflow.Model.Descriptors.ProPhotoColorBlockProperty.Type);
+			SympholightCore.Workflow.Model.DataTypes.ProPhotoColorDataType.Instance);
 
 		/// <summary>
 		/// A dynamic port holding a ProPhotoColorBlockTypeProperty value which will be copied from the output of the ColorBox control of the ActionPad.
 		/// </summary>
 		public static readonly DynamicPortDescriptor ColorOut = new DynamicPortDescriptor("ColorOut", "Color Out", SympholightCore.Workflow.Model.PortDirection.Out, AllowedPortModes.Both, (string)null,
-			SympholightCore.Workflow.Model.Descriptors.ProPhotoColorBlockProperty.Type);
+			SympholightCore.Workflow.Model.DataTypes.ProPhotoColorDataType.Instance);
 
 		/// <summary>
 		/// An inspector property that determines whether the out ports will only be set by the ActionPad actions.
@@ -90,7 +90,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// </summary>
 		public static readonly InterchangeableInputDescriptor VisibleIn = new InterchangeableInputDescriptor(
 			new BoolPortDescriptor("VisibleIn", "Visible", SympholightCore.Workflow.Model.PortDirection.In, AllowedPortModes.Both),
-			new BoolBlockPropertyDescriptor("VisibleIn", "Visible", true, showInspector: true)
+			new BoolBlockPropertyDescriptor("VisibleIn", "Visible", true)
 		);
 
 		/// <summary>

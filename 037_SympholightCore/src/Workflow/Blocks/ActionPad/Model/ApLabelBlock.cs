@@ -79,15 +79,15 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
             VisibleIn.PortDescriptor.AddAttributes(new PortInputValuesUnqueuedAttribute());
 
             // After a pause, these outputs resume by scheduling the block again.
-            TextOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
-            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(behavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            TextOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
+            IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
             Type = new BlockType(
-                blockTypeId: "ApLabelBlock",
-                name: "Text Label",
-                visible: true,
+                identifier: "ApLabelBlock",
+                displayName: "Text Label",
+                fetchAndPropagatePortValuesOnConnect: true,
                 ports: ports,
                 properties: null,
-                interchangeableIns: ins);
+                interchangableInputs: ins);
         }
     }
 }

@@ -52,8 +52,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
                     defaultValue: String.Empty,
                     access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
                     description: "Set the page number of the specific device",
-                    exampleValue: null,
-                    supportedDataTypes: new IBlockDataType[0]),
+                    dataTypes: new IBlockDataType[0]),
                     type: InterchangeableInputType.Property);
 
             IPortDescriptor[] ports = new IPortDescriptor[]
@@ -78,12 +77,12 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 
             // The type id string used here is "ApContentBlock".
             Type = new BlockType(
-                blockTypeId: "ApContentBlock",
-                name: "Page Navigation",
-                visible: true,
+                identifier: "ApContentBlock",
+                displayName: "Page Navigation",
+                fetchAndPropagatePortValuesOnConnect: true,
                 ports: ports,
                 properties: properties,
-                interchangeableIns: ins);
+                interchangableInputs: ins);
         }
     }
 }

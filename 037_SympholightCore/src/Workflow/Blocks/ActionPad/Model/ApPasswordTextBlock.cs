@@ -54,7 +54,6 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
                 name: "Set Password",
                 defaultValue: null,
                 access: WorkflowPropertyAccess.DesignTimeRuntimeReadable,
-                exampleValue: String.Empty,
                 description: String.Empty);
 
             Clear = new EventInPortDescriptor(id: "Clear", name: "Clear");
@@ -122,12 +121,12 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
             IsMatchOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
 
             Type = new BlockType(
-                blockTypeId: "ApPasswordTextBlock",
-                name: "Password Input",
-                visible: true,
+                identifier: "ApPasswordTextBlock",
+                displayName: "Password Input",
+                fetchAndPropagatePortValuesOnConnect: true,
                 ports: ports,
                 properties: properties,
-                interchangeableIns: ins
+                interchangableInputs: ins
                 );
         }
     }

@@ -112,12 +112,12 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
             IsVisibleOut.AddAttributes(new ResumeAfterPauseBehaviorPortAttribute(resumeAfterPauseBehavior: ResumeAfterPauseBehavior.ScheduleBlock));
 
             Type = new BlockType(
-                blockTypeId: "ApSliderBlock",
-                name: "Fader",
-                visible: true,
+                identifier: "ApSliderBlock",
+                displayName: "Fader",
+                fetchAndPropagatePortValuesOnConnect: true,
                 ports: ports,
                 properties: properties,
-                interchangeableIns: ins);
+                interchangableInputs: ins);
         }
     }
 }

@@ -136,7 +136,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
             // Value, min, max and resolution are rescheduled after a pause rather than re-pushed.
             // They are also marked unqueued, so only the latest input value matters to a reader.
-            foreach (OutPortDescriptor port in new OutPortDescriptor[]
+            foreach (PortDescriptor port in new PortDescriptor[]
             {
                 ValueOut,
                 ValueMinOut,
@@ -155,7 +155,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
             // EventValueOut gets the same resume and unqueued treatment as the value ports. It is
             // set up in its own loop because it alone also starts hidden.
-            foreach (OutPortDescriptor port in new OutPortDescriptor[]
+            foreach (PortDescriptor port in new PortDescriptor[]
             {
                  EventValueOut,
             })

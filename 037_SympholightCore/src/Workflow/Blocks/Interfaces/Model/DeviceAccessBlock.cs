@@ -5,6 +5,7 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
+using SympholightCore.Workflow.Model.Blocks;
 using SympholightCore.Workflow.Model.DataTypes;
 using SympholightCore.Workflow.Model.Descriptors;
 using System;
@@ -23,7 +24,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
         static DeviceAccessBlock()
         {
             ResetDevice = new EventInPortDescriptor("ResetDevice", "Restart Device", null);
-            var basePorts = new[]
+            var basePorts = new IPortDescriptor[]
             {
                 DeactivatableBlock.Enable,
                 DeactivatableBlock.IsEnabled,
@@ -229,7 +230,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 return false;
             }
 
-            var typeCode = Type.GetTypeCode(t);
+            var typeCode = System.Type.GetTypeCode(t);
             // Decimal counts as integer here, so its values are output through an Int64 port.
             if (typeCode is TypeCode.Int16 or 
                 TypeCode.UInt16 or 
@@ -249,7 +250,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 
         private static bool IsFloatType(Type t)
         {
-            var typeCode = Type.GetTypeCode(t);
+            var typeCode = System.Type.GetTypeCode(t);
             if (typeCode is TypeCode.Single or TypeCode.Double)
             {
                 return true;
@@ -260,7 +261,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 
         private static bool IsBoolType(Type t)
         {
-            return Type.GetTypeCode(t) == TypeCode.Boolean;
+            return System.Type.GetTypeCode(t) == TypeCode.Boolean;
         }
 
         private static bool IsSensorType(Type t)

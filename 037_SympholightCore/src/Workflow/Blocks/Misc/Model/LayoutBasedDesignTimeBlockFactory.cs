@@ -57,7 +57,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // These subscriptions keep the factory alive as long as the layout model, so Dispose
             // has to be called to detach them.
             layoutModel.LayoutGroupsListChanged += HandleLayoutModelLayoutGroupsListChanged;
-            _notifyLayoutsChanged = layoutModel.Layouts;
+            _notifyLayoutsChanged = (INotifyCollectionChanged)layoutModel.Layouts;
             _notifyLayoutsChanged.CollectionChanged += HandleLayoutsLayoutsChanged;
         }
 

@@ -3,7 +3,6 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
 using Torverex.Devices.Interfaces.Serial.LiveDevices;
-using Torverex.Devices.Interfaces.Serial.Management;
 using Torverex.Devices.Interfaces.Serial.Topology;
 
 namespace Torverex.Devices.Interfaces.Modbus.Management;

@@ -1,5 +1,4 @@
 using Torverex.Base.Utils;
-using Torverex.Devices.Interfaces.Rdm.RdmRequests;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb
 {

@@ -6,7 +6,6 @@ using Torverex.Base.Utils;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Rdm;
-using Torverex.Devices.Interfaces.Rdm.RdmRequests;
 using log4net;
 using SympholightCore.TiUsb.Interop;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;

@@ -3,7 +3,7 @@ using System.Threading;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Rdm;
-using Torverex.Devices.Interfaces.Rdm.RdmRequests;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb
 {
@@ -75,7 +75,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
         /// Returns false while disabled or when the port is not 0 or 1; a handle of 0 keeps the
         /// current target.
         /// </summary>
-        internal bool QueueRdmRequest(RdmInterfaceRequestBase request, ulong handle = 0UL)
+        internal bool QueueRdmRequest(RdmRequest request, ulong handle = 0UL)
         {
             if (!enabled)
             {

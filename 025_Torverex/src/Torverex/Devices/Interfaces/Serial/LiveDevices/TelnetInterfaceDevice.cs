@@ -9,7 +9,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Interfaces.Modbus;
-using Torverex.Devices.Interfaces.Serial.Management;
 
 namespace Torverex.Devices.Interfaces.Serial.LiveDevices;
 

@@ -3,7 +3,6 @@ using Torverex.Base.Utils;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Description;
-using Torverex.Devices.Devices;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using System;

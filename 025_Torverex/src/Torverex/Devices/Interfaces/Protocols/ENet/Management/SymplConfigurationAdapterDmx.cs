@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Net;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration;
@@ -16,18 +15,11 @@ using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
-using Torverex.Devices.Dmx.Descriptors;
 using Torverex.Devices.ENet.Management;
-using Torverex.Devices.ENet.Monitoring.Internal;
-using Torverex.Devices.ENet.Monitoring.SymplAttributes;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Devices.Interfaces.Dmx.DataTypes;
 using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
-using Torverex.Devices.Settings;
-using Torverex.Devices.Topology;
-using Torverex.Sympholight.Libraries.DmxInterface;
 
 
 #endregion

@@ -1,17 +1,13 @@
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
-    using Torverex.Contracts.Common;
     using Torverex.Contracts.Internal.Devices;
-    using Torverex.Contracts.Internal.Devices.Capabilities.Configuration;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Contracts.Internal.Configuration;
     using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
     using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
-    using Torverex.Devices.Contracts.Internal.Configuration.Model;
     using Torverex.Devices.Contracts.Internal.Enet.Management;
     using Torverex.Devices.Contracts.Internal.Enet.Protocol;
     using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
-    using Torverex.Devices.Dmx.Configuration.Topology;
     using Torverex.Devices.ENet.Management;
     using Torverex.Devices.ENet.Protocol;
     using Torverex.Devices.Interfaces.Dmx.Topology;

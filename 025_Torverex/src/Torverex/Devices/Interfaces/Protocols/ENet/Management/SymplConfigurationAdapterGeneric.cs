@@ -1,8 +1,6 @@
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
-    using Torverex.Contracts.Common;
     using Torverex.Contracts.Internal.Common;
-    using Torverex.Contracts.Internal.Devices.Capabilities.Configuration;
     using Torverex.Devices.Configuration;
     using Torverex.Devices.Contracts.Internal.Configuration;
     using Torverex.Devices.Contracts.Internal.Enet.Management;

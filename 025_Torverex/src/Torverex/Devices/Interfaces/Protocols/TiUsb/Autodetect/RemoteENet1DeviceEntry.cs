@@ -1,6 +1,5 @@
 using A;
 using Torverex.Devices.ENet.Management;
-using Torverex.Devices.ENet.Queueing;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Autodetect
 {

@@ -1,12 +1,11 @@
 using System;
-using Torverex.Devices.TiUsb.Management;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
     /// <summary>
     /// Stores common device info.
     /// </summary>
-    public class CommonDeviceInfo : IDisplayInfo
+    public class CommonDeviceInfo : IDisplayContentProvider
     {
         private readonly string _deviceAddress;
         private readonly string _deviceName;
@@ -77,8 +76,8 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             // info field is appended only when one was supplied, so most devices show three
             // fields.
             return _extraInfo != null
-                ? $"{DisplayPage.PadAndTruncate(Type)}:{DisplayPage.PadAndTruncate(Address)}:{DisplayPage.PadAndTruncate(Name)}:{DisplayPage.PadAndTruncate(_extraInfo)}"
-                : $"{DisplayPage.PadAndTruncate(Type)}:{DisplayPage.PadAndTruncate(Address)}:{DisplayPage.PadAndTruncate(Name)}";
+                ? $"{DisplayPage.CenterText(Type)}:{DisplayPage.CenterText(Address)}:{DisplayPage.CenterText(Name)}:{DisplayPage.CenterText(_extraInfo)}"
+                : $"{DisplayPage.CenterText(Type)}:{DisplayPage.CenterText(Address)}:{DisplayPage.CenterText(Name)}";
         }
     }
 }

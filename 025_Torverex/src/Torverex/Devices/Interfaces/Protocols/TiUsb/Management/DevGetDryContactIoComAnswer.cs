@@ -9,9 +9,9 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
     internal class DevGetDryContactIoComAnswer : TiUsbManagerComAnswer
     {
         private readonly TiUsbManager _dryContactThread;
-        private readonly List<TiUsbManager.DryContactValue> _keyValues;
+        private readonly List<TiUsbManager.DigitalInputState> _keyValues;
 
-        public DevGetDryContactIoComAnswer(TiUsbManager dryContactThread, List<TiUsbManager.DryContactValue> keyValues)
+        public DevGetDryContactIoComAnswer(TiUsbManager dryContactThread, List<TiUsbManager.DigitalInputState> keyValues)
         {
             _keyValues = keyValues;
             _dryContactThread = dryContactThread;
@@ -20,7 +20,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         internal override void Execute()
         {
             if(_keyValues.Count > 0)
-                _dryContactThread?.SetDryContactIoInResult(_keyValues);
+                _dryContactThread?.SetDigitalInputs(_keyValues);
         }
     }
 }

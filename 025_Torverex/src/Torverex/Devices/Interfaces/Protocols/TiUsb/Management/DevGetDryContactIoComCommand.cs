@@ -25,7 +25,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             int dryContactValue = 0;
             ushort dryContactKey = 0;
             uint dryContactBitfield = 0;
-            var values = new List<TiUsbManager.DryContactValue>();
+            var values = new List<TiUsbManager.DigitalInputState>();
 
             // A non-zero dryContactValue means an entry was returned; zero ends the loop.
             comUsbManager.ComInterface.DevGetDryContactIo(ref _handle, _device, _type, out dryContactValue, out dryContactKey, out dryContactBitfield);
@@ -33,7 +33,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             {
                 // _handle is passed by ref, so each entry records the handle as it stood after its
                 // own read.
-                values.Add(new TiUsbManager.DryContactValue(_handle, dryContactKey, dryContactBitfield));
+                values.Add(new TiUsbManager.DigitalInputState(_handle, dryContactKey, dryContactBitfield));
                 comUsbManager.ComInterface.DevGetDryContactIo(ref _handle, _device, _type, out dryContactValue, out dryContactKey, out dryContactBitfield);
             }
 

@@ -31,7 +31,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
         internal override void Execute()
         {
-            _rdmScheduler.SetRdmInAcknowledge(_rdmBuffer, _portNo, _frameKey, _rdmFlags);
+            _rdmScheduler.ProcessRdmResponse(_rdmBuffer, _portNo, _frameKey, _rdmFlags);
         }
     }
 }

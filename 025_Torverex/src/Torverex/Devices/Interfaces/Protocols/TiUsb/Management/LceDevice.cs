@@ -6,7 +6,8 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.TiUsb.Management;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
-using Torverex.Devices.TiUsb.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
 using Torverex.Devices.DeviceManagement;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
@@ -14,7 +15,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
     /// <summary>
     /// Implement a device logic for an LCE (TiUsb protocol).
     /// </summary>
-    internal sealed class LceDevice : LiveDevice<string>, ILiveLceInterface<string>
+    internal sealed class LceDevice : LiveInterface<string>, ILiveLceInterface<string>
     {
         /// <summary>
         /// Access the container.
@@ -66,7 +67,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// <param name="serialNoProperty">The serial number property.</param>
         /// <param name="currentDigitalOutputBitfield">Digital out bitfield.</param>
         internal LceDevice(IDevicesManager manager, TiUsbManager container, string identifier, uint index, StringPropertyDescriptor serialNoProperty, int currentDigitalOutputBitfield)
-            : base(manager, LiveDeviceType.LCE)
+            : base(manager, LiveDeviceType.Lce)
         {
             _container = container;
             Identifier = identifier;
@@ -143,10 +144,10 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 _digitalInputInterface = value;
                 // Current input and output bits are pushed at once, but only when a device handle
                 // is open; otherwise the interface waits for later updates.
-                if (_container != null && _digitalInputInterface != null && _container.Status.Handle != 0)
+                if (_container != null && _digitalInputInterface != null && _container.CurrentDigitalInput.Handle != 0)
                 {
-                    _digitalInputInterface.SetDigitalInputValues((int) _container.Status.DIN_BitField,
-                                                                 (int) _container.Status.DOUT_BitField);
+                    _digitalInputInterface.SetDigitalInputValues((int) _container.CurrentDigitalInput.OldInAndOutput,
+                                                                 (int) _container.CurrentDigitalInput.NewIn);
                 }
             }
         }
@@ -232,7 +233,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 throw new ArgumentNullException($"{nameof(functionalInterface)}");
             }
 
-            SetBusInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
+            SetInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
         }
 
         /// <summary>
@@ -240,14 +241,14 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// </summary>
         /// <param name="busInterface">The interface to register.</param>
         /// <param name="functionalInterface">The object for functional access.</param>
-        public void AddBusInterface(ILiveBusInterface busInterface, TiUsbDigitalOutputInterface functionalInterface)
+        public void AddBusInterface(ILiveBusInterface busInterface, IRelayInterface functionalInterface)
         {
             if (functionalInterface == null)
             {
                 throw new ArgumentNullException($"{nameof(functionalInterface)}");
             }
 
-            SetBusInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
+            SetInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
         }
 
         /// <summary>
@@ -255,14 +256,14 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// </summary>
         /// <param name="busInterface">The interface to register.</param>
         /// <param name="functionalInterface">The object for functional access.</param>
-        internal void AddBusInterface(ILiveBusInterface busInterface, TiUsbFunctionalInterface functionalInterface)
+        internal void AddBusInterface(ILiveBusInterface busInterface, ITorverexDmxRdmInterface functionalInterface)
         {
             if (functionalInterface == null)
             {
                 throw new ArgumentNullException($"{nameof(functionalInterface)}");
             }
 
-            SetBusInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
+            SetInterfaces(new List<ILiveBusInterface>(BusInterfaces) { busInterface });
         }
     }
 }

@@ -1,4 +1,4 @@
-using Torverex.Devices.TiUsb.Management;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
@@ -36,7 +36,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
     public class RdmOutInComJob : TiUsbComJob
     {
-        internal RdmOutInRequest _thisObject;
+        internal RdmRequest _thisObject;
         
         public static long LifetimeInMs = 0;
         public static long ReadRdmOffsetTimeInMs = 0;
@@ -46,7 +46,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
         public TiUsbRdmScheduler RdmScheduler;
 
-        internal RdmOutInComJob(TiUsbRdmScheduler rdmScheduler, RdmOutInRequest rdmOutIn) 
+        internal RdmOutInComJob(TiUsbRdmScheduler rdmScheduler, RdmRequest rdmOutIn) 
             : base(ComJobType.RdmOut)
         {
             NextRdmInTimeInMicros = 0;

@@ -18,6 +18,7 @@ using Torverex.Devices.Interfaces.Rdm;
 using log4net;
 using Microsoft.Win32;
 using SympholightCore.TiUsb.Interop;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
@@ -38,13 +39,13 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// Guarded by locking the dictionary itself, because the dry-contact polling thread
         /// enumerates it while registration calls change it.
         /// </summary>
-        private readonly Dictionary<ISystemDevice, TiUsbLiveDevice> _systemDevices = new Dictionary<ISystemDevice, TiUsbLiveDevice>();
+        private readonly Dictionary<ISystemDevice, LceDevice> _systemDevices = new Dictionary<ISystemDevice, LceDevice>();
         private readonly string _tiUsbDriverAssemblyVersion;
         /// <summary>
         /// Keyed by serial number. Entries stay here after a unit is unplugged, so a re-plug reuses
         /// the same live device object.
         /// </summary>
-        private readonly Dictionary<string, TiUsbLiveDevice> _devices = new Dictionary<string, TiUsbLiveDevice>();
+        private readonly Dictionary<string, LceDevice> _devices = new Dictionary<string, LceDevice>();
         /// <summary>
         /// Last reported input/output word per device handle, used to send a front-end update only
         /// when it changes. Cleared each time input polling starts, so the first poll always
@@ -52,14 +53,14 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// </summary>
         private readonly Dictionary<ulong, ushort> _digitalInputValues = new Dictionary<ulong, ushort>();
         private readonly ManualResetEvent _digitalInputSignal = new ManualResetEvent(false);
-        private readonly TiUsbEventSink _eventSink;
+        private readonly TiUsbEventForwarder _eventSink;
         private readonly StringPropertyDescriptor _propertyDescriptor = new StringPropertyDescriptor("HardwareSerial", PropertyAccess.ReadOnly, true, "Hardware serial", string.Empty);
 
         /// <summary>
         /// Both queues are capped at 30 entries. When full, older entries are dropped rather than
         /// blocking the producer.
         /// </summary>
-        private readonly LimitedConcurrentQueue<TiUsbComCommand> _delayedCommands;
+        private readonly LimitedConcurrentQueue<TiUsbManagerComCommand> _delayedCommands;
         private readonly LimitedConcurrentQueue<TiUsbManagerComAnswer> _delayedAnswers;
         private readonly ManualResetEvent _commandSignal = new ManualResetEvent(false);
         private readonly ManualResetEvent _answerSignal = new ManualResetEvent(false);
@@ -87,11 +88,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         private int _devicesCount;
         private int _devicesOfflineCount;
         private string _showName;
-        private ServicePageBinding _bindingDeviceInfo;
-        private ServicePageBinding _bindingDeviceStates;
-        private ServicePageBinding _bindingOutputStats;
-        private ServicePageBinding _bindingShowInfo;
-        private ServicePageBinding _bindingSympholights;
+        private DisplayPage _bindingDeviceInfo;
+        private DisplayPage _bindingDeviceStates;
+        private DisplayPage _bindingOutputStats;
+        private DisplayPage _bindingShowInfo;
+        private DisplayPage _bindingSympholights;
         private Thread _inputListeningThread;
         private volatile bool _continueDryingContactInputListening;
         private Thread _prepareComDataThread;
@@ -109,10 +110,10 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             CurrentDigitalInput = new DigitalInputState(0, 0, 0);
             // Capacity 30: under load, commands beyond this are discarded rather than queued
             // without limit.
-            _delayedCommands = new LimitedConcurrentQueue<TiUsbComCommand>(30, true);
+            _delayedCommands = new LimitedConcurrentQueue<TiUsbManagerComCommand>(30, true);
             _delayedAnswers = new LimitedConcurrentQueue<TiUsbManagerComAnswer>(30, true);
 
-            _eventSink = new TiUsbEventSink(new ManagementEvents(this));
+            _eventSink = new TiUsbEventForwarder(new ManagementEvents(this));
             // The scheduler is created before the interface is enabled. It only starts working
             // once the first system device registers.
             DmxScheduler = new TiUsbDmxScheduler(this, 8192);
@@ -233,7 +234,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     ComInterface.DevGetDeviceCount(out int numDevices);
                     for (int i = 0; i < numDevices; i++)
                     {
-                        TiUsbLiveDevice device = CreateDeviceFromPos(i);
+                        LceDevice device = CreateDeviceFromPos(i);
                         if (device != null)
                         {
                             _devices[device.Identifier] = device;
@@ -241,7 +242,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                             // Only driver types 1 and 3 map to interface kinds. A unit of any
                             // other type is kept in _devices but never added to the devices
                             // manager.
-                            switch (device.DeviceType)
+                            switch (device.LceCallbackIndex)
                             {
                                 case 1:
                                     _devicesManager.AddLiveDevice(device, TiUsbInterfaceTypes.Lce2);
@@ -259,11 +260,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                         }
                     }
 
-                    _bindingDeviceInfo = new ServicePageBinding(this, "requestDeviceInfo", new DeviceInfoData(), null);
-                    _bindingDeviceStates = new ServicePageBinding(this, "requestDmxStats", new DeviceStatesData(), null);
-                    _bindingOutputStats = new ServicePageBinding(this, "requestInfo", new OutputStatsData(), null);
-                    _bindingShowInfo = new ServicePageBinding(this, "requestVisibleInterfaces", new ShowInfoData(), null);
-                    _bindingSympholights = new ServicePageBinding(this, "requestVisibleSympholights", new SympholightsData(), null);
+                    _bindingDeviceInfo = new DisplayPage(this, "requestDeviceInfo", new VisibleDevicesPage(), null);
+                    _bindingDeviceStates = new DisplayPage(this, "requestDmxStats", new DevicesOverviewPage(), null);
+                    _bindingOutputStats = new DisplayPage(this, "requestInfo", new OutputStatsPage(), null);
+                    _bindingShowInfo = new DisplayPage(this, "requestVisibleInterfaces", new ShowInfoPage(), null);
+                    _bindingSympholights = new DisplayPage(this, "requestVisibleSympholights", new VisibleSympholightsPage(), null);
                 }
 
                 // Re-publishes the cached values into the newly created bindings. The setters
@@ -290,11 +291,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             if (!IsEnabled)
                 return;
 
-            _bindingDeviceInfo?.Destroy();
-            _bindingDeviceStates?.Destroy();
-            _bindingOutputStats?.Destroy();
-            _bindingShowInfo?.Destroy();
-            _bindingSympholights?.Destroy();
+            _bindingDeviceInfo?.Delete();
+            _bindingDeviceStates?.Delete();
+            _bindingOutputStats?.Delete();
+            _bindingShowInfo?.Delete();
+            _bindingSympholights?.Delete();
             _bindingDeviceInfo = null;
             _bindingDeviceStates = null;
             _bindingOutputStats = null;
@@ -307,7 +308,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             // from the manager and forgotten, so the next enable re-enumerates from scratch.
             DestroyComInterface();
 
-            foreach (TiUsbLiveDevice device in _devices.Values)
+            foreach (LceDevice device in _devices.Values)
             {
                 _devicesManager.RemoveLiveDevice(device);
             }
@@ -329,7 +330,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             StopDigitalInputListening();
             DestroyComInterface();
 
-            foreach (TiUsbLiveDevice device in _devices.Values)
+            foreach (LceDevice device in _devices.Values)
             {
                 _devicesManager.RemoveLiveDevice(device);
             }
@@ -351,12 +352,12 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 {
                     // Only units already known are reopened. A unit plugged in during the gap
                     // appears only through a later add event.
-                    foreach (KeyValuePair<string, TiUsbLiveDevice> deviceInfo in _devices)
+                    foreach (KeyValuePair<string, LceDevice> deviceInfo in _devices)
                     {
                         try
                         {
                             string serial = deviceInfo.Key;
-                            TiUsbLiveDevice device = deviceInfo.Value;
+                            LceDevice device = deviceInfo.Value;
                             ulong handle;
 
                             // The type argument is passed as 1 regardless of the unit's actual
@@ -470,11 +471,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _previewFps = previewFps;
             if (_bindingOutputStats != null)
             {
-                OutputStatsData kry = _bindingOutputStats.GetActualData<OutputStatsData>();
+                OutputStatsPage kry = _bindingOutputStats.GetContentProvider<OutputStatsPage>();
                 kry.EndpointsCount = endpointsCount;
                 kry.OutputFps = outputFps;
                 kry.PreviewFps = previewFps;
-                _bindingOutputStats.ApplyData();
+                _bindingOutputStats.UpdateDisplayText();
             }
         }
 
@@ -486,13 +487,13 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 // The child bindings are rebuilt on every call, one per instance, with page ids
                 // "<parent>:0", "<parent>:1", and so on. The local is unused because the
                 // constructor attaches the binding to its parent.
-                _bindingSympholights.GetActualData<SympholightsData>().InstanceCount = instances.Count;
-                _bindingSympholights.ApplyData();
-                _bindingSympholights.ClearChildBindings();
+                _bindingSympholights.GetContentProvider<VisibleSympholightsPage>().InstanceCount = instances.Count;
+                _bindingSympholights.UpdateDisplayText();
+                _bindingSympholights.ClearChildren();
                 for (int i = 0; i < instances.Count; i++)
                 {
                     var deviceInfo = instances[i];
-                    var tempBindung = new ServicePageBinding(this, $"{_bindingSympholights.PageId}:{i}", deviceInfo, _bindingSympholights);
+                    var tempBindung = new DisplayPage(this, $"{_bindingSympholights.PageId}:{i}", deviceInfo, _bindingSympholights);
                 }
             }
         }
@@ -502,17 +503,17 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _showName = showName;
             if (_bindingShowInfo != null)
             {
-                ShowInfoData kry = _bindingShowInfo.GetActualData<ShowInfoData>();
+                ShowInfoPage kry = _bindingShowInfo.GetContentProvider<ShowInfoPage>();
                 kry.VersionInfo = _tiUsbDriverAssemblyVersion;
                 kry.ShowName = showName;
-                _bindingShowInfo.ApplyData();
+                _bindingShowInfo.UpdateDisplayText();
             }
         }
         #endregion
 
         #region Internal Methods
 
-        internal void EnqueueDelayedCommand(TiUsbComCommand command)
+        internal void EnqueueComCommand(TiUsbManagerComCommand command)
         {
             if (command == null)
                 return;
@@ -529,7 +530,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _commandSignal.Set();
         }
 
-        internal void EnqueueDelayedAnswer(TiUsbManagerComAnswer answer)
+        internal void EnqueueComAnswer(TiUsbManagerComAnswer answer)
         {
             if (answer == null)
                 return;
@@ -538,7 +539,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _answerSignal.Set();
         }
 
-        internal void RegisterSystemDevice(ISystemDevice device, TiUsbLiveDevice tiUsbDevice)
+        internal void RegisterSystemDevice(ISystemDevice device, LceDevice tiUsbDevice)
         {
             if (device == null || tiUsbDevice == null)
                 return;
@@ -593,7 +594,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
                 if (sendUpdateToFrontEnd)
                 {
-                    TiUsbLiveDevice tDevice = GetDeviceByHandle(item.Handle);
+                    LceDevice tDevice = GetDeviceByHandle(item.Handle);
                     tDevice?.CurrentDigitalInputInterface?.SetDigitalInputValues((int)item.OldInAndOutput, (int)item.NewIn);
                 }
 
@@ -694,7 +695,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             try
             {
                 // Sets the stop flag and wakes the thread, then waits at most 50 ms. A thread
-                // still busy in answer.Answer() may outlive this call.
+                // still busy in answer.Execute() may outlive this call.
                 _continueEventHandling = true;
                 _answerSignal?.Set();
                 _eventHandlingThread?.Join(50);
@@ -770,7 +771,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 // Get next event if available
                 while (!_continueEventHandling && _delayedAnswers.TryDequeue(out TiUsbManagerComAnswer answer))
                 {
-                    answer.Answer();
+                    answer.Execute();
                 }
 
                 if (!_continueEventHandling)
@@ -829,11 +830,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             }
         }
 
-        private void SendEventToPrimaryComDevices(TiUsbComCommand tData)
+        private void SendEventToPrimaryComDevices(TiUsbManagerComCommand tData)
         {
             try
             {
-                tData?.PrepareTo(this);
+                tData?.Execute(this);
             }
             catch (Exception ex)
             {
@@ -845,7 +846,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
         private void DoSingleWork()
         {
-            while (!_prepareComDataListeningFlag && DeQueueSingleComEvents(out TiUsbComCommand tData))
+            while (!_prepareComDataListeningFlag && DeQueueSingleComEvents(out TiUsbManagerComCommand tData))
             {
                 // Jobs dequeued while the programmer runs are discarded, not re-queued.
                 if (!ComInterface.IsProgrammerRunning)
@@ -859,7 +860,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         {
             // Only one command per call. The remaining count tells DelayedWork whether to go round
             // again.
-            if (!_prepareComDataListeningFlag && _delayedCommands.TryDequeue(out TiUsbComCommand tData))
+            if (!_prepareComDataListeningFlag && _delayedCommands.TryDequeue(out TiUsbManagerComCommand tData))
             {
                 // The dequeued command is dropped while the programmer runs.
                 if (ComInterface.IsProgrammerRunning)
@@ -873,7 +874,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             return _delayedCommands.Count;
         }
 
-        private bool DeQueueSingleComEvents(out TiUsbComCommand eData)
+        private bool DeQueueSingleComEvents(out TiUsbManagerComCommand eData)
         {
             eData = null;
 
@@ -893,11 +894,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             return false;
         }
 
-        private bool DoRdmOutInData(out TiUsbComCommand eData)
+        private bool DoRdmOutInData(out TiUsbManagerComCommand eData)
         {
             eData = null;
-            RdmPacket firstOut = null;
-            RdmPacket secondOut = null;
+            RdmRequest firstOut = null;
+            RdmRequest secondOut = null;
             ulong handle = 0;
             // Both ports share a single handle: the last port with a new job decides the target.
             // Outputs for both ports go in one command, with an empty array for a port that has
@@ -917,14 +918,14 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 handle = currentJob.RdmScheduler.TargetHandle;
 
                 if (i == 0)
-                    firstOut = currentJob.RdmOutData;
+                    firstOut = currentJob._thisObject;
                 else if (i == 1)
-                    secondOut = currentJob.RdmOutData;
+                    secondOut = currentJob._thisObject;
             }
 
             if (handle != 0 && (firstOut != null || secondOut != null))
             {
-                eData = new RdmOutCommand(handle,
+                eData = new DevSetRdmOutComCommand(handle,
                     firstOut != null ? firstOut.Data : new byte[0],
                     0,
                     (uint)(firstOut?.PacketId ?? 0),
@@ -937,7 +938,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             return false;
         }
 
-        private bool DoReadRdmIn(out TiUsbComCommand eData)
+        private bool DoReadRdmIn(out TiUsbManagerComCommand eData)
         {
             eData = null;
             for (int i = 0; i < RdmPortCount; i++)
@@ -963,7 +964,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     currentJob.SetNextRdmInReadTime();
                     // Read-back commands are issued one per call; the other port is checked on the
                     // next pass.
-                    eData = new RdmInReadCommand(currentJob.RdmScheduler, currentJob.RdmScheduler.TargetHandle, (byte)i, currentJob.RdmOutData.PacketId);
+                    eData = new DevGetRdmInComCommand(currentJob.RdmScheduler, currentJob.RdmScheduler.TargetHandle, (byte)i, currentJob._thisObject.PacketId);
                     return true;
                 }
             }
@@ -971,7 +972,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             return false;
         }
 
-        private bool DoDmxData(out TiUsbComCommand eData)
+        private bool DoDmxData(out TiUsbManagerComCommand eData)
         {
             eData = null;
 
@@ -979,7 +980,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             if (job != null)
             {
                 // Both universes of the frame go out in one command, as ports 1 and 2.
-                eData = new DmxOutCommand(job.TargetHandle, job.Dmx1, 1, job.Dmx2, 2);
+                eData = new DevSetDmxOutComCommand(job.TargetHandle, job.Dmx1, 1, job.Dmx2, 2);
                 return true;
             }
 
@@ -1031,13 +1032,13 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _sympholights = info;
             if (_bindingDeviceInfo != null)
             {
-                _bindingDeviceInfo.GetActualData<DeviceInfoData>().DeviceCount = info.Count;
-                _bindingDeviceInfo.ApplyData();
-                _bindingDeviceInfo.ClearChildBindings();
+                _bindingDeviceInfo.GetContentProvider<VisibleDevicesPage>().DeviceCount = info.Count;
+                _bindingDeviceInfo.UpdateDisplayText();
+                _bindingDeviceInfo.ClearChildren();
                 for (int i = 0; i < info.Count; i++)
                 {
                     var deviceInfo = info[i];
-                    var tempBindung = new ServicePageBinding(this, $"{_bindingDeviceInfo.PageId}:{i}", deviceInfo, _bindingDeviceInfo);
+                    var tempBindung = new DisplayPage(this, $"{_bindingDeviceInfo.PageId}:{i}", deviceInfo, _bindingDeviceInfo);
                 }
             }
         }
@@ -1049,15 +1050,15 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             _devicesOfflineCount = offlineCount;
             if (_bindingDeviceStates != null)
             {
-                DeviceStatesData kry = _bindingDeviceStates.GetActualData<DeviceStatesData>();
+                DevicesOverviewPage kry = _bindingDeviceStates.GetContentProvider<DevicesOverviewPage>();
                 kry.DevicesCount = devicesCount;
                 kry.DevicesOnlineCount = onlineCount;
                 kry.DevicesOfflineCount = offlineCount;
-                _bindingDeviceStates.ApplyData();
+                _bindingDeviceStates.UpdateDisplayText();
             }
         }
 
-        private TiUsbLiveDevice CreateDeviceFromPos(int pos)
+        private LceDevice CreateDeviceFromPos(int pos)
         {
             if (ComInterface == null)
                 return null;
@@ -1069,7 +1070,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 ComInterface.DevGetDeviceType(ref handle, out uint id);
                 // The initial dry-contact state is read before the device object exists. It is 0
                 // for units without a dry contact.
-                var device = new TiUsbLiveDevice(_devicesManager, this, serial, id, _propertyDescriptor, (int)GetDryContactState(ref handle));
+                var device = new LceDevice(_devicesManager, this, serial, id, _propertyDescriptor, (int)GetDryContactState(ref handle));
                 device.SetOnline(true, handle);
 
                 return device;
@@ -1081,7 +1082,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             }
         }
 
-        private TiUsbLiveDevice CreateDeviceFromSerial(string serial, uint id)
+        private LceDevice CreateDeviceFromSerial(string serial, uint id)
         {
             // Only driver types 1 and 3 are opened here. Other types return null and the add event
             // is ignored.
@@ -1093,7 +1094,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 string serialNo = serial;
                 ComInterface.DevOpenDeviceBySerialNo(ref serialNo, id, out ulong handle);
 
-                var device = new TiUsbLiveDevice(_devicesManager, this, serial, id, _propertyDescriptor, (int)GetDryContactState(ref handle));
+                var device = new LceDevice(_devicesManager, this, serial, id, _propertyDescriptor, (int)GetDryContactState(ref handle));
                 device.SetOnline(true, handle);
 
                 return device;
@@ -1135,7 +1136,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     if (string.IsNullOrEmpty(serialNo))
                         return;
 
-                    TiUsbLiveDevice tDevice = null;
+                    LceDevice tDevice = null;
                     _devices.TryGetValue(serialNo, out tDevice);
 
                     switch (change)
@@ -1171,7 +1172,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                                 return;
                             }
 
-                            TiUsbLiveDevice tempDevice = CreateDeviceFromSerial(serialNo, type);
+                            LceDevice tempDevice = CreateDeviceFromSerial(serialNo, type);
                             if (tempDevice == null)
                                 return;
 
@@ -1296,7 +1297,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
                 if (imli != null && managedInterface.IsOnline)
                 {
-                    if (managedInterfaces[i].LiveDevice.DeviceType == LiveDeviceType.TiUsb)
+                    if (managedInterfaces[i].LiveDevice.DeviceType == LiveDeviceType.Lce)
                     {
                         info.Add(new CommonDeviceInfo(TiUsbDeviceNames.UsbDeviceName, TiUsbDeviceNames.UsbDeviceLocationPrefix,
                             managedInterfaces[i].LiveDevice.GetIdentifierString(), null));
@@ -1363,7 +1364,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                                     // Reads go through the command queue rather than straight to
                                     // COM, so they are serialised with other traffic on the worker
                                     // thread. Results arrive later through SetDigitalInputs.
-                                    EnqueueDelayedCommand(new DryContactReadCommand(this, handle, 0, 1));
+                                    EnqueueComCommand(new DevGetDryContactIoComCommand(this, handle, 0, 1));
                                 }
                                 catch (Exception ex)
                                 {
@@ -1385,13 +1386,13 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             }
         }
 
-        private TiUsbLiveDevice GetDeviceByHandle(ulong handle)
+        private LceDevice GetDeviceByHandle(ulong handle)
         {
             lock (_systemDevices)
             {
                 // Linear scan over registered system devices. Unregistered units are not found, so
                 // their inputs are not forwarded.
-                foreach (KeyValuePair<ISystemDevice, TiUsbLiveDevice> device in _systemDevices)
+                foreach (KeyValuePair<ISystemDevice, LceDevice> device in _systemDevices)
                 {
                     if (device.Value.Handle == handle)
                         return device.Value;

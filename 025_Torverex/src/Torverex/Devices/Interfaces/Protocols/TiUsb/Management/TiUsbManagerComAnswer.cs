@@ -23,7 +23,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
 		#region Processing
 
-		internal abstract void Process();
+		internal abstract void Execute();
 
 		#endregion
 
@@ -61,7 +61,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 		/// <summary>
 		/// Example: "TiUsbManagerComAnswerOpenDH#7" for the seventh answer created.
 		/// </summary>
-		internal virtual string DebugInstance()
+		internal virtual string GetInfo()
 		{
 			return this.GetType().Name + @"#" + this.InstanceNo.ToString();
 		}

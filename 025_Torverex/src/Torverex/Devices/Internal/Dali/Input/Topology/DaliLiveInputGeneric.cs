@@ -1,5 +1,4 @@
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Devices.Core.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;

@@ -1,14 +1,11 @@
 using Torverex.Contracts.Internal.Devices;
-using Torverex.Devices.Core.Dali.Engine;
 using Torverex.Devices.Interfaces.Dali;
-using Torverex.Devices.Interfaces.Dali.Commands;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Contracts.Internal.Environment.IO;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
-using Torverex.Devices.Core.Dali.Engine.Commands;
 using System.Drawing.Text;
 
 namespace Torverex.Devices.Internal.Dali.Input.Topology

@@ -5,7 +5,6 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Contracts.Internal.Environment.IO;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
-using Torverex.Devices.Core.Dali.Engine;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
 

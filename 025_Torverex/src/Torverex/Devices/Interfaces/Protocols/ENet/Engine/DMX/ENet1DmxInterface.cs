@@ -1,7 +1,6 @@
 using System;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
-using Torverex.Devices.Contracts.Internal.Granma.Project.Outputs;
 using Torverex.Devices.ENet;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Rdm;

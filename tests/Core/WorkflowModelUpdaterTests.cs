@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using SympholightCore.ShowManagement.Persistence.WorkflowModel;
+using SympholightCore.Workflow.Model.DataTypes;
+using Torverex.Contracts.Internal.ShowManagement.Persistence;
+using Xunit;
+
+namespace Torverex.Tests.Core
+{
+    public class WorkflowModelUpdaterTests
+    {
+        private static PersistentWorkflowModel OldModel(out PersistentWorkflowBlock block)
+        {
+            block = new PersistentWorkflowBlock
+            {
+                Id = Guid.NewGuid(),
+                Type = "PlainBlock",
+                PosX = 100,
+                PosY = 100,
+                Properties = new List<PersistentWorkflowProperty>
+                {
+                    new PersistentWorkflowProperty { Identifier = "Key", Value = "A", ValueType = "Char" },
+                    new PersistentWorkflowProperty { Identifier = "Gain", Value = "0.5", ValueType = "Float" }
+                },
+                Ports = new List<PersistentWorkflowPort>(),
+                InterchangeableInputs = new List<PersistentWorkflowInterchangeableInput>()
+            };
+            return new PersistentWorkflowModel
+            {
+                Version = 3,
+                Blocks = new List<PersistentWorkflowBlock> { block },
+                Connections = new List<PersistentWorkflowConnection>()
+            };
+        }
+
+        /// <summary>Job 3 (import of an older workflow model): version 3 goes through 3->4 and 4->5.</summary>
+        [Fact]
+        public void Version_3_Workflow_Model_Is_Updated_To_Version_5()
+        {
+            var model = OldModel(out var block);
+            var all = new List<IPersistentModel> { model };
+
+            var updated = new PersistentWorkflowModelUpdater4To5().UpdateModel(new PersistentWorkflowModelUpdater3To4().UpdateModel(model, all), all);
+
+            Assert.Equal(5, updated.Version);
+            Assert.Equal("65", block.Properties[0].Value);
+            Assert.Equal(Int64DataType.Instance.Name, block.Properties[0].ValueType);
+            Assert.Equal(DoubleDataType.Instance.Name, block.Properties[1].ValueType);
+            Assert.Equal(165, block.PosX, 6);
+            Assert.Equal(130, block.PosY, 6);
+        }
+
+        [Fact]
+        public void Updater_Leaves_Other_Versions_Untouched()
+        {
+            var model = OldModel(out var block);
+            model.Version = 4;
+
+            var result = new PersistentWorkflowModelUpdater3To4().UpdateModel(model, new List<IPersistentModel> { model });
+
+            Assert.Equal(4, result.Version);
+            Assert.Equal("Char", block.Properties[0].ValueType);
+        }
+    }
+}
