@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine
         /// <summary>
         /// logger
         /// </summary>
-        private readonly ILog m_Log = LogManager.GetLogger(typeof(OldEngineConfigurationData).FullName);
+        private readonly ILog m_Log = LogManager.GetLogger(typeof(FixtureDeviceTypeRegistration).FullName);
 
         /// <summary>
         /// system model
@@ -72,7 +72,7 @@ namespace Torverex.OldRenderEngine
             int customCount = 0;
             // Returns an array, and the loop below iterates it directly, so a null result would
             // throw here; an empty array only registers the built-in DALI types and logs zero.
-            ISystemDeviceType[] fixtureGraphics = FixtureGraphicSetupConfigReader.ReadFixtureGraphicSetupDefinitions(m_PathHelper, loadNotMerged);
+            ISystemDeviceType[] fixtureGraphics = FixtureLibraryLoader.LoadFixtureLibrary(m_PathHelper, loadNotMerged);
             foreach (ISystemDeviceType deviceType in fixtureGraphics)
             {
                 m_SystemModel.RegisterFixtureDeviceType(deviceType);

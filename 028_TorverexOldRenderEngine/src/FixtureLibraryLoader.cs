@@ -7,19 +7,16 @@ using System.Reflection;
 using System.Xml;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal;
-using Torverex.Devices.Configuration.Contracts;
 using Torverex.Devices.Configuration.Descriptors;
-using Torverex.Devices.Configuration.Descriptors.Primitives;
-using Torverex.Devices.Configuration.Topology;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
-using Torverex.Devices.Contracts.Internal.Configuration.Descriptors.Primitives;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Rendering;
 using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Rendering.Data;
 using log4net;
 using ILog = log4net.ILog;
+using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
 
 namespace Torverex.OldRenderEngine
 {
@@ -52,14 +49,14 @@ namespace Torverex.OldRenderEngine
             var loadMerged = true;
             try
             {
-                string fullName = pathHelper.GetPath(RootPathKind.User, VersionedPath.FixtureLibrary, "ImportedFixtureLibrary.xml");
+                string fullName = pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "ImportedFixtureLibrary.xml");
                 // The non-short-circuit | evaluates File.Exists even when loadNotMerged is true.
                 // The outcome is the same as with ||.
                 if (!File.Exists(fullName) | loadNotMerged)
                 {
                     loadMerged = false;
                     // fixture library does not exist in user directory, try custom directory
-                    fullName = pathHelper.GetPath(RootPathKind.Custom, VersionedPath.FixtureLibrary, "FixtureLibrary.xml");
+                    fullName = pathHelper.GetPath(RootPathKind.CommonData, VersionedPath.Included, "FixtureLibrary.xml");
                 }
                 if (!File.Exists(fullName))
                 {
@@ -195,14 +192,14 @@ namespace Torverex.OldRenderEngine
 
             // Two built-in Selraren types with fixed 80x80x5 dimensions. They are always added
             // first and are never read from the library file.
-            var dotXlqRgb = _factory.Create("Selraren Technologies", null, "Dot XLQ RGB/RGBaW", null, "Dot XLQ-RGB");
+            var dotXlqRgb = _factory.Create("Selraren Technologies", null, "Dot XLQ RGB/RGBaW", null, "Dot XLQ-RGB", false, null);
             DmxSystemDeviceTypeConfigurator.Configure(dotXlqRgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3, ColorDefaults.DefaultDmxrgb24ChannelMapping,
-                ColorDefaults.GenericRgbFaderFunc, 0, 3);
+                ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
             types.Add(dotXlqRgb);
 
-            var dotXlqRgbw = _factory.Create("Selraren Technologies", null, "Dot XLQ RGBW", null, "Dot XLQ-RGBW");
+            var dotXlqRgbw = _factory.Create("Selraren Technologies", null, "Dot XLQ RGBW", null, "Dot XLQ-RGBW", false, null);
             DmxSystemDeviceTypeConfigurator.Configure(dotXlqRgbw, DmxRgbwFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 4, ColorDefaults.DefaultDmxrgbw32ChannelMapping,
-                ColorDefaults.GenericRgbwFaderFunc, 0, 4);
+                ColorDefaults.GenericRgbwFaderFunc, 0, 4, null, false);
             types.Add(dotXlqRgbw);
             return types;
         }
@@ -611,9 +608,9 @@ namespace Torverex.OldRenderEngine
                 // ignore fixtures that are empty
                 if (deviceType != null)
                 {
-                    var newType = _factory.Create(manufacturer, slManufacturerName, fixtureName, slFixtureName, fixtureNameShort, isLegacy);
+                    var newType = _factory.Create(manufacturer, slManufacturerName, fixtureName, slFixtureName, fixtureNameShort, isLegacy, null);
                     DmxSystemDeviceTypeConfigurator.Configure(newType, deviceType, 1, 1, dimHeight, dimWidth, dimDepth, false, false, false, false, footprint,
-                        addressMapping, deviceChannels, dmxChannelUsageStart, allocateChannels, customMode: isCustom);
+                        addressMapping, deviceChannels, dmxChannelUsageStart, allocateChannels, null, isCustom);
                     return newType;
                 }
             }
@@ -722,7 +719,7 @@ namespace Torverex.OldRenderEngine
                                 return null;
                             }
 
-                            var newType = _factory.Create(manufacturer, slManufacturerName, name, slTileName, baseFixture, isLegacy);
+                            var newType = _factory.Create(manufacturer, slManufacturerName, name, slTileName, baseFixture, isLegacy, null);
                             // Per-cell dimensions are the tile dimensions divided by the grid
                             // size. For example a 100 wide tile with 4 columns gives 25. Width and
                             // height of zero would divide by zero, giving infinity or NaN for the

@@ -47,6 +47,7 @@ namespace Torverex.Tests.Controller
             using var capture = new LoopbackCapture(6454);
             var universes = StartWithUniverse(host);
             var other = Enumerable.Repeat((byte)9, 512).ToArray();
+            InvokeFromPool(universes, "SetUniverseMapping", new List<string> { "u1" });
 
             for (var frame = 1u; frame <= 2; frame++)
             {
@@ -64,7 +65,7 @@ namespace Torverex.Tests.Controller
         }
 
         /// <summary>
-        /// Only the universes that the core's credit manager lists output frames.
+        /// Only the universes that the core's credit manager lists output frames; before its first list, none.
         /// </summary>
         [Fact]
         public void UniverseWithoutCreditSendsNothing()
@@ -74,12 +75,13 @@ namespace Torverex.Tests.Controller
             var universes = StartWithUniverse(host);
             var data = new[] { Enumerable.Repeat((byte)5, 512).ToArray() };
 
-            InvokeFromPool(universes, "SetUniverseMapping", new List<string> { "another" });
             InvokeFromPool(universes, "SetDmxValues", new[] { SympholightUniverse }, data, HighResolutionCounter.Microseconds, 1u);
+            InvokeFromPool(universes, "SetUniverseMapping", new List<string> { "another" });
+            InvokeFromPool(universes, "SetDmxValues", null, data, HighResolutionCounter.Microseconds, 2u);
             Assert.Null(capture.WaitFor(p => p.OpCode == 0x5000, 500));
 
             InvokeFromPool(universes, "SetUniverseMapping", new List<string> { "u1" });
-            InvokeFromPool(universes, "SetDmxValues", null, data, HighResolutionCounter.Microseconds, 2u);
+            InvokeFromPool(universes, "SetDmxValues", null, data, HighResolutionCounter.Microseconds, 3u);
             Assert.NotNull(capture.WaitFor(p => p.OpCode == 0x5000));
         }
     }

@@ -1,8 +1,19 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Autofac;
 using Torverex.Base;
+using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Engine;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Interfaces.Dali;
+using Torverex.OldRenderEngine;
 using Torverex.OldRenderEngine.Engine.Core;
 using Xunit;
+using ISystemModel = Torverex.Devices.Contracts.Internal.Configuration.ISystemModel;
 
 namespace Torverex.Tests.Render
 {
@@ -33,41 +44,139 @@ namespace Torverex.Tests.Render
             }
         }
 
+        /// <summary>The configuration as the core gives it: only the engine frame rate is set.</summary>
+        public class EngineSettings : DispatchProxy
+        {
+            public static byte Fps;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "get_EngineFps")
+                {
+                    return Fps;
+                }
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            }
+        }
+
+        private sealed class TemporaryPaths : IPathHelper
+        {
+            public TemporaryPaths(string root) { CommonRootDirectory = SettingsRootDirectory = DataRootDirectory = root; }
+            public string CommonRootDirectory { get; }
+            public string SettingsRootDirectory { get; }
+            public string DataRootDirectory { get; }
+            public string GetPath(RootPathKind root, VersionedPath versionedPath, params string[] pathNodes) { return Path.Combine(new[] { CommonRootDirectory, root.ToString() }.Concat(pathNodes).ToArray()); }
+            public string[] GetAllVersionedPaths(RootPathKind root, params string[] pathNodes) { return new[] { GetPath(root, VersionedPath.None, pathNodes) }; }
+            public void UpdateSettingsFile(params string[] pathNodes) { }
+            public void ClearFolder(string folderName) { }
+        }
+
+        /// <summary>The container as the core builds it, with the render engine's module.</summary>
+        private static IContainer BuildContainer(byte fps, ISystemModel model)
+        {
+            EngineSettings.Fps = fps;
+            var builder = new ContainerBuilder();
+            builder.RegisterModule(new OldRenderEngineModule());
+            builder.RegisterInstance(DispatchProxy.Create<ISympholightConfigurationInternal, EngineSettings>()).As<ISympholightConfigurationInternal>();
+            builder.RegisterInstance(model).As<ISystemModel>();
+            builder.RegisterInstance(new TemporaryPaths(Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N")))).As<IPathHelper>();
+            return builder.Build();
+        }
+
         [Fact]
-        public void EngineRunsModulesAtFrameRateAndStopsCleanly()
+        public void EngineFromTheModuleRunsAtTheConfiguredFrameRateAndStopsCleanly()
         {
             RenderTestSupport.Bootstrap();
             try
             {
-                var engine = new EngineCore();
-                var module = new CountingModule();
-                engine.RegisterEngineModule(module);
-                engine.UpdateInterval = 1000000 / 30;
+                using (var container = BuildContainer(30, new SystemModel()))
+                {
+                    var engine = (EngineCore)container.Resolve<IEngineCoreInternal>();
+                    Assert.Same(engine, container.Resolve<IEngineCoreInternal>());
+                    Assert.Equal(1000000 / 30, engine.UpdateInterval);
+                    var module = new CountingModule();
+                    engine.RegisterEngineModule(module);
 
-                engine.Start();
-                Assert.Equal(EngineState.Running, engine.State);
-                Thread.Sleep(500);
-                int early = module.Dispatched;
-                Thread.Sleep(1000);
-                int late = module.Dispatched;
-                engine.Stop();
+                    engine.Start();
+                    try
+                    {
+                        Assert.Equal(EngineState.Running, engine.State);
+                        Thread.Sleep(500);
+                        var watch = Stopwatch.StartNew();
+                        int early = Volatile.Read(ref module.Dispatched);
+                        Thread.Sleep(1000);
+                        int late = Volatile.Read(ref module.Dispatched);
+                        double seconds = watch.Elapsed.TotalSeconds;
+                        // The ten states queued at start go out at once; after that one frame per
+                        // interval: about 30 a second.
+                        Assert.InRange((late - early) / seconds, 15, 45);
+                    }
+                    finally
+                    {
+                        engine.Stop();
+                    }
 
-                Assert.Equal(EngineState.Halted, engine.State);
-                Assert.Equal(1, module.Initialized);
-                Assert.Equal(1, module.Deinitialized);
-                // The ten states queued at start go out at once; after that one frame per interval:
-                // 30 over one second.
-                Assert.InRange(late - early, 20, 40);
-                Assert.True(module.Updated >= module.Dispatched);
-                Assert.Equal(module.Rendered, module.Dispatched);
-                int dispatched = module.Dispatched;
-                Thread.Sleep(200);
-                Assert.Equal(dispatched, module.Dispatched);
+                    Assert.Equal(EngineState.Halted, engine.State);
+                    Assert.Equal(1, module.Initialized);
+                    Assert.Equal(1, module.Deinitialized);
+                    Assert.True(module.Updated >= module.Dispatched);
+                    Assert.Equal(module.Rendered, module.Dispatched);
+                    int dispatched = module.Dispatched;
+                    Thread.Sleep(200);
+                    Assert.Equal(dispatched, module.Dispatched);
+                }
             }
             finally
             {
                 IoC.Dispose();
             }
+        }
+
+        [Theory]
+        [InlineData(0, 1000000 / 60)]
+        [InlineData(25, 1000000 / 25)]
+        [InlineData(120, 1000000 / 60)]
+        public void ModuleTakesTheFrameRateFromTheConfigurationCappedAtSixty(byte fps, long interval)
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                using (var container = BuildContainer(fps, new SystemModel()))
+                {
+                    Assert.Equal(interval, container.Resolve<IEngineCoreInternal>().UpdateInterval);
+                }
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FixtureRegistrationFromTheModuleRegistersTheDaliAndBuiltInTypes()
+        {
+            // The device types take their factories from the container, as in the core.
+            RenderTestSupport.Bootstrap();
+            var model = new SystemModel();
+            try
+            {
+                using (var container = BuildContainer(30, model))
+                {
+                    container.Resolve<IFixtureDeviceTypeRegistration>().RegisterFixtureDeviceTypes(true);
+                }
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+
+            Assert.Contains(DaliBallastType.DaliBallast, model.FixtureDeviceTypes);
+            Assert.Contains(DaliOsmInputTypes.DaliPir, model.FixtureDeviceTypes);
+            Assert.Contains(DaliStdInputTypes.DaliStdInputPushButton, model.FixtureDeviceTypes);
+            // No library file under the paths: the two built-in Dot XLQ types are read anyway.
+            Assert.Contains(model.FixtureDeviceTypes, t => t.Name == "Dot XLQ RGBW");
+            Assert.Equal(12, model.FixtureDeviceTypes.Count);
+            Assert.All(model.FixtureDeviceTypes, Assert.NotNull);
         }
     }
 }

@@ -15,6 +15,11 @@ namespace Torverex.Tests.Render
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<RuntimeContent>().AsSelf().SingleInstance().IfNotRegistered(typeof(RuntimeContent));
+            // The DMX bus interface types of the fixture library take their factory from the container
+            // (025's DevicesModule, which is not in the build yet, registers it).
+            builder.RegisterType<Torverex.Devices.Configuration.Types.BusInterfaceTypeFactory>()
+                .As<Torverex.Devices.Contracts.Internal.Configuration.Types.IBusInterfaceTypeFactory>().SingleInstance()
+                .IfNotRegistered(typeof(Torverex.Devices.Contracts.Internal.Configuration.Types.IBusInterfaceTypeFactory));
         }
     }
 

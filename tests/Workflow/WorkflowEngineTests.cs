@@ -143,6 +143,28 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void LastOfManyQuickChangesReachesTheOutput()
+        {
+            // Changes arrive while the block is still running for the one before: an event that
+            // comes in between the end of a run and the block leaving the ready list must not be
+            // lost.
+            var math = Create(MathBlock.Type);
+            math.GetProperty(MathBlock.Formula).Value = "x0*2";
+            var x0 = math.InterchangeableInputs.First(i => i.Identifier == "x0");
+            x0.CurrentContentType = InterchangeableInputType.Property;
+            var value = (IDesignTimeBlockProperty<double>)x0.CurrentContent;
+
+            // The second change of each pair waits for the run that the first one started.
+            for (var round = 1; round <= 30; round++)
+            {
+                value.Value = round;
+                value.Value = round + 0.5;
+                WaitFor(() => Equals(RuntimeValue(math, "Result"), 2 * round + 1.0));
+                Assert.Equal(2 * round + 1.0, RuntimeValue(math, "Result"));
+            }
+        }
+
+        [Fact]
         public void ToggleFlipsOnEachTrigger()
         {
             var toggle = Create(ToggleBlock.Type);

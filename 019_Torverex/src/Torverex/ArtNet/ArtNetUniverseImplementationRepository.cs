@@ -164,6 +164,12 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
         }
         var sympholightUniverses = _sympholightUniverses;
 
+        // Nothing is output before the credit manager of the core has told which universes have a credit.
+        if (_creditedUniverses == null)
+        {
+            return;
+        }
+
         foreach (var universe in Objects)
         {
             var index = Array.IndexOf(sympholightUniverses, universe.SympholightUniverse);
@@ -211,6 +217,14 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
         }
         AllowDmxIn(newObject.UniverseId, newObject.IsInput);
         ResolveUniverseIpAndPort(newObject);
+    }
+
+    /// <summary>
+    /// After a resynchronization with the pool, asks the core for its universe mapping and credits again (its <c>ReloadUniverseMapping</c>).
+    /// </summary>
+    protected override void OnReload()
+    {
+        InvokeEverywhere("ReloadUniverseMapping");
     }
 
     ///<inheritdoc/>

@@ -308,6 +308,11 @@ namespace SympholightCore.Workflow.Engine
         public object GetCurrentValue() => CurrentValue;
 
         /// <summary>
+        /// Gets the current value as text, written by the port's data type.
+        /// </summary>
+        public abstract string GetTextValue();
+
+        /// <summary>
         /// Takes the oldest received value from the queue and makes it the current value, for
         /// the run of the block that handles its event.
         /// </summary>
@@ -440,6 +445,14 @@ namespace SympholightCore.Workflow.Engine
         public override void SetValueFromOwner(RuntimeBlock caller, object value)
         {
             SetValueFromOwner(caller, Convert(value));
+        }
+
+        public override string GetTextValue()
+        {
+            var value = _currentValue;
+            return DataType is IRuntimeBlockDataType<TRuntimeValueType> textType
+                ? textType.GetTextValueForRuntime(value)
+                : value?.ToString() ?? string.Empty;
         }
 
         public override void Dequeue()

@@ -317,6 +317,14 @@ namespace SympholightCore.Workflow.Model.Descriptors
         }
     }
 
+    public class BitArrayBlockPropertyDescriptor : BlockPropertyDescriptor<System.Collections.BitArray, System.Collections.BitArray>
+    {
+        public BitArrayBlockPropertyDescriptor(string id, string name, System.Collections.BitArray defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)
+            : base(id, name, BitArrayDataType.Instance, defaultValue, access, description, category, dataTypes)
+        {
+        }
+    }
+
     public class NullableDoubleBlockPropertyDescriptor : BlockPropertyDescriptor<double?, double?>
     {
         public NullableDoubleBlockPropertyDescriptor(string id, string name, double? defaultValue, WorkflowPropertyAccess access, string description = null, string category = null, params IBlockDataType[] dataTypes)

@@ -260,12 +260,12 @@ namespace Torverex.Devices.Interfaces.Dali
         /// <summary>
         /// Fade time attribute
         /// </summary>
-        public static readonly EnumAttributeDescriptor<DaliBallastFadeTimeType> AttributeFadeTime = new EnumAttributeDescriptor<DaliBallastFadeTimeType>("faderfadetime", "Fade time", DaliBallastFadeTimeType.Time_1s);
+        public static readonly EnumAttributeDescriptor<DaliBallastFadeTimeType> AttributeFadeTime = new EnumAttributeDescriptor<DaliBallastFadeTimeType>("faderfadetime", "Fade time", DaliBallastFadeTimeType.Fade1);
 
         /// <summary>
         /// Fade rate attribute
         /// </summary>
-        public static readonly EnumAttributeDescriptor<DaliBallastFadeRateType> AttributeFadeRate = new EnumAttributeDescriptor<DaliBallastFadeRateType>("faderadefaderate", "Fade rate", DaliBallastFadeRateType.Rate_20);
+        public static readonly EnumAttributeDescriptor<DaliBallastFadeRateType> AttributeFadeRate = new EnumAttributeDescriptor<DaliBallastFadeRateType>("faderadefaderate", "Fade rate", DaliBallastFadeRateType.Steps45);
 
         /// <summary>
         /// Minimal level attribute
@@ -310,7 +310,7 @@ namespace Torverex.Devices.Interfaces.Dali
         /// <summary>
         /// Dimming curve attribute
         /// </summary>
-        public static readonly EnumAttributeDescriptor<DaliBallastDimmingCurveType> AttributeDimmingCurve = new EnumAttributeDescriptor<DaliBallastDimmingCurveType>("faderdimmingcurve", "Dimming curve", DaliBallastDimmingCurveType.SpsSqued);
+        public static readonly EnumAttributeDescriptor<DaliBallastDimmingCurveType> AttributeDimmingCurve = new EnumAttributeDescriptor<DaliBallastDimmingCurveType>("faderdimmingcurve", "Dimming curve", DaliBallastDimmingCurveType.Logarithmic);
 
         /// <summary>
         /// Color type attribute
@@ -398,7 +398,7 @@ namespace Torverex.Devices.Interfaces.Dali
             ISystemDeviceType retval = new SystemDeviceType(manufacturer, null, name, null, displayText, false, attrDescriptors, null, 0, devClass);
 
             // set the device functions
-            retval.SetDeviceFunctions(DaliBallastDescriptor.Type, new DaliBallastDeviceFunctionDescriptor());
+            DaliSystemDeviceTypeConfigurator.Configure(retval, DaliBallastDescriptor.Type, new DaliBallastDeviceFunctionDescriptor());
 
             // Each call adds a new entry to the shared type collection, so calling it again would
             // register a duplicate ballast type.

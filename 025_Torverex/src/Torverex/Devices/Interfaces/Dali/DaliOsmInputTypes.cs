@@ -431,7 +431,7 @@ namespace Torverex.Devices.Interfaces.Dali
 
       // The function set configuration is built for its effect on the new type. The local variable
       // is never read afterwards.
-      var fs = new Torverex.Devices.Configuration.SystemDeviceTypeFunctionSetConfiguration<ISystemDeviceType>(result, Dali.Topology.DaliInputBusInterface.Type,
+      var fs = new Torverex.Devices.Configuration.SystemDeviceTypeFunctionSetConfiguration<ISystemDeviceType>(result, DaliOsmInputDeviceFunctionDescriptor.Type,
                                                                                                            null);
       // Registration makes the type visible through DaliTypes.TypeCollection. Each call adds one
       // entry, and it runs only once per type because the static constructor runs once.

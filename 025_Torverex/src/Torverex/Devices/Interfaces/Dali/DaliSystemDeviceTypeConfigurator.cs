@@ -18,22 +18,22 @@ namespace Torverex.Devices.Interfaces.Dali
             target.CreateBusInterface(
                 type: DaliLineInputBusInterface.Type,
                 name: "Line",
-                functionClasses: new[] {functionType.FunctionClass},
+                connectedFunctionClasses: new[] {functionType.FunctionClass},
                 attributes: new[] {DaliLineInputBusInterface.AttributeDeviceAddress},
                 description: "The DALI line the DALI device is connected to."
             ).CreateFunction(
                 name: "DaliFunction",
-                functionType: functionType,
+                type: functionType,
                 addressDescriptor: new DaliAddressDescriptor(),
-                valueDataAddressMapping: null,
+                addressMapping: null,
                 channelDescriptor: channelDescriptor,
-                deviceFunction2DMapping: new DeviceFunction2DMapping(0, 0, 250, 250, 0, 0)
+                mapping2D: new DeviceFunction2DMapping(0, 0, 250, 250, 0, 0)
             );
             
             // string.Contains is ordinal and case-sensitive, so "generic" does not match. A null
             // Manufacturer or Name throws NullReferenceException.
             var isHdIcon = target.Manufacturer.Contains("Generic") || target.Name.Contains("Generic");
-            target.LayoutDescriptor = new LayoutDescriptor(1, 1, 1, 250, 250, 100, 250, 250, 100, isHdIcon);
+            target.LayoutDescriptor = new LayoutDescriptor(1, 1, 1, 250, 250, 100, 250, 250, 100, isHdIcon, false);
         }
     }
 }

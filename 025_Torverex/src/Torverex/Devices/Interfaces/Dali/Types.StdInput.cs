@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 
 using Torverex.Devices.Configuration.Descriptors;
-using Torverex.Devices.Configuration.References;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
-using Torverex.Devices.Contracts.Internal.Configuration.References;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Configuration.Types;
@@ -136,7 +134,7 @@ namespace Torverex.Devices.Interfaces.Dali
 
             // Passes SuggestedName as the display default. The template type passes null here
             // instead.
-            DeviceType = new DeviceType(Manufacturer, null, Name, null, Identifier, false, attributeDescriptorBases, null, 0, SuggestedName);
+            DeviceType = new SystemDeviceType(Manufacturer, null, Name, null, Identifier, false, attributeDescriptorBases, null, 0, SuggestedName);
             // Adds the DALI line-input bus interface, function and layout. It needs DeviceType
             // already constructed.
             DeviceType.CreateDaliLineInputFunction(DaliStdInputDeviceFunctionDescriptor.Type, null);

@@ -80,7 +80,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             _sensorHandler = new SymplTraceSensorHandler(_connection, _symplTraceLiveInterface, dateTimeProvider);
 
             liveInterface.SetAvailable(false, _connection);
-            _deviceConfiguration.Connection = _connection;
+            _deviceConfiguration.ParentDevice = _connection;
 
             liveInterface.DeviceConfiguration.Changed += HandleLiveDeviceConfigurationChanged;
             _connection.IsConnectedChanged += HandleIsConnectedChanged;
@@ -100,7 +100,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             {
                 _isDisposed = true;
                 _sensorHandler.Dispose();
-                _deviceConfiguration.Connection = null;
+                _deviceConfiguration.ParentDevice = null;
                 _symplTraceLiveInterface.SetAvailable(true, null);
                 _connection.Dispose();
             }
@@ -186,7 +186,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             {
                 ["value"] = value,
             };
-            _connection.SendMessage(SymplTraceMessageType.MasterLightSetValueRequest, jsonPayload);
+            _connection.SendMessage(SymplTraceMessageType.SetLightValue, jsonPayload);
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             {
                 ["value"] = (state == RelayState.Open) ? "open" : "close",
             };
-            _connection.SendMessage(SymplTraceMessageType.MasterRelaySetValueRequest, jsonPayload);
+            _connection.SendMessage(SymplTraceMessageType.SetRelayState, jsonPayload);
         }
 
 
@@ -366,7 +366,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 case SymplTraceMessageType.GetConfigResponse:
                 case SymplTraceMessageType.SetConfigResponse:
                     // Forward to configuration
-                    _deviceConfiguration.HandleConfigMessage(e.MessageType, e.Payload);
+                    _deviceConfiguration.HandleDeviceMessage(e.MessageType, e.Payload);
                     break;
 
                 case SymplTraceMessageType.ResetConfigResponse:

@@ -25,7 +25,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         {
             // The cast below relies on this check, since only network live devices are
             // LiveNetworkController instances.
-            if (liveDevice.DeviceType != LiveDeviceType.Network)
+            if (liveDevice.DeviceType != LiveDeviceType.SymplTraceController)
             {
                 return null;
             }
@@ -35,7 +35,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 return null;
             }
 
-            return new SymplTraceController(systemDevice, (LiveNetworkController)liveDevice, this._dateTimeProvider);
+            return new SymplTraceController(systemDevice, (LiveSymplTraceController)liveDevice, this._dateTimeProvider);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
     public sealed class SymplTraceRepository : IDisposable
     {
         private readonly object _synchronizationRoot = new object();
-        private readonly Dictionary<string, LiveNetworkController> _controllers = new Dictionary<string, LiveNetworkController>();
+        private readonly Dictionary<string, LiveSymplTraceController> _controllers = new Dictionary<string, LiveSymplTraceController>();
 
         private readonly ILog _log = LogManager.GetLogger("Torverex.SymplTrace", "SymplTraceRepository");
 
@@ -57,17 +57,17 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                     // The service suffix is stripped so the key equals the controller Identifier
                     // used for removal in the timer callback.
                     var id = e.ID.Replace("._symplTraceTcp.local.", string.Empty);
-                    LiveNetworkController controller;
+                    LiveSymplTraceController controller;
                     // A known id is updated in place rather than re-registered, so repeated
                     // announcements never create duplicate devices.
                     if (this._controllers.TryGetValue(id, out controller))
                     {
-                        controller.NetworkChanged(e.DeviceAddress, e.DeviceName);
+                        controller.UpdateFromDiscovery(e.DeviceAddress, e.DeviceName);
                     }
                     else
                     {
                         this._log.Info(string.Format("Discovered new SymplTrace master device {0} ({1}@{2})", e.DeviceName, id, e.DeviceAddress));
-                        controller = new LiveNetworkController(this._devicesManager, SymplTraceDeviceTypes.SymplTraceController, id, e.DeviceAddress, e.DeviceName);
+                        controller = new LiveSymplTraceController(this._devicesManager, SymplTraceDeviceTypes.SymplTraceController, id, e.DeviceAddress, e.DeviceName);
                         this._controllers.Add(id, controller);
 
                         this._devicesManager.AddLiveDevice(controller, controller.SystemDeviceType);
@@ -125,10 +125,10 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                         this._scheduler.Change(-1, -1);
                         this._serviceDiscovery.StopDiscoveringService("_symplTraceTcp");
 
-                        List<LiveNetworkController> controllers;
+                        List<LiveSymplTraceController> controllers;
                         lock (this._synchronizationRoot)
                         {
-                            controllers = new List<LiveNetworkController>(this._controllers.Values);
+                            controllers = new List<LiveSymplTraceController>(this._controllers.Values);
                             this._controllers.Clear();
                         }
 
@@ -144,18 +144,18 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private void Scheduler_Callback(object state)
         {
-            List<LiveNetworkController> controllers;
+            List<LiveSymplTraceController> controllers;
             // Snapshot under the lock; visibility checks and removals run without holding it so
             // discovery callbacks are not blocked.
             lock (this._synchronizationRoot)
             {
-                controllers = new List<LiveNetworkController>(this._controllers.Values);
+                controllers = new List<LiveSymplTraceController>(this._controllers.Values);
             }
 
             for (var i = 0; i < controllers.Count; ++i)
             {
                 var controller = controllers[i];
-                if (!controller.EvaluateVisibility())
+                if (!controller.CheckAlive())
                 {
                     this._log.Warn("Considering symplTrace master device " + controller.Name + " under " + controller.Identifier + " to be gone");
                     lock (this._synchronizationRoot)

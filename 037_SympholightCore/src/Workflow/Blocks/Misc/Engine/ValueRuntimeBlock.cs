@@ -1,5 +1,6 @@
 using Torverex.Contracts.Workflow;
 using SympholightCore.Cache.ValueBlock;
+using SympholightCore.Workflow.Model.Blocks;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;

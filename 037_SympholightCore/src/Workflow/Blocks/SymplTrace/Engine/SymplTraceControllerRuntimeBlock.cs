@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.SymplTrace;
@@ -9,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using SympholightCore.Workflow.Blocks.Interfaces.Engine;
 using SympholightCore.Workflow.Blocks.SymplTrace.Model;
 using SympholightCore.Workflow.Engine;
+using SympholightCore.Workflow.Model;
 
 namespace SympholightCore.Workflow.Blocks.SymplTrace.Engine
 {

@@ -1,5 +1,6 @@
 using System;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Devices.Interfaces;
 using SympholightCore.Workflow.Blocks.Interfaces.Engine;
