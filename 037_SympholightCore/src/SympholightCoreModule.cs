@@ -230,6 +230,11 @@ namespace SympholightCore
                    .SingleInstance()
                    .OnActivated(x => x.Context.Resolve<CoreLifetimeManager>().ShowFileManager = x.Instance);
 
+            // The web server and the web UI check logins against the core settings.
+            builder.RegisterType<UserAuthorization>()
+                   .As<IUserAuthorization>()
+                   .SingleInstance();
+
             builder.RegisterType<TimezoneUpdateCheck>()
                    .As<ITimezoneUpdateCheck>()
                    .SingleInstance();

@@ -20,7 +20,7 @@ namespace Torverex.Tests.Controller
         /// <summary>
         /// What the pool does when the hub delivers a repository method invoked elsewhere.
         /// </summary>
-        private static void InvokeFromPool(DistributedRepository repository, string methodName, params object?[] parameters)
+        internal static void InvokeFromPool(DistributedRepository repository, string methodName, params object?[] parameters)
         {
             typeof(DistributedRepository).GetMethod("InvokeRepositoryMethodFromPool", BindingFlags.Instance | BindingFlags.NonPublic)!
                 .Invoke(repository, new object[] { methodName, MessagePackSerializer.Typeless.Serialize(parameters) });

@@ -29,6 +29,7 @@ namespace Torverex.Tests.Controller
             universe.GetProperty<int>("DataLength").Value = 512;
             universe.GetProperty<uint>("UnicastIp").Value = BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes());
             universe.Commit();
+            host.Get<StreamingAcnUniverseImplementationRepository>().ReloadUniverseMapping(new List<string> { "s1" });
             // The port sends the discovery message as soon as it is open.
             host.StartStreamingAcn();
 

@@ -50,6 +50,30 @@ namespace Torverex.Tests.Core
             Assert.Equal(130, block.PosY, 6);
         }
 
+        /// <summary>Job 3: the registered updaters form a chain without gaps from version 3 to the version the reader takes.</summary>
+        [Fact]
+        public void Version_3_Workflow_Model_Reaches_The_Read_Version_Through_The_Updater_Chain()
+        {
+            var updaters = new IPersistentModelUpdater[]
+            {
+                new PersistentWorkflowModelUpdater3To4(), new PersistentWorkflowModelUpdater4To5(), new PersistentWorkflowModelUpdater5To6(),
+                new PersistentWorkflowModelUpdater6To7(), new PersistentWorkflowModelUpdater7To8(), new PersistentWorkflowModelUpdater8To10(),
+                new PersistentWorkflowModelUpdater9To10(), new PersistentWorkflowModelUpdater10To11(), new PersistentWorkflowModelUpdater11To12(),
+                new PersistentWorkflowModelUpdater12To13()
+            };
+            IPersistentModel model = OldModel(out _);
+            var all = new List<IPersistentModel> { model };
+
+            for (int step = 0; step < updaters.Length && model.Version != SympholightCore.Workflow.Model.PersistentModelReader.PersistentModelVersion; step++)
+            {
+                var updater = Array.Find(updaters, u => u.GetSupportedPreviousVersions().Contains(model.Version));
+                Assert.True(updater != null, "no updater from version " + model.Version);
+                model = updater.UpdateModel(model, all);
+            }
+
+            Assert.Equal(SympholightCore.Workflow.Model.PersistentModelReader.PersistentModelVersion, model.Version);
+        }
+
         [Fact]
         public void Updater_Leaves_Other_Versions_Untouched()
         {

@@ -96,20 +96,21 @@ namespace Torverex.Tests.Workflow
             var defaultPort = SwitchCaseBlock.DefaultBooleanPort.Identifier;
 
             builder.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "Room 1";
-            WaitFor(() => Equals(RuntimeValue(switchCase, room1), true));
+            WaitFor(() => Equals(RuntimeValue(switchCase, room1), true) && !Equals(RuntimeValue(switchCase, defaultPort), true));
             Assert.Equal("Room 1", RuntimeValue(builder, StringBuilderBlock.Output.Identifier));
             Assert.Equal(true, RuntimeValue(switchCase, room1));
             Assert.NotEqual(true, RuntimeValue(switchCase, room2));
             Assert.NotEqual(true, RuntimeValue(switchCase, defaultPort));
 
             builder.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "Room 2";
-            WaitFor(() => Equals(RuntimeValue(switchCase, room2), true));
+            // One run sets the matching output and clears the others, one port after the other.
+            WaitFor(() => Equals(RuntimeValue(switchCase, room2), true) && Equals(RuntimeValue(switchCase, room1), false));
             Assert.Equal(false, RuntimeValue(switchCase, room1));
             Assert.Equal(true, RuntimeValue(switchCase, room2));
 
             // A text with no case drives the default output.
             builder.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "Hall";
-            WaitFor(() => Equals(RuntimeValue(switchCase, defaultPort), true));
+            WaitFor(() => Equals(RuntimeValue(switchCase, defaultPort), true) && Equals(RuntimeValue(switchCase, room2), false));
             Assert.Equal(false, RuntimeValue(switchCase, room2));
             Assert.Equal(true, RuntimeValue(switchCase, defaultPort));
         }

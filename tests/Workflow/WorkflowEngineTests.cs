@@ -155,7 +155,7 @@ namespace Torverex.Tests.Workflow
             var value = (IDesignTimeBlockProperty<double>)x0.CurrentContent;
 
             // The second change of each pair waits for the run that the first one started.
-            for (var round = 1; round <= 30; round++)
+            for (var round = 1; round <= 60; round++)
             {
                 value.Value = round;
                 value.Value = round + 0.5;

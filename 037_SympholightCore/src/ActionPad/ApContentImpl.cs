@@ -109,40 +109,40 @@ namespace SympholightCore.ActionPad
             {
                 // The item change also updates the HTML, because the options are rebuilt from the
                 // current Data.
-                UpdateItems(property.CastTo(ApContent.PropertyItems).Value);
+                UpdateItems(((RuntimeProperty<IList<RuntimeContentObject>>)property).Value);
                 SetPropertyValueInternal(ApContent.PropertyHtml, GetDataOptions());
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyShowTab))
             {
-                UpdateShowTab(property.CastTo(ApContent.PropertyShowTab).Value);
+                UpdateShowTab(((RuntimeProperty<bool>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyPageNumber))
             {
-                UpdatePageNumber(property.CastTo(ApContent.PropertyPageNumber).Value);
+                UpdatePageNumber(((RuntimeProperty<int>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyPageId))
             {
-                UpdatePageId(property.CastTo(ApContent.PropertyPageId).Value);
+                UpdatePageId(((RuntimeProperty<string>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyBackground))
             {
-                UpdateBackground(property.CastTo(ApContent.PropertyBackground).Value);
+                UpdateBackground(((RuntimeProperty<ProPhotoGradient>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyBackgroundImage))
             {
-                UpdateBackgroundImage(property.CastTo(ApContent.PropertyBackgroundImage).Value);
+                UpdateBackgroundImage(((RuntimeProperty<IMediaLibraryImageItemInternal>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyBackgroundImageHAlign))
             {
-                UpdateBackgroundImageHAlign(property.CastTo(ApContent.PropertyBackgroundImageHAlign).Value);
+                UpdateBackgroundImageHAlign(((RuntimeProperty<ApHorizontalAlignmentMode>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyBackgroundImageVAlign))
             {
-                UpdateBackgroundImageVAlign(property.CastTo(ApContent.PropertyBackgroundImageVAlign).Value);
+                UpdateBackgroundImageVAlign(((RuntimeProperty<ApVerticalAlignmentMode>)property).Value);
             }
             else if (ReferenceEquals(property.Description, ApContent.PropertyBackgroundImageStyle))
             {
-                UpdateBackgroundImageStyle(property.CastTo(ApContent.PropertyBackgroundImageStyle).Value);
+                UpdateBackgroundImageStyle(((RuntimeProperty<ApArrangementMode>)property).Value);
             }
         }
 

@@ -48,7 +48,7 @@ using Torverex.Content.ActionPad.Controls;
         {
             // An empty string rather than null, so the serialized state carries a text value.
             Data.Text = "";
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
         
         /// <summary>
@@ -109,7 +109,7 @@ using Torverex.Content.ActionPad.Controls;
 
             // Runs only after every field is set, so panels first receive the complete initial
             // state in one serialized message.
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
 
         }
 
@@ -227,13 +227,13 @@ using Torverex.Content.ActionPad.Controls;
         {
             Data.ID = id;
             // Sent under the new ID, since Data.ID is already replaced when the event fires.
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateTag(string tag)
         {
             Data.Tag = tag;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateParentId(string id)
@@ -241,127 +241,127 @@ using Torverex.Content.ActionPad.Controls;
             Data.ParentID = id;
             // The update is addressed to the new parent, because Data.ParentID is set before the
             // event is raised.
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
         
         private void UpdateActionPadId(string id)
         {
             Data.ActionPadID = id;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateActionPadDisplayName(string name)
         {
             Data.ActionPadDisplayName = name;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdatePosition(Size2D pos)
         {
             Data.LeftTopPosition = pos;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateSize(Size2D si)
         {
             Data.WidthHeightSize = si;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateZIndex(int index)
         {
             Data.ZIndex = index;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateVisible(bool visible)
         {
             Data.IsVisible = visible;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
         
         private void UpdateText(string text)
         {
             Data.Text = text;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateTextColor(ProPhotoColor crColor)
         {
             Data.SetTextColor(crColor);
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateBold(bool bBold)
         {
             Data.BoldText = bBold;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateItalic(bool bItalic)
         {
             Data.Italic = bItalic;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateBackground(ProPhotoGradient crGradient)
         {
             Data.SetBackground(crGradient);
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateFont(string fontFamily)
         {
             Data.FontFamily = fontFamily;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateFontSize(int fontSize)
         {
             Data.FontSize = fontSize;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateShape(ApShapeMode mode)
         {
             Data.ShapeMode = mode;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateTextHAlign(ApHorizontalAlignmentMode mode)
         {
             Data.TextHAlignMode = mode;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateTextVAlign(ApVerticalAlignmentMode mode)
         {
             Data.TextVAlignMode = mode;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateLineFormat(ApLineFormatMode mode)
         {
             Data.TextLineFormatMode = mode;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateEllipsis(bool ellipsis)
         {
             Data.IsEllipsis = ellipsis;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateTextPadding(Thickness2D th)
         {
             Data.TextPadding = th;
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
 
         private void UpdateBorderColor(ProPhotoColor crColor)
         {
             Data.SetBorder(crColor);
-            FireApScriptContentUpdated(Data.ID, Data.Serialize(), Data.ParentID);
+            FireApScriptContentUpdated(Data.ID, JsonHelper.Serialize<ApLabelData>(Data), Data.ParentID);
         }
     }
 }

@@ -99,103 +99,103 @@ namespace SympholightCore.ActionPad
 			// Each branch returns once handled, so a single change produces at most one update.
 			if (property.Description == ApBasic.PropertyId)
 			{
-				UpdateId(property.AsInst<string>().Value);
+				UpdateId(((RuntimeProperty<string>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApBasic.PropertyParentId)
 			{
-				UpdateParentId(property.AsInst<string>().Value);
+				UpdateParentId(((RuntimeProperty<string>)property).Value);
 				return;
 			}
 
 			if(property.Description == ApBasic.PropertyTag)
 			{
-				UpdateTag(property.AsInst<string>().Value);
+				UpdateTag(((RuntimeProperty<string>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApRect.PropertyZIndex)
 			{
-				UpdateZIndex(property.AsInst<int>().Value);
+				UpdateZIndex(((RuntimeProperty<int>)property).Value);
 				return;
 			}
 
 			if (property.Description == BaseContentClass.PropertyIdentifier)
 			{
-				UpdateActionPadId(property.AsInst<string>().Value);
+				UpdateActionPadId(((RuntimeProperty<string>)property).Value);
 				return;
 			}
 
 			if (property.Description == BaseContentClass.PropertyDisplayName)
 			{
-				UpdateActionPadDisplayName(property.AsInst<string>().Value);
+				UpdateActionPadDisplayName(((RuntimeProperty<string>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApRect.PropertyPosition)
 			{
-				UpdatePosition(property.AsInst<Size2D>().Value);
+				UpdatePosition(((RuntimeProperty<Size2D>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApRect.PropertySize)
 			{
-				UpdateSize(property.AsInst<Size2D>().Value);
+				UpdateSize(((RuntimeProperty<Size2D>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyMaxValue)
 			{
-				UpdateMaxValue(property.AsDouble().Value);
+				UpdateMaxValue(((RuntimeProperty<double>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyMinValue)
 			{
-				UpdateMinValue(property.AsDouble().Value);
+				UpdateMinValue(((RuntimeProperty<double>)property).Value);
 				return;
 			}
 
 			if(property.Description == ApSlider.PropertyStepValue)
 			{
-				UpdateStepValue(property.AsDouble().Value);
+				UpdateStepValue(((RuntimeProperty<double>)property).Value);
 				return;
 			}
 
 			if(property.Description == ApSlider.PropertyOrientation)
 			{
-				UpdateOrientation(property.AsInst<ApSliderOrientationMode>().Value);
+				UpdateOrientation(((RuntimeProperty<ApSliderOrientationMode>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyBackground)
 			{
-				UpdateBackgroundImage(property.AsInst<IMediaLibraryImageItemInternal>().Value);
+				UpdateBackgroundImage(((RuntimeProperty<IMediaLibraryImageItemInternal>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyTrackbarBackground)
 			{
-				UpdateTrackbarBackground(property.AsInst<ProPhotoGradient>().Value);
+				UpdateTrackbarBackground(((RuntimeProperty<ProPhotoGradient>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyTrackbarHighlight)
 			{
-				UpdateTrackbarHighlight(property.AsInst<ProPhotoGradient>().Value);
+				UpdateTrackbarHighlight(((RuntimeProperty<ProPhotoGradient>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyThumbImage)
 			{
-				UpdateThumbImage(property.AsInst<IMediaLibraryImageItemInternal>().Value);
+				UpdateThumbImage(((RuntimeProperty<IMediaLibraryImageItemInternal>)property).Value);
 				return;
 			}
 
 			if(property.Description == ApSlider.PropertyTrackbarVisible)
 			{
-				UpdateIsTrackBarVisible(property.AsInst<bool>().Value);
+				UpdateIsTrackBarVisible(((RuntimeProperty<bool>)property).Value);
 				return;
 			}
 
@@ -207,24 +207,24 @@ namespace SympholightCore.ActionPad
 			{
 				if(_isExternallyUpdating)
 				{
-					UpdateExternalFadeValue(property.AsDouble().Value);
+					UpdateExternalFadeValue(((RuntimeProperty<double>)property).Value);
 				}
 				else
 				{
-					UpdateDefaultFadeValue(property.AsDouble().Value);
+					UpdateDefaultFadeValue(((RuntimeProperty<double>)property).Value);
 				}
 				return;
 			}
 
 			if (property.Description == ApRect.PropertyVisible)
 			{
-				UpdateVisible(property.AsInst<bool>().Value);
+				UpdateVisible(((RuntimeProperty<bool>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyShape)
 			{
-				UpdateShape(property.AsInst<ApSliderShapeMode>().Value);
+				UpdateShape(((RuntimeProperty<ApSliderShapeMode>)property).Value);
 				return;
 			}
 
@@ -232,13 +232,13 @@ namespace SympholightCore.ActionPad
 			// colour in Data.
 			if (property.Description == ApSlider.PropertyThumbColor)
 			{
-				UpdateBorderColor(property.AsInst<ProPhotoColor>().Value);
+				UpdateBorderColor(((RuntimeProperty<ProPhotoColor>)property).Value);
 				return;
 			}
 
 			if (property.Description == ApSlider.PropertyTrackWidth)
 			{					
-				UpdateTrackWidth(property.AsInst<int>().Value);
+				UpdateTrackWidth(((RuntimeProperty<int>)property).Value);
 				return;
 			}
 		}

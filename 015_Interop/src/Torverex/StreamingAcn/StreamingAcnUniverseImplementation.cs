@@ -98,11 +98,12 @@ namespace Torverex.StreamingAcn
 
         /// <summary>
         /// Prepares the data packet of the frame, sent by <see cref="ProcessNextTick"/> once its
-        /// timestamp (microseconds) is near. A frame not yet sent is replaced by the newer one.
+        /// timestamp (microseconds) is near. A frame not yet sent is replaced by the newer one;
+        /// a universe without a DMX credit sends nothing.
         /// </summary>
         public unsafe bool ScheduleNextFrame(byte* data, int[] portDataOffsets, byte[] startBytes, long timestamp, uint frameId)
         {
-            if (_isDisposed || _isConfiguredAsInput[0] || !IsValidUniverse(_dmxUniverses[0]))
+            if (_isDisposed || _isConfiguredAsInput[0] || !IsValidUniverse(_dmxUniverses[0]) || !Repository.HasCredit(this))
             {
                 return false;
             }

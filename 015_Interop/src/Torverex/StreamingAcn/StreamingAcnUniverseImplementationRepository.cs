@@ -34,6 +34,7 @@ namespace Torverex.StreamingAcn
         private readonly IDisposable _optionsReloadToken;
         private StreamingAcnOptions _options;
         private int _syncSequence;
+        private HashSet<string> _creditedUniverses;
 
         /// <summary>
         /// Universes are created by the instances that configure them, so remote requests may create
@@ -78,6 +79,22 @@ namespace Torverex.StreamingAcn
         internal ushort SyncUniverse => StreamingAcnUniverseImplementation.IsValidUniverse(_options.SyncUniverse) ? _options.SyncUniverse : (ushort)0;
 
         internal byte NextSyncSequence() => unchecked((byte)Interlocked.Increment(ref _syncSequence));
+
+        /// <summary>
+        /// True when the credit manager of the core gave the universe a DMX credit; nothing is output
+        /// before the core has sent its credit list.
+        /// </summary>
+        internal bool HasCredit(StreamingAcnUniverseImplementation universe) => _creditedUniverses?.Contains(universe.Identifier) == true;
+
+        /// <summary>
+        /// Takes the universes that the credit manager of the core gave a DMX credit (its <c>RemoteReloadUniverseMapping</c>); only they
+        /// output the frames scheduled by the core's DMX processor.
+        /// </summary>
+        [RemoteInvocable("ReloadUniverseMapping")]
+        internal void ReloadUniverseMapping(List<string> identifiers)
+        {
+            _creditedUniverses = new HashSet<string>(identifiers ?? new List<string>());
+        }
 
         internal void UpdateSourceName()
         {

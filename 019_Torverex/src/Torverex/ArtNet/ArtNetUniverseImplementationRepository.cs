@@ -4,6 +4,7 @@ using Torverex.DistributedData;
 using Torverex.Fundamentals.DependencyInjection;
 using Torverex.Fundamentals.Timing;
 using Torverex.Model.Dmx.ArtNet;
+using Torverex.Model.Dmx.StreamingAcn;
 using Microsoft.Extensions.Options;
 
 namespace Torverex.ArtNet;
@@ -163,6 +164,22 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
             _sympholightUniverses = universeIds;
         }
         var sympholightUniverses = _sympholightUniverses;
+
+        // The core's DMX processor sends the frames of its Streaming ACN universes here too; they take them through the DMX
+        // function repository and check their own credit.
+        foreach (var universe in _dmxFunctionRepository?.Objects.OfType<StreamingAcnUniverse>() ?? Enumerable.Empty<StreamingAcnUniverse>())
+        {
+            var index = Array.IndexOf(sympholightUniverses, universe.SympholightUniverse);
+            if (index >= 0 && dmxData != null && index < dmxData.Length && dmxData[index] != null)
+            {
+                var values = dmxData[index];
+                Array.Resize(ref values, Math.Max(values.Length, ArtDmx.MaxDataLength));
+                fixed (byte* data = values)
+                {
+                    ((IDmxOutputDevice)universe).ScheduleNextFrame(data, UniverseDataOffsets, null!, outputTime, frameId);
+                }
+            }
+        }
 
         // Nothing is output before the credit manager of the core has told which universes have a credit.
         if (_creditedUniverses == null)

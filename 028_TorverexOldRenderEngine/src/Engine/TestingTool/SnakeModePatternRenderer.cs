@@ -97,7 +97,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
 			_channels.Clear();
 			_channels.AddRange(listOfAllTestPatternChannelData);
 			//Sort channel data
-			_channels.Sort(new DHD());
+			_channels.Sort(new TestPatternChannelDataDmxComparer());
 			//Classifies channel data per universe
 			_channelsByUniverse.Clear();
 			foreach(var tempTestPatternChannelData in _channels)

@@ -412,20 +412,6 @@ namespace SympholightCore.Workflow.Engine
         /// <value>The initialized.</value>
         internal bool Initialized { get; private set; }
 
-        /// <summary>
-        /// Gets a value indicating whether events wait in the queue of this block.
-        /// </summary>
-        internal bool HasIncomingEvents
-        {
-            get
-            {
-                lock (_blockUpdateLock)
-                {
-                    return _incomingEventsList.Count > 0;
-                }
-            }
-        }
-
         #endregion Public properties
 
         #region IRuntimeBlock implementation

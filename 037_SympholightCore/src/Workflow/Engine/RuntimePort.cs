@@ -313,6 +313,13 @@ namespace SympholightCore.Workflow.Engine
         public abstract string GetTextValue();
 
         /// <summary>
+        /// Parses the text with the port's data type and, if it parses, sets the value as the
+        /// owning block does.
+        /// </summary>
+        /// <returns><c>true</c> if the text was parsed and set.</returns>
+        public abstract bool ParseTextValue(string text);
+
+        /// <summary>
         /// Takes the oldest received value from the queue and makes it the current value, for
         /// the run of the block that handles its event.
         /// </summary>
@@ -453,6 +460,17 @@ namespace SympholightCore.Workflow.Engine
             return DataType is IRuntimeBlockDataType<TRuntimeValueType> textType
                 ? textType.GetTextValueForRuntime(value)
                 : value?.ToString() ?? string.Empty;
+        }
+
+        public override bool ParseTextValue(string text)
+        {
+            if (DataType is IRuntimeBlockDataType<TRuntimeValueType> textType
+                && textType.ParseTextValueForRuntime(text, _currentValue, out var value))
+            {
+                SetValueFromOwner(Owner, value);
+                return true;
+            }
+            return false;
         }
 
         public override void Dequeue()

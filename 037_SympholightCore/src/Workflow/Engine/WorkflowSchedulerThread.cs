@@ -26,6 +26,13 @@ namespace SympholightCore.Workflow.Engine
         private Thread? _workflowSchedulerThread;
         private RuntimeBlock? _currentBlock;
         /// <summary>
+        /// The block being run, until its node leaves the ready list. Scheduling it from another
+        /// thread in that time finds the node still listed and adds nothing, so the request is
+        /// remembered here and the block is listed again when the node is released.
+        /// </summary>
+        private RuntimeBlock? _runningBlock;
+        private bool _runningBlockScheduledAgain;
+        /// <summary>
         /// Volatile so the worker loop sees Stop's write without taking the lock.
         /// </summary>
         private volatile bool _isActive;
@@ -94,6 +101,7 @@ namespace SympholightCore.Workflow.Engine
             {
                 lock (_blockListLock)
                 {
+                    NoteScheduleOfRunningBlock(block);
                     _blockReadyList.Add(block);
                     _blockAddedEvent.Set();
                 }
@@ -120,6 +128,7 @@ namespace SympholightCore.Workflow.Engine
                     var scheduled = false;
                     for (var i = 0; i < blocks.Count; i++)
                     {
+                        NoteScheduleOfRunningBlock(blocks[i]);
                         _blockReadyList.Add(blocks[i]);
                         scheduled = true;
                     }
@@ -178,6 +187,11 @@ namespace SympholightCore.Workflow.Engine
                 {
                     List<RuntimeBlock>? scheduledBlocksList;
                     _currentBlock = block.NodeObject;
+                    lock (_blockListLock)
+                    {
+                        _runningBlock = block.NodeObject;
+                        _runningBlockScheduledAgain = false;
+                    }
                     // The out list holds blocks this block needs to run before it;
                     // hasActiveActivity asks for the block to be queued again.
                     var scheduled = block.NodeObject.Run(out scheduledBlocksList, out var hasActiveActivity);
@@ -199,7 +213,7 @@ namespace SympholightCore.Workflow.Engine
                             else
                             {
                                 // No predecessor was added, so the block is released
-                                _blockReadyList.Remove(block);
+                                ReleaseRunBlock(block);
                                 // Assumes the graph still has a root after the removal.
                                 block = _blockReadyList.Roots[0];
                             }
@@ -207,11 +221,10 @@ namespace SympholightCore.Workflow.Engine
                     }
                     else if (!scheduled)
                     {
-                        var ranBlock = block.NodeObject;
                         lock (_blockListLock)
                         {
                             // Release block
-                            _blockReadyList.Remove(block);
+                            ReleaseRunBlock(block);
 
                             // Check if block should live on
                             if (hasActiveActivity)
@@ -230,39 +243,47 @@ namespace SympholightCore.Workflow.Engine
                                 block = _blockReadyList.Roots[0];
                             }
                         }
-                        RescheduleIfEventsArrived(ranBlock);
                     }
                     else
                     {
                         // A block that returns scheduled ends the inner loop, so the outer loop
                         // waits for the next root.
-                        var ranBlock = block.NodeObject;
                         lock (_blockListLock)
                         {
-                            _blockReadyList.Remove(block);
+                            ReleaseRunBlock(block);
                             if (hasActiveActivity)
                             {
                                 ScheduleBlock(block.NodeObject);
                             }
                         }
                         block = null;
-                        RescheduleIfEventsArrived(ranBlock);
                     }
                 }
             }
         }
 
-        /// <summary>
-        /// An event that came in between the end of a run and the removal of the block from the
-        /// ready list found the block still listed, so scheduling it added nothing; the block is
-        /// listed again. Asked outside the list lock: the block's lock is taken before it.
-        /// </summary>
-        private void RescheduleIfEventsArrived(RuntimeBlock block)
+        private void NoteScheduleOfRunningBlock(RuntimeBlock block)
         {
-            if (block.HasIncomingEvents)
+            if (block == _runningBlock && Thread.CurrentThread != _workflowSchedulerThread)
             {
-                ScheduleBlock(block);
+                _runningBlockScheduledAgain = true;
             }
+        }
+
+        /// <summary>
+        /// Removes the node of the block just run from the ready list (under the list lock) and
+        /// lists the block again if another thread scheduled it since its run began.
+        /// </summary>
+        private void ReleaseRunBlock(Graph<RuntimeBlock>.GraphNode node)
+        {
+            _blockReadyList.Remove(node);
+            if (_runningBlockScheduledAgain)
+            {
+                _blockReadyList.Add(node.NodeObject);
+                _blockAddedEvent.Set();
+            }
+            _runningBlock = null;
+            _runningBlockScheduledAgain = false;
         }
 
         /// <summary>

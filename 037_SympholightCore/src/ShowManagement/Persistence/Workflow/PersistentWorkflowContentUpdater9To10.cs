@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using SympholightCore.ShowManagement.Persistence.WorkflowModel;
 using SympholightCore.Workflow.Blocks.ActionPad.Model;
+using SympholightCore.Workflow.Blocks.Misc;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Blocks.Rdm.Model;
 

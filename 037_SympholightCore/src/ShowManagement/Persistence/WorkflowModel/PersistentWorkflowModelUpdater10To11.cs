@@ -69,7 +69,7 @@ namespace SympholightCore.ShowManagement.Persistence.WorkflowModel
                     ReplacePageNavigationBlock(workflowModel, block, contentModel, ref blocksToRemove);
                 }
                 // 2: Update the display names of action pad properties
-                else if (block.Type.Equals("FetchObjectProperty") || block.Type.Equals(Workflow.Blocks.ContentModel.Model.SetObjectPropertyBlock.Type.Identifier) || block.Type.Equals(Workflow.Blocks.ContentModel.Model.CheckObjectPropertyBlock.Type.Identifier))
+                else if (block.Type.Equals("FetchObjectProperty") || block.Type.Equals(SympholightCore.Workflow.Blocks.ContentModel.Model.SetObjectPropertyBlock.Type.Identifier) || block.Type.Equals(SympholightCore.Workflow.Blocks.ContentModel.Model.CheckObjectPropertyBlock.Type.Identifier))
                 {
                     UpdateActionPadContentObjectDisplayNames(block);
                 }

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using SympholightCore.Workflow.Blocks.ActionPad.Model;
 using SympholightCore.Workflow.Blocks.ContentModel.Model;
+using SympholightCore.Workflow.Blocks.Misc;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using SympholightCore.Workflow.Blocks.ActionPad.Model;
+using SympholightCore.Workflow.Blocks.Misc;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Blocks.Rdm.Model;
 
