@@ -1,10 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Loader;
 using SympholightCore.Scripting.Management;
+using Torverex.Base.Utils;
 using Torverex.Content.Model;
+using Torverex.OldRenderEngine.Engine.Channels;
+using Torverex.OldRenderEngine.Sequencer.Engine;
+using Torverex.Tests.Content;
 using Xunit;
+using EngineSequencer = Torverex.OldRenderEngine.Sequencer.Engine.Sequencer;
 
 namespace Torverex.Tests.Core
 {
@@ -64,6 +70,63 @@ namespace Torverex.Tests.Core
                 object wrapper = Activator.CreateInstance(lampClass, lamp);
                 lampClass.GetProperty("Level").SetValue(wrapper, 7);
                 Assert.Equal(7, lamp.FindPropertyByIdentifier("Level").GetValue());
+            }
+            finally
+            {
+                context.Unload();
+                try { Directory.Delete(dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            }
+        }
+
+        /// <summary>
+        /// Job 7 with the content types the core registers (identifiers with dots, spaces and guids): the assembly
+        /// compiles, the accessor finds an object's class by its type identifier, and a content method called through
+        /// the class reaches the runtime object (the mutex group plays the sequence chosen by index).
+        /// </summary>
+        [Fact]
+        public void Scripting_Assembly_Of_The_Registered_Types_Compiles_And_Calls_Content_Methods()
+        {
+            var runtime = new RuntimeContent();
+            RegisteredContentTypes.Register(runtime);
+            var design = new DesignTimeContent("Show");
+            var groupSpec = design.CreateObject(MutexGroup.Type);
+            groupSpec.SetPropertyValue(MutexGroup.PropertyDescriptorMutexId, 3);
+            groupSpec.SetPropertyValue(BaseContentClass.PropertyIdentifier, "Group");
+            var group = (MutexGroupImpl)runtime.Create(groupSpec);
+            var sequencer = new EngineSequencer("Sequencer", new ChannelsManager[0]);
+            SequenceImpl CreateSequence(int position)
+            {
+                var spec = design.CreateObject(Sequence.Type);
+                spec.SetPropertyValue(Sequence.PropertyExcludeCollection, 3);
+                spec.SetPropertyValue(Sequence.PropertyMutexPosition, position);
+                var sequence = (SequenceImpl)runtime.Create(spec);
+                sequence.Sequencer = sequencer;
+                return sequence;
+            }
+            SequenceImpl first = CreateSequence(0), second = CreateSequence(1);
+            string dir = Path.Combine(Path.GetTempPath(), "ScriptingAssemblyTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var context = new AssemblyLoadContext("scripting-registered-test", true);
+            try
+            {
+                string dll = Path.Combine(dir, "SympholightScripting.dll");
+                var generator = new ScriptingAssemblyGenerator(runtime);
+
+                bool ok = generator.CreateScriptingAssembly(dll, Path.Combine(dir, "SympholightScripting.xml"));
+
+                Assert.True(ok, string.Join(Environment.NewLine, generator.ContentClassCompilerResults?.Errors.Cast<object>().Take(20) ?? Enumerable.Empty<object>()));
+                var assembly = context.LoadFromStream(new MemoryStream(File.ReadAllBytes(dll)));
+                Type accessor = assembly.GetType("Scripting." + ScriptingAssemblyGenerator.ContentObjectAccessorClassName);
+                accessor.GetProperty("RuntimeContent").SetValue(null, runtime);
+                accessor.GetProperty("DesignTimeContent").SetValue(null, design);
+                object wrapper = accessor.GetMethod("GetObject").Invoke(null, new object[] { "Group" });
+                Assert.Equal("Scripting." + IdentifierCreator.CreateIdentifierFromPrettyString(MutexGroup.Type.Identifier), wrapper.GetType().FullName);
+
+                wrapper.GetType().GetMethod("GotoSequence").Invoke(wrapper, new object[] { 1 });
+
+                Assert.True(second.IsActive);
+                Assert.False(first.IsActive);
+                Assert.Same(group, second.MutexGroup);
             }
             finally
             {

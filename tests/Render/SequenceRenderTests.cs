@@ -169,6 +169,27 @@ namespace Torverex.Tests.Render
         }
 
         [Fact]
+        public void FinishModeStopsALoopingSequenceAtItsEndAndClearedItLoopsOn()
+        {
+            using (var show = BuildShow(1f, 2000000L, true))
+            {
+                show.Sequence.Play();
+                show.Frame(1000000);
+                show.Sequence.SetFinish(true);
+                Assert.True(show.Sequence.GetPropertyValue(ModelSequence.PropertyFinishing));
+                show.Sequence.SetFinish(false);
+                Assert.False(show.Sequence.GetPropertyValue(ModelSequence.PropertyFinishing));
+                // Past the 2 s end: the sequence loops on.
+                show.Frame(3500000);
+                Assert.True(show.Sequence.IsActive);
+
+                show.Sequence.SetFinish(true);
+                show.Frame(5100000);
+                Assert.False(show.Sequence.IsActive);
+            }
+        }
+
+        [Fact]
         public void ItemFadeInRampsTheIntensityAndPauseHoldsThePosition()
         {
             using (var show = BuildShow(1f, 4000000L, true, 1000000L))

@@ -131,5 +131,55 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void PreviousCueGoesBackOneCueWithinTheThresholdElseRestartsTheCurrentCue()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var runtime = IoC.Get<RuntimeContent>();
+                runtime.Register(new SequenceFactory());
+                runtime.Register(new SequenceCueFactory());
+                var design = new DesignTimeContent("Show");
+                var cues = new[] { 1000000L, 2000000L, 3000000L, 1000000L }.Select(length =>
+                {
+                    var cue = design.CreateObject(SequenceCue.Type);
+                    cue.SetPropertyValue(SequenceCue.PropertyLength, length);
+                    return cue;
+                }).ToArray();
+                var spec = design.CreateObject(Sequence.Type);
+                spec.SetPropertyValue(Sequence.PropertyCues, new CollectionPropertyValue<DesignTimeContentObject>(cues));
+                var sequence = (SequenceImpl)runtime.Create(spec);
+
+                // At the start of the third cue: back to the second.
+                sequence.GoToCue(sequence.Cues[2]);
+                sequence.PreviousCue(1500000);
+                Assert.Same(sequence.Cues[1], sequence.CurrentCue);
+                Assert.Equal(1000000L, sequence.PositionMicroseconds);
+
+                // 1.6 s into the second cue (set in microseconds): the second cue starts over.
+                sequence.Position = 2600000;
+                Assert.Same(sequence.Cues[1], sequence.CurrentCue);
+                sequence.PreviousCue(1500000);
+                Assert.Same(sequence.Cues[1], sequence.CurrentCue);
+                Assert.Equal(1000000L, sequence.PositionMicroseconds);
+
+                // The first cue has none before it: it starts over.
+                sequence.Position = 200000;
+                sequence.PreviousCue(1500000);
+                Assert.Equal(0L, sequence.PositionMicroseconds);
+
+                // A stopped sequence plays from its start position.
+                sequence.StartPosition = 3500000;
+                sequence.Play();
+                Assert.Same(sequence.Cues[2], sequence.CurrentCue);
+                Assert.Equal(3500000L, sequence.PositionMicroseconds);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
     }
 }

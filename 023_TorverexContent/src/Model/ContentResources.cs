@@ -2,29 +2,30 @@ namespace Torverex.Content.Model
 {
     /// <summary>
     /// Texts of the content model (ContentResources); the original resource is not available, so each value is
-    /// worded plainly from its key.
+    /// worded plainly from its key; the method names are those that 028's MutexGroupImpl implements
+    /// ([ContentObjectMethod]), since scripts and the remote control call the methods by these names.
     /// </summary>
     internal static class ContentResources
     {
         public static readonly string MutexGroupDescription = "Mutex Group Description";
 
-        public static readonly string MutexGroupMethodContinue = "Mutex Group Method Continue";
+        public static readonly string MutexGroupMethodContinue = "Continue";
 
-        public static readonly string MutexGroupMethodGotoSequence = "Mutex Group Method Goto Sequence";
+        public static readonly string MutexGroupMethodGotoSequence = "GotoSequence";
 
         public static readonly string MutexGroupMethodGotoSequenceArg0Description = "Mutex Group Method Goto Sequence Arg0 Description";
 
-        public static readonly string MutexGroupMethodGotoSequenceArg0Name = "Mutex Group Method Goto Sequence Arg0 Name";
+        public static readonly string MutexGroupMethodGotoSequenceArg0Name = "Sequence";
 
-        public static readonly string MutexGroupMethodNextSequence = "Mutex Group Method Next Sequence";
+        public static readonly string MutexGroupMethodNextSequence = "NextSequence";
 
-        public static readonly string MutexGroupMethodPause = "Mutex Group Method Pause";
+        public static readonly string MutexGroupMethodPause = "Pause";
 
-        public static readonly string MutexGroupMethodPrevSequence = "Mutex Group Method Prev Sequence";
+        public static readonly string MutexGroupMethodPrevSequence = "PreviousSequence";
 
-        public static readonly string MutexGroupMethodStart = "Mutex Group Method Start";
+        public static readonly string MutexGroupMethodStart = "Start";
 
-        public static readonly string MutexGroupMethodStop = "Mutex Group Method Stop";
+        public static readonly string MutexGroupMethodStop = "Stop";
 
         public static readonly string MutexGroupName = "Mutex Group Name";
 

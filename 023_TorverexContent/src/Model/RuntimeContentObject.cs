@@ -279,6 +279,49 @@ namespace Torverex.Content.Model
 
         #endregion
 
+        #region Methods
+
+        /// <summary>
+        /// Finds a method that the content class of this object declares (own or inherited), by
+        /// its name; null if the class declares none of that name.
+        /// </summary>
+        public RuntimeContentObjectMethod FindMethodByIdentifier(string identifier)
+        {
+            if (type == null)
+            {
+                return null;
+            }
+
+            foreach (ContentObjectMethodDescriptor descriptor in type.ContentClass.InheritedMethods)
+            {
+                if (descriptor.Name == identifier)
+                {
+                    return new RuntimeContentObjectMethod(this, descriptor);
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Calls a content method by its name; the values of Out and InOut arguments are written
+        /// back into <paramref name="args"/>.
+        /// </summary>
+        /// <returns>The return value, or null for a method without one.</returns>
+        /// <exception cref="MissingMethodException">The content class declares no such method.</exception>
+        public object CallContentMethodInOut(string name, object[] args)
+        {
+            RuntimeContentObjectMethod method = FindMethodByIdentifier(name);
+            if (method == null)
+            {
+                throw new MissingMethodException("content object " + this + " has no method " + name);
+            }
+
+            return method.Invoke(args);
+        }
+
+        #endregion
+
         #region References
 
         /// <summary>Adds a reference.</summary>

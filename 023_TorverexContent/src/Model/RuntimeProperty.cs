@@ -36,10 +36,11 @@ namespace Torverex.Content.Model
             get { return description; }
         }
 
-        /// <summary>Gets the current value, untyped.</summary>
+        /// <summary>Gets or sets the current value, untyped.</summary>
         public object Value
         {
             get { return GetValue(); }
+            set { SetValue(value); }
         }
 
         /// <summary>Gets the current value, untyped.</summary>

@@ -282,8 +282,9 @@ namespace A
                 if ((socket == null) || (!socket.Connected))
                     return false;
                 // A socket that polls readable with no bytes available has been closed by the
-                // peer.
-                return (socket.Available != 0) || (!socket.Poll(0, SelectMode.SelectRead));
+                // peer. Available is read after the poll, so bytes that arrive in between do not
+                // look like a close.
+                return (!socket.Poll(0, SelectMode.SelectRead)) || (socket.Available != 0);
             }
             catch
             (SocketException)

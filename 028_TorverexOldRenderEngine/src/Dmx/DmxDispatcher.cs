@@ -164,7 +164,7 @@ namespace Torverex.OldRenderEngine.Dmx
     /// Adds each processor only once. The list is read only when a snapshot is built, so new
     /// processors take effect only after the next mapping or topology change.
     /// </summary>
-    internal void AddProcessors(IEnumerable<IDmxProcessor> processors)
+    public void RegisterDmxProcessors(IEnumerable<IDmxProcessor> processors)
     {
       foreach (IDmxProcessor item in processors)
       {

@@ -176,7 +176,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
     }
 
     public static LayoutImage GetLayoutImage(Layout layout, PersistentImage persistentImage) {
-        var layoutImage = new LayoutImage(layout: layout, name: persistentImage.Name, comment: persistentImage.Comment, imageData: persistentImage.ImageData, width: persistentImage.Width, height: persistentImage.Height, id: persistentImage.Id, posX: persistentImage.PosX, posY: persistentImage.PosY, posZ: persistentImage.PosZ, rotZ: persistentImage.Pan, rotY: persistentImage.Tilt, rotX: persistentImage.Roll) {IsVisible = persistentImage.Preview, IsLocked = persistentImage.Locked};
+        var layoutImage = new LayoutImage(layout: layout, text: persistentImage.Name, comment: persistentImage.Comment, imageSource: persistentImage.ImageData, originalWidth: persistentImage.Width, originelHeight: persistentImage.Height, id: persistentImage.Id, posX: persistentImage.PosX, posY: persistentImage.PosY, posZ: persistentImage.PosZ, rotZ: persistentImage.Pan, rotY: persistentImage.Tilt, rotX: persistentImage.Roll) {IsVisible = persistentImage.Preview, IsLocked = persistentImage.Locked};
 
         return layoutImage;
     }
@@ -267,14 +267,14 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
             // refilled nor batch-added again.
             if (layoutGroup == null) {
                 layoutGroup = new LayoutGroup(
-                    layout: layout,
+                    parent: layout,
                     name: persistentLayoutGroup.Name,
                     id: persistentLayoutGroup.ID,
                     functionClass: functionClass,
                     isWildcardGroup: persistentLayoutGroup.IsWildcardGroup,
                     isVisible: persistentLayoutGroup.IsVisible,
                     isLocked: persistentLayoutGroup.IsLocked,
-                    isEffectFrameAutoSize: persistentLayoutGroup.IsEffectFrameAutoSize,
+                    effectFrameIsAutoSize: persistentLayoutGroup.IsEffectFrameAutoSize,
                     effectFramePosX: persistentLayoutGroup.EffectFramePosX,
                     effectFramePosY: persistentLayoutGroup.EffectFramePosY,
                     effectFramePosZ: persistentLayoutGroup.EffectFramePosZ,
@@ -302,7 +302,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         }
 
         // Batch-add the layout groups so the layout fires a number of events which is independent from the group count.
-        layout.AddGroups(layoutGroups.ToArray(), force: false);
+        layout.AddGroups(layoutGroups.ToArray(), checkName: true);
 
         return true;
     }
@@ -339,7 +339,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
             }
         }
         // Batch-add the layout groups so the layout fires a number of events which is independent from the group count.
-        layout.AddGroups(layoutGroups.ToArray(), force: false);
+        layout.AddGroups(layoutGroups.ToArray(), checkName: true);
 
         return true;
     }
@@ -390,14 +390,14 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         }
 
         return new LayoutGroup(
-            layout: layout,
+            parent: layout,
             name: persistentLayoutGroup.Name,
             id: persistentLayoutGroup.ID,
             functionClass: functionClass,
             isWildcardGroup: persistentLayoutGroup.IsWildcardGroup,
             isVisible: persistentLayoutGroup.IsVisible,
             isLocked: persistentLayoutGroup.IsLocked,
-            isEffectFrameAutoSize: persistentLayoutGroup.IsEffectFrameAutoSize,
+            effectFrameIsAutoSize: persistentLayoutGroup.IsEffectFrameAutoSize,
             effectFramePosX: persistentLayoutGroup.EffectFramePosX,
             effectFramePosY: persistentLayoutGroup.EffectFramePosY,
             effectFramePosZ: persistentLayoutGroup.EffectFramePosZ,
@@ -436,7 +436,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         }
 
         // All items go in one batch add instead of one call per item.
-        layout.AddItems(force: true, layoutElements.ToArray());
+        layout.AddItems(skipAutomaticGroups: true, layoutElements.ToArray());
 
         // This yields 0..successCount-1, matching the indices handed to SetGroupMembership above.
         var result = new int[successCount];
@@ -486,7 +486,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
             layoutElements.Add(layoutElementIndex);
         }
 
-        layout.AddItems(force: true, newLayoutElements.ToArray());
+        layout.AddItems(skipAutomaticGroups: true, newLayoutElements.ToArray());
 
         return layoutElements.ToArray();
     }
@@ -500,7 +500,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                 layoutElements[i] = label;
             }
 
-            layout.AddItems(force: true, layoutElements);
+            layout.AddItems(skipAutomaticGroups: true, layoutElements);
         }
     }
 
@@ -552,7 +552,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                 layoutElements.Add(label);
             }
 
-            layout.AddItems(force: true, layoutElements.ToArray());
+            layout.AddItems(skipAutomaticGroups: true, layoutElements.ToArray());
         }
     }
 
@@ -565,7 +565,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                 layoutElements[i] = image;
             }
 
-            layout.AddItems(force: true, layoutElements);
+            layout.AddItems(skipAutomaticGroups: true, layoutElements);
         }
     }
 
@@ -602,7 +602,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                 layoutElements.Add(image);
             }
 
-            layout.AddItems(force: true, layoutElements.ToArray());
+            layout.AddItems(skipAutomaticGroups: true, layoutElements.ToArray());
         }
     }
 

@@ -10,7 +10,7 @@ namespace SympholightCore.DaliSL
 	/// </summary>
 	public class DaliInputConfiguration : DaliDeviceConfiguration, IDaliInputConfiguration
     {
-		public DaliInputConfiguration(InputInstanceTypes[] instances) : base(DaliDeviceTypes.DaliInputDevice)
+		public DaliInputConfiguration(InputInstanceTypes[] instances) : base(DaliDeviceTypes.Input)
 		{
 			// The array index is the instance number, so its order must match the device's
 			// instances; a null array makes every setter throw in IsInstanceNoValid.
@@ -147,7 +147,7 @@ namespace SympholightCore.DaliSL
 
 		public bool SetOccupancySensorHoldTimer(byte instanceNo, byte value)
 		{
-			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccSensor)) return false;
+			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccupancySensor)) return false;
 
 			string key = DaliDevicePropertyIds.CreatePropIdInpInstancePrefix(instanceNo)
 				+ DaliDevicePropertyIds.PropIdInpInstanceOsHoldTimer;
@@ -156,7 +156,7 @@ namespace SympholightCore.DaliSL
 		}
 		public bool SetOccupancySensorReportTimer(byte instanceNo, byte value)
 		{
-			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccSensor)) return false;
+			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccupancySensor)) return false;
 
 			string key = DaliDevicePropertyIds.CreatePropIdInpInstancePrefix(instanceNo)
 				+ DaliDevicePropertyIds.PropIdInpInstanceOsReportTimer;
@@ -165,7 +165,7 @@ namespace SympholightCore.DaliSL
 		}
 		public bool SetOccupancySensorDeadtimeTimer(byte instanceNo, byte value)
 		{
-			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccSensor)) return false;
+			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccupancySensor)) return false;
 
 			string key = DaliDevicePropertyIds.CreatePropIdInpInstancePrefix(instanceNo)
 				+ DaliDevicePropertyIds.PropIdInpInstanceOsDeadtimeTimer;
@@ -175,7 +175,7 @@ namespace SympholightCore.DaliSL
 		public bool SetOccupancySensorEventFilter(byte instanceNo, bool onOccupied, bool onVacant,
 			bool onRepeat, bool onMovement, bool onNoMovement)
 		{
-			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccSensor)) return false;
+			if(!IsInstanceValid(instanceNo, InputInstanceTypes.OccupancySensor)) return false;
 
 			// Only the low five bits are used here; all five flags set give 0x1F.
 			uint eventFilter = 0;

@@ -35,8 +35,8 @@ namespace SympholightCore.DaliSL
         {
             // Only a show load or copy rebuilds everything; other caller types leave the manager
             // unchanged.
-            if(callerType == Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.ShowLoad
-                || callerType == Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.ShowCopy)
+            if(callerType == Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology
+                || callerType == Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.ReloadShowTopologyInNeutralState)
             {
                 // Group membership updates stay off while the show is being built and are turned
                 // back on in NotifyResynchronizeCompleted.
@@ -48,7 +48,7 @@ namespace SympholightCore.DaliSL
                     // Lines have to exist before devices are attached, because GetDaliLine below
                     // looks each device's line up by bus ID.
                     if(bus.Type == DaliLineBus.Type)
-                        _externalDaliManager.AddDaliLine(bus);
+                        _externalDaliManager.AddDaliLine(bus, false);
                 }
 
                 //get DALI devices
@@ -97,7 +97,7 @@ namespace SympholightCore.DaliSL
                 //start the Line threads after creating the working memory and adding the devices
                 foreach(var externalLine in _externalDaliManager.ExternalLines)
                 {
-                    if(externalLine.Value.LineEngine.ThreadState != DaliThreadState.Running) externalLine.Value.LineEngine.StartEngineThread();
+                    if(externalLine.Value.LineEngine.ThreadState != DaliThreadState.Executing) externalLine.Value.LineEngine.StartEngineThread();
                 }
 
                 // This runs after the engines have started, once the waiting count is final.
@@ -249,18 +249,18 @@ namespace SympholightCore.DaliSL
                 {
                     foreach(var dev in devices)
                     {
-                        DaliProtocolType protocol = DaliProtocolType.Unknown;
+                        DaliProtocolType protocol = DaliProtocolType.None;
                         if(Torverex.Devices.Interfaces.Dali.DaliBallastType.IsDaliBallastDevice(dev))
                         {
-                            protocol = DaliProtocolType.OriginalDali;
+                            protocol = DaliProtocolType.DaliStandard;
                         }
                         else if(Torverex.Devices.Interfaces.Dali.DaliStdInputTypes.IsDaliStdInputDevice(dev))
                         {
-                            protocol = DaliProtocolType.DaliAdvanced;
+                            protocol = DaliProtocolType.DaliInput;
                         }
                         else if(Torverex.Devices.Interfaces.Dali.DaliOsmInputTypes.IsDaliOsmInputDevice(dev))
                         {
-                            protocol = DaliProtocolType.OsmDali;
+                            protocol = DaliProtocolType.SyrovioInput;
                         }
 
                         // New devices start with no line engine and instance number 255, and they

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Dali;
-using Torverex.Dali.DtVirtual;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
@@ -20,8 +19,6 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 using Torverex.Devices.DataCollection;
 using Torverex.Devices.Interfaces.Dali;
-using Torverex.Devices.Interfaces.Dali.DtVirtual;
-using Torverex.Devices.Interfaces.Dali.Model;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Description;
@@ -381,13 +378,13 @@ namespace SympholightCore.DaliSL
                 return;
             }
 
-            LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(protocolType, DaliAddressType.Short, shortAddress, DaliInstantDeviceCommand.InstantCommandType.SetIdentify, (uint)(doIdentify ? 1 : 0)));
+            LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(protocolType, DaliAddressType.Single, shortAddress, DaliInstantDeviceCommand.InstantCommandType.BaseIdentify, (uint)(doIdentify ? 1 : 0)));
         }
 
         public void SetIdentifyLineDevices(DaliProtocolType protocolType, bool doIdentify)
         {
             // With broadcast addressing the address byte is not used, so 0 is passed.
-            LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(protocolType, DaliAddressType.Broadcast, 0, DaliInstantDeviceCommand.InstantCommandType.SetIdentify, (uint)(doIdentify ? 1 : 0)));
+            LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(protocolType, DaliAddressType.Broadcast, 0, DaliInstantDeviceCommand.InstantCommandType.BaseIdentify, (uint)(doIdentify ? 1 : 0)));
         }
 
         public void StartScanAndDeleteMultipleAddressed()
@@ -396,7 +393,7 @@ namespace SympholightCore.DaliSL
             // the request is dropped without any feedback.
             if (Interface.LiveInterface != null && Interface.LiveInterface.IsOnline)
             {
-                LineEngine.TaskManageMode = TaskManageType.DeleteAndnScanMultipleAddrLineBallasts;
+                LineEngine.TaskManageMode = TaskManageType.ScanDevicesAndRemoveMultipleShortAddresses;
             }
         }
 
@@ -404,7 +401,7 @@ namespace SympholightCore.DaliSL
         {
             if (Interface.LiveInterface != null && Interface.LiveInterface.IsOnline)
             {
-                LineEngine.TaskManageMode = TaskManageType.AddrAllLineBallastsAndInputs;
+                LineEngine.TaskManageMode = TaskManageType.AddressAllDevices;
             }
         }
 
@@ -412,7 +409,7 @@ namespace SympholightCore.DaliSL
         {
             if (Interface.LiveInterface != null && Interface.LiveInterface.IsOnline)
             {
-                LineEngine.TaskManageMode = TaskManageType.AddrUnAddressedLineBallastsAndInputs;
+                LineEngine.TaskManageMode = TaskManageType.AddressUnaddressedDevices;
             }
         }
 
@@ -420,7 +417,7 @@ namespace SympholightCore.DaliSL
         {
             if (Interface.LiveInterface != null && Interface.LiveInterface.IsOnline)
             {
-                LineEngine.TaskManageMode = TaskManageType.Abort;
+                LineEngine.TaskManageMode = TaskManageType.StopScanOrAddressDevices;
             }
         }
 
@@ -562,7 +559,7 @@ namespace SympholightCore.DaliSL
                     OnDeviceLost(e);
                     break;
 
-                case DaliDevicesEventArgs.DevicesEventType.MatchError:
+                case DaliDevicesEventArgs.DevicesEventType.DeviceTypesDoesNotMatchWithConfig:
                     // Type mismatches are tracked only for input instances; whole devices
                     // (instance 255) are ignored. IsCollisionDetected carries the mismatch flag
                     // for this event type.
@@ -589,11 +586,11 @@ namespace SympholightCore.DaliSL
 
                     break;
 
-                case DaliDevicesEventArgs.DevicesEventType.CollisionDetected:
+                case DaliDevicesEventArgs.DevicesEventType.CollisionDetectedChanged:
                     OnDeviceCollisionDetectedChanged(e);
                     break;
 
-                case DaliDevicesEventArgs.DevicesEventType.IsWaitForUpdate:
+                case DaliDevicesEventArgs.DevicesEventType.IsWaitForUpdateChanged:
                     // For this event type the IsCollisionDetected field carries the
                     // wait-for-update flag, as OnDeviceIsWaitForUpdateChanged reads it.
                     OnDeviceIsWaitForUpdateChanged(e);
@@ -609,9 +606,9 @@ namespace SympholightCore.DaliSL
         {
             switch (protocolType)
             {
-                case DaliProtocolType.DaliBallast:
+                case DaliProtocolType.DaliStandard:
                     return "Ballast";
-                case DaliProtocolType.DaliInputSyrovio:
+                case DaliProtocolType.SyrovioInput:
                     return "SYROVIO Input";
                 case DaliProtocolType.DaliInput:
                     return "DALI Input";
@@ -636,7 +633,7 @@ namespace SympholightCore.DaliSL
 
             // The line-level frame is re-wrapped with this line's number for the interface. Data
             // must hold at least three bytes.
-            IDaliCommandFrame frame = new DaliInterfaceCommandFrame((byte)LineNo, lineCommandFrame.Data[0], lineCommandFrame.Data[1], lineCommandFrame.Data[2], lineCommandFrame.BitCount, lineCommandFrame.SendTwice, (byte)lineCommandFrame.CommandPriority);
+            IDaliCommandFrame frame = DaliInterfaceCommandFrame.CreateToControllerFrame((byte)LineNo, lineCommandFrame.Data[0], lineCommandFrame.Data[1], lineCommandFrame.Data[2], lineCommandFrame.BitCount, lineCommandFrame.SendTwice, (byte)lineCommandFrame.CommandPriority);
             Interface.SendDaliCommandFrame(frame);
         }
 
@@ -646,7 +643,7 @@ namespace SympholightCore.DaliSL
             // is online.
             if (Interface.LiveInterface != null && Interface.LiveInterface.IsOnline)
             {
-                LineEngine.TaskManageMode = TaskManageType.ScanAllLineBallastsAndInputs;
+                LineEngine.TaskManageMode = TaskManageType.ScanDevices;
             }
         }
 
@@ -727,41 +724,41 @@ namespace SympholightCore.DaliSL
             ISystemDeviceType type;
             switch (e.DeviceType)
             {
-                case DaliDeviceType.Ballast:
+                case DaliDeviceType.StdBallast:
                     type = DaliBallastType.DaliBallast;
                     break;
 
-                case DaliDeviceType.InputSyrovio:
+                case DaliDeviceType.OsmInput:
                     // SYROVIO inputs are registered under DaliInvalidInput.
                     type = DaliOsmInputTypes.DaliInvalidInput;
                     break;
 
-                case DaliDeviceType.InputButton:
+                case DaliDeviceType.OsmButtonSwitchInput:
                     type = DaliOsmInputTypes.DaliButton;
                     break;
-                case DaliDeviceType.InputLightSensor:
+                case DaliDeviceType.OsmLightSensorInput:
                     type = DaliOsmInputTypes.DaliLightSensor;
                     break;
-                case DaliDeviceType.InputPir:
+                case DaliDeviceType.OsmMotionDetectorInput:
                     type = DaliOsmInputTypes.DaliPir;
                     break;
 
-                case DaliDeviceType.InputStd:
+                case DaliDeviceType.StdInput:
                     type = DaliStdInputTypes.DaliStdInputDevice;
                     break;
-                case DaliDeviceType.InputStdGeneric:
+                case DaliDeviceType.StdInputGeneric:
                     type = DaliStdInputTypes.DaliStdInputGeneric;
                     break;
-                case DaliDeviceType.InputStdPushButton:
+                case DaliDeviceType.StdInputPushButton:
                     type = DaliStdInputTypes.DaliStdInputPushButton;
                     break;
-                case DaliDeviceType.InputStdAbsolute:
+                case DaliDeviceType.StdInputAbsoluteInput:
                     type = DaliStdInputTypes.DaliStdInputAbsolute;
                     break;
-                case DaliDeviceType.InputStdOccupancySensor:
+                case DaliDeviceType.StdInputOccupancySensor:
                     type = DaliStdInputTypes.DaliStdInputOccupancySensor;
                     break;
-                case DaliDeviceType.InputStdLightSensor:
+                case DaliDeviceType.StdInputLightSensor:
                     type = DaliStdInputTypes.DaliStdInputLightSensor;
                     break;
 
@@ -878,7 +875,7 @@ namespace SympholightCore.DaliSL
             // Lost and state events are raised even without a live entry, always for the whole
             // device at instance 255.
             FireDeviceLostEvent(new DaliDeviceAddress(e.LineEngineId, e.ProtocolType, e.ShortAddress, 255));
-            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.Lost, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.DeviceLost, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
             ISystemDevice device = Interface?.Device?.Model?.GetDevice(e.DeviceId);
             if (device == null)
             {
@@ -904,7 +901,7 @@ namespace SympholightCore.DaliSL
                 liveDevice.SetIsCollision(e.IsCollisionDetected);
             }
 
-            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.Found, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.DeviceFound, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
             // An empty device ID means the engine has not matched the device to a system device.
             if (e.DeviceId == Guid.Empty)
             {
@@ -939,7 +936,7 @@ namespace SympholightCore.DaliSL
 
             // A collision change is reported as a Found connection state, not as a separate state
             // type.
-            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.Found, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+            FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.DeviceFound, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
             if (e.DeviceId == Guid.Empty)
             {
                 _logBook.Info("Address Collision Detected " + this.CreateCommonDeviceLogString(e.ProtocolType, e.ShortAddress));
@@ -977,21 +974,21 @@ namespace SympholightCore.DaliSL
         {
             // Only confirmed property values update live devices and data collection; all other
             // event types are dropped here.
-            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.Confirmed)
+            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.ValueConfirmed)
             {
                 return;
             }
 
             switch (e.ProtocolType)
             {
-                case DaliProtocolType.DaliInputSyrovio:
+                case DaliProtocolType.SyrovioInput:
                     OnOsmInputPropertyConfirmed(e);
                     break;
                 case DaliProtocolType.DaliInput:
                     OnStdInputPropertyConfirmed(e);
                     break;
 
-                case DaliProtocolType.DaliBallast:
+                case DaliProtocolType.DaliStandard:
                     OnBallastPropertyConfirmed(e);
                     break;
             }
@@ -1009,27 +1006,27 @@ namespace SympholightCore.DaliSL
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.Disconnected));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.ScanRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Scanning:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.Scanning));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.ScanBallastsRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.ScanningBallasts:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.ScanningBallasts, e.Progress.Progress, e.Progress.Minimum, e.Progress.Maximum));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.ScanInputsRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.ScanningInputs:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.ScanningInputs, e.Progress.Progress, e.Progress.Minimum, e.Progress.Maximum));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.Addressing:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.Addressing));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingBallastsRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingBallasts:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.AddressingBallasts, e.Progress.Progress, e.Progress.Minimum, e.Progress.Maximum));
                     break;
 
-                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingInputsRunning:
+                case DaliLineEngineEventArgs.DaliLineEngineEventType.AddressingInputs:
                     FireLineState(new DaliLineStateProgress(DaliLineStateProgress.LineState.AddressingInputs, e.Progress.Progress, e.Progress.Minimum, e.Progress.Maximum));
                     break;
 
@@ -1058,7 +1055,7 @@ namespace SympholightCore.DaliSL
                 devLogText = devLogText + this.CreateCommonDeviceLogString(e.ProtocolType, e.ShortAddress) + " ";
                 string devStatusText = "";
 
-                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.Error)
+                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.ValueError)
                 {
                     devStatusText = _communicationErrorText;
                 }
@@ -1073,7 +1070,7 @@ namespace SympholightCore.DaliSL
                     {
                         _logBook.ErrorFormat(devLogText + "has Input Device Error");
                         devStatusText = devStatusText + "Input Device Error";
-                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceErrorStateEventArgs.DeviceStateErrorType.InputDeviceError, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceErrorStateEventArgs.DeviceStateErrorType.DeviceError, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
                     }
 
                     if ((devStatusByte & 0x04) != 0)
@@ -1149,9 +1146,9 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdRandomAddress)
             {
-                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.Error)
+                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.ValueError)
                 {
-                    this.FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceErrorStateEventArgs.DeviceStateErrorType.UnknownShortAddress, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+                    this.FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceErrorStateEventArgs.DeviceStateErrorType.ShortAddressConflict, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdLsLuxCurrent)
@@ -1164,7 +1161,7 @@ namespace SympholightCore.DaliSL
                     // numeric type throws InvalidCastException. The DALI-2 input path uses
                     // Convert.* and does not have this restriction.
                     int lsLuxCurrent = (int)e.Value;
-                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.Daylight, 0, _dateTimeProvider.Now, lsLuxCurrent);
+                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.LightValue, 0, _dateTimeProvider.Now, lsLuxCurrent);
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdPirMotion)
@@ -1175,7 +1172,7 @@ namespace SympholightCore.DaliSL
                     // report pushes the running total, not 1. It is never reset, and in the
                     // default unchecked context it wraps to int.MinValue after int.MaxValue.
                     this._symplTracePirCounter += 1;
-                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.PirCounter, 0, _dateTimeProvider.Now, this._symplTracePirCounter);
+                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.Motion, 0, _dateTimeProvider.Now, this._symplTracePirCounter);
                 }
             }
         }
@@ -1194,7 +1191,7 @@ namespace SympholightCore.DaliSL
                 // number, unlike the SYROVIO path, which always uses 255.
                 this.FireDeviceIndicate(new Torverex.Devices.Interfaces.Dali.DaliDeviceIndicateEventArgs(r == 255 && g == 255 ? 255u : 0u, new DaliDeviceAddress(e.LineEngineId, e.ProtocolType, e.ShortAddress, e.InstanceNo)));
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceValuePollRateInMs && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceValuePollRateInMs && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.UInt)
             {
                 uint pollRate = (uint)e.Value;
                 // The explicit interface cast throws InvalidCastException if the entry at this key
@@ -1207,7 +1204,7 @@ namespace SympholightCore.DaliSL
                     liveDaliInput.SetValuePollRateInSeconds((int)(pollRate / 1000));
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceResolution && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceResolution && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 uint resolution = Convert.ToUInt32(e.Value);
                 ILiveDaliInputInstance liveDaliInput = (ILiveDaliInputInstance)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1216,7 +1213,7 @@ namespace SympholightCore.DaliSL
                     liveDaliInput.SetResolution((int)resolution);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceEventFilter && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceEventFilter && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.UInt)
             {
                 uint eventFilter = Convert.ToUInt32(e.Value);
                 ILiveDaliInputInstance liveDaliInput = (ILiveDaliInputInstance)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1256,7 +1253,7 @@ namespace SympholightCore.DaliSL
                     }
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceEventPriority && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceEventPriority && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte eventPriority = Convert.ToByte(e.Value);
                 ILiveDaliInputInstance liveDaliInput = (ILiveDaliInputInstance)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1265,7 +1262,7 @@ namespace SympholightCore.DaliSL
                     liveDaliInput.SetEventPriority((int)eventPriority);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMemoryBanksInfo && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetStringArray)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMemoryBanksInfo && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.String)
             {
                 ILiveDaliInputDevice liveDaliOsmInputDevice = (ILiveDaliInputDevice)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
                 if (liveDaliOsmInputDevice != null)
@@ -1273,7 +1270,7 @@ namespace SympholightCore.DaliSL
                     liveDaliOsmInputDevice.SetValueMemoryBanks((string)e.Value);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdGtin && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint64)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdGtin && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ULong)
             {
                 ILiveDaliInputDevice liveDaliInputDevice = (ILiveDaliInputDevice)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
                 if (liveDaliInputDevice != null)
@@ -1281,7 +1278,7 @@ namespace SympholightCore.DaliSL
                     liveDaliInputDevice.SetValueGtin((ulong)e.Value);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbShortTimerTarget && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbShortTimerTarget && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.UInt)
             {
                 int target = Convert.ToInt32(e.Value);
                 // A cast to the push-button interface throws if the instance at this address is
@@ -1292,7 +1289,7 @@ namespace SympholightCore.DaliSL
                     pb.SetShortTimer(target);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbDoubleTimerTarget && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbDoubleTimerTarget && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.UInt)
             {
                 int target = Convert.ToInt32(e.Value);
                 ILiveDaliInputPushButton pb = (ILiveDaliInputPushButton)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1301,7 +1298,7 @@ namespace SympholightCore.DaliSL
                     pb.SetDoubleTimer(target);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbRepeatTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbRepeatTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputPushButton pb = (ILiveDaliInputPushButton)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1311,7 +1308,7 @@ namespace SympholightCore.DaliSL
                     pb.SetRepeatTimer(rawTimer * 20);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbStuckTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstancePbStuckTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputPushButton pb = (ILiveDaliInputPushButton)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1320,17 +1317,17 @@ namespace SympholightCore.DaliSL
                     pb.SetStuckTimer(rawTimer);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbIsSwitch && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbIsSwitch && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 // 0 selects value mode; any nonzero byte selects switch mode.
-                DaliStdInputAbsoluteMode mode = Convert.ToByte(e.Value) == 0 ? DaliStdInputAbsoluteMode.DtValue : DaliStdInputAbsoluteMode.DtSwitch;
+                DaliStdInputAbsoluteMode mode = Convert.ToByte(e.Value) == 0 ? DaliStdInputAbsoluteMode.Slider : DaliStdInputAbsoluteMode.Switch;
                 ILiveDaliInputAbsolute liveInput = (ILiveDaliInputAbsolute)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
                 if (liveInput != null)
                 {
                     liveInput.SetMode(mode);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputAbsolute liveInput = (ILiveDaliInputAbsolute)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1339,7 +1336,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetDeadtimeTimer(rawTimer * 0.05);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceAbReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputAbsolute liveInput = (ILiveDaliInputAbsolute)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1348,7 +1345,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetReportTimer(rawTimer);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputOccupancySensor liveInput = (ILiveDaliInputOccupancySensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1357,7 +1354,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetDeadtimeTimer(rawTimer * 0.05);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputOccupancySensor liveInput = (ILiveDaliInputOccupancySensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1366,7 +1363,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetReportTimer(rawTimer);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsHoldTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceOsHoldTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputOccupancySensor liveInput = (ILiveDaliInputOccupancySensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1376,7 +1373,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetHoldTimer(rawTimer * 10);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsDeadtimeTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputLightSensor liveInput = (ILiveDaliInputLightSensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1386,7 +1383,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetDeadtimeTimer(rawTimer * 0.05);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsReportTimer && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawTimer = Convert.ToByte(e.Value);
                 ILiveDaliInputLightSensor liveInput = (ILiveDaliInputLightSensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1395,7 +1392,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetReportTimer(rawTimer);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsHysteresis && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsHysteresis && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawValue = Convert.ToByte(e.Value);
                 ILiveDaliInputLightSensor liveInput = (ILiveDaliInputLightSensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1404,7 +1401,7 @@ namespace SympholightCore.DaliSL
                     liveInput.SetHysteresis(rawValue);
                 }
             }
-            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsHysteresisMin && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdInpInstanceLsHysteresisMin && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte rawValue = Convert.ToByte(e.Value);
                 ILiveDaliInputLightSensor liveInput = (ILiveDaliInputLightSensor)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
@@ -1429,7 +1426,7 @@ namespace SympholightCore.DaliSL
                 devLogText = devLogText + this.CreateCommonDeviceLogString(e.ProtocolType, e.ShortAddress) + " ";
                 string deviceStatus = "";
 
-                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.Error)
+                if (e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.ValueError)
                 {
                     deviceStatus = _communicationErrorText;
                 }
@@ -1482,7 +1479,7 @@ namespace SympholightCore.DaliSL
                         }
 
                         deviceStatus = deviceStatus + "missing address";
-                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceWarningStateEventArgs.DeviceStateWarningType.MissingAddress, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceWarningStateEventArgs.DeviceStateWarningType.AddressMissing, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
                     }
 
                     if ((status & 0x80) != 0)
@@ -1494,7 +1491,7 @@ namespace SympholightCore.DaliSL
                         }
 
                         deviceStatus = deviceStatus + "Power Cycle Seen";
-                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.PowerCycle, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
+                        FireDaliDeviceStateEvent(Torverex.Devices.Interfaces.Dali.DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.PowerCycleSeen, e.DeviceId, LineId, e.ProtocolType, e.ShortAddress);
                     }
 
                     // No checked bit set means the ballast status becomes "O.K.".
@@ -1515,7 +1512,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdTargetLevel)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1525,7 +1522,7 @@ namespace SympholightCore.DaliSL
                 {
                     // Arc bytes are converted using the ballast's currently stored dimming curve.
                     // A curve confirmed later does not recompute the levels already stored.
-                    liveBallast.SetBallastTargetLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value));
+                    liveBallast.SetBallastTargetLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value, false));
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdValuesInitialized)
@@ -1536,7 +1533,7 @@ namespace SympholightCore.DaliSL
                     this._daliManager.SetVirtualDeviceValuesInitialized(e.DeviceId, true);
                 }
             }
-            else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt6SupportDimmingCurves && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+            else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt6SupportDimmingCurves && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte)
             {
                 byte value = (byte)e.Value;
                 ILiveDaliBallast liveBallast = this.GetLiveDaliBallastByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress);
@@ -1570,7 +1567,7 @@ namespace SympholightCore.DaliSL
                     // The boxed value must be a double for this unboxing cast to succeed.
                     // Unmatched ballasts are skipped as for the other sensor values.
                     double value = (double)e.Value;
-                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.ElectricPower, 0, _dateTimeProvider.Now, value);
+                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.Power, 0, _dateTimeProvider.Now, value);
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdLuminancePercentCurrent)
@@ -1578,12 +1575,12 @@ namespace SympholightCore.DaliSL
                 if (e.DeviceId != Guid.Empty)
                 {
                     var value = (double)e.Value;
-                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.Luminance, 0, _dateTimeProvider.Now, value);
+                    _dataCollector.PushSensorData(e.DeviceId, TorverexSensorType.Intensity, 0, _dateTimeProvider.Now, value);
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMemberOfGroups)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt)
                 {
                     return;
                 }
@@ -1597,7 +1594,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdFadeTime)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1611,7 +1608,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdFadeRate)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1625,7 +1622,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMinLevel)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1633,12 +1630,12 @@ namespace SympholightCore.DaliSL
                 ILiveDaliBallast liveBallast = this.GetLiveDaliBallastByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress);
                 if (liveBallast != null)
                 {
-                    liveBallast.SetBallastMinLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value));
+                    liveBallast.SetBallastMinLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value, false));
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMaxLevel)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1646,12 +1643,12 @@ namespace SympholightCore.DaliSL
                 ILiveDaliBallast liveBallast = this.GetLiveDaliBallastByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress);
                 if (liveBallast != null)
                 {
-                    liveBallast.SetBallastMaxLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value));
+                    liveBallast.SetBallastMaxLevel(DaliGeneric.ConvertArcByteToPercent(liveBallast.DimmingCurve, (byte)e.Value, false));
                 }
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdPowerOnLevel)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1664,7 +1661,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdSystemFailureLevel)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1677,7 +1674,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt6DimmingCurve)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint8)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.Byte)
                 {
                     return;
                 }
@@ -1691,7 +1688,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt8ColorTemperatureTc)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt)
                 {
                     return;
                 }
@@ -1706,7 +1703,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt8ColorTemperatureTcWarmest)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt)
                 {
                     return;
                 }
@@ -1722,7 +1719,7 @@ namespace SympholightCore.DaliSL
             }
             else if (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdDt8ColorTemperatureTcCoolest)
             {
-                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.ENetUint32)
+                if (e.ValueType != DaliDevicePropertyEventArgs.PropertyValueType.UInt)
                 {
                     return;
                 }
@@ -1884,7 +1881,7 @@ namespace SympholightCore.DaliSL
                         {
                             switch (colorMode.Value)
                             {
-                                case DaliBallastColor.ColorK:
+                                case DaliBallastColor.Dt8ColorTemperature:
                                     for (int i = 0; i < 16; i++)
                                     {
                                         string key = "Dt8ColorTcScene" + i;
@@ -1898,7 +1895,7 @@ namespace SympholightCore.DaliSL
                                     }
 
                                     break;
-                                case DaliBallastColor.ColorRGB:
+                                case DaliBallastColor.Dt8ColorRgb:
                                     for (int i = 0; i < 16; i++)
                                     {
                                         string key = "Dt8ColorRgbwScene" + i;
@@ -1915,7 +1912,7 @@ namespace SympholightCore.DaliSL
                                     }
 
                                     break;
-                                case DaliBallastColor.ColorRGBW:
+                                case DaliBallastColor.Dt8ColorRgbw:
                                     for (int i = 0; i < 16; i++)
                                     {
                                         string key = "Dt8ColorRgbwScene" + i;
@@ -1963,21 +1960,14 @@ namespace SympholightCore.DaliSL
                 else if (attribute.Descriptor.Identifier == DaliBallastType.AttributeColorType.Identifier)
                 {
                     // default0E2 stays true for every colour type other than colour temperature
-                    // and the two RGBW 777 modes. In that case the DT8 extension is turned off.
+                    // (the RGBW 777 modes of the older colour types exist no more). In that case
+                    // the DT8 extension is turned off.
                     bool default0E2 = true;
-                    if ((DaliBallastColorType)attribute.GetValue() == DaliBallastColorType.ColorTemperature)
+                    if ((DaliBallastColorType)attribute.GetValue() == DaliBallastColorType.Dt8ColorTemperature)
                     {
                         configParams.Add(new DaliKeyValuePair("Dt8ExtensionEnabled", true));
-                        configParams.Add(new DaliKeyValuePair("Dt8InitColorType", (byte)DaliDevice.DaliDt8Type.DaliDt8TC));
-                        default0E2 = false;
-                    }
-                    else if ((DaliBallastColorType)attribute.GetValue() == DaliBallastColorType.ColorRgbW_777Mode || (DaliBallastColorType)attribute.GetValue() == DaliBallastColorType.ColorRgbW_777ModeNew)
-                    {
-                        // The two 777 modes differ only in the RGBW interpretation mode. Both run
-                        // DT8 with the XY colour type.
-                        configParams.Add(new DaliKeyValuePair(Torverex.Dali.DaliDevicePropertyIds.PropIdDt8ColorRgbwInterpretationMode, (byte)((DaliBallastColorType)attribute.GetValue() == DaliBallastColorType.ColorRgbW_777Mode ? DaliDevice.DaliDt8RgbwInterpretationMode.Mixture_Kx_Kr_Kg_Kb_Kw : DaliDevice.DaliDt8RgbwInterpretationMode.Mixture_Kw_Kr_Kg_Kb_Kw7)));
-                        configParams.Add(new DaliKeyValuePair("Dt8ExtensionEnabled", true));
-                        configParams.Add(new DaliKeyValuePair("Dt8InitColorType", (byte)DaliDevice.DaliDt8Type.DaliDt8XY));
+                        // DT8 colour type 1: colour temperature Tc.
+                        configParams.Add(new DaliKeyValuePair("Dt8InitColorType", (byte)1));
                         default0E2 = false;
                     }
 
@@ -2264,7 +2254,7 @@ namespace SympholightCore.DaliSL
         /// </summary>
         private static void CreateConfigParamAddressFromSystemDevice(ISystemDevice sysDevice, out DaliProtocolType protocolType, out byte shortAddress, out DaliDeviceType deviceType, out byte instanceNo, out Dictionary<byte, Tuple<DaliInputInstanceType, Guid>> instances)
         {
-            protocolType = DaliProtocolType.Invalid;
+            protocolType = DaliProtocolType.None;
             shortAddress = 255;
             instanceNo = 255;
             instances = new Dictionary<byte, Tuple<DaliInputInstanceType, Guid>>();
@@ -2278,55 +2268,55 @@ namespace SympholightCore.DaliSL
 
             if (sysDevice.Type == DaliBallastType.DaliBallast)
             {
-                deviceType = DaliDeviceType.Ballast;
+                deviceType = DaliDeviceType.StdBallast;
             }
             else if (sysDevice.Type == DaliOsmInputTypes.DaliLightSensor)
             {
-                deviceType = DaliDeviceType.InputLightSensor;
+                deviceType = DaliDeviceType.OsmLightSensorInput;
             }
             else if (sysDevice.Type == DaliOsmInputTypes.DaliButton)
             {
-                deviceType = DaliDeviceType.InputButton;
+                deviceType = DaliDeviceType.OsmButtonSwitchInput;
             }
             else if (sysDevice.Type == DaliOsmInputTypes.DaliPir)
             {
-                deviceType = DaliDeviceType.InputPir;
+                deviceType = DaliDeviceType.OsmMotionDetectorInput;
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputDevice)
             {
-                deviceType = DaliDeviceType.InputStd;
+                deviceType = DaliDeviceType.StdInput;
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputGeneric)
             {
-                deviceType = DaliDeviceType.InputStdGeneric;
+                deviceType = DaliDeviceType.StdInputGeneric;
                 // Only DALI-2 input instances fill the instances map, keyed by instance number; it
                 // stays empty for ballasts and SYROVIO inputs. Without an address the key is 255.
                 instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.Generic, sysDevice.ID);
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputPushButton)
             {
-                deviceType = DaliDeviceType.InputStdPushButton;
+                deviceType = DaliDeviceType.StdInputPushButton;
                 instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.PushButton, sysDevice.ID);
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputAbsolute)
             {
-                deviceType = DaliDeviceType.InputStdAbsolute;
-                instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.Absolute, sysDevice.ID);
+                deviceType = DaliDeviceType.StdInputAbsoluteInput;
+                instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.AbsoluteInput, sysDevice.ID);
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputOccupancySensor)
             {
-                deviceType = DaliDeviceType.InputStdOccupancySensor;
+                deviceType = DaliDeviceType.StdInputOccupancySensor;
                 instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.OccupancySensor, sysDevice.ID);
             }
             else if (sysDevice.Type == DaliStdInputTypes.DaliStdInputLightSensor)
             {
-                deviceType = DaliDeviceType.InputStdLightSensor;
+                deviceType = DaliDeviceType.StdInputLightSensor;
                 instances[instanceNo] = new Tuple<DaliInputInstanceType, Guid>(DaliInputInstanceType.LightSensor, sysDevice.ID);
             }
             else
             {
                 // Any type not listed here is sent to the engine as Invalid.
-                deviceType = DaliDeviceType.Invalid;
+                deviceType = DaliDeviceType.Undefined;
             }
         }
 

@@ -39,10 +39,10 @@ using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Faders;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.OldRenderEngine.Engine.Channels.Specification;
 using EventArgs = System.EventArgs;
-using ColorTemperaturePreference = Torverex.Dali.ColorTemperaturePreference;
 using Torverex.Scripting.Compatibility;
 
 
@@ -486,10 +486,10 @@ namespace SympholightCore.DaliSL
                 // Each device must carry a DALI line input bus interface, because the address is
                 // read from it without a null check.
                 DaliDeviceAddress address = device.FindSoleInterface(DaliLineInputBusInterface.Type).GetAttributeValue(DaliLineInputBusInterface.AttributeDeviceAddress);
-                // Devices without a colour type attribute are treated as Generic.
+                // Devices without a colour type attribute are treated as Intensity.
                 DaliBallastColor color = device.FindAttribute(DaliBallastType.AttributeColorType.Identifier) != null
                     ? device.GetAttributeValue(DaliBallastType.AttributeColorType)
-                    : DaliBallastColor.Generic;
+                    : DaliBallastColor.Intensity;
                 DaliBallastColorType colorType = DaliBallastColorConvert.ConvertToDaliBallastColorType(color);
 
                 _daliManager.AddVirtualDevice(device.ID, address.LineEngineId, colorType, address.ProtocolType, address.ShortAddress, device.Name, DoUpdateMemberInGroups);
@@ -680,10 +680,10 @@ namespace SympholightCore.DaliSL
         }
 
         /// <summary>
-        /// Test helper. For the level, fade, scene and xy commands, _isTestGroupSetArcLevelHigh
+        /// Test helper. For the level, fade and scene commands, _isTestGroupSetArcLevelHigh
         /// flips on each call, so repeated calls alternate between the two constants. The flag is
-        /// shared by all command types. The Illuminate commands send the test ballast's ID with
-        /// value 0 and do not flip the flag; other types send 0 and Guid.Empty.
+        /// shared by all command types; other types send 0 and Guid.Empty. (The Illuminate, click
+        /// fade-time and xy test commands of the older engine have no group command here.)
         /// </summary>
         public void TestExecuteGroupCommand(Guid groupID, DaliInstantGroupCommand.GroupCommandType cmdType)
         {
@@ -692,34 +692,20 @@ namespace SympholightCore.DaliSL
             uint value = 0;
             switch (cmdType)
             {
-                case DaliInstantGroupCommand.GroupCommandType.DirectArcplowerNoFade:
+                case DaliInstantGroupCommand.GroupCommandType.StdDirectArcValue:
                     value = (byte) (_isTestGroupSetArcLevelHigh ? 40 : 0xF0);
                     _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
                     break;
-                case DaliInstantGroupCommand.GroupCommandType.DirectArcnFade:
+                case DaliInstantGroupCommand.GroupCommandType.StdSetFadeTime:
                     value = (byte) (_isTestGroupSetArcLevelHigh ? 0 : 6);
                     _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
                     break;
-                case DaliInstantGroupCommand.GroupCommandType.DirectArcO50Ms:
+                case DaliInstantGroupCommand.GroupCommandType.StdSetFadeRate:
                     value = (byte) (_isTestGroupSetArcLevelHigh ? 0 : 15);
                     _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
                     break;
-                case DaliInstantGroupCommand.GroupCommandType.GoToScene:
+                case DaliInstantGroupCommand.GroupCommandType.StdGoToScene:
                     value = (byte) (_isTestGroupSetArcLevelHigh ? 0 : 1);
-                    _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
-                    break;
-                case DaliInstantGroupCommand.GroupCommandType.IlluminateDtr2Arc:
-                    guid = _daliManager.GetTestBallastGuid();
-                    break;
-                case DaliInstantGroupCommand.GroupCommandType.IlluminateDtr2Xy:
-                    guid = _daliManager.GetTestBallastGuid();
-                    break;
-                case DaliInstantGroupCommand.GroupCommandType.SetfadetimeClicklan:
-                    value = (uint) (_isTestGroupSetArcLevelHigh ? 40 : 30000);
-                    _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
-                    break;
-                case DaliInstantGroupCommand.GroupCommandType.SetXyUsedValue:
-                    value = (uint) (_isTestGroupSetArcLevelHigh ? 0x1FE00 : 0x80FE00);
                     _isTestGroupSetArcLevelHigh = !_isTestGroupSetArcLevelHigh;
                     break;
                 default:
@@ -752,7 +738,7 @@ namespace SympholightCore.DaliSL
             _daliManager.ExecuteInstantGroupCommand(
                 new DaliInstantGroupCommand(
                     groupId,
-                    DaliInstantGroupCommand.GroupCommandType.Identify,
+                    DaliInstantGroupCommand.GroupCommandType.StdIdentifyDevices,
                     (byte) (doIdentify ? 1 : 0),
                     Guid.Empty,
                     true));
@@ -934,29 +920,28 @@ namespace SympholightCore.DaliSL
                     uint argb;
                     switch (color)
                     {
-                        case DaliBallastColorType.HsiRgb:
-                        case DaliBallastColorType.HsiRgbwaf:
+                        case DaliBallastColorType.Dt8ColorRgb:
+                        case DaliBallastColorType.Dt8ColorRgbw:
                             argb = Torverex.Dali.DaliGeneric.HslPercentToRgb(sceneValue.Hue, sceneValue.Saturation, sceneValue.Value);
                             break;
-                        case DaliBallastColorType.ColorTemp:
+                        case DaliBallastColorType.Dt8ColorTemperature:
                             // Scene values are percentages, turned into an arc byte through the
                             // logarithmic curve before colour conversion.
                             var arcColor = Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(DaliBallastDimmingCurveType.Logarithmic, sceneValue.Value, true);
                             argb = Torverex.Dali.DaliGeneric.BlackBodyColorTemperatureKelvinToArgb(sceneValue.Temperature, arcColor);
                             break;
-                        case DaliBallastColorType.WwIr:
+                        case DaliBallastColorType.ChannelTemperatureCold:
                             var arcWw = Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(DaliBallastDimmingCurveType.Logarithmic, sceneValue.Value, true);
-                            // WwIr ballasts are previewed as a 10000 K black-body colour at the
+                            // Cold-channel ballasts are previewed as a 10000 K black-body colour at the
                             // scene level.
                             argb = Torverex.Dali.DaliGeneric.BlackBodyColorTemperatureKelvinToArgb(10000, arcWw);
                             break;
-                        case DaliBallastColorType.CwWw:
+                        case DaliBallastColorType.ChannelTemperatureWarm:
                             var arcCw = Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(DaliBallastDimmingCurveType.Logarithmic, sceneValue.Value, true);
-                            // CwWw ballasts are previewed as a 3000 K black-body colour at the
+                            // Warm-channel ballasts are previewed as a 3000 K black-body colour at the
                             // scene level.
                             argb = Torverex.Dali.DaliGeneric.BlackBodyColorTemperatureKelvinToArgb(3000, arcCw);
                             break;
-                        case DaliBallastColorType.White8:
                         default:
                             var arc = Torverex.Dali.DaliGeneric.ConvertArcPercentToByte(DaliBallastDimmingCurveType.Logarithmic, sceneValue.Value, true);
                             argb = Torverex.Dali.DaliGeneric.RgbwToUInt(arc, true);
@@ -981,7 +966,7 @@ namespace SympholightCore.DaliSL
         /// </summary>
         public void PlayScene(LayoutGroup editedSceneGroup, uint sceneNo)
         {
-            var testCommand = new DaliInstantGroupCommand(editedSceneGroup.ID, DaliInstantGroupCommand.GroupCommandType.GoToScene, sceneNo, Guid.Empty, true);
+            var testCommand = new DaliInstantGroupCommand(editedSceneGroup.ID, DaliInstantGroupCommand.GroupCommandType.StdGoToScene, sceneNo, Guid.Empty, true);
             ExecuteGroupCommand(testCommand);
         }
 
@@ -1105,7 +1090,7 @@ namespace SympholightCore.DaliSL
             // The mapping crosses over: line input type Dali pairs with the SyrovioInput protocol,
             // and any other line input type pairs with DaliInput. The export uses the same
             // pairing. So passing Dali removes the SyrovioInput devices.
-            var inputType = lineInputType == DaliLineInputType.Dali ? DaliProtocolType.SyrovioInput : DaliProtocolType.DaliInput;
+            var inputType = lineInputType == DaliLineInputType.DaliInput ? DaliProtocolType.SyrovioInput : DaliProtocolType.DaliInput;
 
             var devicesToRemove = new List<DaliDeviceAddress>();
             var liveDaliDevices = externalDaliLine.GetLiveDevices();
@@ -1217,7 +1202,7 @@ namespace SympholightCore.DaliSL
             }
 
             var lineInputType = bus.GetAttributeValue(DaliLineBus.AttributeLineInputType);
-            IDaliLineEngine ile = _daliManager.AddDaliLine(bus.ID, lineInputType, TaskManageType.Internal);
+            IDaliLineEngine ile = _daliManager.AddDaliLine(bus.ID, lineInputType, TaskManageType.Manual);
             // The line receives DecWaitingForMassInitializingDeviceCounter as a callback, so each
             // line can count down the devices it finishes initialising.
             var line = new ExternalDaliLine(ile, _deviceManager, _daliManager, bus.Name, DecWaitingForMassInitializingDeviceCounter, _dataCollector, _dateTimeProvider);
@@ -1606,7 +1591,7 @@ namespace SympholightCore.DaliSL
             var liveDevices = externalLine.GetLiveDevices();
             // The line input type Dali is exported as SyrovioInput; every other type is exported as
             // DaliInput.
-            var inputType = externalLine.LineEngine.LineInputType == DaliLineInputType.Dali ? "SyrovioInput" : "DaliInput";
+            var inputType = externalLine.LineEngine.LineInputType == DaliLineInputType.DaliInput ? "SyrovioInput" : "DaliInput";
 
             var str =
                 "      <Line Identifier=\"" + RemoveInvalidXmlChars(externalLine.DisplayName) + "\" InputType=\"" + inputType + "\">\n" +
@@ -1623,7 +1608,7 @@ namespace SympholightCore.DaliSL
             {
                 // Only endpoint devices are written at line level; input instances are written
                 // under their parent input.
-                if (device.DeviceType != LiveDeviceType.Endpoint)
+                if (device.ParentLiveDevice != null)
                 {
                     continue;
                 }
@@ -1814,19 +1799,19 @@ namespace SympholightCore.DaliSL
             var dt8ColorType = string.Empty;
             switch (colorType)
             {
-                case DaliBallastColor.ColorTemperature:
+                case DaliBallastColor.Dt8ColorTemperature:
                     dt8ColorType = "ColorTemperature";
                     break;
-                case DaliBallastColor.HsiRgb:
-                case DaliBallastColor.HsiRgbwaf:
+                case DaliBallastColor.Dt8ColorRgb:
+                case DaliBallastColor.Dt8ColorRgbw:
                     dt8ColorType = "ColorRgbwaf";
                     break;
-                case DaliBallastColor.Generic:
-                case DaliBallastColor.WwCw:
-                case DaliBallastColor.WwIr:
-                case DaliBallastColor.CwWw:
-                case DaliBallastColor.White8:
-                case DaliBallastColor.PseudoColor:
+                case DaliBallastColor.Intensity:
+                case DaliBallastColor.ChannelTemperatureWarm:
+                case DaliBallastColor.ChannelTemperatureCold:
+                case DaliBallastColor.ChannelColorRed:
+                case DaliBallastColor.ChannelColorGreen:
+                case DaliBallastColor.ChannelColorBlue:
                     break;
                 default:
                     // An unknown colour type throws, which aborts the whole export.
@@ -2075,14 +2060,14 @@ namespace SympholightCore.DaliSL
                 // Passes the input type opposite to the new one. Through the crossed mapping in
                 // RemoveAllInputDevices, this removes and unmatches the inputs that belonged to
                 // the type being left, before the line switches over.
-                RemoveAllInputDevices(externalDaliLine, lineInputType == DaliLineInputType.Dali ? DaliLineInputType.Syrovio : DaliLineInputType.Dali);
+                RemoveAllInputDevices(externalDaliLine, lineInputType == DaliLineInputType.DaliInput ? DaliLineInputType.SyrovioInput : DaliLineInputType.DaliInput);
                 externalDaliLine.LineInputType = lineInputType;
             }
         }
 
         private void GroupCreated(object sender, ChannelGroupEventArgs channelGroupEventArgs)
         {
-            ChannelGroupSpec chgs = channelGroupEventArgs.GroupSpec;
+            ChannelGroupSpec chgs = channelGroupEventArgs.Group;
 
             // Only groups of the ballast function class exist as virtual groups in the
             // DaliManager; other channel groups are ignored here and in GroupDeleted and
@@ -2103,7 +2088,7 @@ namespace SympholightCore.DaliSL
 
         private void GroupDeleted(object sender, ChannelGroupEventArgs channelGroupEventArgs)
         {
-            ChannelGroupSpec chgs = channelGroupEventArgs.GroupSpec;
+            ChannelGroupSpec chgs = channelGroupEventArgs.Group;
 
             if (chgs.FunctionClass == DaliBallastFuncSpec.Class)
             {
@@ -2114,7 +2099,7 @@ namespace SympholightCore.DaliSL
 
         private void GroupChanged(object sender, ChannelGroupEventArgs channelGroupEventArgs)
         {
-            ChannelGroupSpec chgs = channelGroupEventArgs.GroupSpec;
+            ChannelGroupSpec chgs = channelGroupEventArgs.Group;
 
             if (chgs.FunctionClass == DaliBallastFuncSpec.Class)
             {
@@ -2164,7 +2149,7 @@ namespace SympholightCore.DaliSL
                     // sends nothing and still returns true.
                     if (inputConfig != null)
                     {
-                        var daliConfig = configuration as DaliDeviceConfiguration;
+                        var daliConfig = configuration as Torverex.Dali.DaliDeviceConfiguration;
                         daliConfig?.AssignMemoryBanks();
 
                         var properties = new List<DaliKeyValuePair>();
@@ -2182,25 +2167,25 @@ namespace SympholightCore.DaliSL
                         {
                             switch (instance)
                             {
-                                case Torverex.Contracts.Dali.InputInstanceTypes.Unspecified:
+                                case Torverex.Contracts.Dali.InputInstanceTypes.Generic:
                                     instances[instanceNo] = new Tuple<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType, Guid>(
-                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Unspecified, Guid.Empty);
+                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Generic, Guid.Empty);
                                     break;
-                                case Torverex.Contracts.Dali.InputInstanceTypes.Button:
+                                case Torverex.Contracts.Dali.InputInstanceTypes.PushButton:
                                     instances[instanceNo] = new Tuple<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType, Guid>(
-                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Button, Guid.Empty);
+                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.PushButton, Guid.Empty);
                                     break;
-                                case Torverex.Contracts.Dali.InputInstanceTypes.Absolute:
+                                case Torverex.Contracts.Dali.InputInstanceTypes.AbsoluteInput:
                                     instances[instanceNo] = new Tuple<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType, Guid>(
-                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Absolute, Guid.Empty);
+                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.AbsoluteInput, Guid.Empty);
                                     break;
-                                case Torverex.Contracts.Dali.InputInstanceTypes.Light:
+                                case Torverex.Contracts.Dali.InputInstanceTypes.LightSensor:
                                     instances[instanceNo] = new Tuple<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType, Guid>(
-                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Light, Guid.Empty);
+                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.LightSensor, Guid.Empty);
                                     break;
-                                case Torverex.Contracts.Dali.InputInstanceTypes.Move:
+                                case Torverex.Contracts.Dali.InputInstanceTypes.OccupancySensor:
                                     instances[instanceNo] = new Tuple<Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType, Guid>(
-                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.Move, Guid.Empty);
+                                        Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInputInstanceType.OccupancySensor, Guid.Empty);
                                     break;
                             }
 
@@ -2214,7 +2199,7 @@ namespace SympholightCore.DaliSL
                         // instance number 0xFF. A ballast configuration sends nothing but still
                         // returns true.
                         externalDaliLine.LineEngine.AssignDeviceConfig(DaliProtocolType.DaliInput, shortAddress, 0xFF, Guid.Empty,
-                            Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.Input, instances, properties);
+                            Torverex.Devices.Contracts.Internal.Dali.Engine.DaliDeviceType.StdInput, instances, properties);
                     }
                     break;
                 default:

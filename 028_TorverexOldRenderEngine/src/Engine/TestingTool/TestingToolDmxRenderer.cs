@@ -31,7 +31,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         /// </summary>
         private readonly object _syncRoot = new object();
         private readonly Dictionary<DeviceFunctionClass, DataRendererFactory> _dataRendererRegistry = new Dictionary<DeviceFunctionClass, DataRendererFactory>();
-        private readonly Dictionary<DeviceFunctionClass, ITestPatternChannelRendererFactory> _patternChannelRendererRegistry = new Dictionary<DeviceFunctionClass, ITestPatternChannelRendererFactory>();
+        private readonly Dictionary<DeviceFunctionClass, TestChannelDataRendererFactory> _patternChannelRendererRegistry = new Dictionary<DeviceFunctionClass, TestChannelDataRendererFactory>();
         private readonly ColorConversionConfigUpdater<ProPhotoColor> _conversionUpdater;
         private readonly ColorConversionConfigUpdater<RgbwColor> _rgbwConversionUpdater;
         private readonly ContentRenderPipeline _renderPipeline;
@@ -41,7 +41,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         /// </summary>
         private readonly object _universeSyncRoot = new object();
         private readonly List<DmxOutputUniverse> _universes = new List<DmxOutputUniverse>(1000);
-        private DmxStageStateDetail _stageStateDetail;
+        private SID _stageStateDetail;
         private volatile ICollection<IAttributedElement> _currentSelectedItems;
         private volatile IList<ChannelsManager> _channelManagers;
         private volatile bool _isEnabled;
@@ -65,9 +65,9 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
             _rgbwConversionUpdater = new ColorConversionConfigUpdater<RgbwColor>(rgbwConverter, colorProfile => new DmxRgbwColorConverter(colorProfile), 512);
             _renderPipeline = renderPipeline;
 
-            RegisterPatternChannelRendererFactory(new AtlasFunctionTestPatternChannelRendererFactory());
-            RegisterPatternChannelRendererFactory(new TileFunctionTestPatternChannelRendererFactory());
-            RegisterPatternChannelRendererFactory(new DmxFunctionTestPatternChannelRendererFactory());
+            RegisterPatternChannelRendererFactory(new IntensityTestChannelDataRendererFactory());
+            RegisterPatternChannelRendererFactory(new ColorTestChannelDataRendererFactory());
+            RegisterPatternChannelRendererFactory(new RgbwTestChannelDataRendererFactory());
         }
 
         public ITestPatternRenderer CurrenTestPatternRenderer
@@ -173,18 +173,18 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
                 // The details are only replaced when the state holds a different detail than the
                 // last build. The four details are always set together, so the conversion and test
                 // details match the current universes.
-                if (state.FindDetail(DmxStageStateDetail.PipelineId) != _stageStateDetail && _stageStateDetail != null)
+                if (state.FindDetail(SID.Key) != _stageStateDetail && _stageStateDetail != null)
                 {
                     state.SetDetail(_stageStateDetail);
-                    state.SetDetail(new DmxStageStateConversionDetail(_conversionUpdater));
-                    state.SetDetail(new DmxStageStateRgbwDetail(_rgbwConversionUpdater));
-                    state.SetDetail(new DmxTestStageStateDetail(_stageStateDetail));
+                    state.SetDetail(new RgbLiveModelRenderer(_conversionUpdater));
+                    state.SetDetail(new RgbwLiveModelRenderer(_rgbwConversionUpdater));
+                    state.SetDetail(new ZID(_stageStateDetail));
                 }
 
-                DmxTestStageStateDetail testStageState = (DmxTestStageStateDetail)state.FindDetail(DmxTestStageStateDetail.DetailId);
+                ZID testStageState = (ZID)state.FindDetail(ZID.Key);
 
                 // Runs on every init pass while enabled, not only after a rebuild.
-                testStageState?.Update();
+                testStageState?.Clear();
             }
         }
 
@@ -201,8 +201,8 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
                 // Nothing is rendered while no pattern renderer is set.
                 if (_isEnabled && RenderPattern(state))
                 {
-                    DmxStageStateDetail stageStateDetail = state.FindDetail(DmxStageStateDetail.PipelineId) as DmxStageStateDetail;
-                    DmxTestStageStateDetail testStageState = state.FindDetail(DmxTestStageStateDetail.DetailId) as DmxTestStageStateDetail;
+                    SID stageStateDetail = state.FindDetail(SID.Key) as SID;
+                    ZID testStageState = state.FindDetail(ZID.Key) as ZID;
 
                     stageStateDetail?.Render(testStageState, state);
                 }
@@ -298,7 +298,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
 
         #region Private Test Pattern methods
 
-        private void RegisterPatternChannelRendererFactory(ITestPatternChannelRendererFactory channelRendererFactory)
+        private void RegisterPatternChannelRendererFactory(TestChannelDataRendererFactory channelRendererFactory)
         {
             lock (_syncRoot)
                 _patternChannelRendererRegistry.Add(channelRendererFactory.FunctionClass, channelRendererFactory);
@@ -309,7 +309,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         /// universes are copied with ToArray, so later universe changes only take effect through
         /// another rebuild.
         /// </summary>
-        private DmxStageStateDetail BuildDmxStageStateDetail()
+        private SID BuildDmxStageStateDetail()
         {
             int channelCount = _channelManagers.Count;
             List<ChannelDataRenderer> renderers = new List<ChannelDataRenderer>(channelCount);
@@ -317,7 +317,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
             for (int i = 0; i < channelCount; i++)
                 if (_dataRendererRegistry.TryGetValue(_channelManagers[i].FunctionClass, out DataRendererFactory channelRendererFactory))
                     renderers.Add(channelRendererFactory.Create(_universes, _channelManagers[i].Key));
-            return new DmxStageStateDetail(renderers.ToArray(), _universes.ToArray());
+            return new SID(renderers.ToArray(), _universes.ToArray());
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
             List<TestChannelDataRenderer> renderers = new List<TestChannelDataRenderer>(channelCount);
 
             for (int i = 0; i < channelCount; i++)
-                if (_patternChannelRendererRegistry.TryGetValue(_channelManagers[i].FunctionClass, out ITestPatternChannelRendererFactory channelRendererFactory))
+                if (_patternChannelRendererRegistry.TryGetValue(_channelManagers[i].FunctionClass, out TestChannelDataRendererFactory channelRendererFactory))
                     renderers.Add(channelRendererFactory.Create(_renderPipeline, _channelManagers[i].Key));
             return renderers;
         }

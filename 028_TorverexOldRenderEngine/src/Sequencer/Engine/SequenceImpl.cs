@@ -66,7 +66,18 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         /// <summary>Gets or sets the sequencer that renders this sequence.</summary>
         public Sequencer Sequencer { get; set; }
 
-        public int Priority => this.GetPropertyValue(Sequence.PropertyPriority);
+        public int Priority
+        {
+            get { return this.GetPropertyValue(Sequence.PropertyPriority); }
+            set { this.SetPropertyValue(Sequence.PropertyPriority, value); }
+        }
+
+        /// <summary>Gets or sets the position in microseconds at which Play starts a stopped sequence.</summary>
+        public long StartPosition
+        {
+            get { return this.GetPropertyValue(Sequence.PropertyPlayerStartOffset); }
+            set { this.SetPropertyValue(Sequence.PropertyPlayerStartOffset, value); }
+        }
 
         /// <summary>Gets the id of the mutex group (the exclude collection); 0 is none.</summary>
         public int MutexId => this.GetPropertyValue(Sequence.PropertyExcludeCollection);
@@ -121,7 +132,29 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
         public TimeSpan Length => new TimeSpan(this.LengthMicroseconds * 10L);
 
-        public TimeSpan Position => new TimeSpan(_position * 10L);
+        TimeSpan ISequence.Position => new TimeSpan(_position * 10L);
+
+        /// <summary>
+        /// Gets or sets the position in microseconds; a new position is taken up on the next frame
+        /// and the current cue follows it.
+        /// </summary>
+        public long Position
+        {
+            get { return _position; }
+            set
+            {
+                var cues = this.GetCueImpls();
+                lock (_sync)
+                {
+                    _position = Math.Max(0, value);
+                    _startTime = -1;
+                    if (cues.Count > 0)
+                    {
+                        _currentCueIndex = this.CueIndexAt(cues, _position);
+                    }
+                }
+            }
+        }
 
         public string Identifier => this.GetPropertyValue(BaseContentClass.PropertyIdentifier);
 
@@ -159,6 +192,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         public void Play()
         {
             var sequencer = this.Sequencer;
+            long startPosition;
             lock (_sync)
             {
                 if (_isActive && !_isPaused)
@@ -170,12 +204,18 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     _position = 0;
                     _currentCueIndex = 0;
                 }
+                startPosition = _isActive ? -1 : this.StartPosition;
                 _startTime = -1;
                 _isActive = true;
                 _isPaused = false;
                 _isStopping = false;
                 _isFinishing = false;
             }
+            if (startPosition > 0)
+            {
+                this.Position = startPosition;
+            }
+            this.SetPropertyValue(Sequence.PropertyFinishing, false);
             this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Playing);
             if (sequencer != null)
             {
@@ -213,7 +253,16 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         /// <summary>Lets a looping sequence run to its end once more and then stop.</summary>
         public void Finish()
         {
-            _isFinishing = true;
+            this.SetFinish(true);
+        }
+
+        /// <summary>
+        /// Sets or clears the finish mode: while set, the sequence does not loop and stops at its end.
+        /// </summary>
+        public void SetFinish(bool finish)
+        {
+            _isFinishing = finish;
+            this.SetPropertyValue(Sequence.PropertyFinishing, finish);
         }
 
         public void Pause()
@@ -281,6 +330,30 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             {
                 this.GoToCueIndex(_currentCueIndex - 1);
             }
+        }
+
+        /// <summary>
+        /// Goes to the start of the cue before the current one when the current cue has been playing for
+        /// less than <paramref name="thresholdMicroseconds"/>, else back to the start of the current cue.
+        /// </summary>
+        public void PreviousCue(long thresholdMicroseconds)
+        {
+            var cues = this.GetCueImpls();
+            if (cues.Count == 0)
+            {
+                return;
+            }
+            var index = Math.Min(_currentCueIndex, cues.Count - 1);
+            long start = 0;
+            for (var i = 0; i < index; i++)
+            {
+                start += cues[i].Length;
+            }
+            if (_position - start < thresholdMicroseconds && index > 0)
+            {
+                index--;
+            }
+            this.GoToCueIndex(index);
         }
 
         public ICue GetCueByIdentifier(string identifier)

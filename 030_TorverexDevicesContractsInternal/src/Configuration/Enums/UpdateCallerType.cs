@@ -39,5 +39,16 @@ namespace Torverex.Devices.Contracts.Internal.Configuration.Enums
         /// The advanced show is started (RdmShowTopologyObserver).
         /// </summary>
         StartAdvancedShow,
+
+        /// <summary>
+        /// A whole layout exchange file is imported (LayoutImExPorter).
+        /// </summary>
+        Project,
+
+        /// <summary>
+        /// The devices of one layout group or the background items of a layout are imported
+        /// (LayoutImExPorter).
+        /// </summary>
+        Group,
     }
 }

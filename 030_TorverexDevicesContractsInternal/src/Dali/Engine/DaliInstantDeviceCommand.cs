@@ -47,7 +47,11 @@ namespace Torverex.Devices.Contracts.Internal.Dali.Engine
       /// Direct arc power of a DT8 gear; ExtraData bit 1: ACTIVATE the colour first, any bit set:
       /// ENABLE DEVICE TYPE 8 before the level.
       /// </summary>
-      StdDt8SetArcValue
+      StdDt8SetArcValue,
+      /// <summary>
+      /// Switches the device notifications of a device on the line on (value 1) or off (0).
+      /// </summary>
+      NotificationsEnabled
     }
 
     public readonly Interfaces.Dali.DaliProtocolType ProtocolType;

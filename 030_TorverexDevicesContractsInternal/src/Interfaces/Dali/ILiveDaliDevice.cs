@@ -51,5 +51,10 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Dali
 
         void SetIsCollision(bool value);
         void SetIsWaitForUpdate(bool value);
+
+        /// <summary>
+        /// Marks an input instance whose type on the line does not match its configured type.
+        /// </summary>
+        void SetTypeMatchError(bool value);
     }
 }

@@ -8,6 +8,7 @@ using System.Text;
 using log4net;
 using Torverex.Content.Model;
 using Microsoft.CSharp;
+using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.Content;
 using Torverex.Scripting.Compatibility;
 using Torverex.VideoInput.Contracts.SourcesManagement;
@@ -117,6 +118,7 @@ namespace SympholightCore.Scripting.Management
 			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(ILog)).Location);
 			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(RuntimeContent)).Location);
 			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(HdrIntensity)).Location);
+			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(IdentifierCreator)).Location);
 			// Passing false removes intermediate temp files after compilation.
 			compilerParameters.TempFiles = new TempFileCollection(Path.GetTempPath(), false);
 
@@ -167,8 +169,10 @@ namespace SympholightCore.Scripting.Management
 				_baseInterfaces.Add(kv.Key, CreateContentInterfaceCode(kv.Value, indent));
 			//Create code for content classes (and their interfaces)
 			var contentClasses = new Dictionary<string, string>();
+			// Types that share an identifier (the 1D, 2D and 3D variants of some effects) share the
+			// first one's class, since the accessor looks classes up by that identifier.
 			foreach (ContentObjectType contentObjType in registeredObjectTypes)
-				contentClasses.Add(contentObjType.Identifier, CreateContentClassCode(contentObjType, indent));
+				contentClasses.TryAdd(ScriptName(contentObjType.Identifier), CreateContentClassCode(contentObjType, indent));
 			//Create code for content object accessor
 			var sb = new StringBuilder(CreateScriptClassesInfoCode(indent));
 			sb.Append(CreateContenObjectAccessorCode(indent));
@@ -243,10 +247,10 @@ namespace SympholightCore.Scripting.Management
 			sb.Append($"{IndentString(indent + 2)}Type declaringType = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType;\n");
 			sb.Append($"{IndentString(indent + 2)}if (declaringType != null)\n");
 			sb.Append($"{IndentString(indent + 2)}{{\n");
-			// The accessor class is looked up in the namespace of the generated code by the
-			// content object type identifier, so a content type whose identifier is not a valid
-			// generated class name falls back to returning the raw runtime object.
-			sb.Append($"{IndentString(indent + 2)}\tstring name = string.Format(\"{{0}}.{{1}}\", declaringType.Namespace, runtimeContentObj.Type.Identifier);\n");
+			// The accessor class is looked up in the namespace of the generated code by the name
+			// made from the content object type identifier (see ScriptName); a type without a
+			// generated class falls back to returning the raw runtime object.
+			sb.Append($"{IndentString(indent + 2)}\tstring name = string.Format(\"{{0}}.{{1}}\", declaringType.Namespace, Torverex.Base.Utils.IdentifierCreator.CreateIdentifierFromPrettyString(runtimeContentObj.Type.Identifier));\n");
 			sb.Append($"{IndentString(indent + 2)}\tclassType = Type.GetType(name);\n");
 			sb.Append($"{IndentString(indent + 2)}}}\n");
 			sb.Append($"{IndentString(indent + 2)}if (classType == null)\n");
@@ -401,10 +405,10 @@ namespace SympholightCore.Scripting.Management
 				return;
 
 			//Already in collection?
-			if (baseClasses.ContainsKey(contentClass.Identifier))
+			if (baseClasses.ContainsKey(ScriptName(contentClass.Identifier)))
 				return;
 
-			baseClasses.Add(contentClass.Identifier, contentClass);
+			baseClasses.Add(ScriptName(contentClass.Identifier), contentClass);
 
 			//Scan properties
 			for (int i = 0; i < contentClass.InheritedProperties.Count; i++)
@@ -490,7 +494,7 @@ namespace SympholightCore.Scripting.Management
 				// For a collection of class "Lamp" this starts as the ContentClass type's
 				// namespace plus ".Lamp"; PreferNamespaceTypeName then turns a known base class
 				// into "Scripting.ILamp", and "[]" makes "Scripting.ILamp[]".
-				typeName = collectionPropertyType.ContentClass.GetType().Namespace + "." + collectionPropertyType.ContentClass.Identifier;
+				typeName = collectionPropertyType.ContentClass.GetType().Namespace + "." + ScriptName(collectionPropertyType.ContentClass.Identifier);
 				typeName = PreferNamespaceTypeName(typeName, true);
 				typeName += "[]";
 			}
@@ -568,20 +572,20 @@ namespace SympholightCore.Scripting.Management
 						parentList += ", ";
 					// Parents become "I" plus the identifier with no namespace, which resolves
 					// because every base interface is emitted in the same Scripting namespace.
-					parentList += "I" + parentClass.Identifier;
+					parentList += "I" + ScriptName(parentClass.Identifier);
 				}
 				parentList = parentList.Insert(0, " : ");
 			}
 			var sb = new StringBuilder();
 			sb.Append(CreateSummaryComment(contentClass.Description, indent));
-			sb.Append($"{IndentString(indent)}public interface I{contentClass.Identifier}{parentList}\n");
+			sb.Append($"{IndentString(indent)}public interface I{ScriptName(contentClass.Identifier)}{parentList}\n");
 			sb.Append($"{IndentString(indent)}{{\n");
 			sb.Append(CreateContentInterfacePropertiesCode(contentClass, indent + 1));
 			sb.Append(CreateContentInterfaceMethodsCode(contentClass, indent + 1));
 			// Only the interface named after RuntimeContentObject gets this member, and the
 			// generated collection setter casts elements to Scripting.IRuntimeContentObject to
 			// call it.
-			if (contentClass.Identifier == nameof(RuntimeContentObject))
+			if (ScriptName(contentClass.Identifier) == nameof(RuntimeContentObject))
 				sb.Append($"{IndentString(indent + 1)}Torverex.Content.Model.RuntimeContentObject GetRuntimeContentObject();\n");
 			sb.Append($"{IndentString(indent)}}}\n");
 			return sb.ToString();
@@ -612,9 +616,9 @@ namespace SympholightCore.Scripting.Management
 						// A setter is emitted only when every RuntimeReadWrite flag is present; partial
 						// write access still gives a read-only property.
 						if ((propertyDescriptor.Access & ContentObjectPropertyAccess.RuntimeReadWrite) != ContentObjectPropertyAccess.RuntimeReadWrite)
-							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(propertyDescriptor.Identifier) + "{get;}\n";
+							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(ScriptName(propertyDescriptor.Identifier)) + "{get;}\n";
 						else
-							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(propertyDescriptor.Identifier) + "{get; set;}\n";
+							code += IndentString(indent) + GetPropertyTypeName(propertyDescriptor.Type) + " " + MakeFirstCharUpperCase(ScriptName(propertyDescriptor.Identifier)) + "{get; set;}\n";
 					}
 				}
 			}
@@ -633,8 +637,12 @@ namespace SympholightCore.Scripting.Management
 		{
 			var code = string.Empty;
 
+			// A method named like a runtime property of the class (Sequence: property and method
+			// "Start") is left out, since a C# type cannot have both; it stays callable through
+			// RuntimeContentObject.CallContentMethodInOut.
 			foreach (ContentObjectMethodDescriptor methodDescriptor in contentClass.Methods)
-				code += CreateInterfaceOrClassMethodCode(methodDescriptor, true, indent);
+				if (!IsHiddenByProperty(contentClass, methodDescriptor))
+					code += CreateInterfaceOrClassMethodCode(methodDescriptor, true, indent);
 			if (code.Length > 0)
 				code += "\n";
 
@@ -654,8 +662,8 @@ namespace SympholightCore.Scripting.Management
 			var parentList = string.Empty;
 			// A type whose content class is itself a base class implements only that class's
 			// interface, which already inherits the parent interfaces.
-			if (_baseClasses.ContainsKey(contentObjectType.ContentClass.Identifier))
-				parentList = parentList + "I" + contentObjectType.ContentClass.Identifier;
+			if (_baseClasses.ContainsKey(ScriptName(contentObjectType.ContentClass.Identifier)))
+				parentList = parentList + "I" + ScriptName(contentObjectType.ContentClass.Identifier);
 			else if (contentObjectType.ContentClass.HasParents())
 			{
 				foreach (ContentClass parentClass in contentObjectType.ContentClass.Parents)
@@ -664,7 +672,7 @@ namespace SympholightCore.Scripting.Management
 						parentList += ", ";
 					// Parent interfaces are referenced through the Scripting namespace, which
 					// matches the interfaces emitted by CreateContentInterfaceCode.
-					parentList += "Scripting.I" + parentClass.Identifier;
+					parentList += "Scripting.I" + ScriptName(parentClass.Identifier);
 				}
 			}
 			if (parentList.Length > 0)
@@ -672,7 +680,7 @@ namespace SympholightCore.Scripting.Management
 
 			var sb = new StringBuilder();
 			sb.Append(CreateSummaryComment(contentObjectType.ContentClass.Description, indent));
-			sb.Append($"{IndentString(indent)}public class {contentObjectType.Identifier}{parentList}\n");
+			sb.Append($"{IndentString(indent)}public class {ScriptName(contentObjectType.Identifier)}{parentList}\n");
 			sb.Append($"{IndentString(indent)}{{\n");
 			sb.Append(CreateContentClassVariablesCode(contentObjectType.ContentClass, indent + 1));
 			sb.Append(CreateContentClassConstructorCode(contentObjectType, indent + 1));
@@ -696,7 +704,7 @@ namespace SympholightCore.Scripting.Management
 			foreach (ContentObjectPropertyDescriptor contentObjProperty in contentClass.InheritedProperties)
 			{
 				if (contentObjProperty.IsRuntimeProperty)
-					sb.Append($"{IndentString(indent)}private readonly Torverex.Content.Model.RuntimeProperty _property{contentObjProperty.Identifier};\n");
+					sb.Append($"{IndentString(indent)}private readonly Torverex.Content.Model.RuntimeProperty _property{ScriptName(contentObjProperty.Identifier)};\n");
 			}
 			//create variables for all scriptable methods
 			foreach (ContentObjectMethodDescriptor contentObjMethod in contentClass.InheritedMethods)
@@ -712,7 +720,7 @@ namespace SympholightCore.Scripting.Management
 		private static string CreateContentClassConstructorCode(ContentObjectType contentObjectType, int indent)
 		{
 			var sb = new StringBuilder();
-			sb.Append($"{IndentString(indent)}public {contentObjectType.Identifier}(Torverex.Content.Model.RuntimeContentObject runtimeContentObject)\n");
+			sb.Append($"{IndentString(indent)}public {ScriptName(contentObjectType.Identifier)}(Torverex.Content.Model.RuntimeContentObject runtimeContentObject)\n");
 			sb.Append($"{IndentString(indent)}{{\n");
 			// remember the current instance handle
 			sb.Append($"{IndentString(indent + 1)}_runtimeContentObject = runtimeContentObject;\n");
@@ -722,7 +730,7 @@ namespace SympholightCore.Scripting.Management
 			foreach (ContentObjectPropertyDescriptor contentObjProperty in contentObjectType.ContentClass.InheritedProperties)
 			{
 				if (contentObjProperty.IsRuntimeProperty)
-					sb.Append($"{IndentString(indent + 1)}_property{contentObjProperty.Identifier} = _runtimeContentObject.FindPropertyByIdentifier(\"{contentObjProperty.Identifier}\");\n");
+					sb.Append($"{IndentString(indent + 1)}_property{ScriptName(contentObjProperty.Identifier)} = _runtimeContentObject.FindPropertyByIdentifier(\"{contentObjProperty.Identifier}\");\n");
 			}
 			//initialize method variables with method handles
 			foreach (ContentObjectMethodDescriptor contentObjMethod in contentObjectType.ContentClass.InheritedMethods)
@@ -768,7 +776,7 @@ namespace SympholightCore.Scripting.Management
 			if (property.Type is ObjectRefCollectionPropertyType)
 			{
 				//Collections require their own get/set code
-				sb.Append(IndentString(indent) + "public " + propertyTypeName + " " + MakeFirstCharUpperCase(property.Identifier) + "\n");
+				sb.Append(IndentString(indent) + "public " + propertyTypeName + " " + MakeFirstCharUpperCase(ScriptName(property.Identifier)) + "\n");
 				sb.Append(IndentString(indent) + "{\n");
 				sb.Append(CreateContentClassPropertyGetCode(property, propertyTypeName, indent + 1));
 				sb.Append(CreateContentClassPropertySetCode(property, propertyTypeName, indent + 1));
@@ -783,9 +791,9 @@ namespace SympholightCore.Scripting.Management
 				if (GetPropertyTypeName(property.Type).Equals(typeof(IVideoSourceDescriptor).FullName))
 					return String.Empty;
 				if ((property.Access & ContentObjectPropertyAccess.RuntimeReadWrite) != ContentObjectPropertyAccess.RuntimeReadWrite)
-					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} }}\n", propertyTypeName, property.Identifier, MakeFirstCharUpperCase(property.Identifier)));
+					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} }}\n", propertyTypeName, ScriptName(property.Identifier), MakeFirstCharUpperCase(ScriptName(property.Identifier))));
 				else
-					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} set{{ _property{1}.SetValue(value);}} }}\n", propertyTypeName, property.Identifier, MakeFirstCharUpperCase(property.Identifier)));
+					sb.Append(IndentString(indent) + string.Format("public {0} {2} {{ get {{return ({0})_property{1}.Value;}} set{{ _property{1}.SetValue(value);}} }}\n", propertyTypeName, ScriptName(property.Identifier), MakeFirstCharUpperCase(ScriptName(property.Identifier))));
 			}
 
 			return sb.ToString();
@@ -806,7 +814,7 @@ namespace SympholightCore.Scripting.Management
 			// element type.
 			string elementTypeName = propertyType.Replace("[", "");
 			elementTypeName = elementTypeName.Replace("]", "");
-			string propertyName = "_property" + property.Identifier;
+			string propertyName = "_property" + ScriptName(property.Identifier);
 			var sb = new StringBuilder();
 			sb.Append($"{IndentString(indent)}get\n");
 			sb.Append($"{IndentString(indent)}{{\n");
@@ -824,12 +832,12 @@ namespace SympholightCore.Scripting.Management
 			sb.Append($"{IndentString(indent + 1)}for (int i1 = 0; i1 < referencedObjects.Count; i1++)\n");
 			sb.Append($"{IndentString(indent + 1)}{{\n");
 			sb.Append($"{IndentString(indent + 2)}RuntimeContentObject referencedObj = referencedObjects[i1];\n");
-			sb.Append($"{IndentString(indent + 2)}if (Scripting.ScriptClassesInfo.BaseClasses.Contains(referencedObj.Type.ContentClass.Identifier))\n");
+			sb.Append($"{IndentString(indent + 2)}if (Scripting.ScriptClassesInfo.BaseClasses.Contains(Torverex.Base.Utils.IdentifierCreator.CreateIdentifierFromPrettyString(referencedObj.Type.ContentClass.Identifier)))\n");
 			sb.Append($"{IndentString(indent + 2)}{{\n");
-			sb.Append($"{IndentString(indent + 3)}string typeString = \"Torverex.Content.Model.\" + referencedObj.Type.Identifier;\n");
+			sb.Append($"{IndentString(indent + 3)}string typeString = \"Scripting.\" + Torverex.Base.Utils.IdentifierCreator.CreateIdentifierFromPrettyString(referencedObj.Type.Identifier);\n");
 			sb.Append($"{IndentString(indent + 3)}Type myAccessorType = Type.GetType(typeString, false);\n");
 			sb.Append($"{IndentString(indent + 3)}if (myAccessorType != null)\n");
-			sb.Append($"{IndentString(indent + 3)}    values[i1] = Activator.CreateInstance(myAccessorType, referencedObjects) as {elementTypeName};\n");
+			sb.Append($"{IndentString(indent + 3)}    values[i1] = Activator.CreateInstance(myAccessorType, referencedObj) as {elementTypeName};\n");
 			sb.Append($"{IndentString(indent + 2)}}}\n");
 			sb.Append($"{IndentString(indent + 1)}}}\n");
 			sb.Append($"{IndentString(indent + 1)}return values;\n");
@@ -852,7 +860,7 @@ namespace SympholightCore.Scripting.Management
 			if (!(property.Type is ObjectRefCollectionPropertyType))
 				return string.Empty;
 
-			var propertyName = "_property" + property.Identifier;
+			var propertyName = "_property" + ScriptName(property.Identifier);
 			var sb = new StringBuilder();
 			sb.Append($"{IndentString(indent)}set\n");
 			sb.Append($"{IndentString(indent)}{{\n");
@@ -889,8 +897,13 @@ namespace SympholightCore.Scripting.Management
 			sb.Append($"{IndentString(indent)}   return _runtimeContentObject;\n");
 			sb.Append($"{IndentString(indent)}}}\n\n");
 			foreach (ContentObjectMethodDescriptor methodDesc in contentClass.InheritedMethods)
-				sb.Append(CreateInterfaceOrClassMethodCode(methodDesc, false, indent));
+				if (!IsHiddenByProperty(contentClass, methodDesc))
+					sb.Append(CreateInterfaceOrClassMethodCode(methodDesc, false, indent));
 			return sb.ToString();
+		}
+		private static bool IsHiddenByProperty(ContentClass contentClass, ContentObjectMethodDescriptor method)
+		{
+			return contentClass.InheritedProperties.Any(p => p.IsRuntimeProperty && MakeFirstCharUpperCase(ScriptName(p.Identifier)) == method.Name);
 		}
 		private string CreateInterfaceOrClassMethodCode(ContentObjectMethodDescriptor method, bool asInterface, int indent)
 		{
@@ -984,7 +997,18 @@ namespace SympholightCore.Scripting.Management
 			var objRefPropertyType = propertyType as ObjectRefPropertyType;
 			if (objRefPropertyType is null)
 				return propertyType.RuntimeValueType.FullName;
-			return objRefPropertyType.ContentClass.Identifier;
+			return ScriptName(objRefPropertyType.ContentClass.Identifier);
+		}
+		/// <summary>
+		/// Gives the name under which a content class or type identifier appears in the generated
+		/// code ("TORVEREX.RenderEffect" gives "TORVEREXRenderEffect"). The root class of all
+		/// content classes stands for every runtime content object: Scripting.IRuntimeContentObject.
+		/// </summary>
+		private static string ScriptName(string identifier)
+		{
+			if (identifier == BaseContentClass.Instance.Identifier)
+				return nameof(RuntimeContentObject);
+			return IdentifierCreator.CreateIdentifierFromPrettyString(identifier);
 		}
 		private static string IndentString(int indent)
 		{

@@ -3,7 +3,6 @@ using Torverex.Base.Data.Arrangement;
 using Torverex.Contracts;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Scripting.Compatibility;
-using IG = Torverex.Contracts.Internal.GUI;
 
 namespace Torverex.Devices.Arrangement
 {

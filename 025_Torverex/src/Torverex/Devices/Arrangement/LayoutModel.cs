@@ -170,6 +170,24 @@ namespace Torverex.Devices.Arrangement
             }
         }
 
+        /// <summary>
+        /// Creates a visible, unlocked group with an auto-sized effect frame, adds it to the layout
+        /// (its name made unique there) and returns it. A wildcard group takes the layout's
+        /// wildcard id of the function class, so GetWildcardGroup finds it; any other group takes
+        /// the given id, or a new one when it is empty.
+        /// </summary>
+        public LayoutGroup CreateGroup(Layout layout, string name, Guid id, IDeviceFunctionClass functionClass, bool isWildcard)
+        {
+            if (layout == null)
+            {
+                throw new ArgumentNullException(nameof(layout));
+            }
+            Guid groupId = isWildcard ? layout.GetWildcardGuid(functionClass) : (id == Guid.Empty ? Guid.NewGuid() : id);
+            LayoutGroup group = new LayoutGroup(layout, name, groupId, functionClass, isWildcard, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+            layout.AddGroups(new[] { group });
+            return group;
+        }
+
         public void AddLayout(Layout layout)
         {
             this.InsertLayout(this.layoutList.Count, layout);
@@ -206,7 +224,8 @@ namespace Torverex.Devices.Arrangement
         }
 
         /// <summary>
-        /// Removes and disposes all layouts.
+        /// Removes and disposes all layouts and releases their names, so a show loaded next can
+        /// use them again.
         /// </summary>
         public void Clear()
         {
@@ -220,6 +239,7 @@ namespace Torverex.Devices.Arrangement
             this.LayoutsListChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             foreach (Layout layout in removed)
             {
+                Layout.LayoutNameComponent.ReleaseName(layout.Name);
                 layout.Dispose();
             }
         }

@@ -18,7 +18,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
 
 		public override Torverex.Content.Model.RuntimeContentObject CreateInstance(Torverex.Content.Model.RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
 		{
-			return new ContentScene<TValueType>(owner, base.ManufacturedType, id, designTimeObjectIdentificator);
+			return new ContentSceneImpl<TValueType>(owner, base.ManufacturedType, id, designTimeObjectIdentificator);
 		}
 	}
 

@@ -29,7 +29,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
       base.OnPropertyChanged(property);
       // A change to Values raises no ScenePropertyChanged, because listeners only rebuild a
       // mapping that depends on positions and sizes.
-      if (property.Description.Identifier == "Values")
+      if (property.Description.Identifier == "Torverex.ContentScene.Values")
       {
         var valueCollection = property.Value as CollectionPropertyValue<TValueType>;
         if (valueCollection != null)
@@ -64,7 +64,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
     {
       base.OnInitializing(spec);
 
-      var valueCollection = ((DesignTimeProperty<CollectionPropertyValue<TValueType>>)spec.FindPropertyByIdentifier("Values")).Value;
+      var valueCollection = ((DesignTimeProperty<CollectionPropertyValue<TValueType>>)spec.FindPropertyByIdentifier("Torverex.ContentScene.Values")).Value;
       if (valueCollection != null)
         Values = valueCollection.ToArray();
 

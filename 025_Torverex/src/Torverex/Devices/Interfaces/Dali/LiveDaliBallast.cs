@@ -8,6 +8,7 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Interfaces.Dali.Topology.LiveDevices;
 
 namespace Torverex.Devices.Interfaces.Dali
 {
@@ -15,14 +16,14 @@ namespace Torverex.Devices.Interfaces.Dali
     /// Live model of one ballast. The Set* methods store values in its configuration, and the
     /// SendDali* methods send instant commands to this device through the line engine.
     /// </summary>
-    internal sealed class LiveDaliBallast : LiveDaliDevice, ILiveDaliBallast
+    internal sealed class LiveDaliBallast : DaliLiveDevice, ILiveDaliBallast
     {
         public LiveDaliBallast( IDevicesManager owner, ILiveDaliDevice parentLiveDevice, DaliDeviceAddress realDeviceAddress, IDaliLineEngine lineEngine, ISystemDeviceType deviceType, StringPropertyDescriptor nameProperty, bool isCollision )
             : base( owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, isCollision )
         {
             // Each device kind creates its own configuration type here, and every Set* cast below
             // relies on this one being DaliBallastConfiguration.
-            DeviceConfiguration = new DaliBallastConfiguration( this, CreateInitialName(), nameProperty );
+            DeviceConfiguration = new DaliBallastConfiguration( this, CreateDefaultName(), nameProperty );
         }
 
         #region Public Properties
@@ -65,15 +66,15 @@ namespace Torverex.Devices.Interfaces.Dali
         /// The configuration is written before the live property, so handlers of the Changed event
         /// already find the new value in the configuration.
         /// </summary>
-        public void SetDt6DimmingCurveSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetDt6DimmingCurveSupport( value ); IsDt6DimmingCurveSupport = value; }
+        public void SetDt6DimmingCurveSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetIsDaliDt6DimmingCurveSupport( value ); IsDt6DimmingCurveSupport = value; }
 
-        public void SetDt8ColorTemperatureSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetDt8ColorTemperatureSupport( value ); IsDt8ColorTemperatureSupport = value; }
-        public void SetDt8ColorRgbSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetDt8ColorRgbSupport( value ); IsDt8ColorRgbSupport = value; }
+        public void SetDt8ColorTemperatureSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetIsDaliDt8ColorTemperatureSupport( value ); IsDt8ColorTemperatureSupport = value; }
+        public void SetDt8ColorRgbSupport( bool value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetIsDaliDt8ColorRgbSupport( value ); IsDt8ColorRgbSupport = value; }
         /// <summary>
         /// These setters touch only the configuration; no live property changes and no event fires,
         /// unlike the Dt and dimming-curve setters.
         /// </summary>
-        public void SetIsMemberOfGroups( DaliBallastMemberOfGroups value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetIsMemberOfGroups( value ); }
+        public void SetIsMemberOfGroups( DaliBallastMemberOfGroups value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastIsMemberOfGroups( value ); }
         public void SetBallastFadeTime( DaliBallastFadeTime value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastFadeTime( value ); }
         public void SetBallastFadeRate( DaliBallastFadeRate value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastFadeRate( value ); }
         public void SetBallastTargetLevel( double value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastTargetLevel( value ); }
@@ -86,16 +87,16 @@ namespace Torverex.Devices.Interfaces.Dali
         /// configuration, not from this property.
         /// </summary>
         public void SetBallastDimmingCurve( DaliBallastDimmingCurveType value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastDimmingCurve( value ); DimmingCurve = value; }
-        public void SetBallastTargetColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastTargetColorTemperatureKelvin( value ); }
-        public void SetBallastMinColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastMinColorTemperatureKelvin( value ); }
-        public void SetBallastMaxColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastMaxColorTemperatureKelvin( value ); }
+        public void SetBallastTargetColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastTargetColorTemperature( value ); }
+        public void SetBallastMinColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastMinColorTemperature( value ); }
+        public void SetBallastMaxColorTemperatureKelvin( int value ) { ( ( DaliBallastConfiguration )DeviceConfiguration ).SetBallastMaxColorTemperature( value ); }
 
         // Ex commands / Script commands
         public void SendDaliSetBallastIsMemberOfGroupCommand( DaliBallastMemberOfGroups memberOfGroups )
         {
             // Addressed to this single device by short address. The enum's numeric value is sent
             // as-is, so renumbering DaliBallastMemberOfGroups changes what goes on the line.
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetIsMemberOfGroup, ( uint )memberOfGroups, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetMemberOfGroups, ( uint )memberOfGroups, 0 ) );
         }
 
         /// <summary>
@@ -103,12 +104,12 @@ namespace Torverex.Devices.Interfaces.Dali
         /// </summary>
         public void SendDaliSetBallastFadeTimeCommand( DaliBallastFadeTime fadeTime )
         {
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetFadeTime, ( uint )fadeTime, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetFadeTime, ( uint )fadeTime, 0 ) );
         }
 
         public void SendDaliSetBallastFadeRateCommand( DaliBallastFadeRate fadeRate )
         {
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetFadeRate, ( uint )fadeRate, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetFadeRate, ( uint )fadeRate, 0 ) );
         }
 
         public void SendDaliSetBallastTargetLevelCommand( double levelInPercent )
@@ -118,21 +119,21 @@ namespace Torverex.Devices.Interfaces.Dali
             // the old curve.
             var dimmingCurveType = DeviceConfiguration.GetPropertyValue<DaliBallastDimmingCurveType>( DaliBallastConfiguration.BallastDimmingCurve );
 
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetTargetLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetArcValue, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
         }
 
         public void SendDaliSetBallastMinLevelCommand( double levelInPercent )
         {
             var dimmingCurveType = DeviceConfiguration.GetPropertyValue<DaliBallastDimmingCurveType>( DaliBallastConfiguration.BallastDimmingCurve );
 
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetMinLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetMinLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
         }
 
         public void SendDaliSetBallastMaxLevelCommand( double levelInPercent )
         {
             var dimmingCurveType = DeviceConfiguration.GetPropertyValue<DaliBallastDimmingCurveType>( DaliBallastConfiguration.BallastDimmingCurve );
 
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetMaxLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetMaxLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, false ), 0 ) );
         }
 
         public void SendDaliSetBallastPowerOnLevelCommand( double levelInPercent )
@@ -141,38 +142,38 @@ namespace Torverex.Devices.Interfaces.Dali
 
             // Power-on and system-failure levels pass true as the last conversion argument, while
             // target, min and max pass false; keep that split per command.
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetPowerOnLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, true ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetPowerOnLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, true ), 0 ) );
         }
 
         public void SendDaliSetBallastSystemFailureLevelCommand( double levelInPercent )
         {
             var dimmingCurveType = DeviceConfiguration.GetPropertyValue<DaliBallastDimmingCurveType>( DaliBallastConfiguration.BallastDimmingCurve );
 
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetSystemFailureLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, true ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetSystemFailureLevel, Torverex.Dali.DaliGeneric.ConvertArcPercentToByte( dimmingCurveType, levelInPercent, true ), 0 ) );
         }
 
         public void SendDaliSetBallastDimmingCurveCommand( DaliBallastDimmingCurveType dimmingCurveType )
         {
             // Sent whatever IsDt6DimmingCurveSupport says. Only the device is told; the stored
             // configuration curve is left unchanged.
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetDimmingCurve, ( uint )dimmingCurveType, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetDimmingCurve, ( uint )dimmingCurveType, 0 ) );
         }
 
         public void SendDaliSetBallastTargetColorTemperature( double valueInKelvin )
         {
             // The uint cast drops the fraction (2700.9 becomes 2700) before conversion to mirek,
             // which is 1,000,000 / K, so 2700 K is about 370 mirek.
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetTargetColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
         }
 
         public void SendDaliSetBallastMinColorTemperature( double valueInKelvin )
         {
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetMinColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdDt8SetMinColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
         }
 
         public void SendDaliSetBallastMaxColorTemperature( double valueInKelvin )
         {
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetMaxColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdDt8SetMaxColorTemperature, Torverex.Dali.DaliGeneric.KelvinToMirek( ( uint )valueInKelvin ), 0 ) );
         }
         /// <summary>
         /// Sends the raw arc byte with no dimming-curve conversion, unlike
@@ -180,17 +181,17 @@ namespace Torverex.Devices.Interfaces.Dali
         /// </summary>
         public void SetLevel( byte level )
         {
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.SetTargetLevel, level, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.StdSetArcValue, level, 0 ) );
         }
 
         public void ToggleBallastOnOff()
         {
             // Toggle is only sent for the plain Dali protocol type; for any other type the call
             // returns without doing anything.
-            if ( RealDeviceAddress.ProtocolType != DaliProtocolType.Dali )
+            if ( RealDeviceAddress.ProtocolType != DaliProtocolType.DaliStandard )
                 return;
 
-            _lineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Device, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.ToggleOnOff, 0, 0 ) );
+            LineEngine.ExecuteDeviceInstantCommand( new DaliInstantDeviceCommand( RealDeviceAddress.ProtocolType, DaliAddressType.Single, RealDeviceAddress.ShortAddress, DaliInstantDeviceCommand.InstantCommandType.BaseToggleOnOff, 0, 0 ) );
         }
 
         #endregion

@@ -5,6 +5,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology.LiveDevices;
+using Torverex.Devices.Internal.Dali.Input.Topology;
 
 namespace Torverex.Devices.Interfaces.Dali
 {
@@ -23,14 +24,14 @@ namespace Torverex.Devices.Interfaces.Dali
         {
             switch (realDeviceAddress.ProtocolType)
             {
-                case DaliProtocolType.Std :
-                    return new DaliStdLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
-                case DaliProtocolType.Eht:
+                case DaliProtocolType.DaliStandard:
+                    return new LiveDaliBallast(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                case DaliProtocolType.SyrovioInput:
                     // Eht addresses are modelled with the OSM input class.
                     return new DaliOsmInputLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                 // Input types are compared by reference against the known standard input types.
                 // Any unknown type falls back to the generic input model.
-                case DaliProtocolType.Input:
+                case DaliProtocolType.DaliInput:
                 {
                     if (DaliStdInputTypes.DaliStdInputDevice == deviceType)
                     {
@@ -39,7 +40,7 @@ namespace Torverex.Devices.Interfaces.Dali
 
                     if (DaliStdInputTypes.DaliStdInputGeneric == deviceType)
                     {
-                        return new DaliStdInputGenericLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                        return new DaliLiveInputGeneric(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                     }
 
                     if (DaliStdInputTypes.DaliStdInputAbsolute == deviceType)
@@ -49,20 +50,20 @@ namespace Torverex.Devices.Interfaces.Dali
 
                     if (DaliStdInputTypes.DaliStdInputLightSensor == deviceType)
                     {
-                        return new DaliStdInputLightSensorLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                        return new DaliLiveInputLightSensor(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                     }
 
                     if (DaliStdInputTypes.DaliStdInputOccupancySensor == deviceType)
                     {
-                        return new DaliStdInputOccupancySensorLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                        return new DaliLiveInputOccupancySensor(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                     }
 
                     if (DaliStdInputTypes.DaliStdInputPushButton == deviceType)
                     {
-                        return new DaliStdInputPushButtonLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                        return new DaliLiveInputPushButton(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                     }
 
-                    return new DaliStdInputGenericLiveDevice(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
+                    return new DaliLiveInputGeneric(owner, parentLiveDevice, realDeviceAddress, lineEngine, deviceType, nameProperty, isCollision);
                 }
                 default: break;
             }

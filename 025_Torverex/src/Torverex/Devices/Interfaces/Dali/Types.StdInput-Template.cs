@@ -48,7 +48,7 @@ namespace Torverex.Devices.Interfaces.Dali
                 AttributeXXX
             };
 
-            DeviceType = new DeviceType(Manufacturer, null, Name, null, Identifier, false, attributeDescriptorBases, null, 0, null);
+            DeviceType = new SystemDeviceType(Manufacturer, null, Name, null, Identifier, false, attributeDescriptorBases, null, 0, null);
 
             // Uses the same line-input setup as the real types.
             DeviceType.CreateDaliLineInputFunction(DaliStdInputDeviceFunctionDescriptor.Type, null);

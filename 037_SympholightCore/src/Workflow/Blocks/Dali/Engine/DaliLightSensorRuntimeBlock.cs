@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.Dali;

@@ -112,9 +112,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 this._isDestroyed = true;
                 base.OnDestroy();
                 this._scriptModel.ShowScriptsAssemblyChanged -= this.HandleShowScriptsAssemblyChanged;
-                // Aborts the thread before the events are disposed so it cannot wait on or set a
-                // disposed handle.
-                this._scriptExecutionThread.Abort();
+                // Thread.Abort is not supported on .NET: the thread is signalled to leave its loop
+                // and given a moment to end before the events are disposed.
+                this._doExitThread = true;
+                this._executeEvent.Set();
+                this._scriptExecutionThread.Join(100);
                  this._executeEvent.Dispose();
                 this._executeFinishedEvent.Dispose();
             }
@@ -156,13 +158,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                     // inform waiting thread
                     this._executeEvent.Set();
                     if (this._scriptTimeout > 0) {
-                        var completed = this._executeFinishedEvent.WaitOne(this._scriptTimeout);
-                        if (!completed) {
-                            // On timeout the script thread is aborted; its ThreadAbortException
-                            // handler resets the abort so the same thread keeps serving later
-                            // runs.
-                            _scriptExecutionThread.Abort();
-                        }
+                        this._executeFinishedEvent.WaitOne(this._scriptTimeout);
+                        // On timeout the block stops waiting. Thread.Abort is not supported on
+                        // .NET, so the script runs on to its end on the script thread.
                     } else {
                         // wait for thread event
                         this._executeFinishedEvent.WaitOne();

@@ -2,7 +2,6 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Base.Devices;
-using Torverex.Base.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
@@ -12,9 +11,9 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public class DaliStdInputAbsoluteConfiguration : DaliStdInputInstanceConfiguration
     {
-        readonly DaliStdInputAbsolute thisConfigurable;
+        readonly ILiveDaliInputAbsolute thisConfigurable;
 
-        internal DaliStdInputAbsoluteConfiguration(DaliStdInputAbsolute configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
+        internal DaliStdInputAbsoluteConfiguration(ILiveDaliInputAbsolute configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
         {
             this.thisConfigurable = configurable;
 
@@ -29,7 +28,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         /// Read-only, and the default is SCALAR. Only the internal setter changes it.
         /// </summary>
         public static readonly PropertyDescriptor<DaliStdInputAbsoluteMode> Mode =
-           new PropertyDescriptor<DaliStdInputAbsoluteMode>("mode", PropertyAccess.R, false, categoryMode, DaliStdInputAbsoluteMode.SCALAR);
+           new PropertyDescriptor<DaliStdInputAbsoluteMode>("mode", PropertyAccess.R, false, "", DaliStdInputAbsoluteMode.Slider);
 
         /// <summary>
         /// Read-only, in steps of 0.1 from 0 to 12.75. The default of 0.1 is the smallest non-zero

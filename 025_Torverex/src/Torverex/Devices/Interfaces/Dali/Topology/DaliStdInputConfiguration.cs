@@ -10,9 +10,9 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public abstract class DaliStdInputConfiguration : DaliDeviceConfiguration
     {
-        readonly DaliStdInput configurable;
+        readonly ILiveDaliInput configurable;
 
-        internal DaliStdInputConfiguration(DaliStdInput configurable, string category, StringPropertyDescriptor label) : base(configurable, DaliProtocolType.STD, category, label)
+        internal DaliStdInputConfiguration(ILiveDaliInput configurable, string category, StringPropertyDescriptor label) : base(configurable, DaliProtocolType.DaliInput, category, label)
         {
             this.configurable = configurable;
         }

@@ -2,7 +2,6 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Base.Devices;
-using Torverex.Base.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
@@ -12,9 +11,9 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public class DaliStdInputDeviceConfiguration : DaliStdInputConfiguration
     {
-        readonly DaliStdInputDevice thisConfigurable;
+        readonly ILiveDaliInputDevice thisConfigurable;
 
-        internal DaliStdInputDeviceConfiguration(DaliStdInputDevice configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
+        internal DaliStdInputDeviceConfiguration(ILiveDaliInputDevice configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
         {
             this.thisConfigurable = configurable;
 
@@ -26,7 +25,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         /// Read-only text shown under the status details category. It defaults to an empty string.
         /// </summary>
         public static readonly StringPropertyDescriptor MemoryBanks =
-           new StringPropertyDescriptor("memoryBanks", PropertyAccess.R, false, FunCatStatus.detailsKey, "");
+           new StringPropertyDescriptor("memoryBanks", PropertyAccess.R, false, "", "");
 
         /// <summary>
         /// Read-write, unlike most input settings here. It defaults to 0 and is held as a ulong.

@@ -1,6 +1,7 @@
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Base.Devices;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
@@ -10,7 +11,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public abstract class DaliStdInputInstanceConfiguration : DaliStdInputConfiguration
     {
-        internal DaliStdInputInstanceConfiguration(DaliStdInput configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
+        internal DaliStdInputInstanceConfiguration(ILiveDaliInput configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
         {
             this.RegisterProperty(ValuePollRateInSeconds);
             this.RegisterProperty(Resolution);
@@ -22,7 +23,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         /// Poll rate from 0 to 86400 seconds, which is one day. The default is 0.
         /// </summary>
         public static readonly IntPropertyDescriptor ValuePollRateInSeconds =
-           new IntPropertyDescriptor("valuePollRateInSeconds", PropertyAccess.R, false, "", 0, min: 0, max: 86400);
+           new IntPropertyDescriptor("valuePollRateInSeconds", PropertyAccess.R, false, "", 0, minValue: 0, maxValue: 86400);
 
         /// <summary>
         /// Allowed range is 2 to 5, and the default of 5 sits at the top of it.
@@ -35,13 +36,13 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         /// push-button classes overwrite the whole value on save from their event flags.
         /// </summary>
         public static readonly IntPropertyDescriptor EventFilter =
-           new IntPropertyDescriptor("eventFilter", PropertyAccess.R, false, "", 0xFFFFFF, min: 0, max: 0xFFFFFF); // do not send events, byte - first, second or third with zero representing a reserved bit
+           new IntPropertyDescriptor("eventFilter", PropertyAccess.R, false, "", 0xFFFFFF, minValue: 0, maxValue: 0xFFFFFF); // do not send events, byte - first, second or third with zero representing a reserved bit
 
         /// <summary>
         /// Read-write, from 0 to 0x17.
         /// </summary>
         public static readonly IntPropertyDescriptor Resolution =
-           new IntPropertyDescriptor("resolution", PropertyAccess.RW, false, "", 0, min: 0, max: 0x17);
+           new IntPropertyDescriptor("resolution", PropertyAccess.RW, false, "", 0, minValue: 0, maxValue: 0x17);
 
         #region property setters
         internal void SetValuePollRateInSeconds(int valuePollRateInSeconds)

@@ -2,7 +2,6 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Base.Devices;
-using Torverex.Base.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
@@ -11,9 +10,9 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public class DaliStdInputLightSensorConfiguration : DaliStdInputInstanceConfiguration
     {
-        readonly DaliStdInputLightSensor thisConfigurable;
+        readonly ILiveDaliInputLightSensor thisConfigurable;
 
-        internal DaliStdInputLightSensorConfiguration(DaliStdInputLightSensor configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
+        internal DaliStdInputLightSensorConfiguration(ILiveDaliInputLightSensor configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
         {
             this.thisConfigurable = configurable;
 

@@ -2,7 +2,6 @@ using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Base.Devices;
-using Torverex.Base.Dali;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
@@ -12,9 +11,9 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
     /// </summary>
     public class DaliStdInputOccupationSensorConfiguration : DaliStdInputInstanceConfiguration
     {
-        readonly DaliStdInputOccupationSensor thisConfigurable;
+        readonly ILiveDaliInputOccupancySensor thisConfigurable;
 
-        internal DaliStdInputOccupationSensorConfiguration(DaliStdInputOccupationSensor configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
+        internal DaliStdInputOccupationSensorConfiguration(ILiveDaliInputOccupancySensor configurable, string category, StringPropertyDescriptor label) : base(configurable, category, label)
         {
             this.thisConfigurable = configurable;
 

@@ -56,7 +56,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             "BallastIsMemberOfGroups",
             PropertyAccess.ReadWrite,
             false,
-            null, DaliBallastMemberOfGroups.NotMemberOfAnyGroup);
+            null, DaliBallastMemberOfGroups.None);
 
         // Indicates the 'BallastFadeTime' setting.
         public static readonly PropertyDescriptor<DaliBallastFadeTime> BallastFadeTime =
@@ -64,7 +64,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             "BallastFadeTime",
             PropertyAccess.ReadWrite,
             false,
-            "DALI Fade Time Setting", DaliBallastFadeTime.FadeTime0D7);
+            "DALI Fade Time Setting", DaliBallastFadeTime.FadeTime0P7);
 
         // Indicates the 'BallastFadeRate' setting.
         public static readonly PropertyDescriptor<DaliBallastFadeRate> BallastFadeRate =
@@ -72,7 +72,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             "BallastFadeRate",
             PropertyAccess.ReadWrite,
             false,
-            "DALI Fade Rate Setting", DaliBallastFadeRate.FadeRate2);
+            "DALI Fade Rate Setting", DaliBallastFadeRate.FadeRate253);
 
         // Indicates the 'BallastDimmingCurve' setting.
         public static readonly PropertyDescriptor<DaliBallastDimmingCurveType> BallastDimmingCurve =
@@ -201,11 +201,11 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         #region Constructor and type-specific properties
 
         // The ballast device owning this configuration.
-        private readonly DaliBallastDevice m_daliOwner;
+        private readonly ILiveDaliBallast m_daliOwner;
 
         // Constructor.
-        internal DaliBallastConfiguration(DaliBallastDevice daliBallast, string deviceIdentifier, StringPropertyDescriptor deviceNameProperty) :
-          base(daliBallast, DaliProtocolType.Ballast, deviceIdentifier, deviceNameProperty)
+        internal DaliBallastConfiguration(ILiveDaliBallast daliBallast, string deviceIdentifier, StringPropertyDescriptor deviceNameProperty) :
+          base(daliBallast, DaliProtocolType.DaliStandard, deviceIdentifier, deviceNameProperty)
         {
             // The typed owner is kept so StartSaveConfiguration can later test it for
             // ILiveDaliBallast. The base constructor only receives it as a device type element.
@@ -465,7 +465,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             PropertyAccess.ReadOnly,
             false,
             string.Empty,
-            DaliProtocolType.UnknownType);
+            DaliProtocolType.None);
 
         public static readonly string DefaultDeviceStatusText = "Uninitialised";
 
@@ -479,7 +479,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             null);
 
         // Constructor.
-        internal DaliDeviceConfiguration(SystemDeviceAttributedType deviceTypeElement, DaliProtocolType type, string identifier, StringPropertyDescriptor nameProperty) : base(nameProperty)
+        internal DaliDeviceConfiguration(ILiveDaliDevice deviceTypeElement, DaliProtocolType type, string identifier, StringPropertyDescriptor nameProperty) : base(nameProperty)
         {
             RegisterProperty(NameProperty);
             RegisterProperty(DeviceStatus);
@@ -534,10 +534,10 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
         #region Constructor and type-specific properties
 
         // The OSM input device owning this configuration.
-        private readonly DaliOsmInputDevice m_daliOwner;
+        private readonly ILiveDaliInput m_daliOwner;
 
         // Constructor.
-        internal DaliOsmInputConfiguration(DaliOsmInputDevice daliDevice, string deviceIdentifier, StringPropertyDescriptor deviceNameProperty) : base(daliDevice, DaliProtocolType.OsmInput, deviceIdentifier, deviceNameProperty)
+        internal DaliOsmInputConfiguration(ILiveDaliInput daliDevice, string deviceIdentifier, StringPropertyDescriptor deviceNameProperty) : base(daliDevice, DaliProtocolType.SyrovioInput, deviceIdentifier, deviceNameProperty)
         {
             // The owner is stored but not used in the code shown here.
             m_daliOwner = daliDevice;

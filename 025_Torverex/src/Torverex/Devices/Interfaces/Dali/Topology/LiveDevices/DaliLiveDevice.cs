@@ -1,25 +1,20 @@
 using System;
 using System.Globalization;
-using Torverex.Base.Services;
 using Torverex.Contracts.Internal.Commands;
 using Torverex.Contracts.Internal.CommandScheduling;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.LogAndError;
 using Torverex.Devices.Configuration;
-using Torverex.Devices.Configuration.Types.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
-using Torverex.Devices.Contracts.Internal.Topology;
-using Torverex.Devices.Contracts.Internal.Commands;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
-using Torverex.Devices.Interfaces.Dali.Commands;
-using Torverex.Devices.Interfaces.Dali.Topology.Configurations;
 using InstantDeviceCommandType = Torverex.Devices.Contracts.Internal.Dali.Engine.DaliInstantDeviceCommand.InstantCommandType;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
@@ -44,6 +39,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         private bool _isLivePropertyEditable;
         private bool _isCollision;
         private bool _isWaitForUpdate;
+        private bool _isTypeMatchError;
         private readonly object _propertyLock = new object();
         private readonly DaliDeviceAddress _deviceAddress;
         private readonly ISystemDeviceType _deviceType;
@@ -66,7 +62,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
             _isOnline = false;
             _isLivePropertyEditable = false;
             _isWaitForUpdate = true;
-            DimmingCurve = DaliBallastDimmingCurveType.None;
+            DimmingCurve = DaliBallastDimmingCurveType.Logarithmic;
 
             IsCollision = isCollision;
             DoUpdateSystemDeviceNameOnLiveDeviceNameChanged = false;
@@ -121,7 +117,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
                     _deviceStatus = value;
                 }
 
-                ((DaliDeviceConfiguration)DeviceConfiguration).DeviceStatus = DeviceStatus;
+                ((DaliDeviceConfiguration)DeviceConfiguration).SetDeviceStatus(DeviceStatus);
             }
         }
 
@@ -145,7 +141,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
 
                 // Sends 1 to enable and 0 to disable, addressed to the device on line by its short
                 // address.
-                LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(RealDeviceAddress.ProtocolType, DaliAddressType.DeviceOnLine,
+                LineEngine.ExecuteDeviceInstantCommand(new DaliInstantDeviceCommand(RealDeviceAddress.ProtocolType, DaliAddressType.Single,
                         RealDeviceAddress.ShortAddress, InstantDeviceCommandType.NotificationsEnabled, (uint) (value ? 1 : 0), 0));
             }
         }
@@ -279,6 +275,17 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
             OnIsCollisionChanged(EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Marks an input instance whose type on the line differs from its configured type; the
+        /// status shows it like a collision.
+        /// </summary>
+        public void SetTypeMatchError(bool value)
+        {
+            _isTypeMatchError = value;
+
+            UpdateDeviceStatus();
+        }
+
         public void SetIsWaitForUpdate(bool value)
         {
             IsWaitForUpdate = value;
@@ -295,13 +302,13 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
             string name;
             switch (RealDeviceAddress.ProtocolType)
             {
-                case DaliProtocolType.Std :
+                case DaliProtocolType.DaliStandard:
                     name = "STD Device " + RealDeviceAddress.ShortAddress.ToString(CultureInfo.InvariantCulture) + " # ";
                     break;
-                case DaliProtocolType.Eht:
+                case DaliProtocolType.SyrovioInput:
                     name = "EHT Device " + RealDeviceAddress.ShortAddress.ToString(CultureInfo.InvariantCulture) + " # ";
                     break;
-                case DaliProtocolType.Input:
+                case DaliProtocolType.DaliInput:
                     name = "Unknown Device " + RealDeviceAddress.ShortAddress.ToString(CultureInfo.InvariantCulture) + " # ";
                     break;
                 default:
@@ -324,7 +331,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         private void LineEngineChangedHandler(object sender, DaliLineEngineEventArgs e)
         {
             // Any event type other than LineReady clears readiness.
-            IsLineReady = (e.EventType == DaliLineEngineEventArgs.DaliLineEngineEventType.LineReady);
+            IsLineReady = (e.EventType == DaliLineEngineEventArgs.DaliLineEngineEventType.Ready);
         }
 
         private void Object_ApplyName(string name)
@@ -362,7 +369,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
             {
                 // Online with a system device gives "Online". Without one it gives the default
                 // text, and a collision appends ".Collision", e.g. "Online.Collision".
-                DeviceStatus = (HasSystemDevice ? "Online" : DaliDeviceConfiguration.DefaultDeviceStatusText) + (IsCollision ? ".Collision" : "");
+                DeviceStatus = (HasSystemDevice ? "Online" : DaliDeviceConfiguration.DefaultDeviceStatusText) + (IsCollision ? ".Collision" : "") + (_isTypeMatchError ? ".TypeMatchError" : "");
             }
             else
             {

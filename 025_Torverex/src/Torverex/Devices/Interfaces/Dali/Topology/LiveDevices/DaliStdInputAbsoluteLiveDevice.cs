@@ -3,7 +3,6 @@ using Torverex.Contracts.Internal.CommandScheduling;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.LogAndError;
-using Torverex.Devices.Contracts.Internal.Commands;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
@@ -11,10 +10,8 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
-using Torverex.Devices.Contracts.Internal.Topology;
-using Torverex.Devices.Interfaces.Dali.Commands;
-using Torverex.Devices.Interfaces.Dali.Topology.Configurations;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
+using Torverex.Devices.Internal.Dali.Input.Topology;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
 {
@@ -22,7 +19,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
     /// Live model for an absolute input instance, holding mode, dead time and report timer. The
     /// property setters raise LivePropertyChanged only when the value actually changes.
     /// </summary>
-    internal sealed class DaliStdInputAbsoluteLiveDevice : DaliStdInputInstanceLiveDevice, ILiveDaliInputAbsolute
+    internal sealed class DaliStdInputAbsoluteLiveDevice : DaliLiveInputInstance, ILiveDaliInputAbsolute
     {
         #region Fields
         private DaliStdInputAbsoluteMode _mode;
@@ -84,7 +81,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         /// </summary>
         public void SetMode(Contracts.Internal.Interfaces.Dali.DaliStdInputAbsoluteMode value)
         {
-            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).Mode = value;
+            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).SetMode(value);
             Mode = value;
         }
 
@@ -94,7 +91,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         /// </summary>
         public void SetDeadtimeTimer(double value)
         {
-            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).DeadTimeTimer = value;
+            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).SetDeadtimeTimer(value);
             DeadTimeTimer = value;
         }
 
@@ -104,7 +101,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         /// </summary>
         public void SetReportTimer(int value)
         {
-            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).ReportTimer = value;
+            ((DaliStdInputAbsoluteConfiguration)DeviceConfiguration).SetReportTimer(value);
             ReportTimer = value;
         }
         #endregion

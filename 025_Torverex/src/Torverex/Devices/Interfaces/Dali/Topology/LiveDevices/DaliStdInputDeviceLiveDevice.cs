@@ -3,7 +3,6 @@ using Torverex.Contracts.Internal.CommandScheduling;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.LogAndError;
-using Torverex.Devices.Contracts.Internal.Commands;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
@@ -11,9 +10,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
-using Torverex.Devices.Contracts.Internal.Topology;
-using Torverex.Devices.Interfaces.Dali.Commands;
-using Torverex.Devices.Interfaces.Dali.Topology.Configurations;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
@@ -74,7 +70,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         /// </summary>
         public void SetValueMemoryBanks(string value)
         {
-            ((DaliStdInputDeviceConfiguration)DeviceConfiguration).ValueMemoryBanks = value;
+            ((DaliStdInputDeviceConfiguration)DeviceConfiguration).SetMemoryBanks(value);
             ValueMemoryBanks = value;
         }
 
@@ -84,7 +80,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices
         /// </summary>
         public void SetValueGtin(ulong value)
         {
-            ((DaliStdInputDeviceConfiguration)DeviceConfiguration).ValueGtin= value;
+            ((DaliStdInputDeviceConfiguration)DeviceConfiguration).SetGtin(value);
             ValueGtin = value;
         }
         #endregion

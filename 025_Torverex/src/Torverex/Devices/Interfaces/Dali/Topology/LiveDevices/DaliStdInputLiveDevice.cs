@@ -4,7 +4,6 @@ using Torverex.Contracts.Internal.CommandScheduling;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.LogAndError;
-using Torverex.Devices.Contracts.Internal.Commands;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Configuration.EventArgs;
@@ -12,8 +11,6 @@ using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
-using Torverex.Devices.Contracts.Internal.Topology;
-using Torverex.Devices.Interfaces.Dali.Commands;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 
 namespace Torverex.Devices.Interfaces.Dali.Topology.LiveDevices

@@ -35,7 +35,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
             // with that cast or those methods will throw.
             this.DeviceConfiguration = new DaliStdInputGenericConfiguration(
                 this,
-                this.SystemDeviceType,
+                this.CreateDefaultName(),
                 nodeData);
         }
     }

@@ -1,6 +1,7 @@
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
+using Torverex.Devices.Interfaces.Dali.Topology.LiveDevices;
 using Torverex.Contracts.Internal.Environment.IO;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
@@ -14,7 +15,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
     /// Shared base for the live input kinds: holds poll rate, event priority, event filter and
     /// resolution, and saves whenever one of them actually changes.
     /// </summary>
-    internal class DaliLiveInputInstance : DaliLiveInput, ILiveDaliInputInstance
+    internal class DaliLiveInputInstance : DaliStdInputLiveDevice, ILiveDaliInputInstance
     {
         private int _valuePollRate;
         private int _eventPriority;
@@ -34,7 +35,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._valuePollRate = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -49,7 +50,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._eventPriority = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -68,7 +69,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._eventFilter = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -83,7 +84,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._resolution = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -94,13 +95,13 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public void SetValuePollRateInSeconds(int value)
         {
-            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).ValuePollRate = value;
+            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).SetValuePollRateInSeconds(value);
             this.ValuePollRateInSeconds = value;
         }
 
         public void SetEventPriority(int value)
         {
-            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).EventPriority = value;
+            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).SetEventPriority(value);
             this.EventPriority = value;
         }
 
@@ -109,13 +110,13 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public virtual void SetEventFilter(int value)
         {
-            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).EventFilter = value;
+            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).SetEventFilter(value);
             this.EventFilter = value;
         }
 
         public void SetResolution(int value)
         {
-            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).Resolution = value;
+            ((DaliStdInputInstanceConfiguration)this.DeviceConfiguration).SetResolution(value);
             this.Resolution = value;
         }
 

@@ -32,7 +32,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._hysteresis = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -47,7 +47,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._hysteresisMin = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -66,7 +66,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._deadtimeTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -81,7 +81,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._reportTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -90,25 +90,25 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public void SetHysteresis(int value)
         {
-            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).Hysteresis = value;
+            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).SetHysteresis(value);
             this.Hysteresis = value;
         }
 
         public void SetHysteresisMin(int value)
         {
-            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).HysteresisMin = value;
+            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).SetHysteresisMin(value);
             this.HysteresisMin = value;
         }
 
         public void SetDeadtimeTimer(double value)
         {
-            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).DeadtimeTimer = value;
+            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).SetDeadtimeTimer(value);
             this.DeadtimeTimer = value;
         }
 
         public void SetReportTimer(int value)
         {
-            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).ReportTimer = value;
+            ((DaliStdInputLightSensorConfiguration)this.DeviceConfiguration).SetReportTimer(value);
             this.ReportTimer = value;
         }
 
@@ -132,7 +132,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
             // methods depend on this type.
             this.DeviceConfiguration = new DaliStdInputLightSensorConfiguration(
                 this,
-                this.SystemDeviceType,
+                this.CreateDefaultName(),
                 nodeData);
         }
     }

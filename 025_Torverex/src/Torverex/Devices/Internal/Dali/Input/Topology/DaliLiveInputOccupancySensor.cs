@@ -84,7 +84,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._deadtimeTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -99,7 +99,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._reportTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -114,25 +114,25 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._holdTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
         public void SetDeadtimeTimer(double value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).DeadtimeTimer = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetDeadtimeTimer(value);
             this.DeadtimeTimer = value;
         }
 
         public void SetReportTimer(int value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).ReportTimer = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetReportTimer(value);
             this.ReportTimer = value;
         }
 
         public void SetHoldTimer(int value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).HoldTimer = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetHoldTimer(value);
             this.HoldTimer = value;
         }
 
@@ -142,32 +142,32 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public void SetEnableOccupiedEvent(bool value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).EnableOccupiedEvent = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetEnableOccupiedEvent(value);
             // Writes through EventFilter, so a save happens only if this bit actually changes.
             this.EnableOccupiedEvent = value;
         }
 
         public void SetEnableVacantEvent(bool value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).EnableVacantEvent = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetEnableVacantEvent(value);
             this.EnableVacantEvent = value;
         }
 
         public void SetEnableRepeatEvent(bool value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).EnableRepeatEvent = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetEnableRepeatEvent(value);
             this.EnableRepeatEvent = value;
         }
 
         public void SetEnableMovementEvent(bool value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).EnableMovementEvent = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetEnableMovementEvent(value);
             this.EnableMovementEvent = value;
         }
 
         public void SetEnableNoMovementEvent(bool value)
         {
-            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).EnableNoMovementEvent = value;
+            ((DaliStdInputOccupationSensorConfiguration)this.DeviceConfiguration).SetEnableNoMovementEvent(value);
             this.EnableNoMovementEvent = value;
         }
 
@@ -191,7 +191,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
             // configuration assigned here.
             this.DeviceConfiguration = new DaliStdInputOccupationSensorConfiguration(
                 this,
-                this.SystemDeviceType,
+                this.CreateDefaultName(),
                 nodeData);
         }
     }

@@ -113,7 +113,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._shortTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -128,7 +128,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._doubleTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -143,7 +143,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._repeatTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -158,7 +158,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
                 }
 
                 this._stuckTimer = value;
-                this.SaveChanges();
+                this.NotifyPropertyChanged();
             }
         }
 
@@ -168,25 +168,25 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public void SetShortTimer(int value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).ShortTimer = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetShortTimer(value);
             this.ShortTimer = value;
         }
 
         public void SetDoubleTimer(int value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).DoubleTimer = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetDoubleTimer(value);
             this.DoubleTimer = value;
         }
 
         public void SetRepeatTimer(int value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).RepeatTimer = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetRepeatTimer(value);
             this.RepeatTimer = value;
         }
 
         public void SetStuckTimer(int value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).StuckTimer = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetStuckTimer(value);
             this.StuckTimer = value;
         }
 
@@ -196,49 +196,49 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
         /// </summary>
         public void SetEnableButtonReleasedEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableButtonReleasedEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableButtonReleasedEvent(value);
             this.EnableButtonReleasedEvent = value;
         }
 
         public void SetEnableButtonPressedEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableButtonPressedEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableButtonPressedEvent(value);
             this.EnableButtonPressedEvent = value;
         }
 
         public void SetEnableShortPressEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableShortPressEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableShortPressEvent(value);
             this.EnableShortPressEvent = value;
         }
 
         public void SetEnableDoublePressEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableDoublePressEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableDoublePressEvent(value);
             this.EnableDoublePressEvent = value;
         }
 
         public void SetEnableLongPressStartEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableLongPressStartEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableLongPressStartEvent(value);
             this.EnableLongPressStartEvent = value;
         }
 
         public void SetEnableLongPressRepeatEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableLongPressRepeatEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableLongPressRepeatEvent(value);
             this.EnableLongPressRepeatEvent = value;
         }
 
         public void SetEnableLongPressStopEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableLongPressStopEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableLongPressStopEvent(value);
             this.EnableLongPressStopEvent = value;
         }
 
         public void SetEnableButtonStuckFreeEvent(bool value)
         {
-            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).EnableButtonStuckFreeEvent = value;
+            ((DaliStdInputPushButtonConfiguration)this.DeviceConfiguration).SetEnableButtonStuckFreeEvent(value);
             this.EnableButtonStuckFreeEvent = value;
         }
 
@@ -262,7 +262,7 @@ namespace Torverex.Devices.Internal.Dali.Input.Topology
             // cast in this class relies on this type.
             this.DeviceConfiguration = new DaliStdInputPushButtonConfiguration(
                 this,
-                this.SystemDeviceType,
+                this.CreateDefaultName(),
                 nodeData);
         }
     }

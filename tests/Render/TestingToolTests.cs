@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Torverex.Base;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.OldRenderEngine.Dmx;
+using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
+using Torverex.OldRenderEngine.Engine;
+using Torverex.OldRenderEngine.Engine.Channels;
+using Torverex.OldRenderEngine.Engine.Channels.Specification;
+using Torverex.OldRenderEngine.Engine.Core;
+using Torverex.OldRenderEngine.Engine.TestingTool;
+using Torverex.OldRenderEngine.Rendering.Data;
+using Torverex.OldRenderEngine.Rendering.Faders;
+using Torverex.Scripting.Compatibility;
+using Xunit;
+using DmxSlaveBusInterface = Torverex.Devices.Interfaces.Dmx.Topology.DmxSlaveBusInterface;
+
+namespace Torverex.Tests.Render
+{
+    [Collection("IoC")]
+    public class TestingToolTests
+    {
+        [Fact]
+        public void TestingToolRendersTheBlinkPatternOfTheSelectedFixtureIntoItsUniverse()
+        {
+            RenderTestSupport.Bootstrap();
+            var engine = new EngineCore();
+            try
+            {
+                var groups = new ChannelGroupSpecsManager();
+                var specs = new ChannelSpecsManager(IntensityFaderFuncSpec.Class, groups);
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs));
+                ContentRenderPipeline.RegisterChannelManagerFactory(new Torverex.OldRenderEngine.Effects.Engine.ColorEffects.ColorChannelManagerFactory(new ChannelSpecsManager(RgbFaderFuncSpec.Class, groups)));
+                ContentRenderPipeline.RegisterChannelManagerFactory(new Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.RgbwChannelsManagerFactory(new ChannelSpecsManager(RgbwFaderFuncSpec.Class, groups)));
+                var pipeline = new ContentRenderPipeline("Setup", engine);
+                var live = pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
+                var channels = (GenericChannelsManager<HdrIntensity>)live.ChannelsManager;
+                IDeviceFunction a = Function(), b = Function();
+                specs.AddChannels(new[] { a, b });
+                engine.ModuleUpdateCoordinator.Update();
+
+                var slave = Fake.Of<IBusInterface>(m => m == "get_Type" ? DmxSlaveBusInterface.Type : m == "get_Functions" ? new ReadOnlyCollection<IDeviceFunction>(new[] { a, b }) : null);
+                var fixture = Fake.Of<ISystemDevice>(m => m == "get_BusInterfaces" ? new ReadOnlyCollection<IBusInterface>(new[] { slave }) : null);
+
+                var tool = new TestingToolDmxRenderer(pipeline, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+                tool.RegisterDataRendererFactory(new IntensityChannelDataRendererFactory());
+                IDmxRenderer renderer = tool;
+                var universe = renderer.CreateUniverse(Guid.NewGuid(), 512);
+                renderer.MapChannels(universe, new[] { live.GetChannelIndex(a), live.GetChannelIndex(b) }, new[] { 0, 1 }, new[] { 0, 0 }, Intensity8DmxDataRenderer.Instance);
+                tool.SelectedItems = new[] { fixture };
+                tool.CurrenTestPatternRenderer = new BlinkPatternRenderer();
+
+                byte[] Frame(long outputTime)
+                {
+                    var state = new StageState { OutputTime = outputTime };
+                    state.SetDetail(channels.CreateStageStateDetail());
+                    channels.BeginStateDetailInit();
+                    channels.InitStageStateDetail(state);
+                    channels.EndStateDetailInit();
+                    tool.BeginStateDetailInit();
+                    tool.InitStageStateDetail(state);
+                    tool.EndStateDetailInit();
+                    tool.RenderOutput(state);
+                    return (state.FindDetail(ZID.Key) as ZID)?.Buffers[0];
+                }
+
+                // Disabled, the tool leaves the stage alone.
+                Assert.Null(Frame(1000000));
+
+                tool.Enabled = true;
+                // The first frame starts the pattern dim; three seconds later it is at full white.
+                var dim = Frame(1000000);
+                Assert.Equal(dim[0], dim[1]);
+                Assert.InRange(dim[0], (byte)1, (byte)60);
+                Assert.Equal(new byte[] { 255, 255 }, Frame(5000000)[..2]);
+            }
+            finally
+            {
+                engine.Pool.Stop();
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                IoC.Dispose();
+            }
+        }
+
+        private static IDeviceFunction Function()
+        {
+            var type = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Types.IDeviceFunctionType>(m => m == "get_FunctionClass" ? IntensityFaderFuncSpec.Class : null);
+            var descriptor = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Descriptors.IDeviceFunctionDescriptor>(m => m == "get_Type" ? type : null);
+            return Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);
+        }
+    }
+}
