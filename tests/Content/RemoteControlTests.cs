@@ -62,7 +62,7 @@ namespace Torverex.Tests.Content
             Assert.Equal(5, counter.Count);
 
             page = _client.Send(new HttpRequestMessage(System.Net.Http.HttpMethod.Get, "webui/remoteControl/Counter1/Increase?Amount=-2")).Content.ReadAsStringAsync().Result;
-            Assert.Contains("Failed to execeute method Increase", page);
+            Assert.True(page.Contains("Failed to execeute method Increase"), page);
             Assert.Equal(HttpStatusCode.Forbidden, _client.Send(new HttpRequestMessage(System.Net.Http.HttpMethod.Get, "webui/remoteControl/Counter1/Add?Amount=1")).StatusCode);
             Assert.Equal(5, counter.Count);
         }

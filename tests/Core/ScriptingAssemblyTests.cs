@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using SympholightCore.Scripting.Management;
+using Torverex.Base;
 using Torverex.Base.Utils;
 using Torverex.Content.Model;
 using Torverex.OldRenderEngine.Engine.Channels;
@@ -14,6 +15,7 @@ using EngineSequencer = Torverex.OldRenderEngine.Sequencer.Engine.Sequencer;
 
 namespace Torverex.Tests.Core
 {
+    [Collection("IoC")]
     public class ScriptingAssemblyTests
     {
         private sealed class RuntimeObject : RuntimeContentObject
@@ -52,13 +54,15 @@ namespace Torverex.Tests.Core
             var design = new DesignTimeContent("Show");
             var runtime = new RuntimeContent();
             runtime.Register(new Factory(LampType));
+            runtime.Register(new ContentMethodTests.CounterFactory());
             RuntimeContentObject lamp = runtime.EnforceInstance(design.CreateObject(LampType));
+            var counter = (ContentMethodTests.Counter)runtime.Create(design.CreateObject(ContentMethodTests.CounterType));
             string dir = Path.Combine(Path.GetTempPath(), "ScriptingAssemblyTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var context = new AssemblyLoadContext("scripting-test", true);
             try
             {
-                string dll = Path.Combine(dir, "SympholightScripting.dll");
+                string dll = Path.Combine(dir, "SympholightScripting_" + Guid.NewGuid().ToString("N") + ".dll");
                 var generator = new ScriptingAssemblyGenerator(runtime);
 
                 bool ok = generator.CreateScriptingAssembly(dll, Path.Combine(dir, "SympholightScripting.xml"));
@@ -70,6 +74,12 @@ namespace Torverex.Tests.Core
                 object wrapper = Activator.CreateInstance(lampClass, lamp);
                 lampClass.GetProperty("Level").SetValue(wrapper, 7);
                 Assert.Equal(7, lamp.FindPropertyByIdentifier("Level").GetValue());
+
+                // A content method with In, InOut and Out arguments: ref and out come back from the object.
+                Type counterClass = assembly.GetType("Scripting.TESTCounterType");
+                var args = new object[] { 3, 10, null };
+                object result = counterClass.GetMethod("Add").Invoke(Activator.CreateInstance(counterClass, counter), args);
+                Assert.Equal(new object[] { 3, 3, 13, "added 3" }, new[] { result, counter.Count, args[1], args[2] });
             }
             finally
             {
@@ -86,7 +96,9 @@ namespace Torverex.Tests.Core
         [Fact]
         public void Scripting_Assembly_Of_The_Registered_Types_Compiles_And_Calls_Content_Methods()
         {
-            var runtime = new RuntimeContent();
+            // Sequences find their mutex group in the container's runtime content.
+            Torverex.Tests.Render.RenderTestSupport.Bootstrap();
+            var runtime = IoC.Get<RuntimeContent>();
             RegisteredContentTypes.Register(runtime);
             var design = new DesignTimeContent("Show");
             var groupSpec = design.CreateObject(MutexGroup.Type);
@@ -101,6 +113,7 @@ namespace Torverex.Tests.Core
                 spec.SetPropertyValue(Sequence.PropertyMutexPosition, position);
                 var sequence = (SequenceImpl)runtime.Create(spec);
                 sequence.Sequencer = sequencer;
+                group.AddSequence(sequence);
                 return sequence;
             }
             SequenceImpl first = CreateSequence(0), second = CreateSequence(1);
@@ -109,7 +122,7 @@ namespace Torverex.Tests.Core
             var context = new AssemblyLoadContext("scripting-registered-test", true);
             try
             {
-                string dll = Path.Combine(dir, "SympholightScripting.dll");
+                string dll = Path.Combine(dir, "SympholightScripting_" + Guid.NewGuid().ToString("N") + ".dll");
                 var generator = new ScriptingAssemblyGenerator(runtime);
 
                 bool ok = generator.CreateScriptingAssembly(dll, Path.Combine(dir, "SympholightScripting.xml"));
@@ -132,6 +145,7 @@ namespace Torverex.Tests.Core
             {
                 context.Unload();
                 try { Directory.Delete(dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                IoC.Dispose();
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Torverex.Content.Model
 
         public static readonly string MutexGroupMethodGotoSequence = "GotoSequence";
 
-        public static readonly string MutexGroupMethodGotoSequenceArg0Description = "Mutex Group Method Goto Sequence Arg0 Description";
+        public static readonly string MutexGroupMethodGotoSequenceArg0Description = "Name, number or index of sequence";
 
         public static readonly string MutexGroupMethodGotoSequenceArg0Name = "Sequence";
 

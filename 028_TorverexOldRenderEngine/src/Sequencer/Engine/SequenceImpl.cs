@@ -59,6 +59,12 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         /// <summary>Raised when the sequence reached its end without looping.</summary>
         public event EventHandler Completed;
 
+        /// <summary>Raised when the current cue changes; the value is the 0-based index of the new cue.</summary>
+        public event EventHandler<Torverex.Contracts.Internal.Common.ValueEventArgs<int>> CueChanged;
+
+        /// <summary>Raised when the playback passes the end of a cue.</summary>
+        public event EventHandler CueCompleted;
+
         #endregion
 
         #region Properties
@@ -144,8 +150,10 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             set
             {
                 var cues = this.GetCueImpls();
+                int oldCueIndex;
                 lock (_sync)
                 {
+                    oldCueIndex = _currentCueIndex;
                     _position = Math.Max(0, value);
                     _startTime = -1;
                     if (cues.Count > 0)
@@ -153,6 +161,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                         _currentCueIndex = this.CueIndexAt(cues, _position);
                     }
                 }
+                this.OnCueChanged(oldCueIndex);
             }
         }
 
@@ -374,11 +383,24 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             {
                 start += cues[i].Length;
             }
+            int oldCueIndex;
             lock (_sync)
             {
+                oldCueIndex = _currentCueIndex;
                 _currentCueIndex = index;
                 _position = start;
                 _startTime = -1;
+            }
+            this.OnCueChanged(oldCueIndex);
+        }
+
+        /// <summary>Raises <see cref="CueChanged"/> when the current cue is no longer <paramref name="oldCueIndex"/>.</summary>
+        private void OnCueChanged(int oldCueIndex)
+        {
+            var index = _currentCueIndex;
+            if (index != oldCueIndex)
+            {
+                this.CueChanged?.Invoke(this, new Torverex.Contracts.Internal.Common.ValueEventArgs<int>(index));
             }
         }
 
@@ -410,9 +432,13 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             var length = this.LengthMicroseconds;
             var completed = false;
             long position;
+            int oldCueIndex;
+            int newCueIndex;
+            bool hasCues;
 
             lock (_sync)
             {
+                oldCueIndex = _currentCueIndex;
                 if (_startTime < 0 || _isPaused)
                 {
                     // Rebase so the position continues from where it was set or paused.
@@ -435,10 +461,12 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 }
                 position = _position;
                 var cues = this.GetCueImpls();
+                hasCues = cues.Count > 0;
                 if (cues.Count > 0)
                 {
                     _currentCueIndex = this.CueIndexAt(cues, position);
                 }
+                newCueIndex = _currentCueIndex;
             }
 
             this.SetPropertyValue(Sequence.PropertyPlayerPosition, position);
@@ -447,6 +475,15 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             var items = this.GetItems();
             return () =>
             {
+                // Playback that left a cue, or the end of the sequence, completed that cue.
+                if (hasCues && (completed || newCueIndex != oldCueIndex))
+                {
+                    this.CueCompleted?.Invoke(this, EventArgs.Empty);
+                }
+                if (newCueIndex != oldCueIndex)
+                {
+                    this.CueChanged?.Invoke(this, new Torverex.Contracts.Internal.Common.ValueEventArgs<int>(newCueIndex));
+                }
                 if (!completed)
                 {
                     foreach (var item in items)

@@ -111,7 +111,7 @@ namespace SympholightCore.Scripting.Management
 					OutputAssembly = assemblyFileName
 				};
 			// References must cover every assembly named by the generated code: the content model,
-			// log4net, and the assembly of HdrIntensity.
+			// log4net, the assembly of HdrIntensity and that of IdentifierCreator (class lookup).
 			compilerParameters.ReferencedAssemblies.Add("System.dll");
 			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(System.Xml.Serialization.XmlSerializer)).Location);
 			compilerParameters.ReferencedAssemblies.Add(Assembly.GetAssembly(typeof(HashSet<string>)).Location);

@@ -99,7 +99,7 @@ namespace Torverex.Devices.Configuration
 
                         // The name is made after the bus is created, so the uniqueness check may
                         // already count this bus in the model.
-                        newBus.Name = model.GetUniqueBusName(DmxBus.Type);
+                        newBus.Name = model.GetUniqueBusName(DmxBus.Type, "U", -1);
                         busInterface.BusConnection = newBus.GetRole(DmxBus.MasterRole);
                         newBusses.Add(newBus);
                     }
@@ -125,7 +125,7 @@ namespace Torverex.Devices.Configuration
                     {
                         //didn't find one, need to create one
                         IBus newBus = model.Create(DaliLineBus.Type);
-                        newBus.Name = model.GetUniqueBusName(DaliLineBus.Type);
+                        newBus.Name = model.GetUniqueBusName(DaliLineBus.Type, "DALI", -1);
                         busInterface.BusConnection = newBus.GetRole(DaliLineBus.MasterRole);
                         newBusses.Add(newBus);
                     }

@@ -119,8 +119,8 @@ namespace SympholightCore.Http.WebUi.Modules
 			List<RuntimeContentObject> allObjects = this._runtimeContent.GetAllInstances();
 			foreach (RuntimeContentObject obj in allObjects)
 			{
-				// Only objects with at least one callable method are listed. Every object is
-				// released, whether listed or not.
+				// Only objects with at least one callable method are listed. GetAllInstances adds
+				// no reference, so none is released here.
 				if (HasSupportedMethods(obj.Type.ContentClass))
 				{
 					string id = obj.GetPropertyValue(BaseContentClass.PropertyIdentifier);
@@ -155,7 +155,6 @@ namespace SympholightCore.Http.WebUi.Modules
 						key + obj.ID.ToString()
 					));
 				}
-				obj.Release();
 			}
 
 			template.PushIndent("\t\t");

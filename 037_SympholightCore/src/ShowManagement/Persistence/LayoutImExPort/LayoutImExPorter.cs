@@ -733,7 +733,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                     var slaveDevice = layoutItem.SystemDevice;
                     if (slaveDevice == null)
                         continue;
-                    var busInterface = slaveDevice.FindBusInterface(DmxSlaveBusInterface.Type.Name);
+                    var busInterface = slaveDevice.FindSoleInterface(DmxSlaveBusInterface.Type);
                     if (busInterface == null)
                         continue;
                     // The fixture's slave interface is bound to the bus slave role before the
@@ -813,7 +813,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
             channelCount = -1;
             startAddress = -1;
             if (systemDevice == null) return false;
-            var slaveInterface = systemDevice.FindBusInterface(DmxSlaveBusInterface.Type.Name);
+            var slaveInterface = systemDevice.FindSoleInterface(DmxSlaveBusInterface.Type);
             if (slaveInterface != null)
                 if (!slaveInterface.TryGetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, out startAddress))
                     startAddress = -1;

@@ -212,7 +212,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 // The old items are discarded, so IsPublished restarts at false for every port,
                 // including unchanged ones.
                 _portIdToTopics.Clear();
-                _portIdToTopics.AddRange(newPortItems);
+                foreach (var newPortItem in newPortItems) _portIdToTopics.Add(newPortItem.Key, newPortItem.Value);
             }
 
             // Clears are published outside the lock so broker calls do not block publishing
