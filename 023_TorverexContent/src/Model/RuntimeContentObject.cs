@@ -265,6 +265,20 @@ namespace Torverex.Content.Model
             return null;
         }
 
+        /// <summary>
+        /// Takes the value of one design-time property into the runtime property of the same
+        /// descriptor, as <see cref="Initialize"/> does for all of them; an object without that
+        /// runtime property is left as it is.
+        /// </summary>
+        public void UpdatePropertyValueFromDesignTime(DesignTimeProperty designTimeProperty)
+        {
+            RuntimeProperty property = GetProperty(designTimeProperty.Description);
+            if (property != null)
+            {
+                property.AssignDesignTimePropertyValue(owner, designTimeProperty, this);
+            }
+        }
+
         /// <summary>Called after a runtime property changed its value.</summary>
         protected virtual void OnPropertyChanged(RuntimeProperty property)
         {

@@ -17,10 +17,13 @@ using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.AttributeDefinitions;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Rdm.Logic;
+using Torverex.Devices.Rdm.StateMachine;
 
 namespace A
 {
-    internal sealed class DmxInterfaceRepository : CXY<IDmxInterface>, IDmxInterfaceRepository
+    internal sealed class DmxInterfaceRepository : FunctionalInterfaceRepository<IDmxInterface>, IDmxInterfaceRepository
     {
         private readonly IDevicesManager devicesManager;
         private readonly DmxInterfaceMap interfaceMap;
@@ -47,7 +50,7 @@ namespace A
         /// Registers the interface and, for RDM-capable outputs, builds a device topology element
         /// with one port element per DMX output.
         /// </summary>
-        protected override void D(IDmxInterface dmxInterface)
+        protected override void OnInterfaceAdded(IDmxInterface dmxInterface)
         {
             ISystemDevice device = dmxInterface.Device;
             interfaceMap.Add(device, dmxInterface);
@@ -65,9 +68,9 @@ namespace A
             }
 
             rdmInterface.ConnectedRdmDevicesChanged += OnConnectedRdmDevicesChanged;
-            rdmManager.K((ZIY)dmxInterface);
+            rdmManager.AddControllerDevice((TorverexDmxRdmInterface)dmxInterface);
 
-            RdmTopologyElement deviceElement = new RdmTopologyElement(new RdmModelElementId(device.ID, RdmModelElementTarget.Device), DateTime.Now, runTimeModel);
+            RdmTopologyElement deviceElement = new RdmTopologyElement(new RdmModelElementId(device.ID, RdmModelElementTarget.Controller), DateTime.Now, runTimeModel);
             runTimeModel.AddTopologyElement(deviceElement);
 
             // Falls back to the configured device name when the device is not managed or has no
@@ -77,10 +80,10 @@ namespace A
             nameElement.AddAttribute(new RdmStringAttribute(LFD.K(9636), runTimeModel, nameElement, displayName, DateTime.Now, false, null));
             deviceElement.AddElement(nameElement);
 
-            NQY controller = rdmManager.ccy(rdmManager.GetBrisaBexlerBySystemDevice(device));
+            RdmControllerDevice controller = rdmManager.GetControllerDevice(rdmManager.GetBrisaBexlerBySystemDevice(device));
             foreach (IBusInterface output in SystemModelDmxExtensionMethods.FindDmxOutputs(device))
             {
-                VCY portData = new VCY();
+                RdmStateContext portData = new RdmStateContext();
                 // With no controller the loop only skips outputs, so the device element is still
                 // added without ports.
                 if (controller == null)
@@ -96,9 +99,9 @@ namespace A
                     continue;
                 }
 
-                NTY port = new NTY(portData, controller, (byte)portIndex, rdmManager.K);
-                controller.M(port);
-                rdmManager.K(string.Format(LFD.K(3195), device.ID, portIndex), port);
+                RdmPortDevice port = new RdmPortDevice(portData, controller, (byte)portIndex, rdmManager.NextInternalPropertyId);
+                controller.AddPort(port);
+                rdmManager.AddPortDevice(string.Format(LFD.K(3195), device.ID, portIndex), port);
 
                 RdmTopologyElement portElement = new RdmTopologyElement(new RdmModelElementId(controller.Guid, RdmModelElementTarget.Port) { PortId = (byte)portIndex }, DateTime.Now, runTimeModel);
                 runTimeModel.AddTopologyElement(portElement);
@@ -117,15 +120,15 @@ namespace A
         /// Undoes the map entry and, for RDM interfaces, the event hook, the manager registration
         /// and the device topology element.
         /// </summary>
-        protected override void M(IDmxInterface dmxInterface)
+        protected override void OnInterfaceRemoved(IDmxInterface dmxInterface)
         {
             interfaceMap.Remove(dmxInterface);
             IDmxRdmInterface rdmInterface = dmxInterface as IDmxRdmInterface;
             if (rdmInterface != null)
             {
                 rdmInterface.ConnectedRdmDevicesChanged -= OnConnectedRdmDevicesChanged;
-                rdmManager.K((ITorverexDmxRdmInterface)(ZIY)dmxInterface);
-                runTimeModel.RemoveTopologyElement(new RdmModelElementId(dmxInterface.Device.ID, RdmModelElementTarget.Device));
+                rdmManager.RemoveControllerDevice((ITorverexDmxRdmInterface)(TorverexDmxRdmInterface)dmxInterface);
+                runTimeModel.RemoveTopologyElement(new RdmModelElementId(dmxInterface.Device.ID, RdmModelElementTarget.Controller));
             }
         }
 
@@ -161,7 +164,7 @@ namespace A
         /// </summary>
         private void OnConnectedRdmDevicesChanged(object sender, ConnectedRdmDevicesChangedEventArgs e)
         {
-            ZIY rdmInterface = sender as ZIY;
+            TorverexDmxRdmInterface rdmInterface = sender as TorverexDmxRdmInterface;
             if (rdmInterface == null)
             {
                 return;
@@ -187,7 +190,7 @@ namespace A
             // discovered devices have somewhere to attach.
             if (output.BusConnection == null)
             {
-                bus = new GZD(devicesManager, DmxBus.Type);
+                bus = new LiveBus(devicesManager, DmxBus.Type);
                 bus.GetRole(DmxBus.MasterRole).Connect(output);
             }
             else
@@ -196,8 +199,8 @@ namespace A
             }
 
             ILiveBusRole slaveRole = bus.GetRole(DmxBus.SlaveRole);
-            List<FQY> addedDevices = new List<FQY>();
-            List<FQY> removedDevices = new List<FQY>();
+            List<LiveRdmEndpoint> addedDevices = new List<LiveRdmEndpoint>();
+            List<LiveRdmEndpoint> removedDevices = new List<LiveRdmEndpoint>();
             List<RdmDeviceInfo> newDeviceInfos = new List<RdmDeviceInfo>(connectedDevices);
             List<ILiveBusInterface> slaves = slaveRole.Devices.ToList();
 
@@ -211,7 +214,7 @@ namespace A
                     continue;
                 }
 
-                FQY slaveDevice = (FQY)slave.Device;
+                LiveRdmEndpoint slaveDevice = (LiveRdmEndpoint)slave.Device;
                 int index = newDeviceInfos.IndexOf(slaveDevice.DeviceInfo);
                 if (index != -1)
                 {
@@ -223,7 +226,7 @@ namespace A
                 }
             }
 
-            foreach (FQY removedDevice in removedDevices)
+            foreach (LiveRdmEndpoint removedDevice in removedDevices)
             {
                 ILiveBusInterface slaveInterface = removedDevice.FindSoleInterface(DmxSlaveBusInterface.Type);
                 if (slaveInterface != null)
@@ -240,11 +243,11 @@ namespace A
                 // Null entries in the discovered list are skipped.
                 if (deviceInfo != null)
                 {
-                    addedDevices.Add(new FQY(devicesManager, deviceInfo, rdmInterface, fixtureDeviceType));
+                    addedDevices.Add(new LiveRdmEndpoint(devicesManager, deviceInfo, rdmInterface, fixtureDeviceType));
                 }
             }
 
-            foreach (FQY addedDevice in addedDevices)
+            foreach (LiveRdmEndpoint addedDevice in addedDevices)
             {
                 ILiveBusInterface slaveInterface = addedDevice.FindSoleInterface(DmxSlaveBusInterface.Type);
                 if (slaveInterface != null)

@@ -25,6 +25,10 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
 
         private readonly SequenceEventArgs _sequenceEventArgs = new SequenceEventArgs();
         private readonly List<SequenceImpl> _activeSequences = new List<SequenceImpl>();
+        /// <summary>
+        /// The sequences of the show (see <see cref="AddSequence"/>), playing or not.
+        /// </summary>
+        private readonly List<SequenceImpl> _sequences = new List<SequenceImpl>();
 
         private readonly List<SequenceOpacityBlender> _effects = new List<SequenceOpacityBlender>();
 
@@ -142,7 +146,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         private EventHandler _sequenceListChanged;
 
         /// <summary>
-        /// Occurs when the list of all active sequences changed.
+        /// Occurs when the list of the show's sequences or of all active sequences changed.
         /// </summary>
         public event EventHandler SequenceListChanged {
             add { _sequenceListChanged += value;}
@@ -169,7 +173,8 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         }
 
         /// <summary>
-        /// Gets a copy of all currently running sequences.
+        /// Gets a copy of the show's sequences, followed by the currently running sequences that
+        /// are not among them.
         /// </summary>
         /// <returns>An array of current sequences.</returns>
         /// <remarks>
@@ -179,7 +184,12 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         public SequenceImpl[] GetSequences() {
             lock(_stateLock) {
                 // Returns a snapshot, so callers can enumerate it without holding StateLock.
-                return _activeSequences.ToArray();
+                var sequences = new List<SequenceImpl>(_sequences);
+                foreach (var sequence in _activeSequences) {
+                    if (!sequences.Contains(sequence))
+                        sequences.Add(sequence);
+                }
+                return sequences.ToArray();
             }
         }
 
@@ -189,6 +199,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         public void Clear() {
             lock(_stateLock) {
                 _activeSequences.Clear();
+                _sequences.Clear();
                 // Dropping the show stops UpdateShow calls until ActivateShow is called again.
                 _showInformation = null;
             }
@@ -364,9 +375,40 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                 _sequenceEventArgs.Sequence = instance;
                 foreach (var d in _sequenceCompleted.GetInvocationList())
                 {
-                    ((EventHandler<SequenceEventArgs>) d).BeginInvoke(this, _sequenceEventArgs, callback => ((EventHandler<SequenceEventArgs>)callback.AsyncState).EndInvoke(callback), d);
+                    // Delegate.BeginInvoke is not supported on .NET; the thread pool runs the handler.
+                    var handler = (EventHandler<SequenceEventArgs>) d;
+                    System.Threading.ThreadPool.QueueUserWorkItem(_ => handler(this, _sequenceEventArgs));
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes a sequence of the show known to this sequencer, so that it is listed by
+        /// <see cref="GetSequences"/> whether it plays or not.
+        /// </summary>
+        internal void AddSequence(SequenceImpl instance)
+        {
+            lock (StateLock)
+            {
+                if (!_sequences.Contains(instance))
+                {
+                    _sequences.Add(instance);
+                }
+            }
+            _sequenceListChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Forgets a sequence of the show that is being deleted: it is no longer rendered or
+        /// listed, and it leaves its mutex group.
+        /// </summary>
+        internal void ClearAutoUpdateTimer(SequenceImpl instance)
+        {
+            lock (StateLock)
+            {
+                _sequences.Remove(instance);
+            }
+            UnregisterSequence(instance);
         }
 
         internal void RegisterSequence(SequenceImpl instance)

@@ -19,7 +19,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
         /// </summary>
         private readonly Dictionary<DesignTimeContentObject, RuntimeContentObject> m_runtimeToDesignTimeObjectsMapping
             = new Dictionary<DesignTimeContentObject, RuntimeContentObject>();
-        private readonly ILog m_logger = LogManager.GetLogger("IGuidCreator", "NG-SM");
+        private readonly ILog m_logger = LogManager.GetLogger("Log", "NG-SM");
         /// <summary>
         /// This single args instance is re-initialised and reused for every SequenceCreated and
         /// SequenceDeleted event, so handlers must not keep it beyond the call.
@@ -252,7 +252,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
             try
             {
                 // Creates a runtime object corresponding to the design-time object.
-                var runtimeObject = m_sequencer.Engine.RuntimeContent.EnforceInstance(designTimeObject);
+                var runtimeObject = m_runtimeContent.EnforceInstance(designTimeObject);
                                                 // Only keyframe animation objects are initialised
                                                 // from the design object here.
                                                 if (runtimeObject.Type.ContentClass.IsKindOf(KeyFrameAnimationDescription.Class))
@@ -268,14 +268,14 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                     // Initializes the new sequencer object.
                     var sequenceImpl = (SequenceImpl) runtimeObject;
                     sequenceImpl.Sequencer = m_sequencer;
-                    // A priority of 0 means no exclusion group, so none is looked up or created.
-                    if (sequenceImpl.Priority > 0)
+                    // A mutex ID of 0 means no exclusion group, so none is looked up or created.
+                    if (sequenceImpl.MutexId > 0)
                     {
                         MutexGroupChanged(designTimeObject.GetProperty(Sequence.PropertyExcludeCollection));
                     }
-                    // The timer is set before the sequence is added, and the event is raised last,
-                    // so handlers see a fully registered sequence.
-                    m_sequencer.SetAutoUpdateTimer(sequenceImpl, 0, sequenceImpl.Priority);
+                    // The sequence joins its exclusion group before it is added, and the event is
+                    // raised last, so handlers see a fully registered sequence.
+                    m_sequencer.ProcessSequenceMutexGroupSetting(sequenceImpl, 0, sequenceImpl.MutexId);
                     m_sequencer.AddSequence(sequenceImpl);
                     OnSequenceCreated(designTimeObject, sequenceImpl);
                 }
@@ -285,21 +285,21 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                 {
                     var showInfoImpl = (ShowInformationImpl) runtimeObject;
 
-                    m_sequencer.ShowInformationCreated(showInfoImpl);
+                    m_sequencer.ActivateShow(showInfoImpl);
                     OnShowInformationCreated(designTimeObject, showInfoImpl);
                 }
 
-                // A newly created exclusion group re-applies the auto-update timer to sequences
-                // whose priority equals its ID, including sequences created before the group.
+                // A newly created exclusion group takes in the sequences whose mutex ID equals its
+                // ID, including sequences created before the group.
                 if (designTimeObject.Type.ContentClass.IsKindOf(MutexGroup.Class))
                 {
                     var sequences = m_sequencer.GetSequences();
                     var mutexGroupId = designTimeObject.GetPropertyValue(MutexGroup.PropertyDescriptorMutexId);
                     foreach (var sequence in sequences)
                     {
-                        if (sequence.Priority == mutexGroupId)
+                        if (sequence.MutexId == mutexGroupId)
                         {
-                            m_sequencer.SetAutoUpdateTimer(sequence, 0, mutexGroupId);
+                            m_sequencer.ProcessSequenceMutexGroupSetting(sequence, 0, mutexGroupId);
                         }
                     }
                 }
@@ -338,7 +338,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
         }
 
         /// <summary>
-        /// An exclusion group with the deleted sequence's priority as its ID is removed only when
+        /// An exclusion group with the deleted sequence's mutex ID as its ID is removed only when
         /// its runtime group reports Count 0. If no runtime instance exists, the null count differs
         /// from 0 and the group is kept. Only the first matching group is checked.
         /// </summary>
@@ -353,7 +353,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
 
                 foreach (var mutexSpec in m_designTimeContent.GetElementsByClass(MutexGroup.Class))
                 {
-                    if (mutexSpec.GetPropertyValue(MutexGroup.PropertyDescriptorMutexId) == sequenceImpl.Priority)
+                    if (mutexSpec.GetPropertyValue(MutexGroup.PropertyDescriptorMutexId) == sequenceImpl.MutexId)
                     {
                         if (((MutexGroupImpl) m_runtimeContent.GetInstance(mutexSpec.ID, false))?.Count != 0)
                         {
@@ -553,7 +553,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                         DeleteRuntimeObject(item as DesignTimeContentObject);
                     }
 
-                    m_sequencer.Engine.RuntimeContent.Cleanup();
+                    m_runtimeContent.Cleanup();
                 }
             }
         }

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 
 using Newtonsoft.Json.Linq;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 
 
 namespace Torverex.Devices.DataCollection

@@ -10,6 +10,17 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 	/// </summary>
 	public abstract class StoredObject : IStoredObject
 	{
+		#region Public Static Members
+
+		/// <summary>
+		/// The base of the property namespace names that stored objects build from it (joined to
+		/// their own designator with the namespace separator), in the "sympl" prefix that the
+		/// stored fixtures use for theirs ("symplfixture").
+		/// </summary>
+		public static string NamespaceBase = "sympl";
+
+		#endregion
+
 		#region Private Members
 
 		private readonly string _type;

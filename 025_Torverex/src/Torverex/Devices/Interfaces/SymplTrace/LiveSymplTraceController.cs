@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 using Torverex.Devices.Configuration.Types;
 
 namespace Torverex.Devices.Interfaces.SymplTrace {
-    internal sealed class LiveSymplTraceController : LiveInterface<string>, IManagedSymplTraceMasterDevice {
+    internal sealed class LiveSymplTraceController : LiveInterface<string>, IManagedSymplTraceMasterDevice, ILiveSymplTraceController<string> {
         /// <summary>
         /// Number of successful CheckAlive calls allowed without a refresh from UpdateDeviceAlive
         /// or UpdateFromDiscovery.

@@ -322,7 +322,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
             isVisibleOut?.SetValueFromOwner(this, false);
 
             // value of fader output is 0 by default after wf start
-            var output = GetPort(ApSliderBlock.Output.Identifier);
+            var output = GetPort(ApSliderBlock.Output.Identifier) as RuntimeDataPort;
             if (output != null)
             {
                 if (output.DataType == DoubleDataType.Instance)
@@ -374,7 +374,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         // With no culture given, a string value is parsed using the current
                         // culture, unlike the invariant parsing used elsewhere in this class.
                         var currentValue = Convert.ToDouble(value);
+                        _valueChangeFromOwnInput = true;
                         rcb.UpdateFaderPropertyValue(currentValue);
+                        _valueChangeFromOwnInput = false;
 
                         // breaks the infinite loop for cyclic wf cabling
                         var valueChange = Math.Abs(oldValue - currentValue) < 0.00000000001;
@@ -512,10 +514,10 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     if (e.Value.Description == ApSlider.PropertyFaderValue)
                     {
                         var outputBehaviourIsValueChanges = !GetPropertyValue(ApSliderBlock.OutPortFollowsOnlyUserInteraction);
-                        var isFirePropertyChange = e.Value is DoubleRuntimeProperty doubleProp && doubleProp.IsFirePropertyChangedEvent;
+                        var isFirePropertyChange = _valueChangeFromOwnInput;
                         // When OutPortFollowsOnlyUserInteraction is off, every fader change is
-                        // forwarded. When it is on, a change is forwarded only if it is not a
-                        // DoubleRuntimeProperty flagged IsFirePropertyChangedEvent.
+                        // forwarded. When it is on, a change is forwarded only if it did not come
+                        // from this block's own Input.
                         if (isFirePropertyChange == outputBehaviourIsValueChanges || outputBehaviourIsValueChanges)
                         {
                             var output = GetPort(ApSliderBlock.Output) as RuntimeDataPort;

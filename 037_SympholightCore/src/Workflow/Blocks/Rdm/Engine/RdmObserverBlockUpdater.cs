@@ -91,7 +91,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                 lock (_layoutItemToControllerPortDictionary)
                 {
                     _layoutItemToControllerPortDictionary.Clear();
-                    _layoutItemToControllerPortDictionary.AddRange(prepareControllerPortIdMappingForLayoutGroup);
+                    foreach (var mapping in prepareControllerPortIdMappingForLayoutGroup) _layoutItemToControllerPortDictionary.Add(mapping.Key, mapping.Value);
                 }
 
                 // Must follow the forward update, because UpdateRdmIdentifiers and the event
@@ -534,7 +534,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                             // On creation, the identifier is added directly when it lands on a
                             // known controller port at a patched address. This avoids the delayed
                             // full rebuild for the common discovery case.
-                            case RdmModelEventType.Created:
+                            case RdmModelEventType.Added:
                                 lock (_controllerToPortAndLayoutItemDictionary)
                                 {
                                     Dictionary<uint, HashSet<Guid>> portDictionary;
@@ -566,8 +566,8 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                                 break;
                             // An address change can move a fixture into or out of the group, so a
                             // full rebuild is scheduled instead of patching the list.
-                            case RdmModelEventType.Updated:
-                            case RdmModelEventType.Reconfigured:
+                            case RdmModelEventType.Changed:
+                            case RdmModelEventType.Confirmed:
                                 SetDirty();
                                 break;
                         }
@@ -582,7 +582,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
             {
                 // Only deletions are handled. Controller and port removals schedule a rebuild only
                 // when this group uses them.
-                case RdmModelEventType.Deleted:
+                case RdmModelEventType.Removed:
                     switch (e.ModelElementId.TargetModelElement)
                     {
                         case RdmModelElementTarget.Controller:
@@ -612,7 +612,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                             break;
                         // A removed device or sub-device is dropped from the list immediately.
                         // Remove is a no-op when the identifier was not observed.
-                        case RdmModelElementTarget.Device:
+                        case RdmModelElementTarget.RootDevice:
                         case RdmModelElementTarget.SubDevice:
                             var descendentRdmId = e.ModelElementId.ToFixtureIdentifier();
                             if (descendentRdmId != null)
@@ -746,7 +746,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                     {
                         lock (_layoutItemToControllerPortDictionary)
                         {
-                            _layoutItemToControllerPortDictionary.AddRange(prepareControllerPortIdMappingForLayoutItems);
+                            foreach (var mapping in prepareControllerPortIdMappingForLayoutItems) _layoutItemToControllerPortDictionary.Add(mapping.Key, mapping.Value);
                         }
 
                         lock (_layoutItemToControllerPortDictionary)
@@ -795,7 +795,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                         var prepareControllerPortIdMappingForLayoutGroup = PrepareControllerPortIdMappingForLayoutGroup(CurrentGroup);
                         if (prepareControllerPortIdMappingForLayoutGroup != null)
                         {
-                            _layoutItemToControllerPortDictionary.AddRange(prepareControllerPortIdMappingForLayoutGroup);
+                            foreach (var mapping in prepareControllerPortIdMappingForLayoutGroup) _layoutItemToControllerPortDictionary.Add(mapping.Key, mapping.Value);
 
                             UpdateReverseLookupDictionary(_layoutItemToControllerPortDictionary);
                         }

@@ -417,7 +417,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
         /// <param name="args">The arguments of the event.</param>
         private void HandleRdmAttributeChanged(object sender, RdmModelAttributeChangedEventArgs args)
         {
-            if (args.EventType == RdmModelEventType.ValueInitialized || args.EventType == RdmModelEventType.ValueChanged)
+            if (args.EventType == RdmModelEventType.Added || args.EventType == RdmModelEventType.Changed)
             {
                 var target = GetProperty(RdmObserverBlock.PropertyTargetOfBlock);
 
@@ -832,10 +832,10 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                             // byte pairs in the reverse order from the IdParameter text, so the
                             // pairs are swapped before matching. Example: a four-character code
                             // "ABCD" becomes "CDAB".
-                            if (elementIdentifier.Contains(RdmModelIdentifiers.ParameterAttribute.CustomParameterValue))
+                            if (elementIdentifier.Contains(RdmStaticDefs.CustomParameterValuePrefix))
                             {
                                 elementIdentifier = elementIdentifier.Replace(
-                                    $"{RdmModelIdentifiers.ParameterAttribute.CustomParameterValue} ", "");
+                                    $"{RdmStaticDefs.CustomParameterValuePrefix} ", "");
                                 if (elementIdentifier.Length == 4)
                                 {
                                     elementIdentifier = $"{elementIdentifier[2]}{elementIdentifier[3]}" +
@@ -990,16 +990,16 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
         private void PublishValue(RdmAttributeBase attribute, int index, RdmIdentifier? rdmIdentifier,
             object value = null)
         {
-            var valuePrefix = RdmSensorPrefix.Unit;
+            var valuePrefix = RdmSensorPrefix.None;
             // Only sensor values take a prefix, read from the SensorDefinition whose number
-            // matches the sensor's SensorId; other values keep the Unit prefix.
-            if (attribute.Parent.Identifier.Contains(RdmModelIdentifiers.ParameterAttribute.SensorValue))
+            // matches the sensor's SensorId; other values keep no prefix (None).
+            if (attribute.Parent.Identifier.Contains(RdmStaticDefs.SensorValuePrefix))
             {
-                if (attribute.Parent.GetAttribute(RdmModelIdentifiers.ParameterAttribute.SensorId) 
+                if (attribute.Parent.GetAttribute(RdmStaticDefs.SensorId) 
                     is RdmAttribute<byte> sensorId)
                 {
-                    var sensorDefinition = attribute.Parent.Parent.GetElement($"{RdmModelIdentifiers.Parameter.SensorDefinition} {sensorId.Value}");
-                    if (sensorDefinition?.GetAttribute(RdmModelIdentifiers.ParameterAttribute.Prefix) is RdmAttribute<RdmSensorPrefix> sensorPrefix)
+                    var sensorDefinition = attribute.Parent.Parent.GetElement($"{RdmStaticDefs.SensorDefinitionPrefix} {sensorId.Value}");
+                    if (sensorDefinition?.GetAttribute(RdmStaticDefs.Prefix) is RdmAttribute<RdmSensorPrefix> sensorPrefix)
                     {
                         valuePrefix = sensorPrefix.Value;
                     }
@@ -1074,7 +1074,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
 
             if (_blockUpdater != null)
             {
-                _blockUpdater.Identifiers.CollectionChanged += HandleObservedRdmIdentifiersChanged;
+                ((INotifyCollectionChanged)_blockUpdater.Identifiers).CollectionChanged += HandleObservedRdmIdentifiersChanged;
                 _blockUpdater.Prepare();
             }
         }
@@ -1084,7 +1084,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
             if (_blockUpdater != null)
             {
                 // Unhooked before Unregister so no collection change reaches a released updater.
-                _blockUpdater.Identifiers.CollectionChanged -= HandleObservedRdmIdentifiersChanged;
+                ((INotifyCollectionChanged)_blockUpdater.Identifiers).CollectionChanged -= HandleObservedRdmIdentifiersChanged;
                 _blockUpdaterManager.Unregister(ref _blockUpdater);
 
                 lock (_observedRdmIdentifiers)
@@ -1110,7 +1110,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                 return false;
             }
 
-            var type = Type.GetTypeCode(value.GetType());
+            var type = System.Type.GetTypeCode(value.GetType());
             switch (type)
             {
                 case TypeCode.SByte:
@@ -1143,7 +1143,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
         private sealed class RdmValueStorage
         {
             public RdmValueStorage(int index, RdmIdentifier source, object value, 
-                RdmSensorPrefix valuePrefix = RdmSensorPrefix.Unit, double? min = null, double? max = null)
+                RdmSensorPrefix valuePrefix = RdmSensorPrefix.None, double? min = null, double? max = null)
             {
                 Index = index;
                 SourceDevice = source;

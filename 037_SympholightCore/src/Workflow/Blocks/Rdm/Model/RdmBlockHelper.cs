@@ -55,7 +55,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
         public static List<string> GetAvailableDeviceStrings(RdmModelManager rdmModelManager, Guid controllerId, int portIndex = -1)
         {
             var allDeviceStrings = new List<string>();
-            var controller = rdmModelManager.RunTimeModel.GetTopologyElement(new RdmModelElementId(controllerId, Torverex.Contracts.Internal.Rdm.Enum.RdmModelElementTarget.RdmDeviceController));
+            var controller = rdmModelManager.RunTimeModel.GetTopologyElement(new RdmModelElementId(controllerId, Torverex.Contracts.Internal.Rdm.Enum.RdmModelElementTarget.Controller));
             // An unknown controller yields an empty list, not an error.
             if (controller != null)
             {

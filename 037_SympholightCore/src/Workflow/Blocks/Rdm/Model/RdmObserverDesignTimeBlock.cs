@@ -157,7 +157,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 			this.ModelManager.RunTimeModel.TopologyElementChanged += this.HandleRdmTopologyElementChanged;
             this._rdmManager.RdmDeviceDiscoveryEvent += this.HandleRdmDeviceDiscovered;
 			this._layoutModel.LayoutGroupsListChanged += this.HandleLayoutModelLayoutGroupsListChanged;
-            _layoutModel.Layouts.CollectionChanged += this.HandleLayoutModelLayoutsChanged;
+            _layoutModel.LayoutsListChanged += this.HandleLayoutModelLayoutsChanged;
 
 			// Ensure all properties that depend on the value of another property are in a valid state
 			RdmObserverBlockTarget target = this.GetPropertyValue<RdmObserverBlockTarget, RdmObserverBlockTarget>(RdmObserverBlock.PropertyTargetOfBlock);
@@ -297,7 +297,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 			this.ModelManager.RunTimeModel.TopologyElementChanged -= this.HandleRdmTopologyElementChanged;
             this._rdmManager.RdmDeviceDiscoveryEvent -= this.HandleRdmDeviceDiscovered;
 			this._layoutModel.LayoutGroupsListChanged -= this.HandleLayoutModelLayoutGroupsListChanged;
-            this._layoutModel.Layouts.CollectionChanged -= this.HandleLayoutModelLayoutsChanged;
+            this._layoutModel.LayoutsListChanged -= this.HandleLayoutModelLayoutsChanged;
             // Uses the current Layouts collection, so layouts removed earlier must already have
             // been unregistered by the Remove branch of the collection handler.
             UnregisterLayoutEvents(_layoutModel.Layouts);
@@ -326,7 +326,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 			{
 				// Subscribed before Prepare so identifiers added while preparing already reach the
 				// observed set.
-				this._blockUpdater.Identifiers.CollectionChanged += this.HandleObservedRdmIdentifiersChanged;
+				((INotifyCollectionChanged)this._blockUpdater.Identifiers).CollectionChanged += this.HandleObservedRdmIdentifiersChanged;
 				this._blockUpdater.Prepare();
 			}
 		}
@@ -338,7 +338,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 		{
 			if (this._blockUpdater != null)
 			{
-				this._blockUpdater.Identifiers.CollectionChanged -= this.HandleObservedRdmIdentifiersChanged;
+				((INotifyCollectionChanged)this._blockUpdater.Identifiers).CollectionChanged -= this.HandleObservedRdmIdentifiersChanged;
 				// Passed by ref so the manager can null the field; afterwards a new updater is
 				// created on the next group selection.
 				this._blockUpdaterManager.Unregister(ref this._blockUpdater);
@@ -1039,7 +1039,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 		{
 			// Only added elements refresh the lists; removals and other changes leave them
 			// unchanged.
-			if (args.EventType == RdmModelEventType.ElementAdded)
+			if (args.EventType == RdmModelEventType.Added)
 			{
 				this._synchronizationTarget.ExecuteSynchronized(this.PopulateTargetComboboxes);
 			}
@@ -1070,7 +1070,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
         /// </remarks>
         private void HandleRdmDeviceDiscovered(object sender, RdmDeviceDiscoveryEventArgs e)
         {
-            if (e.EventType == RdmDeviceDiscoveryEventType.DeviceDiscoveryCompleted)
+            if (e.EventType == RdmDeviceDiscoveryEventType.DiscoveryCompleted)
             {
                 this._synchronizationTarget.ExecuteSynchronized(this.PopulateTargetComboboxes);
             }
@@ -1127,12 +1127,12 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 									List<RdmElement> prefixElements = element.GetElementsByPrefix(identifierString);
 									foreach (RdmElement prefixElement in prefixElements)
 									{
-										possibleParameters.Add($"{prefixElement.Identifier} (0x{intId.ReverseBytes():X4}:{RdmObserverBlock.GetIdFromIdentifier(prefixElement.Identifier)})");
+										possibleParameters.Add($"{prefixElement.Identifier} (0x{ByteOrderExtension.ReverseBytes(intId):X4}:{RdmObserverBlock.GetIdFromIdentifier(prefixElement.Identifier)})");
 									}
 								}
 								else
 								{
-									possibleParameters.Add($"{identifierString} (0x{intId.ReverseBytes():X4})");
+									possibleParameters.Add($"{identifierString} (0x{ByteOrderExtension.ReverseBytes(intId):X4})");
 								}
 							}
 							else
@@ -1145,7 +1145,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 									RdmAttribute<string> paramDescription = paramDescriptionElement.GetAttribute("Description") as RdmAttribute<string>;
 									// A missing description attribute leaves only the id part
 									// after a leading space.
-									possibleParameters.Add($"{paramDescription?.Value} (0x{intId.ReverseBytes():X4})");
+									possibleParameters.Add($"{paramDescription?.Value} (0x{ByteOrderExtension.ReverseBytes(intId):X4})");
 								}
 							}
 						}

@@ -372,7 +372,7 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
     {
         // Only attribute changes of RDM elements can alter the UID list here. Other topology event
         // types are ignored.
-        if (args.EventType == RdmModelEventType.ElementAttributeChanged)
+        if (args.EventType == RdmModelEventType.Changed)
         {
             // The refresh is limited to elements on the block's current target. Under
             // AllControllers every change counts.
@@ -419,9 +419,9 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
 
     private void HandleRdmDeviceDiscovered(object sender, RdmDeviceDiscoveryEventArgs e)
     {
-        // Only newly discovered devices add UID entries. Other discovery event types leave the
-        // list unchanged.
-        if (e.EventType == RdmDeviceDiscoveryEventType.Discovered &&
+        // Only a completed discovery of a device adds UID entries. Other discovery event types
+        // leave the list unchanged.
+        if (e.EventType == RdmDeviceDiscoveryEventType.DiscoveryCompleted &&
             IsRdmComboboxRefreshNeeded(e.Element.Id))
         {
             this._synchronizationTarget.ExecuteSynchronized(PopulateRdmDestinationUidCombobox);

@@ -131,8 +131,8 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Engine
                 return;
             }
 
-            // Input readings are skipped; sensor types not listed below are also ignored.
-            if (e.Value.Classification == SensorDataClassification.Input)
+            // Info readings are skipped; sensor types not listed below are also ignored.
+            if (e.Value.Classification == SensorDataClassification.Info)
             {
                 return;
             }
@@ -141,16 +141,16 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Engine
                 case Torverex.Devices.Description.TorverexSensorType.Power:
                     _portPowerMeter.SetValueFromOwner(this, e.Value.Value);
                     break;
-                case Torverex.Devices.Description.TorverexSensorType.Light:
+                case Torverex.Devices.Description.TorverexSensorType.LightValue:
                     _portCurrentLightState.SetValueFromOwner(this, e.Value.Value);
                     break;
                 case Torverex.Devices.Description.TorverexSensorType.Voltage:
                     _portVoltageMeter.SetValueFromOwner(this, e.Value.Value);
                     break;
-                case Torverex.Devices.Description.TorverexSensorType.Ampere:
+                case Torverex.Devices.Description.TorverexSensorType.Current:
                     _portAmpereMeter.SetValueFromOwner(this, e.Value.Value);
                     break;
-                case Torverex.Devices.Description.TorverexSensorType.Relay:
+                case Torverex.Devices.Description.TorverexSensorType.Switch:
                     // Any relay reading above zero counts as closed; zero or below counts as open.
                     _portCurrentRelayState.SetValueFromOwner(this, e.Value.Value > 0);
                     break;
@@ -184,11 +184,11 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Engine
             else if (port == _portCloseRelay)
             {
                 // Both relay ports are events: they set a fixed state and carry no value.
-                iface.SetRelayState(RelayState.ClosedCirciut);
+                iface.SetRelayState(RelayState.Closed);
             }
             else if (port == _portOpenRelay)
             {
-                iface.SetRelayState(RelayState.OpenCircuit);
+                iface.SetRelayState(RelayState.Open);
             }
         }
 

@@ -182,21 +182,21 @@ namespace SympholightCore.Workflow.Blocks.SymplTrace.Engine
             if (!Enabled)
                 return;
 
-            // Series readings are skipped; only single readings go to the ports.
-            if (e.Value.Classification != SensorDataClassification.Series)
+            // Stored (Storage) readings are skipped; only single readings go to the ports.
+            if (e.Value.Classification != SensorDataClassification.Storage)
             {
                 switch (e.Value.SensorType)
                 {
-                    case TorverexSensorType.SYMPLTRACE_TEMPERATURE:
+                    case TorverexSensorType.Temperature:
                         _portTemperatureSensor.SetValueFromOwner(this, e.Value.Value);
                         break;
-                    case TorverexSensorType.SYMPLTRACE_HUMIDITY:
+                    case TorverexSensorType.Humidity:
                         _portHumiditySensor.SetValueFromOwner(this, e.Value.Value);
                         break;
-                    case TorverexSensorType.SYMPLTRACE_LIGHT_INTENSITY:
+                    case TorverexSensorType.Intensity:
                         _portLightIntensitySensor.SetValueFromOwner(this, e.Value.Value);
                         break;
-                    case TorverexSensorType.SYMPLTRACE_MOTION:
+                    case TorverexSensorType.Motion:
                         _portMotionCounter.SetValueFromOwner(this, e.Value.Value);
 
                         // Only a changed motion counter counts as presence; repeated identical

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Interfaces;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
+using Torverex.Devices.Interfaces;
+using Torverex.Devices.Interfaces.Dmx;
+using Torverex.Devices.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Model.DesignTimeModel;
+using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Xunit;
+
+namespace Torverex.Tests.Devices
+{
+  /// <summary>
+  /// 025's DMX interface repository (A.DmxInterfaceRepository) as the devices manager drives it: a
+  /// DMX interface that a factory builds for a new managed device is put into the DMX interface
+  /// map, and taken out again when the device goes.
+  /// </summary>
+  public class DmxInterfaceRepositoryTests
+  {
+    /// <summary>Answers the members named in <see cref="Values"/>; defaults for the rest.</summary>
+    public class Stub : DispatchProxy
+    {
+      public Dictionary<string, object> Values = new Dictionary<string, object>();
+
+      public static T Create<T>(params (string name, object value)[] values)
+      {
+        T proxy = DispatchProxy.Create<T, Stub>();
+        foreach (var (name, value) in values)
+          ((Stub)(object)proxy).Values[name] = value;
+        return proxy;
+      }
+
+      protected override object Invoke(MethodInfo targetMethod, object[] args)
+      {
+        if (Values.TryGetValue(targetMethod.Name, out object value))
+          return value;
+        return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+      }
+    }
+
+    [Fact]
+    public void DmxInterfaceOfANewManagedDeviceIsMappedAndUnmappedWhenItGoes()
+    {
+      var model = new SystemModel();
+      var type = new SystemDeviceType("DmxNode", null, "Device", null, null, false, new IAttributeDescriptorBase[0]);
+      model.RegisterControllerDeviceType(type);
+      ISystemDevice device = model.Create(type, Guid.NewGuid());
+      ILiveDevice liveDevice = Stub.Create<ILiveDevice>();
+      IDmxInterface dmxInterface = Stub.Create<IDmxInterface>(("get_Device", device), ("get_LiveInterface", liveDevice));
+      IManagedDevice managedDevice = Stub.Create<IManagedDevice>(("get_SystemDevice", device), ("get_LiveDevice", liveDevice));
+      var factory = Stub.Create<IFunctionalInterfaceFactory<IDmxInterface>>(("CreateFunctionalInterface", dmxInterface));
+
+      InterfacesSerialRepositoryTests.IManager manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+      var map = new DmxInterfaceMap();
+      // the repository's logger names its log repository through the hidden-string getter
+      LogRepositories.Ensure(A.LFD.K(1023));
+      using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), manager);
+      using var repository = new A.DmxInterfaceRepository(model, manager, new FunctionalInterfaceProvider(), map, rdmManager);
+      repository.RegisterInterfaceFactory(factory);
+      var interfacesChanged = (EventHandler<ListChangedEventArgs<IManagedDevice>>)recorder.Handlers["IDevicesManager.InterfacesChanged"];
+
+      interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(null, new[] { managedDevice }, ListAction.Add));
+      Assert.Same(dmxInterface, Assert.Single(repository.Interfaces));
+      Assert.Same(dmxInterface, map.GetCurrentMapping()[device]);
+
+      interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(new[] { managedDevice }, null, ListAction.Delete));
+      Assert.Empty(repository.Interfaces);
+      Assert.Empty(map.GetCurrentMapping());
+    }
+  }
+}
