@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using System.Threading;
 using SympholightCore.Workflow.Blocks.ContentModel.Engine;
 using SympholightCore.Workflow.Blocks.ContentModel.Model;
 using SympholightCore.Workflow.Blocks.Sequencer.Engine;
 using SympholightCore.Workflow.Blocks.Sequencer.Model;
-using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using Torverex.Base.Data;
@@ -13,6 +11,7 @@ using Torverex.Content.Model;
 using Torverex.OldRenderEngine.Sequencer.Engine;
 using Torverex.Scripting.Compatibility;
 using Xunit;
+using static Torverex.Tests.Workflow.WorkflowTestHost;
 
 namespace Torverex.Tests.Workflow
 {
@@ -23,49 +22,26 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class BlocksContentTests : IDisposable
     {
-        private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();
-        private readonly RuntimeWorkflowModel _runtime;
-        private readonly DesignTimeWorkflowModel _design;
-        private readonly WorkflowRuntimeUpdater _updater;
         private readonly DesignTimeContent _content = new DesignTimeContent("Show");
         private readonly RuntimeContent _runtimeContent = new RuntimeContent();
-        private readonly Guid _tab;
+        private readonly WorkflowTestHost _host;
 
         public BlocksContentTests()
         {
             _runtimeContent.Register(new SequenceFactory());
             ContentObjectDataTypeProvider.Initialize(_content, _runtimeContent);
-            _design = new DesignTimeWorkflowModel();
-            _runtime = new RuntimeWorkflowModel(_scheduler, null);
-            _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);
-            _design.RegisterBlockFactory(new SequenceBasicDesignTimeBlockFactory(_content, _design));
-            _runtime.RegisterBlockFactory(new SequenceBasicRuntimeBlockFactory(_runtimeContent, _design));
-            _design.RegisterBlockFactory(SetObjectPropertyDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(SetObjectPropertyRuntimeBlockFactory.Instance);
-            _scheduler.Initialize();
-            _tab = _design.CreateTab("Main").TabIdentifier;
+            _host = new WorkflowTestHost(design =>
+            [
+                (new SequenceBasicDesignTimeBlockFactory(_content, design), new SequenceBasicRuntimeBlockFactory(_runtimeContent, design)),
+                (SetObjectPropertyDesignTimeBlockFactory.Instance, SetObjectPropertyRuntimeBlockFactory.Instance)
+            ]);
         }
 
         public void Dispose()
         {
-            _scheduler.Deinitialize();
-            _runtime.Dispose();
+            _host.Stop();
             ContentObjectDataTypeProvider.Uninitialize();
-            Torverex.Base.IoC.Dispose();
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(5);
-            while (!condition() && DateTime.UtcNow < until)
-            {
-                Thread.Sleep(10);
-            }
-        }
-
-        private object RuntimeValue(IDesignTimeBlock block, string portId)
-        {
-            return (_runtime.FindBlock(block.Id)?.GetPortById(portId) as RuntimeDataPort)?.CurrentValue;
+            _host.Dispose();
         }
 
         [Fact]
@@ -73,18 +49,18 @@ namespace Torverex.Tests.Workflow
         {
             var spec = _content.CreateObject(Sequence.Type);
             var sequence = (SequenceImpl)_runtimeContent.Create(spec);
-            var block = _design.CreateDesignTimeBlock(SequenceBasicBlock.Type, 0, 0, _tab, spec.ID.ToString(), Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
-            WaitFor(() => _runtime.FindBlock(block.Id) != null);
+            var block = _host.Create(SequenceBasicBlock.Type, spec.ID.ToString());
+            WaitFor(() => _host.Runtime.FindBlock(block.Id) != null);
 
             ((IDesignTimeEventInPort)block.GetPort(SequenceBasicBlock.StartSequence)).OnInputEventExecutionRequested();
 
             // The playback state output follows the sequence.
-            WaitFor(() => Equals(RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier), (long)PlaybackState.Playing));
+            WaitFor(() => Equals(_host.RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier), (long)PlaybackState.Playing));
             Assert.True(sequence.IsActive);
-            Assert.Equal((long)PlaybackState.Playing, RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier));
+            Assert.Equal((long)PlaybackState.Playing, _host.RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier));
 
             ((IDesignTimeEventInPort)block.GetPort(SequenceBasicBlock.StopSequence)).OnInputEventExecutionRequested();
-            WaitFor(() => Equals(RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier), (long)PlaybackState.Stopped));
+            WaitFor(() => Equals(_host.RuntimeValue(block, SequenceBasicBlock.SequencePlaybackState.Identifier), (long)PlaybackState.Stopped));
             Assert.False(sequence.IsActive);
         }
 
@@ -93,15 +69,13 @@ namespace Torverex.Tests.Workflow
         {
             var spec = _content.CreateObject(Sequence.Type);
             var sequence = (SequenceImpl)_runtimeContent.Create(spec);
-            var block = _design.CreateDesignTimeBlock(SetObjectPropertyBlock.Type, 0, 0, _tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
+            var block = _host.Create(SetObjectPropertyBlock.Type);
             block.GetProperty(EventTriggeredBlock.IsEventBased).Value = true;
             block.GetProperty(SetObjectPropertyBlock.PropertyObject).Value = spec;
             block.Properties.First(p => p.Descriptor.Identifier == SetObjectPropertyBlock.PropertyIdentifierTargetObject).Value =
                 new StringDescriptionPair(Sequence.PropertyOpacity.Identifier, Sequence.PropertyOpacity.DisplayName);
-            var newValue = block.InterchangeableInputs.First(i => i.Identifier == SetObjectPropertyBlock.PropertyIdentifierNewValue);
-            newValue.CurrentContentType = InterchangeableInputType.Property;
-            ((IDesignTimeBlockProperty<double>)newValue.CurrentContent).Value = 40.0;
-            WaitFor(() => _runtime.FindBlock(block.Id)?.Properties.Any(p => p.Descriptor.Identifier == SetObjectPropertyBlock.PropertyIdentifierNewValue) == true);
+            SetInputProperty(block, SetObjectPropertyBlock.PropertyIdentifierNewValue, 40.0);
+            WaitFor(() => _host.Runtime.FindBlock(block.Id)?.Properties.Any(p => p.Descriptor.Identifier == SetObjectPropertyBlock.PropertyIdentifierNewValue) == true);
             Assert.Equal(100f, sequence.Opacity);
 
             ((IDesignTimeEventInPort)block.GetPort(EventTriggeredBlock.RunEvent)).OnInputEventExecutionRequested();

@@ -11,6 +11,7 @@ using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using Torverex.Base.Net;
 using Xunit;
+using static Torverex.Tests.Workflow.WorkflowTestHost;
 
 namespace Torverex.Tests.Workflow
 {
@@ -20,56 +21,23 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class BlocksNetworkTests : IDisposable
     {
-        private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();
         private readonly UdpClientManager _udpClients = new UdpClientManager();
-        private readonly RuntimeWorkflowModel _runtime;
-        private readonly DesignTimeWorkflowModel _design;
-        private readonly WorkflowRuntimeUpdater _updater;
-        private readonly Guid _tab;
+        private readonly WorkflowTestHost _host;
 
         public BlocksNetworkTests()
         {
-            _design = new DesignTimeWorkflowModel();
-            _runtime = new RuntimeWorkflowModel(_scheduler, null);
-            _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);
-            _design.RegisterBlockFactory(StringBuilderDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(StringBuilderRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(UdpSenderDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(new UdpSenderRuntimeBlockFactory(_udpClients));
-            _design.RegisterBlockFactory(UdpReceiverDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(new UdpReceiverRuntimeBlockFactory(_udpClients));
-            _design.RegisterBlockFactory(SendMailDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(SendMailRuntimeBlockFactory.Instance);
-            _scheduler.Initialize();
-            _tab = _design.CreateTab("Main").TabIdentifier;
+            _host = new WorkflowTestHost(
+                (StringBuilderDesignTimeBlockFactory.Instance, StringBuilderRuntimeBlockFactory.Instance),
+                (UdpSenderDesignTimeBlockFactory.Instance, new UdpSenderRuntimeBlockFactory(_udpClients)),
+                (UdpReceiverDesignTimeBlockFactory.Instance, new UdpReceiverRuntimeBlockFactory(_udpClients)),
+                (SendMailDesignTimeBlockFactory.Instance, SendMailRuntimeBlockFactory.Instance));
         }
 
         public void Dispose()
         {
-            _scheduler.Deinitialize();
-            _runtime.Dispose();
+            _host.Stop();
             _udpClients.Dispose();
-            Torverex.Base.IoC.Dispose();
-        }
-
-        private IDesignTimeBlock Create(IBlockType type)
-        {
-            return _design.CreateDesignTimeBlock(type, 0, 0, _tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
-        }
-
-        private object RuntimeValue(IDesignTimeBlock block, string portId)
-        {
-            var port = _runtime.FindBlock(block.Id)?.GetPortById(portId) as RuntimeDataPort;
-            return port?.CurrentValue;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(5);
-            while (!condition() && DateTime.UtcNow < until)
-            {
-                Thread.Sleep(10);
-            }
+            _host.Dispose();
         }
 
         private static int FreeUdpPort()
@@ -84,33 +52,33 @@ namespace Torverex.Tests.Workflow
         public void PacketSentByTheUdpSenderReachesTheUdpReceiverThroughItsFilter()
         {
             var port = FreeUdpPort();
-            var receiver = Create(UdpReceiverBlock.Type);
+            var receiver = _host.Create(UdpReceiverBlock.Type);
             receiver.GetProperty(UdpReceiverBlock.PropertyIpAddress).Value = IPAddress.Loopback.ToString();
             receiver.GetProperty(UdpReceiverBlock.PropertyListenPort).Value = (long)port;
             receiver.GetProperty(UdpReceiverBlock.PropertyFilterString).Value = "lamp";
 
-            var sender = Create(UdpSenderBlock.Type);
+            var sender = _host.Create(UdpSenderBlock.Type);
             sender.GetProperty(UdpSenderBlock.PropertyIpAddress).Value = IPAddress.Loopback.ToString();
             sender.GetProperty(UdpSenderBlock.PropertyPort).Value = (long)port;
-            var text = Create(StringBuilderBlock.Type);
+            var text = _host.Create(StringBuilderBlock.Type);
             text.GetPort(StringBuilderBlock.Output).Connect(sender.Ports.First(p => p.Identifier == UdpSenderBlock.PortPacket.Identifier));
 
-            WaitFor(() => _runtime.FindBlock(receiver.Id) != null);
+            WaitFor(() => _host.Runtime.FindBlock(receiver.Id) != null);
             var received = new System.Collections.Concurrent.ConcurrentQueue<object>();
-            ((RuntimeDataPort)_runtime.FindBlock(receiver.Id).GetPortById(UdpReceiverBlock.PortPacket.Identifier)).ValueChanged += (s, e) => received.Enqueue(e.NewValue);
+            ((RuntimeDataPort)_host.Runtime.FindBlock(receiver.Id).GetPortById(UdpReceiverBlock.PortPacket.Identifier)).ValueChanged += (s, e) => received.Enqueue(e.NewValue);
 
             // A packet without the filter text is dropped, one with it comes out of the receiver.
             text.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "door open";
-            WaitFor(() => Equals(RuntimeValue(sender, UdpSenderBlock.PortPacket.Identifier), "door open"));
+            WaitFor(() => Equals(_host.RuntimeValue(sender, UdpSenderBlock.PortPacket.Identifier), "door open"));
             text.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "lamp on";
-            WaitFor(() => Equals(RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier), "lamp on"));
-            Assert.Equal("lamp on", RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier), "lamp on"));
+            Assert.Equal("lamp on", _host.RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier));
 
             text.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "door closed";
-            WaitFor(() => Equals(RuntimeValue(sender, UdpSenderBlock.PortPacket.Identifier), "door closed"));
+            WaitFor(() => Equals(_host.RuntimeValue(sender, UdpSenderBlock.PortPacket.Identifier), "door closed"));
             text.GetProperty(StringBuilderBlock.PropertyFormatString).Value = "lamp off";
-            WaitFor(() => Equals(RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier), "lamp off"));
-            Assert.Equal("lamp off", RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier), "lamp off"));
+            Assert.Equal("lamp off", _host.RuntimeValue(receiver, UdpReceiverBlock.PortPacket.Identifier));
             Assert.Equal(new object[] { "lamp on", "lamp off" }, received.ToArray());
         }
 
@@ -124,7 +92,7 @@ namespace Torverex.Tests.Workflow
             server.Start();
             try
             {
-                var mail = Create(SendMailBlock.Type);
+                var mail = _host.Create(SendMailBlock.Type);
                 mail.GetProperty(SendMailBlock.PropertyHost).Value = IPAddress.Loopback.ToString();
                 mail.GetProperty(SendMailBlock.PropertyPort).Value = (long)((IPEndPoint)listener.LocalEndpoint).Port;
                 mail.GetProperty(SendMailBlock.PropertyEncryption).Value = SendMailEncryption.None;
@@ -136,7 +104,7 @@ namespace Torverex.Tests.Workflow
                 }
                 ((IDesignTimeBlockProperty<string>)mail.InterchangeableInputs.First(i => i.Identifier == SendMailBlock.InputSubject.Identifier).CurrentContent).Value = "Alarm";
                 ((IDesignTimeBlockProperty<string>)mail.InterchangeableInputs.First(i => i.Identifier == SendMailBlock.InputBody.Identifier).CurrentContent).Value = "Door open";
-                WaitFor(() => _runtime.FindBlock(mail.Id) != null);
+                WaitFor(() => _host.Runtime.FindBlock(mail.Id) != null);
 
                 ((IDesignTimeEventInPort)mail.GetPort(EventTriggeredBlock.RunEvent)).OnInputEventExecutionRequested();
 

@@ -1,11 +1,8 @@
 using System;
-using System.Threading;
 using SympholightCore.Workflow.Blocks.Misc.Engine;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Blocks.Rdm.Engine;
 using SympholightCore.Workflow.Blocks.Rdm.Model;
-using SympholightCore.Workflow.Engine;
-using SympholightCore.Workflow.Model;
 using Torverex.Devices.Arrangement;
 using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm.Logic;
@@ -15,6 +12,7 @@ using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.StateMachine;
 using Torverex.Tests.Devices;
 using Xunit;
+using static Torverex.Tests.Workflow.WorkflowTestHost;
 
 namespace Torverex.Tests.Workflow
 {
@@ -25,16 +23,12 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class BlocksRdmTests : IDisposable
     {
-        private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();
-        private readonly RuntimeWorkflowModel _runtime;
-        private readonly DesignTimeWorkflowModel _design;
-        private readonly WorkflowRuntimeUpdater _updater;
         private readonly RdmModelManager _modelManager;
         private readonly SympholightRdmManager _manager;
         private readonly RdmStandInController _controller;
         private readonly RdmPortDevice _port;
         private readonly RdmObserverBlockUpdaterManager _blockUpdaterManager;
-        private readonly Guid _tab;
+        private readonly WorkflowTestHost _host;
 
         public BlocksRdmTests()
         {
@@ -49,62 +43,35 @@ namespace Torverex.Tests.Workflow
 
             var layoutModel = new LayoutModel();
             _blockUpdaterManager = new RdmObserverBlockUpdaterManager(null, _modelManager);
-            _design = new DesignTimeWorkflowModel();
-            _runtime = new RuntimeWorkflowModel(_scheduler, null);
-            _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);
-            _design.RegisterBlockFactory(new RdmObserverDesignTimeBlockFactory(_blockUpdaterManager, _manager, layoutModel, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>()));
-            _runtime.RegisterBlockFactory(new RdmObserverRuntimeBlockFactory(_blockUpdaterManager, layoutModel, _manager));
-            _design.RegisterBlockFactory(ToggleDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(ToggleRuntimeBlockFactory.Instance);
-            _scheduler.Initialize();
-            _tab = _design.CreateTab("Main").TabIdentifier;
+            _host = new WorkflowTestHost(
+                (new RdmObserverDesignTimeBlockFactory(_blockUpdaterManager, _manager, layoutModel, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>()), new RdmObserverRuntimeBlockFactory(_blockUpdaterManager, layoutModel, _manager)),
+                (ToggleDesignTimeBlockFactory.Instance, ToggleRuntimeBlockFactory.Instance));
         }
 
         public void Dispose()
         {
-            _scheduler.Deinitialize();
-            _runtime.Dispose();
+            _host.Stop();
             _blockUpdaterManager.Dispose();
             _manager.Dispose();
             _port.Dispose();
             _controller.RdmManager.Dispose();
-            Torverex.Base.IoC.Dispose();
-        }
-
-        private IDesignTimeBlock Create(IBlockType type)
-        {
-            return _design.CreateDesignTimeBlock(type, 0, 0, _tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
-        }
-
-        private object RuntimeValue(IDesignTimeBlock block, string portId)
-        {
-            var port = _runtime.FindBlock(block.Id)?.GetPortById(portId) as RuntimeDataPort;
-            return port?.CurrentValue;
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds = 5)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
-            {
-                Thread.Sleep(10);
-            }
+            _host.Dispose();
         }
 
         [Fact]
         public void ADeviceDiscoveredOnTheLineFiresDeviceFound()
         {
-            var observer = Create(RdmObserverBlock.Type);
-            var toggle = Create(ToggleBlock.Type);
+            var observer = _host.Create(RdmObserverBlock.Type);
+            var toggle = _host.Create(ToggleBlock.Type);
             observer.GetPort(RdmObserverBlock.DeviceFound).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
-            WaitFor(() => _runtime.FindBlock(toggle.Id)?.GetPortById(ToggleBlock.TriggerPort.Identifier)?.Connections.Count > 0);
-            Assert.Equal(false, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => _host.Runtime.FindBlock(toggle.Id)?.GetPortById(ToggleBlock.TriggerPort.Identifier)?.Connections.Count > 0);
+            Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
             // The port goes live and its discovery finds the stand-in fixture.
             Assert.True(_manager.ChangePortEnabledState(_controller.Guid, 0, true));
 
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true), 15);
-            Assert.Equal(true, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true), 15);
+            Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
         }
     }
 }

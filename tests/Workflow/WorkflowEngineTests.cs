@@ -1,6 +1,3 @@
-// PENDING (not compiled yet, hence .pending): needs 037's workflow engine in the build, which waits for
-// ShowManagement's PersistentModel. Rename to .cs when the workflow files come in; these tests pass
-// against a build of 037 with the workflow in (checked).
 using System;
 using System.Linq;
 using System.Threading;
@@ -9,10 +6,10 @@ using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Blocks.Mathematics.Engine;
 using SympholightCore.Workflow.Blocks.Mathematics.Model;
 using SympholightCore.Workflow.Blocks.Data;
-using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using Xunit;
+using static Torverex.Tests.Workflow.WorkflowTestHost;
 
 namespace Torverex.Tests.Workflow
 {
@@ -23,74 +20,34 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class WorkflowEngineTests : IDisposable
     {
-        private readonly WorkflowScheduler _scheduler = new WorkflowScheduler();
-        private readonly RuntimeWorkflowModel _runtime;
-        private readonly DesignTimeWorkflowModel _design;
-        private readonly WorkflowRuntimeUpdater _updater;
-        private readonly Guid _tab;
+        private readonly WorkflowTestHost _host;
 
         public WorkflowEngineTests()
         {
-            _design = new DesignTimeWorkflowModel();
-            _runtime = new RuntimeWorkflowModel(_scheduler, null);
-            _updater = new WorkflowRuntimeUpdater(_design, _runtime, true);
-            _design.RegisterBlockFactory(AndDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(AndRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(InverterDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(InverterRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(MathDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(MathRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(CheckConditionDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(CheckConditionRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(ToggleDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(ToggleRuntimeBlockFactory.Instance);
-            _design.RegisterBlockFactory(SingleDelayDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(SingleDelayRuntimeBlockFactory.Instance);
             var dateTimeProvider = new SympholightCore.DateTimeProvider();
-            _design.RegisterBlockFactory(new TimeTriggerDesignTimeBlockFactory(dateTimeProvider));
-            _runtime.RegisterBlockFactory(new TimeTriggerRuntimeBlockFactory(dateTimeProvider));
-            _design.RegisterBlockFactory(new AstronomicTriggerDesignTimeBlockFactory(new SympholightCore.AppConfiguration.SympholightConfiguration()));
-            _runtime.RegisterBlockFactory(new AstronomicTriggerRuntimeBlockFactory(dateTimeProvider));
-            _design.RegisterBlockFactory(PidControllerDesignTimeBlockFactory.Instance);
-            _runtime.RegisterBlockFactory(PidControllerRuntimeBlockFactory.Instance);
-            _scheduler.Initialize();
-            _tab = _design.CreateTab("Main").TabIdentifier;
+            _host = new WorkflowTestHost(
+                (AndDesignTimeBlockFactory.Instance, AndRuntimeBlockFactory.Instance),
+                (InverterDesignTimeBlockFactory.Instance, InverterRuntimeBlockFactory.Instance),
+                (MathDesignTimeBlockFactory.Instance, MathRuntimeBlockFactory.Instance),
+                (CheckConditionDesignTimeBlockFactory.Instance, CheckConditionRuntimeBlockFactory.Instance),
+                (ToggleDesignTimeBlockFactory.Instance, ToggleRuntimeBlockFactory.Instance),
+                (SingleDelayDesignTimeBlockFactory.Instance, SingleDelayRuntimeBlockFactory.Instance),
+                (new TimeTriggerDesignTimeBlockFactory(dateTimeProvider), new TimeTriggerRuntimeBlockFactory(dateTimeProvider)),
+                (new AstronomicTriggerDesignTimeBlockFactory(new SympholightCore.AppConfiguration.SympholightConfiguration()), new AstronomicTriggerRuntimeBlockFactory(dateTimeProvider)),
+                (PidControllerDesignTimeBlockFactory.Instance, PidControllerRuntimeBlockFactory.Instance));
         }
 
         public void Dispose()
         {
-            _scheduler.Deinitialize();
-            _runtime.Dispose();
-            // Also stops the licence checks that the container starts.
-            Torverex.Base.IoC.Dispose();
-        }
-
-        private IDesignTimeBlock Create(IBlockType type)
-        {
-            return _design.CreateDesignTimeBlock(type, 0, 0, _tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
-        }
-
-        private object RuntimeValue(IDesignTimeBlock block, string portId)
-        {
-            var port = (RuntimeDataPort)_runtime.FindBlock(block.Id).GetPortById(portId);
-            return port.CurrentValue;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(5);
-            while (!condition() && DateTime.UtcNow < until)
-            {
-                Thread.Sleep(10);
-            }
+            _host.Dispose();
         }
 
         [Fact]
         public void AndResultFlowsIntoInverter()
         {
-            var and = Create(AndBlock.Type);
-            var not = Create(InverterBlock.Type);
-            Assert.NotNull(_runtime.FindBlock(and.Id));
+            var and = _host.Create(AndBlock.Type);
+            var not = _host.Create(InverterBlock.Type);
+            Assert.NotNull(_host.Runtime.FindBlock(and.Id));
 
             foreach (var input in and.InterchangeableInputs)
             {
@@ -99,32 +56,25 @@ namespace Torverex.Tests.Workflow
             }
             and.GetPort(AndBlock.Output).Connect(not.GetPort(InverterBlock.Input));
 
-            WaitFor(() => Equals(RuntimeValue(and, "Result"), true) && Equals(RuntimeValue(not, InverterBlock.Output.Identifier), false));
-            Assert.Equal(true, RuntimeValue(and, "Result"));
-            Assert.Equal(false, RuntimeValue(not, InverterBlock.Output.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(and, "Result"), true) && Equals(_host.RuntimeValue(not, InverterBlock.Output.Identifier), false));
+            Assert.Equal(true, _host.RuntimeValue(and, "Result"));
+            Assert.Equal(false, _host.RuntimeValue(not, InverterBlock.Output.Identifier));
 
             ((IDesignTimeBlockProperty<bool>)and.InterchangeableInputs[0].CurrentContent).Value = false;
-            WaitFor(() => Equals(RuntimeValue(not, InverterBlock.Output.Identifier), true));
-            Assert.Equal(false, RuntimeValue(and, "Result"));
-            Assert.Equal(true, RuntimeValue(not, InverterBlock.Output.Identifier));
-        }
-    
-        private static void SetInputProperty<T>(IDesignTimeBlock block, string identifier, T value)
-        {
-            var input = block.InterchangeableInputs.First(i => i.Identifier == identifier);
-            input.CurrentContentType = InterchangeableInputType.Property;
-            ((IDesignTimeBlockProperty<T>)input.CurrentContent).Value = value;
+            WaitFor(() => Equals(_host.RuntimeValue(not, InverterBlock.Output.Identifier), true));
+            Assert.Equal(false, _host.RuntimeValue(and, "Result"));
+            Assert.Equal(true, _host.RuntimeValue(not, InverterBlock.Output.Identifier));
         }
 
         [Fact]
         public void MathFormulaResultIsComparedWithAThreshold()
         {
-            var math = Create(MathBlock.Type);
+            var math = _host.Create(MathBlock.Type);
             math.GetProperty(MathBlock.Formula).Value = "(x0+x1)/2";
             SetInputProperty(math, "x0", 3.0);
             SetInputProperty(math, "x1", 6.0);
 
-            var compare = Create(CheckConditionBlock.Type);
+            var compare = _host.Create(CheckConditionBlock.Type);
             compare.GetProperty(CheckConditionBlock.PropertyCompareOperator).Value = CompareOperator.GreaterThan;
             // B sets the data type of both comparands, as the user does in the designer.
             var b = compare.InterchangeableInputs.First(i => i.Identifier == CheckConditionBlock.ComparandB.Identifier);
@@ -132,14 +82,14 @@ namespace Torverex.Tests.Workflow
             SetInputProperty(compare, CheckConditionBlock.ComparandB.Identifier, 4.0);
             math.GetPort(MathBlock.ResultOutPort).Connect(compare.GetPort(CheckConditionBlock.ComparandA));
 
-            WaitFor(() => Equals(RuntimeValue(math, "Result"), 4.5) && Equals(RuntimeValue(compare, "ConditionMet"), true));
-            Assert.Equal(4.5, RuntimeValue(math, "Result"));
-            Assert.Equal(true, RuntimeValue(compare, "ConditionMet"));
+            WaitFor(() => Equals(_host.RuntimeValue(math, "Result"), 4.5) && Equals(_host.RuntimeValue(compare, "ConditionMet"), true));
+            Assert.Equal(4.5, _host.RuntimeValue(math, "Result"));
+            Assert.Equal(true, _host.RuntimeValue(compare, "ConditionMet"));
 
             SetInputProperty(math, "x1", 1.0);
-            WaitFor(() => Equals(RuntimeValue(compare, "ConditionMet"), false));
-            Assert.Equal(2.0, RuntimeValue(math, "Result"));
-            Assert.Equal(false, RuntimeValue(compare, "ConditionMet"));
+            WaitFor(() => Equals(_host.RuntimeValue(compare, "ConditionMet"), false));
+            Assert.Equal(2.0, _host.RuntimeValue(math, "Result"));
+            Assert.Equal(false, _host.RuntimeValue(compare, "ConditionMet"));
         }
 
         [Fact]
@@ -148,62 +98,60 @@ namespace Torverex.Tests.Workflow
             // Changes arrive while the block is still running for the one before: an event that
             // comes in between the end of a run and the block leaving the ready list must not be
             // lost.
-            var math = Create(MathBlock.Type);
+            var math = _host.Create(MathBlock.Type);
             math.GetProperty(MathBlock.Formula).Value = "x0*2";
-            var x0 = math.InterchangeableInputs.First(i => i.Identifier == "x0");
-            x0.CurrentContentType = InterchangeableInputType.Property;
-            var value = (IDesignTimeBlockProperty<double>)x0.CurrentContent;
+            var value = InputProperty<double>(math, "x0");
 
             // The second change of each pair waits for the run that the first one started.
             for (var round = 1; round <= 60; round++)
             {
                 value.Value = round;
                 value.Value = round + 0.5;
-                WaitFor(() => Equals(RuntimeValue(math, "Result"), 2 * round + 1.0));
-                Assert.Equal(2 * round + 1.0, RuntimeValue(math, "Result"));
+                WaitFor(() => Equals(_host.RuntimeValue(math, "Result"), 2 * round + 1.0));
+                Assert.Equal(2 * round + 1.0, _host.RuntimeValue(math, "Result"));
             }
         }
 
         [Fact]
         public void ToggleFlipsOnEachTrigger()
         {
-            var toggle = Create(ToggleBlock.Type);
+            var toggle = _host.Create(ToggleBlock.Type);
             var trigger = (IDesignTimeEventInPort)toggle.GetPort(ToggleBlock.TriggerPort);
 
             trigger.OnInputEventExecutionRequested();
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
-            Assert.Equal(true, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+            Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
             trigger.OnInputEventExecutionRequested();
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), false));
-            Assert.Equal(false, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), false));
+            Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
         }
     
         [Fact]
         public void DelayReleasesAfterItsHoldTimeAndDrivesAToggle()
         {
-            var delay = Create(SingleDelayBlock.Type);
+            var delay = _host.Create(SingleDelayBlock.Type);
             SetInputProperty(delay, SingleDelayBlock.HoldTimeInput.Identifier, 0.3);
-            var toggle = Create(ToggleBlock.Type);
+            var toggle = _host.Create(ToggleBlock.Type);
             delay.GetPort(SingleDelayBlock.ReleasedPort).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
 
             var started = DateTime.UtcNow;
             ((IDesignTimeEventInPort)delay.GetPort(SingleDelayBlock.TriggerPort)).OnInputEventExecutionRequested();
-            WaitFor(() => Equals(RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier), true));
-            Assert.Equal(true, RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier));
-            Assert.Equal(false, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier), true));
+            Assert.Equal(true, _host.RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier));
+            Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
-            Assert.Equal(false, RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier));
-            Assert.Equal(true, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+            Assert.Equal(false, _host.RuntimeValue(delay, SingleDelayBlock.StatePort.Identifier));
+            Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
             Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(0.25));
         }
     
         [Fact]
         public void TimeTriggerFiresAtItsStartTime()
         {
-            var trigger = Create(TimeTriggerBlock.Type);
-            var toggle = Create(ToggleBlock.Type);
+            var trigger = _host.Create(TimeTriggerBlock.Type);
+            var toggle = _host.Create(ToggleBlock.Type);
             trigger.GetPort(TimeTriggerBlock.Trigger).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
             var start = DateTime.Now.AddSeconds(1.5);
             trigger.GetProperty(TimeConfigurableBlock.PropertyPeriod).Value = Period.Once;
@@ -212,10 +160,10 @@ namespace Torverex.Tests.Workflow
             trigger.GetProperty(TimeConfigurableBlock.PropertyEndTime).Value = start.AddMinutes(1);
 
             Thread.Sleep(500);
-            Assert.Equal(false, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
-            Assert.Equal(true, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+            Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
             Assert.True(DateTime.Now >= start.AddMilliseconds(-50));
         }
     
@@ -237,8 +185,8 @@ namespace Torverex.Tests.Workflow
             var sunriseMinute = (int)Math.Floor(sunrise * 60 + 1e-6);
             var offset = now.Hour * 60 + now.Minute - sunriseMinute;
 
-            var trigger = Create(AstronomicTriggerBlock.Type);
-            var toggle = Create(ToggleBlock.Type);
+            var trigger = _host.Create(AstronomicTriggerBlock.Type);
+            var toggle = _host.Create(ToggleBlock.Type);
             trigger.GetPort(AstronomicTriggerBlock.Trigger).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
             trigger.GetProperty(AstronomicBlock.PropertyAstronomicEvent).Value = Torverex.Contracts.Internal.Astronomy.AstronomicEvent.Sunrise;
             trigger.GetProperty(AstronomicBlock.PropertyLocationLatitudeDegrees).Value = 52L;
@@ -249,20 +197,20 @@ namespace Torverex.Tests.Workflow
 
             // One minute off: nothing fires (the block checks once a second).
             Thread.Sleep(1500);
-            Assert.Equal(false, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
             trigger.GetProperty(AstronomicBlock.PropertyTimeOffset).Value = (long)offset;
-            WaitFor(() => Equals(RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
-            Assert.Equal(true, RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+            Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
         }
     
         [Fact]
         public void PidOutputIsTheProportionalCorrectionOfItsInput()
         {
             // Sensor value from a formula block, Kp = 2, no integral or derivative part.
-            var sensor = Create(MathBlock.Type);
+            var sensor = _host.Create(MathBlock.Type);
             sensor.GetProperty(MathBlock.Formula).Value = "x0";
-            var pid = Create(PidControllerBlock.Type);
+            var pid = _host.Create(PidControllerBlock.Type);
             pid.GetProperty(PidControllerBlock.ExpertMode).Value = true;
             pid.GetProperty(PidControllerBlock.GainProportional).Value = 2.0;
             pid.GetProperty(PidControllerBlock.GainIntegral).Value = 0.0;
@@ -273,18 +221,18 @@ namespace Torverex.Tests.Workflow
             SetInputProperty(sensor, "x0", 30.0);
 
             // 2 * (50 - 30)
-            WaitFor(() => Equals(RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 40.0));
-            Assert.Equal(40.0, RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 40.0));
+            Assert.Equal(40.0, _host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
 
             // 2 * (50 - 45)
             SetInputProperty(sensor, "x0", 45.0);
-            WaitFor(() => Equals(RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 10.0));
-            Assert.Equal(10.0, RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 10.0));
+            Assert.Equal(10.0, _host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
 
             // 2 * (50 - 80) is limited to the minimum output 0
             SetInputProperty(sensor, "x0", 80.0);
-            WaitFor(() => Equals(RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 0.0));
-            Assert.Equal(0.0, RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier), 0.0));
+            Assert.Equal(0.0, _host.RuntimeValue(pid, PidControllerBlock.OutputPort.Identifier));
         }
     }
 }

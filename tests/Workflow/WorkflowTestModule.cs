@@ -1,6 +1,3 @@
-// PENDING (not compiled yet, hence .pending): needs 037's workflow engine in the build, which waits for
-// ShowManagement's PersistentModel. Rename to .cs when the workflow files come in; these tests pass
-// against a build of 037 with the workflow in (checked).
 using Autofac;
 using SympholightCore.AppConfiguration;
 using Torverex.Contracts.Internal;

@@ -100,7 +100,7 @@ namespace SympholightCore.Http.WebUi.Modules
 				case SympholightHardwareBase.Lce2:
 					hardwareName = "e:cue LCE";
 					break;
-				case SympholightHardwareBase.TestAdapter:
+				case SympholightHardwareBase.TestAdapterUi:
 					hardwareName = "e:cue Sympholight Test Adapter UI";
 					break;
 				case SympholightHardwareBase.Server:
