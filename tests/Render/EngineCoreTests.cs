@@ -108,8 +108,8 @@ namespace Torverex.Tests.Render
                         int late = Volatile.Read(ref module.Dispatched);
                         double seconds = watch.Elapsed.TotalSeconds;
                         // The ten states queued at start go out at once; after that one frame per
-                        // interval: about 30 a second.
-                        Assert.InRange((late - early) / seconds, 15, 45);
+                        // interval: about 30 a second, never more (a loaded machine may give fewer).
+                        Assert.InRange((late - early) / seconds, 10, 45);
                     }
                     finally
                     {

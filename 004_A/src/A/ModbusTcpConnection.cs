@@ -24,6 +24,8 @@ namespace A
 		/// </summary>
 		private const Byte UnitId = 0xFF;
 
+		private const Int32 ConnectTimeoutMilliseconds = 2000;
+
 		private readonly object syncRoot = new object();
 
 		private readonly ModbusTcpDevice device;
@@ -80,7 +82,11 @@ namespace A
 					if (client == null)
 					{
 						client = new TcpClient { NoDelay = true };
-						client.Connect(new IPEndPoint(device.IpAddress, (Int32)device.PortNo));
+						// An unreachable device holds the polling thread no longer than this.
+						if (!client.ConnectAsync(device.IpAddress, (Int32)device.PortNo).Wait(ConnectTimeoutMilliseconds))
+						{
+							throw new TimeoutException();
+						}
 						stream = client.GetStream();
 						new Thread(ReceiveLoop) { Name = "ModbusTcpReceive", IsBackground = true }.Start(stream);
 					}

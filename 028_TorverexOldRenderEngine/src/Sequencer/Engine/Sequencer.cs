@@ -23,7 +23,6 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         private ShowInformationImpl _showInformation;
         private EventHandler _prioritiesChanged;
 
-        private readonly SequenceEventArgs _sequenceEventArgs = new SequenceEventArgs();
         private readonly List<SequenceImpl> _activeSequences = new List<SequenceImpl>();
         /// <summary>
         /// The sequences of the show (see <see cref="AddSequence"/>), playing or not.
@@ -367,17 +366,17 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
         }
 
         /// <summary>
-        /// One shared args instance is reused, and handlers run asynchronously. A second completion
-        /// before a handler reads Sequence will overwrite what that handler sees.
+        /// Handlers run asynchronously, each completion with args of its own.
         /// </summary>
         internal void OnSequenceCompleted(SequenceImpl instance) {
             if(_sequenceCompleted != null) {
-                _sequenceEventArgs.Sequence = instance;
+                var sequenceEventArgs = new SequenceEventArgs();
+                sequenceEventArgs.Sequence = instance;
                 foreach (var d in _sequenceCompleted.GetInvocationList())
                 {
                     // Delegate.BeginInvoke is not supported on .NET; the thread pool runs the handler.
                     var handler = (EventHandler<SequenceEventArgs>) d;
-                    System.Threading.ThreadPool.QueueUserWorkItem(_ => handler(this, _sequenceEventArgs));
+                    System.Threading.ThreadPool.QueueUserWorkItem(_ => handler(this, sequenceEventArgs));
                 }
             }
         }

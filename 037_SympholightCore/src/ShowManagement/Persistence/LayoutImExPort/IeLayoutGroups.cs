@@ -63,7 +63,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                 Attach(value);
 
                 var old = _groups[index];
-                if (old != null)
+                if (old != null && !ReferenceEquals(old, value))
                 {
                     old.Parent = null;
                 }

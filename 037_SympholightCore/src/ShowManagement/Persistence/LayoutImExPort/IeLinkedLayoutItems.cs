@@ -67,7 +67,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                 }
 
                 var old = _items[index];
-                if (old != null)
+                if (old != null && !ReferenceEquals(old, value))
                 {
                     old.Parent = null;
                 }

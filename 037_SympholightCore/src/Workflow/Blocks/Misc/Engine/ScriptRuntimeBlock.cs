@@ -116,9 +116,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 // and given a moment to end before the events are disposed.
                 this._doExitThread = true;
                 this._executeEvent.Set();
-                this._scriptExecutionThread.Join(100);
-                 this._executeEvent.Dispose();
-                this._executeFinishedEvent.Dispose();
+                // A script that still runs after that keeps the events; they go with the block.
+                if (this._scriptExecutionThread.Join(100)) {
+                    this._executeEvent.Dispose();
+                    this._executeFinishedEvent.Dispose();
+                }
             }
         }
 
@@ -155,7 +157,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                     return false;
                 }
                 else {
-                    // inform waiting thread
+                    // inform waiting thread; a run that timed out earlier may have signalled the
+                    // end since, which must not end this run's wait
+                    this._executeFinishedEvent.Reset();
                     this._executeEvent.Set();
                     if (this._scriptTimeout > 0) {
                         this._executeFinishedEvent.WaitOne(this._scriptTimeout);
