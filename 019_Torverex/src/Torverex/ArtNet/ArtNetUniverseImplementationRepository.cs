@@ -169,16 +169,7 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
         // function repository and check their own credit.
         foreach (var universe in _dmxFunctionRepository?.Objects.OfType<StreamingAcnUniverse>() ?? Enumerable.Empty<StreamingAcnUniverse>())
         {
-            var index = Array.IndexOf(sympholightUniverses, universe.SympholightUniverse);
-            if (index >= 0 && dmxData != null && index < dmxData.Length && dmxData[index] != null)
-            {
-                var values = dmxData[index];
-                Array.Resize(ref values, Math.Max(values.Length, ArtDmx.MaxDataLength));
-                fixed (byte* data = values)
-                {
-                    ((IDmxOutputDevice)universe).ScheduleNextFrame(data, UniverseDataOffsets, null!, outputTime, frameId);
-                }
-            }
+            ScheduleFrame((IDmxOutputDevice)universe, universe.SympholightUniverse, sympholightUniverses, dmxData, outputTime, frameId);
         }
 
         // Nothing is output before the credit manager of the core has told which universes have a credit.
@@ -189,22 +180,31 @@ public sealed unsafe class ArtNetUniverseImplementationRepository : ArtNetUniver
 
         foreach (var universe in Objects)
         {
-            var index = Array.IndexOf(sympholightUniverses, universe.SympholightUniverse);
-            if (index < 0 || dmxData == null || index >= dmxData.Length || dmxData[index] == null)
-            {
-                continue;
-            }
+            ScheduleFrame(universe, universe.SympholightUniverse, sympholightUniverses, dmxData, outputTime, frameId);
+        }
+    }
 
-            // The universe reads up to a full DMX frame from the data.
-            var values = dmxData[index];
-            if (values.Length < ArtDmx.MaxDataLength)
-            {
-                Array.Resize(ref values, ArtDmx.MaxDataLength);
-            }
-            fixed (byte* data = values)
-            {
-                universe.ScheduleNextFrame(data, UniverseDataOffsets, null!, outputTime, frameId);
-            }
+    /// <summary>
+    /// Schedules the data of <paramref name="sympholightUniverse"/> in the core's frame on <paramref name="device"/>; a universe that the
+    /// frame does not hold is left alone.
+    /// </summary>
+    private static void ScheduleFrame(IDmxOutputDevice device, Guid sympholightUniverse, Guid[] sympholightUniverses, byte[][]? dmxData, long outputTime, uint frameId)
+    {
+        var index = Array.IndexOf(sympholightUniverses, sympholightUniverse);
+        if (index < 0 || dmxData == null || index >= dmxData.Length || dmxData[index] == null)
+        {
+            return;
+        }
+
+        // The universe reads up to a full DMX frame from the data.
+        var values = dmxData[index];
+        if (values.Length < ArtDmx.MaxDataLength)
+        {
+            Array.Resize(ref values, ArtDmx.MaxDataLength);
+        }
+        fixed (byte* data = values)
+        {
+            device.ScheduleNextFrame(data, UniverseDataOffsets, null!, outputTime, frameId);
         }
     }
 

@@ -1423,6 +1423,8 @@ namespace SympholightCore.Workflow.Engine
         /// <returns>True if the connection was established, false otherwise.</returns>
         internal bool ConnectPorts(string portIdentifier, RuntimeBlock targetBlock, string targetPortIdentifier)
         {
+            void WarnFirstCheckFailed() => this._notifier.Warn("The first check of your connection has failed at runtime, please check the port configurations of the connected ports " + portIdentifier + " & " + targetPortIdentifier + ".");
+
             WorkflowConnection<RuntimePort> targetHookConnection = null;
             var result = false;
             lock (_blockUpdateLock)
@@ -1449,7 +1451,7 @@ namespace SympholightCore.Workflow.Engine
                         {
                             // A failing hook only produces a warning. The connection stays
                             // established and the method still returns true.
-                            this._notifier.Warn("The first check of your connection has failed at runtime, please check the port configurations of the connected ports " + portIdentifier + " & " + targetPortIdentifier + ".");
+                            WarnFirstCheckFailed();
                         }
 
                         // fetch the attribute, if not present fall back on the block flag
@@ -1485,7 +1487,7 @@ namespace SympholightCore.Workflow.Engine
                 }
                 catch (Exception)
                 {
-                    this._notifier.Warn("The first check of your connection has failed at runtime, please check the port configurations of the connected ports " + portIdentifier + " & " + targetPortIdentifier + ".");
+                    WarnFirstCheckFailed();
                 }
             }
 
