@@ -22,10 +22,7 @@ namespace Torverex.Tests.Content
         public RemoteControlTests()
         {
             var configuration = new SympholightConfiguration();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = LoopbackPort.Free();
             _server = new HttpServer(new UserAuthorization(configuration)) { NetworkInterface = "127.0.0.1", Port = port };
             _client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/"), Timeout = TimeSpan.FromSeconds(15) };
             _client.DefaultRequestHeaders.ConnectionClose = true;

@@ -31,7 +31,7 @@ namespace Torverex.Tests.Core
 
             _configuration = new SympholightConfiguration();
             _authorization = new UserAuthorization(_configuration);
-            int port = FreePort();
+            int port = LoopbackPort.Free();
             _configuration.WebserverIpAddress = "127.0.0.1";
             _configuration.WebserverPort = port;
             _server = new HttpServer(_authorization) { NetworkInterface = "127.0.0.1", Port = port };
@@ -44,15 +44,6 @@ namespace Torverex.Tests.Core
             _client.Dispose();
             _server.Dispose();
             Directory.Delete(_root, true);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private void SetPassword(string user, string password)

@@ -52,10 +52,7 @@ namespace Torverex.Tests.Core
             runtime.Register(new Factory(SolidIntensityEffect.Type1D));
             _effect = runtime.EnforceInstance(effect);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = LoopbackPort.Free();
 
             _server = new HttpServer(new UserAuthorization(new SympholightConfiguration())) { NetworkInterface = "127.0.0.1", Port = port };
             _server.AddHandler(new UpnPServiceHandler(runtime));

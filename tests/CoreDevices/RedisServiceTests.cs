@@ -21,7 +21,7 @@ namespace Torverex.Tests.CoreDevices
         return;
       }
       Directory.CreateDirectory(RedisConfiguration.DefaultPathService);
-      int port = FreePort();
+      int port = LoopbackPort.Free();
       new RedisConfiguration { Port = port, Password = "secret" }.SaveConfiguration(RedisConfiguration.DefaultPathService);
 
       using var service = new RedisService();
@@ -38,15 +38,6 @@ namespace Torverex.Tests.CoreDevices
         service.Stop();
       }
       Assert.Equal(ServiceStatus.Stopped, service.Status);
-    }
-
-    private static int FreePort()
-    {
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
     }
 
     private static string Send(int port, string command)

@@ -137,7 +137,7 @@ namespace Torverex.Tests.Host
         [Fact]
         public async Task WebServerServesOpenApiLogsDataHubAndMqttOverWebSocket()
         {
-            var httpPort = FreeTcpPort();
+            var httpPort = LoopbackPort.Free();
             using var host = new RunningHost(ServiceName,
                 "{ \"WebServer\": { \"UseHttpsRedirection\": false, \"Endpoints\": { \"Http\": { \"Url\": \"http://127.0.0.1:" + httpPort + "\" } } }, " +
                 "\"OpenApi\": { \"IsEnabled\": true }, \"DataHub\": { \"IsEnabled\": true } }", true);
@@ -185,7 +185,7 @@ namespace Torverex.Tests.Host
         [Fact]
         public async Task SecondServiceJoinsTheDataHubAndSeesTheSameRepositories()
         {
-            var httpPort = FreeTcpPort();
+            var httpPort = LoopbackPort.Free();
             using var host = new RunningHost(ServiceName,
                 "{ \"WebServer\": { \"UseHttpsRedirection\": false, \"SkipAuthenticationForLocalhost\": true, \"Endpoints\": { \"Http\": { \"Url\": \"http://127.0.0.1:" + httpPort + "\" } } }, " +
                 "\"DataHub\": { \"IsEnabled\": true } }", true);
@@ -234,15 +234,6 @@ namespace Torverex.Tests.Host
         private const string ServiceName = "Torverex.HostedService";
         private const string UserDirectory = "/mnt/data";
 
-        private static int FreeTcpPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Starts the shared host as a console service (the start of every service program), with the settings in the user data directory:
         /// it logs to logs/&lt;Service&gt;/, runs the embedded MQTT broker on the configured port, publishes the telemetry topics and stops
@@ -251,7 +242,7 @@ namespace Torverex.Tests.Host
         [Fact]
         public async Task ServiceStartsLogsPublishesTelemetryAndStopsOnCtrlC()
         {
-            var port = FreeTcpPort();
+            var port = LoopbackPort.Free();
             var logDirectory = Path.Combine(UserDirectory, "logs", ServiceName);
             if (Directory.Exists(logDirectory))
             {

@@ -22,14 +22,6 @@ namespace Torverex.Tests.Render
     [Collection("IoC")]
     public class OutputModuleTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         [Fact]
         public void OutputPageControlsTheSequenceAndReportsItsState()
@@ -37,7 +29,7 @@ namespace Torverex.Tests.Render
             RenderTestSupport.Bootstrap();
             var configuration = new SympholightConfiguration();
             var authorization = new UserAuthorization(configuration);
-            var port = FreePort();
+            var port = LoopbackPort.Free();
             using (var server = new HttpServer(authorization) { NetworkInterface = "127.0.0.1", Port = port })
             using (var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/"), Timeout = TimeSpan.FromSeconds(15) })
             {

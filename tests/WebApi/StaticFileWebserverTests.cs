@@ -44,10 +44,7 @@ namespace Torverex.Tests.WebApi
       Assert.IsType<StaticFileWebserver>(IoC.Get<string, IWebHostBuilderIntegration>("StaticFileWebserver"));
       var scope = IoC.MainLifetimeScope.BeginLifetimeScope(b => b.RegisterInstance(DispatchProxy.Create<ISympholightConfigurationInternal, StaticFileSettings>()).As<ISympholightConfigurationInternal>());
       IWebHostBuilderIntegration server = new StaticFileWebserver(scope);
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
+      int port = LoopbackPort.Free();
       try
       {
         Directory.CreateDirectory(Path.Combine(StaticFileSettings.Root, "public_html"));

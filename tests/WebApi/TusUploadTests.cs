@@ -55,10 +55,7 @@ namespace Torverex.Tests.WebApi
         b.RegisterInstance(LogManager.GetLogger(typeof(TusUploadTests))).As<ILog>();
       });
       IWebHostBuilderIntegration restApi = new WebApiLibrary(scope);
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
+      int port = LoopbackPort.Free();
       try
       {
         restApi.Start(new[] { "--urls", $"http://127.0.0.1:{port}" });

@@ -17,14 +17,6 @@ namespace Torverex.Tests.WebApi
   [Collection("IoC")]
   public class WebApiHostTests
   {
-    private static int GetFreePort()
-    {
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
-    }
 
     /// <summary>
     /// The user storage that the core registers in the running program (the tus endpoint reads
@@ -47,7 +39,7 @@ namespace Torverex.Tests.WebApi
       Assert.IsType<WebApiLibrary>(IoC.Get<string, IWebHostBuilderIntegration>("RestApi"));
       var scope = IoC.MainLifetimeScope.BeginLifetimeScope(b => b.RegisterInstance(DispatchProxy.Create<IUserStorage, TemporaryUserStorage>()).As<IUserStorage>());
       IWebHostBuilderIntegration restApi = new WebApiLibrary(scope);
-      int port = GetFreePort();
+      int port = LoopbackPort.Free();
       try
       {
         restApi.Start(new[] { "--urls", $"http://127.0.0.1:{port}" });
