@@ -10,6 +10,12 @@ namespace Torverex.Contracts.Internal
         /// </summary>
         CommonData,
         LocalData,
-        Settings
+        Settings,
+
+        /// <summary>
+        /// The name the console frontend uses for the data root (the path helper's data root
+        /// directory, as LocalData).
+        /// </summary>
+        Data = LocalData
     }
 }

@@ -107,6 +107,44 @@ namespace Torverex.Contracts.Internal
         /// Fathom Luminaire (v1)
         /// </summary>
         [Description("Fathom v1 Luminaire")]
-        FathomLuminaire = 0x83
+        FathomLuminaire = 0x83,
+
+        // The members below are named by callers only (037 BackupManager, SympholightInstancesModule,
+        // CoreLifetimeManager); their values are not known from the code. They are chosen to collide
+        // with no other member and to set neither the LightingControlEngine nor the SingleInstance bit.
+
+        /// <summary>
+        /// Core 2 controller (value not known from the code).
+        /// </summary>
+        [Description("Core 2")]
+        Core2 = 0xC1,
+
+        /// <summary>
+        /// Core 3 controller (value not known from the code).
+        /// </summary>
+        [Description("Core 3")]
+        Core3 = 0xC2,
+
+        /// <summary>
+        /// Minipad controller (value not known from the code).
+        /// </summary>
+        [Description("Minipad")]
+        Minipad = 0xC3,
+
+        /// <summary>
+        /// Scorpion controller (value not known from the code).
+        /// </summary>
+        [Description("Scorpion")]
+        Scorpion = 0xC0,
+
+        /// <summary>
+        /// Default of a hardware base a remote instance did not report (value not known from the code).
+        /// </summary>
+        Undefined = 0x03,
+
+        /// <summary>
+        /// Mask of the hardware bases that report temperatures (value not known from the code).
+        /// </summary>
+        UglyIsForTemperature = 0x30
     }
 }

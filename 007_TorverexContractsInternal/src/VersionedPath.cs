@@ -11,6 +11,11 @@ namespace Torverex.Contracts.Internal
         /// </summary>
         None,
         Agnostic,
-        Included
+        Included,
+
+        /// <summary>
+        /// The name the console frontend uses for a path with the version folder included.
+        /// </summary>
+        Versioned = Included
     }
 }

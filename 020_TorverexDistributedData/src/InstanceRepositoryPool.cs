@@ -63,6 +63,11 @@ namespace Torverex.DistributedData
         /// Raised when a log message of any instance is received.
         /// </summary>
         public event EventHandler<RemoteLogMessage> RemoteLogMessageReceived;
+
+        /// <summary>
+        /// Raised when a message arrives on one of the subscribed MQTT topics.
+        /// </summary>
+        public event EventHandler<NetFramework.MqttMessageReceivedEventArgs> MqttMessageReceived;
         #endregion
 
         #region Properties
@@ -255,6 +260,34 @@ namespace Torverex.DistributedData
         /// Sets additional information announced with the online notification of this instance.
         /// </summary>
         public abstract void SetAdditionalInformation(string key, string value);
+        #endregion
+
+        #region MQTT
+        /// <summary>
+        /// Replaces the MQTT topics this instance is subscribed to. A pool that reaches no broker
+        /// does nothing.
+        /// </summary>
+        public virtual void PublishUpdateMqttSubscription(IEnumerable<string> topics)
+        {
+        }
+
+        /// <summary>
+        /// Publishes a payload to an MQTT topic, retained at the broker when <paramref name="retain"/>
+        /// is set (an empty retained payload clears the retained message). A pool that reaches no
+        /// broker does nothing.
+        /// </summary>
+        public virtual void PublishToMqttRetain(string topic, byte[] payload, bool retain)
+        {
+        }
+
+        /// <summary>
+        /// Hands a message that arrived on a subscribed topic to the <see cref="MqttMessageReceived"/> subscribers.
+        /// </summary>
+        public virtual System.Threading.Tasks.Task NotifyMqttMessageReceived(string topic, byte[] payload, string senderId)
+        {
+            MqttMessageReceived?.Invoke(this, new NetFramework.MqttMessageReceivedEventArgs(topic, payload, senderId));
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
         #endregion
 
         #region Synchronization handling

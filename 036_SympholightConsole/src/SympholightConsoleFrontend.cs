@@ -16,6 +16,9 @@ using log4net.Layout;
 using log4net.Repository;
 using log4net.Repository.Hierarchy;
 using SympholightCore.AppConfiguration;
+using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
+using RootPathKind = Torverex.Contracts.Internal.RootPathKind;
+using VersionedPath = Torverex.Contracts.Internal.VersionedPath;
 
 namespace SympholightConsole {
     public sealed class SympholightConsoleFrontend : ISympholightFrontend {
@@ -66,7 +69,7 @@ namespace SympholightConsole {
         }
 
         public int RunFrontend() {
-            Backend.Core.Engine.Start();
+            ((Torverex.OldRenderEngine.Engine.Core.EngineCore)Backend.Core.Engine).Start();
 
             // Autosave is skipped on hardware whose base includes the Sh4 flag. The timer fires
             // every 30 s, but the actual save interval comes from configuration.

@@ -147,6 +147,12 @@ namespace SympholightCore
                    .AsSelf()
                    .SingleInstance();
 
+            // ExternalModbusManager fetches the core's Modbus device store through IoC.
+            builder.RegisterType<Torverex.Sympholight.Modbus.ModbusDeviceRepositorySympholight>()
+                   .AsSelf()
+                   .As<Torverex.DistributedData.DistributedRepository>()
+                   .SingleInstance();
+
             // Server hardware is tested with HasFlag, so any hardware base that includes the
             // server flag skips creating the runtime workflow model.
             builder.Register((c, p) => 

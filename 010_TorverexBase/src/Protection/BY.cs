@@ -61,6 +61,8 @@ namespace Torverex.Base.Protection
     internal enum LicenseLevel
     {
         NotLicensed = 0x00,
+        // Remote control names an instance without a licence a free instance.
+        Free = NotLicensed,
         DemoLicense = 0x10,
         // The shared-licence device reports this level while nothing is shared, where the readable
         // stack reports DemoLicense; both must leave the consolidated level unraised.
@@ -70,7 +72,21 @@ namespace Torverex.Base.Protection
         // The two stacks name the content management level differently.
         ContentManagementLicense = FullLicenseContentManagementSystem,
         ProfessionalLicense = FullLicenseContentManagementSystem,
-        DeveloperLicense = 0x14
+        DeveloperLicense = 0x14,
+        // The levels the ENet functional interfaces (DALI and analog I/O; DMX input, EBus events,
+        // serial, interface activity) require, by the names they use.
+        Standard_L25 = FullLicense,
+        LightLevel4 = FullLicense,
+        SymplConsole4 = FullLicense,
+        License8 = FullLicense,
+        LicenseDemo = DemoLicense,
+        LicenseALP50 = FullLicense,
+        // Level at which licence servers on the network are listed; no licence source here
+        // reports it.
+        Dms = 0x15,
+        // OEM level, which the device type registration asks for before it offers OEM-only
+        // controller types; no licence source here reports it.
+        OEM = 0x16
     }
 
     /// <summary>

@@ -73,6 +73,16 @@ namespace Torverex.Base.Protection
         UnusedBit59 = (1UL << 59),
         UnusedBit60 = (1UL << 60),
         UnusedBit61 = (1UL << 61),
-        UnusedBit62 = (1UL << 62)
+        UnusedBit62 = (1UL << 62),
+        /// <summary>
+        /// Feature bit of the dongle that allows the workflow to send to outside servers (the MQTT sender block).
+        /// This version keeps no bit number for it; it takes the next free bit after the named ones (bit 3).
+        /// </summary>
+        HttpClient = (1UL << 3),
+        /// <summary>
+        /// Feature bit of the dongle that allows the workflow to receive from public networks (the MQTT receiver block).
+        /// This version keeps no bit number for it; it takes the next free bit after the named ones (bit 4).
+        /// </summary>
+        PublicNetworkAccess = (1UL << 4)
     }
 }

@@ -20,5 +20,16 @@ namespace Torverex.Base.Utils
             byte[] bytes = Convert.FromBase64String(base64EncodedData ?? string.Empty);
             return encoding.GetString(bytes);
         }
+
+        /// <summary>
+        /// Decodes Base64 text into its bytes. A null input is treated as empty; malformed Base64
+        /// throws a <see cref="FormatException"/>.
+        /// </summary>
+        /// <param name="base64EncodedData">The Base64 text.</param>
+        /// <returns>The decoded bytes.</returns>
+        public static byte[] Decode(string base64EncodedData)
+        {
+            return Convert.FromBase64String(base64EncodedData ?? string.Empty);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Torverex.Devices.ENet.Management;
 
 namespace A
 {
@@ -7,8 +8,8 @@ namespace A
         /// <summary>
         /// Null when no one owned the connection when it was released.
         /// </summary>
-        private readonly SNA previousUser;
-        public ConnectionReleasedEventArgs(SNA previousUser) { this.previousUser = previousUser; }
-        public SNA PreviousUser { get { return this.previousUser; } }
+        private readonly IEnetDeviceUser previousUser;
+        public ConnectionReleasedEventArgs(IEnetDeviceUser previousUser) { this.previousUser = previousUser; }
+        public IEnetDeviceUser PreviousUser { get { return this.previousUser; } }
     }
 }

@@ -725,7 +725,7 @@ namespace SympholightCore.AppConfiguration
 
             // On these hardware bases the logs folder is fixed. If the folder does not exist, no
             // /logs/ handler is added and logfileHandler stays null.
-            if (_hardwareBase == HardwareBase.Minipad || _hardwareBase == HardwareBase.Scorpion)
+            if (_hardwareBase == SympholightHardwareBase.Minipad || _hardwareBase == SympholightHardwareBase.Scorpion)
             {
                 folder = "/mnt/data/logs";
             }

@@ -115,7 +115,22 @@ namespace Torverex.Devices.Contracts.Internal.Enet.Protocol
         DotXlqDataInjector = 29,
         UniversalDataInjector = 30,
 
-        RenderEngine = 31
+        RenderEngine = 31,
+
+        /// <summary>
+        /// Licence server on the network (value not known from the code: the next free number).
+        /// </summary>
+        LicenseServer = 32,
+
+        /// <summary>
+        /// Name under which a Sympholight instance reports itself in its device info.
+        /// </summary>
+        SympholightDevice = Sympholight,
+
+        /// <summary>
+        /// No particular device, e.g. the type of a master that is not connected.
+        /// </summary>
+        Abstract = None
     }
 
     /// <summary>
@@ -126,6 +141,40 @@ namespace Torverex.Devices.Contracts.Internal.Enet.Protocol
     {
         Bootloader,
         Application,
-        TestMode
+        TestMode,
+
+        // The runlevels that file uploads require, by the names the uploaders use; a device
+        // reports only the three above, so each names the one the upload happens in.
+
+        /// <summary>
+        /// Firmware and other files that restart the device: uploaded in the bootloader.
+        /// </summary>
+        Configuration = Bootloader,
+
+        /// <summary>
+        /// Service files (e.g. DMX snapshots), uploaded while the application runs.
+        /// </summary>
+        Service = Application,
+
+        /// <summary>
+        /// System configuration files, uploaded while the application runs.
+        /// </summary>
+        System = Application,
+
+        /// <summary>
+        /// Files of the device's file services, uploaded while the application runs.
+        /// </summary>
+        FileServices = Application,
+
+        /// <summary>
+        /// Normal operation: the application runs.
+        /// </summary>
+        Normal = Application,
+
+        /// <summary>
+        /// Configuration files (config.ini) of Sympl Pro and pixel controllers, uploaded while the
+        /// application runs, as the other controllers' config.ini (<see cref="FileServices"/>).
+        /// </summary>
+        Zero = Application
     }
 }

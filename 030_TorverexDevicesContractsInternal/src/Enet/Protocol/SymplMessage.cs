@@ -34,6 +34,10 @@ namespace Torverex.Devices.Contracts.Internal.Enet.Protocol
         Established		,
         New				,
         Fail			,
-        Locked
+        Locked,
+        // States of a station in the EBus status of an ECube controller: ready for use, and bound
+        // to the controller.
+        Ready,
+        Bound
     }
 }

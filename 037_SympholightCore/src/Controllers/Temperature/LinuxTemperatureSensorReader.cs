@@ -186,28 +186,28 @@ namespace SympholightCore.Controllers.Temperature
         #region Imports
         /// <summary>
         /// Resolved by name at the first call, so a system without libsensors fails there and not
-        /// when the type loads.
+        /// when the type loads. The versioned name is the one Debian's libsensors5 installs.
         /// </summary>
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern int sensors_init(IntPtr input);
 
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern void sensors_cleanup();
 
         /// <summary>
         /// The ref argument is an iteration cursor that libsensors advances on each call; it must
         /// start at 0 and be passed back unchanged until the call returns a null pointer.
         /// </summary>
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern IntPtr sensors_get_detected_chips(IntPtr match, [In, Out] ref int number);
 
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern IntPtr sensors_get_features(IntPtr name, [In, Out] ref int number);
 
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern IntPtr sensors_get_all_subfeatures(IntPtr name, IntPtr feature, [In, Out] ref int number);
 
-        [DllImport("libsensors")]
+        [DllImport("libsensors.so.5")]
         static extern int sensors_get_value(IntPtr name, int subfeatureNumber, out double value);
         #endregion
 

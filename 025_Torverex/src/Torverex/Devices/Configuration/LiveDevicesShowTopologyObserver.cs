@@ -18,7 +18,7 @@ using Torverex.VideoInput.Contracts.DeviceManagement;
 namespace Torverex.Devices.Configuration
 {
 	/// <summary>
-	/// Keeps the device synchronizer in step with the system devices of the show model, and passes
+	/// Keeps the devices manager in step with the system devices of the show model, and passes
 	/// on changes to the attributes that identify a device.
 	/// </summary>
 	class LiveDevicesShowTopologyObserver : ShowTopologyObserver, ILiveDevicesShowTopologyObserver
@@ -29,11 +29,11 @@ namespace Torverex.Devices.Configuration
 		/// </summary>
 		private HashSet<ISystemDevice> mAssignedSystemDevices = new HashSet<ISystemDevice>( new SystemDeviceNameComparer() );
 		private readonly IAttributeDescriptorBase[] mAttributeDescriptors;
-		private readonly DeviceSynchronizer mDeviceSynchronizer;
+		private readonly A.DevicesManager mDeviceSynchronizer;
 
 
 		public LiveDevicesShowTopologyObserver( ISystemModel model, 
-												DeviceSynchronizer deviceSynchronizer, 
+												A.DevicesManager deviceSynchronizer, 
 												IVideoSourceCaptureDeviceBusInterface captureDevice,
 												IVideoSourceNetworkStreamBusInterface network ) : base(model)
 		{
@@ -58,7 +58,7 @@ namespace Torverex.Devices.Configuration
 
 		protected override void Clear()
 		{
-			mDeviceSynchronizer.Remove( mAssignedSystemDevices );
+			mDeviceSynchronizer.OnSystemDevicesUnresolved( mAssignedSystemDevices );
 			mAssignedSystemDevices.Clear();
 		}
 
@@ -84,14 +84,14 @@ namespace Torverex.Devices.Configuration
 
 				// Removals go first, so a device whose name appears on both sides is dropped
 				// before it is added again.
-				mDeviceSynchronizer.Remove( remove );
-				mDeviceSynchronizer.Add( add );
+				mDeviceSynchronizer.OnSystemDevicesUnresolved( remove );
+				mDeviceSynchronizer.OnSystemDevicesResolved( add );
 			}
 		}
 
 		protected override void OnDevicesCreated( ISystemDevice[] devices )
 		{
-			mDeviceSynchronizer.Add( devices );
+			mDeviceSynchronizer.OnSystemDevicesResolved( devices );
 
 			foreach( var device in devices )
 			{
@@ -101,7 +101,7 @@ namespace Torverex.Devices.Configuration
 
 		protected override void OnDevicesDeleted( ISystemDevice[] devices )
 		{
-			mDeviceSynchronizer.Remove( devices );
+			mDeviceSynchronizer.OnSystemDevicesUnresolved( devices );
 
 			foreach( var device in devices )
 			{
@@ -116,7 +116,7 @@ namespace Torverex.Devices.Configuration
 			{
 				if( attribute.Descriptor == mAttributeDescriptors[ index ] )
 				{
-					mDeviceSynchronizer.ChangeSystemDeviceName( attribute );
+					mDeviceSynchronizer.OnAttributeValueChanged( attribute );
 				}
 			}
 		}
@@ -127,7 +127,7 @@ namespace Torverex.Devices.Configuration
 			{
 				if( attribute.Descriptor == mAttributeDescriptors[ index ] )
 				{
-					mDeviceSynchronizer.OnSystemDeviceNameChanged( attribute );
+					mDeviceSynchronizer.OnElementAdded( attribute );
 				}
 			}
 		}

@@ -475,12 +475,12 @@ namespace Torverex.Devices.DeviceManagement
                     // If it is a temperature sensor
                     if (propertyDescriptor is PropertyDescriptor<ENetTemperature> temperatureProperty)
                     {
-                        sensors.Add(new SensorInfo(propertyDescriptor.Identifier, deviceConfiguration.GetPropertyValue(temperatureProperty)));
+                        sensors.Add(SensorInfo.From(propertyDescriptor.Identifier, deviceConfiguration.GetPropertyValue(temperatureProperty)));
                     }
                     // Or a device sensor value
                     else if (propertyDescriptor is PropertyDescriptor<ENetECubeSensorValue> ecubeProperty)
                     {
-                        sensors.Add(new SensorInfo(propertyDescriptor.Identifier, deviceConfiguration.GetPropertyValue(ecubeProperty)));
+                        sensors.Add(SensorInfo.From(propertyDescriptor.Identifier, deviceConfiguration.GetPropertyValue(ecubeProperty)));
                     }
                 }
             }

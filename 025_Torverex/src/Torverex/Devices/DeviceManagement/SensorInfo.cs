@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Torverex.Contracts.Devices;
 using Torverex.Devices.ENet.Protocol;
-using Torverex.Devices.Resources;
 
 namespace Torverex.Devices.DeviceManagement
 {

@@ -8,6 +8,26 @@ namespace Torverex.Devices.Interfaces
 		#region StaticFields and Constants
 		public static readonly string Empty = "";
 		public static readonly string IpAddress = "A text box accepting either the IP address or a DNS name of the device.";
+		public static readonly string Name = "The name of the device.";
+		public static readonly string EnableDhcp = "If checked, the device gets its IP address from a DHCP server.";
+		public static readonly string Ip = "The IP address of the device.";
+		public static readonly string SubnetMask = "The subnet mask of the device.";
+		public static readonly string Mac = "The physical network address of the device.";
+		public static readonly string GatewayPort = "The UDP port to which the device's answers are sent.";
+		public static readonly string ConnectedToIp = "The IP address of the master the device is connected to.";
+		public static readonly string ConnectedToMac = "The physical network address of the master the device is connected to.";
+		public static readonly string SoftwareVersion = "The software version of the device.";
+		public static readonly string HardwareVersion = "The hardware version of the device.";
+		public static readonly string ProtocolVersion = "The ENet protocol version of the device.";
+		public static readonly string DeviceGroup = "The device group the device belongs to.";
+		public static readonly string Temperature = "The temperature the device reports.";
+		public static readonly string DmxNumberOfChannels = "The number of DMX channels of the outputs.";
+		public static readonly string DmxStartAddress = "The DMX start address of the outputs.";
+		public static readonly string DmxFallBackValue = "The value the outputs fade to on a fault.";
+		public static readonly string DmxDelayTime = "The delay before the outputs react to a fault.";
+		public static readonly string DmxFadeTime = "The fade time of the outputs on a fault.";
+		public static readonly string DmxStartupBehaviour = "The mode of the outputs at power on.";
+		public static readonly string DmxOfflineBehaviour = "The mode of the outputs while disconnected.";
 
 		public static readonly string DaliBusPowerOnStart = "If checked, the bus will be turned on after the interface is started. If unchecked, the bus needs to be turned on manually. After the bus has been turned off this parameter will be set to false.";
 		public static readonly string DaliBusPowerOffTimeout = "If the bus gets turned off because of an excessive bus consumption the traffic is prohibited until the configured seconds are passed or the bus was manually reset back to normal operation state.";

@@ -58,19 +58,19 @@ namespace Torverex.Devices.Management
 
         }
 
-protected override void DisposeOverride(bool disposing)
+protected override void Dispose(bool disposing)
 {
     // The timer is disposed before the base cleanup runs, so no further Elapsed events start once
     // the repository is being torn down.
     busTimer.Dispose();
-    base.DisposeOverride(disposing);
+    base.Dispose(disposing);
 }
 
 
         /// <summary>
         /// Subscribes to the bus changes of an added eBus interface and traverses its bus.
         /// </summary>
-        protected override void OnFunctionalBusInterfaceAdded(IEBusInterface functionalInterface)
+        protected override void OnInterfaceAdded(IEBusInterface functionalInterface)
         {
             // Subscribe before traversing so a bus change during the first traversal is not lost.
             functionalInterface.BusChanged += OnFunctionalLiveInterfaceBusChanged;
@@ -88,7 +88,7 @@ protected override void DisposeOverride(bool disposing)
             }
         }
 
-        protected override void OnFunctionalBusInterfaceRemoved(IEBusInterface functionalInterface)
+        protected override void OnInterfaceRemoved(IEBusInterface functionalInterface)
         {
             functionalInterface.BusChanged -= OnFunctionalLiveInterfaceBusChanged;
 

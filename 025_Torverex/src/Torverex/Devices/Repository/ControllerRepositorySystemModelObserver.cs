@@ -194,6 +194,7 @@ namespace Torverex.Devices.Repository
         {
             string identifier = RepositoryIdHelper.GetIdentifierStringFromGuid (iSystemDevice.ID);
             controller = controllerRepository.Create (type, identifier, out bool created);
+            if (controller is null) return false;
             Setup (iSystemDevice, controller);
             UpdateFields (iSystemDevice, controller);
             return created;

@@ -151,7 +151,7 @@ namespace SympholightCore.Http.WebUi.Modules
 							IVersionNo version = liveDevice.DeviceConfiguration.GetPropertyValueOrDefault(
 								ENet2DeviceConfigurationLegacy.SoftwareVersionProperty, VersionNo.Empty);
 
-							if (version != VersionNo.Empty)
+							if (!version.Equals(VersionNo.Empty))
 							{
 								softwareVersionString = version.ToString();
 							}
@@ -182,7 +182,7 @@ namespace SympholightCore.Http.WebUi.Modules
 							IVersionNo versionSympl = liveDevice.DeviceConfiguration.GetPropertyValueOrDefault(
 								ENet2DeviceConfigurationSympl.SoftwareVersionProperty, VersionNo.Empty);
 
-							if (versionSympl != VersionNo.Empty)
+							if (!versionSympl.Equals(VersionNo.Empty))
 							{
 								softwareVersionString = versionSympl.ToString();
 							}

@@ -41,7 +41,7 @@ namespace SympholightCore.Http.WebUi.Modules
 
 			if (context.Request.HttpMethod == HttpMethod.Post)
 			{
-				var configuration = NetworkPortConfiguration.AutomaticDhcpClientOrServer;
+				var configuration = NetworkPortConfiguration.AutoDhcp;
 
 				switch (postInput["netConfig"])
 				{
@@ -54,7 +54,7 @@ namespace SympholightCore.Http.WebUi.Modules
 						break;
 
 					case "Automatic DHCP Client or Server":
-						configuration = NetworkPortConfiguration.AutomaticDhcpClientOrServer;
+						configuration = NetworkPortConfiguration.AutoDhcp;
 						break;
 
 					default:
@@ -123,7 +123,7 @@ namespace SympholightCore.Http.WebUi.Modules
 						{
 							interfaceSettings = new NetworkPortSettings(
 								iface.Name == "eth0"
-									? NetworkPortConfiguration.AutomaticDhcpClientOrServer
+									? NetworkPortConfiguration.AutoDhcp
 									: NetworkPortConfiguration.DhcpClient,
 								null,
 								null,

@@ -122,19 +122,19 @@ namespace SympholightCore.Http.WebUi.Modules
 			// A licence level not listed leaves the status as an empty string.
 			switch (_protectionService.LicenseLevel)
 			{
-				case LicenseLevel.None:
+				case LicenseLevel.NotLicensed:
 					licenseStatus = "Not Licensed. Please reinstall.";
 					break;
-				case LicenseLevel.Restricted:
+				case LicenseLevel.DemoLicense:
 					licenseStatus = "Restricted version. Output is disabled.";
 					break;
-				case LicenseLevel.Full:
+				case LicenseLevel.FullLicense:
 					licenseStatus = "Full version without content management.";
 					break;
-				case LicenseLevel.ContentManagement:
+				case LicenseLevel.FullLicenseContentManagementSystem:
 					licenseStatus = "Full version with content management.";
 					break;
-				case LicenseLevel.UnlimitedSymphoscope:
+				case LicenseLevel.DeveloperLicense:
 					licenseStatus = "Developer version. God mode activated.";
 					break;
 			}

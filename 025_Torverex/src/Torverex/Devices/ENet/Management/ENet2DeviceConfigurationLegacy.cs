@@ -16,7 +16,7 @@ namespace Torverex.Devices.ENet.Management
     {
         public static readonly PropertyDescriptor<ENetDeviceType> DeviceType =
             new PropertyDescriptor<ENetDeviceType>(
-                "DeviceType", PropertyAccess.Ro, false, "Device type", ENetDeviceType.NT);
+                "DeviceType", PropertyAccess.Ro, false, "Device type", ENetDeviceType.None);
 
         public static readonly PropertyDescriptor<IPAddress> IpAddressProperty =
             new PropertyDescriptor<IPAddress>(
@@ -52,7 +52,7 @@ namespace Torverex.Devices.ENet.Management
 
         public static readonly PropertyDescriptor<ENetDeviceInfoButlerXtRunlevel> RunlevelProperty =
             new PropertyDescriptor<ENetDeviceInfoButlerXtRunlevel>(
-                "Runlevel", PropertyAccess.Ro, false, "Runlevel", ENetDeviceInfoButlerXtRunlevel.Prognosed);
+                "Runlevel", PropertyAccess.Ro, false, "Runlevel", ENetDeviceInfoButlerXtRunlevel.Bootloader);
 
         public static readonly PropertyDescriptor<ENetTemperature> TemperatureProperty =
             new PropertyDescriptor<ENetTemperature>(
@@ -60,7 +60,7 @@ namespace Torverex.Devices.ENet.Management
 
         public static readonly PropertyDescriptor<ENetFanType> FanTypeProperty =
             new PropertyDescriptor<ENetFanType>(
-                "FanType", PropertyAccess.Ro, false, "Fan Type", ENetFanType.Off);
+                "FanType", PropertyAccess.Ro, false, "Fan Type", ENetFanType.None);
 
         public static readonly PropertyDescriptor<UInt32> FanRpmProperty =
             new PropertyDescriptor<uint>(

@@ -27,18 +27,19 @@ namespace Torverex.Devices.ENet.Management
             new Dictionary<SymplHardwareType, Type>();
 
         public static readonly PropertyDescriptor<ENetDeviceType> DeviceType =
-            new PropertyDescriptor<ENetDeviceType>("Device type", PropertyAccess.ReadOnly, false, "", ENetDeviceType.INVALID);
+            new PropertyDescriptor<ENetDeviceType>("Device type", PropertyAccess.ReadOnly, false, "", ENetDeviceType.None);
         /// <summary>
         /// Only marked writable by CanWrite when the device reports protocol version 0.0.1 or
-        /// later.
+        /// later. The settings the device keeps are ReadWritePersistent, the access under which
+        /// DeviceConfiguration reads a writable property back.
         /// </summary>
         public static readonly PropertyDescriptor<bool> EnableDhcpProperty =
-            new PropertyDescriptor<bool>("Enable DHCP", PropertyAccess.ReadWrite, true,
+            new PropertyDescriptor<bool>("Enable DHCP", PropertyAccess.ReadWritePersistent, true,
                 AttributeDescriptions.EnableDhcp, true);
         public static readonly PropertyDescriptor<IPAddress> IpAddressProperty =
-            new PropertyDescriptor<IPAddress>("IP address", PropertyAccess.ReadWrite, true, AttributeDescriptions.Ip, IPAddress.None);
+            new PropertyDescriptor<IPAddress>("IP address", PropertyAccess.ReadWritePersistent, true, AttributeDescriptions.Ip, IPAddress.None);
         public static readonly PropertyDescriptor<IPAddress> SubnetMaskProperty =
-            new PropertyDescriptor<IPAddress>("Subnet mask", PropertyAccess.ReadWrite, true,
+            new PropertyDescriptor<IPAddress>("Subnet mask", PropertyAccess.ReadWritePersistent, true,
                 AttributeDescriptions.SubnetMask, IPAddress.None);
         /// <summary>
         /// The MAC address and the other ReadOnly descriptors below can never be written through
@@ -69,15 +70,15 @@ namespace Torverex.Devices.ENet.Management
         public static readonly PropertyDescriptor<ushort> DeviceGroupIdProperty =
             new PropertyDescriptor<ushort>("Device group ID", PropertyAccess.ReadOnly, false, AttributeDescriptions.DeviceGroup, 0);
         public static readonly PropertyDescriptor<SymplHardwareType> HardwareTypeProperty =
-            new PropertyDescriptor<SymplHardwareType>("Hardware type", PropertyAccess.ReadOnly, false, null, SymplHardwareType.INVALID);
+            new PropertyDescriptor<SymplHardwareType>("Hardware type", PropertyAccess.ReadOnly, false, null, SymplHardwareType.None);
         public static readonly PropertyDescriptor<Guid> HardwareUniqueIdProperty =
             new PropertyDescriptor<Guid>("Unique hardware ID", PropertyAccess.ReadOnly, false, null, default(Guid));
         /// <summary>
-        /// The default is the exiting runlevel, so a model not yet filled from an announcement does
-        /// not appear to be running.
+        /// The default is the boot loader runlevel, so a model not yet filled from an announcement
+        /// does not appear to be running.
         /// </summary>
         public static readonly PropertyDescriptor<ECubeRunlevel> RunlevelProperty =
-            new PropertyDescriptor<ECubeRunlevel>("ENet device runlevel", PropertyAccess.ReadOnly, false, null, ECubeRunlevel.RunlevelExiting);
+            new PropertyDescriptor<ECubeRunlevel>("ENet device runlevel", PropertyAccess.ReadOnly, false, null, ECubeRunlevel.Bootloader);
         /// <summary>
         /// Null default: a temperature exists only after Initialize copies it from the
         /// announcement.
@@ -92,6 +93,17 @@ namespace Torverex.Devices.ENet.Management
         static ENet2DeviceConfigurationSympl()
         {
             // Table to create device configuration objects from hardware types.
+            _deviceConfigurationTypeTable.Add(SymplHardwareType.DmxPro, typeof(ENet2DeviceConfigurationSymplPro));
+            _deviceConfigurationTypeTable.Add(SymplHardwareType.Relay, typeof(ENet2DeviceConfigurationSymplRelay));
+            _deviceConfigurationTypeTable.Add(SymplHardwareType.Dali, typeof(ENet2DeviceConfigurationSymplDali));
+            // The generic type maps to the base class itself, the same fallback that unknown types
+            // get.
+            _deviceConfigurationTypeTable.Add(SymplHardwareType.None, typeof(ENet2DeviceConfigurationSympl));
+#if HARDWARE_TYPES_OF_ANOTHER_VERSION
+            // The entries below name hardware types of another version (HWTYPE_*), which the
+            // SymplHardwareType of this version does not have, and models of which Revo, DmxDsb,
+            // DaliOct and ProExtended exist nowhere; its PRO, RELAY, DALI and GENERIC entries
+            // are the four above, under the names of this version.
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DMX_OCT_SYMPL, typeof(ENet2DeviceConfigurationSymplDmxOct));
             // Several hardware revisions and variants share one model; only the revision 4 Pro
             // maps to the extended model.
@@ -99,7 +111,6 @@ namespace Torverex.Devices.ENet.Management
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DMX_IN_ADV_SYMPL, typeof(ENet2DeviceConfigurationSymplDmxDsb));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DALI_OCT_SYMPL, typeof(ENet2DeviceConfigurationSymplDaliOct));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_REV2_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
-            _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_PRO_SYMPL, typeof(ENet2DeviceConfigurationSymplPro));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_PRO_REV2_SYMPL, typeof(ENet2DeviceConfigurationSymplPro));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DMX_OCT_REV2_SYMPL, typeof(ENet2DeviceConfigurationSymplDmxOct));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DMX_QUAD_SYMPL, typeof(ENet2DeviceConfigurationSymplDmxOct));
@@ -107,15 +118,11 @@ namespace Torverex.Devices.ENet.Management
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_REV3_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_PRO_REV3_SYMPL, typeof(ENet2DeviceConfigurationSymplPro));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_PRO_REV4_SYMPL, typeof(ENet2DeviceConfigurationSymplProExtended));
-            _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_RELAY_SYMPL, typeof(ENet2DeviceConfigurationSymplRelay));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_VARIANT1_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_VARIANT3_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_VARIANT4_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
             _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_3PORT_VARIANT2_SYMPL, typeof(ENet2DeviceConfigurationSymplRevo));
-            _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_DALI_SYMPL, typeof(ENet2DeviceConfigurationSymplDali));
-            // The generic type maps to the base class itself, the same fallback that unknown types
-            // get.
-            _deviceConfigurationTypeTable.Add(SymplHardwareType.HWTYPE_GENERIC_SYMPL, typeof(ENet2DeviceConfigurationSympl));
+#endif
         }
 
         #endregion
@@ -129,7 +136,7 @@ namespace Torverex.Devices.ENet.Management
             if (deviceInfo == null) throw new ArgumentNullException("deviceInfo");
 
             // The name
-            var nameProperty = new StringPropertyDescriptor("Device name", PropertyAccess.ReadWrite, true, AttributeDescriptions.Name,
+            var nameProperty = new StringPropertyDescriptor("Device name", PropertyAccess.ReadWritePersistent, true, AttributeDescriptions.Name,
                 String.Empty, 32);
 
             ENet2DeviceConfigurationSympl device;
@@ -220,12 +227,14 @@ namespace Torverex.Devices.ENet.Management
                 // so the flag stays locked for them.
                 return (CurrentDeviceInfoMessage.ENetVersionNo.CompareTo(new VersionNo(0, 0, 1)) >= 0 &&
                         ConfigurationAdapter != null && (descriptor.PropertyAccess == PropertyAccess.WriteOnly ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite));
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite ||
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWritePersistent));
             }
 
             return (descriptor != null && 
                     ConfigurationAdapter != null && (descriptor.PropertyAccess == PropertyAccess.WriteOnly ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite));
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite ||
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWritePersistent));
         }
 
         /// <summary>

@@ -16,104 +16,104 @@ namespace Torverex.Devices.ENet.Management
         /// 100 and MAB 17.
         /// </summary>
         public static readonly PropertyDescriptor<int> BreakLength1Property = new PropertyDescriptor<int>(
-            name: "BreakLength1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX Break Length (us)",
-            defaultValue: 100);
+            displayName: "BreakLength1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX Break Length (us)",
+            initialValue: 100);
 
         public static readonly PropertyDescriptor<int> MabLength1Property = new PropertyDescriptor<int>(
-            name: "MabLength1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX MAB Length (us)",
-            defaultValue: 17);
+            displayName: "MabLength1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX MAB Length (us)",
+            initialValue: 17);
 
         /// <summary>
         /// RDM keeps its own break and MAB values apart from the DMX ones, with a longer default
         /// break (180 against 100) and a switch delay defaulting to 176.
         /// </summary>
         public static readonly PropertyDescriptor<int> RdmBreakLength1Property = new PropertyDescriptor<int>(
-            name: "RdmBreakLength1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM Break Length (us)",
-            defaultValue: 180);
+            displayName: "RdmBreakLength1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM Break Length (us)",
+            initialValue: 180);
 
         public static readonly PropertyDescriptor<int> RdmMabLength1Property = new PropertyDescriptor<int>(
-            name: "RdmMabLength1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM MAB Length (us)",
-            defaultValue: 17);
+            displayName: "RdmMabLength1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM MAB Length (us)",
+            initialValue: 17);
 
         public static readonly PropertyDescriptor<int> RdmSwitchDelay1Property = new PropertyDescriptor<int>(
-            name: "RdmSwitchDelay1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM switch delay (us)",
-            defaultValue: 176);
+            displayName: "RdmSwitchDelay1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM switch delay (us)",
+            initialValue: 176);
 
         /// <summary>
         /// Each port defaults to HighImpedance at start-up and HoldLastFrame when offline.
         /// </summary>
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior1Property = new PropertyDescriptor<SymplDmxStartupBehaviour>(
-            name: "StartupBehavior1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Startup Behavior",
-            defaultValue: SymplDmxStartupBehaviour.HighImpedance);
+            displayName: "StartupBehavior1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Startup Behavior",
+            initialValue: SymplDmxStartupBehaviour.HighImpedance);
 
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior1Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
-            name: "OfflineBehavior1",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Offline Behavior",
-            defaultValue: SymplDmxOfflineBehaviour.HoldLastFrame);
+            displayName: "OfflineBehavior1",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Offline Behavior",
+            initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
 
         // Second port's versions of the above.
         public static readonly PropertyDescriptor<int> BreakLength2Property = new PropertyDescriptor<int>(
-            name: "BreakLength2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX Break Length (us)",
-            defaultValue: 100);
+            displayName: "BreakLength2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX Break Length (us)",
+            initialValue: 100);
         public static readonly PropertyDescriptor<int> MabLength2Property = new PropertyDescriptor<int>(
-            name: "MabLength2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX MAB Length (us)",
-            defaultValue: 17);
+            displayName: "MabLength2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX MAB Length (us)",
+            initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmBreakLength2Property = new PropertyDescriptor<int>(
-            name: "RdmBreakLength2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM Break Length (us)",
-            defaultValue: 180);
+            displayName: "RdmBreakLength2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM Break Length (us)",
+            initialValue: 180);
         public static readonly PropertyDescriptor<int> RdmMabLength2Property = new PropertyDescriptor<int>(
-            name: "RdmMabLength2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM MAB Length (us)",
-            defaultValue: 17);
+            displayName: "RdmMabLength2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM MAB Length (us)",
+            initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmSwitchDelay2Property = new PropertyDescriptor<int>(
-            name: "RdmSwitchDelay2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "RDM switch delay (us)",
-            defaultValue: 176);
+            displayName: "RdmSwitchDelay2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "RDM switch delay (us)",
+            initialValue: 176);
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior2Property = new PropertyDescriptor<SymplDmxStartupBehaviour>(
-            name: "StartupBehavior2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Startup Behavior",
-            defaultValue: SymplDmxStartupBehaviour.HighImpedance);
+            displayName: "StartupBehavior2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Startup Behavior",
+            initialValue: SymplDmxStartupBehaviour.HighImpedance);
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior2Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
-            name: "OfflineBehavior2",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Offline Behavior",
-            defaultValue: SymplDmxOfflineBehaviour.HoldLastFrame);
+            displayName: "OfflineBehavior2",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Offline Behavior",
+            initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         /// Every descriptor declared above must be registered here and also cleared in

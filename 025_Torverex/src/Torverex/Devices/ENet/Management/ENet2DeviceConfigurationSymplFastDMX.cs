@@ -14,36 +14,36 @@ namespace Torverex.Devices.ENet.Management
         /// Milliseconds, unlike the microsecond break and MAB timings below. The default is 0.
         /// </summary>
         public static readonly PropertyDescriptor<int> MinFrameDistanceProperty = new PropertyDescriptor<int>(
-            name: "MinFrameDistance",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Minimum frame distance (ms)",
-            defaultValue: 0);
+            displayName: "MinFrameDistance",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Minimum frame distance (ms)",
+            initialValue: 0);
         public static readonly PropertyDescriptor<int> BreakLengthProperty = new PropertyDescriptor<int>(
-            name: "BreakLength",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX Break Length (us)",
-            defaultValue: 100);
+            displayName: "BreakLength",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX Break Length (us)",
+            initialValue: 100);
         public static readonly PropertyDescriptor<int> MabLengthProperty = new PropertyDescriptor<int>(
-            name: "MabLength",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "DMX MAB Length (us)",
-            defaultValue: 17);
+            displayName: "MabLength",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "DMX MAB Length (us)",
+            initialValue: 17);
 
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehaviorProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>(
-            name: "StartupBehavior",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Startup Behavior",
-            defaultValue: SymplDmxStartupBehaviour.HighImpedance);
+            displayName: "StartupBehavior",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Startup Behavior",
+            initialValue: SymplDmxStartupBehaviour.HighImpedance);
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehaviorProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
-            name: "OfflineBehavior",
-            access: PropertyAccess.ReadWrite,
-            isSaved: true,
-            displayName: "Offline Behavior",
-            defaultValue: SymplDmxOfflineBehaviour.HoldLastFrame);
+            displayName: "OfflineBehavior",
+            propertyAccess: PropertyAccess.ReadWrite,
+            isPersistent: true,
+            description: "Offline Behavior",
+            initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         /// Read-only and not saved, so OnAfterSaveConfiguration leaves it alone. The property name
@@ -51,18 +51,18 @@ namespace Torverex.Devices.ENet.Management
         /// must use those exact strings.
         /// </summary>
         public static readonly PropertyDescriptor<ENetECubeSensorValue> HumidityChassisProperty = new PropertyDescriptor<ENetECubeSensorValue>(
-            name: "Humidity",
-            access: PropertyAccess.Read,
-            isSaved: false,
-            displayName: "The current measured humidity.",
-            defaultValue: null);
+            displayName: "Humidity",
+            propertyAccess: PropertyAccess.Read,
+            isPersistent: false,
+            description: "The current measured humidity.",
+            initialValue: null);
 
         public static readonly PropertyDescriptor<ENetECubeSensorValue> TemperatureChassisProperty = new PropertyDescriptor<ENetECubeSensorValue>(
-            name: "Temperature (Chassis)",
-            access: PropertyAccess.Read,
-            isSaved: false,
-            displayName: "The current measured temperature.",
-            defaultValue: null);
+            displayName: "Temperature (Chassis)",
+            propertyAccess: PropertyAccess.Read,
+            isPersistent: false,
+            description: "The current measured temperature.",
+            initialValue: null);
 
         public ENet2DeviceConfigurationSymplFastDmx(ENetDeviceInfoECube deviceInfo, StringPropertyDescriptor nameProperty) : base(deviceInfo, nameProperty)
         {

@@ -104,15 +104,15 @@ namespace Torverex.Devices.ENet.Management
             base.OnAfterSaveConfiguration();
             // The sensor readings are left out, since they are read-only and come from the device
             // rather than from a save.
-            this.SetPropertyDirtyFlag(MinFrameDistanceProperty, dirty: false);
-            this.SetPropertyDirtyFlag(BreakLengthProperty, dirty: false);
-            this.SetPropertyDirtyFlag(MabLengthProperty, dirty: false);
-            this.SetPropertyDirtyFlag(RdmBreakLengthProperty, dirty: false);
-            this.SetPropertyDirtyFlag(RdmMabLengthProperty, dirty: false);
-            this.SetPropertyDirtyFlag(RdmPacketSpaceProperty, dirty: false);
-            this.SetPropertyDirtyFlag(RdmDiscTimeoutProperty, dirty: false);
-            this.SetPropertyDirtyFlag(StartupBehaviorProperty, dirty: false);
-            this.SetPropertyDirtyFlag(OfflineBehaviorProperty, dirty: false);
+            this.SetPropertyDirtyFlag(MinFrameDistanceProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(BreakLengthProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(MabLengthProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(RdmBreakLengthProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(RdmMabLengthProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(RdmPacketSpaceProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(RdmDiscTimeoutProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(StartupBehaviorProperty, isDirty: false);
+            this.SetPropertyDirtyFlag(OfflineBehaviorProperty, isDirty: false);
         }
 
         /// <summary>

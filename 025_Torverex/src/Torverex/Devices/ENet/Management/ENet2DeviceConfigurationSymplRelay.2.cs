@@ -17,7 +17,7 @@ namespace Torverex.Devices.ENet.Management
             : base(deviceInfo, nameProperty)
         {
             // The three relays are read-only and mirror the device; their values are set only
-            // through OnRelayStateChanged, never by the user.
+            // through Update, never by the user.
             this.RegisterProperty<bool>(ENet2DeviceConfigurationSymplRelayProperties.Relay1Property);
             this.RegisterProperty<bool>(ENet2DeviceConfigurationSymplRelayProperties.Relay2Property);
             this.RegisterProperty<bool>(ENet2DeviceConfigurationSymplRelayProperties.Relay3Property);
@@ -27,7 +27,7 @@ namespace Torverex.Devices.ENet.Management
         ///     Sets the relay state of the ENet device configuration
         /// </summary>
         /// <param name="state">The new Relay state</param>
-        internal void OnRelayStateChanged(uint state)
+        internal void Update(uint state)
         {
             // Each relay takes one bit of the state: bit 0 for relay 1, bit 1 for relay 2, bit 2
             // for relay 3. For example, a state of 5 (binary 101) turns relays 1 and 3 on and
@@ -47,18 +47,18 @@ namespace Torverex.Devices.ENet.Management
         ///     Relay1 state
         /// </summary>
         public static readonly PropertyDescriptor<bool> Relay1Property = new PropertyDescriptor<bool>(StringTable.Get(81591), PropertyAccess.Read,
-           isStatic: false, name: StringTable.Get(81622), defaultValue: false);
+           isPersistent: false, description: StringTable.Get(81622), initialValue: false);
 
         /// <summary>
         ///     Relay2 state
         /// </summary>
         public static readonly PropertyDescriptor<bool> Relay2Property = new PropertyDescriptor<bool>(StringTable.Get(81683), PropertyAccess.Read,
-           isStatic: false, name: StringTable.Get(81622), defaultValue: false);
+           isPersistent: false, description: StringTable.Get(81622), initialValue: false);
 
         /// <summary>
         ///     Relay3 state
         /// </summary>
         public static readonly PropertyDescriptor<bool> Relay3Property = new PropertyDescriptor<bool>(StringTable.Get(81714), PropertyAccess.Read,
-           isStatic: false, name: StringTable.Get(81622), defaultValue: false);
+           isPersistent: false, description: StringTable.Get(81622), initialValue: false);
     }
 }

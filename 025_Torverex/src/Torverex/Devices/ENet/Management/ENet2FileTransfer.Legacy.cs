@@ -89,7 +89,7 @@ namespace Torverex.Devices.ENet.Management
         {
             // A transfer object runs once. Any state other than NotStarted, including Completed or
             // Error, rejects a second start.
-            if (GetState() != ENetFileTransferState.NotStarted)
+            if (GetState() != ENetFileTransferState.Closed)
             {
                 throw new InvalidOperationException("File transfer already in progress.");
             }
@@ -100,7 +100,7 @@ namespace Torverex.Devices.ENet.Management
                 // the one-second ticks leave 2, then 1, and the third tick starts the transfer.
                 _retriesLeft = InitialWaitTime;
                 // wait InitialWaitTime seconds, check state every second
-                ChangeState(ENetFileTransferState.Waiting);
+                ChangeState(ENetFileTransferState.InitialWait);
                 // Disabling before setting the interval makes the new period count from now rather
                 // than from the earlier start.
                 _timeoutTimer.Enabled = false;
@@ -111,12 +111,12 @@ namespace Torverex.Devices.ENet.Management
 
             if (((ENet2DeviceConfigurationLegacy) _device.DeviceConfiguration).CurrentDeviceInfoMessage.GetRunlevel() != RequiredRunlevel)
             {
-                ChangeState(ENetFileTransferState.Setup);
+                ChangeState(ENetFileTransferState.SetRunlevelPending);
                 _device.SetRunlevel(RequiredRunlevel);
             }
             else
             {
-                ChangeState(ENetFileTransferState.Preparation);
+                ChangeState(ENetFileTransferState.UploadStartPending);
                 _currentSequenceNumber = 1;
                 BytesTransferred = 0;
                 TotalTransferTime = new TimeSpan(0);
@@ -137,13 +137,13 @@ namespace Torverex.Devices.ENet.Management
         {
             switch (GetState())
             {
-                case ENetFileTransferState.Authorization:
+                case ENetFileTransferState.ReadyToSend:
                     // Blocks are at most 1024 bytes. For example, 2,500 bytes go as 1024, 1024 and
                     // 452, so the ushort cast below cannot overflow.
                     _currentBlockSize = Math.Min(_dataBuffer.Length, BytesTotal - BytesTransferred);
                     Buffer.BlockCopy(_data, BytesTransferred, _dataBuffer, 0, _currentBlockSize);
 
-                    ChangeState(ENetFileTransferState.Transferring);
+                    ChangeState(ENetFileTransferState.AwaitReceiveAcknowledge);
 
                     _transferStartTimestamp = Stopwatch.GetTimestamp();
                     IENet2Message writeRequest = ENet2MessageCreator.CreateENetStreamData(_currentSequenceNumber, (ushort)_currentBlockSize, _dataBuffer);
@@ -156,8 +156,8 @@ namespace Torverex.Devices.ENet.Management
 				    _timeoutTimer.Enabled = true;
                     break;
 
-                case ENetFileTransferState.Completion:
-                    ChangeState(ENetFileTransferState.Verification);
+                case ENetFileTransferState.SendEndOfData:
+                    ChangeState(ENetFileTransferState.AwaitEndOfDataAcknowledge);
 				    _transferStartTimestamp = Stopwatch.GetTimestamp();
                     // Carries the next sequence number after the last block and the full file
                     // size.
@@ -184,12 +184,12 @@ namespace Torverex.Devices.ENet.Management
             // Captured before the switch to Error, so the end-of-data notice below goes out only
             // if the device had already acknowledged the open stream.
             var oldState = GetState();
-            if (_state != ENetFileTransferState.NotStarted && _state != ENetFileTransferState.Completed && _state != ENetFileTransferState.Error)
+            if (_state != ENetFileTransferState.Closed && _state != ENetFileTransferState.Completed && _state != ENetFileTransferState.Failed)
             {
-                ChangeState(ENetFileTransferState.Error);
+                ChangeState(ENetFileTransferState.Failed);
             }
 
-            if (oldState == ENetFileTransferState.Authorization || oldState == ENetFileTransferState.Transferring || oldState == ENetFileTransferState.Completion || oldState == ENetFileTransferState.Verification)
+            if (oldState == ENetFileTransferState.ReadyToSend || oldState == ENetFileTransferState.AwaitReceiveAcknowledge || oldState == ENetFileTransferState.SendEndOfData || oldState == ENetFileTransferState.AwaitEndOfDataAcknowledge)
             {
                 // Reports only the bytes the device has confirmed, not the total size.
                 IENet2Message cancelCommand = ENet2MessageCreator.CreateENetStreamEndOfData(_currentSequenceNumber, (uint)BytesTransferred, 0);
@@ -226,7 +226,7 @@ namespace Torverex.Devices.ENet.Management
         {
             switch (GetState())
             {
-                case ENetFileTransferState.Waiting:
+                case ENetFileTransferState.InitialWait:
                     if (--_retriesLeft > 0)
                     {
                         // continue waiting until timeout
@@ -238,12 +238,12 @@ namespace Torverex.Devices.ENet.Management
 
                     if (((ENet2DeviceConfigurationLegacy) _device.DeviceConfiguration).CurrentDeviceInfoMessage.GetRunlevel() != RequiredRunlevel)
                     {
-                        ChangeState(ENetFileTransferState.Setup);
+                        ChangeState(ENetFileTransferState.SetRunlevelPending);
                         _device.SetRunlevel(RequiredRunlevel);
                     }
                     else
                     {
-                        ChangeState(ENetFileTransferState.Preparation);
+                        ChangeState(ENetFileTransferState.UploadStartPending);
                         _currentSequenceNumber = 1;
                         BytesTransferred = 0;
                         TotalTransferTime = new TimeSpan(0);
@@ -259,12 +259,12 @@ namespace Torverex.Devices.ENet.Management
 
                     break;
 
-                case ENetFileTransferState.Setup:
+                case ENetFileTransferState.SetRunlevelPending:
                     // Each 3 s tick resends the runlevel request. Starting from 5, that gives four
                     // resends, and the fifth silent tick ends in Error after about 15 s.
                     if (--_retriesLeft == 0)
                     {
-                        ChangeState(ENetFileTransferState.Error);
+                        ChangeState(ENetFileTransferState.Failed);
                         _currentSequenceNumber = 0;
                         _retriesLeft = 5;
                         _timeoutTimer.Enabled = false;
@@ -275,10 +275,10 @@ namespace Torverex.Devices.ENet.Management
                     }
                     break;
 
-                case ENetFileTransferState.Preparation:
+                case ENetFileTransferState.UploadStartPending:
                     if (--_retriesLeft == 0)
                     {
-                        ChangeState(ENetFileTransferState.Error);
+                        ChangeState(ENetFileTransferState.Failed);
                         _currentSequenceNumber = 0;
                         _retriesLeft = 5;
                         _timeoutTimer.Enabled = false;
@@ -290,32 +290,32 @@ namespace Torverex.Devices.ENet.Management
                     }
                     break;
 
-                case ENetFileTransferState.Transferring:
+                case ENetFileTransferState.AwaitReceiveAcknowledge:
                     if (--_retriesLeft == 0)
                     { 
                         _timeoutTimer.Enabled = false;
-                        ChangeState(ENetFileTransferState.Error);
+                        ChangeState(ENetFileTransferState.Failed);
                     }
                     else
                     {
                         // BytesTransferred only grows on an acknowledgement, so going back to
                         // Authorization makes the caller's next TransferNextBlock resend the same
                         // block with the same sequence number.
-                        ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.Authorization : ENetFileTransferState.Completion);
+                        ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
                         OnReadyToTransfer();
                     }
                     break;
 
-                case ENetFileTransferState.Verification:
+                case ENetFileTransferState.AwaitEndOfDataAcknowledge:
                     if (--_retriesLeft == 0)
                     {
                         _timeoutTimer.Enabled = false;
-                        ChangeState(ENetFileTransferState.Error);
+                        ChangeState(ENetFileTransferState.Failed);
                     }
                     else
                     {
                         // Sends end-of-data again through the caller's next TransferNextBlock.
-                        ChangeState(ENetFileTransferState.Completion);
+                        ChangeState(ENetFileTransferState.SendEndOfData);
                         OnReadyToTransfer();
                     }
                     break;
@@ -326,7 +326,7 @@ namespace Torverex.Devices.ENet.Management
         {
             switch (GetState())
             {
-                case ENetFileTransferState.Setup:
+                case ENetFileTransferState.SetRunlevelPending:
                     ENetDeviceInfo deviceInfo = e.Message as ENetDeviceInfo;
 
                     // Any message other than a device info that reports the required runlevel is
@@ -336,7 +336,7 @@ namespace Torverex.Devices.ENet.Management
                         break;
                     }
 
-                    ChangeState(ENetFileTransferState.Preparation);
+                    ChangeState(ENetFileTransferState.UploadStartPending);
                     _currentSequenceNumber = 1;
                     BytesTransferred = 0;
                     TotalTransferTime = new TimeSpan(0);
@@ -350,7 +350,7 @@ namespace Torverex.Devices.ENet.Management
 				    _timeoutTimer.Enabled = true;
                     break;
 
-                case ENetFileTransferState.Preparation:
+                case ENetFileTransferState.UploadStartPending:
                     ENetStreamAck openResponse = e.Message as ENetStreamAck;
                     // Acknowledgements for other sequence numbers are ignored, so the timer goes
                     // on retrying the open.
@@ -360,14 +360,14 @@ namespace Torverex.Devices.ENet.Management
                     }
 
                     _timeoutTimer.Enabled = false;
-                    ChangeState(ENetFileTransferState.Authorization);
+                    ChangeState(ENetFileTransferState.ReadyToSend);
                     // The open request used sequence 1, so the first data block goes out as 2.
                     // Every confirmed block then moves the number on by one.
                     _currentSequenceNumber++;
                     OnReadyToTransfer();
                     break;
 
-                case ENetFileTransferState.Transferring:
+                case ENetFileTransferState.AwaitReceiveAcknowledge:
                     ENetStream eNetStream = e.Message as ENetStream;
                     ENetStreamAck writeResponse = e.Message as ENetStreamAck;
 
@@ -393,7 +393,7 @@ namespace Torverex.Devices.ENet.Management
                             _currentSequenceNumber++;
                             OnStatisticsChanged();
 
-                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.Authorization : ENetFileTransferState.Completion);
+                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
                             OnReadyToTransfer();
 
                             break;
@@ -410,12 +410,12 @@ namespace Torverex.Devices.ENet.Management
                         case ENetFileMessage.Error:
                             _lastErrorMessage = "The device did not accept the file. Please verify the target file name and target runlevel.";
                             _timeoutTimer.Enabled = false;
-                            ChangeState(ENetFileTransferState.Error);
+                            ChangeState(ENetFileTransferState.Failed);
                             break;
                         case ENetFileMessage.WrongSeq:
                             _lastErrorMessage = "Sequence number mismatch";
                             _timeoutTimer.Enabled = false;
-                            ChangeState(ENetFileTransferState.Error);
+                            ChangeState(ENetFileTransferState.Failed);
                             break;
                         // Busy leaves BytesTransferred unchanged and refills the retries. The time
                         // spent so far is still counted, and the same block is offered again.
@@ -426,20 +426,20 @@ namespace Torverex.Devices.ENet.Management
                             long abort = Stopwatch.GetTimestamp();
                             TotalTransferTime = TotalTransferTime.Add(new TimeSpan((abort - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
                             OnStatisticsChanged();
-                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.Authorization : ENetFileTransferState.Completion);
+                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
                             OnReadyToTransfer();
                             break;
                     }
 
                     break;
 
-                case ENetFileTransferState.Verification:
+                case ENetFileTransferState.AwaitEndOfDataAcknowledge:
                     // A stream request at this point means the device still expects data after
                     // end-of-data was sent.
                     if (e.Message is ENetStreamRequest)
                     {
                         _timeoutTimer.Enabled = false;
-                        ChangeState(ENetFileTransferState.Error);
+                        ChangeState(ENetFileTransferState.Failed);
                         break;
                     }
 
@@ -470,18 +470,18 @@ namespace Torverex.Devices.ENet.Management
                             else
                             {
                                 _timeoutTimer.Enabled = false;
-                                ChangeState(ENetFileTransferState.Error);
+                                ChangeState(ENetFileTransferState.Failed);
                             }
                             break;
                         case ENetFileMessage.Error:
                             _timeoutTimer.Enabled = false;
                             _lastErrorMessage = "The device did not accept the file. Please verify the target file name and target runlevel.";
-                            ChangeState(ENetFileTransferState.Error);
+                            ChangeState(ENetFileTransferState.Failed);
                             break;
                         case ENetFileMessage.WrongSeq:
                             _timeoutTimer.Enabled = false;
                             _lastErrorMessage = "Sequence number mismatch";
-                            ChangeState(ENetFileTransferState.Error);
+                            ChangeState(ENetFileTransferState.Failed);
                             break;
                         case ENetFileMessage.Busy:
                             //Retry
@@ -490,7 +490,7 @@ namespace Torverex.Devices.ENet.Management
                             long abort = Stopwatch.GetTimestamp();
                             TotalTransferTime = TotalTransferTime.Add(new TimeSpan((abort - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
                             OnStatisticsChanged();
-                            ChangeState(ENetFileTransferState.Completion);
+                            ChangeState(ENetFileTransferState.SendEndOfData);
                             OnReadyToTransfer();
                             break;
                     }
@@ -499,7 +499,7 @@ namespace Torverex.Devices.ENet.Management
         }
 
         // required to decouple the file transfer and the devices
-        internal override void SetNewDevice(IRemoteENetDevice device)
+        internal override void Initialize(IRemoteENetDevice device)
         {
             // Any device that is not a RemoteENet2DeviceLegacy is ignored, and the current device
             // is kept.

@@ -78,14 +78,14 @@ namespace Torverex.Devices.ENet.Management
 		}
 		public override void StartTransfer()
 		{
-			if (GetState() != ENetFileTransferState.Idle)
+			if (GetState() != ENetFileTransferState.Closed)
 				throw new InvalidOperationException("File transfer already in progress.");
 			// InitialWaitTime is in seconds, counted down by a 1000 ms timer before the runlevel
 			// is checked.
 			if (InitialWaitTime > 0)
 			{
 				_retriesLeft = InitialWaitTime;
-				ChangeState(ENetFileTransferState.RebootScheduled);
+				ChangeState(ENetFileTransferState.InitialWait);
 				_timeoutTimer.Enabled = false;
 				_timeoutTimer.Interval = 1000;
 				_timeoutTimer.Enabled = true;
@@ -94,12 +94,12 @@ namespace Torverex.Devices.ENet.Management
 			{
 				if (((ENet2DeviceConfigurationSympl) _device.DeviceConfiguration).CurrentDeviceInfoMessage.GetRunlevel() != RequiredRunlevel)
 				{
-					ChangeState(ENetFileTransferState.WaitingForRunlevel);
+					ChangeState(ENetFileTransferState.SetRunlevelPending);
 					_device.SetRunlevel(RequiredRunlevel);
 				}
 				else
 				{
-					ChangeState(ENetFileTransferState.WaitingForOpenResponse);
+					ChangeState(ENetFileTransferState.UploadStartPending);
 					// Sequence 1 belongs to the open request; the open response increments it, so
 					// the first data block goes out as 2.
 					_currentSequenceNumber = 1;
@@ -107,7 +107,7 @@ namespace Torverex.Devices.ENet.Management
 					_currentChecksum = 0;
 					TotalTransferTime = new TimeSpan(0);
 					OnStatisticsChanged();
-					_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
+					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
 						ENetECubeFileCommand.FileWrite, (uint)BytesTotal, FileName));
 				}
 				// Both the runlevel change and the open response get 5 s per attempt.
@@ -120,7 +120,7 @@ namespace Torverex.Devices.ENet.Management
 		{
 			switch (GetState())
 			{
-				case ENetFileTransferState.ReadyToTransfer:
+				case ENetFileTransferState.ReadyToSend:
 				{
 					_currentBlockSize = Math.Min(_dataBuffer.Length, BytesTotal - BytesTransferred);
 					Buffer.BlockCopy(_data, BytesTransferred, _dataBuffer, 0, _currentBlockSize);
@@ -132,9 +132,9 @@ namespace Torverex.Devices.ENet.Management
 							_currentChecksum += _dataBuffer[i];
 						_sequenceNumberCoveredInChecksum = _currentSequenceNumber;
 					}
-					ChangeState(ENetFileTransferState.WaitingForWriteResponse);
+					ChangeState(ENetFileTransferState.AwaitReceiveAcknowledge);
 					_transferStartTimestamp = Stopwatch.GetTimestamp();
-					_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileWrite(_currentSequenceNumber,
+					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileWrite(_currentSequenceNumber,
 						(ushort)_currentBlockSize, _dataBuffer));
 					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
@@ -144,11 +144,11 @@ namespace Torverex.Devices.ENet.Management
 					_timeoutTimer.Enabled = true;
 					break;
 				}
-				case ENetFileTransferState.AllDataTransferred:
+				case ENetFileTransferState.SendEndOfData:
 				{
-					ChangeState(ENetFileTransferState.WaitingForEOFResponse);
+					ChangeState(ENetFileTransferState.AwaitEndOfDataAcknowledge);
 					_transferStartTimestamp = Stopwatch.GetTimestamp();
-					_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileEndOfData(_currentSequenceNumber,
+					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileEndOfData(_currentSequenceNumber,
 						(uint)BytesTotal, _currentChecksum));
 					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
@@ -169,20 +169,20 @@ namespace Torverex.Devices.ENet.Management
 			// The state is captured before it is forced to TransferFailed, so the switch below
 			// still sees whether data was in flight.
 			var previousState = GetState();
-			if (_state != ENetFileTransferState.Idle &&
-			    _state != ENetFileTransferState.TransferComplete &&
-			    _state != ENetFileTransferState.TransferFailed)
-				ChangeState(ENetFileTransferState.TransferFailed);
+			if (_state != ENetFileTransferState.Closed &&
+			    _state != ENetFileTransferState.Completed &&
+			    _state != ENetFileTransferState.Failed)
+				ChangeState(ENetFileTransferState.Failed);
 			switch (previousState)
 			{
-				case ENetFileTransferState.ReadyToTransfer:
-				case ENetFileTransferState.WaitingForEOFResponse:
-				case ENetFileTransferState.WaitingForWriteResponse:
-				case ENetFileTransferState.AllDataTransferred:
+				case ENetFileTransferState.ReadyToSend:
+				case ENetFileTransferState.AwaitEndOfDataAcknowledge:
+				case ENetFileTransferState.AwaitReceiveAcknowledge:
+				case ENetFileTransferState.SendEndOfData:
 				{
 					// Closes the file on the device, reporting the byte count reached so far and a
 					// zero checksum.
-					_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileEndOfData(_currentSequenceNumber,
+					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileEndOfData(_currentSequenceNumber,
 						(uint)BytesTransferred, 0));
 					break;
 				}
@@ -191,7 +191,7 @@ namespace Torverex.Devices.ENet.Management
 			if (!_isDisposed)
 				Dispose(true);
 		}
-		internal override void SetNewDevice(IRemoteENetDevice device)
+		internal override void Initialize(IRemoteENetDevice device)
 		{
 			if (device is RemoteENet2DeviceSympl remoteDevice)
 			{
@@ -221,7 +221,7 @@ namespace Torverex.Devices.ENet.Management
 			var state = GetState();
 			switch (state)
 			{
-				case ENetFileTransferState.RebootScheduled:
+				case ENetFileTransferState.InitialWait:
 				{
 					if (--_retriesLeft > 0)
 						return;
@@ -229,18 +229,18 @@ namespace Torverex.Devices.ENet.Management
 
 					if (((ENet2DeviceConfigurationSympl) _device.DeviceConfiguration).CurrentDeviceInfoMessage.GetRunlevel() != RequiredRunlevel)
 					{
-						ChangeState(ENetFileTransferState.WaitingForRunlevel);
+						ChangeState(ENetFileTransferState.SetRunlevelPending);
 						_device.SetRunlevel(RequiredRunlevel);
 					}
 					else
 					{
-						ChangeState(ENetFileTransferState.WaitingForOpenResponse);
+						ChangeState(ENetFileTransferState.UploadStartPending);
 						_currentSequenceNumber = 1;
 						BytesTransferred = 0;
 						_currentChecksum = 0;
 						TotalTransferTime = new TimeSpan(0);
 						OnStatisticsChanged();
-						_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
+						_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
 							ENetECubeFileCommand.FileWrite, (uint)BytesTotal, FileName));
 					}
 					_timeoutTimer.Enabled = false;
@@ -248,64 +248,64 @@ namespace Torverex.Devices.ENet.Management
 					_timeoutTimer.Enabled = true;
 					break;
 				}
-				case ENetFileTransferState.WaitingForRunlevel:
+				case ENetFileTransferState.SetRunlevelPending:
 				{
 					if (--_retriesLeft != 0)
 					{
 						_device.SetRunlevel(RequiredRunlevel);
 						return;
 					}
-					ChangeState(ENetFileTransferState.TransferFailed);
+					ChangeState(ENetFileTransferState.Failed);
 					_currentSequenceNumber = 0;
 					_sequenceNumberCoveredInChecksum = 0;
 					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
 					break;
 				}
-				case ENetFileTransferState.WaitingForOpenResponse:
+				case ENetFileTransferState.UploadStartPending:
 				{
 					if (--_retriesLeft != 0)
 					{
-						_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
+						_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
 							ENetECubeFileCommand.FileWrite, (uint)BytesTotal, FileName));
 						return;
 					}
-					ChangeState(ENetFileTransferState.TransferFailed);
+					ChangeState(ENetFileTransferState.Failed);
 					_currentSequenceNumber = 0;
 					_sequenceNumberCoveredInChecksum = 0;
 					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
 					break;
 				}
-				case ENetFileTransferState.WaitingForWriteResponse:
+				case ENetFileTransferState.AwaitReceiveAcknowledge:
 				{
 					if (--_retriesLeft != 0)
 					{
 						// Going back to ReadyToTransfer without advancing the sequence number
 						// makes TransferNextBlock resend the same block.
 						ChangeState(BytesTransferred >= BytesTotal
-							? ENetFileTransferState.AllDataTransferred
-							: ENetFileTransferState.ReadyToTransfer);
+							? ENetFileTransferState.SendEndOfData
+							: ENetFileTransferState.ReadyToSend);
 						OnReadyToTransfer();
 					}
 					else
 					{
 						_timeoutTimer.Enabled = false;
-						ChangeState(ENetFileTransferState.TransferFailed);
+						ChangeState(ENetFileTransferState.Failed);
 					}
 					break;
 				}
-				case ENetFileTransferState.WaitingForEOFResponse:
+				case ENetFileTransferState.AwaitEndOfDataAcknowledge:
 				{
 					if (--_retriesLeft != 0)
 					{
-						ChangeState(ENetFileTransferState.AllDataTransferred);
+						ChangeState(ENetFileTransferState.SendEndOfData);
 						OnReadyToTransfer();
 					}
 					else
 					{
 						_timeoutTimer.Enabled = false;
-						ChangeState(ENetFileTransferState.TransferFailed);
+						ChangeState(ENetFileTransferState.Failed);
 					}
 					break;
 				}
@@ -316,18 +316,18 @@ namespace Torverex.Devices.ENet.Management
 			var state = GetState();
 			switch (state)
 			{
-				case ENetFileTransferState.WaitingForRunlevel:
+				case ENetFileTransferState.SetRunlevelPending:
 				{
 					if ((e.Message as ENetDeviceInfo)?.GetRunlevel() == RequiredRunlevel)
 					{
-						ChangeState(ENetFileTransferState.WaitingForOpenResponse);
+						ChangeState(ENetFileTransferState.UploadStartPending);
 						_currentSequenceNumber = 1;
 						_retriesLeft = MaxRetries;
 						BytesTransferred = 0;
 						_currentChecksum = 0;
 						TotalTransferTime = new TimeSpan(0);
 						OnStatisticsChanged();
-						_device.SendIfConnected(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
+						_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileOpen(_currentSequenceNumber,
 							ENetECubeFileCommand.FileWrite, (uint)BytesTotal, FileName));
 						_timeoutTimer.Enabled = false;
 						_timeoutTimer.Interval = 5000;
@@ -335,18 +335,18 @@ namespace Torverex.Devices.ENet.Management
 					}
 					break;
 				}
-				case ENetFileTransferState.WaitingForOpenResponse:
+				case ENetFileTransferState.UploadStartPending:
 				{
 					if (e.Message is ENetECubeFileOpenResponse)
 					{
 						_timeoutTimer.Enabled = false;
-						ChangeState(ENetFileTransferState.ReadyToTransfer);
+						ChangeState(ENetFileTransferState.ReadyToSend);
 						_currentSequenceNumber++;
 						OnReadyToTransfer();
 					}
 					break;
 				}
-				case ENetFileTransferState.WaitingForWriteResponse:
+				case ENetFileTransferState.AwaitReceiveAcknowledge:
 				{
 					if (e.Message is ENetECubeFileWriteResponse writeResult)
 					{
@@ -373,7 +373,7 @@ namespace Torverex.Devices.ENet.Management
 								_currentBlockSize = 0;
 								_currentSequenceNumber++;
 								OnStatisticsChanged();
-								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.AllDataTransferred : ENetFileTransferState.ReadyToTransfer);
+								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
 								OnReadyToTransfer();
 								return;
 							}
@@ -382,14 +382,14 @@ namespace Torverex.Devices.ENet.Management
 								_timeoutTimer.Enabled = false;
 								_lastErrorMessage =
 									"The device did not accept the file. Please verify the target file name and target runlevel.";
-								ChangeState(ENetFileTransferState.TransferFailed);
+								ChangeState(ENetFileTransferState.Failed);
 								return;
 							}
 							case ENetECubeFileMessage.WrongSeq:
 							{
 								_timeoutTimer.Enabled = false;
 								_lastErrorMessage = "Sequence number mismatch";
-								ChangeState(ENetFileTransferState.TransferFailed);
+								ChangeState(ENetFileTransferState.Failed);
 								return;
 							}
 							// Busy counts the time spent but not the bytes, so the same block is
@@ -404,7 +404,7 @@ namespace Torverex.Devices.ENet.Management
 									 (Stopwatch.Frequency / 1000)) *
 									TimeSpan.TicksPerMillisecond));
 								OnStatisticsChanged();
-								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.AllDataTransferred : ENetFileTransferState.ReadyToTransfer);
+								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
 								OnReadyToTransfer();
 								return;
 							}
@@ -412,7 +412,7 @@ namespace Torverex.Devices.ENet.Management
 					}
 					break;
 				}
-				case ENetFileTransferState.WaitingForEOFResponse:
+				case ENetFileTransferState.AwaitEndOfDataAcknowledge:
 				{
 					if (e.Message is ENetECubeFileEndOfData eof)
 					{
@@ -435,10 +435,10 @@ namespace Torverex.Devices.ENet.Management
 							if (_currentChecksum != eof.Checksum)
 								_lastErrorMessage =
 									$"Checksum error: expected 0x{_currentChecksum:X}, received 0x{eof.Checksum:X}";
-							ChangeState(ENetFileTransferState.TransferFailed);
+							ChangeState(ENetFileTransferState.Failed);
 						}
 						else
-							ChangeState(ENetFileTransferState.TransferComplete);
+							ChangeState(ENetFileTransferState.Completed);
 					}
 					break;
 				}

@@ -18,7 +18,7 @@ namespace Torverex.Devices.ENet.Management
     /// route the message and the fields the message type carries, and returns a new message object.
     /// None of the methods send anything.
     /// </summary>
-    public static class ENet2MessageCreator
+    public static partial class ENet2MessageCreator
     {
         /// <summary>
         /// One configuration instance is shared by every call in the process. Any state it keeps is
@@ -45,7 +45,7 @@ namespace Torverex.Devices.ENet.Management
             ENetPasswordType adminPasswordType = ENetPasswordType.None,
             ENetPasswordType userPasswordType = ENetPasswordType.None,
             ENetDeviceGroup deviceGroup = ENetDeviceGroup.All,
-            ENetDeviceType deviceType = ENetDeviceType.ENetMasterenet,
+            ENetDeviceType deviceType = ENetDeviceType.None,
             ENetNetworkArea networkArea = ENetNetworkArea.All,
             ushort responseDelayTime = 9)
         {
@@ -64,14 +64,14 @@ namespace Torverex.Devices.ENet.Management
             // these are all irrelevant in this message
             output.AddressIpConnectedTo = new IpAddress();
             output.AddressMacConnectedTo = new MacAddress();
-            output.DeviceTypeConnectedTo = ENetDeviceType.ENetMasterenet;
+            output.DeviceTypeConnectedTo = ENetDeviceType.None;
             output.DeviceGroupId = 0;
             // security flags
             output.PasswordTypeAdmin = adminPasswordType;
             output.PasswordTypeUser = userPasswordType;
             // irrelevant too
-            output.VersionHardware = device.HardwareVersion;
-            output.VersionSoftware = device.SoftwareVersion;
+            output.VersionHardware = (VersionNo)device.HardwareVersion;
+            output.VersionSoftware = (VersionNo)device.SoftwareVersion;
             output.ENetVersionNo = new VersionNo();
             // 64 zero bytes fill the reserved block.
             output.Reserved = new byte[64];

@@ -6,6 +6,10 @@ using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Network;
+using NativeUdpClient = Torverex.Devices.Net.NativeUdpClient;
+using UdpSchedulerExternal = Torverex.Devices.Net.UdpSchedulerExternal;
+using UdpSchedulerInternal = Torverex.Devices.Net.UdpSchedulerInternal;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -360,6 +364,8 @@ namespace Torverex.Devices.ENet.Management
                     }
 
                     _receiverThread = null;
+                    _networkClient?.Dispose();
+                    _networkClient = null;
 
                     // Stop scheduler.
                     _scheduler.Active = false;

@@ -218,7 +218,7 @@ namespace Torverex.Devices.ENet.Management
                     IRemoteENet1Device rd = _devicesENet1[i];
 
                     rd.Dispose();
-                    OnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.Removed));
+                    FireOnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.DeviceLost));
                 }
                 _devicesENet1.Clear();
 
@@ -227,7 +227,7 @@ namespace Torverex.Devices.ENet.Management
                     IRemoteENet2Device rd = _devicesENet2[i];
 
                     rd.Dispose();
-                    OnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.Removed));
+                    FireOnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.DeviceLost));
                 }
                 _devicesENet2.Clear();
             }
@@ -261,7 +261,7 @@ namespace Torverex.Devices.ENet.Management
                                 (dEnet1 != null && _devicesENet1.Contains(dEnet1));
 
             if (contained)
-                OnEvent(new ENetPortDiscoveryEventArgs(device, ENetDiscoveryEvent.Removed));
+                FireOnEvent(new ENetPortDiscoveryEventArgs(device, ENetDiscoveryEvent.DeviceLost));
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace Torverex.Devices.ENet.Management
 
             for (int i = 0; i < removedDevices.Count; i++)
             {
-                OnEvent(new ENetPortDiscoveryEventArgs(removedDevices[i], ENetDiscoveryEvent.Removed));
+                FireOnEvent(new ENetPortDiscoveryEventArgs(removedDevices[i], ENetDiscoveryEvent.DeviceLost));
             }
         }
         #endregion
@@ -450,13 +450,13 @@ namespace Torverex.Devices.ENet.Management
                             lock (_deviceENet2Access)
                                 _devicesENet2.Add(d);
 
-                            ei = new ENetPortDiscoveryEventArgs(d, ENetDiscoveryEvent.Found);
+                            ei = new ENetPortDiscoveryEventArgs(d, ENetDiscoveryEvent.DeviceFound);
                         }
                     }
                 }
             }
             if (ei != null)
-                OnEvent(ei);
+                FireOnEvent(ei);
 
             // first search the matching identifier
             Guid? symplGuid = null;
@@ -562,7 +562,7 @@ namespace Torverex.Devices.ENet.Management
         /// Copies the delegate under the lock, then invokes it outside the lock, so handlers may
         /// subscribe or unsubscribe without deadlocking.
         /// </summary>
-        private void OnEvent(ENetPortDiscoveryEventArgs e)
+        private void FireOnEvent(ENetPortDiscoveryEventArgs e)
         {
             EventHandler<ENetPortDiscoveryEventArgs> s;
             lock (_eventAccess)
@@ -612,14 +612,17 @@ namespace Torverex.Devices.ENet.Management
             try
             {
                 // These four device types are ignored here and never get an older-generation
-                // device entry.
+                // device entry. The ENetDeviceType of this version names none of them, so no
+                // type is ignored.
                 switch ((ENetDeviceType)datagram.device_type)
                 {
+#if ENET1_DEVICE_TYPES_OF_ANOTHER_VERSION
                     case ENetDeviceType.NET_DEVICE_5 :
                     case ENetDeviceType.NET_DEVICE_FADER :
                     case ENetDeviceType.NET_DEVICE_DALI_LB :
                     case ENetDeviceType.NET_DEVICE_DALI_LOCAL :
                         break;
+#endif
                     default:
                         IRemoteENet1Device targetDevice = null;
                         bool newDevice = false;
@@ -650,7 +653,7 @@ namespace Torverex.Devices.ENet.Management
                         }
 
                         if (newDevice)
-                            OnEvent(new ENetPortDiscoveryEventArgs(targetDevice, ENetDiscoveryEvent.Found));
+                            FireOnEvent(new ENetPortDiscoveryEventArgs(targetDevice, ENetDiscoveryEvent.DeviceFound));
 
                         break;
                 }

@@ -168,7 +168,7 @@ namespace Torverex.Devices.ENet.Management
                 eod.bbt = frameId;
                 eod.bbv = startByte;
 
-                IValueBuffer<Byte> valueBuffer = ((ENetPort) this.DiscoveryDevice.Port).K ();
+                IValueBuffer<Byte> valueBuffer = ((ENetPort) this.DiscoveryDevice.Port).GetBuffer ();
                 eod.K (valueBuffer, this._encryptedData);
 
                 // The frame goes to the port's scheduler, which sends it between earliest and
@@ -188,10 +188,10 @@ namespace Torverex.Devices.ENet.Management
            false;
 
         /// <summary>
-        /// Only run level A is accepted, and nothing is sent to the device for it.
+        /// Only run level Application is accepted, and nothing is sent to the device for it.
         /// </summary>
         public override Boolean SetRunlevel (ENetRunlevel runlevel) =>
-           runlevel == ENetRunlevel.A;
+           runlevel == ENetRunlevel.Application;
 
         protected override void HandleTimeout ()
         {
@@ -208,7 +208,7 @@ namespace Torverex.Devices.ENet.Management
             }
         }
 
-        internal void K (ENet1Message message, IPAddress address)
+        internal void OnDatagramReceived (ENet1Message message, IPAddress address)
         {
             switch (message.EventID)
             {
@@ -284,7 +284,7 @@ namespace Torverex.Devices.ENet.Management
             // answer to the newest request is accepted.
             this._staticKey = seed ^ RemoteENet1Device.StaticKeyTable[(Int32) index];
 
-            IValueBuffer<Byte> valueBuffer = ((ENetPort) this._owner.Port).K();
+            IValueBuffer<Byte> valueBuffer = ((ENetPort) this._owner.Port).GetBuffer();
             
             eod.K (valueBuffer, (Byte[]) null);
 

@@ -30,8 +30,9 @@ namespace Torverex.Devices.ENet.Management
                localDevice,
                deviceInfo,
                (DeviceConfiguration) new ENet2DeviceConfigurationLegacy (deviceInfo, nameProperty),
-               deviceInfo.DeviceTypeSender == ENetDeviceType.I || 
-               deviceInfo.DeviceTypeSender == ENetDeviceType.K ? 40 : 20)
+               // Two device types of another version lived 40 instead of 20; the ENetDeviceType
+               // of this version names neither, so every device gets 20.
+               20)
         {
             // These checks run after the base constructor, which has already dereferenced
             // deviceInfo. A null deviceInfo therefore fails there with a NullReferenceException
@@ -50,7 +51,7 @@ namespace Torverex.Devices.ENet.Management
             // On Unix a different timer implementation is chosen, but both are driven through
             // ITimer.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
-                this._timer = new A.P();
+                this._timer = new MonoTimer();
             else this._timer = new ThreadingTimer();
 
             this._timer.Period = 1000;
@@ -179,8 +180,8 @@ namespace Torverex.Devices.ENet.Management
             // in that order with a 1 ms window each.
             Int64 deadline = microseconds + 1000L;
 
-            this.ScheduleMessage (ENet2MessageCreator.K (A.QWY.D, (Byte[]) null), deadline, microseconds);
-            this.ScheduleMessage (ENet2MessageCreator.K (A.QWY.K, (Byte[]) null), TimeUtils.AddMilliSecondsToMicros (deadline, 500L), TimeUtils.AddMilliSecondsToMicros (microseconds, 500L));
+            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.ResetDevice, (Byte[]) null), deadline, microseconds);
+            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, (Byte[]) null), TimeUtils.AddMilliSecondsToMicros (deadline, 500L), TimeUtils.AddMilliSecondsToMicros (microseconds, 500L));
  
             return true;
         }
@@ -189,12 +190,12 @@ namespace Torverex.Devices.ENet.Management
         {
             switch (runlevel)
             {
-                case ENetRunlevel.N:
-                    this.SendMessage (ENet2MessageCreator.K (A.QWY.M, (Byte[]) null));
+                case ENetRunlevel.Bootloader:
+                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.EnterLoader, (Byte[]) null));
                     return true;
 
-                case ENetRunlevel.A:
-                    this.SendMessage (ENet2MessageCreator.K (A.QWY.K, (Byte[]) null));
+                case ENetRunlevel.Application:
+                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, (Byte[]) null));
                     return true;
 
                 default:
@@ -224,7 +225,7 @@ namespace Torverex.Devices.ENet.Management
 
                     case RemoteENet2DeviceState.Connected:
                         this._timer.Stop ();
-                        this.SendMessage (ENet2MessageCreator.D (this.DiscoveryDevice));
+                        this.SendMessage (ENet2MessageCreator.CreateENetConnectionLocalDeviceDisconnect (this.DiscoveryDevice));
                         break;
                 }
 
@@ -256,15 +257,15 @@ namespace Torverex.Devices.ENet.Management
                 switch (this._currentState)
                 {
                     case RemoteENet2DeviceState.Connecting:
-                        if (msg is A.ZGY connectResponse)
+                        if (msg is ENetConnectionReply connectResponse)
                         {
                             this.DisableTimeout ();
 
-                            if (connectResponse.K == A.AWY.K)
+                            if (connectResponse.State == ENetConnectionReplyState.Ok)
                             {                             
                                 // The retry counter is reset before the first authentication
                                 // request. Each request then advances it.
-                                this._authenticationRetries.K ();
+                                this._authenticationRetries.Reset ();
                                 this.SendAuthenticationRequest ();
                                 this.SetTimeout (2000L);
                                 this._currentState = RemoteENet2DeviceState.WaitChallenge;
@@ -276,18 +277,18 @@ namespace Torverex.Devices.ENet.Management
                         break;
                     
                     case RemoteENet2DeviceState.WaitChallenge:
-                        if (msg is A.RGY challenge)
+                        if (msg is ENetConnectionResponse challenge)
                         {
                             this.DisableTimeout ();
 
-                            if (this._securityHelper.K (challenge.arl))
+                            if (this._securityHelper.K (challenge.ChallengeResponse))
                             {
                                 // The challenge must be answered successfully the number of times
                                 // set by the counter of 3 before the device counts as connected.
                                 // Until then, each success triggers another request.
-                                if (this._authenticationRetries.K)
+                                if (this._authenticationRetries.IsExpired)
                                 {
-                                    this._keepAliveCounter.K ();
+                                    this._keepAliveCounter.Reset ();
                                     this._timer.Start ();
                                     this._currentState = RemoteENet2DeviceState.Connected;
                                     connected = true;
@@ -322,17 +323,17 @@ namespace Torverex.Devices.ENet.Management
 
         private void SendAuthenticationRequest()
         {
-            this.SendMessage (ENet2MessageCreator.K (this.DiscoveryDevice, this._securityHelper.K (), A.AWY.K));
+            this.SendMessage (ENet2MessageCreator.CreateENetConnectionLocalDeviceChallenge (this.DiscoveryDevice, this._securityHelper.K (), ENetChallengeType.None));
             // Every request, including the first, advances the retry counter that decides when the
             // challenge phase is complete.
-            this._authenticationRetries.D ();
+            this._authenticationRetries.Decrement ();
         }
 
         private void UpdateDeviceInfo(ENetDeviceInfo deviceInfo)
         {
             this._receiverEndPoint = new IPEndPoint (deviceInfo.AddressIpSender.ManagedAddress, (Int32) deviceInfo.AnswerToSocketPort);
             IPAddress managedAddress1 = this._configuration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
-            this._configuration.D (deviceInfo);
+            this._configuration.Update (deviceInfo);
             IPAddress managedAddress2 = this._configuration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
             // ConnectedToChanged fires only when the device reports a different host address.
@@ -376,19 +377,22 @@ namespace Torverex.Devices.ENet.Management
                 {
                     switch (this._currentState)
                     {
-                        case RemoteENet2DeviceState.WaitForDeviceInfo:
-                            // A legacy info message whose atq is 0 does not start a connection.
-                            // Other device info types always may, if CanUseIp allows it.
+                        case RemoteENet2DeviceState.Disconnected:
+                            // A legacy info message of another version whose atq is 0 does not start
+                            // a connection; no device info of this version carries it, so every
+                            // device info may, if CanUseIp allows it.
+#if LEGACY_INFO_OF_ANOTHER_VERSION
                             if (!(msg is A.LGY legacyInfo) || legacyInfo.atq > (Byte) 0)
+#endif
                             {
                                 if (this.CanUseIp)
                                 {
-                                    this.SendMessage (ENet2MessageCreator.K (this.DiscoveryDevice));
+                                    this.SendMessage (ENet2MessageCreator.CreateENetConnectionLocalDevice (this.DiscoveryDevice));
 
-                                    // At run level N the device is treated as connected at once,
+                                    // At run level Bootloader the device is treated as connected at once,
                                     // with no handshake. The keep-alive timer is not restarted on
                                     // this path.
-                                    if (enetDeviceInfo.GetRunlevel () != ENetRunlevel.N)
+                                    if (enetDeviceInfo.GetRunlevel () != ENetRunlevel.Bootloader)
                                     {
                                         this._currentState = RemoteENet2DeviceState.Connecting;
                                         this.SetTimeout (2000L);
@@ -448,12 +452,12 @@ namespace Torverex.Devices.ENet.Management
                     {
                         // A keep-alive is sent only once every 5 ticks, when the counter runs out,
                         // and the counter is then reset.
-                        if (this._keepAliveCounter.K)
+                        if (this._keepAliveCounter.IsExpired)
                         {
-                            this.SendMessage (ENet2MessageCreator.M (this.DiscoveryDevice));
-                            this._keepAliveCounter.K ();
+                            this.SendMessage (ENet2MessageCreator.CreateENetConnectionRefresh (this.DiscoveryDevice));
+                            this._keepAliveCounter.Reset ();
                         }
-                        else this._keepAliveCounter.D ();
+                        else this._keepAliveCounter.Decrement ();
                     }
                 }
             }
@@ -463,8 +467,8 @@ namespace Torverex.Devices.ENet.Management
 
         private readonly ITimer _timer;
         private readonly ENet2DeviceConfigurationLegacy _configuration;
-        private readonly A.TZD _authenticationRetries = new A.TZD (3);
-        private readonly A.TZD _keepAliveCounter = new A.TZD (5);
+        private readonly SimpleTimeout _authenticationRetries = new SimpleTimeout (3);
+        private readonly SimpleTimeout _keepAliveCounter = new SimpleTimeout (5);
         private readonly Object _timerLock = new Object();
         private Boolean _notificationEnabled;
         private Int32 _notificationTicks;

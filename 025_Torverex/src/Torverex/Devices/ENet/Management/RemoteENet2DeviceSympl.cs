@@ -214,13 +214,13 @@ namespace Torverex.Devices.ENet.Management
 		/// <returns> True if successful, false if failed.</returns>
 		public override bool SetRunlevel(ENetRunlevel runlevel)
 		{
-			// Only runlevels 7 and 0 map to messages; any other runlevel returns false without
-			// sending.
+			// Only the application and boot loader runlevels map to messages; any other runlevel
+			// returns false without sending.
 			switch (runlevel)
 			{
-				case ENetRunlevel.RUNLEVEL_7:
+				case ENetRunlevel.Application:
 					return this.SendSecureMessage(ENet2MessageCreator.ChangeRunlevelApp());
-				case ENetRunlevel.RUNLEVEL_0:
+				case ENetRunlevel.Bootloader:
 					return this.SendSecureMessage(ENet2MessageCreator.ChangeRunlevelIdle());
 			}
 
@@ -456,7 +456,7 @@ namespace Torverex.Devices.ENet.Management
 			this._receiverEndPoint = new IPEndPoint(msg.AddressIpSender.ManagedAddress, (int)msg.AnswerToSocketPort);
 			var oldIpAddress = this._deviceConfig.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
-			this._deviceConfig.Update(msg);
+			this._deviceConfig.Initialize(msg);
 
 			var newIpAddress = this._deviceConfig.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
@@ -473,7 +473,7 @@ namespace Torverex.Devices.ENet.Management
 		/// <param name="msg">The message.</param>
 		private void HandleProMessage(ENetDeviceInfoSymplPro msg)
 		{
-			(this._deviceConfig as ENet2DeviceConfigurationSymplPro)?.Update(msg);
+			(this._deviceConfig as ENet2DeviceConfigurationSymplPro)?.Initialize(msg);
 		}
 
 		/// <summary>

@@ -7,6 +7,11 @@ namespace Torverex.Devices.ENet.Protocol
     {
         Bootloader = 0x00,
         Application = 0x01,
-        TestMode = 0x02
+        TestMode = 0x02,
+
+        /// <summary>
+        /// Not reported by a device: the runlevel before the device's first one is known.
+        /// </summary>
+        Block = 0xFF
     }
 }

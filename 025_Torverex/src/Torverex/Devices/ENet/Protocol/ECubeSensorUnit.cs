@@ -11,6 +11,12 @@ namespace Torverex.Devices.ENet.Protocol
         Lux,
         Watt,
         Joule,
-        Count
+        Count,
+
+        // Other names of the units above, as the device configurations name them.
+        Celsius = DegreeCentigrade,
+        Celcius = DegreeCentigrade,
+        Percentage = Percent,
+        PercentRelativeHumidity = Percent
     }
 }

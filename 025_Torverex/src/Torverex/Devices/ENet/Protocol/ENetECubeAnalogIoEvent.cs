@@ -17,3 +17,20 @@ namespace Torverex.Devices.ENet.Protocol
     public ENetECubeAnalogIoValue     Value;
   }
 }
+
+namespace Torverex.Devices.ENet.Protocol
+{
+  /// <summary>
+  /// Changes of analog values of an ECube controller, each with the controller's time stamp.
+  /// </summary>
+  internal sealed class ENetECubeAnalogIoEvent : ENetECube<MessageLayer3ECubeAnalogIo>
+  {
+    public uint EventCount;
+    public ENetECubeAnalogIoEventEntry[] Events;
+
+    public ENetECubeAnalogIoEvent()
+      : base(MessageLayer2ECube.Analogio, MessageLayer3ECubeAnalogIo.Event)
+    {
+    }
+  }
+}

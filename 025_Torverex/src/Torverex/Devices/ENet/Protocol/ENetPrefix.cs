@@ -9,6 +9,9 @@ namespace Torverex.Devices.ENet.Protocol
         None = 0,
         Deci = 1,
         Centi = 2,
-        Milli = 3
+        Milli = 3,
+        // Named by 037 SystemStatusModule (degrees scaled by 1000); the value is not known from
+        // the code and follows the scale codes above (10^-6).
+        Micro = 6
     }
 }

@@ -34,6 +34,21 @@ namespace Torverex.Devices.ENet.Protocol
 			return Unit == ENetUnit.Centigrade ? text + " °C" : text;
 		}
 
+		/// <summary>
+		/// The value in the unit, e.g. 45123 milli Centigrade gives 45.123.
+		/// </summary>
+		public double ToDouble()
+		{
+			double divisor = Prefix switch
+			{
+				ENetPrefix.Deci => 10.0,
+				ENetPrefix.Centi => 100.0,
+				ENetPrefix.Milli => 1000.0,
+				_ => 1.0
+			};
+			return Value / divisor;
+		}
+
 		public override string ToString() => GetTemperatureString(Value);
 	}
 }

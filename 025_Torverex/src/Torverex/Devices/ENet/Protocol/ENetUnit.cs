@@ -7,5 +7,7 @@ namespace Torverex.Devices.ENet.Protocol
     {
         None = 0,
         Centigrade = 1,
+        // The name 037's web modules use for the same unit.
+        Celsius = Centigrade,
     }
 }

@@ -10,7 +10,7 @@ namespace Torverex.Devices.ENet.Protocol
 	/// </summary>
 	[Serializable]
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct IpAddress : IEquatable<IpAddress>
+	public struct IpAddress : IEquatable<IpAddress>, Torverex.Contracts.Internal.IIpAddress
 	{
 		public uint Address;
 
@@ -30,6 +30,8 @@ namespace Torverex.Devices.ENet.Protocol
 		}
 
 		public IPAddress ManagedAddress => new IPAddress(Address);
+
+		uint Torverex.Contracts.Internal.IIpAddress.Address => Address;
 
 		public static explicit operator IpAddress(IPAddress address) => new IpAddress(address);
 

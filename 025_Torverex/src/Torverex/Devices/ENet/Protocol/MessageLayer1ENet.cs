@@ -17,6 +17,7 @@ namespace Torverex.Devices.ENet.Protocol
         DiscoveryService = 0x09,
         Dali = 0x0a,
         Ecube = 0xb,
-        Sympholight = 0xC
+        Sympholight = 0xC,
+        Dim = 0x0d
     }
 }

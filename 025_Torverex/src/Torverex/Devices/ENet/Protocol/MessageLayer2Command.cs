@@ -4,6 +4,7 @@ namespace Torverex.Devices.ENet.Protocol
   {
     None = 0,
     Basic = 1,
+    Request = 2,
     BasicWrongByteOrder = 0x0100
   }
 }

@@ -6,6 +6,8 @@ namespace Torverex.Devices.ENet.Protocol
     Device = 1,
     Terminal = 2,
     Acknowledge = 3,
-    DeviceList = 4
+    DeviceList = 4,
+    Events = 5,
+    SubscribeRequest = 6
   }
 }

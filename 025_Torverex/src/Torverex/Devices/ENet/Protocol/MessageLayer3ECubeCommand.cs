@@ -8,6 +8,8 @@ namespace Torverex.Devices.ENet.Protocol
 		None,
 		Reset,
 		EnterLoader,
-		StartApp
+		StartApp,
+		Factoryreset,
+		Dfu
 	}
 }

@@ -15,6 +15,11 @@ namespace Torverex.Devices.ENet.Protocol
 		PictInfoResponse,
 		ListenerConfig,
 		Listen,
-		Receive
+		Receive,
+		Enable,
+		Disable,
+		Write,
+		Refresh,
+		SendRaw
 	}
 }

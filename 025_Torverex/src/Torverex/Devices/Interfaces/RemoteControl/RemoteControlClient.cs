@@ -10,6 +10,8 @@ using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.RemoteControl;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
@@ -19,7 +21,7 @@ using log4net;
 using System;
 using System.Security.Cryptography;
 
-public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClient
+public sealed class RemoteControlClient : IRemoteControlClient, ISharedLicensingSource
 {
     /// <summary>
     /// Shared by all instances; every use locks on it.
@@ -29,8 +31,8 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
     private readonly Guid hostIdentifier;
     private readonly ILog log = LogManager.GetLogger(typeof(RemoteControlClient));
     private readonly ILog logProgress = LogManager.GetLogger(typeof(RemoteControlClient));
-    private readonly ILicenseHandling licenseHandling = IoC.Get<ILicenseHandling>();
-    private readonly ILicenseService licenseService = IoC.Get<ILicenseService>();
+    private readonly ISharedLicensingService licenseHandling = IoC.Get<ISharedLicensingService>();
+    private readonly IProtectionService licenseService = IoC.Get<IProtectionService>();
     private readonly IUserAuthorization authorization;
 
     private Guid subchallenge;
@@ -54,7 +56,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
         Algorithm.Initialize();
     }
 
-    internal RemoteControlClient(Guid host, ILiveDevice peer, IUserAuthorization authorization)
+    internal RemoteControlClient(Guid host, ILiveENet2InterfaceSympholight peer, IUserAuthorization authorization)
     {
         this.hostIdentifier = host;
         this.Peer = peer;
@@ -75,7 +77,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
     
     public Guid? Identifier => this.Peer?.Identifier;
 
-    internal ILiveDevice? Peer { get; }
+    internal ILiveENet2InterfaceSympholight? Peer { get; }
 
     /// <summary>
     /// Reference equality: another ILiveDevice object for the same device does not match.
@@ -94,7 +96,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             return;
         }
 
-        var currentClient = this.licenseHandling.CurrentRemoteControlClient;
+        var currentClient = this.licenseHandling.GetCurrentSharingSource();
         if (currentClient is not null && currentClient != (IRemoteControlClient)this)
         {
             this.log.Error("Share license request ignored because the license is currently shared with " + currentClient.Name);
@@ -118,14 +120,14 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
     /// <summary>
     /// True only while the licence handling records this very client as the sharing one.
     /// </summary>
-    public bool IsCurrentlySharingLicense => this.licenseHandling.CurrentRemoteControlClient == this as IRemoteControlClient;
+    public bool IsCurrentlySharingLicense => this.licenseHandling.GetCurrentSharingSource() == this as IRemoteControlClient;
 
     /// <summary>
     /// Local sharing stops at once, before the server acknowledges the release.
     /// </summary>
     public void SendShareLicenseRelease()
     {
-        this.licenseHandling.StopSharingLicense(this);
+        this.licenseHandling.ReleaseShareLicense(this);
         this.logProgress.Info("Released shared license of " + this.Name + ".");
 
         this.shareLicenseRelease = ENet2MessageCreator.CreateENet2ShareLicenseRelease(this.hostIdentifier, this.Peer!.Identifier);
@@ -479,7 +481,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.restartCommand.AccessToken2 = accessToken2;
             this.restartCommand.AccessToken3 = accessToken3;
             this.restartCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.restartCommand);
             }
@@ -491,7 +493,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.triggerUpdateCommand.AccessToken2 = accessToken2;
             this.triggerUpdateCommand.AccessToken3 = accessToken3;
             this.triggerUpdateCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.triggerUpdateCommand);
             }
@@ -503,7 +505,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.resetToDefaultsCommand.AccessToken2 = accessToken2;
             this.resetToDefaultsCommand.AccessToken3 = accessToken3;
             this.resetToDefaultsCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.resetToDefaultsCommand);
             }
@@ -515,7 +517,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.muteCommand.AccessToken2 = accessToken2;
             this.muteCommand.AccessToken3 = accessToken3;
             this.muteCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.muteCommand);
             }
@@ -527,7 +529,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.unloadShowCommand.AccessToken2 = accessToken2;
             this.unloadShowCommand.AccessToken3 = accessToken3;
             this.unloadShowCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.unloadShowCommand);
             }
@@ -539,7 +541,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.setConfigurationCommand.AccessToken2 = accessToken2;
             this.setConfigurationCommand.AccessToken3 = accessToken3;
             this.setConfigurationCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.setConfigurationCommand);
             }
@@ -551,7 +553,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.setNameCommand.AccessToken2 = accessToken2;
             this.setNameCommand.AccessToken3 = accessToken3;
             this.setNameCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.setNameCommand);
             }
@@ -563,7 +565,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.setNetworkCommand.AccessToken2 = accessToken2;
             this.setNetworkCommand.AccessToken3 = accessToken3;
             this.setNetworkCommand.AccessToken4 = accessToken4;
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.setNetworkCommand);
             }
@@ -593,7 +595,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
                 this.shareLicenseRequest.HashValue3 = BitConverter.ToInt64(hash, 16);
                 this.shareLicenseRequest.HashValue4 = BitConverter.ToInt64(hash, 24);
             }
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.shareLicenseRequest);
             }
@@ -618,7 +620,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
                 this.shareLicenseRefresh.HashValue3 = BitConverter.ToInt64(hash, 16);
                 this.shareLicenseRefresh.HashValue4 = BitConverter.ToInt64(hash, 24);
             }
-            if (this.Peer?.Device is ENetDevice device)
+            if (this.Peer?.Device is IRemoteENet2Device device)
             {
                 device.SendMessage(this.shareLicenseRefresh);
             }
@@ -631,7 +633,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
             this.shareLicenseRelease.AccessToken3 = accessToken3;
             this.shareLicenseRelease.AccessToken4 = accessToken4;
             // This is the last block, so the early return skips nothing else.
-            if (this.Peer?.Device is not ENetDevice device)
+            if (this.Peer?.Device is not IRemoteENet2Device device)
             {
                 return;
             }
@@ -646,7 +648,7 @@ public sealed class RemoteControlClient : OpenPeerController, IRemoteControlClie
     /// </summary>
     private void SendCommand()
     {
-        if (this.Peer?.Device is ENetDevice device)
+        if (this.Peer?.Device is IRemoteENet2Device device)
         {
             device.SendMessage(ENet2MessageCreator.CreateENetSympholightChallengeRequest(this.hostIdentifier, this.Peer!.Identifier));
         }

@@ -11,6 +11,8 @@ using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using IPathHelper = Torverex.Contracts.Internal.IPathHelper;
 using log4net;
 using System;
 using System.Security.Cryptography;
@@ -29,7 +31,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 		/// Only userAuthorization is null-checked, because the password fallback below needs it
 		/// during construction.
 		/// </summary>
-		public RemoteControlSession(ISympholightConfigurationInternal configuration, Guid localId, LiveENet2InterfaceSympholight peer, IEngineCoreInternal engineCore, IDevicesManagerInternal devicesManager, IPlatformFeatures platformFeatures, IPathHelper pathHelper, IShowFileManager showFileManager, ISynchronizationTarget synchronizationTarget, IUserAuthorization userAuthorization)
+		public RemoteControlSession(ISympholightConfigurationInternal configuration, Guid localId, ILiveENet2InterfaceSympholight peer, IEngineCoreInternal engineCore, IDevicesManagerInternal devicesManager, IPlatformFeatures platformFeatures, IPathHelper pathHelper, IShowFileManager showFileManager, ISynchronizationTarget synchronizationTarget, IUserAuthorization userAuthorization)
 		{
 			if (userAuthorization == null) throw new ArgumentNullException("userAuthorization");
 
@@ -49,7 +51,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				// The password is stored as the Base64 text of a hash. Decoding failure (malformed
 				// or missing text) is caught below.
 				_currentPasswordBase64 = configuration.Password;
-				_currentPasswordHash = Base64.Decode(_currentPasswordBase64);
+				_currentPasswordHash = Torverex.Base.Utils.Base64.Decode(_currentPasswordBase64);
 			}
 			catch (Exception)
 			{
@@ -61,7 +63,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			}
 		}
 
-		public LiveENet2InterfaceSympholight Peer
+		public ILiveENet2InterfaceSympholight Peer
 		{
 			get;
 		}
@@ -75,7 +77,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			_currentChallenge = Guid.NewGuid();
 			_challengeGenerationTimestamp = HighResolutionCounter.Microseconds;
 			var challengeMessage = ENet2MessageCreator.CreateENetSympholightChallengeResponse(_localId, Peer.Identifier, _currentChallenge);
-			(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(challengeMessage);
+			(Peer.Device as IRemoteENet2Device)?.SendMessage(challengeMessage);
 		}
 
 		/// <summary>
@@ -90,7 +92,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.ChallengeExpired, 0, 0);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -99,7 +101,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// hash invalid -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.Denied, 0, 0);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -126,7 +128,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 						// not in all cases a denied response is appropriate. 
 						// Here it is assumed that the server is currently sharing.
 						var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.Occupied, 0, 0);
-						(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+						(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 					}
 					else
 					{
@@ -141,7 +143,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 						// populate hash fields
 						this.PrepareLicenseResponse(response.LicenseLevel, out response.HashValue1, out response.HashValue2, out response.HashValue3, out response.HashValue4);
-						(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+						(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 					}
 				}
 			}
@@ -159,7 +161,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseRefreshResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.ChallengeExpired, 0, 0);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -168,7 +170,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// hash invalid -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseRefreshResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.Denied, 0, 0);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -189,7 +191,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 						// not in all cases an expired response is appropriate. 
 						// Here it is assumed that the server is not currently sharing. Thus the current license was expired.
 						var expiredResponse = ENet2MessageCreator.CreateENet2ShareLicenseRefreshResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.Expired, 0, 0);
-						(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(expiredResponse);
+						(Peer.Device as IRemoteENet2Device)?.SendMessage(expiredResponse);
 					}
 					else
 					{
@@ -199,7 +201,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 						// populate hash fields
 						this.PrepareLicenseResponse(response.LicenseLevel, out response.HashValue1, out response.HashValue2, out response.HashValue3, out response.HashValue4);
-						(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+						(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 					}
 				}
 			}
@@ -216,7 +218,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.ChallengeExpired, 0, 0);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -225,7 +227,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENet2ShareLicenseResponse(_localId, Peer.Identifier, 0, ENetSympholightCommandResult.Denied, 0, 0);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -238,7 +240,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 					// populate hash fields
 					this.PrepareLicenseResponse(response.LicenseLevel, out response.HashValue1, out response.HashValue2, out response.HashValue3, out response.HashValue4);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 				}
 			}
 		}
@@ -254,7 +256,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.RestartCommand, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -263,13 +265,13 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.RestartCommand, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
 					// respond and restart
 					var response = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.RestartCommand, ENetSympholightCommandResult.Ok);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 
 					if (_platformFeatures.CanRestart)
 					{
@@ -286,7 +288,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.TriggerUpdateCommand, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -295,13 +297,13 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.TriggerUpdateCommand, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
 					// respond and if possible to trigger update
 					var response = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.TriggerUpdateCommand, ENetSympholightCommandResult.Ok);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 
 					// CheckForUpdate runs only when CanTriggerUpdate is true (short-circuit). Ok
 					// is sent whether or not an update is found.
@@ -320,7 +322,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.ResetToDefaultsCommand, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -329,13 +331,13 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.ResetToDefaultsCommand, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
 					// respond and if possible reset
 					var response = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.ResetToDefaultsCommand, ENetSympholightCommandResult.Ok);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 
 					// Ok has already been sent, also when the platform cannot reset.
 					if (_platformFeatures.CanReset)
@@ -353,7 +355,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.MuteCommand, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -362,13 +364,13 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.MuteCommand, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
 					// respond and mute
 					var response = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.MuteCommand, ENetSympholightCommandResult.Ok);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 
 					// Any positive value mutes, zero or less unmutes. The bool is taken before the
 					// lambda, so the closure captures it rather than the message.
@@ -396,7 +398,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.UnloadShowCommand, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -405,13 +407,13 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.UnloadShowCommand, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
 					// respond and unload the show
 					var response = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.UnloadShowCommand, ENetSympholightCommandResult.Ok);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(response);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(response);
 					// Unloading is done by creating a new show through the synchronization target.
 					this._synchronizationTarget.ExecuteSynchronized(() => _showFileManager.CreateNewShow(true));
 					var ip = "<unknown>";
@@ -431,7 +433,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetConfiguration, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -440,7 +442,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetConfiguration, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -480,7 +482,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 					_log.Info($"Sympholight configuration was changed from {Peer.Name}, IP: {ip}.");
 
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetConfiguration, ENetSympholightCommandResult.Ok));
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetConfiguration, ENetSympholightCommandResult.Ok));
 				}
 			}
 		}
@@ -492,7 +494,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetName, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -501,7 +503,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetName, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -516,7 +518,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 					_log.Info($"Sympholight name was changed from {Peer.Name}, IP: {ip}. New name: {_configuration.Name}");
 
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetName, ENetSympholightCommandResult.Ok));
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetName, ENetSympholightCommandResult.Ok));
 				}
 			}
 		}
@@ -528,7 +530,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// challenge expired -> send response
 				var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetNetwork, ENetSympholightCommandResult.ChallengeExpired);
-				(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+				(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 			}
 			else
 			{
@@ -537,7 +539,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				{
 					// access denied -> send response
 					var deniedResponse = ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetNetwork, ENetSympholightCommandResult.Denied);
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(deniedResponse);
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(deniedResponse);
 				}
 				else
 				{
@@ -556,7 +558,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
 					_log.Info($"Sympholight network configuration was changed from {Peer.Name}, IP: {ip}.");
 
-					(Peer.Device as RemoteENet2DeviceSympholight)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetNetwork, ENetSympholightCommandResult.Ok));
+					(Peer.Device as IRemoteENet2Device)?.SendMessage(ENet2MessageCreator.CreateENetSympholightCommandResponse(_localId, Peer.Identifier, ENet.Protocol.MessageLayer2Sympholight.SetNetwork, ENetSympholightCommandResult.Ok));
 				}
 			}
 		}
@@ -597,7 +599,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				try
 				{
 					_currentPasswordBase64 = _configuration.Password;
-					_currentPasswordHash = Base64.Decode(_currentPasswordBase64);
+					_currentPasswordHash = Torverex.Base.Utils.Base64.Decode(_currentPasswordBase64);
 				}
 				catch (Exception)
 				{
@@ -649,7 +651,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 			{
 				// FileMode.Create truncates an existing file. FileShare.Read lets other readers
 				// open it while it is being written.
-				using (var fs = new FileInfo(_pathHelper.GetPath(RootPathKind.User, VersionedPath.Settings, "CoreSettings.xml")).Open(FileMode.Create, FileAccess.Write, FileShare.Read))
+				using (var fs = new FileInfo(_pathHelper.GetPath(RootPathKind.LocalData, VersionedPath.Included, "CoreSettings.xml")).Open(FileMode.Create, FileAccess.Write, FileShare.Read))
 				{ _configuration.SaveToXml(fs); }
 			}
 			catch (Exception)
@@ -672,7 +674,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				try
 				{
 					_currentPasswordBase64 = _configuration.Password;
-					_currentPasswordHash = Base64.Decode(_currentPasswordBase64);
+					_currentPasswordHash = Torverex.Base.Utils.Base64.Decode(_currentPasswordBase64);
 				}
 				catch (Exception)
 				{
@@ -723,7 +725,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 				try
 				{
 					_currentPasswordBase64 = _configuration.Password;
-					_currentPasswordHash = Base64.Decode(_currentPasswordBase64);
+					_currentPasswordHash = Torverex.Base.Utils.Base64.Decode(_currentPasswordBase64);
 				}
 				catch (Exception)
 				{

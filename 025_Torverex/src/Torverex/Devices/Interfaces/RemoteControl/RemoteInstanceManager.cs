@@ -9,6 +9,8 @@ using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.RemoteControl;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
+using Torverex.Base.Protection;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.ENet.Protocol;
@@ -33,7 +35,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         private readonly ISynchronizationTarget m_synchronizationTarget;
         private readonly Guid m_engineInstanceId;
         private readonly IUserAuthorization m_userAuthorization;
-        private readonly NetworkInterfaceRegistry m_networkInterfaceRegistry = IoC.Get<NetworkInterfaceRegistry>();
+        private readonly ISharedLicensingService m_networkInterfaceRegistry = IoC.Get<ISharedLicensingService>();
 
         /// <summary>
         /// Guards both client lists; every lookup, creation and removal of a client happens under
@@ -50,7 +52,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// Clients that answer commands received from peers; at most one per peer, matched by
         /// reference.
         /// </summary>
-        private readonly List<ShareLicenseClient> m_networkClients = new List<ShareLicenseClient>();
+        private readonly List<RemoteControlSession> m_networkClients = new List<RemoteControlSession>();
       
         #endregion
 
@@ -111,7 +113,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         {
             // Only peer command server entries stand for remote instances; any other live device
             // gets null.
-            var peer = remoteInstance as PeerCommandServerEntryContext;
+            var peer = remoteInstance as ILiveENet2InterfaceSympholight;
             if (peer == null)
             {
                 return null;
@@ -127,7 +129,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// </summary>
         /// <param name="liveInterface">Identifies the remote Sympholight instance.</param>
         /// <returns>A Sympholight instance's remote control.</returns>
-        internal RemoteControlClient GetRemoteClient(PeerCommandServerEntryContext liveInterface)
+        internal RemoteControlClient GetRemoteClient(ILiveENet2InterfaceSympholight liveInterface)
         {
             // Lookup and creation share one lock so that two callers for the same peer cannot both
             // add a client.
@@ -165,7 +167,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// Disposes of all client connections for the remote Sympholight instance.
         /// </summary>
         /// <param name="liveInterface">Identifies the disconnected Sympholight instance.</param>
-        internal void DestroyClients(PeerCommandServerEntryContext liveInterface)
+        internal void RemoveRemoteInstance(ILiveENet2InterfaceSympholight liveInterface)
         {
             lock (m_exclusive)
             {
@@ -179,7 +181,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
                         // The client is taken out of the list and the registry before the release
                         // notice is sent.
-                        m_networkInterfaceRegistry.Unregister(client);
+                        m_networkInterfaceRegistry.ReleaseShareLicense(client);
                         client.NotifyShareLicenseReleased();
                     }
                 }
@@ -191,7 +193,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
                     {
                         m_remoteClients.RemoveAt(index);
 
-                        m_networkInterfaceRegistry.Unregister(current);
+                        m_networkInterfaceRegistry.ReleaseShareLicense(current);
                         current.NotifyShareLicenseReleased();
 
                         // Detaching the handlers stops a discarded client from raising manager
@@ -210,86 +212,86 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// message matching none of the types is ignored, and either client is created on first
         /// use.
         /// </summary>
-        internal void RouteMessage(PeerCommandServerEntryContext liveInterface, IENet2Message message)
+        internal void HandleIncomingMessage(ILiveENet2InterfaceSympholight liveInterface, IENet2Message message)
         {
             if (message is ENetSympholightChallengeRequest)
             {
                 // A bare challenge request carries no payload that is passed on.
-                GetOrCreateShareLicenseClient(liveInterface).ProcessLicenseRequest();
+                GetOrCreateShareLicenseClient(liveInterface).SendChallenge();
             }
 
             if (message is ENetSympholightChallengeResponse challenge)
             {
-                GetRemoteClient(liveInterface).ProcessLicenseResult(challenge.Challenge);
+                GetRemoteClient(liveInterface).UpdateSubchallenge(challenge.Challenge);
             }
 
             if (message is ENetSympholightShareLicenseRequest  licenseRequest)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessShareLicense(licenseRequest);
+                GetOrCreateShareLicenseClient(liveInterface).HandleLicenseRequest(licenseRequest);
             }
 
             if (message is ENetSympholightShareLicenseRefresh licenseRefresh)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessRefreshLicense(licenseRefresh);
+                GetOrCreateShareLicenseClient(liveInterface).HandleLicenseRefresh(licenseRefresh);
             }
 
             if (message is ENetSympholightShareLicenseRelease licenseRelease)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessUnshareLicense(licenseRelease);
+                GetOrCreateShareLicenseClient(liveInterface).HandleLicenseRelease(licenseRelease);
             }
 
             if (message is ENetSympholightShareLicenseResponse licenseResponse)
             {
-                GetRemoteClient(liveInterface).ProcessShareLicenseResult(licenseResponse);
+                GetRemoteClient(liveInterface).HandleShareLicenseResponse(licenseResponse);
             }
 
             if (message is ENetSympholightShareLicenseRefreshResponse refreshResponse)
             {
-                GetRemoteClient(liveInterface).ProcessRefreshLicenseResult(refreshResponse);
+                GetRemoteClient(liveInterface).HandleShareLicenseRefreshResponse(refreshResponse);
             }
 
             if (message is ENetSympholightCommandResponse response)
             {
-                GetRemoteClient(liveInterface).ProcessRemoteCommandResult(response.CommandMessageType, response.Status);
+                GetRemoteClient(liveInterface).HandleIncomingResult(response.CommandMessageType, response.Status);
             }
 
             if (message is ENetSympholightRestartCommand restartCommand)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessRestartCommand(restartCommand);
+                GetOrCreateShareLicenseClient(liveInterface).HandleRestartCommand(restartCommand);
             }
 
             if (message is ENetSympholightTriggerUpdateCommand triggerUpdateCommand)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessTriggerUpdateCommand(triggerUpdateCommand);
+                GetOrCreateShareLicenseClient(liveInterface).HandleTriggerUpdateCommand(triggerUpdateCommand);
             }
             
             if (message is ENetSympholightResetToDefaultsCommand resetToDefaultsCommand)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessResetToDefaultsCommand(resetToDefaultsCommand);
+                GetOrCreateShareLicenseClient(liveInterface).HandleResetToDefaultsCommand(resetToDefaultsCommand);
             }
 
             if (message is ENetSympholightMuteCommand muteCommand)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessMuteCommand(muteCommand);
+                GetOrCreateShareLicenseClient(liveInterface).HandleMuteCommand(muteCommand);
             }
 
             if (message is ENetSympholightUnloadShowCommand unloadCommand)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessUnloadCommand(unloadCommand);
+                GetOrCreateShareLicenseClient(liveInterface).HandleUnloadShowCommand(unloadCommand);
             }
 
             if (message is ENetSympholightSetConfiguration setConfiguration)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessSetConfigurationRequest(setConfiguration);
+                GetOrCreateShareLicenseClient(liveInterface).SetConfiguration(setConfiguration);
             }
 
             if (message is ENetSympholightSetName setName)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessSetNameCommand(setName);
+                GetOrCreateShareLicenseClient(liveInterface).SetName(setName);
             }
             if (message is ENetSympholightSetNetwork setNetwork)
             {
-                GetOrCreateShareLicenseClient(liveInterface).ProcessSetNetworksCommand(setNetwork);
+                GetOrCreateShareLicenseClient(liveInterface).SetNetwork(setNetwork);
             }
         }
 
@@ -299,16 +301,16 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// <remarks>Lazily creates a client, when needed.</remarks>
         /// <param name="liveInterface">Identifies the remote instance.</param>
         /// <returns>A client.</returns>
-        private ShareLicenseClient GetOrCreateShareLicenseClient(PeerCommandServerEntryContext liveInterface)
+        private RemoteControlSession GetOrCreateShareLicenseClient(ILiveENet2InterfaceSympholight liveInterface)
         {
             // Same find-or-create pattern as GetRemoteClient, under the same lock.
-            ShareLicenseClient client = null;
+            RemoteControlSession client = null;
 
             lock (m_exclusive)
             {
                 for (int i = 0; i < m_networkClients.Count; ++i)
                 {
-                    ShareLicenseClient current = m_networkClients[i];
+                    RemoteControlSession current = m_networkClients[i];
                     if (current.Peer == liveInterface)
                     {
                         client = current;
@@ -320,7 +322,7 @@ namespace Torverex.Devices.Interfaces.RemoteControl
                 {
                     // The cast requires the injected devices manager to be the concrete
                     // DevicesManager; any other implementation throws InvalidCastException here.
-                    client = new ShareLicenseClient(
+                    client = new RemoteControlSession(
                         m_configuration,
                         m_engineInstanceId,
                         liveInterface,

@@ -1,3 +1,7 @@
+using System;
+using Torverex.Contracts.Internal.Common;
+using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
+
 namespace Torverex.Devices.Interfaces.SymplTrace
 {
     /// <summary>
@@ -5,6 +9,11 @@ namespace Torverex.Devices.Interfaces.SymplTrace
     /// </summary>
     public interface ISymplTraceSensorBox
     {
+        /// <summary>
+        /// Notifies that one or multiple sensors of the box have updated their data.
+        /// </summary>
+        event EventHandler<ValueEventArgs<SymplTraceSensorData>> SensorDataTransmitted;
+
         void UpdateAllSensorData();
     }
 }

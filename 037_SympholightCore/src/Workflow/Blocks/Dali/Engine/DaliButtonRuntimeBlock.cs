@@ -43,13 +43,13 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             switch (e.PushValue)
             {
-                case DaliOsmInputSignalEventArgs.PushValueType.ShortPress:
+                case DaliOsmInputSignalEventArgs.PushValueType.ShortPush:
                     this.SetOutShortPress();
                     break;
-                case DaliOsmInputSignalEventArgs.PushValueType.LongPressStart:
+                case DaliOsmInputSignalEventArgs.PushValueType.LongPushStart:
                     this.SetOutLongPressStart();
                     break;
-                case DaliOsmInputSignalEventArgs.PushValueType.LongPressStop:
+                case DaliOsmInputSignalEventArgs.PushValueType.LongPushStop:
                     this.SetOutLongPressStop();
                     break;
                 case DaliOsmInputSignalEventArgs.PushValueType.DoublePress:

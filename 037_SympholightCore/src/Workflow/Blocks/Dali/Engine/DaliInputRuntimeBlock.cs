@@ -122,7 +122,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             switch (e.ProtocolType)
             {
-                case DaliProtocolType.OSM:
+                case DaliProtocolType.SyrovioInput:
                 {
                     var osmSignalEvent = e as DaliOsmInputSignalEventArgs;
                     // OSM signals are matched on DeviceId; Guid.Empty never matches, so an unset
@@ -133,7 +133,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     }
                     break;
                 }
-                case DaliProtocolType.STD:
+                case DaliProtocolType.DaliInput:
                 {
                     var stdSignalEvent = e as DaliStdInputSignalEventArgs;
                     // STD signals are matched on InstanceId rather than DeviceId.

@@ -44,14 +44,14 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             // The generic block accepts every instance type. The derived block types are pinned to
             // their own type here and never change it, because the type input handlers below check
             // for the generic Type.
-            _instanceType = (byte)(DaliInputInstanceTypeFilter.AcceptAllInstanceType);
+            _instanceType = (byte)(DaliInputInstanceTypeFilter.All);
             if (Type == DaliLineInputOccupancyBlock.Type)
             {
-                _instanceType = (byte)(DaliInputInstanceTypeFilter.OnlyOccupancySensor);
+                _instanceType = (byte)(DaliInputInstanceTypeFilter.OccupancySensor);
             }
             else if (Type == DaliLineInputPushButtonBlock.Type)
             {
-                _instanceType = (byte)(DaliInputInstanceTypeFilter.OnlyPushButton);
+                _instanceType = (byte)(DaliInputInstanceTypeFilter.PushButton);
             }
 
             // Nothing counts as received yet, so SetGenericValueOutPorts publishes nothing before
@@ -87,9 +87,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
             if (initiatorDescriptor == DaliLineInputGenericBlock.AddressIn.PortDescriptor)
             {
-                RuntimeDataPort<string> addressInDataPort = GetPort<string, string>(DaliLineInputGenericBlock.AddressIn.PortDescriptor);
+                RuntimeDataPort<string> addressInDataPort = (RuntimeDataPort<string>)GetPort(DaliLineInputGenericBlock.AddressIn.PortDescriptor);
                 string daliAddress;
-                result = addressInDataPort.GetValue(out daliAddress, out waitingForBlocks);
+                result = addressInDataPort.GetValue(addressInDataPort, out daliAddress, out waitingForBlocks);
                 // A non-null waitingForBlocks means the value is not available yet. The filter is
                 // left untouched until the block runs again.
                 if (waitingForBlocks == null)
@@ -112,9 +112,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
             if (initiatorDescriptor == DaliLineInputGenericBlock.InstanceNoIn.PortDescriptor)
             {
-                RuntimeDataPort<string> instanceNoInDataPort = GetPort<string, string>(DaliLineInputGenericBlock.InstanceNoIn.PortDescriptor);
+                RuntimeDataPort<string> instanceNoInDataPort = (RuntimeDataPort<string>)GetPort(DaliLineInputGenericBlock.InstanceNoIn.PortDescriptor);
                 string instanceNo;
-                result = instanceNoInDataPort.GetValue(out instanceNo, out waitingForBlocks);
+                result = instanceNoInDataPort.GetValue(instanceNoInDataPort, out instanceNo, out waitingForBlocks);
                 if (waitingForBlocks == null)
                 {
                     if (result)
@@ -135,9 +135,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
             if (initiatorDescriptor == DaliLineInputGenericBlock.InstanceTypeIn.PortDescriptor && Type == DaliLineInputGenericBlock.Type)
             {
-                RuntimeDataPort<long> instanceTypeInDataPort = GetPort<long, long>(DaliLineInputGenericBlock.InstanceTypeIn.PortDescriptor);
+                RuntimeDataPort<long> instanceTypeInDataPort = (RuntimeDataPort<long>)GetPort(DaliLineInputGenericBlock.InstanceTypeIn.PortDescriptor);
                 long instanceType;
-                result = instanceTypeInDataPort.GetValue(out instanceType, out waitingForBlocks);
+                result = instanceTypeInDataPort.GetValue(instanceTypeInDataPort, out instanceType, out waitingForBlocks);
                 if (waitingForBlocks == null)
                 {
                     if (result)
@@ -367,7 +367,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         private bool CheckInstanceTypeFilter(byte instanceType)
         {
             // A configured type must match exactly unless it is the accept-all value.
-            return (_instanceType == (byte)DaliInputInstanceTypeFilter.AcceptAllInstanceType || instanceType == _instanceType);
+            return (_instanceType == (byte)DaliInputInstanceTypeFilter.All || instanceType == _instanceType);
         }
 
         private void ResetLastValues()

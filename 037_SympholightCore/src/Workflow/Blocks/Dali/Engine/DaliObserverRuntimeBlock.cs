@@ -119,7 +119,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 				DaliDeviceStateEventArgs.DeviceStateType eType = GetPropertyValue(DaliObserverBlock.PropertyDeviceState);
 				switch (eType)
 				{
-					case DaliDeviceStateEventArgs.DeviceStateType.All:
+					case DaliDeviceStateEventArgs.DeviceStateType.Any:
 						_deviceStateType = new Tuple<DaliDeviceStateEventArgs.DeviceStateType, object>(eType, null);
 						break;
 					case DaliDeviceStateEventArgs.DeviceStateType.Connection:
@@ -363,9 +363,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 				bool triggerWorkflow = false;
 				lock (_access)
 				{
-					// With the All state the sub-state and the device target are not checked, so
+					// With the Any state the sub-state and the device target are not checked, so
 					// events from every device pass.
-					if (_deviceStateType.Item1 == DaliDeviceStateEventArgs.DeviceStateType.All)
+					if (_deviceStateType.Item1 == DaliDeviceStateEventArgs.DeviceStateType.Any)
 					{
 						triggerWorkflow = true;
 					}
@@ -379,15 +379,15 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 								// it to Item1 only if the sub-state property was set after the
 								// state property, otherwise the unboxing throws.
 								DaliDeviceInfoStateEventArgs.DeviceStateConnectionType connType = (DaliDeviceInfoStateEventArgs.DeviceStateConnectionType)_deviceStateType.Item2;
-								eventTypeTrigger = connType == DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.All || connType == ((DaliDeviceInfoStateEventArgs)daliDeviceStateEventArgs).ConnectionState;
+								eventTypeTrigger = connType == DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.Any || connType == ((DaliDeviceInfoStateEventArgs)daliDeviceStateEventArgs).ConnectionState;
 								break;
 							case DaliDeviceStateEventArgs.DeviceStateType.Warning:
 								DaliDeviceWarningStateEventArgs.DeviceStateWarningType warnType = (DaliDeviceWarningStateEventArgs.DeviceStateWarningType)_deviceStateType.Item2;
-								eventTypeTrigger = warnType == DaliDeviceWarningStateEventArgs.DeviceStateWarningType.All || warnType == ((DaliDeviceWarningStateEventArgs)daliDeviceStateEventArgs).WarningState;
+								eventTypeTrigger = warnType == DaliDeviceWarningStateEventArgs.DeviceStateWarningType.Any || warnType == ((DaliDeviceWarningStateEventArgs)daliDeviceStateEventArgs).WarningState;
 								break;
 							case DaliDeviceStateEventArgs.DeviceStateType.Error:
 								DaliDeviceErrorStateEventArgs.DeviceStateErrorType errType = (DaliDeviceErrorStateEventArgs.DeviceStateErrorType)_deviceStateType.Item2;
-								eventTypeTrigger = errType == DaliDeviceErrorStateEventArgs.DeviceStateErrorType.All || errType == ((DaliDeviceErrorStateEventArgs)daliDeviceStateEventArgs).ErrorState;
+								eventTypeTrigger = errType == DaliDeviceErrorStateEventArgs.DeviceStateErrorType.Any || errType == ((DaliDeviceErrorStateEventArgs)daliDeviceStateEventArgs).ErrorState;
 								break;
 						}
 

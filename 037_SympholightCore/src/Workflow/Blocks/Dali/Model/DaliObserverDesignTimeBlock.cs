@@ -447,7 +447,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
             switch (eventType)
             {
-                case DaliDeviceStateEventArgs.DeviceStateType.None:
+                case DaliDeviceStateEventArgs.DeviceStateType.Any:
                     {
                         // Removing a property that is absent leaves the list unchanged, so every
                         // case can remove the other state lists without checking first.
@@ -456,7 +456,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyErrorStates));
                         break;
                     }
-                case DaliDeviceStateEventArgs.DeviceStateType.ConnectionState:
+                case DaliDeviceStateEventArgs.DeviceStateType.Connection:
                     {
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyWarningStates));
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyErrorStates));
@@ -470,7 +470,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
                         break;
                     }
-                case DaliDeviceStateEventArgs.DeviceStateType.WarningState:
+                case DaliDeviceStateEventArgs.DeviceStateType.Warning:
                     {
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyConnectionStates));
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyErrorStates));
@@ -484,7 +484,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
                         break;
                     }
-                case DaliDeviceStateEventArgs.DeviceStateType.ErrorState:
+                case DaliDeviceStateEventArgs.DeviceStateType.Error:
                     {
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyConnectionStates));
                         properties.Remove(GetProperty(DaliObserverBlock.PropertyWarningStates));

@@ -15,15 +15,15 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
     internal sealed class DaliObserverDesignTimeBlockFactory : DesignTimeBlockFactory
     {
         private static readonly HierarchyElement _hierarchyElement = new(
-            category: "DALI",
-            name: "DALI Observer",
-            fontSize: 90,
-            friendliness: 30,
-            image: string.Empty,
-            infoDescription: "Use this block to process DALI information that can be collected from DALI fixtures.",
-            design: true,
-            runtime: true,
-            debugOnly: false);
+            "DALI",
+            "DALI Observer",
+            90,
+            30,
+            string.Empty,
+            "Use this block to process DALI information that can be collected from DALI fixtures.",
+            true,
+            true,
+            false);
 
         private readonly LayoutModel _layoutModel;
         private readonly ExternalDaliManager _daliManager;

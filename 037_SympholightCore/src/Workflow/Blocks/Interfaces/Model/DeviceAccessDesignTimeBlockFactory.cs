@@ -238,9 +238,10 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                     ENetDeviceTypeMappings.FindSymplHardwareType(symplDevice);
                 switch (symplHardwareType)
                 {
-                    case SymplHardwareType.Apotheke:
-                    case SymplHardwareType.ApothekePlus:
-                    case SymplHardwareType.ApothekePro2:
+                    // Apotheke, ApothekePlus and ApothekePro2 name the Pro hardware in another version;
+                    // this version's SymplHardwareType has DmxPro, the type that 025's configuration table
+                    // (ENet2DeviceConfigurationSympl) gives the Pro configuration.
+                    case SymplHardwareType.DmxPro:
                         result[symplDevice] = typeof(ENet2DeviceConfigurationSymplPro);
                         break;
                     default:

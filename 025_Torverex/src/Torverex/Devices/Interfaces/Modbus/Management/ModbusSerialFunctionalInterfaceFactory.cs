@@ -2,7 +2,6 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Modbus;
-using Torverex.Devices.Interfaces.Serial.LiveDevices;
 using Torverex.Devices.Interfaces.Serial.Topology;
 
 namespace Torverex.Devices.Interfaces.Modbus.Management;
@@ -11,12 +10,12 @@ public sealed class ModbusSerialFunctionalInterfaceFactory : IFunctionalInterfac
 {
 	/// <summary>
 	/// Returns null unless the device is a supported RS-485 endpoint type on a
-	/// TelnetInterfaceDevice; null means no interface for this pair.
+	/// LiveModbusSerialInterface; null means no interface for this pair.
 	/// </summary>
 	public IModbusSerialInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 	{
 		IModbusSerialInterface result = null;
-		if (systemDevice != null && liveDevice is TelnetInterfaceDevice && SerialRs485EndpointTypes.IsSupportedType(systemDevice.Type))
+		if (systemDevice != null && liveDevice is LiveModbusSerialInterface && SerialRs485EndpointTypes.IsSupportedType(systemDevice.Type))
 		{
 			result = new ModbusSerialInterface(systemDevice, (ILiveDevice)liveDevice);
 		}

@@ -1,4 +1,5 @@
 using Torverex.Base.Utils;
+using Torverex.Devices.Rdm.Structs;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb
 {
@@ -8,7 +9,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
     internal sealed class RdmRequestEntry
     {
         public RequestState State;
-        public readonly RdmInterfaceRequestBase Request;
+        public readonly RdmRequest Request;
         public readonly long CreationTime;
         public long SendTime;
 
@@ -16,7 +17,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
         /// CreationTime uses the same microsecond counter as the schedulers, so it can be compared
         /// with their times.
         /// </summary>
-        public RdmRequestEntry(RdmInterfaceRequestBase request)
+        public RdmRequestEntry(RdmRequest request)
         {
             Request = request;
             CreationTime = HighResolutionCounter.Microseconds;

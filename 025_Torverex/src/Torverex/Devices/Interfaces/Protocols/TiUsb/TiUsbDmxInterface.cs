@@ -24,12 +24,12 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
     {
         private readonly byte[][] _defaultDmxData;
         private readonly ITorverexTiUsbCom _comInterface;
-        private readonly LiveLceInterface _liveDevice;
+        private readonly LceDevice _liveDevice;
         private readonly TiUsbManager _tiUsbManager;
         private readonly TiUsbDmxScheduler _scheduler;
         private readonly TiUsbRdmScheduler _rdmScheduler;
 
-        internal TiUsbDmxInterface(ISystemDevice device, LiveLceInterface liveDevice, TiUsbManager tiUsbManager, TiUsbDmxScheduler scheduler, SympholightRdmManager sympholightRdmManager, TiUsbRdmScheduler rdmScheduler)
+        internal TiUsbDmxInterface(ISystemDevice device, LceDevice liveDevice, TiUsbManager tiUsbManager, TiUsbDmxScheduler scheduler, SympholightRdmManager sympholightRdmManager, TiUsbRdmScheduler rdmScheduler)
             : base(device, liveDevice, sympholightRdmManager)
         {
             // One 512-slot fallback universe per output port, used when a frame has no data for
@@ -46,13 +46,13 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
             _rdmScheduler.RdmDataReceived += OnRdmDataReceived;
             UniqueId = new RdmUniqueId((ushort)0x453A);
             // Paired with UnregisterController in OnDispose.
-            _tiUsbManager.RegisterController(device, liveDevice);
+            _tiUsbManager.RegisterSystemDevice(device, liveDevice);
         }
 
         /// <inheritdoc />
         protected override void OnDispose()
         {
-            _tiUsbManager.UnregisterController(Device);
+            _tiUsbManager.UnRegisterSystemDevice(Device);
         }
 
         /// <inheritdoc />
@@ -105,7 +105,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
         /// <inheritdoc />
         public override void SendRdmRequest(RdmRequest request)
         {
-            _rdmScheduler.ScheduleRdmRequest(request, _liveDevice.Handle);
+            _rdmScheduler.QueueRdmRequest(request, _liveDevice.Handle);
         }
 
         /// <inheritdoc />
@@ -123,7 +123,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
                 {
                     // Payloads longer than 65535 bytes throw here and are dropped.
                     var bufferLen = Convert.ToUInt16(buffer.Length);
-                    base.OnRdmDataReceived(new Datagram(e.PortIdx, buffer, e.PacketId, bufferLen));
+                    base.OnRdmDataReceived(new Torverex.Devices.Rdm.DumRdmController.RdmDatagram(e.PortIdx, buffer, e.PacketId, bufferLen));
                 }
                 catch(OverflowException) { }
             }

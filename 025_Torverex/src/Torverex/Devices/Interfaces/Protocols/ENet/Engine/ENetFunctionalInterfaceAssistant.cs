@@ -258,11 +258,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine
             {
                 // After reconnecting, the device is fetched again and kept connected. After a lost
                 // connection it is returned to the driver. Other events are ignored.
-                case ManagedENetDeviceEvent.Reconnected:
+                case ManagedENetDeviceEvent.Online:
                     ClaimRemoteDevice();
                     AttemptToStayConnected();
                     break;
-                case ManagedENetDeviceEvent.ConnectionLost:
+                case ManagedENetDeviceEvent.Offline:
                     ClearRemoteDevice( true );
                     break;
             }

@@ -8,6 +8,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine
 		Success,
 		NotConnected,
 		WrongRunlevel,
-		NoLicense
+		NoLicense,
+
+		// Other names of Success, as the DMX, DALI and analog interfaces name it.
+		Ok = Success,
+		NoError = Success
 	}
 }

@@ -91,11 +91,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
            new PropertyDescriptor<DateTime>("DateTime", PropertyAccess.ReadOnly, false, "Date/Time", DateTime.MinValue);
 
         /// <summary>
-        /// The network port descriptors are ReadWrite, but only UpdatedNetworkSettings clears their
-        /// dirty flags.
+        /// The network port descriptors are ReadWrite, but only NetworkUpdated clears their dirty
+        /// flags.
         /// </summary>
         public static readonly PropertyDescriptor<NetworkPortConfiguration> NetworkPort1ConfigurationProperty =
-           new PropertyDescriptor<NetworkPortConfiguration>("NetworkPort1Configuration", PropertyAccess.ReadWrite, false, "Network 1 configuration", NetworkPortConfiguration.ManualIp);
+           new PropertyDescriptor<NetworkPortConfiguration>("NetworkPort1Configuration", PropertyAccess.ReadWrite, false, "Network 1 configuration", NetworkPortConfiguration.Static);
         public static readonly PropertyDescriptor<IPAddress> NetworkPort1IpAddressProperty =
            new PropertyDescriptor<IPAddress>("NetworkPort1IpAddress", PropertyAccess.ReadWrite, false, "Network 1 IP address", IPAddress.None);
         public static readonly PropertyDescriptor<IPAddress> NetworkPort1SubnetMaskProperty =
@@ -104,7 +104,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
            new PropertyDescriptor<IPAddress>("NetworkPort1Gateway", PropertyAccess.ReadWrite, false, "Network 1 gateway", IPAddress.None);
 
         public static readonly PropertyDescriptor<NetworkPortConfiguration> NetworkPort2ConfigurationProperty =
-           new PropertyDescriptor<NetworkPortConfiguration>("NetworkPort2Configuration", PropertyAccess.ReadWrite, false, "Network 2 configuration", NetworkPortConfiguration.ManualIp);
+           new PropertyDescriptor<NetworkPortConfiguration>("NetworkPort2Configuration", PropertyAccess.ReadWrite, false, "Network 2 configuration", NetworkPortConfiguration.Static);
         public static readonly PropertyDescriptor<IPAddress> NetworkPort2IpAddressProperty =
            new PropertyDescriptor<IPAddress>("NetworkPort2IpAddress", PropertyAccess.ReadWrite, false, "Network 2 IP address", IPAddress.None);
         public static readonly PropertyDescriptor<IPAddress> NetworkPort2SubnetMaskProperty =
@@ -223,14 +223,14 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 if (remoteControlClient != null)
                 {
-                    // Detach the previous client before replacing it. Otherwise its Updated, Saved
-                    // and UpdatedNetworkSettings events would keep clearing dirty flags on this
+                    // Detach the previous client before replacing it. Otherwise its ConfigurationUpdated,
+                    // NameUpdated and NetworkUpdated events would keep clearing dirty flags on this
                     // configuration. Because the handlers are always removed before they are
                     // added, assigning the same client twice still leaves one subscription per
                     // event.
-                    remoteControlClient.Updated -= RemoteControlClientUpdated;
-                    remoteControlClient.Saved -= RemoteControlClientSaved;
-                    remoteControlClient.UpdatedNetworkSettings -= RemoteControlClientUpdatedNetworkSettings;
+                    remoteControlClient.ConfigurationUpdated -= RemoteControlClientUpdated;
+                    remoteControlClient.NameUpdated -= RemoteControlClientSaved;
+                    remoteControlClient.NetworkUpdated -= RemoteControlClientUpdatedNetworkSettings;
                 }
 
                 remoteControlClient = value;
@@ -239,9 +239,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 // false and the save and password calls do nothing.
                 if (remoteControlClient != null)
                 {
-                    remoteControlClient.Updated += RemoteControlClientUpdated;
-                    remoteControlClient.Saved += RemoteControlClientSaved;
-                    remoteControlClient.UpdatedNetworkSettings += RemoteControlClientUpdatedNetworkSettings;
+                    remoteControlClient.ConfigurationUpdated += RemoteControlClientUpdated;
+                    remoteControlClient.NameUpdated += RemoteControlClientSaved;
+                    remoteControlClient.NetworkUpdated += RemoteControlClientUpdatedNetworkSettings;
                 }
             }
         }
@@ -257,7 +257,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         {
             // With no client attached this silently does nothing. No exception is thrown and no
             // event is raised, so callers cannot tell the save did not start.
-            this.RemoteControlClient?.BeginSave(this, this.dateTimeProvider);
+            this.RemoteControlClient?.SetConfiguration(this, this.dateTimeProvider);
         }
 
         /// <summary>
@@ -339,8 +339,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         private void RemoteControlClientUpdated(object sender, EventArgs e)
         {
-            // Updated clears only these five general settings. The network port settings are
-            // cleared by UpdatedNetworkSettings and the name by Saved. When a ReadWrite descriptor
+            // ConfigurationUpdated clears only these five general settings. The network port
+            // settings are cleared by NetworkUpdated and the name by NameUpdated. When a ReadWrite descriptor
             // is added, it must be added to the handler for the message that confirms it, or it
             // stays dirty forever.
             this.SetPropertyDirtyFlag(MaximumLogFileAgeProperty, false);
@@ -351,7 +351,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         }
 
         /// <summary>
-        /// Handler for the <see cref="RemoteControlClient.Saved"/> event.
+        /// Handler for the <see cref="RemoteControlClient.NameUpdated"/> event.
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="e">The event arguments.</param>
@@ -363,7 +363,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         }
 
         /// <summary>
-        /// Handler for the <see cref="RemoteControlClient.UpdatedNetworkSettings"/> event.
+        /// Handler for the <see cref="RemoteControlClient.NetworkUpdated"/> event.
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="e">The event arguments.</param>

@@ -22,12 +22,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public IAnalogIoInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			// Only Ethernet master hardware offers analog I/O; every other device yields null.
+			// Only analog I/O hardware offers analog I/O; every other device yields null.
 			ENetAnalogIoInterface niAnalogIo = null;
 
 			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 			// The cast fails for non-Sympholight devices, which then also get null.
-			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplEthernetMaster)
+			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.AnalogIo)
 			{
 				niAnalogIo = new ENet2AnalogIoInterfaceSympl(systemDevice, deviceSympholight);
 			}

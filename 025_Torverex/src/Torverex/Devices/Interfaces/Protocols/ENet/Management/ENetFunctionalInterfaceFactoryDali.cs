@@ -21,12 +21,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public IDaliInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			// DALI is offered only by the slave replicator hardware; every other device,
+			// DALI is offered only by the DALI hardware; every other device,
 			// Sympholight or not, yields null.
 			ENetDaliInterface niDali = null;
 			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 			// A device that is not an LiveENet2InterfaceSympl is skipped by the null check.
-			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplSlaveReplicator)
+			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.Dali)
 			{
 				niDali = new ENet2DaliInterfaceSympl(systemDevice, deviceSympholight);
 			}

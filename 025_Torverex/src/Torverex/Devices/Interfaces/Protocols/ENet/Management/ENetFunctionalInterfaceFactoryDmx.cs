@@ -38,10 +38,30 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 			if (deviceSympholight != null)
 			{
-				// Hardware types not listed, such as SymplMaster, SymplPlus or
-				// MasterBlockController, get no DMX interface.
+				// Hardware types not listed, such as the serial, EBus, analog I/O, relay and DALI
+				// hardware, get no DMX interface.
 				switch (deviceSympholight.HardwareType)
 				{
+					case SymplHardwareType.Dmx:
+					case SymplHardwareType.DmxEpix:
+					case SymplHardwareType.DmxPro:
+					case SymplHardwareType.DmxEpixPro:
+					case SymplHardwareType.DmxEssential:
+					case SymplHardwareType.DmxEssential2:
+					case SymplHardwareType.DmxPure:
+					case SymplHardwareType.DmxPureSalesSample:
+					case SymplHardwareType.Bridge:
+					case SymplHardwareType.FastDmx:
+					case SymplHardwareType.Pixel:
+					case SymplHardwareType.PixelDistributorPro8:
+					case SymplHardwareType.DotXlq:
+					case SymplHardwareType.AlDotSp:
+					case SymplHardwareType.AlDotXsSp:
+					case SymplHardwareType.AlDotMp:
+					case SymplHardwareType.AlDotXsMp:
+#if HARDWARE_TYPES_OF_ANOTHER_VERSION
+					// Hardware types of another version, which the SymplHardwareType of this
+					// version does not have.
 					case SymplHardwareType.SymplServiceSlave:
 					case SymplHardwareType.SymplSlave:
 					case SymplHardwareType.SymplUsbMaster:
@@ -59,6 +79,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 					case SymplHardwareType.SymplUserMaster:
 					case SymplHardwareType.SymplUserSlave:
 					case SymplHardwareType.SymplOrbitMaster:
+#endif
 						niDmx = new ENet2DmxInterfaceSympl(systemDevice, deviceSympholight, _sympholightRdmManager);
 						break;
 				}

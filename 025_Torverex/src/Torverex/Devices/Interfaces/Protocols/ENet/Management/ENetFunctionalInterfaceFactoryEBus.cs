@@ -27,9 +27,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 			ENetEBusInterface enetFunctionalInterfaceBaseEBus = null;
 			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 
-			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.SymplMaster)
+			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.Ebus)
 			{
-				// Only SymplMaster hardware gets the EBus interface.
+				// Only EBus hardware gets the EBus interface.
 				enetFunctionalInterfaceBaseEBus = new ENet2EBusInterfaceSympl(systemDevice, deviceSympholight);
 			}
 			return enetFunctionalInterfaceBaseEBus;

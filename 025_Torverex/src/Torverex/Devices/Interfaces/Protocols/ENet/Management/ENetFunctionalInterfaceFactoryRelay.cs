@@ -3,6 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
 	/// <summary>
@@ -20,21 +21,15 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public IRelayInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			ENetFunctionalInterfaceBaseRelay niRelay = null;
-			var deviceEnet = liveDevice as OsgModuleInterface;
-			var deviceEnetSymplHardware = liveDevice as IEnetDeviceSympholight;
+			ENetRelayInterface niRelay = null;
+			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 
-			// An OSG Relay module is checked first; otherwise only Sympholight Plus hardware
-			// offers relays.
-			if (deviceEnet != null && deviceEnet.ENetDeviceType == ENetDeviceType.Relay)
+			// Only relay hardware offers relays.
+			if (deviceSympholight != null && deviceSympholight.HardwareType == SymplHardwareType.Relay)
 			{
-				niRelay = new RelayInterface(systemDevice, deviceEnet);
+				niRelay = new ENet2RelayInterfaceSympl(systemDevice, deviceSympholight);
 			}
-			else if (deviceEnetSymplHardware != null && deviceEnetSymplHardware.HardwareType == SymplHardwareType.SymplPlus)
-			{
-				niRelay = new SympholightPlusRelayInterface(systemDevice, deviceEnetSymplHardware);
-			}
-			// Null when neither an OSG relay module nor Sympholight Plus hardware is connected.
+			// Null when no relay hardware is connected.
 			return niRelay;
 		}
 	}

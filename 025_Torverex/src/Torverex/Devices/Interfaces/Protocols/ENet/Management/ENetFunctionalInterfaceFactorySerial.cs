@@ -21,12 +21,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// </returns>
         public ISerialInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
         {
-            // Serial access is offered only by master block controller hardware; every other
+            // Serial access is offered only by serial hardware; every other
             // device yields null.
             ENetSerialInterface niSerial = null;
             var deviceEnet = liveDevice as LiveENet2InterfaceSympl;
             // Non-Sympholight devices fail the cast and are skipped by the null check.
-            if (deviceEnet != null && deviceEnet.HardwareType == SymplHardwareType.MasterBlockController)
+            if (deviceEnet != null && deviceEnet.HardwareType == SymplHardwareType.Serial)
             {
                 niSerial = new ENet2SerialInterfaceSympl(systemDevice, deviceEnet);
             }

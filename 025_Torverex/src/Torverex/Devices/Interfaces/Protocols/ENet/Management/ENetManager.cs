@@ -416,7 +416,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         private static string CreateLogEntry(IManagedENetInterface enetDevice, string msg)
         {
-            return ENetDeviceNames.GetDeviceTypeName(enetDevice) + " " +
+            return enetDevice.ENetDeviceType + " " +
                    "\"" + enetDevice.Name + "\" (" +
                    "Hardware Identifier: " + enetDevice.GetIdentifierString() + ") " + msg;
         }
@@ -494,7 +494,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                         // the adapter's current values.
                         if (ports.Port.PhysicalAddress.Equals(adapter.MacAddress) &&
                             addr.address.Equals(ports.Port.IpAddress) && 
-                            addr.subnetMask.Equals(ports.Port.SubnetMask))
+                            addr.mask.Equals(ports.Port.SubnetMask))
                         {
                             discoveryManager = ports;
                             unknownAdapters.Remove(ports);
@@ -509,7 +509,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                     else
                     {
                         string networkDescription = "\"" + adapter.Name + "\" (" + adapter.NetworkInterface.Description +")";
-                        unavailableAdapterConfig.Add((networkDescription, adapter.MacAddress, addr.address, addr.subnetMask));
+                        unavailableAdapterConfig.Add((networkDescription, adapter.MacAddress, addr.address, addr.mask));
                     }
                 }
             }

@@ -99,8 +99,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 					var liveENet2SymplNew = device as LiveENet2InterfaceSympholight;
 
 					// The hardware type is read only from LiveENet2InterfaceSympl; every other
-					// device is mapped with Dvi.
-					var deviceType = ENetDeviceTypeMappings.FindSystemDeviceType(device.ENetDeviceType, liveENet2Sympl == null ? Contracts.Internal.Enet.Protocol.SymplHardwareType.Dvi : liveENet2Sympl.HardwareType);
+					// device is mapped with None.
+					var deviceType = ENetDeviceTypeMappings.FindSystemDeviceType(device.ENetDeviceType, liveENet2Sympl == null ? Contracts.Internal.Enet.Protocol.SymplHardwareType.None : liveENet2Sympl.HardwareType);
 
 					// The if/else chain registers a device once, under the first type it matches.
 					if (liveENet1 != null)
@@ -118,7 +118,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
 					// This check runs apart from the chain above, so a device can be registered
 					// both as a live device and as an instance.
-					if (device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.SympholightDevice && liveENet2SymplNew != null)
+					if (device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.Sympholight && liveENet2SymplNew != null)
 					{
 						_devicesManager.AddSympholightInstance(liveENet2SymplNew);
 					}
@@ -141,7 +141,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 				var liveEnet2Sympl = device as LiveENet2InterfaceSympl;
 				var liveEnet2SymplNew = device as LiveENet2InterfaceSympholight;
 
-				var deviceType = ENetDeviceTypeMappings.FindSystemDeviceType(device.ENetDeviceType, liveEnet2Sympl == null ? Contracts.Internal.Enet.Protocol.SymplHardwareType.Dvi : liveEnet2Sympl.HardwareType);
+				var deviceType = ENetDeviceTypeMappings.FindSystemDeviceType(device.ENetDeviceType, liveEnet2Sympl == null ? Contracts.Internal.Enet.Protocol.SymplHardwareType.None : liveEnet2Sympl.HardwareType);
 
 				var liveEnet2SymplEngine = device as LiveENet2InterfaceRenderEngine;
 
@@ -162,7 +162,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 					_distributedLightingSystem?.AddLiveRenderEngine(liveEnet2SymplEngine);
 				}
 
-				if (device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.SympholightDevice && liveEnet2SymplNew != null)
+				if (device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.Sympholight && liveEnet2SymplNew != null)
 				{
 					_devicesManager.AddSympholightInstance(liveEnet2SymplNew);
 				}
@@ -197,7 +197,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 				_distributedLightingSystem?.RemoveLiveRenderEngine(liveEnet2SymplEngine);
 			}
 
-			if (e.Device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.SympholightDevice && liveEnet2SymplNew != null)
+			if (e.Device.ENetDeviceType == Contracts.Internal.Enet.Protocol.ENetDeviceType.Sympholight && liveEnet2SymplNew != null)
 			{
 				_devicesManager.RemoveSympholightInstance(liveEnet2SymplNew);
 			}

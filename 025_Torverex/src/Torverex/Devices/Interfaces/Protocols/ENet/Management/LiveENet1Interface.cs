@@ -32,7 +32,7 @@ public sealed class LiveENet1Interface : LiveENetInterface<PhysicalAddress>
     /// </summary>
     public override bool IsAvailable => base.Device is RemoteENet1Device && (base.Device.Available && base.Device.CanUseIp);
 
-    public LiveENet1Interface(DevicesManager owner, RemoteENet1Device device)
+    public LiveENet1Interface(IDevicesManager owner, RemoteENet1Device device)
         : base(owner, device, LiveDeviceType.ENet1)
     {
         if (device == null)
@@ -68,7 +68,7 @@ public sealed class LiveENet1Interface : LiveENetInterface<PhysicalAddress>
     /// </summary>
     public override void AssignSystemDevice(ISystemDevice systemDevice)
     {
-        ISystemInterface systemInterface = systemDevice.FindSoleInterface(EthernetBusInterface.Type);
+        var systemInterface = systemDevice.FindSoleInterface(EthernetBusInterface.Type);
         systemInterface?.SetAttributeValue(EthernetBusInterface.AttributeMac, base.Identifier);
     }
 
@@ -122,7 +122,7 @@ public sealed class LiveENet1Interface : LiveENetInterface<PhysicalAddress>
         // configuration change with a non-empty name raises it.
         if (string.Compare(previousName, base.Name, StringComparison.InvariantCulture) != 0)
         {
-            this.FireDeviceNameChanged(new ValueChangedEventArgs<string>(previousName, base.Name));
+            this.OnDeviceNameChanged(new ValueChangedEventArgs<string>(previousName, base.Name));
             previousName = base.Name;
         }
     }

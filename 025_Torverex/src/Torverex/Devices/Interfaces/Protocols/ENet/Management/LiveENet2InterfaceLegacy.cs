@@ -53,7 +53,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             OnNetworkAddressChanged(null, null);
         }
 
-        public LiveENet2InterfaceLegacy(DevicesManager owner, RemoteENet2DeviceLegacy device) :
+        public LiveENet2InterfaceLegacy(IDevicesManager owner, RemoteENet2DeviceLegacy device) :
             base(owner, device, LiveDeviceType.ENet2Legacy)
         {
             if (device == null)

@@ -22,7 +22,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		private readonly ENet2DeviceConfigurationRenderEngine engConfig;
 		private readonly RemoteENet2DeviceRenderEngine runengConfig;
 
-		public LiveENet2InterfaceRenderEngine(DevicesManager owner, RemoteENet2DeviceRenderEngine device) : base(owner, device, LiveDeviceType.SympholightRenderEngine)
+		public LiveENet2InterfaceRenderEngine(IDevicesManager owner, RemoteENet2DeviceRenderEngine device) : base(owner, device, LiveDeviceType.SympholightRenderEngine)
 		{
 			this.runengConfig = device;
 			this.engConfig = this.runengConfig.EngineConfiguration;

@@ -115,7 +115,7 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
 
     public override bool IsFirmwareUpdateAvailable(
         out bool isCriticalUpdate,
-        out IVersionNo newerVersion)
+        out VersionNo newerVersion)
     {
         isCriticalUpdate = false;
         newerVersion = VersionNo.Empty;
@@ -237,7 +237,7 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
     /// Matching by InstanceId rather than address lets the same instance seen over several routes
     /// map to one interface.
     /// </summary>
-    public override bool RepresentsInternal(IRemoteENetDevice device)
+    public override bool RepresentsInternal(RemoteENetDevice device)
     {
         if (device is RemoteENet2DeviceSympholight remoteDevice)
         {
@@ -267,7 +267,7 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
     {
         if (string.Compare(_oldName, Name, StringComparison.InvariantCulture) != 0)
         {
-            FireDeviceNameChanged(new ValueChangedEventArgs<string>(_oldName, Name));
+            OnDeviceNameChanged(new ValueChangedEventArgs<string>(_oldName, Name));
             // Updated after firing so the event arguments carry the previous name.
             _oldName = Name;
         }
@@ -322,6 +322,6 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
         object sender,
         ENetDeviceConnectedToChangedEventArgs e)
     {
-        FireIsAvailableChanged(e);
+        OnIsAvailableChanged(e);
     }
 }

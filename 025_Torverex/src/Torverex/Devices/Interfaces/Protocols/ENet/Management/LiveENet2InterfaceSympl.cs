@@ -3,6 +3,7 @@ using Torverex.Base.Utils;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Description;
+using Torverex.Devices.Network;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using System;
@@ -16,6 +17,8 @@ using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Contracts.Internal.EventArgs;
 using A;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -23,13 +26,20 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
     /// Live interface for a newer-generation device, keyed by its hardware unique id and hardware
     /// type; also builds a model-specific configuration object once a system device is assigned.
     /// </summary>
-    public sealed class LiveENet2InterfaceSympl : LiveENetInterface<Guid>
+    public sealed class LiveENet2InterfaceSympl : LiveENetInterface<Guid>, ILiveENet2InterfaceSympl
     {
         /// <summary>
         /// Upload passwords per hardware type; a type not listed yields a null password.
         /// </summary>
         private static readonly Dictionary<SymplHardwareType, string> Passwords = new Dictionary<SymplHardwareType, string>
         {
+            // The DALI and DMX entries of the list below under the names of this version's
+            // SymplHardwareType.
+            { SymplHardwareType.Dali, "enet" },
+            { SymplHardwareType.Dmx, "enet" },
+#if HARDWARE_TYPES_OF_ANOTHER_VERSION
+            // Hardware types of another version, which the SymplHardwareType of this version does
+            // not have.
             { SymplHardwareType.SymplDi, "enet" },
             { SymplHardwareType.SymplDi8In, "enet" },
             { SymplHardwareType.SymplDiSw, "enet" },
@@ -46,6 +56,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             { SymplHardwareType.TRemote, "enet" },
             { SymplHardwareType.TWallHw02, "enet" },
             { SymplHardwareType.TRemoteHw02, "enet" },
+#endif
         };
 
         /// <summary>
@@ -55,6 +66,19 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// </summary>
         private static readonly Dictionary<SymplHardwareType, Type> ConfigurationTypes = new Dictionary<SymplHardwareType, Type>
         {
+            // The DALI and DMX entries of the list below under the names of this version's
+            // SymplHardwareType and configuration adapters.
+#if SYMPL_DALI_CONFIGURATION_ADAPTER
+            // SymplDaliConfigurationAdapter is not in the build yet (it waits for
+            // SymplProNodeTypes.ENetConfigurationFileName/ENetConfigurationFilename); until it is,
+            // DALI hardware gets the generic adapter. Drop the #if when it builds.
+            { SymplHardwareType.Dali, typeof(SymplDaliConfigurationAdapter) },
+#endif
+            { SymplHardwareType.Dmx, typeof(SymplConfigurationAdapterDmx) },
+#if HARDWARE_TYPES_OF_ANOTHER_VERSION
+            // Hardware types of another version, which the SymplHardwareType of this version does
+            // not have; SymplDiConfiguration, SymplDiSwConfiguration and
+            // SymplControllerConfiguration exist nowhere.
             { SymplHardwareType.SymplDi, typeof(SymplDiConfiguration) },
             { SymplHardwareType.SymplDiSw, typeof(SymplDiSwConfiguration) },
             { SymplHardwareType.SymplController, typeof(SymplControllerConfiguration) },
@@ -68,6 +92,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             { SymplHardwareType.SymplMdmxPico , typeof(SymplDmxConfiguration) },
             { SymplHardwareType.OctanSs1 , typeof(SymplDmxConfiguration) },
             { SymplHardwareType.SymplDi8In , typeof(SymplDiSwConfiguration) },
+#endif
         };
 
         /// <summary>
@@ -87,7 +112,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             OnNetworkAddressChanged(null, null);
         }
 
-        public LiveENet2InterfaceSympl(DevicesManager owner, RemoteENet2DeviceSympl device) :
+        public LiveENet2InterfaceSympl(IDevicesManager owner, RemoteENet2DeviceSympl device) :
             base(owner, device, LiveDeviceType.ENet2Sympl)
         {
             if (device == null)
@@ -130,11 +155,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             isCriticalUpdate = false;
             newerVersion = VersionNo.Empty;
 
-            VersionNo currentVersion;
+            IVersionNo currentVersion;
             ECubeRunlevel runlevel;
             if (Device is RemoteENet2Device classicDevice)
             {
-                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<VersionNo>(ENet2DeviceConfigurationSympl.SoftwareVersionProperty);
+                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<IVersionNo>(ENet2DeviceConfigurationSympl.SoftwareVersionProperty);
                 runlevel = classicDevice.DeviceConfiguration.GetPropertyValue<ECubeRunlevel>(ENet2DeviceConfigurationSympl.RunlevelProperty);
             }
             else
@@ -150,11 +175,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         public override bool UpdateFirmware(object token, bool retryOnError, bool ignorePreviousVersion)
         {
-            VersionNo currentVersion;
+            IVersionNo currentVersion;
             ECubeRunlevel runlevel;
             if (Device is RemoteENet2Device classicDevice)
             {
-                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<VersionNo>(ENet2DeviceConfigurationSympl.SoftwareVersionProperty);
+                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<IVersionNo>(ENet2DeviceConfigurationSympl.SoftwareVersionProperty);
                 runlevel = classicDevice.DeviceConfiguration.GetPropertyValue<ECubeRunlevel>(ENet2DeviceConfigurationSympl.RunlevelProperty);
             }
             else
@@ -211,7 +236,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             if (remoteDevice == null)
                 return null;
 
-            var upload = new ENet2FileUploadSympl(remoteDevice, token, displayName, fileName, requiredRunlevel, retryOnError, data, initialWaitTime);
+            var upload = new ENet2FileTransferSympl(remoteDevice, token, displayName, fileName, requiredRunlevel, retryOnError, data, initialWaitTime);
             return upload;
         }
 
@@ -230,7 +255,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
             if (Device is RemoteENet2DeviceSympl deviceSympl)
             {
-                ((ENet2DeviceConfigurationSympl)deviceSympl.DeviceConfiguration).SetDeviceConfiguration(null);
+                ((ENet2DeviceConfigurationSympl)deviceSympl.DeviceConfiguration).SetAdapter(null);
                 deviceSympl.ConnectedToChanged -= OnConnectedToChanged;
                 deviceSympl.DeviceConfiguration.Changed -= OnDeviceConfigChanged;
                 deviceSympl.ENet2MessageReceived -= OnENet2MessageReceived;
@@ -244,6 +269,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 device.DeviceConfiguration.Changed += OnDeviceConfigChanged;
                 device.ENet2MessageReceived += OnENet2MessageReceived;
             }
+        }
+
+        void ILiveENet2InterfaceSympl.SetDevice(IRemoteENet2DeviceSympl device)
+        {
+            SetDevice((RemoteENet2DeviceSympl)device);
         }
 
         public override bool RepresentsInternal(RemoteENetDevice device)
@@ -275,21 +305,21 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         {
             if (Device is RemoteENet2DeviceSympl remoteDeviceSympl)
             {
-                SymplDeviceConfiguration symplConfiguration = null;
+                ISymplConfigurationAdapter symplConfiguration = null;
                 // Without an assigned system device, no configuration object is built and null is
                 // attached.
                 if (ourSystemDevice != null)
                 {
                     if (!ConfigurationTypes.TryGetValue(HardwareType, out var type))
-                        type = typeof(SymplGeneric);
+                        type = typeof(SymplConfigurationAdapterGeneric);
 
                     // The `as` cast yields null if the mapped type is not a
                     // SymplDeviceConfiguration, which silently leaves the device without a
                     // configuration.
-                    symplConfiguration = Activator.CreateInstance(type, this, ourSystemDevice, remoteDeviceSympl.DeviceConfiguration) as SymplDeviceConfiguration;
+                    symplConfiguration = Activator.CreateInstance(type, this, ourSystemDevice, remoteDeviceSympl.DeviceConfiguration) as ISymplConfigurationAdapter;
                 }
 
-                ((ENet2DeviceConfigurationSympl)remoteDeviceSympl.DeviceConfiguration).SetDeviceConfiguration(symplConfiguration);
+                ((ENet2DeviceConfigurationSympl)remoteDeviceSympl.DeviceConfiguration).SetAdapter(symplConfiguration);
             }
         }
 
@@ -306,14 +336,14 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // lastName starts as an empty string.
             if (String.Compare(lastName, Name, StringComparison.InvariantCulture) != 0) /* Not == */
             {
-                FireDeviceNameChanged(new ValueChangedEventArgs<string>(lastName, Name));
+                OnDeviceNameChanged(new ValueChangedEventArgs<string>(lastName, Name));
                 lastName = Name;
             }
         }
 
         private void OnConnectedToChanged(object sender, ENetDeviceConnectedToChangedEventArgs e)
         {
-            FireIsAvailableChanged(e);
+            OnIsAvailableChanged(e);
         }
     }
 }

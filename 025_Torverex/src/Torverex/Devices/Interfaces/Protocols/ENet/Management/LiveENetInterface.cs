@@ -17,6 +17,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.E
 using Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.EventArgs;
 using Torverex.Contracts.Internal.EventArgs;
 using A;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -25,11 +26,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
     /// provides notifications, and identifies itself with a corporate ID and device type.
     /// </summary>
     /// <typeparam name="TIdentifierType">The device type's unique identifier type.</typeparam>
-    public abstract class LiveENetInterface<TIdentifierType> : LiveInterface<TIdentifierType>, IManagedENetInterface, A.EZA,
-            A.SNA, IConnectionBasedLiveInterface
+    public abstract class LiveENetInterface<TIdentifierType> : LiveInterface<TIdentifierType>, IManagedENetInterface, ILiveENetInterface<TIdentifierType>, IManagedENetInterfaceInternal,
+            IEnetDeviceUser, A.CHE, IConnectionBasedLiveInterface
     {
         private readonly object lockObject = new object();
-        private A.SNA latestConnectionOwner;
+        private IEnetDeviceUser latestConnectionOwner;
         private bool enableDeviceNotifications;
         private readonly ENetDeviceType deviceType;
         private IDeviceConfiguration deviceConfiguration;
@@ -120,7 +121,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <param name="liveDeviceType">One of the enum <see cref="LiveDeviceType"/> describing the reception
         /// type for the device.</param>
         /// <exception cref="ArgumentNullException"><paramref name="device"/> is <c>null</c>.</exception>
-        protected LiveENetInterface(DevicesManager owner, RemoteENetDevice device, LiveDeviceType liveDeviceType)
+        protected LiveENetInterface(IDevicesManager owner, RemoteENetDevice device, LiveDeviceType liveDeviceType)
             : base(owner, liveDeviceType)
         {
             if (device == null)
@@ -139,7 +140,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <param name="type">The type of the ENet device.</param>
         /// <param name="liveDeviceType">One of the enum <see cref="LiveDeviceType"/> describing the reception
         /// type for the device.</param>
-        protected LiveENetInterface(DevicesManager owner, ENetDeviceType type, LiveDeviceType liveDeviceType)
+        protected LiveENetInterface(IDevicesManager owner, ENetDeviceType type, LiveDeviceType liveDeviceType)
             : base(owner, liveDeviceType)
         {
             this.deviceType = type;
@@ -620,7 +621,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                     // if a critical update is reported then.
                     string name = this.DeviceConfiguration.GetPropertyValue(this.DeviceConfiguration.NameProperty);
                     this.log.Warn(string.Format("There is a critical firmware update available for this device.\n\nVersion: {0}\nDevice type: {1}\nDevice name: {2}\n\n" +
-                        "Please check bug reports in Mantis and immediately update the firmware of the device!", newerVersion, ENetDeviceNames.GetDeviceTypeName(this), name));
+                        "Please check bug reports in Mantis and immediately update the firmware of the device!", newerVersion, this.ENetDeviceType, name));
                 }
             }
         }
@@ -657,7 +658,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 {
                     // The current owner is told about the device it loses, under the ownership
                     // lock so a concurrent acquire cannot interleave.
-                    this.latestConnectionOwner?.E(this.Device);
+                    this.latestConnectionOwner?.ForceGiveBackDevice(this.Device);
                 }
             }
 
@@ -668,7 +669,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 // see a device with the right mute setting.
                 this.Device.IsMuted = this.IsMuted;
             }
-            this.FireIsOnlineChanged(System.EventArgs.Empty);
+            this.OnIsOnlineChanged(System.EventArgs.Empty);
 
             if (this.Device == null)
             {
@@ -697,11 +698,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 // Queued and running transfers get the new connection, so uploads continue after a
                 // reconnect.
-                this.currentFileTransfer?.H(device);
+                this.currentFileTransfer?.Initialize(device);
 
                 foreach (var fileTransfer in this.fileTransferQueue)
                 {
-                    fileTransfer.H(device);
+                    fileTransfer.Initialize(device);
                 }
             }
         }
@@ -709,13 +710,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <summary>
         /// This interface as an owner never gives up a connection when asked.
         /// </summary>
-        bool A.SNA.H(RemoteENetDevice device)
+        bool IEnetDeviceUser.RequestGiveBackDevice(IRemoteENetDevice device)
         {
             // This method will not be considered
             return false;
         }
 
-        void A.SNA.E(RemoteENetDevice device)
+        void IEnetDeviceUser.ForceGiveBackDevice(IRemoteENetDevice device)
         {
             // This method will not be considered
         }
@@ -728,7 +729,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 // interface.
                 if (!object.ReferenceEquals(this, this.latestConnectionOwner))
                 {
-                    this.latestConnectionOwner?.E(this.Device);
+                    this.latestConnectionOwner?.ForceGiveBackDevice(this.Device);
                 }
             }
         }
@@ -739,7 +740,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <param name="bridge">the connection bridge requesting connection ownership</param>
         /// <param name="device">On success, the device of the interface which becomes the new specified owner</param>
         /// <returns>true if the connection was acquired.</returns>
-        bool A.EZA.I(A.SNA bridge, out RemoteENetDevice device)
+        bool IManagedENetInterfaceInternal.TryRequestRemoteDevice(IEnetDeviceUser bridge, out IRemoteENetDevice device)
         {
             if (bridge == null)
                 throw new ArgumentNullException("bridge");
@@ -756,7 +757,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
                 // Ownership passes only when there is no owner or the current owner agrees to
                 // release, and only while the device is online.
-                if (this.latestConnectionOwner == null || this.latestConnectionOwner.H(this.Device))
+                if (this.latestConnectionOwner == null || this.latestConnectionOwner.RequestGiveBackDevice(this.Device))
                 {
                     var d = this.Device;
                     if (d != null)
@@ -775,7 +776,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <summary>
         /// Releases ENet connection ownership in order to use file transfer functionality.
         /// </summary>
-        void A.EZA.K(ref RemoteENetDevice device)
+        void IManagedENetInterfaceInternal.GiveBackRemoteDevice(ref IRemoteENetDevice device)
         {
             // A null device is a no-op: nothing is released and no event fires.
             if (device != null)
@@ -786,7 +787,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                 if (d != null && !object.ReferenceEquals(device, d))
                     throw new ArgumentException("The connection specified is not attached to this object.", nameof(device));
 
-                A.SNA latestOwner;
+                IEnetDeviceUser latestOwner;
                 lock (this.lockObject)
                 {
                     // The caller's reference is cleared so it cannot keep using a connection it
@@ -803,7 +804,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         private void HandleDeviceNotificationOccurred(object sender, EventArgs e)
         {
-            this.FireDeviceNotificationOccurred();
+            this.OnDeviceNotificationOccured();
         }
 
         private void HandleIsConnectedChanged(object sender, ValueChangedEventArgs<bool> e)
@@ -825,7 +826,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             this.OnEvent?.Invoke(this, new ValueEventArgs<ManagedENetDeviceEvent>(tev));
         }
 
-        private void HandleConnectionClaimed(A.SNA previousOwner)
+        private void HandleConnectionClaimed(IEnetDeviceUser previousOwner)
         {
             this.ConnectionReleased?.Invoke(this, new A.ConnectionReleasedEventArgs(previousOwner));
         }
@@ -904,8 +905,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                     // StartTransfer runs while the lock is held, so its handlers run under the
                     // lock too; the lock object is reentrant on the same thread.
                     transfer.StartTransfer();
-                    var device = this.Device;
-                    (this as A.EZA).K(ref device);
+                    IRemoteENetDevice device = this.Device;
+                    (this as IManagedENetInterfaceInternal).GiveBackRemoteDevice(ref device);
                 }
             }
 
@@ -955,11 +956,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // again, so other users can use the connection between blocks.
             this.OnConnectionRemoved();
             file.TransferNextBlock();
-            var device = this.Device;
-            (this as A.EZA).K(ref device);
+            IRemoteENetDevice device = this.Device;
+            (this as IManagedENetInterfaceInternal).GiveBackRemoteDevice(ref device);
         }
 
-        void A.EZA.F(LiveBusInterface busInterface, A.BWA context)
+        void IManagedENetInterfaceInternal.AddBusInterface(ILiveBusInterface busInterface, IENetFunctionalInterface context)
         {
             if (context == null)
                 throw new ArgumentNullException(nameof(context));
@@ -967,12 +968,58 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
             // The bus interface is added to a copy of the current list, then the whole list is
             // reassigned; duplicates are not checked.
-            this.AssignBusInterfaces(new List<LiveBusInterface>(this.BusInterfaces) { busInterface });
+            this.SetInterfaces(new List<ILiveBusInterface>(this.BusInterfaces) { busInterface });
         }
 
-        void A.EZA.ResetBusInterfaces()
+        void IManagedENetInterfaceInternal.ResetBusInterfaces()
         {
             this.ResetBusInterfaces();
+        }
+
+        /// <summary>
+        /// The connection's current user is let go, as when it hands the connection back.
+        /// </summary>
+        void A.CHE.L()
+        {
+            IEnetDeviceUser latestOwner;
+            lock (this.lockObject)
+            {
+                latestOwner = this.latestConnectionOwner;
+                this.latestConnectionOwner = null;
+            }
+
+            if (latestOwner != null)
+                this.HandleConnectionClaimed(latestOwner);
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the device provides a web interface; none by default.
+        /// </summary>
+        public virtual bool HasWebInterface
+        {
+            get { return false; }
+        }
+
+        IRemoteENetDevice IManagedENetInterface.Device
+        {
+            get { return this.Device; }
+        }
+
+        bool IManagedENetInterface.Represents(IRemoteENetDevice device)
+        {
+            return this.Represents(device as RemoteENetDevice);
+        }
+
+        bool ILiveENetInterface<TIdentifierType>.RepresentsInternal(IRemoteENetDevice device)
+        {
+            return this.RepresentsInternal(device as RemoteENetDevice);
+        }
+
+        bool IManagedENetInterface.IsFirmwareUpdateAvailable(out bool isCriticalUpdate, out IVersionNo newerVersion)
+        {
+            var result = this.IsFirmwareUpdateAvailable(out isCriticalUpdate, out VersionNo version);
+            newerVersion = version;
+            return result;
         }
 
         #endregion Methods

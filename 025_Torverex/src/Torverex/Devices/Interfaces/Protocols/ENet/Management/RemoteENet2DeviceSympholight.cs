@@ -176,7 +176,7 @@ internal class RemoteENet2DeviceSympholight : Torverex.Devices.ENet.Management.R
         // Read before Update, so ConnectedToChanged fires only when the connected-to address
         // really changed.
         var oldIp = _deviceConfiguration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
-        _deviceConfiguration.Update(deviceInfoMsg);
+        _deviceConfiguration.UpdateCurrentState(deviceInfoMsg);
         var newIp = _deviceConfiguration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
         if (!Equals(oldIp, newIp))

@@ -180,13 +180,13 @@ internal class SymplConfigurationAdapterAnalogIo : ISymplConfigurationAdapter
             return;
         }
 
-        // Only Checked and Erroneous end a save. All other states are intermediate and ignored.
+        // Only Completed and Failed end a save. All other states are intermediate and ignored.
         switch (e.CurrentState)
         {
-            case ENetFileTransferState.Checked:
+            case ENetFileTransferState.Completed:
                 OnSaveFinished(new ValueEventArgs<bool>(true));
                 break;
-            case ENetFileTransferState.Erroneous:
+            case ENetFileTransferState.Failed:
                 OnSaveFinished(new ValueEventArgs<bool>(false));
                 break;
         }

@@ -189,8 +189,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             }
             switch (e.CurrentState)
             {
-                // Intermediate transfer states are ignored. Only Done or Failed end a save.
-                case ENetFileTransferState.Done:
+                // Intermediate transfer states are ignored. Only Completed or Failed end a save.
+                case ENetFileTransferState.Completed:
                     OnSaveFinished(new ValueEventArgs<bool>(true));
                     break;
                 case ENetFileTransferState.Failed:

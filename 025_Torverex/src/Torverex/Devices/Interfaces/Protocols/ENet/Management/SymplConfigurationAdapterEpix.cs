@@ -198,9 +198,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 switch (e.CurrentState)
                 {
-                    // Interrupted is reported as success and Failed as failure; any other state
+                    // Completed is reported as success and Failed as failure; any other state
                     // raises nothing.
-                    case ENetFileTransferState.Interrupted:
+                    case ENetFileTransferState.Completed:
                         this.OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
 

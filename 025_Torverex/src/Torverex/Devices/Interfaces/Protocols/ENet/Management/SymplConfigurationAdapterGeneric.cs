@@ -20,10 +20,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         #region Static Fields
 
         /// <summary>
-        /// Shared with the e:pix adapter so both encode config.ini the same way; code page 1252 is
-        /// available on .NET Framework without extra registration.
+        /// Shared with the e:pix adapter so both encode config.ini the same way; on .NET code page
+        /// 1252 comes from the code-pages provider.
         /// </summary>
-        internal static readonly Encoding Western1252 = Encoding.GetEncoding(1252);
+        internal static readonly Encoding Western1252 = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
         #endregion
 
@@ -151,9 +151,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 switch (e.CurrentState)
                 {
-                    // Interrupted counts as success and Failed as failure; other states raise
+                    // Completed counts as success and Failed as failure; other states raise
                     // nothing.
-                    case ENetFileTransferState.Interrupted:
+                    case ENetFileTransferState.Completed:
                         this.OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
 

@@ -193,16 +193,16 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 switch (e.CurrentState)
                 {
-                    case Torverex.Devices.Contracts.Internal.Enet.Management.ENetFileTransferState.Complete:
+                    case Torverex.Devices.Contracts.Internal.Enet.Management.ENetFileTransferState.Completed:
                         OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
 
-                    case Torverex.Devices.Contracts.Internal.Enet.Management.ENetFileTransferState.Error:
+                    case Torverex.Devices.Contracts.Internal.Enet.Management.ENetFileTransferState.Failed:
                         OnSaveFinished(new ValueEventArgs<bool>(false));
                         break;
 
                     // Intermediate transfer states raise nothing. Exactly one SaveFinished follows
-                    // per upload: Complete gives true, Error gives false.
+                    // per upload: Completed gives true, Failed gives false.
                     default:
                         return;
                 }

@@ -223,13 +223,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // from earlier or foreign uploads are dropped.
             if(e.Token == fileToken)
             {
-                // Only Finished and Aborted end a save; every other state is ignored.
+                // Only Completed and Failed end a save; every other state is ignored.
                 switch (e.CurrentState)
                 {
-                    case ENetFileTransferState.Finished:
+                    case ENetFileTransferState.Completed:
                         OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
-                    case ENetFileTransferState.Aborted:
+                    case ENetFileTransferState.Failed:
                         OnSaveFinished(new ValueEventArgs<bool>(false));
                         break;
                 }

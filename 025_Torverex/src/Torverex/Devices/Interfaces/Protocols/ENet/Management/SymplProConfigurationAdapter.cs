@@ -210,16 +210,16 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 switch (e.CurrentState)
                 {
-                    case ENetFileTransferState.Complete:
+                    case ENetFileTransferState.Completed:
                         OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
 
-                    case ENetFileTransferState.Error:
+                    case ENetFileTransferState.Failed:
                         OnSaveFinished(new ValueEventArgs<bool>(false));
                         break;
 
                     default:
-                        // Intermediate states raise nothing. Complete gives true and Error gives
+                        // Intermediate states raise nothing. Completed gives true and Failed gives
                         // false, once per upload.
                         return;
                 }

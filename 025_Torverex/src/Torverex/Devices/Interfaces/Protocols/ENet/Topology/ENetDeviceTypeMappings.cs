@@ -18,14 +18,14 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
             new Dictionary<ISystemDeviceType, ENetDeviceType>();
 
         /// <summary>
-        /// Several keys map to Symphole, so the reverse lookup by ENetDeviceType is ambiguous for
+        /// Several keys map to Ecube (the Sympl nodes), so the reverse lookup by ENetDeviceType is ambiguous for
         /// it.
         /// </summary>
         private static readonly Dictionary<ISystemDeviceType, ENetDeviceType> ENet2Map =
             new Dictionary<ISystemDeviceType, ENetDeviceType>();
 
         /// <summary>
-        /// Distinguishes Symphole variants by hardware type; every system type here must also
+        /// Distinguishes Ecube (Sympl node) variants by hardware type; every system type here must also
         /// appear in ENet2Map.
         /// </summary>
         private static readonly Dictionary<SymplHardwareType, ISystemDeviceType> ENet2TypeMap =
@@ -37,60 +37,60 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         static ENetDeviceTypeMappings()
         {
             // ENET v1
-            Map[LegacyENetControllerTypes.ButlerClassic] = ENetDeviceType.EBush;
+            Map[LegacyENetControllerTypes.ButlerClassic] = ENetDeviceType.Butler;
 
             // ENET v2
             ENet2Map[LegacyENetControllerTypes.ButlerXt] = ENetDeviceType.ButlerXt;
             ENet2Map[LegacyENetControllerTypes.ButlerXt2] = ENetDeviceType.ButlerXt2;
             ENet2Map[LegacyENetControllerTypes.ButlerS2] = ENetDeviceType.ButlerS2;
-            ENet2Map[LegacyENetControllerTypes.ButlerPro] = ENetDeviceType.ButlerPro;
+            ENet2Map[LegacyENetControllerTypes.ButlerPro] = ENetDeviceType.ButlerProDmx;
             ENet2Map[LegacyENetControllerTypes.ButlerProepix] = ENetDeviceType.ButlerProEpix;
             ENet2Map[LegacyENetControllerTypes.Eth2Dali] = ENetDeviceType.Eth2Dali;
 
-            ENet2Map[SymplNodeTypes.SymplDmx] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplEpix] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplInput] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplRelay] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplEBus] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplSerial] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplDali] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.DotXlq] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.AlDot_SP] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.AlDot_MP] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.AlDotXS_SP] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.AlDotXS_MP] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplProDmx] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplProEpix] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplEssential] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplEssential2] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplPureSalesSample] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplPure] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplBridge] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplFastDmx] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.SymplPixel] = ENetDeviceType.Symphole;
-            ENet2Map[SymplNodeTypes.PixelDistributorPro8] = ENetDeviceType.Symphole;
+            ENet2Map[SymplNodeTypes.SymplDmx] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplEpix] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplInput] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplRelay] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplEBus] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplSerial] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplDali] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.DotXlq] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.AlDot_SP] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.AlDot_MP] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.AlDotXS_SP] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.AlDotXS_MP] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplProDmx] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplProEpix] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplEssential] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplEssential2] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplPureSalesSample] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplPure] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplBridge] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplFastDmx] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.SymplPixel] = ENetDeviceType.Ecube;
+            ENet2Map[SymplNodeTypes.PixelDistributorPro8] = ENetDeviceType.Ecube;
 
-            ENet2TypeMap[SymplHardwareType.SymplDmx] = SymplNodeTypes.SymplDmx;
-            ENet2TypeMap[SymplHardwareType.SymplEpix] = SymplNodeTypes.SymplEpix;
-            ENet2TypeMap[SymplHardwareType.SymplInput] = SymplNodeTypes.SymplInput;
-            ENet2TypeMap[SymplHardwareType.SymplRelay] = SymplNodeTypes.SymplRelay;
-            ENet2TypeMap[SymplHardwareType.SymplEBus] = SymplNodeTypes.SymplEBus;
-            ENet2TypeMap[SymplHardwareType.SymplSerial] = SymplNodeTypes.SymplSerial;
-            ENet2TypeMap[SymplHardwareType.SymplDali] = SymplNodeTypes.SymplDali;
+            ENet2TypeMap[SymplHardwareType.Dmx] = SymplNodeTypes.SymplDmx;
+            ENet2TypeMap[SymplHardwareType.DmxEpix] = SymplNodeTypes.SymplEpix;
+            ENet2TypeMap[SymplHardwareType.AnalogIo] = SymplNodeTypes.SymplInput;
+            ENet2TypeMap[SymplHardwareType.Relay] = SymplNodeTypes.SymplRelay;
+            ENet2TypeMap[SymplHardwareType.Ebus] = SymplNodeTypes.SymplEBus;
+            ENet2TypeMap[SymplHardwareType.Serial] = SymplNodeTypes.SymplSerial;
+            ENet2TypeMap[SymplHardwareType.Dali] = SymplNodeTypes.SymplDali;
             ENet2TypeMap[SymplHardwareType.DotXlq] = SymplNodeTypes.DotXlq;
-            ENet2TypeMap[SymplHardwareType.AlDot_SP] = SymplNodeTypes.AlDot_SP;
-            ENet2TypeMap[SymplHardwareType.AlDot_MP] = SymplNodeTypes.AlDot_MP;
-            ENet2TypeMap[SymplHardwareType.AlDotXS_MP] = SymplNodeTypes.AlDotXS_MP;
-            ENet2TypeMap[SymplHardwareType.AlDotXS_SP] = SymplNodeTypes.AlDotXS_SP;
-            ENet2TypeMap[SymplHardwareType.SymplProDmx] = SymplNodeTypes.SymplProDmx;
-            ENet2TypeMap[SymplHardwareType.SymplProEpix] = SymplNodeTypes.SymplProEpix;
-            ENet2TypeMap[SymplHardwareType.SymplEssential] = SymplNodeTypes.SymplEssential;
-            ENet2TypeMap[SymplHardwareType.SymplPureSalesSample] = SymplNodeTypes.SymplPureSalesSample;
-            ENet2TypeMap[SymplHardwareType.SymplPure] = SymplNodeTypes.SymplPure;
-            ENet2TypeMap[SymplHardwareType.SymplEssential2] = SymplNodeTypes.SymplEssential2;
-            ENet2TypeMap[SymplHardwareType.SymplBridge] = SymplNodeTypes.SymplBridge;
-            ENet2TypeMap[SymplHardwareType.SymplFastDmx] = SymplNodeTypes.SymplFastDmx;
-            ENet2TypeMap[SymplHardwareType.SymplPixel] = SymplNodeTypes.SymplPixel;
+            ENet2TypeMap[SymplHardwareType.AlDotSp] = SymplNodeTypes.AlDot_SP;
+            ENet2TypeMap[SymplHardwareType.AlDotMp] = SymplNodeTypes.AlDot_MP;
+            ENet2TypeMap[SymplHardwareType.AlDotXsMp] = SymplNodeTypes.AlDotXS_MP;
+            ENet2TypeMap[SymplHardwareType.AlDotXsSp] = SymplNodeTypes.AlDotXS_SP;
+            ENet2TypeMap[SymplHardwareType.DmxPro] = SymplNodeTypes.SymplProDmx;
+            ENet2TypeMap[SymplHardwareType.DmxEpixPro] = SymplNodeTypes.SymplProEpix;
+            ENet2TypeMap[SymplHardwareType.DmxEssential] = SymplNodeTypes.SymplEssential;
+            ENet2TypeMap[SymplHardwareType.DmxPureSalesSample] = SymplNodeTypes.SymplPureSalesSample;
+            ENet2TypeMap[SymplHardwareType.DmxPure] = SymplNodeTypes.SymplPure;
+            ENet2TypeMap[SymplHardwareType.DmxEssential2] = SymplNodeTypes.SymplEssential2;
+            ENet2TypeMap[SymplHardwareType.Bridge] = SymplNodeTypes.SymplBridge;
+            ENet2TypeMap[SymplHardwareType.FastDmx] = SymplNodeTypes.SymplFastDmx;
+            ENet2TypeMap[SymplHardwareType.Pixel] = SymplNodeTypes.SymplPixel;
             ENet2TypeMap[SymplHardwareType.PixelDistributorPro8] = SymplNodeTypes.PixelDistributorPro8;
         }
 
@@ -122,17 +122,17 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
                 }
             }
 
-            return SymplHardwareType.Invalid;
+            return SymplHardwareType.None;
         }
 
         /// <summary>
-        /// Symphole needs the hardware type to be resolved; others are searched in v1 first, then
+        /// Ecube needs the hardware type to be resolved; others are searched in v1 first, then
         /// v2, returning the first match or null when unmapped.
         /// </summary>
         public static ISystemDeviceType FindSystemDeviceType(ENetDeviceType deviceType,
             SymplHardwareType symplHardwareType)
         {
-            if (deviceType == ENetDeviceType.Symphole)
+            if (deviceType == ENetDeviceType.Ecube)
             {
                 if (ENet2TypeMap.TryGetValue(symplHardwareType, out var systemDeviceType))
                 {
@@ -172,7 +172,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         {
             if (!map.TryGetValue(deviceType, out var type))
             {
-                type = ENetDeviceType.Invalid;
+                type = ENetDeviceType.None;
             }
 
             return type;

@@ -30,11 +30,11 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         {
             var systemDeviceType = systemDevice.Type;
 
-            if (liveDevice is TiUsbLceInterface tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType))
+            if (liveDevice is LceDevice tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType))
             {
                 // Input dispatch is cleared first, so a failed check below leaves no earlier
                 // interface receiving input events.
-                tiUsbLceInterface.DispatchInputEvents = null;
+                tiUsbLceInterface.CurrentDigitalInputInterface = null;
 
                 // No interface is created unless the device has exactly one TiUsb bus interface.
                 if (systemDevice.FindSoleInterface(TiUsbBusInterface.Type) != null)
@@ -46,12 +46,12 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     // declares none.
                     if (systemDevice.GetInterfaces(DigitalInputBusInterface.Type).Count > 0)
                     {
-                        tiUsbLceInterface.AddBusInterface(new LiveTiUsbDigitalInputBusInterface(liveDevice, DigitalInputBusInterface.Type), digitalInputInterface);
+                        tiUsbLceInterface.AddBusInterface(new Torverex.Devices.DeviceManagement.LiveBusInterface(liveDevice, DigitalInputBusInterface.Type), digitalInputInterface);
                     }
 
                     // Dispatch is set only after the bus interface is added, so input events reach
                     // the interface once setup is complete.
-                    tiUsbLceInterface.DispatchInputEvents = digitalInputInterface;
+                    tiUsbLceInterface.CurrentDigitalInputInterface = digitalInputInterface;
                     return digitalInputInterface;
                 }
             }

@@ -143,10 +143,10 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                         // state is kept but not sent.
                         if (!_tiUsbManager.ComInterface.IsProgrammerRunning)
                         {
-                            var liveDevice = (TiUsbLceInterface)LiveInterface;
+                            var liveDevice = (LceDevice)LiveInterface;
                             if (liveDevice != null)
                             {
-                                _tiUsbManager.Enqueue(new SetDisplaySelectedRelayCommand(liveDevice.Handle, 0, 0x01, 0, (uint)relays));
+                                _tiUsbManager.EnqueueComCommand(new DevSetDryContactIoComCommand(liveDevice.Handle, 0, 0x01, 0, (uint)relays));
                             }
                         }
                     }
@@ -184,7 +184,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 {
                     // Each matching relay-slot attribute takes the next bit in attribute order, so
                     // the order of the attributes decides which relay each one sets.
-                    if (busInterface.Attributes[i] is ISystemDeviceAttribute systemDeviceAttribute && systemDeviceAttribute.Descriptor.Identifier.StartsWith(RelayBusInterface.RelayScenePackageSlotValue.Identifier, StringComparison.Ordinal))
+                    if (busInterface.Attributes[i] is Torverex.Devices.Configuration.Accessors.BoolAttributeAccessor systemDeviceAttribute && systemDeviceAttribute.Descriptor.Identifier.StartsWith("RelayValue", StringComparison.Ordinal))
                     {
                         relayMask |= (uint)(1 << index);
                         relayState |= (uint)((systemDeviceAttribute.Value ? 1 : 0) << index);

@@ -48,7 +48,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
             // An interface is created only for a TiUsb live device of a supported type that has
             // exactly one TiUsb bus interface.
-            if (liveDevice is TiUsbLceInterface tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType) && systemDevice.FindSoleInterface(TiUsbBusInterface.Type) != null)
+            if (liveDevice is LceDevice tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType) && systemDevice.FindSoleInterface(TiUsbBusInterface.Type) != null)
             {
                 // Construction already presets the relays, even if the method then returns null
                 // below.
@@ -62,7 +62,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     // relays.
                     for (var i = 0; i < interfaceCount; i++)
                     {
-                        tiUsbLceInterface.AddBusInterface(new LiveTiUsbDigitalInputBusInterface(liveDevice, RelayBusInterface.Type), tiUsbDigitalOutputInterface);
+                        tiUsbLceInterface.AddBusInterface(new Torverex.Devices.DeviceManagement.LiveBusInterface(liveDevice, RelayBusInterface.Type), tiUsbDigitalOutputInterface);
                     }
 
                     return tiUsbDigitalOutputInterface;

@@ -52,7 +52,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
             // An interface is created only for a TiUsb live device of a supported type that has
             // exactly one TiUsb bus interface.
-            if (liveDevice is TiUsbLceInterface tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType) && systemDevice.FindSoleInterface(TiUsbBusInterface.Type) != null)
+            if (liveDevice is LceDevice tiUsbLceInterface && TiUsbInterfaceTypes.IsSupportedType(systemDeviceType) && systemDevice.FindSoleInterface(TiUsbBusInterface.Type) != null)
             {
                 var tiUsbDmxInterface = new TiUsbDmxInterface(systemDevice, tiUsbLceInterface, _tiUsbManager, _tiUsbManager.DmxScheduler, _sympholightRdmManager, _tiUsbManager.RdmScheduler);
                 // One live bus interface is added per configured DMX master bus. With none
@@ -61,7 +61,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 for (int i = 0; i < interfaceCount; i++)
                 {
                     // Add the bus interfaces as needed
-                    tiUsbLceInterface.AddBusInterface(new LiveTiUsbDigitalInputBusInterface(liveDevice, DmxMasterBusInterface.Type), tiUsbDmxInterface);
+                    tiUsbLceInterface.AddBusInterface(new Torverex.Devices.DeviceManagement.LiveBusInterface(liveDevice, DmxMasterBusInterface.Type), tiUsbDmxInterface);
                 }
 
                 return tiUsbDmxInterface;

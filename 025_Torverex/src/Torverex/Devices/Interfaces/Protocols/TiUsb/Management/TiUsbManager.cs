@@ -1304,9 +1304,9 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     }
                     else if (imli is IManagedENetInterface manen && !string.IsNullOrEmpty(manen.Name))
                     {
-                        var eNet1LiveDevice = imli as ENet1LiveDevice;
-                        var eNet2LiveDevice = imli as ENet2LiveDevice;
-                        var eNet2CenLiveDevice = imli as ENet2CenLiveDevice;
+                        var eNet1LiveDevice = imli as LiveENet1Interface;
+                        var eNet2LiveDevice = imli as LiveENet2InterfaceLegacy;
+                        var eNet2CenLiveDevice = imli as LiveENet2InterfaceSympl;
 
                         // Stays IPAddress.Any when the device has no configuration, so the
                         // location still renders.
@@ -1333,8 +1333,8 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                             }
                         }
 
-                        info.Add(new CommonDeviceInfo(ENetDeviceNames.GetDeviceTypeName(manen),
-                            ENetDeviceNames.ENetDeviceLocationPrefix + ip, manen.Name, null));
+                        info.Add(new CommonDeviceInfo(manen.ENetDeviceType.ToString(),
+                            TiUsbDeviceNames.ENetDeviceLocationPrefix + ip, manen.Name, null));
                     }
                 }
             }

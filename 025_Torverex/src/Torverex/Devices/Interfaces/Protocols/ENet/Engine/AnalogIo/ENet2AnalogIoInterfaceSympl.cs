@@ -8,6 +8,7 @@ using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Interfaces.AnalogIo;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
+using Torverex.Devices.Configuration;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.AnalogIo;
@@ -138,7 +139,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
             return _currentValues;
         }
 
-        public override void UpdateFromBusInterface(int index, IBusInterface busInterface)
+        public override void UpdateFromBusInterface(int index, BusInterface busInterface)
         {
             base.UpdateFromBusInterface(index, busInterface);
 

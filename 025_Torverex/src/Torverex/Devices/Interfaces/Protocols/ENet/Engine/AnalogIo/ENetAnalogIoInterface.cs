@@ -1,6 +1,7 @@
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
-using Torverex.Devices.Interfaces.AnalogIo;
+using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.Interfaces.Internal;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
 {
@@ -8,7 +9,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
     /// Base for ENet analog I/O interfaces. Dispose is abstract, so each subclass must release its
     /// own subscriptions.
     /// </summary>
-    internal abstract class ENetAnalogIoInterface : AnalogIoInterface, IENetFunctionalInterface
+    internal abstract class ENetAnalogIoInterface : AnalogIoInterfaceBase, IENetFunctionalInterface
     {
         #region Members
 
@@ -19,7 +20,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
 
         #region Constructor
 
-        protected ENetAnalogIoInterface(ISystemDevice device, ILiveDevice liveInterface)
+        protected ENetAnalogIoInterface(ISystemDevice device, LiveDevice liveInterface)
             : base(device, liveInterface)
         {
         }

@@ -25,6 +25,7 @@ using Torverex.Devices.Interfaces.Rdm;
 using Torverex.Devices.Rdm;
 using Torverex.Devices.Rdm.Structs;
 
+using Torverex.Devices.Rdm.DumRdmController;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
 {
     internal sealed class ENet2DmxInterfaceSympl : ENetDmxInterface
@@ -76,6 +77,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
             _driver = driver;
 
             UniqueId = new RdmUniqueId((ushort)0x453A);
+            _supportsEpix = driver.HardwareType == SymplHardwareType.DmxEpix
+                            || driver.HardwareType == SymplHardwareType.DmxEpixPro;
+#if HARDWARE_TYPES_OF_ANOTHER_VERSION
+            // Hardware types of another version, which the SymplHardwareType of this version does
+            // not have.
             _supportsEpix = driver.HardwareType == SymplHardwareType.Sympl
                             || driver.HardwareType == SymplHardwareType.SymplMiniBlueV1
                             || driver.HardwareType == SymplHardwareType.CranesBill
@@ -87,6 +93,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                             || driver.HardwareType == SymplHardwareType.SymplProNode1port
                             || driver.HardwareType == SymplHardwareType.SymplProNode4Port
                             || driver.HardwareType == SymplHardwareType.SymplProNode2Port;
+#endif
 
             device.Model.AttributeChanged += HandleSystemDeviceAttributeChanged;
             driver.MessageReceived += HandleManagedENetDeviceMessageReceived;
@@ -605,7 +612,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
 
         private void HandleRdmResponse(ENetECubeRdmResponse rdmResponse)
         {
-            OnRdmDataReceived(new Datagram(rdmResponse.OutputPort, rdmResponse.RdmData, rdmResponse.PacketId, rdmResponse.PacketLength));
+            OnRdmDataReceived(new RdmDatagram(rdmResponse.OutputPort, rdmResponse.RdmData, rdmResponse.PacketId, rdmResponse.PacketLength));
         }
 
         private void HandlePictInfoResponse(ENetECubePictInfoResponse pictInfoResponse)

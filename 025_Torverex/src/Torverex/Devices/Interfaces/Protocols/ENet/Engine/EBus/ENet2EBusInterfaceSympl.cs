@@ -13,6 +13,8 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 
+using SendResultEnum = Torverex.Devices.Interfaces.Protocols.ENet.Engine.FunctionalInterfacePrepareSendMessageResult;
+
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus
 {
 	/// <summary>

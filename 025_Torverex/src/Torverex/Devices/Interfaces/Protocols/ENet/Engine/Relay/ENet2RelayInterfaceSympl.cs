@@ -14,6 +14,8 @@ using Torverex.Devices.Interfaces.Relay.Topology;
 using Timer = System.Timers.Timer;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 
+using SendResultEnum = Torverex.Devices.Interfaces.Protocols.ENet.Engine.FunctionalInterfacePrepareSendMessageResult;
+
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay
 {
 	/// <summary>

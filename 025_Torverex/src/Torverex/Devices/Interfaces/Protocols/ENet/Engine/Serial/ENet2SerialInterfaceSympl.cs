@@ -17,6 +17,7 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Serial;
 using Torverex.Devices.Interfaces.Serial.Topology;
 
+using PrepareSendMessageResult = Torverex.Devices.Interfaces.Protocols.ENet.Engine.FunctionalInterfacePrepareSendMessageResult;
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.Serial {
     /// <summary>
     /// Serial interface with two ports: port 0 is the RS-485 master bus and port 1 the RS-232 bus.

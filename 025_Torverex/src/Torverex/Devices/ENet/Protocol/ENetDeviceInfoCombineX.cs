@@ -1,0 +1,15 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+    /// <summary>
+    /// Device info of a Combine X controller: the common device info followed by its run level,
+    /// temperature, fan type and fan speed. No layer value of this version names the model, so the
+    /// parser reads such a datagram as <see cref="ENetDeviceInfo"/>.
+    /// </summary>
+    public class ENetDeviceInfoCombineX : ENetDeviceInfo
+    {
+        public ENetDeviceInfoButlerXtRunlevel CurrentRunlevel;
+        public ENetTemperature Temperature;
+        public ENetFanType FanType;
+        public uint FanRpm;
+    }
+}

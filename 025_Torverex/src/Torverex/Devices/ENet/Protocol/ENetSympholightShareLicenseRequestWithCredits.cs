@@ -1,0 +1,11 @@
+namespace Torverex.Devices.ENet.Protocol
+{
+    /// <summary>
+    /// The licence request with the DMX and automation credits asked for.
+    /// </summary>
+    public class ENetSympholightShareLicenseRequestWithCredits : ENetSympholightShareLicenseRequest
+    {
+        public int DmxCredits;
+        public int AutomationCredits;
+    }
+}

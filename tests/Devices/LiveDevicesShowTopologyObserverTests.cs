@@ -1,0 +1,75 @@
+using System;
+using Torverex.Contracts.Internal;
+using Torverex.Contracts.Internal.Devices;
+using Torverex.Contracts.Internal.Threading;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Description;
+using Torverex.Devices.DeviceManagement;
+using Torverex.Devices.DeviceManagement.Handlers;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.VideoInput.Contracts.DeviceManagement;
+using Xunit;
+
+namespace Torverex.Tests.Devices
+{
+  /// <summary>
+  /// The show's system devices reach the devices manager through LiveDevicesShowTopologyObserver, whose
+  /// handlers match them with the live devices of the same address.
+  /// </summary>
+  public class LiveDevicesShowTopologyObserverTests
+  {
+    private sealed class InlineTarget : ISynchronizationTarget
+    {
+      public void ExecuteSynchronized(Action action) => action();
+    }
+
+    private sealed class LiveSymplNode : LiveDevice<Guid>
+    {
+      public LiveSymplNode(IDevicesManager owner, Guid identifier) : base(owner, LiveDeviceType.ENet2Sympl) { Identifier = identifier; }
+      public ISystemDevice Assigned { get; private set; }
+      public override bool IsOnline => true;
+      public override bool IsAvailable => true;
+      public override bool IsDeviceNotificationEnabled { get; set; }
+      public override IDeviceConfiguration DeviceConfiguration { get; protected set; }
+      public override void AssignSystemDevice(ISystemDevice systemDevice) => Assigned = systemDevice;
+      public override void RemoveSystemDevice() => Assigned = null;
+    }
+
+    [Fact]
+    public void SystemDeviceGivenTheAddressOfALiveNodeIsMatchedWithItAndReleasedOnDelete()
+    {
+      var model = new SystemModel();
+      var target = new InlineTarget();
+      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
+
+      Guid address = Guid.NewGuid();
+      var live = new LiveSymplNode(manager, address);
+      manager.AddLiveDevice(live, SymplNodeTypes.SymplDmx);
+
+      var observer = new LiveDevicesShowTopologyObserver(model, manager,
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
+      observer.Activate();
+      try
+      {
+        ISystemDevice device = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+        Assert.Null(live.Assigned);
+
+        device.FindSoleInterface(SymplBusInterface.Type).SetAttributeValue(SymplBusInterface.AttributeUniqueId, address);
+        Assert.Same(device, live.Assigned);
+        Assert.Same(live, manager.GetManagedDevice(device)?.LiveDevice);
+
+        model.Delete(device);
+        Assert.Null(live.Assigned);
+        Assert.Null(manager.GetManagedDevice(device));
+      }
+      finally
+      {
+        observer.Deactivate();
+      }
+    }
+  }
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Threading;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.ENet.Management;
+using Torverex.Devices.ENet.Protocol;
+using Xunit;
+
+namespace Torverex.Tests.ENet
+{
+    public class ENetFileUploadTests
+    {
+        static ENetFileUploadTests()
+        {
+            LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler");
+        }
+
+        private sealed class TestLocalDevice : LocalENet2Device
+        {
+            public TestLocalDevice(ENetPort port)
+                : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))
+            {
+            }
+
+            public void Open() => Activate();
+
+            public void Close() => Deactivate();
+        }
+
+        /// <summary>
+        /// The controller's side of the session: it answers the connection handshake and the file
+        /// messages with session keys of the secret it shares with the connecting device.
+        /// </summary>
+        private sealed class ControllerPeer
+        {
+            private readonly ENetPort _port;
+            private readonly IPEndPoint _local;
+            private readonly PhysicalAddress _mac;
+            private uint _secret;
+            private uint _sequence = 1000;
+
+            public ControllerPeer(ENetPort port, IPEndPoint local, PhysicalAddress mac)
+            {
+                _port = port;
+                _local = local;
+                _mac = mac;
+                _port.ENet2MessageReceived += OnMessage;
+            }
+
+            public List<byte> Received { get; } = new List<byte>();
+
+            public string FileName { get; private set; }
+
+            public uint Checksum { get; set; }
+
+            private void Send(ENetECube message)
+            {
+                message.SequenceNumber = ++_sequence;
+                message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
+                _port.SendMessage(message, _local);
+            }
+
+            private void OnMessage(object sender, ENet2MessageReceivedEventArgs e)
+            {
+                switch (e.Message)
+                {
+                    case ENetMessageECubeConnectionRequest request:
+                        AesKeyParameters keys = request.KeyParameters;
+                        _secret = AgiosElias.SessionSecret(ref keys, request.Challenge);
+                        Send(new ENetECubeConnectionAnswer { AddressIpSender = new IpAddress(_port.IpAddress), AddressMacSender = new MacAddress(_mac), DeviceId = 77, SecretAnswer = 4711, Runlevel = ECubeRunlevel.Application });
+                        break;
+                    case ENetMessageECubeConnectionEstablish:
+                        Send(new ENetECubeConnectionSecret { AddressIpSender = new IpAddress(_port.IpAddress), AddressMacSender = new MacAddress(_mac), DeviceId = 77, Runlevel = ECubeRunlevel.Application });
+                        break;
+                    case ENetECubeFileOpen open:
+                        FileName = open.FileName;
+                        Send(new ENetECubeFileOpenResponse { TransferSequenceNumber = open.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
+                        break;
+                    case ENetECubeFileWrite write:
+                        lock (Received)
+                            Received.AddRange(write.Data.Take(write.Length));
+                        Send(new ENetECubeFileWriteResponse { TransferSequenceNumber = write.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
+                        break;
+                    case ENetECubeFileEndOfData end:
+                        Send(new ENetECubeFileEndOfData { TransferSequenceNumber = end.TransferSequenceNumber, FileSize = end.FileSize, Checksum = Checksum == 0 ? end.Checksum : Checksum, Message = ENetECubeFileMessage.Ok });
+                        break;
+                }
+            }
+        }
+
+        private static ENetDeviceInfoECube ControllerInfo(IPAddress address, PhysicalAddress mac, Guid id)
+        {
+            return new ENetDeviceInfoECube
+            {
+                DeviceName = "controller",
+                DeviceTypeSender = ENetDeviceType.None,
+                AddressIpSender = new IpAddress(address),
+                IpSubNetMaskSender = new IpAddress(IPAddress.Parse("255.255.254.0")),
+                AddressMacSender = new MacAddress(mac),
+                Reserved = new byte[64],
+                HardwareUniqueId = id,
+                Runlevel = ECubeRunlevel.Application,
+                Temperature = new ENetTemperature()
+            };
+        }
+
+        private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error)
+        {
+            error = null;
+            peer = null;
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.0.1"), IPAddress.Parse("255.255.0.0"));
+            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.1.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new TestLocalDevice(localPort);
+            var mac = PhysicalAddress.Parse("02-00-00-00-00-91");
+            var id = Guid.NewGuid();
+            var localEndPoint = new IPEndPoint(localPort.IpAddress, 31772);
+            RemoteENet2DeviceSympl device = null;
+            using var found = new ManualResetEventSlim();
+            using var connected = new ManualResetEventSlim();
+            using var finished = new ManualResetEventSlim();
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceFound && e.Device is RemoteENet2DeviceSympl sympl)
+                {
+                    device = sympl;
+                    found.Set();
+                }
+            };
+
+            ENet2FileTransferSympl transfer = null;
+            try
+            {
+                localPort.Enable();
+                controllerPort.Enable();
+                local.Open();
+                peer = new ControllerPeer(controllerPort, localEndPoint, mac) { Checksum = wrongChecksum };
+
+                // Like a controller, the peer announces itself every half second until it is found
+                // and until the session stands.
+                for (int i = 0; i < 20 && !found.IsSet; i++)
+                {
+                    controllerPort.SendMessage(ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
+                    found.Wait(500);
+                }
+                Assert.True(found.IsSet, "controller not found");
+                device.IsConnectedChanged += (s, e) => { if (e.NewValue) connected.Set(); };
+                device.KeepConnected = true;
+                for (int i = 0; i < 20 && !connected.IsSet; i++)
+                {
+                    controllerPort.SendMessage(ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
+                    connected.Wait(500);
+                }
+                Assert.True(connected.IsSet, "no session with the controller");
+
+                ENetFileTransferState state = ENetFileTransferState.Closed;
+                transfer = new ENet2FileTransferSympl(device, new object(), "Device Configuration", "S:\\config.ini", ENetRunlevel.Application, false, data, 0);
+                transfer.ReadyToTransfer += (s, e) => transfer.TransferNextBlock();
+                transfer.StateChanged += (s, e) =>
+                {
+                    if (e.NewValue == ENetFileTransferState.Completed || e.NewValue == ENetFileTransferState.Failed)
+                    {
+                        state = e.NewValue;
+                        finished.Set();
+                    }
+                };
+                transfer.StartTransfer();
+                Assert.True(finished.Wait(10000), "upload did not end");
+                error = transfer.GetLastErrorMessage();
+                return state;
+            }
+            finally
+            {
+                transfer?.Dispose();
+                local.Close();
+                controllerPort.Disable();
+                localPort.Disable();
+            }
+        }
+
+        [Fact]
+        public void ConfigurationUploadToAnsweringControllerCompletes()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            byte[] data = Enumerable.Range(0, 2500).Select(i => (byte)(i * 31)).ToArray();
+            ENetFileTransferState state = Upload(data, 0, out ControllerPeer peer, out _);
+
+            Assert.Equal(ENetFileTransferState.Completed, state);
+            Assert.Equal("S:\\config.ini", peer.FileName);
+            Assert.Equal(data, peer.Received.ToArray());
+        }
+
+        [Fact]
+        public void ChecksumMismatchFailsTheUpload()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            ENetFileTransferState state = Upload(new byte[] { 1, 2, 3 }, 0xBAD, out _, out string error);
+
+            Assert.Equal(ENetFileTransferState.Failed, state);
+            Assert.Contains("Checksum", error);
+        }
+    }
+}

@@ -1,0 +1,451 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Threading;
+using Torverex.Base;
+using Torverex.Base.Utils;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.ENet.Management;
+using Torverex.Devices.ENet.Protocol;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Dali;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo;
+using Torverex.Devices.Interfaces.Dali;
+using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.Devices.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Model.DesignTimeModel;
+using Torverex.Devices.Rdm.Model.RunTimeModel;
+using Torverex.Tests.Devices;
+using Xunit;
+
+namespace Torverex.Tests.ENet
+{
+    /// <summary>
+    /// The ENet functional interfaces of a Sympl/ECube controller as the program joins them: a
+    /// controller found on loopback becomes a RemoteENet2DeviceSympl, its live interface a
+    /// LiveENet2InterfaceSympl, and the DMX interface built on it opens the secure ECube session
+    /// with the controller stand-in below. The dongle stand-in reports no licence.
+    /// </summary>
+    [Collection("IoC")]
+    public class ENetFunctionalInterfaceTests
+    {
+        static ENetFunctionalInterfaceTests()
+        {
+            LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler", "torverex", A.LFD.K(1023));
+        }
+
+        private sealed class TestLocalDevice : LocalENet2Device
+        {
+            public TestLocalDevice(ENetPort port)
+                : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))
+            {
+            }
+
+            public void Open() => Activate();
+
+            public void Close() => Deactivate();
+        }
+
+        /// <summary>
+        /// The controller's side of the ECube session: answers the connection request and the
+        /// establish message with the keys AgiosElias derives from the request, signs what it sends
+        /// with the session key, and keeps the DMX it receives.
+        /// </summary>
+        private sealed class ECubeControllerSession
+        {
+            private readonly ENetPort _port;
+            private readonly IPEndPoint _peer;
+            private uint _secret;
+            private uint _sequenceNumber = 1000;
+
+            public ECubeControllerSession(ENetPort port, IPEndPoint peer, IpAddress address, MacAddress mac)
+            {
+                _port = port;
+                _peer = peer;
+                Address = address;
+                Mac = mac;
+                port.ENet2MessageReceived += OnMessageReceived;
+            }
+
+            /// <summary>
+            /// The controller's addresses, by which the local device routes the session answers.
+            /// </summary>
+            public IpAddress Address { get; }
+
+            public MacAddress Mac { get; }
+
+            /// <summary>
+            /// The other ECube messages the controller received.
+            /// </summary>
+            public BlockingCollection<ENetECube> Requests { get; } = new BlockingCollection<ENetECube>();
+
+            public BlockingCollection<ENetECubeDmxSend> DmxSent { get; } = new BlockingCollection<ENetECubeDmxSend>();
+
+            public void Send(ENetECube message)
+            {
+                message.SequenceNumber = Interlocked.Increment(ref _sequenceNumber);
+                message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
+                _port.SendMessage(message, _peer);
+            }
+
+            public ConcurrentQueue<string> Seen { get; } = new ConcurrentQueue<string>();
+
+            private void OnMessageReceived(object sender, ENet2MessageReceivedEventArgs e)
+            {
+                Seen.Enqueue(e.Message?.GetType().Name ?? "null");
+                switch (e.Message)
+                {
+                    case ENetMessageECubeConnectionRequest request:
+                        AesKeyParameters keyParameters = request.KeyParameters;
+                        _secret = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
+                        Send(new ENetECubeConnectionAnswer { AddressIpSender = Address, AddressMacSender = Mac, DeviceId = 7, SecretAnswer = 0x5EC2E7, Runlevel = ECubeRunlevel.Application });
+                        break;
+                    case ENetMessageECubeConnectionEstablish _:
+                        Send(new ENetECubeConnectionSecret { AddressIpSender = Address, AddressMacSender = Mac, DeviceId = 7, Runlevel = ECubeRunlevel.Application });
+                        break;
+                    case ENetECubeDmxSend dmx:
+                        DmxSent.Add(dmx);
+                        break;
+                    case ENetECube other when !(other is ENetECubeConnection):
+                        Requests.Add(other);
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A controller of the given hardware type on its own loopback address, found by a local
+        /// device on another; <see cref="Connect"/> lets the interfaces built on
+        /// <see cref="Live"/> open the session.
+        /// </summary>
+        private sealed class SymplController : IDisposable
+        {
+            private readonly ENetPort _localPort;
+            private readonly ENetPort _controllerPort;
+            private readonly TestLocalDevice _local;
+            private readonly IPEndPoint _localEndPoint;
+            private readonly Guid _hardwareId = Guid.NewGuid();
+            private readonly SymplHardwareType _hardwareType;
+
+            public SymplController(byte net, SymplHardwareType hardwareType)
+            {
+                _hardwareType = hardwareType;
+                _localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.0.1"), IPAddress.Parse("255.255.0.0"));
+                _controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"));
+                _local = new TestLocalDevice(_localPort);
+                _localEndPoint = new IPEndPoint(_localPort.IpAddress, 31772);
+                Session = new ECubeControllerSession(_controllerPort, _localEndPoint,
+                    new IpAddress(_controllerPort.IpAddress), new MacAddress(PhysicalAddress.Parse($"02-00-00-00-00-{net:X2}")));
+
+                RemoteENet2DeviceSympl device = null;
+                using var found = new ManualResetEventSlim();
+                _local.OnEvent += (s, e) =>
+                {
+                    if (e.Event == ENetDiscoveryEvent.DeviceFound && e.Device is RemoteENet2DeviceSympl sympl)
+                    {
+                        device = sympl;
+                        found.Set();
+                    }
+                };
+
+                var seen = new ConcurrentQueue<string>();
+                _localPort.ENet2MessageReceived += (s, e) => seen.Enqueue(e.Message?.GetType().Name ?? "null");
+                try
+                {
+                    _localPort.Enable();
+                    _controllerPort.Enable();
+                    _local.Open();
+                    _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                    Assert.True(found.Wait(5000), "controller not found; local port got: " + string.Join(",", seen) + " enabled=" + _localPort.Enabled + "/" + _controllerPort.Enabled);
+
+                    // The IoC container (the protection service the interfaces ask for) is built
+                    // once the controller is found.
+                    IoC.BootstrapApplication();
+                    Live = new LiveENet2InterfaceSympl(DmxInterfaceRepositoryTests.Stub.Create<IDevicesManager>(), device);
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            public LiveENet2InterfaceSympl Live { get; }
+
+            public ECubeControllerSession Session { get; }
+
+            /// <summary>
+            /// The next device info starts the session of a device that an interface keeps
+            /// connected.
+            /// </summary>
+            public void Connect()
+            {
+                using var connected = new ManualResetEventSlim();
+                Live.IsConnectedChanged += (s, e) =>
+                {
+                    if (e.NewValue)
+                        connected.Set();
+                };
+                _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                Assert.True(connected.Wait(5000), "ECube session not established; controller saw: " + string.Join(",", Session.Seen));
+            }
+
+            public void Dispose()
+            {
+                _local.Close();
+                _controllerPort.Disable();
+                _localPort.Disable();
+                IoC.Dispose();
+            }
+
+            private ENetDeviceInfoECube DeviceInfo()
+            {
+                return new ENetDeviceInfoECube
+                {
+                    DeviceName = "sympl controller",
+                    DeviceTypeSender = ENetDeviceType.Ecube,
+                    AddressIpSender = Session.Address,
+                    IpSubNetMaskSender = new IpAddress(_controllerPort.SubnetMask),
+                    AddressMacSender = Session.Mac,
+                    SymplHardwareType = _hardwareType,
+                    HardwareUniqueId = _hardwareId,
+                    Runlevel = ECubeRunlevel.Application,
+                    Temperature = new ENetTemperature(),
+                    Reserved = new byte[64]
+                };
+            }
+        }
+
+        [Fact]
+        public void DmxFramesGoOutAsECubeDmxSendAndUnlicensedInputStaysBehindTheGate()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(81, SymplHardwareType.Dmx);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplDmx);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+            var managerForRdm = System.Reflection.DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+            using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), managerForRdm);
+
+            // The DMX interface claims the controller and keeps it connected.
+            using var dmx = new ENet2DmxInterfaceSympl(node, controller.Live, rdmManager);
+            controller.Connect();
+
+            // Two universes of 512 slots go out as one ECube DMX send with two packets.
+            byte[] universe0 = new byte[512];
+            byte[] universe1 = new byte[512];
+            for (int i = 0; i < 512; ++i)
+            {
+                universe0[i] = (byte)(i % 251);
+                universe1[i] = (byte)(255 - i % 256);
+            }
+
+            Assert.Equal(2, dmx.NumPorts);
+            Assert.True(dmx.ScheduleUpdate(new[] { universe0, universe1 }, new byte[] { 0x00, 0x00 }, HighResolutionCounter.Microseconds + 20000, 77, new[] { 0, 1 }));
+
+            Assert.True(controller.Session.DmxSent.TryTake(out ENetECubeDmxSend sent, 5000), "no DMX arrived at the controller");
+            Assert.Equal(2, sent.PacketCount);
+            Assert.Equal(77u, sent.PacketHeader1.PacketId);
+            Assert.Equal((ushort)0, sent.PacketHeader1.OutputPort);
+            Assert.Equal((ushort)1, sent.PacketHeader2.OutputPort);
+            Assert.Equal((ushort)513, sent.PacketHeader1.PacketLength);
+            Assert.Equal(universe0, sent.Payload1[1..]);
+            Assert.Equal(universe1, sent.Payload2[1..]);
+
+            // DMX input needs a licence the dongle stand-in does not give: the controller's input
+            // reaches the live interface but not the DMX interface's listeners.
+            int received = 0;
+            dmx.DmxDataReceived += (s, e) => Interlocked.Increment(ref received);
+            using var arrived = new ManualResetEventSlim();
+            controller.Live.MessageReceived += (s, e) =>
+            {
+                if (e.Message is ENetECubeDmxReceiveData)
+                    arrived.Set();
+            };
+            controller.Session.Send(new ENetECubeDmxReceiveData { Port = 0, Data = new byte[] { 0, 1, 2, 3 } });
+            Assert.True(arrived.Wait(5000), "DMX input did not reach the live interface");
+            Assert.Equal(0, Volatile.Read(ref received));
+        }
+
+        [Fact]
+        public void EBusStationsAreReportedAndUnlicensedKeyEventsStayBehindTheGate()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(82, SymplHardwareType.Ebus);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplEBus);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplEBus, Guid.NewGuid());
+            var factory = new ENetFunctionalInterfaceFactoryEBus();
+            var ebus = Assert.IsType<ENet2EBusInterfaceSympl>(factory.CreateFunctionalInterface(node, controller.Live));
+            using var busChanged = new ManualResetEventSlim();
+            ebus.BusChanged += (s, e) => busChanged.Set();
+            int keyEvents = 0;
+            ebus.EBusDataReceived += (s, e) => Interlocked.Increment(ref keyEvents);
+            try
+            {
+                // On connecting, the interface asks for the bus status; the controller reports a
+                // ready and a free station.
+                controller.Connect();
+                Assert.True(controller.Session.Requests.TryTake(out ENetECube request, 5000) && request is ENetECubeEBusGetStatus, "no EBus status request");
+                controller.Session.Send(new ENetECubeEBusGetStatusResponse
+                {
+                    DeviceList = new[]
+                    {
+                        new ENetECubeEBusDeviceStatus { Timeslot = 3, UID = 0x1234567890, Type = 7, Version1 = 1, ConnectionState = EBusConnectionState.Ready },
+                        new ENetECubeEBusDeviceStatus { Timeslot = 4, UID = 0x99, ConnectionState = EBusConnectionState.Free }
+                    }
+                });
+                Assert.True(busChanged.Wait(5000), "bus status not reported");
+                var station = Assert.Single(ebus.GetConnectedDevices());
+                Assert.Equal(0x1234567890UL, station.Uid);
+                Assert.Equal((byte)3, station.Timeslot);
+
+                // Key events need a licence the dongle stand-in does not give.
+                using var arrived = new ManualResetEventSlim();
+                controller.Live.MessageReceived += (s, e) =>
+                {
+                    if (e.Message is ENetECubeEBusEvent)
+                        arrived.Set();
+                };
+                controller.Session.Send(new ENetECubeEBusEvent { Timeslot = 3, Pnv = EBusPnv.KeyPressed, Data1 = 1 });
+                Assert.True(arrived.Wait(5000), "EBus event did not reach the live interface");
+                Assert.Equal(0, Volatile.Read(ref keyEvents));
+            }
+            finally
+            {
+                ebus.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UnlicensedDaliFramesAreNotSentAndTheMissingLicenceIsReported()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(83, SymplHardwareType.Dali);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplDali);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplDali, Guid.NewGuid());
+            var dali = Assert.IsType<ENet2DaliInterfaceSympl>(new ENetFunctionalInterfaceFactoryDali().CreateFunctionalInterface(node, controller.Live));
+            var notify = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository("Notify");
+            var appender = new log4net.Appender.MemoryAppender();
+            appender.ActivateOptions();
+            notify.Root.AddAppender(appender);
+            notify.Configured = true;
+            try
+            {
+                controller.Connect();
+
+                // The dongle stand-in gives no licence: the frame is not sent and the missing
+                // licence is reported.
+                dali.SendDaliCommandFrame(DaliInterfaceCommandFrame.CreateToControllerFrame(0, 0xFE, 0x80, 0, 16, false, 0));
+
+                Assert.Contains(appender.GetEvents(), e => e.LoggerName == "DALI" && e.RenderedMessage.Contains("Missing dongle license"));
+                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500) && sent is ENetECubeDaliCommand, "a DALI frame was sent without licence");
+            }
+            finally
+            {
+                notify.Root.RemoveAppender(appender);
+                dali.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UnlicensedRelaysAreNotSwitched()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(84, SymplHardwareType.Relay);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplRelay);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplRelay, Guid.NewGuid());
+            var relays = Assert.IsType<ENet2RelayInterfaceSympl>(new ENetFunctionalInterfaceFactoryRelay().CreateFunctionalInterface(node, controller.Live));
+            try
+            {
+                controller.Connect();
+
+                // The dongle stand-in gives no licence: no digital I/O write goes out and the
+                // relay state stays as it was.
+                relays.SetHardwareRelays(0b0110, 0b0100);
+
+                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
+                Assert.Equal(0u, relays.GetHardwareRelayState());
+            }
+            finally
+            {
+                relays.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AnalogValuesAndDigitalInputsAreReportedWhileUnlicensedPollingStaysOff()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(85, SymplHardwareType.AnalogIo);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplInput);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplInput, Guid.NewGuid());
+            var analog = Assert.IsType<ENet2AnalogIoInterfaceSympl>(new ENetFunctionalInterfaceFactoryAnalogIo().CreateFunctionalInterface(node, controller.Live));
+            var values = new BlockingCollection<int[]>();
+            var slots = new BlockingCollection<(int Slot, int Bits)>();
+            analog.AnalogValuesChanged += (s, e) => values.Add((int[])e.CurrentValues.Clone());
+            analog.DigitalSlotValueChanged += (s, e) => slots.Add((e.Slot, e.CurrentBitfield));
+            try
+            {
+                controller.Connect();
+
+                // Input 2 rises above its switching threshold (5000): the virtual digital slot 1
+                // gets bit 2.
+                controller.Session.Send(new ENetECubeAnalogIoResponse
+                {
+                    ValueCount = 2,
+                    Values = new[]
+                    {
+                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 0, Value = 1200 },
+                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 2, Value = 6000 }
+                    }
+                });
+                Assert.True(values.TryTake(out int[] current, 5000), "analog values not reported");
+                Assert.Equal(1200, current[0]);
+                Assert.Equal(6000, current[2]);
+                Assert.True(slots.TryTake(out var slot, 5000), "digital slot not reported");
+                Assert.Equal((1, 0b100), slot);
+
+                // A digital input of slot 0 is passed on as it comes.
+                controller.Session.Send(new ENetECubeDigitalIoEvent
+                {
+                    EventCount = 1,
+                    Events = new[] { new ENetECubeDigitalIoEventEntry { TimeStamp = 5, SlotNumber = 0, SlotData = 0b1001, Mask = 0xFF } }
+                });
+                Assert.True(slots.TryTake(out slot, 5000), "digital input not reported");
+                Assert.Equal((0, 0b1001), slot);
+
+                // Polling the inputs needs a licence the dongle stand-in does not give.
+                analog.RefreshInputs();
+                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "polled without licence: " + sent?.GetType().Name);
+            }
+            finally
+            {
+                analog.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Threading;
+using Torverex.Devices.Contracts.Internal.Enet.Management;
+using Torverex.Devices.Contracts.Internal.Enet.Protocol;
+using Torverex.Devices.ENet.Management;
+using Torverex.Devices.ENet.Protocol;
+using Xunit;
+
+namespace Torverex.Tests.ENet
+{
+    public class ENetRemoteDeviceDiscoveryTests
+    {
+        static ENetRemoteDeviceDiscoveryTests()
+        {
+            LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler");
+        }
+
+        /// <summary>
+        /// The local end of discovery; like the engine's discovery manager it makes a render engine
+        /// device of a render engine's device info.
+        /// </summary>
+        private sealed class TestLocalDevice : LocalENet2Device
+        {
+            public TestLocalDevice(ENetPort port)
+                : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))
+            {
+            }
+
+            public void Open() => Activate();
+
+            public void Close() => Deactivate();
+
+            public void Sweep() => DisposeOfflineDevices();
+
+            protected override IRemoteENet2Device GetDeviceForDeviceInfo(ENetDeviceInfo deviceInfo)
+            {
+                return deviceInfo is ENetDeviceInfoSympholightRenderEngine engineInfo
+                    ? new RemoteENet2DeviceRenderEngine(this, engineInfo)
+                    : null;
+            }
+        }
+
+        /// <summary>
+        /// The port sends with a short deadline and drops what it cannot send in time, so a
+        /// datagram is sent again until the expected answer came or 10 s have passed.
+        /// </summary>
+        private static bool SendUntil(Func<bool> done, Action send)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 10000)
+            {
+                send();
+                if (SpinWait.SpinUntil(done, 250))
+                    return true;
+            }
+
+            return done();
+        }
+
+        [Fact]
+        public void DeviceInfoCreatesOneRemoteDevicePerSenderUpdatesItAndLosesItWhenSilent()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.78.0.1"), IPAddress.Parse("255.255.0.0"));
+            var enginePort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.78.1.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new TestLocalDevice(localPort);
+            var found = new List<IRemoteENetDevice>();
+            using var foundEvent = new SemaphoreSlim(0);
+            int lost = 0;
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceFound)
+                {
+                    lock (found)
+                        found.Add(e.Device);
+                    foundEvent.Release();
+                }
+                else if (e.Event == ENetDiscoveryEvent.DeviceLost)
+                {
+                    Interlocked.Increment(ref lost);
+                }
+            };
+
+            string firstId = new string('1', 32);
+            string secondId = new string('2', 32);
+            try
+            {
+                localPort.Enable();
+                enginePort.Enable();
+                local.Open();
+
+                var endPoint = new IPEndPoint(localPort.IpAddress, 31772);
+                Assert.True(SendUntil(() => foundEvent.CurrentCount > 0, () => enginePort.SendMessage(EngineInfo("02-00-00-00-00-01", firstId), endPoint)), "first engine not found");
+                RemoteENet2DeviceRenderEngine first;
+                lock (found)
+                    first = Assert.IsType<RemoteENet2DeviceRenderEngine>(Assert.Single(found));
+
+                // The same sender is the same device, which takes the new engine id; another
+                // sender is a new device. An ignored kind of device info makes none.
+                Assert.True(SendUntil(() => foundEvent.CurrentCount > 1 && first.EngineId.ToString() == secondId, () =>
+                {
+                    enginePort.SendMessage(EngineInfo("02-00-00-00-00-01", secondId), endPoint);
+                    enginePort.SendMessage(new ENetDeviceInfoWhoIsThere { Reserved = new byte[64] }, endPoint);
+                    enginePort.SendMessage(EngineInfo("02-00-00-00-00-02", firstId), endPoint);
+                }), "second engine not found or first not updated");
+
+                lock (found)
+                {
+                    Assert.Equal(2, found.Count);
+                    Assert.Equal(PhysicalAddress.Parse("02-00-00-00-00-01"), first.Mac);
+                    Assert.Equal(PhysicalAddress.Parse("02-00-00-00-00-02"), found[1].Mac);
+                }
+                Assert.Equal(2, local.Devices.Count);
+
+                // A device that sends no more device info is lost once its 20 lifetime steps
+                // have run out.
+                int sweeps = 0;
+                while (local.Devices.Count > 0 && sweeps < 100)
+                {
+                    local.Sweep();
+                    sweeps++;
+                }
+                Assert.Empty(local.Devices);
+                Assert.InRange(sweeps, 20, 99);
+                Assert.Equal(2, lost);
+            }
+            finally
+            {
+                local.Close();
+                enginePort.Disable();
+                localPort.Disable();
+            }
+
+            Assert.Empty(local.Devices);
+        }
+
+        [Fact]
+        public void ECubeControllerIsFoundOncePerHardwareIdAndConnectsThroughTheSessionHandshake()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.80.2.1"), IPAddress.Parse("255.255.0.0"));
+            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.80.3.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new TestLocalDevice(localPort);
+            var found = new List<IRemoteENetDevice>();
+            using var foundEvent = new SemaphoreSlim(0);
+            using var connected = new ManualResetEventSlim();
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceFound)
+                {
+                    lock (found)
+                        found.Add(e.Device);
+                    e.Device.IsConnectedChanged += (o, c) =>
+                    {
+                        if (c.NewValue)
+                            connected.Set();
+                    };
+                    foundEvent.Release();
+                }
+            };
+
+            // The controller's side of the handshake: it derives its key from the master's
+            // session values and challenge, answers with its own challenge and then with the
+            // acknowledge of the establish step.
+            var endPoint = new IPEndPoint(IPAddress.Parse("127.80.2.1"), 31772);
+            uint keySlave = 0;
+            ENetMessageECubeConnectionEstablish establish = null;
+            controllerPort.ENet2MessageReceived += (s, e) =>
+            {
+                if (e.Message is ENetMessageECubeConnectionRequest request)
+                {
+                    AesKeyParameters keyParameters = request.KeyParameters;
+                    keySlave = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
+                    controllerPort.SendMessage(new ENetECubeConnectionAnswer
+                    {
+                        AddressMacSender = new MacAddress(ControllerMac),
+                        DeviceId = 5,
+                        SecretAnswer = 777,
+                        SequenceNumber = 40,
+                        SessionKey = AgiosElias.CreateSessionKey(40, keySlave)
+                    }, endPoint);
+                }
+                else if (e.Message is ENetMessageECubeConnectionEstablish message)
+                {
+                    establish = message;
+                    controllerPort.SendMessage(new ENetECubeConnectionSecret
+                    {
+                        AddressMacSender = new MacAddress(ControllerMac),
+                        DeviceId = 5,
+                        SequenceNumber = 41,
+                        SessionKey = AgiosElias.CreateSessionKey(41, keySlave)
+                    }, endPoint);
+                }
+            };
+
+            var hardwareId = Guid.NewGuid();
+            try
+            {
+                localPort.Enable();
+                controllerPort.Enable();
+                local.Open();
+
+                Assert.True(SendUntil(() => foundEvent.CurrentCount > 0, () => controllerPort.SendMessage(ControllerInfo("node", hardwareId), endPoint)), "controller not found");
+                RemoteENet2DeviceSympl device;
+                lock (found)
+                    device = Assert.IsType<RemoteENet2DeviceSympl>(Assert.Single(found));
+                Assert.Equal(hardwareId, device.HardwareUniqueId);
+                Assert.IsType<ENet2DeviceConfigurationSymplDali>(device.DeviceConfiguration);
+                Assert.Equal("node", device.Name);
+
+                // The next device info of the same hardware id, under a new name, reaches the same
+                // device, which now connects.
+                device.KeepConnected = true;
+                Assert.True(SendUntil(() => connected.IsSet, () => controllerPort.SendMessage(ControllerInfo("renamed", hardwareId), endPoint)), "session not established");
+                Assert.True(device.IsConnected);
+                Assert.Equal(5u, device.RemoteDeviceId);
+                Assert.Equal("renamed", device.Name);
+                Assert.Equal(30000u, establish.HeartbeatPeriod);
+                var masterKey = new AesKeyParameters { Key = local.SessionPrivateKey, Iv = local.SessionPublicKey };
+                Assert.Equal(AgiosElias.CreateSessionKey(establish.SequenceNumber, AgiosElias.SessionSecret(ref masterKey, 777)), establish.SessionKey);
+                lock (found)
+                    Assert.Single(found);
+            }
+            finally
+            {
+                local.Close();
+                controllerPort.Disable();
+                localPort.Disable();
+            }
+        }
+
+        private static readonly PhysicalAddress ControllerMac = PhysicalAddress.Parse("02-00-00-00-00-07");
+
+        private static ENetDeviceInfoECube ControllerInfo(string name, Guid hardwareId)
+        {
+            return new ENetDeviceInfoECube
+            {
+                DeviceName = name,
+                DeviceTypeSender = ENetDeviceType.Ecube,
+                AddressIpSender = new IpAddress(IPAddress.Parse("127.80.3.1")),
+                IpSubNetMaskSender = new IpAddress(IPAddress.Parse("255.255.254.0")),
+                AddressMacSender = new MacAddress(ControllerMac),
+                SymplHardwareType = SymplHardwareType.Dali,
+                HardwareUniqueId = hardwareId,
+                Runlevel = ECubeRunlevel.Application,
+                Temperature = new ENetTemperature(),
+                Reserved = new byte[64]
+            };
+        }
+
+        private static ENetDeviceInfoSympholightRenderEngine EngineInfo(string mac, string engineId)
+        {
+            return new ENetDeviceInfoSympholightRenderEngine
+            {
+                DeviceName = "engine",
+                DeviceTypeSender = ENetDeviceType.RenderEngine,
+                AddressIpSender = new IpAddress(IPAddress.Parse("127.78.1.1")),
+                AddressMacSender = new MacAddress(PhysicalAddress.Parse(mac)),
+                Reserved = new byte[64],
+                EngineIdentifier = engineId
+            };
+        }
+    }
+}
