@@ -1,4 +1,5 @@
 using System;
+using Torverex.Base;
 using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.Threading;
@@ -18,6 +19,8 @@ namespace Torverex.Tests.Devices
   /// The show's system devices reach the devices manager through LiveDevicesShowTopologyObserver, whose
   /// handlers match them with the live devices of the same address.
   /// </summary>
+  // the device types take their bus interface types from the IoC container
+  [Collection("IoC")]
   public class LiveDevicesShowTopologyObserverTests
   {
     private sealed class InlineTarget : ISynchronizationTarget
@@ -40,6 +43,7 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void SystemDeviceGivenTheAddressOfALiveNodeIsMatchedWithItAndReleasedOnDelete()
     {
+      IoC.BootstrapApplication();
       var model = new SystemModel();
       var target = new InlineTarget();
       var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
@@ -69,6 +73,7 @@ namespace Torverex.Tests.Devices
       finally
       {
         observer.Deactivate();
+        IoC.Dispose();
       }
     }
   }

@@ -1,6 +1,7 @@
 using System;
 using A;
 using Torverex.Contracts.Devices;
+using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
@@ -124,6 +125,30 @@ namespace Torverex.Tests.ENet
             var value = new ENetECubeSensorValue((ECubeSensorType)42, ECubeSensorUnit.None);
 
             Assert.Throws<System.ComponentModel.InvalidEnumArgumentException>(() => SensorInfo.From("x", value));
+        }
+
+        [Fact]
+        public void SensorDataMessageBecomesTheControllersChassisReading()
+        {
+            var name = new StringPropertyDescriptor("Device name", PropertyAccess.ReadWrite, true, string.Empty, string.Empty, 32);
+            var configuration = new ENet2DeviceConfigurationSymplPro(new ENetDeviceInfoECube(), name);
+            byte[] datagram = new ENetECubeSensorData
+            {
+                SensorType = ECubeSensorType.Humidity,
+                Unit = ECubeSensorUnit.Percent,
+                Prefix = ECubeSensorPrefix.Deci,
+                Value = 455
+            }.ToByteArray();
+
+            configuration.OnSensorData((ENetECubeSensorData)CWY.K(datagram, datagram.Length));
+
+            ENetECubeSensorValue humidity = configuration.GetPropertyValue(ENet2DeviceConfigurationSymplPro.HumidityChassisProperty);
+            Assert.Equal(45.5, humidity.ToDouble(), 6);
+            SensorInfo info = SensorInfo.From("Humidity", humidity);
+            Assert.Equal(SensorType.Humidity, info.Type);
+            Assert.Equal("%", info.Unit);
+            // The temperature keeps its initial reading.
+            Assert.Equal(0.0, configuration.GetPropertyValue(ENet2DeviceConfigurationSymplPro.TemperatureChassisProperty).ToDouble());
         }
     }
 }

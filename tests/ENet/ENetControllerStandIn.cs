@@ -2,7 +2,8 @@
 // at a loopback address of its own and on the limited broadcast address, and answers every
 // WhoIsThere with its device info (ENetDeviceInfoECube), built and parsed with 025's own message
 // classes. It has no DMX, RDM or file functions; Stop makes it go silent like a controller that is
-// switched off.
+// switched off. Given another status port, it can share an address of this host with an ENet
+// port of the program (the program takes its answers at that port).
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -24,12 +25,13 @@ namespace Torverex.Tests.ENet
         private volatile bool _running = true;
         private int _whoIsThereCount;
 
-        public ENetControllerStandIn(IPAddress address, IPAddress subnetMask, string name)
+        public ENetControllerStandIn(IPAddress address, IPAddress subnetMask, string name, int statusPort = StatusPort)
         {
             Address = address;
             SubnetMask = subnetMask;
             Name = name;
-            _unicast = Open(new IPEndPoint(address, StatusPort));
+            ListeningPort = statusPort;
+            _unicast = Open(new IPEndPoint(address, statusPort));
             _broadcast = Open(new IPEndPoint(IPAddress.Broadcast, StatusPort));
             _thread = new Thread(Run) { Name = "ENet controller stand-in " + address, IsBackground = true };
             _thread.Start();
@@ -40,6 +42,11 @@ namespace Torverex.Tests.ENet
         public IPAddress SubnetMask { get; }
 
         public string Name { get; }
+
+        /// <summary>
+        /// Port at which this controller takes answers and commands.
+        /// </summary>
+        public int ListeningPort { get; }
 
         public Guid HardwareUniqueId { get; } = Guid.NewGuid();
 
@@ -80,7 +87,7 @@ namespace Torverex.Tests.ENet
                 Runlevel = Runlevel,
                 Temperature = new ENetTemperature { Value = MilliCelsius, MinValue = 0, MaxValue = 85000, Prefix = ENetPrefix.Milli, Unit = ENetUnit.Centigrade }
             };
-            info.Prepare(StatusPort);
+            info.Prepare((ushort)ListeningPort);
             return info;
         }
 

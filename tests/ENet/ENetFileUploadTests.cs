@@ -3,7 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Text;
 using System.Threading;
+using Torverex.Base;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.DeviceManagement;
+using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Interfaces.Serial.Local;
+using Torverex.Tests.Devices;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
@@ -13,6 +20,7 @@ using Xunit;
 
 namespace Torverex.Tests.ENet
 {
+    [Collection("IoC")]
     public class ENetFileUploadTests
     {
         static ENetFileUploadTests()
@@ -20,7 +28,7 @@ namespace Torverex.Tests.ENet
             LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler");
         }
 
-        private sealed class TestLocalDevice : LocalENet2Device
+        internal sealed class TestLocalDevice : LocalENet2Device
         {
             public TestLocalDevice(ENetPort port)
                 : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))
@@ -36,7 +44,7 @@ namespace Torverex.Tests.ENet
         /// The controller's side of the session: it answers the connection handshake and the file
         /// messages with session keys of the secret it shares with the connecting device.
         /// </summary>
-        private sealed class ControllerPeer
+        internal sealed class ControllerPeer
         {
             private readonly ENetPort _port;
             private readonly IPEndPoint _local;
@@ -54,7 +62,14 @@ namespace Torverex.Tests.ENet
 
             public List<byte> Received { get; } = new List<byte>();
 
+            public System.Collections.Concurrent.ConcurrentQueue<string> Seen { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
             public string FileName { get; private set; }
+
+            /// <summary>
+            /// When set, the controller answers the file open only once the gate opens.
+            /// </summary>
+            public ManualResetEventSlim OpenGate { get; set; }
 
             public uint Checksum { get; set; }
 
@@ -67,6 +82,7 @@ namespace Torverex.Tests.ENet
 
             private void OnMessage(object sender, ENet2MessageReceivedEventArgs e)
             {
+                Seen.Enqueue(e.Message?.GetType().Name ?? "null");
                 switch (e.Message)
                 {
                     case ENetMessageECubeConnectionRequest request:
@@ -79,6 +95,7 @@ namespace Torverex.Tests.ENet
                         break;
                     case ENetECubeFileOpen open:
                         FileName = open.FileName;
+                        OpenGate?.Wait(5000);
                         Send(new ENetECubeFileOpenResponse { TransferSequenceNumber = open.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
                         break;
                     case ENetECubeFileWrite write:
@@ -93,7 +110,7 @@ namespace Torverex.Tests.ENet
             }
         }
 
-        private static ENetDeviceInfoECube ControllerInfo(IPAddress address, PhysicalAddress mac, Guid id)
+        internal static ENetDeviceInfoECube ControllerInfo(IPAddress address, PhysicalAddress mac, Guid id)
         {
             return new ENetDeviceInfoECube
             {
@@ -147,7 +164,7 @@ namespace Torverex.Tests.ENet
                     controllerPort.SendMessage(ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
                     found.Wait(500);
                 }
-                Assert.True(found.IsSet, "controller not found");
+                Assert.True(found.IsSet, "controller not found; ports enabled " + localPort.Enabled + "/" + controllerPort.Enabled);
                 device.IsConnectedChanged += (s, e) => { if (e.NewValue) connected.Set(); };
                 device.KeepConnected = true;
                 for (int i = 0; i < 20 && !connected.IsSet; i++)
@@ -206,6 +223,135 @@ namespace Torverex.Tests.ENet
 
             Assert.Equal(ENetFileTransferState.Failed, state);
             Assert.Contains("Checksum", error);
+        }
+    }
+
+    /// <summary>
+    /// The configuration upload as the program runs it: the Sympl configuration adapter writes
+    /// config.ini through the live interface of a controller that answers on loopback.
+    /// </summary>
+    [Collection("IoC")]
+    public class ENetConfigurationUploadTests
+    {
+        static ENetConfigurationUploadTests()
+        {
+            LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler", "torverex", A.LFD.K(1023));
+        }
+
+        /// <summary>
+        /// Finds the controller on loopback, gives it a live interface as the program does and
+        /// runs the action once the interface's session with the controller stands.
+        /// </summary>
+        private static void WithConnectedController(byte net, Action<LiveENet2InterfaceSympl, RemoteENet2DeviceSympl, ENetFileUploadTests.ControllerPeer> action)
+        {
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.0.1"), IPAddress.Parse("255.255.0.0"));
+            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new ENetFileUploadTests.TestLocalDevice(localPort);
+            var mac = PhysicalAddress.Parse($"02-00-00-00-00-{net:X2}");
+            var id = Guid.NewGuid();
+            var localEndPoint = new IPEndPoint(localPort.IpAddress, 31772);
+            RemoteENet2DeviceSympl device = null;
+            using var found = new ManualResetEventSlim();
+            using var connected = new ManualResetEventSlim();
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceFound && e.Device is RemoteENet2DeviceSympl sympl)
+                {
+                    device = sympl;
+                    found.Set();
+                }
+            };
+
+            try
+            {
+                localPort.Enable();
+                controllerPort.Enable();
+                local.Open();
+                var peer = new ENetFileUploadTests.ControllerPeer(controllerPort, localEndPoint, mac);
+                for (int i = 0; i < 20 && !found.IsSet; i++)
+                {
+                    controllerPort.SendMessage(ENetFileUploadTests.ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
+                    found.Wait(500);
+                }
+                Assert.True(found.IsSet, "controller not found; ports enabled " + localPort.Enabled + "/" + controllerPort.Enabled);
+
+                // The protection service that the live interface asks for comes from the container.
+                IoC.BootstrapApplication();
+                var live = new LiveENet2InterfaceSympl(DmxInterfaceRepositoryTests.Stub.Create<IDevicesManager>(), device);
+                live.IsConnectedChanged += (s, e) => { if (e.NewValue) connected.Set(); };
+                device.KeepConnected = true;
+                for (int i = 0; i < 20 && !connected.IsSet; i++)
+                {
+                    controllerPort.SendMessage(ENetFileUploadTests.ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
+                    connected.Wait(500);
+                }
+                Assert.True(connected.IsSet, "no session with the controller");
+
+                action(live, device, peer);
+            }
+            finally
+            {
+                local.Close();
+                controllerPort.Disable();
+                localPort.Disable();
+                IoC.Dispose();
+            }
+        }
+
+        [Fact]
+        public void GenericAdapterUploadsConfigIniAndReportsSuccess()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(92, (live, device, peer) =>
+            {
+                using var saved = new ManualResetEventSlim();
+                bool success = false;
+                var configuration = (ENet2DeviceConfigurationSympl)device.DeviceConfiguration;
+                var adapter = new SymplConfigurationAdapterGeneric(live, new SystemDevice(new SystemModel(), LocalSerialPortType.LocalSerialPort), configuration);
+                adapter.SaveFinished += (s, e) =>
+                {
+                    success = e.Value;
+                    saved.Set();
+                };
+                var states = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                live.FileTransferStateChanged += (s, e) => states.Enqueue(e.CurrentState.ToString());
+                // The adapter takes the upload's token once the enqueue returns; the controller
+                // answers after that, as a real one does after opening the file.
+                using var openGate = new ManualResetEventSlim();
+                peer.OpenGate = openGate;
+                adapter.StartSaveConfiguration(false);
+                openGate.Set();
+
+                Assert.True(saved.Wait(10000), "save did not finish; states " + string.Join(",", states) + "; controller saw " + string.Join(",", peer.Seen));
+                Assert.True(success);
+                Assert.Equal("S:\\config.ini", peer.FileName);
+                string content = Encoding.Latin1.GetString(peer.Received.ToArray());
+                Assert.StartsWith("[Config.Device]\r\n", content);
+                Assert.Contains("Ip=\"127.92.1.1\"", content);
+                adapter.Dispose();
+            });
+        }
+
+        /// <summary>
+        /// No firmware images are embedded: the connected controller has no update, and a forced
+        /// firmware update reports failure without starting an upload.
+        /// </summary>
+        [Fact]
+        public void FirmwareUpdateWithoutFirmwareFilesReportsNoUpdate()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(93, (live, device, peer) =>
+            {
+                Assert.False(live.IsFirmwareUpdateAvailable(out bool critical, out VersionNo newer));
+                Assert.False(critical);
+                Assert.False(live.UpdateFirmware(new object(), false, true));
+                Assert.False(live.IsFileTransferRunning());
+                Assert.DoesNotContain(peer.Seen, name => name == nameof(ENetECubeFileOpen));
+            });
         }
     }
 }

@@ -404,8 +404,8 @@ namespace Torverex.Tests.ENet
             model.RegisterControllerDeviceType(SymplNodeTypes.SymplInput);
             ISystemDevice node = model.Create(SymplNodeTypes.SymplInput, Guid.NewGuid());
             var analog = Assert.IsType<ENet2AnalogIoInterfaceSympl>(new ENetFunctionalInterfaceFactoryAnalogIo().CreateFunctionalInterface(node, controller.Live));
-            var values = new BlockingCollection<int[]>();
-            var slots = new BlockingCollection<(int Slot, int Bits)>();
+            using var values = new BlockingCollection<int[]>();
+            using var slots = new BlockingCollection<(int Slot, int Bits)>();
             analog.AnalogValuesChanged += (s, e) => values.Add((int[])e.CurrentValues.Clone());
             analog.DigitalSlotValueChanged += (s, e) => slots.Add((e.Slot, e.CurrentBitfield));
             try

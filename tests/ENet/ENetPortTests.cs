@@ -24,6 +24,12 @@ namespace Torverex.Tests.ENet
 
     public class ENetPortTests
     {
+        /// <summary>
+        /// Second byte of this run's loopback subnet, drawn per test process so that runs on the
+        /// same machine do not take each other's datagrams.
+        /// </summary>
+        private static readonly int Net = Random.Shared.Next(150, 200);
+
         static ENetPortTests()
         {
             LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler");
@@ -37,8 +43,8 @@ namespace Torverex.Tests.ENet
 
             // Two loopback addresses in each other's subnet; the masks differ so that the
             // broadcast sockets of the two ports do not share an address.
-            var sender = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.77.0.1"), IPAddress.Parse("255.255.0.0"));
-            var receiver = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.77.1.1"), IPAddress.Parse("255.255.254.0"));
+            var sender = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{Net}.0.1"), IPAddress.Parse("255.255.0.0"));
+            var receiver = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{Net}.1.1"), IPAddress.Parse("255.255.254.0"));
             ENet2MessageReceivedEventArgs received = null;
             using var arrived = new ManualResetEventSlim();
             receiver.ENet2MessageReceived += (s, e) =>
@@ -82,6 +88,45 @@ namespace Torverex.Tests.ENet
             }
 
             Assert.False(receiver.Enabled);
+        }
+
+        [Fact]
+        public void ENet1DatagramOfExactSizeIsRaisedAsBroadcastMessage()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            var port = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{Net}.2.1"), IPAddress.Parse("255.255.255.0"));
+            ENet1Message received = null;
+            using var arrived = new ManualResetEventSlim();
+            port.ENet1BroadcastMessageReceived += (s, e) =>
+            {
+                received = e.Message as ENet1Message;
+                arrived.Set();
+            };
+
+            try
+            {
+                port.Enable();
+                byte[] datagram = new ENet1Message { device_type = 8, mac = new byte[] { 2, 0, 0, 0, 0, 7 }, FileName = "show.ecue", Extra = "butler" }.ToByteArray();
+                using var controller = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Parse($"127.{Net}.2.7"), 0));
+                var target = new IPEndPoint(port.IpAddress, 31772);
+
+                // A frame one byte short is no ENet v1 datagram and is dropped.
+                byte[] shortFrame = new ENet1Message { FileName = "short" }.ToByteArray();
+                controller.Send(shortFrame, shortFrame.Length - 1, target);
+                controller.Send(datagram, datagram.Length, target);
+
+                Assert.True(arrived.Wait(5000), "ENet v1 datagram not raised");
+                Assert.Equal("show.ecue", received.FileName);
+                Assert.Equal("butler", received.Extra);
+                Assert.Equal(8u, received.device_type);
+                Assert.Equal(new byte[] { 2, 0, 0, 0, 0, 7 }, received.mac);
+            }
+            finally
+            {
+                port.Disable();
+            }
         }
     }
 }

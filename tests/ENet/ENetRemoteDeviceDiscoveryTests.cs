@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
+using Torverex.Contracts.Internal.Devices;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Management;
@@ -37,9 +38,11 @@ namespace Torverex.Tests.ENet
 
             protected override IRemoteENet2Device GetDeviceForDeviceInfo(ENetDeviceInfo deviceInfo)
             {
-                return deviceInfo is ENetDeviceInfoSympholightRenderEngine engineInfo
-                    ? new RemoteENet2DeviceRenderEngine(this, engineInfo)
-                    : null;
+                if (deviceInfo is ENetDeviceInfoSympholightRenderEngine engineInfo)
+                    return new RemoteENet2DeviceRenderEngine(this, engineInfo);
+                if (deviceInfo.GetType() == typeof(ENetDeviceInfo))
+                    return new RemoteENet2DeviceLegacy(this, deviceInfo, new StringPropertyDescriptor("Name", PropertyAccess.ReadWritePersistent, true, "Name", string.Empty, 32));
+                return null;
             }
         }
 
@@ -66,8 +69,8 @@ namespace Torverex.Tests.ENet
             if (!OperatingSystem.IsLinux())
                 return;
 
-            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.78.0.1"), IPAddress.Parse("255.255.0.0"));
-            var enginePort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.78.1.1"), IPAddress.Parse("255.255.254.0"));
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.84.0.1"), IPAddress.Parse("255.255.0.0"));
+            var enginePort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.84.1.1"), IPAddress.Parse("255.255.254.0"));
             var local = new TestLocalDevice(localPort);
             var found = new List<IRemoteENetDevice>();
             using var foundEvent = new SemaphoreSlim(0);
@@ -92,6 +95,7 @@ namespace Torverex.Tests.ENet
             {
                 localPort.Enable();
                 enginePort.Enable();
+                Assert.True(localPort.Enabled && enginePort.Enabled, "ports did not open their sockets");
                 local.Open();
 
                 var endPoint = new IPEndPoint(localPort.IpAddress, 31772);
@@ -205,6 +209,7 @@ namespace Torverex.Tests.ENet
             {
                 localPort.Enable();
                 controllerPort.Enable();
+                Assert.True(localPort.Enabled && controllerPort.Enabled, "ports did not open their sockets");
                 local.Open();
 
                 Assert.True(SendUntil(() => foundEvent.CurrentCount > 0, () => controllerPort.SendMessage(ControllerInfo("node", hardwareId), endPoint)), "controller not found");
@@ -236,6 +241,80 @@ namespace Torverex.Tests.ENet
             }
         }
 
+        [Fact]
+        public void LegacyControllerConnectsAfterThreeAnsweredChallenges()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.83.0.1"), IPAddress.Parse("255.255.0.0"));
+            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.83.1.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new TestLocalDevice(localPort);
+            RemoteENet2DeviceLegacy device = null;
+            using var connected = new ManualResetEventSlim();
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceFound)
+                {
+                    e.Device.IsConnectedChanged += (o, c) =>
+                    {
+                        if (c.NewValue)
+                            connected.Set();
+                    };
+                    Volatile.Write(ref device, (RemoteENet2DeviceLegacy)e.Device);
+                }
+            };
+
+            // The controller takes the connection and repeats every challenge it is given.
+            var endPoint = new IPEndPoint(IPAddress.Parse("127.83.0.1"), 31772);
+            int challenges = 0;
+            controllerPort.ENet2MessageReceived += (s, e) =>
+            {
+                if (e.Message is ENetMessageConnectionLocalDevice)
+                {
+                    controllerPort.SendMessage(new ENetConnectionReply { AddressMacSender = new MacAddress(LegacyMac), State = ENetConnectionReplyState.Ok }, endPoint);
+                }
+                else if (e.Message is ENetMessageConnectionLocalDeviceChallenge challenge)
+                {
+                    Interlocked.Increment(ref challenges);
+                    controllerPort.SendMessage(new ENetConnectionResponse { AddressMacSender = new MacAddress(LegacyMac), ChallengeResponse = challenge.ChallengeResponse }, endPoint);
+                }
+            };
+
+            var info = new ENetDeviceInfo
+            {
+                DeviceName = "butler",
+                DeviceTypeSender = ENetDeviceType.ButlerXt,
+                AddressIpSender = new IpAddress(IPAddress.Parse("127.83.1.1")),
+                AddressMacSender = new MacAddress(LegacyMac),
+                Reserved = new byte[64]
+            };
+            try
+            {
+                localPort.Enable();
+                controllerPort.Enable();
+                Assert.True(localPort.Enabled && controllerPort.Enabled, "ports did not open their sockets");
+                local.Open();
+
+                Assert.True(SendUntil(() => Volatile.Read(ref device) != null, () => controllerPort.SendMessage(info, endPoint)), "controller not found");
+                Assert.Equal("butler", device.Name);
+                Assert.False(device.IsConnected);
+
+                device.KeepConnected = true;
+                Assert.True(SendUntil(() => connected.IsSet, () => controllerPort.SendMessage(info, endPoint)), "not connected");
+                Assert.True(device.IsConnected);
+                Assert.True(Volatile.Read(ref challenges) >= 3);
+            }
+            finally
+            {
+                local.Close();
+                controllerPort.Disable();
+                localPort.Disable();
+            }
+        }
+
+        private static readonly PhysicalAddress LegacyMac = PhysicalAddress.Parse("02-00-00-00-00-0B");
+
         private static readonly PhysicalAddress ControllerMac = PhysicalAddress.Parse("02-00-00-00-00-07");
 
         private static ENetDeviceInfoECube ControllerInfo(string name, Guid hardwareId)
@@ -261,7 +340,7 @@ namespace Torverex.Tests.ENet
             {
                 DeviceName = "engine",
                 DeviceTypeSender = ENetDeviceType.RenderEngine,
-                AddressIpSender = new IpAddress(IPAddress.Parse("127.78.1.1")),
+                AddressIpSender = new IpAddress(IPAddress.Parse("127.84.1.1")),
                 AddressMacSender = new MacAddress(PhysicalAddress.Parse(mac)),
                 Reserved = new byte[64],
                 EngineIdentifier = engineId

@@ -29,6 +29,7 @@ namespace Torverex.Tests.ENet
         private readonly Instance _client;
         private readonly Instance _host;
         private readonly ILiveENet2InterfaceSympholight _hostSeenByClient;
+        private Action<IENet2Message> _onTheWayToHost = m => { };
 
         public RemoteInstanceTests()
         {
@@ -36,7 +37,11 @@ namespace Torverex.Tests.ENet
             _client = new Instance(null);
             _host = new Instance(new PlatformStandIn());
             ILiveENet2InterfaceSympholight clientSeenByHost = null;
-            _hostSeenByClient = PeerStandIn.Create(_host.Id, "host", m => Deliver(m, _host, clientSeenByHost));
+            _hostSeenByClient = PeerStandIn.Create(_host.Id, "host", m =>
+            {
+                _onTheWayToHost(m);
+                Deliver(m, _host, clientSeenByHost);
+            });
             clientSeenByHost = PeerStandIn.Create(_client.Id, "client", m =>
             {
                 _sentByHost.Add(m);
@@ -67,6 +72,28 @@ namespace Torverex.Tests.ENet
             // The client took nothing over.
             Assert.False(client.IsCurrentlySharingLicense);
             Assert.NotSame(client, IoC.Get<ISharedLicensingService>().GetCurrentSharingSource());
+        }
+
+        [Fact]
+        public void ALicenceShareRequestWhoseLevelWasChangedOnTheWayIsDenied()
+        {
+            IRemoteControlClient client = _client.Manager.GetRemoteControl(_hostSeenByClient);
+            int failed = 0;
+            client.LoginFailed += (s, e) => failed++;
+            _onTheWayToHost = m =>
+            {
+                if (m is ENetSympholightShareLicenseRequest request)
+                {
+                    request.LicenseLevel = (int)LicenseLevel.FullLicense;
+                }
+            };
+
+            client.SendShareLicenseRequest();
+
+            var response = Assert.IsType<ENetSympholightShareLicenseResponseWithCredits>(_sentByHost.FindLast(m => m is ENetSympholightShareLicenseResponse));
+            Assert.Equal(ENetSympholightCommandResult.Denied, response.Result);
+            Assert.Equal(1, failed);
+            Assert.Null(IoC.Get<ISharedLicensingService>().GetCurrentSharingSource());
         }
 
         [Fact]

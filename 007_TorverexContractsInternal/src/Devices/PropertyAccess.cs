@@ -21,14 +21,9 @@ namespace Torverex.Contracts.Internal.Devices
         WriteOnly,
 
         /// <summary>
-        /// The property can be read and written.
-        /// </summary>
-        ReadWrite,
-
-        /// <summary>
         /// The property can be read and written within limits.
         /// </summary>
-        ReadWriteLimited,
+        ReadWriteLimited = 4,
 
         /// <summary>
         /// The property can be read and written and is kept in persistent memory.
@@ -45,7 +40,9 @@ namespace Torverex.Contracts.Internal.Devices
         /// </summary>
         Static,
 
-        // Other names under which callers use the same kinds of access.
+        // Other names under which callers use the same kinds of access. A read-write property is a
+        // persistent one: DeviceConfiguration reads only ReadOnly and ReadWritePersistent.
+        ReadWrite = ReadWritePersistent,
         Read = ReadOnly,
         Get = ReadOnly,
         R = ReadOnly,

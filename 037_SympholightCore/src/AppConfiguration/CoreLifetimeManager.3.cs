@@ -46,7 +46,9 @@ using SympholightCore.Http.ActionPadHandler;
 using SympholightCore.Http.Core;
 using SympholightCore.Http.FileSystemHandler;
 using SympholightCore.Http.MainHandler;
+#if LEFT_OUT // ShowUploadHandler: out of the build (waits for BackupManager)
 using SympholightCore.Http.ShowUploadHandler;
+#endif
 using SympholightCore.Http.UPnP;
 using SympholightCore.Http.WebUi;
 using SympholightCore.Http.WebUi.Modules;
@@ -569,7 +571,9 @@ namespace SympholightCore.AppConfiguration
 
             // create a fresh show file menu
             var showFileMenu = new MenuEntry("Project File", "showfile", true);
+#if LEFT_OUT // ShowUploadModule: out of the build (waits for ShowUploadHandler)
             showFileMenu.RegisterModule(new ShowUploadModule(ShowFileManager, SynchronizationTarget, PathHelper, _modelLifetimeManager, BackupManager));
+#endif
             showFileMenu.RegisterModule(new ShowDownloadModule(ShowFileManager, SynchronizationTarget, _modelLifetimeManager));
             showFileMenu.RegisterModule(new StorageModule(ShowFileManager, SynchronizationTarget, MediaManager));
 
@@ -583,8 +587,10 @@ namespace SympholightCore.AppConfiguration
 
             // create a fresh devices menu menu
             var devicesMenu = new MenuEntry("Devices", "devices", true);
+#if LEFT_OUT // SympholightInstancesModule, DevicesListModule: out of the build (025 enum members and ENet2DeviceConfigurationLegacy missing)
             devicesMenu.RegisterModule(new SympholightInstancesModule(DevicesManager));
             devicesMenu.RegisterModule(new DevicesListModule(DevicesManager));
+#endif
 
             // create a fresh settings menu
             var settingsMenu = new MenuEntry("Settings", "settings", false);
@@ -646,7 +652,9 @@ namespace SympholightCore.AppConfiguration
             builder.RegisterInstance(ShowFileManager).As<ShowFileManager>();
             builder.RegisterInstance(PathHelper).As<PathHelper>();
             builder.RegisterInstance(SynchronizationTarget).As<ISynchronizationTarget>();
+#if LEFT_OUT // BackupManager: out of the build (025 IENetSympholightDataProvider.DeviceFound/DeviceLost missing); until it comes in, resolving IBackupManager below fails
             builder.RegisterType<BackupManager>().As<IBackupManager>();
+#endif
 
             var container = builder.Build();
             _backupScope = container.BeginLifetimeScope();
@@ -718,7 +726,9 @@ namespace SympholightCore.AppConfiguration
             WebServer.AddHandler(new ActionPadHandler());
             WebServer.AddHandler(actionPadHandler2);
             WebServer.AddHandler(new UpnPServiceHandler(((EngineCore)this.Engine).RuntimeContent));
+#if LEFT_OUT // ShowUploadHandler: out of the build (waits for BackupManager)
             WebServer.AddHandler(new ShowUploadHandler(ShowFileManager, MediaManager, SynchronizationTarget, PathHelper, BackupManager));
+#endif
 
             FileSystemHandler logfileHandler = null;
             string folder = _logDirectory;

@@ -202,8 +202,10 @@ namespace SympholightCore.AppConfiguration
                 NetworkSenderDesignTimeBlockFactory.Instance);
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 NetworkReceiverDesignTimeBlockFactory.Instance);
+#if LEFT_OUT // EventFilterDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 EventFilterDesignTimeBlockFactory.Instance);
+#endif
             // The astronomic design-time factories are built from _configuration, while their
             // runtime counterparts below take DateTimeProvider instead.
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
@@ -292,9 +294,11 @@ namespace SympholightCore.AppConfiguration
                     },
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
             // No device-type array is passed here, unlike the other device-bound factories.
+#if LEFT_OUT // DeviceAccessDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DeviceAccessDesignTimeBlockFactory(DevicesManager, topologyWorkflowObserver,
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
+#endif
 
             // Sequence blocks take design-time content and the design-time workflow model. Their
             // runtime factories use runtimeContent instead.
@@ -342,12 +346,15 @@ namespace SympholightCore.AppConfiguration
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
             // DALI group blocks are the only design-time DALI factory here that also takes the
             // layout and system models.
+#if LEFT_OUT // DaliGroupDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliGroupDesignTimeBlockFactory(_modelLifetimeManager.LayoutModel,
                     _modelLifetimeManager.SystemModel, SympholightDaliManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, topologyWorkflowObserver));
+#endif
             // DALI line factories take no topology observer. They resolve their targets through
             // the DALI manager.
+#if LEFT_OUT // DaliLineBallastDesignTimeBlockFactory, DaliLineInputGenericDesignTimeBlockFactory, DaliLineInputOccupancyDesignTimeBlockFactory, DaliLineInputPushButtonDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineBallastDesignTimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -360,6 +367,7 @@ namespace SympholightCore.AppConfiguration
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineInputPushButtonDesignTimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
+#endif
             // Control-panel widget factories all share the same two constructor arguments on the
             // design-time side.
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
@@ -426,11 +434,13 @@ namespace SympholightCore.AppConfiguration
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new RdmCommandBuilderDesignTimeBlockFactory(
                     _rdmCommandTemplateLibraryManager));
+#if LEFT_OUT // DaliObserverDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliObserverDesignTimeBlockFactory(
                     _modelLifetimeManager.LayoutModel,
                     SympholightDaliManager,
                     topologyWorkflowObserver));
+#endif
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceControllerDesignTimeBlockFactory(DevicesManager, topologyWorkflowObserver,
                     new ISystemDeviceType[] { SymplTraceDeviceTypes.SymplTraceController },
@@ -473,12 +483,16 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(CheckConditionRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(SwitchConditionRuntimeBlockFactory.Instance);
             // Receives this lifetime manager itself, so value blocks are tied to its lifetime.
+#if LEFT_OUT // ValueRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(new ValueRuntimeBlockFactory(this));
+#endif
             // Device-bound runtime factories resolve devices through DevicesManager and
             // FunctionalInterfaceProvider. Some of them also take a per-interface repository.
+#if LEFT_OUT // DeviceAccessRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DeviceAccessRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider, CacheManager));
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new RelayRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider,
@@ -546,6 +560,7 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(MultiplyRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(
                 MathRuntimeBlockFactory.Instance);
+#if LEFT_OUT // DaliGroupRuntimeBlockFactory, DaliLineBallastRuntimeBlockFactory, DaliLineInputGenericRuntimeBlockFactory, DaliLineInputOccupancyRuntimeBlockFactory, DaliLineInputPushButtonRuntimeBlockFactory, DaliButtonRuntimeBlockFactory, DaliPresenceRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliGroupRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -567,8 +582,10 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliPresenceRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
+#endif
             // The DALI light-sensor runtime factory is the only DALI input factory here that also
             // takes the system model.
+#if LEFT_OUT // DaliLightSensorRuntimeBlockFactory, DaliGenericInputRuntimeBlockFactory, DaliAbsoluteInputRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLightSensorRuntimeBlockFactory(
                     _modelLifetimeManager.SystemModel,
@@ -580,6 +597,7 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliAbsoluteInputRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new ModbusDeviceRuntimeBlockFactory(_modelLifetimeManager.DesignTimeWorkflowModel,
                                                     SympholightModbusManager));
@@ -591,8 +609,10 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new UdpReceiverRuntimeBlockFactory(UdpClientManager));
             RuntimeWorkflowModel.RegisterBlockFactory(new UdpSenderRuntimeBlockFactory(UdpClientManager));
+#if LEFT_OUT // MqttSenderRuntimeBlockFactory, MqttReceiverRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(new MqttSenderRuntimeBlockFactory());
             RuntimeWorkflowModel.RegisterBlockFactory(new MqttReceiverRuntimeBlockFactory());
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(SetObjectPropertyRuntimeBlockFactory.Instance);
             // The get and check property factories take runtimeContent. The set and invoke
             // factories are singletons with no arguments.
@@ -646,11 +666,13 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(TemplateOutputRuntimeBlockFactory.Instance);
             // The runtime DALI observer takes the system model, which its design-time factory does
             // not take.
+#if LEFT_OUT // DaliObserverRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliObserverRuntimeBlockFactory(
                     SympholightDaliManager,
                     _modelLifetimeManager.LayoutModel,
                     _modelLifetimeManager.SystemModel));
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 SummationRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(
@@ -665,9 +687,11 @@ namespace SympholightCore.AppConfiguration
                 new SymplTraceControllerRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider,
                     SymplTraceInterfaceRepository));
+#if LEFT_OUT // SymplTraceSensorRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceSensorRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider));
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceTagTriggerRuntimeBlockFactory(
                     SymplTraceInterfaceRepository));

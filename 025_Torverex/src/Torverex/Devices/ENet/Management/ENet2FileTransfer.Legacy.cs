@@ -87,8 +87,8 @@ namespace Torverex.Devices.ENet.Management
 
         public override void StartTransfer()
         {
-            // A transfer object runs once. Any state other than NotStarted, including Completed or
-            // Error, rejects a second start.
+            // A transfer object runs once. Any state other than Closed, including Completed or
+            // Failed, rejects a second start.
             if (GetState() != ENetFileTransferState.Closed)
             {
                 throw new InvalidOperationException("File transfer already in progress.");
@@ -181,7 +181,7 @@ namespace Torverex.Devices.ENet.Management
         {
             base.CancelOperation();
             _timeoutTimer.Enabled = false;
-            // Captured before the switch to Error, so the end-of-data notice below goes out only
+            // Captured before the switch to Failed, so the end-of-data notice below goes out only
             // if the device had already acknowledged the open stream.
             var oldState = GetState();
             if (_state != ENetFileTransferState.Closed && _state != ENetFileTransferState.Completed && _state != ENetFileTransferState.Failed)
@@ -232,8 +232,8 @@ namespace Torverex.Devices.ENet.Management
                         // continue waiting until timeout
                         break;
                     }
-                    // The countdown has used up the counter, so it is refilled for the Setup and
-                    // Preparation retries that follow.
+                    // The countdown has used up the counter, so it is refilled for the SetRunlevelPending and
+                    // UploadStartPending retries that follow.
                     _retriesLeft = 5;
 
                     if (((ENet2DeviceConfigurationLegacy) _device.DeviceConfiguration).CurrentDeviceInfoMessage.GetRunlevel() != RequiredRunlevel)
@@ -261,7 +261,7 @@ namespace Torverex.Devices.ENet.Management
 
                 case ENetFileTransferState.SetRunlevelPending:
                     // Each 3 s tick resends the runlevel request. Starting from 5, that gives four
-                    // resends, and the fifth silent tick ends in Error after about 15 s.
+                    // resends, and the fifth silent tick ends in Failed after about 15 s.
                     if (--_retriesLeft == 0)
                     {
                         ChangeState(ENetFileTransferState.Failed);
@@ -299,7 +299,7 @@ namespace Torverex.Devices.ENet.Management
                     else
                     {
                         // BytesTransferred only grows on an acknowledgement, so going back to
-                        // Authorization makes the caller's next TransferNextBlock resend the same
+                        // ReadyToSend makes the caller's next TransferNextBlock resend the same
                         // block with the same sequence number.
                         ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
                         OnReadyToTransfer();

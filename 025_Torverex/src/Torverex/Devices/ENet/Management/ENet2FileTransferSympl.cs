@@ -27,7 +27,7 @@ namespace Torverex.Devices.ENet.Management
 		private RemoteENet2DeviceSympl _device;
 		private bool _isDisposed;
 		/// <summary>
-		/// In RebootScheduled this counter is not a retry budget but the number of one-second ticks
+		/// In InitialWait this counter is not a retry budget but the number of one-second ticks
 		/// left to wait.
 		/// </summary>
 		private int _retriesLeft = 5;
@@ -166,7 +166,7 @@ namespace Torverex.Devices.ENet.Management
 		{
 			base.CancelOperation();
 			_timeoutTimer.Enabled = false;
-			// The state is captured before it is forced to TransferFailed, so the switch below
+			// The state is captured before it is forced to Failed, so the switch below
 			// still sees whether data was in flight.
 			var previousState = GetState();
 			if (_state != ENetFileTransferState.Closed &&
@@ -281,7 +281,7 @@ namespace Torverex.Devices.ENet.Management
 				{
 					if (--_retriesLeft != 0)
 					{
-						// Going back to ReadyToTransfer without advancing the sequence number
+						// Going back to ReadyToSend without advancing the sequence number
 						// makes TransferNextBlock resend the same block.
 						ChangeState(BytesTransferred >= BytesTotal
 							? ENetFileTransferState.SendEndOfData

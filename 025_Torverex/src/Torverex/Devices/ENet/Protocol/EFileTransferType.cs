@@ -1,12 +1,10 @@
 namespace Torverex.Devices.ENet.Protocol
 {
 	/// <summary>
-	/// Direction of a requested file transfer.
+	/// Kind of a requested file transfer. No kind is named in this code base; callers pass the
+	/// value through.
 	/// </summary>
 	internal enum EFileTransferType : ushort
 	{
-		Unknown = 0,
-		Upload = 1,
-		Download = 2
 	}
 }

@@ -5,7 +5,6 @@ namespace Torverex.Devices.ENet.Protocol
 	/// </summary>
 	internal enum EStreamFormat : ushort
 	{
-		Unknown = 0,
 		NonPersistentShowFormat = 1
 	}
 }

@@ -1,12 +1,10 @@
 namespace Torverex.Devices.ENet.Protocol
 {
 	/// <summary>
-	/// What a device path request opens the stream for.
+	/// What a device path request opens the stream for. No intent is named in this code base;
+	/// callers pass the value through.
 	/// </summary>
 	internal enum EStreamIntent : ushort
 	{
-		Unknown = 0,
-		Read = 1,
-		Write = 2
 	}
 }

@@ -109,9 +109,9 @@ namespace Torverex.Devices.Interfaces.RemoteControl
         /// <param name="remoteInstance">Identifies the remote Sympholight instance.</param>
         /// <returns>The interface to this other Sympholight instance that remote instance represents.
         /// Null if the remote instance does not represent a Sympholight instance.</returns>
-        public IRemoteControlClient GetRemoteControl(ILiveDevice remoteInstance)
+        public RemoteControlClient GetRemoteControl(ILiveDevice remoteInstance)
         {
-            // Only peer command server entries stand for remote instances; any other live device
+            // Only live Sympholight interfaces stand for remote instances; any other live device
             // gets null.
             var peer = remoteInstance as ILiveENet2InterfaceSympholight;
             if (peer == null)
@@ -121,6 +121,8 @@ namespace Torverex.Devices.Interfaces.RemoteControl
 
             return GetRemoteClient(peer);
         }
+
+        IRemoteControlClient IRemoteInstanceManager.GetRemoteControl(ILiveDevice remoteInstance) => GetRemoteControl(remoteInstance);
 
         #endregion
 

@@ -276,7 +276,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 					return null;
 				}
 
-				return new RemoteENet2DeviceSympholight(this, deviceInfoSympholight, _dataProvider.DateTimeProvider, new StringPropertyDescriptor(PropertyNames.LiveName, PropertyAccess.Static, true, "The name of the device.", string.Empty, 64));
+				return new RemoteENet2DeviceSympholight(this, deviceInfoSympholight, _dataProvider.DateTimeProvider, new StringPropertyDescriptor(PropertyNames.LiveName, PropertyAccess.ReadOnly, true, "The name of the device.", string.Empty, 64));
 			}
 
 			//
@@ -298,7 +298,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 				return null;
 			}
 
-			return new RemoteENet2DeviceLegacy(this, deviceInfo, new StringPropertyDescriptor(PropertyNames.LiveName, PropertyAccess.Static, true, "The name of the device.", string.Empty, 32));
+			return new RemoteENet2DeviceLegacy(this, deviceInfo, new StringPropertyDescriptor(PropertyNames.LiveName, PropertyAccess.ReadOnly, true, "The name of the device.", string.Empty, 32));
 		}
 
 		/// <summary>

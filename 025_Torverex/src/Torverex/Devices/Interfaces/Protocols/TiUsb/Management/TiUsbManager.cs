@@ -1305,7 +1305,9 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                     else if (imli is IManagedENetInterface manen && !string.IsNullOrEmpty(manen.Name))
                     {
                         var eNet1LiveDevice = imli as LiveENet1Interface;
-                        var eNet2LiveDevice = imli as LiveENet2InterfaceLegacy;
+                        // Past the ENet1 check, the other live interface keyed by MAC is the legacy ENet2
+                        // one (LiveENet2InterfaceLegacy, out of the build).
+                        var eNet2LiveDevice = imli as LiveENetInterface<System.Net.NetworkInformation.PhysicalAddress>;
                         var eNet2CenLiveDevice = imli as LiveENet2InterfaceSympl;
 
                         // Stays IPAddress.Any when the device has no configuration, so the
