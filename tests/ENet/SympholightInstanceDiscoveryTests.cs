@@ -27,10 +27,7 @@ namespace Torverex.Tests.ENet
             LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler", "Core", "Torverex.Log");
         }
 
-        // Passes once ENetPortDiscoveryManager names the remote device with a readable descriptor:
-        // it passes PropertyAccess.Static, which 010's DeviceConfiguration.GetPropertyValue
-        // refuses, so RemoteENet2DeviceSympholight's constructor throws (ReadWritePersistent works).
-        [Fact(Skip = "ENetPortDiscoveryManager passes PropertyAccess.Static for the remote device's name, which the configuration cannot read")]
+        [Fact]
         public void ASecondInstanceOnLoopbackIsSeenAndItsOwnDeviceInfoIsNot()
         {
             if (!OperatingSystem.IsLinux())

@@ -21,14 +21,9 @@ namespace Torverex.Contracts.Internal.Devices
         WriteOnly,
 
         /// <summary>
-        /// The property can be read and written within limits.
-        /// </summary>
-        ReadWriteLimited = 4,
-
-        /// <summary>
         /// The property can be read and written and is kept in persistent memory.
         /// </summary>
-        ReadWritePersistent,
+        ReadWritePersistent = 5,
 
         /// <summary>
         /// The property can be read and written but is not kept.
@@ -43,6 +38,7 @@ namespace Torverex.Contracts.Internal.Devices
         // Other names under which callers use the same kinds of access. A read-write property is a
         // persistent one: DeviceConfiguration reads only ReadOnly and ReadWritePersistent.
         ReadWrite = ReadWritePersistent,
+        ReadWriteLimited = ReadWritePersistent,
         Read = ReadOnly,
         Get = ReadOnly,
         R = ReadOnly,

@@ -25,6 +25,7 @@ using SympholightCore.Workflow.Blocks.Mathematics.Engine;
 using SympholightCore.Workflow.Blocks.Mathematics.Model;
 using SympholightCore.Workflow.Blocks.Misc.Engine;
 using SympholightCore.Workflow.Blocks.Misc.Model;
+using SympholightCore.Workflow.BlocksDesignTime.Misc;
 using SympholightCore.Workflow.Blocks.Modbus.Engine;
 using SympholightCore.Workflow.Blocks.Modbus.Model;
 using SympholightCore.Workflow.Blocks.Rdm.Engine;
@@ -202,10 +203,8 @@ namespace SympholightCore.AppConfiguration
                 NetworkSenderDesignTimeBlockFactory.Instance);
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 NetworkReceiverDesignTimeBlockFactory.Instance);
-#if LEFT_OUT // EventFilterDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 EventFilterDesignTimeBlockFactory.Instance);
-#endif
             // The astronomic design-time factories are built from _configuration, while their
             // runtime counterparts below take DateTimeProvider instead.
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
@@ -294,11 +293,9 @@ namespace SympholightCore.AppConfiguration
                     },
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
             // No device-type array is passed here, unlike the other device-bound factories.
-#if LEFT_OUT // DeviceAccessDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DeviceAccessDesignTimeBlockFactory(DevicesManager, topologyWorkflowObserver,
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
-#endif
 
             // Sequence blocks take design-time content and the design-time workflow model. Their
             // runtime factories use runtimeContent instead.
@@ -346,15 +343,12 @@ namespace SympholightCore.AppConfiguration
                     _modelLifetimeManager.DesignTimeWorkflowModel, SynchronizationTarget));
             // DALI group blocks are the only design-time DALI factory here that also takes the
             // layout and system models.
-#if LEFT_OUT // DaliGroupDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliGroupDesignTimeBlockFactory(_modelLifetimeManager.LayoutModel,
                     _modelLifetimeManager.SystemModel, SympholightDaliManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, topologyWorkflowObserver));
-#endif
             // DALI line factories take no topology observer. They resolve their targets through
             // the DALI manager.
-#if LEFT_OUT // DaliLineBallastDesignTimeBlockFactory, DaliLineInputGenericDesignTimeBlockFactory, DaliLineInputOccupancyDesignTimeBlockFactory, DaliLineInputPushButtonDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineBallastDesignTimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -367,7 +361,6 @@ namespace SympholightCore.AppConfiguration
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineInputPushButtonDesignTimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
-#endif
             // Control-panel widget factories all share the same two constructor arguments on the
             // design-time side.
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
@@ -434,13 +427,11 @@ namespace SympholightCore.AppConfiguration
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new RdmCommandBuilderDesignTimeBlockFactory(
                     _rdmCommandTemplateLibraryManager));
-#if LEFT_OUT // DaliObserverDesignTimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new DaliObserverDesignTimeBlockFactory(
                     _modelLifetimeManager.LayoutModel,
                     SympholightDaliManager,
                     topologyWorkflowObserver));
-#endif
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceControllerDesignTimeBlockFactory(DevicesManager, topologyWorkflowObserver,
                     new ISystemDeviceType[] { SymplTraceDeviceTypes.SymplTraceController },
@@ -488,11 +479,9 @@ namespace SympholightCore.AppConfiguration
 #endif
             // Device-bound runtime factories resolve devices through DevicesManager and
             // FunctionalInterfaceProvider. Some of them also take a per-interface repository.
-#if LEFT_OUT // DeviceAccessRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DeviceAccessRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider, CacheManager));
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new RelayRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider,
@@ -560,13 +549,14 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(MultiplyRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(
                 MathRuntimeBlockFactory.Instance);
-#if LEFT_OUT // DaliGroupRuntimeBlockFactory, DaliLineBallastRuntimeBlockFactory, DaliLineInputGenericRuntimeBlockFactory, DaliLineInputOccupancyRuntimeBlockFactory, DaliLineInputPushButtonRuntimeBlockFactory, DaliButtonRuntimeBlockFactory, DaliPresenceRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
+#if LEFT_OUT // DaliGroupRuntimeBlockFactory, DaliLineBallastRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliGroupRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineBallastRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
+#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineInputGenericRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -579,18 +569,19 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliButtonRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
+#if LEFT_OUT // DaliPresenceRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliPresenceRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
 #endif
             // The DALI light-sensor runtime factory is the only DALI input factory here that also
             // takes the system model.
-#if LEFT_OUT // DaliLightSensorRuntimeBlockFactory, DaliGenericInputRuntimeBlockFactory, DaliAbsoluteInputRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLightSensorRuntimeBlockFactory(
                     _modelLifetimeManager.SystemModel,
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel,
                     SympholightDaliManager));
+#if LEFT_OUT // DaliGenericInputRuntimeBlockFactory, DaliAbsoluteInputRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliGenericInputRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -609,10 +600,8 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new UdpReceiverRuntimeBlockFactory(UdpClientManager));
             RuntimeWorkflowModel.RegisterBlockFactory(new UdpSenderRuntimeBlockFactory(UdpClientManager));
-#if LEFT_OUT // MqttSenderRuntimeBlockFactory, MqttReceiverRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(new MqttSenderRuntimeBlockFactory());
             RuntimeWorkflowModel.RegisterBlockFactory(new MqttReceiverRuntimeBlockFactory());
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(SetObjectPropertyRuntimeBlockFactory.Instance);
             // The get and check property factories take runtimeContent. The set and invoke
             // factories are singletons with no arguments.
@@ -666,13 +655,11 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(TemplateOutputRuntimeBlockFactory.Instance);
             // The runtime DALI observer takes the system model, which its design-time factory does
             // not take.
-#if LEFT_OUT // DaliObserverRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliObserverRuntimeBlockFactory(
                     SympholightDaliManager,
                     _modelLifetimeManager.LayoutModel,
                     _modelLifetimeManager.SystemModel));
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 SummationRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(
@@ -687,11 +674,9 @@ namespace SympholightCore.AppConfiguration
                 new SymplTraceControllerRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider,
                     SymplTraceInterfaceRepository));
-#if LEFT_OUT // SymplTraceSensorRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceSensorRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider));
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new SymplTraceTagTriggerRuntimeBlockFactory(
                     SymplTraceInterfaceRepository));

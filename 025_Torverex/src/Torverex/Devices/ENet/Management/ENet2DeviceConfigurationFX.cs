@@ -15,92 +15,92 @@ namespace Torverex.Devices.ENet.Management
         /// <summary>
         /// Channel 1 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx1WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx1", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
+        public static readonly PropertyDescriptor<int> Dmx1WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx1", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
 
         /// <summary>
         /// Channel 1 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx1OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx1", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
+        public static readonly PropertyDescriptor<int> Dmx1OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx1", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
 
         /// <summary>
         /// Channel 2 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx2WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx2", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 2 (range 0-100).", 180);
+        public static readonly PropertyDescriptor<int> Dmx2WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx2", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 2 (range 0-100).", 180);
 
         /// <summary>
         /// Channel 2 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx2OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx2", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 2 (range 0-100).", 17);
+        public static readonly PropertyDescriptor<int> Dmx2OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx2", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 2 (range 0-100).", 17);
 
         /// <summary>
         /// Channel 3 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx3WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx3", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 3 (range 0-100).", 176);
+        public static readonly PropertyDescriptor<int> Dmx3WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx3", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 3 (range 0-100).", 176);
 
         /// <summary>
         /// Channel 3 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx3OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx3", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 3 (range 0-100).", 60);
+        public static readonly PropertyDescriptor<int> Dmx3OnStartupProperty = new PropertyDescriptor<int>("Booting Behaviour Dmx3", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 3 (range 0-100).", 60);
 
         /// <summary>
         /// Channel 4 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> Dmx4WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx4", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 4 (range 0-100).", 15);
+        public static readonly PropertyDescriptor<int> Dmx4WhenOfflineProperty = new PropertyDescriptor<int>("Offline Behaviour Dmx4", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 4 (range 0-100).", 15);
 
         /// <summary>
         /// Behaviour when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> dali1StartupBehaviourProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>("Dali Startup Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxStartupBehaviour.HighImpedance);
+        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> dali1StartupBehaviourProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>("Dali Startup Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxStartupBehaviour.HighImpedance);
 
         /// <summary>
         /// Behaviour when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> dali1OfflineBehaviourProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>("Dali Offline Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
+        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> dali1OfflineBehaviourProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>("Dali Offline Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         /// Second line channel 1 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx1WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx1", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
+        public static readonly PropertyDescriptor<int> SecondDmx1WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx1", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
 
         /// <summary>
         /// Second line channel 1 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx1OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx1", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
+        public static readonly PropertyDescriptor<int> SecondDmx1OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx1", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
 
         /// <summary>
         /// Second line channel 2 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx2WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx2", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 2 (range 0-100).", 180);
+        public static readonly PropertyDescriptor<int> SecondDmx2WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx2", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 2 (range 0-100).", 180);
 
         /// <summary>
         /// Second line channel 2 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx2OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx2", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 2 (range 0-100).", 17);
+        public static readonly PropertyDescriptor<int> SecondDmx2OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx2", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 2 (range 0-100).", 17);
 
         /// <summary>
         /// Second line channel 3 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx3WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx3", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 3 (range 0-100).", 176);
+        public static readonly PropertyDescriptor<int> SecondDmx3WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx3", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 3 (range 0-100).", 176);
 
         /// <summary>
         /// Second line channel 3 value when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx3OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx3", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 3 (range 0-100).", 60);
+        public static readonly PropertyDescriptor<int> SecondDmx3OnStartupProperty = new PropertyDescriptor<int>("Second Booting Behaviour Dmx3", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 3 (range 0-100).", 60);
 
         /// <summary>
         /// Second line channel 4 value when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<int> SecondDmx4WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx4", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 4 (range 0-100).", 15);
+        public static readonly PropertyDescriptor<int> SecondDmx4WhenOfflineProperty = new PropertyDescriptor<int>("Second Offline Behaviour Dmx4", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 4 (range 0-100).", 15);
 
         /// <summary>
         /// Behaviour when device is booting.
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> dali2StartupBehaviourProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>("Second Dali Startup Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxStartupBehaviour.HighImpedance);
+        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> dali2StartupBehaviourProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>("Second Dali Startup Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxStartupBehaviour.HighImpedance);
 
         /// <summary>
         /// Behaviour when device is offline.
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> dali2OfflineBehaviourProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>("Second Dali Offline Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
+        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> dali2OfflineBehaviourProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>("Second Dali Offline Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
 
         #endregion
 

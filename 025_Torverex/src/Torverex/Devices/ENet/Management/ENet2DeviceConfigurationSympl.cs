@@ -30,16 +30,15 @@ namespace Torverex.Devices.ENet.Management
             new PropertyDescriptor<ENetDeviceType>("Device type", PropertyAccess.ReadOnly, false, "", ENetDeviceType.None);
         /// <summary>
         /// Only marked writable by CanWrite when the device reports protocol version 0.0.1 or
-        /// later. The settings the device keeps are ReadWritePersistent, the access under which
-        /// DeviceConfiguration reads a writable property back.
+        /// later.
         /// </summary>
         public static readonly PropertyDescriptor<bool> EnableDhcpProperty =
-            new PropertyDescriptor<bool>("Enable DHCP", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<bool>("Enable DHCP", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.EnableDhcp, true);
         public static readonly PropertyDescriptor<IPAddress> IpAddressProperty =
-            new PropertyDescriptor<IPAddress>("IP address", PropertyAccess.ReadWritePersistent, true, AttributeDescriptions.Ip, IPAddress.None);
+            new PropertyDescriptor<IPAddress>("IP address", PropertyAccess.ReadWrite, true, AttributeDescriptions.Ip, IPAddress.None);
         public static readonly PropertyDescriptor<IPAddress> SubnetMaskProperty =
-            new PropertyDescriptor<IPAddress>("Subnet mask", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<IPAddress>("Subnet mask", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.SubnetMask, IPAddress.None);
         /// <summary>
         /// The MAC address and the other ReadOnly descriptors below can never be written through
@@ -136,7 +135,7 @@ namespace Torverex.Devices.ENet.Management
             if (deviceInfo == null) throw new ArgumentNullException("deviceInfo");
 
             // The name
-            var nameProperty = new StringPropertyDescriptor("Device name", PropertyAccess.ReadWritePersistent, true, AttributeDescriptions.Name,
+            var nameProperty = new StringPropertyDescriptor("Device name", PropertyAccess.ReadWrite, true, AttributeDescriptions.Name,
                 String.Empty, 32);
 
             ENet2DeviceConfigurationSympl device;
@@ -227,14 +226,12 @@ namespace Torverex.Devices.ENet.Management
                 // so the flag stays locked for them.
                 return (CurrentDeviceInfoMessage.ENetVersionNo.CompareTo(new VersionNo(0, 0, 1)) >= 0 &&
                         ConfigurationAdapter != null && (descriptor.PropertyAccess == PropertyAccess.WriteOnly ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWritePersistent));
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite));
             }
 
             return (descriptor != null && 
                     ConfigurationAdapter != null && (descriptor.PropertyAccess == PropertyAccess.WriteOnly ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite ||
-                                                         descriptor.PropertyAccess == PropertyAccess.ReadWritePersistent));
+                                                         descriptor.PropertyAccess == PropertyAccess.ReadWrite));
         }
 
         /// <summary>

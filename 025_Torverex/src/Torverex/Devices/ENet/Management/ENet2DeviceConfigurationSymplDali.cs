@@ -10,11 +10,11 @@ namespace Torverex.Devices.ENet.Management
     public sealed class ENet2DeviceConfigurationSymplDali : ENet2DeviceConfigurationSympl
     {
         public static readonly PropertyDescriptor<SymplDaliBusPower> BusPowerOnStartEnabledProperty =
-            new PropertyDescriptor<SymplDaliBusPower>("Bus Power at Device Start-up", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<SymplDaliBusPower>("Bus Power at Device Start-up", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DaliBusPowerOnStart, SymplDaliBusPower.On);
 
         public static readonly PropertyDescriptor<int> BusPowerOffTimeoutProperty =
-            new PropertyDescriptor<int>("Bus Power off timeout", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Bus Power off timeout", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DaliBusPowerOffTimeout, 0);
 
         public ENet2DeviceConfigurationSymplDali(ENetDeviceInfoECube deviceInfo, StringPropertyDescriptor nameProperty)

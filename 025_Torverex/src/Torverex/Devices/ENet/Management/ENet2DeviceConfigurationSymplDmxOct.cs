@@ -18,7 +18,7 @@ namespace Torverex.Devices.ENet.Management
         /// display names differ.
         /// </summary>
         public static readonly PropertyDescriptor<int> Port01NumberOfChannelsProperty =
-            new PropertyDescriptor<int>("Number of DMX channels 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Number of DMX channels 01-04", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxNumberOfChannels, 100);
 
         /// <summary>
@@ -26,27 +26,27 @@ namespace Torverex.Devices.ENet.Management
         /// so nothing here reads these settings from the announcement.
         /// </summary>
         public static readonly PropertyDescriptor<int> Port01StartAddressProperty =
-            new PropertyDescriptor<int>("DMX start address 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("DMX start address 01-04", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxStartAddress, 17);
 
         public static readonly PropertyDescriptor<int> Port01FallBackValueProperty =
-            new PropertyDescriptor<int>("Fade to value on fault 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Fade to value on fault 01-04", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxFallBackValue, 180);
 
         public static readonly PropertyDescriptor<int> Port01DelayTimeProperty =
-            new PropertyDescriptor<int>("Delay time to fault 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Delay time to fault 01-04", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxDelayTime, 17);
 
         public static readonly PropertyDescriptor<int> Port01FadeTimeProperty =
-            new PropertyDescriptor<int>("Fade time on fault 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Fade time on fault 01-04", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxFadeTime, 176);
 
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> Port01StartupBehaviourProperty =
-            new PropertyDescriptor<SymplDmxStartupBehaviour>("Start mode at power on 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<SymplDmxStartupBehaviour>("Start mode at power on 01-04", PropertyAccess.ReadWrite, true,
             AttributeDescriptions.DmxStartupBehaviour, SymplDmxStartupBehaviour.HighImpedance);
 
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> Port01OfflineBehaviourProperty =
-            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Disconnected mode 01-04", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Disconnected mode 01-04", PropertyAccess.ReadWrite, true,
             AttributeDescriptions.DmxOfflineBehaviour, SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
@@ -54,31 +54,31 @@ namespace Torverex.Devices.ENet.Management
         /// should be made in both groups.
         /// </summary>
         public static readonly PropertyDescriptor<int> Port02NumberOfChannelsProperty =
-            new PropertyDescriptor<int>("Number of DMX channels 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Number of DMX channels 05-08", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxNumberOfChannels, 100);
 
         public static readonly PropertyDescriptor<int> Port02StartAddressProperty =
-            new PropertyDescriptor<int>("DMX start address 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("DMX start address 05-08", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxStartAddress, 17);
 
         public static readonly PropertyDescriptor<int> Port02FallBackValueProperty =
-            new PropertyDescriptor<int>("Fade to value on fault 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Fade to value on fault 05-08", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxFallBackValue, 180);
 
         public static readonly PropertyDescriptor<int> Port02DelayTimeProperty =
-            new PropertyDescriptor<int>("Delay time to fault 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Delay time to fault 05-08", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxDelayTime, 17);
 
         public static readonly PropertyDescriptor<int> Port02FadeTimeProperty =
-            new PropertyDescriptor<int>("Fade time on fault 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<int>("Fade time on fault 05-08", PropertyAccess.ReadWrite, true,
                 AttributeDescriptions.DmxFadeTime, 176);
 
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> Port02StartupBehaviourProperty =
-            new PropertyDescriptor<SymplDmxStartupBehaviour>("Start mode at power on 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<SymplDmxStartupBehaviour>("Start mode at power on 05-08", PropertyAccess.ReadWrite, true,
             AttributeDescriptions.DmxStartupBehaviour, SymplDmxStartupBehaviour.HighImpedance);
 
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> Port02OfflineBehaviourProperty =
-            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Disconnected mode 05-08", PropertyAccess.ReadWritePersistent, true,
+            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Disconnected mode 05-08", PropertyAccess.ReadWrite, true,
             AttributeDescriptions.DmxOfflineBehaviour, SymplDmxOfflineBehaviour.HoldLastFrame);
 
         #endregion

@@ -16,31 +16,31 @@ namespace Torverex.Devices.ENet.Management
         /// The dimming resolution property.
         /// </summary>
         public static readonly PropertyDescriptor<int> DimmingResolutionProperty =
-            new PropertyDescriptor<int>("Dimming Resolution", PropertyAccess.ReadWritePersistent, true, "Dimming resolution of the output.", 0);
+            new PropertyDescriptor<int>("Dimming Resolution", PropertyAccess.AllAccess, true, "Dimming resolution of the output.", 0);
 
         /// <summary>
         /// Channel 1 value when device is offline.
         /// </summary>
         public static readonly PropertyDescriptor<int> Dmx1WhenOfflineProperty =
-            new PropertyDescriptor<int>("Offline Behaviour", PropertyAccess.ReadWritePersistent, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
+            new PropertyDescriptor<int>("Offline Behaviour", PropertyAccess.AllAccess, true, "In case the device is unexpectedly offline, represents the intensity of channel 1 (range 0-100).", 100);
 
         /// <summary>
         /// Channel 1 value when device is booting.
         /// </summary>
         public static readonly PropertyDescriptor<int> Dmx1OnStartupProperty =
-            new PropertyDescriptor<int>("Booting Behaviour", PropertyAccess.ReadWritePersistent, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
+            new PropertyDescriptor<int>("Booting Behaviour", PropertyAccess.AllAccess, true, "On device boot, represents the intensity of channel 1 (range 0-100).", 17);
 
         /// <summary>
         /// Behaviour when device is booting.
         /// </summary>
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> dali1StartupBehaviourProperty =
-            new PropertyDescriptor<SymplDmxStartupBehaviour>("Dali Startup Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxStartupBehaviour.HighImpedance);
+            new PropertyDescriptor<SymplDmxStartupBehaviour>("Dali Startup Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxStartupBehaviour.HighImpedance);
 
         /// <summary>
         /// Behaviour when device is offline.
         /// </summary>
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> dali1OfflineBehaviourProperty =
-            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Dali Offline Behaviour", PropertyAccess.ReadWritePersistent, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
+            new PropertyDescriptor<SymplDmxOfflineBehaviour>("Dali Offline Behaviour", PropertyAccess.AllAccess, true, "", SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         /// The relative humidity property.

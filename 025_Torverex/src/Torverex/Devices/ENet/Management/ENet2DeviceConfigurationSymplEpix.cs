@@ -18,31 +18,31 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public static readonly PropertyDescriptor<int> BreakLength1Property = new PropertyDescriptor<int>(
             displayName: "BreakLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX Break Length (us)",
             initialValue: 100);
         public static readonly PropertyDescriptor<int> MabLength1Property = new PropertyDescriptor<int>(
             displayName: "MabLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX MAB Length (us)",
             initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmBreakLength1Property = new PropertyDescriptor<int>(
             displayName: "RdmBreakLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM Break Length (us)",
             initialValue: 180);
         public static readonly PropertyDescriptor<int> RdmMabLength1Property = new PropertyDescriptor<int>(
             displayName: "RdmMabLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM MAB Length (us)",
             initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmSwitchDelay1Property = new PropertyDescriptor<int>(
             displayName: "RdmSwitchDelay1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM switch delay (us)",
             initialValue: 176);
@@ -52,13 +52,13 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public static readonly PropertyDescriptor<int> EpixBreakLength1Property = new PropertyDescriptor<int>(
             displayName: "EpixBreakLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "e:pix Break Length (us)",
             initialValue: 60);
         public static readonly PropertyDescriptor<int> EpixMabLength1Property = new PropertyDescriptor<int>(
             displayName: "EpixMabLength1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "e:pix MAB Length (us)",
             initialValue: 15);
@@ -67,13 +67,13 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior1Property = new PropertyDescriptor<SymplDmxStartupBehaviour>(
             displayName: "StartupBehavior1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Startup Behavior",
             initialValue: SymplDmxStartupBehaviour.HighImpedance);
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior1Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
             displayName: "OfflineBehavior1",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Offline Behavior",
             initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
@@ -81,31 +81,31 @@ namespace Torverex.Devices.ENet.Management
         // Second port's versions of the above.
         public static readonly PropertyDescriptor<int> BreakLength2Property = new PropertyDescriptor<int>(
             displayName: "BreakLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX Break Length (us)",
             initialValue: 100);
         public static readonly PropertyDescriptor<int> MabLength2Property = new PropertyDescriptor<int>(
             displayName: "MabLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX MAB Length (us)",
             initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmBreakLength2Property = new PropertyDescriptor<int>(
             displayName: "RdmBreakLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM Break Length (us)",
             initialValue: 180);
         public static readonly PropertyDescriptor<int> RdmMabLength2Property = new PropertyDescriptor<int>(
             displayName: "RdmMabLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM MAB Length (us)",
             initialValue: 17);
         public static readonly PropertyDescriptor<int> RdmSwitchDelay2Property = new PropertyDescriptor<int>(
             displayName: "RdmSwitchDelay2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "RDM switch delay (us)",
             initialValue: 176);
@@ -114,25 +114,25 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public static readonly PropertyDescriptor<int> EpixBreakLength2Property = new PropertyDescriptor<int>(
             displayName: "EpixBreakLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "e:pix Break Length (us)",
             initialValue: 60);
         public static readonly PropertyDescriptor<int> EpixMabLength2Property = new PropertyDescriptor<int>(
             displayName: "EpixMabLength2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "e:pix MAB Length (us)",
             initialValue: 15);
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior2Property = new PropertyDescriptor<SymplDmxStartupBehaviour>(
             displayName: "StartupBehavior2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Startup Behavior",
             initialValue: SymplDmxStartupBehaviour.HighImpedance);
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior2Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
             displayName: "OfflineBehavior2",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Offline Behavior",
             initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);

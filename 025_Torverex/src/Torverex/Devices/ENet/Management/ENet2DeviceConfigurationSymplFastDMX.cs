@@ -15,32 +15,32 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public static readonly PropertyDescriptor<int> MinFrameDistanceProperty = new PropertyDescriptor<int>(
             displayName: "MinFrameDistance",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Minimum frame distance (ms)",
             initialValue: 0);
         public static readonly PropertyDescriptor<int> BreakLengthProperty = new PropertyDescriptor<int>(
             displayName: "BreakLength",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX Break Length (us)",
             initialValue: 100);
         public static readonly PropertyDescriptor<int> MabLengthProperty = new PropertyDescriptor<int>(
             displayName: "MabLength",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "DMX MAB Length (us)",
             initialValue: 17);
 
         public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehaviorProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>(
             displayName: "StartupBehavior",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Startup Behavior",
             initialValue: SymplDmxStartupBehaviour.HighImpedance);
         public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehaviorProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>(
             displayName: "OfflineBehavior",
-            propertyAccess: PropertyAccess.ReadWritePersistent,
+            propertyAccess: PropertyAccess.ReadWrite,
             isPersistent: true,
             description: "Offline Behavior",
             initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);

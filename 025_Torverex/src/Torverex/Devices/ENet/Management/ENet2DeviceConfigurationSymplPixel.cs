@@ -63,31 +63,31 @@ namespace Torverex.Devices.ENet.Management
         /// constructor is fine. All timing values are in microseconds: DMX defaults to a 100 us
         /// break and a 17 us MAB.
         /// </summary>
-        public static readonly PropertyDescriptor<int> BreakLength1Property = new PropertyDescriptor<int>("BreakLength1", PropertyAccess.ReadWritePersistent, true, "DMX Break Length (us)", initialValue: 100);
-        public static readonly PropertyDescriptor<int> MabLength1Property = new PropertyDescriptor<int>("MabLength1", PropertyAccess.ReadWritePersistent, true, "DMX MAB Length (us)", initialValue: 17);
+        public static readonly PropertyDescriptor<int> BreakLength1Property = new PropertyDescriptor<int>("BreakLength1", PropertyAccess.ReadWriteLimited, true, "DMX Break Length (us)", initialValue: 100);
+        public static readonly PropertyDescriptor<int> MabLength1Property = new PropertyDescriptor<int>("MabLength1", PropertyAccess.ReadWriteLimited, true, "DMX MAB Length (us)", initialValue: 17);
         /// <summary>
         /// The e:pix timing has its own, shorter defaults: a 60 us break and a 15 us MAB.
         /// </summary>
-        public static readonly PropertyDescriptor<int> EpixBreakLength1Property = new PropertyDescriptor<int>("EpixBreakLength1", PropertyAccess.ReadWritePersistent, true, "e:pix Break Length (us)", initialValue: 60);
-        public static readonly PropertyDescriptor<int> EpixMabLength1Property = new PropertyDescriptor<int>("EpixMabLength1", PropertyAccess.ReadWritePersistent, true, "e:pix MAB Length (us)", initialValue: 15);
+        public static readonly PropertyDescriptor<int> EpixBreakLength1Property = new PropertyDescriptor<int>("EpixBreakLength1", PropertyAccess.ReadWriteLimited, true, "e:pix Break Length (us)", initialValue: 60);
+        public static readonly PropertyDescriptor<int> EpixMabLength1Property = new PropertyDescriptor<int>("EpixMabLength1", PropertyAccess.ReadWriteLimited, true, "e:pix MAB Length (us)", initialValue: 15);
 
         /// <summary>
         /// By default a port starts in high impedance and holds the last frame when it goes
         /// offline.
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior1Property = new PropertyDescriptor<SymplDmxStartupBehaviour>("StartupBehavior1", PropertyAccess.ReadWritePersistent, true, "Startup Behavior", initialValue: SymplDmxStartupBehaviour.HighImpedance);
-        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior1Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>("OfflineBehavior1", PropertyAccess.ReadWritePersistent, true, "Offline Behavior", initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
+        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior1Property = new PropertyDescriptor<SymplDmxStartupBehaviour>("StartupBehavior1", PropertyAccess.ReadWriteLimited, true, "Startup Behavior", initialValue: SymplDmxStartupBehaviour.HighImpedance);
+        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior1Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>("OfflineBehavior1", PropertyAccess.ReadWriteLimited, true, "Offline Behavior", initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         /// Port 2 uses the same defaults and display names as port 1. Only the name string, ending
         /// in 2, tells the two ports apart.
         /// </summary>
-        public static readonly PropertyDescriptor<int> BreakLength2Property = new PropertyDescriptor<int>("BreakLength2", PropertyAccess.ReadWritePersistent, true, "DMX Break Length (us)", initialValue: 100);
-        public static readonly PropertyDescriptor<int> MabLength2Property = new PropertyDescriptor<int>("MabLength2", PropertyAccess.ReadWritePersistent, true, "DMX MAB Length (us)", initialValue: 17);
-        public static readonly PropertyDescriptor<int> EpixBreakLength2Property = new PropertyDescriptor<int>("EpixBreakLength2", PropertyAccess.ReadWritePersistent, true, "e:pix Break Length (us)", initialValue: 60);
-        public static readonly PropertyDescriptor<int> EpixMabLength2Property = new PropertyDescriptor<int>("EpixMabLength2", PropertyAccess.ReadWritePersistent, true, "e:pix MAB Length (us)", initialValue: 15);
+        public static readonly PropertyDescriptor<int> BreakLength2Property = new PropertyDescriptor<int>("BreakLength2", PropertyAccess.ReadWriteLimited, true, "DMX Break Length (us)", initialValue: 100);
+        public static readonly PropertyDescriptor<int> MabLength2Property = new PropertyDescriptor<int>("MabLength2", PropertyAccess.ReadWriteLimited, true, "DMX MAB Length (us)", initialValue: 17);
+        public static readonly PropertyDescriptor<int> EpixBreakLength2Property = new PropertyDescriptor<int>("EpixBreakLength2", PropertyAccess.ReadWriteLimited, true, "e:pix Break Length (us)", initialValue: 60);
+        public static readonly PropertyDescriptor<int> EpixMabLength2Property = new PropertyDescriptor<int>("EpixMabLength2", PropertyAccess.ReadWriteLimited, true, "e:pix MAB Length (us)", initialValue: 15);
 
-        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior2Property = new PropertyDescriptor<SymplDmxStartupBehaviour>("StartupBehavior2", PropertyAccess.ReadWritePersistent, true, "Startup Behavior", initialValue: SymplDmxStartupBehaviour.HighImpedance);
-        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior2Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>("OfflineBehavior2", PropertyAccess.ReadWritePersistent, true, "Offline Behavior", initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
+        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehavior2Property = new PropertyDescriptor<SymplDmxStartupBehaviour>("StartupBehavior2", PropertyAccess.ReadWriteLimited, true, "Startup Behavior", initialValue: SymplDmxStartupBehaviour.HighImpedance);
+        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehavior2Property = new PropertyDescriptor<SymplDmxOfflineBehaviour>("OfflineBehavior2", PropertyAccess.ReadWriteLimited, true, "Offline Behavior", initialValue: SymplDmxOfflineBehaviour.HoldLastFrame);
     }
 }

@@ -41,48 +41,48 @@ namespace Torverex.Devices.ENet.Management
         /// <summary>
         ///     Gets the minimum amount of time in microseconds between two frames. A value of zero means there is no minimum time
         /// </summary>
-        public static readonly PropertyDescriptor<int> MinFrameDistanceProperty = new PropertyDescriptor<int>(StringTable.Get(79762), PropertyAccess.ReadWritePersistent, true, StringTable.Get(79795), 0);
+        public static readonly PropertyDescriptor<int> MinFrameDistanceProperty = new PropertyDescriptor<int>(StringTable.Get(79762), PropertyAccess.ReadWrite, true, StringTable.Get(79795), 0);
 
 
         /// <summary>
         ///     Gets the duration of the break packet in micro seconds, the default value is 100
         /// </summary>
-        public static readonly PropertyDescriptor<int> BreakLengthProperty = new PropertyDescriptor<int>(StringTable.Get(79850), PropertyAccess.ReadWritePersistent, true, StringTable.Get(48967), 100);
+        public static readonly PropertyDescriptor<int> BreakLengthProperty = new PropertyDescriptor<int>(StringTable.Get(79850), PropertyAccess.ReadWrite, true, StringTable.Get(48967), 100);
 
         /// <summary>
         ///     Gets the duration of the mark-after-break packet in micro seconds, the default value is 17
         /// </summary>
-        public static readonly PropertyDescriptor<int> MabLengthProperty = new PropertyDescriptor<int>(StringTable.Get(79873), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49010), 17);
+        public static readonly PropertyDescriptor<int> MabLengthProperty = new PropertyDescriptor<int>(StringTable.Get(79873), PropertyAccess.ReadWrite, true, StringTable.Get(49010), 17);
 
         /// <summary>
         ///     Gets the SYMPL PRO SPECIAL RDM break length value
         /// </summary>
-        public static readonly PropertyDescriptor<int> RdmBreakLengthProperty = new PropertyDescriptor<int>(StringTable.Get(81479), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49049), 180);
+        public static readonly PropertyDescriptor<int> RdmBreakLengthProperty = new PropertyDescriptor<int>(StringTable.Get(81479), PropertyAccess.ReadWrite, true, StringTable.Get(49049), 180);
 
         /// <summary>
         ///     Gets the SYMPL PRO SPECIAL RDM mark-after-breaklength value
         /// </summary>
-        public static readonly PropertyDescriptor<int> RdmMabLengthProperty = new PropertyDescriptor<int>(StringTable.Get(81508), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49092), 17);
+        public static readonly PropertyDescriptor<int> RdmMabLengthProperty = new PropertyDescriptor<int>(StringTable.Get(81508), PropertyAccess.ReadWrite, true, StringTable.Get(49092), 17);
 
         /// <summary>
         ///     Gets the SYMPL PRO SPECIAL RDM outgoing packet spacing value
         /// </summary>
-        public static readonly PropertyDescriptor<int> RdmPacketSpaceProperty = new PropertyDescriptor<int>(StringTable.Get(81533), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49267), 176);
+        public static readonly PropertyDescriptor<int> RdmPacketSpaceProperty = new PropertyDescriptor<int>(StringTable.Get(81533), PropertyAccess.ReadWrite, true, StringTable.Get(49267), 176);
 
         /// <summary>
         ///     Gets the SYMPL PRO SPECIAL RDM discovery inter-frame timeout in micro seconds, the default value is 2800
         /// </summary>
-        public static readonly PropertyDescriptor<int> RdmDiscTimeoutProperty = new PropertyDescriptor<int>(StringTable.Get(81562), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49310), 2800);
+        public static readonly PropertyDescriptor<int> RdmDiscTimeoutProperty = new PropertyDescriptor<int>(StringTable.Get(81562), PropertyAccess.ReadWrite, true, StringTable.Get(49310), 2800);
 
         /// <summary>
         ///     Gets the SYMPL-specific DMX startup behavior, which is used to configure the startup behavior of the SYMPL DMX512 outputs
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehaviorProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>(StringTable.Get(79892), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49131), SymplDmxStartupBehaviour.HighImpedance);
+        public static readonly PropertyDescriptor<SymplDmxStartupBehaviour> StartupBehaviorProperty = new PropertyDescriptor<SymplDmxStartupBehaviour>(StringTable.Get(79892), PropertyAccess.ReadWrite, true, StringTable.Get(49131), SymplDmxStartupBehaviour.HighImpedance);
 
         /// <summary>
         ///     Gets the SYMPL-specific DMX offline behavior, which is used to configure the offline behavior of the SYMPL DMX512 outputs
         /// </summary>
-        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehaviorProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>(StringTable.Get(79923), PropertyAccess.ReadWritePersistent, true, StringTable.Get(49164), SymplDmxOfflineBehaviour.HoldLastFrame);
+        public static readonly PropertyDescriptor<SymplDmxOfflineBehaviour> OfflineBehaviorProperty = new PropertyDescriptor<SymplDmxOfflineBehaviour>(StringTable.Get(79923), PropertyAccess.ReadWrite, true, StringTable.Get(49164), SymplDmxOfflineBehaviour.HoldLastFrame);
 
         /// <summary>
         ///     Gets the humidity sensor on the ECUBE chassis
