@@ -145,6 +145,23 @@ namespace Torverex.Contracts.Internal
         /// <summary>
         /// Mask of the hardware bases that report temperatures (value not known from the code).
         /// </summary>
-        UglyIsForTemperature = 0x30
+        UglyIsForTemperature = 0x30,
+
+        // X35 and X36 are named by 025 LiveENet2InterfaceSympholight only (the hardware bases that get a
+        // remote control client); their values are not known from the code. They collide with no other
+        // member; every value without the LightingControlEngine, SingleInstance, Sh4 and IpRemote bits
+        // is taken, so they carry the LightingControlEngine bit.
+
+        /// <summary>
+        /// X35 controller (value not known from the code).
+        /// </summary>
+        [Description("X35")]
+        X35 = 0xC4,
+
+        /// <summary>
+        /// X36 controller (value not known from the code).
+        /// </summary>
+        [Description("X36")]
+        X36 = 0xC5
     }
 }

@@ -18,19 +18,6 @@ namespace Torverex.Tests.Core
     public class CoreRegistrationTests
     {
         /// <summary>
-        /// Registered by 025's DevicesModule, which is not in the build yet.
-        /// </summary>
-        private static readonly string[] PendingDevicesModuleServices =
-        {
-            "IDevicesManager", "SympholightRdmManager", "RdmModelManager", "IRdm", "IRdmCommandBuilder", "DmxInterfaceMap",
-            "ILiveDevicesShowTopologyObserver", "IRemoteInstanceManager", "IENetSympholightDataProvider", "ISystemDeviceTypeRegistration",
-            "IDmxInterfaceRepository", "IAnalogIoInterfaceRepository", "IRelayInterfaceRepository", "IEBusInterfaceRepository",
-            "ISerialInterfaceRepository", "IDigitalInputInterfaceRepository", "IDaliInterfaceRepository", "ISymplTraceInterfaceRepository",
-            "IModbusTcpInterfaceRepository", "IModbusSerialInterfaceRepository", "IENetManager", "FunctionalInterfaceProvider",
-            "RdmDesignTimeModel", "LayoutModel",
-        };
-
-        /// <summary>
         /// Registered by the frontend's module (036 SympholightConsoleModule).
         /// </summary>
         private static readonly string[] FrontendServices = { "ISynchronizationTarget", "IPlatformInformation" };
@@ -96,7 +83,7 @@ namespace Torverex.Tests.Core
                         {
                             continue;
                         }
-                        if (!container.IsRegistered(service) && !PendingDevicesModuleServices.Contains(service.Name) && !FrontendServices.Contains(service.Name))
+                        if (!container.IsRegistered(service) && !FrontendServices.Contains(service.Name))
                         {
                             missing.Add(type.Name + " <- " + service.FullName);
                         }

@@ -59,8 +59,8 @@ namespace Torverex.Tests.Scripting
       Container = builder.Build();
       Container.Resolve<IScriptServiceLocator>();
 
-      // The log window appender hangs under the "Logger" repository, as LogConfiguration does it.
-      var logger = (Hierarchy)(LogManager.GetAllRepositories().FirstOrDefault(r => r.Name == "Logger") ?? LogManager.CreateRepository("Logger"));
+      // The log window appender hangs under the "Log" repository, as LogConfiguration does it.
+      var logger = (Hierarchy)(LogManager.GetAllRepositories().FirstOrDefault(r => r.Name == "Log") ?? LogManager.CreateRepository("Log"));
       logger.Root.Level = Level.Debug;
       logger.Root.AddAppender(LogWindow);
       logger.Configured = true;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 using Torverex.Contracts.Internal;
@@ -9,13 +10,14 @@ using Torverex.Contracts.Providers;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
+using log4net.Core;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 
 namespace Torverex.Base.Logging
 {
     /// <summary>
-    /// Sets up two log4net repositories, "Logger" and "Notifier", which write to the same memory
+    /// Sets up two log4net repositories, "Log" and "Notify", which write to the same memory
     /// appender and the same rolling file.
     /// </summary>
     public class LogConfiguration : ILogConfiguration
@@ -57,19 +59,18 @@ namespace Torverex.Base.Logging
 
         public void Configure()
         {
-            // Runs once per process. If any log4net repository already exists, setup is skipped
-            // entirely, even when that repository is not one of these two.
-            if (LogManager.GetAllRepositories().Length != 0)
+            // Runs once per process: setup is skipped when the "Log" repository is already configured.
+            if (LogManager.GetAllRepositories().Any(r => r.Name == "Log" && r.Configured))
                 return;
 
             //                                    Create Loggers (design)
             //                            Root
             //                           /    \
             //             Log Window (level)    File (level)
-            this.LoggerHierarchy = (Hierarchy)LogManager.CreateRepository("Logger");
+            this.LoggerHierarchy = (Hierarchy)(LogManager.GetAllRepositories().FirstOrDefault(r => r.Name == "Log") ?? LogManager.CreateRepository("Log"));
             // These repository names must match the names that MemoryEventAppender uses with
             // LogManager.GetLogger and that LogEntry compares against to set Notify.
-            this.NotifierHierarchy = (Hierarchy) LogManager.CreateRepository("Notifier");
+            this.NotifierHierarchy = (Hierarchy)(LogManager.GetAllRepositories().FirstOrDefault(r => r.Name == "Notify") ?? LogManager.CreateRepository("Notify"));
             this.LoggerHierarchy.Root.Level = log4net.Core.Level.Debug;
             // The notifier drops Debug messages, while the general logger keeps everything from
             // Debug upward.
@@ -94,12 +95,12 @@ namespace Torverex.Base.Logging
 
             // MaxSizeRollBackups of -1 keeps an unlimited number of backups. Composite mode rolls
             // the file both when the date changes and once it reaches 30 MiB (31,457,280 bytes).
-            // The file name embeds DateTime.Now formatted with the current culture.
+            // The file name embeds DateTime.Now in a file-name-safe form.
             var rollingFileAppender = new MaxSizeRollingFileAppender(this.platformInformation.LogDirectory, this.configuration)
             {
                 AppendToFile = false,
                 LockingModel = new FileAppender.MinimalLock(),
-                File = Path.Combine(this.platformInformation.LogDirectory, $"log-{DateTime.Now}.txt"),
+                File = Path.Combine(this.platformInformation.LogDirectory, $"log-{DateTime.Now:yyyy-MM-dd HH-mm-ss}.txt"),
                 Layout = patternLayout,
                 MaxSizeRollBackups = -1,
                 CountDirection = 1, // increasing number for each new log2 file
@@ -119,6 +120,10 @@ namespace Torverex.Base.Logging
             // Until a hierarchy is marked configured, log4net treats it as unconfigured.
             this.LoggerHierarchy.Configured = true; // activates configuration
             this.NotifierHierarchy.Configured = true; // activates configuration
+
+            // Repositories that the code names but nothing creates (e.g. under hidden names) are
+            // created on first use and write to the appenders of "Log".
+            LoggerManager.RepositorySelector = new ApplicationRepositorySelector(LoggerManager.RepositorySelector, this.LoggerHierarchy);
         }
 
         #endregion

@@ -68,8 +68,8 @@ namespace Torverex.Base.Logging
             // Reading RenderedMessage formats the message at the point the entry is built.
             this.message = loggingEvent.RenderedMessage;
             // Notify depends only on the repository name, so a repository named anything other
-            // than exactly "Notifier" produces false.
-            this.notify = loggingEvent.Repository.Name.Equals("Notifier"); // notifier repository
+            // than exactly "Notify" produces false.
+            this.notify = loggingEvent.Repository.Name.Equals("Notify"); // notifier repository
         }
 
         #endregion

@@ -66,8 +66,8 @@ namespace Torverex.Base.Logging
                 if (this.loggerRepo == null)
                 {
                     // Resolved lazily, so it is only looked up after LogConfiguration has created
-                    // the "Logger" repository.
-                    this.loggerRepo = LogManager.GetLogger("Logger", "MemoryEventAppender"); // Root Logger Repository
+                    // the "Log" repository.
+                    this.loggerRepo = LogManager.GetLogger("Log", "MemoryEventAppender"); // Root Logger Repository
                 }
                 return this.loggerRepo;
             }
@@ -79,7 +79,7 @@ namespace Torverex.Base.Logging
             {
                 if (this.notifierRepo == null)
                 {
-                    this.notifierRepo = LogManager.GetLogger("Notifier", "MemoryEventAppender"); // Notifier Repository
+                    this.notifierRepo = LogManager.GetLogger("Notify", "MemoryEventAppender"); // Notifier Repository
                 }
                 return this.notifierRepo;
             }

@@ -81,6 +81,12 @@ namespace Torverex.Content.MediaLibrary
             get { return _library; }
         }
 
+        /// <summary>
+        /// Gets whether the last load found a library file that could not be read; the library is
+        /// then empty until <see cref="ResetLibrary"/> writes a new one.
+        /// </summary>
+        public bool LibraryLoadError { get; private set; }
+
         #endregion
 
         #region Library file
@@ -93,6 +99,7 @@ namespace Torverex.Content.MediaLibrary
             lock (_libraryLock)
             {
                 MediaLibraryXml library = null;
+                LibraryLoadError = false;
                 if (File.Exists(LibraryFilePath))
                 {
                     try
@@ -102,6 +109,7 @@ namespace Torverex.Content.MediaLibrary
                     catch (Exception ex)
                     {
                         Log.Warn("Media library file could not be read, starting with an empty library", ex);
+                        LibraryLoadError = true;
                     }
                 }
 
@@ -114,6 +122,21 @@ namespace Torverex.Content.MediaLibrary
 
                 _library = library;
             }
+        }
+
+        /// <summary>
+        /// Replaces the library with an empty one and writes it, overwriting an unreadable file.
+        /// </summary>
+        public void ResetLibrary()
+        {
+            lock (_libraryLock)
+            {
+                _library = new MediaLibraryXml();
+                SaveLibraryToXml();
+                LibraryLoadError = false;
+            }
+
+            FireLibraryChanged(this);
         }
 
         /// <summary>Writes the library file.</summary>

@@ -289,7 +289,7 @@ namespace Torverex.Content.Model
 
             if (removed)
             {
-                ContentChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, runtimeContentObject));
+                ContentChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, runtimeContentObject.ID));
             }
         }
 
@@ -316,7 +316,7 @@ namespace Torverex.Content.Model
 
             if (unused.Count > 0)
             {
-                ContentChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, unused));
+                ContentChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, unused.Select(o => o.ID).ToList()));
                 foreach (RuntimeContentObject o in unused)
                 {
                     o.Dispose();

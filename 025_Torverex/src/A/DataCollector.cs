@@ -22,7 +22,7 @@ namespace A
    /// Collected data is transmitted to the data target on a separate thread.
    /// Random delays are introduced to spread the transfers of multiple devices.
    /// </remarks>
-   internal sealed class DataCollector : IDataCollector
+   internal sealed class DataCollector : IDataCollector, IDisposable
    {
       #region data members
 

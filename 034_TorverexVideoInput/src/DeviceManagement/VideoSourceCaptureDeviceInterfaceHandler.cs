@@ -91,7 +91,7 @@ internal class VideoSourceCaptureDeviceInterfaceHandler : AddressBasedInterfaceH
         return string.IsNullOrEmpty(address);
     }
 
-    protected override bool IsSystemDeviceTypeSupported(Devices.Contracts.Internal.Configuration.Types.ISystemDeviceType type)
+    protected override bool IsSystemDeviceTypeSupported(Torverex.Devices.Contracts.Internal.Configuration.Types.ISystemDeviceType type)
     {
         return _videoSourceInterfaceTypes.IsSupportedType(type);
     }

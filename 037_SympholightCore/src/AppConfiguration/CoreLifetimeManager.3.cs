@@ -46,9 +46,7 @@ using SympholightCore.Http.ActionPadHandler;
 using SympholightCore.Http.Core;
 using SympholightCore.Http.FileSystemHandler;
 using SympholightCore.Http.MainHandler;
-#if LEFT_OUT // ShowUploadHandler: out of the build (waits for BackupManager)
 using SympholightCore.Http.ShowUploadHandler;
-#endif
 using SympholightCore.Http.UPnP;
 using SympholightCore.Http.WebUi;
 using SympholightCore.Http.WebUi.Modules;
@@ -571,9 +569,7 @@ namespace SympholightCore.AppConfiguration
 
             // create a fresh show file menu
             var showFileMenu = new MenuEntry("Project File", "showfile", true);
-#if LEFT_OUT // ShowUploadModule: out of the build (waits for ShowUploadHandler)
             showFileMenu.RegisterModule(new ShowUploadModule(ShowFileManager, SynchronizationTarget, PathHelper, _modelLifetimeManager, BackupManager));
-#endif
             showFileMenu.RegisterModule(new ShowDownloadModule(ShowFileManager, SynchronizationTarget, _modelLifetimeManager));
             showFileMenu.RegisterModule(new StorageModule(ShowFileManager, SynchronizationTarget, MediaManager));
 
@@ -652,9 +648,7 @@ namespace SympholightCore.AppConfiguration
             builder.RegisterInstance(ShowFileManager).As<ShowFileManager>();
             builder.RegisterInstance(PathHelper).As<PathHelper>();
             builder.RegisterInstance(SynchronizationTarget).As<ISynchronizationTarget>();
-#if LEFT_OUT // BackupManager: out of the build (025 IENetSympholightDataProvider.DeviceFound/DeviceLost missing); until it comes in, resolving IBackupManager below fails
             builder.RegisterType<BackupManager>().As<IBackupManager>();
-#endif
 
             var container = builder.Build();
             _backupScope = container.BeginLifetimeScope();
@@ -726,9 +720,7 @@ namespace SympholightCore.AppConfiguration
             WebServer.AddHandler(new ActionPadHandler());
             WebServer.AddHandler(actionPadHandler2);
             WebServer.AddHandler(new UpnPServiceHandler(((EngineCore)this.Engine).RuntimeContent));
-#if LEFT_OUT // ShowUploadHandler: out of the build (waits for BackupManager)
             WebServer.AddHandler(new ShowUploadHandler(ShowFileManager, MediaManager, SynchronizationTarget, PathHelper, BackupManager));
-#endif
 
             FileSystemHandler logfileHandler = null;
             string folder = _logDirectory;

@@ -474,9 +474,7 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(CheckConditionRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(SwitchConditionRuntimeBlockFactory.Instance);
             // Receives this lifetime manager itself, so value blocks are tied to its lifetime.
-#if LEFT_OUT // ValueRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(new ValueRuntimeBlockFactory(this));
-#endif
             // Device-bound runtime factories resolve devices through DevicesManager and
             // FunctionalInterfaceProvider. Some of them also take a per-interface repository.
             RuntimeWorkflowModel.RegisterBlockFactory(

@@ -8,13 +8,13 @@ namespace Torverex.Dali
     /// Creates the log4net repositories that the DALI classes name in
     /// <c>LogManager.GetLogger(repository, name)</c> ("Log", "DALI", "txlog", ...), which log4net
     /// does not create by itself. A repository made here writes to the appenders of the
-    /// application's "Logger" repository when that one exists.
+    /// application's "Log" repository when that one exists.
     /// </summary>
     internal static class DaliLogRepositories
     {
         #region Fields
 
-        private const string ApplicationRepository = "Logger";
+        private const string ApplicationRepository = "Log";
 
         private static readonly object SyncRoot = new object();
 

@@ -100,7 +100,7 @@ namespace Torverex.Devices
             builder.RegisterType<DaliEndpointHandler>().As<PZD>().SingleInstance();
             builder.RegisterType<EBusEndpointHandler>().As<PZD>().SingleInstance();
             builder.RegisterType<SerialRs485EndpointHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<SymplTraceSensorHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<Torverex.Devices.DeviceManagement.Handlers.SymplTraceSensorHandler>().As<PZD>().SingleInstance();
 
             builder.Register(c => new DevicesManager(
                 c.Resolve<ISystemModel>(),
@@ -235,7 +235,7 @@ namespace Torverex.Devices
 
             // The model is built without its manager; RdmModelManager links itself in when it is
             // constructed with the model, which breaks the circular chain between the two.
-            builder.Register(c => new RdmRunTimeModel(null)).As<IRdmRunTimeModel>().SingleInstance();
+            builder.Register(c => new RdmRunTimeModel(null)).As<IRdmRunTimeModel>().As<IRdmRuntimeModelAccessor>().SingleInstance();
 
             builder.RegisterType<RdmModelManager>().AsSelf().SingleInstance();
             builder.RegisterType<RdmDesignTimeModel>().AsSelf().SingleInstance();
@@ -243,7 +243,8 @@ namespace Torverex.Devices
             // Built with the concrete DevicesManager type, which is registered AsSelf, so this
             // resolves the same singleton as IDevicesManager.
             builder.Register(c => new SympholightRdmManager(
-                c.Resolve<RdmModelManager>(), c.Resolve<DevicesManager>())).AsSelf().As<IRdmAccessor>().SingleInstance();
+                c.Resolve<RdmModelManager>(), c.Resolve<DevicesManager>())).AsSelf().As<IRdmAccessor>().SingleInstance()
+                .OnActivated(e => ((RdmRunTimeModel)e.Context.Resolve<IRdmRunTimeModel>()).RdmAccessor = e.Instance);
 
             builder.RegisterType<Torverex.Devices.Rdm.AbstractionLayer.Rdm>().As<IRdm>().As<IRdmCommandBuilder>().SingleInstance();
 

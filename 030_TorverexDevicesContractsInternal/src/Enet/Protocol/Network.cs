@@ -122,6 +122,40 @@ namespace Torverex.Devices.Contracts.Internal.Enet.Protocol
         /// </summary>
         LicenseServer = 32,
 
+        // The ButlerXt* members below are named only by 025 LiveENet2InterfaceLegacy (its firmware
+        // upload passwords per device type, of another version that told the ButlerXt variants
+        // apart); their values are not known from the code: the next free numbers.
+
+        /// <summary>
+        /// ButlerXt DI variant (value not known from the code).
+        /// </summary>
+        ButlerXtDi = 33,
+
+        /// <summary>
+        /// ButlerXt Mix 6K variant (value not known from the code).
+        /// </summary>
+        ButlerXtMix6K = 34,
+
+        /// <summary>
+        /// ButlerXt Mix 8A variant (value not known from the code).
+        /// </summary>
+        ButlerXtMix8A = 35,
+
+        /// <summary>
+        /// ButlerXt 428D switch base variant (value not known from the code).
+        /// </summary>
+        ButlerXt428DSwitchBase = 36,
+
+        /// <summary>
+        /// ButlerXt external receiver 512K suite variant (value not known from the code).
+        /// </summary>
+        ButlerXtExtReceiver512KSuite = 37,
+
+        /// <summary>
+        /// ButlerXt RS-232 variant (value not known from the code).
+        /// </summary>
+        ButlerXtRs232 = 38,
+
         /// <summary>
         /// Name under which a Sympholight instance reports itself in its device info.
         /// </summary>

@@ -18,5 +18,10 @@ public enum SensorDataClassification
     /// <summary>
     /// Informational data.
     /// </summary>
-    Info = 2
+    Info = 2,
+
+    /// <summary>
+    /// No data (read by SymplTraceSensorBoxDeviceConfiguration; the value is not known from the code).
+    /// </summary>
+    NoData = 3
 }

@@ -35,6 +35,25 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
         }
 
         /// <summary>
+        /// The sensor description the reading belongs to; set by the constructor taking a
+        /// <see cref="SensorDeviceInfo"/>.
+        /// </summary>
+        readonly SensorDeviceInfo sensorDeviceCN;
+
+        /// <summary>
+        /// Creates a reading of the sensor described by <paramref name="device"/>. Nothing is validated.
+        /// </summary>
+        public SymplTraceSensorData(int sensorIndex, TorverexSensorType sensorType, DateTime timestamp, double value, SensorDataClassification classification, SensorDeviceInfo device)
+        {
+            this.sensorIndexCN = sensorIndex;
+            this.sensorTypeCN = sensorType;
+            this.timestampCN = timestamp;
+            this.valueCN = value;
+            this.classificationCN = classification;
+            this.sensorDeviceCN = device;
+        }
+
+        /// <summary>
         /// Gets the logical index of the sensor on the sensor box.
         /// </summary>
         public int SensorIndex { get { return this.sensorIndexCN; } }
@@ -63,6 +82,12 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
         /// Internal so code outside the assembly sees only index, type, time, value and
         /// classification, not the box description.
         /// </summary>
-        internal A.SymplTraceSensorInfo DeviceInfo { get { return this.deviceCN; } }
+        internal A.SymplTraceSensorInfo SensorInfo { get { return this.deviceCN; } }
+
+        /// <summary>
+        /// Gets the description of the sensor (and through its parent, the sensor box) that sent
+        /// this reading.
+        /// </summary>
+        public SensorDeviceInfo DeviceInfo { get { return this.sensorDeviceCN; } }
     }  // class SymplTraceSensorData
 }

@@ -33,7 +33,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             var props = new ContentObjectPropertyDescriptor[] {PropertyToggleOnOff, PropertyToggleOnOffV2.AddAttributes(new ContentObjectPropertyPublishedAttribute())};
             // Derives from ApButtonSettings.Class, so a toggle button also carries the button
             // properties.
-            Class = new ContentClass("Page:ToggleOnOff", "ToggleOnOff", ClassNames.ToggleOnOff, ApButtonSettings.Class, props);
+            Class = new ContentClass("Page:ToggleOnOff", ClassNames.ToggleOnOff, "ToggleOnOff", ApButtonSettings.Class, props);
             Type = new ContentObjectType(Class.DisplayName, Class.Identifier, Class);
         }
     }

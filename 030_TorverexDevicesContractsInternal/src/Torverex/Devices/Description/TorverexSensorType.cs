@@ -73,5 +73,15 @@ public enum TorverexSensorType
     /// <summary>
     /// Binary switch / event counter
     /// </summary>
-    Switch
+    Switch,
+
+    /// <summary>
+    /// Relay state of a SymplTrace (virtual sensor)
+    /// </summary>
+    RelayState,
+
+    /// <summary>
+    /// Light level of a SymplTrace (virtual sensor)
+    /// </summary>
+    SymplLightLevel
 }

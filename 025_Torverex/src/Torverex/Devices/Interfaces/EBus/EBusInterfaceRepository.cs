@@ -1,4 +1,4 @@
-using Torverex.Base.Threading;
+using Torverex.Contracts.Internal.Threading;
 using Torverex.Base.Utils;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.DeviceManagement;
@@ -23,7 +23,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 	/// Mirrors live EBus master modules and their endpoints into the stored model and keeps
 	/// endpoint bus links in step.
 	/// </summary>
-	public sealed class EBusInterfaceRepository : FunctionalInterfaceRepository<IEBusInterface> {
+	internal sealed class EBusInterfaceRepository : FunctionalInterfaceRepository<IEBusInterface>, IEBusInterfaceRepository {
 		private readonly DevicesManager devicesManager;
 		private readonly ISynchronizationTarget synchronizationTarget;
 		/// <summary>
@@ -84,9 +84,9 @@ namespace Torverex.Devices.Interfaces.EBus {
 
 			// Endpoints of a removed master are detached from its live bus and dropped from the
 			// device manager before the model is resynchronised.
-			LiveBusInterface busInterface = @interface.LiveInterface.FindSoleInterface(EBusMasterBusInterface.Type);
+			ILiveBusInterface busInterface = @interface.LiveInterface.FindSoleInterface(EBusMasterBusInterface.Type);
 			if(busInterface != null) {
-				LiveBusRole busRole = busInterface.BusConnection?.Bus?.GetRole(EBusBus.EndpointRole);
+				ILiveBusRole busRole = busInterface.BusConnection?.Bus?.GetRole(EBusBus.EndpointRole);
 				// Copied first so the role's device list is not changed while being enumerated.
 				var toBeRemoved = new List<LiveEBusEndpoint>();
 				if(busRole != null) {
@@ -96,7 +96,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 				}
 				for(Int32 i = 0; i < toBeRemoved.Count; i++) {
 					LiveEBusEndpoint deviceManager = toBeRemoved[i];
-					LiveBusInterface endPointInterface = deviceManager.FindSoleInterface(EBusEndpointBusInterface.Type);
+					ILiveBusInterface endPointInterface = deviceManager.FindSoleInterface(EBusEndpointBusInterface.Type);
 					if(endPointInterface != null) {
 						busRole.Disconnect(endPointInterface);
 						this.devicesManager.RemoveLiveDevice(deviceManager);
@@ -136,7 +136,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 
 				var busInterface = eBusInterface.LiveInterface.FindSoleInterface(EBusMasterBusInterface.Type);
 				if(busInterface != null) {
-					LiveBus bus;
+					ILiveBus bus;
 					// A master with no live bus yet gets a new bus with itself as master.
 					if(busInterface.BusConnection == null) {
 						bus = new LiveBus(this.devicesManager, EBusBus.Type);
@@ -146,10 +146,10 @@ namespace Torverex.Devices.Interfaces.EBus {
 						bus = busInterface.BusConnection.Bus;
 					}
 
-					LiveBusRole endpointRole = bus.GetRole(EBusBus.EndpointRole);
+					ILiveBusRole endpointRole = bus.GetRole(EBusBus.EndpointRole);
 					List<LiveEBusEndpoint> toBeAdded = new List<LiveEBusEndpoint>();
 					List<LiveEBusEndpoint> toBeRemoved = new List<LiveEBusEndpoint>();
-					List<EBusDeviceInfo> deviceInfos = new List<EBusDeviceInfo>(connectedDevices);
+					List<IEBusDeviceInfo> deviceInfos = new List<IEBusDeviceInfo>(connectedDevices);
 
 					foreach(LiveBusInterface busInterface2 in endpointRole.Devices) {
 						// IndexOf uses EBusDeviceInfo equality, which is reference equality
@@ -168,20 +168,20 @@ namespace Torverex.Devices.Interfaces.EBus {
 					for(Int32 i = 0; i < deviceInfos.Count; i++) {
 						var device = deviceInfos[i];
 
-						SystemDeviceType systemDeviceType = EBusEndpointTypes.FindEndpointType(device.Type);
+						SystemDeviceType systemDeviceType = (SystemDeviceType)EBusEndpointTypes.FindEndpointType(device.Type);
 						// Unknown device types are ignored, so they never appear as endpoints.
 						if(systemDeviceType != null) {
-							toBeAdded.Add(new LiveEBusEndpoint(this.devicesManager, device, eBusInterface, systemDeviceType, this.configuration));
+							toBeAdded.Add(new LiveEBusEndpoint(this.devicesManager, (EBusDeviceInfo)device, eBusInterface, systemDeviceType, this.configuration));
 						}
 					}
 
 					for(Int32 i = 0; i < toBeAdded.Count; i++) {
 						LiveEBusEndpoint endpoint = toBeAdded[i];
-						LiveBusInterface endPointInterface = endpoint.FindSoleInterface(EBusEndpointBusInterface.Type);
+						ILiveBusInterface endPointInterface = endpoint.FindSoleInterface(EBusEndpointBusInterface.Type);
 						if(endPointInterface != null) {
 							endpointRole.Connect(endPointInterface);
 							this.devicesManager.AddLiveDevice(endpoint, endpoint.SystemDeviceType);
-							var managedDevice = this.devicesManager.GetManagedAvailableEndpointDevice(endpoint);
+							var managedDevice = ((IDevicesManager)this.devicesManager).GetManagedAvailableEndpointDevice(endpoint);
 							// The handler links the endpoint to its bus once a system device is
 							// assigned, and unsubscribes itself after linking.
 							managedDevice.SystemDeviceChanged += this.OnSystemDeviceChanged;
@@ -190,7 +190,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 
 					for(Int32 i = 0; i < toBeRemoved.Count; i++) {
 						LiveEBusEndpoint deviceManager = toBeRemoved[i];
-						LiveBusInterface endPointInterface = deviceManager.FindSoleInterface(EBusEndpointBusInterface.Type);
+						ILiveBusInterface endPointInterface = deviceManager.FindSoleInterface(EBusEndpointBusInterface.Type);
 						if(endPointInterface != null) {
 							endpointRole.Disconnect(endPointInterface);
 							this.devicesManager.RemoveLiveDevice(deviceManager);
@@ -216,9 +216,9 @@ namespace Torverex.Devices.Interfaces.EBus {
 
 			// Starts with every EBus bus in the model and drops those in use; the rest are
 			// candidates for deletion.
-			var busses = new HashSet<Bus>(Model.GetBussesByBusType(EBusBus.Type));
+			var busses = new HashSet<IBus>(Model.GetBussesByBusType(EBusBus.Type));
 			foreach(ISystemDevice systemDevice in interfaces.Keys) {
-				BusInterface busInterface = systemDevice.FindSoleInterface(EBusMasterBusInterface.Type);
+				IBusInterface busInterface = systemDevice.FindSoleInterface(EBusMasterBusInterface.Type);
 				if(busInterface.BusConnection != null) {
 					busses.Remove(busInterface.BusConnection.Bus);
 				}
@@ -229,7 +229,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 				}
 			}
 
-			foreach(Bus bus in busses) {
+			foreach(IBus bus in busses) {
 				// Deletes only leftover buses with no master attached.
 				if(!bus.GetRole(EBusBus.MasterRole).IsConnected()) {
 					Model.Delete(bus);
@@ -242,8 +242,8 @@ namespace Torverex.Devices.Interfaces.EBus {
 			List<ISystemDevice> toBeRemoved = this.Model.Devices.Where(p => EBusEndpointTypes.IsSupportedType(p.Type)).ToList();
 			foreach(KeyValuePair<ISystemDevice, IEBusInterface> mainDevice in interfaces) {
 				// Never null here, because the loops above gave every master a bus connection.
-				BusRole busRole = mainDevice.Key.FindSoleInterface(EBusMasterBusInterface.Type).BusConnection.Bus.GetRole(EBusBus.EndpointRole);
-				LiveBusInterface liveBusInterface = mainDevice.Value.LiveInterface.FindSoleInterface(EBusMasterBusInterface.Type);
+				IBusRole busRole = mainDevice.Key.FindSoleInterface(EBusMasterBusInterface.Type).BusConnection.Bus.GetRole(EBusBus.EndpointRole);
+				ILiveBusInterface liveBusInterface = mainDevice.Value.LiveInterface.FindSoleInterface(EBusMasterBusInterface.Type);
 
 				var connectedDevices = new List<LiveEBusEndpoint>();
 				if(liveBusInterface != null) {
@@ -297,12 +297,12 @@ namespace Torverex.Devices.Interfaces.EBus {
 			if(e.NewValue != null && e.OldValue == null) {
 				if(device?.SystemDevice != null) {
 					if(device.SystemDevice is SystemDevice systemDevice) {
-						BusInterface endPointInterface = systemDevice.FindBusInterface(EBusEndpointBusInterface.Type.Name);
+						IBusInterface endPointInterface = systemDevice.FindBusInterface(EBusEndpointBusInterface.Type.Name);
 						IManagedDevice masterDevice = null;
-						Bus bus = null;
+						IBus bus = null;
 						for(Int32 i = 0; i < device.LiveDevice.BusInterfaces.Count; i++) {
 							if(device.LiveDevice.BusInterfaces[i].Type == EBusBus.EndpointRole.InterfaceType) {
-								masterDevice = this.devicesManager.GetConnectedLiveDevice(device.LiveDevice.BusInterfaces[i]);
+								masterDevice = ((IDevicesManagerInternal)this.devicesManager).GetConnectedLiveDevice(device.LiveDevice.BusInterfaces[i]);
 								break;
 							}
 						}
@@ -318,7 +318,7 @@ namespace Torverex.Devices.Interfaces.EBus {
 						}
 
 						if(bus != null) {
-							BusRole endpointRole = bus.GetRole(EBusBus.EndpointRole);
+							IBusRole endpointRole = bus.GetRole(EBusBus.EndpointRole);
 							endPointInterface.BusConnection = endpointRole;
 							device.SystemDeviceChanged -= this.OnSystemDeviceChanged;
 						}

@@ -25,7 +25,7 @@ namespace Torverex.Devices.Interfaces.EBus
    /// data for that timeslot into key, jog and infrared events and holds the LED bitmasks it last
    /// wrote.
    /// </summary>
-   public sealed class LiveEBusEndpoint
+   internal sealed class LiveEBusEndpoint
       : LiveDevice<ulong>, IEBusEndpoint
    {
       /// <summary>
@@ -33,7 +33,7 @@ namespace Torverex.Devices.Interfaces.EBus
       /// </summary>
       private const Int64 MicrosecondDeltaThreshold = 500000;      // We ignore IR's received within a half a second of the previous IR.
 
-      private readonly ILog            _log                    = LogManager.GetLogger(LogCategories.DevicesEBus, DevicesResources.LogCategoryGeneral);
+      private readonly ILog            _log                    = LogManager.GetLogger(typeof(LiveEBusEndpoint));
       private readonly EBusInterface   _interface;
       private readonly ISympholightConfigurationInternal _configuration;
       private readonly SystemDeviceType _deviceType;
@@ -62,14 +62,14 @@ namespace Torverex.Devices.Interfaces.EBus
 
          Identifier = deviceInfo.Uid;
 
-         DeviceConfiguration = new PrototypeDeviceConfiguration(this, Base.Devices.DeviceConfiguration.GetDefaultNameProperty());
+         DeviceConfiguration = new DefaultDeviceConfiguration(this, Base.Devices.DeviceConfiguration.GetDefaultNameProperty());
          DeviceConfiguration.SetPropertyValue(DeviceConfiguration.NameProperty, SystemDeviceType.Name);
 
          // Subscribed for the lifetime of the interface; every endpoint on the interface sees all
          // data and filters by its own timeslot.
          iface.EBusDataReceived += HandleEBusDataReceived;
 
-         AssignBusInterfaces(new LiveBusInterface(this, EBusEndpointBusInterface.Type));
+         SetInterfaces(new[] { new LiveBusInterface(this, EBusEndpointBusInterface.Type) });
       }
 
       #endregion
@@ -113,8 +113,8 @@ namespace Torverex.Devices.Interfaces.EBus
                {
                   // Enabling writes all bits set to both LED controls, without changing the stored
                   // masks, so the stored state can be rewritten on disable.
-                  _interface.WriteEBusData(true, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedControl, UInt32.MaxValue),
-                                                        new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSignalControl, UInt32.MaxValue) );
+                  _interface.WriteEBusData(true, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedState, UInt32.MaxValue),
+                                                        new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSpecial, UInt32.MaxValue) );
 
                   if (_configuration.IsEbusDebuggingEnabled)
                   {
@@ -124,8 +124,8 @@ namespace Torverex.Devices.Interfaces.EBus
                else
                {
                   // Disabling restores the steady and signal masks last set through SetLedState.
-                  _interface.WriteEBusData(true, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedControl, _ledStateOn),
-                                                        new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSignalControl, _ledStateSignal) );
+                  _interface.WriteEBusData(true, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedState, _ledStateOn),
+                                                        new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSpecial, _ledStateSignal) );
 
                   if (_configuration.IsEbusDebuggingEnabled)
                   {
@@ -147,6 +147,8 @@ namespace Torverex.Devices.Interfaces.EBus
       {
          get { return _deviceInfo; }
       }
+
+      IEBusDeviceInfo IEBusEndpoint.DeviceInfo => _deviceInfo;
 
       #endregion
 
@@ -209,8 +211,8 @@ namespace Torverex.Devices.Interfaces.EBus
          }
 
          // Unlike the enable and disable writes, this passes false as the first argument.
-         _interface.WriteEBusData( false, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedControl, _ledStateOn),
-                                          new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSignalControl, _ledStateSignal) );
+         _interface.WriteEBusData( false, new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedState, _ledStateOn),
+                                          new EBusPnvData(DeviceInfo.Timeslot, EBusPnv.LedSpecial, _ledStateSignal) );
          if (_configuration.IsEbusDebuggingEnabled)
          {
             _log.Info( String.Format( "{0} - {1}:  Setting Led state on LED signal and steady-state.  Steady-state={2:X}  Signal={3:X}", this.Name, this.Identifier, _ledStateOn, _ledStateSignal ) );
@@ -234,7 +236,7 @@ namespace Torverex.Devices.Interfaces.EBus
          // The cast requires the concrete SystemDevice type and throws otherwise.
          _systemDevice = (SystemDevice)systemDevice;
 
-         FireDeviceNameChanged(new ValueChangedEventArgs<String>(null, _systemDevice.Name));
+         OnDeviceNameChanged(new ValueChangedEventArgs<String>(null, _systemDevice.Name));
       }
 
       /// <summary>
@@ -249,7 +251,7 @@ namespace Torverex.Devices.Interfaces.EBus
       {
          EventHandler<EBusEndpointEventArgs> eventToFire     = null;
          Boolean                             sendToScripter  = false;
-         EBusPnvData                         outData         = e.Data;
+         IEBusPnvData                        outData         = e.Data;
 
          // Data for other timeslots falls through with nothing set, so neither the notification
          // nor an event fires.
@@ -321,7 +323,7 @@ namespace Torverex.Devices.Interfaces.EBus
 
          if (sendToScripter)
          {
-            FireDeviceNotificationOccurred();
+            OnDeviceNotificationOccured();
          }
 
          // The handler is copied before the null check, so an unsubscribe between the check and

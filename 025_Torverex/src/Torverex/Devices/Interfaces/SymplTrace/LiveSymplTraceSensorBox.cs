@@ -41,7 +41,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         /// <param name="deviceInfo">Device info.</param>
         /// <param name="symplTraceController">The parent SymplTrace controller.</param>
         public LiveSymplTraceSensorBox(IDevicesManager owner, ISystemDeviceType systemDeviceType, SensorBoxDeviceInfo deviceInfo, SymplTraceController symplTraceController)
-            : base(owner, LiveDeviceType.SymplTraceSensorBox)
+            : base(owner, LiveDeviceType.SymplTraceSensor)
         {
             _symplTraceController = symplTraceController;
 
@@ -53,7 +53,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             DeviceConfiguration = new SymplTraceSensorBoxDeviceConfiguration(this);
             DeviceConfiguration.SetPropertyValue(DeviceConfiguration.NameProperty, "Sensor Box " + deviceInfo.SensorBoxIndex);
 
-            AssignBusInterfaces(new LiveBusInterface(this, SymplTraceSensorBus.SlaveBusInterfaceType));
+            SetInterfaces(new[] { new LiveBusInterface(this, SymplTraceSensorBus.SlaveBusInterfaceType) });
 
             _symplTraceController.SensorDataTransmitted += HandleSymplTraceControllerSensorDataTransmitted;
         }

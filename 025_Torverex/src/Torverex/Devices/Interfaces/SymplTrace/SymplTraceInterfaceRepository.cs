@@ -44,16 +44,16 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         /// Only SymplTraceController instances get event wiring and monitoring; other
         /// implementations still trigger the connection re-evaluation below.
         /// </summary>
-        protected override void OnMonitoredCore(ISymplTraceController monitoredInterface)
+        protected override void OnInterfaceAdded(ISymplTraceController monitoredInterface)
         {
             var controller = monitoredInterface as SymplTraceController;
             if (null != controller)
             {
-                controller.EndpointInterfacesChanged += this.OnControllerEndpointInterfacesChanged;
+                controller.SensorBusTopologyChanged += this.OnControllerEndpointInterfacesChanged;
                 controller.SensorDataTransmitted += this.OnSensorDataTransmitted;
                 controller.TrackingTagDetectionTransmitted += this.OnTrackingTagDetectionTransmitted;
 
-                controller.StartMonitoring();
+                controller.RefreshSensorBusTopology();
             }
 
             // Workaround:
@@ -74,14 +74,14 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             Task.Run(this.ReevaluateMasterAndSlaveDeviceConnections);
         }
 
-        protected override void OnUnmonitoredCore(ISymplTraceController monitoredInterface)
+        protected override void OnInterfaceRemoved(ISymplTraceController monitoredInterface)
         {
             var controller = monitoredInterface as SymplTraceController;
             if (null != controller)
             {
                 // Unsubscribing first keeps a late endpoint change from recreating sensors on a
                 // bus that is being torn down here.
-                controller.EndpointInterfacesChanged -= this.OnControllerEndpointInterfacesChanged;
+                controller.SensorBusTopologyChanged -= this.OnControllerEndpointInterfacesChanged;
                 controller.SensorDataTransmitted -= this.OnSensorDataTransmitted;
                 controller.TrackingTagDetectionTransmitted -= this.OnTrackingTagDetectionTransmitted;
             }
@@ -94,12 +94,12 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
                 // Slaves are copied to a list because disconnecting while enumerating
                 // slaves.Devices would modify the collection being iterated.
-                var liveSlaveDevices = new List<SymplTraceSensor>();
+                var liveSlaveDevices = new List<LiveSymplTraceSensorBox>();
                 if (slaves != null)
                 {
                     foreach (var itf in slaves.Devices)
                     {
-                        liveSlaveDevices.Add((SymplTraceSensor)(itf.Device));
+                        liveSlaveDevices.Add((LiveSymplTraceSensorBox)(itf.Device));
                     }
                 }
 
@@ -141,7 +141,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         /// Reconciles the slave role with the reported endpoint list: matched endpoints stay,
         /// unmatched bus devices are removed, leftover endpoints become new sensors.
         /// </summary>
-        private void OnControllerEndpointInterfacesChanged(object sender, ValueEventArgs<IReadOnlyCollection<SymplTraceEndpointInfo>> e)
+        private void OnControllerEndpointInterfacesChanged(object sender, ValueEventArgs<IReadOnlyCollection<SensorBoxDeviceInfo>> e)
         {
             var functionalInterface = sender as SymplTraceController;
             if (null != functionalInterface)
@@ -156,7 +156,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                     // interface joins it as master.
                     if (null == masterBusInterface.BusConnection)
                     {
-                        bus = new Bus(this._devicesManager, SymplTraceSensorBus.Type);
+                        bus = new LiveBus(this._devicesManager, SymplTraceSensorBus.Type);
                         bus.GetRole(SymplTraceSensorBus.MasterRole).Connect(masterBusInterface);
                     }
                     else
@@ -166,24 +166,24 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
                     var slaveRole = bus.GetRole(SymplTraceSensorBus.SlaveRole);
 
-                    var devicesToCreate = new List<SymplTraceSensor>();
-                    var devicesToRemove = new List<SymplTraceSensor>();
+                    var devicesToCreate = new List<LiveSymplTraceSensorBox>();
+                    var devicesToRemove = new List<LiveSymplTraceSensorBox>();
 
                     // Copied so matched entries can be removed without touching the event's
                     // collection; IndexOf uses the endpoint's equality, and RemoveAt drops only
                     // one match, so duplicate endpoints produce one extra sensor each.
-                    var newEndpoints = new List<SymplTraceEndpointInfo>(endpoints);
+                    var newEndpoints = new List<SensorBoxDeviceInfo>(endpoints);
 
                     foreach (var busInterface in slaveRole.Devices)
                     {
-                        var index = newEndpoints.IndexOf(((SymplTraceSensor)busInterface.Device).DeviceInfo);
+                        var index = newEndpoints.IndexOf(((LiveSymplTraceSensorBox)busInterface.Device).DeviceInfo);
                         if (index != -1)
                         {
                             newEndpoints.RemoveAt(index);
                         }
                         else
                         {
-                            devicesToRemove.Add((SymplTraceSensor)busInterface.Device);
+                            devicesToRemove.Add((LiveSymplTraceSensorBox)busInterface.Device);
                         }
                     }
 
@@ -202,7 +202,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
                         if (null != deviceType)
                         {
-                            devicesToCreate.Add(new SymplTraceSensor(this._devicesManager, deviceType, endpoint, functionalInterface));
+                            devicesToCreate.Add(new LiveSymplTraceSensorBox(this._devicesManager, deviceType, endpoint, functionalInterface));
                         }
                     }
 
@@ -255,7 +255,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         {
             // Internal readings are kept from the data collector but still raised to subscribers
             // below.
-            if (e.Value.Classification != SensorDataClassification.Internal)
+            if (e.Value.Classification != SensorDataClassification.Info)
             {
                 var controller = (SymplTraceController)sender;
 
@@ -331,7 +331,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                         {
                             if (SymplTraceSensorBus.SlaveBusInterfaceType == managedDevice.LiveDevice.BusInterfaces[i].Type)
                             {
-                                liveControllerDevice = ((DevicesManager)this._devicesManager).GetManagedAvailableEndpointDevice(managedDevice.LiveDevice.BusInterfaces[i]);
+                                liveControllerDevice = ((IDevicesManagerInternal)this._devicesManager).GetConnectedLiveDevice(managedDevice.LiveDevice.BusInterfaces[i]);
                                 break;
                             }
                         }

@@ -19,6 +19,10 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 		SetCredentialsRequest				= 0x103,
 		SetCredentialsResponse				= 0x1103,
 		SetIdentificationMode				= 0x104,
+		/// <summary>
+		/// Sent by SymplTraceSensorHandler; the value is not known from the code, chosen to collide with no member.
+		/// </summary>
+		SetSystemTimeRequest				= 0x105,
 
 		// Callbacks / Confirm upon callback
 		TrackingTagFoundNotify				= 0x200,
@@ -35,6 +39,10 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 		GetSensorDescRequest				= 0x205,
 		GetSensorDescResponse				= 0x1205,
 		SensorDescUpdateNotify				= 0x206,
+		/// <summary>
+		/// Sent by LiveSymplTraceSensorBox; the value is not known from the code, chosen to collide with no member.
+		/// </summary>
+		SensorBoxDeviceNotificationEnableRequest	= 0x207,
 
 		// Config 
 		GetConfigRequest					= 0x300,

@@ -20,27 +20,27 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         /// </summary>
         public static readonly PropertyDescriptor<string> IdentifierProperty = new PropertyDescriptor<string>("Identifier", PropertyAccess.Read, false, "The unique identifier of the Symplicity Trace Masterbox.", null);
 
-        private readonly SymplTraceMasterBox _masterBox;
-        private readonly Dictionary<SensorData, PropertyDescriptor<double>> _sensorProperties;
+        private readonly LiveSymplTraceSensorBox _masterBox;
+        private readonly Dictionary<SensorDeviceInfo, PropertyDescriptor<double>> _sensorProperties;
         private bool _isDisposed;
 
-        internal SymplTraceSensorBoxDeviceConfiguration(SymplTraceMasterBox masterBox)
+        internal SymplTraceSensorBoxDeviceConfiguration(LiveSymplTraceSensorBox masterBox)
             : base(DefaultNameProperty)
         {
             RegisterProperty((PropertyDescriptor<string>)NameProperty);
             RegisterProperty(IdentifierProperty);
 
             _masterBox = masterBox;
-            _sensorProperties = new Dictionary<SensorData, PropertyDescriptor<double>>();
+            _sensorProperties = new Dictionary<SensorDeviceInfo, PropertyDescriptor<double>>();
 
-            // One double property per sensor, keyed by its SensorData; the sensor list is read
+            // One double property per sensor, keyed by its SensorDeviceInfo; the sensor list is read
             // once here, so sensors added to the box later get no property.
-            foreach (SensorData sensor in masterBox.DeviceInfo.Sensors)
+            foreach (SensorDeviceInfo sensor in masterBox.DeviceInfo.Sensors)
             {
                 PropertyDescriptor<double> property = new PropertyDescriptor<double>(sensor.DisplayName, PropertyAccess.Read, false, $"The value recorded by the sensor '{sensor.DisplayName}' of the Symplicity Trace Masterbox in mV.", 0d);
 
                 RegisterProperty(property);
-                // Dictionary.Add throws on a duplicate SensorData key, which would abort
+                // Dictionary.Add throws on a duplicate SensorDeviceInfo key, which would abort
                 // construction.
                 _sensorProperties.Add(sensor, property);
             }

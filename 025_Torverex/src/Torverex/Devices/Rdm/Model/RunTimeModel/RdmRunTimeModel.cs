@@ -12,7 +12,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 	/// Zusammenhang den Aufbau des Netzwerkes, also welche Komponenten davon in welcher Weise verflochten sind.
 	/// Gleichzeitig umfasst das RDM-Running Model auch die Menge aller in diesem Netzwerk definierten fixtures.
 	/// </summary>
-	public sealed class RdmRunTimeModel : IRdmRunTimeModel
+	public sealed partial class RdmRunTimeModel : IRdmRunTimeModel
 	{
 		private readonly Dictionary<RdmModelElementId, RdmTopologyElement> model_TopologyElements
 			= new Dictionary<RdmModelElementId, RdmTopologyElement>();

@@ -84,8 +84,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine
                 {
                     if( null != RunlevelChanged )
                     {
-                        // The first report uses Block as the old value.
-                        RunlevelChanged( this, new ValueChangedEventArgs<ENetDeviceInfoButlerXtRunlevel>( ENetDeviceInfoButlerXtRunlevel.Block, _runlevel ) );
+                        // The first report uses Application, the run level assumed until then, as the old value.
+                        RunlevelChanged( this, new ValueChangedEventArgs<ENetDeviceInfoButlerXtRunlevel>( ENetDeviceInfoButlerXtRunlevel.Application, _runlevel ) );
                     }
                     // Hand the device back before returning, because the caller gets no Success
                     // and will not call FinalizeSendMessage.

@@ -3,6 +3,7 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.DigitalInput;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.DigitalInput;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -22,20 +23,21 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		/// </returns>
 		public IDigitalInputInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
-			// Null unless the live device is an OSG module of one of the listed types.
-			ENetFunctionalInterfaceBaseDigitalInput niDigitalInput = null;
+			// Null unless the live device is a legacy ENet2 i/o module of one of the listed types.
+			ENetDigitalInputInterface niDigitalInput = null;
 
-			var deviceOsg = liveDevice as OsgModuleInterface;
-			if (deviceOsg != null)
+			var deviceLegacy = liveDevice as LiveENet2InterfaceLegacy;
+			if (deviceLegacy != null)
 			{
-				// Only Ascii, BasicED4 and Relay modules have digital inputs; other OSG module
-				// types fall through and yield null.
-				switch (deviceOsg.ENetDeviceType)
+				// Only the Butler i/o modules have digital inputs; other legacy device types fall
+				// through and yield null.
+				switch (deviceLegacy.ENetDeviceType)
 				{
-					case ENetDeviceType.Ascii:
-					case ENetDeviceType.BasicED4:
-					case ENetDeviceType.Relay:
-						niDigitalInput = new DigitalInputInterface(systemDevice, deviceOsg);
+					case ENetDeviceType.Butler:
+					case ENetDeviceType.ButlerXt:
+					case ENetDeviceType.ButlerXt2:
+					case ENetDeviceType.ButlerXtDi:
+						niDigitalInput = new ENet2DigitalInputInterfaceLegacy(systemDevice, deviceLegacy);
 						break;
 				}
 			}

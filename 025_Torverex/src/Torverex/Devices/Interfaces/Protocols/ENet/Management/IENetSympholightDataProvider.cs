@@ -1,5 +1,6 @@
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
+    using System;
     using System.Collections.Generic;
     using System.Net;
     using Torverex.Base.Utils;
@@ -29,5 +30,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         int ControllersInShow { get; }
         int ConnectedControllers { get; }
         bool IsMuted { get; }
+        event EventHandler<ENetDeviceEventArgs> DeviceFound;
+        event EventHandler<ENetDeviceEventArgs> DeviceLost;
     }
 }

@@ -16,6 +16,7 @@ using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Contracts.Internal.EventArgs;
 using A;
+using Torverex.Devices.Network;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 {
@@ -91,19 +92,19 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             isCriticalUpdate = false;
             newerVersion = VersionNo.Empty;
 
-            VersionNo currentVersion;
+            IVersionNo currentVersion;
             ENetDeviceInfoButlerXtRunlevel runlevel;
             if (Device is RemoteENet2Device classicDevice)
             {
-                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<VersionNo>(ENet2DeviceConfigurationLegacy.SoftwareVersionProperty);
+                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<IVersionNo>(ENet2DeviceConfigurationLegacy.SoftwareVersionProperty);
                 runlevel = classicDevice.DeviceConfiguration.GetPropertyValue<ENetDeviceInfoButlerXtRunlevel>(ENet2DeviceConfigurationLegacy.RunlevelProperty);
             }
             else
                 return false;
 
-            // Version lookup uses SymplHardwareType.Unknown because this generation has no Sympl
+            // Version lookup uses SymplHardwareType.None because this generation has no Sympl
             // hardware type.
-            var hasFirmwareUpdate = ENetUpdates.HasUpdate(ENetDeviceType, SymplHardwareType.Unknown, currentVersion, out isCriticalUpdate, out newerVersion);
+            var hasFirmwareUpdate = ENetUpdates.HasUpdate(ENetDeviceType, SymplHardwareType.None, currentVersion, out isCriticalUpdate, out newerVersion);
 
             // Check if the current firmware *need* to be upgraded.
             if (hasFirmwareUpdate)
@@ -120,22 +121,22 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         public override bool UpdateFirmware(object token, bool retryOnError, bool ignorePreviousVersion)
         {
-            VersionNo currentVersion;
+            IVersionNo currentVersion;
             ENetDeviceInfoButlerXtRunlevel runlevel;
             if (Device is RemoteENet2Device classicDevice)
             {
-                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<VersionNo>(ENet2DeviceConfigurationLegacy.SoftwareVersionProperty);
+                currentVersion = classicDevice.DeviceConfiguration.GetPropertyValue<IVersionNo>(ENet2DeviceConfigurationLegacy.SoftwareVersionProperty);
                 runlevel = classicDevice.DeviceConfiguration.GetPropertyValue<ENetDeviceInfoButlerXtRunlevel>(ENet2DeviceConfigurationLegacy.RunlevelProperty);
             }
             else
                 return false;
 
             // If bootloader, the firmware will be updated anyway.
-            if (ignorePreviousVersion || runlevel == ENetDeviceInfoButlerXtRunlevel.Bootloader || ENetUpdates.HasUpdate(ENetDeviceType, SymplHardwareType.Unknown, currentVersion, out _, out _))
+            if (ignorePreviousVersion || runlevel == ENetDeviceInfoButlerXtRunlevel.Bootloader || ENetUpdates.HasUpdate(ENetDeviceType, SymplHardwareType.None, currentVersion, out _, out _))
             {
                 // The firmware stream is disposed after EnqueueFirmwareUpload returns, so that
                 // call must have read or copied what it needs by then.
-                using (var newFirmware = ENetUpdates.GetFirmware(ENetDeviceType, SymplHardwareType.Unknown, currentVersion))
+                using (var newFirmware = ENetUpdates.GetFirmware(ENetDeviceType, SymplHardwareType.None, currentVersion))
                     if (newFirmware != null)
                         return EnqueueFirmwareUpload(token, "Device firmware.bin", retryOnError, newFirmware, true);
             }
@@ -160,7 +161,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             if (remoteDevice == null)
                 return null;
 
-            var upload = new ENet2FileUploadLegacy(remoteDevice, token, displayName, fileName, requiredRunlevel, retryOnError, data, initialWaitTime);
+            var upload = new ENet2FileTransferLegacy(remoteDevice, token, displayName, fileName, requiredRunlevel, retryOnError, data, initialWaitTime);
             return upload;
         }
 
@@ -232,7 +233,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // fires because lastName starts empty.
             if (String.Compare(lastName, Name, StringComparison.InvariantCulture) != 0) /* Not == */
             {
-                FireDeviceNameChanged(new ValueChangedEventArgs<string>(lastName, Name));
+                OnDeviceNameChanged(new ValueChangedEventArgs<string>(lastName, Name));
                 // Updated after firing, so handlers receive the previous name as the old value.
                 lastName = Name;
             }
@@ -240,7 +241,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         private void OnConnectedToChanged(object sender, ENetDeviceConnectedToChangedEventArgs e)
         {
-            FireIsAvailableChanged(e);
+            OnIsAvailableChanged(e);
         }
 
         protected override void OnIsMutedChanged(bool mute)

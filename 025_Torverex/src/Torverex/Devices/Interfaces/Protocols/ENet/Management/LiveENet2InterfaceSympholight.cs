@@ -58,7 +58,7 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
         IRemoteInstanceManager remoteInstanceManager,
         IRemoteENet2DeviceSympholight device,
         bool isSelf = false)
-        : base(owner, device, LiveDeviceType.Sympholight)
+        : base(owner, (RemoteENet2DeviceSympholight)device, LiveDeviceType.Sympholight)
     {
         _remoteInstanceManager = remoteInstanceManager;
         IsSelf = isSelf;
@@ -183,7 +183,7 @@ internal class LiveENet2InterfaceSympholight : LiveENetInterface<Guid>, ILiveENe
             _secondaryRoutes.Clear();
         }
 
-        base.SetDevice(device);
+        base.SetDevice((RemoteENetDevice)device);
 
         if (device == null)
         {

@@ -155,7 +155,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
             var lastUpdate = _lastUpdate;
 
             // Get an instance of this device
-            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, true) != ENet2SendStatus.Ready)
+            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, true) != FunctionalInterfacePrepareSendMessageResult.Success)
             {
                 // Nothing is scheduled and no finalize is needed when the device isn't ready.
                 return false;
@@ -346,7 +346,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
         public override void SendRdmRequest(RdmRequest request)
         {
             // Get an instance of this device
-            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, false) == ENet2SendStatus.Ready)
+            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, false) == FunctionalInterfacePrepareSendMessageResult.Success)
             {
                 SendRdmMessage(enetDevice, request);
                 _assistant.FinalizeSendMessage();
@@ -371,7 +371,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
             }
 
             // Get an instance of this device
-            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, true) != ENet2SendStatus.Ready)
+            if (_assistant.PrepareSendMessage(out RemoteENet2DeviceLegacy enetDevice, true) != FunctionalInterfacePrepareSendMessageResult.Success)
             {
                 return;
             }
@@ -409,14 +409,14 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
         }
 
         /// <summary>
-        ///     Processes an ENetDmxRdmResponse and sends a <see cref="Datagram"/> containing the response to listeners.
+        ///     Processes an ENetDmxRdmResponse and sends a <see cref="Torverex.Devices.Rdm.DumRdmController.RdmDatagram"/> containing the response to listeners.
         /// </summary>
         /// <param name="msg">The message data.</param>
         private void HandleRdmMessage(IENet2Message msg)
         {
             if (msg is ENetDmxRdmResponse rdmMsg)
             {
-                OnRdmDataReceived(new Datagram(rdmMsg.SourcePort, rdmMsg.RdmData, rdmMsg.FrameKey, rdmMsg.FrameLen));
+                OnRdmDataReceived(new Torverex.Devices.Rdm.DumRdmController.RdmDatagram(rdmMsg.SourcePort, rdmMsg.RdmData, rdmMsg.FrameKey, rdmMsg.FrameLen));
             }
         }
 
@@ -483,7 +483,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
             // slot 2 is empty.
             var enetMessage = ENet2MessageCreator.CreateENetDmxData(request.Data, null,
                 request.PacketId, 0x00000000, ENetDmxDataFlags.Standard, ENetDmxFrametypes.Rdm, ENetDmxFrametypes.None,
-                0xCC, 0x00, 0x0000, 0x0001, request.DestinationPort, 0x0000, request.DataLength,
+                0xCC, 0x00, 0x0000, 0x0001, request.DestinationPort, 0x0000, (ushort)request.DataLength,
                 0, 0, 1, 0);
 
             // The reference is held only for the synchronous send, then released.

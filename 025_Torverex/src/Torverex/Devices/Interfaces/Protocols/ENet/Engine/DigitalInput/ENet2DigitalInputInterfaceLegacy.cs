@@ -68,7 +68,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DigitalInput
             {
                 case InputChannel:
                 {
-                    OnInputChanged(new DigitalInputChangedEventArgs(eventDevice.Class, eventDevice.Value));
+                    OnInputChanged(new DigitalInputChangedEventArgs((int)eventDevice.Class, (int)eventDevice.Value));
                     break;
                 }
             }

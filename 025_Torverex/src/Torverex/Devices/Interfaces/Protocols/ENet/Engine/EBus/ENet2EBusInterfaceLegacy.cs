@@ -11,6 +11,7 @@ using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.EBus;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Contracts.Internal.Enet.Management.EventArgs;
+using SendResultEnum = Torverex.Devices.Interfaces.Protocols.ENet.Engine.FunctionalInterfacePrepareSendMessageResult;
 
 namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus
 {

@@ -78,7 +78,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay {
         public override void SetHardwareRelays(uint bitmask, uint state) {
             RemoteENet2DeviceLegacy dev;
             if(_assistant.PrepareSendMessage(out dev) ==
-               PrepareSendMessageResult.Success) {
+               FunctionalInterfacePrepareSendMessageResult.Success) {
                 for(var i = 0; i < 32; i++) {
                     if((bitmask & (1 << i)) != 0) {
                         if((state & (1 << i)) != 0) {
