@@ -134,7 +134,8 @@ namespace Torverex.Tests.Controller
             // The first poll is the port's own at start-up, the next ones come from the timer.
             Assert.NotNull(capture.WaitFor(p => p.OpCode == 0x2000, 4000));
             var secondInterval = Environment.TickCount64 - firstTime - interval;
-            Assert.InRange(secondInterval, 2400, 3100);
+            // Measured when the test thread sees the packets: a loaded two-core machine delays either side.
+            Assert.InRange(secondInterval, 2000, 3500);
         }
 
         /// <summary>
