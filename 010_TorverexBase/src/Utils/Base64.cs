@@ -17,8 +17,7 @@ namespace Torverex.Base.Utils
         /// <returns>The decoded text.</returns>
         public static string Decode(string base64EncodedData, Encoding encoding)
         {
-            byte[] bytes = Convert.FromBase64String(base64EncodedData ?? string.Empty);
-            return encoding.GetString(bytes);
+            return encoding.GetString(Decode(base64EncodedData));
         }
 
         /// <summary>

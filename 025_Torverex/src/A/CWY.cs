@@ -122,7 +122,7 @@ namespace A
             Assembly own = typeof(ENet2Message).Assembly;
             lock (RegistryLock)
             {
-                if (registry == null || assembly.IsDynamic || !scannedAssemblies.Add(assembly))
+                if (registry == null || !scannedAssemblies.Add(assembly) || assembly.IsDynamic)
                 {
                     return;
                 }
@@ -175,16 +175,7 @@ namespace A
         /// </summary>
         private static int[] GetLayerSizes(Type type, int count)
         {
-            List<Type> hierarchy = new List<Type>();
-            for (Type t = type; t != null && t != typeof(ENet2Message); t = t.BaseType)
-            {
-                hierarchy.Insert(0, t);
-            }
-
-            return hierarchy
-                .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsNotSerialized)
-                    .OrderBy(f => f.MetadataToken))
+            return ENet2Message.GetFields(type)
                 .Take(count)
                 .Select(f => Marshal.SizeOf(Enum.GetUnderlyingType(f.FieldType)))
                 .ToArray();

@@ -23,7 +23,6 @@ public sealed class UdpSchedulerInternal : IUdpScheduler
     private Thread? _thread;
     private bool _active;
     private int _lateDatagrams;
-    private long _sequence;
 
     /// <param name="client">Client the datagrams are sent through; the caller keeps owning it.</param>
     /// <param name="maxBlockSize">Largest datagram accepted, in bytes.</param>
@@ -99,7 +98,7 @@ public sealed class UdpSchedulerInternal : IUdpScheduler
             if (!_active)
                 return false;
             data.AddReference();
-            var entry = new Entry(destination, data, earliest, latest, _sequence++);
+            var entry = new Entry(destination, data, earliest, latest);
             int index = _queue.FindIndex(e => e.Earliest > earliest);
             _queue.Insert(index < 0 ? _queue.Count : index, entry);
             Monitor.PulseAll(_queueLock);
@@ -155,5 +154,5 @@ public sealed class UdpSchedulerInternal : IUdpScheduler
         }
     }
 
-    private sealed record Entry(IPEndPoint Destination, IValueBuffer<byte> Data, long Earliest, long Latest, long Sequence);
+    private sealed record Entry(IPEndPoint Destination, IValueBuffer<byte> Data, long Earliest, long Latest);
 }

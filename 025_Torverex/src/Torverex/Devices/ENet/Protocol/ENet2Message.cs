@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -36,6 +37,8 @@ namespace Torverex.Devices.ENet.Protocol
         public const uint PacketType = 1952796229u;
 
         private static readonly Dictionary<Type, FieldInfo[]> FieldCache = new Dictionary<Type, FieldInfo[]>();
+
+        private static readonly ConcurrentDictionary<FieldInfo, MarshalAsAttribute> MarshalCache = new ConcurrentDictionary<FieldInfo, MarshalAsAttribute>();
 
         [NonSerialized]
         private int _nextLayer;
@@ -111,7 +114,7 @@ namespace Torverex.Devices.ENet.Protocol
             output.AddRange(BitConverter.GetBytes(PartCount));
             foreach (FieldInfo field in GetFields(GetType()))
             {
-                Write(output, field.FieldType, field.GetValue(this), field.GetCustomAttribute<MarshalAsAttribute>());
+                Write(output, field.FieldType, field.GetValue(this), MarshalOf(field));
             }
 
             return output.ToArray();
@@ -136,7 +139,7 @@ namespace Torverex.Devices.ENet.Protocol
                     break;
                 }
 
-                field.SetValue(this, Read(messageBuffer, validDataSize, ref offset, field.FieldType, field.GetCustomAttribute<MarshalAsAttribute>()));
+                field.SetValue(this, Read(messageBuffer, validDataSize, ref offset, field.FieldType, MarshalOf(field)));
             }
 
             return this;
@@ -161,7 +164,19 @@ namespace Torverex.Devices.ENet.Protocol
             return message;
         }
 
-        private static FieldInfo[] GetFields(Type type)
+        /// <summary>
+        /// The <see cref="MarshalAsAttribute"/> of a field, read from the metadata once.
+        /// </summary>
+        private static MarshalAsAttribute MarshalOf(FieldInfo field)
+        {
+            return MarshalCache.GetOrAdd(field, f => f.GetCustomAttribute<MarshalAsAttribute>());
+        }
+
+        /// <summary>
+        /// The serialized instance fields of a message class or nested type, base class first, in
+        /// declaration order.
+        /// </summary>
+        internal static FieldInfo[] GetFields(Type type)
         {
             lock (FieldCache)
             {
@@ -253,7 +268,7 @@ namespace Torverex.Devices.ENet.Protocol
 
             foreach (FieldInfo field in GetFields(type))
             {
-                Write(output, field.FieldType, field.GetValue(value), field.GetCustomAttribute<MarshalAsAttribute>());
+                Write(output, field.FieldType, field.GetValue(value), MarshalOf(field));
             }
         }
 
@@ -323,7 +338,7 @@ namespace Torverex.Devices.ENet.Protocol
             object value = Default(type);
             foreach (FieldInfo field in GetFields(type))
             {
-                field.SetValue(value, Read(data, size, ref offset, field.FieldType, field.GetCustomAttribute<MarshalAsAttribute>()));
+                field.SetValue(value, Read(data, size, ref offset, field.FieldType, MarshalOf(field)));
             }
 
             return value;

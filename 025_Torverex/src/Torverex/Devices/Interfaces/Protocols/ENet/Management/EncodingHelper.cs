@@ -11,6 +11,6 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// Encoding of a device configuration file: Western European code page 1252, as the other
         /// configuration adapters write config.ini (<see cref="SymplConfigurationAdapterGeneric.Western1252"/>).
         /// </summary>
-        internal static readonly Encoding ToConfigurationFile = CodePagesEncodingProvider.Instance.GetEncoding(1252);
+        internal static readonly Encoding ToConfigurationFile = SymplConfigurationAdapterGeneric.Western1252;
     }
 }
