@@ -137,10 +137,10 @@ namespace SympholightCore.AppConfiguration {
             // the system model, so the system model reader is registered before it.
             ShowFileManager.RegisterModelReader(PersistentLayoutModelReader = new PersistentLayoutModelReader(_modelLifetimeManager.LayoutModel, _modelLifetimeManager.SystemModel));
             
-            // The content reader and the 2To3 content updater take the runtime content's
-            // registered types, so the engine must already be constructed at this point. The
-            // factories are registered further down and RegisteredTypes returns a copy, so both
-            // get a sequence that asks the runtime content again each time it is read.
+            // The content reader takes the runtime content's registered types, so the engine must
+            // already be constructed at this point. The factories are registered further down and
+            // RegisteredTypes returns a copy, so the reader gets a sequence that asks the runtime
+            // content again each time it is read.
             ShowFileManager.RegisterModelReader(new SympholightCore.ContentModel.PersistentModelReader(_modelLifetimeManager.DesignTimeContent, Enumerable.Repeat(((EngineCore)Engine).RuntimeContent, 1).SelectMany(content => content.RegisteredTypes)));
 
             ShowFileManager.RegisterModelReader(new PersistentSceneModelReader(_modelLifetimeManager.SceneModel, _modelLifetimeManager.LayoutModel, _modelLifetimeManager.DesignTimeContent));
@@ -192,7 +192,7 @@ namespace SympholightCore.AppConfiguration {
             ShowFileManager.RegisterModelUpdater(new PersistentWorkflowModelUpdater11To12());
             ShowFileManager.RegisterModelUpdater(new PersistentWorkflowModelUpdater12To13());
 
-            ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater2To3(_modelLifetimeManager.LayoutModel, Enumerable.Repeat(((EngineCore)Engine).RuntimeContent, 1).SelectMany(content => content.RegisteredTypes)));
+            ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater2To3(_modelLifetimeManager.LayoutModel, ((EngineCore)Engine).RuntimeContent.RegisteredTypes));
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater3To4());
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater4To5(MediaManager));
             ShowFileManager.RegisterModelUpdater(new PersistentContentModelUpdater5To6());

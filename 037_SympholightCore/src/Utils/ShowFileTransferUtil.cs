@@ -29,7 +29,6 @@ namespace SympholightCore.Utils
 
         private readonly ISynchronizationTarget _synchronizationTarget;
         private readonly IShowFileManager _showFileManager;
-        private readonly MediaManager _mediaManager;
         private readonly object _lock = new object();
 
         private CancellationTokenSource _cancellation;
@@ -37,11 +36,11 @@ namespace SympholightCore.Utils
         #endregion
 
         #region Constructor
+        /// <remarks>The media manager is the one its caller hands in; the show is saved with its media by the show file manager.</remarks>
         public ShowFileTransferUtil(ISynchronizationTarget synchronizationTarget, IShowFileManager showFileManager, MediaManager mediaManager)
         {
             _synchronizationTarget = synchronizationTarget ?? throw new ArgumentNullException(nameof(synchronizationTarget));
             _showFileManager = showFileManager ?? throw new ArgumentNullException(nameof(showFileManager));
-            _mediaManager = mediaManager;
         }
         #endregion
 

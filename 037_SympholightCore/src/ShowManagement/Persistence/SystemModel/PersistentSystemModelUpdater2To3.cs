@@ -1,45 +1,17 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using Torverex.Base.Data;
-using Torverex.Contracts.Internal.ShowManagement.Persistence;
 
 namespace SympholightCore.ShowManagement.Persistence.SystemModel
 {
     /// <summary>
     /// Upgrades a version 2 topology model to version 3 in place. Nothing in the program tells
-    /// what this step changed (the settings container that the caller hands in is kept but not
-    /// used), so it is the version step alone.
+    /// what this step changed, so it is the version step alone.
     /// </summary>
-    public sealed class PersistentSystemModelUpdater2To3 : IPersistentModelUpdater
+    public sealed class PersistentSystemModelUpdater2To3 : VersionStepModelUpdater<PersistentSystemModel>
     {
-        private readonly ISettingsContainer _showSettingsContainer;
-
-        /// <param name="showSettingsContainer">The show's settings, which the step receives from its caller.</param>
+        /// <remarks>The arguments are those its caller hands in; the step does not use them.</remarks>
         public PersistentSystemModelUpdater2To3(ISettingsContainer showSettingsContainer)
+            : base(2)
         {
-            _showSettingsContainer = showSettingsContainer;
-        }
-
-        public Type GetPersistentModelType()
-        {
-            return typeof(PersistentSystemModel);
-        }
-
-        public ReadOnlyCollection<int> GetSupportedPreviousVersions()
-        {
-            return new List<int> { 2 }.AsReadOnly();
-        }
-
-        public IPersistentModel UpdateModel(IPersistentModel previousModel, IList<IPersistentModel> allModels)
-        {
-            // Anything that is not a version 2 topology model is handed back unchanged.
-            var systemModel = previousModel as PersistentSystemModel;
-            if (systemModel == null || previousModel.Version != 2)
-                return previousModel;
-
-            systemModel.Version = 3;
-            return systemModel;
         }
     }
 }

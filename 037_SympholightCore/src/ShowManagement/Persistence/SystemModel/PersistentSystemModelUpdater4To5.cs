@@ -1,35 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using Torverex.Contracts.Internal.ShowManagement.Persistence;
-
 namespace SympholightCore.ShowManagement.Persistence.SystemModel
 {
     /// <summary>
     /// Upgrades a version 4 topology model to version 5 in place. Nothing in the program tells
     /// what this step changed, so it is the version step alone.
     /// </summary>
-    public sealed class PersistentSystemModelUpdater4To5 : IPersistentModelUpdater
+    public sealed class PersistentSystemModelUpdater4To5 : VersionStepModelUpdater<PersistentSystemModel>
     {
-        public Type GetPersistentModelType()
+        public PersistentSystemModelUpdater4To5()
+            : base(4)
         {
-            return typeof(PersistentSystemModel);
-        }
-
-        public ReadOnlyCollection<int> GetSupportedPreviousVersions()
-        {
-            return new List<int> { 4 }.AsReadOnly();
-        }
-
-        public IPersistentModel UpdateModel(IPersistentModel previousModel, IList<IPersistentModel> allModels)
-        {
-            // Anything that is not a version 4 topology model is handed back unchanged.
-            var systemModel = previousModel as PersistentSystemModel;
-            if (systemModel == null || previousModel.Version != 4)
-                return previousModel;
-
-            systemModel.Version = 5;
-            return systemModel;
         }
     }
 }

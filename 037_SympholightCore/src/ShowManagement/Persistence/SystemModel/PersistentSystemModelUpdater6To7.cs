@@ -1,35 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using Torverex.Contracts.Internal.ShowManagement.Persistence;
-
 namespace SympholightCore.ShowManagement.Persistence.SystemModel
 {
     /// <summary>
     /// Upgrades a version 6 topology model to version 7 in place. Nothing in the program tells
     /// what this step changed, so it is the version step alone.
     /// </summary>
-    public sealed class PersistentSystemModelUpdater6To7 : IPersistentModelUpdater
+    public sealed class PersistentSystemModelUpdater6To7 : VersionStepModelUpdater<PersistentSystemModel>
     {
-        public Type GetPersistentModelType()
+        public PersistentSystemModelUpdater6To7()
+            : base(6)
         {
-            return typeof(PersistentSystemModel);
-        }
-
-        public ReadOnlyCollection<int> GetSupportedPreviousVersions()
-        {
-            return new List<int> { 6 }.AsReadOnly();
-        }
-
-        public IPersistentModel UpdateModel(IPersistentModel previousModel, IList<IPersistentModel> allModels)
-        {
-            // Anything that is not a version 6 topology model is handed back unchanged.
-            var systemModel = previousModel as PersistentSystemModel;
-            if (systemModel == null || previousModel.Version != 6)
-                return previousModel;
-
-            systemModel.Version = 7;
-            return systemModel;
         }
     }
 }
