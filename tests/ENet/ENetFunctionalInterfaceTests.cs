@@ -165,8 +165,14 @@ namespace Torverex.Tests.ENet
                     _localPort.Enable();
                     _controllerPort.Enable();
                     _local.Open();
-                    _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
-                    Assert.True(found.Wait(5000), "controller not found; local port got: " + string.Join(",", seen) + " enabled=" + _localPort.Enabled + "/" + _controllerPort.Enabled);
+                    // Like a controller, it announces itself every half second until it is found.
+                    for (int i = 0; i < 20 && !found.IsSet; i++)
+                    {
+                        _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                        found.Wait(500);
+                    }
+
+                    Assert.True(found.IsSet, "controller not found; local port got: " + string.Join(",", seen) + " enabled=" + _localPort.Enabled + "/" + _controllerPort.Enabled);
 
                     // The IoC container (the protection service the interfaces ask for) is built
                     // once the controller is found.

@@ -108,8 +108,14 @@ namespace Torverex.Tests.ENet
                     _localPort.Enable();
                     _controllerPort.Enable();
                     _local.Open();
-                    _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
-                    Assert.True(found.Wait(5000), "controller not found");
+                    // Like a controller, it announces itself every half second until it is found.
+                    for (int i = 0; i < 20 && !found.IsSet; i++)
+                    {
+                        _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                        found.Wait(500);
+                    }
+
+                    Assert.True(found.IsSet, "controller not found");
                     IoC.BootstrapApplication();
                     Live = new LiveENet2InterfaceSympl(DmxInterfaceRepositoryTests.Stub.Create<IDevicesManager>(), device);
                 }
