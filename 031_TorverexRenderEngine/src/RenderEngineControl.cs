@@ -441,6 +441,9 @@ namespace Torverex.RenderEngine
 					// Stopping lets both loops exit. Setting both signals wakes threads that are
 					// blocked in WaitOne, so the Join calls can return.
 					this.state = EngineState.Stopping;
+					// The dispatch timer that Start started stops first, so no tick schedules a
+					// frame once the signals are disposed.
+					this.timer.Stop();
 					this.renderSignal.Set();
 					this.outputSignal.Set();
 					// This is called while holding stateLock. A worker thread must not need

@@ -80,11 +80,12 @@ namespace SympholightConsole {
             }
 
             // Only the first positional command-line item is treated as a show file. If it is
-            // missing or not found, a new show is created instead.
+            // missing or not found, a new show is created instead, unless the last project was
+            // restored at start.
             string commandLineFile = Backend.Core.CommandLineOptions.Items.FirstOrDefault();
             if (!string.IsNullOrEmpty(commandLineFile) && File.Exists(commandLineFile)) {
                 Backend.Core.ShowFileManager.LoadFromFile(commandLineFile);
-            } else {
+            } else if (Backend.Core.ShowFileManager.ShowName == null) {
                 Backend.Core.ShowFileManager.CreateNewShow(true);
             }
 

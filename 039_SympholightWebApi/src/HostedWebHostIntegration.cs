@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 using Autofac;
 
 using log4net;
 
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 using Torverex.Contracts.Internal;
@@ -96,11 +99,41 @@ namespace SympholightWebApi
         }
 
         /// <summary>
+        /// Creates the host builder of the integration. The program owns the process signals (its
+        /// Ctrl+C handler shuts the core down, which stops the host through <see cref="Stop"/>), so
+        /// the host does not take SIGINT/SIGTERM itself: .NET's console lifetime would swallow
+        /// SIGTERM and stop only the host, leaving the program running.
+        /// </summary>
+        /// <param name="args">The host's arguments.</param>
+        /// <returns>The host builder.</returns>
+        protected static IHostBuilder CreateHostBuilder(string[] args)
+        {
+            return Host.CreateDefaultBuilder(args)
+                .ConfigureServices(services => services.AddSingleton<IHostLifetime, ProgramOwnedLifetime>());
+        }
+
+        /// <summary>
         /// Builds the host; it is started by <see cref="Start"/>.
         /// </summary>
         /// <param name="args">The host's arguments.</param>
         /// <param name="hasUrls">Whether the arguments name the URLs, so that the integration's own ports stay unset.</param>
         /// <returns>The host, not yet started.</returns>
         protected abstract IHost BuildHost(string[] args, bool hasUrls);
+
+        /// <summary>
+        /// A host lifetime that waits for nothing and listens to no signal.
+        /// </summary>
+        private sealed class ProgramOwnedLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken cancellationToken)
+            {
+                return Task.CompletedTask;
+            }
+
+            public Task StopAsync(CancellationToken cancellationToken)
+            {
+                return Task.CompletedTask;
+            }
+        }
     }
 }

@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 
+using Newtonsoft.Json.Serialization;
+
 using SympholightWebApi.Extensions;
 
 namespace SympholightWebApi
@@ -16,7 +18,7 @@ namespace SympholightWebApi
         {
             services.AddControllers()
                 .AddApplicationPart(typeof(Startup).Assembly)
-                .AddNewtonsoftJson();
+                .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new FileInfoContractResolver { NamingStrategy = new CamelCaseNamingStrategy() });
             services.AddJwtAuthentication();
             services.AddSwaggerDocumentation();
         }

@@ -38,7 +38,7 @@ namespace SympholightWebApi
             string publicDirectory = Path.Combine(configuration.UserStorageDirectory, PublicFolderName);
             Directory.CreateDirectory(publicDirectory);
 
-            return Host.CreateDefaultBuilder(args)
+            return CreateHostBuilder(args)
                 .ConfigureWebHostDefaults(webBuilder =>
                 {
                     if (!hasUrls)

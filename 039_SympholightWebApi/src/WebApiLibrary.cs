@@ -30,11 +30,13 @@ namespace SympholightWebApi
         /// <inheritdoc />
         protected override IHost BuildHost(string[] args, bool hasUrls)
         {
-            return Host.CreateDefaultBuilder(args)
+            return CreateHostBuilder(args)
                 .UseServiceProviderFactory(new AutofacChildLifetimeScopeServiceProviderFactory(LifetimeScope))
                 .ConfigureWebHostDefaults(webBuilder =>
                 {
                     webBuilder.UseStartup<Startup>();
+                    // The entity binders of the PUT routes read the request body synchronously.
+                    webBuilder.ConfigureKestrel(options => options.AllowSynchronousIO = true);
                     if (!hasUrls)
                     {
                         ISympholightConfigurationInternal configuration = LifetimeScope.Resolve<ISympholightConfigurationInternal>();

@@ -325,7 +325,11 @@ namespace Heijden.DNS
             return result;
         }
 
-        /// <summary>Reads a name as dotted labels with a trailing dot; the root name is ".".</summary>
+        /// <summary>
+        /// Reads a name as dotted labels without a trailing dot (the root name is empty):
+        /// ServiceDiscovery compares the owner names of the replies with the service names it
+        /// queried, which it keeps as given ("_symplTraceTcp").
+        /// </summary>
         public string ReadDomainName()
         {
             var name = new StringBuilder();
@@ -352,12 +356,12 @@ namespace Heijden.DNS
                 }
                 if (position + length > data.Length)
                     throw new FormatException("DNS message is too short.");
-                name.Append(Encoding.UTF8.GetString(data, position, length)).Append('.');
+                name.Append(name.Length == 0 ? string.Empty : ".").Append(Encoding.UTF8.GetString(data, position, length));
                 position += length;
             }
             if (!jumped)
                 Position = position;
-            return name.Length == 0 ? "." : name.ToString();
+            return name.ToString();
         }
     }
 

@@ -15,6 +15,7 @@ namespace Torverex.Tests.Core
     /// runs, sends Ctrl+C (SIGINT) and expects a graceful end that saves CoreSettings.xml.
     /// The console's data root is /mnt/data, as the code fixes it.
     /// </summary>
+    [Collection("Console")]
     public class ConsoleRunTests
     {
         private const int SIGINT = 2;

@@ -90,6 +90,27 @@ namespace Torverex.Tests.Core
             Assert.Equal(HttpStatusCode.NotImplemented, _client.Send(Get("nothing/here")).StatusCode);
         }
 
+        [Fact]
+        public void Post_Without_A_Length_Is_Refused_And_The_Server_Goes_On()
+        {
+            _server.AddHandler(new FileSystemHandler(Path.Combine(_root, "logs"), "/logs/", false, true, "application/octet-stream"));
+            _server.Start();
+
+            // The listener answers such a request itself; the server (and the process) must not fall over its closed response.
+            using (var socket = new TcpClient())
+            {
+                socket.ReceiveTimeout = 10000;
+                socket.Connect(IPAddress.Loopback, _configuration.WebserverPort);
+                var stream = socket.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("POST /logs/ HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                var buffer = new byte[512];
+                Assert.StartsWith("HTTP/1.1 411", Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+            }
+
+            Assert.Equal(HttpStatusCode.OK, _client.Send(Get("logs/Sympholight.log")).StatusCode);
+        }
+
         private sealed class Engine : Torverex.Contracts.Internal.Engine.IEngineCoreInternal
         {
             public event EventHandler Started { add { } remove { } }

@@ -11,7 +11,11 @@ using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dmx;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.Dmx;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.Devices.Interfaces.Rdm;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Structs;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.DesignTimeModel;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
@@ -76,6 +80,57 @@ namespace Torverex.Tests.Devices
       interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(new[] { managedDevice }, null, ListAction.Delete));
       Assert.Empty(repository.Interfaces);
       Assert.Empty(map.GetCurrentMapping());
+    }
+
+    /// <summary>An RDM-capable DMX interface that sends nothing.</summary>
+    private sealed class SilentRdmInterface : TorverexDmxRdmInterface, IDisposable
+    {
+      public SilentRdmInterface(ISystemDevice device, ILiveDevice liveInterface, SympholightRdmManager manager) : base(device, liveInterface, manager) { }
+      public override RdmUniqueId UniqueId => new RdmUniqueId(0x453A, 1);
+      public override void SetDefaultDmxData(byte[][] dmxData) { }
+      public override bool ScheduleUpdate(byte[][] dmxData, byte[] startBytes, long outputTime, uint frameId, int[] portMapping) => true;
+      public override void SendRdmRequest(RdmRequest request) { }
+      public override void UpdateFromBusInterface(IAttributeAccessorBase attribute) { }
+      protected override void OnDispose() { }
+    }
+
+    [Fact]
+    public void EachRdmPortOfANewControllerCanBeSwitchedByControllerAndIndex()
+    {
+      var model = new SystemModel();
+      model.RegisterControllerDeviceType(SymplNodeTypes.SymplDmx);
+      ISystemDevice device = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+      ILiveDevice liveDevice = Stub.Create<ILiveDevice>();
+      IManagedDevice managedDevice = Stub.Create<IManagedDevice>(("get_SystemDevice", device), ("get_LiveDevice", liveDevice));
+      InterfacesSerialRepositoryTests.IManager manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+      LogRepositories.Ensure(A.LFD.K(1023));
+      using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), manager);
+      using var dmxInterface = new SilentRdmInterface(device, liveDevice, rdmManager);
+      using var repository = new A.DmxInterfaceRepository(model, manager, new FunctionalInterfaceProvider(), new DmxInterfaceMap(), rdmManager);
+      repository.RegisterInterfaceFactory(Stub.Create<IFunctionalInterfaceFactory<IDmxInterface>>(("CreateFunctionalInterface", dmxInterface)));
+      var interfacesChanged = (EventHandler<ListChangedEventArgs<IManagedDevice>>)recorder.Handlers["IDevicesManager.InterfacesChanged"];
+
+      interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(null, new[] { managedDevice }, ListAction.Add));
+      try
+      {
+        // both ports of the two-port node, each under its own controller and index
+        Assert.True(rdmManager.ChangePortEnabledState(device.ID, 1, true));
+        Assert.True(rdmManager.IsPortEnabled(device.ID, 1));
+        Assert.False(rdmManager.IsPortEnabled(device.ID, 0));
+        Assert.True(rdmManager.ChangePortEnabledState(device.ID, 1, false));
+        Assert.True(rdmManager.ChangePortEnabledState(device.ID, 0, false));
+        // the show observer switches a port by the token it builds from device and output index
+        rdmManager.OnPortEnabledRdm(string.Format(Torverex.Devices.Resources.SporadicTokenFormat, device.ID, 0));
+        Assert.True(rdmManager.IsPortEnabled(device.ID, 0));
+        rdmManager.OnPortDisabledRdm(string.Format(Torverex.Devices.Resources.SporadicTokenFormat, device.ID, 0));
+        Assert.False(rdmManager.IsPortEnabled(device.ID, 0));
+        Assert.False(rdmManager.ChangePortEnabledState(Guid.NewGuid(), 0, true));
+      }
+      finally
+      {
+        interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(new[] { managedDevice }, null, ListAction.Delete));
+      }
     }
   }
 }

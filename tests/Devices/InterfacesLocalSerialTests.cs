@@ -45,6 +45,8 @@ namespace Torverex.Tests.Devices
       => targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
   }
 
+  // LocalSerialInterface takes the protection service from the IoC container
+  [Collection("IoC")]
   public class InterfacesLocalSerialTests
   {
     [Fact]

@@ -9,6 +9,7 @@ using Torverex.Base;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.Devices.Interfaces.Serial.Local;
 using Torverex.Tests.Devices;
 using Torverex.Devices.Contracts.Internal.Enet.Management;
@@ -330,6 +331,45 @@ namespace Torverex.Tests.ENet
                 string content = Encoding.Latin1.GetString(peer.Received.ToArray());
                 Assert.StartsWith("[Config.Device]\r\n", content);
                 Assert.Contains("Ip=\"127.92.1.1\"", content);
+                adapter.Dispose();
+            });
+        }
+
+        /// <summary>
+        /// A DALI controller's adapter (the one the live interface picks for DALI hardware)
+        /// uploads its area with the bus-power settings as soon as it is made.
+        /// </summary>
+        [Fact]
+        public void DaliAdapterUploadsTheAreaWithBusPowerSettings()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(94, (live, device, peer) =>
+            {
+                using var saved = new ManualResetEventSlim();
+                bool success = false;
+                var configuration = (ENet2DeviceConfigurationSympl)device.DeviceConfiguration;
+                var model = new SystemModel();
+                model.RegisterControllerDeviceType(SymplNodeTypes.SymplDali);
+                var node = (SystemDevice)model.Create(SymplNodeTypes.SymplDali, Guid.NewGuid());
+                using var openGate = new ManualResetEventSlim();
+                peer.OpenGate = openGate;
+                var adapter = new SymplDaliConfigurationAdapter(live, node, configuration);
+                adapter.SaveFinished += (s, e) =>
+                {
+                    success = e.Value;
+                    saved.Set();
+                };
+                openGate.Set();
+
+                Assert.True(saved.Wait(10000), "save did not finish; controller saw " + string.Join(",", peer.Seen));
+                Assert.True(success);
+                Assert.Equal("S:\\config.ini", peer.FileName);
+                string content = Encoding.Latin1.GetString(peer.Received.ToArray());
+                Assert.StartsWith("area \"", content);
+                Assert.Contains("ip-address 127.94.1.1\n", content);
+                Assert.Contains("bus-power-on-start ", content);
                 adapter.Dispose();
             });
         }

@@ -32,8 +32,9 @@ namespace Torverex.Tests.Scripting
       string message = "script line " + Guid.NewGuid();
       torverex.Logging.Warn(message);
 
+      // The log window takes its lines on the thread pool, which a loaded machine may serve late.
       ILogEntry entry = null;
-      for (int i = 0; i < 100 && entry == null; i++)
+      for (DateTime deadline = DateTime.UtcNow.AddSeconds(10); entry == null && DateTime.UtcNow < deadline;)
       {
         entry = torverex.Logging.GetLogsBySeverity(LogSeverityFilter.Warn).FirstOrDefault(e => e.Message == message);
         if (entry == null)

@@ -28,7 +28,25 @@ namespace Torverex.Tests.Scripting
   /// </summary>
   public sealed class ScriptHostFixture : IDisposable
   {
+    private static readonly Lazy<ScriptHostFixture> _shared = new Lazy<ScriptHostFixture>(() => new ScriptHostFixture(true));
+
+    /// <summary>
+    /// The locator's services are static and write-once, so there is one host per process; tests outside the
+    /// collection (those that also need IoC) take it here.
+    /// </summary>
+    public static ScriptHostFixture Shared => _shared.Value;
+
     public ScriptHostFixture()
+    {
+      ScriptHostFixture shared = Shared;
+      Container = shared.Container;
+      UserStorageDirectory = shared.UserStorageDirectory;
+      LogWindow = shared.LogWindow;
+      UserJobFactory = shared.UserJobFactory;
+      DmxMerger = shared.DmxMerger;
+    }
+
+    private ScriptHostFixture(bool build)
     {
       UserStorageDirectory = Path.Combine(Path.GetTempPath(), "torverex-scripting-user-storage");
       LogWindow = new MemoryEventAppender(100, new ImmediateSynchronization());
@@ -48,7 +66,12 @@ namespace Torverex.Tests.Scripting
       builder.RegisterInstance(StandIn<IWorkflowRuntimeModelProvider>.Create());
       builder.RegisterInstance(StandIn<IRdm>.Create());
       builder.RegisterInstance(StandIn<IRdmCommandBuilder>.Create());
-      builder.RegisterInstance(StandIn<IDmxUniverseMerger>.Create());
+      // The DMX merger of the render engine over a system model with one DMX universe (bus).
+      LogRepositories.Ensure(Torverex.OldRenderEngine.EngineStrings.Get(113));
+      var systemModel = new Torverex.Devices.Configuration.SystemModel();
+      DmxMerger = new Torverex.OldRenderEngine.Dmx.DmxUniverseMerger(systemModel);
+      systemModel.Create(Torverex.Devices.Interfaces.Dmx.Topology.DmxBus.Type, UniverseId, -1, UniverseName);
+      builder.RegisterInstance(DmxMerger).As<IDmxUniverseMerger>();
       builder.RegisterInstance(StandIn<IScripting>.Create());
       UserJobFactory = StandIn<IUserJobFactory>.Create();
       builder.RegisterInstance(UserJobFactory);
@@ -68,6 +91,15 @@ namespace Torverex.Tests.Scripting
 
     public IContainer Container { get; }
 
+    public const string UniverseName = "Universe 1";
+
+    public static readonly Guid UniverseId = new Guid("0d3f5a3e-9c1b-4f55-8c43-1b2a7f6e0001");
+
+    /// <summary>
+    /// The merger that the script's DMX channels go to.
+    /// </summary>
+    public Torverex.OldRenderEngine.Dmx.DmxUniverseMerger DmxMerger { get; }
+
     public string UserStorageDirectory { get; }
 
     public MemoryEventAppender LogWindow { get; }
@@ -77,9 +109,11 @@ namespace Torverex.Tests.Scripting
     /// </summary>
     public IUserJobFactory UserJobFactory { get; }
 
+    /// <summary>
+    /// The shared container lives as long as the process, like the static services it filled.
+    /// </summary>
     public void Dispose()
     {
-      Container.Dispose();
     }
 
     private sealed class ImmediateSynchronization : ISynchronizationTarget

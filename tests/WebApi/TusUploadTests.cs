@@ -10,7 +10,6 @@ using System.Security.Claims;
 using System.Text;
 using System.Threading.Tasks;
 using Autofac;
-using log4net;
 using Microsoft.IdentityModel.Tokens;
 using SympholightWebApi;
 using Torverex.Base;
@@ -49,11 +48,8 @@ namespace Torverex.Tests.WebApi
     public async Task TusUploadNeedsATokenAndLandsInTheUserStorage()
     {
       IoC.BootstrapApplication();
-      var scope = IoC.MainLifetimeScope.BeginLifetimeScope(b =>
-      {
-        b.RegisterInstance(DispatchProxy.Create<IUserStorage, UploadStorage>()).As<IUserStorage>();
-        b.RegisterInstance(LogManager.GetLogger(typeof(TusUploadTests))).As<ILog>();
-      });
+      // As in the program, no ILog is registered: the completion handler logs through its own logger.
+      var scope = IoC.MainLifetimeScope.BeginLifetimeScope(b => b.RegisterInstance(DispatchProxy.Create<IUserStorage, UploadStorage>()).As<IUserStorage>());
       IWebHostBuilderIntegration restApi = new WebApiLibrary(scope);
       int port = LoopbackPort.Free();
       try

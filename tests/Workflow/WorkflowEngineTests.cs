@@ -216,7 +216,11 @@ namespace Torverex.Tests.Workflow
             pid.GetProperty(PidControllerBlock.GainIntegral).Value = 0.0;
             pid.GetProperty(PidControllerBlock.GainDerivative).Value = 0.0;
             SetInputProperty(pid, PidControllerBlock.TargetLightLevel.Identifier, 50.0);
-            Thread.Sleep(300);
+            // The gains reach the runtime block before the sensor is connected.
+            WaitFor(() => (_host.Runtime.FindBlock(pid.Id)?.GetPropertyById(PidControllerBlock.GainProportional.Identifier)
+                as SympholightCore.Workflow.Engine.RuntimeBlockProperty<double>)?.Value == 2.0
+                && (_host.Runtime.FindBlock(pid.Id)?.GetPropertyById(PidControllerBlock.GainDerivative.Identifier)
+                as SympholightCore.Workflow.Engine.RuntimeBlockProperty<double>)?.Value == 0.0);
             sensor.GetPort(MathBlock.ResultOutPort).Connect(pid.GetPort(PidControllerBlock.InputPort));
             SetInputProperty(sensor, "x0", 30.0);
 

@@ -68,8 +68,8 @@ namespace A
 
 		public IValueConfigGroup? GetDefaultGroup()
 		{
-			// With no default identifier set, a null key is passed to the dictionary lookup.
-			return this.GetGroup(this.DefaultGroupIdentifier!);
+			// Returns null while no default identifier has been set.
+			return this.DefaultGroupIdentifier == null ? null : this.GetGroup(this.DefaultGroupIdentifier);
 		}
 
 		public bool RemoveGroup(string identifier)

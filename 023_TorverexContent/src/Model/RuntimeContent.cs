@@ -238,7 +238,7 @@ namespace Torverex.Content.Model
             return instance;
         }
 
-        /// <summary>Gets all live objects, of the given class and its subclasses when one is given.</summary>
+        /// <summary>Gets all live objects, of the given class and its subclasses when one is given; adds no reference.</summary>
         public List<RuntimeContentObject> GetAllInstances(ContentClass classFilter = null)
         {
             lock (globalLock)
@@ -299,15 +299,15 @@ namespace Torverex.Content.Model
         }
 
         /// <summary>
-        /// Drops every object that no longer holds a reference and reports them through
-        /// CleanupFinished.
+        /// Drops every object that neither a holder nor a property of a registered object refers
+        /// to and reports them through CleanupFinished when there were any.
         /// </summary>
         public void Cleanup()
         {
             List<RuntimeContentObject> unused;
             lock (globalLock)
             {
-                unused = instances.Values.Where(o => o.ReferenceCount <= 0 || o.IsReleased).ToList();
+                unused = instances.Values.Where(o => (o.ReferenceCount <= 0 && !o.IsReferencedFrom(instances)) || o.IsReleased).ToList();
                 foreach (RuntimeContentObject o in unused)
                 {
                     instances.Remove(o.ID);
@@ -321,9 +321,9 @@ namespace Torverex.Content.Model
                 {
                     o.Dispose();
                 }
-            }
 
-            CleanupFinished?.Invoke(this, new ItemCollectionEventArgs<RuntimeContentObject>(unused));
+                CleanupFinished?.Invoke(this, new ItemCollectionEventArgs<RuntimeContentObject>(unused));
+            }
         }
 
         /// <summary>Removes and disposes every object; factories stay registered.</summary>

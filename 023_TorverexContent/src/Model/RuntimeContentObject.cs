@@ -415,6 +415,18 @@ namespace Torverex.Content.Model
             RemoveOneInternalReferenceTo(property);
         }
 
+        /// <summary>
+        /// Gets whether a property of an object that is still registered in <paramref name="registered"/>
+        /// refers to this object.
+        /// </summary>
+        internal bool IsReferencedFrom(Dictionary<Guid, RuntimeContentObject> registered)
+        {
+            lock (internalReferences)
+            {
+                return internalReferences.Exists(p => p.OwnerObject != null && registered.TryGetValue(p.OwnerObject.ID, out var holder) && ReferenceEquals(holder, p.OwnerObject));
+            }
+        }
+
         private void ReleaseInstance()
         {
             if (released)

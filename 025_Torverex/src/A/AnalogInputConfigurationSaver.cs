@@ -55,7 +55,7 @@ namespace A
             {
                 if (enet.BusInterfaces[i].Descriptor.Type == AnalogInputBusInterface.Type)
                 {
-                    this.busInterfaces.Add(enet.BusInterfaces[i]);
+                    this.busInterfaces.Add((BusInterface)enet.BusInterfaces[i]);
                 }
             }
             this.connection = connection;
@@ -126,7 +126,7 @@ namespace A
                 // The new object acts only as an identity token, which lets
                 // OnFileTransferStateChanged pick out this transfer's events. A later call
                 // replaces the token, so results for an earlier pending upload are then ignored.
-                this.connection.EnqueueFileUpload(obj, KAE.H(59088), KAE.H(59129), ENetRunlevel.Application, false, KZA.amr.GetBytes(text3), true);
+                this.connection.EnqueueFileUpload(obj, KAE.H(59088), KAE.H(59129), ENetRunlevel.Application, false, EncodingHelper.ToConfigurationFile.GetBytes(text3), true);
                 this.uploadToken = obj;
                 return;
             }

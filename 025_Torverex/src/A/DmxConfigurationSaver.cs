@@ -54,7 +54,7 @@ namespace A
             {
                 if (enet.BusInterfaces[i].Descriptor.Type == DmxMasterBusInterface.Type)
                 {
-                    this.busInterfaces.Add(enet.BusInterfaces[i]);
+                    this.busInterfaces.Add((BusInterface)enet.BusInterfaces[i]);
                 }
             }
             this.connection = connection;
@@ -119,7 +119,7 @@ namespace A
                 object obj = new object();
                 // The token identifies this transfer's state events. A newer upload replaces it,
                 // so results for an older pending one are then dropped.
-                this.connection.EnqueueFileUpload(obj, KAE.H(59088), KAE.H(59129), ENetRunlevel.Application, false, KZA.amr.GetBytes(text3), true);
+                this.connection.EnqueueFileUpload(obj, KAE.H(59088), KAE.H(59129), ENetRunlevel.Application, false, EncodingHelper.ToConfigurationFile.GetBytes(text3), true);
                 this.uploadToken = obj;
                 return;
             }

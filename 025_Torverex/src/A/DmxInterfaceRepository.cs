@@ -101,7 +101,8 @@ namespace A
 
                 RdmPortDevice port = new RdmPortDevice(portData, controller, (byte)portIndex, rdmManager.NextInternalPropertyId);
                 controller.AddPort(port);
-                rdmManager.AddPortDevice(string.Format(LFD.K(3195), device.ID, portIndex), port);
+                // Stored under the key that the manager builds for every lookup by controller and index.
+                rdmManager.AddPortDevice(SympholightRdmManager.CreateUniquePortIdentifierString(device.ID, (byte)portIndex), port);
 
                 RdmTopologyElement portElement = new RdmTopologyElement(new RdmModelElementId(controller.Guid, RdmModelElementTarget.Port) { PortId = (byte)portIndex }, DateTime.Now, runTimeModel);
                 runTimeModel.AddTopologyElement(portElement);

@@ -583,10 +583,8 @@ namespace SympholightCore.AppConfiguration
 
             // create a fresh devices menu menu
             var devicesMenu = new MenuEntry("Devices", "devices", true);
-#if LEFT_OUT // SympholightInstancesModule, DevicesListModule: out of the build (025 enum members and ENet2DeviceConfigurationLegacy missing)
             devicesMenu.RegisterModule(new SympholightInstancesModule(DevicesManager));
             devicesMenu.RegisterModule(new DevicesListModule(DevicesManager));
-#endif
 
             // create a fresh settings menu
             var settingsMenu = new MenuEntry("Settings", "settings", false);

@@ -567,11 +567,9 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliButtonRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
-#if LEFT_OUT // DaliPresenceRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliPresenceRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
-#endif
             // The DALI light-sensor runtime factory is the only DALI input factory here that also
             // takes the system model.
             RuntimeWorkflowModel.RegisterBlockFactory(

@@ -145,7 +145,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         // Try to find the specified layout.
         layout = _model.GetLayout(persistentLayout.ID);
 
-        // Create a new layout if there is none yet.
+        // Create a new layout if there is none yet; a loaded layout keeps its saved name.
         if (layout == null) {
             layout = new Layout(
                 model: _model,
@@ -155,7 +155,8 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                 gridCellSizeX: gridDimensionX,
                 gridCellSizeY: gridDimensionY,
                 isVisible: persistentLayout.IsVisible,
-                isLocked: persistentLayout.IsLocked);
+                isLocked: persistentLayout.IsLocked,
+                checkName: false);
         }
 
         if (!ReadPersistentLayout(persistentLayout, layout)) {

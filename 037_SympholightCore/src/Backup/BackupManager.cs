@@ -358,9 +358,10 @@ namespace SympholightCore.Backup
         private void UploadTimerElapsed(object sender, ElapsedEventArgs e)
         {
             Status = BackupStatus.Uploading;
-            // ShowFile is sent as it stands. Success or failure comes back through the
-            // ShowTransfer events, not through a return value.
-            _showFileTransferUtil.UploadShowFile(PartnerAddress, _configuration.WebserverPort, _configuration.Username, _configuration.Password, ShowFile);
+            // ShowFile is sent as it stands, as a backup file that the partner stores without
+            // loading. Success or failure comes back through the ShowTransfer events, not through
+            // a return value.
+            _showFileTransferUtil.UploadShowFile(PartnerAddress, _configuration.WebserverPort, _configuration.Username, _configuration.Password, ShowFile, false);
 
         }
 

@@ -2,6 +2,7 @@ using License.Attributes;
 using Torverex.Contracts.Internal;
 using Torverex.License.Contracts.Internal;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using NSwag.Annotations;
 using SympholightWebApi.Entities;
@@ -28,10 +29,12 @@ namespace SympholightWebApi.Controllers
         private const int LoginExpirationInMinutes = 60;
 
         private readonly IUserAuthorization _userAuthorization;
+        private readonly IConfiguration _configuration;
 
-        public AuthController(IUserAuthorization userAuthorization)
+        public AuthController(IUserAuthorization userAuthorization, IConfiguration configuration)
         {
             _userAuthorization = userAuthorization;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -50,16 +53,16 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest(Resources.InvalidClientRequest);
             }
 
-            // The password is hashed here and only the hash is handed to VerifyCredentials, so the
-            // stored credentials are compared hash to hash.
-            if (!_userAuthorization.VerifyCredentials(user.Username, _userAuthorization.CalculatePasswordHash(user.Password)))
+            // VerifyCredentials hashes the password itself and compares it with the stored hash.
+            if (!_userAuthorization.VerifyCredentials(user.Username, user.Password))
             {
                 return new ApiUnauthorized(new ApiResponse(Resources.UsernameOrPasswordIsIncorrect));
             }
 
-            // Tokens are signed with HMAC-SHA256 using the shared JwtAuthenticationServices key;
-            // validation must use the same key and algorithm or every token is rejected.
-            var signingCredentials = new SigningCredentials(JwtAuthenticationServices.Key, SecurityAlgorithms.HmacSha256);
+            // Tokens are signed with HMAC-SHA256 using the shared JwtAuthenticationServices key (the
+            // configured one, else the placeholder); validation must use the same key and
+            // algorithm or every token is rejected.
+            var signingCredentials = new SigningCredentials(JwtAuthenticationServices.GetKey(_configuration), SecurityAlgorithms.HmacSha256);
             var claims = new List<Claim>
             {
                 new Claim(ClaimTypes.Name, user.Username),

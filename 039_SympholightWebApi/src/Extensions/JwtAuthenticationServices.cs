@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 
@@ -17,6 +18,21 @@ namespace SympholightWebApi.Extensions
         /// (Torverex.HostedService.JwtAuthenticationServices), so their tokens are accepted here.
         /// </summary>
         internal static readonly SymmetricSecurityKey Key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("REPLACE_WITH_JWT_SIGNING_KEY_OF_AT_LEAST_32_BYTES"));
+
+        /// <summary>
+        /// The setting that holds the signing key of the services (the host's configuration: e.g.
+        /// the environment variable WebServer__JwtSigningKey); without it <see cref="Key"/> is used.
+        /// </summary>
+        internal const string JwtSigningKeySetting = "WebServer:JwtSigningKey";
+
+        /// <summary>
+        /// Gets the signing key from the settings (<see cref="JwtSigningKeySetting"/>), else <see cref="Key"/>.
+        /// </summary>
+        internal static SymmetricSecurityKey GetKey(IConfiguration configuration)
+        {
+            var key = configuration?[JwtSigningKeySetting];
+            return string.IsNullOrEmpty(key) ? Key : new SymmetricSecurityKey(Encoding.UTF8.GetBytes(key));
+        }
 
         public static void AddJwtAuthentication(this IServiceCollection services)
         {
@@ -40,6 +56,8 @@ namespace SympholightWebApi.Extensions
                     ValidAudience = "Sympholight REST API Client"
                 };
             });
+            // The configured key replaces the placeholder, as the services do.
+            services.AddOptions<JwtBearerOptions>("Bearer").Configure<IConfiguration>((options, configuration) => options.TokenValidationParameters.IssuerSigningKey = GetKey(configuration));
         }
 
         public static IApplicationBuilder UseJwtAuthentication(this IApplicationBuilder app)

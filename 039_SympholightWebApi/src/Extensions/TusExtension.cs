@@ -98,7 +98,7 @@ namespace SympholightWebApi.Extensions
                         },
                         OnFileCompleteAsync = async ctx =>
                         {
-                            var logger = app.ApplicationServices.GetService<ILog>();
+                            var logger = app.ApplicationServices.GetService<ILog>() ?? LogManager.GetLogger(typeof(TusExtension));
                             logger.Debug($"Created file {ctx.FileId} using {ctx.Store.GetType().FullName}");
 
                             if (ctx.Store is ITusReadableStore readableStore)

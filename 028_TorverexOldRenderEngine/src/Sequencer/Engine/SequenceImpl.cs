@@ -198,6 +198,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
         #region Transport
 
+        [ContentObjectMethod("Start")]
         public void Play()
         {
             var sequencer = this.Sequencer;
@@ -235,6 +236,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             this.Started?.Invoke(this, EventArgs.Empty);
         }
 
+        [ContentObjectMethod("Stop")]
         public void Stop()
         {
             lock (_sync)
@@ -268,12 +270,14 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         /// <summary>
         /// Sets or clears the finish mode: while set, the sequence does not loop and stops at its end.
         /// </summary>
+        [ContentObjectMethod("SetFinish")]
         public void SetFinish(bool finish)
         {
             _isFinishing = finish;
             this.SetPropertyValue(Sequence.PropertyFinishing, finish);
         }
 
+        [ContentObjectMethod("Pause")]
         public void Pause()
         {
             lock (_sync)
@@ -289,6 +293,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             this.Paused?.Invoke(this, EventArgs.Empty);
         }
 
+        [ContentObjectMethod("Continue")]
         public void Resume()
         {
             lock (_sync)
@@ -309,6 +314,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
         #region Cues
 
+        [ContentObjectMethod("GotoCue")]
         public void GoToCue(ICue cue)
         {
             var index = this.GetCueImpls().IndexOf(cue as SequenceCueImpl);
@@ -318,6 +324,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             }
         }
 
+        [ContentObjectMethod("GotoNextCue")]
         public void GoToNextCue()
         {
             var cues = this.GetCueImpls();
@@ -333,12 +340,21 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             }
         }
 
+        [ContentObjectMethod("GotoPreviousCue")]
         public void GoToPreviousCue()
         {
             if (_currentCueIndex > 0)
             {
                 this.GoToCueIndex(_currentCueIndex - 1);
             }
+        }
+
+        /// <summary>Goes to the start of <paramref name="cue"/> and starts the sequence if it is not playing.</summary>
+        [ContentObjectMethod("StartCue")]
+        public void StartCue(ICue cue)
+        {
+            this.Play();
+            this.GoToCue(cue);
         }
 
         /// <summary>

@@ -33,8 +33,17 @@ namespace SympholightCore.Http.Core
             Request = new HttpRequest(context.Request);
 
             // The managed listener on Linux at times stalls the next request of a kept-alive
-            // connection after a Basic login; each answer closes its connection instead.
-            Response.KeepAlive = false;
+            // connection after a Basic login; each answer closes its connection instead. A request
+            // the listener has answered itself (411 for a POST without a length) comes with its
+            // response already closed.
+            try
+            {
+                Response.KeepAlive = false;
+            }
+            catch (ObjectDisposedException)
+            {
+                _isClosed = true;
+            }
         }
 
         /// <summary>

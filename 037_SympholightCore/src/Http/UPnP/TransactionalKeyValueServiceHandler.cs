@@ -591,8 +591,6 @@ namespace SympholightCore.Http.UPnP
 								ContentObjectPropertyPublishedAttribute
 									.AttributeID)));
 				}
-
-				toplevel.Release();
 			}
 
 			{
@@ -676,6 +674,13 @@ namespace SympholightCore.Http.UPnP
 		private void HandleRuntimeContentCleanupFinished(
 			object sender, ItemCollectionEventArgs<RuntimeContentObject> e)
 		{
+			// The engine cleans the content up at every frame; only a cleanup that dropped objects
+			// resets the recorded changes.
+			if (e.Items.Count == 0)
+			{
+				return;
+			}
+
 			lock (this._lastPropertyChangeDate)
 			{
 				this._lastPropertyChangeDate.Clear();

@@ -768,7 +768,7 @@ namespace SympholightCore.ShowManagement.Persistence
         {
             foreach (IEditableModel model in _models)
             {
-                model.Reset();
+                model.Clear();
             }
         }
 

@@ -132,7 +132,7 @@ namespace SympholightCore.Workflow.Engine
 
         public IPortAttribute GetAttribute(int id)
         {
-            return _attributes.FirstOrDefault(a => a.ID == id);
+            return _attributes.FirstOrDefault(a => a != null && a.ID == id);
         }
 
         /// <summary>

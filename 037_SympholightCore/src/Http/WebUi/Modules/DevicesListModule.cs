@@ -169,9 +169,9 @@ namespace SympholightCore.Http.WebUi.Modules
 
 							var runlevelLegacy = liveDevice.DeviceConfiguration.GetPropertyValueOrDefault(
 								ENet2DeviceConfigurationLegacy.RunlevelProperty,
-								ENetDeviceInfoButlerXtRunlevel.Run);
+								ENetDeviceInfoButlerXtRunlevel.Application);
 
-							if (runlevelLegacy == ENetDeviceInfoButlerXtRunlevel.Update)
+							if (runlevelLegacy == ENetDeviceInfoButlerXtRunlevel.Bootloader)
 							{
 								deviceStateColor = "red";
 							}
@@ -197,7 +197,7 @@ namespace SympholightCore.Http.WebUi.Modules
 								ENet2DeviceConfigurationSympl.ConnectedToIpAddressProperty, default(IPAddress));
 
 							var runlevelSympl = liveDevice.DeviceConfiguration.GetPropertyValueOrDefault(
-								ENet2DeviceConfigurationSympl.RunlevelProperty, ECubeRunlevel.Run);
+								ENet2DeviceConfigurationSympl.RunlevelProperty, ECubeRunlevel.Application);
 
 							// An error runlevel wins over the updater state, so the break keeps
 							// the colour red.
@@ -207,7 +207,7 @@ namespace SympholightCore.Http.WebUi.Modules
 								break;
 							}
 
-							if (runlevelSympl == ECubeRunlevel.Updater)
+							if (runlevelSympl == ECubeRunlevel.Bootloader)
 							{
 								deviceStateColor = "yellow";
 							}

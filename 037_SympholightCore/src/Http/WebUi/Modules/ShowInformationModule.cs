@@ -173,10 +173,6 @@ namespace SympholightCore.Http.WebUi.Modules
 				{
 					finishingVideos++;
 				}
-
-				// Each instance from GetAllInstances is released after its values are read,
-				// whatever its state.
-				sequence.Release();
 			}
 
 			var sequenceSummary = $"{sequences.Count} in the project, {runningVideos} are running, {finishingVideos} are finishing";

@@ -122,9 +122,9 @@ namespace SympholightCore.Http.WebUi.Modules
 
 					string temperature = null;
 					var temperatureHasError = false;
-					// Temperatures are read only when the status is Ok or Failed and the hardware
+					// Temperatures are read only when the status is Normal or Failed and the hardware
 					// base has the temperature flag.
-					if (systemStatus == ENetSympholightSystemStatus.Ok ||
+					if (systemStatus == ENetSympholightSystemStatus.Normal ||
 						systemStatus == ENetSympholightSystemStatus.Failed)
 					{
 						if ((hardwareVersion & SympholightHardwareBase.UglyIsForTemperature) == SympholightHardwareBase.UglyIsForTemperature)

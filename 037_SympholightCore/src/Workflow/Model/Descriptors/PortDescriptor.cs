@@ -62,7 +62,8 @@ namespace SympholightCore.Workflow.Model.Descriptors
         public string Category { get; }
 
         /// <summary>
-        /// Gets a copy of the attributes of this port.
+        /// Gets a copy of the attributes of this port for one port, each at the index of its
+        /// attribute id (the slots of other ids are null), as the ports look them up.
         /// </summary>
         public IPortAttribute[] Attributes
         {
@@ -70,7 +71,12 @@ namespace SympholightCore.Workflow.Model.Descriptors
             {
                 lock (_attributes)
                 {
-                    return _attributes.ToArray();
+                    var result = new IPortAttribute[_attributes.Count == 0 ? 0 : _attributes.Max(a => a.ID) + 1];
+                    foreach (var attribute in _attributes)
+                    {
+                        result[attribute.ID] = attribute.Clone();
+                    }
+                    return result;
                 }
             }
         }

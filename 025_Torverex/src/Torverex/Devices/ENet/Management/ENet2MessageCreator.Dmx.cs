@@ -31,6 +31,17 @@ namespace Torverex.Devices.ENet.Management
                 dataFlags, srcUniverse, dstUniverse, startByte, frameType, frameNumber);
         }
 
+        /// <summary>
+        /// The sync that makes a legacy device put out the frame <paramref name="frameId"/>.
+        /// </summary>
+        internal static ENetDmxSync CreateENetDmxSync(uint frameId)
+        {
+            return new ENetDmxSync
+            {
+                FrameId = frameId
+            };
+        }
+
         #endregion
     }
 }

@@ -10,6 +10,11 @@ namespace Torverex.Devices.ENet.Protocol
         TestMode = 0x02,
 
         /// <summary>
+        /// Named by the web UI's devices list; the code gives no value, so this one collides with none.
+        /// </summary>
+        Error = 0xFE,
+
+        /// <summary>
         /// Not reported by a device: the runlevel before the device's first one is known.
         /// </summary>
         Block = 0xFF

@@ -10,6 +10,11 @@ namespace Torverex.Devices.ENet.Protocol
         UpdateInit = 0x10,
         UpdateRequestedCountingDown = 0x11,
         UpdateRequired = 0x12,
-        UpdateInProgress= 0x13
+        UpdateInProgress= 0x13,
+
+        /// <summary>
+        /// Named by the web UI's instances list; the code gives no value, so this one collides with none.
+        /// </summary>
+        Failed = 0xFF
     }
 }

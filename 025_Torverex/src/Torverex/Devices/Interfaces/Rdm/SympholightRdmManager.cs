@@ -567,7 +567,7 @@ namespace Torverex.Devices.Interfaces.Rdm {
             return CreateUniquePortIdentifierString(busInterface.Device.ID, (byte)index);
         }
 
-        private static string CreateUniquePortIdentifierString(Guid deviceGuid, byte portIndex) {
+        internal static string CreateUniquePortIdentifierString(Guid deviceGuid, byte portIndex) {
             // The key format is "<guid>-<portIndex>", for example "…-3" for port 3. Every lookup
             // must build the key through this method so that stored and requested keys match.
             return String.Format("{0}-{1}", deviceGuid, portIndex);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.Interfaces;
@@ -48,6 +49,27 @@ namespace Torverex.Devices.Interfaces.Serial
 
         protected override void OnInterfaceAdded(ISerialInterface functionalInterface)
         {
+        }
+
+        /// <summary>
+        /// Hands a changed setting of a local port's RS-232 bus interface to that port's interface,
+        /// which applies it at once (reopening the port where needed).
+        /// </summary>
+        protected override void OnAttributeChanged(IAttributeAccessorBase attribute)
+        {
+            base.OnAttributeChanged(attribute);
+
+            if (!(attribute.Owner is IBusInterface busInterface) || busInterface.Type != Topology.SerialRs232BusInterface.Type)
+            {
+                return;
+            }
+
+            ISerialInterface serialInterface;
+            lock (_interfaces)
+            {
+                _interfaces.TryGetValue(busInterface.Device, out serialInterface);
+            }
+            (serialInterface as SerialInterface)?.UpdateFromBusInterface(attribute);
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
     {
       // Only the occupancy-detected state starts a detection; the other states are ignored, and
       // motion ends only through the timer.
-      if (e.Value == (byte)DaliOsm.TriState.OccupancyDetected)
+      if (e.Value == (byte)DaliOsmInputSignalEventArgs.MotionValueType.Motion)
       {
         ExecuteMotionDetection();
       }
@@ -139,7 +139,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
     /// <param name="e">The event arguments.</param>
     protected override void HandleStdDeviceInputChanged(DaliStdInputSignalEventArgs e)
     {
-      if (e.InstanceType == (byte)DaliStd.InputInstanceType.DaliOccupancySensor)
+      if (e.InstanceType == (byte)DaliInputInstanceType.OccupancySensor)
       {
         bool signalOccupancy, signalHasLatch, signalIsLatched, signalPartiallyQualified, signalFullyQualified, signalIsQualified, functionalTest;
         // Only the occupancy flag is used; the latch, qualification and functional-test values are

@@ -273,9 +273,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     {
                         runningSequenceCount ++;
                     }
-                    // Each instance from GetAllInstances is released after use, including ones
-                    // that are not running.
-                    sequence.Release();
                 }
 
                 if (sequenceList.Count != _sequencesTotalPort.CurrentValue)

@@ -32,14 +32,9 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Engine
             _liveModelSequencer = liveModelSequencer;
             _runtimeContent = runtimeContent;
 
-            // Every instance returned by GetAllInstances is released once the first one is kept;
-            // the stored show information is therefore held without an extra reference of its own.
+            // GetAllInstances adds no reference; the stored show information is held without one.
             var showInfos = _runtimeContent.GetAllInstances(ShowInformation.Class);
             _showInformationObject = showInfos.FirstOrDefault() as ShowInformationImpl;
-            foreach (var showInfo in showInfos)
-            {
-                showInfo.Release();
-            }
 
             _sequenceStartedPort = GetPort(SequencerControlBlock.SequenceStarted);
             _sequencePausedPort = GetPort(SequencerControlBlock.SequencePaused);
@@ -172,7 +167,6 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Engine
                 foreach (var sequence in sequences)
                 {
                     (sequence as SequenceImpl)?.Stop();
-                    sequence.Release();
                 }
             }
 

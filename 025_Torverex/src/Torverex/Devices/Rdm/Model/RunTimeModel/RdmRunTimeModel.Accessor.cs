@@ -303,28 +303,9 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 				IRdmPort[] ports = controllerById.Ports;
 				foreach (IRdmPort rdmPort in ports)
 				{
-					RdmModelElementId partialId = new RdmModelElementId(controllerId, RdmModelElementTarget.Port)
+					foreach (IRdmRootDevice rootDevice in this.GetRootDevices(controllerId, rdmPort.Index))
 					{
-						PortId = new byte?(rdmPort.Index)
-					};
-					// The tree lock is taken again for each port. Devices added between ports can
-					// show up for later ports only.
-					lock (this.model_TopologyElements)
-					{
-						foreach (KeyValuePair<RdmModelElementId, RdmTopologyElement> keyValuePair in this.model_TopologyElements)
-						{
-							// Includes only entries at or below the port that are root devices and
-							// carry both ids. Subdevices under those devices are filtered out by
-							// IsRootDevice.
-							if (partialId.IsDescendantFrom(keyValuePair.Key) && keyValuePair.Key.DeviceId.HasValue && keyValuePair.Key.ManufacturerId.HasValue && keyValuePair.Key.IsRootDevice())
-							{
-								list.Add(new AbstractionLayer.RdmRootDevice(new AbstractionLayer.RdmDeviceId
-								{
-									ManufacturerId = keyValuePair.Key.ManufacturerId.Value,
-									DeviceId = keyValuePair.Key.DeviceId.Value
-								}, this.rdmAccessor, this));
-							}
-						}
+						list.Add(rootDevice);
 					}
 				}
 			}

@@ -35,6 +35,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 		public ITorverexDmxRdmInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice)
 		{
 			ENetDmxInterface niDmx = null;
+			// Every controller type of the legacy ENet2 family has DMX outputs.
+			var deviceLegacy = liveDevice as LiveENet2InterfaceLegacy;
+			if (deviceLegacy != null)
+			{
+				niDmx = new ENet2DmxInterfaceLegacy(systemDevice, deviceLegacy, _sympholightRdmManager);
+			}
+
 			var deviceSympholight = liveDevice as LiveENet2InterfaceSympl;
 			if (deviceSympholight != null)
 			{

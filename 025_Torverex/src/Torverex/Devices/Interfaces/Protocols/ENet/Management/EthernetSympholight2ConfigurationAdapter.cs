@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Torverex.Contracts.Internal.Common;
+using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
@@ -31,7 +32,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
     {
         #region Private fields
 
-        private readonly EthernetSympholight2Interface enetInterface;
+        private readonly ILiveENet2InterfaceSympl enetInterface;
         private readonly SystemDevice systemDevice;
         private readonly ENet2DeviceConfigurationSympl configuration;
         private readonly List<Devices.Contracts.Internal.Configuration.IBusInterface> dmxBusInterfaces;
@@ -49,7 +50,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <param name="enetInterface">The interface to use.</param>
         /// <param name="systemDevice">The system device with the device model to manipulate.</param>
         /// <param name="configuration">The configuration to use.</param>
-        public EthernetSympholight2ConfigurationAdapter(EthernetSympholight2Interface enetInterface,
+        public EthernetSympholight2ConfigurationAdapter(ILiveENet2InterfaceSympl enetInterface,
                                                         SystemDevice systemDevice,
                                                         ENet2DeviceConfigurationSympl configuration)
         {
@@ -219,13 +220,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // ignored.
             if(e.Token == fileToken)
             {
-                // Only Finished and Aborted end a save; intermediate states are ignored.
+                // Only Completed and Failed end a save; intermediate states are ignored.
                 switch (e.CurrentState)
                 {
-                    case ENetFileTransferState.Finished:
+                    case ENetFileTransferState.Completed:
                         OnSaveFinished(new ValueEventArgs<bool>(true));
                         break;
-                    case ENetFileTransferState.Aborted:
+                    case ENetFileTransferState.Failed:
                         OnSaveFinished(new ValueEventArgs<bool>(false));
                         break;
                 }
@@ -307,8 +308,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                            $"line-receive-mab-length {mabLength}\n" +
                            $"line-trailer-break-length {epixBreakLength}\n" +
                            $"line-trailer-mab-length {epixMabLength}\n" +
-                           $"data-startup-mode {SymplDmxSettings.GetDmxStartupBehaviorSetting(startupBehavior)}\n" +
-                           $"data-offline-mode {SymplDmxSettings.GetDmxOfflineBehaviorSetting(offlineBehavior)}\n";
+                           $"data-startup-mode {SymplConfigurationAdapterDmx.GetConfigString(startupBehavior)}\n" +
+                           $"data-offline-mode {SymplConfigurationAdapterDmx.GetConfigString(offlineBehavior)}\n";
             }
 
             return dmxContent;

@@ -68,12 +68,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         {
             // The DALI and DMX entries of the list below under the names of this version's
             // SymplHardwareType and configuration adapters.
-#if SYMPL_DALI_CONFIGURATION_ADAPTER
-            // SymplDaliConfigurationAdapter is not in the build yet (it waits for
-            // SymplProNodeTypes.ENetConfigurationFileName/ENetConfigurationFilename); until it is,
-            // DALI hardware gets the generic adapter. Drop the #if when it builds.
             { SymplHardwareType.Dali, typeof(SymplDaliConfigurationAdapter) },
-#endif
             { SymplHardwareType.Dmx, typeof(SymplConfigurationAdapterDmx) },
 #if HARDWARE_TYPES_OF_ANOTHER_VERSION
             // Hardware types of another version, which the SymplHardwareType of this version does

@@ -24,7 +24,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management;
 /// interface. It reports the outcome through SaveFinished. It subscribes to transfer and attribute
 /// events in its constructor and drops them in H.
 /// </summary>
-internal sealed class SymplNodeSettingsUploader : NNA
+internal sealed class SymplNodeSettingsUploader : ISymplConfigurationAdapter
 {
     private readonly Torverex.Devices.Interfaces.Protocols.ENet.Management.LiveENet2InterfaceSympl liveInterface;
 
@@ -122,7 +122,7 @@ internal sealed class SymplNodeSettingsUploader : NNA
             object token = new object();
             // Bridges read ipcSettings.ini and every other node type reads cfgSettings.ini, both
             // in the same folder on the device.
-            liveInterface.EnqueueFileUpload(token, "Netzwerkkonfiguration", "\\FFSNAND\\connect_app\\" + (isBridge ? "ipcSettings.ini" : "cfgSettings.ini"), ENetRunlevel.Application, retryOnError: false, KZA.amr.GetBytes(text3), true);
+            liveInterface.EnqueueFileUpload(token, "Netzwerkkonfiguration", "\\FFSNAND\\connect_app\\" + (isBridge ? "ipcSettings.ini" : "cfgSettings.ini"), ENetRunlevel.Application, retryOnError: false, EncodingHelper.ToConfigurationFile.GetBytes(text3), true);
             // Only the newest upload is tracked. Transfer events for an earlier token are ignored
             // after this.
             uploadToken = token;
@@ -186,7 +186,7 @@ internal sealed class SymplNodeSettingsUploader : NNA
 
     private void OnAttributeChanged(object sender, AttributeEventArgs e)
     {
-        SystemDeviceAttribute attribute = e.Attribute;
+        var attribute = e.Attribute;
         // Changes to the offline image hashes, and to any other device's attributes, do not
         // rewrite the file. Any other attribute change on this device forces an upload even if the
         // values are back at their defaults.

@@ -44,7 +44,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         public const string RS232InterfaceBusSuffix = "RS232";
         public const string RS485InterfaceBusSuffix = "RS485";
         public const string RelayAttributeNameFormatString = "{0}{1}";
-        public const string RelayAttributeNamePrefix = "Relay";
+        public const string RelayAttributeNamePrefix = "RelayValue";
         public const string RelayBusInterfaceSuffix = "Relay";
         public const string SymplBridgeIdentifier = "SymplBridge";
         public const string SymplBridgeInterfaceName = "Sympl Bridge";

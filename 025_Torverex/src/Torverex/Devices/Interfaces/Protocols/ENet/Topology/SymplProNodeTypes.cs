@@ -16,6 +16,16 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 
 public static class SymplProNodeTypes
 {
+    /// <summary>
+    /// The name a configuration upload shows in the file transfer list (as the sibling adapters name theirs).
+    /// </summary>
+    public const string ENetConfigurationFileName = "Device Configuration";
+
+    /// <summary>
+    /// The configuration file on the controller that a configuration upload writes.
+    /// </summary>
+    public const string ENetConfigurationFilename = "S:\\config.ini";
+
     public static readonly IntegerAttributeDescriptor AttributeBreakLength = new(Strings.DmxBreakLength,
         AttributeDescriptions.DmxBreakLength, 100);
 

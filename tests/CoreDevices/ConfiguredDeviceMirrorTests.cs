@@ -1,0 +1,62 @@
+using System.Text;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Torverex.Contracts.Internal;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.DistributedData;
+using Torverex.DistributedData.NetFramework;
+using Torverex.Sympholight.Devices;
+using Torverex.Sympholight.PublicApi.Devices;
+using Torverex.Tests.Devices;
+using Xunit;
+
+namespace Torverex.Tests.CoreDevices
+{
+  /// <summary>
+  /// 001 mirrors the show's configured devices into the core's pool; the devices route of the
+  /// backend lists the repository of that name (here on the same pool; between the core and the
+  /// backend the DataHub carries it, see CoreDataHubConnectionTests).
+  /// </summary>
+  public class ConfiguredDeviceMirrorTests
+  {
+    [Fact]
+    public void ControllerOfTheShowIsListedByTheDevicesRouteUntilItIsDeleted()
+    {
+      using var pool = new DataHubClient(DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      var model = new SystemModel();
+      var devicesManager = new A.DevicesManager(model, null, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      var repository = new ConfiguredDeviceRepositorySympholight(pool, new FunctionRepository[0], devicesManager);
+      var observer = new ConfiguredDeviceSystemModelObserver(model, repository, devicesManager);
+      observer.Activate();
+      try
+      {
+        var id = Guid.NewGuid();
+        var device = model.Create(SymplNodeTypes.SymplDmx, id);
+
+        string listed = GetDevices(pool);
+        Assert.Contains("\"identifier\": \"" + id + "\"", listed);
+        Assert.Contains("\"type\": \"SYMPL dmx Node\"", listed);
+        Assert.False(pool.IsConnected);
+
+        model.Delete(device);
+        Assert.DoesNotContain(id.ToString(), GetDevices(pool));
+      }
+      finally
+      {
+        observer.Deactivate();
+      }
+    }
+
+    private static string GetDevices(InstanceRepositoryPool pool)
+    {
+      var body = new MemoryStream();
+      var context = new DefaultHttpContext();
+      context.Response.Body = body;
+      var controller = new DevicesController(pool) { ControllerContext = new ControllerContext { HttpContext = context } };
+      Assert.IsType<OkResult>(controller.GetDevices());
+      context.Response.BodyWriter.FlushAsync().AsTask().Wait(5000);
+      return Encoding.UTF8.GetString(body.ToArray());
+    }
+  }
+}

@@ -1,0 +1,96 @@
+using System.Diagnostics;
+using Autofac;
+using Torverex.Base.Timing;
+using Torverex.Content.Model;
+using Torverex.RenderEngine;
+using Torverex.RenderEngine.Core;
+using Xunit;
+
+namespace Torverex.Tests.CoreDevices
+{
+  /// <summary>
+  /// The new engine's render loop of 031 as its module registers it: the modules' frames are
+  /// rendered, output and dispatched in turn while it runs (the render-engine service that would
+  /// host it is not in the repository; 002 finds it not installed).
+  /// </summary>
+  public class RenderEngineControlTests
+  {
+    private sealed class CountingDetail : FrameDetail
+    {
+    }
+
+    private sealed class CountingModule : IEngineModule
+    {
+      public int Initialized;
+      public int Deinitialized;
+      public int Rendered;
+      public int Output;
+      public int Dispatched;
+      public long LastDispatchTime = -1;
+      public int Faults;
+
+      public string Name => "Counting";
+
+      public void Initialize() => Initialized++;
+
+      public void Deinitialize() => Deinitialized++;
+
+      public FrameDetail CreateFrameDetail() => new CountingDetail();
+
+      // Called on the engine's threads: a fault is counted, not thrown there.
+      public void InitializeFrameState(FrameState state)
+      {
+        if (state.GetDetail<CountingDetail>() == null)
+        {
+          Interlocked.Increment(ref Faults);
+        }
+      }
+
+      public void RenderFrame(FrameState state) => Interlocked.Increment(ref Rendered);
+
+      public void RenderOutput(FrameState state) => Interlocked.Increment(ref Output);
+
+      public void DispatchOutput(long absoluteOutputTime, FrameState state)
+      {
+        if (absoluteOutputTime <= Volatile.Read(ref LastDispatchTime))
+        {
+          Interlocked.Increment(ref Faults);
+        }
+        Volatile.Write(ref LastDispatchTime, absoluteOutputTime);
+        Interlocked.Increment(ref Dispatched);
+      }
+    }
+
+    [Fact]
+    public void RunningEngineRendersAndDispatchesTheFramesOfItsModulesInOrder()
+    {
+      // the repository the control logs to, which the program's log configuration creates
+      LogRepositories.Ensure("LoggerRepository");
+      var module = new CountingModule();
+      var builder = new ContainerBuilder();
+      builder.RegisterModule<RenderEngineModule>();
+      builder.RegisterInstance(module).As<IEngineModule>();
+      builder.RegisterType<ThreadingTimer>().As<Torverex.Base.Timing.ITimer>();
+      builder.RegisterInstance(new RuntimeContent());
+      using IContainer container = builder.Build();
+      var engine = container.Resolve<IRenderEngineControl>();
+      engine.DesiredFramesPerSecond = 50;
+
+      engine.Start();
+      Assert.Equal(EngineState.Running, engine.State);
+      var watch = Stopwatch.StartNew();
+      while (Volatile.Read(ref module.Dispatched) < 10 && watch.ElapsedMilliseconds < 10000)
+      {
+        Thread.Sleep(20);
+      }
+      engine.Stop();
+
+      Assert.True(module.Dispatched >= 10, "frames dispatched: " + module.Dispatched);
+      Assert.True(module.Rendered >= module.Output && module.Output >= module.Dispatched);
+      Assert.Equal(0, module.Faults);
+      Assert.Equal(1, module.Initialized);
+      Assert.Equal(1, module.Deinitialized);
+      Assert.Equal(EngineState.Stopped, engine.State);
+    }
+  }
+}

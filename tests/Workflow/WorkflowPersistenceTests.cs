@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using SympholightCore.ShowManagement.Persistence.WorkflowModel;
+using SympholightCore.Workflow.Blocks.Misc.Model;
+using SympholightCore.Workflow.Model;
+using Xunit;
+
+namespace Torverex.Tests.Workflow
+{
+    /// <summary>
+    /// A workflow saved into the show's workflow model and loaded again, as the show file manager
+    /// does: ports with several attributes keep each attribute's value, per port.
+    /// </summary>
+    [Collection("IoC")]
+    public sealed class WorkflowPersistenceTests
+    {
+        private static DesignTimeWorkflowModel Model(out Guid tab)
+        {
+            var model = new DesignTimeWorkflowModel();
+            model.RegisterBlockFactory(new TimeTriggerDesignTimeBlockFactory(new SympholightCore.DateTimeProvider()));
+            tab = model.CreateTab("Main").TabIdentifier;
+            return model;
+        }
+
+        [Fact]
+        public void SavedPortAttributesAreLoadedIntoTheirOwnPort()
+        {
+            var saved = Model(out Guid tab);
+            var first = saved.CreateDesignTimeBlock(TimeTriggerBlock.Type, 0, 0, tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
+            var second = saved.CreateDesignTimeBlock(TimeTriggerBlock.Type, 0, 0, tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
+            int id = PortAttribute.GetAttributeId(typeof(ResumeAfterPauseBehaviorPortAttribute));
+            var output = first.GetPort(TimeTriggerBlock.NextEventDateTime);
+            // The next-event output carries three attributes; this one is changed on the first block only.
+            Assert.True(output.Attributes.Count(a => a != null) > 1);
+            ((ResumeAfterPauseBehaviorPortAttribute)output.GetAttribute(id)).ResumeAfterPauseBehavior = ResumeAfterPauseBehavior.ScheduleBlock;
+
+            var persistent = (PersistentWorkflowModel)new PersistentModelWriter(saved).SaveToPersistentModel();
+            var loaded = Model(out _);
+            Assert.True(new PersistentModelReader(loaded).LoadFromPersistentModel(persistent));
+
+            Assert.Equal(ResumeAfterPauseBehavior.ScheduleBlock,
+                ((ResumeAfterPauseBehaviorPortAttribute)loaded.FindBlockByBlockId(first.Id).GetPort(TimeTriggerBlock.NextEventDateTime).GetAttribute(id)).ResumeAfterPauseBehavior);
+            Assert.NotEqual(ResumeAfterPauseBehavior.ScheduleBlock,
+                ((ResumeAfterPauseBehaviorPortAttribute)loaded.FindBlockByBlockId(second.Id).GetPort(TimeTriggerBlock.NextEventDateTime).GetAttribute(id)).ResumeAfterPauseBehavior);
+        }
+    }
+}
