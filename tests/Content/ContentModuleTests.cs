@@ -70,16 +70,25 @@ namespace Torverex.Tests.Content
 
         public ContentModuleTests()
         {
+            _container = CreateContainer(_root);
+        }
+
+        /// <summary>
+        /// The base modules and the content model module over a media library in <paramref name="root"/>
+        /// (created here), as the program's container joins them.
+        /// </summary>
+        internal static IContainer CreateContainer(string root)
+        {
             ContentTestSetup.Prepare();
-            Directory.CreateDirectory(_root);
+            Directory.CreateDirectory(root);
             var builder = new ContainerBuilder();
             builder.RegisterAssemblyModules(typeof(Torverex.Base.IoC).Assembly);
             builder.RegisterModule(new ContentModelModule());
-            builder.RegisterInstance(new TemporaryPaths(_root)).As<IPathHelper>();
+            builder.RegisterInstance(new TemporaryPaths(root)).As<IPathHelper>();
             builder.RegisterInstance(StandIn<IPlatformFeatures>.Create());
             builder.RegisterInstance(new InlineSynchronizationTarget()).As<ISynchronizationTarget>();
-            builder.RegisterInstance(StandIn<ISympholightConfiguration>.Create(("UserStorageDirectory", _root)));
-            _container = builder.Build();
+            builder.RegisterInstance(StandIn<ISympholightConfiguration>.Create(("UserStorageDirectory", root)));
+            return builder.Build();
         }
 
         public void Dispose()

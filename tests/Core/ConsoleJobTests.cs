@@ -15,14 +15,15 @@ namespace Torverex.Tests.Core
     /// <summary>
     /// The console's jobs that only its process shows (036 SympholightConsoleFrontend with the core's
     /// SympholightInstance): the second Ctrl+C, autosave, the restore of the last project, the hand-over
-    /// of a second launch and the licence level. Each test starts the built console as ConsoleRunTests
-    /// does (data root /mnt/data, fixed ports), with CoreSettings.xml set for the job and put back after.
+    /// of a second launch and the licence level. Each test starts the built console (data root
+    /// /mnt/data, fixed ports), with CoreSettings.xml set for the job and put back after; ConsoleRunTests
+    /// starts it the same way.
     /// </summary>
     [Collection("Console")]
     public class ConsoleJobTests
     {
         private const int SIGINT = 2;
-        private const string SettingsPath = "/mnt/data/1.0/CoreSettings.xml";
+        internal const string SettingsPath = "/mnt/data/1.0/CoreSettings.xml";
         private const string CurrentShowDirectory = "/mnt/data/1.0/CurrentShow";
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(90);
         private static readonly TimeSpan StopTimeout = TimeSpan.FromSeconds(60);
@@ -177,7 +178,7 @@ namespace Torverex.Tests.Core
         /// A directory for the shows of one test; it is also the console's temporary directory, so
         /// its single-instance lock and pipe belong to the test alone.
         /// </summary>
-        private sealed class WorkDirectory : IDisposable
+        internal sealed class WorkDirectory : IDisposable
         {
             public WorkDirectory()
             {
@@ -204,7 +205,7 @@ namespace Torverex.Tests.Core
         /// Sets the restore flag and the autosave interval in CoreSettings.xml and puts the file back
         /// as it was on disposal (after the console, which saves it on ending).
         /// </summary>
-        private sealed class CoreSettings : IDisposable
+        internal sealed class CoreSettings : IDisposable
         {
             private readonly byte[] _original;
 
@@ -241,7 +242,7 @@ namespace Torverex.Tests.Core
         /// <summary>
         /// The console program as its own process, its output collected.
         /// </summary>
-        private sealed class ConsoleProcess : IDisposable
+        internal sealed class ConsoleProcess : IDisposable
         {
             private readonly StringBuilder _output = new StringBuilder();
 

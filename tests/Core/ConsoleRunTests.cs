@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace Torverex.Tests.Core
@@ -18,26 +14,7 @@ namespace Torverex.Tests.Core
     [Collection("Console")]
     public class ConsoleRunTests
     {
-        private const int SIGINT = 2;
-
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(90);
-        private static readonly TimeSpan StopTimeout = TimeSpan.FromSeconds(60);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int kill(int pid, int sig);
-
-        private static string FindConsoleAssembly()
-        {
-            // tests/bin/<Configuration>/net10.0 -> the repository root holds Torverex.sln.
-            var baseDirectory = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string configuration = baseDirectory.Parent?.Name ?? "Debug";
-            for (var dir = baseDirectory; dir != null; dir = dir.Parent)
-            {
-                if (File.Exists(Path.Combine(dir.FullName, "Torverex.sln")))
-                    return Path.Combine(dir.FullName, "036_SympholightConsole", "bin", configuration, "net10.0", "SympholightConsole.dll");
-            }
-            return null;
-        }
 
         /// <summary>
         /// An old-version show (system 1, content 2, script 1, workflow 1) as the console's first argument.
@@ -59,88 +36,27 @@ namespace Torverex.Tests.Core
         public void Console_Starts_A_Show_And_Ctrl_C_Saves_CoreSettings(string showFile, string showRunningText)
         {
             Assert.True(OperatingSystem.IsLinux());
-            string consoleAssembly = FindConsoleAssembly();
-            Assert.True(consoleAssembly != null && File.Exists(consoleAssembly), "console not built: " + consoleAssembly);
-
-            const string settingsPath = "/mnt/data/1.0/CoreSettings.xml";
-            DateTime started = DateTime.UtcNow.AddSeconds(-1);
-            var output = new StringBuilder();
-            var showRunning = new ManualResetEventSlim(false);
-            string workDirectory = Path.Combine(Path.GetTempPath(), "consolerun_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(workDirectory);
-
-            var startInfo = new ProcessStartInfo("dotnet")
-                            {
-                                WorkingDirectory = workDirectory,
-                                RedirectStandardOutput = true,
-                                RedirectStandardError = true,
-                                RedirectStandardInput = true,
-                                UseShellExecute = false
-                            };
-            startInfo.ArgumentList.Add(consoleAssembly);
-            if (showFile != null)
+            using (var work = new ConsoleJobTests.WorkDirectory())
+            using (new ConsoleJobTests.CoreSettings(autoRestore: false, autoSaveInterval: 0))
             {
-                string showPath = Path.Combine(workDirectory, showFile);
-                if (showFile == "show.xml")
-                    File.WriteAllText(showPath, OldShow);
-                startInfo.ArgumentList.Add(showPath);
-            }
-
-            using (var process = new Process { StartInfo = startInfo })
-            {
-                DataReceivedEventHandler collect = (s, e) =>
+                DateTime started = DateTime.UtcNow.AddSeconds(-1);
+                string[] args = new string[0];
+                if (showFile != null)
                 {
-                    if (e.Data == null)
-                        return;
-                    lock (output)
-                        output.AppendLine(e.Data);
-                    if (e.Data.Contains(showRunningText))
-                        showRunning.Set();
-                };
-                process.OutputDataReceived += collect;
-                process.ErrorDataReceived += collect;
-                try
-                {
-                    process.Start();
-                    process.BeginOutputReadLine();
-                    process.BeginErrorReadLine();
-
-                    var deadline = DateTime.UtcNow + StartTimeout;
-                    while (!showRunning.Wait(250) && !process.HasExited && DateTime.UtcNow < deadline)
-                    {
-                    }
-                    bool running = showRunning.IsSet && !process.HasExited;
-                    if (!running && process.WaitForExit(10000))
-                        process.WaitForExit();
-                    Assert.True(running, "no running show (exit " + (process.HasExited ? process.ExitCode.ToString() : "-") + "): " + Snapshot(output));
-
-                    Assert.Equal(0, kill(process.Id, SIGINT));
-                    Assert.True(process.WaitForExit((int)StopTimeout.TotalMilliseconds), "no shutdown after Ctrl+C: " + Snapshot(output));
-                    process.WaitForExit();
-
-                    Assert.True(process.ExitCode == 0, "exit code " + process.ExitCode + ": " + Snapshot(output));
-                    Assert.True(File.GetLastWriteTimeUtc(settingsPath) >= started, "CoreSettings.xml not saved");
-                    lock (output)
-                        Assert.Contains("Cancel event received. Shutting down", output.ToString());
+                    string showPath = Path.Combine(work.Path, showFile);
+                    if (showFile == "show.xml")
+                        File.WriteAllText(showPath, OldShow);
+                    args = new[] { showPath };
                 }
-                finally
-                {
-                    if (!process.HasExited)
-                    {
-                        process.Kill(true);
-                        process.WaitForExit(10000);
-                    }
-                    try { Directory.Delete(workDirectory, true); } catch (IOException) { }
-                }
-            }
-        }
 
-        private static string Snapshot(StringBuilder output)
-        {
-            lock (output)
-            {
-                string text = output.ToString();
-                return text.Length > 4000 ? text.Substring(0, 4000) : text;
+                using (var console = ConsoleJobTests.ConsoleProcess.Start(work.Path, args))
+                {
+                    console.AssertSeen(showRunningText, StartTimeout);
+                    console.Stop();
+
+                    Assert.True(File.GetLastWriteTimeUtc(ConsoleJobTests.SettingsPath) >= started, "CoreSettings.xml not saved");
+                    Assert.Contains("Cancel event received. Shutting down", console.Snapshot());
+                }
             }
         }
     }

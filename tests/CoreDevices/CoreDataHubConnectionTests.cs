@@ -104,7 +104,8 @@ namespace Torverex.Tests.CoreDevices
         Assert.True(WaitUntil(() => EchoHub.Calls.Contains("create Lamps hall")), "the object did not reach the hub");
         Assert.True(WaitUntil(() => lamps["hall-remote"] != null), "the hub's object did not reach the core pool");
         Assert.Equal(2, lamps.Objects.Count);
-        Assert.True(pool.IsDirty);
+        // "Lamps" is not saved with the show, so its changes leave the show clean.
+        Assert.False(pool.IsDirty);
         pool.IsEnabled = false;
         Assert.False(pool.IsConnected);
       }

@@ -3,8 +3,10 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using SympholightCore.ActionPad;
 using SympholightCore.AppConfiguration;
+using SympholightCore.Http.ActionPadHandler;
 using SympholightCore.Http.Core;
 using SympholightCore.Http.UPnP;
 using Torverex.Content.ActionPad.Controls.ContentModel;
@@ -16,7 +18,9 @@ namespace Torverex.Tests.CoreHttp
 {
     /// <summary>
     /// The SOAP key-value service of <c>/upnp/Service/</c> on the keys of a show's content, as the
-    /// core's web server joins it.
+    /// core's web server joins it, and an ActionPad of the show served at <c>/ActionPad2/</c> and
+    /// driven as its panel drives it: the page names the settings key, the settings name the
+    /// control's action key, and a control change is a SetValues on that key.
     /// </summary>
     public sealed class KeyValueServiceTests : IDisposable
     {
@@ -31,10 +35,14 @@ namespace Torverex.Tests.CoreHttp
         public KeyValueServiceTests()
         {
             Torverex.Tests.Content.ContentTestSetup.Prepare();
-            MediaImagePropertyType.Instance.MediaManager ??= new MediaManager(Path.Combine(_root, "media"));
+            var mediaManager = new MediaManager(Path.Combine(_root, "media"));
+            MediaImagePropertyType.Instance.MediaManager ??= mediaManager;
+            _runtimeContent.Register(new ApContentFactory());
+            _runtimeContent.Register(new ApTabFactory());
             _runtimeContent.Register(new ApSliderFactory());
             int port = LoopbackPort.Free();
             _server = new HttpServer(new UserAuthorization(new SympholightConfiguration())) { NetworkInterface = "127.0.0.1", Port = port };
+            _server.AddHandler(new ActionPad2Handler(_runtimeContent, mediaManager, null, Path.Combine(_root, "GuiEditor")));
             _server.AddHandler(new UpnPServiceHandler(_runtimeContent));
             _server.Start();
             _client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/"), Timeout = TimeSpan.FromSeconds(15) };
@@ -63,8 +71,14 @@ namespace Torverex.Tests.CoreHttp
             {
                 string text = response.Content.ReadAsStringAsync().Result;
                 Assert.True(expected == response.StatusCode, text);
-                return text;
+                return WebUtility.HtmlDecode(text);
             }
+        }
+
+        private string Value(string key)
+        {
+            string answer = Soap("GetValues", "<Keys><KeySet><Key name=\"" + key + "\"/></KeySet></Keys>");
+            return Regex.Match(answer, "<Value index=\"0\" value=\"(.*)\" />").Groups[1].Value;
         }
 
         [Fact]
@@ -77,7 +91,7 @@ namespace Torverex.Tests.CoreHttp
             string keys = "<Keys><KeySet><Key name=\"" + key + "\"/></KeySet></Keys>";
 
             Assert.Contains("name=\"" + key + "\"", Soap("GetKeyDescription", string.Empty));
-            string handle = System.Text.RegularExpressions.Regex.Match(Soap("Subscribe", keys), "<Handle>([^<]+)</Handle>").Groups[1].Value;
+            string handle = Regex.Match(Soap("Subscribe", keys), "<Handle>([^<]+)</Handle>").Groups[1].Value;
             Assert.True(Guid.TryParse(handle, out _), handle);
             string before = DateTime.UtcNow.AddSeconds(-1).ToString("o");
 
@@ -92,6 +106,42 @@ namespace Torverex.Tests.CoreHttp
             Assert.Contains("UnsubscribeResponse", Soap("Unsubscribe", "<Handle>" + handle + "</Handle>"));
             Assert.Contains("<errorCode>402</errorCode>", Soap("Unsubscribe", "<Handle>" + handle + "</Handle>", HttpStatusCode.InternalServerError));
             Assert.Contains("<errorCode>600</errorCode>", Soap("SetValues", "<Values><KeyValues><KeyValue name=\"" + key + "\"><Value index=\"0\" value=\"loud\"/></KeyValue></KeyValues></Values>", HttpStatusCode.InternalServerError));
+        }
+
+        [Fact]
+        public void Panel_Page_Leads_To_The_Slider_Whose_Control_Change_Is_Taken()
+        {
+            var slider = _content.CreateObject(ApSlider.Type);
+            slider.SetPropertyValue(ApBasic.PropertyId, "slider1");
+            slider.SetPropertyValue(ApBasic.PropertyParentId, "tab1");
+            var tab = _content.CreateObject(ApTab.Type);
+            tab.SetPropertyValue(ApBasic.PropertyId, "tab1");
+            tab.SetPropertyValue(ApTab.PropertyText, "Main");
+            tab.SetPropertyValue(ApTab.PropertyChildItems, new CollectionPropertyValue<DesignTimeContentObject>(slider));
+            var panel = _content.CreateObject(ApContent.Type);
+            panel.SetPropertyValue(BaseContentClass.PropertyDisplayName, "Stage Panel");
+            panel.SetPropertyValue(ApContent.PropertyItems, new CollectionPropertyValue<DesignTimeContentObject>(tab));
+            var runtimePanel = _runtimeContent.Create(panel);
+            var runtimeSlider = _runtimeContent.GetInstance(slider.ID, false);
+            Assert.NotNull(runtimeSlider);
+
+            string page = WebUtility.UrlDecode(_client.GetStringAsync("ActionPad2/").Result);
+            Assert.Contains("<meta name=\"devices\" content=\"1;Stage Panel|0;\">", page);
+            string settingsKey = Regex.Match(page, "\"SettingsRequest\":\"([^\"]+)\"").Groups[1].Value.Replace("\\/", "/");
+            Assert.Equal("ApContent/" + panel.ID + "/Settings", settingsKey);
+
+            string tabSettingsKey = "ApTab/" + tab.ID + "/Settings";
+            Assert.Contains("\"ID\":\"tab1\"", Value(settingsKey));
+            // The tab's settings carry its controls' settings as JSON strings.
+            string actionKey = Regex.Match(Value(tabSettingsKey).Replace("\\", string.Empty), "\"ActionKey\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Equal("ApSlider/" + slider.ID + "/" + ApSlider.PropertyFaderValue.Identifier, actionKey);
+
+            Soap("SetValues", "<Values><KeyValues><KeyValue name=\"" + actionKey + "\"><Value index=\"0\" value=\"64\" setCount=\"1\" clientIdentifier=\"panel\"/></KeyValue></KeyValues></Values>");
+            Assert.Equal(64.0, runtimeSlider.GetProperty(ApSlider.PropertyFaderValue).Value);
+            // The same change sent again (same set count) is not taken twice.
+            Assert.Contains("<errorCode>600</errorCode>", Soap("SetValues", "<Values><KeyValues><KeyValue name=\"" + actionKey + "\"><Value index=\"0\" value=\"20\" setCount=\"1\" clientIdentifier=\"panel\"/></KeyValue></KeyValues></Values>", HttpStatusCode.InternalServerError));
+            Assert.Equal(64.0, runtimeSlider.GetProperty(ApSlider.PropertyFaderValue).Value);
+            GC.KeepAlive(runtimePanel);
         }
     }
 }

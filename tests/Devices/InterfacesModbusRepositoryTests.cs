@@ -48,5 +48,25 @@ namespace Torverex.Tests.Devices
       Assert.Same(device, functional.Device);
       ((IDisposable)functional).Dispose();
     }
+
+    [Fact]
+    public void SerialModbusMasterGetsItsLiveInterfaceWithTheCoreConfiguration()
+    {
+      var model = new SystemModel();
+      model.RegisterEndpointDeviceType(Torverex.Devices.Interfaces.Serial.Topology.SerialRs485EndpointTypes.SerialModbusDevice);
+      ISystemDevice device = model.Create(Torverex.Devices.Interfaces.Serial.Topology.SerialRs485EndpointTypes.SerialModbusDevice, Guid.NewGuid());
+      var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+
+      // The live endpoint requires the configuration (a debug build ends the process without it).
+      using var repository = new ModbusSerialInterfaceRepository(model, manager, new FunctionalInterfaceProvider(),
+        Torverex.Tests.ENet.DefaultsProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>());
+      var added = (EventHandler<ValueEventArgs<ICollection<ISystemDevice>>>)recorder.Handlers["IDevicesManagerInternal.SystemDevicesAdded"];
+      added(manager, new ValueEventArgs<ICollection<ISystemDevice>>(new[] { device }));
+
+      object[] call = Assert.Single(recorder.AddedLiveDevices);
+      Assert.IsType<LiveModbusSerialInterface>(call[0]);
+      Assert.Same(device, call[1]);
+    }
   }
 }

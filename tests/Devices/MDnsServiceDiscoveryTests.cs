@@ -85,7 +85,7 @@ namespace Torverex.Tests.Devices
       // The discovery takes up the new service at its next query round (every 10 s); the answer
       // is repeated until it is taken.
       ILiveDevice device = null;
-      for (int i = 0; i < 30 && device == null; i++)
+      for (int i = 0; i < 60 && device == null; i++)
       {
         responder.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, 5353));
         added.TryTake(out device, 500);

@@ -18,6 +18,7 @@ using Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus;
 using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Dali;
 using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Relay;
 using Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.Serial;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
@@ -396,6 +397,46 @@ namespace Torverex.Tests.ENet
             finally
             {
                 relays.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UnlicensedSerialDataIsNotSentAndReceivedDataIsDropped()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(86, SymplHardwareType.Serial);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplSerial);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplSerial, Guid.NewGuid());
+            var serial = Assert.IsType<ENet2SerialInterfaceSympl>(new ENetFunctionalInterfaceFactorySerial().CreateFunctionalInterface(node, controller.Live));
+            int received = 0;
+            serial.DataReceived += (s, e) => Interlocked.Increment(ref received);
+            try
+            {
+                controller.Connect();
+
+                // The dongle stand-in gives no licence: neither the port configuration nor the
+                // data goes out.
+                Assert.True(serial.SendData(0, new byte[] { 0x41, 0x42, 0x43 }));
+                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
+
+                // Data the controller receives on its port reaches the live interface but is
+                // dropped by the serial interface.
+                using var arrived = new ManualResetEventSlim();
+                controller.Live.MessageReceived += (s, e) =>
+                {
+                    if (e.Message is ENetECubeSerialReceiveData)
+                        arrived.Set();
+                };
+                controller.Session.Send(new ENetECubeSerialReceiveData { Port = 0, Data = new byte[] { 0x31, 0x32 }, DataFlags = new SerialRxDataFlags[2] });
+                Assert.True(arrived.Wait(5000), "serial data did not reach the live interface");
+                Assert.Equal(0, Volatile.Read(ref received));
+            }
+            finally
+            {
+                serial.Dispose();
             }
         }
 

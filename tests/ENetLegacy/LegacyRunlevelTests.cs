@@ -1,14 +1,23 @@
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Management;
 using Torverex.Devices.ENet.Protocol;
 using Torverex.Devices.Interfaces.Protocols.ENet.Engine;
+using Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX;
 using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.Devices.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Model;
+using Torverex.Devices.Rdm.Model.DesignTimeModel;
+using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Tests.Devices;
 using Xunit;
 
@@ -16,7 +25,8 @@ namespace Torverex.Tests.ENetLegacy
 {
     /// <summary>
     /// A legacy (ButlerXt) controller as LiveENet2InterfaceLegacy wraps it: its run level decides
-    /// whether it needs firmware and whether the functional interfaces may send to it.
+    /// whether it needs firmware and whether the functional interfaces may send to it; the DMX
+    /// factory gives it its DMX interface, one port per DMX output of the configured controller.
     /// </summary>
     public class LegacyRunlevelTests
     {
@@ -88,6 +98,26 @@ namespace Torverex.Tests.ENetLegacy
                 {
                     assistant.Dispose();
                 }
+            });
+        }
+
+        [Fact]
+        public void LegacyControllerGetsTheLegacyDmxInterfaceWithAPortPerOutput()
+        {
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(LegacyENetControllerTypes.ButlerPro);
+            ISystemDevice controller = model.Create(LegacyENetControllerTypes.ButlerPro, Guid.NewGuid());
+            var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+            using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), manager);
+
+            WithLegacyController(ENetDeviceInfoButlerXtRunlevel.Application, live =>
+            {
+                var dmx = new ENetFunctionalInterfaceFactoryDmx(rdmManager).CreateFunctionalInterface(controller, live);
+
+                var legacy = Assert.IsType<ENet2DmxInterfaceLegacy>(dmx);
+                Assert.Same(live, legacy.LiveInterface);
+                Assert.Equal(16, legacy.NumPorts);
+                legacy.Dispose();
             });
         }
     }

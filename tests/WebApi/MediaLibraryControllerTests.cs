@@ -31,61 +31,12 @@ namespace Torverex.Tests.WebApi
   /// </summary>
   public class MediaLibraryControllerTests : IDisposable
   {
-    private sealed class InlineSynchronizationTarget : ISynchronizationTarget
-    {
-      public void ExecuteSynchronized(Action action)
-      {
-        action();
-      }
-    }
-
-    private sealed class TemporaryPaths : IPathHelper
-    {
-      public TemporaryPaths(string root)
-      {
-        CommonRootDirectory = SettingsRootDirectory = DataRootDirectory = root;
-      }
-
-      public string CommonRootDirectory { get; }
-
-      public string SettingsRootDirectory { get; }
-
-      public string DataRootDirectory { get; }
-
-      public string GetPath(RootPathKind root, VersionedPath versionedPath, params string[] pathNodes)
-      {
-        return Path.Combine(new[] { DataRootDirectory }.Concat(pathNodes).ToArray());
-      }
-
-      public string[] GetAllVersionedPaths(RootPathKind root, params string[] pathNodes)
-      {
-        return new[] { GetPath(root, VersionedPath.None, pathNodes) };
-      }
-
-      public void UpdateSettingsFile(params string[] pathNodes)
-      {
-      }
-
-      public void ClearFolder(string folderName)
-      {
-      }
-    }
-
     private readonly string _root = Path.Combine(Path.GetTempPath(), "webapi-media-" + Guid.NewGuid().ToString("N"));
     private readonly IContainer _container;
 
     public MediaLibraryControllerTests()
     {
-      ContentTestSetup.Prepare();
-      Directory.CreateDirectory(_root);
-      var builder = new ContainerBuilder();
-      builder.RegisterAssemblyModules(typeof(Torverex.Base.IoC).Assembly);
-      builder.RegisterModule(new ContentModelModule());
-      builder.RegisterInstance(new TemporaryPaths(_root)).As<IPathHelper>();
-      builder.RegisterInstance(StandIn<IPlatformFeatures>.Create());
-      builder.RegisterInstance(new InlineSynchronizationTarget()).As<ISynchronizationTarget>();
-      builder.RegisterInstance(StandIn<ISympholightConfiguration>.Create(("UserStorageDirectory", _root)));
-      _container = builder.Build();
+      _container = ContentModuleTests.CreateContainer(_root);
     }
 
     public void Dispose()

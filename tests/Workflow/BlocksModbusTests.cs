@@ -30,7 +30,8 @@ namespace Torverex.Tests.Workflow
     /// <summary>
     /// The Modbus device block of a running workflow, targeting a serial Modbus device of the show
     /// that the core's Modbus manager polls: the register read from the device reaches the block's
-    /// output, and a value at the block's input is written to the device.
+    /// output, and a value at the block's input is written to the device; without a default group
+    /// the block shows every value of the configuration.
     /// </summary>
     [Collection("IoC")]
     public sealed class BlocksModbusTests : IDisposable
@@ -114,6 +115,17 @@ namespace Torverex.Tests.Workflow
 
             WaitFor(() => _standIn.Registers.TryGetValue(0x20, out ushort written) && written == 300, 10);
             Assert.Equal((ushort)300, _standIn.Registers[0x20]);
+        }
+
+        [Fact]
+        public void WithoutADefaultGroupTheBlockShowsEveryValue()
+        {
+            _config.ValueConfigs.Groups.DefaultGroupIdentifier = null;
+
+            var block = _host.Create(ModbusDeviceBlock.Type, _device.Id.ToString());
+
+            Assert.NotNull(block.FindPortByIdentifier(ModbusDeviceBlock.OutputPortIdentifierPrefix + "Level"));
+            Assert.NotNull(block.FindPortByIdentifier(ModbusDeviceBlock.InputPortIdentifierPrefix + "Setpoint"));
         }
     }
 }

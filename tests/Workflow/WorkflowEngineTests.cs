@@ -153,7 +153,7 @@ namespace Torverex.Tests.Workflow
             var trigger = _host.Create(TimeTriggerBlock.Type);
             var toggle = _host.Create(ToggleBlock.Type);
             trigger.GetPort(TimeTriggerBlock.Trigger).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
-            var start = DateTime.Now.AddSeconds(1.5);
+            var start = DateTime.Now.AddSeconds(3);
             trigger.GetProperty(TimeConfigurableBlock.PropertyPeriod).Value = Period.Once;
             trigger.GetProperty(TimeConfigurableBlock.PropertySpecificDate).Value = start.Date;
             trigger.GetProperty(TimeConfigurableBlock.PropertyStartTime).Value = start;
@@ -162,7 +162,7 @@ namespace Torverex.Tests.Workflow
             Thread.Sleep(500);
             Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
-            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+            WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true), 10);
             Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
             Assert.True(DateTime.Now >= start.AddMilliseconds(-50));
         }

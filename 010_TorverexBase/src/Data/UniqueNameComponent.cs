@@ -565,9 +565,10 @@ namespace Torverex.Base.Data
 
                     if (this.Separator != null)
                     {
-                        // Every trailing separator is stripped, so "Lamp-3" splits into "Lamp" and
-                        // 3 when the separator is '-'.
-                        prefix = prefix.TrimEnd(new char[] { this.Separator.Value });
+                        // The space that ComposeName writes after the separator and every trailing
+                        // separator are stripped, so "Lamp - 3" and "Lamp-3" split into "Lamp" and 3
+                        // when the separator is '-'.
+                        prefix = prefix.TrimEnd(' ').TrimEnd(new char[] { this.Separator.Value });
                     }
 
                     // Only one trailing space is removed, and a one-character prefix is kept as it

@@ -474,12 +474,12 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(CheckConditionRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(SwitchConditionRuntimeBlockFactory.Instance);
             // Receives this lifetime manager itself, so value blocks are tied to its lifetime.
-            RuntimeWorkflowModel.RegisterBlockFactory(new ValueRuntimeBlockFactory(this));
+            RuntimeWorkflowModel.RegisterBlockFactory(new ValueRuntimeBlockFactory(this) { CacheIdentifier = "ValueBlockCache" });
             // Device-bound runtime factories resolve devices through DevicesManager and
             // FunctionalInterfaceProvider. Some of them also take a per-interface repository.
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DeviceAccessRuntimeBlockFactory(DevicesManager,
-                    _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider, CacheManager));
+                    _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider, CacheManager) { CacheIdentifier = "DeviceAccessBlockCache" });
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new RelayRuntimeBlockFactory(DevicesManager,
                     _modelLifetimeManager.DesignTimeWorkflowModel, FunctionalInterfaceProvider,

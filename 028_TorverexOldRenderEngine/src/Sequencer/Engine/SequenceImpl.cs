@@ -13,7 +13,9 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
     /// <see cref="RenderLayer"/> once per frame; the layer advances the position from the stage
     /// output time (microseconds, as the time properties of the model), renders the items that
     /// cover that position and loops, finishes or completes at the end of the sequence.
-    /// Transport calls only set flags; the position is taken up on the next frame.
+    /// Transport calls only set flags; the position is taken up on the next frame. A change of cue
+    /// fades as the cue left and the sequence set it (see <see cref="CreateCueFade"/>), a cue's play
+    /// mode acts at its end, and Play fades the sequence in over its SequenceFadeInTime.
     /// </summary>
     public sealed class SequenceImpl : RuntimeContentObject, ISequence
     {
@@ -31,6 +33,24 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         private long _position;
         private int _currentCueIndex;
 
+        /// <summary>Position of the last rendered frame; -1 until a frame was rendered since Play.</summary>
+        private long _renderedPosition = -1;
+
+        /// <summary>Whether the sequence is still fading in after Play started it.</summary>
+        private bool _isFadingIn;
+
+        /// <summary>Output time of the first frame after Play started the sequence; -1 until that frame.</summary>
+        private long _fadeInStartTime = -1;
+
+        /// <summary>The cue fade running since the last change of cue; null when none runs.</summary>
+        private CueFade _cueFade;
+
+        // The sequence's cue fade settings are design-time only and read once from the spec.
+        private long _cueFadeInTime;
+        private long _cueFadeOutTime;
+        private SequenceFadeMode _cueFadeMode;
+        private SequenceFadeMode _cueSkipFadeMode;
+
         #endregion
 
         #region Construction
@@ -38,6 +58,20 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         public SequenceImpl(RuntimeContent owner, Guid id, object designTimeObjectIdentificator)
             : base(owner, Sequence.Type, id, designTimeObjectIdentificator)
         {
+        }
+
+        /// <summary>
+        /// Reads the sequence's cue fade settings (the fade times of cues that use the sequence fade
+        /// times, the fade modes their MatchSequence modes follow).
+        /// </summary>
+        protected override void OnInitializing(DesignTimeContentObject spec)
+        {
+            base.OnInitializing(spec);
+
+            _cueFadeInTime = spec.GetPropertyValue(Sequence.PropertyCueFadeInTime);
+            _cueFadeOutTime = spec.GetPropertyValue(Sequence.PropertyCueFadeOutTime);
+            _cueFadeMode = spec.GetPropertyValue(Sequence.PropertyCueFadeMode);
+            _cueSkipFadeMode = spec.GetPropertyValue(Sequence.PropertyCueSkipFadeMode);
         }
 
         #endregion
@@ -156,6 +190,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     oldCueIndex = _currentCueIndex;
                     _position = Math.Max(0, value);
                     _startTime = -1;
+                    _cueFade = null;
                     if (cues.Count > 0)
                     {
                         _currentCueIndex = this.CueIndexAt(cues, _position);
@@ -213,6 +248,10 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 {
                     _position = 0;
                     _currentCueIndex = 0;
+                    _renderedPosition = -1;
+                    _cueFade = null;
+                    _isFadingIn = true;
+                    _fadeInStartTime = -1;
                 }
                 startPosition = _isActive ? -1 : this.StartPosition;
                 _startTime = -1;
@@ -255,6 +294,8 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 _isStopping = false;
                 _position = 0;
                 _startTime = -1;
+                _renderedPosition = -1;
+                _cueFade = null;
             }
             this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Stopped);
             this.Sequencer?.OnSequenceStopped(this);
@@ -403,11 +444,50 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             lock (_sync)
             {
                 oldCueIndex = _currentCueIndex;
+                // Going to a cue is a skip function: the cue left fades out by its skip fade mode.
+                _cueFade = this.CreateCueFade(cues, oldCueIndex, index, start, true);
                 _currentCueIndex = index;
                 _position = start;
                 _startTime = -1;
             }
             this.OnCueChanged(oldCueIndex);
+        }
+
+        /// <summary>
+        /// Creates the fade from the cue at <paramref name="leftIndex"/> (last rendered at
+        /// <see cref="_renderedPosition"/>) to the cue at <paramref name="enteredIndex"/>, which starts at
+        /// <paramref name="enteredStart"/>; null when nothing was rendered yet or the mode is DoNothing.
+        /// The cue left gives the mode (its skip or regular fade-out mode, MatchSequence taking the
+        /// sequence's CueSkipFadeMode or CueFadeMode) and the fade-out time, the cue entered the fade-in
+        /// time; a cue that uses the sequence fade times takes the sequence's CueFadeInTime/CueFadeOutTime.
+        /// </summary>
+        private CueFade CreateCueFade(List<SequenceCueImpl> cues, int leftIndex, int enteredIndex, long enteredStart, bool skip)
+        {
+            if (!_isActive || _renderedPosition < 0 || leftIndex < 0 || leftIndex >= cues.Count || enteredIndex < 0 || enteredIndex >= cues.Count)
+            {
+                return null;
+            }
+            var left = cues[leftIndex];
+            var entered = cues[enteredIndex];
+            // The cue and sequence enums share their names but not their numbers. SkipFadeMode's comment on
+            // MatchSequence also says "First frame will be skipped"; nothing states which frame, so no
+            // frame is skipped here.
+            var cueMode = skip ? left.SkipMode.ToString() : left.FadeMode.ToString();
+            var mode = cueMode == nameof(SkipFadeMode.MatchSequence)
+                ? (skip ? _cueSkipFadeMode : _cueFadeMode)
+                : (SequenceFadeMode)Enum.Parse(typeof(SequenceFadeMode), cueMode);
+            if (mode == SequenceFadeMode.DoNothing)
+            {
+                return null;
+            }
+            return new CueFade
+            {
+                Mode = mode,
+                EnteredStart = enteredStart,
+                LeftPosition = _renderedPosition,
+                FadeInTime = entered.UseSequenceFadeTime ? _cueFadeInTime : entered.FadeInTime,
+                FadeOutTime = left.UseSequenceFadeTime ? _cueFadeOutTime : left.FadeOutTime
+            };
         }
 
         /// <summary>Raises <see cref="CueChanged"/> when the current cue is no longer <paramref name="oldCueIndex"/>.</summary>
@@ -451,6 +531,9 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             int oldCueIndex;
             int newCueIndex;
             bool hasCues;
+            bool cueEnded;
+            CueFade fade;
+            var sequenceFadeIn = 1.0f;
 
             lock (_sync)
             {
@@ -461,6 +544,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     _startTime = now - _position;
                 }
                 _position = now - _startTime;
+                cueEnded = this.ApplyCuePlayMode(now);
 
                 if (length > 0 && _position >= length)
                 {
@@ -483,6 +567,41 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     _currentCueIndex = this.CueIndexAt(cues, position);
                 }
                 newCueIndex = _currentCueIndex;
+                if (newCueIndex != oldCueIndex && !completed)
+                {
+                    // Playback ran into the next cue: the cue left fades out by its regular fade-out mode.
+                    long enteredStart = 0;
+                    for (var i = 0; i < newCueIndex; i++)
+                    {
+                        enteredStart += cues[i].Length;
+                    }
+                    _cueFade = this.CreateCueFade(cues, oldCueIndex, newCueIndex, enteredStart, false);
+                }
+                fade = _cueFade;
+                if (fade != null && (position < fade.EnteredStart || position - fade.EnteredStart >= Math.Max(fade.FadeInTime, fade.FadeOutTime)))
+                {
+                    // The fade is over (or the position went back before it began).
+                    _cueFade = fade = null;
+                }
+                _renderedPosition = position;
+
+                if (_isFadingIn)
+                {
+                    // The sequence fade-in time applies when the sequence starts: it fades in linearly.
+                    if (_fadeInStartTime < 0)
+                    {
+                        _fadeInStartTime = now;
+                    }
+                    var fadeInTime = this.GetPropertyValue(Sequence.PropertySequenceFadeInTime);
+                    if (now - _fadeInStartTime >= fadeInTime)
+                    {
+                        _isFadingIn = false;
+                    }
+                    else
+                    {
+                        sequenceFadeIn = (now - _fadeInStartTime) / (float)fadeInTime;
+                    }
+                }
             }
 
             this.SetPropertyValue(Sequence.PropertyPlayerPosition, position);
@@ -491,8 +610,8 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             var items = this.GetItems();
             return () =>
             {
-                // Playback that left a cue, or the end of the sequence, completed that cue.
-                if (hasCues && (completed || newCueIndex != oldCueIndex))
+                // Playback that left a cue, reached the end of a Wait or Repeat cue, or the end of the sequence, completed that cue.
+                if (hasCues && (completed || cueEnded || newCueIndex != oldCueIndex))
                 {
                     this.CueCompleted?.Invoke(this, EventArgs.Empty);
                 }
@@ -502,13 +621,26 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 }
                 if (!completed)
                 {
-                    foreach (var item in items)
+                    var fadeIn = 1.0f;
+                    var layerOpacity = opacity * sequenceFadeIn;
+                    if (fade != null)
                     {
-                        if (position >= item.Start && position < item.Start + item.Length)
+                        var elapsed = position - fade.EnteredStart;
+                        // The cue left renders below the cue entered: CrossFade plays it on, FadeFromLastFrame
+                        // fades its last frame out, HoldLastFrame holds its last frame without fading, each
+                        // for the fade-out time; the cue entered fades in linearly over its fade-in time.
+                        if (elapsed < fade.FadeOutTime)
                         {
-                            item.UpdateStage(sequencer, state, position - item.Start + item.Offset, opacity);
+                            var leftPosition = fade.Mode == SequenceFadeMode.CrossFade ? fade.LeftPosition + elapsed : fade.LeftPosition;
+                            var fadeOut = fade.Mode == SequenceFadeMode.HoldLastFrame ? 1.0f : 1.0f - elapsed / (float)fade.FadeOutTime;
+                            RenderItems(items, sequencer, state, leftPosition, layerOpacity * fadeOut);
+                        }
+                        if (elapsed < fade.FadeInTime)
+                        {
+                            fadeIn = elapsed / (float)fade.FadeInTime;
                         }
                     }
+                    RenderItems(items, sequencer, state, position, layerOpacity * fadeIn);
                     return;
                 }
 
@@ -516,6 +648,59 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 sequencer?.OnSequenceCompleted(this);
                 this.Completed?.Invoke(this, EventArgs.Empty);
             };
+        }
+
+        /// <summary>
+        /// Applies the play mode of the cue whose end the playback has just passed: Continue plays on,
+        /// Wait waits at the cue's last position, Repeat plays the cue again from its start. Called
+        /// under the lock; returns whether the playback has just reached the end of a Wait or Repeat cue.
+        /// </summary>
+        private bool ApplyCuePlayMode(long now)
+        {
+            var cues = this.GetCueImpls();
+            if (_renderedPosition < 0 || _currentCueIndex < 0 || _currentCueIndex >= cues.Count)
+            {
+                return false;
+            }
+            var cue = cues[_currentCueIndex];
+            long cueStart = 0;
+            for (var i = 0; i < _currentCueIndex; i++)
+            {
+                cueStart += cues[i].Length;
+            }
+            var cueEnd = cueStart + cue.Length;
+            if (cue.PlayMode == CueMode.Continue || cue.Length <= 0 || _position < cueEnd || _renderedPosition < cueStart || _renderedPosition >= cueEnd)
+            {
+                return false;
+            }
+            _position = cue.PlayMode == CueMode.Wait ? cueEnd - 1 : cueStart + (_position - cueStart) % cue.Length;
+            _startTime = now - _position;
+            // A waiting cue is held at its last position frame by frame; its end is reached once.
+            return cue.PlayMode == CueMode.Repeat || _renderedPosition < cueEnd - 1;
+        }
+
+        /// <summary>Renders the items that cover <paramref name="position"/>.</summary>
+        private static void RenderItems(List<SequenceItemImpl> items, Sequencer sequencer, IStageState state, long position, float opacity)
+        {
+            foreach (var item in items)
+            {
+                if (position >= item.Start && position < item.Start + item.Length)
+                {
+                    item.UpdateStage(sequencer, state, position - item.Start + item.Offset, opacity);
+                }
+            }
+        }
+
+        /// <summary>A fade from the cue left to the cue entered; times in microseconds of sequence position.</summary>
+        private sealed class CueFade
+        {
+            public SequenceFadeMode Mode;
+            /// <summary>Start of the cue entered; the fade's elapsed time is the position past it.</summary>
+            public long EnteredStart;
+            /// <summary>Position of the last frame rendered in the cue left.</summary>
+            public long LeftPosition;
+            public long FadeInTime;
+            public long FadeOutTime;
         }
 
         #endregion

@@ -23,7 +23,7 @@ namespace Torverex.DistributedData.NetFramework
     /// CreateObject returns; the hub's echo of it finds it in place. Method invocations go through
     /// the hub while it is connected, so they run once. It is also the editable model of the
     /// repositories that are saved with the show (PersistentDistributedDataWriter/Reader), so a
-    /// local change marks it dirty.
+    /// local change of one of them marks it dirty.
     /// </summary>
     public sealed class DataHubClient : InstanceRepositoryPool, IEditableModel
     {
@@ -42,6 +42,12 @@ namespace Torverex.DistributedData.NetFramework
         private bool _isEnabled;
         private bool _isDirty;
         private int _loadDepth;
+
+        /// <summary>
+        /// The repositories that PersistentDistributedDataWriter saves with the show; only their
+        /// changes mark the model dirty.
+        /// </summary>
+        private static readonly HashSet<string> ShowRepositories = new HashSet<string> { "SchedulerEvents", "AutomationActions", "Locations", "Devices" };
 
         public DataHubClient(ISympholightConfigurationInternal configuration)
             : base(configuration.InstanceId, SympholightInstanceType)
@@ -111,21 +117,21 @@ namespace Torverex.DistributedData.NetFramework
         protected internal override void PublishCreateObject(DistributedRepository distributedRepository, string objectType, string objectIdentifier)
         {
             distributedRepository.CreateObjectFromPool(objectType, objectIdentifier, true);
-            MarkDirty();
+            MarkDirty(distributedRepository);
             Invoke("PublishCreateObject", distributedRepository.Name, distributedRepository.Version, objectType, objectIdentifier);
         }
 
         protected internal override void PublishChangeObjectProperty(DistributedRepository distributedRepository, string objectIdentifier, string changedProperty, byte[] newValue)
         {
             distributedRepository.ChangeObjectPropertyFromPool(objectIdentifier, changedProperty, newValue, true);
-            MarkDirty();
+            MarkDirty(distributedRepository);
             Invoke("PublishChangeObjectProperty", distributedRepository.Name, distributedRepository.Version, objectIdentifier, changedProperty, newValue);
         }
 
         protected internal override void PublishChangeObjectProperties(DistributedRepository distributedRepository, string objectIdentifier, byte[] changedProperties)
         {
             distributedRepository.ChangeObjectPropertiesFromPool(objectIdentifier, changedProperties, true);
-            MarkDirty();
+            MarkDirty(distributedRepository);
             Invoke("PublishChangeObjectProperties", distributedRepository.Name, distributedRepository.Version, objectIdentifier, changedProperties);
         }
 
@@ -156,14 +162,14 @@ namespace Torverex.DistributedData.NetFramework
         protected internal override void PublishDeleteObject(DistributedRepository distributedRepository, string objectIdentifier)
         {
             distributedRepository.DeleteObjectFromPool(objectIdentifier, true);
-            MarkDirty();
+            MarkDirty(distributedRepository);
             Invoke("PublishDeleteObject", distributedRepository.Name, distributedRepository.Version, objectIdentifier);
         }
 
         protected internal override void PublishClearRepository(DistributedRepository distributedRepository)
         {
             distributedRepository.ClearRepositoryFromPool(true);
-            MarkDirty();
+            MarkDirty(distributedRepository);
             Invoke("PublishClearRepository", distributedRepository.Name, distributedRepository.Version);
         }
 
@@ -461,9 +467,9 @@ namespace Torverex.DistributedData.NetFramework
             }
         }
 
-        private void MarkDirty()
+        private void MarkDirty(DistributedRepository distributedRepository)
         {
-            if (_loadDepth > 0)
+            if (_loadDepth > 0 || !ShowRepositories.Contains(distributedRepository.Name))
             {
                 return;
             }

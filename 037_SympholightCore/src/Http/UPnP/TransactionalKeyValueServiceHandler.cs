@@ -674,13 +674,6 @@ namespace SympholightCore.Http.UPnP
 		private void HandleRuntimeContentCleanupFinished(
 			object sender, ItemCollectionEventArgs<RuntimeContentObject> e)
 		{
-			// The engine cleans the content up at every frame; only a cleanup that dropped objects
-			// resets the recorded changes.
-			if (e.Items.Count == 0)
-			{
-				return;
-			}
-
 			lock (this._lastPropertyChangeDate)
 			{
 				this._lastPropertyChangeDate.Clear();

@@ -74,7 +74,7 @@ namespace Torverex.Devices.DataCollection
       /// <summary>
       /// Creates a data target from the input.
       /// </summary>
-      /// <param name="config">A string holding Json encoded data.</param>
+      /// <param name="config">A string holding "DTA0" followed by Json encoded data.</param>
       /// <returns>
       /// A <see cref="DataTarget"/> object, <c>null</c> if the string is not a data target configuration.
       /// </returns>
@@ -84,6 +84,8 @@ namespace Torverex.Devices.DataCollection
          // some target, even when it cannot be parsed.
          if (config != null && config.StartsWith("DTA0", StringComparison.Ordinal))
          {
+            // The targets are given the Json that follows the prefix.
+            config = config.Substring(4);
             try
             {
                JObject o = JObject.Parse(config);

@@ -10,8 +10,7 @@ namespace Torverex.Devices.ENet.Protocol
         Deci = 1,
         Centi = 2,
         Milli = 3,
-        // Named by 037 SystemStatusModule (degrees scaled by 1000); the value is not known from
-        // the code and follows the scale codes above (10^-6).
-        Micro = 6
+        // The name 037's SystemStatusModule uses for the same scale (degrees scaled by 1000).
+        Micro = Milli
     }
 }

@@ -4,6 +4,7 @@ namespace Torverex.Devices.Interfaces.Modbus
   using System;
   using System.Collections.Generic;
 
+  using Torverex.Contracts.Internal;
   using Torverex.Contracts.Internal.Devices;
   using Torverex.Devices.Contracts.Internal.Configuration;
   using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
@@ -24,12 +25,14 @@ namespace Torverex.Devices.Interfaces.Modbus
   internal sealed class ModbusSerialInterfaceRepository : FunctionalInterfaceRepository<IModbusSerialInterface>, IModbusSerialInterfaceRepository
   {
     private readonly IDevicesManager _devicesManager;
+    private readonly ISympholightConfigurationInternal _configuration;
 
     public ModbusSerialInterfaceRepository(ISystemModel systemModel, IDevicesManager devicesManager,
-      FunctionalInterfaceProvider functionalInterfaceProvider)
+      FunctionalInterfaceProvider functionalInterfaceProvider, ISympholightConfigurationInternal configuration)
       : base(systemModel, devicesManager, functionalInterfaceProvider)
     {
       this._devicesManager = devicesManager;
+      this._configuration = configuration;
     }
     
     protected override void OnSystemDevicesCreated(ICollection<ISystemDevice> devices)
@@ -106,7 +109,7 @@ namespace Torverex.Devices.Interfaces.Modbus
             this._devicesManager,
             SerialRs485EndpointTypes.SerialModbusDevice,
             modbusInterface.GetAttributeValue(ModbusBusGenericInterface.AttributeInstanceId),
-            null);
+            this._configuration);
 
         // If the manager already tracks this device, the live device and its name are bound to it
         // before registration.
