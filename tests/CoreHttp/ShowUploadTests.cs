@@ -111,7 +111,8 @@ namespace Torverex.Tests.CoreHttp
             Assert.Equal(HttpStatusCode.OK, Upload("MediaFile", "logo_thumb.png", new byte[] { 1, 2 }).StatusCode);
             Assert.Null(_media.FindById(id));
             Assert.Equal(HttpStatusCode.OK, Upload("MediaFile", "logo.png", new byte[] { 3, 4, 5 }).StatusCode);
-            Assert.NotNull(_media.FindById(id));
+            // The handler answers before it moves the file and adds the item.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _media.FindById(id) != null, 10000));
             Assert.Equal(new byte[] { 3, 4, 5 }, File.ReadAllBytes(Path.Combine(_media.LibraryRootPath, "logo.png")));
         }
     }
