@@ -1,6 +1,6 @@
 // Stand-in for an ENet (Sympl/ECube) controller: answers every WhoIsThere on UDP 31772 with its
 // device info, at a loopback address of its own, until Ctrl+C.
-// Usage: dotnet run --project stubs/ENetController -- [address] [subnet mask] [name] [status port]
+// Usage: dotnet run --project stubs/ENetController -- [address] [subnet mask] [name] [status port] [hardware type]
 // The program's ENet ports use the host's Ethernet adapters only (NetworkInfo leaves loopback
 // out): to be found by a running program, give an address of such an adapter and a status port
 // other than 31772, e.g. 192.0.2.2 255.255.255.0 demo 31780.
@@ -13,7 +13,9 @@ var name = args.Length > 2 ? args[2] : "ENet stand-in";
 var statusPort = args.Length > 3 ? int.Parse(args[3]) : ENetControllerStandIn.StatusPort;
 
 using var standIn = new ENetControllerStandIn(address, mask, name, statusPort);
-Console.WriteLine($"ENet controller stand-in \"{name}\" on {address}:{statusPort} (mask {mask}), hardware id {standIn.HardwareUniqueId}; Ctrl+C ends it");
+if (args.Length > 4)
+    standIn.HardwareType = Enum.Parse<Torverex.Devices.Contracts.Internal.Enet.Protocol.SymplHardwareType>(args[4], true);
+Console.WriteLine($"ENet controller stand-in \"{name}\" ({standIn.HardwareType}) on {address}:{statusPort} (mask {mask}), hardware id {standIn.HardwareUniqueId}; Ctrl+C ends it");
 
 using var stop = new ManualResetEventSlim();
 Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };

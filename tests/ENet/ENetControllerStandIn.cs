@@ -59,6 +59,11 @@ namespace Torverex.Tests.ENet
         /// </summary>
         public int MilliCelsius { get; set; } = 41500;
 
+        /// <summary>
+        /// Hardware type this controller announces.
+        /// </summary>
+        public SymplHardwareType HardwareType { get; set; } = SymplHardwareType.Dmx;
+
         public int WhoIsThereCount => Volatile.Read(ref _whoIsThereCount);
 
         /// <summary>
@@ -82,7 +87,7 @@ namespace Torverex.Tests.ENet
                 ENetVersionNo = new VersionNo(2, 0, 0),
                 Reserved = new byte[64],
                 DeviceId = 1,
-                SymplHardwareType = SymplHardwareType.Dmx,
+                SymplHardwareType = HardwareType,
                 HardwareUniqueId = HardwareUniqueId,
                 Runlevel = Runlevel,
                 Temperature = new ENetTemperature { Value = MilliCelsius, MinValue = 0, MaxValue = 85000, Prefix = ENetPrefix.Milli, Unit = ENetUnit.Centigrade }

@@ -503,6 +503,8 @@ namespace SympholightCore.Modbus {
 					foreach(IManagedDevice managedDevice in e.NewItems) {
 						if(managedDevice.DeviceType == SerialRs485EndpointTypes.SerialModbusDevice) {
 							AddSerialModbusDevice(managedDevice);
+							// The master's interface was reported before this endpoint existed.
+							SetSerialInterfaceBySerialEndpointDevice(managedDevice);
 						}
 					}
 					break;

@@ -493,6 +493,9 @@ namespace SympholightCore.ShowManagement.Persistence
         {
             PrepareLoad?.Invoke(this, EventArgs.Empty);
             PrepareModelChange();
+            // One bracket around the whole load: the topology observers (DALI lines, channel specs)
+            // rebuild on a LoadShowTopology load.
+            _modelLifetimeManager.SystemModel.BeginUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
             LoadShowResult result = LoadShowResult.Success;
             bool isMigrated = false;
             try
@@ -544,6 +547,7 @@ namespace SympholightCore.ShowManagement.Persistence
                     ShowName = null;
                     IsMigratedShow = false;
                 }
+                _modelLifetimeManager.SystemModel.EndUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
                 _showSessionId++;
                 CompleteModelChange();
                 SetModelsClean();
