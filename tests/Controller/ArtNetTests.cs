@@ -101,8 +101,7 @@ namespace Torverex.Tests.Controller
             using var node = new StandInNode("127.0.0.2");
             var universe = CreateUniverse(host, "u3", 0x0105, dataLength: 2);
 
-            node.Send(ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105));
-            Assert.NotNull(WaitUntil(() => universe.ResolvedOutputIp == node.UnicastIp ? universe : null));
+            Assert.NotNull(SendUntil(node, ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105), () => universe.ResolvedOutputIp == node.UnicastIp ? universe : null));
 
             var data = new byte[] { 200, 100 };
             fixed (byte* pointer = data)
@@ -150,8 +149,7 @@ namespace Torverex.Tests.Controller
             using var node = new StandInNode("127.0.0.2");
             var devices = host.Get<ArtNetDiscoveringDeviceRepository>();
 
-            node.Send(ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105));
-            var device = WaitUntil(() => devices.Objects.FirstOrDefault());
+            var device = SendUntil(node, ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105), () => devices.Objects.FirstOrDefault());
             Assert.NotNull(device);
             Assert.Equal(node.UnicastIp, device.UnicastIp);
             WaitUntil(() => device.LongName == "Stand-in node" ? device : null);
@@ -219,8 +217,7 @@ namespace Torverex.Tests.Controller
             using var capture = new LoopbackCapture(6454);
             host.StartArtNet();
             using var node = new StandInNode("127.0.0.2");
-            node.Send(ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105));
-            var device = WaitUntil(() => host.Get<ArtNetDiscoveringDeviceRepository>().Objects.FirstOrDefault());
+            var device = SendUntil(node, ArtNetPackets.PollReply(node.Address, "Node", "Stand-in node", 0x0105), () => host.Get<ArtNetDiscoveringDeviceRepository>().Objects.FirstOrDefault());
             Assert.NotNull(device);
             bool ToNode(CapturedPacket p) => p.Destination.Equals(node.Address);
 
@@ -248,6 +245,23 @@ namespace Torverex.Tests.Controller
             Assert.Equal(0x05, dmx.Payload[14]);
             Assert.Equal(0x01, dmx.Payload[15]);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, dmx.Payload[18..]);
+        }
+
+        /// <summary>
+        /// Sends the packet every quarter second until the probe answers (10 s at most), as a node
+        /// repeats its replies: on a loaded two-core machine one datagram can be handled too late.
+        /// </summary>
+        private static T? SendUntil<T>(StandInNode node, byte[] packet, Func<T?> probe) where T : class
+        {
+            var end = Environment.TickCount64 + 10000;
+            T? value;
+            do
+            {
+                node.Send(packet);
+                value = WaitUntil(probe, timeoutMilliseconds: 250);
+            }
+            while (value == null && Environment.TickCount64 < end);
+            return value;
         }
 
         private static T? WaitUntil<T>(Func<T?> probe, bool invert = false, int timeoutMilliseconds = 3000) where T : class
