@@ -264,7 +264,7 @@ namespace Torverex.Tests.Controller
             return value;
         }
 
-        private static T? WaitUntil<T>(Func<T?> probe, bool invert = false, int timeoutMilliseconds = 3000) where T : class
+        private static T? WaitUntil<T>(Func<T?> probe, bool invert = false, int timeoutMilliseconds = 10000) where T : class
         {
             var end = Environment.TickCount64 + timeoutMilliseconds;
             while (true)

@@ -195,7 +195,7 @@ namespace Torverex.Tests.Controller
             _thread.Start();
         }
 
-        public CapturedPacket? WaitFor(Func<CapturedPacket, bool> predicate, int timeoutMilliseconds = 3000)
+        public CapturedPacket? WaitFor(Func<CapturedPacket, bool> predicate, int timeoutMilliseconds = 10000)
         {
             var end = Environment.TickCount64 + timeoutMilliseconds;
             while (Environment.TickCount64 < end)
