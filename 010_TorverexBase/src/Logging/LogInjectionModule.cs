@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autofac;
 using Autofac.Core;
+using Autofac.Core.Activators.Reflection;
 using Autofac.Core.Registration;
 using Autofac.Core.Resolving.Pipeline;
 using log4net;
@@ -15,12 +16,19 @@ namespace Torverex.Base.Logging
     internal sealed class LogInjectionModule : Module
     {
         /// <summary>
-        /// Adds the logger parameter to the resolve pipeline of each registration.
+        /// Adds the logger parameter to the resolve pipeline of each registration whose component
+        /// has a constructor that takes an <see cref="ILog"/>; other resolves are left alone.
         /// </summary>
         /// <param name="componentRegistry">The registry the registration belongs to.</param>
         /// <param name="registration">The registration to update.</param>
         protected override void AttachToComponentRegistration(IComponentRegistryBuilder componentRegistry, IComponentRegistration registration)
         {
+            if (!(registration.Activator is ReflectionActivator activator)
+                || !activator.LimitType.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType == typeof(ILog))))
+            {
+                return;
+            }
+
             registration.PipelineBuilding += (sender, pipeline) => pipeline.Use(PipelinePhase.ParameterSelection, (context, next) =>
             {
                 context.ChangeParameters(context.Parameters.Union(new[]

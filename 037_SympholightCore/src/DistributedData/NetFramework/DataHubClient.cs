@@ -44,10 +44,10 @@ namespace Torverex.DistributedData.NetFramework
         private int _loadDepth;
 
         /// <summary>
-        /// The repositories that PersistentDistributedDataWriter saves with the show; only their
-        /// changes mark the model dirty.
+        /// The repositories saved with the show (PersistentDistributedDataWriter writes these); only
+        /// their changes mark the model dirty.
         /// </summary>
-        private static readonly HashSet<string> ShowRepositories = new HashSet<string> { "SchedulerEvents", "AutomationActions", "Locations", "Devices" };
+        internal static readonly HashSet<string> ShowRepositories = new HashSet<string> { "SchedulerEvents", "AutomationActions", "Locations", "Devices" };
 
         public DataHubClient(ISympholightConfigurationInternal configuration)
             : base(configuration.InstanceId, SympholightInstanceType)

@@ -12,7 +12,7 @@ namespace SympholightCore.ShowManagement.Persistence.DistributedData
     /// <summary>
     /// Only repositories with these names are saved; all others are left out of the project.
     /// </summary>
-    private readonly HashSet<string> _whiteList = new HashSet<string>(){"SchedulerEvents", "AutomationActions", "Locations", "Devices"};
+    private readonly HashSet<string> _whiteList = DataHubClient.ShowRepositories;
 
     public PersistentDistributedDataWriter(DataHubClient dataHubClient)
     {
