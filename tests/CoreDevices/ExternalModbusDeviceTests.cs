@@ -25,6 +25,8 @@ namespace Torverex.Tests.CoreDevices
   /// ExternalModbusDevice to 004's Modbus manager and polled through a controller's RS-485 port
   /// stand-in.
   /// </summary>
+  // The process holds one Modbus manager: disposing an ExternalModbusManager (BlocksModbusTests) disposes every device in it.
+  [Collection("IoC")]
   public class ExternalModbusDeviceTests
   {
     private const byte BusId = 7;

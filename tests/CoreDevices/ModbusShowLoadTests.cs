@@ -26,6 +26,8 @@ namespace Torverex.Tests.CoreDevices
     /// serial interface first and the Modbus endpoint after it; the endpoint still gets the node's
     /// RS-485 port and is polled through it.
     /// </summary>
+    // The process holds one Modbus manager: disposing an ExternalModbusManager (BlocksModbusTests) disposes every device in it.
+    [Collection("IoC")]
     public class ModbusShowLoadTests
     {
         private const byte BusId = 5;

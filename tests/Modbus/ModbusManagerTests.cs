@@ -12,6 +12,8 @@ namespace Torverex.Tests.Modbus
   /// serial devices from ModbusManagerFactory, frames out through SendDataFrameToDevice and back
   /// through ReceiveDataFrameFromDevice, answered by a device stand-in.
   /// </summary>
+  // The process holds one Modbus manager: disposing an ExternalModbusManager (BlocksModbusTests) disposes every device in it.
+  [Collection("IoC")]
   public class ModbusManagerTests : IDisposable
   {
     private const byte BusId = 5;

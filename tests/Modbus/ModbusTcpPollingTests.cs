@@ -12,6 +12,8 @@ namespace Torverex.Tests.Modbus
   /// A Modbus TCP device from ModbusManagerFactory, polled over TCP against the Modbus TCP
   /// stand-in on loopback (MBAP frames).
   /// </summary>
+  // The process holds one Modbus manager: disposing an ExternalModbusManager (BlocksModbusTests) disposes every device in it.
+  [Collection("IoC")]
   public class ModbusTcpPollingTests : IDisposable
   {
     private readonly IModbusManager _manager = ModbusManagerFactory.GetModbusManager();
