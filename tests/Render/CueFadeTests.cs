@@ -207,5 +207,26 @@ namespace Torverex.Tests.Render
                 Assert.Equal(255, show.Frame(11100000));
             }
         }
+
+        [Fact]
+        public void StoppingTheSequenceFadesItOutOverItsSequenceFadeOutTimeBeforeItStops()
+        {
+            // The sequence's default fade-out: 2 s, CrossFade (it plays on while fading).
+            using (var show = BuildShow((sequence, first, second) => { }))
+            {
+                show.Sequence.StartPosition = 2000000;
+                show.Sequence.Play();
+                Assert.Equal(255, show.Frame(10000000));
+
+                show.Sequence.Stop();
+                Assert.True(show.Sequence.IsStopping);
+                Assert.Equal(255, show.Frame(10100000));
+                Assert.InRange(show.Frame(11100000), 126, 129);
+                Assert.True(show.Sequence.IsActive);
+                Assert.Equal(0, show.Frame(12200000));
+                Assert.False(show.Sequence.IsActive);
+                Assert.Equal(PlaybackState.Stopped, show.Sequence.GetPropertyValue(ModelSequence.PropertyPlaybackState));
+            }
+        }
     }
 }

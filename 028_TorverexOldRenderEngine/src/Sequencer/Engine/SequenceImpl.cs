@@ -15,7 +15,8 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
     /// cover that position and loops, finishes or completes at the end of the sequence.
     /// Transport calls only set flags; the position is taken up on the next frame. A change of cue
     /// fades as the cue left and the sequence set it (see <see cref="CreateCueFade"/>), a cue's play
-    /// mode acts at its end, and Play fades the sequence in over its SequenceFadeInTime.
+    /// mode acts at its end, Play fades the sequence in over its SequenceFadeInTime and Stop fades it
+    /// out over its SequenceFadeOutTime.
     /// </summary>
     public sealed class SequenceImpl : RuntimeContentObject, ISequence
     {
@@ -41,6 +42,11 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
 
         /// <summary>Output time of the first frame after Play started the sequence; -1 until that frame.</summary>
         private long _fadeInStartTime = -1;
+
+        /// <summary>Output time of the first frame after Stop began the fade-out; -1 until that frame.</summary>
+        private long _stopStartTime = -1;
+        private long _stopFadeOutTime;
+        private SequenceFadeMode _stopFadeMode;
 
         /// <summary>The cue fade running since the last change of cue; null when none runs.</summary>
         private CueFade _cueFade;
@@ -236,6 +242,11 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
         [ContentObjectMethod("Start")]
         public void Play()
         {
+            if (_isStopping)
+            {
+                // Played again while fading out: it stops and starts afresh.
+                this.StopNow();
+            }
             var sequencer = this.Sequencer;
             long startPosition;
             lock (_sync)
@@ -275,8 +286,40 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             this.Started?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Stops the sequence. A playing sequence that has rendered frames fades out first: it goes on
+        /// for its SequenceFadeOutTime by its SequenceFadeOutMode and then stops (see <see cref="RenderLayer"/>).
+        /// </summary>
         [ContentObjectMethod("Stop")]
         public void Stop()
+        {
+            var fadeOutTime = this.GetPropertyValue(Sequence.PropertySequenceFadeOutTime);
+            var fadeOutMode = this.GetPropertyValue(Sequence.PropertySequenceFadeOutMode);
+            var fading = false;
+            lock (_sync)
+            {
+                if (!_isActive || _isStopping)
+                {
+                    return;
+                }
+                if (fadeOutTime > 0 && fadeOutMode != SequenceFadeMode.DoNothing && _renderedPosition >= 0 && !_isPaused && this.Sequencer != null)
+                {
+                    _isStopping = true;
+                    _stopStartTime = -1;
+                    _stopFadeOutTime = fadeOutTime;
+                    _stopFadeMode = fadeOutMode;
+                    fading = true;
+                }
+            }
+            if (fading)
+            {
+                this.SetPropertyValue(Sequence.PropertyStopping, true);
+                return;
+            }
+            this.StopNow();
+        }
+
+        private void StopNow()
         {
             lock (_sync)
             {
@@ -297,6 +340,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 _renderedPosition = -1;
                 _cueFade = null;
             }
+            this.SetPropertyValue(Sequence.PropertyStopping, false);
             this.SetPropertyValue(Sequence.PropertyPlaybackState, PlaybackState.Stopped);
             this.Sequencer?.OnSequenceStopped(this);
             this.Stopped?.Invoke(this, EventArgs.Empty);
@@ -534,11 +578,14 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             bool cueEnded;
             CueFade fade;
             var sequenceFadeIn = 1.0f;
+            var stopFade = 1.0f;
+            var stopEnded = false;
 
             lock (_sync)
             {
                 oldCueIndex = _currentCueIndex;
-                if (_startTime < 0 || _isPaused)
+                // While stopping, only CrossFade plays on; the other modes hold the last frame.
+                if (_startTime < 0 || _isPaused || (_isStopping && _stopFadeMode != SequenceFadeMode.CrossFade))
                 {
                     // Rebase so the position continues from where it was set or paused.
                     _startTime = now - _position;
@@ -602,6 +649,22 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                         sequenceFadeIn = (now - _fadeInStartTime) / (float)fadeInTime;
                     }
                 }
+
+                if (_isStopping)
+                {
+                    // The sequence fade-out: linear, but HoldLastFrame holds the last frame unfaded;
+                    // the sequence stops when the fade-out time has passed.
+                    if (_stopStartTime < 0)
+                    {
+                        _stopStartTime = now;
+                    }
+                    var elapsed = now - _stopStartTime;
+                    stopEnded = elapsed >= _stopFadeOutTime;
+                    if (!stopEnded && _stopFadeMode != SequenceFadeMode.HoldLastFrame)
+                    {
+                        stopFade = 1.0f - elapsed / (float)_stopFadeOutTime;
+                    }
+                }
             }
 
             this.SetPropertyValue(Sequence.PropertyPlayerPosition, position);
@@ -610,6 +673,11 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
             var items = this.GetItems();
             return () =>
             {
+                if (stopEnded)
+                {
+                    this.StopNow();
+                    return;
+                }
                 // Playback that left a cue, reached the end of a Wait or Repeat cue, or the end of the sequence, completed that cue.
                 if (hasCues && (completed || cueEnded || newCueIndex != oldCueIndex))
                 {
@@ -622,7 +690,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                 if (!completed)
                 {
                     var fadeIn = 1.0f;
-                    var layerOpacity = opacity * sequenceFadeIn;
+                    var layerOpacity = opacity * sequenceFadeIn * stopFade;
                     if (fade != null)
                     {
                         var elapsed = position - fade.EnteredStart;
@@ -644,7 +712,7 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     return;
                 }
 
-                this.Stop();
+                this.StopNow();
                 sequencer?.OnSequenceCompleted(this);
                 this.Completed?.Invoke(this, EventArgs.Empty);
             };
