@@ -12,7 +12,8 @@ using Xunit;
 
 namespace Torverex.Tests.Content
 {
-    [Collection(ContentTestSetup.MediaPropertyCollection)]
+    // sets the static MediaImagePropertyType.Instance.MediaManager, which BlocksActionPad(Slider)Tests and KeyValueServiceTests also set (??=)
+    [Collection("IoC")]
     public class ActionPadJsonTests
     {
         [Fact]

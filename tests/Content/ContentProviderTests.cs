@@ -15,7 +15,8 @@ using Xunit;
 
 namespace Torverex.Tests.Content
 {
-    [Collection(ContentTestSetup.MediaPropertyCollection)]
+    // sets the static MediaImagePropertyType.Instance.MediaManager (also set by BlocksActionPad(Slider)Tests) and uses MediaContentExchanger's static cloned model (MediaLibraryControllerTests)
+    [Collection("IoC")]
     public class ContentProviderTests : IDisposable
     {
         private sealed class InlineSynchronizationTarget : ISynchronizationTarget

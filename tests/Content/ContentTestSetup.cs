@@ -9,12 +9,6 @@ namespace Torverex.Tests.Content
     /// </summary>
     internal static class ContentTestSetup
     {
-        /// <summary>
-        /// Tests that set the shared media manager of the media property types run one after
-        /// another.
-        /// </summary>
-        public const string MediaPropertyCollection = "Content media property types";
-
         public static void Prepare()
         {
             AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);

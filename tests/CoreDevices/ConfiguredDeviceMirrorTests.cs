@@ -18,6 +18,8 @@ namespace Torverex.Tests.CoreDevices
   /// backend lists the repository of that name (here on the same pool; between the core and the
   /// backend the DataHub carries it, see CoreDataHubConnectionTests).
   /// </summary>
+  // the Sympl node types of the system model take their bus interface types and settings from the static IoC container that IoC tests rebuild and dispose
+  [Collection("IoC")]
   public class ConfiguredDeviceMirrorTests
   {
     [Fact]

@@ -19,6 +19,8 @@ namespace Torverex.Tests.CoreDevices
   /// hub, and what the hub sends to every instance reaches its repositories (the mirrors of 001,
   /// 003 and 032 reach the backend's routes this way).
   /// </summary>
+  // its WebApplication stops on SIGINT/SIGTERM, which HostStartTests sends to the whole test process
+  [Collection("Process signals")]
   public class CoreDataHubConnectionTests
   {
     /// <summary>

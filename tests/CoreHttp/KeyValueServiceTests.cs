@@ -22,6 +22,8 @@ namespace Torverex.Tests.CoreHttp
     /// driven as its panel drives it: the page names the settings key, the settings name the
     /// control's action key, and a control change is a SetValues on that key.
     /// </summary>
+    // sets the static MediaImagePropertyType.Instance.MediaManager (??=) that the content and ActionPad tests set and read
+    [Collection("IoC")]
     public sealed class KeyValueServiceTests : IDisposable
     {
         private const string Service = "urn:schemas-upnp-org:service:TransactionalKeyValueService:1";

@@ -28,6 +28,8 @@ namespace Torverex.Tests.Devices
   /// DMX interface that a factory builds for a new managed device is put into the DMX interface
   /// map, and taken out again when the device goes.
   /// </summary>
+  // the Sympl node types of the system model take their bus interface types and settings from the static IoC container that IoC tests rebuild and dispose
+  [Collection("IoC")]
   public class DmxInterfaceRepositoryTests
   {
     /// <summary>Answers the members named in <see cref="Values"/>; defaults for the rest.</summary>

@@ -29,6 +29,8 @@ namespace Torverex.Tests.Devices
   /// master paired with its system device gets an EBus interface, and the stations that interface
   /// reports on a bus change become live EBus endpoints on the master's bus.
   /// </summary>
+  // the Sympl node types of the system model take their bus interface types and settings from the static IoC container that IoC tests rebuild and dispose
+  [Collection("IoC")]
   public class EBusInterfaceRepositoryTests
   {
     public class DefaultProxy : DispatchProxy

@@ -9,6 +9,8 @@ namespace Torverex.Tests.Devices
   /// Firmware update for ENet controllers: the firmware images are embedded resources of 025, and
   /// none is in the repository.
   /// </summary>
+  // ENetFirmwareProvider takes the protection service from the static IoC container that IoC tests rebuild and dispose
+  [Collection("IoC")]
   public class ENetFirmwareProviderTests
   {
     [Fact]

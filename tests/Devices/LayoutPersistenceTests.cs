@@ -18,6 +18,8 @@ using Xunit;
 
 namespace Torverex.Tests.Devices
 {
+  // the fixture types of the system model take their bus interface types and settings from the static IoC container that IoC tests rebuild and dispose
+  [Collection("IoC")]
   public class LayoutPersistenceTests
   {
     /// <summary>

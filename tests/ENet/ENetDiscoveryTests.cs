@@ -50,6 +50,8 @@ namespace Torverex.Tests.ENet
         }
     }
 
+    // ENetPortDiscoveryManager takes the protection service from the static IoC container, and its random 127.200-249 net may be the one ENetRdmPortTests binds (:31772)
+    [Collection("IoC")]
     public class ENetDiscoveryTests
     {
         /// <summary>

@@ -22,6 +22,8 @@ namespace Torverex.Tests.ENet
         public byte[] Payload;
     }
 
+    // its random net 127.150-199 (/16, UDP 31772) may be the one ENetRdmPortTests picks from 127.150-249
+    [Collection("IoC")]
     public class ENetPortTests
     {
         /// <summary>

@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Torverex.Tests.ENet
 {
+    // binds 127.83.0.1 and 127.84.0.1 (/16) on UDP 31772, the ports of ENetFunctionalInterfaceTests' Dali and relay controllers
+    [Collection("IoC")]
     public class ENetRemoteDeviceDiscoveryTests
     {
         static ENetRemoteDeviceDiscoveryTests()

@@ -20,6 +20,8 @@ namespace Torverex.Tests.ENet
     /// second instance's port has a narrower mask and its device info (built by its own discovery
     /// manager) goes to the first port directly, as its broadcast would.
     /// </summary>
+    // ENetPortDiscoveryManager takes the protection service from the static IoC container that IoC tests rebuild and dispose
+    [Collection("IoC")]
     public class SympholightInstanceDiscoveryTests
     {
         static SympholightInstanceDiscoveryTests()

@@ -20,6 +20,8 @@ namespace Torverex.Tests.ENetLegacy
     /// ENetFunctionalInterfaceFactoryDigitalInput gives the Butler i/o modules of the legacy ENet2
     /// family a digital input interface and every other device none.
     /// </summary>
+    // the legacy runlevel helper and interface assistant take the protection service from the static IoC container that IoC tests rebuild and dispose
+    [Collection("IoC")]
     public class LegacyDigitalInputFactoryTests
     {
         static LegacyDigitalInputFactoryTests()

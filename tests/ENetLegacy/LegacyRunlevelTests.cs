@@ -28,6 +28,8 @@ namespace Torverex.Tests.ENetLegacy
     /// whether it needs firmware and whether the functional interfaces may send to it; the DMX
     /// factory gives it its DMX interface, one port per DMX output of the configured controller.
     /// </summary>
+    // the legacy runlevel helper and interface assistant take the protection service from the static IoC container that IoC tests rebuild and dispose
+    [Collection("IoC")]
     public class LegacyRunlevelTests
     {
         static LegacyRunlevelTests()

@@ -21,6 +21,8 @@ namespace Torverex.Tests.Host
     /// <summary>
     /// Every test here runs a whole service host in this process and stops it with Ctrl+C, so they run one after the other.
     /// </summary>
+    // sends SIGINT/SIGTERM to the whole test process and rewrites appsettings.json beside it: CoreDataHubConnectionTests' WebApplication stops on that signal
+    [Collection("Process signals")]
     public class HostStartTests
     {
         /// <summary>

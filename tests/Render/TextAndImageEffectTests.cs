@@ -89,7 +89,8 @@ namespace Torverex.Tests.Render
     /// The media image effect: its design-time image property takes the shared media manager of the
     /// media property type, which the content tests set too, so it runs in their collection.
     /// </summary>
-    [Collection("Content media property types")]
+    // sets the static MediaImagePropertyType.Instance.MediaManager, which BlocksActionPad(Slider)Tests and KeyValueServiceTests also set (??=)
+    [Collection("IoC")]
     public class MediaImageEffectTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "render-image-" + Guid.NewGuid().ToString("N"));

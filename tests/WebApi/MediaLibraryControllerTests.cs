@@ -29,6 +29,8 @@ namespace Torverex.Tests.WebApi
   /// The media library routes (behind the licence gate) through the controller over the content
   /// module's media library, design-time content and user jobs, on a temporary data root.
   /// </summary>
+  // applying/resetting content changes clears MediaContentExchanger's static cloned model that ContentProviderTests exchanges in
+  [Collection("IoC")]
   public class MediaLibraryControllerTests : IDisposable
   {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "webapi-media-" + Guid.NewGuid().ToString("N"));
