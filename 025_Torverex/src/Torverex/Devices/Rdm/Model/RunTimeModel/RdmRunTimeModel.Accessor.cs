@@ -36,30 +36,46 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		public IList<IRdmProperty> GetRdmProperties(IRdmRootDevice rootDevice)
 		{
 			List<IRdmProperty> list = new List<IRdmProperty>();
-			if (rootDevice == null)
-			{
-				return list;
-			}
-			RdmModelElementId id = new RdmModelElementId(rootDevice.ControllerId, RdmModelElementTarget.RootDevice)
-			{
-				PortId = rootDevice.PortIndex,
-				ManufacturerId = rootDevice.ManufacturerId,
-				DeviceId = rootDevice.DeviceId
-			};
-			RdmTopologyElement topologyElement = this.GetTopologyElement(id);
+			RdmTopologyElement topologyElement = this.GetRootDeviceElement(rootDevice);
 			if (topologyElement != null)
 			{
 				foreach (KeyValuePair<string, RdmElement> keyValuePair in topologyElement.ReadOnlyElementsDictionary)
 				{
-					List<Torverex.Contracts.Rdm.IRdmAttribute> list2 = new List<Torverex.Contracts.Rdm.IRdmAttribute>();
-					foreach (KeyValuePair<string, RdmAttributeBase> keyValuePair2 in keyValuePair.Value.AttributesReadOnly)
-					{
-						list2.Add(new AbstractionLayer.RdmAttribute(keyValuePair2.Key, keyValuePair2.Value.GetTextValue()));
-					}
-					list.Add(new AbstractionLayer.RdmProperty(keyValuePair.Key, list2));
+					list.Add(CreateProperty(keyValuePair.Key, keyValuePair.Value));
 				}
 			}
 			return list;
+		}
+
+		/// <summary>
+		/// The root device's element, found by its controller, port, manufacturer and device; null
+		/// for a null or unknown device.
+		/// </summary>
+		private RdmTopologyElement GetRootDeviceElement(IRdmRootDevice rootDevice)
+		{
+			if (rootDevice == null)
+			{
+				return null;
+			}
+			return this.GetTopologyElement(new RdmModelElementId(rootDevice.ControllerId, RdmModelElementTarget.RootDevice)
+			{
+				PortId = rootDevice.PortIndex,
+				ManufacturerId = rootDevice.ManufacturerId,
+				DeviceId = rootDevice.DeviceId
+			});
+		}
+
+		/// <summary>
+		/// The element as a property, with every attribute converted to its text value.
+		/// </summary>
+		private static AbstractionLayer.RdmProperty CreateProperty(string identifier, RdmElement element)
+		{
+			List<Torverex.Contracts.Rdm.IRdmAttribute> attributes = new List<Torverex.Contracts.Rdm.IRdmAttribute>();
+			foreach (KeyValuePair<string, RdmAttributeBase> keyValuePair in element.AttributesReadOnly)
+			{
+				attributes.Add(new AbstractionLayer.RdmAttribute(keyValuePair.Key, keyValuePair.Value.GetTextValue()));
+			}
+			return new AbstractionLayer.RdmProperty(identifier, attributes);
 		}
 
 		/// <summary>
@@ -320,32 +336,12 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		/// <returns>An instance of <see cref="IRdmProperty" /> or null</returns>
 		public IRdmProperty GetRdmProperty(string identifier, IRdmRootDevice rootDevice)
 		{
-			if (rootDevice == null)
+			RdmTopologyElement topologyElement = this.GetRootDeviceElement(rootDevice);
+			if (topologyElement != null && topologyElement.ReadOnlyElementsDictionary.TryGetValue(identifier, out var value))
 			{
-				return null;
+				return CreateProperty(identifier, value);
 			}
-			RdmModelElementId id = new RdmModelElementId(rootDevice.ControllerId, RdmModelElementTarget.RootDevice)
-			{
-				PortId = rootDevice.PortIndex,
-				ManufacturerId = rootDevice.ManufacturerId,
-				DeviceId = rootDevice.DeviceId
-			};
-			RdmTopologyElement topologyElement = this.GetTopologyElement(id);
-			AbstractionLayer.RdmProperty result = null;
-			if (topologyElement != null)
-			{
-				if (topologyElement.ReadOnlyElementsDictionary.TryGetValue(identifier, out var value))
-				{
-					List<Torverex.Contracts.Rdm.IRdmAttribute> list = new List<Torverex.Contracts.Rdm.IRdmAttribute>();
-					foreach (KeyValuePair<string, RdmAttributeBase> keyValuePair in value.AttributesReadOnly)
-					{
-						list.Add(new AbstractionLayer.RdmAttribute(keyValuePair.Key, keyValuePair.Value.GetTextValue()));
-					}
-					result = new AbstractionLayer.RdmProperty(identifier, list);
-				}
-				return result;
-			}
-			return result;
+			return null;
 		}
 
 		/// <summary>
