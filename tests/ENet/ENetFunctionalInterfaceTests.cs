@@ -45,7 +45,7 @@ namespace Torverex.Tests.ENet
             LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler", "torverex", A.LFD.K(1023));
         }
 
-        private sealed class TestLocalDevice : LocalENet2Device
+        internal sealed class TestLocalDevice : LocalENet2Device
         {
             public TestLocalDevice(ENetPort port)
                 : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))

@@ -37,22 +37,15 @@ namespace Torverex.Tests.ENetLegacy
             LogRepositories.Ensure("ENet.Management.ENetPort", "Torverex.NotificationCenter", "ENet.Management.UdpScheduler", "torverex", A.LFD.K(1023));
         }
 
-        private sealed class TestLocalDevice : LocalENet2Device
-        {
-            public TestLocalDevice(ENetPort port)
-                : base(ENetDeviceType.Sympholight, port, new VersionNo(1, 0, 0), new VersionNo(1, 0, 0))
-            {
-            }
-        }
-
-        private static void WithLegacyController(ENetDeviceInfoButlerXtRunlevel runlevel, Action<LiveENet2InterfaceLegacy> action)
+        /// <summary>A legacy device of the given type in the given run level, as LiveENet2InterfaceLegacy wraps it.</summary>
+        internal static void WithLegacyDevice(ENetDeviceType type, ENetDeviceInfoButlerXtRunlevel runlevel, Action<LiveENet2InterfaceLegacy> action)
         {
             var port = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.97.0.1"), IPAddress.Parse("255.255.0.0"));
-            var local = new TestLocalDevice(port);
+            var local = new ENet.ENetFunctionalInterfaceTests.TestLocalDevice(port);
             var info = new ENetDeviceInfoButlerXtEnhanced
             {
                 DeviceName = "Butler",
-                DeviceTypeSender = ENetDeviceType.ButlerXt2,
+                DeviceTypeSender = type,
                 AddressIpSender = new IpAddress(IPAddress.Parse("127.97.1.1")),
                 AddressMacSender = new MacAddress(new byte[] { 0, 1, 2, 3, 4, 5 }),
                 VersionSoftware = new VersionNo(1, 0, 0),
@@ -72,16 +65,16 @@ namespace Torverex.Tests.ENetLegacy
         [Fact]
         public void ControllerInItsBootloaderNeedsFirmwareOneRunningItsApplicationDoesNot()
         {
-            WithLegacyController(ENetDeviceInfoButlerXtRunlevel.Bootloader, live =>
+            WithLegacyDevice(ENetDeviceType.ButlerXt2, ENetDeviceInfoButlerXtRunlevel.Bootloader, live =>
                 Assert.True(live.IsFirmwareUpdateAvailable(out _, out _)));
-            WithLegacyController(ENetDeviceInfoButlerXtRunlevel.Application, live =>
+            WithLegacyDevice(ENetDeviceType.ButlerXt2, ENetDeviceInfoButlerXtRunlevel.Application, live =>
                 Assert.False(live.IsFirmwareUpdateAvailable(out _, out _)));
         }
 
         [Fact]
         public void NothingIsSentToAControllerInItsBootloaderAndTheRunlevelIsReported()
         {
-            WithLegacyController(ENetDeviceInfoButlerXtRunlevel.Bootloader, live =>
+            WithLegacyDevice(ENetDeviceType.ButlerXt2, ENetDeviceInfoButlerXtRunlevel.Bootloader, live =>
             {
                 var assistant = new ENet2FunctionalInterfaceAssistantLegacy(live);
                 ValueChangedEventArgs<ENetDeviceInfoButlerXtRunlevel> reported = null;
@@ -112,7 +105,7 @@ namespace Torverex.Tests.ENetLegacy
             var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
             using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), manager);
 
-            WithLegacyController(ENetDeviceInfoButlerXtRunlevel.Application, live =>
+            WithLegacyDevice(ENetDeviceType.ButlerXt2, ENetDeviceInfoButlerXtRunlevel.Application, live =>
             {
                 var dmx = new ENetFunctionalInterfaceFactoryDmx(rdmManager).CreateFunctionalInterface(controller, live);
 
