@@ -12,6 +12,7 @@ using Microsoft.IdentityModel.Tokens;
 using MQTTnet;
 using Torverex.DistributedData;
 using Torverex.DistributedData.NetCore.Mqtt;
+using Torverex.Fundamentals;
 using Torverex.Fundamentals.Licensing;
 using Torverex.HostedService;
 using Xunit;
@@ -134,7 +135,7 @@ namespace Torverex.Tests.Host
 
         /// <summary>
         /// With WebServer:IsEnabled, Kestrel serves the OpenAPI document, /logs behind Basic auth, the JWT-protected DataHub with MessagePack and
-        /// MQTT over WebSocket at /mqtt.
+        /// MQTT over WebSocket at /mqtt, which a service joined to the hub reaches with its DataHub login.
         /// </summary>
         [Fact]
         public async Task WebServerServesOpenApiLogsDataHubAndMqttOverWebSocket()
@@ -175,6 +176,22 @@ namespace Torverex.Tests.Host
             Assert.True(mqtt.IsConnected);
             await mqtt.DisconnectAsync();
             await hub.StopAsync();
+
+            // a service joined to the hub with a login (the password in the form DataHubClient reads) reaches the hub's broker through its MQTT accessor
+            var dataHubClient = typeof(IMqttAccessor).Assembly.GetType("Torverex.DistributedData.NetCore.DataHubClient")!;
+            byte[] KeyField(string name) => (byte[])dataHubClient.GetField(name, BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(null)!;
+            var clientSettings = new Dictionary<string, string>
+            {
+                ["DataHubClient:IsEnabled"] = "true",
+                ["DataHubClient:Server"] = $"http://127.0.0.1:{httpPort}/datahub",
+                ["DataHubClient:UserName"] = "admin",
+                ["DataHubClient:Password"] = Convert.ToBase64String(AesEncryption.Encrypt("secret", KeyField("_key"), KeyField("_salt")))
+            };
+            using (var services = DistributedRepositoryTests.BuildPoolServices(new ConfigurationBuilder().AddInMemoryCollection(clientSettings).Build()))
+            {
+                var accessor = services.GetRequiredService<IMqttAccessor>();
+                await WaitUntilAsync(() => Task.FromResult(accessor.IsAvailable), "the MQTT accessor did not reach the hub's broker", host);
+            }
 
             Assert.True(host.StopWithCtrlC(), "the host did not stop on Ctrl+C");
             Assert.Null(host.Exception);

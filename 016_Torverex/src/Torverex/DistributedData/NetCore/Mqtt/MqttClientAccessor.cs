@@ -23,8 +23,9 @@ namespace Torverex.DistributedData.NetCore.Mqtt;
 [SingletonService(typeof(IMqttAccessor))]
 internal sealed class MqttClientAccessor : IMqttAccessor, IDisposable
 {
-    private static readonly byte[] _key = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f };
-    private static readonly byte[] _salt = new byte[] { 0x0f, 0x0e, 0x0d, 0x0c, 0x0b, 0x0a, 0x09, 0x08, 0x07, 0x06, 0x05, 0x04, 0x03, 0x02, 0x01, 0x00 };
+    // the key and salt of DataHubClient: without a remote broker of its own, the password read here is DataHubClient:Password
+    private static readonly byte[] _key = new byte[16];
+    private static readonly byte[] _salt = new byte[16];
     private const long StartupLogGracePeriod = 200 * 1000000L;
 
     private readonly ILogger _logger;
