@@ -108,6 +108,7 @@ namespace Torverex.Tests.Content
             runtime.Register(new WhiteNoiseEffectFactory<Vector2D>(WhiteNoiseEffect.Type2D, IntensityBufferManager));
             runtime.Register(new RunningTextEffectFactory(RunningTextEffect.Type, IntensityBufferManager));
             runtime.Register(new SimplexNoiseEffectFactory(IntensityBufferManager));
+            runtime.Register(new CircularEffectFactory<HdrIntensity>(CircularIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new TangentialEffectFactory<HdrIntensity>(TangentialIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new SpiralEffectFactory<HdrIntensity>(IntensitySpiralEffect.Type, IntensityBufferManager));
             runtime.Register(new Span1DTo2DEffectFactory<HdrIntensity>(Span1DTo2DIntensityEffect.Type, IntensityBufferManager));
@@ -116,6 +117,8 @@ namespace Torverex.Tests.Content
             runtime.Register(new FlipEffectFactory<HdrIntensity>(FlipIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new RotateEffectFactory<HdrIntensity>(RotateIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new TilingEffectFactory<HdrIntensity>(TilingIntensityEffect.Type, IntensityBufferManager));
+            runtime.Register(new RectangleEffectFactory<HdrIntensity>(RectangleIntensityEffect.Type, IntensityBufferManager));
+            runtime.Register(new PolygonEffectFactory<HdrIntensity>(PolygonIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new SolidIntensityEffectFactory<Vector3D>(SolidIntensityEffect.Type3D, IntensityBufferManager));
             runtime.Register(new FadeIntensityEffectFactory<Vector3D>(FadeIntensityEffect.Type3D, IntensityBufferManager));
             runtime.Register(new WhiteNoiseEffectFactory<Vector3D>(WhiteNoiseEffect.Type3D, IntensityBufferManager));
@@ -126,6 +129,7 @@ namespace Torverex.Tests.Content
             runtime.Register(new SolidColorEffectFactory<Vector2D>(SolidColorEffect.Type2D, ColorBufferManager));
             runtime.Register(new SolidColorFadeEffectFactory<Vector2D>(SolidColorFadeEffect.Type2D, ColorBufferManager));
             runtime.Register(new ParticleEffectFactory(ColorBufferManager, IntBufferManager, DoubleBufferManager));
+            runtime.Register(new CircularEffectFactory<ProPhotoColor>(CircularColorEffect.Type, ColorBufferManager));
             runtime.Register(new TangentialEffectFactory<ProPhotoColor>(TangentialColorEffect.Type, ColorBufferManager));
             runtime.Register(new SpiralEffectFactory<ProPhotoColor>(ColorSpiralEffect.Type, ColorBufferManager));
             runtime.Register(new SceneEffect2DFactrory<ProPhotoColor>(SceneEffectTypes.ColorType, ColorBufferManager));
@@ -134,6 +138,8 @@ namespace Torverex.Tests.Content
             runtime.Register(new FlipEffectFactory<ProPhotoColor>(FlipColorEffect.Type, ColorBufferManager));
             runtime.Register(new RotateEffectFactory<ProPhotoColor>(RotateColorEffect.Type, ColorBufferManager));
             runtime.Register(new TilingEffectFactory<ProPhotoColor>(TilingColorEffect.Type, ColorBufferManager));
+            runtime.Register(new RectangleEffectFactory<ProPhotoColor>(RectangleColorEffect.Type, ColorBufferManager));
+            runtime.Register(new PolygonEffectFactory<ProPhotoColor>(PolygonColorEffect.Type, ColorBufferManager));
             runtime.Register(new LiveParticleEffectFactory(ColorBufferManager, IntBufferManager, DoubleBufferManager));
             runtime.Register(new SolidColorEffectFactory<Vector3D>(SolidColorEffect.Type3D, ColorBufferManager));
             runtime.Register(new SolidColorFadeEffectFactory<Vector3D>(SolidColorFadeEffect.Type3D, ColorBufferManager));

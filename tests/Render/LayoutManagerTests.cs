@@ -55,6 +55,26 @@ namespace Torverex.Tests.Render
             Assert.Empty(specs.Groups);
         }
 
+        /// <summary>
+        /// A loaded layout gets its groups before it joins the model (PersistentLayoutModelReader); they reach the
+        /// engine when it joins.
+        /// </summary>
+        [Fact]
+        public void GroupsOfALayoutJoiningTheModelBecomeEngineGroups()
+        {
+            var model = new LayoutModel();
+            var specs = new ChannelGroupSpecsManager();
+            new LayoutManager(model, specs, false);
+            var layout = new Layout(model, "Loaded" + Guid.NewGuid().ToString("N").Substring(0, 6), Guid.NewGuid(), 2, 1.0, 1.0, LayoutRootLayers.None, LayoutRootLayers.None, false);
+            var group = new LayoutGroup(layout, "Front", Guid.NewGuid(), RgbFaderFuncSpec.Class, false, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+            layout.AddGroups(new[] { group }, false);
+            Assert.Empty(specs.Groups);
+
+            model.AddLayout(layout);
+
+            Assert.Same(specs.FindGroup(group.ID), Assert.Single(specs.Groups));
+        }
+
         private static ISystemDevice Device(params IDeviceFunctionClass[] classes)
         {
             var descriptor = Fake.Of<ILayoutDescriptor>(m => null);

@@ -117,9 +117,7 @@ namespace SympholightCore.AppConfiguration
 #endif
 			// The factories from here to the 3D block take only the pixel type as a generic
 			// argument, not a coordinate type.
-#if LEFT_OUT // CircularEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new CircularEffectFactory<HdrIntensity>(CircularIntensityEffect.Type, IntensityBufferManager));
-#endif
 			runtimeContent.Register(new TangentialEffectFactory<HdrIntensity>(TangentialIntensityEffect.Type, IntensityBufferManager));
 			runtimeContent.Register(new SpiralEffectFactory<HdrIntensity>(IntensitySpiralEffect.Type, IntensityBufferManager));
 			// Span factories lift one dimension into the next: 1D into 2D here, and 2D into 3D
@@ -132,10 +130,8 @@ namespace SympholightCore.AppConfiguration
 			runtimeContent.Register(new FlipEffectFactory<HdrIntensity>(FlipIntensityEffect.Type, IntensityBufferManager));
 			runtimeContent.Register(new RotateEffectFactory<HdrIntensity>(RotateIntensityEffect.Type, IntensityBufferManager));
 			runtimeContent.Register(new TilingEffectFactory<HdrIntensity>(TilingIntensityEffect.Type, IntensityBufferManager));
-#if LEFT_OUT // RectangleEffectFactory, PolygonEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new RectangleEffectFactory<HdrIntensity>(RectangleIntensityEffect.Type, IntensityBufferManager));
 			runtimeContent.Register(new PolygonEffectFactory<HdrIntensity>(PolygonIntensityEffect.Type, IntensityBufferManager));
-#endif
 			runtimeContent.Register(new SolidIntensityEffectFactory<Vector3D>(SolidIntensityEffect.Type3D, IntensityBufferManager));
 			runtimeContent.Register(new FadeIntensityEffectFactory<Vector3D>(FadeIntensityEffect.Type3D, IntensityBufferManager));
 			runtimeContent.Register(new WhiteNoiseEffectFactory<Vector3D>(WhiteNoiseEffect.Type3D, IntensityBufferManager));
@@ -149,9 +145,7 @@ namespace SympholightCore.AppConfiguration
 			// Particle effects also need IntBufferManager and DoubleBufferManager on top of the
 			// colour buffers. The live variant below takes the same three.
 			runtimeContent.Register(new ParticleEffectFactory(ColorBufferManager, IntBufferManager, DoubleBufferManager));
-#if LEFT_OUT // CircularEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new CircularEffectFactory<ProPhotoColor>(CircularColorEffect.Type, ColorBufferManager));
-#endif
 			runtimeContent.Register(new TangentialEffectFactory<ProPhotoColor>(TangentialColorEffect.Type, ColorBufferManager));
 			runtimeContent.Register(new SpiralEffectFactory<ProPhotoColor>(ColorSpiralEffect.Type, ColorBufferManager));
 			runtimeContent.Register(new SceneEffect2DFactrory<ProPhotoColor>(SceneEffectTypes.ColorType, ColorBufferManager));
@@ -167,10 +161,8 @@ namespace SympholightCore.AppConfiguration
 			// The live stream factory takes DevicesManager and VideoSourceInterfaceTypes instead
 			// of MediaManager.
 			runtimeContent.Register(new MediaLiveVideoStreamEffectFactory(ColorBufferManager, DevicesManager, VideoSourceInterfaceTypes));
-#if LEFT_OUT // RectangleEffectFactory, PolygonEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new RectangleEffectFactory<ProPhotoColor>(RectangleColorEffect.Type, ColorBufferManager));
 			runtimeContent.Register(new PolygonEffectFactory<ProPhotoColor>(PolygonColorEffect.Type, ColorBufferManager));
-#endif
 			runtimeContent.Register(new LiveParticleEffectFactory(ColorBufferManager, IntBufferManager, DoubleBufferManager));
 			runtimeContent.Register(new SolidColorEffectFactory<Vector3D>(SolidColorEffect.Type3D, ColorBufferManager));
 			runtimeContent.Register(new SolidColorFadeEffectFactory<Vector3D>(SolidColorFadeEffect.Type3D, ColorBufferManager));

@@ -207,6 +207,12 @@ namespace Torverex.Devices.Arrangement
             layout.LayoutGroupsListChanged += this.OnLayoutGroupsListChanged;
             this.IsDirty = true;
             this.LayoutsListChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Layout> { layout }, index));
+            // A layout that brings its groups along (a loaded one gets them before it joins the
+            // model) announces them as added, as its own AddGroups does.
+            if (layout.Groups.Count > 0)
+            {
+                this.OnLayoutGroupsListChanged(layout, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<LayoutGroup>(layout.Groups)));
+            }
         }
 
         public bool RemoveLayout(Layout layout)

@@ -281,7 +281,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 				width = 1d;
 				height = 1d;
 
-				RectangleMath.GetRectSizes(this, clippingFactor, ref width, ref height);
+				EffectRatioMappingHelper.GetRatioFactors(this, clippingFactor, ref width, ref height);
 
 				for (i = 0, c = positions.Length; i < c; i++)
 				{

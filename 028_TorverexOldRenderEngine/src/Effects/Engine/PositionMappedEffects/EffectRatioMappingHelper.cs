@@ -1,7 +1,7 @@
 namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 {
   using Torverex.Content.Model;
-  using Torverex.Content.Model.ColorEffects;
+  using Torverex.Content.Model.PositionMappedEffects;
   using Torverex.Scripting.Compatibility;
 
   /// <summary>
@@ -11,17 +11,18 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
   internal static class EffectRatioMappingHelper
   {
     /// <summary>
-    /// Adapts the scale factors to the target aspect ratio by the effect's aspect ratio mode:
-    /// Stretch leaves them, Crop grows one side, Fit shrinks one side.
+    /// Adapts the scale factors to the target aspect ratio by the effect's ratio usage: None leaves
+    /// them, Small grows one side (the smaller side spans the unit), Large shrinks one side (the
+    /// larger side spans it).
     /// </summary>
     public static void GetRatioFactors<TValueType>(RenderEffectImpl<Vector2D, TValueType> effect, double ratio, ref double scaleX, ref double scaleY)
     {
-      var mode = effect.GetPropertyValue(AspectRatioAdaptable.PropertyRatio);
+      var mode = effect.GetPropertyValue(RatioAdaptable.PropertyRatio);
       var effectRatio = scaleX / scaleY;
 
-      if (mode != AspectRatioMode.Stretch)
+      if (mode != RatioUsages.None)
       {
-        if (mode == AspectRatioMode.Crop)
+        if (mode == RatioUsages.Small)
         {
           if (effectRatio < ratio)
           {
@@ -32,7 +33,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             scaleY = scaleY * effectRatio / ratio;
           }
         }
-        else if (mode == AspectRatioMode.Fit)
+        else if (mode == RatioUsages.Large)
         {
           if (effectRatio < ratio)
           {

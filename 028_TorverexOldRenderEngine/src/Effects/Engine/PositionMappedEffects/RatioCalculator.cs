@@ -15,23 +15,24 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
 			switch (usedRatio)
 			{
-				case RatioUsages.StretchScaleSizeByX:
+				case RatioUsages.Small:
 					if (lastRatio > 1)
 					{
-						// Example: a ratio of 2 stretches X by 2, while a ratio of 0.5 shrinks Y
-						// to 0.5.
-						ratioParamX = lastRatio;
+						// The smaller side spans the polygon. Example: a ratio of 2 shrinks X to
+						// 0.5, while a ratio of 0.5 shrinks Y to 0.5.
+						ratioParamX = 1 / lastRatio;
 					}
 					else
 					{
 						ratioParamY = lastRatio;
 					}
 					break;
-				case RatioUsages.StretchScaleSizeByY:
+				case RatioUsages.Large:
 					if (lastRatio > 1)
 					{
-						// Example: a ratio of 2 halves Y, while a ratio of 0.5 doubles X.
-						ratioParamY = 1 / lastRatio;
+						// The larger side spans the polygon. Example: a ratio of 2 doubles Y,
+						// while a ratio of 0.5 doubles X.
+						ratioParamY = lastRatio;
 					}
 					else
 					{

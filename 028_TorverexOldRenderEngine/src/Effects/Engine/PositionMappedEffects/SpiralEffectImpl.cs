@@ -115,7 +115,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             { 
                 // Matched by identifier string, unlike the other properties, which are matched by
                 // descriptor reference.
-                if (property.Description.Identifier == "TangentialEffect")
+                if (property.Description.Identifier == "Effect")
                 {
                     _effect1D = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
                     // The reference is released straight after the field is assigned, so _effect1D
