@@ -102,12 +102,14 @@ namespace Torverex.Tests.Content
             runtime.Register(new FadeIntensityEffectFactory<double>(FadeIntensityEffect.Type1D, IntensityBufferManager));
             runtime.Register(new WhiteNoiseEffectFactory<double>(WhiteNoiseEffect.Type1D, IntensityBufferManager));
             runtime.Register(new WipeEffectFactory(IntensityBufferManager));
+            runtime.Register(new TrigonometricIntensityEffectFactory(IntensityBufferManager));
             runtime.Register(new IntensityGradientEffectFactory(IntensityBufferManager));
             runtime.Register(new SolidIntensityEffectFactory<Vector2D>(SolidIntensityEffect.Type2D, IntensityBufferManager));
             runtime.Register(new FadeIntensityEffectFactory<Vector2D>(FadeIntensityEffect.Type2D, IntensityBufferManager));
             runtime.Register(new WhiteNoiseEffectFactory<Vector2D>(WhiteNoiseEffect.Type2D, IntensityBufferManager));
             runtime.Register(new RunningTextEffectFactory(RunningTextEffect.Type, IntensityBufferManager));
             runtime.Register(new SimplexNoiseEffectFactory(IntensityBufferManager));
+            runtime.Register(new VoronoiNoiseEffectFactory(IntensityBufferManager));
             runtime.Register(new TangentialEffectFactory<HdrIntensity>(TangentialIntensityEffect.Type, IntensityBufferManager));
             runtime.Register(new SpiralEffectFactory<HdrIntensity>(IntensitySpiralEffect.Type, IntensityBufferManager));
             runtime.Register(new Span1DTo2DEffectFactory<HdrIntensity>(Span1DTo2DIntensityEffect.Type, IntensityBufferManager));

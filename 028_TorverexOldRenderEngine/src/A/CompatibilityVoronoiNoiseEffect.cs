@@ -190,17 +190,17 @@ namespace A
 							{
 								// No square root is taken, so distances grow quadratically and the
 								// output range differs from the default Euclidean one.
-								case VoronoiDistanceMetric.SquareDistance:
+								case VoronoiDistanceMetric.EuclideanSquare:
 									d = (dx * dx) + (dy * dy) + (dz * dz);
 									break;
-								case VoronoiDistanceMetric.BlendedDistance1:
+								case VoronoiDistanceMetric.Quadratic:
 									d = (dx * dx) + (dy * dy) + (dz * dz) + (dx * dy) + (dx * dz) + (dy * dz);
 									break;
 								case VoronoiDistanceMetric.Manhattan:
 									d = Math.Abs(dx) + Math.Abs(dy) + Math.Abs(dz);
 									break;
 								// Chebyshev distance is the largest of the three absolute offsets.
-								case VoronoiDistanceMetric.Chebishev:
+								case VoronoiDistanceMetric.Chebychev:
 									double ax = Math.Abs(dx);
 									double ay = Math.Abs(dy);
 									double az = Math.Abs(dz);
@@ -214,7 +214,7 @@ namespace A
 										d = (ay > az) ? ay : az;
 									}
 									break;
-								case VoronoiDistanceMetric.Quartic:
+								case VoronoiDistanceMetric.Minkowski4:
 									var xx = dx*dx;
 									var yy = dy*dy;
 									var zz = dz*dz;
@@ -222,7 +222,9 @@ namespace A
 									// rounded-square cell shape.
 									d = Math.Pow(xx*xx+yy*yy+zz*zz,0.25);
 									break;
-								case VoronoiDistanceMetric.Sqrt:
+								// The sum of square roots stands where the model's VoronoiDistanceMetric
+								// has Minkowski5; it is read under the model's name in its order.
+								case VoronoiDistanceMetric.Minkowski5:
 									d = Math.Sqrt(Math.Abs(dx)) + Math.Sqrt(Math.Abs(dy)) + Math.Sqrt(Math.Abs(dz));
 									break;
 								default:
@@ -268,26 +270,26 @@ namespace A
             
             switch(kind)
             {
-                case VoronoiNoiseKind.F2:
+                case VoronoiNoiseKind.Second:
                     r = f2;
                     break;
-                case VoronoiNoiseKind.F3:
+                case VoronoiNoiseKind.Third:
                     r = f3;
                     break;
-                case VoronoiNoiseKind.F4:
+                case VoronoiNoiseKind.Forth:
                     r = f4;
                     break;
-                case VoronoiNoiseKind.F2subF1:
+                case VoronoiNoiseKind.Difference21:
                     r = f2 - f1;
                     break;
-                // Gradient currently gives the same value as F2subF1.
-                case VoronoiNoiseKind.Gradient:
+                // Difference32 currently gives the same value as Difference21.
+                case VoronoiNoiseKind.Difference32:
                     r = f2 - f1;
                     break;
-                case VoronoiNoiseKind.Random:
-                    // This recurses once with F2subF1, so the whole neighbour search runs twice
+                case VoronoiNoiseKind.Crackle:
+                    // This recurses once with Difference21, so the whole neighbour search runs twice
                     // for this kind.
-                    r = Math.Max(1.0, 10.0 * CompatibilityVoronoiNoiseEffect.ComputeNoise(x, y, z, distanceFunction, VoronoiNoiseKind.F2subF1));
+                    r = Math.Max(1.0, 10.0 * CompatibilityVoronoiNoiseEffect.ComputeNoise(x, y, z, distanceFunction, VoronoiNoiseKind.Difference21));
                     break;
                 default:
                     r = f1;

@@ -103,18 +103,14 @@ namespace SympholightCore.AppConfiguration
 			runtimeContent.Register(new WhiteNoiseEffectFactory<double>(WhiteNoiseEffect.Type1D, IntensityBufferManager));
 			// Wipe, trigonometric and gradient factories are built from the buffer manager alone.
 			runtimeContent.Register(new WipeEffectFactory(IntensityBufferManager));
-#if LEFT_OUT // TrigonometricIntensityEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new TrigonometricIntensityEffectFactory(IntensityBufferManager));
-#endif
 			runtimeContent.Register(new IntensityGradientEffectFactory(IntensityBufferManager));
 			runtimeContent.Register(new SolidIntensityEffectFactory<Vector2D>(SolidIntensityEffect.Type2D, IntensityBufferManager));
 			runtimeContent.Register(new FadeIntensityEffectFactory<Vector2D>(FadeIntensityEffect.Type2D, IntensityBufferManager));
 			runtimeContent.Register(new WhiteNoiseEffectFactory<Vector2D>(WhiteNoiseEffect.Type2D, IntensityBufferManager));
 			runtimeContent.Register(new RunningTextEffectFactory(RunningTextEffect.Type, IntensityBufferManager));
 			runtimeContent.Register(new SimplexNoiseEffectFactory(IntensityBufferManager));
-#if LEFT_OUT // VoronoiNoiseEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new VoronoiNoiseEffectFactory(IntensityBufferManager));
-#endif
 			// The factories from here to the 3D block take only the pixel type as a generic
 			// argument, not a coordinate type.
 #if LEFT_OUT // CircularEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)

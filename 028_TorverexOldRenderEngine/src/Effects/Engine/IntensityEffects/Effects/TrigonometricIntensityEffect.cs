@@ -105,7 +105,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
       var argument = position * frequency + time + phase;
       switch (kind)
       {
-        case MathEffectFunctionKind.Sinus:
+        case MathEffectFunctionKind.Sine:
           result = Math.Sin(6.283185307179586 * argument);
           break;
 
@@ -129,7 +129,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
           break;
         }
 
-        case MathEffectFunctionKind.SinThree:
+        // SinThree and CosThree of this renderer stand where the model's MathEffectFunctionKind has
+        // PingPong and Halloween; they are read under the model's names in its order.
+        case MathEffectFunctionKind.PingPong:
         {
           // Weights of 1/2, 1/4 and 1/4 keep the sum of the three sines within -1 to 1.
           double angle = 6.283185307179586 * argument;
@@ -140,7 +142,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
           break;
         }
 
-        case MathEffectFunctionKind.CosThree:
+        case MathEffectFunctionKind.Halloween:
         {
           double angle = 6.283185307179586 * argument;
           var first = Math.Sin(angle) / 2.0;
