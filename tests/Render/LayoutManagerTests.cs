@@ -55,6 +55,22 @@ namespace Torverex.Tests.Render
             Assert.Empty(specs.Groups);
         }
 
+        [Fact]
+        public void GroupsOfALayoutReadFromAShowBecomeEngineGroupsWhenItJoinsTheModel()
+        {
+            var model = new LayoutModel();
+            var specs = new ChannelGroupSpecsManager();
+            new LayoutManager(model, specs, false);
+            // The show's layout reader gives a layout its groups before it adds it to the model.
+            var layout = new Layout(model, "Read" + Guid.NewGuid().ToString("N").Substring(0, 6), Guid.NewGuid(), 2, 1.0, 1.0, LayoutRootLayers.None, LayoutRootLayers.None, false);
+            var group = new LayoutGroup(layout, "Front", Guid.NewGuid(), IntensityFaderFuncSpec.Class, false, true, false, true, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+            layout.AddGroups(new[] { group }, false);
+
+            model.AddLayout(layout);
+
+            Assert.Same(Assert.Single(specs.Groups), specs.FindGroup(group.ID));
+        }
+
         private static ISystemDevice Device(params IDeviceFunctionClass[] classes)
         {
             var descriptor = Fake.Of<ILayoutDescriptor>(m => null);

@@ -207,6 +207,12 @@ namespace Torverex.Devices.Arrangement
             layout.LayoutGroupsListChanged += this.OnLayoutGroupsListChanged;
             this.IsDirty = true;
             this.LayoutsListChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Layout> { layout }, index));
+            // A layout read from a show gets its groups before it joins the model: they are
+            // reported as added, as groups added later are.
+            if (layout.Groups.Count > 0)
+            {
+                this.LayoutGroupsListChanged?.Invoke(layout, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<LayoutGroup>(layout.Groups)));
+            }
         }
 
         public bool RemoveLayout(Layout layout)
