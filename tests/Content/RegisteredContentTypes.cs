@@ -98,6 +98,9 @@ namespace Torverex.Tests.Content
             runtime.Register(new DecolorizeEffectFactory<double>(DecolorizeEffect.Type1D, IntensityBufferManager));
             runtime.Register(new DecolorizeEffectFactory<Vector2D>(DecolorizeEffect.Type2D, IntensityBufferManager));
             runtime.Register(new DecolorizeEffectFactory<Vector3D>(DecolorizeEffect.Type3D, IntensityBufferManager));
+            runtime.Register(new ColorToRgbwEffectFactory<double>(ColorToRgbwEffect.Type1D, RgbwBufferManager));
+            runtime.Register(new ColorToRgbwEffectFactory<Vector2D>(ColorToRgbwEffect.Type2D, RgbwBufferManager));
+            runtime.Register(new ColorToRgbwEffectFactory<Vector3D>(ColorToRgbwEffect.Type3D, RgbwBufferManager));
             runtime.Register(new SolidIntensityEffectFactory<double>(SolidIntensityEffect.Type1D, IntensityBufferManager));
             runtime.Register(new FadeIntensityEffectFactory<double>(FadeIntensityEffect.Type1D, IntensityBufferManager));
             runtime.Register(new WhiteNoiseEffectFactory<double>(WhiteNoiseEffect.Type1D, IntensityBufferManager));

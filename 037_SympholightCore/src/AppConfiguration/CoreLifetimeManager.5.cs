@@ -90,11 +90,9 @@ namespace SympholightCore.AppConfiguration
 			runtimeContent.Register(new DecolorizeEffectFactory<double>(DecolorizeEffect.Type1D, IntensityBufferManager));
 			runtimeContent.Register(new DecolorizeEffectFactory<Vector2D>(DecolorizeEffect.Type2D, IntensityBufferManager));
 			runtimeContent.Register(new DecolorizeEffectFactory<Vector3D>(DecolorizeEffect.Type3D, IntensityBufferManager));
-#if LEFT_OUT // ColorToRgbwEffectFactory: out of the build (028: the effect it builds is another version, see 028 csproj)
 			runtimeContent.Register(new ColorToRgbwEffectFactory<double>(ColorToRgbwEffect.Type1D, RgbwBufferManager));
 			runtimeContent.Register(new ColorToRgbwEffectFactory<Vector2D>(ColorToRgbwEffect.Type2D, RgbwBufferManager));
 			runtimeContent.Register(new ColorToRgbwEffectFactory<Vector3D>(ColorToRgbwEffect.Type3D, RgbwBufferManager));
-#endif
 			// From here on, source effects are grouped by pixel type, and within that by
 			// dimension. Some factories take no type argument and no dimension generic, so their
 			// type comes from the factory class itself.

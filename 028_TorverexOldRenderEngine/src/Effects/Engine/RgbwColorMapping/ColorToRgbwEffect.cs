@@ -127,37 +127,45 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwColorMapping
 											color.W = Math.Max(src.R, Math.Max(src.G, src.B)) + offsetValue;
 											break;
 										}
-									case WhiteChannelMapping.None:
+									// 023's model names this version's None, Constant and Custom
+									// Off, Offset and Formula (same meaning, other names).
+									case WhiteChannelMapping.Off:
 										{
 											color.W = 0f;
 											break;
 										}
-									case WhiteChannelMapping.Constant:
+									case WhiteChannelMapping.Offset:
 										{
 											color.W = offsetValue;
 											break;
 										}
-									case WhiteChannelMapping.Custom:
+									case WhiteChannelMapping.Formula:
 										{
 											formulaCalculator.ParamR = src.R;
 											formulaCalculator.ParamG = src.G;
 											formulaCalculator.ParamB = src.B;
 											// The custom formula sees only R, G and B; alpha is
-											// not passed to it.
-											color.W = (float)(formulaCalculator.EvaluateExpression() + offsetValue);
+											// not passed to it. Until a valid formula was set, W is
+											// the offset alone.
+											color.W = (float)((formulaCalculator.IsExpressionCompiled ? formulaCalculator.EvaluateExpression() : 0d) + offsetValue);
 											break;
 										}
-									case WhiteChannelMapping.OutputToAll:
+									case WhiteChannelMapping.ColorConversion:
 										{
-											// OutputToAll moves the shared minimum into W and
-											// subtracts a third of it from each colour channel.
+											// OutputToAll and SolutionRgb have no namesake in 023's
+											// enum; they are its seventh and eighth members, as
+											// ConvertA33/ConvertA100 and ConstantLuminance/
+											// MaximumLuminance are in the two other versions.
+											// OutputToAll (023: ColorConversion) moves the shared
+											// minimum into W and subtracts a third of it from each
+											// colour channel.
 											CalculateOutput(src, ref color, 1f / 3f);
 											break;
 										}
-									case WhiteChannelMapping.SolutionRgb:
+									case WhiteChannelMapping.DecolorizeConversion:
 										{
-											// SolutionRgb subtracts the whole minimum, so at least
-											// one colour channel ends at 0.
+											// SolutionRgb (023: DecolorizeConversion) subtracts the
+											// whole minimum, so at least one colour channel ends at 0.
 											CalculateOutput(src, ref color, 1f);
 											break;
 										}
@@ -221,7 +229,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwColorMapping
 		/// Handles the change of a property of this effect.
 		/// </summary>
 		/// <param name="property">The changed property.</param>
-		protected override void OnPropertyChanged(RuntimeProperty property)
+		protected override void OnHandlePropertyChanged(RuntimeProperty property)
 		{
 			if (property == null)
 			{
@@ -240,10 +248,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwColorMapping
 			else if (property == formulaProperty)
 			{
 				String formula = formulaProperty.Value;
-				formulaCalculator.CompileExpression(formula);
+				// Only a formula that passes the model's validation is compiled, else the last one
+				// stays: the model's default "Min(R, G, B)" does not compile (the calculator's Min
+				// takes two values) and would stop the effect from being built.
+				String failureReason;
+				if (RgbMathExpressionCalculator.ValidateExpression(formula, out failureReason))
+				{
+					formulaCalculator.CompileExpression(formula);
+				}
 			}
 
-			base.OnPropertyChanged(property);
+			base.OnHandlePropertyChanged(property);
 		}
 	}
 }
