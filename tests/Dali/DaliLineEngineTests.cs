@@ -112,7 +112,7 @@ namespace Torverex.Tests.Dali
             line.Engine.EnqueueTransaction(storeScene);
             Assert.True(SimulatedDaliLine.WaitUntil(() => storeScene.IsFinished, 10000));
 
-            line.Manager.ExecuteInstantGroupCommand(new DaliInstantGroupCommand(groupId, DaliInstantGroupCommand.GroupCommandType.StdGoToScene, 0, Guid.Empty, 2));
+            line.Manager.ExecuteInstantGroupCommand(new DaliInstantGroupCommand(groupId, DaliInstantGroupCommand.GroupCommandType.StdGoToScene, 2));
 
             Assert.True(SimulatedDaliLine.WaitUntil(() => ballast.ActualLevel.Value == 77, 10000));
         }

@@ -21,10 +21,23 @@ namespace Torverex.Tests.Dali
         private readonly ControllerSide _controller;
 
         public SimulatedDaliLine(TaskManageType taskManageType = TaskManageType.Manual, DaliLineInputType lineInputType = DaliLineInputType.Inactive)
+            : this(null, taskManageType, lineInputType)
+        {
+        }
+
+        /// <summary>
+        /// The simulated line on the engine of a line that the core's DALI manager made for a show's DALI bus.
+        /// </summary>
+        public SimulatedDaliLine(DaliLineEngine engine, TaskManageType taskManageType)
+            : this(engine, taskManageType, DaliLineInputType.Inactive)
+        {
+        }
+
+        private SimulatedDaliLine(DaliLineEngine engine, TaskManageType taskManageType, DaliLineInputType lineInputType)
         {
             Manager = new DaliManager();
-            LineId = Guid.NewGuid();
-            Engine = (DaliLineEngine)Manager.AddDaliLine(LineId, lineInputType, TaskManageType.Manual);
+            LineId = engine?.Id ?? Guid.NewGuid();
+            Engine = engine ?? (DaliLineEngine)Manager.AddDaliLine(LineId, lineInputType, TaskManageType.Manual);
             _controller = new ControllerSide(this);
             Simulator = new DaliLineSimulator(new LineSide(this), Manager, LineNo, Guid.NewGuid());
             Engine.RegisterObserver(_controller);

@@ -547,14 +547,12 @@ namespace SympholightCore.AppConfiguration
             RuntimeWorkflowModel.RegisterBlockFactory(MultiplyRuntimeBlockFactory.Instance);
             RuntimeWorkflowModel.RegisterBlockFactory(
                 MathRuntimeBlockFactory.Instance);
-#if LEFT_OUT // DaliGroupRuntimeBlockFactory, DaliLineBallastRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliGroupRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineBallastRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliLineInputGenericRuntimeBlockFactory(
                     _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
@@ -577,14 +575,12 @@ namespace SympholightCore.AppConfiguration
                     _modelLifetimeManager.SystemModel,
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel,
                     SympholightDaliManager));
-#if LEFT_OUT // DaliGenericInputRuntimeBlockFactory, DaliAbsoluteInputRuntimeBlockFactory: out of the build (src/Workflow/Blocks, see the csproj)
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliGenericInputRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new DaliAbsoluteInputRuntimeBlockFactory(
                     DevicesManager, _modelLifetimeManager.DesignTimeWorkflowModel, SympholightDaliManager));
-#endif
             RuntimeWorkflowModel.RegisterBlockFactory(
                 new ModbusDeviceRuntimeBlockFactory(_modelLifetimeManager.DesignTimeWorkflowModel,
                                                     SympholightModbusManager));

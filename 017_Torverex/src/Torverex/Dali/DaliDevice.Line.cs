@@ -140,6 +140,12 @@ namespace Torverex.Dali
         /// </summary>
         public UInt32TypedDaliInstanceProperty PropObjMemberOfGroups { get; }
 
+        /// <summary>
+        /// True once the device check has found the gear with its configured group membership and
+        /// reported its values as initialized.
+        /// </summary>
+        public bool IsValuesInitialized { get; set; }
+
         #endregion
 
         #region Public methods

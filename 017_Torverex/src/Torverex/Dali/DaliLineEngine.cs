@@ -1203,6 +1203,10 @@ namespace Torverex.Dali
                                                         new EnableDeviceTypeCommand(6),
                                                         new SelectDimmingCurveCommand(command.AddressType, command.Address));
                         break;
+                    case DaliInstantDeviceCommand.InstantCommandType.StdGoToScene:
+                        transaction = CreateTransaction(new Std1GoToScene(command.AddressType, command.Address, command.ValueAsByte0));
+                        transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);
+                        break;
                     case DaliInstantDeviceCommand.InstantCommandType.StdGoToLastActiveLevel:
                         transaction = CreateTransaction(new GoToLastActiveLevelCommand(command.AddressType, command.Address));
                         transaction.StateUpdate = CreateStateUpdate(command, DeviceStateUpdate.UpdateType.ActualLevel);

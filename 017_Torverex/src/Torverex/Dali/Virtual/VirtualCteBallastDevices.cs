@@ -335,7 +335,7 @@ namespace Torverex.Dali
 
             if (groupCommand.CommandType == DaliInstantGroupCommand.GroupCommandType.StdGoToScene)
             {
-                RecallScene(group, members, groupCommand.SceneNo);
+                RecallScene(group, members, groupCommand.ValueAsByte);
                 return;
             }
 
@@ -382,8 +382,8 @@ namespace Torverex.Dali
         #region Private methods
 
         /// <summary>
-        /// GO TO SCENE has no instant device command: it is sent to the lines as a transaction, to
-        /// the DALI group or to each member ballast.
+        /// GO TO SCENE is sent to the lines as a transaction, to the DALI group or to each member
+        /// ballast.
         /// </summary>
         private void RecallScene(VirtualCteBallastGroup group, List<VirtualCteBallast> members, byte sceneNo)
         {

@@ -96,7 +96,11 @@ namespace Torverex.Dali.Engine
 
                 uint configured = configuration.MemberInGroups.Value & 0xFFFF;
                 uint current = device.PropObjMemberOfGroups.Value & 0xFFFF;
-                if (configured == current) continue;
+                if (configured == current)
+                {
+                    ReportValuesInitialized(device, configuration.DeviceId);
+                    continue;
+                }
 
                 var groups = CreateTransaction();
                 for (byte group = 0; group < 16; group++)
@@ -152,6 +156,20 @@ namespace Torverex.Dali.Engine
                 LineEngine.TriggerDeviceInputSignalEvent(new DaliOsmInputSignalEventArgs(GetSignalType(input.DeviceType), LineEngine.Id, input.DeviceId,
                     input.ShortAddress, (ushort)value, value, 0, 0xFFFF, 16));
             }
+        }
+
+        /// <summary>
+        /// The gear answers with its configured group membership: its values are initialized, which
+        /// is told once (the DALI manager then releases the commands of the gear's groups).
+        /// </summary>
+        private void ReportValuesInitialized(DaliDevice device, System.Guid deviceId)
+        {
+            if (device.IsValuesInitialized) return;
+
+            device.IsValuesInitialized = true;
+            LineEngine.TriggerDevicePropertyChangedEvent(new DaliDevicePropertyEventArgs(DaliDevicePropertyEventArgs.PropertyEventType.ValueConfirmed,
+                LineEngine.Id, LineEngine.LineNo, deviceId, DaliProtocolType.DaliStandard, device.ShortAddress, 255, DaliDevicePropertyIds.PropIdValuesInitialized,
+                DaliDevicePropertyIds.PropIdValuesInitialized, DaliDevicePropertyEventArgs.PropertyValueType.Byte, (byte)1, true));
         }
 
         private static DaliOsmInputSignalEventArgs.InputSignalType GetSignalType(DaliDeviceType deviceType)

@@ -229,7 +229,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.RecallUpIsDirectAccess,
+                        DaliInstantGroupCommand.GroupCommandType.StdUp,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.Down)
@@ -241,7 +241,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.RecallDownIsDirectAccess,
+                        DaliInstantGroupCommand.GroupCommandType.StdDown,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.StepUp)
@@ -253,7 +253,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.StepUp,
+                        DaliInstantGroupCommand.GroupCommandType.StdStepUp,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.StepDown)
@@ -265,7 +265,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.StepDown,
+                        DaliInstantGroupCommand.GroupCommandType.StdStepDown,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.StepDownAndOff)
@@ -277,7 +277,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.StepDownAndOff,
+                        DaliInstantGroupCommand.GroupCommandType.StdStepDownAndOff,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.OnAndStepUp)
@@ -289,7 +289,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.OnAndStepUp,
+                        DaliInstantGroupCommand.GroupCommandType.StdOnAndStepUp,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.RecallLastActiveLevel ||
@@ -311,7 +311,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                     _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                         new DaliInstantGroupCommand(_targetGuid,
-                            DaliInstantGroupCommand.GroupCommandType.RecallLastActiveLevel,
+                            DaliInstantGroupCommand.GroupCommandType.StdRecallLastActiveLevel,
                             0, _referenceBallastId));
                 }
             }
@@ -323,7 +323,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.RecallMaxLevel,
+                        DaliInstantGroupCommand.GroupCommandType.StdRecallMaxLevel,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.RecallMinLevel)
@@ -334,7 +334,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.RecallMinLevel,
+                        DaliInstantGroupCommand.GroupCommandType.StdRecallMinLevel,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.ToggleOnOff)
@@ -356,7 +356,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                         _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                             new DaliInstantGroupCommand(_targetGuid,
-                                DaliInstantGroupCommand.GroupCommandType.TOGGLE_ON_OFF,
+                                DaliInstantGroupCommand.GroupCommandType.StdToggleOnOff,
                                 0, _referenceBallastId));
                     }
                 }
@@ -377,7 +377,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.ToggleStepUpDownStartByDirection,
+                        DaliInstantGroupCommand.GroupCommandType.StdToggleFadeUpDownStartByDirection,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.ToggleStepUpDownStartByLimit)
@@ -389,7 +389,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.Ignore,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.ToggleStepUpDownStartByLimit,
+                        DaliInstantGroupCommand.GroupCommandType.StdToggleFadeUpDownStartByLimit,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.ToggleStepUpDownStop)
@@ -399,7 +399,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.ToggleStepUpDownStop,
+                        DaliInstantGroupCommand.GroupCommandType.StdToggleFadeUpDownStop,
                         0, _referenceBallastId));
             }
             else if (initiatorDescriptor == DaliGroupBlock.ToggleScenes)
@@ -460,7 +460,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                         _commandQueue.Enqueue(DaliGroupBlockActionType.FadeTime,
                             new DaliInstantGroupCommand(_targetGuid,
-                                DaliInstantGroupCommand.GroupCommandType.SetFadeTime,
+                                DaliInstantGroupCommand.GroupCommandType.StdSetFadeTime,
                                 (byte)value));
                     }
                 }
@@ -481,7 +481,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                         _commandQueue.Enqueue(DaliGroupBlockActionType.FadeRate,
                             new DaliInstantGroupCommand(_targetGuid,
-                                DaliInstantGroupCommand.GroupCommandType.SetFadeRate,
+                                DaliInstantGroupCommand.GroupCommandType.StdSetFadeRate,
                                 (uint)value));
                     }
                 }
@@ -512,7 +512,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     {
                         _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                             new DaliInstantGroupCommand(_targetGuid,
-                                DaliInstantGroupCommand.GroupCommandType.GoToLevel,
+                                DaliInstantGroupCommand.GroupCommandType.StdSetArcValue,
                                 _currentLuminanceByte));
                     }
                 }
@@ -530,7 +530,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 {
                     _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                         new DaliInstantGroupCommand(_targetGuid,
-                            DaliInstantGroupCommand.GroupCommandType.GoToLevel,
+                            DaliInstantGroupCommand.GroupCommandType.StdSetArcValue,
                             ConvertArcPercentToByteByDimmingCurve(_currentLuminanceValue)));
                 }
             }
@@ -621,7 +621,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                         _commandQueue.Enqueue(DaliGroupBlockActionType.ColorTemperature,
                             new DaliInstantGroupCommand(_targetGuid,
-                            DaliInstantGroupCommand.GroupCommandType.COLOR_TEMP_SET,
+                            DaliInstantGroupCommand.GroupCommandType.StdDt8SetColorTemperature,
                             mirek, Guid.Empty,
                             DoCalculateColorTemperatureBasedLuminance() ? (byte)0 : (byte)255));
                     }
@@ -638,7 +638,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                     _commandQueue.Enqueue(DaliGroupBlockActionType.ColorTemperature,
                         new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.COLOR_TEMP_SET,
+                        DaliInstantGroupCommand.GroupCommandType.StdDt8SetColorTemperature,
                         newColorTemperatureMirek, Guid.Empty,
                             DoCalculateColorTemperatureBasedLuminance() ? (byte)0 : (byte)255));
                 }
@@ -674,13 +674,13 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             {
                 var property = (RuntimeBlockProperty<DaliFadeTime>)GetProperty(DaliGroupBlock.FadeTimeValueIn.PropertyDescriptor);
                 _commandQueue.Enqueue(DaliGroupBlockActionType.FadeTime,
-                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.SetFadeTime, (byte)property.Value));
+                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdSetFadeTime, (byte)property.Value));
             }
             else if (initiatorDescriptor == DaliGroupBlock.FadeRateValueIn.PropertyDescriptor)
             {
                 var property = (RuntimeBlockProperty<DaliFadeRate>)GetProperty(DaliGroupBlock.FadeRateValueIn.PropertyDescriptor);
                 _commandQueue.Enqueue(DaliGroupBlockActionType.FadeRate,
-                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.SetFadeRate,
+                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdSetFadeRate,
                         (byte)property.Value));
             }
             else
@@ -712,7 +712,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                                             // scene recall.
                                             _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                                                 new DaliInstantGroupCommand(_targetGuid,
-                                                    DaliInstantGroupCommand.GroupCommandType.GOTO_LEVEL_X_OF_TARGET,
+                                                    DaliInstantGroupCommand.GroupCommandType.StdDirectArcValue,
                                                     ConvertArcPercentToByteByDimmingCurve(value),
                                                     _referenceBallastId,
                                                     0,
@@ -721,7 +721,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                                         case DaliTargetValueControlMode.RampByGradient:
                                             _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                                                 new DaliInstantGroupCommand(_targetGuid,
-                                                    DaliInstantGroupCommand.GroupCommandType.RAMP_TO_LEVEL_X_OF_TARGET,
+                                                    DaliInstantGroupCommand.GroupCommandType.StdRampArcValue,
                                                     ConvertArcPercentToByteByDimmingCurve(value),
                                                     _referenceBallastId,
                                                     daliSceneSetup.RampGradient,
@@ -1069,8 +1069,8 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else
             {
-                _referenceBallastDimmingCurve = DaliBallastDimmingCurveType.DaliBallastResponseCurveLinear;
-                _referenceBallastColorType = DaliBallastColorType.Monochrome;
+                _referenceBallastDimmingCurve = DaliBallastDimmingCurveType.Linear;
+                _referenceBallastColorType = DaliBallastColorType.Intensity;
                 _referenceBallastTemperatureMinKelvin = 2000;
                 _referenceBallastTemperatureMaxKelvin = 20000;
             }
@@ -1082,9 +1082,8 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             // Hue and saturation are sent only when the reference ballast reports an RGB-type or
             // XY colour type. Other ballast types ignore these inputs.
-            if (_referenceBallastColorType != DaliBallastColorType.Rgb &&
-                _referenceBallastColorType != DaliBallastColorType.Rgbw && _referenceBallastColorType != DaliBallastColorType.Rgba && 
-                _referenceBallastColorType != DaliBallastColorType.Rgbwaf && _referenceBallastColorType != DaliBallastColorType.Xy)
+            if (_referenceBallastColorType != DaliBallastColorType.Dt8ColorRgb &&
+                _referenceBallastColorType != DaliBallastColorType.Dt8ColorRgbw && _referenceBallastColorType != DaliBallastColorType.CIE)
             {
                 return;
             }
@@ -1113,7 +1112,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
             _commandQueue.Enqueue(DaliGroupBlockActionType.ColorHsl,
                 new DaliInstantGroupCommand(_targetGuid,
-                    DaliInstantGroupCommand.GroupCommandType.COLOR_HSL_SET, colorHslValue));
+                    DaliInstantGroupCommand.GroupCommandType.StdDt8SetColorHsl, colorHslValue));
         }
 
         private byte ConvertArcPercentToByteByDimmingCurve(double percentValue, bool supportMask = false)
@@ -1121,9 +1120,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             // Every curve other than linear is treated as logarithmic when converting percent to
             // an arc byte.
             var dimmingCurve =
-                _referenceBallastDimmingCurve == DaliBallastDimmingCurveType.DaliBallastResponseCurveLinear
-                    ? DaliBallastDimmingCurveType.DaliBallastResponseCurveLinear
-                    : DaliBallastDimmingCurveType.DaliBallastResponseCurveLogarithmic;
+                _referenceBallastDimmingCurve == DaliBallastDimmingCurveType.Linear
+                    ? DaliBallastDimmingCurveType.Linear
+                    : DaliBallastDimmingCurveType.Logarithmic;
             return DaliGeneric.ConvertArcPercentToByte(dimmingCurve, percentValue, supportMask);
         }
 
@@ -1242,7 +1241,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             if (property != null)
             {
                 _commandQueue.Enqueue(DaliGroupBlockActionType.FadeTime,
-                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.SetFadeTime,
+                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdSetFadeTime,
                         (byte)property.Value));
             }
 
@@ -1250,7 +1249,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             if (property1 != null)
             {
                 _commandQueue.Enqueue(DaliGroupBlockActionType.FadeRate,
-                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.SetFadeRate,
+                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdSetFadeRate,
                         (byte)property1.Value));
             }
             var property2 = (DoubleRuntimeBlockProperty) GetProperty(DaliGroupBlock.ArcValueIn.PropertyDescriptor);
@@ -1275,7 +1274,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                     new DaliInstantGroupCommand(_targetGuid,
-                        DaliInstantGroupCommand.GroupCommandType.GoToLevel, _currentLuminanceByte));
+                        DaliInstantGroupCommand.GroupCommandType.StdSetArcValue, _currentLuminanceByte));
             }
 
             var property3 = (Int64RuntimeBlockProperty)GetProperty(DaliGroupBlock.SceneNumberIn.PropertyDescriptor);
@@ -1307,7 +1306,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 // reported target luminance and colour temperature, and the reference temperature
                 // range. Changing any of these clears _didInitializeVirtualGroup, so INIT is sent
                 // again on the next run.
-                var command = new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.INIT, _referenceBallastId, new DaliInitialGroupValues(_referenceBallastDimmingCurve, _currentTargetLuminanceValue, 0, 0, (ushort)_currentTargetColorTemperatureKelvin, (ushort)_referenceBallastTemperatureMinKelvin, (ushort)_referenceBallastTemperatureMaxKelvin));
+                var command = new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdInitializeGroupValues, _referenceBallastId, new DaliInitialGroupValues(_referenceBallastDimmingCurve, _currentTargetLuminanceValue, 0, 0, (ushort)_currentTargetColorTemperatureKelvin, (ushort)_referenceBallastTemperatureMinKelvin, (ushort)_referenceBallastTemperatureMaxKelvin));
 
                 _daliManager.ExecuteGroupCommand(command);
             }
@@ -1430,7 +1429,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 _daylightHarvestingId =  GetNewDaylightHarvestingId();
                 _commandQueue.Enqueue(DaliGroupBlockActionType.HarvestingId,
                     new DaliInstantGroupCommand(_targetGuid, _daylightHarvestingId,
-                        DaliInstantGroupCommand.GroupCommandType.ResetDaylightHarvestingForTarget));
+                        DaliInstantGroupCommand.GroupCommandType.StdSetDaylightHarvestingId));
 
                 DaliSceneSetup daliSceneSetup = _sceneSetupList[_currentSceneNo];
                 if (daliSceneSetup != null && daliSceneSetup.Enabled && !daliSceneSetup.HasFormulaError)
@@ -1444,7 +1443,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                             case DaliTargetValueControlMode.Direct:
                                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                                     new DaliInstantGroupCommand(_targetGuid,
-                                        DaliInstantGroupCommand.GroupCommandType.GOTO_LEVEL_X_OF_TARGET,
+                                        DaliInstantGroupCommand.GroupCommandType.StdDirectArcValue,
                                         ConvertArcPercentToByteByDimmingCurve(value),
                                         _referenceBallastId,
                                         0,
@@ -1453,7 +1452,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                             case DaliTargetValueControlMode.RampByGradient:
                                 _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
                                     new DaliInstantGroupCommand(_targetGuid,
-                                        DaliInstantGroupCommand.GroupCommandType.RAMP_TO_LEVEL_X_OF_TARGET,
+                                        DaliInstantGroupCommand.GroupCommandType.StdRampArcValue,
                                         ConvertArcPercentToByteByDimmingCurve(value),
                                         _referenceBallastId,
                                         daliSceneSetup.RampGradient,
@@ -1600,7 +1599,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             _commandQueue.Enqueue(DaliGroupBlockActionType.HarvestingId,
                 new DaliInstantGroupCommand(_targetGuid,
                     _daylightHarvestingId,
-                    DaliInstantGroupCommand.GroupCommandType.ResetDaylightHarvestingForTarget));
+                    DaliInstantGroupCommand.GroupCommandType.StdSetDaylightHarvestingId));
 
             // This indexes the list without a bounds check. That relies on the default scene list
             // holding at least 16 entries.
@@ -1622,7 +1621,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                     _commandQueue.Enqueue(DaliGroupBlockActionType.SceneNo,
                         new DaliInstantGroupCommand(_targetGuid,
-                            DaliInstantGroupCommand.GroupCommandType.GOTO_LEVEL_X_OF_TARGET,
+                            DaliInstantGroupCommand.GroupCommandType.StdDirectArcValue,
                             _currentLuminanceByte,
                             _referenceBallastId,
                             0,
@@ -1636,7 +1635,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 
                 // Go to static scene (scene no.: 0..15)
                 _commandQueue.Enqueue(DaliGroupBlockActionType.SceneNo,
-                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.RECALL_SCENE,
+                    new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdGoToScene,
                         (byte)sceneNo, _referenceBallastId, true));
             }
 
@@ -1657,7 +1656,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             _currentLuminanceByte = 0;
 
             _commandQueue.Enqueue(DaliGroupBlockActionType.LightLevel,
-                new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.OFF));
+                new DaliInstantGroupCommand(_targetGuid, DaliInstantGroupCommand.GroupCommandType.StdOff, 0));
         }
 
         /// <summary>

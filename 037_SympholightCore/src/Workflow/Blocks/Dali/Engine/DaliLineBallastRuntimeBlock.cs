@@ -19,9 +19,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         private readonly ExternalDaliManager _externalDaliManager;
 
         /// <summary>
-        /// Every command is built for DALI-2; nothing in this block changes it.
+        /// Every command is built for standard DALI ballasts; nothing in this block changes it.
         /// </summary>
-        private readonly DaliProtocolType _protocolType = DaliProtocolType.Dali2;
+        private readonly DaliProtocolType _protocolType = DaliProtocolType.DaliStandard;
 
         private ExternalDaliLine _externalDaliLine;
 
@@ -47,7 +47,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             _addressType = DaliAddressType.Broadcast;
             _address = 0;
             _dimmingCurve = DaliBallastDimmingCurveType.Logarithmic;
-            _colorControlMode = DaliBallastColorControlMode.Ct;
+            _colorControlMode = DaliBallastColorControlMode.ColorRgb;
 
             SetLineEngineByTargetId(targetId.ToString());
         }
@@ -61,7 +61,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             switch (ballastAddressType)
             {
                 case DaliBallastAddressType.Single:
-                    return DaliAddressType.Address;
+                    return DaliAddressType.Single;
                 case DaliBallastAddressType.Group:
                     return DaliAddressType.Group;
                 case DaliBallastAddressType.Broadcast:
@@ -78,56 +78,56 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             if (initiatorDescriptor == DaliLineBallastBlock.OffIn)
             {
                 // Command: Off
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotOffPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdOff);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.UpIn)
             {
                 // Command: Up
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotUpPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdUp);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.DownIn)
             {
                 // Command: Down
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotDownPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdDown);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.StepUpIn)
             {
                 // Command: StepUp
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotStepUpPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdStepUp);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.StepDownIn)
             {
                 // Command: StepDown
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotStepDownPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdStepDown);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.StepDownAndOffIn)
             {
                 // Command: StepDownAndOff
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotStepDownAndOffPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdStepDownAndOff);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.OnAndStepUpIn)
             {
                 // Command: OnAndStepUp
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotOnAndStepUpPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdOnAndStepUp);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.RecallLastActiveLevelIn)
             {
                 // Command: RecallLastActiveLevel
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotRecalLastActiveLevelPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdGoToLastActiveLevel);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.RecallMinLevelIn)
             {
                 // Command: RecallMinLevel
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotRecalMinLevelPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdRecallMinLevel);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.RecallMaxLevelIn)
             {
                 // Command: RecallMaxLevel
-                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotRecalMaxLevelPbl);
+                ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdRecallMaxLevel);
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.BallastColorControlModeIn.PortDescriptor)
             {
-                var daliLineBallastColorControlModePort = GetPort(DaliLineBallastBlock.BallastColorControlModeIn.PortDescriptor);
+                var daliLineBallastColorControlModePort = (RuntimeDataPort<long>)GetPort(DaliLineBallastBlock.BallastColorControlModeIn.PortDescriptor);
                 long value;
                 rv = daliLineBallastColorControlModePort.GetValue(daliLineBallastColorControlModePort, out value, out waitingForBlocks);
                 // A non-null waitingForBlocks means the input is not available yet, so the state
@@ -152,16 +152,16 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.AddressTypeIn.PortDescriptor)
             {
-                var daliLineBallastAddressTypeInPort = GetPort(DaliLineBallastBlock.AddressTypeIn.PortDescriptor);
+                var daliLineBallastAddressTypeInPort = (RuntimeDataPort<long>)GetPort(DaliLineBallastBlock.AddressTypeIn.PortDescriptor);
                 long value;
                 rv = daliLineBallastAddressTypeInPort.GetValue(daliLineBallastAddressTypeInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)
                 {
                     // The port value is shifted by one before the range check, so input 0 becomes
-                    // DaliAddressType.Address and the highest accepted input maps to Broadcast;
+                    // DaliAddressType.Single and the highest accepted input maps to Broadcast;
                     // out-of-range values keep the previous address type.
                     value++;
-                    if (rv && (value >= (long)DaliAddressType.Address && value <= (long)DaliAddressType.Broadcast))
+                    if (rv && (value >= (long)DaliAddressType.Single && value <= (long)DaliAddressType.Broadcast))
                     {
                         _addressType = (DaliAddressType)value;
                     }
@@ -177,7 +177,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.AddressIn.PortDescriptor)
             {
-                var daliLineBallastAddressInPort = GetPort(DaliLineBallastBlock.AddressIn.PortDescriptor);
+                var daliLineBallastAddressInPort = (RuntimeDataPort<long>)GetPort(DaliLineBallastBlock.AddressIn.PortDescriptor);
                 long value;
                 rv = daliLineBallastAddressInPort.GetValue(daliLineBallastAddressInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -199,7 +199,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.BallastDimmingCurveIn.PortDescriptor)
             {
-                var daliLineBallastDimmingCurveInPort = GetPort(DaliLineBallastBlock.BallastDimmingCurveIn.PortDescriptor);
+                var daliLineBallastDimmingCurveInPort = (RuntimeDataPort<long>)GetPort(DaliLineBallastBlock.BallastDimmingCurveIn.PortDescriptor);
                 long value;
                 rv = daliLineBallastDimmingCurveInPort.GetValue(daliLineBallastDimmingCurveInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -208,7 +208,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     {
                         // Only the value 1 selects the square curve; any other number, including
                         // out-of-range ones, falls back to logarithmic.
-                        _dimmingCurve = value == 1 ? DaliBallastDimmingCurveType.DimCurveSquare : DaliBallastDimmingCurveType.Logarithmic;
+                        _dimmingCurve = value == 1 ? DaliBallastDimmingCurveType.Linear : DaliBallastDimmingCurveType.Logarithmic;
                     }
                 }
             }
@@ -218,7 +218,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 if (daliLineBallastDimmingCurveInProperty != null)
                 {
                     long value = daliLineBallastDimmingCurveInProperty.Value;
-                    _dimmingCurve = value == 1 ? DaliBallastDimmingCurveType.DimCurveSquare : DaliBallastDimmingCurveType.Logarithmic;
+                    _dimmingCurve = value == 1 ? DaliBallastDimmingCurveType.Linear : DaliBallastDimmingCurveType.Logarithmic;
                 }
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.ArcValueIn)
@@ -233,8 +233,8 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                         // The arc value is stored before sending so that later colour commands
                         // reuse it as luminance.
                         _luminance = arcValue;
-                        byte valueToSend = DaliGeneric.ConvertArcPercentToByte(_dimmingCurve, _luminance);
-                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotDapcPbl, valueToSend);
+                        byte valueToSend = DaliGeneric.ConvertArcPercentToByte(_dimmingCurve, _luminance, false);
+                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdSetArcValue, valueToSend);
                     }
                 }
             }
@@ -279,7 +279,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                         // never sees a negative value and mirek stays within a bounded range.
                         long colorTemperature = ((value < 2000) ? 2000 : ((value > 20000) ? 20000 : value));
                         uint mirek = DaliGeneric.KelvinToMirek((uint)colorTemperature);
-                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliRGBSetCt, mirek); 
+                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorTemperature, mirek); 
                     }
                 }
 
@@ -294,7 +294,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     // Scenes are numbered 0 to 15; values outside that range send nothing.
                     if(rv && (value >= 0 && value < 16))
                     {
-                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotRecalSceneNPbl, (uint)value);
+                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdGoToScene, (uint)value);
                     }
                 }
             }
@@ -310,7 +310,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                         // Fade time is clamped to 0..15 so the byte cast cannot wrap; for example
                         // -3 becomes 0 and 40 becomes 15.
                         value = ((value < 0) ? 0 : ((value > 15) ? 15 : value));
-                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotSetFadeTimePbl, (byte)value);
+                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdSetFadeTime, (byte)value);
                     }
                 }
             }
@@ -326,7 +326,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                         // Fade rate is clamped to 1..15, so 0 becomes 1 rather than being sent as
                         // 0.
                         value = ((value < 1) ? 1 : ((value > 15) ? 15 : value));
-                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliLotSetFadeRatePbl, (byte)value);
+                        ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdSetFadeRate, (byte)value);
                     }
                 }
             }
@@ -375,11 +375,11 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             // or 0..100 wrap when cast to byte.
             uint colorCode = DaliGeneric.AhslToUInt(0, (byte)(_hue * _toHueByteFactor), (byte)(_saturation * 2.55), (byte)(_luminance * 2.55));
             int extraData = 0;
-            if (_colorControlMode == DaliBallastColorControlMode.Rgbwaf)
+            if (_colorControlMode == DaliBallastColorControlMode.ColorRgbw)
             {
                 extraData = 1;
             }
-            ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.DaliRGBSetColorReferenceOfWaValue, colorCode, extraData);
+            ExecuteDeviceInstantCommand(DaliInstantDeviceCommand.InstantCommandType.StdDt8SetColorHsl, colorCode, extraData);
         }
 
         /// <summary>
@@ -411,9 +411,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             // None and unknown types block sending.
             switch (_addressType)
             {
-                case DaliAddressType.None:
+                case DaliAddressType.Unaddressed:
                     return false;
-                case DaliAddressType.Address:
+                case DaliAddressType.Single:
                     return (_address >= 0 && _address < 64);
                 case DaliAddressType.Group:
                     return (_address >= 0 && _address < 16);
