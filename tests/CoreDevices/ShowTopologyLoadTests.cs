@@ -9,6 +9,8 @@ using Torverex.Contracts.Internal.ShowManagement;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Enums;
+using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
+using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.Devices.Rdm.Model.DesignTimeModel;
 using Torverex.Sympholight.EDmx;
@@ -47,10 +49,10 @@ namespace Torverex.Tests.CoreDevices
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
 
-        [Fact]
-        public void LoadedShowReachesTheObserversAsAShowTopologyLoadWithItsDaliLine()
+        /// <summary>The show file manager with the system model and its reader, as the core joins them.</summary>
+        private ShowFileManager CreateManager(out ModelLifetimeManager models)
         {
-            var models = new ModelLifetimeManager(new SystemModel(), new RdmDesignTimeModel(), new ScriptModel(), new LayoutModel(),
+            models = new ModelLifetimeManager(new SystemModel(), new RdmDesignTimeModel(), new ScriptModel(), new LayoutModel(),
                 (ArtNetUniverseRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(ArtNetUniverseRepositorySympholight)),
                 (StreamingAcnUniverseRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(StreamingAcnUniverseRepositorySympholight)),
                 (SequenceRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(SequenceRepositorySympholight)),
@@ -61,6 +63,13 @@ namespace Torverex.Tests.CoreDevices
             models.SystemModel.RegisterBusType(DaliLineBus.Type, '#');
             manager.RegisterModel(models.SystemModel);
             manager.RegisterModelReader(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelReader(models.SystemModel));
+            return manager;
+        }
+
+        [Fact]
+        public void LoadedShowReachesTheObserversAsAShowTopologyLoadWithItsDaliLine()
+        {
+            var manager = CreateManager(out var models);
             var observer = new RecordingObserver(models.SystemModel);
             observer.Activate();
             observer.Loads.Clear();
@@ -80,6 +89,29 @@ namespace Torverex.Tests.CoreDevices
             }
 
             Assert.Equal(new[] { (UpdateCallerType.LoadShowTopology, 1) }, observer.Loads);
+        }
+
+        [Fact]
+        public void SavedShowWithADali2InputLoadsWithTheInputOnItsLine()
+        {
+            var manager = CreateManager(out var models);
+            var model = models.SystemModel;
+            model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputDevice);
+            manager.RegisterModelWriter(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelWriter(model));
+            var bus = model.Create(DaliLineBus.Type, Guid.NewGuid(), -1, "Line 1");
+            var input = model.Create(DaliStdInputTypes.DaliStdInputDevice, Guid.NewGuid());
+            var line = input.FindSoleInterface(DaliLineInputBusInterface.Type);
+            line.SetAttributeValue(DaliLineInputBusInterface.AttributeDeviceAddress, new DaliDeviceAddress(bus.ID, DaliProtocolType.DaliInput, 5, 255));
+            line.BusConnection = bus.GetRole(DaliLineBus.SlaveRole);
+            using var show = new MemoryStream();
+            Assert.True(manager.SaveToStream(show, false, false));
+            show.Position = 0;
+
+            Assert.Equal(LoadShowResult.Success, manager.LoadFromStream(show, false, false, Path.Combine(_root, "dali2.lprj")));
+
+            var loaded = model.GetDevice(input.ID).FindSoleInterface(DaliLineInputBusInterface.Type);
+            Assert.Equal(bus.ID, loaded.BusConnection.Bus.ID);
+            Assert.Equal(5, loaded.GetAttributeValue<DaliDeviceAddress>(DaliLineInputBusInterface.AttributeDeviceAddress).ShortAddress);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using Torverex.Base.Utils;
 using Torverex.Contracts.Internal.Common;
 using Torverex.Dali;
 using Torverex.Dali.Engine;
@@ -19,6 +20,7 @@ namespace Torverex.Tests.Dali
         public const byte LineNo = 1;
 
         private readonly ControllerSide _controller;
+        private readonly LineSide _lineSide;
 
         public SimulatedDaliLine(TaskManageType taskManageType = TaskManageType.Manual, DaliLineInputType lineInputType = DaliLineInputType.Inactive)
             : this(null, taskManageType, lineInputType)
@@ -39,7 +41,8 @@ namespace Torverex.Tests.Dali
             LineId = engine?.Id ?? Guid.NewGuid();
             Engine = engine ?? (DaliLineEngine)Manager.AddDaliLine(LineId, lineInputType, TaskManageType.Manual);
             _controller = new ControllerSide(this);
-            Simulator = new DaliLineSimulator(new LineSide(this), Manager, LineNo, Guid.NewGuid());
+            _lineSide = new LineSide(this);
+            Simulator = new DaliLineSimulator(_lineSide, Manager, LineNo, Guid.NewGuid());
             Engine.RegisterObserver(_controller);
             InitialTaskManageType = taskManageType;
         }
@@ -62,6 +65,18 @@ namespace Torverex.Tests.Dali
             Engine.StartEngineThread();
             Engine.Connect(LineNo);
             Engine.TaskManageMode = InitialTaskManageType;
+        }
+
+        /// <summary>
+        /// An IEC 62386-103 input device at <paramref name="shortAddress"/> sends an event message
+        /// (instance type, 10 bits of event information) on the line: it reaches the engine as the
+        /// line's other frames do.
+        /// </summary>
+        public void InputDeviceSendsEvent(byte shortAddress, byte instanceType, ushort eventInfo)
+        {
+            _lineSide.OnSendDaliFrameToController(LineId, new DaliCommandFrame((byte)eventInfo, (byte)((instanceType << 2) | (eventInfo >> 8)),
+                (byte)(shortAddress << 1), 24, HighResolutionCounter.Microseconds, false, CommandPriority.Priority1, BusReflectionState.Bus,
+                DaliCommandFrame.GetTickCount(), LineNo, SignalDirection.ToController));
         }
 
         public static bool WaitUntil(Func<bool> condition, int timeoutMs = 30000)

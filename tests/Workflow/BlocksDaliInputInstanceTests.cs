@@ -10,9 +10,11 @@ using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Dali;
+using Torverex.Dali.Engine;
 using Torverex.Devices.Arrangement;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Enums;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
@@ -20,6 +22,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali;
 using Torverex.Devices.Interfaces.Dali.Topology;
 using Torverex.OldRenderEngine.Engine.Channels.Specification;
+using Torverex.Tests.Dali;
 using Torverex.Tests.Devices;
 using Xunit;
 using static Torverex.Tests.Workflow.WorkflowTestHost;
@@ -29,7 +32,10 @@ namespace Torverex.Tests.Workflow
     /// <summary>
     /// The DALI generic and absolute input blocks of a running workflow, each targeting its DALI-2
     /// input instance of the show (instance 0 and 1 of the input at short address 5) on a line of
-    /// the core's DALI manager: an event of the instance on the line reaches the block's ports.
+    /// the core's DALI manager whose engine drives the simulated line (the run begins at the line
+    /// engine, behind the controller's licence gate): an event message that the input sends on the
+    /// line reaches the block's ports. The line engine finds no DALI-2 inputs by itself, so the
+    /// live instances (as the DALI interface reports them) stand in.
     /// </summary>
     [Collection("IoC")]
     public sealed class BlocksDaliInputInstanceTests : IDisposable
@@ -75,8 +81,10 @@ namespace Torverex.Tests.Workflow
             public void ExecuteSynchronized(Action action) => action();
         }
 
+        private const byte ShortAddress = 5;
+
         private readonly ExternalDaliManager _daliManager;
-        private readonly DaliLineEngine _engine;
+        private readonly SimulatedDaliLine _line;
         private readonly ISystemDevice _generic;
         private readonly ISystemDevice _absolute;
         private readonly WorkflowTestHost _host;
@@ -85,18 +93,35 @@ namespace Torverex.Tests.Workflow
         {
             var model = new SystemModel();
             model.RegisterBusType(DaliLineBus.Type);
+            model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputDevice);
             model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputGeneric);
             model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputAbsolute);
-            var bus = model.Create(DaliLineBus.Type, Guid.NewGuid(), -1, "Line 1");
-            _generic = model.Create(DaliStdInputTypes.DaliStdInputGeneric, Guid.NewGuid());
-            _absolute = model.Create(DaliStdInputTypes.DaliStdInputAbsolute, Guid.NewGuid());
-
             var devicesManager = new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<ISynchronizationTarget>(),
                 DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
             _daliManager = new ExternalDaliManager(model, new LayoutModel(), DevicesManagerTests.DefaultProxy.Create<IDaliInterfaceRepository>(),
                 devicesManager, new ChannelGroupSpecsManager(), null, DevicesManagerTests.DefaultProxy.Create<IShowFileManager>(), null, null);
-            _daliManager.AddDaliLine(bus, true);
-            _engine = (DaliLineEngine)_daliManager.GetDaliLine(bus.ID).LineEngine;
+            var dali = new DaliShowTopologyObserver(model, _daliManager);
+            dali.Activate();
+
+            // The show is loaded: its DALI line, and on it the DALI-2 input with its generic and absolute instance.
+            model.BeginUpdate(UpdateCallerType.LoadShowTopology);
+            var bus = model.Create(DaliLineBus.Type, Guid.NewGuid(), -1, "Line 1");
+            ISystemDevice OnLine(ISystemDeviceType type, byte instanceNo)
+            {
+                var device = model.Create(type, Guid.NewGuid());
+                var input = device.FindSoleInterface(DaliLineInputBusInterface.Type);
+                input.SetAttributeValue(DaliLineInputBusInterface.AttributeDeviceAddress, new DaliDeviceAddress(bus.ID, DaliProtocolType.DaliInput, ShortAddress, instanceNo));
+                input.BusConnection = bus.GetRole(DaliLineBus.SlaveRole);
+                return device;
+            }
+            OnLine(DaliStdInputTypes.DaliStdInputDevice, 255);
+            _generic = OnLine(DaliStdInputTypes.DaliStdInputGeneric, 0);
+            _absolute = OnLine(DaliStdInputTypes.DaliStdInputAbsolute, 1);
+            model.EndUpdate(UpdateCallerType.LoadShowTopology);
+            dali.NotifyResynchronizeCompleted();
+
+            _line = new SimulatedDaliLine((DaliLineEngine)_daliManager.GetDaliLine(bus.ID).LineEngine, TaskManageType.ScanDevices);
+            _line.Start();
 
             var manager = DispatchProxy.Create<IDevicesManager, ShowDevicesStandIn>();
             ((ShowDevicesStandIn)(object)manager).Devices = new[]
@@ -112,11 +137,13 @@ namespace Torverex.Tests.Workflow
                 (new DaliAbsoluteInputDesignTimeBlockFactory(manager, observer, new[] { DaliStdInputTypes.DaliStdInputAbsolute }, design, new InlineTarget()),
                  new DaliAbsoluteInputRuntimeBlockFactory(manager, design, _daliManager))
             });
+            Assert.True(SimulatedDaliLine.WaitUntil(() => _line.Engine.CurrentTaskItem?.Id == TaskItem.ItemId.Monitoring, 20000));
         }
 
         public void Dispose()
         {
             _host.Stop();
+            _line.Dispose();
             _daliManager.Dispose();
             _host.Dispose();
         }
@@ -125,18 +152,12 @@ namespace Torverex.Tests.Workflow
         {
             var live = DispatchProxy.Create<ILiveDaliDevice, LiveInstanceStandIn>();
             ((LiveInstanceStandIn)(object)live).Type = type;
-            ((LiveInstanceStandIn)(object)live).Address = new DaliDeviceAddress(_engine.Id, DaliProtocolType.DaliInput, 5, instanceNo);
+            ((LiveInstanceStandIn)(object)live).Address = new DaliDeviceAddress(_line.Engine.Id, DaliProtocolType.DaliInput, ShortAddress, instanceNo);
             var managed = DispatchProxy.Create<IManagedInterface, BlocksSymplTraceTests.DevicesStandIn>();
             ((BlocksSymplTraceTests.DevicesStandIn)(object)managed).SystemDevice = device;
             ((BlocksSymplTraceTests.DevicesStandIn)(object)managed).LiveDevice = live;
             ((BlocksSymplTraceTests.DevicesStandIn)(object)managed).Managed = managed;
             return managed;
-        }
-
-        /// <summary>An event of the instance on the line: its instance type, event information and value.</summary>
-        private void InstanceEvent(ISystemDevice instance, byte instanceType, ushort eventValue, ulong value)
-        {
-            _engine.TriggerDeviceInputSignalEvent(new DaliStdInputSignalEventArgs(_engine.Id, instance.ID, 5, 255, instanceType, eventValue, value, 0, 1000, 10));
         }
 
         private IDesignTimeBlock Create(IBlockType type, ISystemDevice instance)
@@ -151,12 +172,12 @@ namespace Torverex.Tests.Workflow
         {
             var block = Create(DaliGenericInputBlock.Type, _generic);
 
-            InstanceEvent(_generic, (byte)DaliInputInstanceType.Generic, 0x2A, 250);
+            _line.InputDeviceSendsEvent(ShortAddress, (byte)DaliInputInstanceType.Generic, 0x2A);
 
-            WaitFor(() => Equals(_host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier), 250.0));
-            Assert.Equal(250.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier));
+            WaitFor(() => Equals(_host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier), 42.0));
+            Assert.Equal(42.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier));
             Assert.Equal(0x2AL, _host.RuntimeValue(block, DaliGenericInputBlock.EventValueOut.Identifier));
-            Assert.Equal(1000.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueMaxOut.Identifier));
+            Assert.Equal(1023.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueMaxOut.Identifier));
         }
 
         [Fact]
@@ -164,7 +185,7 @@ namespace Torverex.Tests.Workflow
         {
             var block = Create(DaliAbsoluteInputBlock.Type, _absolute);
 
-            InstanceEvent(_absolute, (byte)DaliInputInstanceType.AbsoluteInput, 0x64, 500);
+            _line.InputDeviceSendsEvent(ShortAddress, (byte)DaliInputInstanceType.AbsoluteInput, 500);
 
             WaitFor(() => Equals(_host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier), 500.0));
             Assert.Equal(500.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier));

@@ -211,8 +211,9 @@ namespace Torverex.Dali.Engine
         }
 
         /// <summary>
-        /// A 24-bit frame from an input device: an event frame is raised as the device's input
-        /// signal.
+        /// A 24-bit frame from an input device: an event frame is raised as the input signal of the
+        /// configured instance of that type (its id and number as the show assigned them), else of
+        /// the device found on the line.
         /// </summary>
         public void OnInputEventFrame(IDaliCommandFrame frame)
         {
@@ -224,12 +225,14 @@ namespace Torverex.Dali.Engine
 
             byte shortAddress = (byte)((addressByte >> 1) & 0x3F);
             var device = GetDeviceFromList(DaliProtocolType.DaliInput, shortAddress);
-            if (device == null) return;
-
             ushort eventInfo = (ushort)(((frame.Data[1] & 0x03) << 8) | frame.Data[0]);
             byte instanceType = (byte)((frame.Data[1] >> 2) & 0x1F);
-            _lineEngine.TriggerDeviceInputSignalEvent(new DaliStdInputSignalEventArgs(_lineEngine.Id, device.DeviceId, shortAddress, 255,
-                instanceType, eventInfo, eventInfo, 0, 0x3FF, 10));
+            var configuration = _lineEngine.Configs.GetLocalLineDeviceConfiguration(DaliProtocolType.DaliInput, shortAddress) as MtpLocalLineDeviceConfiguration;
+            var instance = configuration == null ? default : configuration.InputRegister.Instances.FirstOrDefault(i => (byte)i.Value.Item1 == instanceType);
+            if (device == null && instance.Value == null) return;
+
+            _lineEngine.TriggerDeviceInputSignalEvent(new DaliStdInputSignalEventArgs(_lineEngine.Id, instance.Value?.Item2 ?? device.DeviceId, shortAddress,
+                instance.Value == null ? (byte)255 : instance.Key, instanceType, eventInfo, eventInfo, 0, 0x3FF, 10));
         }
 
         /// <summary>

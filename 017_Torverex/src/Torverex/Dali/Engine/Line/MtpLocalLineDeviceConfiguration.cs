@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
@@ -30,7 +31,7 @@ namespace Torverex.Dali.Engine
         #region Public methods
 
         /// <summary>
-        /// Replaces the configured instances (instance number: type and id).
+        /// Adds or replaces the given configured instances (instance number: type and id).
         /// </summary>
         public void SetInputInstanceInfo(Dictionary<byte, Tuple<DaliInputInstanceType, Guid>> inputInstances)
         {
@@ -51,17 +52,21 @@ namespace Torverex.Dali.Engine
 
             public IReadOnlyDictionary<byte, Tuple<DaliInputInstanceType, Guid>> Instances => _instances;
 
+            /// <summary>
+            /// The show assigns each instance on its own (and the input device with none), so the
+            /// given instances are merged into the configured ones; a null map removes them all.
+            /// </summary>
             public void Set(Dictionary<byte, Tuple<DaliInputInstanceType, Guid>> instances)
             {
                 _removedInstances = 0;
-                foreach (var instanceNo in _instances.Keys)
+                if (instances == null)
                 {
-                    if (instanceNo < 32 && (instances == null || !instances.ContainsKey(instanceNo)))
+                    foreach (var instanceNo in _instances.Keys.Where(n => n < 32))
                         _removedInstances |= 1u << instanceNo;
-                }
 
-                _instances.Clear();
-                if (instances == null) return;
+                    _instances.Clear();
+                    return;
+                }
 
                 foreach (var pair in instances)
                 {

@@ -17,9 +17,10 @@ namespace Torverex.Devices.Interfaces.Dali
 
         public static void CreateDaliLineInputFunction(this ISystemDeviceType deviceType, DeviceFunctionType functionType, DeviceFunctionChannelDescriptor channelDescriptor)
         {
-            // One bus interface carrying a single function of the given class. The device address
-            // comes from DaliLineInputBusInterface.
-            deviceType.CreateBusInterface(DaliLineInputBusInterface.Type, null, new IDeviceFunctionClass[] { functionType.FunctionClass }, new DaliDeviceAddressAttributeDescriptor[] { DaliLineInputBusInterface.AttributeDeviceAddress },
+            // One bus interface carrying a single function of the given class, named "Line" as the
+            // ballast's (DaliSystemDeviceTypeConfigurator): a show stores and finds the interface by
+            // its name. The device address comes from DaliLineInputBusInterface.
+            deviceType.CreateBusInterface(DaliLineInputBusInterface.Type, "Line", new IDeviceFunctionClass[] { functionType.FunctionClass }, new DaliDeviceAddressAttributeDescriptor[] { DaliLineInputBusInterface.AttributeDeviceAddress },
                                                                         "Dali Line Input")
                       .CreateFunction(ConfigurationIdentifiers.DaliLineInputChannel, functionType, new DaliAddressDescriptor(), null, channelDescriptor, new DeviceFunction2DMapping(0, 0, 250, 250, 0, 0));
 
