@@ -216,6 +216,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             var returnValue = true;
             waitingForBlocks = null;
+            ExecuteInitialPortPropertyCommands();
             if (initiatorDescriptor == DaliGroupBlock.Off)
             {
                 ExecCmdSdtOff();
@@ -879,17 +880,27 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             ScheduleBlock(property);
         }
 
+        /// <summary>
+        /// Sends the stored property values once, before the first event the block runs, so that
+        /// they never undo a newer command (e.g. an Off that comes before the first timer tick).
+        /// </summary>
+        private void ExecuteInitialPortPropertyCommands()
+        {
+            if (_isInitialzed)
+            {
+                return;
+            }
+
+            _isInitialzed = true;
+            ExecutePortPropertyCommands();
+            UpdateStateText();
+        }
+
         protected override void OnTimerElapsed(long eventTimeInMicros)
         {
             // The first timer tick replays the stored property values (fade time, fade rate,
-            // level, scene) and then the initial formula scene. Until that tick, none of the
-            // block's properties have been sent.
-            if (!_isInitialzed)
-            {
-                _isInitialzed = true;
-                ExecutePortPropertyCommands();
-                UpdateStateText();
-            }
+            // level, scene) and then the initial formula scene, unless a run came first.
+            ExecuteAtomicaly(ExecuteInitialPortPropertyCommands);
 
             // A value of zero means no timeout is armed. Otherwise this compares the absolute
             // deadline set by CalcNotInitializedTimeout against the current counter value.
