@@ -40,24 +40,6 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class BlocksDaliInputInstanceTests : IDisposable
     {
-        /// <summary>An input instance as the DALI interface reports it: its type and its address on the line.</summary>
-        public class LiveInstanceStandIn : DispatchProxy
-        {
-            public ISystemDeviceType Type;
-            public DaliDeviceAddress Address;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                switch (targetMethod.Name)
-                {
-                    case "get_Type": return Type;
-                    case "get_Identifier":
-                    case "get_RealDeviceAddress": return Address;
-                }
-                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
-            }
-        }
-
         /// <summary>The show's devices: the managed instances.</summary>
         public class ShowDevicesStandIn : DispatchProxy
         {
@@ -150,9 +132,9 @@ namespace Torverex.Tests.Workflow
 
         private IManagedInterface Managed(ISystemDevice device, ISystemDeviceType type, byte instanceNo)
         {
-            var live = DispatchProxy.Create<ILiveDaliDevice, LiveInstanceStandIn>();
-            ((LiveInstanceStandIn)(object)live).Type = type;
-            ((LiveInstanceStandIn)(object)live).Address = new DaliDeviceAddress(_line.Engine.Id, DaliProtocolType.DaliInput, ShortAddress, instanceNo);
+            var live = DispatchProxy.Create<ILiveDaliDevice, BlocksDaliPresenceTests.LiveDaliDeviceStandIn>();
+            ((BlocksDaliPresenceTests.LiveDaliDeviceStandIn)(object)live).Type = type;
+            ((BlocksDaliPresenceTests.LiveDaliDeviceStandIn)(object)live).Address = new DaliDeviceAddress(_line.Engine.Id, DaliProtocolType.DaliInput, ShortAddress, instanceNo);
             var managed = DispatchProxy.Create<IManagedInterface, BlocksSymplTraceTests.DevicesStandIn>();
             ((BlocksSymplTraceTests.DevicesStandIn)(object)managed).SystemDevice = device;
             ((BlocksSymplTraceTests.DevicesStandIn)(object)managed).LiveDevice = live;

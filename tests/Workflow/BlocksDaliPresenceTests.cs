@@ -35,16 +35,17 @@ namespace Torverex.Tests.Workflow
     [Collection("IoC")]
     public sealed class BlocksDaliPresenceTests : IDisposable
     {
-        /// <summary>The PIR as the DALI interface reports it: its type and its address on the line.</summary>
-        public class LivePirStandIn : DispatchProxy
+        /// <summary>A DALI device as the DALI interface reports it: its type and its address on the line.</summary>
+        public class LiveDaliDeviceStandIn : DispatchProxy
         {
+            public Torverex.Devices.Contracts.Internal.Configuration.Types.ISystemDeviceType Type;
             public DaliDeviceAddress Address;
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
                 switch (targetMethod.Name)
                 {
-                    case "get_Type": return DaliOsmInputTypes.DaliPir;
+                    case "get_Type": return Type;
                     case "get_Identifier":
                     case "get_RealDeviceAddress": return Address;
                 }
@@ -79,8 +80,9 @@ namespace Torverex.Tests.Workflow
             _engine = (DaliLineEngine)_daliManager.GetDaliLine(bus.ID).LineEngine;
 
             // The show's devices: the PIR, whose live device sits at short address 3 of the line.
-            var pir = DispatchProxy.Create<ILiveDaliDevice, LivePirStandIn>();
-            ((LivePirStandIn)(object)pir).Address = new DaliDeviceAddress(_engine.Id, DaliProtocolType.SyrovioInput, 3);
+            var pir = DispatchProxy.Create<ILiveDaliDevice, LiveDaliDeviceStandIn>();
+            ((LiveDaliDeviceStandIn)(object)pir).Type = DaliOsmInputTypes.DaliPir;
+            ((LiveDaliDeviceStandIn)(object)pir).Address = new DaliDeviceAddress(_engine.Id, DaliProtocolType.SyrovioInput, 3);
             var manager = DispatchProxy.Create<IDevicesManager, BlocksSymplTraceTests.DevicesStandIn>();
             var managed = DispatchProxy.Create<IManagedInterface, BlocksSymplTraceTests.DevicesStandIn>();
             foreach (var proxy in new object[] { manager, managed })

@@ -206,7 +206,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 {
                     if (rv)
                     {
-                        // Only the value 1 selects the square curve; any other number, including
+                        // Only the value 1 selects the linear curve; any other number, including
                         // out-of-range ones, falls back to logarithmic.
                         _dimmingCurve = value == 1 ? DaliBallastDimmingCurveType.Linear : DaliBallastDimmingCurveType.Logarithmic;
                     }
