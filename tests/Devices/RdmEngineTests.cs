@@ -47,6 +47,7 @@ namespace Torverex.Tests.Devices
       public RdmManager Manager;
       public RdmStandInController Controller;
       public RdmPortDevice Port;
+      public readonly System.Collections.Concurrent.ConcurrentBag<uint?> Described = new System.Collections.Concurrent.ConcurrentBag<uint?>();
 
       public Line(params RdmStandInResponder[] responders)
       {
@@ -65,6 +66,10 @@ namespace Torverex.Tests.Devices
           if (e.EventType == RdmDeviceDiscoveryEventType.DiscoveryStarted)
           {
             RunTimeModel.AddTopologyElement(e.Element);
+          }
+          else if (e.EventType == RdmDeviceDiscoveryEventType.DiscoveryCompleted)
+          {
+            Described.Add(e.Element.Id.DeviceId);
           }
         };
         Port.Enable();
@@ -156,7 +161,9 @@ namespace Torverex.Tests.Devices
       var b = new RdmStandInResponder(0x4A4C, 0x00000202);
       using (var line = new Line(a, b))
       {
-        Assert.True(WaitFor(() => line.Device(a) != null && line.Device(b) != null));
+        // b leaves once its discovery has read it: a responder leaving during its own reading is
+        // skipped by the discovery's timeouts and is reported lost only by the later polling.
+        Assert.True(WaitFor(() => line.Described.Contains(a.UniqueId.DeviceId) && line.Described.Contains(b.UniqueId.DeviceId), 60000));
         var lost = new System.Collections.Concurrent.ConcurrentBag<RdmUniqueId>();
         line.Port.Engine.RdmDeviceLost += (sender, e) => lost.Add(e.Identifier.RdmUniqueId);
 
