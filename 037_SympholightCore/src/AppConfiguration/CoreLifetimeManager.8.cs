@@ -1,10 +1,12 @@
 using System;
+using Torverex.Base.Data;
 using Torverex.Contracts.Internal;
 using Torverex.Devices.Interfaces.Dali.Faders;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using Torverex.OldRenderEngine;
 using Torverex.OldRenderEngine.Dali.Engine;
 using Torverex.OldRenderEngine.Dmx;
+using Torverex.OldRenderEngine.Dmx.LiveModel;
 using Torverex.OldRenderEngine.Effects.Engine.ChannelEffects;
 using Torverex.OldRenderEngine.Effects.Engine.ColorEffects;
 using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
@@ -66,6 +68,7 @@ namespace SympholightCore.AppConfiguration
             RegisterDmxDataRenderers(DmxRenderer.RegisterDataRendererFactory);
             engineCore.RegisterEngineModule(DmxRenderer);
             engineCore.RegisterEngineModule(DmxDispatcher);
+            RegisterDmxOutputUniverses(engineCore, systemModel, ShowSettingsContainer, DmxRenderer, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
 
             TestingToolDmxRenderer = new TestingToolDmxRenderer(SetupPipeline, InitColorConverter(), InitRgbwConverter());
             RegisterDmxDataRenderers(TestingToolDmxRenderer.RegisterDataRendererFactory);
@@ -84,6 +87,27 @@ namespace SympholightCore.AppConfiguration
             ShowFileManager.RegisterModelObserver(OutputSequencer);
 
             _log.Info("Render components initialized successfully.");
+        }
+
+        /// <summary>
+        /// One output universe of the DMX renderer per DMX bus of the system model (its id is the
+        /// bus's, which the Art-Net and sACN universes are mapped to), and the fixtures' intensity,
+        /// RGB, RGBW and single channels patched into it at their start addresses; the engine's
+        /// update coordinator applies changes of the buses, devices and channel groups.
+        /// </summary>
+        internal static void RegisterDmxOutputUniverses(EngineCore engineCore, Torverex.Devices.Contracts.Internal.Configuration.ISystemModel systemModel,
+            ISettingsContainer settings, DmxRenderer renderer, ChannelSpecsManager intensitySpecs, ChannelSpecsManager colorSpecs, ChannelSpecsManager rgbwSpecs,
+            ChannelSpecsManager byteSpecs)
+        {
+            var universeSpecs = new DmxOutputUniverseSpecs();
+            new DmxOutputUniversesObserver(settings, systemModel, universeSpecs).Activate();
+            engineCore.ModuleUpdateCoordinator.Register(new DmxRendererConfigUpdater(renderer, universeSpecs, new[]
+            {
+                new ChannelSpecToUniverseAddressConverter(intensitySpecs, Intensity8DmxDataRenderer.Instance, DmxChannelMappingType.Intensity8),
+                new ColorConvertingChannelSpecToUniverseAddressConverter(renderer, colorSpecs),
+                new RgbwChannelSpecToUniverseAddressConverter(renderer, rgbwSpecs),
+                new ChannelSpecToUniverseAddressConverter(byteSpecs, ByteDmxDataRenderer.Instance, DmxChannelMappingType.SingleChannel),
+            }));
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
 			universes.MapChannels (universe, funcs, mapping.Item1, out persistentIndexes, out channelBaseAddresses);
 
 			int[] dataChannelIndexes, dataChannelOffsets;
-			ArrangementUtilities.ExtendRgbChannel (funcs, persistentIndexes, channelBaseAddresses, mapping.Item2, out dataChannelIndexes, out dataChannelOffsets);
+			YDmxDataRenderer.MergeChannelMapping (funcs, persistentIndexes, channelBaseAddresses, mapping.Item2, out dataChannelIndexes, out dataChannelOffsets);
 
 			// The third array is all zeros, one per extended data channel.
 			return new Tuple<int[], int[], int[]> (

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SympholightCore.AppConfiguration;
+using Torverex.Base;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Types;
+using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Interfaces.Dmx.Topology;
+using Torverex.OldRenderEngine.Dmx;
+using Torverex.OldRenderEngine.Dmx.Topology;
+using Torverex.OldRenderEngine.Effects.Engine.ChannelEffects;
+using Torverex.OldRenderEngine.Effects.Engine.ColorEffects;
+using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
+using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects;
+using Torverex.OldRenderEngine.Engine;
+using Torverex.OldRenderEngine.Engine.Channels;
+using Torverex.OldRenderEngine.Engine.Channels.Specification;
+using Torverex.OldRenderEngine.Engine.Core;
+using Torverex.OldRenderEngine.Rendering.Data;
+using Torverex.OldRenderEngine.Rendering.Faders;
+using Torverex.Scripting.Compatibility;
+using Xunit;
+
+namespace Torverex.Tests.Render
+{
+    /// <summary>
+    /// The DMX output universes as the core joins them (CoreLifetimeManager.RegisterDmxOutputUniverses): a DMX bus of
+    /// the system model becomes a universe of the DMX renderer under the bus's id, and the channels of the fixtures
+    /// patched to it are rendered at their start addresses.
+    /// </summary>
+    [Collection("IoC")]
+    public class DmxOutputUniverseTests
+    {
+        [Fact]
+        public void PatchedDimmerAndRgbFixtureAreRenderedIntoTheirBussesUniverse()
+        {
+            RenderTestSupport.Bootstrap();
+            var engine = new EngineCore();
+            try
+            {
+                var dimmer = new SystemDeviceType("Test", null, "Dimmer", null, "Dim", false, null);
+                DmxSystemDeviceTypeConfigurator.Configure(dimmer, DmxIntensityFaderFunctionDescriptor.Type, 1, 1, 10, 10, 1, false, false, false, false, 1,
+                    new DmxChannelMapping("8 Bit Intensity DMX Channel Mapping", new[] { new DmxChannelMappingDescriptor(0, 1, IntensityDefaults.DmxChannelEncoding, IntensityDefaults.IntensityChannel) }),
+                    IntensityDefaults.GenericIntensityFaderFunc, 0, 1, null, true);
+                var rgb = new SystemDeviceType("Test", null, "Rgb", null, "Rgb", false, null);
+                DmxSystemDeviceTypeConfigurator.Configure(rgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3,
+                    ColorDefaults.DefaultDmxrgb24ChannelMapping, ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
+                var system = new SystemModel();
+                system.RegisterBusType(DmxBus.Type);
+                system.RegisterFixtureDeviceType(dimmer);
+                system.RegisterFixtureDeviceType(rgb);
+                IBus bus = system.Create(DmxBus.Type, Guid.NewGuid(), -1, "Universe 1");
+                IDeviceFunction Patch(ISystemDeviceType type, int address)
+                {
+                    IBusInterface slave = system.Create(type, Guid.NewGuid()).FindSoleInterface(DmxSlaveBusInterface.Type);
+                    slave.SetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, address);
+                    slave.BusConnection = bus.GetRole(DmxBus.SlaveRole);
+                    return slave.Functions.Single();
+                }
+
+                var groups = new ChannelGroupSpecsManager();
+                var intensitySpecs = new ChannelSpecsManager(IntensityFaderFuncSpec.Class, groups);
+                var colorSpecs = new ChannelSpecsManager(RgbFaderFuncSpec.Class, groups);
+                var rgbwSpecs = new ChannelSpecsManager(RgbwFaderFuncSpec.Class, groups);
+                var byteSpecs = new ChannelSpecsManager(ByteFaderFuncSpec.Class, groups);
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(intensitySpecs));
+                ContentRenderPipeline.RegisterChannelManagerFactory(new ColorChannelManagerFactory(colorSpecs));
+                ContentRenderPipeline.RegisterChannelManagerFactory(new RgbwChannelsManagerFactory(rgbwSpecs));
+                ContentRenderPipeline.RegisterChannelManagerFactory(new ByteChannelManagerFactory(byteSpecs));
+                var pipeline = new ContentRenderPipeline("Output", engine);
+                var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+                dmx.RegisterDataRendererFactory(new IntensityChannelDataRendererFactory());
+                dmx.RegisterDataRendererFactory(new GenericColorMultiChannelDataRendererFactory());
+                CoreLifetimeManager.RegisterDmxOutputUniverses(engine, system, new ShowSettingsContainer(), dmx, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
+
+                // Patched after the universe exists, as a fixture added in a running show; rendered once in a group.
+                IDeviceFunction dim = Patch(dimmer, 7);
+                IDeviceFunction spot = Patch(rgb, 20);
+                intensitySpecs.AddChannels(new[] { dim });
+                colorSpecs.AddChannels(new[] { spot });
+                groups.CreateGroup2D(Guid.NewGuid(), "Dimmers", IntensityFaderFuncSpec.Class, false).Set(new[] { dim }, new[] { new Vector2D(0, 0) });
+                groups.CreateGroup2D(Guid.NewGuid(), "Spots", RgbFaderFuncSpec.Class, false).Set(new[] { spot }, new[] { new Vector2D(0, 0) });
+                engine.ModuleUpdateCoordinator.Update();
+
+                var intensity = pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
+                var color = pipeline.GetLiveModelChannelsManager<ProPhotoColor>(RgbFaderFuncSpec.Class);
+                var state = new StageState();
+                var managers = new IEngineModule[] { intensity.ChannelsManager, color.ChannelsManager, dmx };
+                foreach (IEngineModule module in managers.Take(2)) state.SetDetail(module.CreateStageStateDetail());
+                foreach (IEngineModule module in managers) module.BeginStateDetailInit();
+                foreach (IEngineModule module in managers) module.InitStageStateDetail(state);
+                foreach (IEngineModule module in managers) module.EndStateDetailInit();
+                ((ChannelsValues<HdrIntensity>)state.FindDetail(intensity.ChannelsManager.Key)).Values[intensity.GetChannelIndex(dim)] = new HdrIntensity(0.5f);
+                ((ChannelsValues<ProPhotoColor>)state.FindDetail(color.ChannelsManager.Key)).Values[color.GetChannelIndex(spot)] = new ProPhotoColor(1f, 0f, 0f, 1f);
+                dmx.RenderOutput(state);
+
+                var frame = (ZID)state.FindDetail(ZID.Key);
+                Assert.Equal(new[] { bus.ID }, frame.UniverseIds);
+                byte[] universe = frame.Buffers[0];
+                Assert.Equal(512, universe.Length);
+                Assert.Equal(128, universe[6]);
+                Assert.Equal(new byte[] { 255, 0, 0 }, universe[19..22]);
+                Assert.Equal(new[] { 6, 19 }, Enumerable.Range(0, universe.Length).Where(i => universe[i] != 0));
+            }
+            finally
+            {
+                engine.Pool.Stop();
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                IoC.Dispose();
+            }
+        }
+    }
+}
