@@ -14,7 +14,7 @@ namespace Torverex.Tests.Render
     [Collection("IoC")]
     public class DmxDispatcherTests
     {
-        private sealed class RecordingDmxInterface : IDmxInterface
+        internal sealed class RecordingDmxInterface : IDmxInterface
         {
             public readonly List<(byte[][] Data, long OutputTime, uint FrameId, int[] PortMapping)> Scheduled = new();
             public readonly List<uint> Finalized = new();

@@ -7,7 +7,9 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Interfaces.Dmx;
 using Torverex.Devices.Interfaces.Dmx.Topology;
+using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Torverex.OldRenderEngine.Dmx;
 using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Effects.Engine.ChannelEffects;
@@ -27,14 +29,15 @@ namespace Torverex.Tests.Render
 {
     /// <summary>
     /// The DMX output universes as the core joins them (CoreLifetimeManager.RegisterDmxOutputUniverses): a DMX bus of
-    /// the system model becomes a universe of the DMX renderer under the bus's id, and the channels of the fixtures
-    /// patched to it are rendered at their start addresses.
+    /// the system model becomes a universe of the DMX renderer under the bus's id, the channels of the fixtures
+    /// patched to it are rendered at their start addresses, and the dispatcher sends it to the DMX interface whose
+    /// output is connected to the bus.
     /// </summary>
     [Collection("IoC")]
     public class DmxOutputUniverseTests
     {
         [Fact]
-        public void PatchedDimmerAndRgbFixtureAreRenderedIntoTheirBussesUniverse()
+        public void PatchedFixturesAreRenderedIntoTheirBussesUniverseAndSentToTheControllerOutputOfTheBus()
         {
             RenderTestSupport.Bootstrap();
             var engine = new EngineCore();
@@ -51,7 +54,15 @@ namespace Torverex.Tests.Render
                 system.RegisterBusType(DmxBus.Type);
                 system.RegisterFixtureDeviceType(dimmer);
                 system.RegisterFixtureDeviceType(rgb);
-                IBus bus = system.Create(DmxBus.Type, Guid.NewGuid(), -1, "Universe 1");
+                system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
+                ISystemDevice controller = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid());
+                int busIndex = 0;
+                List<IBus> busses = controller.AssignUniversesToPorts(ref busIndex);
+                IBus bus = busses[0];
+                var output = new DmxDispatcherTests.RecordingDmxInterface();
+                var interfaces = new DmxInterfaceMap();
+                interfaces.Add(controller, output);
+                var dispatcher = new DmxDispatcher();
                 IDeviceFunction Patch(ISystemDeviceType type, int address)
                 {
                     IBusInterface slave = system.Create(type, Guid.NewGuid()).FindSoleInterface(DmxSlaveBusInterface.Type);
@@ -74,7 +85,7 @@ namespace Torverex.Tests.Render
                 var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
                 dmx.RegisterDataRendererFactory(new IntensityChannelDataRendererFactory());
                 dmx.RegisterDataRendererFactory(new GenericColorMultiChannelDataRendererFactory());
-                CoreLifetimeManager.RegisterDmxOutputUniverses(engine, system, new ShowSettingsContainer(), dmx, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
+                CoreLifetimeManager.RegisterDmxOutputUniverses(engine, system, new ShowSettingsContainer(), dmx, dispatcher, interfaces, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
 
                 // Patched after the universe exists, as a fixture added in a running show; rendered once in a group.
                 IDeviceFunction dim = Patch(dimmer, 7);
@@ -98,12 +109,14 @@ namespace Torverex.Tests.Render
                 dmx.RenderOutput(state);
 
                 var frame = (ZID)state.FindDetail(ZID.Key);
-                Assert.Equal(new[] { bus.ID }, frame.UniverseIds);
-                byte[] universe = frame.Buffers[0];
-                Assert.Equal(512, universe.Length);
+                byte[] universe = frame.Buffers[Array.IndexOf(frame.UniverseIds, bus.ID)];
                 Assert.Equal(128, universe[6]);
                 Assert.Equal(new byte[] { 255, 0, 0 }, universe[19..22]);
                 Assert.Equal(new[] { 6, 19 }, Enumerable.Range(0, universe.Length).Where(i => universe[i] != 0));
+
+                dispatcher.DispatchOutput(1000, state);
+                var sent = Assert.Single(output.Scheduled);
+                Assert.Equal(busses.Select(b => b.ID), sent.PortMapping.Select(i => frame.UniverseIds[i]));
             }
             finally
             {

@@ -2,6 +2,7 @@ using System;
 using Torverex.Base.Data;
 using Torverex.Contracts.Internal;
 using Torverex.Devices.Interfaces.Dali.Faders;
+using Torverex.Devices.Interfaces.Dmx;
 using Torverex.Devices.Interfaces.SymplTrace.Topology;
 using Torverex.OldRenderEngine;
 using Torverex.OldRenderEngine.Dali.Engine;
@@ -68,7 +69,7 @@ namespace SympholightCore.AppConfiguration
             RegisterDmxDataRenderers(DmxRenderer.RegisterDataRendererFactory);
             engineCore.RegisterEngineModule(DmxRenderer);
             engineCore.RegisterEngineModule(DmxDispatcher);
-            RegisterDmxOutputUniverses(engineCore, systemModel, ShowSettingsContainer, DmxRenderer, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
+            RegisterDmxOutputUniverses(engineCore, systemModel, ShowSettingsContainer, DmxRenderer, DmxDispatcher, DmxInterfaceMap, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
 
             TestingToolDmxRenderer = new TestingToolDmxRenderer(SetupPipeline, InitColorConverter(), InitRgbwConverter());
             RegisterDmxDataRenderers(TestingToolDmxRenderer.RegisterDataRendererFactory);
@@ -92,22 +93,29 @@ namespace SympholightCore.AppConfiguration
         /// <summary>
         /// One output universe of the DMX renderer per DMX bus of the system model (its id is the
         /// bus's, which the Art-Net and sACN universes are mapped to), and the fixtures' intensity,
-        /// RGB, RGBW and single channels patched into it at their start addresses; the engine's
-        /// update coordinator applies changes of the buses, devices and channel groups.
+        /// RGB, RGBW and single channels patched into it at their start addresses; the dispatcher
+        /// sends each universe to the DMX interfaces whose output is connected to its bus. The
+        /// engine's update coordinator applies changes of the buses, devices, interfaces and
+        /// channel groups.
         /// </summary>
         internal static void RegisterDmxOutputUniverses(EngineCore engineCore, Torverex.Devices.Contracts.Internal.Configuration.ISystemModel systemModel,
-            ISettingsContainer settings, DmxRenderer renderer, ChannelSpecsManager intensitySpecs, ChannelSpecsManager colorSpecs, ChannelSpecsManager rgbwSpecs,
-            ChannelSpecsManager byteSpecs)
+            ISettingsContainer settings, DmxRenderer renderer, DmxDispatcher dispatcher, DmxInterfaceMap interfaceMap, ChannelSpecsManager intensitySpecs,
+            ChannelSpecsManager colorSpecs, ChannelSpecsManager rgbwSpecs, ChannelSpecsManager byteSpecs)
         {
             var universeSpecs = new DmxOutputUniverseSpecs();
-            new DmxOutputUniversesObserver(settings, systemModel, universeSpecs).Activate();
-            engineCore.ModuleUpdateCoordinator.Register(new DmxRendererConfigUpdater(renderer, universeSpecs, new[]
+            var universes = new DmxOutputUniversesObserver(settings, systemModel, universeSpecs);
+            universes.Activate();
+            var rendererUpdater = new DmxRendererConfigUpdater(renderer, universeSpecs, new[]
             {
                 new ChannelSpecToUniverseAddressConverter(intensitySpecs, Intensity8DmxDataRenderer.Instance, DmxChannelMappingType.Intensity8),
                 new ColorConvertingChannelSpecToUniverseAddressConverter(renderer, colorSpecs),
                 new RgbwChannelSpecToUniverseAddressConverter(renderer, rgbwSpecs),
                 new ChannelSpecToUniverseAddressConverter(byteSpecs, ByteDmxDataRenderer.Instance, DmxChannelMappingType.SingleChannel),
-            }));
+            });
+            engineCore.ModuleUpdateCoordinator.Register(rendererUpdater);
+            var dispatcherUpdater = new DmxDispatcherConfigUpdater(systemModel, dispatcher, interfaceMap, new[] { rendererUpdater }, universes);
+            dispatcherUpdater.Activate();
+            engineCore.ModuleUpdateCoordinator.Register(dispatcherUpdater);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
         private volatile bool m_Dirty;
         #endregion
 
-        private readonly Dictionary<IDmxInterface, IModuleId> m_Int2Module = new Dictionary<IDmxInterface, IModuleId>();
+        private readonly Dictionary<IDmxInterface, DispatchableDmxInterface> m_Int2Module = new Dictionary<IDmxInterface, DispatchableDmxInterface>();
         private readonly Dictionary<IBusInterface, IBus> m_ConnectedBus2MasterBus = new Dictionary<IBusInterface, IBus>();
         private readonly Dictionary<IBusInterface, IBus> m_Bus2MasterBus = new Dictionary<IBusInterface, IBus>();
         #endregion
@@ -125,13 +125,13 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                                 int office = doi.GetDmxOutputIndex();
                                 if (office >= 0)
                                 {
-                                    module.Disconnect(office);
+                                    module.UnMapUniverse(office);
                                 }
                             }
                         }
                         // Outputs are disconnected before the module itself is dropped from the
                         // dispatcher.
-                        m_Dispatcher.Disconnect(module);
+                        m_Dispatcher.RemoveInterface(module);
                         m_Int2Module.Remove(disposed);
                     }
                 }
@@ -140,7 +140,7 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                 {
                     if (!m_Int2Module.ContainsKey(added))
                     {
-                        m_Int2Module[added] = m_Dispatcher.Connect(added);
+                        m_Int2Module[added] = m_Dispatcher.AddInterface(added);
                     }
                 }
 
@@ -170,11 +170,11 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                             if (dmxMap.TryGetValue(sysdev, out iface))
                             {
                                 int ouoffice = busIface.GetDmxOutputIndex();
-                                IModuleId module;
+                                DispatchableDmxInterface module;
                                 if (ouoffice >= 0 &&
                                     m_Int2Module.TryGetValue(iface, out module))
                                 {
-                                    module.Disconnect(ouoffice);
+                                    module.UnMapUniverse(ouoffice);
                                 }
                             }
                             m_ConnectedBus2MasterBus.Remove(busIface);
@@ -208,7 +208,7 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                                         // missing universe is retried on a later dirty pass.
                                         if (universe != null)
                                         {
-                                            m_Int2Module[iface].Connect(outoffice, universe);
+                                            m_Int2Module[iface].MapUniverse(outoffice, universe);
                                             m_ConnectedBus2MasterBus[busIface] = mstBus;
                                         }
                                     }
