@@ -4,12 +4,16 @@ using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading;
+using Autofac;
 using SympholightCore.AppConfiguration;
+using SympholightCore.Backup;
 using SympholightCore.Http.ActionPadHandler;
 using SympholightCore.Http.Core;
 using SympholightCore.Utils;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.Threading;
+using Torverex.Devices.Interfaces.Protocols.ENet.Management;
+using Torverex.Tests.CoreDevices;
 using Xunit;
 
 namespace Torverex.Tests.Core
@@ -32,7 +36,6 @@ namespace Torverex.Tests.Core
             _authorization = new UserAuthorization(_configuration);
             _port = LoopbackPort.Free();
             _server = new HttpServer(_authorization) { NetworkInterface = "127.0.0.1", Port = _port };
-            _configuration.Username = "admin";
             _configuration.Password = _authorization.CalculatePasswordHash("secret");
             _server.AddUser("admin", _configuration.Password);
         }
@@ -104,6 +107,42 @@ namespace Torverex.Tests.Core
             Assert.False(transfer.IsUploading);
             Assert.Equal("BackupFile", handler.Route);
             Assert.Equal("backup.lprj", handler.FileName);
+            Assert.Equal(File.ReadAllBytes(showFile), handler.Data);
+        }
+
+        [Fact]
+        public void Backup_Master_Logs_In_To_Its_Partner_With_The_Readme_Settings()
+        {
+            // Password and port only, no user name: the server's user is then "admin".
+            _configuration.WebserverPort = _port;
+            var handler = new ReceivingHandler();
+            _server.AddHandler(handler);
+            _server.Start();
+            string showFile = Path.Combine(_root, "master.lprj");
+            File.WriteAllText(showFile, "<SympholightShow Version=\"1\" />");
+
+            var transfer = CreateTransfer();
+            using (IContainer accessors = BackupManagerTests.BackupAccessors())
+            using (var done = new ManualResetEventSlim())
+            {
+                string failure = null;
+                transfer.ShowTransferSuccess += (s, e) => done.Set();
+                transfer.ShowTransferFailed += (s, e) => { failure = e.Message; done.Set(); };
+                var manager = new BackupManager(accessors.BeginLifetimeScope(), DispatchProxy.Create<IENetSympholightDataProvider, BackupManagerTests.Recorder>(),
+                    transfer, _configuration, null, null, new DirectTarget());
+                manager.IsMaster = true;
+                manager.ShowFile = showFile;
+                manager.PartnerAddress = IPAddress.Loopback;
+                manager.Enabled = true;
+                // What the partner's ENet announcement does once the partner is verified.
+                typeof(BackupManager).GetProperty(nameof(BackupManager.ConnectionEstablished)).SetValue(manager, true);
+
+                Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no transfer result");
+                manager.Enabled = false;
+                Assert.Null(failure);
+            }
+
+            Assert.Equal("BackupFile", handler.Route);
             Assert.Equal(File.ReadAllBytes(showFile), handler.Data);
         }
 

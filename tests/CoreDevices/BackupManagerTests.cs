@@ -44,16 +44,23 @@ namespace Torverex.Tests.CoreDevices
       public void ExecuteSynchronized(Action action) => action();
     }
 
-    [Fact]
-    public void ConnectedMasterUploadsItsShowToThePartnerAsABackupFile()
+    /// <summary>
+    /// The attribute accessors as the core registers them for the backup system.
+    /// </summary>
+    internal static IContainer BackupAccessors()
     {
-      // The attribute accessors as the core registers them for the backup system.
       var builder = new ContainerBuilder();
       builder.RegisterType<AttributeAccessor<bool>>().As<IAttributeAccessor<bool>>();
       builder.RegisterType<AttributeAccessor<string>>().As<IAttributeAccessor<string>>();
       builder.RegisterType<AttributeAccessor<IPAddress>>().As<IAttributeAccessor<IPAddress>>();
       builder.RegisterType<AttributeAccessor<BackupStatus>>().As<IAttributeAccessor<BackupStatus>>();
-      using IContainer container = builder.Build();
+      return builder.Build();
+    }
+
+    [Fact]
+    public void ConnectedMasterUploadsItsShowToThePartnerAsABackupFile()
+    {
+      using IContainer container = BackupAccessors();
       var transfer = DispatchProxy.Create<IShowFileTransferUtil, Recorder>();
       var enet = DispatchProxy.Create<IENetSympholightDataProvider, Recorder>();
       var configuration = DispatchProxy.Create<ISympholightConfigurationInternal, Recorder>();

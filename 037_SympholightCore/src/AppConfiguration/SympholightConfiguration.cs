@@ -53,7 +53,7 @@ namespace SympholightCore.AppConfiguration
         private bool _isWebserverEnabled = true;
         private string _webserverIpAddress;
         private int _webserverPort = 8081;
-        private string _username;
+        private string _username = "admin";
         private string _password;
         private bool _enableRestHttp = true;
         private bool _enableRestHttps;
