@@ -49,18 +49,27 @@ namespace Torverex.Tests.CoreDevices
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
 
-        /// <summary>The show file manager with the system model and its reader, as the core joins them.</summary>
-        private ShowFileManager CreateManager(out ModelLifetimeManager models)
+        private ShowFileManager CreateManager(out ModelLifetimeManager models) => CreateManager(_root, out models);
+
+        /// <summary>
+        /// The show file manager with the system model and its reader, as the core joins them, its
+        /// media under <paramref name="root"/>: on a new system model with the DALI line type, or on
+        /// the given one.
+        /// </summary>
+        internal static ShowFileManager CreateManager(string root, out ModelLifetimeManager models, SystemModel systemModel = null)
         {
-            models = new ModelLifetimeManager(new SystemModel(), new RdmDesignTimeModel(), new ScriptModel(), new LayoutModel(),
+            models = new ModelLifetimeManager(systemModel ?? new SystemModel(), new RdmDesignTimeModel(), new ScriptModel(), new LayoutModel(),
                 (ArtNetUniverseRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(ArtNetUniverseRepositorySympholight)),
                 (StreamingAcnUniverseRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(StreamingAcnUniverseRepositorySympholight)),
                 (SequenceRepositorySympholight)RuntimeHelpers.GetUninitializedObject(typeof(SequenceRepositorySympholight)),
                 false);
-            var media = new MediaManager(Path.Combine(_root, "media"));
-            var paths = new PathHelper(Path.Combine(_root, "common"), Path.Combine(_root, "settings"), Path.Combine(_root, "data"));
+            var media = new MediaManager(Path.Combine(root, "media"));
+            var paths = new PathHelper(Path.Combine(root, "common"), Path.Combine(root, "settings"), Path.Combine(root, "data"));
             var manager = new ShowFileManager(models, paths, models.DesignTimeContent, new PackageManager(media, false), media, new DateTimeProvider(), null, null, null, null);
-            models.SystemModel.RegisterBusType(DaliLineBus.Type, '#');
+            if (systemModel == null)
+            {
+                models.SystemModel.RegisterBusType(DaliLineBus.Type, '#');
+            }
             manager.RegisterModel(models.SystemModel);
             manager.RegisterModelReader(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelReader(models.SystemModel));
             return manager;

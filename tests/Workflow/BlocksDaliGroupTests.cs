@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SympholightCore.DaliSL;
 using SympholightCore.Workflow.Blocks.Dali.Engine;
@@ -9,6 +10,7 @@ using SympholightCore.Workflow.Blocks.Mathematics.Model;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
 using Torverex.Contracts.Internal;
+using Torverex.Contracts.Internal.ShowManagement;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Torverex.Contracts.Internal.Threading;
 using Torverex.Dali;
@@ -43,15 +45,18 @@ namespace Torverex.Tests.Workflow
     {
         private const byte SceneLevel = 77;
 
+        private readonly SystemModel _model;
         private readonly ExternalDaliManager _daliManager;
+        private readonly DaliShowTopologyObserver _dali;
         private readonly IBus _bus;
-        private readonly SimulatedDaliLine _line;
+        private SimulatedDaliLine _line;
         private readonly Guid _groupId = Guid.NewGuid();
         private readonly WorkflowTestHost _host;
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "BlocksDaliGroupTests_" + Guid.NewGuid().ToString("N"));
 
         public BlocksDaliGroupTests()
         {
-            var model = new SystemModel();
+            var model = _model = new SystemModel();
             model.RegisterBusType(DaliLineBus.Type);
             model.RegisterFixtureDeviceType(DaliBallastType.DaliBallast);
             var devicesManager = new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<ISynchronizationTarget>(),
@@ -59,8 +64,8 @@ namespace Torverex.Tests.Workflow
             var groups = new ChannelGroupSpecsManager();
             _daliManager = new ExternalDaliManager(model, new LayoutModel(), DevicesManagerTests.DefaultProxy.Create<IDaliInterfaceRepository>(),
                 devicesManager, groups, null, DevicesManagerTests.DefaultProxy.Create<IShowFileManager>(), null, null);
-            var dali = new DaliShowTopologyObserver(model, _daliManager);
-            dali.Activate();
+            _dali = new DaliShowTopologyObserver(model, _daliManager);
+            _dali.Activate();
 
             // The show is loaded: its DALI line and two ballasts on it, both in one layout group.
             model.BeginUpdate(UpdateCallerType.LoadShowTopology);
@@ -77,13 +82,9 @@ namespace Torverex.Tests.Workflow
             model.EndUpdate(UpdateCallerType.LoadShowTopology);
             var group = groups.CreateGroup2D(_groupId, "Group 1", DaliBallastFuncSpec.Class, false);
             group.Set(ballasts.SelectMany(b => b.FindSoleInterface(DaliLineInputBusInterface.Type).Functions).ToList(), new[] { new Vector2D(0, 0), new Vector2D(1, 0) });
-            dali.NotifyResynchronizeCompleted();
+            _dali.NotifyResynchronizeCompleted();
 
-            // The line's engine drives the simulated line with the two ballasts.
-            _line = new SimulatedDaliLine((DaliLineEngine)_daliManager.GetDaliLine(_bus.ID).LineEngine, TaskManageType.ScanDevices);
-            _line.Simulator.AddBallast(3, 0x100003);
-            _line.Simulator.AddBallast(4, 0x100004);
-            _line.Start();
+            StartLine();
 
             var observer = new WorkflowShowTopologyObserver(model, DevicesManagerTests.DefaultProxy.Create<IShowFileManager>());
             _host = new WorkflowTestHost(design => new (DesignTimeBlockFactory, SympholightCore.Workflow.Engine.RuntimeBlockFactory)[]
@@ -92,7 +93,6 @@ namespace Torverex.Tests.Workflow
                 (new DaliLineBallastDesignTimeBlockFactory(design, _daliManager), new DaliLineBallastRuntimeBlockFactory(design, _daliManager)),
                 (MathDesignTimeBlockFactory.Instance, MathRuntimeBlockFactory.Instance)
             });
-            Assert.True(SimulatedDaliLine.WaitUntil(() => _line.Engine.CurrentTaskItem?.Id == TaskItem.ItemId.Monitoring, 20000));
         }
 
         public void Dispose()
@@ -101,6 +101,17 @@ namespace Torverex.Tests.Workflow
             _line.Dispose();
             _daliManager.Dispose();
             _host.Dispose();
+            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+        }
+
+        /// <summary>The line's engine drives the simulated line with the two ballasts.</summary>
+        private void StartLine()
+        {
+            _line = new SimulatedDaliLine((DaliLineEngine)_daliManager.GetDaliLine(_bus.ID).LineEngine, TaskManageType.ScanDevices);
+            _line.Simulator.AddBallast(3, 0x100003);
+            _line.Simulator.AddBallast(4, 0x100004);
+            _line.Start();
+            Assert.True(SimulatedDaliLine.WaitUntil(() => _line.Engine.CurrentTaskItem?.Id == TaskItem.ItemId.Monitoring, 20000));
         }
 
         private Torverex.Dali.DaliDevice Ballast(byte shortAddress) => _line.Engine.Devices.GetDeviceFromList(DaliProtocolType.DaliStandard, shortAddress);
@@ -156,6 +167,39 @@ namespace Torverex.Tests.Workflow
             scene.Value = 2.0;
             Assert.True(SimulatedDaliLine.WaitUntil(() => Ballast(4).ActualLevel.Value == SceneLevel, 10000));
             Assert.Equal(0, Ballast(3).ActualLevel.Value);
+        }
+
+        [Fact]
+        public void BallastBlockOfALoadedShowSetsTheLevelAndSceneOfItsBallast()
+        {
+            var block = _host.Create(DaliLineBallastBlock.Type, _bus.ID.ToString());
+            SetInputProperty(block, DaliLineBallastBlock.AddressTypeIn.Identifier, DaliBallastAddressType.Single);
+            SetInputProperty(block, DaliLineBallastBlock.AddressIn.Identifier, 4L);
+            var levelFeed = Value(block, DaliLineBallastBlock.ArcValueIn).Owner.Id;
+            var sceneFeed = Value(block, DaliLineBallastBlock.SceneNumberIn).Owner.Id;
+
+            // The show is saved and loaded again as the console loads it: the workflow reader builds
+            // the block, the DALI observer makes the line when the show's topology is loaded.
+            var shows = CoreDevices.ShowTopologyLoadTests.CreateManager(_root, out _, _model);
+            shows.RegisterModel(_host.Design);
+            shows.RegisterModelWriter(new SympholightCore.ShowManagement.Persistence.SystemModel.PersistentModelWriter(_model));
+            shows.RegisterModelWriter(new PersistentModelWriter(_host.Design));
+            shows.RegisterModelReader(new PersistentModelReader(_host.Design));
+            shows.RegisterModelObserver(_dali);
+            using var show = new MemoryStream();
+            Assert.True(shows.SaveToStream(show, false, false));
+            show.Position = 0;
+            Assert.Equal(LoadShowResult.Success, shows.LoadFromStream(show, false, false, Path.Combine(_root, "ballast.lprj")));
+            _line.Dispose();
+            StartLine();
+            StoreScene2();
+
+            InputProperty<double>(_host.Design.FindBlockByBlockId(levelFeed), "x0").Value = 50.0;
+            var expected = DaliGeneric.ConvertArcPercentToByte(DaliBallastDimmingCurveType.Logarithmic, 50.0, false);
+            Assert.True(SimulatedDaliLine.WaitUntil(() => Ballast(4).ActualLevel.Value == expected, 10000));
+
+            InputProperty<double>(_host.Design.FindBlockByBlockId(sceneFeed), "x0").Value = 2.0;
+            Assert.True(SimulatedDaliLine.WaitUntil(() => Ballast(4).ActualLevel.Value == SceneLevel, 10000));
         }
 
         /// <summary>A math block whose result feeds the block's input; its x0 sets the value.</summary>

@@ -493,9 +493,11 @@ namespace SympholightCore.ShowManagement.Persistence
         {
             PrepareLoad?.Invoke(this, EventArgs.Empty);
             PrepareModelChange();
-            // One bracket around the whole load: the topology observers (DALI lines, channel specs)
-            // rebuild on a LoadShowTopology load.
+            // One bracket around the reset and the system model's load: the topology observers (DALI
+            // lines, channel specs) rebuild on a LoadShowTopology load, when it ends, before the models
+            // read after it (the workflow's runtime blocks look their DALI lines up when built).
             _modelLifetimeManager.SystemModel.BeginUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
+            bool isTopologyLoading = true;
             LoadShowResult result = LoadShowResult.Success;
             bool isMigrated = false;
             try
@@ -527,6 +529,11 @@ namespace SympholightCore.ShowManagement.Persistence
                         result = LoadShowResult.InvalidContent;
                         break;
                     }
+                    if (isTopologyLoading && model is SystemModel.PersistentSystemModel)
+                    {
+                        isTopologyLoading = false;
+                        _modelLifetimeManager.SystemModel.EndUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
+                    }
                 }
             }
             finally
@@ -547,7 +554,10 @@ namespace SympholightCore.ShowManagement.Persistence
                     ShowName = null;
                     IsMigratedShow = false;
                 }
-                _modelLifetimeManager.SystemModel.EndUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
+                if (isTopologyLoading)
+                {
+                    _modelLifetimeManager.SystemModel.EndUpdate(Torverex.Devices.Contracts.Internal.Configuration.Enums.UpdateCallerType.LoadShowTopology);
+                }
                 _showSessionId++;
                 CompleteModelChange();
                 SetModelsClean();
