@@ -52,14 +52,15 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
         /// <param name="e">Connection event args.</param>
         private void OnPublishSubscribeServiceConnected(object sender, ConnectionEventArgs e)
         {
-            // Only a RedisConnector can supply a subscriber; with any other connector the
-            // availability flag still turns true below, but _subscriber stays null.
+            // Only a RedisConnector can supply a subscriber; the service is announced available
+            // only once a subscriber is held.
             RedisConnector connector = _pubSubConnector as RedisConnector;
             if(connector != null)
             {
-                // The subscriber is taken once, on the first connect while the connector reports
-                // connected. Later reconnects keep the same instance.
-                if(_subscriber == null && _pubSubConnector.IsPublishSubscribeServiceConnected)
+                // The subscriber is taken once, on the first connect, even while its subscription
+                // connection is still coming up: the client queues a subscription until it is.
+                // Later reconnects keep the same instance.
+                if(_subscriber == null)
                 {
                     lock(_lock)
                     {
@@ -67,9 +68,17 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
                     }
                 }
             }
-            // Availability is set and announced on every connect event, not just the first one, so
-            // observers may see repeated true values.
-            IsPublishSubscribeServiceAvailable = true;
+            // Availability is announced only when it turns true: the client reports a subscription
+            // connection that comes up after the connect as a restored connection, and a second
+            // announcement would subscribe every channel twice.
+            lock(_lock)
+            {
+                if(_subscriber == null || IsPublishSubscribeServiceAvailable)
+                {
+                    return;
+                }
+                IsPublishSubscribeServiceAvailable = true;
+            }
             IsPublishSubscribeServiceAvailableChanged?.Invoke(this, IsPublishSubscribeServiceAvailable);
         }
 
