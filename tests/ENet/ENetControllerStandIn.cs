@@ -1,15 +1,19 @@
 // Stand-in for an ENet (Sympl/ECube) controller device on the network. It listens on UDP 31772
-// at a loopback address of its own and on the limited broadcast address, and answers every
-// WhoIsThere with its device info (ENetDeviceInfoECube), built and parsed with 025's own message
-// classes. It has no DMX, RDM or file functions; Stop makes it go silent like a controller that is
-// switched off. Given another status port, it can share an address of this host with an ENet
-// port of the program (the program takes its answers at that port).
+// at an address of its own and on the limited broadcast address, answers every WhoIsThere with
+// its device info (ENetDeviceInfoECube), and takes the ECube session of a master that connects
+// (connection request, establish, disconnect), signing what it sends with the session's key; the
+// device info then names the master it is connected to. Every other message it receives is handed
+// to MessageReceived (the program prints it, the tests answer it), all built and parsed with 025's
+// own message classes. It has no DMX, RDM or file functions of its own; Stop makes it go silent
+// like a controller that is switched off. Given another status port, it can share an address of
+// this host with an ENet port of the program (the program takes its answers at that port).
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Linq;
+using A;
 using Torverex.Devices.Contracts.Internal.Enet.Protocol;
 using Torverex.Devices.ENet.Protocol;
 
@@ -24,6 +28,11 @@ namespace Torverex.Tests.ENet
         private readonly Thread _thread;
         private volatile bool _running = true;
         private int _whoIsThereCount;
+        private uint _secret;
+        private uint _sequenceNumber = 1000;
+        private EndPoint _master;
+        private IpAddress _masterIp = new IpAddress();
+        private MacAddress _masterMac = new MacAddress(new byte[6]);
 
         public ENetControllerStandIn(IPAddress address, IPAddress subnetMask, string name, int statusPort = StatusPort)
         {
@@ -41,7 +50,7 @@ namespace Torverex.Tests.ENet
 
         public IPAddress SubnetMask { get; }
 
-        public string Name { get; }
+        public string Name { get; set; }
 
         /// <summary>
         /// Port at which this controller takes answers and commands.
@@ -67,6 +76,18 @@ namespace Torverex.Tests.ENet
         public int WhoIsThereCount => Volatile.Read(ref _whoIsThereCount);
 
         /// <summary>
+        /// Device id and secret answer this controller gives a connecting master.
+        /// </summary>
+        public uint DeviceId { get; } = 7;
+
+        public uint SecretAnswer { get; } = (uint)Random.Shared.Next();
+
+        /// <summary>
+        /// Every ENet v2 message received but WhoIsThere, after the session has taken its own.
+        /// </summary>
+        public event Action<IENet2Message> MessageReceived;
+
+        /// <summary>
         /// The device info this controller answers with.
         /// </summary>
         public ENetDeviceInfoECube CreateDeviceInfo()
@@ -80,8 +101,8 @@ namespace Torverex.Tests.ENet
                 AddressIpSender = new IpAddress(Address),
                 IpSubNetMaskSender = new IpAddress(SubnetMask),
                 AddressMacSender = new MacAddress(Mac),
-                AddressIpConnectedTo = new IpAddress(),
-                AddressMacConnectedTo = new MacAddress(new byte[6]),
+                AddressIpConnectedTo = _masterIp,
+                AddressMacConnectedTo = _masterMac,
                 VersionHardware = new VersionNo(1, 0, 0),
                 VersionSoftware = new VersionNo(2, 1, 7),
                 ENetVersionNo = new VersionNo(2, 0, 0),
@@ -94,6 +115,22 @@ namespace Torverex.Tests.ENet
             };
             info.Prepare((ushort)ListeningPort);
             return info;
+        }
+
+        /// <summary>
+        /// Announces this controller to the given endpoint with its device info.
+        /// </summary>
+        public void Announce(IPEndPoint receiver) => _unicast.SendTo(CreateDeviceInfo().ToByteArray(), receiver);
+
+        /// <summary>
+        /// Sends a message of the session to the master, signed with the session's key.
+        /// </summary>
+        public void Send(ENetECube message)
+        {
+            message.SequenceNumber = Interlocked.Increment(ref _sequenceNumber);
+            message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
+            message.Prepare((ushort)ListeningPort);
+            _unicast.SendTo(message.ToByteArray(), _master);
         }
 
         /// <summary>
@@ -131,6 +168,34 @@ namespace Torverex.Tests.ENet
             return whoIsThere.GetLayers().SequenceEqual(layers) ? whoIsThere : null;
         }
 
+        /// <summary>
+        /// The session's messages: the key is derived from the master's request as the master
+        /// derives it, and the master's addresses are kept until it disconnects.
+        /// </summary>
+        private void Take(IENet2Message message, EndPoint from)
+        {
+            switch (message)
+            {
+                case ENetMessageECubeConnectionRequest request:
+                    AesKeyParameters keyParameters = request.KeyParameters;
+                    _secret = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
+                    _master = from;
+                    Send(new ENetECubeConnectionAnswer { AddressIpSender = new IpAddress(Address), AddressMacSender = new MacAddress(Mac), DeviceId = DeviceId, SecretAnswer = SecretAnswer, Runlevel = Runlevel });
+                    break;
+                case ENetMessageECubeConnectionEstablish establish:
+                    _masterIp = establish.AddressIpSender;
+                    _masterMac = establish.AddressMacSender;
+                    Send(new ENetECubeConnectionSecret { AddressIpSender = new IpAddress(Address), AddressMacSender = new MacAddress(Mac), DeviceId = DeviceId, Runlevel = Runlevel });
+                    break;
+                case ENetMessageECubeConnectionDisconnect _:
+                    _masterIp = new IpAddress();
+                    _masterMac = new MacAddress(new byte[6]);
+                    break;
+            }
+
+            MessageReceived?.Invoke(message);
+        }
+
         private void Run()
         {
             var buffer = new byte[2048];
@@ -152,6 +217,10 @@ namespace Torverex.Tests.ENet
                             Interlocked.Increment(ref _whoIsThereCount);
                             byte[] answer = CreateDeviceInfo().ToByteArray();
                             _unicast.SendTo(answer, new IPEndPoint(((IPEndPoint)from).Address, whoIsThere.AnswerToSocketPort));
+                        }
+                        else if (_running && CWY.K(buffer, size) is IENet2Message message)
+                        {
+                            Take(message, from);
                         }
                     }
                     catch (SocketException)
