@@ -42,24 +42,21 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
-        /// The controller's side of the session: it answers the connection handshake and the file
-        /// messages with session keys of the secret it shares with the connecting device.
+        /// The controller on 127.N.1.1: the stand-in takes the session, and this peer answers the
+        /// file messages, signed with the session's key.
         /// </summary>
-        internal sealed class ControllerPeer
+        internal sealed class ControllerPeer : IDisposable
         {
-            private readonly ENetPort _port;
             private readonly IPEndPoint _local;
-            private readonly PhysicalAddress _mac;
-            private uint _secret;
-            private uint _sequence = 1000;
 
-            public ControllerPeer(ENetPort port, IPEndPoint local, PhysicalAddress mac)
+            public ControllerPeer(byte net, IPEndPoint local)
             {
-                _port = port;
                 _local = local;
-                _mac = mac;
-                _port.ENet2MessageReceived += OnMessage;
+                StandIn = new ENetControllerStandIn(IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"), "controller") { HardwareType = SymplHardwareType.None };
+                StandIn.MessageReceived += OnMessage;
             }
+
+            public ENetControllerStandIn StandIn { get; }
 
             public List<byte> Received { get; } = new List<byte>();
 
@@ -74,69 +71,48 @@ namespace Torverex.Tests.ENet
 
             public uint Checksum { get; set; }
 
-            private void Send(ENetECube message)
+            /// <summary>
+            /// Like a controller, announces itself every half second until the event is set.
+            /// </summary>
+            public void AnnounceUntil(ManualResetEventSlim done)
             {
-                message.SequenceNumber = ++_sequence;
-                message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
-                _port.SendMessage(message, _local);
+                for (int i = 0; i < 20 && !done.IsSet; i++)
+                {
+                    StandIn.Announce(_local);
+                    done.Wait(500);
+                }
             }
 
-            private void OnMessage(object sender, ENet2MessageReceivedEventArgs e)
+            public void Dispose() => StandIn.Dispose();
+
+            private void OnMessage(IENet2Message message)
             {
-                Seen.Enqueue(e.Message?.GetType().Name ?? "null");
-                switch (e.Message)
+                Seen.Enqueue(message.GetType().Name);
+                switch (message)
                 {
-                    case ENetMessageECubeConnectionRequest request:
-                        AesKeyParameters keys = request.KeyParameters;
-                        _secret = AgiosElias.SessionSecret(ref keys, request.Challenge);
-                        Send(new ENetECubeConnectionAnswer { AddressIpSender = new IpAddress(_port.IpAddress), AddressMacSender = new MacAddress(_mac), DeviceId = 77, SecretAnswer = 4711, Runlevel = ECubeRunlevel.Application });
-                        break;
-                    case ENetMessageECubeConnectionEstablish:
-                        Send(new ENetECubeConnectionSecret { AddressIpSender = new IpAddress(_port.IpAddress), AddressMacSender = new MacAddress(_mac), DeviceId = 77, Runlevel = ECubeRunlevel.Application });
-                        break;
                     case ENetECubeFileOpen open:
                         FileName = open.FileName;
                         OpenGate?.Wait(5000);
-                        Send(new ENetECubeFileOpenResponse { TransferSequenceNumber = open.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
+                        StandIn.Send(new ENetECubeFileOpenResponse { TransferSequenceNumber = open.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
                         break;
                     case ENetECubeFileWrite write:
                         lock (Received)
                             Received.AddRange(write.Data.Take(write.Length));
-                        Send(new ENetECubeFileWriteResponse { TransferSequenceNumber = write.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
+                        StandIn.Send(new ENetECubeFileWriteResponse { TransferSequenceNumber = write.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
                         break;
                     case ENetECubeFileEndOfData end:
-                        Send(new ENetECubeFileEndOfData { TransferSequenceNumber = end.TransferSequenceNumber, FileSize = end.FileSize, Checksum = Checksum == 0 ? end.Checksum : Checksum, Message = ENetECubeFileMessage.Ok });
+                        StandIn.Send(new ENetECubeFileEndOfData { TransferSequenceNumber = end.TransferSequenceNumber, FileSize = end.FileSize, Checksum = Checksum == 0 ? end.Checksum : Checksum, Message = ENetECubeFileMessage.Ok });
                         break;
                 }
             }
         }
 
-        internal static ENetDeviceInfoECube ControllerInfo(IPAddress address, PhysicalAddress mac, Guid id)
-        {
-            return new ENetDeviceInfoECube
-            {
-                DeviceName = "controller",
-                DeviceTypeSender = ENetDeviceType.None,
-                AddressIpSender = new IpAddress(address),
-                IpSubNetMaskSender = new IpAddress(IPAddress.Parse("255.255.254.0")),
-                AddressMacSender = new MacAddress(mac),
-                Reserved = new byte[64],
-                HardwareUniqueId = id,
-                Runlevel = ECubeRunlevel.Application,
-                Temperature = new ENetTemperature()
-            };
-        }
-
         private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error)
         {
             error = null;
-            peer = null;
             var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.0.1"), IPAddress.Parse("255.255.0.0"));
-            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.1.1"), IPAddress.Parse("255.255.254.0"));
             var local = new TestLocalDevice(localPort);
-            var mac = PhysicalAddress.Parse("02-00-00-00-00-91");
-            var id = Guid.NewGuid();
-            var localEndPoint = new IPEndPoint(localPort.IpAddress, 31772);
+            peer = new ControllerPeer(91, new IPEndPoint(localPort.IpAddress, 31772)) { Checksum = wrongChecksum };
             RemoteENet2DeviceSympl device = null;
             using var found = new ManualResetEventSlim();
             using var connected = new ManualResetEventSlim();
@@ -154,25 +130,15 @@ namespace Torverex.Tests.ENet
             try
             {
                 localPort.Enable();
-                controllerPort.Enable();
                 local.Open();
-                peer = new ControllerPeer(controllerPort, localEndPoint, mac) { Checksum = wrongChecksum };
 
                 // Like a controller, the peer announces itself every half second until it is found
                 // and until the session stands.
-                for (int i = 0; i < 20 && !found.IsSet; i++)
-                {
-                    controllerPort.SendMessage(ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
-                    found.Wait(500);
-                }
-                Assert.True(found.IsSet, "controller not found; ports enabled " + localPort.Enabled + "/" + controllerPort.Enabled);
+                peer.AnnounceUntil(found);
+                Assert.True(found.IsSet, "controller not found; local port enabled " + localPort.Enabled);
                 device.IsConnectedChanged += (s, e) => { if (e.NewValue) connected.Set(); };
                 device.KeepConnected = true;
-                for (int i = 0; i < 20 && !connected.IsSet; i++)
-                {
-                    controllerPort.SendMessage(ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
-                    connected.Wait(500);
-                }
+                peer.AnnounceUntil(connected);
                 Assert.True(connected.IsSet, "no session with the controller");
 
                 ENetFileTransferState state = ENetFileTransferState.Closed;
@@ -195,7 +161,7 @@ namespace Torverex.Tests.ENet
             {
                 transfer?.Dispose();
                 local.Close();
-                controllerPort.Disable();
+                peer.Dispose();
                 localPort.Disable();
             }
         }
@@ -246,11 +212,8 @@ namespace Torverex.Tests.ENet
         private static void WithConnectedController(byte net, Action<LiveENet2InterfaceSympl, RemoteENet2DeviceSympl, ENetFileUploadTests.ControllerPeer> action)
         {
             var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.0.1"), IPAddress.Parse("255.255.0.0"));
-            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"));
             var local = new ENetFileUploadTests.TestLocalDevice(localPort);
-            var mac = PhysicalAddress.Parse($"02-00-00-00-00-{net:X2}");
-            var id = Guid.NewGuid();
-            var localEndPoint = new IPEndPoint(localPort.IpAddress, 31772);
+            var peer = new ENetFileUploadTests.ControllerPeer(net, new IPEndPoint(localPort.IpAddress, 31772));
             RemoteENet2DeviceSympl device = null;
             using var found = new ManualResetEventSlim();
             using var connected = new ManualResetEventSlim();
@@ -266,26 +229,16 @@ namespace Torverex.Tests.ENet
             try
             {
                 localPort.Enable();
-                controllerPort.Enable();
                 local.Open();
-                var peer = new ENetFileUploadTests.ControllerPeer(controllerPort, localEndPoint, mac);
-                for (int i = 0; i < 20 && !found.IsSet; i++)
-                {
-                    controllerPort.SendMessage(ENetFileUploadTests.ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
-                    found.Wait(500);
-                }
-                Assert.True(found.IsSet, "controller not found; ports enabled " + localPort.Enabled + "/" + controllerPort.Enabled);
+                peer.AnnounceUntil(found);
+                Assert.True(found.IsSet, "controller not found; local port enabled " + localPort.Enabled);
 
                 // The protection service that the live interface asks for comes from the container.
                 IoC.BootstrapApplication();
                 var live = new LiveENet2InterfaceSympl(DmxInterfaceRepositoryTests.Stub.Create<IDevicesManager>(), device);
                 live.IsConnectedChanged += (s, e) => { if (e.NewValue) connected.Set(); };
                 device.KeepConnected = true;
-                for (int i = 0; i < 20 && !connected.IsSet; i++)
-                {
-                    controllerPort.SendMessage(ENetFileUploadTests.ControllerInfo(controllerPort.IpAddress, mac, id), localEndPoint);
-                    connected.Wait(500);
-                }
+                peer.AnnounceUntil(connected);
                 Assert.True(connected.IsSet, "no session with the controller");
 
                 action(live, device, peer);
@@ -293,7 +246,7 @@ namespace Torverex.Tests.ENet
             finally
             {
                 local.Close();
-                controllerPort.Disable();
+                peer.Dispose();
                 localPort.Disable();
                 IoC.Dispose();
             }

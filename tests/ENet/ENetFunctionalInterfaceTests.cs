@@ -35,7 +35,8 @@ namespace Torverex.Tests.ENet
     /// The ENet functional interfaces of a Sympl/ECube controller as the program joins them: a
     /// controller found on loopback becomes a RemoteENet2DeviceSympl, its live interface a
     /// LiveENet2InterfaceSympl, and the DMX interface built on it opens the secure ECube session
-    /// with the controller stand-in below. The dongle stand-in reports no licence.
+    /// with the controller stand-in (<see cref="ENetControllerStandIn"/>). The dongle stand-in
+    /// reports no licence.
     /// </summary>
     [Collection("IoC")]
     public class ENetFunctionalInterfaceTests
@@ -58,95 +59,31 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
-        /// The controller's side of the ECube session: answers the connection request and the
-        /// establish message with the keys AgiosElias derives from the request, signs what it sends
-        /// with the session key, and keeps the DMX it receives.
-        /// </summary>
-        private sealed class ECubeControllerSession
-        {
-            private readonly ENetPort _port;
-            private readonly IPEndPoint _peer;
-            private uint _secret;
-            private uint _sequenceNumber = 1000;
-
-            public ECubeControllerSession(ENetPort port, IPEndPoint peer, IpAddress address, MacAddress mac)
-            {
-                _port = port;
-                _peer = peer;
-                Address = address;
-                Mac = mac;
-                port.ENet2MessageReceived += OnMessageReceived;
-            }
-
-            /// <summary>
-            /// The controller's addresses, by which the local device routes the session answers.
-            /// </summary>
-            public IpAddress Address { get; }
-
-            public MacAddress Mac { get; }
-
-            /// <summary>
-            /// The other ECube messages the controller received.
-            /// </summary>
-            public BlockingCollection<ENetECube> Requests { get; } = new BlockingCollection<ENetECube>();
-
-            public BlockingCollection<ENetECubeDmxSend> DmxSent { get; } = new BlockingCollection<ENetECubeDmxSend>();
-
-            public void Send(ENetECube message)
-            {
-                message.SequenceNumber = Interlocked.Increment(ref _sequenceNumber);
-                message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
-                _port.SendMessage(message, _peer);
-            }
-
-            public ConcurrentQueue<string> Seen { get; } = new ConcurrentQueue<string>();
-
-            private void OnMessageReceived(object sender, ENet2MessageReceivedEventArgs e)
-            {
-                Seen.Enqueue(e.Message?.GetType().Name ?? "null");
-                switch (e.Message)
-                {
-                    case ENetMessageECubeConnectionRequest request:
-                        AesKeyParameters keyParameters = request.KeyParameters;
-                        _secret = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
-                        Send(new ENetECubeConnectionAnswer { AddressIpSender = Address, AddressMacSender = Mac, DeviceId = 7, SecretAnswer = 0x5EC2E7, Runlevel = ECubeRunlevel.Application });
-                        break;
-                    case ENetMessageECubeConnectionEstablish _:
-                        Send(new ENetECubeConnectionSecret { AddressIpSender = Address, AddressMacSender = Mac, DeviceId = 7, Runlevel = ECubeRunlevel.Application });
-                        break;
-                    case ENetECubeDmxSend dmx:
-                        DmxSent.Add(dmx);
-                        break;
-                    case ENetECube other when !(other is ENetECubeConnection):
-                        Requests.Add(other);
-                        break;
-                }
-            }
-        }
-
-        /// <summary>
-        /// A controller of the given hardware type on its own loopback address, found by a local
-        /// device on another; <see cref="Connect"/> lets the interfaces built on
-        /// <see cref="Live"/> open the session.
+        /// A controller of the given hardware type (the stand-in, which takes the ECube session) on
+        /// its own loopback address, found by a local device on another; <see cref="Connect"/> lets
+        /// the interfaces built on <see cref="Live"/> open the session.
         /// </summary>
         private sealed class SymplController : IDisposable
         {
             private readonly ENetPort _localPort;
-            private readonly ENetPort _controllerPort;
             private readonly TestLocalDevice _local;
             private readonly IPEndPoint _localEndPoint;
-            private readonly Guid _hardwareId = Guid.NewGuid();
-            private readonly SymplHardwareType _hardwareType;
+            private readonly ConcurrentQueue<string> _seen = new ConcurrentQueue<string>();
 
             public SymplController(byte net, SymplHardwareType hardwareType)
             {
-                _hardwareType = hardwareType;
                 _localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.0.1"), IPAddress.Parse("255.255.0.0"));
-                _controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"));
                 _local = new TestLocalDevice(_localPort);
                 _localEndPoint = new IPEndPoint(_localPort.IpAddress, 31772);
-                Session = new ECubeControllerSession(_controllerPort, _localEndPoint,
-                    new IpAddress(_controllerPort.IpAddress), new MacAddress(PhysicalAddress.Parse($"02-00-00-00-00-{net:X2}")));
+                StandIn = new ENetControllerStandIn(IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"), "sympl controller") { HardwareType = hardwareType };
+                StandIn.MessageReceived += message =>
+                {
+                    _seen.Enqueue(message.GetType().Name);
+                    if (message is ENetECubeDmxSend dmx)
+                        DmxSent.Add(dmx);
+                    else if (message is ENetECube other && !(other is ENetECubeConnection))
+                        Requests.Add(other);
+                };
 
                 RemoteENet2DeviceSympl device = null;
                 using var found = new ManualResetEventSlim();
@@ -164,16 +101,15 @@ namespace Torverex.Tests.ENet
                 try
                 {
                     _localPort.Enable();
-                    _controllerPort.Enable();
                     _local.Open();
                     // Like a controller, it announces itself every half second until it is found.
                     for (int i = 0; i < 20 && !found.IsSet; i++)
                     {
-                        _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                        StandIn.Announce(_localEndPoint);
                         found.Wait(500);
                     }
 
-                    Assert.True(found.IsSet, "controller not found; local port got: " + string.Join(",", seen) + " enabled=" + _localPort.Enabled + "/" + _controllerPort.Enabled);
+                    Assert.True(found.IsSet, "controller not found; local port got: " + string.Join(",", seen) + " enabled=" + _localPort.Enabled);
 
                     // The IoC container (the protection service the interfaces ask for) is built
                     // once the controller is found.
@@ -189,7 +125,14 @@ namespace Torverex.Tests.ENet
 
             public LiveENet2InterfaceSympl Live { get; }
 
-            public ECubeControllerSession Session { get; }
+            public ENetControllerStandIn StandIn { get; }
+
+            /// <summary>
+            /// The other ECube messages the controller received.
+            /// </summary>
+            public BlockingCollection<ENetECube> Requests { get; } = new BlockingCollection<ENetECube>();
+
+            public BlockingCollection<ENetECubeDmxSend> DmxSent { get; } = new BlockingCollection<ENetECubeDmxSend>();
 
             /// <summary>
             /// The next device info starts the session of a device that an interface keeps
@@ -203,33 +146,16 @@ namespace Torverex.Tests.ENet
                     if (e.NewValue)
                         connected.Set();
                 };
-                _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
-                Assert.True(connected.Wait(5000), "ECube session not established; controller saw: " + string.Join(",", Session.Seen));
+                StandIn.Announce(_localEndPoint);
+                Assert.True(connected.Wait(5000), "ECube session not established; controller saw: " + string.Join(",", _seen));
             }
 
             public void Dispose()
             {
                 _local.Close();
-                _controllerPort.Disable();
+                StandIn.Dispose();
                 _localPort.Disable();
                 IoC.Dispose();
-            }
-
-            private ENetDeviceInfoECube DeviceInfo()
-            {
-                return new ENetDeviceInfoECube
-                {
-                    DeviceName = "sympl controller",
-                    DeviceTypeSender = ENetDeviceType.Ecube,
-                    AddressIpSender = Session.Address,
-                    IpSubNetMaskSender = new IpAddress(_controllerPort.SubnetMask),
-                    AddressMacSender = Session.Mac,
-                    SymplHardwareType = _hardwareType,
-                    HardwareUniqueId = _hardwareId,
-                    Runlevel = ECubeRunlevel.Application,
-                    Temperature = new ENetTemperature(),
-                    Reserved = new byte[64]
-                };
             }
         }
 
@@ -262,7 +188,7 @@ namespace Torverex.Tests.ENet
             Assert.Equal(2, dmx.NumPorts);
             Assert.True(dmx.ScheduleUpdate(new[] { universe0, universe1 }, new byte[] { 0x00, 0x00 }, HighResolutionCounter.Microseconds + 20000, 77, new[] { 0, 1 }));
 
-            Assert.True(controller.Session.DmxSent.TryTake(out ENetECubeDmxSend sent, 5000), "no DMX arrived at the controller");
+            Assert.True(controller.DmxSent.TryTake(out ENetECubeDmxSend sent, 5000), "no DMX arrived at the controller");
             Assert.Equal(2, sent.PacketCount);
             Assert.Equal(77u, sent.PacketHeader1.PacketId);
             Assert.Equal((ushort)0, sent.PacketHeader1.OutputPort);
@@ -281,7 +207,7 @@ namespace Torverex.Tests.ENet
                 if (e.Message is ENetECubeDmxReceiveData)
                     arrived.Set();
             };
-            controller.Session.Send(new ENetECubeDmxReceiveData { Port = 0, Data = new byte[] { 0, 1, 2, 3 } });
+            controller.StandIn.Send(new ENetECubeDmxReceiveData { Port = 0, Data = new byte[] { 0, 1, 2, 3 } });
             Assert.True(arrived.Wait(5000), "DMX input did not reach the live interface");
             Assert.Equal(0, Volatile.Read(ref received));
         }
@@ -307,8 +233,8 @@ namespace Torverex.Tests.ENet
                 // On connecting, the interface asks for the bus status; the controller reports a
                 // ready and a free station.
                 controller.Connect();
-                Assert.True(controller.Session.Requests.TryTake(out ENetECube request, 5000) && request is ENetECubeEBusGetStatus, "no EBus status request");
-                controller.Session.Send(new ENetECubeEBusGetStatusResponse
+                Assert.True(controller.Requests.TryTake(out ENetECube request, 5000) && request is ENetECubeEBusGetStatus, "no EBus status request");
+                controller.StandIn.Send(new ENetECubeEBusGetStatusResponse
                 {
                     DeviceList = new[]
                     {
@@ -328,7 +254,7 @@ namespace Torverex.Tests.ENet
                     if (e.Message is ENetECubeEBusEvent)
                         arrived.Set();
                 };
-                controller.Session.Send(new ENetECubeEBusEvent { Timeslot = 3, Pnv = EBusPnv.KeyPressed, Data1 = 1 });
+                controller.StandIn.Send(new ENetECubeEBusEvent { Timeslot = 3, Pnv = EBusPnv.KeyPressed, Data1 = 1 });
                 Assert.True(arrived.Wait(5000), "EBus event did not reach the live interface");
                 Assert.Equal(0, Volatile.Read(ref keyEvents));
             }
@@ -363,7 +289,7 @@ namespace Torverex.Tests.ENet
                 dali.SendDaliCommandFrame(DaliInterfaceCommandFrame.CreateToControllerFrame(0, 0xFE, 0x80, 0, 16, false, 0));
 
                 Assert.Contains(appender.GetEvents(), e => e.LoggerName == "DALI" && e.RenderedMessage.Contains("Missing dongle license"));
-                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500) && sent is ENetECubeDaliCommand, "a DALI frame was sent without licence");
+                Assert.False(controller.Requests.TryTake(out ENetECube sent, 500) && sent is ENetECubeDaliCommand, "a DALI frame was sent without licence");
             }
             finally
             {
@@ -391,7 +317,7 @@ namespace Torverex.Tests.ENet
                 // relay state stays as it was.
                 relays.SetHardwareRelays(0b0110, 0b0100);
 
-                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
+                Assert.False(controller.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
                 Assert.Equal(0u, relays.GetHardwareRelayState());
             }
             finally
@@ -420,7 +346,7 @@ namespace Torverex.Tests.ENet
                 // The dongle stand-in gives no licence: neither the port configuration nor the
                 // data goes out.
                 Assert.True(serial.SendData(0, new byte[] { 0x41, 0x42, 0x43 }));
-                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
+                Assert.False(controller.Requests.TryTake(out ENetECube sent, 500), "sent without licence: " + sent?.GetType().Name);
 
                 // Data the controller receives on its port reaches the live interface but is
                 // dropped by the serial interface.
@@ -430,7 +356,7 @@ namespace Torverex.Tests.ENet
                     if (e.Message is ENetECubeSerialReceiveData)
                         arrived.Set();
                 };
-                controller.Session.Send(new ENetECubeSerialReceiveData { Port = 0, Data = new byte[] { 0x31, 0x32 }, DataFlags = new SerialRxDataFlags[2] });
+                controller.StandIn.Send(new ENetECubeSerialReceiveData { Port = 0, Data = new byte[] { 0x31, 0x32 }, DataFlags = new SerialRxDataFlags[2] });
                 Assert.True(arrived.Wait(5000), "serial data did not reach the live interface");
                 Assert.Equal(0, Volatile.Read(ref received));
             }
@@ -461,7 +387,7 @@ namespace Torverex.Tests.ENet
 
                 // Input 2 rises above its switching threshold (5000): the virtual digital slot 1
                 // gets bit 2.
-                controller.Session.Send(new ENetECubeAnalogIoResponse
+                controller.StandIn.Send(new ENetECubeAnalogIoResponse
                 {
                     ValueCount = 2,
                     Values = new[]
@@ -477,7 +403,7 @@ namespace Torverex.Tests.ENet
                 Assert.Equal((1, 0b100), slot);
 
                 // A digital input of slot 0 is passed on as it comes.
-                controller.Session.Send(new ENetECubeDigitalIoEvent
+                controller.StandIn.Send(new ENetECubeDigitalIoEvent
                 {
                     EventCount = 1,
                     Events = new[] { new ENetECubeDigitalIoEventEntry { TimeStamp = 5, SlotNumber = 0, SlotData = 0b1001, Mask = 0xFF } }
@@ -487,7 +413,7 @@ namespace Torverex.Tests.ENet
 
                 // Polling the inputs needs a licence the dongle stand-in does not give.
                 analog.RefreshInputs();
-                Assert.False(controller.Session.Requests.TryTake(out ENetECube sent, 500), "polled without licence: " + sent?.GetType().Name);
+                Assert.False(controller.Requests.TryTake(out ENetECube sent, 500), "polled without licence: " + sent?.GetType().Name);
             }
             finally
             {

@@ -62,23 +62,18 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
-        /// The controller: answers the ECube session and each RDM send with the RDM line's answer
-        /// (an empty response when no responder answers, as a timeout).
+        /// The controller (the stand-in, which takes the ECube session): answers each RDM send
+        /// with the RDM line's answer (an empty response when no responder answers, as a timeout).
         /// </summary>
         private sealed class RdmController : IDisposable
         {
             private static readonly MethodInfo Answer = typeof(RdmStandInController).GetMethod("Answer", BindingFlags.NonPublic | BindingFlags.Instance);
             private readonly ENetPort _localPort;
-            private readonly ENetPort _controllerPort;
+            private readonly ENetControllerStandIn _standIn;
             private readonly TestLocalDevice _local;
             private readonly IPEndPoint _localEndPoint;
-            private readonly Guid _hardwareId = Guid.NewGuid();
-            private readonly IpAddress _address;
-            private readonly MacAddress _mac;
             private readonly RdmManager _lineManager;
             private readonly RdmStandInController _line;
-            private uint _secret;
-            private uint _sequenceNumber = 1000;
 
             public RdmController(params RdmStandInResponder[] responders)
             {
@@ -86,12 +81,21 @@ namespace Torverex.Tests.ENet
                 _lineManager = new RdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)));
                 _line = new RdmStandInController(Guid.NewGuid(), _lineManager, responders);
                 _localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.0.1"), IPAddress.Parse("255.255.0.0"));
-                _controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"));
                 _local = new TestLocalDevice(_localPort);
                 _localEndPoint = new IPEndPoint(_localPort.IpAddress, 31772);
-                _address = new IpAddress(_controllerPort.IpAddress);
-                _mac = new MacAddress(PhysicalAddress.Parse($"02-00-00-00-01-{net:X2}"));
-                _controllerPort.ENet2MessageReceived += OnMessageReceived;
+                _standIn = new ENetControllerStandIn(IPAddress.Parse($"127.{net}.1.1"), IPAddress.Parse("255.255.254.0"), "rdm controller") { HardwareType = SymplHardwareType.Dmx };
+                _standIn.MessageReceived += message =>
+                {
+                    if (message is ENetECubeRdmSend rdm)
+                    {
+                        Interlocked.Increment(ref RdmSends);
+                        SendRdmResponse(rdm.PacketId, rdm.OutputPort, AnswerOfTheLine(rdm.RdmData));
+                    }
+                    else if (message is ENetECubeDmxSend)
+                    {
+                        DmxSent.Set();
+                    }
+                };
 
                 RemoteENet2DeviceSympl device = null;
                 using var found = new ManualResetEventSlim();
@@ -106,12 +110,11 @@ namespace Torverex.Tests.ENet
                 try
                 {
                     _localPort.Enable();
-                    _controllerPort.Enable();
                     _local.Open();
                     // Like a controller, it announces itself every half second until it is found.
                     for (int i = 0; i < 20 && !found.IsSet; i++)
                     {
-                        _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                        _standIn.Announce(_localEndPoint);
                         found.Wait(500);
                     }
 
@@ -138,26 +141,18 @@ namespace Torverex.Tests.ENet
                     if (e.NewValue)
                         connected.Set();
                 };
-                _controllerPort.SendMessage(DeviceInfo(), _localEndPoint);
+                _standIn.Announce(_localEndPoint);
                 Assert.True(connected.Wait(5000), "ECube session not established");
             }
 
             public void Dispose()
             {
-                _controllerPort.ENet2MessageReceived -= OnMessageReceived;
                 _local.Close();
-                _controllerPort.Disable();
+                _standIn.Dispose();
                 _localPort.Disable();
                 _lineManager.Dispose();
                 DmxSent.Dispose();
                 IoC.Dispose();
-            }
-
-            private void Send(ENetECube message)
-            {
-                message.SequenceNumber = Interlocked.Increment(ref _sequenceNumber);
-                message.SessionKey = AgiosElias.CreateSessionKey(message.SequenceNumber, _secret);
-                _controllerPort.SendMessage(message, _localEndPoint);
             }
 
             public ManualResetEventSlim DmxSent { get; } = new ManualResetEventSlim();
@@ -169,46 +164,7 @@ namespace Torverex.Tests.ENet
 
             public void SendRdmResponse(uint packetId, ushort port, byte[] data)
             {
-                Send(new ENetECubeRdmResponse { PacketId = packetId, OutputPort = port, PacketLength = (ushort)data.Length, RdmData = data });
-            }
-
-            private void OnMessageReceived(object sender, ENet2MessageReceivedEventArgs e)
-            {
-                switch (e.Message)
-                {
-                    case ENetMessageECubeConnectionRequest request:
-                        AesKeyParameters keyParameters = request.KeyParameters;
-                        _secret = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
-                        Send(new ENetECubeConnectionAnswer { AddressIpSender = _address, AddressMacSender = _mac, DeviceId = 7, SecretAnswer = 0x5EC2E7, Runlevel = ECubeRunlevel.Application });
-                        break;
-                    case ENetMessageECubeConnectionEstablish _:
-                        Send(new ENetECubeConnectionSecret { AddressIpSender = _address, AddressMacSender = _mac, DeviceId = 7, Runlevel = ECubeRunlevel.Application });
-                        break;
-                    case ENetECubeRdmSend rdm:
-                        Interlocked.Increment(ref RdmSends);
-                        SendRdmResponse(rdm.PacketId, rdm.OutputPort, AnswerOfTheLine(rdm.RdmData));
-                        break;
-                    case ENetECubeDmxSend _:
-                        DmxSent.Set();
-                        break;
-                }
-            }
-
-            private ENetDeviceInfoECube DeviceInfo()
-            {
-                return new ENetDeviceInfoECube
-                {
-                    DeviceName = "rdm controller",
-                    DeviceTypeSender = ENetDeviceType.Ecube,
-                    AddressIpSender = _address,
-                    IpSubNetMaskSender = new IpAddress(_controllerPort.SubnetMask),
-                    AddressMacSender = _mac,
-                    SymplHardwareType = SymplHardwareType.Dmx,
-                    HardwareUniqueId = _hardwareId,
-                    Runlevel = ECubeRunlevel.Application,
-                    Temperature = new ENetTemperature(),
-                    Reserved = new byte[64]
-                };
+                _standIn.Send(new ENetECubeRdmResponse { PacketId = packetId, OutputPort = port, PacketLength = (ushort)data.Length, RdmData = data });
             }
         }
 

@@ -152,7 +152,6 @@ namespace Torverex.Tests.ENet
                 return;
 
             var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.80.2.1"), IPAddress.Parse("255.255.0.0"));
-            var controllerPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.80.3.1"), IPAddress.Parse("255.255.254.0"));
             var local = new TestLocalDevice(localPort);
             var found = new List<IRemoteENetDevice>();
             using var foundEvent = new SemaphoreSlim(0);
@@ -172,73 +171,50 @@ namespace Torverex.Tests.ENet
                 }
             };
 
-            // The controller's side of the handshake: it derives its key from the master's
-            // session values and challenge, answers with its own challenge and then with the
-            // acknowledge of the establish step.
+            // The controller's side of the handshake is the stand-in's: it derives its key from
+            // the master's session values and challenge, answers with its own challenge and then
+            // with the acknowledge of the establish step.
             var endPoint = new IPEndPoint(IPAddress.Parse("127.80.2.1"), 31772);
-            uint keySlave = 0;
+            var controller = new ENetControllerStandIn(IPAddress.Parse("127.80.3.1"), IPAddress.Parse("255.255.254.0"), "node") { HardwareType = SymplHardwareType.Dali };
             ENetMessageECubeConnectionEstablish establish = null;
-            controllerPort.ENet2MessageReceived += (s, e) =>
+            controller.MessageReceived += message =>
             {
-                if (e.Message is ENetMessageECubeConnectionRequest request)
-                {
-                    AesKeyParameters keyParameters = request.KeyParameters;
-                    keySlave = AgiosElias.SessionSecret(ref keyParameters, request.Challenge);
-                    controllerPort.SendMessage(new ENetECubeConnectionAnswer
-                    {
-                        AddressMacSender = new MacAddress(ControllerMac),
-                        DeviceId = 5,
-                        SecretAnswer = 777,
-                        SequenceNumber = 40,
-                        SessionKey = AgiosElias.CreateSessionKey(40, keySlave)
-                    }, endPoint);
-                }
-                else if (e.Message is ENetMessageECubeConnectionEstablish message)
-                {
-                    establish = message;
-                    controllerPort.SendMessage(new ENetECubeConnectionSecret
-                    {
-                        AddressMacSender = new MacAddress(ControllerMac),
-                        DeviceId = 5,
-                        SequenceNumber = 41,
-                        SessionKey = AgiosElias.CreateSessionKey(41, keySlave)
-                    }, endPoint);
-                }
+                if (message is ENetMessageECubeConnectionEstablish received)
+                    Volatile.Write(ref establish, received);
             };
 
-            var hardwareId = Guid.NewGuid();
             try
             {
                 localPort.Enable();
-                controllerPort.Enable();
-                Assert.True(localPort.Enabled && controllerPort.Enabled, "ports did not open their sockets");
+                Assert.True(localPort.Enabled, "port did not open its socket");
                 local.Open();
 
-                Assert.True(SendUntil(() => foundEvent.CurrentCount > 0, () => controllerPort.SendMessage(ControllerInfo("node", hardwareId), endPoint)), "controller not found");
+                Assert.True(SendUntil(() => foundEvent.CurrentCount > 0, () => controller.Announce(endPoint)), "controller not found");
                 RemoteENet2DeviceSympl device;
                 lock (found)
                     device = Assert.IsType<RemoteENet2DeviceSympl>(Assert.Single(found));
-                Assert.Equal(hardwareId, device.HardwareUniqueId);
+                Assert.Equal(controller.HardwareUniqueId, device.HardwareUniqueId);
                 Assert.IsType<ENet2DeviceConfigurationSymplDali>(device.DeviceConfiguration);
                 Assert.Equal("node", device.Name);
 
                 // The next device info of the same hardware id, under a new name, reaches the same
                 // device, which now connects.
                 device.KeepConnected = true;
-                Assert.True(SendUntil(() => connected.IsSet, () => controllerPort.SendMessage(ControllerInfo("renamed", hardwareId), endPoint)), "session not established");
+                controller.Name = "renamed";
+                Assert.True(SendUntil(() => connected.IsSet && Volatile.Read(ref establish) != null, () => controller.Announce(endPoint)), "session not established");
                 Assert.True(device.IsConnected);
-                Assert.Equal(5u, device.RemoteDeviceId);
+                Assert.Equal(controller.DeviceId, device.RemoteDeviceId);
                 Assert.Equal("renamed", device.Name);
                 Assert.Equal(30000u, establish.HeartbeatPeriod);
                 var masterKey = new AesKeyParameters { Key = local.SessionPrivateKey, Iv = local.SessionPublicKey };
-                Assert.Equal(AgiosElias.CreateSessionKey(establish.SequenceNumber, AgiosElias.SessionSecret(ref masterKey, 777)), establish.SessionKey);
+                Assert.Equal(AgiosElias.CreateSessionKey(establish.SequenceNumber, AgiosElias.SessionSecret(ref masterKey, controller.SecretAnswer)), establish.SessionKey);
                 lock (found)
                     Assert.Single(found);
             }
             finally
             {
                 local.Close();
-                controllerPort.Disable();
+                controller.Dispose();
                 localPort.Disable();
             }
         }
@@ -316,25 +292,6 @@ namespace Torverex.Tests.ENet
         }
 
         private static readonly PhysicalAddress LegacyMac = PhysicalAddress.Parse("02-00-00-00-00-0B");
-
-        private static readonly PhysicalAddress ControllerMac = PhysicalAddress.Parse("02-00-00-00-00-07");
-
-        private static ENetDeviceInfoECube ControllerInfo(string name, Guid hardwareId)
-        {
-            return new ENetDeviceInfoECube
-            {
-                DeviceName = name,
-                DeviceTypeSender = ENetDeviceType.Ecube,
-                AddressIpSender = new IpAddress(IPAddress.Parse("127.80.3.1")),
-                IpSubNetMaskSender = new IpAddress(IPAddress.Parse("255.255.254.0")),
-                AddressMacSender = new MacAddress(ControllerMac),
-                SymplHardwareType = SymplHardwareType.Dali,
-                HardwareUniqueId = hardwareId,
-                Runlevel = ECubeRunlevel.Application,
-                Temperature = new ENetTemperature(),
-                Reserved = new byte[64]
-            };
-        }
 
         private static ENetDeviceInfoSympholightRenderEngine EngineInfo(string mac, string engineId)
         {
