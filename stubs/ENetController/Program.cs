@@ -1,7 +1,8 @@
 // Stand-in for an ENet (Sympl/ECube) controller: answers every WhoIsThere on UDP 31772 with its
 // device info, at an address of its own, takes the ECube session of a master that connects, and
-// prints a line for each kind of message it receives (DMX: its port, universe and first values; a
-// line like the last one of its kind is not repeated), until Ctrl+C.
+// prints a line for each kind of message it receives (DMX: its port, universe and first values; but
+// for the session's connection messages, a line like the last one of its kind is not repeated),
+// until Ctrl+C.
 // Usage: dotnet run --project stubs/ENetController -- [address] [subnet mask] [name] [status port] [hardware type]
 // The program's ENet ports use the host's Ethernet adapters only (NetworkInfo leaves loopback
 // out): to be found by a running program, give an address of such an adapter and a status port
@@ -28,7 +29,7 @@ standIn.MessageReceived += message =>
         : string.Empty;
     lock (lastLines)
     {
-        if (line.Length > 0 && lastLines.TryGetValue(kind, out string last) && last == line)
+        if (message is not ENetECubeConnection && lastLines.TryGetValue(kind, out string last) && last == line)
             return;
         lastLines[kind] = line;
     }

@@ -60,10 +60,11 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 				ProPhotoColors.Black);
 
 			// Each type wraps the class of the same dimension; pairing a type with the wrong class
-			// would change its base.
+			// would change its base. The show reader finds a type by its identifier, so the 2D and
+			// 3D types have their own.
 			Type1D = SolidChannelValueEffect.CreateType("Solid color effect", "Effekt Einfarbig", Class1D);
-			Type2D = SolidChannelValueEffect.CreateType("Solid color effect", "Effekt Einfarbig", Class2D);
-			Type3D = SolidChannelValueEffect.CreateType("Solid color effect", "Effekt Einfarbig", Class3D);
+			Type2D = SolidChannelValueEffect.CreateType("Solid color effect", "Effekt Einfarbig (2D)", Class2D);
+			Type3D = SolidChannelValueEffect.CreateType("Solid color effect", "Effekt Einfarbig (3D)", Class3D);
 		}
 	}
 }
