@@ -88,6 +88,23 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void ColorEffectsOfEachDimensionAreReadBackFromTheShowAsTheirOwnType()
+        {
+            // The show reader takes the first of the core's registered types that has the identifier
+            // the saved object names.
+            var runtime = new RuntimeContent();
+            RegisteredContentTypes.Register(runtime);
+            var saved = new DesignTimeContent("Show");
+            var reader = new SympholightCore.ContentModel.PersistentModelReader(new DesignTimeContent("Show"), runtime.RegisteredTypes);
+            foreach (var type in new[] { SolidColorEffect.Type2D, SolidColorEffect.Type3D, SolidColorFadeEffect.Type2D, SolidColorFadeEffect.Type3D })
+            {
+                var persistent = SympholightCore.ContentModel.PersistentModelWriter.GetPersistentObject(saved.CreateObject(type));
+                Assert.True(reader.ReadContentObject(persistent, out DesignTimeContentObject read));
+                Assert.Same(type, read.Type);
+            }
+        }
+
+        [Fact]
         public void RgbwEffectKeepsItsFourChannelValueOnTheWayToRuntime()
         {
             var content = new DesignTimeContent("Show");

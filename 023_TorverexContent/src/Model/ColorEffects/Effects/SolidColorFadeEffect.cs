@@ -83,10 +83,11 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 				DescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect3D);
 
-			// Each type wraps the class of its own dimension.
+			// Each type wraps the class of its own dimension. The show reader finds a type by its
+			// identifier, so the 2D and 3D types have their own.
 			Type1D = CreateType("Solid fade color effect", "Farbeffekt Einfarbiges Verblassen", Class1D);
-			Type2D = CreateType("Solid fade color effect", "Farbeffekt Einfarbiges Verblassen", Class2D);
-			Type3D = CreateType("Solid fade color effect", "Farbeffekt Einfarbiges Verblassen", Class3D);
+			Type2D = CreateType("Solid fade color effect", "Farbeffekt Einfarbiges Verblassen (2D)", Class2D);
+			Type3D = CreateType("Solid fade color effect", "Farbeffekt Einfarbiges Verblassen (3D)", Class3D);
 		}
 
 
