@@ -112,8 +112,8 @@ namespace Torverex.Sympholight.Devices
         {
             if (attribute.Owner is IBusInterface busInterface)
             {
-                // On a bus interface, only a MAC change reconfigures the device.
-                if (attribute.Descriptor == EthernetBusInterface.AttributeMac)
+                // On a bus interface, a MAC or unique ID change reconfigures the device.
+                if (attribute.Descriptor == EthernetBusInterface.AttributeMac || attribute.Descriptor == SymplBusInterface.AttributeUniqueId)
                 {
                     var device = busInterface.Device;
                     var configuredDevice = GetObject(((IAttributedElement)device).ID.ToString());
@@ -126,7 +126,7 @@ namespace Torverex.Sympholight.Devices
             }
             else if (attribute.Owner is ISystemDevice systemDevice)
             {
-                // The unique ID change is watched on the system device, not on a bus interface.
+                // A unique ID change reported on the system device itself also reconfigures it.
                 if (attribute.Descriptor == SymplBusInterface.AttributeUniqueId)
                 {
                     var configuredDevice = GetObject(((IAttributedElement) systemDevice).ID.ToString());
