@@ -417,8 +417,7 @@ namespace A
             T(ref currentValue, write);
             Q(nameof(Value));
             Q(nameof(ScaledValue));
-            // Dependent reads are rescheduled only when this value has a positive refresh time;
-            // otherwise they are set to 0, which unschedules them.
+            // Dependent reads are rescheduled to run after their configured delays.
             UpdateDependentReadTimes();
             if (bo is ModbusDeviceBase med)
                 med.RaiseModbusValueChanged(this);
@@ -430,7 +429,7 @@ namespace A
             {
                 if (tuple.Item1.IsReadable)
                 {
-                    tuple.Item1.NextReadValueTimeTicks = RefreshTimeInSeconds > 0 ? DateTime.UtcNow.Ticks + TimeSpan.TicksPerMillisecond * tuple.Item2 : 0;
+                    tuple.Item1.NextReadValueTimeTicks = DateTime.UtcNow.Ticks + TimeSpan.TicksPerMillisecond * tuple.Item2;
                 }
             }
         }
