@@ -177,10 +177,13 @@ namespace A
 
 		public void SetDevicesActive(Boolean isActive)
 		{
-			// This iterates the read-only view without taking the lock.
-			foreach (IModbusDevice mDevice in Devices)
+			// This iterates the read-only view while holding the lock.
+			lock (syncRoot)
 			{
-				mDevice.IsActive = isActive;
+				foreach (IModbusDevice mDevice in Devices)
+				{
+					mDevice.IsActive = isActive;
+				}
 			}
 		}
 	}
