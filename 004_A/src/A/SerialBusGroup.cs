@@ -216,6 +216,17 @@ namespace A
 
 							activeDevice = null;
 						}
+						else
+						{
+							activeDevice = null;
+
+							if (!stopRequested && !isDisposed)
+							{
+								wakeEvent.Reset();
+								// When the device is not ready, the thread rechecks about once a second.
+								wakeEvent.WaitOne(1000);
+							}
+						}
 					}
 					else
 					{
@@ -229,6 +240,13 @@ namespace A
 				}
 				catch (Exception)
 				{
+					activeDevice = null;
+
+					if (!stopRequested && !isDisposed)
+					{
+						wakeEvent.Reset();
+						wakeEvent.WaitOne(1000);
+					}
 				}
 			}
 
@@ -249,9 +267,10 @@ namespace A
 				if (thread != null)
 				{
 					stopRequested = true;
-					// The join waits only 10 ms. If the thread is still running, it exits on its
-					// own once it sees stopRequested.
-					thread.Join(10);
+					// The thread is woken from any wait and joined, so it has finished its final
+					// calls before the caller continues.
+					wakeEvent.Set();
+					thread.Join();
 				}
 			}
 			catch (Exception)
