@@ -57,6 +57,7 @@ namespace A
 				if (devices.TryGetValue(smsl.Id, out SerialBusModbusDevice k))
 				{
 					k.SerialBusIdChanged -= OnSerialBusIdChanged;
+					DetachFromGroup(k.Id, k.SerialBusId);
 				}
 
 				devices[smsl.Id] = smsl;
