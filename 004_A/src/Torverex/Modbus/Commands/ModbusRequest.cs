@@ -107,6 +107,7 @@ namespace Torverex.Modbus.Commands
             {
                 case ModbusResponseResult.ValidData:
                     SetCurrentResponseState(ModbusValueResponseState.Ok);
+                    CommandState = ModbusCommandState.RequestFinished;
                     return ReceiveResult.DoneOk;
 
                 case ModbusResponseResult.ValidErrorCode:
