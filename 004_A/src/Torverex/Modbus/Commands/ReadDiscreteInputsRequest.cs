@@ -11,7 +11,7 @@ namespace Torverex.Modbus.Commands
         }
 
         /// <summary>
-        /// Same layout as the coil read; quantity is capped at 125 here.
+        /// Same layout as the coil read; quantity is capped at 2000 here.
         /// </summary>
         public override byte[] CreateModbusCommandFrame()
         {
@@ -19,7 +19,7 @@ namespace Torverex.Modbus.Commands
             AddFunctionCodeToFrame(FunctionCode, ref frameBytes);
             frameBytes.Add((byte)((ModbusStartAddress >> 8) & 0xff));
             frameBytes.Add((byte)(ModbusStartAddress & 0xff));
-            int count = ModbusValues.Count > 0x7d ? 0x7d : ModbusValues.Count;  // max 125
+            int count = ModbusValues.Count > 0x7d0 ? 0x7d0 : ModbusValues.Count;  // max 2000
             frameBytes.Add((byte)((count >> 8) & 0xff));
             frameBytes.Add((byte)(count & 0xff));
             return frameBytes.ToArray();
