@@ -451,9 +451,17 @@ namespace Torverex.Modbus.Devices
                 }
                 else
                 {
-                    // Expected address if the run continues; it is compared with the word's real
-                    // address below.
+                    // Expected address if the run continues; on a jump the previous run is sent
+                    // and this word starts a new one.
                     currentAddress++;
+                    if (currentAddress != modbusWord.Address)
+                    {
+                        commandSequence.AddModbusCommand(
+                            ModbusRequestFactory.CreateModbusRequestCommand(commandSequence, startAddress, newWordValues, deviceResponseTimeoutInMilliseconds));
+                        currentAddress = modbusWord.Address;
+                        startAddress = currentAddress;
+                        newWordValues = new List<ushort>();
+                    }
                 }
                 newWordValues.Add(modbusWord.WordValue);
 
