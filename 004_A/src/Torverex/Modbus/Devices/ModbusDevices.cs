@@ -146,14 +146,17 @@ namespace Torverex.Modbus.Devices
         }
 
         /// <summary>
-        /// Runs without the lock, so adding or removing devices at the same time can break the
-        /// enumeration.
+        /// Runs under the lock, so adding or removing devices at the same time waits until the
+        /// enumeration is done.
         /// </summary>
         public void SetAllDevicesIsActive(bool isActive)
         {
-            foreach (var device in Devices)
+            lock (_accessLock)
             {
-                device.IsActive = isActive;
+                foreach (var device in Devices)
+                {
+                    device.IsActive = isActive;
+                }
             }
         }
     }
