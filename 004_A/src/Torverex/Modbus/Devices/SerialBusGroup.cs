@@ -43,8 +43,7 @@ namespace Torverex.Modbus.Devices {
                 lock (_accessLock) {
                     _serialBusDevices.Clear();
                 }
-                // Disposed after StopScheduling, which resets it; the worker may still be inside
-                // WaitOne if Join timed out.
+                // Disposed after StopScheduling, which resets it once the worker has finished.
                 _manualResetEvent.Dispose();
             }
         }
@@ -174,8 +173,9 @@ namespace Torverex.Modbus.Devices {
                 try {
                     if (_thread != null) {
                         _cancelThread = true;
-                        // Waits only 10 ms; the worker may still be running when this returns.
-                        _thread.Join(10);
+                        // Wakes the worker from any wait, then waits for it to finish its cleanup.
+                        _manualResetEvent.Set();
+                        _thread.Join();
                     }
                 }
                 catch (Exception) {
