@@ -38,6 +38,7 @@ namespace Torverex.Modbus.Devices {
                 // groups.
                 if (_serialModbusDeviceDict.TryGetValue(modbusDevice.Id, out SerialModbusDevice mbDevice)) {
                     mbDevice.SerialBusIdChanged -= HandleModbusDeviceSerialBusIdChanged;
+                    UnassignSerialGroup(mbDevice.Id, mbDevice.SerialBusId);
                 }
                 _serialModbusDeviceDict[modbusDevice.Id] = modbusDevice;
             }
