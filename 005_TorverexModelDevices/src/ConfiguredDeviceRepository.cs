@@ -84,8 +84,8 @@ namespace Torverex.Model.Devices
             // Read before unlinking, because SetConfiguredDevice(null) clears it.
             var configuredDevice = liveDevice.ConfiguredDevice;
             liveDevice.SetConfiguredDevice(null);
-            // Removes by key, which may remove a newer device registered under the same key.
-            _liveDevices.TryRemove((liveDevice.Type, liveDevice.Identifier), out _);
+            // Removes the entry only while it still maps to this device, so a newer device under the same key stays.
+            ((ICollection<KeyValuePair<(string type, string identifier), LiveDevice>>)_liveDevices).Remove(new KeyValuePair<(string type, string identifier), LiveDevice>((liveDevice.Type, liveDevice.Identifier), liveDevice));
             Interlocked.Increment(ref _liveDeviceChangeCounter);
 
             if (configuredDevice == null)
