@@ -52,7 +52,7 @@ public class SchedulerJob : IJob
     /// <returns>
     /// A task representing the asynchronous operation.
     /// </returns>
-    public Task Execute(IJobExecutionContext context)
+    public async Task Execute(IJobExecutionContext context)
     {
         // Licensing is checked up front only to log; the actions themselves are gated separately
         // further down.
@@ -72,7 +72,7 @@ public class SchedulerJob : IJob
         if (schedulerEvent == null)
         {
             _logger.Log(LogLevel.Warning, $"Unable to retrieve scheduler event with identifier '{schedulerEventIdentifier}' for job '{context.JobDetail.Key}'");
-            return Task.CompletedTask;
+            return;
         }
 
         _logger.Log(LogLevel.Information, $"Job '{schedulerEvent.Name}:{context.Trigger.Key.Name}' is running (current time: {DateTime.UtcNow:r}).");
@@ -120,10 +120,10 @@ public class SchedulerJob : IJob
         {
             foreach (IJob job in jobs)
             {
-                // Each action runs synchronously on the scheduler's context; its returned task is
-                // not awaited, so an action doing asynchronous work may still be running when this
-                // job returns.
-                job.Execute(context);
+                // Each action runs in turn on the scheduler's context; its returned task is
+                // awaited before the next action starts, so this job returns only after all
+                // actions have finished.
+                await job.Execute(context);
             }
         }
 
@@ -146,6 +146,6 @@ public class SchedulerJob : IJob
             _logger.Log(LogLevel.Critical, $"---> Scheduler is currently unlicensed. All actions will not be executed. Please consider ordering a license for it.");
         }
 
-        return Task.CompletedTask;
+        return;
     }
 }
