@@ -14,19 +14,19 @@ namespace Torverex.Base.Collections.PriorityList
 
         public int Compare(PriorityKey<TKey, TPriority> x, PriorityKey<TKey, TPriority> y)
         {
-            // Hash subtraction can overflow and flip the sign for large hash codes.
-            if (x.Key.GetHashCode() - y.Key.GetHashCode() == 0) // Check Key
+            // Hash codes are compared directly.
+            if (x.Key.GetHashCode() == y.Key.GetHashCode()) // Check Key
             {
                 return 0;
             }
 
-            var tempRes = x.Priority.GetHashCode() - y.Priority.GetHashCode();
+            var tempRes = x.Priority.GetHashCode().CompareTo(y.Priority.GetHashCode());
 
             if (tempRes == 0)
             {
                 // Tie break for equal priority but different keys, through the combined hash of
                 // key and priority.
-                return (x.GetHashCode() - y.GetHashCode());
+                return x.GetHashCode().CompareTo(y.GetHashCode());
             }
             else
             {
@@ -63,11 +63,24 @@ namespace Torverex.Base.Collections.PriorityList
             {
                 var tmpKey = new PriorityKey<TKey, TPriority>(key, priority);
                 // A duplicate key is ignored silently and the first value is kept.
-                if (!_priorityList.ContainsKey(tmpKey))
+                if (!HasKeyHash(key))
                 {
                     _priorityList.Add(tmpKey, value);
                 }
             }
+        }
+
+        private bool HasKeyHash(TKey key)
+        {
+            int hash = key.GetHashCode();
+            foreach (var existing in _priorityList.Keys)
+            {
+                if (existing.Key.GetHashCode() == hash)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public bool Remove(PriorityKey<TKey, TPriority> key)
