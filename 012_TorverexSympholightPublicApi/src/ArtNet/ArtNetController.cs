@@ -100,8 +100,8 @@ namespace Torverex.Sympholight.PublicApi.ArtNet
 
 			// 127 for both switches and 0x7F7F7F7F (2139062143) for the port words leave those
 			// settings as they are, so only the identify command reaches the device; 4 turns
-			// identification on and 3 turns it off.
-			device.SendAddressMessage(bindIndex ?? 0, 127, 127, null, null, 2139062143U, 2139062143U, (byte)(enable ? 4 : 3));
+			// identification on and 2 returns the indicators to normal.
+			device.SendAddressMessage(bindIndex ?? 0, 127, 127, null, null, 2139062143U, 2139062143U, (byte)(enable ? 4 : 2));
 			return ApiResponse.ResultFromMessage(StatusCodes.Status200OK, Resources.RequestSuccessful);
 		}
 
@@ -129,9 +129,12 @@ namespace Torverex.Sympholight.PublicApi.ArtNet
 				return ApiResponse.ResultFromMessage(StatusCodes.Status404NotFound, Resources.ArtNetDeviceNotFound);
 
 			byte[] universeData = new byte[512];
-			// A single read takes at most 512 bytes, one universe; longer bodies are cut off and a
-			// read may return fewer bytes than the client sent.
-			int universeDataLength = await Request.Body.ReadAsync(universeData.AsMemory(0, universeData.Length));
+			// Reading stops at 512 bytes, one universe; longer bodies are cut off.
+			int universeDataLength = 0;
+			int bytesRead;
+			while (universeDataLength < universeData.Length
+				&& (bytesRead = await Request.Body.ReadAsync(universeData.AsMemory(universeDataLength, universeData.Length - universeDataLength))) > 0)
+				universeDataLength += bytesRead;
 
 			// The buffer is trimmed to the bytes actually read, so an empty body sends a
 			// zero-length payload.
