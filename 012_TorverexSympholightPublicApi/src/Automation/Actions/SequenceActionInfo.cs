@@ -18,7 +18,7 @@ namespace Torverex.Sympholight.PublicApi.Automation.Actions
     /// <summary>
     /// Constructeur par défaut
     /// </summary>
-    public SequenceActionInfo() { }
+    public SequenceActionInfo() { base.ObjectType = ObjectType; }
 
     /// <summary>
     /// Constructeur depuis une <see cref="SequenceAction"/>
