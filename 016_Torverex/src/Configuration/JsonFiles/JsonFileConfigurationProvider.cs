@@ -84,11 +84,10 @@ namespace Configuration.JsonFiles
         // Collect old values.
         var oldValues = new Dictionary<string, string>();
 
-        // Ordinal prefix matching also catches keys like "FooBar" for prefix "Foo", not only
-        // "Foo:0" style children.
+        // Ordinal matching takes the plain prefix key and its "Foo:0" style children only.
         foreach ((string existingKey, string existingValue) in Data)
         {
-          if (existingKey.StartsWith(prefix, StringComparison.Ordinal))
+          if (string.Equals(existingKey, prefix, StringComparison.Ordinal) || existingKey.StartsWith(prefix + ConfigurationPath.KeyDelimiter, StringComparison.Ordinal))
             oldValues.Add(existingKey, existingValue);
         }
 
