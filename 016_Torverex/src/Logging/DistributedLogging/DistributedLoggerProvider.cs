@@ -108,7 +108,14 @@ namespace Logging.DistributedLogging
       foreach (RemoteLogMessage message in messageQueue.GetConsumingEnumerable())
       {
         // With no handler attached, messages are consumed and dropped.
-        InstanceRepositoryPool.IssueLocalLogMessage?.Invoke(message);
+        try
+        {
+          InstanceRepositoryPool.IssueLocalLogMessage?.Invoke(message);
+        }
+        catch (Exception)
+        {
+          // NOOP: A failing handler must not stop the consumer; the message is dropped.
+        }
       }
     }
 
