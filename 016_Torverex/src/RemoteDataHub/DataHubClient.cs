@@ -648,8 +648,10 @@ namespace RemoteDataHub {
 
     protected internal override void NotifyRepositoryInconsistency(string message) {
       this.logger.LogError(message);
-      this.IsEnabled = (false);
-      this.IsEnabled = (true);
+      Task.Run(() => {
+        this.IsEnabled = (false);
+        this.IsEnabled = (true);
+      });
     }
 
     protected internal override void ReportCurrentConfiguration(Guid sourceInstance, string? instanceType, Dictionary<string, string> configuration) {
