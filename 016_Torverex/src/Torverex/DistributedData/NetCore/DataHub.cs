@@ -53,11 +53,16 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         
         // The local pool is updated before the broadcast, so server-side handlers see the instance
         // before other clients do.
-        _localPool.OnClientOnlineInformationReceived(new DataHubClientOnlineEventArgs(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation));
+        Task notifyTask;
+        try {
+            _localPool.OnClientOnlineInformationReceived(new DataHubClientOnlineEventArgs(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation));
 
-        await Clients.All.NotifyInstanceOnline(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation);
-        
-        IsHubMethodRunning = false;
+            notifyTask = Clients.All.NotifyInstanceOnline(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation);
+        } finally {
+            IsHubMethodRunning = false;
+        }
+
+        await notifyTask;
     }
     
     /// <inheritdoc />
@@ -76,20 +81,20 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
     public async Task RequestResynchronize() {
         IsHubMethodRunning = true;
 
-        // The repositories are enumerated on a thread-pool thread; the notify calls inside are not
-        // awaited, so NotifyResynchronizeCompleted can be queued before every object list has been
+        // The repositories are enumerated on a thread-pool thread; the notify calls inside are
+        // awaited, so NotifyResynchronizeCompleted is sent only after every object list has been
         // sent.
-        await Task.Run(() => {
+        await Task.Run(async () => {
             foreach (var (repositoryName, repository) in _localPool.Repositories) {
                 repository.EnumerateObjects(out var types, out var ids, out var properties);
                 // The true flag marks this as a full list from the server, unlike the false sent
                 // when a client pushes its existing objects.
-                Clients.Caller.NotifyResynchronizeObjectList(repositoryName, repository.Version, true, types, ids, properties);
+                await Clients.Caller.NotifyResynchronizeObjectList(repositoryName, repository.Version, true, types, ids, properties);
             }
 
             // Sent once after all repositories so the caller knows the full snapshot has been
             // delivered, including when the pool holds no repositories.
-            Clients.Caller.NotifyResynchronizeCompleted();
+            await Clients.Caller.NotifyResynchronizeCompleted();
         });
         
         IsHubMethodRunning = false;
