@@ -158,10 +158,9 @@ namespace A
             Transitions.H(new DW(scan, new QW((int)HBA.I, null), new MW(QueryAddress), queryAddress));
             Transitions.H(new DW(scan, new QW((int)HBA.W, null), new MW(FinishScan), finish));
             Transitions.H(new DW(scan, new QW((int)HBA.J, null), new MW(QueryBroadcast), broadcastQuery));
-            // This start trigger leads to the broadcast query state rather than reset, so a
-            // restart while scanning keeps the address counters and reuses the reset sequence only
-            // as the line command.
-            Transitions.H(new DW(scan, new QW((int)HBA.D, null), new MW(ResetLine), broadcastQuery));
+            // This start trigger leads to the reset state, so a restart while scanning resets the
+            // line and begins the scan again with cleared address counters.
+            Transitions.H(new DW(scan, new QW((int)HBA.D, null), new MW(ResetLine), reset));
 
             Transitions.H(new DW(broadcastQuery, new QW((int)HBA.O, null), new MW(CheckBroadcast), broadcastCheck));
             Transitions.H(new DW(broadcastCheck, new QW((int)HBA.V, null), new MW(OnBroadcastChecked), scan));
