@@ -521,13 +521,11 @@ namespace A
 			}
 			
 			QI found = null;
-			var current = 0;
 			// WrapIndex resets an index outside 0..Count-1 to 0, so a stale index left by a
 			// removal still gives a valid start.
-			var count = WrapIndex(index);
-			// This first pass starts current at 0 and runs count up from the start index, so it
-			// walks Count minus index entries from the list head. The later passes start at index
-			// and make a full round.
+			var current = WrapIndex(index);
+			var count = 0;
+			// Like the later passes, this first pass starts at index and makes a full round.
 			for (; count < DeviceList.Count; count++)
 			{
 				if (current >= DeviceList.Count)
