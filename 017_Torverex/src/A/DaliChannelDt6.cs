@@ -114,10 +114,10 @@ namespace A
                         return;
                     }
                     // On a simulator, any curve other than logarithmic forces the operating mode
-                    // to 8.
+                    // to 16.
                     if (Device.IsSimulatorDevice && Device.CurrentDimmingCurve != DaliBallastDimmingCurveType.Logarithmic)
                     {
-                        operatingMode.O(8, HZ.NW.K, false);
+                        operatingMode.O(16, HZ.NW.K, false);
                         return;
                     }
                 }
