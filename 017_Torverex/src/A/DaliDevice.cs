@@ -115,13 +115,16 @@ namespace A
 		}
 
 		/// <summary>
-		/// Reads IsEmpty without taking the lock.
+		/// Reads IsEmpty and the first command under the lock.
 		/// </summary>
 		public PN H()
 		{
-			if (!IsEmpty)
+			lock (syncRoot)
 			{
-				return commands[0];
+				if (!IsEmpty && commands.Count > 0)
+				{
+					return commands[0];
+				}
 			}
 
 			return null;
@@ -491,9 +494,9 @@ namespace A
 			kj = new KZ(kd.Properties, DaliDevicePropertyIds.PropIdDt8InitColorType, HZ.NW.H, VN.JN.H, VN.JN.H, 0xFF, 0, 255, HZ.SW.K);
 			kk = new KZ(kd.Properties, DaliDevicePropertyIds.PropIdDt8ColorRgbwInterpretationMode, HZ.NW.K, VN.JN.H, VN.JN.H, 0, 0, 255, HZ.SW.H);
 			kf = new KZ(kd.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorType, HZ.NW.H, VN.JN.H, VN.JN.H, 0, 0, 255, HZ.SW.T);
-			kg = new GCA(kd.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, HZ.NW.H, VN.JN.H, VN.JN.H, 0xFFFFFF, 0, 65535, HZ.SW.T);
+			kg = new GCA(kd.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, HZ.NW.H, VN.JN.H, VN.JN.H, 0xFFFFFF, 0, uint.MaxValue, HZ.SW.T);
 			kh = new KZ(kd.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorType, HZ.NW.H, VN.JN.H, VN.JN.H, 0, 0, 255, HZ.SW.T);
-			ki = new GCA(kd.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, HZ.NW.H, VN.JN.H, VN.JN.H, 0xFFFFFF, 0, 65535, HZ.SW.T);
+			ki = new GCA(kd.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, HZ.NW.H, VN.JN.H, VN.JN.H, 0xFFFFFF, 0, uint.MaxValue, HZ.SW.T);
 
 			// Create list so deletion won't fail (Deletion may happen when device is created!).
 			kl = new List<GCA>();
@@ -508,6 +511,12 @@ namespace A
 		{
 			DestroyColorTcSceneProperties();
 			DestroyColorRgbSceneProperties();
+			kf?.Dispose();
+			kg?.Dispose();
+			kh?.Dispose();
+			ki?.Dispose();
+			kj?.Dispose();
+			kk?.Dispose();
 		}
 
 		public override void H(DaliDevicePropertyEventArgs e)
