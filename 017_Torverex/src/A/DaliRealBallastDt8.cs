@@ -59,10 +59,10 @@ namespace A
             initColorType = new DX(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8InitColorType, LH.QH.K, UX.EX.None, UX.EX.None, 255, 0, 255, LH.XH.S, 0u, false, byte.MaxValue, null);
             rgbwInterpretationMode = new DX(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8ColorRgbwInterpretationMode, LH.QH.S, UX.EX.None, UX.EX.None, 0, 0, 255, LH.XH.K, 0u, false, byte.MaxValue, null);
             powerOnColorType = new DX(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8PowerOnColorType, LH.QH.K, UX.EX.None, UX.EX.None, 0, 0, 255, LH.XH.F, 0u, false, byte.MaxValue, null);
-            // The default 16777215 is above the maximum of 65535 given here.
-            powerOnColorValue = new ZW(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, LH.QH.K, UX.EX.None, UX.EX.None, 16777215u, 0u, 65535u, LH.XH.F, 0u, false, byte.MaxValue, null);
+            // The default 16777215 lies inside the full 32-bit range of a packed RGBW value.
+            powerOnColorValue = new ZW(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, LH.QH.K, UX.EX.None, UX.EX.None, 16777215u, 0u, uint.MaxValue, LH.XH.F, 0u, false, byte.MaxValue, null);
             systemFailureColorType = new DX(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8SystemFailureColorType, LH.QH.K, UX.EX.None, UX.EX.None, 0, 0, 255, LH.XH.F, 0u, false, byte.MaxValue, null);
-            systemFailureColorValue = new ZW(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, LH.QH.K, UX.EX.None, UX.EX.None, 16777215u, 0u, 65535u, LH.XH.F, 0u, false, byte.MaxValue, null);
+            systemFailureColorValue = new ZW(this.ballast.Properties, Torverex.Dali.DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, LH.QH.K, UX.EX.None, UX.EX.None, 16777215u, 0u, uint.MaxValue, LH.XH.F, 0u, false, byte.MaxValue, null);
             rgbwScenes = new List<ZW>(); 
             temperatureScenes = new List<ZW>(); 
             // Temperature scenes are created before RGBW scenes; both lists start empty, so each
