@@ -57,7 +57,7 @@ internal sealed class DaliRepeatedFrameDetector
 	{
 		// Entries are kept until 50 milliseconds past their expiry, longer than the match check
 		// itself allows.
-		long limit = PG.K(HighResolutionCounter.Microseconds, 50L);
+		long limit = PG.K(HighResolutionCounter.Microseconds, -50L);
 		for (int i = entries.Count - 1; i >= 0; i--)
 		{
 			Entry entry = entries[i];
