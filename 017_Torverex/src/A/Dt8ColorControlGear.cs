@@ -172,7 +172,7 @@ internal sealed class Dt8ColorControlGear : NWP
             0, 0, 255, DH.TH.S, 0, false);
 
         systemFailureColorValue = new ZCP(qj.Properties, PropIdDt8SystemFailureColorValue, DH.YH.W, TBP.EBP.P, TBP.EBP.P,
-            16777215, 0, 255, DH.TH.S, 0, false);
+            16777215, 0, 4294967295, DH.TH.S, 0, false);
 
         gearFeaturesStatus = new CG(qj.Properties, PropIdDt8GearFeaturesStatus, DH.YH.K, TBP.EBP.JP, TBP.EBP.UP,
             1, 0, 255, DH.TH.S, 0, false);
@@ -527,21 +527,18 @@ internal sealed class Dt8ColorControlGear : NWP
         {
             case 1:
                 systemFailureColorType.L = temporaryColorType.L;
-                reportColorTemperature.L = temporaryColorTemperature.L;
+                systemFailureColorValue.L = temporaryColorTemperature.L;
 
                 break;
 
             case 3:
-                reportColorType.L = temporaryColorType.L;
-                reportRedDimLevel.L = temporaryRedDimLevel.L;
-                reportGreenDimLevel.L = temporaryGreenDimLevel.L;
-                reportBlueDimLevel.L = temporaryBlueDimLevel.L;
-                reportWhiteDimLevel.L = temporaryWhiteDimLevel.L;
+                systemFailureColorType.L = temporaryColorType.L;
+                systemFailureColorValue.L = RgbwToUInt(temporaryRedDimLevel.L, temporaryGreenDimLevel.L, temporaryBlueDimLevel.L, temporaryWhiteDimLevel.L);
 
                 break;
 
             default:
-                reportColorType.L = 255;
+                systemFailureColorType.L = 255;
 
                 break;
         }
