@@ -55,11 +55,14 @@ namespace A
         /// </summary>
         public BX Peek()
         { 
-            // Peek reads without the lock and depends on the IsEmpty flag, not the list itself.
-            if (!IsEmpty) 
-            { 
-                return devices[0]; 
-            } 
+            // Peek reads under the lock and checks the list itself.
+            lock (syncRoot)
+            {
+                if (devices.Count > 0)
+                {
+                    return devices[0];
+                }
+            }
             return null; 
         }
 
