@@ -1311,9 +1311,13 @@ namespace A
                                     }
                                     break;
                                 case AA.PA.M:
-                                    // Here CurrentProperty is not looked up first, so it holds
-                                    // whatever the previous step left in it.
-                                    CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
+                                    // The job's property is looked up first, and its priority is
+                                    // changed only when the property exists.
+                                    CurrentProperty = SelectedDevice.Properties.D(job.PropertyId);
+                                    if (CurrentProperty != null)
+                                    {
+                                        CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
+                                    }
                                     break;
                                 case AA.PA.S:
                                     return new JH(
