@@ -683,7 +683,7 @@ internal sealed class GWP:DWP
         LimitError = false;
         FadeRunning = false;
         ResetState = true;
-        MissingShortAddress = base.BP < 64;
+        MissingShortAddress = base.BP >= 64;
         PowerCycleSeen = false;
         GroupMask = 0u;
         foreach (CG scene in propScenes)
@@ -986,7 +986,7 @@ internal sealed class GWP:DWP
             lightOutput.K(timestamp, fadeDuration, DaliGeneric.ConvertArcByteToPercent(CurrentDimmingCurve, level, inputIsStartCode: false) / 100.0);
         }
 
-        LimitError = level != 0 && level >= MinLevel && level <= MaxLevel;
+        LimitError = level != 0 && (level < MinLevel || level > MaxLevel);
         UpdateElectricPower(level);
     }
 
