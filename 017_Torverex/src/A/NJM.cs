@@ -863,9 +863,9 @@ namespace A
 
     protected NJM(DaliProtocolType protocolType, byte initialShortAddress, uint initialRandomAddress, Guid initialDeviceId, DaliDeviceState initialDeviceState, bool isCommissioned, bool isSimulatorDevice, DaliDeviceType initialDeviceType)
     {
-      // This runs before protocolType is assigned further down. So IsProtocolOnline is computed
-      // against the default protocol value, and stateListener is still null, so no notification is
-      // sent.
+      // protocolType is assigned first, so IsProtocolOnline is computed against the given protocol.
+      // stateListener is still null, so no notification is sent.
+      this.protocolType = protocolType;
       this.DeviceState = initialDeviceState;
       this.isCommissioned = isCommissioned;
       this.DeviceId = Guid.Empty;
