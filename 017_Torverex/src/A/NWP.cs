@@ -134,8 +134,8 @@ namespace A
 					}
 					else if (Device.IsSimulatorDevice && Device.CurrentDimmingCurve != (Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model.DaliBallastDimmingCurveType)0)
 					{
-						// On a simulated device, any curve other than 0 sets operating mode 8.
-						OperatingMode.L((byte)8, DH.YH.S, false);
+						// On a simulated device, any curve other than 0 sets operating mode 16.
+						OperatingMode.L((byte)16, DH.YH.S, false);
 					}
 				}
 			}
