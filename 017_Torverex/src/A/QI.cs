@@ -226,8 +226,8 @@ namespace A
             }
             internal set
             {
-                // IsAnalogOnline is derived here and nowhere else. It becomes true only for the
-                // Analog protocol while the state is Online.
+                // IsAnalogOnline is derived here and once in the constructor. It becomes true only
+                // for the Analog protocol while the state is Online.
                 if (this.deviceState != value)
                 {
                     this.deviceState = value;
@@ -815,6 +815,7 @@ namespace A
             StateMachine = new ZI(this);
             properties = new TH(this);
             protocolType = protocol;
+            IsAnalogOnline = ProtocolType == DaliProtocolType.Analog && deviceState == DaliDeviceState.Online;
             isSimulatorDevice = initIsSimulatorDevice;
             initialisationState = InitialisationState.Disabled;
             PropObjShortAddress = new DX(Properties, DaliDevicePropertyIds.PropIdShortAddress, LH.QH.K, UX.EX.None, UX.EX.None, initShortAddress, 0, byte.MaxValue, LH.XH.D);
