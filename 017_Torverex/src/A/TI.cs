@@ -76,21 +76,21 @@ internal sealed class TI: CI {
             temporaryWhite = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8TemporaryWhiteDimLevel, LH.QH.M, UX.EX.None, UX.EX.None, (byte) 255, 0, byte.MaxValue, LH.XH.S);
             reportWhite = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8ReportWhiteDimLevel, LH.QH.M, UX.EX.None, UX.EX.None, (byte) 255, 0, byte.MaxValue, LH.XH.S);
             white = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8WhiteDimLevel, LH.QH.M, UX.EX.None, UX.EX.None, (byte) 255, 0, byte.MaxValue, LH.XH.S);
-            // 65535 lies above the normal maximum of 65534 and is passed to the ExceptionalValues
-            // list constructor as its argument.
+            // 65535 lies above the normal maximum of 65534 and is registered as an entry of the
+            // ExceptionalValues list.
             temporaryColorTemperature
                   = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8TemporaryColorTemperatureTc, LH.QH.M, UX.EX.None, UX.EX.None, 65535U, 1U, 65534U, LH.XH.S) {
-                        ExceptionalValues = new List<uint>(65535)
+                        ExceptionalValues = new List<uint> { 65535 }
                   };
 
             reportColorTemperature
                   = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8ReportColorTemperatureTc, LH.QH.M, UX.EX.None, UX.EX.None, 65535U, 1U, 65534U, LH.XH.S) {
-                        ExceptionalValues = new List<uint>(65535)
+                        ExceptionalValues = new List<uint> { 65535 }
                   };
 
             colorTemperature
                   = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8ColorTemperatureTc, LH.QH.M, UX.EX.None, UX.EX.Std1Dt8GetColorTemperatureTc, 65535U, 1U, 65534U, LH.XH.S, 0U, true) {
-                        ExceptionalValues = new List<uint>(65535)
+                        ExceptionalValues = new List<uint> { 65535 }
                   };
 
             temporaryColorType = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8TemporaryColorType, LH.QH.K, UX.EX.None, UX.EX.None, 0, 0, byte.MaxValue, LH.XH.S);
@@ -101,7 +101,7 @@ internal sealed class TI: CI {
             // The power-on colour value covers 24 bits, with a default of 0xFFFFFF.
             powerOnColorValue = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, LH.QH.M, UX.EX.None, UX.EX.None, 16777215U, 0U, uint.MaxValue, LH.XH.S);
             systemFailureColorType = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorType, LH.QH.M, UX.EX.None, UX.EX.None, 0, 0, byte.MaxValue, LH.XH.S);
-            systemFailureColorValue = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, LH.QH.M, UX.EX.None, UX.EX.None, 16777215U, 0U, byte.MaxValue, LH.XH.S);
+            systemFailureColorValue = new ZW(qu.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, LH.QH.M, UX.EX.None, UX.EX.None, 16777215U, 0U, uint.MaxValue, LH.XH.S);
             gearFeaturesStatus = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8GearFeaturesStatus, LH.QH.D, UX.EX.Std1Dt8SetGearFeaturesStatus, UX.EX.Std1Dt8GetGearFeaturesStatus, 1, 0, byte.MaxValue, LH.XH.S);
             colorStatus = new DX(qu.Properties, DaliDevicePropertyIds.PropIdDt8ColorStatus, LH.QH.M, UX.EX.None, UX.EX.None, 0, 0, byte.MaxValue, LH.XH.S);
             rgbwScenes = new List<ZW>();
@@ -455,23 +455,20 @@ internal sealed class TI: CI {
             switch (temporaryColorType.L) {
                   case 1: {
                         systemFailureColorType.L = temporaryColorType.L;
-                        reportColorTemperature.L = temporaryColorTemperature.L;
+                        systemFailureColorValue.L = temporaryColorTemperature.L;
 
                         break;
                   }
                   
                   case 3: {
-                        reportColorType.L = temporaryColorType.L;
-                        reportRed.L = temporaryRed.L;
-                        reportGreen.L = temporaryGreen.L;
-                        reportBlue.L = temporaryBlue.L;
-                        reportWhite.L = temporaryWhite.L;
+                        systemFailureColorType.L = temporaryColorType.L;
+                        systemFailureColorValue.L = DaliGeneric.RgbwToUInt(temporaryRed.L, temporaryGreen.L, temporaryBlue.L, temporaryWhite.L);
             
                         break;
                   }
                   
                   default: {
-                        reportColorType.L = byte.MaxValue;
+                        systemFailureColorType.L = byte.MaxValue;
 
                         break;
                   }
@@ -590,7 +587,7 @@ internal sealed class TI: CI {
       }
       
       /// <summary>
-      /// Clears a stored scene to the mask value 65535. Because the first branch sets the type to
+      /// Clears a stored scene to its list's mask value. Because the first branch sets the type to
       /// 255, at most one of the two lists is cleared per call.
       /// </summary>
       internal void RemoveScene(byte scene) {
@@ -603,7 +600,7 @@ internal sealed class TI: CI {
                   return;
             }
 
-            rgbwScenes[scene]?.L(65535U, LH.QH.S, false, default(Guid));
+            rgbwScenes[scene]?.L(uint.MaxValue, LH.QH.S, false, default(Guid));
             temporaryColorType.L = byte.MaxValue;
       }
 
