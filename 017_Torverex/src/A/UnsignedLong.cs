@@ -178,13 +178,14 @@ namespace A
         }
 
         /// <summary>
-        /// This overload takes a signed long and passes it to the base setter without the range
-        /// clamp the other overload applies.
+        /// This overload takes a signed long and passes it to the base setter through the same range
+        /// clamp the other overload applies; a negative value becomes MinValue.
         /// </summary>
         public void SetValue(long value, bool force = false)
         {
             DH.YH source = base.L;
-            L(value, source, force);
+            ulong unsignedValue = value < 0 ? MinValue : (ulong)value;
+            L(L<ulong>(unsignedValue, MinValue, MaxValue, ExceptionalValues), source, force);
         }
 
         /// <summary>
