@@ -21,9 +21,8 @@ namespace EvbeBex.Dali
                  transmissionError, persistence, isVolatile, typeId, exceptionValues)
         {
             MinPercentDelta = minPercentDelta;
-            // This test compares a bit count with 255. The other constructor compares MaxValue
-            // instead.
-            _is8bitPercent = numBits >= 255;
+            // This test compares the maximum value with 255, as the other constructor compares MaxValue.
+            _is8bitPercent = maxValue >= 255;
             Value = Torverex.Dali.DaliGeneric.ConvertArcByteToPercent(GetCurve(), base.Value, _is8bitPercent);
         }
 
