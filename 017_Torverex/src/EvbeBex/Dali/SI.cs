@@ -254,7 +254,7 @@ namespace EvbeBex.Dali
         /// </summary>
         public bool TryGetNextModifyMemoryIndexFromIndex(ref byte index)
         {
-            if (index < IndexBankChecksum + 1) { index = (byte)(IndexBankChecksum + 1); }
+            if (index == 0xFF || index < IndexBankChecksum + 1) { index = (byte)(IndexBankChecksum + 1); }
             else index++;
             for (int i = index; i < Count; i++)
             {
@@ -295,7 +295,7 @@ namespace EvbeBex.Dali
             ret.Add(new JI((byte)((manufacturerID >> 8) & 0xFF), true));
             ret.Add(new JI((byte)(((ratedVoltageMaxCurrent & 0x3F) << 2) | (ratedVoltageMinCurrent & 0x03)), true));
             ret.Add(new JI((byte)(((ratedWorkingVoltageMaxCurrent & 0x3F) << 2) | (ratedWorkingVoltageMinCurrent & 0x03)), true));
-            ret.Add(new JI((byte)(((ratedVoltageMaxCurrent & 0x3F) << 2) | (ratedVoltageMinCurrent & 0x03)), true));
+            ret.Add(new JI((byte)(((optimalGear & 0x3F) << 2) | (optimalGearVoltage & 0x03)), true));
             ret.Add(new JI(optimalGearCurrent, true));
             ret.Add(new JI(optimalGearPower, true));
             ret.Add(new JI(overheatTemperature, true));
