@@ -131,8 +131,8 @@ namespace EvbeBex.Dali
                     srcBank.MemoryBankSize = value.Value; // last address is the memory bank size; set the internal costant as well
 
                     // For example, a last address of 20 with 3 cells grows the bank to cells
-                    // 0..19.
-                    if (srcBank.Count < srcBank.MemoryBankSize) ExtendBankMemory(srcBank, (byte)(srcBank.MemoryBankSize - 1));
+                    // 0..20.
+                    if (srcBank.Count <= srcBank.MemoryBankSize) ExtendBankMemory(srcBank, (byte)srcBank.MemoryBankSize);
                 }
                 if (bank == 0 && address == 0x02) // updating memory bank 0, index 2; last accessible memory bank
                 {
