@@ -869,7 +869,7 @@ namespace MOD.Device.DALI.Engine.State
         throw new NullReferenceException(QBY.K(9525));
       // programAttempts is reset only in OnAnswered when a new address is picked, so this counts
       // the program attempts for the current device.
-      if (this.programAttempts >= 2U)
+      if (this.programAttempts >= 2U && !this.ReadBackMatches(actionState))
       {
         if (this.verifyRetries < 1)
         {
@@ -933,6 +933,22 @@ namespace MOD.Device.DALI.Engine.State
       // Any other result, including errors, a missing sequence or a wrong address, sends the
       // device back to programming. The attempt counter above limits how often this can happen.
       return new JH((int) SearchEvent.ProgramAddress, null);
+    }
+
+    private bool ReadBackMatches(UH.BH K)
+    {
+      if (K.Sequence == null || K.Sequence.HasErrors)
+        return false;
+      byte N = 0;
+      switch (this.protocol)
+      {
+        case DaliProtocolType.DALI_NORMAL:
+        case DaliProtocolType.DALI_FUN:
+          return K.Sequence.M > 0 && PG.K(K.Sequence.M, ref N, false) && N == this.shortAddress;
+        case DaliProtocolType.DALI_PHI:
+          return K.Sequence.M == this.shortAddress;
+      }
+      return false;
     }
 
     private static JH OnProgramming(object sender, KH K)
