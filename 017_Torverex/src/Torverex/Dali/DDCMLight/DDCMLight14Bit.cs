@@ -165,16 +165,16 @@ namespace Torverex.Dali.DDCMLight
         }
 
         /// <summary>
-        /// Bit 0 of the gear features/status byte. This property can be set only from inside this
+        /// Bit 0 of the colour temperature support property. This property can be set only from inside this
         /// class.
         /// </summary>
         internal bool PropDt8SupportColorTemperature_SupportColorTemperature
         {
-            get => PropDt8GearFeaturesStatus.Value.GetOneBit(0);
+            get => PropDt8SupportColorTemperature.Value.GetOneBit(0);
             private set
             {
-                if (PropDt8GearFeaturesStatus.Value.GetOneBit(0) == value) return;
-                PropDt8GearFeaturesStatus.SetDaliDeviceProperty((byte)((int)PropDt8GearFeaturesStatus.Value).SetOneBit(0, value), DaliDeviceProperty.DataAreaStability.Stable, false);
+                if (PropDt8SupportColorTemperature.Value.GetOneBit(0) == value) return;
+                PropDt8SupportColorTemperature.SetDaliDeviceProperty((byte)((int)PropDt8SupportColorTemperature.Value).SetOneBit(0, value), DaliDeviceProperty.DataAreaStability.Stable, false);
             }
         }
 
@@ -290,25 +290,25 @@ namespace Torverex.Dali.DDCMLight
                 DaliDeviceProperty.DataAreaStability.Dynamic, DaliDeviceProperty.DaliCommandSequenceType.None,
                 DaliDeviceProperty.DaliCommandSequenceType.None, 255, 0, 255,
                 DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType, 0, false);
-            // ExceptionalValues is given a capacity, not contents, so the list starts empty.
+            // ExceptionalValues holds 0xFFFF, the unset marker, so it is accepted beyond the maximum.
             PropDt8TemporaryColorTemperatureTc_Generic = new GenericUInt32DaliDeviceProperty(Device.Properties,
                 PropIdDt8TemporaryColorTemperatureTc, DaliDeviceProperty.DataAreaStability.Dynamic,
                 DaliDeviceProperty.DaliCommandSequenceType.None, DaliDeviceProperty.DaliCommandSequenceType.None,
                 UInt16.MaxValue, 1, UInt16.MaxValue - 1, DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType,
                 0, false)
-            { ExceptionalValues = new List<uint>(UInt16.MaxValue) };
+            { ExceptionalValues = new List<uint> { UInt16.MaxValue } };
             PropDt8ReportColorTemperatureTc = new GenericUInt32DaliDeviceProperty(Device.Properties,
                 PropIdDt8ReportColorTemperatureTc, DaliDeviceProperty.DataAreaStability.Dynamic,
                 DaliDeviceProperty.DaliCommandSequenceType.None, DaliDeviceProperty.DaliCommandSequenceType.None,
                 UInt16.MaxValue, 1, UInt16.MaxValue - 1, DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType,
                 0, false)
-            { ExceptionalValues = new List<uint>(UInt16.MaxValue) };
+            { ExceptionalValues = new List<uint> { UInt16.MaxValue } };
             PropDt8ColorTemperatureTc = new GenericUInt32DaliDeviceProperty(Device.Properties,
                 PropIdDt8ColorTemperatureTc, DaliDeviceProperty.DataAreaStability.Dynamic,
                 DaliDeviceProperty.DaliCommandSequenceType.None, DaliDeviceProperty.DaliCommandSequenceType.QueryColorTemperatureTc,
                 UInt16.MaxValue, 1, UInt16.MaxValue - 1, DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType, 0,
                 true)
-            { ExceptionalValues = new List<uint>(UInt16.MaxValue) };
+            { ExceptionalValues = new List<uint> { UInt16.MaxValue } };
             PropDt8TemporaryColorType = new DaliDeviceProperty(Device.Properties, PropIdDt8TemporaryColorType,
                 DaliDeviceProperty.DataAreaStability.Reserve, DaliDeviceProperty.DaliCommandSequenceType.None,
                 DaliDeviceProperty.DaliCommandSequenceType.None, 0, 0, 255,
@@ -341,7 +341,7 @@ namespace Torverex.Dali.DDCMLight
             PropDt8SystemFailureColorValue = new GenericUInt32DaliDeviceProperty(Device.Properties,
                 PropIdDt8SystemFailureColorValue, DaliDeviceProperty.DataAreaStability.Dynamic,
                 DaliDeviceProperty.DaliCommandSequenceType.None, DaliDeviceProperty.DaliCommandSequenceType.None,
-                0xFFFFFF, 0, 255, DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType, 0, false);
+                0xFFFFFF, 0, UInt32.MaxValue, DaliDeviceProperty.DaliDevicePropertyChangeType.InitColorType, 0, false);
             // The status byte is an Event property starting at 1, and its query is
             // QueryGearFeaturesStatus.
             PropDt8GearFeaturesStatus = new DaliDeviceProperty(Device.Properties, PropIdDt8GearFeaturesStatus,
@@ -500,10 +500,9 @@ namespace Torverex.Dali.DDCMLight
             GetNumberOfPrimariesRgb(PropDt8ColorTypeFeatures.Value);
 
         /// <summary>
-        /// This reads the same bits as GetNumberOfPrimariesRgb, so both methods always return the
-        /// same count.
+        /// Bits 5 to 7 hold the number of RGBWAF channels, so the result is 0 to 7.
         /// </summary>
-        public static byte GetNumberOfPrimariesRgbw(byte value) => (byte)((value >> 2) & 7);
+        public static byte GetNumberOfPrimariesRgbw(byte value) => (byte)((value >> 5) & 7);
 
         public byte GetNumberOfPrimariesRgbw() =>
             PropDt8ColorTypeFeatures.ChangeAreaStability != DaliDeviceProperty.DataAreaStability.Stable ? (byte)0:
@@ -540,8 +539,8 @@ namespace Torverex.Dali.DDCMLight
                     {
                         var value = (byte)e.Value;
                         // The support flags are derived again every time a byte value of the
-                        // features arrives. RGB counts as supported whenever at least one primary
-                        // is reported.
+                        // features arrives. RGB counts as supported whenever at least one RGBWAF
+                        // channel is reported.
                         PropDt8SupportColorTemperature.SetDaliDeviceProperty(IsSupportColorTemperature(value) ? (byte)1 : (byte)0, DaliDeviceProperty.DataAreaStability.Stable, false);
                         PropDt8SupportColorRgb.SetDaliDeviceProperty(GetNumberOfPrimariesRgbw(value) > 0 ? (byte)1 : (byte)0, DaliDeviceProperty.DataAreaStability.Stable, false);
                     }
@@ -593,8 +592,9 @@ namespace Torverex.Dali.DDCMLight
             switch (PropDt8TemporaryColorType.Value)
             {
                 case 1:
-                    PropDt8SystemFailureColorType.Value = PropDt8TemporaryColorType.Value;
+                    PropDt8ReportColorType = PropDt8TemporaryColorType.Value;
                     PropDt8ReportColorTemperatureTc.Value = PropDt8TemporaryColorTemperatureTc_Generic.Value;
+                    PropDt8ColorTemperatureTc.Value = PropDt8TemporaryColorTemperatureTc_Generic.Value;
                     break;
                 case 3:
                     PropDt8ReportColorType = PropDt8TemporaryColorType.Value;
@@ -776,7 +776,7 @@ namespace Torverex.Dali.DDCMLight
             {
                 if (PropDt8ColorRgbwScenes[sceneValue] != null)
                 {
-                    PropDt8ColorRgbwScenes[sceneValue].SetDaliDeviceProperty(UInt16.MaxValue, DaliDeviceProperty.DataAreaStability.Stable, false);
+                    PropDt8ColorRgbwScenes[sceneValue].SetDaliDeviceProperty(UInt32.MaxValue, DaliDeviceProperty.DataAreaStability.Stable, false);
                 }
                 PropDt8TemporaryColorType.Value = 0xFF;
             }
