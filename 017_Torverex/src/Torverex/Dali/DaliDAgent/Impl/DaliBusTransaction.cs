@@ -416,19 +416,22 @@ namespace Torverex.Dali.DaliDAgent.Impl {
         /// Stores a response byte by its transmit index.
         /// </summary>
         internal bool SetResponseByTransmitIndex(byte data, int transmitIndex) {
-            // Indices beyond the reserved placeholders are ignored and reported as false.
-            if (transmitIndex >= QueryResults.Count) {
-                return false;
-            }
-
             // An explicit map sends a transmit index to another result slot; a negative entry
             // discards the byte.
             if (transmitIndex < TransmitIndexMap.Count) {
                 int i = TransmitIndexMap[transmitIndex];
+                // Slots beyond the reserved placeholders are ignored and reported as false.
+                if (i >= QueryResults.Count) {
+                    return false;
+                }
                 if (i >= 0) {
                     QueryResults[i] = data;
                 }
             } else {
+                // Indices beyond the reserved placeholders are ignored and reported as false.
+                if (transmitIndex >= QueryResults.Count) {
+                    return false;
+                }
                 QueryResults[transmitIndex] = data;
             }
             return true;
