@@ -302,9 +302,9 @@ namespace Torverex.Dali.DaliDAgent.Impl {
                 return;
             }
 
-            // The first byte of the sent frame is stored at the current response index, so a later
+            // The first byte of the sent frame is stored at the next response index, so a later
             // response for the same index overwrites it.
-            m_currentTransaction.SetResponseByTransmitIndex(command.Data[0], m_responseIndex);
+            m_currentTransaction.SetResponseByTransmitIndex(command.Data[0], m_responseIndex + 1);
         }
 
         /// <summary>
