@@ -879,8 +879,8 @@ namespace Torverex.Dali
         public static uint RgbwToUInt(byte white, bool setWhiteChannel = true)
         {
             var value = (uint)white << 24;
-            value += (uint)white << 16;
-            value += (uint)white << 8;
+            value += (uint)(setWhiteChannel ? white : (byte)0) << 16;
+            value += (uint)(setWhiteChannel ? white : (byte)0) << 8;
             value += (setWhiteChannel ? white : (byte)0);
             return value;
         }
