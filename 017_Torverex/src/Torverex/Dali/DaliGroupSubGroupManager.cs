@@ -1469,7 +1469,7 @@ namespace Torverex.Dali
         /// </summary>
         private void RunEngine()
         {
-            while (!this.stopRequested)
+            while (!this.stopRequested && this.engineThread == Thread.CurrentThread)
             {
                 try
                 {
@@ -1482,7 +1482,7 @@ namespace Torverex.Dali
                     this.workSignal.WaitOne(this.EngineRunCycleTime);
                     // Checked again after the wait so that ShutdownEngine, which sets the flag and
                     // the signal, ends the loop without touching the queues.
-                    if (!this.stopRequested)
+                    if (!this.stopRequested && this.engineThread == Thread.CurrentThread)
                     {
                         this.CacheLock.EnterReadLock();
                         try
