@@ -400,7 +400,9 @@ namespace Torverex.Dali
             logger.Debug("Engine start - Line : " + DisplayName + ", id : " + Id);
 
             try {
+                var previousThread = _engineThread;
                 StopEngineThread();
+                previousThread?.Join();
                 _stopEngine = false;
                 _engineThread = new Thread(CommandProcessStarter) {Name = "DALI_CMD_Process"};
                 _engineThread.Start();
