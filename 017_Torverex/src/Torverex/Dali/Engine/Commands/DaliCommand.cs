@@ -1243,16 +1243,14 @@ namespace Torverex.Dali.Engine.Commands
         public static bool IsStdLightLevelCommand(DaliStdGenericCommandType commandType, bool excludeDtrCommands)
         {
             // Returns true for direct level changes, plus the level and fade setters when
-            // excludeDtrCommands is false. The max/min setters and extended fade time are already
-            // matched in the first arm, so they count even when DTR commands are excluded.
+            // excludeDtrCommands is false. The max/min setters and extended fade time are matched
+            // only in the second arm, so they do not count when DTR commands are excluded.
             return commandType switch
             {
                 DaliStdGenericCommandType.Off or DaliStdGenericCommandType.Up or DaliStdGenericCommandType.Down or DaliStdGenericCommandType.StepUp
                                 or DaliStdGenericCommandType.StepDown or DaliStdGenericCommandType.RecallMaxLevel or DaliStdGenericCommandType.RecallMinLevel
                                 or DaliStdGenericCommandType.StepDownAndOff or DaliStdGenericCommandType.OnAndStepUp or DaliStdGenericCommandType.GoToLastActiveLevel
-                                or DaliStdGenericCommandType.GoToScene0 or DaliStdGenericCommandType.IdentifyDevice
-                                or DaliStdGenericCommandType.SetMaxLevelFromDtr0 or DaliStdGenericCommandType.SetMinLevelFromDtr0
-                                or DaliStdGenericCommandType.SetExtendedFadeTimeFromDtr0 => true,
+                                or DaliStdGenericCommandType.GoToScene0 or DaliStdGenericCommandType.IdentifyDevice => true,
                 _ => !excludeDtrCommands && commandType is >= DaliStdGenericCommandType.SetMaxLevelFromDtr0 and <= DaliStdGenericCommandType.SetMinLevelFromDtr0 or
                 >= DaliStdGenericCommandType.SetFadeTimeFromDtr0 and <= DaliStdGenericCommandType.SetExtendedFadeTimeFromDtr0
             };
