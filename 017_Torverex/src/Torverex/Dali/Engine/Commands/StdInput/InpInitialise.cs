@@ -18,7 +18,7 @@ namespace Torverex.Dali.Engine.Commands.StdInput
             {
                 case DaliAddressType.Broadcast:
                     // Any address type without its own case falls to the default 0x80.
-                    Data0 = 0x7F;
+                    Data0 = 0xFF;
                     break;
                 case DaliAddressType.Single:
                     // The mask keeps short addresses in 0..63; for example, 0x45 becomes 0x05.
