@@ -438,8 +438,8 @@ namespace Torverex.Dali.Engine
                 case DaliCommandInterpretation.DaliCommandSetType.InpSpecialCommand:
                     switch ((DaliInpSpecialCommandType)interpretation.Command)
                     {
-                        case DaliInpSpecialCommandType.Terminate:
                         case DaliInpSpecialCommandType.Initialise:
+                        case DaliInpSpecialCommandType.Randomise:
                             interpretation.MustSendTwice = true;
                             break;
                         default:
