@@ -241,6 +241,7 @@ namespace Torverex.Dali.Engine
             }
 
             m_currentValue.SetRgb(newRed, newGreen, newBlue);
+            m_currentValue.Luminance = m_currentValue.LuminanceFromRgb;
             UpdateCurrentVisualization(newRed, newGreen, newBlue, forceChangeEvent);
         }
 
