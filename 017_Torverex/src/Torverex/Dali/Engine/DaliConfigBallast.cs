@@ -131,6 +131,8 @@ namespace Torverex.Dali.Engine
             {
                 scene.Dispose();
             }
+
+            base.Dispose();
         }
 
         private void RemoveAndDisposeBallastExtensionConfig(DaliRealBallastDeviceType ballastDeviceType)
