@@ -1012,10 +1012,11 @@ namespace Torverex.Dali.Engine
                                     }
                                     break;
                                 case DaliDeviceUpdateJob.JobType.ChangePriority:
-                                    // CurrentProperty here is whatever was selected before,
-                                    // because the job's property id is not looked up for this
-                                    // case.
-                                    CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
+                                    // CurrentProperty here is the job's property, looked up
+                                    // by its id.
+                                    CurrentProperty = CurrentDevice.Properties.GetPropById(job.PropertyId);
+                                    if (CurrentProperty != null)
+                                        CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
                                     break;
                                 case DaliDeviceUpdateJob.JobType.ReadMemoryBanks:
                                     return new TransitionEventArgs((int)TransitionEvents.OnReadMemoryBanks, null);
