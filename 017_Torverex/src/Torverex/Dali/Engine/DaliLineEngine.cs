@@ -362,7 +362,10 @@ namespace Torverex.Dali.Engine
                 // Any earlier thread is stopped first, so only one engine thread works on the
                 // queues at a time. The stop flag is cleared afterwards, because stopping leaves
                 // it set.
+                var previousThread = _engineThread;
                 StopEngineThread();
+                if (previousThread != null && previousThread != Thread.CurrentThread)
+                    previousThread.Join();
                 _engineThreadStopSignal = false;
                 _engineThread = new Thread(EngineThreadProc) { Name = "DaliLineEngine" };
                 _engineThread.Start();
