@@ -166,6 +166,7 @@ namespace Torverex.Dali.Engine
             // Clearing also resets State, which hides pending writes until it is initialized
             // again.
             _bankList.Clear();
+            _bankList.Add(new DaliMemoryBank(this, 0, null));
             State = MemoryBankOperateState.Uninitialized;
         }
 
