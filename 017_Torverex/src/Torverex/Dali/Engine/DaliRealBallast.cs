@@ -488,10 +488,13 @@ namespace Torverex.Dali.Engine
             get
             {
                 // The extended fade time is used only when the standard fade time is 0 and an
-                // extended value is set. The result is the plain product base × multiplier, so
-                // 0x23 yields 3 × 2 = 6.
+                // extended value is set. The result is (base + 1) times the unit selected by the
+                // multiplier, so 0x23 yields 4 × 1 s = 4000.
                 if (PropObjFadeTime.Value == 0 && PropObjExtendedFadeTime.Value > 0)
-                    return (uint)(VarExtendedFadeTimeBase * VarExtendedFadeTimeMultiplier);
+                {
+                    var unitsInMs = new uint[] { 0, 100, 1000, 10000, 60000 };
+                    return (uint)((VarExtendedFadeTimeBase + 1) * unitsInMs[VarExtendedFadeTimeMultiplier]);
+                }
                 return DaliCommand.GetStdFadeTimeInMs(PropObjFadeTime.Value);
             }
         }
@@ -1152,7 +1155,7 @@ namespace Torverex.Dali.Engine
             if (lumininaceProcessed)
                 ChannelFader.FadeToLuminance(startFadeTimeInMicros, durationInMs, DaliGeneric.ConvertArcByteToPercent(CurrentDimmingCurve, targetLevel) / 100);
 
-            VarIsLimitError = targetLevel != 0 && targetLevel >= VarMinLevel && targetLevel <= VarMaxLevel;
+            VarIsLimitError = targetLevel != 0 && (targetLevel < VarMinLevel || targetLevel > VarMaxLevel);
             SetLuminanceAndElectricPowerLevelCurrent(targetLevel);
         }
 
@@ -2073,7 +2076,7 @@ namespace Torverex.Dali.Engine
 
         protected byte BusCmdQueryLampFailure()
         {
-            return VarSystemFailureLevel;
+            return (byte)(VarIsLampFailure ? 1 : 0);
         }
 
         protected byte BusCmdQueryLampPowerOn()
