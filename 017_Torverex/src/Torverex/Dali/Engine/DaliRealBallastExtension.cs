@@ -253,9 +253,9 @@ namespace Torverex.Dali.Engine
                                  .Logarithmic) // As simulator controller actually supports SelectDimmingCuve, we mimic simulator controllers behaviors.
                     {
                         // A simulated device mirrors a non-logarithmic selection by confirming
-                        // operating mode 8. Switching back to logarithmic does not change the
+                        // operating mode 16. Switching back to logarithmic does not change the
                         // operating mode here.
-                        PropObjDt6OperatingMode.SetValue((byte) 8,
+                        PropObjDt6OperatingMode.SetValue((byte) 16,
                             DaliBaseProperty.ValueState.Confirmed, false, Guid.Empty);
                     }
                 }
