@@ -198,7 +198,7 @@ namespace Torverex.Dali.Engine
 
             PropObjDt8SystemFailureColorValue = new DaliUIntProperty(BaseBallast.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, DaliBaseProperty.ValueState.WaitForConfirmation,
                 DaliCommandSequenceFactory.DaliCommandSequenceType.None,
-                DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x000000, 0xFF, DaliBaseProperty.UpdatePriority.Low, 0);
+                DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x000000, 0xFFFFFFFF, DaliBaseProperty.UpdatePriority.Low, 0);
 
             // Defaults to 1, so bit 0 (auto activation) starts set. It starts Modified, so it is
             // written out.
@@ -494,9 +494,9 @@ namespace Torverex.Dali.Engine
         }
 
         /// <summary>
-        /// Reads the same bits 2..4 as the primaries count above.
+        /// Reads bits 5..7, above the primaries count.
         /// </summary>
-        public static byte GetSupportedColorTypeNumberOfRgbwafChannels(byte value) => (byte)((value >> 2) & 7);
+        public static byte GetSupportedColorTypeNumberOfRgbwafChannels(byte value) => (byte)((value >> 5) & 7);
 
         public byte GetSupportedColorTypeNumberOfRgbwafChannels()
         {
@@ -544,7 +544,7 @@ namespace Torverex.Dali.Engine
                     // event, not from the stored property. They are derived only when the event
                     // holds a byte value.
                     PropObjDt8SupportColorTemperature.SetValue(DoSupportColorTypeColorTemperature(val) ? (byte) 1 : (byte) 0, DaliBaseProperty.ValueState.Confirmed);
-                    // RGB counts as supported when the channel count in bits 2..4 is above zero.
+                    // RGB counts as supported when the channel count in bits 5..7 is above zero.
                     PropObjDt8SupportColorRgb.SetValue(GetSupportedColorTypeNumberOfRgbwafChannels(val) > 0 ? (byte) 1 : (byte) 0, DaliBaseProperty.ValueState.Confirmed);
                 }
             }
@@ -603,20 +603,17 @@ namespace Torverex.Dali.Engine
                 case DaliStdDt8ColorType.ColorTemperature:
 
                     PropObjDt8SystemFailureColorType.Value = PropObjDt8TemporaryColorType.Value;
-                    PropObjDt8ReportColorTemperatureTc.Value = PropObjDt8TemporaryColorTemperatureTc.Value;
+                    PropObjDt8SystemFailureColorValue.Value = PropObjDt8TemporaryColorTemperatureTc.Value;
                     return;
 
                 case DaliStdDt8ColorType.ColorRgbwaf:
 
-                    PropObjDt8ReportColorType.Value = PropObjDt8TemporaryColorType.Value;
-                    PropObjDt8ReportRedDimLevel.Value = PropObjDt8TemporaryRedDimLevel.Value;
-                    PropObjDt8ReportGreenDimLevel.Value = PropObjDt8TemporaryGreenDimLevel.Value;
-                    PropObjDt8ReportBlueDimLevel.Value = PropObjDt8TemporaryBlueDimLevel.Value;
-                    PropObjDt8ReportWhiteDimLevel.Value = PropObjDt8TemporaryWhiteDimLevel.Value;
+                    PropObjDt8SystemFailureColorType.Value = PropObjDt8TemporaryColorType.Value;
+                    PropObjDt8SystemFailureColorValue.Value = DaliGeneric.RgbwToUInt(PropObjDt8TemporaryRedDimLevel.Value, PropObjDt8TemporaryGreenDimLevel.Value, PropObjDt8TemporaryBlueDimLevel.Value, PropObjDt8TemporaryWhiteDimLevel.Value);
                     return;
                 default:
 
-                    PropObjDt8ReportColorType.Value = 0xFF;
+                    PropObjDt8SystemFailureColorType.Value = 0xFF;
                     return;
             }
         }
