@@ -557,7 +557,7 @@ namespace Torverex.Dali.Engine
             if ((e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.PropertyReceived) &&
                 (e.PropertyId == DaliDevicePropertyIds.PropIdRandomAddress) && (e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Int64))
             {
-                var newValue = (uint) e.Value;
+                var newValue = (uint) Convert.ToInt64(e.Value);
                 LastValidRandomAddress = newValue;
             }
             else if (e.PropertyId == DaliDevicePropertyIds.PropIdMemoryBanks)
