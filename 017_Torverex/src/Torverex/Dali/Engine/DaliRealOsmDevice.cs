@@ -969,7 +969,7 @@ namespace Torverex.Dali.Engine
 		{
 			if (stopSignalTime != 0)
 			{
-				if (stopSignalTime >= HighResolutionCounter.Microseconds)
+				if (stopSignalTime != long.MaxValue)
 				{
 					return 0xFF;
 				}
@@ -1388,9 +1388,12 @@ namespace Torverex.Dali.Engine
 		/// <param name="isUpdate"></param>
 		private void UpdateLightSensorDelta(byte output, bool isUpdate)
 		{
-			// Delta values 3..24 map to 0..7, so 12 gives 3. Values below 3 give -1, which the
-			// mask below turns into 7.
+			// Delta values 3..24 map to 0..7, so 12 gives 3. Values below 3 are held at 0.
 			int delta = ((output / 3) - 1);
+			if (delta < 0)
+			{
+				delta = 0;
+			}
 			if (delta > 7)
 			{
 				delta = 7;
