@@ -488,11 +488,11 @@ namespace Torverex.Dali.Engine
             }
             else if (e.PropertyId == DaliDevicePropertyIds.PropIdIsPlugAndPlay)
             {
-                if (e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.BoolValue &&
+                if ((e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.BoolValue || e.Value is byte) &&
                     e.EventType ==
                     DaliDevicePropertyEventArgs.PropertyEventType.ValueIsSetByUser)
                 {
-                    var isPlugAndPlayType = (byte) e.Value != 0;
+                    var isPlugAndPlayType = Convert.ToByte(e.Value) != 0;
 
                     SetDefaultMasterConfigurationByPlugAndPlayType(
                         (DaliRealOsmInputDeviceType) PropObjPlugAndPlayType.Value, isPlugAndPlayType);
