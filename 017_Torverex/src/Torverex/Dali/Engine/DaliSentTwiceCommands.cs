@@ -36,8 +36,8 @@ namespace Torverex.Dali.Engine
         /// </summary>
         internal bool CheckIsSentTwice(byte[] data, long timestampInMicros)
         {
-            // Purging uses the live counter plus 50 ms, not timestampInMicros, so entries within
-            // 50 ms of expiry are already dropped here.
+            // Purging uses the live counter less 50 ms, not timestampInMicros, so entries are
+            // kept until 50 ms past their expiry and a late-processed repeat still finds them.
             RemoveExpiredItems();
 
             // Packs data[0..2] little-endian into one key, e.g. 0x01,0x02,0x03 gives 0x030201;
@@ -59,7 +59,7 @@ namespace Torverex.Dali.Engine
 
         private void RemoveExpiredItems()
         {
-            var timestampMs = DaliCommand.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, 50);
+            var timestampMs = DaliCommand.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, -50);
             for (var i = _sentTwiceCommandList.Count - 1; i >= 0; i--)
             {
                 var storedCommand = _sentTwiceCommandList[i];
