@@ -81,13 +81,13 @@ namespace Torverex.Dali.Engine
         }
 
         /// <summary>
-        /// Takes a long, which has no implicit conversion to ulong, so it binds to the object
-        /// overload and skips clamping here.
+        /// Takes a long, which has no implicit conversion to ulong, so negatives map to the minimum
+        /// and the result goes through the clamping ulong overload.
         /// </summary>
         public void SetValueWithCurrentState(long value, bool forceChangeEvent = false)
         {
             var state = State;
-            SetValue(value, state, forceChangeEvent);
+            SetValue(value < 0 ? MinValue : (ulong) value, state, forceChangeEvent);
         }
 
         /// <summary>
