@@ -7,12 +7,12 @@ namespace Torverex.Dali.Engine
     /// </summary>
     public interface IDaliInterfaceDevice
     {
-        Guid Id { get; set; }
+        System.Guid Id { get; set; }
 
-        void UpdateLine(int index, Guid id);
+        void UpdateLine(int index, System.Guid id);
 
-        bool IsLineEnginePresent(Guid id);
+        bool IsLineEnginePresent(System.Guid id);
 
-        void ResetLineById(Guid id);
+        void ResetLineById(System.Guid id);
     }
 }
