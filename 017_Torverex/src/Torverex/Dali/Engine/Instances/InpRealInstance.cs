@@ -537,9 +537,9 @@ namespace Torverex.Dali.Engine.Instances
 
         protected byte GetMostSignificantValueByteIndex()
         {
-            // Divides the resolution by 8 to get a byte index. For example, resolution 12 gives 1
-            // and resolution 16 gives 2.
-            return (byte)(PropObjResolution.Value / 8);
+            // Divides the resolution minus one by 8 to get a byte index. For example, resolution 8
+            // gives 0, and resolutions 12 and 16 give 1.
+            return (byte)((PropObjResolution.Value - 1) / 8);
         }
 
         protected void FireInputValueEvent()
@@ -823,8 +823,8 @@ namespace Torverex.Dali.Engine.Instances
         private byte BusCmdQueryInputValue()
         {
             // Returns the most significant value byte and points the latch index at the byte below
-            // it. A following latch query then returns that lower byte. At resolutions under 8 the
-            // index becomes -1, so latch queries stay silent.
+            // it. A following latch query then returns that lower byte. At resolutions of 8 or less
+            // the index becomes -1, so latch queries stay silent.
             int index = GetMostSignificantValueByteIndex();
             var r = GetLatchValueByte((byte)index);
             index--;
