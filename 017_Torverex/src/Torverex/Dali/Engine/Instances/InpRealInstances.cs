@@ -237,7 +237,7 @@ namespace Torverex.Dali.Engine.Instances {
         /// </summary>
         public void OnIsWaitForUpdateChanged(bool isWaitForUpdate) {
             foreach (KeyValuePair<byte, InpRealInstance> instance in _instances) {
-                ParentDevice?.Parent?.LineEngine.FireDevicesChangedEvent(new DaliDevicesEventArgs(DaliDevicesEventArgs.DevicesEventType.UpdatingChanged,
+                ParentDevice?.Parent?.LineEngine?.FireDevicesChangedEvent(new DaliDevicesEventArgs(DaliDevicesEventArgs.DevicesEventType.UpdatingChanged,
                                                                          ParentDevice.Parent.LineEngine.Id,
                                                                          ParentDevice.DeviceId,
                                                                          ParentDevice.Parent.LineEngine.LineNo,
