@@ -147,7 +147,7 @@ namespace Torverex.Dali.Extensions.Internal.Implementation
                     if (PropDimmingCurve.ChangeState == DaliBallastDataType.Parent)
                     {
                         PropDimmingCurve.CallEnsureValueIsSuccess(e.Value);
-                        PropDimmingCurve.DeviceValue(DevicePropertyRequestSource.Device, PropDimmingCurve.Value);
+                        PropDimmingCurve.DeviceValue(PropDimmingCurve.Value, DevicePropertyRequestSource.Device);
                     }
                     else if (Parent.IsSimulatorDevice && Parent.CurrentDimmingCurve != DaliBallastDimmingCurveType.StandardLogarithmic)
                     {
