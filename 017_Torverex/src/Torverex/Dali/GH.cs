@@ -319,6 +319,10 @@ namespace Torverex.Dali {
             }
 
             default: {
+              // Command codes 128–129 are configuration commands that are also flagged.
+              if((uint)frame.Command >= 128u && (uint)frame.Command <= 129u) {
+                frame.MustSendTwice = true;
+              }
               break;
             }
           }
