@@ -29,7 +29,11 @@ namespace Torverex.Dali.Groups
         }
       }
 
-      // Value throws if the device has no last arc level recorded yet.
+      // Nothing to apply while the device has no last arc level recorded yet.
+      if (!queryDevice.LastArcLevel.HasValue)
+      {
+        return;
+      }
       byte arcLevel = queryDevice.LastArcLevel.Value;
       group.MasterDaliControlId = DeviceId;
       group.LastArcPercentLevel =
