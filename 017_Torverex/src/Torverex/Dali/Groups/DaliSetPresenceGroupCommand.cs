@@ -69,9 +69,9 @@ namespace Torverex.Dali.Groups
       }
 
       group.CurrentGroupJob = DaliGroup.GroupJob.StdArcLevelPresence;
-      // Uses PreviousSwitchState, not SwitchState, as the old state, so a toggle flips the state
-      // from before the last change.
-      group.SwitchState = GetNewState(percentLightLevel, percentMinLight, percentMaxLight, group.PreviousSwitchState, Mode);
+      // Uses SwitchState as the old state, so a toggle flips the current state
+      // of the group.
+      group.SwitchState = GetNewState(percentLightLevel, percentMinLight, percentMaxLight, group.SwitchState, Mode);
       // Presence resets the harvesting id to 1, so only ramps carrying id 1 are accepted
       // afterwards.
       group.DaylightHarvestingId = 1;

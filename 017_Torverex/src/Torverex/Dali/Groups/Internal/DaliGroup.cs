@@ -132,7 +132,7 @@ namespace Torverex.Dali.Groups.Internal
       get => _previousGroupState;
       set
       {
-        // Undefined is never stored, so a toggle always has On or Off to flip.
+        // Undefined is never stored, so this always holds the last On or Off state.
         if (value == GroupState.Undefined)
         {
           return;
