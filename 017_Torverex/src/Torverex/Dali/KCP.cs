@@ -651,8 +651,13 @@ namespace Torverex.Dali
         private void SetLsDelta(byte value, bool toggle)
         {
             // Maps the 3..24 sensitivity range onto 0..7: 3 gives 0, 12 gives 3, 24 gives 7. A
-            // value below 3 gives -1, which the 0x07 mask turns into 7.
+            // value below 3 gives -1, which is raised to 0.
             int lsResp = (value / 3) - 1;
+
+            if (lsResp < 0)
+            {
+                lsResp = 0;
+            }
 
             if (lsResp > 7)
             {
@@ -1467,8 +1472,9 @@ namespace Torverex.Dali
         }
 
         /// <summary>
-        /// Zero or a time not yet reached both give 255; only a past deadline gives 0. The
-        /// signal-generation query uses the same rule.
+        /// A time not yet reached, including disabled signalling, gives 255; zero or a past
+        /// deadline gives 0. The signal-generation query answers 0 after a past deadline or
+        /// disabled signalling, and 255 otherwise.
         /// </summary>
         private byte GetQuiescentModeEnabled()
         {
@@ -1482,7 +1488,7 @@ namespace Torverex.Dali
                 return 0;
             }
 
-            return 255;
+            return 0;
         }
 
         private void ResetAllDaliTimers()
@@ -1493,6 +1499,11 @@ namespace Torverex.Dali
 
         private byte GetSignalGenerationEnabled()
         {
+            if (this.quiescentMicroTime == long.MaxValue)
+            {
+                return 0;
+            }
+
             if (this.quiescentMicroTime != 0)
             {
                 if (this.quiescentMicroTime >= HighResolutionCounter.Microseconds)
