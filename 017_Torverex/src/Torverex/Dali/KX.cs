@@ -37,9 +37,8 @@ namespace Torverex.Dali {
         return false;
       }
       KX other = (KX)value;
-      // Compares array references, not contents. Two distinct arrays holding the same bytes are
-      // not equal here.
-      return this.L == other.L;
+      // Compares array contents. Two distinct arrays holding the same bytes are equal here.
+      return this.L == other.L || (this.L != null && other.L != null && System.Linq.Enumerable.SequenceEqual(this.L, other.L));
     }
     public void L(byte[] value, LH.QH priority, bool force = false, Guid id = new Guid()) {
       if(value == null) {
