@@ -776,8 +776,8 @@ namespace Torverex.Dali
             try
             {
                 // This multiplication is unchecked and cannot throw ArgumentOutOfRangeException.
-                // Its result is passed on as targetSeconds, where it is multiplied by 1000 again,
-                // so secondsToCall 2 adds 2,000,000 to previousDelayInMillis.
+                // Its result is added to previousDelayInMillis, so secondsToCall 2 adds 2,000
+                // to previousDelayInMillis.
                 secondsInMillis = secondsToCall * 1000;
             }
             catch (ArgumentOutOfRangeException)
@@ -785,7 +785,7 @@ namespace Torverex.Dali
                 return previousDelayInMillis;
             }
 
-            return GetDelayInMillisForTargetSeconds(previousDelayInMillis, secondsInMillis);
+            return previousDelayInMillis + secondsInMillis;
 
         }
 
