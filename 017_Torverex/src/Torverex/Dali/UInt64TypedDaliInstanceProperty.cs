@@ -215,9 +215,9 @@ namespace Torverex.Dali
             // Keeps the current source, so only the value changes.
             DaliInstancePropertyValueSource sid = this.Source;
 
-            // The long argument matches the ulong overload through a conversion; negative input
-            // does not take a different path here.
-            this.SetValueAndSource(value, sid, trackChangeForPersistenceIfSameValue, default);
+            // A long has no implicit conversion to ulong, so negatives map to the minimum and the
+            // result goes through the validating ulong overload.
+            this.SetValueAndSource(value < 0 ? this.MinValue : (ulong)value, sid, trackChangeForPersistenceIfSameValue, default);
         }
 
         /// <summary>
