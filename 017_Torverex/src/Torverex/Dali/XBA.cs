@@ -792,7 +792,11 @@ namespace Torverex.Dali
                             }
                         case BBA.EBA.I:
                             {
-                                CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
+                                CurrentProperty = CurrentDevice.Properties.E(job.PropertyId);
+                                if (CurrentProperty != null)
+                                {
+                                    CurrentProperty.Priority = job.ChangePriorityAfterExecJob;
+                                }
                                 break;
                             }
                         case BBA.EBA.K:
