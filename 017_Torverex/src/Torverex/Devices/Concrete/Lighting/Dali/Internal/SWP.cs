@@ -59,11 +59,11 @@ namespace Torverex.Devices.Concrete.Lighting.Dali.Internal
         /// <summary>
         /// Value to get
         /// </summary>
-        public new int ValueToGet { get => Convert.ToInt32(base.ValueToSet); set => base.ValueToSet = LimitValue(value, MinValue, MaxValue, ExceptionalValues); }
+        public new int ValueToGet { get => Convert.ToInt32(base.ValueToGet); set => base.ValueToGet = LimitValue(value, MinValue, MaxValue, ExceptionalValues); }
         /// <summary>
         /// Value to set
         /// </summary>
-        public new int ValueToSet { get => Convert.ToInt32(base.ValueToGet); set => base.ValueToGet = LimitValue(value, MinValue, MaxValue, ExceptionalValues); }
+        public new int ValueToSet { get => Convert.ToInt32(base.ValueToSet); set => base.ValueToSet = LimitValue(value, MinValue, MaxValue, ExceptionalValues); }
         /// <summary>
         /// Set min and max value.
         /// </summary>
