@@ -46,9 +46,15 @@ sealed class ControllerInfos : IControllerInfos
 	public IControllerInfo[] GetControllerInfosByType(params ControllerTypeFilter[] controllerTypeFilter)
 	{
 		ScriptingContext.License.CheckMethodLicense(LicenseApi.Scripting, MethodBase.GetCurrentMethod());
-		// Unlike the other lookups, this returns the registry's array as it is, with no
-		// ControllerInfo wrapping and no throw when nothing matches.
-		return ScriptingContext.Controllers.GetControllerInfosByType(controllerTypeFilter);
+		// Unlike the single lookups, this does not throw when nothing matches; each hit is
+		// wrapped in ControllerInfo in a new array.
+		var controllerInfos = ScriptingContext.Controllers.GetControllerInfosByType(controllerTypeFilter);
+		var result = new IControllerInfo[controllerInfos.Length];
+		for (int i = 0; i < controllerInfos.Length; i++)
+		{
+			result[i] = new ControllerInfo(controllerInfos[i]);
+		}
+		return result;
 	}
 	public IControllerInfo[] GetControllerInfos()
 	{
