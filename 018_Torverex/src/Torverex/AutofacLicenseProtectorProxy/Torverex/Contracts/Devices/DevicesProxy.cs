@@ -75,8 +75,8 @@ namespace Torverex.AutofacLicenseProtectorProxy.Torverex.Contracts.Devices
         public IDevice[] GetDevicesByType(params ControllerTypeFilter[] deviceTypeFilter)
         {
             ServiceLocator<ILicenseManager>.Instance.CheckMethodLicense(LicenseApi.System, MethodBase.GetCurrentMethod());
-            // Results are returned as the manager gives them, without going through WrapDevice.
-            return ServiceLocator<IDeviceManager>.Instance.GetDevicesByType(deviceTypeFilter);
+            // Each result goes through WrapDevice; devices that are not IENetDevice are dropped.
+            return ServiceLocator<IDeviceManager>.Instance.GetDevicesByType(deviceTypeFilter).Select(device => DevicesProxy.WrapDevice(device)).Where(device => device != null).ToArray<IDevice>();
         }
         public IDevice[] GetDevices()
         {
