@@ -125,7 +125,7 @@ namespace Torverex.Sympholight.Scripting.Api
 
 		private void Scheduling()
 		{
-			while (IsActive)
+			while (IsActive && _thread == Thread.CurrentThread)
 			{
 				// The event is reset at the start of every cycle, so a Trigger that arrives while
 				// OnScheduling runs is lost and only wakes a wait already in progress.
@@ -134,13 +134,14 @@ namespace Torverex.Sympholight.Scripting.Api
 				try
 				{
 					OnScheduling(out waitTime);
-					// If OnScheduling throws, waitTime stays 0 and the loop retries with no delay.
+					// If OnScheduling throws, the loop retries after the minimum wait time.
 					waitTime = CorrectSchedulingWaitTime(waitTime);
 				}
 				catch (Exception e)
 				{
 					torverex.Logging.Fatal($"Job: {Identifier} ( OnScheduling ) - Message: {e.Message} - " +
 					                  $"Source: {e.Source} - StackTrace: {e.StackTrace}", false);
+					waitTime = CorrectSchedulingWaitTime(waitTime);
 				}
 
 				if (IsActive)
