@@ -9,14 +9,14 @@ namespace Torverex.Sympholight.Scripting.Internal
     internal sealed class RdmDeviceId : IRdmDeviceId
     {
         /// <summary>
-        /// All bits are set for each field width: 0xffff for the 16-bit manufacturer id and
-        /// sub-device index, and 0xffffffff for the 32-bit device id.
+        /// All bits are set for each broadcast field width: 0xffff for the 16-bit manufacturer id,
+        /// and 0xffffffff for the 32-bit device id. The root device is sub-device index zero.
         /// </summary>
         public static readonly ushort ManufacturerIdBroadcastValue = 0xffff;
 
         public static readonly uint DeviceIdBroadcastValue = 0xffffffff;
 
-        public static readonly ushort SubDeviceIndexRootDeviceValue = 0xffff;
+        public static readonly ushort SubDeviceIndexRootDeviceValue = 0x0000;
 
         #region IRdmDeviceId メンバ
 
