@@ -235,7 +235,7 @@ namespace Torverex.Sympholight.Scripting
 
             // The file name is combined as given, so a name that contains folders creates a path
             // below the storage folder.
-            return (_userJobFactory.GetFileDownloadJob(new Uri(source), Path.Combine(_userStorage.GetPath(destination), fileName),UserJobCreatorInternal.Api) as IFileDownloadJob);
+            return (_userJobFactory.GetFileDownloadJob(new Uri(source), CombineInFolder(_userStorage.GetPath(destination), fileName),UserJobCreatorInternal.Api) as IFileDownloadJob);
         }
 
 
@@ -253,7 +253,7 @@ namespace Torverex.Sympholight.Scripting
             if(string.IsNullOrEmpty(fileName))
                 throw new ArgumentException(StringTable.Get(1014), StringTable.Get(1095));
 
-            return (_userJobFactory.GetFileDownloadJob(source, Path.Combine(_userStorage.GetPath(destination), fileName), UserJobCreatorInternal.Api) as IFileDownloadJob);
+            return (_userJobFactory.GetFileDownloadJob(source, CombineInFolder(_userStorage.GetPath(destination), fileName), UserJobCreatorInternal.Api) as IFileDownloadJob);
         }
 
         public IFileDownloadJob Create(string source, UserLocation destination)
@@ -299,6 +299,19 @@ namespace Torverex.Sympholight.Scripting
                 throw new ArgumentException(StringTable.Get(1183));
 
             return (_userJobFactory.GetFileDownloadJob(source, Path.Combine(destinationFolder, filename), UserJobCreatorInternal.Api) as IFileDownloadJob);
+        }
+
+        /// <summary>
+        /// Combines the folder and the file name and requires the result to stay inside the folder.
+        /// </summary>
+        private static string CombineInFolder(string folder, string fileName)
+        {
+            var root = Path.GetFullPath(folder);
+            var prefix = root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar;
+            var full = Path.GetFullPath(Path.Combine(root, fileName));
+            if(!full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("The file name must resolve to a path inside the storage folder.", StringTable.Get(1095));
+            return full;
         }
     }
     #endregion
