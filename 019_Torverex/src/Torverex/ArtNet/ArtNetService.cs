@@ -131,6 +131,12 @@ namespace Torverex.ArtNet
                     }
 
                     _ports.Clear();
+
+                    if (ArtNetUniverseImplementation.DefaultPort != null)
+                    {
+                        ArtNetUniverseImplementation.DefaultPort = null;
+                        _universeRepository.ResolveIpAndPortForAllUniverses();
+                    }
                 }
 
                 foreach (var port in oldPorts)
@@ -257,8 +263,8 @@ namespace Torverex.ArtNet
                     }
 
                     // The default port is recomputed on every rescan. An unparsable default
-                    // interface with several ports leaves the previous value in place, which may
-                    // already be a removed port.
+                    // interface with several ports leaves the previous value in place, unless it
+                    // is a removed port.
                     var oldDefaultPort = ArtNetUniverseImplementation.DefaultPort;
 
                     // A value parsing as an IP address is matched by address. If it matches no
@@ -277,6 +283,10 @@ namespace Torverex.ArtNet
                     {
                         // If there is exactly one available network interface, use it
                         ArtNetUniverseImplementation.DefaultPort = _ports.First().Value;
+                    }
+                    else if (oldDefaultPort != null && !_ports.ContainsValue(oldDefaultPort))
+                    {
+                        ArtNetUniverseImplementation.DefaultPort = null;
                     }
 
                     // Universes are re-resolved only when the default port object changed.
