@@ -256,12 +256,61 @@ namespace Torverex.DistributedData
             {
                 try
                 {
-                    method.Invoke(this, (object[])MessagePackSerializer.Typeless.Deserialize(parameters));
+                    method.Invoke(this, (object[])MessagePackSerializer.Typeless.Deserialize(parameters, new ParameterTypeOptions(method.GetParameters())));
                 }
                 catch (Exception ex)
                 {
                     Owner.Owner.NotifyRepositoryInconsistency(string.Format(Properties.Resources.RepositoryInconsistency_MethodInvokeError, Owner.Name, Type, methodName, ex));
                 }
+            }
+        }
+
+        /// <summary>
+        /// Allows only the types of the invoked method's parameters, with their element and generic
+        /// argument types, to be named by the payload.
+        /// </summary>
+        internal sealed class ParameterTypeOptions : MessagePackSerializerOptions
+        {
+            private readonly ParameterInfo[] _parameters;
+
+            public ParameterTypeOptions(ParameterInfo[] parameters)
+                : base(MessagePackSerializer.Typeless.DefaultOptions)
+            {
+                _parameters = parameters;
+            }
+
+            public override void ThrowIfDeserializingTypeIsDisallowed(Type type)
+            {
+                base.ThrowIfDeserializingTypeIsDisallowed(type);
+                // The parameter array and its element type object are read before the values.
+                if (type == typeof(object[]) || type == typeof(object))
+                {
+                    return;
+                }
+                foreach (var parameter in _parameters)
+                {
+                    if (IsPartOf(parameter.ParameterType, type))
+                    {
+                        return;
+                    }
+                }
+                throw new MessagePackSerializationException("Type " + type + " does not match any parameter of the invoked method.");
+            }
+
+            private static bool IsPartOf(Type parameterType, Type type)
+            {
+                if (parameterType.IsAssignableFrom(type) || (parameterType.HasElementType && IsPartOf(parameterType.GetElementType(), type)))
+                {
+                    return true;
+                }
+                foreach (var argument in parameterType.GetGenericArguments())
+                {
+                    if (IsPartOf(argument, type))
+                    {
+                        return true;
+                    }
+                }
+                return false;
             }
         }
 
