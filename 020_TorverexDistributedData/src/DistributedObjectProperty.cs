@@ -74,9 +74,9 @@ namespace Torverex.DistributedData
                     _uncommittedValue = _currentValue = MessagePackSerializer.Deserialize<TValueType>(value);
 
                     string valueToPublish = null;
-                    _publishAction?.Invoke(Encoding.UTF8.GetBytes(valueToPublish = (_isValueType ? _currentValue.ToString() : JsonSerializer.Serialize(_currentValue))));
+                    _publishAction?.Invoke(Encoding.UTF8.GetBytes(valueToPublish = (_isValueType ? _currentValue?.ToString() : JsonSerializer.Serialize(_currentValue)) ?? string.Empty));
 
-                    _historicalDataAccessor?.WriteDataPoint(this, valueToPublish ?? (_isValueType ? _currentValue.ToString() : JsonSerializer.Serialize(_currentValue)));
+                    _historicalDataAccessor?.WriteDataPoint(this, valueToPublish ?? (_isValueType ? _currentValue?.ToString() : JsonSerializer.Serialize(_currentValue)) ?? string.Empty);
                 }
                 catch (Exception ex)
                 {
