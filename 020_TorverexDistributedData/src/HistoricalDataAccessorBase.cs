@@ -178,7 +178,7 @@ namespace Torverex.DistributedData
 			try
 			{
 				var data = new Dictionary<string, string> { { "q", query }, { "params", parameters } };
-				var content = new FormUrlEncodedContent(data);
+				var content = new StringContent(_authContentPrefix + await new FormUrlEncodedContent(data).ReadAsStringAsync(), Encoding.UTF8, "application/x-www-form-urlencoded");
 				// If WaitAsync itself throws, the finally still releases, which can raise the
 				// count above one.
 				await _clientSetupSemaphore.WaitAsync();
@@ -539,9 +539,9 @@ namespace Torverex.DistributedData
 								{
 									if (item.Value.ValueKind == JsonValueKind.String)
 									{
-										// Parsed without a fixed culture or kind, so the result
-										// may be local time while it is compared against UtcNow.
-										_bearerTokenExpiry = DateTime.Parse(item.Value.GetString());
+										// Parsed as UTC, so the result can be compared against
+										// UtcNow.
+										_bearerTokenExpiry = DateTime.Parse(item.Value.GetString(), CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 										hasStatus = true;
 									}
 								}
