@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Torverex.DistributedData
@@ -18,8 +19,8 @@ namespace Torverex.DistributedData
 		/// </summary>
 		private string _window;
 		/// <summary>
-		/// Built up by NewerThan, OlderThan and ForDistributedObjectProperty; PerformAsync does not
-		/// read it.
+		/// Built up by NewerThan, OlderThan and ForDistributedObjectProperty; PerformAsync adds it
+		/// to the where clause.
 		/// </summary>
 		private string _tagFilter = string.Empty;
 
@@ -172,13 +173,14 @@ namespace Torverex.DistributedData
 			var parameters = "{";
 			// Values are sent as bound parameters ($value0, $value1, ...) rather than spliced into
 			// the query; only the keys go into the text.
-			if (_parameters.Count > 0)
+			if (_parameters.Count > 0 || !string.IsNullOrEmpty(_tagFilter))
 			{
 				query += " where ";
 				var iterationIndex = 0;
 				foreach (var item in _parameters)
 				{
-					query += item.Key + "=$value" + iterationIndex.ToString();
+					var isRelativeTime = item.Key.StartsWith("time") && Regex.IsMatch(item.Value ?? string.Empty, @"^\s*now\(\)(\s*[-+]\s*\d+(ns|u|µ|ms|s|m|h|d|w))?\s*$");
+					query += item.Key + "=" + (isRelativeTime ? item.Value : "$value" + iterationIndex.ToString());
 					// A null filter value is sent as an empty string.
 					parameters += "\"value" + iterationIndex.ToString() + "\":\"" + JsonEncodedText.Encode(item.Value ?? string.Empty) + "\"";
 					if (iterationIndex < _parameters.Count - 1)
@@ -187,6 +189,10 @@ namespace Torverex.DistributedData
 						parameters += ", ";
 					}
 					++iterationIndex;
+				}
+				if (!string.IsNullOrEmpty(_tagFilter))
+				{
+					query += (_parameters.Count > 0 ? " and " : string.Empty) + _tagFilter;
 				}
 			}
 			if (!string.IsNullOrEmpty(_window))
