@@ -168,8 +168,10 @@ internal sealed class UserNameAuthorization : IUserAuthorization, IDisposable
             }
             
             // Changes only the configuration in memory and not persistently. Thus it is a temporary password.
-            configurationRoot.Providers.FirstOrDefault()?.Set(
-                nameof(WebServer) + ConfigurationPath.KeyDelimiter + nameof(WebServer.AdminPassword),
+            // It is set in the provider that gives the current empty value, so no later provider shadows it.
+            var key = nameof(WebServer) + ConfigurationPath.KeyDelimiter + nameof(WebServer.AdminPassword);
+            (configurationRoot.Providers.LastOrDefault(provider => provider.TryGet(key, out _)) ?? configurationRoot.Providers.FirstOrDefault())?.Set(
+                key,
                 GetPasswordHash(password));
         }
     }
