@@ -51,6 +51,7 @@ namespace Torverex.Content.AbstractionLayer
 			}
 
 			IEffectInternal root = null;
+			var previousEffects = new HashSet<IEffectInternal>(internalEffects);
 			foreach (var prop in statementItem.Properties)
 			{
 				var collectionProp = prop as ObjectRefCollectionDesignTimeProperty;
@@ -156,7 +157,7 @@ namespace Torverex.Content.AbstractionLayer
 				}
 				if (internalEffects.Count > 0)
 				{
-					foreach (var effect in internalEffects)
+					foreach (var effect in internalEffects.Except(previousEffects))
 					{
 						effect.Start += start;
 						effect.Offset = offset;
