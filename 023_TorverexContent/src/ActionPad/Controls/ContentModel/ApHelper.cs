@@ -94,7 +94,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             result += @"      <script src=""cef://QUIET/ActionPad/resources/js/ApHelper.js""></script>" + l;
             // Content is URI-escaped before being embedded as a script argument; this call must
             // follow the ApFrame.js and ApHelper.js scripts it depends on.
-            result += @"      <script language=""javascript"">setHtmlContentFunc(getActionPadHandlerMethodValue, getActionPadHandlerPropertyValue, setActionPadHandlerPropertyValue, " + Uri.EscapeUriString(content) + ");</script>" + l;
+            result += @"      <script language=""javascript"">setHtmlContentFunc(getActionPadHandlerMethodValue, getActionPadHandlerPropertyValue, setActionPadHandlerPropertyValue, """ + Uri.EscapeUriString(content) + @""");</script>" + l;
             result += @"      <script src=""cef://QUIET/ActionPad/resources/js/color-converter.js""></script>" + l;
             result += @"      <script src=""cef://QUIET/ActionPad/resources/js/jquery.mobile.js""></script>" + l;
             result += @"      <script src=""cef://QUIET/ActionPad/resources/js/jquery.easy-label-slider.js""></script>" + l;
@@ -110,12 +110,12 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             result += @"      <script>" + l;
             // The mobileinit handler has to be registered before jQuery Mobile loads again below,
             // or these navigation defaults are not applied.
-            result += @"         $(document).on(""mobileinit"", function ()" + l;
+            result += @"         jQuery(document).on(""mobileinit"", function ()" + l;
             result += @"         {" + l;
-            result += @"             $.mobile.changePage.defaults.changeHash = false;" + l;
-            result += @"             $.mobile.hashListeningEnabled = false;" + l;
-            result += @"             $.mobile.pushStateEnabled = false;" + l;
-            result += @"             $.mobile.linkBindingEnabled = false;" + l;
+            result += @"             jQuery.mobile.changePage.defaults.changeHash = false;" + l;
+            result += @"             jQuery.mobile.hashListeningEnabled = false;" + l;
+            result += @"             jQuery.mobile.pushStateEnabled = false;" + l;
+            result += @"             jQuery.mobile.linkBindingEnabled = false;" + l;
             result += @"         });" + l;
             result += @"      </script>" + l;
             result += @"      <script src=""cef://QUIET/ActionPad/resources/js/jquery.mobile-1.4.5.min.js""></script>" + l;
