@@ -90,8 +90,13 @@ namespace Torverex.Content.MediaLibrary
 
     public void Cancel()
     {
-      // _ctSource is set only by Execute, so calling Cancel or Dispose before the job runs throws
-      // NullReferenceException.
+      // _ctSource is set only by Execute, so a job that has not run yet is cancelled through the
+      // job list instead.
+      if (_ctSource == null)
+      {
+        _userJobs.CancelJob(Key);
+        return;
+      }
       _ctSource.Cancel();
     }
 
@@ -103,9 +108,9 @@ namespace Torverex.Content.MediaLibrary
 
     public void Dispose()
     {
-      _ctSource.Cancel();
+      _ctSource?.Cancel();
       // The source comes from the caller of Execute but is disposed here.
-      _ctSource.Dispose();
+      _ctSource?.Dispose();
     }
 
 
