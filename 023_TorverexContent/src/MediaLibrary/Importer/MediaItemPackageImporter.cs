@@ -127,8 +127,8 @@ namespace Torverex.Content.MediaLibrary.Importer
 
                     ExternalVideoInfo videoInfo = GetVideoInfo(descriptionFileName);
 
-                    IMediaLibraryVideoItemInternal mediaItem = AddItemToLibrary(videoInfo, fileName);
-                    UpdateFilenames(mediaItem, fileName, descriptionFileName, frameInfoFileName);
+                    IMediaLibraryVideoItemInternal mediaItem = AddItemToLibrary(videoInfo, zipEntry.FileName);
+                    UpdateFilenames(mediaItem, zipEntry.FileName, descriptionFileName, frameInfoFileName);
 
                     CreateThumbnailFile(mediaItem);
 
@@ -225,9 +225,22 @@ namespace Torverex.Content.MediaLibrary.Importer
 
         private void ExtractFiles(ZipEntry zipEntry, string descriptionFileName, string frameInfoFileName)
         {
+            EnsureInsideLibraryRoot(zipEntry.FileName);
+            EnsureInsideLibraryRoot(frameInfoFileName);
+            EnsureInsideLibraryRoot(descriptionFileName);
             zipEntry.Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
             _zipFile[frameInfoFileName].Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
             _zipFile[descriptionFileName].Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
+        }
+
+        private void EnsureInsideLibraryRoot(string entryName)
+        {
+            string root = Path.GetFullPath(_mediaManager.LibraryRootPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string target = Path.GetFullPath(Path.Combine(root, entryName));
+            if (Path.IsPathRooted(entryName) || !target.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ZipException("The entry '" + entryName + "' lies outside the library folder.");
+            }
         }
 
         private ExternalVideoInfo GetVideoInfo(string descriptionFileName)
