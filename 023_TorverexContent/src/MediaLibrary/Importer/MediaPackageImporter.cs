@@ -130,10 +130,10 @@ namespace Torverex.Content.MediaLibrary.Importer
 					var importedVideoInfo = this.DeserializeVideoInfoXmlFile(incomingTranscodedMetaDataFilePath);
 
 					// Insert video information to the media library
-					var importedMediaLibraryItem = this.RegisterImportedVideo(importedVideoInfo, onlyMediaItemFileName);
+					var importedMediaLibraryItem = this.RegisterImportedVideo(importedVideoInfo, zipEntry.FileName);
 
 					// Update the transcoded path to point to the extracted video
-					this.ReplacePreTranscodeContentWithTranscodedContent(importedMediaLibraryItem, onlyMediaItemFileName, incomingTranscodedMetaDataFilePath, incomingTranscodedFilePath);
+					this.ReplacePreTranscodeContentWithTranscodedContent(importedMediaLibraryItem, zipEntry.FileName, incomingTranscodedMetaDataFilePath, incomingTranscodedFilePath);
 
 					// Create a thumbnail based on a poster-frame
 					this.CreateThumbnail(importedMediaLibraryItem);
@@ -257,8 +257,21 @@ namespace Torverex.Content.MediaLibrary.Importer
 			return hash;
 		}
 
+		private void EnsureEntryWithinLibraryRoot(string entryName)
+		{
+			var rootPath = Path.GetFullPath(_mediaManager.LibraryRootPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			var targetPath = Path.GetFullPath(Path.Combine(rootPath, entryName));
+			if (!targetPath.StartsWith(rootPath, StringComparison.OrdinalIgnoreCase))
+			{
+				throw new ZipException("Entry path is outside the library root: " + entryName);
+			}
+		}
+
 		private void CopyMediaPackageContentToTargetDirectory(ZipEntry zipEntry, string extractedMetaFilePath, string extractedTranscodedFilePath)
 		{
+			EnsureEntryWithinLibraryRoot(zipEntry.FileName);
+			EnsureEntryWithinLibraryRoot(extractedTranscodedFilePath);
+			EnsureEntryWithinLibraryRoot(extractedMetaFilePath);
 			zipEntry.Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
 			_zipFile[extractedTranscodedFilePath].Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
 			_zipFile[extractedMetaFilePath].Extract(_mediaManager.LibraryRootPath, ExtractExistingFileAction.OverwriteSilently);
