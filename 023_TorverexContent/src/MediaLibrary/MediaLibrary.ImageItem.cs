@@ -92,9 +92,16 @@ namespace Torverex.Content.MediaLibrary
         /// <inheritdoc />
         public bool ParseTextValue(string textValue, bool requiresValue, MediaLibraryImageItem fallbackValue, out MediaLibraryImageItem value)
         {
-            // Throws on a malformed id, and on a cast failure if the id names an item that is not
-            // an image.
-            value = (MediaLibraryImageItem)MediaManager.FindById(Guid.Parse(textValue));
+            // Empty or malformed text yields the fallback value; empty text fails only when a value
+            // is required. An id that names no image, such as the empty Guid written for null,
+            // yields null.
+            if (!Guid.TryParse(textValue, out var id))
+            {
+                value = fallbackValue;
+                return string.IsNullOrEmpty(textValue) && !requiresValue;
+            }
+
+            value = MediaManager.FindById(id) as MediaLibraryImageItem;
             return true;
         }
     }
