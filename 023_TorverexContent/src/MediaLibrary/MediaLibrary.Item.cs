@@ -23,12 +23,13 @@ namespace Torverex.Content.MediaLibrary
         /// <summary>
         /// Children share _childrenLock so the copying getter and the list itself use one lock.
         /// </summary>
-        private SynchronizedCollection<MediaLibraryItem> _children = new SynchronizedCollection<MediaLibraryItem>();
+        private SynchronizedCollection<MediaLibraryItem> _children;
 
         private readonly object _childrenLock = new object();
 
         public MediaLibraryItem()
         {
+            _children = new SynchronizedCollection<MediaLibraryItem>(_childrenLock);
         }
 
         /// <summary>
