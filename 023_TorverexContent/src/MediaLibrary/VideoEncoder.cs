@@ -81,6 +81,7 @@ namespace Torverex.Content.MediaLibrary
                 if (disposing)
                 {
                     Cleanup();
+                    _completeEvent.Set();
                     _completeEvent.Dispose();
                 }
             }
@@ -427,6 +428,10 @@ namespace Torverex.Content.MediaLibrary
                     {
                     }
                 }
+                // do not send the event more than once
+                if (_isCompleted)
+                    return;
+                _isCompleted = true;
             }
 
             var args =
@@ -578,7 +583,7 @@ namespace Torverex.Content.MediaLibrary
                     }
 
                     // exit code 0: OK, 1: error, 2: codec change needed
-                    HasErrors = p.ExitCode != 0 && p.ExitCode != 2;
+                    HasErrors = HasErrors || (p.ExitCode != 0 && p.ExitCode != 2);
                     // Exit code 2 means the codec has to change. It is not counted as an error;
                     // instead subscribers get CancelFromExternal.
                     if (p.ExitCode == 2)
