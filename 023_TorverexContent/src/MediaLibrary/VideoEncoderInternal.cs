@@ -215,9 +215,9 @@ namespace Torverex.Content.MediaLibrary
                             SourceFilePath,
                             _encodeWrapper.LastResult));
 
-                        // A cancelled result is logged but not counted as an error, so the
-                        // completion below carries no exception for it.
-                        HasErrors = _encodeWrapper.LastResult != VideoLibraryEncodingResult.ErrCancelled;
+                        // Any result other than OK, a cancelled one included, is counted as an
+                        // error, so the completion below carries an exception for it.
+                        HasErrors = true;
                     }
                 }
                 else
