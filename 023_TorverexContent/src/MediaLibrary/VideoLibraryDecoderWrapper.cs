@@ -428,14 +428,14 @@ namespace Torverex.Content.MediaLibrary
             // creation lock is decided just below.
             DecoderRgbCapabilities rgbCapabilities = RgbCapabilities();
             GetLockingRequirements(out NeedsGlobalLocking, out NeedsGpuLocking);
-            // && binds tighter than ||. RgbOutputOnly and BothPreferYuv always turn library
-            // conversion on, whatever the caller asks. BothPreferRgb turns it on only when
+            // && binds tighter than ||. RgbOutputOnly and BothPreferRgb always turn library
+            // conversion on, whatever the caller asks. BothPreferYuv turns it on only when
             // preferLibraryRgbConversion is true. None and any other value leave it off. The
             // result is also stored as ProducesRgbFrames.
-            bool useLibraryRgbConversion = rgbCapabilities == DecoderRgbCapabilities.BothPreferYuv ||
+            bool useLibraryRgbConversion = rgbCapabilities == DecoderRgbCapabilities.BothPreferRgb ||
                                            rgbCapabilities == DecoderRgbCapabilities.RgbOutputOnly ||
                                            preferLibraryRgbConversion &&
-                                           rgbCapabilities == DecoderRgbCapabilities.BothPreferRgb;
+                                           rgbCapabilities == DecoderRgbCapabilities.BothPreferYuv;
             DecoderStatus result;
             IntPtr pDecoder;
             // Creation is serialized only when the library asks for it. The lock object is static,
