@@ -95,9 +95,9 @@ namespace Torverex.Content.MediaLibrary
                 case PlatformID.Xbox:
                 {
                     string loadPath = null;
-                    // GetEntryAssembly can return null when hosted from unmanaged code, which
-                    // would throw here and fail the whole type initializer.
-                    string executeAssemblyPath = Assembly.GetEntryAssembly().Location;
+                    // GetEntryAssembly can return null when hosted from unmanaged code, in which
+                    // case no path is known and the up-front load is skipped.
+                    string executeAssemblyPath = Assembly.GetEntryAssembly()?.Location;
                     if (!string.IsNullOrEmpty(executeAssemblyPath))
                     {
                         DirectoryInfo currentDir = new FileInfo(executeAssemblyPath).Directory;
