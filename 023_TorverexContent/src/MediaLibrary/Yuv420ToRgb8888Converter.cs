@@ -20,9 +20,9 @@ namespace Torverex.Content.MediaLibrary
           {
             byte yComp = sourceImage[row * planeStrides[0] + col + planeOffsets[0]];
             // In interleaved mode U and V sit side by side in plane 1, and the index uses col
-            // rather than col/2.
-            byte uComp = sourceImage[row / 2 * planeStrides[1] + col + planeOffsets[1]];
-            byte vComp = sourceImage[row / 2 * planeStrides[1] + col + planeOffsets[1] + 1];
+            // rounded down to even rather than col/2.
+            byte uComp = sourceImage[row / 2 * planeStrides[1] + col / 2 * 2 + planeOffsets[1]];
+            byte vComp = sourceImage[row / 2 * planeStrides[1] + col / 2 * 2 + planeOffsets[1] + 1];
 
             *pTargetBuffer = ConvertPixel(yComp, uComp, vComp);
             pTargetBuffer++;
