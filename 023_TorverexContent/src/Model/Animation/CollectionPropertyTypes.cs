@@ -217,9 +217,13 @@ namespace Torverex.Content.Model.Animation
                     return true;
                 }
             }
+            catch (FormatException)
+            {
+                // Malformed text falls through and is reported as a failed read.
+            }
 
-            // Reached only after an overflow that matches neither extreme. A FormatException is
-            // not caught here and propagates to the caller.
+            // Reached only after an overflow that matches neither extreme, or after malformed
+            // text.
             result = 0;
             return false;
         }
