@@ -469,7 +469,7 @@ namespace Torverex.Content.Internal {
         public override bool SavePersistentValue(Torverex.Content.Model.IPersistentContentObjectProperty target) {
             // Only the spec's Guid is written, as text. An empty string stands for "no spec", and
             // LoadPersistentValue reads it back as Guid.Empty.
-            target.Value = Value.Spec == null ? "" : Value.Spec.ID.ToString();
+            target.Value = Value == null || Value.Spec == null ? "" : Value.Spec.ID.ToString();
             return true;
         }
         public override bool LoadPersistentValue(Torverex.Content.Model.IPersistentContentObjectProperty source, out bool needsValueResolve) {
