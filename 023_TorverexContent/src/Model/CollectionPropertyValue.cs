@@ -82,7 +82,7 @@ namespace Torverex.Content.Model {
 			List<T> temp = new List<T>(elements.Count);
 			for (int i = 0; i < elements.Count; i++) {
 				T element = elements[i];
-				if (!element.Equals(value)) {
+				if (!(element == null ? value == null : element.Equals(value))) {
 					temp.Add(element);
 				}
 			}
@@ -177,7 +177,9 @@ namespace Torverex.Content.Model {
 				var count = this.elements.Count;
 				if (collectionPropertyValue.elements.Count == count) {
 					for (int i = 0; i < count; i++) {
-						if (!this.elements[i].Equals(collectionPropertyValue.elements[i])) {
+						if (!(this.elements[i] == null
+							? collectionPropertyValue.elements[i] == null
+							: this.elements[i].Equals(collectionPropertyValue.elements[i]))) {
 							return false;
 						}
 					}
