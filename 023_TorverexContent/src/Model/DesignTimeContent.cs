@@ -608,6 +608,7 @@ namespace Torverex.Content.Model
 					_elements.RemoveAt(index);
 					OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, element, index));
 					element.Dispose();
+					IsDirty = true;
 					return true;
 				}
 			}
@@ -783,11 +784,14 @@ namespace Torverex.Content.Model
 							List<DesignTimeContentObject> clones = new List<DesignTimeContentObject>();
 							// Each item is cloned in order, so the collection keeps its order. A
 							// null item stays null.
-							foreach (DesignTimeContentObject item in valueCollection)
+							if (valueCollection != null)
 							{
-								clones.Add(CloneObject(item, mapping, idLookup, targetIdentifiers));
+								foreach (DesignTimeContentObject item in valueCollection)
+								{
+									clones.Add(CloneObject(item, mapping, idLookup, targetIdentifiers));
+								}
 							}
-							value = new CollectionPropertyValue<DesignTimeContentObject>(clones);
+							value = valueCollection != null ? new CollectionPropertyValue<DesignTimeContentObject>(clones) : null;
 						}
 						else
 						{
