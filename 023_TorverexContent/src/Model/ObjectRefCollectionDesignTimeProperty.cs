@@ -106,7 +106,7 @@ namespace Torverex.Content.Model
                 target.Values = new List<string>(content.Count);
                 for (int loop = 0; loop < content.Count; loop++)
                 {
-                    target.Values.Add(content[loop].ID.ToString());
+                    target.Values.Add(content[loop] != null ? content[loop].ID.ToString() : Guid.Empty.ToString());
                 }
             }
             return true;
