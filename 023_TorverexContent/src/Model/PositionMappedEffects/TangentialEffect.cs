@@ -16,7 +16,7 @@ namespace Torverex.Content.Model.PositionMappedEffects
 		/// </summary>
 		public static readonly ContentClass Class = new ContentClass(
 			displayName: "TangentialEffect",
-			identifier: PropertyNameEffect,
+			identifier: "TangentialEffect",
 			description: ContentClassDescriptions.TangentialEffect,
 			parent: RatioAdaptable.Class
 		);
