@@ -11,7 +11,7 @@ namespace Torverex.Content.Model.Scenes
     /// </summary>
     public static class ContentScene 
     {
-        public static String PropertyNameValues;
+        public static String PropertyNameValues = "Torverex.ContentScene.Values";
 
 		/// <summary>
 		/// Starts as null, not as an empty collection.
