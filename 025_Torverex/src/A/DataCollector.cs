@@ -460,7 +460,21 @@ namespace A
                   else
                   {
                      // Save data not yet transferred
-                     SaveData(transferData);
+                     try
+                     {
+                        SaveData(transferData);
+                     }
+                     catch (Exception)
+                     {
+                        // Keep the batch in memory so it is sent or saved on a later pass
+                        lock (syncRoot)
+                        {
+                           foreach (CollectedData item in transferData)
+                           {
+                              pendingData.Enqueue(item);
+                           }
+                        }
+                     }
 
                      // Stepwise increase the retry interval up to 60 seconds
                      retryInterval = retryInterval < 6 ? retryInterval + 1 : 6;
@@ -536,8 +550,8 @@ namespace A
                System.IO.File.Move(primaryStorageFile, secondaryStorageFile);
             }
 
-            // The secondary file is never deleted after a successful load, so the same items are
-            // read again the next time the primary file is moved there.
+            // The secondary file is deleted after a successful load, so the same items are not
+            // read again on a later reload.
             if (System.IO.File.Exists(secondaryStorageFile))
             {
                using (System.IO.StreamReader sr = new System.IO.StreamReader(secondaryStorageFile))
@@ -580,6 +594,8 @@ namespace A
                      }
                   }
                }
+
+               System.IO.File.Delete(secondaryStorageFile);
             }
          }
          catch (Exception)
