@@ -1155,26 +1155,43 @@ namespace A
         {
             // Raising this flag makes OnSystemDevicesResolved, OnAttributeValueChanged and
             // OnElementAdded return early while the model reacts to the new device. It is reset
-            // only on the normal path, so an exception from Create or AssignSystemDevice leaves it
-            // set, and those notifications keep being ignored afterwards.
+            // once the new device has been created and assigned, whether or not that succeeded.
             _isCreatingDevice = true;
-            var systemDevice = _systemModel.Create(device.DeviceType, domain);
-            systemDevice.Name = device.DisplayName;
-            device.LiveDevice.AssignSystemDevice(systemDevice);
-            ((ManagedDevice)device).SystemDevice = systemDevice;
-            _isCreatingDevice = false;
+            ISystemDevice systemDevice;
+            try
+            {
+                systemDevice = _systemModel.Create(device.DeviceType, domain);
+                systemDevice.Name = device.DisplayName;
+                device.LiveDevice.AssignSystemDevice(systemDevice);
+                ((ManagedDevice)device).SystemDevice = systemDevice;
+            }
+            finally
+            {
+                _isCreatingDevice = false;
+            }
             // The device counts as an interface only if it is a WZD and is already in the
             // interface list. Every other device goes to the endpoint map. Dictionary.Add throws
             // if the new system device is already a key in that map.
-            if (device is WZD info && _interfaces.Contains(info))
+            bool isInterface;
+            lock (SyncRoot)
             {
-                _interfacesBySystemDevice.Add(systemDevice, info);
+                isInterface = device is WZD && _interfaces.Contains((WZD)device);
+            }
+            if (isInterface && device is WZD info)
+            {
+                lock (SyncRoot)
+                {
+                    _interfacesBySystemDevice.Add(systemDevice, info);
+                }
                 ManagedInterfacesChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
                 interfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
             else
             {
-                _endpointsBySystemDevice.Add(systemDevice, device);
+                lock (SyncRoot)
+                {
+                    _endpointsBySystemDevice.Add(systemDevice, device);
+                }
                 ManagedEndpointsChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
                 endpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
