@@ -219,7 +219,12 @@ namespace A
 		{
 			if (device is RemoteENet2DeviceSympl remoteENet2DeviceSympl)
 			{
+				_device.ENet2MessageReceived -= OnMessageReceived;
 				_device = remoteENet2DeviceSympl;
+				if (!_disposed)
+				{
+					_device.ENet2MessageReceived += OnMessageReceived;
+				}
 			}
 		}
 
@@ -342,6 +347,7 @@ namespace A
 				// matches the required level.
 				if (runlevel.GetValueOrDefault() == requiredRunlevel.GetValueOrDefault() && runlevel.HasValue == requiredRunlevel.HasValue)
 				{
+					_retries = 5;
 					SetState(ENetFileTransferState.UploadStartPending);
 					_sequence = 1u;
 					BytesTransferred = 0;
@@ -359,6 +365,7 @@ namespace A
 				if (e.Message is AOA)
 				{
 					_timer.Enabled = false;
+					_retries = 5;
 					SetState(ENetFileTransferState.ReadyToSend);
 					// Moves past the sequence used by the announce, ready for the first data
 					// block.
