@@ -214,10 +214,10 @@ namespace A {
                                 packetEncryptionIds[packet] = deviceLegacy.EncryptFrameData(scratchDmx, encryptedDmx[i]);
                             }
                         } else {
-                            // Without encryption every port points at the same scratchDmx, so a
-                            // pair message must be built before the next port overwrites it; the
-                            // pair is created as soon as packet reaches 2.
-                            portData[i] = scratchDmx;
+                            // Without encryption each port keeps its own copy of scratchDmx, since
+                            // the next port overwrites scratchDmx before the pair is built.
+                            Buffer.BlockCopy(scratchDmx, 0, encryptedDmx[i], 0, 512);
+                            portData[i] = encryptedDmx[i];
                         }
 
                         // A start byte missing for this port defaults to 0.
@@ -227,12 +227,11 @@ namespace A {
                         packetActualPorts[packet] = ap;
                         packet++;
 
-                        // Ports are packed two per message; portData[i - 1] assumes the two ports
-                        // of a pair are adjacent, which holds only when no port between them was
-                        // skipped.
+                        // Ports are packed two per message; the slots are looked up by the recorded
+                        // port indices, so ports skipped between them do not matter.
                         if (packet == 2) {
                             SKD packet1 = ENet2MessageCreator.K(
-                                portData[i - 1], portData[i], packetEncryptionIds[0], packetEncryptionIds[1],
+                                portData[packetPorts[0]], portData[packetPorts[1]], packetEncryptionIds[0], packetEncryptionIds[1],
                                 RKD.K, packetFlags[0], packetFlags[1],
                                 packetStartBytes[0], packetStartBytes[1], packetActualPorts[0], packetActualPorts[1], packetPorts[0], packetPorts[1],
                                 packetLengths[0], packetLengths[1], 0, 1, frameId);
@@ -247,12 +246,13 @@ namespace A {
                 if (packet == 1) {
                     //pad the unused one
                     packetFlags[1] = FKD.K;
+                    var lonePortData = portData[packetPorts[0]];
                     portData[1] = null;
                     packetPorts[1] = 0;
                     packetActualPorts[1] = 0;
                     packetEncryptionIds[1] = 0;
                     packetLengths[1] = 0;
-                    SKD packet2 = ENet2MessageCreator.K(portData[NumPorts - 1], null,
+                    SKD packet2 = ENet2MessageCreator.K(lonePortData, null,
                         packetEncryptionIds[0], packetEncryptionIds[1],
                         RKD.K, packetFlags[0], packetFlags[1],
                         packetStartBytes[0], packetStartBytes[1], packetActualPorts[0], packetActualPorts[1], packetPorts[0], packetPorts[1],
@@ -274,9 +274,9 @@ namespace A {
                     sendTime -= 2250;
                 }
 
-                if (syncedPackets == 1) {
-                    // A single message is scheduled plainly with no segment numbering; the
-                    // earliest allowed time is 4000 before the send time.
+                if (syncedPackets == 1 && !deviceType.RequiresSyncFrame) {
+                    // Without a sync frame, a single message is scheduled plainly with no segment
+                    // numbering; the earliest allowed time is 4000 before the send time.
                     deviceLegacy.ScheduleMessage(packets[0].ENet2Message,
                         sendTime, sendTime - 4000, null);
                 } else {
