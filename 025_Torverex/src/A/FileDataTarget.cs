@@ -40,9 +40,8 @@ namespace A
 
          if (string.IsNullOrEmpty(directory))
          {
-            // On Unix, "~" is not expanded by the file APIs, so it becomes a relative directory
-            // literally named "~".
-            directory = Environment.OSVersion.Platform == PlatformID.Unix ? "~" : Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            // On Unix, the user's home directory is used.
+            directory = Environment.OSVersion.Platform == PlatformID.Unix ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
          }
 
          if (string.IsNullOrEmpty(subfolder))
