@@ -299,18 +299,24 @@ namespace A {
                 case OOM.E:
                     // This is the idle state. The pending timeout action runs once and is cleared,
                     // the reply slot and expiry are reset, and the engine is asked for more work.
-                    // The engine can call E(SFM) inside K(), and that sets the state to M. The
-                    // assignment of M just after then also holds if no request was issued.
+                    // The engine can call E(SFM) inside K(), and that sets the state to M. If no
+                    // request was issued, the state stays idle.
                     this.datagramReceivedEvent.Reset();
                     lock (this.timeoutLock) {
                         this.onTimeout?.Invoke();
                         this.onTimeout = null;
                     }
 
-                    this.receivedDatagram = null;
+                    lock (this.datagramLock) {
+                        this.datagramReceivedEvent.Reset();
+                        this.receivedDatagram = null;
+                    }
                     this.expiringTime = 0;
+                    this.currentRequest = null;
                     Engine.K();
-                    this.state = OOM.M;
+                    if (this.currentRequest != null) {
+                        this.state = OOM.M;
+                    }
                     break;
                 case OOM.M:
                     // WaitOne(0) only tests the event without blocking. A received reply takes
