@@ -256,13 +256,19 @@ namespace A {
 
         private void OnDiscoveryCompleted(Task<bool> task)
         {
+            CancellationTokenSource connectionCancellation = _connectionCancellation;
+            if (task != _discoveryTask || connectionCancellation == null)
+            {
+                return;
+            }
+
             if (task.Result)
             {
                 _logBook.InfoFormat("Found interface [{0}:{1}] - Establishing connection", IpAddress, Port);
                 ((LiveModbusInterface)LiveInterface).SetAvailable(isAvailable: true);
                 ((LiveModbusInterface)LiveInterface).SetOnline(isOnline: true);
                 // The connection token was created in Open; Close disposes it and sets it to null.
-                WaitUntilCancelled(_connectionCancellation.Token);
+                WaitUntilCancelled(connectionCancellation.Token);
             }
             else
             {
