@@ -84,8 +84,8 @@ namespace A
                     _managedInterfaces.Sort();
                     _systemDevice2managedInterface.Add(systemDevice, mi);
                 }
-                // With no live device the entry has no hardware behind it, so the caller is told
-                // to remove it; a paired entry only needs reconfiguring.
+                // With no live device the entry is new to the caller: the first list is the
+                // manager's added list (ListAction.Add); a paired entry only needs reconfiguring.
                 if (mi.LiveDevice == null) interfacesToRemove.Add(mi);
                 else interfacesToReconfigure.Add(mi);
                 flag = true;
@@ -206,6 +206,7 @@ namespace A
                     else
                     {
                         mi.LiveDevice = null;
+                        _liveDevice2managedInterface.Remove(liveDevice);
                         interfacesToReconfigure.Add(mi);
                     }
                     return true;
