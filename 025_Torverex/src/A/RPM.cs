@@ -226,6 +226,7 @@ namespace A
                                 break;
                         }
                         this.responseProcessed?.Invoke(this, EventArgs.Empty);
+                        this.OnResponseProcessed();
                         break;
                     }
                     default:
