@@ -236,6 +236,7 @@ internal abstract class RdmDevice : IDisposable
         // Waits up to 10 seconds for the worker, then aborts it.
         if (!this.workerThread.Join(10000))
             this.workerThread.Abort();
+        this.sendingEnabled.Reset();
         this.workerThread = (Thread) null;
     }
 
@@ -247,9 +248,11 @@ internal abstract class RdmDevice : IDisposable
         {
             // Blocks while sending is disabled. Stop sets the event so that this wait returns.
             this.sendingEnabled.WaitOne();
-            // Iterates the ports without taking syncRoot. A concurrent AddPort or RemovePort can
-            // make the enumeration throw.
-            foreach (RdmDevice.PortEntry portEntry in this.ports.Values)
+            // Iterates a snapshot of the ports taken under syncRoot.
+            List<RdmDevice.PortEntry> entries;
+            lock (this.syncRoot)
+                entries = this.ports.Values.ToList<RdmDevice.PortEntry>();
+            foreach (RdmDevice.PortEntry portEntry in entries)
             {
                 if (portEntry.IsRequesting)
                     portEntry.Port.J();
