@@ -428,13 +428,13 @@ namespace A
                     IRdmController rdmController = this.CreateController((IManagedInterface)this.devicesManager.GetManagedDevice(element.Device));
                     if (element.Descriptor.Type == DmxMasterBusInterface.Type)
                     {
-                        // Here only the presence of the attribute counts, not its value.
-                        // CreateController, by contrast, also checks the value.
+                        // The presence of the attribute decides whether the port is listed; its
+                        // value sets the RDM flag, as in CreateController.
                         if (element.GetAttribute(DmxMasterBusInterface.AttributeIsRdmEnabled) != null)
                         {
                             // The port index is the element's position among its device's DMX
                             // outputs.
-                            ports.Add(new TUA(this.rdmAccessor, rdmController, this.runtimeModelAccessor, (uint)element.Device.FindDmxOutputs().IndexOf(element), true));
+                            ports.Add(new TUA(this.rdmAccessor, rdmController, this.runtimeModelAccessor, (uint)element.Device.FindDmxOutputs().IndexOf(element), element.GetAttribute(DmxMasterBusInterface.AttributeIsRdmEnabled).Value));
                         }
                     }
                 }
