@@ -283,7 +283,7 @@ namespace A
                             count += read;
                             // A full buffer without a complete frame is discarded. Frames longer
                             // than 32762 body bytes can therefore never be received.
-                            if (count == buffer.Length)
+                            if (count == buffer.Length && (int) BitConverter.ToUInt16(buffer, 4) + 6 > count)
                             {
                                 count = 0;
                                 continue;
@@ -351,9 +351,9 @@ namespace A
                         }
                         else
                             break;
-                        this.isConnected = false;
-                        // Retry delay after a failed or lost connection. The next pass then raises
-                        // the disconnected event if needed.
+                        this.SetDisconnected();
+                        // Retry delay after a failed or lost connection. The disconnected event
+                        // has already been raised if needed.
                         Thread.Sleep(5000);
                     }
                 }
