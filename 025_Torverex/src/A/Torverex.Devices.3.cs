@@ -185,6 +185,7 @@ namespace A
                 else
                 {
                     ((WBK)entry).LiveDevice = null;
+                    this.interfacesByLiveDevice.Remove(liveDevice);
                     changedInterfaces.Add((NIP)entry);
                 }
                 return true;
