@@ -218,6 +218,7 @@ internal class RdmControllerStateMachine : JCY
         switch (parameterId)
         {
             case RdmParameterId.SensorDefinition:
+                sensorCount--;
                 state = DiscoveryState.GetSensorDefinitions;
                 return;
             case RdmParameterId.SelfTestDescription:
@@ -230,6 +231,7 @@ internal class RdmControllerStateMachine : JCY
                 state = DiscoveryState.GetLockStateDescriptions;
                 return;
             case RdmParameterId.SensorValue:
+                sensorCount--;
                 state = DiscoveryState.GetSensorValues;
                 return;
             case RdmParameterId.FactoryDefaults:
@@ -391,9 +393,11 @@ internal class RdmControllerStateMachine : JCY
         switch (header.bz)
         {
             case RdmParameterId.SensorDefinition:
+                sensorCount--;
                 state = DiscoveryState.GetSensorDefinitions;
                 break;
             case RdmParameterId.SensorValue:
+                sensorCount--;
                 state = DiscoveryState.GetSensorValues;
                 break;
             case RdmParameterId.SelfTestDescription:
@@ -880,6 +884,7 @@ internal class RdmControllerStateMachine : JCY
         {
             // Slot descriptions are requested from the highest index down to 0. With 3 slots the
             // requests go to 2, 1, 0.
+            state = DiscoveryState.GetSlotDescriptions;
             VTY.M(currentUid, PortDevice, 8449, (ushort)(slotCount - 1), subDeviceIndex);
             slotCount--;
         }
