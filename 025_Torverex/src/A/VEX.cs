@@ -219,6 +219,7 @@ namespace A
                 else
                 {
                     ((JEX)device).LiveDevice = null;
+                    this.devicesByLiveDevice.Remove(liveDevice);
                     toBeUpdatedDevices.Add((RBM)device);
                 }
 
