@@ -178,10 +178,9 @@ internal sealed class DependentResponseManager : IDisposable
         else
         {
             nullable = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Identifier);
-            // If the manufacturer-specific lookup fails, the parent identifier is tried again. The
-            // earlier branch showed that lookup returns no value here, so a match can only come
-            // from the manufacturer-specific identifier.
-            attributeByManufacturerSpecificIdentifier = nullable ?? RdmStaticDefs.GetRdmParameterIdByIdentifier(modelElement.Parent.Identifier);
+            // If the manufacturer-specific lookup fails, the parent's manufacturer-specific
+            // identifier is tried next.
+            attributeByManufacturerSpecificIdentifier = nullable ?? RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Parent.Identifier);
             if (attributeByManufacturerSpecificIdentifier.HasValue)
             {
                 ushort? manufacturerId = modelElement.Parent.Parent.Id.ManufacturerId;
