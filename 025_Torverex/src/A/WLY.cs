@@ -107,8 +107,10 @@ namespace A
                     this.devicesManager.AddLiveDevice(sympholightEngine, systemDeviceType);
                 else if (hardwarePropertyEnetSympholight != null)
                     this.devicesManager.AddLiveDevice(hardwarePropertyEnetSympholight, systemDeviceType);
-                // Unlike OnDeviceFound, this startup pass ignores SPY render engines. Engines that
-                // are already online are not passed to the distributed lighting system here.
+                // As in OnDeviceFound, SPY render engines that are already online are passed to the
+                // distributed lighting system here.
+                else if (device is SPY engineENetInterface)
+                    this.distributedLightingSystem?.AddLiveRenderEngine(engineENetInterface);
                 if (device.ENetDeviceType == ENetDeviceType.Sympholight && enet2Sympholight != null)
                     this.devicesManager.AddSympholightInstance(enet2Sympholight);
             }
