@@ -118,7 +118,7 @@ namespace Torverex.Devices.Abstract.Rdm.Internal.Client.Commands
 
         public void Dispose()
         {
-            Clear();
+            Reset();
         }
 
         public RdmCommandTask Current
