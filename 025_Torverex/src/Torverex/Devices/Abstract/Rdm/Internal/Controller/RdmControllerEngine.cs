@@ -74,7 +74,7 @@ namespace Torverex.Devices.Abstract.Rdm.Internal.Controller
             // HasTasks and IsEmpty are both checked; extended waiting starts only when both report
             // nothing queued.
             bool isEmpty = !m_FrameLevelTaskFiFo.HasTasks;
-            if (isEmpty && m_FrameLevelTaskFiFo.IsEmpty)
+            if (isEmpty && m_FrameLevelTaskFiFo.IsEmpty && m_ExtendedWaiting == DateTime.MinValue)
             {
                 m_ExtendedWaiting = DateTime.Now;
             }
