@@ -308,7 +308,10 @@ namespace Torverex.Devices
                     // taken over.
                     if (pair.Value.LiveDevice == null && ReadSystemDevice(pair.Key, out IdentifierT otherIdentifier) && object.Equals(liveDevice.Identifier, otherIdentifier))
                     {
+                        device.LiveDevice = null;
                         pair.Value.LiveDevice = liveDevice;
+                        pair.Value.LiveDevice.AssignSystemDevice(pair.Key);
+                        m_DevicesByLiveDevice[(ILiveDevice)liveDevice] = pair.Value;
                         // The indexer overwrites the identifier's previous owner. The live device
                         // then moves to the waiting system device, and the old entry is reported
                         // as disappeared.
