@@ -305,6 +305,8 @@ namespace Torverex.Devices
                     if (((IInternalManagedDevice)pair.Value).LiveDevice == null && ReadSystemDevice(pair.Key, out IdentifierT otherIdentifier) && object.Equals(liveDevice.Identifier, otherIdentifier))
                     {
                         ((ManagedDevice)pair.Value).LiveDevice = liveDevice;
+                        ((IInternalManagedDevice)pair.Value).LiveDevice.AssignSystemDevice(pair.Key);
+                        m_DevicesByLiveDevice[(ILiveDevice)liveDevice] = pair.Value;
                         // Overwrites the identifier's owner with the waiting entry, and the old
                         // entry is reported as disappeared.
                         m_DevicesById[otherIdentifier] = pair.Value;
