@@ -554,6 +554,8 @@ namespace Torverex.Devices.Arrangement
             // Unlike Add and Remove, renumbering does not mark the model dirty.
             if (changed)
             {
+                _set.Clear();
+                _set.UnionWith(_list);
                 GroupItemsListChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 UpdateEffectFrame();
             }
