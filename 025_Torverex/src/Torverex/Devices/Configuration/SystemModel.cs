@@ -594,7 +594,7 @@ namespace Torverex.Devices.Configuration
 					// Deal with the case where the name has no number after the non-integer part
 					// i.e. Universe vs Universe0
 					if ((aStart + 1) == a.Name.Length)
-						return -1;
+						return (bStart + 1) == b.Name.Length ? 0 : -1;
 					if ((bStart + 1) == b.Name.Length)
 						return 1;
 					// If it has a number sort by that
@@ -819,6 +819,7 @@ namespace Torverex.Devices.Configuration
 					if (lastUsedIndex >= minIndex && (indexOfBus - (lastUsedIndex + 1)) - universeAmountRequired >= 0)
 					{
 						// Gap before this bus
+						universeGuids = new Guid[universeAmountRequired];
 						startName = prefix + (lastUsedIndex + 1);
 						return;
 					}
