@@ -11,9 +11,9 @@ namespace Torverex.Devices.Configuration.Types
     {
         public ISystemDeviceType Create(string manufacturer, string manufacturerDisplayName, string name, string displayName, string iconIdentifier, bool isLegacy, IEnumerable<IAttributeDescriptorBase> attributes, IStringAttributeDescriptor nameAttributeDescriptor = null)
         {
-            // The nameAttributeDescriptor argument is not forwarded, so types made here always get
-            // the constructor's default for it.
-            return new SystemDeviceType(manufacturer, manufacturerDisplayName, name, displayName, iconIdentifier, isLegacy, attributes);
+            // The nameAttributeDescriptor argument is forwarded, so types made here get the
+            // constructor's default for it only when none is passed.
+            return new SystemDeviceType(manufacturer, manufacturerDisplayName, name, displayName, iconIdentifier, isLegacy, attributes, nameAttributeDescriptor);
         }
     }
 }
