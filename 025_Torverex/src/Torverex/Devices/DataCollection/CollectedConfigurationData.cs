@@ -272,14 +272,20 @@ namespace Torverex.Devices.DataCollection
             if (layoutImage == null)
                 return false;
 
-            // ImageSource must be Base64, or a FormatException propagates out of the constructor.
-            // The same happens with the ArgumentException that Image.FromStream throws for data
-            // that is not an image.
-            imageBytes = Convert.FromBase64String(layoutImage.ImageSource);
+            // An ImageSource that is missing or not Base64, or data that Image.FromStream cannot
+            // read as an image, makes this return false.
+            try
+            {
+                imageBytes = Convert.FromBase64String(layoutImage.ImageSource);
+            }
+            catch (FormatException) { return false; }
+            catch (ArgumentException) { return false; }
 
             using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
             {
-                var image = Image.FromStream(ms);
+                Image image;
+                try { image = Image.FromStream(ms); }
+                catch (ArgumentException) { return false; }
                 fileName = layoutImage.Text;
 
                 // The format comes from the image data itself, not from Text.
