@@ -272,13 +272,19 @@ namespace Torverex.Devices.DataCollection
             }
             catch (Exception)
             {
-                _connectionState = ConnectionState.Misconfigured;
+                _connectionState = ConnectionState.Error;
             }
         }
 
 
         private void RequestLightelligenceAccess()
         {
+            if (string.IsNullOrEmpty(_accessTokenUrl))
+            {
+                DoOpenIdConnectDiscovery();
+                return;
+            }
+
             // The token response may be formatted either as a JSON document or as a URI query string,
             // and the lifetime may be given as "expires" or "expires_in" in both.
 
@@ -479,6 +485,8 @@ namespace Torverex.Devices.DataCollection
                         new Thread(RequestLightelligenceAccess) { Name = "Lightelligence Access", IsBackground = true }.Start();
                     }
                 }
+
+                throw;
             }
         }
 
