@@ -638,27 +638,41 @@ namespace Torverex.Devices.DeviceManagement
 		{
 			// Disable normal notifications.
 			_isAddingSystemDevice = true;
+			SystemDevice systemDevice;
+			try
+			{
+				// Create and register the system device.
+				systemDevice = (SystemDevice) _systemModel.Create(device.DeviceType, desiredId);
+				systemDevice.Name = device.DisplayName;
 
-			// Create and register the system device.
-			var systemDevice = (SystemDevice) _systemModel.Create(device.DeviceType, desiredId);
-			systemDevice.Name = device.DisplayName;
-
-			device.LiveDevice.AssignSystemDevice(systemDevice);
-			device.SystemDevice = systemDevice;
+				device.LiveDevice.AssignSystemDevice(systemDevice);
+				device.SystemDevice = systemDevice;
 			
-			_isAddingSystemDevice = false;
+			}
+			finally
+			{
+				_isAddingSystemDevice = false;
+			}
 
 			// A device counts as an interface only if it is already in the interface list;
 			// anything else is filed as an endpoint. Dictionary.Add throws if the new system
 			// device is already keyed.
-			if (device is ManagedInterface im && _interfaces.Contains(im))
+			var im = device as ManagedInterface;
+			bool isInterface;
+			lock (NewSyncLock)
 			{
-				_interfacesBySystem.Add(systemDevice, im);
+				isInterface = im != null && _interfaces.Contains(im);
+				if (isInterface)
+					_interfacesBySystem.Add(systemDevice, im);
+				else
+					_systemEndpoints.Add(systemDevice, device);
+			}
+			if (isInterface)
+			{
 				_interfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new IManagedDevice[] {device}, ListAction.DeviceNamesChanged));
 			}
 			else 
 			{ 
-				_systemEndpoints.Add(systemDevice, device);
 				_endpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new IManagedDevice[] {device}, ListAction.DeviceNamesChanged));
 			}
 			CheckForNodeConnectionChange();
