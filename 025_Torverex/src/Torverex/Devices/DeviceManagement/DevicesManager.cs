@@ -775,15 +775,23 @@ namespace Torverex.Devices.DeviceManagement
             // The new system device is indexed in the interface map only when the managed device
             // is a listed interface. Otherwise it goes in the endpoint map. Dictionary.Add throws
             // if the system device is already a key.
-            if (managedDevice is ManagedInterface mi && _managedInterfaces.Contains(mi))
+            bool isInterface;
+            lock (_lock)
             {
-                _smgiBySystemDevice.Add(systemDevice, mi);
+                isInterface = managedDevice is ManagedInterface && _managedInterfaces.Contains((ManagedInterface)managedDevice);
+                if (isInterface)
+                    _smgiBySystemDevice.Add(systemDevice, (ManagedInterface)managedDevice);
+                else
+                    _smdiBySystemDevice.Add(systemDevice, managedDevice);
+            }
+
+            if (isInterface)
+            {
                 ManagedInterfacesChanged?.Invoke(this, new ListChangedEventArgs<ManagedDevice>(null, new[] { managedDevice }, ListAction.Replace));
                 InterfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new IManagedDevice[] { managedDevice }, ListAction.Replace));
             }
             else
             {
-                _smdiBySystemDevice.Add(systemDevice, managedDevice);
                 ManagedEndpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<ManagedDevice>(null, new[] { managedDevice }, ListAction.Replace));
                 EndpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new IManagedDevice[] { managedDevice }, ListAction.Replace));
             }
