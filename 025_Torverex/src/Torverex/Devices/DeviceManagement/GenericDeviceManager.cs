@@ -153,7 +153,7 @@ namespace Torverex.Devices.DeviceManagement
 			// attempt to pair the live device up with a system device by identifier
 			IManagedDeviceInternal device;
 
-			if (!m_deviceMap.TryGetValue(identifiable.Identifier, out device))
+			if (IsEmptyIdentifier(identifiable.Identifier) || !m_deviceMap.TryGetValue(identifiable.Identifier, out device))
 			{
 				// no existing managed device corresponds to the live device, so create a new managed device
 				if (fallbackSystemDeviceType != null)
@@ -162,7 +162,10 @@ namespace Torverex.Devices.DeviceManagement
 
 					m_managedDevices.Add(device);
 					m_liveDevices.Add(liveDevice, device);
-					m_deviceMap.Add(identifiable.Identifier, device);
+					if (!IsEmptyIdentifier(identifiable.Identifier))
+					{
+						m_deviceMap.Add(identifiable.Identifier, device);
+					}
 
 					addedDevices.Add(device);
 				}
@@ -244,6 +247,8 @@ namespace Torverex.Devices.DeviceManagement
 					}
 
 					device.Value.LiveDevice = liveDevice;
+					device.Value.LiveDevice.AssignSystemDevice(device.Key);
+					m_liveDevices[(ILiveDevice)liveDevice] = device.Value;
 					m_deviceMap[mapIdentifier] = device.Value;
 
 					// The live device moves to the other managed device, so this one is now empty
@@ -294,7 +299,7 @@ namespace Torverex.Devices.DeviceManagement
 
 			IManagedDeviceInternal managedDevice;
 
-			if (m_deviceMap.TryGetValue(identifiable.Identifier, out managedDevice))
+			if (m_deviceMap.TryGetValue(identifiable.Identifier, out managedDevice) || (IsEmptyIdentifier(identifiable.Identifier) && m_liveDevices.TryGetValue(liveDevice, out managedDevice)))
 			{
 				// disconnect the system device from the live device
                 liveDevice.RemoveSystemDevice();
