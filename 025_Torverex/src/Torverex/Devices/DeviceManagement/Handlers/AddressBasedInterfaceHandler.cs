@@ -374,6 +374,8 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                         if (object.Equals(liveDevice.Identifier, compareAddress))
                         {
                             pair.Value.LiveDevice = liveDevice;
+                            liveDevice.AssignSystemDevice(pair.Key);
+                            interfacesAvailable[liveDevice] = pair.Value;
                             // The indexer replaces the existing map entry for this address,
                             // whereas Add would throw.
                             managedInterfacesMap[compareAddress] = (ManagedInterface)pair.Value;
