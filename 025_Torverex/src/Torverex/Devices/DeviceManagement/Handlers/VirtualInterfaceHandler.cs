@@ -281,6 +281,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                     else
                     {
                         ((ManagedInterface)managedInterface).LiveDevice = null;
+                        m_interfacesAvailable.Remove(liveDevice);
                         changedInterfaces.Add(managedInterface);
                     }
 
