@@ -330,9 +330,9 @@ namespace Torverex.Devices.DeviceManagement
             {
                 foreach (var busInterface in this.SystemDevice.BusInterfaces)
                 {
-                    // The names of all interfaces are recorded before the manager detaches the
+                    // The connections of all interfaces are recorded before the manager detaches the
                     // system device, because afterwards the interfaces can no longer be reached.
-                    this.busInterfaceConnectionCache[busInterface.Descriptor.Name] = null;
+                    this.busInterfaceConnectionCache[busInterface.Descriptor.Name] = busInterface.BusConnection;
                 }
 
                 deviceManager.RemoveFromShow(this);
