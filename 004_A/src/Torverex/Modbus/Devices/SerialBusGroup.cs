@@ -125,8 +125,8 @@ namespace Torverex.Modbus.Devices {
                     }
 
                     if (_currentModbusDevice != null) {
-                        // A device whose command selection fails stays current and is retried on
-                        // the next loop pass.
+                        // A device whose command selection fails is cleared, and the worker
+                        // rechecks after one second unless a device wakes it first.
                         if (_currentModbusDevice.SelectNextCommand()) {
                             bool cont;
                             do {
@@ -145,6 +145,13 @@ namespace Torverex.Modbus.Devices {
                             // Cleared so the next pass picks the most urgent device afresh.
                             _currentModbusDevice = null;
                         }
+                        else {
+                            _currentModbusDevice = null;
+                            if (!_cancelThread && !_isDisposed) {
+                                _manualResetEvent.Reset();
+                                _manualResetEvent.WaitOne(1000);
+                            }
+                        }
                     }
                     else {
                         if (!_isDisposed) {
@@ -156,7 +163,11 @@ namespace Torverex.Modbus.Devices {
                     }
                 }
                 catch (Exception) {
-                    // ignored
+                    _currentModbusDevice = null;
+                    if (!_cancelThread && !_isDisposed) {
+                        _manualResetEvent.Reset();
+                        _manualResetEvent.WaitOne(1000);
+                    }
                 }
             }
             // Runs on the worker after the loop exits, so per-device cleanup happens on the bus
