@@ -47,7 +47,7 @@ namespace Torverex.Automation.Scheduler
         }
 
 
-        public Task Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             IJob[] actions;
             // The trigger names "Begin" and "End" must match the keys built in GetBeginTrigger and
@@ -84,9 +84,7 @@ namespace Torverex.Automation.Scheduler
 
 
             foreach (IJob action in actions)
-                action.Execute(context);
-
-            return Task.CompletedTask;
+                await action.Execute(context);
         }
 
         /// <summary>
