@@ -2,7 +2,10 @@ using System.Text;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Torverex.Contracts.Internal;
+using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Configuration;
+using Torverex.Devices.Description;
+using Torverex.Devices.DeviceManagement.Handlers;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
 using Torverex.DistributedData;
 using Torverex.DistributedData.NetFramework;
@@ -43,6 +46,39 @@ namespace Torverex.Tests.CoreDevices
 
         model.Delete(device);
         Assert.DoesNotContain(id.ToString(), GetDevices(pool));
+      }
+      finally
+      {
+        observer.Deactivate();
+      }
+    }
+
+    private sealed class InlineTarget : ISynchronizationTarget
+    {
+      public void ExecuteSynchronized(Action action) => action();
+    }
+
+    /// <summary>
+    /// A unique ID set on the controller's Sympl bus interface gives the mirrored device its live identifier, the MAC that the ID
+    /// carries.
+    /// </summary>
+    [Fact]
+    public void UniqueIdSetOnTheBusInterfaceBecomesTheLiveIdentifier()
+    {
+      using var pool = new DataHubClient(DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      var model = new SystemModel();
+      var devicesManager = new A.DevicesManager(model, null, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      devicesManager.RegisterAdapter(new SymplInterfaceHandler(devicesManager, new InlineTarget()));
+      var repository = new ConfiguredDeviceRepositorySympholight(pool, new FunctionRepository[0], devicesManager);
+      var observer = new ConfiguredDeviceSystemModelObserver(model, repository, devicesManager);
+      observer.Activate();
+      try
+      {
+        var id = Guid.NewGuid();
+        var device = model.Create(SymplNodeTypes.SymplDmx, id);
+
+        device.FindSoleInterface(SymplBusInterface.Type).SetAttributeValue(SymplBusInterface.AttributeUniqueId, new Guid("00000000-0000-0000-0011-223344556677"));
+        Assert.Equal("001122334455", repository.Objects.Single(d => d.Identifier == id.ToString()).LiveDeviceIdentifier.Value);
       }
       finally
       {
