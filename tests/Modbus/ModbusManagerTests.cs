@@ -132,6 +132,30 @@ namespace Torverex.Tests.Modbus
       Assert.Equal(ModbusValueResponseState.Ok, device.ModbusValues.GetValueByIdentifier("Setpoint").WriteResponse);
     }
 
+    [Fact]
+    public void WritingAValueReadsItsDependentValueAgainAfterItsDelay()
+    {
+      // The written value is not polled itself (refresh time 0); "Actual" is polled once a minute and read again 100 ms after a write.
+      IValueConfig setpoint = _manager.Factory.CreateValueConfig("Setpoint", "", "", ModbusValueType.UInt16, ModbusReadFunction.None, ModbusWriteFunction.WriteSingleRegister, 0,
+        new[] { _manager.Factory.CreateByteAddressMapping(0x20, HighLow.High), _manager.Factory.CreateByteAddressMapping(0x20, HighLow.Low) },
+        new[] { _manager.Factory.CreateValueRefreshTime("Actual", 100) }, 250, 1.0, "");
+      ISerialModbusDevice device = CreateDevice(out ModbusDeviceStandIn standIn, setpoint,
+        Value("Actual", ModbusValueType.UInt16, ModbusReadFunction.ReadHoldingRegisters, ModbusWriteFunction.Disable, 60, 1.0, (0x21, HighLow.High), (0x21, HighLow.Low)));
+      standIn.Registers[0x21] = 0x0001;
+      var changed = new ManualResetEventSlim();
+      device.ModbusValueChanged += (s, e) => { if (e.ModbusValueObject.Identifier == "Actual") changed.Set(); };
+      Start(device);
+      Assert.True(changed.Wait(5000));
+      Assert.Equal((ushort)0x0001, (ushort)Read(device, "Actual"));
+      changed.Reset();
+
+      standIn.Registers[0x21] = 0x0042;
+      device.ModbusValues.GetValueByIdentifier("Setpoint").Value = (ushort)0x0042;
+
+      Assert.True(changed.Wait(5000));
+      Assert.Equal((ushort)0x0042, (ushort)Read(device, "Actual"));
+    }
+
     [Theory]
     [InlineData(false, ModbusValueResponseState.NoResponse)]
     [InlineData(true, ModbusValueResponseState.ErrorResponse)]
