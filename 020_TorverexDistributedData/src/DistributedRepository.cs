@@ -227,7 +227,7 @@ namespace Torverex.DistributedData
             {
                 try
                 {
-                    method.Invoke(this, (object[])MessagePackSerializer.Typeless.Deserialize(parameters));
+                    method.Invoke(this, (object[])MessagePackSerializer.Typeless.Deserialize(parameters, new DistributedObject.ParameterTypeOptions(method.GetParameters())));
                 }
                 catch (Exception ex)
                 {
