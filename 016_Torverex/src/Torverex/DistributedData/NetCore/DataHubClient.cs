@@ -692,8 +692,12 @@ internal sealed class DataHubClient : ServerSideInstanceRepositoryPool
     {
         _logger.LogError( details );
 
-        IsEnabled = false;
-        IsEnabled = true;
+        // Reconnects off the connection's handler, since disposing the connection waits for its handlers.
+        Task.Run( () =>
+        {
+            IsEnabled = false;
+            IsEnabled = true;
+        } );
     }
 
     protected internal override void ReportCurrentConfiguration( Guid sourceInstance, string? instanceType, Dictionary<string, string> configuration )
