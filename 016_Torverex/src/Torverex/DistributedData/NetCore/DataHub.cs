@@ -19,7 +19,7 @@ namespace Torverex.DistributedData.NetCore;
 public sealed class DataHub : Hub<IDataHubClient>, IDataHub
 {
     /// <summary>
-    /// Per-thread flag raised for the duration of each hub method; being [ThreadStatic], it is seen
+    /// Per-thread flag raised while a hub method calls the local pool; being [ThreadStatic], it is seen
     /// only by code on the thread that set it, so work inside Task.Run or after an await may run on
     /// another thread and find it false.
     /// </summary>
@@ -67,20 +67,14 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
     
     /// <inheritdoc />
     public async Task SendTimeSync(int sequenceNumber, long clientTimestamp) {
-        IsHubMethodRunning = true;
-
         // Echoes the caller's sequence number and timestamp alongside the server's microsecond
         // counter, so the client can match the reply to its request and work out offset and
         // round-trip time.
         await Clients.Caller.NotifyTimeSync(sequenceNumber, clientTimestamp, HighResolutionCounter.Microseconds);
-
-        IsHubMethodRunning = false;
     }
     
     /// <inheritdoc />
     public async Task RequestResynchronize() {
-        IsHubMethodRunning = true;
-
         // The repositories are enumerated on a thread-pool thread; the notify calls inside are
         // awaited, so NotifyResynchronizeCompleted is sent only after every object list has been
         // sent.
@@ -96,14 +90,10 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
             // delivered, including when the pool holds no repositories.
             await Clients.Caller.NotifyResynchronizeCompleted();
         });
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task RequestResynchronizeSingleRepository(string repositoryName, int version) {
-        IsHubMethodRunning = true;
-
         await Task.Run(() => {
             // The repository is looked up by name and version; the version sent back is the one
             // the repository reports, which the caller should adopt.
@@ -112,8 +102,6 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
             // Only the caller receives the list; other instances keep their state.
             Clients.Caller.NotifyResynchronizeObjectList(repositoryName, repository.Version, true, types, ids, properties);
         });
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
@@ -123,33 +111,33 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         // The server pool applies the configuration first, then every client receives it,
         // including the sender; the target id and type let clients decide whether it applies to
         // them.
-        _localPool.PublishConfigureInstance(targetInstance, instanceType, optionKey, asList, values);
+        try {
+            _localPool.PublishConfigureInstance(targetInstance, instanceType, optionKey, asList, values);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyConfigureInstance(targetInstance, instanceType, optionKey, asList, values);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishResetInstanceConfiguration(Guid targetInstance, string? instanceType) {
         IsHubMethodRunning = true;
 
-        _localPool.PublishResetInstanceConfiguration(targetInstance, instanceType);
+        try {
+            _localPool.PublishResetInstanceConfiguration(targetInstance, instanceType);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyResetInstanceConfiguration(targetInstance, instanceType);
-        
-        IsHubMethodRunning = false;
     }
     
     /// <inheritdoc />
     public async Task ReportCurrentConfiguration(Guid sourceInstance, string instanceType, Dictionary<string, string> configuration) {
-        IsHubMethodRunning = true;
-        
         await Task.Run(() => {
             // Handled on a thread-pool thread and not forwarded to clients; the configuration
             // report stays on the server.
             _localPool.ReportCurrentConfiguration(sourceInstance, instanceType, configuration);
         });
-        
-        IsHubMethodRunning = false;
     }
     
     /// <inheritdoc />
@@ -158,10 +146,12 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         
         // Bulk-update start and end are relayed in the order received, so clients can group the
         // changes in between.
-        _localPool.PublishStartBulkUpdate(_localPool.GetRepository(repositoryName, version));
+        try {
+            _localPool.PublishStartBulkUpdate(_localPool.GetRepository(repositoryName, version));
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyStartBulkUpdate(repositoryName, version);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
@@ -170,20 +160,24 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         
         // The repository is looked up under the old version, since that is the version it is held
         // under before the update is applied.
-        _localPool.PublishRepositoryUpdated(_localPool.GetRepository(repositoryName, oldVersion), oldVersion, newVersion);
+        try {
+            _localPool.PublishRepositoryUpdated(_localPool.GetRepository(repositoryName, oldVersion), oldVersion, newVersion);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyRepositoryUpdated(repositoryName, oldVersion, newVersion);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishCreateObject(string repositoryName, int version, string objectType, string objectIdentifier) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishCreateObject(_localPool.GetRepository(repositoryName, version), objectType, objectIdentifier);
+        try {
+            _localPool.PublishCreateObject(_localPool.GetRepository(repositoryName, version), objectType, objectIdentifier);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyCreateObject(repositoryName, version, objectType, objectIdentifier);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
@@ -192,31 +186,37 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
 
         // The objects are merged into the server's repository with the false flag, meaning a
         // partial list pushed by a client rather than a full resynchronization.
-        _localPool.GetRepository(repositoryName, version).SynchronizeObjectListWithPool(false, objectTypes, objectIdentifiers, version, objectProperties);
+        try {
+            _localPool.GetRepository(repositoryName, version).SynchronizeObjectListWithPool(false, objectTypes, objectIdentifiers, version, objectProperties);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         // Others, not All, so the sender is not sent back the objects it just published.
         await Clients.Others.NotifyResynchronizeObjectList(repositoryName, version, false, objectTypes, objectIdentifiers, objectProperties);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishChangeObjectProperty(string repositoryName, int version, string objectIdentifier, string changedProperty, byte[] newValue) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishChangeObjectProperty(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperty, newValue);
+        try {
+            _localPool.PublishChangeObjectProperty(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperty, newValue);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyChangeObjectProperty(repositoryName, version, objectIdentifier, changedProperty, newValue);
-
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishChangeObjectProperties(string repositoryName, int version, string objectIdentifier, byte[] changedProperties) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishChangeObjectProperties(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperties);
+        try {
+            _localPool.PublishChangeObjectProperties(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperties);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyChangeObjectProperties(repositoryName, version, objectIdentifier, changedProperties);
-
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
@@ -225,61 +225,73 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         
         // Every client receives the call along with the target instance id, so the target must be
         // picked out on the client side.
-        _localPool.PublishInvokeObjectMethod(targetInstance, _localPool.GetRepository(repositoryName, version), objectIdentifier, methodName, parameters);
+        try {
+            _localPool.PublishInvokeObjectMethod(targetInstance, _localPool.GetRepository(repositoryName, version), objectIdentifier, methodName, parameters);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyInvokeObjectMethod(targetInstance, repositoryName, version, objectIdentifier, methodName, parameters);
-
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishInvokeRepositoryMethod(Guid targetInstance, string repositoryName, int version, string methodName, byte[] parameters) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishInvokeRepositoryMethod(targetInstance, _localPool.GetRepository(repositoryName, version), methodName, parameters);
+        try {
+            _localPool.PublishInvokeRepositoryMethod(targetInstance, _localPool.GetRepository(repositoryName, version), methodName, parameters);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyInvokeRepositoryMethod(targetInstance, repositoryName, version, methodName, parameters);
-
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishDeleteObject(string repositoryName, int version, string objectIdentifier) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishDeleteObject(_localPool.GetRepository(repositoryName, version), objectIdentifier);
+        try {
+            _localPool.PublishDeleteObject(_localPool.GetRepository(repositoryName, version), objectIdentifier);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyDeleteObject(repositoryName, version, objectIdentifier);
-
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishClearRepository(string repositoryName, int version) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishClearRepository(_localPool.GetRepository(repositoryName, version));
+        try {
+            _localPool.PublishClearRepository(_localPool.GetRepository(repositoryName, version));
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyClearRepository(repositoryName, version);
-        
-        IsHubMethodRunning = false;
     }
 
     /// <inheritdoc />
     public async Task PublishEndBulkUpdate(string repositoryName, int version) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishEndBulkUpdate(_localPool.GetRepository(repositoryName, version));
+        try {
+            _localPool.PublishEndBulkUpdate(_localPool.GetRepository(repositoryName, version));
+        } finally {
+            IsHubMethodRunning = false;
+        }
         await Clients.All.NotifyEndBulkUpdate(repositoryName, version);
-        
-        IsHubMethodRunning = false;
     }
     
     /// <inheritdoc />
     public async Task PublishLogMessage(Guid instanceId, string instanceType, DistributedDataLogLevel logLevel, DateTime timestamp, string categoryName, string threadInfo, string message) {
         IsHubMethodRunning = true;
         
-        _localPool.PublishLogMessage(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message);
+        try {
+            _localPool.PublishLogMessage(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message);
+        } finally {
+            IsHubMethodRunning = false;
+        }
         // Log entries go to every client as well as the server pool, so any connected instance can
         // show the logs of all others.
         await Clients.All.NotifyInstanceLogEntry(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message);
-        
-        IsHubMethodRunning = false;
     }
 }
