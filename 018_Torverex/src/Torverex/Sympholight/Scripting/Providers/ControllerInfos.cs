@@ -64,8 +64,7 @@ namespace Torverex.Sympholight.Scripting.Providers
 		}
 
 		/// <summary>
-		/// The result from the provider is returned without ControllerInfo wrappers, unlike the
-		/// other lookups.
+		/// Every entry from the provider is wrapped in ControllerInfo, as in the other lookups.
 		/// </summary>
 		public IControllerInfo[] GetControllerInfosByType(params ControllerTypeFilter[] controllerTypeFilter)
 		{
@@ -73,7 +72,16 @@ namespace Torverex.Sympholight.Scripting.Providers
 				License.Contracts.Internal.LicenseApi.Getter,
 				System.Reflection.MethodBase.GetCurrentMethod());
 
-			return ScriptServiceLocator.ControllerInfoProvider.GetControllerInfosByType(controllerTypeFilter);
+			var list = ScriptServiceLocator.ControllerInfoProvider.GetControllerInfosByType(controllerTypeFilter);
+
+			var result = new IControllerInfo[list.Length];
+
+			for (int i = 0; i < list.Length; i++)
+			{
+				result[i] = new ControllerInfo(list[i]);
+			}
+
+			return result;
 		}
 
 		/// <summary>
