@@ -75,13 +75,13 @@ namespace Torverex.Sympholight.Scripting.Providers
         }
 
         /// <summary>
-        /// Unlike the other lookups, this returns the provider's devices as they are, without
-        /// ENetDevice wrapping or filtering.
+        /// Like the other lookups, each device goes through CreateDevice; devices that are not
+        /// IENetDevice are dropped.
         /// </summary>
         public IDevice[] GetDevicesByType(params ControllerTypeFilter[] deviceTypeFilter)
         {
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.GetCurrent, MethodBase.GetCurrentMethod());
-            return ScriptServiceLocator.DevicesProvider.GetDevicesByType(deviceTypeFilter);
+            return ScriptServiceLocator.DevicesProvider.GetDevicesByType(deviceTypeFilter).Select(CreateDevice).Where(device => device != null).ToArray();
         }
 
         public IDevice[] GetDevices()
