@@ -41,8 +41,8 @@ namespace Torverex.Sympholight.Scripting.Providers
                 throw new ArgumentException("The file name must not be null or empty.", nameof(fileName));
 
             // new Uri throws UriFormatException for a relative or malformed string; the target
-            // path is storage folder plus file name.
-            return _userJobFactory.GetFileDownloadJob(new Uri(source), Path.Combine(_storage.GetPath(destination), fileName), UserJobCreatorInternal.Script) as IFileDownloadJob;
+            // path is storage folder plus file name, which must stay inside the folder.
+            return _userJobFactory.GetFileDownloadJob(new Uri(source), CombineInFolder(_storage.GetPath(destination), fileName), UserJobCreatorInternal.Script) as IFileDownloadJob;
         }
 
         public IFileDownloadJob Create(Uri source, UserLocation destination, string fileName)
@@ -54,7 +54,20 @@ namespace Torverex.Sympholight.Scripting.Providers
             if (string.IsNullOrEmpty(fileName))
                 throw new ArgumentException("The file name must not be null or empty.", nameof(fileName));
 
-            return _userJobFactory.GetFileDownloadJob(source, Path.Combine(_storage.GetPath(destination), fileName), UserJobCreatorInternal.Script) as IFileDownloadJob;
+            return _userJobFactory.GetFileDownloadJob(source, CombineInFolder(_storage.GetPath(destination), fileName), UserJobCreatorInternal.Script) as IFileDownloadJob;
+        }
+
+        /// <summary>
+        /// Combines the folder and the file name and requires the result to stay inside the folder.
+        /// </summary>
+        private static string CombineInFolder(string folder, string fileName)
+        {
+            var root = Path.GetFullPath(folder);
+            var prefix = root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(Path.Combine(root, fileName)).StartsWith(prefix, StringComparison.Ordinal))
+                throw new ArgumentException("The file name must resolve to a path inside the storage folder.", nameof(fileName));
+
+            return Path.Combine(folder, fileName);
         }
 
         public IFileDownloadJob Create(string source, UserLocation destination)
