@@ -1,10 +1,13 @@
 using System.IdentityModel.Tokens.Jwt;
+using System.Reflection;
 using System.Security.Claims;
 using System.Text;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
 using Torverex.DistributedData;
 using Torverex.DistributedData.NetCore;
@@ -57,6 +60,47 @@ namespace Torverex.Tests.Backend
             public bool ChangePassword(ClaimsPrincipal claimsPrincipal, string newPassword) => false;
 
             public void SetTemporaryAdminPasswordIfNeeded(string password) { }
+        }
+
+        /// <summary>
+        /// Hub clients whose sends are still on their way (a slow client).
+        /// </summary>
+        public class PendingHubClient : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => new TaskCompletionSource().Task;
+        }
+
+        private sealed class PendingCallerClients : IHubCallerClients<IDataHubClient>
+        {
+            private readonly IDataHubClient _client = DispatchProxy.Create<IDataHubClient, PendingHubClient>();
+
+            public IDataHubClient Caller => _client;
+            public IDataHubClient Others => _client;
+            public IDataHubClient OthersInGroup(string groupName) => _client;
+            public IDataHubClient All => _client;
+            public IDataHubClient AllExcept(IReadOnlyList<string> excludedConnectionIds) => _client;
+            public IDataHubClient Client(string connectionId) => _client;
+            public IDataHubClient Clients(IReadOnlyList<string> connectionIds) => _client;
+            public IDataHubClient Group(string groupName) => _client;
+            public IDataHubClient GroupExcept(string groupName, IReadOnlyList<string> excludedConnectionIds) => _client;
+            public IDataHubClient Groups(IReadOnlyList<string> groupNames) => _client;
+            public IDataHubClient User(string userId) => _client;
+            public IDataHubClient Users(IReadOnlyList<string> userIds) => _client;
+        }
+
+        [Fact]
+        public void AChangeOfTheServerOnTheThreadOfAHubMethodThatAwaitsItsSendReachesTheClients()
+        {
+            using var provider = BuildBackendServices();
+            var pool = provider.GetRequiredService<InstanceRepositoryPool>();
+            var hub = new DataHub(provider.GetRequiredService<ILoggerFactory>(), pool) { Clients = new PendingCallerClients() };
+
+            // the hub method waits for its send; this thread goes on with other work meanwhile
+            Assert.False(hub.PublishResetInstanceConfiguration(Guid.NewGuid(), "Other Service").IsCompleted);
+
+            var target = Guid.NewGuid();
+            pool.PublishConfigureInstance(target, "Other Service", "Probe:Value", false, new[] { "1" });
+            Assert.Contains(Torverex.Tests.Automation.RecordingHubClient.Calls, c => c.Method == nameof(IDataHubClient.NotifyConfigureInstance) && Equals(c.Args[0], target));
         }
 
         [Fact]
