@@ -61,5 +61,39 @@ namespace Torverex.Tests.Host
                 await Task.Delay(250);
             }
         }
+
+        [Fact]
+        public async Task AQueryKeepsItsRelativeTimeStartAndItsTimeFilter()
+        {
+            var settings = new Dictionary<string, string>
+            {
+                ["HistoricalData:IsEnabled"] = "true",
+                ["HistoricalData:RemoteUrl"] = "http://127.0.0.1:8086"
+            };
+            using var services = DistributedRepositoryTests.BuildPoolServices(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
+            var accessor = services.GetRequiredService<IHistoricalDataAccessor>();
+            var device = "probe" + Guid.NewGuid().ToString("N");
+
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                accessor.WriteCustomDataPoint(new Dictionary<string, string> { ["object"] = device, ["property"] = "level" }, 7);
+                using var response = await accessor.StartQuery().DeviceFilter(device).PerformAsync();
+                if (response is { IsSuccessStatusCode: true } && (await response.Content.ReadAsStringAsync()).Contains("\"values\""))
+                {
+                    break;
+                }
+                Assert.True(DateTime.UtcNow < deadline, "the data point was not written");
+                await Task.Delay(250);
+            }
+
+            // "now() - 1h" as the documentation of TimeStartFilter advises
+            using var recent = await accessor.StartQuery().DeviceFilter(device).TimeStartFilter("now() - 1h").PerformAsync();
+            Assert.Contains("\"values\"", await recent.Content.ReadAsStringAsync());
+
+            using var future = await accessor.StartQuery().DeviceFilter(device).NewerThan(DateTime.UtcNow.AddHours(1)).PerformAsync();
+            Assert.True(future.IsSuccessStatusCode);
+            Assert.DoesNotContain("\"values\"", await future.Content.ReadAsStringAsync());
+        }
     }
 }
