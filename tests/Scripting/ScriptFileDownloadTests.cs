@@ -27,6 +27,13 @@ namespace Torverex.Tests.Scripting
     }
 
     [Fact]
+    public void AFileNameThatLeadsOutOfTheStorageFolderIsRefused()
+    {
+      Assert.Throws<ArgumentException>(() => torverex.FileDownload.Create("http://example.org/show.mp4", UserLocation.UserStorage, "../show.mp4"));
+      Assert.Throws<ArgumentException>(() => torverex.FileDownload.Create(new Uri("http://example.org/show.mp4"), UserLocation.UserStorage, "/tmp/show.mp4"));
+    }
+
+    [Fact]
     public void ASourceWithoutFileOrFileNameIsRefused()
     {
       Assert.Throws<ArgumentException>(() => torverex.FileDownload.Create("http://example.org/show.mp4", UserLocation.UserStorage));
