@@ -41,6 +41,31 @@ namespace Torverex.Tests.Scripting
     }
 
     [Fact]
+    public void AJobWhoseActionThrowsStillWaitsBetweenItsRuns()
+    {
+      int runs = 0;
+      IActionSchedulerJob job = torverex.Scheduler.CreateSchedulerJob("job " + Guid.NewGuid());
+      try
+      {
+        job.SchedulerWaitTimeInMilliseconds = 100;
+        job.OnScheduling(j =>
+        {
+          Interlocked.Increment(ref runs);
+          throw new InvalidOperationException("failing action");
+        });
+        job.Start();
+        Thread.Sleep(500);
+        job.Stop();
+      }
+      finally
+      {
+        job.Dispose();
+      }
+      // at least 10 ms between runs
+      Assert.InRange(Volatile.Read(ref runs), 1, 60);
+    }
+
+    [Fact]
     public void GrandmasterOpacityIsKeptWithinZeroToHundred()
     {
       torverex.Grandmaster.Opacity = 150f;
