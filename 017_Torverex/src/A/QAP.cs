@@ -65,8 +65,8 @@ namespace A
             false, null
          );
 
-         // The default 0xffffff lies above the maximum 0xFFFF. The same holds for the
-         // system-failure value below.
+         // The default 0xffffff lies inside the full 32-bit range of a packed RGBW value. The
+         // same holds for the system-failure value below.
          this.js = new ZCP(
             this.jp.Properties,
             DaliDevicePropertyIds.PropIdDt8PowerOnColorValue,
@@ -75,7 +75,7 @@ namespace A
             TBP.EBP.P,
             0xffffff,
             0,
-            0xFFFF,
+            uint.MaxValue,
             DH.TH.U, 0u,
             false, null
          );
@@ -101,7 +101,7 @@ namespace A
             TBP.EBP.P,
             0xffffff,
             0,
-            0xFFFF,
+            uint.MaxValue,
             DH.TH.U, 0u,
             false, null
          );
