@@ -22,9 +22,9 @@ internal VKM(QKM parent) : base(parent) {
 jv = new GS(jp.Properties, DaliDevicePropertyIds.PropIdDt8InitColorType, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 255, 0, 255, BC.LC.J, 0, false, null);
 jw = new GS(jp.Properties, DaliDevicePropertyIds.PropIdDt8ColorRgbwInterpretationMode, BC.NC.J, TEM.HEM.E, TEM.HEM.E, 0, 0, 255, BC.LC.E, 0, false, null);
 jr = new GS(jp.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorType, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0, 0, 255, BC.LC.D, 0, false, null);
-js = new FUM(jp.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0xFFFFFFu, 0, 0xFFFFu, BC.LC.D, 0, false, null);
+js = new FUM(jp.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0xFFFFFFu, 0, uint.MaxValue, BC.LC.D, 0, false, null);
 jt = new GS(jp.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorType, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0, 0, 255, BC.LC.D, 0, false, null);
-ju = new FUM(jp.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0xFFFFFFu, 0, 0xFFFFu, BC.LC.D, 0, false, null);
+ju = new FUM(jp.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, BC.NC.E, TEM.HEM.E, TEM.HEM.E, 0xFFFFFFu, 0, uint.MaxValue, BC.LC.D, 0, false, null);
 jx = new List<FUM>();
 jy = new List<FUM>();
 // The scene lists start empty here, so the Count guards in the create methods let both calls fill
