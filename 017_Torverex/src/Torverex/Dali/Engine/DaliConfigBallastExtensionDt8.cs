@@ -34,12 +34,12 @@ namespace Torverex.Dali.Engine
 
             // DT8 -Specific -PowerOn -----------------
             this.PropObjDt8PowerOnColorType = new DaliByteProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorType, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0x00, 0x00, 0xFF, DaliBaseProperty.UpdatePriority.Highest);
-            // Colour values start at 0xFFFFFF even though the given upper bound is 0xFFFF.
-            this.PropObjDt8PowerOnColorValue = new DaliUIntProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x00, 0xFFFF, DaliBaseProperty.UpdatePriority.Highest);
+            // Colour values start at 0xFFFFFF, inside the full 32-bit range of a packed RGBW value.
+            this.PropObjDt8PowerOnColorValue = new DaliUIntProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8PowerOnColorValue, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x00, 0xFFFFFFFF, DaliBaseProperty.UpdatePriority.Highest);
 
             // DT8 -Specific -SystemFailure -----------------
             this.PropObjDt8SystemFailureColorType = new DaliByteProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorType, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0x00, 0x00, 0xFF, DaliBaseProperty.UpdatePriority.Highest);
-            this.PropObjDt8SystemFailureColorValue = new DaliUIntProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x00, 0xFFFF, DaliBaseProperty.UpdatePriority.Highest);
+            this.PropObjDt8SystemFailureColorValue = new DaliUIntProperty(this.Base.Properties, DaliDevicePropertyIds.PropIdDt8SystemFailureColorValue, DaliBaseProperty.ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, 0xFFFFFF, 0x00, 0xFFFFFFFF, DaliBaseProperty.UpdatePriority.Highest);
 
             // DT8 -Scenes -----------------
             this.PropObjColorRgbwScenes = new List<DaliUIntProperty>();
