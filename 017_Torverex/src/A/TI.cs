@@ -349,7 +349,7 @@ internal sealed class TI: CI {
             return acz(colorTypeFeatures.L);
       }
       
-      public static byte adc(byte e) => (byte) (e >> 2 & 7);
+      public static byte adc(byte e) => (byte) (e >> 5 & 7);
       
       public byte J() {
             if (((LH) colorTypeFeatures).L != LH.QH.S) {
@@ -391,7 +391,7 @@ internal sealed class TI: CI {
             }
 
             // Derives the two support flags from a new features byte. RGB support counts as
-            // present when the 3-bit count in bits 2..4 is above 0.
+            // present when the RGBWAF channel count in bits 5..7 is above 0.
             if (e.PropertyId == DaliDevicePropertyIds.PropIdDt8ColorTypeFeatures) {
                   if (e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.Byte) {
                         byte features = (byte) e.Value;
