@@ -437,10 +437,9 @@ internal sealed class Dt8ColorControlGear : NWP
     public byte GetPrimaryCount() => ((DH)colorTypeFeatures).L == DH.YH.S ? GetPrimaryCount(colorTypeFeatures.L) : (byte)0;
 
     /// <summary>
-    /// This uses the same bits 2 to 4 as GetPrimaryCount, so both counts always agree for a given
-    /// feature byte.
+    /// Bits 5 to 7 of the feature byte, above the primary count, hold the RGBWAF channel count.
     /// </summary>
-    public static byte GetRgbwafChannelCount(byte by) => (byte)((by >> 2) & 7);
+    public static byte GetRgbwafChannelCount(byte by) => (byte)((by >> 5) & 7);
 
     public byte GetRgbwafChannelCount() => ((DH)colorTypeFeatures).L == DH.YH.S ? GetRgbwafChannelCount(colorTypeFeatures.L) : (byte)0;
 
@@ -474,7 +473,7 @@ internal sealed class Dt8ColorControlGear : NWP
                     var by = (byte)ddpea.Value;
                     supportColorTemperature.L(IsTcCapable(by) ? (byte)1 : (byte)0, DH.YH.S);
                     // A non-zero channel count is what marks RGB support, so any feature byte with
-                    // bits 2 to 4 clear turns RGB support off.
+                    // bits 5 to 7 clear turns RGB support off.
                     supportColorRgb.L(GetRgbwafChannelCount(by) > 0 ? (byte)1 : (byte)0, DH.YH.S);
                 }
             }
