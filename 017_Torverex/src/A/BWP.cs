@@ -152,9 +152,9 @@ namespace A
       Transitions.P(new XH(nextAddressState, new UH((int)ScanTrigger.QueryAddress, null), queryAddress, presenceState));
       Transitions.P(new XH(nextAddressState, new UH((int)ScanTrigger.ScanComplete, null), scanComplete, finishState));
       Transitions.P(new XH(nextAddressState, new UH((int)ScanTrigger.ProtocolChanged, null), startProtocolScan, broadcastState));
-      // Start fired while the machine is in nextAddressState goes straight to the broadcast check
-      // and skips the reset step.
-      Transitions.P(new XH(nextAddressState, new UH((int)ScanTrigger.Start, null), start, broadcastState));
+      // Start fired while the machine is in nextAddressState goes to the start state, so the line
+      // is reset and the scan begins again with cleared address counters.
+      Transitions.P(new XH(nextAddressState, new UH((int)ScanTrigger.Start, null), start, startState));
       Transitions.P(new XH(broadcastState, new UH((int)ScanTrigger.BroadcastChecked, null), queryBroadcast, broadcastDoneState));
       Transitions.P(new XH(broadcastDoneState, new UH((int)ScanTrigger.BroadcastDone, null), broadcastDone, nextAddressState));
       Transitions.P(new XH(presenceState, new UH((int)ScanTrigger.DevicePresent, null), queryDeviceInfo, deviceInfoState));
