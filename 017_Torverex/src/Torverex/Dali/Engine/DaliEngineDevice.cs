@@ -433,7 +433,7 @@ namespace Torverex.Dali.Engine
             LimitError = false;
             FadeRunning = false;
             ResetState = true;
-            MissingShortAddress = RandomAddress < 64;
+            MissingShortAddress = ShortAddress >= 64;
             PowerCycleSeen = false;
             MemberOfGroups = 0u;
             foreach (BytePropertyObject scene in PropObjScenes)
@@ -879,7 +879,7 @@ namespace Torverex.Dali.Engine
                 LightOutput.FadeToIntensity(microSecs, fadeTime, DaliGeneric.ConvertArcByteToPercent(CurrentDimmingCurve, level, false) / 100d);
             }
 
-            LimitError = level != 0 && level >= MinLevel && !(level > MaxLevel);
+            LimitError = level != 0 && (level < MinLevel || level > MaxLevel);
             UpdateLuminanceAndPower(level);
         }
 
