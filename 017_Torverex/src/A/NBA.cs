@@ -72,6 +72,8 @@ namespace A
         /// </summary>
         protected NBA(DaliProtocolType protocolType, byte shortAddress, uint randomAddress, Guid deviceId, DaliDeviceState curState, bool curMissing, bool isSimulatorDevice, DaliDeviceType curDeviceType)
         {
+            // protocolType is assigned first, so IsStandardOnline is computed against the given protocol.
+            this.protocolType = protocolType;
             State = curState;
             isMissing = curMissing;
             DeviceId = Guid.Empty;
