@@ -438,7 +438,10 @@ namespace Torverex.Dali
 
             try
             {
+                var previousThread = _engineThread;
                 StopEngineThread();
+                if (previousThread != null && previousThread != Thread.CurrentThread)
+                    previousThread.Join();
                 _engineThreadEndRequest = false;
 
                 _engineThread = new Thread(EngineThreadEntry)
