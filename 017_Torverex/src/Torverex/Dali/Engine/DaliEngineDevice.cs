@@ -161,11 +161,10 @@ namespace Torverex.Dali.Engine
             {
                 if (PropObjFadeTime.ObjectValue == 0 && PropObjExtendedFadeTime.ObjectValue > 0)
                 {
-                    // A fade time of 0 hands control to the extended fade time. The result is base
-                    // times multiplier, taken straight from the two fields. For example, 0x23
-                    // gives base 3 and multiplier 2, so 6 is returned. A base of 0 gives 0
-                    // whatever the multiplier is.
-                    return (uint)ExtendedFadeTimeBase * (uint)ExtendedFadeTimeMultiplier;
+                    // A fade time of 0 hands control to the extended fade time. The result is
+                    // (base + 1) times the unit the multiplier selects (0, 100 ms, 1 s, 10 s,
+                    // 1 min). For example, 0x23 gives base 3 and multiplier 2, so 4000 is returned.
+                    return (uint)(ExtendedFadeTimeBase + 1) * new uint[] { 0, 100, 1000, 10000, 60000 }[ExtendedFadeTimeMultiplier];
                 }
                 return DaliCommandHelper.FadeTimeToMilliSeconds(PropObjFadeTime.ObjectValue);
             }
