@@ -1036,6 +1036,35 @@ namespace Torverex.Dali.Engine
         {
             WaitForSequenceEvaluatedStateCondition stateCondition = (WaitForSequenceEvaluatedStateCondition)eventargs.State.ActionStateCondition ?? throw new NullReferenceException("stateCondition");
 
+            // The reply is checked only when the query sequence exists and reports no error. Any
+            // other outcome programs the address again, and that attempt is counted.
+            if (stateCondition.Sequence?.HasErrors == false)
+            {
+                byte shortAddress = 0;
+
+                switch (_currentProtocolType)
+                {
+                    case DaliProtocolType.DaliStandard:
+                    case DaliProtocolType.SyrovioInput:
+                        // For ballasts and SYROVIO inputs, a zero reply byte is rejected before
+                        // decoding. The decoded address must also equal the one just programmed.
+                        if (stateCondition.Sequence.QueryResultByte > 0 && DaliCommand.ExtractBallastShortAddressFromQueryResult(stateCondition.Sequence.QueryResultByte, ref shortAddress) && shortAddress == _currentNewShortAddress)
+                        {
+                            return new TransitionEventArgs((int)TransitionEvents.OnReadDeviceType);
+                        }
+                        break;
+
+                    case DaliProtocolType.DaliInput:
+                        // For DALI inputs the reply byte is decoded without the zero check, using
+                        // the input-specific extraction.
+                        if (DaliCommand.ExtractStdInputShortAddressFromQueryResult(stateCondition.Sequence.QueryResultByte, ref shortAddress) && shortAddress == _currentNewShortAddress)
+                        {
+                            return new TransitionEventArgs((int)TransitionEvents.OnReadDeviceType);
+                        }
+                        break;
+                }
+            }
+
             // After two program attempts without confirmation, the first failure restarts the
             // whole search once. A second failure for the same random address aborts. A failure
             // for a different random address withdraws that device and goes on.
@@ -1097,34 +1126,6 @@ namespace Torverex.Dali.Engine
                 }
             }
 
-            // The reply is checked only when the query sequence exists and reports no error. Any
-            // other outcome programs the address again, and that attempt is counted.
-            if (stateCondition.Sequence?.HasErrors == false)
-            {
-                byte shortAddress = 0;
-
-                switch (_currentProtocolType)
-                {
-                    case DaliProtocolType.DaliStandard:
-                    case DaliProtocolType.SyrovioInput:
-                        // For ballasts and SYROVIO inputs, a zero reply byte is rejected before
-                        // decoding. The decoded address must also equal the one just programmed.
-                        if (stateCondition.Sequence.QueryResultByte > 0 && DaliCommand.ExtractBallastShortAddressFromQueryResult(stateCondition.Sequence.QueryResultByte, ref shortAddress) && shortAddress == _currentNewShortAddress)
-                        {
-                            return new TransitionEventArgs((int)TransitionEvents.OnReadDeviceType);
-                        }
-                        break;
-
-                    case DaliProtocolType.DaliInput:
-                        // For DALI inputs the reply byte is decoded without the zero check, using
-                        // the input-specific extraction.
-                        if (DaliCommand.ExtractStdInputShortAddressFromQueryResult(stateCondition.Sequence.QueryResultByte, ref shortAddress) && shortAddress == _currentNewShortAddress)
-                        {
-                            return new TransitionEventArgs((int)TransitionEvents.OnReadDeviceType);
-                        }
-                        break;
-                }
-            }
             return new TransitionEventArgs((int)TransitionEvents.OnProgramShortAddress);
         }
 
