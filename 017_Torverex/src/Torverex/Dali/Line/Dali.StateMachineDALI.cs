@@ -745,6 +745,15 @@ namespace Torverex.Dali.Line
             if (state == null)
                 throw new NullReferenceException("state must be defined.");
 
+            // A verify succeeds only when the reply decodes to the programmed short address. Any
+            // other reply reprograms the device, and _numRandomFailures limits how many times.
+            if (!state.Sequence.HasErrors && state.Sequence.Response > 0)
+            {
+                byte address = 0;
+                if (DaliMessage.TryGetShortAddress(state.Sequence.Response, ref address, false) && address == _shortAddress)
+                    return new MachineEvent((int)DaliEvents.QUERY_DEVICE_TYPE, null);
+            }
+
             // After two program attempts, the first fallback is a full new search. A second
             // failure then withdraws the device, or terminates if it fails at the same random
             // address as last time.
@@ -788,14 +797,6 @@ namespace Torverex.Dali.Line
                 return new MachineEvent((int)DaliEvents.WITHDRAW, null);
             }
 
-            // A verify succeeds only when the reply decodes to the programmed short address. Any
-            // other reply reprograms the device, and _numRandomFailures limits how many times.
-            if (!state.Sequence.HasErrors && state.Sequence.Response > 0)
-            {
-                byte address = 0;
-                if (DaliMessage.TryGetShortAddress(state.Sequence.Response, ref address, false) && address == _shortAddress)
-                    return new MachineEvent((int)DaliEvents.QUERY_DEVICE_TYPE, null);
-            }
             return new MachineEvent((int)DaliEvents.PROGRAM_SHORT_ADDRESS, null);
         }
 
