@@ -879,9 +879,13 @@ namespace Torverex.Dali.Engine
                     return new TransitionEvent((int)OperationEvent.ReadProperty, null);
 
                 case DaliDeviceJob.JobType.ChangePriority:
-                    // Uses whatever property is current at this point, since this job does not
-                    // look one up.
-                    this.CurrentProperty.Priority = queueElement.ChangePriorityAfterExecJob;
+                    // The job's property is looked up by its id, as for the other jobs.
+                    this.CurrentProperty = this.CurrentDevice.Properties.Get(queueElement.PropertyId);
+                    if (this.CurrentProperty != null)
+                    {
+                        this.CurrentProperty.Priority = queueElement.ChangePriorityAfterExecJob;
+                    }
+
                     return new TransitionEvent((int)OperationEvent.Update, null);
 
                 case DaliDeviceJob.JobType.ReadMemoryBanks:
