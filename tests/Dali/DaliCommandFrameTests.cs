@@ -80,6 +80,15 @@ namespace Torverex.Tests.Dali
         }
 
         [Fact]
+        public void BroadcastInitialiseOfInputDevicesSelectsAllDevices()
+        {
+            var command = new InpInitialise(DaliAddressType.Broadcast, 0);
+
+            // INITIALISE (device) with data 0xFF: every input device, addressed or not, enters it.
+            Assert.Equal("C101FF", command.GetCommandHexString());
+        }
+
+        [Fact]
         public void CommandFrameForControllerCarriesCommandBytes()
         {
             var command = new Std1GoToScene(DaliAddressType.Single, 1, 4);
