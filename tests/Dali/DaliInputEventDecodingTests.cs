@@ -43,6 +43,13 @@ namespace Torverex.Tests.Dali
             Assert.False(isPresenceSensor);
         }
 
+        [Fact]
+        public void WhiteOnlyRgbwValueLeavesTheColourChannelsDark()
+        {
+            Assert.Equal(0x80000000u, DaliGeneric.RgbwToUInt(0x80, false));
+            Assert.Equal(0x80808080u, DaliGeneric.RgbwToUInt(0x80));
+        }
+
         [Theory]
         [InlineData(4000u, 250u)]
         [InlineData(1000u, 500u)]
