@@ -742,9 +742,10 @@ namespace Torverex.Dali.Engine
         private void SetMasterConfigurationLsDelta(byte value, bool forceUpdate)
         {
             // Delta runs in steps of 3 from a minimum of 3, so 3 maps to 0 and 24 maps to 7.
-            // Example: 12 / 3 - 1 = 3. A value below 3 gives -1, and the 0x0007 mask turns that
-            // into 7. The result is clamped to 7 so it fits in bits 0 to 2.
+            // Example: 12 / 3 - 1 = 3. A value below 3 gives -1, which is raised to 0. The result
+            // is clamped to 7 so it fits in bits 0 to 2.
             var newValue = (value / 3) - 1;
+            if (newValue < 0) newValue = 0;
             if (newValue > 7) newValue = 7;
             var configValue = PropObjMasterConfiguration.Value;
             var maxValue = PropObjConfigurationFeatures.Value & 0x0007;
