@@ -1229,7 +1229,7 @@ namespace Torverex.Dali.Engine
         {
             if (_disableSignalingUntilInMicros != 0)
             {
-                if (_disableSignalingUntilInMicros >= HighResolutionCounter.Microseconds)
+                if (_disableSignalingUntilInMicros != Int64.MaxValue)
                     return 255;
                 return 0;
             }
