@@ -1205,8 +1205,8 @@ namespace Torverex.Dali.Engine
         }
 
         /// <summary>
-        /// With no end time set the reply is 255, and it is also 255 while the end time is in the
-        /// future. It is 0 only after a set end time has passed.
+        /// With no end time set the reply is 0, as it is after a set end time has passed. It is
+        /// 255 while the end time is in the future.
         /// </summary>
         private byte BusCmdQueryQuiescentModeEnabled()
         {
@@ -1216,7 +1216,7 @@ namespace Torverex.Dali.Engine
                     return 255;
                 return 0;
             }
-            return 255;
+            return 0;
         }
 
         private void BusCmdReset()
