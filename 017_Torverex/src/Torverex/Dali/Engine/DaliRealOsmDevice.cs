@@ -941,8 +941,8 @@ namespace Torverex.Dali.Engine
 		/// <returns></returns>
 		private byte UpdatePropQuiescent()
 		{
-			// Signal state: 0 means no stop time is set and gives 0xFF. A stop time still in the
-			// future also gives 0xFF, and one that has passed gives 0.
+			// Signal state: 0 means no stop time is set and gives 0. A stop time still in the
+			// future gives 0xFF, and one that has passed gives 0.
 			if (stopSignalTime != 0)
 			{
 				if (stopSignalTime >= HighResolutionCounter.Microseconds)
@@ -951,7 +951,7 @@ namespace Torverex.Dali.Engine
 				}
 				return 0;
 			}
-			return 0xFF;
+			return 0;
 		}
 		/// <summary>
 		/// Basic state method
