@@ -539,11 +539,11 @@ namespace Torverex.Dali.Engine
         #region DaliDevice Members
 
         /// <summary>
-        /// Dereferences Parent and its LineEngine, so this must only fire after Parent is assigned.
+        /// Skips the event while there is no Parent or no LineEngine.
         /// </summary>
         public virtual void OnIsWaitForUpdateChanged(bool isWaitForUpdate)
         {
-            Parent.LineEngine.FireDevicesChangedEvent(new DaliDevicesEventArgs(
+            Parent?.LineEngine?.FireDevicesChangedEvent(new DaliDevicesEventArgs(
                 DaliDevicesEventArgs.DevicesEventType.IsWaitForUpdateChanged, Parent.LineEngine.Id, DeviceId,
                 Parent.LineEngine.LineNo, DaliDeviceAddress.ProtocolType, DaliDeviceAddress.ShortAddress, DeviceType, isWaitForUpdate));
         }
