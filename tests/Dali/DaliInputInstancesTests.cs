@@ -56,5 +56,18 @@ namespace Torverex.Tests.Dali
             Assert.Equal(254, type);
             Assert.Equal(uint.MaxValue, device.Instances.GetFreeInstanceIndices());
         }
+
+        [Fact]
+        public void SignedValueForUInt64InstancePropertyIsHeldInItsRange()
+        {
+            var property = new UInt64TypedDaliInstanceProperty(null, "Test", DaliInstanceProperty.DaliInstancePropertyValueSource.Default,
+                DaliMethods.DaliMethodIds.None, DaliMethods.DaliMethodIds.None, 50, 10, 100,
+                DaliInstanceProperty.DaliInstancePropertyValueReportingFrequencyType.Never, 0, false);
+
+            property.SetValueAndSource(-5L);
+            Assert.Equal(10UL, property.Value);
+            property.SetValueAndSource(500L);
+            Assert.Equal(100UL, property.Value);
+        }
     }
 }
