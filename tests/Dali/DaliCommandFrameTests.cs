@@ -1,3 +1,5 @@
+using Torverex.Base.Utils;
+using Torverex.Dali;
 using Torverex.Dali.Engine;
 using Torverex.Dali.Engine.Commands;
 using Torverex.Dali.Engine.Commands.StdBallast;
@@ -98,6 +100,23 @@ namespace Torverex.Tests.Dali
             Assert.Equal(SignalDirection.ToController, frame.Direction);
             Assert.Equal(BusReflectionState.None, frame.ReflectionState);
             Assert.Equal(new byte[] { 0x14, 0x03, 0x00 }, frame.Data);
+        }
+
+        [Fact]
+        public void FrameRepeatedSixtyMillisecondsLaterIsRecognisedAsSentTwice()
+        {
+            var sentTwice = new DaliSentTwiceCommands();
+            var now = HighResolutionCounter.Microseconds;
+            byte[] frame = { 0x0B, 0x2A, 0x00 };
+
+            Assert.False(sentTwice.CheckIsSentTwice(frame, now - 60_000));
+            Assert.True(sentTwice.CheckIsSentTwice(frame, now));
+        }
+
+        [Fact]
+        public void DelayFromAnotherDelayAddsTheSecondsInMilliseconds()
+        {
+            Assert.Equal(3000, PG.GetDelayInMillisForCallingFromAnotherDelay(1000, 2));
         }
     }
 }
