@@ -91,8 +91,13 @@ namespace Torverex.Content.MediaLibrary
         public int JobId => Key;
         public void Cancel()
         {
-            // Valid only after Execute has stored a token source; before that the field is null
-            // and this throws.
+            // Execute stores the token source; a job that has not run yet is cancelled through the
+            // job list instead.
+            if (_cancellationTokenSource == null)
+            {
+                _userJobs.CancelJob(Key);
+                return;
+            }
             _cancellationTokenSource.Cancel();
         }
         public void Execute(CancellationTokenSource cts)
@@ -103,9 +108,9 @@ namespace Torverex.Content.MediaLibrary
         public void Dispose()
         {
             // Dispose cancels and disposes the source handed to Execute, so the caller must not
-            // use that source afterwards. Before Execute the field is null and this throws.
-            _cancellationTokenSource.Cancel();
-            _cancellationTokenSource.Dispose();
+            // use that source afterwards. Before Execute there is no source to release.
+            _cancellationTokenSource?.Cancel();
+            _cancellationTokenSource?.Dispose();
         }
         public void OnProgressChanged(Action<IImportVideoJob, double> progressChangedAction)
         {
