@@ -32,7 +32,7 @@ namespace Torverex.Content.ActionPad.Controls
 		/// </summary>
 		public override bool SavePersistentValue(IPersistentContentObjectProperty target)
 		{
-		    target.Value = Value.Spec == null ? "" : Value.Spec.ID.ToString();
+		    target.Value = Value == null || Value.Spec == null ? "" : Value.Spec.ID.ToString();
 
             return true;
 		}
