@@ -90,6 +90,36 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void EachSequenceItemPlacesOnlyItsOwnEffect()
+        {
+            var image = ImportImage("logo");
+            var content = new DesignTimeContent("Show");
+            Guid firstGroup = Guid.NewGuid();
+            Guid secondGroup = Guid.NewGuid();
+            DesignTimeContentObject Item(string name, long start, Guid group)
+            {
+                var effect = content.CreateObject(MediaImageEffect.Type);
+                effect.SetPropertyValue(MediaImageEffect.PropertyImage, image);
+                effect.SetPropertyValue(BaseContentClass.PropertyDisplayName, name);
+                var item = content.CreateObject(Torverex.Content.Model.Sequencer.ColorEffect2DSequenceItem.Type);
+                item.SetPropertyValue(SequenceItem.PropertyStart, start);
+                item.SetPropertyValue(Torverex.Content.Model.Sequencer.ChannelGroupEffectSequenceItem.PropertyTarget, group.ToString());
+                item.FindPropertyByIdentifier(Torverex.Content.Model.Sequencer.ChannelGroupEffectSequenceItem.PropertyEffect).SetValue(effect);
+                return item;
+            }
+            var sequence = content.CreateObject(Sequence.Type);
+            sequence.SetPropertyValue(Sequence.PropertyItems, new CollectionPropertyValue<DesignTimeContentObject>(new[] { Item("First", 100, firstGroup), Item("Second", 200, secondGroup) }));
+            var sync = new InlineSynchronizationTarget();
+            var provider = new DesignTimeContentProvider(content, new MediaContentExchanger(content, _media, sync), sync);
+
+            var effects = provider.GetEffects<IImageEffect>().ToDictionary(e => e.Name);
+            Assert.Equal(new TimeSpan(100 * 10), effects["First"].Start);
+            Assert.Equal(firstGroup, effects["First"].TargetGroupId);
+            Assert.Equal(new TimeSpan(200 * 10), effects["Second"].Start);
+            Assert.Equal(secondGroup, effects["Second"].TargetGroupId);
+        }
+
+        [Fact]
         public void MediaContentExchangerSwapsTheImageOnApply()
         {
             var first = ImportImage("first");
