@@ -140,5 +140,22 @@ namespace Torverex.Tests.Content
             Assert.Empty(new MediaManager(Path.Combine(_root, "lib")).GetMediaItems());
             Assert.False(manager.Remove(this, item.Id));
         }
+
+        [Fact]
+        public unsafe void InterleavedChromaIsSharedByEachPairOfColumns()
+        {
+            // 4x2 frame: a Y plane, then one U,V pair per two columns (U0 V0 U1 V1).
+            byte[] frame = { 80, 80, 80, 80, 80, 80, 80, 80, 40, 200, 220, 30 };
+            int[] pixels = new int[8];
+            fixed (byte* source = frame)
+            fixed (int* target = pixels)
+            {
+                Yuv420ToRgb8888Converter.ConvertFrame(source, (byte*)target, 4, 2, new[] { 0, 8 }, new[] { 4, 4 }, true);
+            }
+
+            int left = Yuv420ToRgb8888Converter.ConvertPixel(80, 40, 200);
+            int right = Yuv420ToRgb8888Converter.ConvertPixel(80, 220, 30);
+            Assert.Equal(new[] { left, left, right, right, left, left, right, right }, pixels);
+        }
     }
 }
