@@ -142,6 +142,26 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void StoppingAnEncoderReleasesTheThreadWaitingForIt()
+        {
+            var encoder = new VideoEncoderInternal(_root, Guid.NewGuid().ToString(), "clip", Path.Combine(_root, "clip.mp4"), Guid.NewGuid().ToString(), Path.Combine(_root, "clip.h264"), 0, 0, 0);
+            var waiting = new System.Threading.ManualResetEventSlim();
+            var released = new System.Threading.ManualResetEventSlim();
+            new System.Threading.Thread(() =>
+            {
+                waiting.Set();
+                encoder.WaitForCompletion();
+                released.Set();
+            }) { IsBackground = true }.Start();
+            Assert.True(waiting.Wait(TimeSpan.FromSeconds(5)));
+            System.Threading.Thread.Sleep(200);
+
+            encoder.StopEncode();
+
+            Assert.True(released.Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public unsafe void InterleavedChromaIsSharedByEachPairOfColumns()
         {
             // 4x2 frame: a Y plane, then one U,V pair per two columns (U0 V0 U1 V1).
