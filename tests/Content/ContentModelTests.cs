@@ -216,6 +216,38 @@ namespace Torverex.Tests.Content
             Assert.Null(content.Find(loose.ID));
         }
 
+        private sealed class StoredProperty : IPersistentContentObjectProperty
+        {
+            public string Name { get; set; }
+
+            public string Value { get; set; }
+
+            public List<string> Keys { get; set; }
+
+            public List<string> Values { get; set; }
+        }
+
+        [Fact]
+        public void ACollectionWithAnEmptySlotIsEditedSavedAndLoadedBack()
+        {
+            var content = new DesignTimeContent("Show");
+            var sequence = content.CreateObject(Sequence.Type);
+            var first = content.CreateObject(SequenceCue.Type);
+            var second = content.CreateObject(SequenceCue.Type);
+            var cues = (ObjectRefCollectionDesignTimeProperty)sequence.GetProperty(Sequence.PropertyCues);
+            cues.ReplaceCollection(new[] { null, first, second });
+
+            Assert.Equal(1, cues.RemoveCollectionValue(first));
+            var stored = new StoredProperty();
+            Assert.True(cues.SavePersistentValue(stored));
+            Assert.Equal(new[] { Guid.Empty.ToString(), second.ID.ToString() }, stored.Values);
+
+            var copy = (ObjectRefCollectionDesignTimeProperty)content.CreateObject(Sequence.Type).GetProperty(Sequence.PropertyCues);
+            Assert.True(copy.LoadPersistentValue(stored, out bool needsResolve));
+            Assert.True(needsResolve && copy.ResolveValueString());
+            Assert.Equal(cues.Value, copy.Value);
+        }
+
         [Fact]
         public void PropertyChangeEventsSeeOldValueBeforeAndNewValueAfter()
         {
