@@ -142,6 +142,23 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void ImageItemTextParsesBackAndEmptyOrMalformedTextGivesTheFallback()
+        {
+            var manager = new MediaManager(Path.Combine(_root, "lib"));
+            var item = (MediaLibraryImageItem)Import(manager, CreatePng("wash.png", 4, 4));
+            var serializer = new MediaLibraryImageItemSerializer { MediaManager = manager };
+
+            Assert.True(serializer.ParseTextValue(serializer.GetTextValue(item), false, null, out var parsed));
+            Assert.Same(item, parsed);
+            Assert.True(serializer.ParseTextValue(serializer.GetTextValue(null), false, item, out parsed));
+            Assert.Null(parsed);
+            Assert.True(serializer.ParseTextValue("", false, item, out parsed));
+            Assert.Same(item, parsed);
+            Assert.False(serializer.ParseTextValue("no id", false, item, out parsed));
+            Assert.Same(item, parsed);
+        }
+
+        [Fact]
         public void StoppingAnEncoderReleasesTheThreadWaitingForIt()
         {
             var encoder = new VideoEncoderInternal(_root, Guid.NewGuid().ToString(), "clip", Path.Combine(_root, "clip.mp4"), Guid.NewGuid().ToString(), Path.Combine(_root, "clip.h264"), 0, 0, 0);
