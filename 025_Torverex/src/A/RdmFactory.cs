@@ -467,7 +467,7 @@ namespace A
                             {
                                 if (element.GetAttribute(DmxMasterBusInterface.AttributeIsRdmEnabled) != null)
                                 {
-                                    ports.Add(new TUA(this.rdmAccessor, rdmController, this.runtimeModelAccessor, (uint)element.Device.FindDmxOutputs().IndexOf(element), true));
+                                    ports.Add(new TUA(this.rdmAccessor, rdmController, this.runtimeModelAccessor, (uint)element.Device.FindDmxOutputs().IndexOf(element), element.GetAttribute(DmxMasterBusInterface.AttributeIsRdmEnabled).Value));
                                 }
                             }
                         }
