@@ -221,7 +221,9 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                             if (bytesRead == 0)
                                 throw new IOException("Connection closed by remote host.");
                             receiveBufferUsed += bytesRead;
-                            if (receiveBufferUsed == receiveBuffer.Length)
+                            // A full buffer is dropped only when its first frame cannot fit; complete
+                            // frames in it are parsed below.
+                            if (receiveBufferUsed == receiveBuffer.Length && BitConverter.ToUInt16(receiveBuffer, 4) + 6 > receiveBufferUsed)
                                 receiveBufferUsed = 0;
 
                             // Parse messages in receive buffer
@@ -277,8 +279,13 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                             // Leave endless loop after dispose triggered
                             break;
 
-                        // Wait till next reconnect
-                        _isConnected = false;
+                        // Wait till next reconnect; a lost connection is reported now, because the
+                        // next pass sees the flag already cleared.
+                        if (_isConnected)
+                        {
+                            _isConnected = false;
+                            IsConnectedChanged?.Invoke(this, new ValueEventArgs<bool>(false));
+                        }
                         Thread.Sleep(5000);
                     }
                 }
