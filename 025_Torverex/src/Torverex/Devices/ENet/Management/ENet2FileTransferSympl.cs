@@ -340,6 +340,7 @@ namespace Torverex.Devices.ENet.Management
 					if (e.Message is ENetECubeFileOpenResponse)
 					{
 						_timeoutTimer.Enabled = false;
+						_retriesLeft = MaxRetries;
 						ChangeState(ENetFileTransferState.ReadyToSend);
 						_currentSequenceNumber++;
 						OnReadyToTransfer();
