@@ -336,6 +336,7 @@ namespace Torverex.Devices.ENet.Management
                         break;
                     }
 
+                    _retriesLeft = 5;
                     ChangeState(ENetFileTransferState.UploadStartPending);
                     _currentSequenceNumber = 1;
                     BytesTransferred = 0;
@@ -360,6 +361,7 @@ namespace Torverex.Devices.ENet.Management
                     }
 
                     _timeoutTimer.Enabled = false;
+                    _retriesLeft = 5;
                     ChangeState(ENetFileTransferState.ReadyToSend);
                     // The open request used sequence 1, so the first data block goes out as 2.
                     // Every confirmed block then moves the number on by one.
@@ -507,7 +509,12 @@ namespace Torverex.Devices.ENet.Management
 
             if (deviceENet2Legacy != null)
             {
+                _device.ENet2MessageReceived -= HandleDeviceENet2MessageReceived;
                 _device = deviceENet2Legacy;
+                if (!_isDisposed)
+                {
+                    _device.ENet2MessageReceived += HandleDeviceENet2MessageReceived;
+                }
             }
         }
     }
