@@ -240,7 +240,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                         }
                         else
                         {
-                            _frameData[i] = _unencrypted;
+                            // Each port keeps its own copy, since the next port overwrites
+                            // _unencrypted before the pair is built.
+                            Buffer.BlockCopy(_unencrypted, 0, _encrypted[i], 0, 512);
+                            _frameData[i] = _encrypted[i];
                         }
 
                         _frameStartBytes[n] = srcUni < startBytes.Length ? startBytes[srcUni] : (byte)0;
@@ -252,7 +255,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                         // Every second standard frame completes a two-slot message.
                         if (n == 2)
                         {
-                            var enetMsg = ENet2MessageCreator.CreateENetDmxData(_frameData[i - 1], _frameData[i], _keys[0], _keys[1],
+                            var enetMsg = ENet2MessageCreator.CreateENetDmxData(_frameData[_dstUniverses[0]], _frameData[_dstUniverses[1]], _keys[0], _keys[1],
                                 ENetDmxDataFlags.Standard, _frameTypes[0], _frameTypes[1],
                                 _frameStartBytes[0], _frameStartBytes[1], _srcUniverses[0], _srcUniverses[1],
                                 _dstUniverses[0], _dstUniverses[1], _frameLengths[0], _frameLengths[1],
@@ -277,6 +280,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                 // An odd frame is left over. It goes out alone with slot 2 marked None and zeroed.
                 if (n == 1)
                 {
+                    var loneFrame = _frameData[_dstUniverses[0]];
                     _frameTypes[1] = ENetDmxFrametypes.None;
                     _frameData[1] = null;
                     _dstUniverses[1] = 0;
@@ -284,7 +288,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                     _keys[1] = 0;
                     _frameLengths[1] = 0;
 
-                    var enetMsg = ENet2MessageCreator.CreateENetDmxData(_frameData[numPorts - 1], null, _keys[0], _keys[1],
+                    var enetMsg = ENet2MessageCreator.CreateENetDmxData(loneFrame, null, _keys[0], _keys[1],
                         ENetDmxDataFlags.Standard, _frameTypes[0], _frameTypes[1],
                         _frameStartBytes[0], _frameStartBytes[1], _srcUniverses[0], _srcUniverses[1],
                         _dstUniverses[0], _dstUniverses[1], _frameLengths[0], _frameLengths[1],
@@ -304,8 +308,9 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                     localTime -= Spread * 3;
                 }
 
-                // A lone message is sent unsegmented. Two or more go as one numbered session.
-                if (count == 1)
+                // A lone message without a sync frame is sent unsegmented. Otherwise the messages
+                // go as one numbered session, which the sync closes.
+                if (count == 1 && !_deviceProperties.RequiresSyncFrame)
                 {
                     enetDevice.ScheduleMessage(_enetMsgs[0].ENet2Message, localTime, localTime - Jitter);
                 }
