@@ -224,9 +224,10 @@ namespace Torverex.Devices.Rdm.StateMachine
             switch (commandParameterId)
             {
                 // An enumeration timeout re-enters its own state. The index advances on every
-                // request, and counters drop only on acknowledgements, so a timed-out index is
-                // skipped, not retried.
+                // request, and a timed-out sensor counts down like an answered one, so a
+                // timed-out index is skipped, not retried.
                 case RdmParameterId.SensorDefinition:
+                    _remainingSensors--;
                     _currentRequestState = RequestState.RequestSensorDefinition;
                     break;
                 case RdmParameterId.SelfTestDescription:
@@ -239,6 +240,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     _currentRequestState = RequestState.RequestLockStateDescriptions;
                     break;
                 case RdmParameterId.SensorValue:
+                    _remainingSensors--;
                     _currentRequestState = RequestState.RequestSensorValue;
                     break;
                 case RdmParameterId.FactoryDefaults:
@@ -417,9 +419,11 @@ namespace Torverex.Devices.Rdm.StateMachine
             switch (rdmMessage.ParameterId)
             {
                 case RdmParameterId.SensorDefinition:
+                    _remainingSensors--;
                     _currentRequestState = RequestState.RequestSensorDefinition;
                     break;
                 case RdmParameterId.SensorValue:
+                    _remainingSensors--;
                     _currentRequestState = RequestState.RequestSensorValue;
                     break;
                 case RdmParameterId.SelfTestDescription:
@@ -580,7 +584,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     break;
                 case RdmParameterId.SensorDefinition:
                     // The state stays as it is, so ProcessState asks for the next sensor index.
-                    // Only acknowledged replies count down the sensors still to read.
+                    // Every reply, timeout or NACK counts down the sensors still to read.
                     _remainingSensors--;
                     RdmModelHelper.CheckRdmResponse(_currentModelElementId, response, RdmModelManager);
                     break;
@@ -952,6 +956,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             {
                 // Slots are asked from the highest down. For example, a footprint of 3 asks for
                 // slots 2, 1 and 0.
+                _currentRequestState = RequestState.RequestSlotDescriptions;
                 RdmRequestHelper.SendUShortPayloadGetParameterRequest(_currentDevice, PortDevice,
                     (ushort)RdmParameterId.SlotDescription, (ushort)(_remainingSlotDesc - 1),
                     _currentSubDeviceIndex);
