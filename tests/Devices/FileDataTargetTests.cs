@@ -38,6 +38,52 @@ namespace Torverex.Tests.Devices
       }
     }
 
+    private sealed class FailingTarget : DataTarget
+    {
+      public FailingTarget() : base("test") { }
+
+      public readonly System.Threading.ManualResetEventSlim Pushed = new System.Threading.ManualResetEventSlim();
+
+      public override bool PushData(IReadOnlyCollection<CollectedData> data)
+      {
+        Pushed.Set();
+        return false;
+      }
+
+      public override string GetConnectionStatus() => "failing";
+    }
+
+    [Fact]
+    public void AFailedBatchThatCannotBeStoredStaysForTheNextSave()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "collector-" + Guid.NewGuid().ToString("N"));
+      // A folder under the storage file's name: storing the failed batch throws.
+      string blocked = Path.Combine(dir, "cbPConfig0.dtCfg");
+      Directory.CreateDirectory(blocked);
+      var device = Guid.NewGuid();
+      var target = new FailingTarget();
+      var collector = new DataCollector();
+      try
+      {
+        collector.SetStorageDirectory(dir);
+        collector.Target = target;
+        collector.PushSensorData(device, TorverexSensorType.Temperature, 0, DateTime.UtcNow, 21.5);
+
+        // The first transfer pass comes about 21 s after the start.
+        Assert.True(target.Pushed.Wait(TimeSpan.FromSeconds(40)), "no transfer");
+        System.Threading.Thread.Sleep(1000);
+        Directory.Delete(blocked);
+        collector.Dispose();
+
+        Assert.Contains(device.ToString(), File.ReadAllText(blocked));
+      }
+      finally
+      {
+        collector.Dispose();
+        Directory.Delete(dir, true);
+      }
+    }
+
     [Fact]
     public void AnUnwritableDirectoryFailsThePush()
     {
