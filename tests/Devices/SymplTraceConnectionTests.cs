@@ -99,5 +99,37 @@ namespace Torverex.Tests.Devices
         listener.Stop();
       }
     }
+
+    [Fact]
+    public void Connection_ReportsTheLossWhenTheControllerCloses()
+    {
+      LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")
+        .GetMethod("K", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 5051 }));
+      var listener = StartController(out var address);
+      try
+      {
+        var live = new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
+          DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", address, "SymplTrace 1");
+        var lost = new ManualResetEventSlim(false);
+        using (var connection = new SymplTraceConnection(live))
+        {
+          connection.IsConnectedChanged += (s, e) => { if (!e.Value) lost.Set(); };
+          var accept = listener.AcceptTcpClientAsync();
+          Assert.True(accept.Wait(TimeSpan.FromSeconds(10)), "no connection to the controller");
+          var sw = Stopwatch.StartNew();
+          while (!connection.IsConnected && sw.ElapsedMilliseconds < 10000) Thread.Sleep(10);
+          Assert.True(connection.IsConnected);
+
+          // The controller closes the link: subscribers hear of it before the 5 s retry wait ends.
+          accept.Result.Close();
+          Assert.True(lost.Wait(TimeSpan.FromSeconds(4)), "no disconnected event");
+          Assert.False(connection.IsConnected);
+        }
+      }
+      finally
+      {
+        listener.Stop();
+      }
+    }
   }
 }
