@@ -193,6 +193,19 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void RefusedSensorDefinition_DoesNotHoldUpTheDiscovery()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { SensorValue = 215, RefuseSensorDefinition = true };
+      using (var line = new Line(a))
+      {
+        // The NACKed definition counts down the one sensor, so the discovery goes on to the value.
+        bool read = WaitFor(() => (short?)Value(line.Device(a), "SensorValue 0", "PresentValue") == 215);
+        DumpLog();
+        Assert.True(read);
+      }
+    }
+
+    [Fact]
     public void Discovery_FindsEveryResponderOfTheLine()
     {
       var a = new RdmStandInResponder(0x4A4C, 0x00000101);

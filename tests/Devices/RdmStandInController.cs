@@ -158,6 +158,9 @@ namespace Torverex.Tests.Devices
     /// <summary>When set, every SET is answered with a NACK.</summary>
     public bool RefuseSets { get; set; }
 
+    /// <summary>When set, SENSOR_DEFINITION is answered with a NACK.</summary>
+    public bool RefuseSensorDefinition { get; set; }
+
     public byte[] Get(ushort pid, byte[] data)
     {
       switch (pid)
@@ -176,6 +179,7 @@ namespace Torverex.Tests.Devices
         case 0x1000: // IDENTIFY_DEVICE
           return new byte[] { 0x00 };
         case 0x0200: // SENSOR_DEFINITION
+          if (RefuseSensorDefinition) return null;
           return new byte[] { 0x00, 0x00, 0x01, 0x00, 0xFF, 0xD8, 0x03, 0xE8, 0x00, 0x00, 0x01, 0xF4, 0x02 }
             .Concat(Encoding.ASCII.GetBytes("Temp")).ToArray();
         case 0x0201: // SENSOR_VALUE
