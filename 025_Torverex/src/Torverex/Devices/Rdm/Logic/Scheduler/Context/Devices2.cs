@@ -183,7 +183,8 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Context
 					break;
 				}
 				// Subscribers are told after every valid reply, even one whose kind was not
-				// recognized.
+				// recognized; those of the base event too.
+				this.OnUpdated();
 				EventHandler eventHandler = this.Updated;
 				if (eventHandler == null)
 				{
