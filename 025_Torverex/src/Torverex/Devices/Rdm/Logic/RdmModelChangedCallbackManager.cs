@@ -170,7 +170,7 @@ namespace Torverex.Devices.Rdm.Logic
 			{
 				// Falls back to a manufacturer-specific lookup, whose match then needs the owning
 				// device's manufacturer id.
-				rdmParameterId = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Identifier) ?? RdmStaticDefs.GetRdmParameterIdByIdentifier(modelElement.Parent.Identifier);
+				rdmParameterId = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Identifier) ?? RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(modelElement.Parent.Identifier);
 				if (rdmParameterId.HasValue)
 				{
 					ushort? manufacturerId = modelElement.Parent.Parent.Id.ManufacturerId;
