@@ -186,7 +186,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
             {
                 // The fallback runs only when both standard lookups failed; the manufacturer id is
                 // then read from the grandparent element's id.
-                parDesc = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(attribute.Identifier) ?? RdmStaticDefs.GetRdmParameterIdByIdentifier(attribute.Parent.Identifier);
+                parDesc = RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(attribute.Identifier) ?? RdmStaticDefs.GetRdmParameterIdByManufacturerSpecificIdentifier(attribute.Parent.Identifier);
                 if (parDesc != null)
                 {
                     var manId = attribute.Parent.Parent.Id.ManufacturerId;
