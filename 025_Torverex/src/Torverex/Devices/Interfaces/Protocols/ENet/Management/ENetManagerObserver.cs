@@ -115,6 +115,12 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 					{
 						_devicesManager.AddLiveDevice(liveENet2Sympl, deviceType);
 					}
+					// As in HandleDeviceFound, render engines already online go to the distributed
+					// lighting system.
+					else if (device is LiveENet2InterfaceRenderEngine liveENet2SymplEngine)
+					{
+						_distributedLightingSystem?.AddLiveRenderEngine(liveENet2SymplEngine);
+					}
 
 					// This check runs apart from the chain above, so a device can be registered
 					// both as a live device and as an instance.
