@@ -378,6 +378,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
                         if (object.Equals(liveDevice.Identifier, compareAddress))
                         {
                             pair.Value.LiveDevice = liveDevice;
+                            liveDevice.AssignSystemDevice(pair.Key);
                             endpointDevicesAvailable[liveDevice] = pair.Value;
                             // The indexer overwrites the old map entry for this address, unlike
                             // Add, which would throw.
