@@ -234,6 +234,8 @@ namespace Torverex.Devices.DeviceManagement
 					}
 
 					((ManagedDevice)device.Value).LiveDevice = liveDevice;
+					device.Value.LiveDevice.AssignSystemDevice(device.Key);
+					m_liveDevices[(ILiveDevice)liveDevice] = device.Value;
 					m_deviceMap[mapIdentifier] = device.Value;
 
 					m_managedDevices.Remove(managedDevice);
