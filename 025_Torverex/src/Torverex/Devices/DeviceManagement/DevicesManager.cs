@@ -763,14 +763,20 @@ namespace Torverex.Devices.DeviceManagement
         {
             // While this flag is set, OnDevicesStarted and the connection attribute handlers
             // return early. This keeps them from also matching the system device being created
-            // here. The flag is not reset if a call in this block throws, and those handlers then
-            // ignore all later model events.
+            // here. The flag is reset even if a call in this block throws.
             _ignoreSystemModelEvents = true;
-            var systemDevice = _model.Create(managedDevice.DeviceType, placedNodeId);
-            systemDevice.Name = managedDevice.DisplayName;
-            managedDevice.LiveDevice.AssignSystemDevice(systemDevice);
-            ((Devices.DeviceManagement.ManagedDevice)managedDevice).SystemDevice = systemDevice;
-            _ignoreSystemModelEvents = false;
+            ISystemDevice systemDevice;
+            try
+            {
+                systemDevice = _model.Create(managedDevice.DeviceType, placedNodeId);
+                systemDevice.Name = managedDevice.DisplayName;
+                managedDevice.LiveDevice.AssignSystemDevice(systemDevice);
+                ((Devices.DeviceManagement.ManagedDevice)managedDevice).SystemDevice = systemDevice;
+            }
+            finally
+            {
+                _ignoreSystemModelEvents = false;
+            }
 
             // The new system device is indexed in the interface map only when the managed device
             // is a listed interface. Otherwise it goes in the endpoint map. Dictionary.Add throws
