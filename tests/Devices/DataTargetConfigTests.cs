@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Newtonsoft.Json.Linq;
+using Torverex.Devices.Arrangement;
 using Torverex.Devices.DataCollection;
 using Torverex.Devices.Description;
 using Xunit;
@@ -39,6 +41,22 @@ namespace Torverex.Tests.Devices
 
       DataTarget target = DataTarget.CreateFromConfigData("DTA0{\"ProtocolType\":\"ftp\"}");
       Assert.False(target.PushData(new List<CollectedData>()));
+    }
+
+    [Fact]
+    public void ALayoutWhoseImageIsNoPictureStillGivesARoomWithoutGeometry()
+    {
+      AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);
+      var model = new LayoutModel();
+      Layout layout = model.CreateLayout(Guid.NewGuid(), "Hall", 2, 100, 100, false);
+      layout.AddItems(true, new LayoutImage(layout, "Plan", "", Convert.ToBase64String(Encoding.ASCII.GetBytes("no picture")), 800, 600));
+
+      JObject snapshot = JObject.Parse(new CollectedConfigurationData(new[] { layout }).ToJsonString());
+
+      JToken room = Assert.Single(snapshot["rooms"]);
+      Assert.Equal("Hall", room["name"].Value<string>());
+      Assert.Equal(0, room["width"].Value<double>());
+      Assert.Equal(0, room["height"].Value<double>());
     }
   }
 }
