@@ -10,6 +10,7 @@ using Torverex.Devices.Description;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.DeviceManagement.Handlers;
 using Torverex.Devices.Interfaces.Protocols.ENet.Topology;
+using Torverex.Devices.Interfaces.Serial.Topology;
 using Torverex.VideoInput.Contracts.DeviceManagement;
 using Xunit;
 
@@ -69,6 +70,40 @@ namespace Torverex.Tests.Devices
         model.Delete(device);
         Assert.Null(live.Assigned);
         Assert.Null(manager.GetManagedDevice(device));
+      }
+      finally
+      {
+        observer.Deactivate();
+        IoC.Dispose();
+      }
+    }
+
+    [Fact]
+    public void ANodeTakenOutOfTheShowAndPutBackKeepsItsBusConnection()
+    {
+      IoC.BootstrapApplication();
+      var model = new SystemModel();
+      var target = new InlineTarget();
+      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
+      var observer = new LiveDevicesShowTopologyObserver(model, manager,
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
+      observer.Activate();
+      try
+      {
+        var live = new LiveSymplNode(manager, Guid.NewGuid());
+        manager.AddLiveDevice(live, SymplNodeTypes.SymplSerial);
+        var node = (ManagedDevice)manager.LookupInterface(live);
+        node.AddToShow(Guid.NewGuid());
+        IBusRole master = model.Create(SerialRs485Bus.Type).GetRole(SerialRs485Bus.MasterRole);
+        node.SystemDevice.FindSoleInterface(SerialRs485MasterBusInterface.Type).BusConnection = master;
+
+        node.RemoveFromShow();
+        Assert.Null(node.SystemDevice);
+        node.AddToShow(Guid.NewGuid());
+
+        Assert.Same(master, node.SystemDevice.FindSoleInterface(SerialRs485MasterBusInterface.Type).BusConnection);
       }
       finally
       {
