@@ -79,6 +79,43 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void OfTwoSystemDevicesWithTheAddressOfALiveNodeTheOneLeftTakesTheNodeWhenTheOtherIsDeleted()
+    {
+      IoC.BootstrapApplication();
+      var model = new SystemModel();
+      var target = new InlineTarget();
+      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
+
+      Guid address = Guid.NewGuid();
+      var live = new LiveSymplNode(manager, address);
+      manager.AddLiveDevice(live, SymplNodeTypes.SymplDmx);
+
+      var observer = new LiveDevicesShowTopologyObserver(model, manager,
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
+        DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
+      observer.Activate();
+      try
+      {
+        ISystemDevice first = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+        first.FindSoleInterface(SymplBusInterface.Type).SetAttributeValue(SymplBusInterface.AttributeUniqueId, address);
+        ISystemDevice second = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+        second.FindSoleInterface(SymplBusInterface.Type).SetAttributeValue(SymplBusInterface.AttributeUniqueId, address);
+        Assert.Same(first, live.Assigned);
+
+        model.Delete(first);
+
+        Assert.Same(second, live.Assigned);
+        Assert.Same(second, manager.LookupInterface(live)?.SystemDevice);
+      }
+      finally
+      {
+        observer.Deactivate();
+        IoC.Dispose();
+      }
+    }
+
+    [Fact]
     public void ANodeTakenOutOfTheShowAndPutBackKeepsItsBusConnection()
     {
       IoC.BootstrapApplication();
