@@ -25,6 +25,19 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
     /// </summary>
     [ThreadStatic] internal static bool IsHubMethodRunning;
 
+    /// <summary>
+    /// Calls the local pool with the flag raised on this thread, and lowers it again before the
+    /// hub method awaits its send, also when the call throws.
+    /// </summary>
+    private static void CallLocalPool(Action call) {
+        IsHubMethodRunning = true;
+        try {
+            call();
+        } finally {
+            IsHubMethodRunning = false;
+        }
+    }
+
     private readonly InstanceRepositoryPool _localPool;
     private readonly ILogger _logger;
 
@@ -106,28 +119,16 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
 
     /// <inheritdoc />
     public async Task PublishConfigureInstance(Guid targetInstance, string instanceType, string optionKey, bool asList, string?[]? values) {
-        IsHubMethodRunning = true;
-
         // The server pool applies the configuration first, then every client receives it,
         // including the sender; the target id and type let clients decide whether it applies to
         // them.
-        try {
-            _localPool.PublishConfigureInstance(targetInstance, instanceType, optionKey, asList, values);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishConfigureInstance(targetInstance, instanceType, optionKey, asList, values));
         await Clients.All.NotifyConfigureInstance(targetInstance, instanceType, optionKey, asList, values);
     }
 
     /// <inheritdoc />
     public async Task PublishResetInstanceConfiguration(Guid targetInstance, string? instanceType) {
-        IsHubMethodRunning = true;
-
-        try {
-            _localPool.PublishResetInstanceConfiguration(targetInstance, instanceType);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishResetInstanceConfiguration(targetInstance, instanceType));
         await Clients.All.NotifyResetInstanceConfiguration(targetInstance, instanceType);
     }
     
@@ -142,154 +143,82 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
     
     /// <inheritdoc />
     public async Task PublishStartBulkUpdate(string repositoryName, int version) {
-        IsHubMethodRunning = true;
-        
         // Bulk-update start and end are relayed in the order received, so clients can group the
         // changes in between.
-        try {
-            _localPool.PublishStartBulkUpdate(_localPool.GetRepository(repositoryName, version));
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishStartBulkUpdate(_localPool.GetRepository(repositoryName, version)));
         await Clients.All.NotifyStartBulkUpdate(repositoryName, version);
     }
 
     /// <inheritdoc />
     public async Task PublishRepositoryUpdated(string repositoryName, int oldVersion, int newVersion) {
-        IsHubMethodRunning = true;
-        
         // The repository is looked up under the old version, since that is the version it is held
         // under before the update is applied.
-        try {
-            _localPool.PublishRepositoryUpdated(_localPool.GetRepository(repositoryName, oldVersion), oldVersion, newVersion);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishRepositoryUpdated(_localPool.GetRepository(repositoryName, oldVersion), oldVersion, newVersion));
         await Clients.All.NotifyRepositoryUpdated(repositoryName, oldVersion, newVersion);
     }
 
     /// <inheritdoc />
     public async Task PublishCreateObject(string repositoryName, int version, string objectType, string objectIdentifier) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishCreateObject(_localPool.GetRepository(repositoryName, version), objectType, objectIdentifier);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishCreateObject(_localPool.GetRepository(repositoryName, version), objectType, objectIdentifier));
         await Clients.All.NotifyCreateObject(repositoryName, version, objectType, objectIdentifier);
     }
 
     /// <inheritdoc />
     public async Task PublishExistingObjects(string repositoryName, int version, string[] objectTypes, string[] objectIdentifiers, byte[][] objectProperties) {
-        IsHubMethodRunning = true;
-
         // The objects are merged into the server's repository with the false flag, meaning a
         // partial list pushed by a client rather than a full resynchronization.
-        try {
-            _localPool.GetRepository(repositoryName, version).SynchronizeObjectListWithPool(false, objectTypes, objectIdentifiers, version, objectProperties);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.GetRepository(repositoryName, version).SynchronizeObjectListWithPool(false, objectTypes, objectIdentifiers, version, objectProperties));
         // Others, not All, so the sender is not sent back the objects it just published.
         await Clients.Others.NotifyResynchronizeObjectList(repositoryName, version, false, objectTypes, objectIdentifiers, objectProperties);
     }
 
     /// <inheritdoc />
     public async Task PublishChangeObjectProperty(string repositoryName, int version, string objectIdentifier, string changedProperty, byte[] newValue) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishChangeObjectProperty(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperty, newValue);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishChangeObjectProperty(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperty, newValue));
         await Clients.All.NotifyChangeObjectProperty(repositoryName, version, objectIdentifier, changedProperty, newValue);
     }
 
     /// <inheritdoc />
     public async Task PublishChangeObjectProperties(string repositoryName, int version, string objectIdentifier, byte[] changedProperties) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishChangeObjectProperties(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperties);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishChangeObjectProperties(_localPool.GetRepository(repositoryName, version), objectIdentifier, changedProperties));
         await Clients.All.NotifyChangeObjectProperties(repositoryName, version, objectIdentifier, changedProperties);
     }
 
     /// <inheritdoc />
     public async Task PublishInvokeObjectMethod(Guid targetInstance, string repositoryName, int version, string objectIdentifier, string methodName, byte[] parameters) {
-        IsHubMethodRunning = true;
-        
         // Every client receives the call along with the target instance id, so the target must be
         // picked out on the client side.
-        try {
-            _localPool.PublishInvokeObjectMethod(targetInstance, _localPool.GetRepository(repositoryName, version), objectIdentifier, methodName, parameters);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishInvokeObjectMethod(targetInstance, _localPool.GetRepository(repositoryName, version), objectIdentifier, methodName, parameters));
         await Clients.All.NotifyInvokeObjectMethod(targetInstance, repositoryName, version, objectIdentifier, methodName, parameters);
     }
 
     /// <inheritdoc />
     public async Task PublishInvokeRepositoryMethod(Guid targetInstance, string repositoryName, int version, string methodName, byte[] parameters) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishInvokeRepositoryMethod(targetInstance, _localPool.GetRepository(repositoryName, version), methodName, parameters);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishInvokeRepositoryMethod(targetInstance, _localPool.GetRepository(repositoryName, version), methodName, parameters));
         await Clients.All.NotifyInvokeRepositoryMethod(targetInstance, repositoryName, version, methodName, parameters);
     }
 
     /// <inheritdoc />
     public async Task PublishDeleteObject(string repositoryName, int version, string objectIdentifier) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishDeleteObject(_localPool.GetRepository(repositoryName, version), objectIdentifier);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishDeleteObject(_localPool.GetRepository(repositoryName, version), objectIdentifier));
         await Clients.All.NotifyDeleteObject(repositoryName, version, objectIdentifier);
     }
 
     /// <inheritdoc />
     public async Task PublishClearRepository(string repositoryName, int version) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishClearRepository(_localPool.GetRepository(repositoryName, version));
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishClearRepository(_localPool.GetRepository(repositoryName, version)));
         await Clients.All.NotifyClearRepository(repositoryName, version);
     }
 
     /// <inheritdoc />
     public async Task PublishEndBulkUpdate(string repositoryName, int version) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishEndBulkUpdate(_localPool.GetRepository(repositoryName, version));
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishEndBulkUpdate(_localPool.GetRepository(repositoryName, version)));
         await Clients.All.NotifyEndBulkUpdate(repositoryName, version);
     }
     
     /// <inheritdoc />
     public async Task PublishLogMessage(Guid instanceId, string instanceType, DistributedDataLogLevel logLevel, DateTime timestamp, string categoryName, string threadInfo, string message) {
-        IsHubMethodRunning = true;
-        
-        try {
-            _localPool.PublishLogMessage(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message);
-        } finally {
-            IsHubMethodRunning = false;
-        }
+        CallLocalPool(() => _localPool.PublishLogMessage(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message));
         // Log entries go to every client as well as the server pool, so any connected instance can
         // show the logs of all others.
         await Clients.All.NotifyInstanceLogEntry(instanceId, instanceType, logLevel, timestamp, categoryName, threadInfo, message);
