@@ -145,7 +145,5 @@ public class SchedulerJob : IJob
         {
             _logger.Log(LogLevel.Critical, $"---> Scheduler is currently unlicensed. All actions will not be executed. Please consider ordering a license for it.");
         }
-
-        return;
     }
 }
