@@ -1172,26 +1172,23 @@ namespace A
             // The device counts as an interface only if it is a WZD and is already in the
             // interface list. Every other device goes to the endpoint map. Dictionary.Add throws
             // if the new system device is already a key in that map.
+            var info = device as WZD;
             bool isInterface;
             lock (SyncRoot)
             {
-                isInterface = device is WZD && _interfaces.Contains((WZD)device);
-            }
-            if (isInterface && device is WZD info)
-            {
-                lock (SyncRoot)
-                {
+                isInterface = info != null && _interfaces.Contains(info);
+                if (isInterface)
                     _interfacesBySystemDevice.Add(systemDevice, info);
-                }
+                else
+                    _endpointsBySystemDevice.Add(systemDevice, device);
+            }
+            if (isInterface)
+            {
                 ManagedInterfacesChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
                 interfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
             else
             {
-                lock (SyncRoot)
-                {
-                    _endpointsBySystemDevice.Add(systemDevice, device);
-                }
                 ManagedEndpointsChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
                 endpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
