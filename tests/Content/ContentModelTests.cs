@@ -216,17 +216,6 @@ namespace Torverex.Tests.Content
             Assert.Null(content.Find(loose.ID));
         }
 
-        private sealed class StoredProperty : IPersistentContentObjectProperty
-        {
-            public string Name { get; set; }
-
-            public string Value { get; set; }
-
-            public List<string> Keys { get; set; }
-
-            public List<string> Values { get; set; }
-        }
-
         [Fact]
         public void ACollectionWithAnEmptySlotIsEditedSavedAndLoadedBack()
         {
@@ -238,7 +227,7 @@ namespace Torverex.Tests.Content
             cues.ReplaceCollection(new[] { null, first, second });
 
             Assert.Equal(1, cues.RemoveCollectionValue(first));
-            var stored = new StoredProperty();
+            var stored = new KeyframeAnimationTests.StoredProperty();
             Assert.True(cues.SavePersistentValue(stored));
             Assert.Equal(new[] { Guid.Empty.ToString(), second.ID.ToString() }, stored.Values);
 

@@ -9,7 +9,7 @@ namespace Torverex.Tests.Content
 {
     public class KeyframeAnimationTests
     {
-        private sealed class StoredProperty : IPersistentContentObjectProperty
+        internal sealed class StoredProperty : IPersistentContentObjectProperty
         {
             public string Name { get; set; }
 

@@ -41,23 +41,30 @@ namespace Torverex.Tests.Devices
       public override void RemoveSystemDevice() => Assigned = null;
     }
 
-    [Fact]
-    public void SystemDeviceGivenTheAddressOfALiveNodeIsMatchedWithItAndReleasedOnDelete()
+    /// <summary>
+    /// A devices manager with the Sympl handler, and the activated observer that hands it the model's system devices.
+    /// </summary>
+    private static LiveDevicesShowTopologyObserver Observe(SystemModel model, out A.DevicesManager manager)
     {
       IoC.BootstrapApplication();
-      var model = new SystemModel();
       var target = new InlineTarget();
-      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+      manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
       manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
-
-      Guid address = Guid.NewGuid();
-      var live = new LiveSymplNode(manager, address);
-      manager.AddLiveDevice(live, SymplNodeTypes.SymplDmx);
-
       var observer = new LiveDevicesShowTopologyObserver(model, manager,
         DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
         DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
       observer.Activate();
+      return observer;
+    }
+
+    [Fact]
+    public void SystemDeviceGivenTheAddressOfALiveNodeIsMatchedWithItAndReleasedOnDelete()
+    {
+      var model = new SystemModel();
+      var observer = Observe(model, out var manager);
+      Guid address = Guid.NewGuid();
+      var live = new LiveSymplNode(manager, address);
+      manager.AddLiveDevice(live, SymplNodeTypes.SymplDmx);
       try
       {
         ISystemDevice device = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
@@ -81,20 +88,11 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void OfTwoSystemDevicesWithTheAddressOfALiveNodeTheOneLeftTakesTheNodeWhenTheOtherIsDeleted()
     {
-      IoC.BootstrapApplication();
       var model = new SystemModel();
-      var target = new InlineTarget();
-      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
-      manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
-
+      var observer = Observe(model, out var manager);
       Guid address = Guid.NewGuid();
       var live = new LiveSymplNode(manager, address);
       manager.AddLiveDevice(live, SymplNodeTypes.SymplDmx);
-
-      var observer = new LiveDevicesShowTopologyObserver(model, manager,
-        DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
-        DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
-      observer.Activate();
       try
       {
         ISystemDevice first = model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
@@ -118,15 +116,8 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void ANodeTakenOutOfTheShowAndPutBackKeepsItsBusConnection()
     {
-      IoC.BootstrapApplication();
       var model = new SystemModel();
-      var target = new InlineTarget();
-      var manager = new A.DevicesManager(model, target, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
-      manager.RegisterAdapter(new SymplInterfaceHandler(manager, target));
-      var observer = new LiveDevicesShowTopologyObserver(model, manager,
-        DevicesManagerTests.DefaultProxy.Create<IVideoSourceCaptureDeviceBusInterface>(),
-        DevicesManagerTests.DefaultProxy.Create<IVideoSourceNetworkStreamBusInterface>());
-      observer.Activate();
+      var observer = Observe(model, out var manager);
       try
       {
         var live = new LiveSymplNode(manager, Guid.NewGuid());

@@ -45,17 +45,23 @@ namespace Torverex.Tests.Devices
       return buffer;
     }
 
-    [Fact]
-    public void Connection_SendsAndReceivesFramedJsonMessages()
+    /// <summary>The live controller at the stand-in's address.</summary>
+    private static LiveSymplTraceController CreateLiveController(IPAddress address)
     {
       // The configuration logs to a repository named by 025's hidden-string getter.
       LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")
         .GetMethod("K", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 5051 }));
+      return new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
+        DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", address, "SymplTrace 1");
+    }
+
+    [Fact]
+    public void Connection_SendsAndReceivesFramedJsonMessages()
+    {
       var listener = StartController(out var address);
       try
       {
-        var live = new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
-          DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", address, "SymplTrace 1");
+        var live = CreateLiveController(address);
         var received = new ManualResetEventSlim(false);
         SymplTraceMessageReceivedEventArgs message = null;
         using (var connection = new SymplTraceConnection(live))
@@ -103,13 +109,10 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void Connection_ReportsTheLossWhenTheControllerCloses()
     {
-      LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")
-        .GetMethod("K", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 5051 }));
       var listener = StartController(out var address);
       try
       {
-        var live = new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
-          DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", address, "SymplTrace 1");
+        var live = CreateLiveController(address);
         var lost = new ManualResetEventSlim(false);
         using (var connection = new SymplTraceConnection(live))
         {
