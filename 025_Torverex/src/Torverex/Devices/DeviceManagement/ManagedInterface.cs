@@ -48,7 +48,7 @@ namespace Torverex.Devices.DeviceManagement
 					// Creates a bus from the live bus type, names it "<device name> <index from
 					// 1>" made unique by the type's name rule if one exists, and connects the
 					// system interface to the role that matches the live role.
-					if ( systemInterface.BusConnection != null )
+					if ( systemInterface.BusConnection == null )
 					{
 						// Create bus
 						IBus bus = systemDevice.Model.Create( liveBusInterface.BusConnection.Bus.Type );
