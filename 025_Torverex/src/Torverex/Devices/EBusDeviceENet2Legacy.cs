@@ -179,12 +179,12 @@ namespace Torverex.Devices
 					}
 				}
 
-				// Frames are scheduled 20 ms ahead and at least 30 ms apart; if the last slot is
-				// more than 30 ms past this one, the slot moves to 30 ms after it. The message is
+				// Frames are scheduled 20 ms ahead and at least 30 ms apart; if this slot is
+				// less than 30 ms after the last one, the slot moves to 30 ms after it. The message is
 				// valid from time until time + 30 ms.
 				long time = HighResolutionCounter.Microseconds + 20000;
 
-				if (m_LastSent > time + 30000)
+				if (m_LastSent + 30000 > time)
 				{
 					time = m_LastSent + 30000;
 				}
