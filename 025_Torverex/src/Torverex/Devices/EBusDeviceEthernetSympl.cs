@@ -112,7 +112,7 @@ namespace Torverex.Devices
 				// 30 ms window.
 				long time = HighResolutionCounter.Microseconds + 20000;
 
-				if (m_LastSent > time + 30000)
+				if (time < m_LastSent + 30000)
 				{
 					time = m_LastSent + 30000;
 				}
