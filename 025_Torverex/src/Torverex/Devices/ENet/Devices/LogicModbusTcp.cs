@@ -75,7 +75,7 @@ namespace Torverex.Devices.ENet.Devices
             get => _ipAddress;
             set
             {
-                if (!_ipAddress.Equals(value))
+                if (!Equals(_ipAddress, value))
                 {
                     _ipAddress = value;
 
