@@ -12,12 +12,13 @@ namespace Torverex.Devices.ENet.Management
 
     /// <summary>
     /// Uploads the file as a state machine, driven by timer ticks and by messages from the device.
-    /// Both can arrive on different threads, and only the state field is read and written under the
-    /// lock.
+    /// Both can arrive on different threads. The state field is read and written under the state
+    /// lock, and the data acknowledge handling of both threads runs under a second lock.
     /// </summary>
     internal sealed class ENet2FileTransfer : ENetFileTransfer, IDisposable
     {
         private readonly object syncRoot = new object();
+        private readonly object ackSyncRoot = new object();
         private readonly Timer timer = new Timer();
         private readonly byte[] buffer = new byte[1024];
         private RemoteENet2DeviceSympl remoteDevice;
@@ -135,6 +136,11 @@ namespace Torverex.Devices.ENet.Management
                             // return the same sum in its finish reply.
                             this.checksum += this.buffer[i];
                         }
+
+                        // Each new block starts with five attempts. A timeout in DataAcknowledge
+                        // uses one attempt and sends the same block again through
+                        // OnReadyToTransfer.
+                        this.retryCount = 5;
                     }
 
                     this.lastChecksummedPacketNumber = this.packetNumber;
@@ -147,9 +153,6 @@ namespace Torverex.Devices.ENet.Management
                     // gets a longer 2500 ms acknowledge window, and later blocks get 500 ms.
                     this.timer.Interval = this.packetNumber == 2 ? 2500 : 500;
                     this.timer.Enabled = true;
-                    // Each new block starts with five attempts. A timeout in DataAcknowledge uses
-                    // one attempt and sends the same block again through OnReadyToTransfer.
-                    this.retryCount = 5;
                     break;
                 case ENetFileTransferState.Finish:
                     this.SetState(ENetFileTransferState.FinishAcknowledge);
@@ -296,18 +299,26 @@ namespace Torverex.Devices.ENet.Management
             }
             else if (state == ENetFileTransferState.DataAcknowledge)
             {
-                if (--this.retryCount != 0)
+                lock (this.ackSyncRoot)
                 {
-                    // On timeout the same packet number and block are sent again, because only an
-                    // acknowledgement moves BytesTransferred on. The state choice mirrors the one
-                    // made on a successful acknowledgement.
-                    this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
-                    this.OnReadyToTransfer();
-                }
-                else
-                {
-                    this.timer.Enabled = false;
-                    this.SetState(ENetFileTransferState.Aborted);
+                    if (this.GetState() != ENetFileTransferState.DataAcknowledge)
+                    {
+                        return;
+                    }
+
+                    if (--this.retryCount != 0)
+                    {
+                        // On timeout the same packet number and block are sent again, because only an
+                        // acknowledgement moves BytesTransferred on. The state choice mirrors the one
+                        // made on a successful acknowledgement.
+                        this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
+                        this.OnReadyToTransfer();
+                    }
+                    else
+                    {
+                        this.timer.Enabled = false;
+                        this.SetState(ENetFileTransferState.Aborted);
+                    }
                 }
             }
             else if (state == ENetFileTransferState.FinishAcknowledge)
@@ -367,54 +378,57 @@ namespace Torverex.Devices.ENet.Management
             else if (state == ENetFileTransferState.DataAcknowledge)
             {
                 var dataAcknowledge = args.Message as ENet2FileDataAcknowledge;
-                if (dataAcknowledge != null)
+                lock (this.ackSyncRoot)
                 {
-                    switch (dataAcknowledge.ErrorCode)
+                    if (dataAcknowledge != null && this.GetState() == ENetFileTransferState.DataAcknowledge)
                     {
-                        // A success reply for any other packet number is ignored. The timer keeps
-                        // running, and a stale acknowledgement for an earlier block cannot advance
-                        // the transfer.
-                        case ENetFileTransferErrorCode.Success when dataAcknowledge.AcknowledgedPacketNumber == this.packetNumber:
-                            long timestamp;
-                            this.timer.Enabled = false;
-                            this.retryCount = 5;
-                            timestamp = Stopwatch.GetTimestamp();
-                            // Stopwatch ticks become whole milliseconds, which are then turned
-                            // into TimeSpan ticks at 10,000 per ms. For example, with a frequency
-                            // of 10,000,000, a gap of 25,000 ticks gives 2 ms, or 20,000 TimeSpan
-                            // ticks. Anything under 1 ms is dropped.
-                            this.TotalTransferTime = this.TotalTransferTime.Add(new TimeSpan(((timestamp - this.sendTimestamp) / (Stopwatch.Frequency / 1000)) * 10000));
-                            // The transfer only moves on once the block is acknowledged. That is
-                            // why a resend after a timeout reads the same slice of data.
-                            this.BytesTransferred += this.blockLength;
-                            this.blockLength = 0;
-                            this.packetNumber++;
-                            this.OnStatisticsChanged();
-                            this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
-                            this.OnReadyToTransfer();
-                            break;
-                        case ENetFileTransferErrorCode.InvalidAcknowledgedPacketNumber:
-                            this.timer.Enabled = false;
-                            this.lastErrorMessage = "Invalid acknowledged packet number.";
-                            this.SetState(ENetFileTransferState.Aborted);
-                            break;
-                        case ENetFileTransferErrorCode.FlaskWriteError:
-                            this.timer.Enabled = false;
-                            this.lastErrorMessage = "Flask write error.";
-                            this.SetState(ENetFileTransferState.Aborted);
-                            break;
-                        // On a DataError the retry count is reset, the elapsed time is still
-                        // counted, and the same packet is sent again, since nothing has moved on.
-                        // This path has no upper limit on attempts.
-                        case ENetFileTransferErrorCode.DataError:
-                            this.timer.Enabled = false;
-                            this.retryCount = 5;
-                            timestamp = Stopwatch.GetTimestamp();
-                            this.TotalTransferTime = this.TotalTransferTime.Add(new TimeSpan(((timestamp - this.sendTimestamp) / (Stopwatch.Frequency / 1000)) * 10000));
-                            this.OnStatisticsChanged();
-                            this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
-                            this.OnReadyToTransfer();
-                            break;
+                        switch (dataAcknowledge.ErrorCode)
+                        {
+                            // A success reply for any other packet number is ignored. The timer keeps
+                            // running, and a stale acknowledgement for an earlier block cannot advance
+                            // the transfer.
+                            case ENetFileTransferErrorCode.Success when dataAcknowledge.AcknowledgedPacketNumber == this.packetNumber:
+                                long timestamp;
+                                this.timer.Enabled = false;
+                                this.retryCount = 5;
+                                timestamp = Stopwatch.GetTimestamp();
+                                // Stopwatch ticks become whole milliseconds, which are then turned
+                                // into TimeSpan ticks at 10,000 per ms. For example, with a frequency
+                                // of 10,000,000, a gap of 25,000 ticks gives 2 ms, or 20,000 TimeSpan
+                                // ticks. Anything under 1 ms is dropped.
+                                this.TotalTransferTime = this.TotalTransferTime.Add(new TimeSpan(((timestamp - this.sendTimestamp) / (Stopwatch.Frequency / 1000)) * 10000));
+                                // The transfer only moves on once the block is acknowledged. That is
+                                // why a resend after a timeout reads the same slice of data.
+                                this.BytesTransferred += this.blockLength;
+                                this.blockLength = 0;
+                                this.packetNumber++;
+                                this.OnStatisticsChanged();
+                                this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
+                                this.OnReadyToTransfer();
+                                break;
+                            case ENetFileTransferErrorCode.InvalidAcknowledgedPacketNumber:
+                                this.timer.Enabled = false;
+                                this.lastErrorMessage = "Invalid acknowledged packet number.";
+                                this.SetState(ENetFileTransferState.Aborted);
+                                break;
+                            case ENetFileTransferErrorCode.FlaskWriteError:
+                                this.timer.Enabled = false;
+                                this.lastErrorMessage = "Flask write error.";
+                                this.SetState(ENetFileTransferState.Aborted);
+                                break;
+                            // On a DataError the retry count is reset, the elapsed time is still
+                            // counted, and the same packet is sent again, since nothing has moved on.
+                            // This path has no upper limit on attempts.
+                            case ENetFileTransferErrorCode.DataError:
+                                this.timer.Enabled = false;
+                                this.retryCount = 5;
+                                timestamp = Stopwatch.GetTimestamp();
+                                this.TotalTransferTime = this.TotalTransferTime.Add(new TimeSpan(((timestamp - this.sendTimestamp) / (Stopwatch.Frequency / 1000)) * 10000));
+                                this.OnStatisticsChanged();
+                                this.SetState(this.BytesTransferred >= this.BytesTotal ? ENetFileTransferState.Finish : ENetFileTransferState.Data);
+                                this.OnReadyToTransfer();
+                                break;
+                        }
                     }
                 }
             }
