@@ -355,6 +355,23 @@ internal sealed class ENet2FileTransfer : ENetFileTransfer, IDisposable
                     if (!(e.Message is ServerTransferStatusMessage headerStatus) || headerStatus.ID != _currentMessageId)
                         return;
 
+                    switch (headerStatus.Status)
+                    {
+                        case ServerTransferStatus.MemoryFull:
+                            _lastError = "Not enough memory to save the transferred file (from either the tranfer starting or a re-flashing operation). Can not continue.";
+                            _operationResponseTimer.Enabled = false;
+                            SetState(ENetFileTransferState.Failed);
+                            return;
+                        case ServerTransferStatus.MessagePhaseError:
+                            _lastError = "The transfer state of the data, maintained in the target device and the transfer engine, are out of sync, and the transfer can not continue.";
+                            _operationResponseTimer.Enabled = false;
+                            SetState(ENetFileTransferState.Failed);
+                            return;
+                        case ServerTransferStatus.Retry:
+                            // The response timer sends the header again.
+                            return;
+                    }
+
                     _operationResponseTimer.Enabled = false;
                     SetState(ENetFileTransferState.InProgress_ReadyForNextBlock);
                     _currentMessageId++;
@@ -490,6 +507,9 @@ internal sealed class ENet2FileTransfer : ENetFileTransfer, IDisposable
         if (device is not RemoteENet2DeviceLegacy remoteENet2DeviceLegacy)
             return;
 
+        _device.ENet2MessageReceived -= OnENet2MessageReceived;
         _device = remoteENet2DeviceLegacy;
+        if (!_isDisposed)
+            _device.ENet2MessageReceived += OnENet2MessageReceived;
     }
 }
