@@ -260,7 +260,12 @@ namespace Torverex.Devices.ENet.Management
             var legacyDevice = remoteDevice as RemoteENet2DeviceLegacy;
             if (legacyDevice != null)
             {
+                _remoteDevice.ENet2MessageReceived -= OnENet2MessageReceived;
                 _remoteDevice = legacyDevice;
+                if (!_disposed)
+                {
+                    _remoteDevice.ENet2MessageReceived += OnENet2MessageReceived;
+                }
             }
         }
 
