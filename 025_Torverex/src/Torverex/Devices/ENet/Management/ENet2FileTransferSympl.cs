@@ -131,12 +131,12 @@ namespace Torverex.Devices.ENet.Management
 						for (var i = 0; i < _currentBlockSize; i++)
 							_currentChecksum += _dataBuffer[i];
 						_sequenceNumberCoveredInChecksum = _currentSequenceNumber;
+						_retriesLeft = MaxRetries;
 					}
 					ChangeState(ENetFileTransferState.AwaitReceiveAcknowledge);
 					_transferStartTimestamp = Stopwatch.GetTimestamp();
 					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileWrite(_currentSequenceNumber,
 						(ushort)_currentBlockSize, _dataBuffer));
-					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
 					// The first data block (sequence 2) gets 2500 ms; every later block gets 500
 					// ms.
@@ -150,7 +150,6 @@ namespace Torverex.Devices.ENet.Management
 					_transferStartTimestamp = Stopwatch.GetTimestamp();
 					_device.SendSecureMessage(ENet2MessageCreator.CreateENetECubeFileEndOfData(_currentSequenceNumber,
 						(uint)BytesTotal, _currentChecksum));
-					_retriesLeft = MaxRetries;
 					_timeoutTimer.Enabled = false;
 					_timeoutTimer.Interval = 1000;
 					_timeoutTimer.Enabled = true;
