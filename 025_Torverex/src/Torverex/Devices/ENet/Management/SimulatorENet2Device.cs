@@ -156,6 +156,10 @@ namespace Torverex.Devices.ENet.Management
 					// The flag also stops a thread that misses the event, since ResetAll below
 					// clears the event right away.
 					_exitTask = true;
+					// Waits for the loop to end, so a later start cannot clear the flag before it is seen.
+					if (_engineThread != Thread.CurrentThread) {
+						_engineThread.Join();
+					}
 				}
 			}
 			catch (Exception) {
