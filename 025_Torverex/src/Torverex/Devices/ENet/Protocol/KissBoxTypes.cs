@@ -93,7 +93,7 @@ namespace Torverex.Devices.ENet.Protocol
       public byte SlotCount;
 
       [MarshalAs(UnmanagedType.ByValArray, SizeConst = MaxSlots)]
-      public KissBoxSet[] Values;
+      public KissSlotSet[] Values;
     }
   }
 }
