@@ -21,9 +21,9 @@ namespace Torverex.Devices.Embedded.Rdm.ServiceManagement
         private readonly ReadOnlyCollection<TransmissionPort> m_transmissionPorts;
         /// <summary>
         /// Half the processor count, capped at 5; for example, 16 cores give 5 and 4 cores give 2.
-        /// A single-core machine gives 0, so no port is ever activated.
+        /// A single-core machine still gets 1, so at least one port can be active.
         /// </summary>
-        private static readonly int MassTransmissionPortMaximum = Math.Min(Environment.ProcessorCount / 2, 5);
+        private static readonly int MassTransmissionPortMaximum = Math.Max(1, Math.Min(Environment.ProcessorCount / 2, 5));
 
         #endregion
 
@@ -145,11 +145,11 @@ namespace Torverex.Devices.Embedded.Rdm.ServiceManagement
                     while (m_sleepingPorts.Count > 0 && m_activePorts.Count < MassTransmissionPortMaximum)
                     {
                         TransmissionPort element = m_sleepingPorts.First.Value;
+                        m_sleepingPorts.RemoveFirst();
+                        m_activePorts.AddLast(element);
                         // Setting IsActive may raise Activation, which re-enters this class; this
                         // only works because C# locks are reentrant on the same thread.
                         element.IsActive = true;
-                        m_sleepingPorts.RemoveFirst();
-                        m_activePorts.AddLast(element);
                     }
                 }
             }
@@ -165,12 +165,18 @@ namespace Torverex.Devices.Embedded.Rdm.ServiceManagement
             {
                 lock (m_sleepingPorts)
                 {
-                    // A port that reports itself active is queued as sleeping and promoted only
-                    // through ActivateMorePorts under the cap. A deactivated port leaves both
-                    // lists.
+                    // A port that reports itself active and is not yet listed is queued as sleeping
+                    // and promoted only through ActivateMorePorts under the cap. A deactivated port
+                    // leaves both lists.
                     if (value)
                     {
-                        m_sleepingPorts.AddLast(port);
+                        lock (m_activePorts)
+                        {
+                            if (!m_activePorts.Contains(port) && !m_sleepingPorts.Contains(port))
+                            {
+                                m_sleepingPorts.AddLast(port);
+                            }
+                        }
                     }
                     else
                     {
