@@ -101,9 +101,11 @@ namespace Torverex.Devices.Embedded.Rdm.ServiceManagement
         {
             if (IsEnabled)
             {
-                // Disable unhooks and disposes the services but keeps the old scheduler, so
-                // scheduling calls still reach it until the next Enable replaces it.
+                // Disable unhooks and disposes the services and drops the scheduler and response
+                // processor that wrap them, so scheduling calls do nothing until the next Enable.
                 UninitializeServices();
+                m_rdmScheduler = null;
+                m_rdmResponseProcessor = null;
 
                 IsEnabled = false;
             }
