@@ -219,6 +219,7 @@ namespace Torverex.Devices.Impl.Transports
                 tcpStream?.Dispose();
                 tcpClient?.Close();
                 clientRequest = false;
+                count = 0;
                 try
                 {
                     // While muted, the loop does not connect and polls once a second instead.
@@ -245,7 +246,7 @@ namespace Torverex.Devices.Impl.Transports
                             count += read;
                             // A full buffer without a complete frame is discarded entirely, so
                             // oversized messages are dropped.
-                            if (count == buffer.Length)
+                            if (count == buffer.Length && BitConverter.ToUInt16(buffer, 4) + 6 > count)
                             {
                                 count = 0;
                                 continue;
