@@ -261,6 +261,21 @@ namespace Torverex.Devices.Interfaces.Dali
       IdentifierDaliPir = "ECD2CED7-07E9-11E8-BA89-0ED5F89F718B";
       IdentifierDaliButton = "ECD2D03C-07E9-11E8-BA89-0ED5F89F718B";
 
+      // Attribute identifiers, matching the identifiers passed to the descriptors below.
+      IdentifierInpIsPlugAndPlay = "216A7C28-5D2D-44FA-ADBC-2F742755C457";
+      IdentifierBtnShortPress = "ECD2DC5E-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierBtnLongPress = "ECD2DCF0-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierBtnDoublePress = "ECD2DDA6-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierBtnSwitch = "ECD2DE43-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierPirBlockTimeMin = "ECD2E2C0-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierPirBlockTimeMax = "ECD2E2DD-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsLuxMin = "ECD2E3C5-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsLuxMax = "ECD2E4AA-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsDelta = "ECD2E57E-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsSendTimeMin = "ECD2E6E7-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsSendTimeMax = "ECD2E7E0-07E9-11E8-BA89-0ED5F89F718B";
+      IdentifierLsHighResolution = "DF1EF012-80CB-4C55-886E-B532626209C6";
+
 
       // The plug-and-play flag is the one attribute shared by button, PIR and light sensor types,
       // so a single descriptor instance appears in all three lists.
