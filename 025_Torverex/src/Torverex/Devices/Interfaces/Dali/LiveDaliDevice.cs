@@ -330,6 +330,7 @@ namespace Torverex.Devices.Interfaces.Dali
       m_isOnline = value;
 
       UpdateDeviceStatus();
+      CheckLivePropertyEditability();
       FireIsOnlineChanged( EventArgs.Empty );
     }
 
