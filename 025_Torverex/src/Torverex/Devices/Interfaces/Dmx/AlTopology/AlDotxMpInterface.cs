@@ -504,9 +504,9 @@ namespace Torverex.Devices.Interfaces.Dmx.AlTopology
 							int remaining = length + header_length;
 							byte fragment_index = 0;
 							// Example: an ePix buffer of 2048 bytes gives remaining 2050. That
-							// makes 2050 / 1337 + 1 = 2 fragments, of 1337 and 713 bytes, at
+							// makes (2050 + 1336) / 1337 = 2 fragments, of 1337 and 713 bytes, at
 							// offsets 0 and 1337.
-							byte fragment_count = (byte)(remaining / MaxFragmentLength + 1);
+							byte fragment_count = (byte)((remaining + MaxFragmentLength - 1) / MaxFragmentLength);
 							uint offset = 0u;
 							while (remaining > 0)
 							{
@@ -519,6 +519,7 @@ namespace Torverex.Devices.Interfaces.Dmx.AlTopology
 								fragment.FirstHeader.FragmentCount = fragment_count;
 								fragment.FirstHeader.Offset = offset;
 								fragment.FirstData = data;
+								fragment.FirstStartByte = start_byte;
 								fragment.FirstHeaderLength = header_length;
 								// Only the first fragment carries header bytes, because
 								// header_length is zeroed after it. So its data starts at 0, and
