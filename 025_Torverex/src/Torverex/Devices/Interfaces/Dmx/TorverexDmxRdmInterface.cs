@@ -282,6 +282,7 @@ namespace Torverex.Devices.Interfaces.Dmx
 
                                 var device = new RdmDeviceInfo(fixtureIdentifier.Value);
                                 _connectedDevicesAtPort[portId][device.Identifier] = device;
+                                OnConnectedRdmDevicesChanged(this, new ConnectedRdmDevicesChangedEventArgs(portId, device.Identifier));
                             }
                         }
                         catch (ArgumentException)
