@@ -27,7 +27,7 @@ namespace Torverex.Devices.Interfaces
 
         /// <summary>
         /// Changes to this dictionary are done under a lock on it. _readOnlyInterfacesView is a
-        /// live view of it and is read without that lock.
+        /// live view of it and is copied under that lock.
         /// </summary>
         protected readonly Dictionary<ISystemDevice, TInterfaceType> _interfaces;
         private readonly IEnumerable<TInterfaceType> _readOnlyInterfacesView;
@@ -87,7 +87,10 @@ namespace Torverex.Devices.Interfaces
         {
             get
             {
-                return this._readOnlyInterfacesView;
+                lock (this._interfaces)
+                {
+                    return new List<TInterfaceType>(this._readOnlyInterfacesView).AsReadOnly();
+                }
             }
         }
 
