@@ -90,7 +90,7 @@ namespace Torverex.Devices.Interfaces.Modbus
       {
         // Assigning the current address does nothing. A new real address reopens the connection,
         // while null or Any closes it.
-        if (!this._ipAddress.Equals(value))
+        if (!object.Equals(this._ipAddress, value))
         {
           this._ipAddress = value;
           if (this._ipAddress != null && !this._ipAddress.Equals(IPAddress.Any))
