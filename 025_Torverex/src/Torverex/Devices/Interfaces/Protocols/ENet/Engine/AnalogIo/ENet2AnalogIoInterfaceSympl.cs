@@ -258,7 +258,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
                         if (item.PortNumber < _currentValues.Length && _currentValues[(int) item.PortNumber] != (int) item.Value)
                         {
                             _currentValues[(int) item.PortNumber] = (int) item.Value;
-                            _isValueChanged[i] = true;
+                            _isValueChanged[(int) item.PortNumber] = true;
                             isChanged = true;
                         }
                     }
@@ -328,7 +328,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.AnalogIo
                             // Events for other slots always pass through. For slot 1, a value
                             // equal to the cached bitfield is not raised again.
                             OnDigitalSlotValueChanged(new DigitalSlotValueChangedEventArgs((int) @event.SlotNumber, (int) @event.SlotData));
-                            _currentBitfield = (int) @event.SlotData;
+                            if (@event.SlotNumber == 1)
+                            {
+                                _currentBitfield = (int) @event.SlotData;
+                            }
                         }
                     }
 
