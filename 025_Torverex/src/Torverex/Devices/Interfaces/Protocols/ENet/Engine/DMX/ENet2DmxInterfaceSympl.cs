@@ -326,10 +326,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                             {
                                 int remainingOctets = dataLength + payloadOffset;
                                 byte packetNumber = 0;
-                                // Segment count is total octets / 1337 + 1. Example: an Epix port
+                                // Segment count is total octets / 1337, rounded up. Example: an Epix port
                                 // with 2048 bytes plus 2 start bytes gives 2050 octets, 2050 /
-                                // 1337 + 1 = 2, and segments of 1337 and 713.
-                                byte totalPackets = (byte)((remainingOctets / MaxDatagramSize) + 1);
+                                // 1337 rounded up = 2, and segments of 1337 and 713.
+                                byte totalPackets = (byte)((remainingOctets + MaxDatagramSize - 1) / MaxDatagramSize);
                                 uint packetOffset = 0;
 
                                 while (remainingOctets > 0)
@@ -346,6 +346,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
                                     multiPacketTransmission.PacketHeader1.PacketOffset = packetOffset;
 
                                     multiPacketTransmission.PacketData1 = data;
+                                    multiPacketTransmission.StartByte1 = targetPort >= 0 && targetPort < startBytes.Length ? startBytes[targetPort] : (byte)0;
                                     multiPacketTransmission.StartByteLength1 = payloadOffset;
                                     // For the first segment this is 0, because payloadOffset still
                                     // equals the start byte count. For later segments
