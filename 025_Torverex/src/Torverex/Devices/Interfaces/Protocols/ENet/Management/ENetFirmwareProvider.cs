@@ -111,6 +111,8 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                {
                   return true;
                }
+
+               return false;
             }
          }
          return false;
