@@ -219,7 +219,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// </summary>
         private void RecalculateControllers(long lastRecalculation)
         {
-            if (Environment.TickCount - RecalculationDeltaTime > lastRecalculation)
+            if (unchecked(Environment.TickCount - (int)lastRecalculation) > RecalculationDeltaTime)
             {
                 RecalculateControllers();
                 _lastRecalculation = Environment.TickCount;
@@ -853,7 +853,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                             if (remoteDevice != null)
                             {
                                 // Just make sure we don't do anything wrong.
-                                return;
+                                break;
                             }
                             IList<IRemoteENetDevice> devices = discoveryManager.Devices;
                             for (int j = 0; j < devices.Count; j++)
