@@ -108,7 +108,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
             // Check if the current firmware *need* to be upgraded.
             if (hasFirmwareUpdate)
-                return runlevel != ENetDeviceInfoButlerXtRunlevel.Bootloader; // Is in bootloader ?
+            {
+                isCriticalUpdate &= runlevel != ENetDeviceInfoButlerXtRunlevel.Bootloader; // Not critical in bootloader.
+                return true; // Newer version available, in any runlevel.
+            }
 
             // Clears any critical flag set by HasUpdate, because no update is being reported on
             // this path.
