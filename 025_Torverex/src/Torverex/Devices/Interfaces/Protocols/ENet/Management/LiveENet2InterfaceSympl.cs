@@ -200,6 +200,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // The cast throws for any ISystemDevice that is not a SystemDevice. The stored device
             // is what UpdateDeviceConfiguration needs to build a configuration.
             ourSystemDevice = (SystemDevice)systemDevice;
+            UpdateDeviceConfiguration(); // Re-create the configuration object.
         }
 
         public override void RemoveSystemDevice()
