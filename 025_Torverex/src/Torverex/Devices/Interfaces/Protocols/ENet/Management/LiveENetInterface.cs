@@ -617,9 +617,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             {
                 if (isCriticalUpdate)
                 {
-                    // DeviceConfiguration is null while the device is offline, so this line throws
-                    // if a critical update is reported then.
-                    string name = this.DeviceConfiguration.GetPropertyValue(this.DeviceConfiguration.NameProperty);
+                    // DeviceConfiguration is null while the device is offline, so the name is then
+                    // left empty.
+                    var configuration = this.DeviceConfiguration;
+                    string name = configuration?.GetPropertyValue(configuration.NameProperty);
                     this.log.Warn(string.Format("There is a critical firmware update available for this device.\n\nVersion: {0}\nDevice type: {1}\nDevice name: {2}\n\n" +
                         "Please check bug reports in Mantis and immediately update the firmware of the device!", newerVersion, this.ENetDeviceType, name));
                 }
