@@ -106,14 +106,14 @@ internal sealed class SymplNodeSettingsUploader : ISymplConfigurationAdapter
         IPAddress propertyValue2 = deviceConfiguration.GetPropertyValue(ENet2DeviceConfigurationSympl.SubnetMaskProperty);
         string text2 = (deviceConfiguration.GetPropertyValue(ENet2DeviceConfigurationSympl.EnableDhcpProperty) ? "true" : "false");
         bool matchesDefaults;
-        string text3 = $"# ** Konfigurationsdatei fuer die Symphonie - Lichtsteuerung[General]Name=\"{text}\"" + $"\r\nIpAddress={propertyValue}" + $"\r\nSubnetMask={propertyValue2}";
+        string text3 = $"# ** Konfigurationsdatei fuer die Symphonie - Lichtsteuerung\r\n[General]\r\nName=\"{text}\"" + $"\r\nIpAddress={propertyValue}" + $"\r\nSubnetMask={propertyValue2}";
         // SetToDhcp is written only when the property is writable, so nodes that cannot switch
         // DHCP never receive the key.
         if (deviceConfiguration.CanWrite(ENet2DeviceConfigurationSympl.EnableDhcpProperty))
         {
-            text3 = text3 + "\r\nSetToDhcp=" + text2 + "\r\n";
+            text3 = text3 + "\r\nSetToDhcp=" + text2;
         }
-        text3 = text3 + BuildOutputSettings(out matchesDefaults);
+        text3 = text3 + "\r\n" + BuildOutputSettings(out matchesDefaults);
         // The network part alone never triggers an upload. Only non-default output settings or a
         // forced upload send the file; otherwise the save is reported as successful straight away.
         if (!matchesDefaults || forceFileUpload)
@@ -225,7 +225,7 @@ internal sealed class SymplNodeSettingsUploader : ISymplConfigurationAdapter
         }
         else if (isBridge)
         {
-            text = text + "break_length_100ns = " + string.Format(CultureInfo.InvariantCulture, "{0}", breakLength) + string.Format(CultureInfo.InvariantCulture, "\r\nmab_length_100ns = {0}", mabLength) + string.Format(CultureInfo.InvariantCulture, "Packetdelay={0}", minFrameDistance);
+            text = text + "break_length_100ns = " + string.Format(CultureInfo.InvariantCulture, "{0}", breakLength) + string.Format(CultureInfo.InvariantCulture, "\r\nmab_length_100ns = {0}", mabLength) + string.Format(CultureInfo.InvariantCulture, "\r\nPacketdelay={0}", minFrameDistance);
         }
         else
         {
