@@ -138,9 +138,17 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 
         protected void OnCommunicationFailure(Exception exception)
         {
-            // The handlers run asynchronously through BeginInvoke, so the worker thread is not
-            // blocked by subscribers; EndInvoke in the callback completes each call.
-            this.communicationFailure?.BeginInvoke(this, exception, (AsyncCallback)(x => ((EventHandler<Exception>)x.AsyncState).EndInvoke(x)), (object)this.communicationFailure);
+            // The handlers run asynchronously on the thread pool, so the worker thread is not
+            // blocked by subscribers; each handler is queued as its own work item.
+            EventHandler<Exception> handlers = this.communicationFailure;
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (EventHandler<Exception> handler in handlers.GetInvocationList())
+            {
+                ThreadPool.QueueUserWorkItem(_ => handler(this, exception));
+            }
         }
 
         private void ProcessQueue()
