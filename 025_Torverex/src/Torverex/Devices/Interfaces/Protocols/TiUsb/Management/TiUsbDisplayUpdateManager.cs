@@ -118,8 +118,8 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         }
 
         /// <summary>
-        /// Each handler runs asynchronously through BeginInvoke, so the worker never waits for it;
-        /// EndInvoke in the callback completes the call.
+        /// Each handler runs asynchronously as its own thread-pool work item, so the worker never
+        /// waits for it.
         /// </summary>
         protected virtual void OnExceptionOccurred(Exception e)
         {
@@ -127,7 +127,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
             {
                 foreach (var d in ExceptionOccured.GetInvocationList().Cast<EventHandler<Exception>>())
                 {
-                    d.BeginInvoke(this, e, ar => ((EventHandler<Exception>) ar.AsyncState).EndInvoke(ar), ExceptionOccured);
+                    ThreadPool.QueueUserWorkItem(_ => d(this, e));
                 }
             }
         }
