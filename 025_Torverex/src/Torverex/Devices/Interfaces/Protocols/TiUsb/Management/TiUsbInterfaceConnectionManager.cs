@@ -174,7 +174,14 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// <param name="result">The result of the asynchronous invocation.</param>
         private static void EndPageUpdateEvent(IAsyncResult result)
         {
-            ((EventHandler<Exception>)result.AsyncState).EndInvoke(result);
+            try
+            {
+                ((EventHandler<Exception>)result.AsyncState).EndInvoke(result);
+            }
+            catch (Exception)
+            {
+                // Exceptions thrown by a handler are not propagated from the thread-pool callback.
+            }
         }
 
         /// <summary>
