@@ -147,6 +147,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 {
                     // The worker threads are stopped before the COM interface is released, so they
                     // do not dequeue work against a disposed interface.
+                    StopDigitalInputListening();
                     StopDelayedAnswerSender();
                     StopPrepareComDataThread();
                     if (ComInterface != null)
