@@ -116,7 +116,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
                 if (node != null)
                     _readyBuffers.AddAfter(node, scheduledData);
                 else
-                    _readyBuffers.AddLast(scheduledData);
+                    _readyBuffers.AddFirst(scheduledData);
             }
 
             return true;
