@@ -588,7 +588,18 @@ namespace Torverex.Devices.Interfaces.Serial.Local
             System.IO.Ports.SerialDataReceivedEventArgs serialDataReceivedEventArgs)
         {
             // Eof notifications and events with nothing buffered are ignored.
-            if (_serialPort.BytesToRead > 0 &&
+            var serialPort = _serialPort;
+            int bytesToRead;
+            try
+            {
+                bytesToRead = serialPort != null ? serialPort.BytesToRead : 0;
+            }
+            catch (Exception)
+            {
+                bytesToRead = 0;
+            }
+
+            if (bytesToRead > 0 &&
                 serialDataReceivedEventArgs.EventType != SerialData.Eof)
             {
                 var buffer = new byte[_bufferSize];
@@ -597,7 +608,7 @@ namespace Torverex.Devices.Interfaces.Serial.Local
                 {
                     // Reads at most _bufferSize bytes; more waiting data is left for a later
                     // event.
-                    bytesRead = _serialPort.Read(buffer, 0, buffer.Length);
+                    bytesRead = serialPort.Read(buffer, 0, buffer.Length);
                 }
                 catch (TimeoutException ex)
                 {
