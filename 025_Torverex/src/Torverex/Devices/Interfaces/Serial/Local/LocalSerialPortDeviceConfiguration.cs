@@ -48,8 +48,9 @@ namespace Torverex.Devices.Interfaces.Serial.Local
 
         public override bool CanWrite(PropertyDescriptorBase descriptor)
         {
-            // Every property whose access is specified is writable.
-            return descriptor.PropertyAccess != PropertyAccess.Unspecified;
+            // Every property whose access is specified and not read-only is writable.
+            return descriptor.PropertyAccess != PropertyAccess.Unspecified &&
+                   descriptor.PropertyAccess != PropertyAccess.ReadOnly;
         }
 
         public override void StartSaveConfiguration()
