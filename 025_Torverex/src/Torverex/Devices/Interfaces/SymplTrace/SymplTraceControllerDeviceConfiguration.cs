@@ -528,7 +528,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         private JToken O_ESys_EthernetIpAddress()
         {
             // The address is sent as its text form, the same form the setter parses.
-            return this.GetPropertyValue(EthernetIpAddressProperty).ToString();
+            return this.GetPropertyValue(EthernetIpAddressProperty)?.ToString();
         }
 
         private void O_ESys_EthernetSubnetMask(string jSetVal)
@@ -538,7 +538,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private JToken O_ESys_EthernetSubnetMask()
         {
-            return this.GetPropertyValue(EthernetSubnetMaskProperty).ToString();
+            return this.GetPropertyValue(EthernetSubnetMaskProperty)?.ToString();
         }
 
         private void O_ESys_EthernetGatewayIpAddress(string jSetVal)
@@ -548,7 +548,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private JToken O_ESys_EthernetGatewayIpAddress()
         {
-            return this.GetPropertyValue(EthernetGatewayIpAddressProperty).ToString();
+            return this.GetPropertyValue(EthernetGatewayIpAddressProperty)?.ToString();
         }
 
         private void O_ESys_WifiEnableDhcpClient(string jSetVal)
@@ -568,7 +568,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private JToken O_ESys_WifiIpAddress()
         {
-            return this.GetPropertyValue(WifiIpAddressProperty).ToString();
+            return this.GetPropertyValue(WifiIpAddressProperty)?.ToString();
         }
 
         private void O_ESys_WifiSubnetMask(string jSetVal)
@@ -578,7 +578,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private JToken O_ESys_WifiSubnetMask()
         {
-            return this.GetPropertyValue(WifiSubnetMaskProperty).ToString();
+            return this.GetPropertyValue(WifiSubnetMaskProperty)?.ToString();
         }
 
         private void O_ESys_WifiGatewayIpAddress(string jSetVal)
@@ -588,7 +588,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private JToken O_ESys_WifiGatewayIpAddress()
         {
-            return this.GetPropertyValue(WifiGatewayIpAddressProperty).ToString();
+            return this.GetPropertyValue(WifiGatewayIpAddressProperty)?.ToString();
         }
 
         private void O_ESys_WifiSsid(string jSetVal)
