@@ -109,10 +109,11 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 // The client is released before the protocol it was built on. The configuration
                 // and live device are detached from the protocol before it is disposed, so nothing
                 // reaches a disposed protocol through them.
+                _deviceInterface.DeviceConfiguration.Changed -= OnPropertyChanged;
                 _client.Dispose();
 
                 _config.CoreProtocol = null;
-                _deviceInterface.ConnectProtocol(true, null);
+                _deviceInterface.ConnectProtocol(false, null);
                 _protocol.Dispose();
             }
         }
