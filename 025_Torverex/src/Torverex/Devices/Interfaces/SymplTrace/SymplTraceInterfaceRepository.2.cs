@@ -381,6 +381,8 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         {
             _isSynchronizing = true;
 
+            try
+            {
             Dictionary<ISystemDevice, ISymplTraceController> interfaces;
 
             lock (_interfaces)
@@ -394,6 +396,9 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             foreach (var systemDevice in interfaces.Keys)
             {
               var availableMasterInterface = systemDevice.FindSoleInterface(SymplTraceSensorBus.MasterBusInterfaceType);
+
+              if (availableMasterInterface is null)
+                continue;
 
               if (availableMasterInterface.BusConnection is { })
               {
@@ -421,7 +426,10 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             foreach (var systemMasterKvp in interfaces)
             {
               var controller = systemMasterKvp.Value;
-              var slaveRole = systemMasterKvp.Key.FindSoleInterface(SymplTraceSensorBus.MasterBusInterfaceType).BusConnection.Bus.GetRole(SymplTraceSensorBus.SlaveRole);
+              var slaveRole = systemMasterKvp.Key.FindSoleInterface(SymplTraceSensorBus.MasterBusInterfaceType)?.BusConnection?.Bus.GetRole(SymplTraceSensorBus.SlaveRole);
+
+              if (slaveRole is null)
+                continue;
 
               var availableMasterInterface = controller.LiveInterface.FindSoleInterface(SymplTraceSensorBus.MasterBusInterfaceType);
               var devicesAtMaster = new List<SymplTraceSensorController>();
@@ -473,6 +481,9 @@ namespace Torverex.Devices.Interfaces.SymplTrace
               systemDevice.FindSoleInterface(SymplTraceSensorBus.SlaveBusInterfaceType).BusConnection = null;
             }
 
+            }
+            finally
+            {
             // The flag is copied before both flags are cleared. A request that arrives after this
             // read is lost only if it lands between the copy and the reset.
             var wasBusMappingUpdateRequested = _isBusMappingUpdateRequested;
@@ -483,6 +494,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             if (wasBusMappingUpdateRequested)
             {
                 Task.Run(On_BusMappingUpdateNeeded);
+            }
             }
         }
 
