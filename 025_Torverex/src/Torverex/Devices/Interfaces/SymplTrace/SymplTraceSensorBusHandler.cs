@@ -27,6 +27,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         private readonly SymplTraceController _parent;
         private readonly IDateTimeProvider _dateTimeProvider;
         private readonly List<SensorInfo> _deviceInfos = new List<SensorInfo>();
+        private readonly Dictionary<int, SensorInfo> _deviceInfosById = new Dictionary<int, SensorInfo>();
 
         /// <summary>
         /// Volatile because message processing reads this flag without taking the lock.
@@ -261,6 +262,12 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             {
                 _deviceInfos.Clear();
                 _deviceInfos.AddRange(newSensorInfos.Values.Select(x => x.Item1));
+                _deviceInfosById.Clear();
+                foreach (KeyValuePair<int, Tuple<SensorInfo, List<SensorData>>> pair in newSensorInfos)
+                {
+                    _deviceInfosById.Add(pair.Key, pair.Value.Item1);
+                }
+
                 _areSensorInfosValid = true;
             }
 
@@ -285,9 +292,8 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 string classificationString = jSON["objectType"].Value<string>();
                 SensorData creator = null;
 
-                // The group ID is used as a list index, so it only matches when groups arrive with
-                // IDs 0, 1, 2... in order; other IDs throw and are logged below.
-                foreach (SensorData sensor in _deviceInfos[groupId].Sensors)
+                // The group is looked up by its ID; unknown IDs throw and are logged below.
+                foreach (SensorData sensor in _deviceInfosById[groupId].Sensors)
                 {
                     // On duplicate indices the last matching sensor wins.
                     if (sensor.Index == id)
