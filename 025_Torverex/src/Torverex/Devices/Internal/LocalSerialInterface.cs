@@ -583,7 +583,18 @@ namespace Torverex.Devices.Internal
         {
             // End-of-file events and empty buffers are skipped. This runs on a SerialPort worker
             // thread.
-            if (serialPort.BytesToRead > 0 && e.EventType != SerialData.Eof)
+            var port = serialPort;
+            int bytesToRead;
+            try
+            {
+                bytesToRead = port == null ? 0 : port.BytesToRead;
+            }
+            catch (Exception)
+            {
+                return;
+            }
+
+            if (bytesToRead > 0 && e.EventType != SerialData.Eof)
             {
                 var tempBuffer = new byte[readBufferSize];
 
@@ -592,7 +603,7 @@ namespace Torverex.Devices.Internal
                 {
                     // A read that fails leaves numBytesRead at 0. That path still raises an event
                     // with an empty array when licensed.
-                    numBytesRead = serialPort.Read(tempBuffer, 0, tempBuffer.Length);
+                    numBytesRead = port.Read(tempBuffer, 0, tempBuffer.Length);
                 }
                 catch (TimeoutException ex)
                 {
