@@ -322,6 +322,8 @@ internal sealed class PcUartSerialInterface : SerialInterfaceBase, IDisposable
 				}
 				else
 				{
+					LivePort.SetIsAvailable(isAvailable: false);
+					LivePort.SetIsOnline(isOnline: false);
 					_Logger.Error("Unable to set serial port PortName - " + ex.Message);
 				}
 			}
@@ -521,7 +523,15 @@ internal sealed class PcUartSerialInterface : SerialInterfaceBase, IDisposable
 	{
 		// Eof events and empty buffers are ignored; this runs on the serial port's own worker
 		// thread.
-		if (_Ua.BytesToRead <= 0 || e.EventType == SerialData.Eof)
+		SerialPort serialPort = _Ua;
+		try
+		{
+			if (serialPort == null || serialPort.BytesToRead <= 0 || e.EventType == SerialData.Eof)
+			{
+				return;
+			}
+		}
+		catch (Exception)
 		{
 			return;
 		}
@@ -531,7 +541,7 @@ internal sealed class PcUartSerialInterface : SerialInterfaceBase, IDisposable
 		int num = 0;
 		try
 		{
-			num = _Ua.Read(array, 0, array.Length);
+			num = serialPort.Read(array, 0, array.Length);
 		}
 		catch (TimeoutException ex)
 		{
