@@ -293,8 +293,8 @@ namespace Torverex.Devices
 		{
 			try
 			{
-				// Any failure while fetching or parsing the login response leaves the status
-				// Disconnected, and PushData never retries from that state.
+				// An exception while fetching or parsing the login response sets the status
+				// Failed, so PushData starts a new login, which fetches the URL again.
 				var getToken = SendRequest(CXX.E(71246) + _serverUrl + _loginPath, CXX.E(71753));
 
 				var returnedJSON = JObject.Parse(getToken);
@@ -310,7 +310,7 @@ namespace Torverex.Devices
 			}
 			catch (Exception)
 			{
-				_status = AccessStatus.Disconnected;
+				_status = AccessStatus.Failed;
 			}
 		}
 
@@ -335,6 +335,12 @@ namespace Torverex.Devices
 
 			try
 			{
+				if (string.IsNullOrEmpty(_authenticationUrl))
+				{
+					RequestAuthenticationUrl();
+					return;
+				}
+
 				var response = SendRequest(_authenticationUrl, CXX.E(71345), url);
 				// The response is read as JSON only when it starts with the expected prefix;
 				// otherwise it is parsed as a '&'-separated query string.
@@ -514,9 +520,11 @@ namespace Torverex.Devices
 			}
 			catch (WebException e)
 			{
-				// A 401 starts a new login, but the WebException is not rethrown, so the caller
-				// still reports the push as successful; other web errors are swallowed too.
-				if ((e.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
+				// A 401 starts a new login; the WebException is rethrown for every web error so
+				// the caller reports the push as failed.
+				var statusCode = (e.Response as HttpWebResponse)?.StatusCode;
+				e.Response?.Dispose();
+				if (statusCode == HttpStatusCode.Unauthorized)
 				{
 					_status = AccessStatus.Authenticating;
 					var authThread = new System.Threading.Thread(Authenticate)
@@ -526,6 +534,8 @@ namespace Torverex.Devices
 					};
 					authThread.Start();
 				}
+
+				throw;
 			}
 		}
 	}
