@@ -392,6 +392,7 @@ namespace Torverex.Devices.LiveDevices {
 		/// <summary>Creates the transfer of a file that is not an archive.</summary>
 		private Boolean AddRawFileTransfer(List<ENetFileTransfer> transfers, Object token, Stream fileStream, String displayName, Boolean retryOnError) {
 			try {
+				fileStream.Seek(0L, SeekOrigin.Begin);
 				Byte[] array;
 				using (MemoryStream memoryStream = new MemoryStream()) {
 					Byte[] array2 = new Byte[16384];
@@ -639,7 +640,7 @@ namespace Torverex.Devices.LiveDevices {
 						// A failed transfer marked for retry is rebuilt with the same data,
 						// runlevel and wait value and queued at the back.
 						if (state == ENetFileTransferState.TransferError && eNetFileTransfer.RetryOnError) {
-							ENetFileTransfer eNetFileTransfer2 = CreateFileTransfer(eNetFileTransfer.Token, eNetFileTransfer.DisplayName, eNetFileTransfer.FileName, eNetFileTransfer.RequiredRunlevel, true, eNetFileTransfer.GetData(), eNetFileTransfer.InitialWaitTime);
+							ENetFileTransfer eNetFileTransfer2 = CreateFileTransfer(eNetFileTransfer.Token, eNetFileTransfer.DisplayName, eNetFileTransfer.FileName, eNetFileTransfer.RequiredRunlevel, false, eNetFileTransfer.GetData(), eNetFileTransfer.InitialWaitTime);
 							if (eNetFileTransfer2 != null) {
 								pendingFileTransfers.Enqueue(eNetFileTransfer2);
 							}
@@ -707,10 +708,10 @@ namespace Torverex.Devices.LiveDevices {
 				}
 				switch (newValue) {
 					case ENetFileTransferState.TransferComplete:
-						infoLog.InfoFormat("File transfer succeed. Device={0}. FileName={1}", Device.Name, eNetFileTransfer.DisplayName);
+						infoLog.InfoFormat("File transfer succeed. Device={0}. FileName={1}", Device?.Name, eNetFileTransfer.DisplayName);
 						break;
 					case ENetFileTransferState.TransferError:
-						errorLog.ErrorFormat("File transfer failed. Device={0}. FileName={1}", Device.Name, eNetFileTransfer.DisplayName);
+						errorLog.ErrorFormat("File transfer failed. Device={0}. FileName={1}", Device?.Name, eNetFileTransfer.DisplayName);
 						break;
 				}
 				FileTransferStateChanged?.Invoke(this, new ENetFileTransferStateEventArgs(newValue, eNetFileTransfer.Token));
