@@ -238,9 +238,8 @@ protected override void Dispose(bool disposing)
                             devicesManager.RemoveLiveDevice(endpointToRemove);
                         }
                     }
-                    // Topology is reported only when something was added; removals alone do not
-                    // trigger a report here.
-                    if (endpointsToAdd.Count > 0)
+                    // Topology is reported when endpoints were added or removed.
+                    if (endpointsToAdd.Count > 0 || endpointsToRemove.Count > 0)
                     {
                         // We must descend into the bus from a non-eBus thread, because otherwise received eBus messages might directly interrupt execution of this thread via CallComplete
                         System.Threading.Tasks.Task.Run(ReportTopologyChanged);
