@@ -112,7 +112,8 @@ namespace Torverex.Devices.Net
 			// usable firmware to compare against.
 			if (ALY.K(this.ENetDeviceType, SymplHardwareType.x508_1nxx, propertyValue, out isCriticalUpdate, out newerVersion))
 			{
-				return propertyValue2 != ENetDeviceInfoButlerXtRunlevel.Bootloader;
+				isCriticalUpdate &= propertyValue2 != ENetDeviceInfoButlerXtRunlevel.Bootloader;
+				return true;
 			}
 			isCriticalUpdate = false;
 			return propertyValue2 == ENetDeviceInfoButlerXtRunlevel.Bootloader;
