@@ -6,7 +6,7 @@ namespace Torverex.Devices.Net;
 /// <summary>
 /// Matches the WSAPOLLFD layout, whose descriptor is pointer sized.
 /// </summary>
-[StructLayout(LayoutKind.Sequential, Pack = 1)]
+[StructLayout(LayoutKind.Sequential)]
 internal struct PollFdWin32
 {
     public IntPtr FileDescriptor;
