@@ -82,14 +82,20 @@ internal sealed partial class UnixUdpPort : NativeUdpPort
     {
         // The set both deduplicates requests and keeps the list that is joined again after each
         // reconnect.
-        if (_multicastGroups.Add(multicastGroupAddress))
-            SendJoinMulticastGroupRequest(multicastGroupAddress);
+        lock (_multicastGroups)
+        {
+            if (_multicastGroups.Add(multicastGroupAddress))
+                SendJoinMulticastGroupRequest(multicastGroupAddress);
+        }
     }
 
     public override void LeaveMulticastGroup(uint multicastGroupAddress)
     {
-        if (_multicastGroups.Remove(multicastGroupAddress))
-            SendLeaveMulticastGroupRequest(multicastGroupAddress);
+        lock (_multicastGroups)
+        {
+            if (_multicastGroups.Remove(multicastGroupAddress))
+                SendLeaveMulticastGroupRequest(multicastGroupAddress);
+        }
     }
 
     protected override unsafe void CloseAsync()
@@ -292,8 +298,11 @@ internal sealed partial class UnixUdpPort : NativeUdpPort
 
         // Groups are joined again here, because they were added while the socket did not exist or
         // belong to a socket that was closed.
-        foreach (uint multicastGroupAddress in _multicastGroups)
-            SendJoinMulticastGroupRequest(multicastGroupAddress);
+        lock (_multicastGroups)
+        {
+            foreach (uint multicastGroupAddress in _multicastGroups)
+                SendJoinMulticastGroupRequest(multicastGroupAddress);
+        }
 
         // With an infinite timeout, a return of 0 should not happen. A return of -1 still enters
         // the loop with stale or zero events and polls again.
