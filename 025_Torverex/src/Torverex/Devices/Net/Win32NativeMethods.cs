@@ -21,10 +21,10 @@ internal static partial class Win32NativeMethods
     public static unsafe partial int IoctlSocket(nint s, uint cmd, uint* argp);
 
     /// <summary>
-    /// The address is passed by value, so the marshaller supplies a temporary copy for the call.
+    /// The address is passed by readonly reference, so the native function receives a pointer to it.
     /// </summary>
     [LibraryImport("ws2_32.dll", EntryPoint = "bind")]
-    public static partial int Bind(nint s, SockAddrIn addr, int namelen);
+    public static partial int Bind(nint s, in SockAddrIn addr, int namelen);
 
     [LibraryImport("ws2_32.dll", EntryPoint = "WSAPoll")]
     public static unsafe partial int WsaPoll(PollFdWin32* fdArray, int fds, int timeout);
