@@ -77,14 +77,16 @@ internal sealed partial class Win32UdpPort : NativeUdpPort
     {
         // Only a group not already in the set is sent to the socket, so repeated joins are
         // harmless.
-        if (_multicastGroups.Add(multicastGroupAddress))
-            SendJoinMulticastGroupRequest(multicastGroupAddress);
+        lock (_multicastGroups)
+            if (_multicastGroups.Add(multicastGroupAddress))
+                SendJoinMulticastGroupRequest(multicastGroupAddress);
     }
 
     public override void LeaveMulticastGroup(uint multicastGroupAddress)
     {
-        if (_multicastGroups.Remove(multicastGroupAddress))
-            SendLeaveMulticastGroupRequest(multicastGroupAddress);
+        lock (_multicastGroups)
+            if (_multicastGroups.Remove(multicastGroupAddress))
+                SendLeaveMulticastGroupRequest(multicastGroupAddress);
     }
 
     protected override void CloseAsync()
@@ -176,11 +178,12 @@ internal sealed partial class Win32UdpPort : NativeUdpPort
             }
 
         // Rejoins every remembered group, since memberships are lost with the old socket.
-        foreach (uint i in _multicastGroups)
-            SendJoinMulticastGroupRequest(i);
+        lock (_multicastGroups)
+            foreach (uint i in _multicastGroups)
+                SendJoinMulticastGroupRequest(i);
 
-        // Loops until poll returns zero or reports an error or hang-up on the socket.
-        while (Win32NativeMethods.WsaPoll(descriptor.Item, 1, -1) != 0 && (descriptor.Item->ReturnedEvents & (0x0004 | 0x0001)) == 0)
+        // Loops until poll returns zero, fails, or reports an error or hang-up on the socket.
+        while (Win32NativeMethods.WsaPoll(descriptor.Item, 1, -1) > 0 && (descriptor.Item->ReturnedEvents & (0x0004 | 0x0001)) == 0)
         {
             if ((descriptor.Item->ReturnedEvents & (0x0100 | 0x0200)) != 0)
                 while (true)
