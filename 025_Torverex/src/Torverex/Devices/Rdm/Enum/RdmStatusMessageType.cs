@@ -8,9 +8,9 @@ namespace Torverex.Devices.Rdm.Enum
     public enum RdmStatusMessageType : byte
     {
         /// <summary>
-        /// None and GetLastMessage share 0x01, so converting 0x01 to a name can yield either one.
+        /// None is 0x00 and is distinct from GetLastMessage at 0x01.
         /// </summary>
-        None = 0x01,
+        None = 0x00,
 
         [Description("Get Last Message")]
         GetLastMessage = 0x01,
