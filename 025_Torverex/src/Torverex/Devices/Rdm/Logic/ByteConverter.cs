@@ -46,6 +46,11 @@ namespace Torverex.Devices.Rdm.Logic
             //Array wont be null or empty here but it could be a bad structure
             //so we verify it here and return null if the packet was garbage
             byte[] packet = new byte[Marshal.SizeOf(typeof(TimingPreamble))];
+            if (data.Length < packet.Length + 1)
+            {
+                Log.Error(LFD.K(18914));
+                return null;
+            }
             Buffer.BlockCopy(data, 1, packet, 0, packet.Length);
 
             var dataStructRaw = ByteConversion.ReadStructFromBytes<TimingPreamble>(packet);
