@@ -161,12 +161,12 @@ namespace Torverex.Devices.Rdm.Logic.Dispatcher
 		}
 
 		/// <summary>
-		/// Disposing empties the list. A foreach over this object disposes it when the loop ends,
-		/// so the tasks are cleared afterwards.
+		/// Disposing resets the cursor and keeps the tasks. A foreach over this object disposes it when the loop ends,
+		/// so the next walk starts again at the first task.
 		/// </summary>
 		public void Dispose()
 		{
-			Clear();
+			Reset();
 		}
 
 
