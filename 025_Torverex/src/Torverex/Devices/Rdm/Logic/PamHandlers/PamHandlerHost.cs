@@ -25,6 +25,10 @@ internal sealed class PamHandlerHost
 		// Requests go straight to a handler that can queue; otherwise they wait here until Start.
 		if (Handler is QueueingPamHandler queueingHandler)
 		{
+			while (pendingRequests.Count > 0)
+			{
+				queueingHandler.Enqueue(pendingRequests.Dequeue());
+			}
 			queueingHandler.Enqueue(request);
 		}
 		else
