@@ -100,8 +100,12 @@ internal sealed class RediscoveryHandler : DiscoveryHandler
 			// The sub-device field is swapped on little-endian hosts because it is held in network
 			// byte order; for example, raw 0x0100 is read as sub-device 1.
 			ushort subDevice = (RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(packet.SubDevice) : packet.SubDevice);
-			if (expectedSubDevices.Contains(subDevice))
+			if (subDevice == 0 || expectedSubDevices.Contains(subDevice))
 			{
+				if (subDevice != 0)
+				{
+					RaiseSubDeviceDiscoveryCompleted(subDevice);
+				}
 				ContinueWithNextSubDevice();
 			}
 		}
