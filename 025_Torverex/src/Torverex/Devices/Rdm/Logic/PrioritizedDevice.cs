@@ -92,6 +92,9 @@ internal sealed class RdmPortDevice : IDisposable, IRdmControllerDeviceExternalS
             // Cancel comes before disposing the event and semaphore so that a running loop leaves
             // Wait instead of touching disposed objects.
             _cancelController.Cancel();
+            // A running loop releases the semaphore when it leaves, so waiting here keeps it from
+            // touching the event or semaphore after they are disposed.
+            _discoverySemaphore.Wait();
             Engine.Dispose();
             _receiveEvent.Dispose();
             _discoverySemaphore.Dispose();
@@ -413,9 +416,10 @@ internal sealed class RdmPortDevice : IDisposable, IRdmControllerDeviceExternalS
     private void CheckDataReceived(OutputUniqueBranchPacket outputUniquePacket, IDatagram receivedPacket)
     {
         // When a datagram arrives and there is no pending request, it is dropped and the state
-        // stays Received; the loop then keeps checking the buffer.
+        // goes back to Wait; the loop then waits for the next signal.
         if ((outputUniquePacket == null) || (outputUniquePacket.Request == null) || receivedPacket == null || receivedPacket.Data == null)
         {
+            this._currentDiscoveryMode = DiscoveryMode.Wait;
             return;
         }
         var request = outputUniquePacket.Request;
