@@ -191,7 +191,12 @@ namespace Torverex.Devices.Rdm.Logic
 			switch (parameter)
 			{
 				case RdmParameterId.SensorDefinition:
+					_sensorRangeIndex--;
 					ProcessSensorDefinition();
+					break;
+
+				case RdmParameterId.SlotDescription:
+					ProcessDmxSlotDescription();
 					break;
 
 				case RdmParameterId.SelfTestDescription:
@@ -207,6 +212,7 @@ namespace Torverex.Devices.Rdm.Logic
 					break;
 
 				case RdmParameterId.SensorValue:
+					_sensorRangeIndex--;
 					ProcessCurrentSensorValue();
 					break;
 
@@ -337,7 +343,12 @@ namespace Torverex.Devices.Rdm.Logic
 			switch (response.ParameterId)
 			{
 				case RdmParameterId.SensorDefinition:
+					_sensorRangeIndex--;
 					ProcessSensorDefinition();
+					break;
+
+				case RdmParameterId.SlotDescription:
+					ProcessDmxSlotDescription();
 					break;
 
 				case RdmParameterId.SelfTestDescription:
@@ -365,8 +376,8 @@ namespace Torverex.Devices.Rdm.Logic
 
 				case RdmParameterId.DeviceInfo:
 					// SubDeviceOutOfRange on DEVICE_INFO means the index went past the last sub
-					// device, so the walk moves on. Any other DEVICE_INFO NACK stops here without
-					// queuing a request.
+					// device, so the walk moves on. Any other DEVICE_INFO NACK also moves on past
+					// this device or sub device.
 					if (SubDevicesSupported && nackReason.HasValue &&
 						nackReason.Value == RdmNackReason.SubDeviceOutOfRange)
 					{
@@ -374,6 +385,7 @@ namespace Torverex.Devices.Rdm.Logic
 						return;
 					}
 
+					ProcessSubDeviceInfo();
 					break;
 
 				case RdmParameterId.ParameterDescription:
