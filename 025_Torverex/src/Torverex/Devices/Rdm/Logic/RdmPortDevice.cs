@@ -67,6 +67,10 @@ namespace Torverex.Devices.Rdm.Logic
 
                 Disable();
                 _cts.Cancel();
+                // Wakes a running loop and waits until it has released the semaphore, so nothing
+                // below is disposed under it.
+                _receivedEvent.Set();
+                _dispatcherTaskSemaphore.Wait();
 
                 Engine.Dispose();
                 _receivedEvent.Dispose();
@@ -252,6 +256,7 @@ namespace Torverex.Devices.Rdm.Logic
                                             // A synthetic timeout is passed on so the state
                                             // machine can move past a request that never got an
                                             // answer.
+                                            _portState = RdmPortState.Send;
                                             HandleRdmResponse(_pendingJob.Request,
                                                               new RdmResponse(new RdmTimeoutMessage(new byte[0]),
                                                                               new byte[0], 
@@ -259,7 +264,6 @@ namespace Torverex.Devices.Rdm.Logic
                                                                               0, 
                                                                               RdmResponseKind.Timeout, 
                                                                               _pendingJob.Request.PacketId));
-                                            _portState = RdmPortState.Send;
                                         }
                                     }
                                     else
@@ -355,6 +359,7 @@ namespace Torverex.Devices.Rdm.Logic
         {
             if (currentJob?.Request == null || data == null || data.Data == null)
             {
+                _portState = RdmPortState.Retry;
                 return;
             }
 
