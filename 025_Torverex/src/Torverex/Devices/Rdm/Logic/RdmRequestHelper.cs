@@ -317,7 +317,6 @@ namespace Torverex.Devices.Rdm.Logic
         public static void SendDateTimeSetParameterRequest(RdmUniqueId id, RdmPortDevice portDevice, ushort requestType,
                                                            DateTime payload, UInt16 subDeviceIndex)
         {
-            subDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex;
             // Each DateTime field fits its cast: Day, Hour, Minute, Month and Second are at most
             // 59, and Year is at most 9999, which is within ushort. The byte layout on the wire
             // follows the field declaration order of RdmRealTimeClock, not the order of this
