@@ -246,8 +246,15 @@ namespace Torverex.Devices.Rdm.Logic
                 // handlers that are being detached.
                 _topologyTokenSource.Cancel();
                 // WaitAll rethrows an AggregateException if any discovery task was cancelled or
-                // faulted, which leaves IsEnabled true and the mechanisms registered.
-                Task.WaitAll(_activeTasks.Values.ToArray());
+                // faulted; it is logged so the shutdown below still runs.
+                try
+                {
+                    Task.WaitAll(_activeTasks.Values.ToArray());
+                }
+                catch (AggregateException ex)
+                {
+                    _log.Debug("Discovery task ended cancelled or faulted while stopping the topology.", ex);
+                }
                 _activeTasks.Clear();
                 StopDiscoveryMechanisms();
                 IsEnabled = false;
