@@ -104,6 +104,8 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler
             // The lock is taken by hand so it can be released before each recursive call and
             // before the task runs. Every return path below must call Monitor.Exit exactly once.
             Monitor.Enter(_queueLock);
+            try
+            {
             CurrentTask = null;
 
             RdmSchedulerQueue instantQueue = _schedulerQueuesDictionary[RdmSchedulerPriority.InstantOnce];
@@ -199,11 +201,22 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler
                     return ProcessTask();
                 }
             }
+            }
+            catch
+            {
+                if (Monitor.IsEntered(_queueLock))
+                {
+                    Monitor.Exit(_queueLock);
+                }
 
+                throw;
+            }
+
+            RdmSchedulerTaskBase task = CurrentTask;
             Monitor.Exit(_queueLock);
             // The task runs outside the lock. The result is the task's own Run result, so false
             // here can also mean a failed run, not only a finished round.
-            return CurrentTask != null && CurrentTask.Run();
+            return task != null && task.Run();
         }
 
         /// <summary>
