@@ -162,11 +162,14 @@ namespace Torverex.Devices.Rdm.Model.DesignTimeModel
         /// </summary>
         public void Clear()
         {
-            // Every reference count is discarded here, so devices added many times are gone after
-            // a single Clear.
-            devices.Clear();
-            // Assigning false does not touch LastChange. Only a change to true stamps the time.
-            IsDirty = false;
+            lock (lockObject)
+            {
+                // Every reference count is discarded here, so devices added many times are gone after
+                // a single Clear.
+                devices.Clear();
+                // Assigning false does not touch LastChange. Only a change to true stamps the time.
+                IsDirty = false;
+            }
         }
 
         /// <summary> 
