@@ -157,21 +157,25 @@ namespace Torverex.Devices.Rdm.Model
         }
 
         /// <summary>
-        /// The identifier cache lock is held while the tree lock is taken for each id. This nests
-        /// the locks as cache first, tree second.
+        /// The ids are copied under the identifier cache lock, and the tree lock is taken only
+        /// after the cache lock has been released.
         /// </summary>
         public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
         {
             List<RdmTopologyElement> list = new List<RdmTopologyElement>();
+            List<RdmModelElementId> ids = null;
             lock (this.identifierCache)
             {
                 if (this.identifierCache.ContainsKey(id))
                 {
-                    // Hands the cache's own set to the lookup while the cache lock is still held,
-                    // so the set cannot be changed by AddToIdentifierCache or
-                    // RemoveFromIdentifierCache during enumeration.
-                    list.AddRange(this.GetTopologyElements(this.identifierCache[id]));
+                    // Copies the cache's set while the cache lock is held, so the set cannot be
+                    // changed by AddToIdentifierCache or RemoveFromIdentifierCache during enumeration.
+                    ids = new List<RdmModelElementId>(this.identifierCache[id]);
                 }
+            }
+            if (ids != null)
+            {
+                list.AddRange(this.GetTopologyElements(ids));
             }
             return list;
         }
@@ -334,7 +338,7 @@ namespace Torverex.Devices.Rdm.Model
             {
                 if (this.identifierCache.ContainsKey(uid))
                 {
-                    return this.identifierCache[uid];
+                    return new HashSet<RdmModelElementId>(this.identifierCache[uid]);
                 }
             }
             return null;
@@ -1086,9 +1090,8 @@ namespace Torverex.Devices.Rdm.Model
                     // Entries are removed straight from the tree, without unlinking them from the
                     // parent, raising removed events or disposing them.
                     this.runtimeTree.Remove(id);
-                    // Takes the identifier cache lock while holding the tree lock. This is the
-                    // reverse of the cache-then-tree order in GetTopologyElements(RdmIdentifier),
-                    // so the two can deadlock when run on different threads.
+                    // Takes the identifier cache lock while holding the tree lock. No code path
+                    // takes the tree lock while holding the cache lock.
                     this.RemoveFromIdentifierCache(id);
                     this.RemoveFromRootDeviceCache(id);
                 }
