@@ -22,16 +22,15 @@ namespace Torverex.Devices.Rdm.Model
 
         public override string GetBase64TextValue()
         {
-            return Converter.StringToBase64(Value.ToString(CultureInfo.InvariantCulture));
+            return Converter.StringToBase64(unchecked((byte)Value).ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
-        /// Current culture here, unlike the Base64 form, so the two may differ in the sign
-        /// character.
+        /// Current culture here, unlike the Base64 form.
         /// </summary>
         public override string GetTextValue()
         {
-            return Value.ToString();
+            return unchecked((byte)Value).ToString();
         }
 
         public override RdmAttributeBase Clone(RdmElement newParent)
