@@ -16,8 +16,8 @@ namespace Torverex.Devices.Rdm.Model
 
         /// <summary>
         /// Static and shared by every instance, while the identifier index is per instance, so a
-        /// pid added by one table is skipped by another and is never added to that table's
-        /// identifier index.
+        /// pid added by one table is still added to another table's identifier index with the
+        /// shared definition.
         /// </summary>
         public static readonly Dictionary<RdmParameterId, RdmWellKnownParameterDefinition> LookUpDictionary = new Dictionary<RdmParameterId, RdmWellKnownParameterDefinition>();
 
@@ -53,6 +53,12 @@ namespace Torverex.Devices.Rdm.Model
                 LookUpDictionary.Add(pid, definition);
                 // Throws if another pid maps to an identifier that is already present.
                 _lookupDictionaryByIdentifier.Add(RdmStaticDefs.GetIdentifierByPid(pid), definition);
+            }
+            else
+            {
+                string identifier = RdmStaticDefs.GetIdentifierByPid(pid);
+                if (_lookupDictionaryByIdentifier.ContainsKey(identifier) == false)
+                    _lookupDictionaryByIdentifier.Add(identifier, LookUpDictionary[pid]);
             }
         }
 
