@@ -363,9 +363,9 @@ namespace Torverex.Devices.Rdm.Model
             }
 
             // X4 gives uppercase hex padded to four digits, and a ushort never needs more than
-            // four. Example: 0x8001 gives "SupportedParameters8001" and 0x00A5 gives
-            // "SupportedParameters00A5".
-            return String.Format("{0}{1:X4}", SupportedParametersPrefix, (ushort)pid);
+            // four. Example: 0x8001 gives "SupportedParameters#8001" and 0x00A5 gives
+            // "SupportedParameters#00A5".
+            return String.Format("{0}#{1:X4}", SupportedParametersPrefix, (ushort)pid);
         }
 
         /// <summary>
