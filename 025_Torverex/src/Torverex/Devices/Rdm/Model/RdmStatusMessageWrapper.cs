@@ -115,10 +115,10 @@ namespace Torverex.Devices.Rdm.Model
             var otherMessage = otherObject as RdmStatusMessageWrapper;
             if (otherMessage != null)
             {
-                // Two wrappers are equal only if the status messages are equal and this wrapper
-                // has a non-null description equal to the other's.
+                // Two wrappers are equal only if the status messages are equal and the descriptions
+                // are equal, where two null descriptions count as equal.
                 return StatusMessage.Equals(otherMessage.StatusMessage)
-                       && (RdmStatusMessageIdDescription != null && RdmStatusMessageIdDescription.Equals(otherMessage.RdmStatusMessageIdDescription));
+                       && object.Equals(RdmStatusMessageIdDescription, otherMessage.RdmStatusMessageIdDescription);
             }
             return false;
         }
