@@ -175,7 +175,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
             var hasChanged = false;
             lock (_valueLock)
             {
-                if (_currentValue != null && !_currentValue.Equals(value))
+                if (!EqualityComparer<TValueType>.Default.Equals(_currentValue, value))
                 {
                     _currentValue = value;
                     hasChanged = true;
