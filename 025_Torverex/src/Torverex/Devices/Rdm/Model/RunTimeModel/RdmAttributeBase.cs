@@ -149,6 +149,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     throw new ArgumentException(LFD.K(8828));
                 }
 
+                bool added = false;
                 lock (_linkedAttributesLock)
                 {
                     // Linking is mutual. The Contains check ends the recursion: A adds B and calls
@@ -157,8 +158,13 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                     if (!_linkedAttributes.Contains(attributeToLink))
                     {
                         _linkedAttributes.Add(attributeToLink);
-                        attributeToLink.LinkAttribute(this);
+                        added = true;
                     }
+                }
+
+                if (added)
+                {
+                    attributeToLink.LinkAttribute(this);
                 }
             }
         }
