@@ -367,9 +367,12 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 
             if (existingAttribute != null)
             {
-                // Links from the source are merged before the value is updated, so the confirmed
-                // value reaches the new links as well.
-                existingAttribute.LinkAttributes(attribute.LinkedAttributes);
+                // When both attributes have the same value type, links from the source are merged
+                // before the value is updated, so the confirmed value reaches the new links as well.
+                if (existingAttribute.GetValueType() == attribute.GetValueType())
+                {
+                    existingAttribute.LinkAttributes(attribute.LinkedAttributes);
+                }
                 // When the types do not match, the new attribute replaces the old one. The model
                 // sees a removal and then an addition, and the old attribute is disposed
                 // afterwards.
