@@ -773,7 +773,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
                 // time do not overlap.
                 lock (Parent._filterStatusTypeSum)
                 {
-                    var newList = new Dictionary<RdmFilterStatusType, ushort>(Parent._filterStatusTypeSum);
+                    var newList = Parent._filterStatusTypeSum;
                     if (newList.ContainsKey(oldStatus))
                     {
                         newList[Status]--;
