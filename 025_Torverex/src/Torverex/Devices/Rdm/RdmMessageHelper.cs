@@ -27,8 +27,8 @@ namespace Torverex.Devices.Rdm
 		}
 
 		/// <summary>
-		/// Reads big-endian. The switch is on data.Length + offset, so with a non-zero offset the
-		/// byte count read is length + offset, not the bytes remaining: e.g. a 2-byte array with
+		/// Reads big-endian. The switch is on data.Length - offset, so the byte count read is
+		/// the bytes remaining from offset: e.g. a 2-byte array with
 		/// offset 0 gives {0x12,0x34} -&gt; 0x1234. Totals outside 1..8 give 0.
 		/// </summary>
 		public static long ByteTrans(byte[] data, int offset = 0)
@@ -37,7 +37,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => ((long)data[offset] << 8) | data[offset + 1], 
@@ -81,7 +81,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => (data[offset] << 8) | data[offset + 1], 
