@@ -203,16 +203,21 @@ namespace Torverex.Devices.Rdm
         public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
         {
             List<RdmTopologyElement> elements = new List<RdmTopologyElement>();
+            List<RdmModelElementId> ids = null;
 
-            // The identifier lock is held while the element lock is taken inside
-            // GetTopologyElements.
+            // The ids are copied under the identifier lock, and the element lock is taken
+            // inside GetTopologyElements only after it is released.
             lock (_topologyElementIdentifier)
             {
                 // An unknown identifier gives an empty list, never null.
                 if( _topologyElementIdentifier.ContainsKey(id))
                 {
-                    elements.AddRange(GetTopologyElements(_topologyElementIdentifier[id]));
+                    ids = _topologyElementIdentifier[id].ToList();
                 }
+            }
+            if (ids != null)
+            {
+                elements.AddRange(GetTopologyElements(ids));
             }
 
             return elements;
@@ -422,7 +427,11 @@ namespace Torverex.Devices.Rdm
         public ICollection<RdmTopologyElement> FindTopologyElements(RdmIdentifier uid)
         {
             List<RdmTopologyElement> foundNodes = new List<RdmTopologyElement>();
-            ICollection<RdmModelElementId> ids = FindElementIds(uid);
+            ICollection<RdmModelElementId> ids;
+            lock (_topologyElementIdentifier)
+            {
+                ids = FindElementIds(uid)?.ToList();
+            }
             // A null from FindElementIds becomes an empty result here.
             if (ids != null)
             {
