@@ -206,6 +206,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             switch (request.RequestStruct.ParameterId)
             {
                 case RdmParameterId.SensorDefinition:
+                    _remainingSensors--;
                     RequestSensorDefinition();
                     break;
                 case RdmParameterId.SelfTestDescription:
@@ -335,6 +336,7 @@ namespace Torverex.Devices.Rdm.StateMachine
             switch (rdmMessage.ParameterId)
             {
                 case RdmParameterId.SensorDefinition:
+                    _remainingSensors--;
                     RequestSensorDefinition();
                     break;
 
@@ -514,8 +516,8 @@ namespace Torverex.Devices.Rdm.StateMachine
                     SaveAndRequestNextParameterDescription(response);
                     break;
                 case RdmParameterId.SensorDefinition:
-                    // _remainingSensors drops only on an ACK, while _currentSensorIndex advances
-                    // on every request.
+                    // _remainingSensors drops on every ACK, NACK or timeout, while
+                    // _currentSensorIndex advances on every request.
                     _remainingSensors--;
                     RdmModelHelper.SaveAttribute(_currentModelElementId, response, RdmModelManager);
                     RequestSensorDefinition();
