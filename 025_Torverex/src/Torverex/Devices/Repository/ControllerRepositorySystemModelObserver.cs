@@ -164,7 +164,7 @@ namespace Torverex.Devices.Repository
             {
                 if (controller.TryGetNamespace (Controller.DefaultNamespace, out IStoredPropertyNamespace ns))
                 {
-                    for (int @out = 0; @out < controller.PortCount; @out++)
+                    for (int @out = 0; @out < outputs.Count; @out++)
                     {
                         if (ReferenceEquals (outputs [@out], busInterface))
                         {
