@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using DeviceConfiguration = Torverex.Devices.Contracts.Internal.Configuration.ISystemDevice;
 
@@ -39,6 +40,8 @@ namespace Torverex.Devices.SymplTrace
             private string _assignedAccessLevel;
 
             private bool _disposed;
+
+            private int _loginRetryPending;
 
             private readonly DeviceConfiguration _config;
             private readonly ILiveDevice _liveDevice;
@@ -119,7 +122,7 @@ namespace Torverex.Devices.SymplTrace
 
                 _deviceController.MqttManager = null;
 
-                _device.UpdateMqttConnection(true, null);
+                _device.UpdateMqttConnection(false, null);
 
                 _mqttManager.Dispose();
             }
@@ -267,10 +270,13 @@ namespace Torverex.Devices.SymplTrace
                 // are sent.
                 mqttManager.SendMessage(MqttMessageType.SubmitCredentials, new JObject { { JsonToKnowProperty.Data, Convert.ToBase64String(Encoding.UTF8.GetBytes(_username + ":" + _password)) } });
 
-                // Schedules a re-check 5 seconds later. If no accepted reply has arrived by then,
+                // Schedules a re-check 5 seconds later unless one is already pending. If no accepted reply has arrived by then,
                 // credentials are sent again, so this repeats every 5 seconds until granted,
                 // disposed or connected with an access level.
-                Task.Run(DelayedDeviceLogin);
+                if (Interlocked.Exchange(ref _loginRetryPending, 1) == 0)
+                {
+                    Task.Run(DelayedDeviceLogin);
+                }
             }
 
             /// <summary>
@@ -280,6 +286,7 @@ namespace Torverex.Devices.SymplTrace
             private async Task DelayedDeviceLogin()
             {
                 await Task.Delay(5000);
+                Interlocked.Exchange(ref _loginRetryPending, 0);
                 PerformDeviceLogin();
             }
 
