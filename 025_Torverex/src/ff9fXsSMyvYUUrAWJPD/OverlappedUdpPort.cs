@@ -45,18 +45,24 @@ namespace ff9fXsSMyvYUUrAWJPD
             // The set records each group once, so a duplicate join makes no second socket call;
             // the set is kept even while the socket is down, so the group is rejoined when the
             // socket is next set up.
-            if (_multicastGroups.Add(groupAddress))
+            lock (_multicastGroups)
             {
-                AddMembership(groupAddress);
+                if (_multicastGroups.Add(groupAddress))
+                {
+                    AddMembership(groupAddress);
+                }
             }
         }
 
         public override void LeaveMulticastGroup(uint groupAddress)
         {
             // Leaving a group that was never joined does nothing.
-            if (_multicastGroups.Remove(groupAddress))
+            lock (_multicastGroups)
             {
-                DropMembership(groupAddress);
+                if (_multicastGroups.Remove(groupAddress))
+                {
+                    DropMembership(groupAddress);
+                }
             }
         }
 
@@ -133,9 +139,12 @@ namespace ff9fXsSMyvYUUrAWJPD
 
                 // The socket is recreated on every reconnect, so every group remembered in
                 // _multicastGroups is joined again on the new socket.
-                foreach (uint multicastGroupAddress in _multicastGroups)
+                lock (_multicastGroups)
                 {
-                    AddMembership(multicastGroupAddress);
+                    foreach (uint multicastGroupAddress in _multicastGroups)
+                    {
+                        AddMembership(multicastGroupAddress);
+                    }
                 }
 
                 while (true)
