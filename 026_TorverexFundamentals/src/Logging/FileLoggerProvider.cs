@@ -121,8 +121,13 @@ internal sealed class FileLoggerProvider : ILoggerProvider {
     }
 
     private void ProcessQueue() {
-        foreach (string message in _entryQueue.GetConsumingEnumerable())
-            _fileWriter.WriteMessage(message, _entryQueue.Count == 0);
+        foreach (string message in _entryQueue.GetConsumingEnumerable()) {
+            try {
+                _fileWriter.WriteMessage(message, _entryQueue.Count == 0);
+            }
+            catch (Exception) {
+            }
+        }
     }
 
     private static void ProcessQueue(object? state) {
@@ -187,8 +192,14 @@ internal sealed class FileLoggerProvider : ILoggerProvider {
         }
 
         public void Dispose() {
-            _logFileWriter?.Dispose();
-            _logFileStream?.Dispose();
+            // Closing flushes what is still buffered; a write that fails there (disk full) is
+            // dropped like the failed writes before it, so disposing never throws.
+            try {
+                _logFileWriter?.Dispose();
+                _logFileStream?.Dispose();
+            }
+            catch (Exception) {
+            }
         }
 
         public void ReloadOptions() {
