@@ -798,12 +798,15 @@ namespace A {
         public int ChannelOffset => _channelOffset;
         public int CompareTo(Location other)
         {
-            // Sorted by base address and then channel. ChannelOffset is not part of the order,
-            // while Equals does compare it.
+            // Sorted by base address, then channel, then channel offset, matching the fields
+            // Equals compares.
             var diff = BaseAddress - other.BaseAddress;
             if (diff != 0) return diff;
 
-            return Channel - other.Channel;
+            diff = Channel - other.Channel;
+            if (diff != 0) return diff;
+
+            return ChannelOffset - other.ChannelOffset;
         }
 
         public static bool Equals(Location left, Location right)
@@ -915,6 +918,7 @@ namespace A {
                 while (channelDataListIndex < numChannelData)
                 {
                     var channelData = _allChannelData[channelDataListIndex++];
+                    while (removeIndex < numInputs && removeItem.CompareTo(channelData) < 0) removeItem = toBeRemoved[removeIndex++];
                     var match = Location.Equals(channelData, removeItem);
 
                     if (match)
