@@ -77,12 +77,9 @@ namespace A
                                 string elementName = configReader.Name;
                                 if (elementName == DWX.E(353))
                                 {
-                                    configReader.ReadStartElement();
-
-                                    while (configReader.ReadToNextSibling(DWX.E(399)))
+                                    if (configReader.ReadToDescendant(DWX.E(399))) do
                                     {
-                                        // An empty group element has no end tag. Skipping before
-                                        // ReadEndElement keeps the reader from failing on it.
+                                        // An empty group element has no children to read.
                                         if (configReader.IsEmptyElement)
                                         {
                                             continue;
@@ -92,28 +89,24 @@ namespace A
                                         {
                                             string space = configReader.Value;
                                             configReader.MoveToElement();
-                                            configReader.ReadStartElement();
 
-                                            while (configReader.ReadToNextSibling(DWX.E(390)))
+                                            if (configReader.ReadToDescendant(DWX.E(390))) do
                                             {
                                                 var systemDeviceType = ReadModuleDefinition(configReader, space);
                                                 if (systemDeviceType != null)
                                                 {
                                                     deviceList.Add(systemDeviceType);
                                                 }
-                                            }
+                                            } while (configReader.ReadToNextSibling(DWX.E(390)));
                                         }
-                                        // The group's end tag is consumed here whether or not it
-                                        // carried the name attribute, so the next sibling search
-                                        // starts after it.
-                                        configReader.ReadEndElement();
-                                    }
+                                        // The next sibling search starts from the group, or from
+                                        // its end tag, so a group that follows without whitespace
+                                        // is still found.
+                                    } while (configReader.ReadToNextSibling(DWX.E(399)));
                                 }
                                 else if (elementName == DWX.E(364))
                                 {
-                                    configReader.ReadStartElement();
-
-                                    while (configReader.ReadToNextSibling(DWX.E(399)))
+                                    if (configReader.ReadToDescendant(DWX.E(399))) do
                                     {
                                         if (configReader.IsEmptyElement)
                                         {
@@ -124,19 +117,17 @@ namespace A
                                         {
                                             string space = configReader.Value;
                                             configReader.MoveToElement();
-                                            configReader.ReadStartElement();
 
-                                            while (configReader.ReadToNextSibling(DWX.E(424)))
+                                            if (configReader.ReadToDescendant(DWX.E(424))) do
                                             {
                                                 var systemDeviceType = ReadDeviceDefinition(configReader, space);
                                                 if (systemDeviceType != null)
                                                 {
                                                     deviceList.Add(systemDeviceType);
                                                 }
-                                            }
+                                            } while (configReader.ReadToNextSibling(DWX.E(424)));
                                         }
-                                        configReader.ReadEndElement();
-                                    }
+                                    } while (configReader.ReadToNextSibling(DWX.E(399)));
                                 }
                             }
 
