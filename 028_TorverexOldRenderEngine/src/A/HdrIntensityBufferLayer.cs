@@ -36,7 +36,7 @@ namespace A
               float alpha = current[index].A * opacity;
               float inverse = 1f - alpha;
               current[index].I = current[index].I * alpha + saved[index].I * inverse;
-              current[index].A = alpha + saved[index].I * inverse;
+              current[index].A = alpha + saved[index].A * inverse;
             }
           }
         }
