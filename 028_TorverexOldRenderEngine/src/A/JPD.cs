@@ -165,9 +165,9 @@ namespace A
 						log.Debug(UWD.K(9076) + busy.ToString() + UWD.K(8981) + time.ToString() + UWD.K(8905) + videoLength.ToString());
 					}
 					#endregion // debug
-					// Only a successful decode lets MY write colours; a failed one blanks nothing
-					// and leaves the previous buffer contents in place.
-					frameAvailable = decoder.GetFrame(time, fps, debugging);
+					// Only a successful decode over a valid layout lets MY write colours; a failed
+					// one blanks nothing and leaves the previous buffer contents in place.
+					frameAvailable = decoder.GetFrame(time, fps, debugging) && layoutValid;
 				}
 				#region debug
 				if (debugging)
@@ -259,6 +259,7 @@ namespace A
 						if (video != newVideo)
 						{
 							layoutValid = false;
+							frameAvailable = false;
 							DisposeDecoder();
 							video = newVideo;
 							decoder = mediaManager.CreateVideoDecoder(newVideo, File.Exists(UWD.K(9291)));
@@ -270,6 +271,7 @@ namespace A
 					lock (syncRoot)
 					{
 						layoutValid = false;
+						frameAvailable = false;
 						DisposeDecoder();
 					}
 				}
@@ -338,6 +340,7 @@ namespace A
 			string dms = string.Empty;
 			#endregion // debug
 
+			lock (syncRoot)
 			fixed (ProPhotoColor* destinationPtr = destinationBuffer.Data)
 			{
 				#region debug
@@ -351,7 +354,7 @@ namespace A
 					#region debug
 					dms = UWD.K(9335);
 					#endregion // debug
-					byte* buffer = decoder.FrameBuffer;
+					byte* buffer = (frameAvailable && (decoder != null)) ? decoder.FrameBuffer : null;
 					if (buffer != null)
 					{
 						#region debug
