@@ -389,7 +389,7 @@ namespace A
       // Both scales follow the text height, so the text keeps its proportions whatever the bitmap
       // width is.
       var scaleX = maxY * this.sizeFactor * this.aspectRatio;
-      var scaleY = maxY * this.heightFactor * this.aspectRatio;
+      var scaleY = maxY * this.heightFactor;
 
       var count = this.coordinates.Length;
       this.pixelIndicesX = new int[count];
