@@ -123,10 +123,13 @@ namespace A
                 target = base.GetPropertyValue<DesignTimeContentObject, RuntimeContentObject>(PropertyKeyframing.PropertyTarget);
                 targetPropertyId = base.GetPropertyValue<string, string>(PropertyKeyframing.PropertyTargetPropertyId);
                 animation = (AnimationDescImpl)base.GetPropertyValue<DesignTimeContentObject, RuntimeContentObject>(PropertyKeyframing.PropertyAnimationSpec);
-                RuntimeProperty property = target.FindPropertyByIdentifier(targetPropertyId);
+                RuntimeProperty property = target?.FindPropertyByIdentifier(targetPropertyId);
                 // The animation receives the property's current value so it can keep the
                 // components it does not animate.
-                property.Value = animation.Animate(time, property.Value);
+                if (property != null)
+                {
+                    property.Value = animation.Animate(time, property.Value);
+                }
             }
         }
     }
@@ -150,6 +153,10 @@ namespace A
         /// </summary>
         public override object Animate(long time, object previousValue)
         {
+            if (keyFrames == null || keyFrames.Count == 0)
+            {
+                return previousValue;
+            }
             double value = keyFrames[0].Value;
             foreach (KeyValuePair<long, double> keyFrame in keyFrames)
             {
