@@ -137,7 +137,7 @@ namespace Torverex.OldRenderEngine.Dmx
         }
 
         DmxDispatchSnapshot snapshot = _currentSnapshot;
-        if (snapshot == null)
+        if (snapshot == null || !_enabled)
         {
           return;
         }
