@@ -75,6 +75,8 @@ namespace Torverex.OldRenderEngine.Dmx
                 while (j < jidCount)
                 {
                     JID jid = _tempJids[j++];
+                    while (ri < count && Comparer<JID>.Default.Compare(rjid, jid) < 0)
+                        rjid = removedJids[ri++];
                     if (jid == rjid)
                     {
                         // Once every spec is consumed, the rest are copied unchanged.
