@@ -99,6 +99,10 @@ namespace Torverex.OldRenderEngine.Dmx
 				while (mappingsIndex < mappingsCount)
 				{
 					var map = mappings[mappingsIndex++];
+					while (unMapIndex < unMapCount && unMap.CompareTo(map) < 0)
+					{
+						unMap = unMaps[unMapIndex++];
+					}
 					if (map == unMap)
 					{
 						if (unMapIndex >= unMapCount)
