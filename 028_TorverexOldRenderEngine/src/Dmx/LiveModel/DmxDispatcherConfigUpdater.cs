@@ -72,9 +72,9 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                 }
             }
 
-            if (m_Renderer != null)
+            for (int i = 0; i < m_Renderers.Length; i++)
             {
-                m_Renderer.Renderer.IsEnabledChanged += Renderer_IsEnabledChanged;
+                m_Renderers[i].Renderer.IsEnabledChanged += Renderer_IsEnabledChanged;
             }
         }
 
@@ -286,9 +286,8 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
         {
             lock (m_CfgLock)
             {
-                // Only the renderer being disabled is unsubscribed; the chosen one is then
-                // subscribed again, so it may hold two subscriptions if it fires while still
-                // enabled.
+                // The renderer being disabled is unsubscribed here; every renderer is then
+                // subscribed again exactly once, so a later enable is still seen.
                 if (!((IDmxRenderer)sender).Enabled &&
                     m_Renderer != null &&
                     ReferenceEquals(m_Renderer.Renderer, sender))
@@ -306,9 +305,10 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                     }
                 }
 
-                if (m_Renderer != null)
+                for (int i = 0; i < m_Renderers.Length; i++)
                 {
-                    m_Renderer.Renderer.IsEnabledChanged += Renderer_IsEnabledChanged;
+                    m_Renderers[i].Renderer.IsEnabledChanged -= Renderer_IsEnabledChanged;
+                    m_Renderers[i].Renderer.IsEnabledChanged += Renderer_IsEnabledChanged;
                 }
 
                 // Dropping all recorded links makes the next update relink every output to the
@@ -323,6 +323,21 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
         /// </summary>
         private void Clear_i()
         {
+            if (m_Dmx2IntMapping != null)
+            {
+                foreach (var b2b in m_ConnectedBus2MasterBus)
+                {
+                    IDmxInterface iface;
+                    DispatchableDmxInterface module;
+                    int office = b2b.Key.GetDmxOutputIndex();
+                    if (office >= 0 &&
+                        m_Dmx2IntMapping.TryGetValue(b2b.Key.Device, out iface) &&
+                        m_Int2Module.TryGetValue(iface, out module))
+                    {
+                        module.UnMapUniverse(office);
+                    }
+                }
+            }
             m_Bus2MasterBus.Clear();
             m_ConnectedBus2MasterBus.Clear();
             m_Dirty = true;
