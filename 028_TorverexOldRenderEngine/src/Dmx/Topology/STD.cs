@@ -435,7 +435,7 @@ namespace Torverex.OldRenderEngine.Dmx.Topology
 				if (xmlRootNode == null)
 					return null;
 
-				foreach (XmlElement funcNode in xmlRootNode.ChildNodes)
+				foreach (XmlElement funcNode in xmlRootNode.ChildNodes.OfType<XmlElement>())
 				{
 					switch (funcNode.Name)
 					{
