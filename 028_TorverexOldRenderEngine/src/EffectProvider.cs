@@ -350,7 +350,7 @@ namespace Torverex.OldRenderEngine
 
             // Layers see the shared result buffer in turn; the loop stops if the background
             // returned null.
-            for (Int32 x = 0; x < preparedLayers.Count && result != null; x++)
+            for (Int32 x = 0; preparedLayers != null && x < preparedLayers.Count && result != null; x++)
             {
                 preparedLayers[x].RenderLayer(result, position, length, startChannel, channelCount);
             }
@@ -628,6 +628,8 @@ namespace Torverex.OldRenderEngine
                 ((IRuntimeContentObject)PreparedEffect).Release();
                 PreparedEffect = null;
             }
+
+            OnReleasing();
         }
 
         protected void InvalidatePositions()
