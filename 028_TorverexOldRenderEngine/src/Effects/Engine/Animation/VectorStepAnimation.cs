@@ -42,7 +42,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         public override Object Animate(long time, Object previousValue)
         {
             // Before the first keyframe's time, the first value is used. This assumes keyframes
-            // are sorted by time and that there is at least one, otherwise indexing throws.
+            // are sorted by time; with no keyframes the previous value is kept.
+            if (animationValues == null || animationValues.Count == 0)
+                return previousValue;
             double value = animationValues[0].Value;
             foreach (KeyValuePair<long, double> kvp in animationValues)
             {
