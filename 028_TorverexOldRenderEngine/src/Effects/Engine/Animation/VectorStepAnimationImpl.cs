@@ -38,8 +38,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
 		public override object Animate(long time, object previousValue)
 		{
-			// Times before the first keyframe take the first keyframe's value. This line needs at
-			// least one keyframe, so an empty or missing list fails here.
+			// Without keyframes the previous value is kept.
+			if (_keyFrames == null || _keyFrames.Count == 0)
+			{
+				return previousValue;
+			}
+			// Times before the first keyframe take the first keyframe's value.
 			var value = _keyFrames[0].Value;
 			foreach (var pair in _keyFrames)
 			{
