@@ -202,9 +202,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                     var jitter = particle.JitterProgress*_movementJitter*0.002;
                     var size = particle.Size;
                     var ptPos = particle.StartPos + baseDir*particle.Velocity*ageFactor + _gravityDirection*particle.Gravity*squaredAgeFactor + dir90*jitter;
+                    var lifeFactor = particle.Age/ParticleLifetime;
                     // A particle is culled once it is more than its size outside the unit square,
-                    // so it can leave the frame fully before disappearing.
-                    if (ptPos.X < -size || ptPos.X > 1 + size || ptPos.Y < -size || ptPos.Y > 1 + size)
+                    // so it can leave the frame fully before disappearing. It is also culled once
+                    // it has fully faded or shrunk to nothing.
+                    if (ptPos.X < -size || ptPos.X > 1 + size || ptPos.Y < -size || ptPos.Y > 1 + size || _fade*lifeFactor >= 1 || _decay*lifeFactor >= 1)
                     {
                         try
                         {
@@ -358,6 +360,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                             // Decay shrinks the radius linearly with age. With _decay 1 the radius
                             // reaches 0 at ParticleLifetime.
                             var curSize = particleSize*(1 - _decay*ageFactor);
+                            if (alphaFactor <= 0 || curSize <= 0)
+                            {
+                                x = x.Next;
+                                continue;
+                            }
                             var curSizeSqare = curSize*curSize;
                             var curSizeInvert = 1/curSize;
                             // Aspect scaling is applied here to match _positions, which were
