@@ -303,10 +303,29 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             // Nothing is written and false is returned until Prepare has converted the image and
             // built the offsets, so the first frames after an image change leave the buffer
             // untouched.
-            if (_imageReader != null && _imageData != null && _offsetX != null && _offsetY != null)
+            ImageReader imageReader;
+            ProPhotoColor[,] imageData;
+            int[] imageOffsetsX;
+            int[] imageOffsetsY;
+            int width = 0;
+            int height = 0;
+            // ReSharper disable InconsistentNaming
+            lock (_imageLock)
             {
-                int width = _imageReader.Width;
-                int height = _imageReader.Height;
+                // ReSharper restore InconsistentNaming
+                imageReader = _imageReader;
+                imageData = _imageData;
+                imageOffsetsX = _offsetX;
+                imageOffsetsY = _offsetY;
+                if (imageReader != null)
+                {
+                    width = imageReader.Width;
+                    height = imageReader.Height;
+                }
+            }
+
+            if (imageReader != null && imageData != null && imageOffsetsX != null && imageOffsetsY != null)
+            {
 
                 // use unsafe mode here to get max. performance
                 unsafe
@@ -317,9 +336,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                         // least startChannel + values.Length entries. That holds only while they
                         // were built from the same position array the base passes for these
                         // channels.
-                        fixed (int* offsetsX = &_offsetX[startChannel])
+                        fixed (int* offsetsX = &imageOffsetsX[startChannel])
                         {
-                            fixed (int* offsetsY = &_offsetY[startChannel])
+                            fixed (int* offsetsY = &imageOffsetsY[startChannel])
                             {
                                 for (int i = 0, c = values.Length; i < c; i++)
                                 {
@@ -334,7 +353,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                                         // Copies the cached pixel. Gamma and threshold below then
                                         // change only the output buffer, never _imageData, so the
                                         // cache stays raw across frames.
-                                        data[i] = _imageData[offsetY, offsetX];
+                                        data[i] = imageData[offsetY, offsetX];
 
                                         // Apply gamma correction
                                         if (Math.Abs(_gammaRed - 1.0) > 0.001)
