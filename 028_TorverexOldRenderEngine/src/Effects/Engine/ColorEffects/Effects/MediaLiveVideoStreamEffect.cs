@@ -572,9 +572,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects {
         private void DevicesManagerOnLiveDeviceRemoved(object sender, ValueEventArgs<ILiveDevice> e) {
             // Does not clear _video here. The device is unreferenced, and a later LiveDeviceAdded
             // with the same identifier rebinds it.
-            if (e.Value is ILiveVideoSourceCaptureDeviceInterface liveDevice && ReferenceEquals(liveDevice.RemoteVideoSourceDevice, _video)) {
-                UnreferenceVideoSource(_video);
-                _currentFrameBufferValid = false;
+            lock (_syncRoot) {
+                if (e.Value is ILiveVideoSourceCaptureDeviceInterface liveDevice && ReferenceEquals(liveDevice.RemoteVideoSourceDevice, _video)) {
+                    UnreferenceVideoSource(_video);
+                    _currentFrameBufferValid = false;
+                }
             }
         }
 
