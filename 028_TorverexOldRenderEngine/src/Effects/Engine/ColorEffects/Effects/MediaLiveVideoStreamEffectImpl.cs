@@ -178,7 +178,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 {
                     // register for video source updates
                     _mappingValid = false;
-                    RegisterVideoSourceUser(GetVideoSourceFromModel(videoSourceDescriptor));
+                    _remoteVideoSource = GetVideoSourceFromModel(videoSourceDescriptor);
+                    RegisterVideoSourceUser(_remoteVideoSource);
                 }
             }
         }
