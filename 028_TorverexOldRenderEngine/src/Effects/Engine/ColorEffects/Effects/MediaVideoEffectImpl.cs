@@ -92,6 +92,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 }
 
                 _isRendering = true;
+                try
+                {
 
                 if (_mappingValid == false)
                 {
@@ -177,7 +179,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 {
                     _logbook.Debug("Prepare(8) set _isRendering false time:" + time + " videoLength:" + videoLength);
                 }
-                _isRendering = false;
+                }
+                finally
+                {
+                    _isRendering = false;
+                }
             }
 
             if (_doLog)
@@ -318,9 +324,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 
         protected override unsafe bool DoRender(long position, long length, int startChannel, IValueBuffer<ProPhotoColor> values)
         {
-            // Without a decoded frame, or while the effect is being destroyed, nothing is written
-            // and false is returned so the caller keeps its own values.
-            if (_frameValid == false || _isDestroying)
+            lock (_videoLock)
+            {
+            // Without a decoded frame and a valid mapping, or while the effect is being destroyed,
+            // nothing is written and false is returned so the caller keeps its own values.
+            if (_frameValid == false || _mappingValid == false || _isDestroying)
             {
                 return false;
             }
@@ -328,6 +336,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             // OnDestroy spins on this flag before releasing the decoder, so it must stay set for
             // as long as FrameBuffer is being read.
             _isRendering = true;
+            try
+            {
 
             var logLine = string.Empty;
 
@@ -456,8 +466,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             {
                 _logbook.Debug(logLine);
             }
-
-            _isRendering = false;
+            }
+            finally
+            {
+                _isRendering = false;
+            }
+            }
 
             return true;
         }
@@ -471,6 +485,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 _videoDecoder.Dispose();
                 _videoDecoder = null;
                 _videoItem = null;
+                _frameValid = false;
             }
         }
 
