@@ -354,9 +354,14 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 
                                 // The age divisor here is ten times the one in Prepare, so fade
                                 // and decay act over a longer time scale than movement. When decay
-                                // × ageing goes past 1, lensWidth turns negative and squaredWidth
-                                // no longer acts as a bound that shrinks.
+                                // × ageing reaches 1, or fade × ageing reaches 1, the particle has
+                                // faded out and is not drawn.
                                 lensWidth *= 1D - this.decay * ageing;
+
+                                if (alpha <= 0F || lensWidth <= 0D)
+                                {
+                                    continue;
+                                }
 
                                 var squaredWidth = lensWidth * lensWidth;
                                 var lensWidthInv = 1D / lensWidth;
