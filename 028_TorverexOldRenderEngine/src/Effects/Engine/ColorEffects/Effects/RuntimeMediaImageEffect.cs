@@ -208,12 +208,28 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         /// </summary>
         protected override unsafe bool MY(long position, long length, int buffHndl, IValueBuffer<ProPhotoColor> result)
         {
-            if (this.image != null && this.pixels != null)
+            YPD currentImage;
+            ProPhotoColor[,] currentPixels;
+            int imageColumns = 0;
+            int imageRows = 0;
+
+            lock (this.syncRoot)
+            {
+                currentImage = this.image;
+                currentPixels = this.pixels;
+                if (currentImage != null)
+                {
+                    imageColumns = currentImage.Width;
+                    imageRows = currentImage.Height;
+                }
+            }
+
+            if (currentImage != null && currentPixels != null)
             {
                 if (this.columnIndices != null && this.rowIndices != null)
                 {
-                    int columns = this.image.Width;
-                    int rows = this.image.Height;
+                    int columns = imageColumns;
+                    int rows = imageRows;
 
                     fixed (ProPhotoColor* colors = result.Data)
                     fixed (int* columnPtr = &this.columnIndices[buffHndl])
@@ -227,7 +243,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                             if ((column >= 0) && (column < columns) &&
                                 (row >= 0) && (row < rows))
                             {
-                                colors[i] = this.pixels[row, column];
+                                colors[i] = currentPixels[row, column];
 
                                 // Gamma values within 0.001 of 1 skip the lookup, since they would
                                 // have no visible effect.
