@@ -35,17 +35,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
             {
                 // A channel with factors (0,1,1) counts as cyan, (1,0,1) as magenta and (1,1,0) as
                 // yellow. Any other channel sets bit 8, which keeps IsCmy false.
-                if (Math.Abs(colorChannels[i].RedPartFactor) - 0 < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor) - 1 < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor) - 1 < float.Epsilon)
+                if (Math.Abs(colorChannels[i].RedPartFactor) - 0 < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor - 1) < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor - 1) < float.Epsilon)
                 {
                     cmyChannelTypes |= 1;
                     cmyIndexCyan = i;
                 }
-                else if (Math.Abs(colorChannels[i].RedPartFactor) - 1 < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor) - 0 < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor) - 1 < float.Epsilon)
+                else if (Math.Abs(colorChannels[i].RedPartFactor - 1) < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor) - 0 < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor - 1) < float.Epsilon)
                 {
                     cmyChannelTypes |= 2;
                     cmyIndexMagenta = i;
                 }
-                else if (Math.Abs(colorChannels[i].RedPartFactor) - 1 < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor) - 1 < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor) - 0 < float.Epsilon)
+                else if (Math.Abs(colorChannels[i].RedPartFactor - 1) < float.Epsilon && Math.Abs(colorChannels[i].GreenPartFactor - 1) < float.Epsilon && Math.Abs(colorChannels[i].BluePartFactor) - 0 < float.Epsilon)
                 {
                     cmyChannelTypes |= 4;
                     cmyIndexYellow = i;
@@ -87,8 +87,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
         public void ConvertFloatRgbToExtended(float r, float g, float b, float[] targetColorChannels)
         {
             // Each thread reuses a single-element buffer, so the array path is called without
-            // allocating on every colour. Opacity is set to 1 once, and later calls only overwrite
-            // R, G and B.
+            // allocating on every colour. Opacity is reset to 1 on every call, along with R, G
+            // and B.
             if (!isProPhotoColorAllocatedInThread)
             {
                 threadProcessingColorTransform = new ProPhotoColor[1];
@@ -99,6 +99,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
             threadProcessingColorTransform[0].R = r;
             threadProcessingColorTransform[0].G = g;
             threadProcessingColorTransform[0].B = b;
+            threadProcessingColorTransform[0].A = 1;
 
             ConvertProPhotoToExtended(threadProcessingColorTransform, 0, targetColorChannels, 0, 1);
         }
@@ -259,9 +260,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
             if (IsCmy)
             {
                 // col steps over whole fixtures, one numColorChannels block at a time. The loop
-                // bound multiplies sourceIndex by the channel count, while the start value does
-                // not.
-                for (int col = sourceIndex; col < numColorChannels * (sourceIndex + numColors); col += numColorChannels)
+                // bound and the start value both multiply sourceIndex by the channel count.
+                for (int col = numColorChannels * sourceIndex; col < numColorChannels * (sourceIndex + numColors); col += numColorChannels)
                 {
                     targetColors[writeIndex].R = 1.0f - sourceColorChannels[col + cmyIndexCyan];
                     targetColors[writeIndex].G = 1.0f - sourceColorChannels[col + cmyIndexMagenta];
@@ -273,7 +273,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
             // With fewer than three channels, extra-channel contributions are scaled up by 3/n.
             // Otherwise the scale is 1. For example, 2 channels gives 1.5.
             float minusOutput = Math.Max(1, 3.0f / numColorChannels);
-            for (int col = sourceIndex; col < numColorChannels * (sourceIndex + numColors); col += numColorChannels)
+            for (int col = numColorChannels * sourceIndex; col < numColorChannels * (sourceIndex + numColors); col += numColorChannels)
             {
                 // This starts at 1, so normalisation below only happens when some component grows
                 // past 1.
@@ -321,6 +321,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects
                         }
                     }
                 }
+                totalSumLuminance = Math.Max(totalSumLuminance, Math.Max(targetColors[writeIndex].R, Math.Max(targetColors[writeIndex].G, targetColors[writeIndex].B)));
                 // Dividing by the largest component keeps hue but limits every component to 1. For
                 // example, (1.4, 0.7, 0) becomes (1, 0.5, 0).
                 if (totalSumLuminance > 1)
