@@ -51,9 +51,10 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorIntensityMapping
                 for (int i = 0; i < colorCount; i++) pixelValues[i].A = 1;
 
                 var result = effect.Transform(position, length, startChannel, buffer);
+                pixelValues = result.Data;
                 buffer.Release();
-                // The write-back reads pixelValues, the local buffer data, so it relies on the
-                // nested transform having changed that array in place.
+                // The write-back reads pixelValues, the data of the buffer returned by the
+                // nested transform.
                 switch (_channel)
                 {
                     case RgbaChannel.Alpha:
