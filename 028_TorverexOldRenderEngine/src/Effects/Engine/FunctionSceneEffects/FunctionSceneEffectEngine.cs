@@ -41,7 +41,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.FunctionSceneEffects
 					{
 						this._map = map;
 					}
-					else
+					else if (this._positions != null)
 					{
 						this.CreateDefaultMap(this._positions, out map);
 						this._map = map;
@@ -118,7 +118,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.FunctionSceneEffects
 			TValueType[] data = buffer.Data;
 			// Each map entry picks a scene value. Entries outside the value range fall back to the
 			// default value.
-			for (int i = 0, n = Math.Min(map.Length, buffer.Length); i < n; i++)
+			for (int i = 0, n = Math.Min(map.Length - start, buffer.Length); i < n; i++)
 			{
 				int index = map[i + start];
 				if (index >= 0 && index < valueCount)
