@@ -21,12 +21,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
         private bool _invertDirection;
 
         public IntensityGradientEffectImpl(RuntimeContent owner, System.Guid id, IValueBufferManager<HdrIntensity> manager, object designTimeObjectIdentificator)
-            : base(owner, IntensityGradientEffect.Type, id, manager, designTimeObjectIdentificator)
+            : base(owner, global::Torverex.Content.Model.IntensityEffects.Effects.IntensityGradientEffect.Type, id, manager, designTimeObjectIdentificator)
         {
-            _gradientProperty = GetProperty<IntensityGradient,IntensityGradient>(IntensityGradientEffect.PropertyGradient);
-            _cyclesPerSecondProperty = GetProperty<double, double>(IntensityGradientEffect.PropertyCyclesPerSecond);
-            _gradientWidthProperty = GetProperty<double, double>(IntensityGradientEffect.PropertyGradientWidth);
-            _invertDirectionProperty = GetProperty<bool, bool>(IntensityGradientEffect.PropertyInvertDirection);
+            _gradientProperty = GetProperty<IntensityGradient,IntensityGradient>(global::Torverex.Content.Model.IntensityEffects.Effects.IntensityGradientEffect.PropertyGradient);
+            _cyclesPerSecondProperty = GetProperty<double, double>(global::Torverex.Content.Model.IntensityEffects.Effects.IntensityGradientEffect.PropertyCyclesPerSecond);
+            _gradientWidthProperty = GetProperty<double, double>(global::Torverex.Content.Model.IntensityEffects.Effects.IntensityGradientEffect.PropertyGradientWidth);
+            _invertDirectionProperty = GetProperty<bool, bool>(global::Torverex.Content.Model.IntensityEffects.Effects.IntensityGradientEffect.PropertyInvertDirection);
         }
 
         /// <summary>
