@@ -490,9 +490,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
                 // for mapping
                 double maxXOffset = _renderedTextHeight - 1;
                 double maxX = maxXOffset * _relativeRenderWidth * _ratio;
-                // Both axes use the canvas ratio, so vertical and horizontal pixel spans stay in
-                // the canvas proportions.
-                double maxY = maxXOffset * _relativeRenderHeight * _ratio;
+                // Only the horizontal axis uses the canvas ratio, so vertical and horizontal pixel
+                // spans stay in the canvas proportions.
+                double maxY = maxXOffset * _relativeRenderHeight;
 
                 int mappingsCount = _positions.Length;
                 _offsetX = new int[mappingsCount];
