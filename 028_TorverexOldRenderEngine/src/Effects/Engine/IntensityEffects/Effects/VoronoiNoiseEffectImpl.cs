@@ -159,7 +159,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
                 for (int i = 0; i < count; ++i)
                 {
-                    valuesPtr[i].I = (valuesPtr[i].I - minValue) / invRange;
+                    valuesPtr[i].I = invRange > 0 ? (valuesPtr[i].I - minValue) / invRange : 0;
                     valuesPtr[i].A = 1;
                 }
             }
@@ -310,10 +310,10 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
                     value = second - smallest;
                     break;
                 case VoronoiNoiseKind.F3MinusF2:
-                    value = second - smallest; 
+                    value = third - second; 
                     break;
                 case VoronoiNoiseKind.Crackle:
-                    value = Math.Max(1, 10 * Voronoi(x, y,  z, distanceMetric, VoronoiNoiseKind.F2MinusF1));
+                    value = Math.Min(1, 10 * Voronoi(x, y,  z, distanceMetric, VoronoiNoiseKind.F2MinusF1));
                     break;
                 default:
                     value = smallest;
