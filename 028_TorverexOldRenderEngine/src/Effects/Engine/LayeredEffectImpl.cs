@@ -52,7 +52,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 			{
 				// Each layer releases the buffer passed in and returns one holding an added
 				// reference, so the local reference stays balanced.
-				_preparedLayers[j].Render(valueBuffer, position, length, startChannel, channelCount);
+				valueBuffer = _preparedLayers[j].Render(valueBuffer, position, length, startChannel, channelCount);
 				j++;
 			}
 			return valueBuffer;
