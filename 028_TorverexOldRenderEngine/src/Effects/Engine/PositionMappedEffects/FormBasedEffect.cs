@@ -147,6 +147,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 					_lastRatio = newRatio;
 					// The polygon is stretched by the width/height ratio, so a ratio change makes
 					// the cached target positions stale.
+					_effectPreparationRequired = true;
 					this.InvalidatePositionLogic();
 				}
 			}
