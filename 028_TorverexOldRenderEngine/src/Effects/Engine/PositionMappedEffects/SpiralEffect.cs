@@ -121,7 +121,6 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                     // must stay paired.
                     this.preparedEffect.AddReference();
 
-                    // Fixing element zero requires the mapped positions to be non-empty.
                     int num = this.mappedPositions.Length;
                     if (this.targetPositions == null || this.targetPositions.Length != num)
                     {
@@ -149,9 +148,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                         num2 = 1.0 - -num3 * (double)time / (double)length % 1.0;
                     }
 
-                    fixed (double* ptr = &this.targetPositions[0])
+                    fixed (double* ptr = this.targetPositions)
                     {
-                        fixed (double* ptr2 = &this.mappedPositions[0])
+                        fixed (double* ptr2 = this.mappedPositions)
                         {
                             for (int i = 0; i < num; i++)
                             {
@@ -278,13 +277,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		/// <param name="size">The size to update the effect to.</param>
         protected override void OY(Vector2D size)
         {
+            // The aspect ratio is stored for later mappings; a zero height gives an infinite
+            // or NaN ratio.
+            double num = size.X / size.Y;
+            lock (this.syncRoot)
+            {
+                this.sizeRatio = num;
+                this.isMappingValid = false;
+            }
+
             if (this.nestedEffect != null)
             {
-                // The aspect ratio is stored for later mappings; a zero height gives an infinite
-                // or NaN ratio.
-                double num = size.X / size.Y;
-                this.sizeRatio = num;
-
                 // The size handed to the nested effect is the diagonal times 2π.
                 double positionSize = Math.Sqrt((size.X * size.X) + (size.Y * size.Y)) * 2.0 * Math.PI;
                 this.nestedEffect.UpdateSize(positionSize);
