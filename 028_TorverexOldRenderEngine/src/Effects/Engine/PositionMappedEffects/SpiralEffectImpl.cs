@@ -158,11 +158,15 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
         protected override void DoUpdateSize(Vector2D size)
         {
+            // Zero height gives an infinite or NaN ratio.
+            var ratio = size.X / size.Y;
+            lock (_stateAccess)
+            {
+                _ratio = ratio;
+                _keysValid = false;
+            }
             if (_effect1D != null)
             {
-                // Zero height gives an infinite or NaN ratio.
-                var ratio = size.X / size.Y;
-                _ratio = ratio;
                 /* the maximum possible perimeter = 2x * PI * radius */
                 _effect1D.UpdateSize(Math.Sqrt(size.X * size.X + size.Y * size.Y) * 2 * Math.PI);
             }
