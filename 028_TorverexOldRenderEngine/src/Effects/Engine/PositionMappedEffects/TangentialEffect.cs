@@ -144,6 +144,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                         num2 = 1.0 - -num3 * (double)time / (double)length % 1.0;
                     }
 
+                    if (num > 0)
                     fixed (double* ptr = &this.targetPositions[0])
                     {
                         fixed (double* ptr2 = &this.mappedPositions[0])
