@@ -67,31 +67,31 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.BlendMethods
               var b = (*rgbwSrcBufferP).B;
               var donw = (*rgbwSrcBufferP).W;
 
-              // Each ratio starts at 1 so a source channel at or near zero contributes 1 in place
-              // of a quotient.
+              // Each ratio starts at 1 so a source or destination channel at or near zero
+              // contributes 1 in place of a quotient.
               var divR = 1f;
               var divG = 1f;
               var divB = 1f;
               var divW = 1f;
 
-              // Only the source channel is tested, and the quotient is source over destination;
-              // with source 0.4 and destination 0.8 the ratio is 0.5.
-              if (Math.Abs(r) > float.Epsilon)
+              // Both the source and the destination channel are tested, and the quotient is
+              // source over destination; with source 0.4 and destination 0.8 the ratio is 0.5.
+              if (Math.Abs(r) > float.Epsilon && Math.Abs((*rgbwDstBufferP).R) > float.Epsilon)
               {
                 divR = (*rgbwSrcBufferP).R / (*rgbwDstBufferP).R;
               }
 
-              if (Math.Abs(g) > float.Epsilon)
+              if (Math.Abs(g) > float.Epsilon && Math.Abs((*rgbwDstBufferP).G) > float.Epsilon)
               {
                 divG = (*rgbwSrcBufferP).G / (*rgbwDstBufferP).G;
               }
 
-              if (Math.Abs(b) > float.Epsilon)
+              if (Math.Abs(b) > float.Epsilon && Math.Abs((*rgbwDstBufferP).B) > float.Epsilon)
               {
                 divB = (*rgbwSrcBufferP).B / (*rgbwDstBufferP).B;
               }
 
-              if (Math.Abs(donw) > float.Epsilon)
+              if (Math.Abs(donw) > float.Epsilon && Math.Abs((*rgbwDstBufferP).W) > float.Epsilon)
               {
                 divW = (*rgbwSrcBufferP).W / (*rgbwDstBufferP).W;
               }
