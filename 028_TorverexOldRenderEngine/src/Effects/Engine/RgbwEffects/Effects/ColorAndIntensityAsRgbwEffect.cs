@@ -139,12 +139,15 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects
             // written here.
             if (_intensityEffect != null)
             {
-                IValueBuffer<HdrIntensity> intensityBuffer =
+                IValueBuffer<HdrIntensity> intensityInput =
                    _intensityBufferManager.AllocateBuffer(channelCount);
+                // A pooled buffer keeps the values of its last use, so the blend starts from zero.
+                Array.Clear(intensityInput.Data, 0, channelCount);
 
                 // Transform may return null. In that case the loop below is skipped and W and
                 // alpha keep their allocated values.
-                intensityBuffer = _intensityEffect?.Transform(position, length, startChannel, intensityBuffer);
+                IValueBuffer<HdrIntensity> intensityBuffer = _intensityEffect?.Transform(position, length, startChannel, intensityInput);
+                intensityInput.Release();
 
                 //  Datenpuffer holen
                 if (intensityBuffer != null)
@@ -159,14 +162,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects
                         data.A = dataIntensity.A;
                         result.Data[i] = data;
                     }
+                    intensityBuffer.Release();
                 }
             }
             if (_colorEffect != null)
             {
-                IValueBuffer<ProPhotoColor> colorBuffer =
+                IValueBuffer<ProPhotoColor> colorInput =
                    _colorBufferManager.AllocateBuffer(channelCount);
+                Array.Clear(colorInput.Data, 0, channelCount);
 
-                colorBuffer = _colorEffect?.Transform(position, length, startChannel, colorBuffer);
+                IValueBuffer<ProPhotoColor> colorBuffer = _colorEffect?.Transform(position, length, startChannel, colorInput);
+                colorInput.Release();
 
                 //  Datenpuffer holen
                 if (colorBuffer != null)
@@ -185,6 +191,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects
                         data.A = Math.Max(data.A, dataColor.A);
                         result.Data[i] = data;
                     }
+                    colorBuffer.Release();
                 }
             }
             return result;
