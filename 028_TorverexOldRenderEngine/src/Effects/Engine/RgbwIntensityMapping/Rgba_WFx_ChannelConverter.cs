@@ -105,8 +105,9 @@ namespace A
                     data[n].A = 1f;
                 }
                 IValueBuffer<HdrIntensity> valueBuffer2 = intensityEffect.T(position, length, startChannel, valueBuffer);
-                // The input buffer is released before its data array is read below. The write-back
-                // reads that array, not the returned buffer, so it depends on the effect having
+                data = valueBuffer2.Data;
+                // The input buffer is released before the write-back below. The write-back
+                // reads the returned buffer's data array, so it works whether or not the effect
                 // worked in place.
                 valueBuffer.Release();
                 // Writes back I * A, so the effect's alpha scales the channel. For example, I=0.8
