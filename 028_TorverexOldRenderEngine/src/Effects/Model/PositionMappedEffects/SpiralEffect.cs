@@ -9,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Model.PositionMappedEffects
     /// </summary>
     public static class SpiralEffect
     {
-        public static string PropertyNameEffect;
+        public static string PropertyNameEffect = "Effect";
 
         /// <summary>
         /// Cycles defaults to 0.
