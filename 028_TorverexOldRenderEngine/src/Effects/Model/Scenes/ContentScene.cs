@@ -9,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Model.Scenes
     public static class ContentScene
     {
         /// <summary>Name of the values propery.</summary>
-        public static string PropertyNameValues;
+        public static string PropertyNameValues = "Values";
 
         /// <summary>The descriptor of the function-positions-property of this class.</summary>
         public static readonly Vector3DCollectionPropertyDescriptor PropertyFunctionPositions =
