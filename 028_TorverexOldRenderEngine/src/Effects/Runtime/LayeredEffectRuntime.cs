@@ -47,11 +47,11 @@ namespace Torverex.OldRenderEngine.Effects.Runtime
 				result = backgroundEffect.Render(position, length, startChannel, channelCount);
 			}
 
-			// Stops as soon as a layer yields null; layer return values are discarded and the
-			// rendering continues on the same result.
+			// Stops as soon as a layer yields null; each layer's return value becomes the result
+			// passed to the next layer.
 			for (int index = 0; index < m_preparedLayers.Count && result != null; ++index)
 			{
-				m_preparedLayers[index].Render(result, position, length, startChannel, channelCount);
+				result = m_preparedLayers[index].Render(result, position, length, startChannel, channelCount);
 			}
 
 			return result;
