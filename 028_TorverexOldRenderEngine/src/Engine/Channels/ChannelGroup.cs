@@ -111,8 +111,8 @@ namespace Torverex.OldRenderEngine.Engine.Channels
             j++;
           }
         }
-        // When no channel was removed the group data is kept, even if indices changed in the
-        // copied arrays.
+        // When no channel was removed the copied arrays are used as they are, since indices may
+        // still have changed.
         if (i != j)
         {
           int len2 = j;
@@ -122,6 +122,10 @@ namespace Torverex.OldRenderEngine.Engine.Channels
           Array.Copy(newGroupPositions, trimmedGroupPositions, len2);
 
           m_groupData = new ChannelGroupData<TPositionType>(trimmedChannelIndices, trimmedGroupPositions, m_id, m_groupData.IsWildcard);
+        }
+        else
+        {
+          m_groupData = new ChannelGroupData<TPositionType>(newGroupIndices, newGroupPositions, m_id, m_groupData.IsWildcard);
         }
       }
     }
