@@ -792,7 +792,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
         /// </summary>
         internal void QueueStageState(IStageState state)
         {
-            long time = HighResolutionCounter.Microseconds - m_fStartTime;
+            long time = HighResolutionCounter.Microseconds;
             // We'll used a fixed frame delta time.
             long delta = m_updateInterval;
             while (time > CalculateLatestRenderStartTime(m_nextCalculation))
