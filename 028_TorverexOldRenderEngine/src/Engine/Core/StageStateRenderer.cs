@@ -256,13 +256,13 @@ namespace Torverex.OldRenderEngine.Engine.Core
                 case InterpolationType.QuadIn:
                     // At progress 0.25 from 0 to 1, this yields 0.0625, so the value starts
                     // slowly.
-                    return startValue*(1f - interpolationValue) * (1f - interpolationValue) +
+                    return startValue*(1f - interpolationValue * interpolationValue) +
                            finalValue*interpolationValue * interpolationValue;
                 case InterpolationType.QuadOut:
                     // At progress 0.25 from 0 to 1, this yields 1 - 0.75*0.75 = 0.4375, so the
                     // value starts quickly.
                     return finalValue * (1f - (1f - interpolationValue) * (1f - interpolationValue)) +
-                           startValue * (1f - interpolationValue * interpolationValue);
+                           startValue * (1f - interpolationValue) * (1f - interpolationValue);
                 default:
                     // Any other interpolation type jumps straight to the final value.
                     return finalValue;
