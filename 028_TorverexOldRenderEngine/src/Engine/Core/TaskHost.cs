@@ -58,7 +58,7 @@ namespace Torverex.OldRenderEngine.Engine.Core
     public void Dispose()
     {
       if (m_isDisposed)
-        throw new ObjectDisposedException("TaskHost has been disposed.");
+        return;
 
       this.Dispose(true);
       GC.SuppressFinalize(this);
@@ -95,9 +95,9 @@ namespace Torverex.OldRenderEngine.Engine.Core
 
     internal void Cancel()
     {
-      m_taskState = TaskState.Cancelled;
       lock (m_locker)
       {
+        m_taskState = TaskState.Cancelled;
         // Clearing the entries under the lock makes later dependency notifications do nothing.
         m_dependencyEntries = null;
       }
