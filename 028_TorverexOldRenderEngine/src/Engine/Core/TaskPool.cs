@@ -91,6 +91,13 @@ namespace Torverex.OldRenderEngine.Engine.Core
           m_workerThreads.Clear();
           m_isStarted = false;
         }
+        lock (m_readyTasksLock)
+        {
+          if (m_readyTasks.Count == 0)
+          {
+            m_readyTasksEvent.Reset();
+          }
+        }
       }
     }
 
