@@ -266,7 +266,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
 
         /// <summary>
         /// For each function-class group, collects every channel of the universes its channels sit
-        /// on. The subtraction after each group removes only that group's own channels. Each
+        /// on. The subtraction after all groups removes every selected channel. Each
         /// channel triggers a full universe scan, and the HashSet collapses the repeats.
         /// </summary>
         protected void GetUnselectedChannelsInUniverse(Dictionary<IDeviceFunctionClass, List<TestPatternChannelData>> channelsDictionary, out HashSet<IDeviceFunction> unselectedChannels)
@@ -283,8 +283,10 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
                         CheckAndAddFixtures(parentRole.Bus, unselectedChannels);
                 }
 
-                unselectedChannels.ExceptWith(value.Select(channel => channel.Channel));
             }
+
+            foreach (List<TestPatternChannelData> value in channelsDictionary.Values)
+                unselectedChannels.ExceptWith(value.Select(channel => channel.Channel));
         }
     }
 }
