@@ -80,8 +80,7 @@ namespace Torverex.OldRenderEngine
                                 switch (reader.Name)
                                 {
                                     case "Tiles":
-                                        reader.ReadStartElement();
-                                        while (reader.ReadToNextSibling("Manufacturer"))
+                                        if (reader.ReadToDescendant("Manufacturer")) do
                                         {
                                             if (reader.IsEmptyElement)
                                             {
@@ -92,23 +91,20 @@ namespace Torverex.OldRenderEngine
                                                 string manufacturer = reader.Value;
                                                 reader.MoveToElement();
 
-                                                reader.ReadStartElement();
-                                                while (reader.ReadToNextSibling("Tile"))
+                                                if (reader.ReadToDescendant("Tile")) do
                                                 {
                                                     ISystemDeviceType tileType = CreateTileFromXml(reader, manufacturer);
                                                     if (tileType != null)
                                                     {
                                                         types.Add(tileType);
                                                     }
-                                                }
+                                                } while (reader.ReadToNextSibling("Tile"));
                                             }
-                                            reader.ReadEndElement();
-                                        }
+                                        } while (reader.ReadToNextSibling("Manufacturer"));
                                         break;
 
                                     case "Fixtures":
-                                        reader.ReadStartElement();
-                                        while (reader.ReadToNextSibling("Manufacturer"))
+                                        if (reader.ReadToDescendant("Manufacturer")) do
                                         {
                                             if (reader.IsEmptyElement)
                                             {
@@ -119,18 +115,16 @@ namespace Torverex.OldRenderEngine
                                                 string manufacturer = reader.Value;
                                                 reader.MoveToElement();
 
-                                                reader.ReadStartElement();
-                                                while (reader.ReadToNextSibling("Fixture"))
+                                                if (reader.ReadToDescendant("Fixture")) do
                                                 {
                                                     ISystemDeviceType fixtureType = CreateFixtureFromXml(reader, manufacturer);
                                                     if (fixtureType != null)
                                                     {
                                                         types.Add(fixtureType);
                                                     }
-                                                }
+                                                } while (reader.ReadToNextSibling("Fixture"));
                                             }
-                                            reader.ReadEndElement();
-                                        }
+                                        } while (reader.ReadToNextSibling("Manufacturer"));
                                         break;
                                 }
                             }
@@ -696,7 +690,7 @@ namespace Torverex.OldRenderEngine
                         if (deviceType != null)
                         {
                             bool snake = ReadAttributeAsInt(fixtureReader, "Snake") != 0;
-                            bool horizontal = ReadAttribute(fixtureReader, "Orientation") == "horizontal";
+                            bool horizontal = ReadAttribute(fixtureReader, "Orientation").Trim() == "horizontal";
                             bool mirrorX = ReadAttributeAsInt(fixtureReader, "MirrorX") != 0;
                             bool mirrorY = ReadAttributeAsInt(fixtureReader, "MirrorY") != 0;
 
