@@ -71,12 +71,18 @@ namespace Torverex.OldRenderEngine.Rendering.Data
         }
 
         /// <summary>
-        /// Uses the name and the collection's identity, so profiles that Equals calls equal can
-        /// still get different hash codes.
+        /// Uses the channel count and the distinct channels, so profiles that Equals calls equal
+        /// get the same hash code.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.Name.GetHashCode() ^ this.OutputChannels.GetHashCode();
+            var hash = this.NumChannels;
+            foreach (var channel in new HashSet<ChannelType>(this.OutputChannels))
+            {
+                hash ^= channel.GetHashCode();
+            }
+
+            return hash;
         }
 
         internal string ToString(CultureInfo invariantCulture)
