@@ -56,7 +56,18 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine {
                 foreach (var d in _triggerReached.GetInvocationList())
                 {
                     var d1 = (EventHandler<SequenceTriggerPointReachedEventArgs>)d;
-                    d1.BeginInvoke(this, e, callback => ((EventHandler<SequenceTriggerPointReachedEventArgs>)callback.AsyncState).EndInvoke(callback), d1);
+                    // Delegate.BeginInvoke is not supported on .NET; the thread pool runs the handler.
+                    System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        try
+                        {
+                            d1(this, e);
+                        }
+                        catch (Exception)
+                        {
+                            // A handler's exception stays with that handler and does not end the process.
+                        }
+                    });
                 }
             }
         }
