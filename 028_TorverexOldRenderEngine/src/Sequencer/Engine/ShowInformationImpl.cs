@@ -100,7 +100,6 @@ namespace Torverex.OldRenderEngine.Sequencer.Engine
                     if (step != null)
                     {
                         _postRenderSteps.Add(step);
-                        step.Release();
                     }
                 }
             }
