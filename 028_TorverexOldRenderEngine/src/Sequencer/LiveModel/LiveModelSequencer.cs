@@ -88,6 +88,9 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                 if (disposing)
                 {
                     m_sequencer.PrioritiesChanged -= OnPriorityChanged;
+                    m_designTimeContent.ElementsChanged -= OnDesignTimeElementsChanged;
+                    m_designTimeContent.PropertyChanging -= OnDesignTimePropertyChanging;
+                    m_designTimeContent.PropertyChanged -= OnDesignTimePropertyChanged;
                 }
                 m_isDisposed = true;
             }
@@ -208,11 +211,10 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                 // entries from this mapping.
                 foreach (var entry in new Dictionary<DesignTimeContentObject, RuntimeContentObject>(m_runtimeToDesignTimeObjectsMapping))
                 {
-                    DeleteRuntimeObject(entry.Key, entry.Value);
+                    DeleteRuntimeObject(entry.Key);
                 }
 
-                // The two-argument DeleteRuntimeObject leaves the mapping untouched, so entries
-                // are cleared here once every object has been deleted.
+                // Entries are cleared here once every object has been deleted.
                 m_runtimeToDesignTimeObjectsMapping.Clear();
 
                 IsActive = false;
@@ -472,6 +474,7 @@ namespace Torverex.OldRenderEngine.Sequencer.LiveModel
                     var targetProperty = targetObject.FindPropertyByIdentifier(animation.GetPropertyValue(PropertyKeyframing.PropertyTargetPropertyId));
                     var runtimeObject = GetRuntimeObject(targetObject);
                     runtimeObject?.UpdatePropertyValueFromDesignTime(targetProperty);
+                    runtimeObject?.Release();
                 }
             }
         }
