@@ -78,7 +78,7 @@ namespace A
 
             string logLevel = BTE.InfoLogLevel;
 
-            Match regexMatch = engineNuidRegex.Match(redisLogLevel);
+            Match regexMatch = Regex.Match(redisLogLevel, @"(?<logLevel>FATAL|ERROR|WARNING|INFO)");
 
             if (regexMatch.Success)
             {
