@@ -76,7 +76,7 @@ namespace A
 
                 case '!':
                     {
-                        if (startIndex >= receivedValue.Length - 1)
+                        if (startIndex >= receivedValue.Length)
                         {
                             value = string.Empty;
                         }
@@ -102,7 +102,7 @@ namespace A
 
                 case '=':
                     {
-                        value = receivedValue.SubArray(startIndex, receivedValue.Length - startIndex + 1);
+                        value = receivedValue.SubArray(startIndex, receivedValue.Length - startIndex);
                         return typeof(byte[]);
                     }
 
