@@ -259,7 +259,7 @@ namespace A
                 return;
             }
 
-            if (messageIdentifier.Equals("store."))
+            if (Encoding.UTF8.GetString(messageReceived.Message).StartsWith("store.", StringComparison.Ordinal))
             {
                 if (observer.IsDatabaseManaged)
                 {
@@ -269,7 +269,7 @@ namespace A
                 return;
             }
 
-            if (messageIdentifier.Equals("propCommitDone."))
+            if (Encoding.UTF8.GetString(messageReceived.Message).StartsWith("propCommitDone.", StringComparison.Ordinal))
             {
                 observer.OnPropertyChangeCommit();
                 return;
