@@ -103,9 +103,17 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
 
         public bool IsSubscribed(IPubSubChannel channel)
         {
-            // Sends the name in pattern mode, the same as Subscribe, so the check matches how the
+            // Compares with the name in pattern mode, the same as Subscribe, so the check matches how the
             // channel was registered.
-            return this.subscriber.IsConnected(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern));
+            lock (this.syncRoot)
+            {
+                foreach (ChannelMessageQueue queue in this.subscriptions.Values)
+                {
+                    if (queue.Channel.Equals(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern)))
+                        return true;
+                }
+            }
+            return false;
         }
 
         public void Publish(IPubSubChannel channel, IPubSubValue message)
@@ -124,11 +132,11 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 throw new ArgumentException(Resources.ArgumentExceptionChannelNullOrEmpty, StringTable.Get(9500));
             if (handler == null)
                 throw new ArgumentNullException(StringTable.Get(9515));
-            // A new lambda is made on every call, so its hash, and therefore the key, normally
-            // differs between calls even for the same handler.
+            // The key is built from the channel and the handler itself, so it is the same between
+            // calls for the same handler.
             Action<RedisChannel, RedisValue> action = (newChannel, newMessage) =>
             handler(new PubSubChannel((string)newChannel), new PubSubValue((byte[])newMessage));
-            int key = RedisPublishSubscribe.GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), action);
+            int key = new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern).GetHashCode() + handler.GetHashCode();
             lock (this.syncRoot)
             {
                 // A key that is already present returns quietly, so a repeat call does not add a
@@ -137,7 +145,7 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                     return;
                 ChannelMessageQueue channelMessageQueue = this.subscriber.Subscribe(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), CommandFlags.None);
                 // Messages are delivered through the queue's OnMessage callback. The action built
-                // above only serves as hash input.
+                // above is not used.
                 channelMessageQueue.OnMessage((Action<ChannelMessage>)(message => handler(new PubSubChannel((string)message.Channel), new PubSubValue((byte[])message.Message))));
                 this.subscriptions.Add(key, channelMessageQueue);
             }
@@ -151,16 +159,15 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 throw new ArgumentNullException(StringTable.Get(9515));
             Action<RedisChannel, RedisValue> action = (newChannel, newMessage) =>
             handler(new PubSubChannel((string)newChannel), new PubSubValue((byte[])newMessage));
-            int key = RedisPublishSubscribe.GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), action);
+            int key = new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern).GetHashCode() + handler.GetHashCode();
             lock (this.syncRoot)
             {
                 // A missing key throws, even though the resource text reads as an already-existing
                 // subscription.
                 if (!this.subscriptions.ContainsKey(key))
                     throw new InvalidOperationException(Resources.InvalidOperationExceptionSubscriptionAlreadyExisting);
-                // Passes a new lambda to Unsubscribe, which does not reference-match any handler
-                // that was registered.
-                this.subscriber.Unsubscribe(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), (unsubscribedChannel, value) => handler(new PubSubChannel((string)unsubscribedChannel), new PubSubValue((byte[])value)), CommandFlags.None);
+                // Unsubscribes the queue that was registered for this key.
+                this.subscriptions[key].Unsubscribe(CommandFlags.None);
                 this.subscriptions.Remove(key);
             }
         }
