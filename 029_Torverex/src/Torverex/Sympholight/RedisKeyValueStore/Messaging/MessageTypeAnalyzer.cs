@@ -56,12 +56,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Messaging
 
                 case '=': // Byte[]
                     {
-                        value = receivedValue.SubArray(startIndex, receivedValue.Length - startIndex + 1);
+                        value = receivedValue.SubArray(startIndex, receivedValue.Length - startIndex);
                         return typeof(byte[]);
                     }
                 case '!': // String
                     {
-                        if (startIndex >= receivedValue.Length - 1)
+                        if (startIndex >= receivedValue.Length)
                         {
                             value = string.Empty;
                         }
