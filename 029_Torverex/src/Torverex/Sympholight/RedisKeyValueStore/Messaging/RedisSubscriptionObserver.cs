@@ -63,6 +63,10 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Messaging
             }
             _configurationMessageHandler = configurationMessageHandler;
             _deleteRepositoryMessageHandler = new TDM(logger);
+            if (_publishSubscribe.IsPublishSubscribeServiceAvailable)
+            {
+                _publishSubscribe.Subscribe(new NDM(UMM.K(30781)), OnDeleteRepositoryReceived);
+            }
         }
 
         #endregion Constructor/Destructor
