@@ -149,7 +149,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
         /// </summary>
         private bool IsCurrentStageValue(byte[] value)
         {
-            if (_stageValue != null && _stageValue.Length == value.Length)
+            if (_stageValue != null && value != null && _stageValue.Length == value.Length)
             {
                 for (int i = 0; i < value.Length; i++)
                 {
