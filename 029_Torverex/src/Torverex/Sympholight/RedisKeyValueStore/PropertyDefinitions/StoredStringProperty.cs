@@ -69,12 +69,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
         }
 
         /// <summary>
-        /// Uses the instance string Equals, an ordinal and case-sensitive comparison, so "Lamp" and
+        /// Uses the static string Equals, an ordinal and case-sensitive comparison, so "Lamp" and
         /// "lamp" are treated as different values.
         /// </summary>
         bool IStageable<string>.TrySetStageValue(string value)
         {
-            if (value.Equals(_stageValue))
+            if (string.Equals(value, _stageValue))
             {
                 return false;
             }
