@@ -197,9 +197,8 @@ namespace A {
        } else {
         int remaining = length + startCodeSize;
         byte packetIndex = 0;
-        // packetCount rounds up by adding one, so an exact multiple of 1337 still counts one
-        // extra, e.g. 2674 bytes gives 3 while only 2 chunks are sent.
-        var packetCount = (byte)(remaining / 1337 + 1);
+        // packetCount is the number of chunks sent, e.g. 2674 bytes gives 2.
+        var packetCount = (byte)((remaining + 1337 - 1) / 1337);
         uint offset = 0;
         while (remaining > 0) {
          int chunk = Math.Min(remaining, 1337);
@@ -211,6 +210,7 @@ namespace A {
          message.awu.awl = packetCount;
          message.awu.O = offset;
          message.aww = data;
+         message.awy = source >= 0 && source < startBytes.Length ? startBytes[source] : (byte)0;
          message.awz = startCodeSize;
          // The start code occupies the first chunk only; startCodeSize is zeroed after it, so
          // later chunks carry pure data. The data offset is the wire offset minus the start code
