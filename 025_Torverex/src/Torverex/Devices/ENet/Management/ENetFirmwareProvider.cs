@@ -81,6 +81,7 @@ internal static class ENetFirmwareProvider
 			{
 				return true;
 			}
+			return false;
 		}
 		return false;
 	}
