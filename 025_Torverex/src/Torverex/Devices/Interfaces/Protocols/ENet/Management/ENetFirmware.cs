@@ -99,6 +99,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 							{
 								return true;
 							}
+							return false;
 						}
 					}
 				}
