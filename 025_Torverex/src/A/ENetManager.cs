@@ -184,8 +184,8 @@ namespace A
     {
       // Counts are refreshed at most once every 30000 ms, measured with Environment.TickCount. A
       // getter read at 100000 with a last tick of 75000 returns the cached values, because 100000
-      // - 30000 = 70000 is not above 75000.
-      if (Environment.TickCount - 30000 <= lastTick)
+      // - 75000 = 25000 is not above 30000; the int difference stays right across the wrap.
+      if (unchecked(Environment.TickCount - (int) lastTick) <= 30000)
         return;
       this.UpdateControllerCounts();
       this.lastCountTick = Environment.TickCount;
