@@ -97,7 +97,7 @@ namespace A
             // working across the wrap because the int math wraps too, as long as _lastCountUpdate
             // is also a TickCount value. The counts are rebuilt at most once per 30 seconds, and
             // only when a count getter is read.
-            if (Environment.TickCount-30000>lastUpdate)
+            if (unchecked(Environment.TickCount-(int)lastUpdate)>30000)
             {
                 UpdateControllerCounts();
                 _lastCountUpdate=Environment.TickCount;
