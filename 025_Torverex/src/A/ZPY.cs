@@ -212,12 +212,13 @@ namespace A
 
 		/// <summary>
 		/// Writes this device's identifier into the unique-id attribute of the system device's sole
-		/// Sympl bus interface, if there is one. The adapter is not rebuilt here.
+		/// Sympl bus interface, if there is one, and rebuilds the adapter for it.
 		/// </summary>
 		public override void AssignSystemDevice(Torverex.Devices.Contracts.Internal.Configuration.ISystemDevice systemDevice)
 		{
 			((Torverex.Devices.Contracts.Internal.Configuration.Attributes.IAttributedElement)systemDevice.FindSoleInterface(Torverex.Devices.Description.SymplBusInterface.Type))?.SetAttributeValue(Torverex.Devices.Description.SymplBusInterface.AttributeUniqueId, Identifier);
 			assignedSystemDevice = systemDevice;
+			UpdateDeviceConfiguration();
 		}
 
 		/// <summary>
