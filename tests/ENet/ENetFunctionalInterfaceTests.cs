@@ -420,5 +420,66 @@ namespace Torverex.Tests.ENet
                 analog.Dispose();
             }
         }
+
+        [Fact]
+        public void AnalogChangesAreFlaggedOnTheirOwnInputsAndOtherSlotsLeaveTheVirtualSlotAlone()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(161, SymplHardwareType.AnalogIo);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplInput);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplInput, Guid.NewGuid());
+            var analog = Assert.IsType<ENet2AnalogIoInterfaceSympl>(new ENetFunctionalInterfaceFactoryAnalogIo().CreateFunctionalInterface(node, controller.Live));
+            using var changed = new BlockingCollection<bool[]>();
+            using var slots = new BlockingCollection<(int Slot, int Bits)>();
+            analog.AnalogValuesChanged += (s, e) => changed.Add((bool[])e.IsValueChanged.Clone());
+            analog.DigitalSlotValueChanged += (s, e) => slots.Add((e.Slot, e.CurrentBitfield));
+            try
+            {
+                controller.Connect();
+
+                // Inputs 0 and 2 change: their own flags are set, not those of inputs 0 and 1.
+                controller.StandIn.Send(new ENetECubeAnalogIoResponse
+                {
+                    ValueCount = 2,
+                    Values = new[]
+                    {
+                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 0, Value = 1200 },
+                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 2, Value = 6000 }
+                    }
+                });
+                Assert.True(changed.TryTake(out bool[] flags, 5000), "analog values not reported");
+                Assert.True(flags[0]);
+                Assert.False(flags[1]);
+                Assert.True(flags[2]);
+                Assert.True(slots.TryTake(out var slot, 5000), "digital slot not reported");
+                Assert.Equal((1, 0b100), slot);
+
+                // A digital input of slot 0 that reads 0 is passed on ...
+                controller.StandIn.Send(new ENetECubeDigitalIoEvent
+                {
+                    EventCount = 1,
+                    Events = new[] { new ENetECubeDigitalIoEventEntry { TimeStamp = 5, SlotNumber = 0, SlotData = 0, Mask = 0xFF } }
+                });
+                Assert.True(slots.TryTake(out slot, 5000), "digital input not reported");
+                Assert.Equal((0, 0), slot);
+
+                // ... and input 2 falling below its low threshold (4500) still clears bit 2 of the
+                // virtual slot 1.
+                controller.StandIn.Send(new ENetECubeAnalogIoResponse
+                {
+                    ValueCount = 1,
+                    Values = new[] { new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 2, Value = 100 } }
+                });
+                Assert.True(slots.TryTake(out slot, 5000), "cleared bit of the virtual slot not reported");
+                Assert.Equal((1, 0), slot);
+            }
+            finally
+            {
+                analog.Dispose();
+            }
+        }
     }
 }
