@@ -213,6 +213,45 @@ namespace Torverex.Tests.ENet
         }
 
         [Fact]
+        public void EpixFrameOfOneFullSegmentIsAnnouncedAsOneSegmentWithItsStartByte()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            using var controller = new SymplController(162, SymplHardwareType.DmxEpix);
+            var model = new SystemModel();
+            model.RegisterControllerDeviceType(SymplNodeTypes.SymplEpix);
+            ISystemDevice node = model.Create(SymplNodeTypes.SymplEpix, Guid.NewGuid());
+            var managerForRdm = System.Reflection.DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+            using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), managerForRdm);
+            using var dmx = new ENet2DmxInterfaceSympl(node, controller.Live, rdmManager);
+            controller.Connect();
+
+            // Port 0 (Epix) gets 1335 slots: with its 2 start bytes exactly one segment of 1337
+            // octets.
+            byte[] pixels = new byte[1335];
+            for (int i = 0; i < pixels.Length; ++i)
+                pixels[i] = (byte)(i % 253 + 1);
+
+            Assert.True(dmx.IsEpixPort(0));
+            Assert.True(dmx.ScheduleUpdate(new[] { pixels, new byte[512] }, new byte[] { 0x55, 0x00 }, HighResolutionCounter.Microseconds + 20000, 78, new[] { 0, 1 }));
+
+            ENetECubeDmxSend segment = null;
+            while (segment == null && controller.DmxSent.TryTake(out ENetECubeDmxSend sent, 5000))
+            {
+                if (sent.PacketHeader1.OutputPort == 0)
+                    segment = sent;
+            }
+
+            Assert.NotNull(segment);
+            Assert.Equal((ushort)1337, segment.PacketHeader1.PacketLength);
+            Assert.Equal((byte)0, segment.PacketHeader1.PacketNumber);
+            Assert.Equal((byte)1, segment.PacketHeader1.TotalPacketCount);
+            Assert.Equal((byte)0x55, segment.Payload1[0]);
+            Assert.Equal(pixels, segment.Payload1[2..]);
+        }
+
+        [Fact]
         public void EBusStationsAreReportedAndUnlicensedKeyEventsStayBehindTheGate()
         {
             if (!OperatingSystem.IsLinux())
