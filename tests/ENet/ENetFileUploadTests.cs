@@ -289,6 +289,44 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
+        /// A node assigned to a controller that is already connected gets its configuration
+        /// adapter at once: the configuration becomes writable and a save uploads config.ini.
+        /// </summary>
+        [Fact]
+        public void NodeAssignedToAConnectedControllerCanSaveItsConfiguration()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(163, (live, device, peer) =>
+            {
+                var configuration = (ENet2DeviceConfigurationSympl)device.DeviceConfiguration;
+                var model = new SystemModel();
+                model.RegisterControllerDeviceType(SymplNodeTypes.SymplDmx);
+                var node = (SystemDevice)model.Create(SymplNodeTypes.SymplDmx, Guid.NewGuid());
+                using var finished = new ManualResetEventSlim();
+                ENetFileTransferState state = ENetFileTransferState.Closed;
+                live.FileTransferStateChanged += (s, e) =>
+                {
+                    if (e.CurrentState == ENetFileTransferState.Completed || e.CurrentState == ENetFileTransferState.Failed)
+                    {
+                        state = e.CurrentState;
+                        finished.Set();
+                    }
+                };
+
+                live.AssignSystemDevice(node);
+
+                Assert.True(configuration.CanWrite(configuration.NameProperty), "configuration of the assigned node is not writable");
+                configuration.StartSaveConfiguration();
+                Assert.True(finished.Wait(10000), "save did not finish; controller saw " + string.Join(",", peer.Seen));
+                Assert.Equal(ENetFileTransferState.Completed, state);
+                Assert.Equal("S:\\config.ini", peer.FileName);
+                live.RemoveSystemDevice();
+            });
+        }
+
+        /// <summary>
         /// A DALI controller's adapter (the one the live interface picks for DALI hardware)
         /// uploads its area with the bus-power settings as soon as it is made.
         /// </summary>
