@@ -329,14 +329,13 @@ namespace A
 		}
 
 		/// <summary>
-		/// This sets the flag and raises events every time, even if the value is unchanged. It does
-		/// not refresh IsLivePropertyEditable, so that flag only follows online changes through the
-		/// other setters.
+		/// This sets the flag and raises events every time, even if the value is unchanged.
 		/// </summary>
 		public void SetIsOnline(bool value)
 		{
 			isOnline = value;
 			UpdateDeviceStatus();
+			UpdateIsLivePropertyEditable();
 			base.XM(EventArgs.Empty);
 		}
 
