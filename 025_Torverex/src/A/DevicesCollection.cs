@@ -44,8 +44,7 @@ namespace A
 		private bool disposed;
 
 		/// <summary>
-		/// Exposes the live values view of the dictionary, so callers see later additions and
-		/// removals without re-reading the property.
+		/// The live values view of the dictionary; Interfaces copies it under the dictionary's lock.
 		/// </summary>
 		private readonly IEnumerable<TFunctionalInterface> interfaces;
 
@@ -121,7 +120,10 @@ namespace A
 		{
 			get
 			{
-				return interfaces;
+				lock (functionalInterfaces)
+				{
+					return new List<TFunctionalInterface>(interfaces).AsReadOnly();
+				}
 			}
 		}
 
