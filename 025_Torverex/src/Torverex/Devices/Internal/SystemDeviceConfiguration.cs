@@ -43,8 +43,8 @@ namespace Torverex.Devices.Internal
 
         public override bool CanWrite(PropertyDescriptorBase descriptor)
         {
-            // Any non-zero access value counts as writable.
-            return descriptor.PropertyAccess != 0;
+            // Any non-zero access value except read-only counts as writable.
+            return descriptor.PropertyAccess != 0 && descriptor.PropertyAccess != PropertyAccess.ReadOnly;
         }
 
         public override void StartSaveConfiguration()
