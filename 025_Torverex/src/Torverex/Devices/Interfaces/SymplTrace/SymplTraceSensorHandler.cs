@@ -350,9 +350,9 @@ namespace Torverex.Devices.Interfaces.SymplTrace
                 var source = data["source"].Value<string>();
 
                 SensorDeviceInfo info = null;
-                // The "device" number is used as a position in _sensorBoxes, not matched against a
-                // box index. If several sensors share an index, the last one wins.
-                foreach( var t in _sensorBoxes[device].Sensors )
+                // The "device" number is matched against the box index; an unknown one throws and
+                // is logged below. If several sensors share an index, the last one wins.
+                foreach( var t in _sensorBoxes.First( b => b.SensorBoxIndex == device ).Sensors )
                 {
                     if( t.Index == sensor )
                     {
