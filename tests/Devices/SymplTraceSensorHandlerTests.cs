@@ -55,5 +55,28 @@ namespace Torverex.Tests.Devices
       handler.HandleSensorMessage(SymplTraceMessageType.CurrentSensorDataResponse, values);
       Assert.Single(data);
     }
+
+    [Fact]
+    public void SensorData_ReachesTheBoxOfItsIndex_WhenTheBoxesAreListedOutOfOrder()
+    {
+      LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")
+        .GetMethod("K", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 5051 }));
+      var live = new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
+        DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", IPAddress.Parse("127.0.0.1"), "SymplTrace 1");
+      using var connection = new SymplTraceConnection(live);
+      using var handler = new SymplTraceSensorHandler(connection, live, null);
+      var data = new List<SymplTraceSensorData>();
+      handler.SensorDataTransmitted += (s, e) => data.Add(e.Value);
+
+      // The gateway lists box 1 before box 0; a value names its box by the box's index.
+      handler.HandleSensorMessage(SymplTraceMessageType.GetSensorDescResponse, JObject.Parse(
+        "{\"devices\":[{\"index\":1,\"uid\":\"box-1\",\"type\":1,\"sensors\":[{\"sensor\":1,\"type\":1,\"description\":\"Temp\"}]}," +
+        "{\"index\":0,\"uid\":\"box-0\",\"type\":1,\"sensors\":[{\"sensor\":1,\"type\":1,\"description\":\"Temp\"}]}]}"));
+      handler.HandleSensorMessage(SymplTraceMessageType.CurrentSensorDataResponse, JObject.Parse(
+        "{\"values\":[{\"device\":1,\"sensor\":1,\"timestamp\":\"2026/01/02 03:04:05.123\",\"value\":21.5,\"source\":\"Live\"}]}"));
+
+      var reading = Assert.Single(data);
+      Assert.Equal("box-1", reading.DeviceInfo.Parent.Identifier);
+    }
   }
 }
