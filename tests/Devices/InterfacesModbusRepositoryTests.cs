@@ -50,6 +50,34 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void ModbusTcpInterfaceTakesANewAddressAfterItsAddressWasCleared()
+    {
+      var model = new SystemModel();
+      model.RegisterEndpointDeviceType(ModbusInterfaceTypes.ModbusTcpType);
+      ISystemDevice device = model.Create(ModbusInterfaceTypes.ModbusTcpType, Guid.NewGuid());
+      IBusInterface tcp = device.FindSoleInterface(ModbusBusTcpInterface.Type);
+      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, IPAddress.Loopback);
+      var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+
+      using var repository = new ModbusTcpInterfaceRepository(model, manager, new FunctionalInterfaceProvider());
+      repository.RegisterInterfaceFactory(new ModbusTcpFunctionalInterfaceFactory());
+      var added = (EventHandler<ValueEventArgs<ICollection<ISystemDevice>>>)recorder.Handlers["IDevicesManagerInternal.SystemDevicesAdded"];
+      added(manager, new ValueEventArgs<ICollection<ISystemDevice>>(new[] { device }));
+      var live = (ILiveDevice)Assert.Single(recorder.AddedLiveDevices)[0];
+      var managedDevice = DmxInterfaceRepositoryTests.Stub.Create<IManagedDevice>(("get_SystemDevice", device), ("get_LiveDevice", live));
+      var interfacesChanged = (EventHandler<Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IManagedDevice>>)recorder.Handlers["IDevicesManager.InterfacesChanged"];
+      interfacesChanged(manager, new Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IManagedDevice>(null, new[] { managedDevice }, Torverex.Contracts.Internal.EventArgs.ListAction.Add));
+      var functional = Assert.IsType<EthernetModbusTcpInterface>(Assert.Single(repository.Interfaces));
+
+      // The address is cleared in the configuration, then a new one is given.
+      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, null);
+      Assert.Null(functional.Host);
+      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, IPAddress.Parse("127.0.0.2"));
+      Assert.Equal(IPAddress.Parse("127.0.0.2"), functional.Host);
+    }
+
+    [Fact]
     public void SerialModbusMasterGetsItsLiveInterfaceWithTheCoreConfiguration()
     {
       var model = new SystemModel();
