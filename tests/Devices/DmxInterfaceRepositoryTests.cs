@@ -84,6 +84,42 @@ namespace Torverex.Tests.Devices
       Assert.Empty(map.GetCurrentMapping());
     }
 
+    /// <summary>Makes a DMX interface for each device it is given.</summary>
+    private sealed class DmxInterfaceFactory : IFunctionalInterfaceFactory<IDmxInterface>
+    {
+      public IDmxInterface CreateFunctionalInterface(ISystemDevice systemDevice, ILiveDevice liveDevice) =>
+        Stub.Create<IDmxInterface>(("get_Device", systemDevice), ("get_LiveInterface", liveDevice));
+    }
+
+    [Fact]
+    public void InterfacesListedWhileADeviceIsAddedStayTheSetTheyWereTakenFrom()
+    {
+      var model = new SystemModel();
+      var type = new SystemDeviceType("DmxNode", null, "Device", null, null, false, new IAttributeDescriptorBase[0]);
+      model.RegisterControllerDeviceType(type);
+      IManagedDevice first = Stub.Create<IManagedDevice>(("get_SystemDevice", model.Create(type, Guid.NewGuid())), ("get_LiveDevice", Stub.Create<ILiveDevice>()));
+      IManagedDevice second = Stub.Create<IManagedDevice>(("get_SystemDevice", model.Create(type, Guid.NewGuid())), ("get_LiveDevice", Stub.Create<ILiveDevice>()));
+      InterfacesSerialRepositoryTests.IManager manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+      LogRepositories.Ensure(A.LFD.K(1023));
+      using var rdmManager = new SympholightRdmManager(new RdmModelManager(new RdmDesignTimeModel(), new RdmRunTimeModel(null)), manager);
+      using var repository = new A.DmxInterfaceRepository(model, manager, new FunctionalInterfaceProvider(), new DmxInterfaceMap(), rdmManager);
+      repository.RegisterInterfaceFactory(new DmxInterfaceFactory());
+      var interfacesChanged = (EventHandler<ListChangedEventArgs<IManagedDevice>>)recorder.Handlers["IDevicesManager.InterfacesChanged"];
+      interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(null, new[] { first }, ListAction.Add));
+
+      // The devices manager adds a device while a caller goes through the interfaces.
+      var listed = new List<IDmxInterface>();
+      foreach (IDmxInterface dmxInterface in repository.Interfaces)
+      {
+        listed.Add(dmxInterface);
+        interfacesChanged(manager, new ListChangedEventArgs<IManagedDevice>(null, new[] { second }, ListAction.Add));
+      }
+
+      Assert.Same(first.SystemDevice, Assert.Single(listed).Device);
+      Assert.Equal(2, new List<IDmxInterface>(repository.Interfaces).Count);
+    }
+
     /// <summary>An RDM-capable DMX interface that sends nothing.</summary>
     private sealed class SilentRdmInterface : TorverexDmxRdmInterface, IDisposable
     {
