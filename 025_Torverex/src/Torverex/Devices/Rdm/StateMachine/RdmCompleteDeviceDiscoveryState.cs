@@ -438,6 +438,11 @@ namespace Torverex.Devices.Rdm.StateMachine
                 case RdmParameterId.LockStateDescription:
                     _currentRequestState = RequestState.RequestLockStateDescriptions;
                     break;
+                case RdmParameterId.SlotDescription:
+                    // A slot without description goes on to the next slot, so the walk ends with
+                    // its count back at -1.
+                    _currentRequestState = RequestState.RequestSlotDescriptions;
+                    break;
                 case RdmParameterId.DeviceInfo:
                     if (IsSubDeviceDetectionActive && reason.HasValue &&
                         reason.Value == RdmNackReason.SubDeviceOutOfRange)
