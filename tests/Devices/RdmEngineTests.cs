@@ -206,6 +206,22 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void RefusedSlotDescription_DoesNotEndTheSlotWalk()
+    {
+      // a describes its slots 0 and 1 of 4 and refuses 3 and 2; b, found after a, has a footprint of 1.
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101) { SupportsSlotDescription = true, Footprint = 4, DescribedSlots = 2 };
+      var b = new RdmStandInResponder(0x4A4C, 0x80000202) { SupportsSlotDescription = true, Footprint = 1 };
+      using (var line = new Line(a, b))
+      {
+        bool read = WaitFor(() => line.Described.Contains(a.UniqueId.DeviceId) && line.Described.Contains(b.UniqueId.DeviceId), 60000);
+        DumpLog();
+        Assert.True(read);
+        Assert.Equal(new ushort[] { 0, 1, 2, 3 }, a.SlotDescriptionRequests.Distinct().OrderBy(s => s).ToArray());
+        Assert.Equal(new ushort[] { 0 }, b.SlotDescriptionRequests.Distinct().ToArray());
+      }
+    }
+
+    [Fact]
     public void Discovery_FindsEveryResponderOfTheLine()
     {
       var a = new RdmStandInResponder(0x4A4C, 0x00000101);

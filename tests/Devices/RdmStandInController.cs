@@ -68,8 +68,10 @@ namespace Torverex.Tests.Devices
       if (targets.Count != 1 || dest == 0xFFFFFFFFFFFF) return null;
       var responder = targets[0];
       byte[] reply = cc == 0x20 ? responder.Get(pid, data) : cc == 0x30 ? responder.Set(pid, data) : null;
+      ushort nackReason = responder.NackReason; // NACK_REASON_UNKNOWN_PID unless the responder gave another
+      responder.NackReason = 0x0000;
       return reply == null
-        ? BuildResponse(frame, responder, 0x02, new byte[] { 0x00, 0x00 }) // NACK_REASON_UNKNOWN_PID
+        ? BuildResponse(frame, responder, 0x02, new byte[] { (byte)(nackReason >> 8), (byte)nackReason })
         : BuildResponse(frame, responder, 0x00, reply);
     }
 
@@ -161,14 +163,29 @@ namespace Torverex.Tests.Devices
     /// <summary>When set, SENSOR_DEFINITION is answered with a NACK.</summary>
     public bool RefuseSensorDefinition { get; set; }
 
+    /// <summary>DMX footprint given in DEVICE_INFO.</summary>
+    public ushort Footprint { get; set; } = 4;
+
+    /// <summary>When set, SLOT_DESCRIPTION is in the supported parameters.</summary>
+    public bool SupportsSlotDescription { get; set; }
+
+    /// <summary>Slots from this number up have no description and are answered with NACK_REASON_DATA_OUT_OF_RANGE.</summary>
+    public ushort DescribedSlots { get; set; } = ushort.MaxValue;
+
+    /// <summary>Slot numbers asked with SLOT_DESCRIPTION, in order.</summary>
+    public readonly System.Collections.Concurrent.ConcurrentQueue<ushort> SlotDescriptionRequests = new System.Collections.Concurrent.ConcurrentQueue<ushort>();
+
+    /// <summary>Reason of the NACK sent when Get or Set returns null.</summary>
+    public ushort NackReason { get; set; }
+
     public byte[] Get(ushort pid, byte[] data)
     {
       switch (pid)
       {
         case 0x0050: // SUPPORTED_PARAMETERS
-          return Words(0x0082, 0x0200, 0x0201);
+          return SupportsSlotDescription ? Words(0x0082, 0x0200, 0x0201, 0x0121) : Words(0x0082, 0x0200, 0x0201);
         case 0x0060: // DEVICE_INFO
-          return new byte[] { 0x01, 0x00, 0x01, 0x02, 0x01, 0x01, 0x00, 0x00, 0x00, 0x01, 0x00, 0x04, 0x01, 0x01,
+          return new byte[] { 0x01, 0x00, 0x01, 0x02, 0x01, 0x01, 0x00, 0x00, 0x00, 0x01, (byte)(Footprint >> 8), (byte)Footprint, 0x01, 0x01,
                               (byte)(DmxStartAddress >> 8), (byte)DmxStartAddress, 0x00, 0x00, 0x01 };
         case 0x0082: // DEVICE_LABEL
           return Encoding.ASCII.GetBytes(Label);
@@ -182,6 +199,17 @@ namespace Torverex.Tests.Devices
           if (RefuseSensorDefinition) return null;
           return new byte[] { 0x00, 0x00, 0x01, 0x00, 0xFF, 0xD8, 0x03, 0xE8, 0x00, 0x00, 0x01, 0xF4, 0x02 }
             .Concat(Encoding.ASCII.GetBytes("Temp")).ToArray();
+        case 0x0121: // SLOT_DESCRIPTION
+        {
+          ushort slot = (ushort)((data[0] << 8) | data[1]);
+          SlotDescriptionRequests.Enqueue(slot);
+          if (slot >= DescribedSlots)
+          {
+            NackReason = 0x0006; // NACK_REASON_DATA_OUT_OF_RANGE
+            return null;
+          }
+          return Words(slot).Concat(Encoding.ASCII.GetBytes("Slot " + slot)).ToArray();
+        }
         case 0x0201: // SENSOR_VALUE
           return new byte[] { 0x00, (byte)(SensorValue >> 8), (byte)SensorValue, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         default:
