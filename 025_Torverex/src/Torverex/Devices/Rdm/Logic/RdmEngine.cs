@@ -209,8 +209,16 @@ namespace Torverex.Devices.Rdm.Logic
                 // are detached below.
                 _cts.Cancel();
 
-                // As a work-around the Tasks are waiting.
-                System.Threading.Tasks.Task.WaitAll(_schedulerTasks.Values.ToArray());
+                // As a work-around the Tasks are waiting. WaitAll rethrows if a task was cancelled
+                // before it started or ended faulted; it is logged so the shutdown below still runs.
+                try
+                {
+                    System.Threading.Tasks.Task.WaitAll(_schedulerTasks.Values.ToArray());
+                }
+                catch (AggregateException ex)
+                {
+                    _log.Debug("Scheduler task ended cancelled or faulted while disabling the engine.", ex);
+                }
 
                 // Cleared after the wait. Continuations share the cancelled token and may not have
                 // removed their entries.
