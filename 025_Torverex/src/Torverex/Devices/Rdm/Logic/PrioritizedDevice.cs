@@ -310,8 +310,10 @@ internal sealed class RdmPortDevice : IDisposable, IRdmControllerDeviceExternalS
                                         {
                                             _log.Warn($"{com} Timeout {alltry-1} times. {_udPacket.Request.RequestStruct.ParameterId.ToFriendlyString()} expired.");
                                         }
-                                        WriteToDischargeQueueAndRaiseEvent(_udPacket.Request, new TorverexRdmResponse(new ZeroDatagram(new byte[0]), new byte[0], _udPacket.Request.DestinationPort, 0, MessageStructType.Zero, _udPacket.Request.PacketId));
+                                        // Capture is set before the Zero response goes out, so a packet the
+                                        // handler sends meanwhile keeps its Wait.
                                         _currentDiscoveryMode = DiscoveryMode.Capture;
+                                        WriteToDischargeQueueAndRaiseEvent(_udPacket.Request, new TorverexRdmResponse(new ZeroDatagram(new byte[0]), new byte[0], _udPacket.Request.DestinationPort, 0, MessageStructType.Zero, _udPacket.Request.PacketId));
                                     }
                                 }
                                 else
