@@ -28,7 +28,9 @@ namespace Torverex.Devices.Rdm.Structs
 				TransactionNumber = transactionNumber,
 				PortId = portId,
 				MessageCount = 0,
-				SubDeviceIndex = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(subDeviceIndex) : subDeviceIndex,
+				// Taken as given: the senders (RdmRequestHelper, RdmBroadcastTask) swap it to wire
+				// order on little-endian hosts themselves.
+				SubDeviceIndex = subDeviceIndex,
 				CommandClass = commandClass,
 				ParameterId = parameterId,
 				PDL = (byte)dataLength
