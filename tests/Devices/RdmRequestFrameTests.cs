@@ -14,7 +14,9 @@ namespace Torverex.Tests.Devices
     {
       var destination = new RdmRawUniqueId(new RdmUniqueId(0x1234, 0x56789ABC));
       var source = new RdmRawUniqueId(new RdmUniqueId(0x453A, 0x00000001));
-      return new RdmRequest(1, destination, source, 7, 1, 0x0102, RdmCommandClass.Get, RdmParameterId.DeviceLabel, (ushort)payload.Length, payload, 1, 1,
+      // The sub-device index is handed over in wire order, as the senders swap it on little-endian hosts.
+      ushort subDevice = RdmEndian.IsLittleEndian ? RdmEndian.SwapUInt16(0x0102) : (ushort)0x0102;
+      return new RdmRequest(1, destination, source, 7, 1, subDevice, RdmCommandClass.Get, RdmParameterId.DeviceLabel, (ushort)payload.Length, payload, 1, 1,
         new[] { RdmCommandClass.Timeout, RdmCommandClass.GetResponse }, 42);
     }
 
@@ -43,6 +45,30 @@ namespace Torverex.Tests.Devices
       Assert.Equal(0, header.PayloadLength);
       Assert.Equal(request.RequestStruct.Destination.DeviceID, header.Destination.DeviceID);
       Assert.Equal((ushort)0x0102, RdmEndian.SwapUInt16(header.SubDeviceIndex));
+    }
+
+    [Fact]
+    public void RealTimeClockSetToASubDevice_AddressesThatSubDevice()
+    {
+      var manager = new RdmManager(new Torverex.Devices.Rdm.Model.RdmModelManager(new Torverex.Devices.Rdm.Model.DesignTimeModel.RdmDesignTimeModel(), new Torverex.Devices.Rdm.Model.RunTimeModel.RdmRunTimeModel(null)));
+      try
+      {
+        var controller = new RdmStandInController(Guid.NewGuid(), manager);
+        var port = new RdmPortDevice(new Torverex.Devices.Rdm.StateMachine.RdmStateContext(), controller, 0, 1);
+        var task = new Torverex.Devices.Rdm.Logic.Scheduler.Tasks.Write.RdmWriteDateTimeParameterValueTask(
+          new RdmIdentifier(0x1234, 0x56789ABC, 3), port, RdmParameterId.RealTimeClock, new DateTime(2026, 5, 17, 12, 30, 0));
+
+        Assert.True(task.Run());
+
+        Assert.True(controller.Sent.TryDequeue(out byte[] frame));
+        Assert.Equal(0x30, frame[20]);                                // SET_COMMAND
+        Assert.Equal(new byte[] { 0x06, 0x03 }, frame.Skip(21).Take(2).ToArray()); // REAL_TIME_CLOCK
+        Assert.Equal(new byte[] { 0x00, 0x03 }, frame.Skip(18).Take(2).ToArray()); // sub-device 3
+      }
+      finally
+      {
+        manager.Dispose();
+      }
     }
 
     [Fact]

@@ -27,9 +27,13 @@ namespace Torverex.Tests.Devices
 
     public RdmPortDevice Port { get; set; }
 
+    /// <summary>Frames of every request sent, in order.</summary>
+    public readonly System.Collections.Concurrent.ConcurrentQueue<byte[]> Sent = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+
 
     public override void SendRdmRequest(RdmRequest request)
     {
+      Sent.Enqueue(request.Data);
       byte[] reply = Answer(request.Data);
       // No answer is reported as an empty packet, as an RDM interface reports a timeout.
       Port?.RdmMessageReceived(new RdmDatagram(request.SourcePort, reply ?? new byte[0], request.PacketId, (ushort)(reply?.Length ?? 0)));
