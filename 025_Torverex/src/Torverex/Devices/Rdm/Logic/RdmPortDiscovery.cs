@@ -185,7 +185,11 @@ namespace Torverex.Devices.Rdm.Logic
             switch (request.RequestStruct.dg)
             {
                 case RdmParameterId.SensorDefinition:
+                    remainingSensors--;
                     NextSensorDefinition();
+                    break;
+                case RdmParameterId.SlotDescription:
+                    NextSlotDescription();
                     break;
                 case RdmParameterId.SelfTestDescription:
                     NextSelfTestDescription();
@@ -197,6 +201,7 @@ namespace Torverex.Devices.Rdm.Logic
                     NextLockStateDescription();
                     break;
                 case RdmParameterId.SensorValue:
+                    remainingSensors--;
                     NextSensorValue();
                     break;
                 // A fixture that does not answer the factory-defaults query is recorded as if it
@@ -323,7 +328,11 @@ namespace Torverex.Devices.Rdm.Logic
             switch (message.dg)
             {
                 case RdmParameterId.SensorDefinition:
+                    remainingSensors--;
                     NextSensorDefinition();
+                    break;
+                case RdmParameterId.SlotDescription:
+                    NextSlotDescription();
                     break;
                 case RdmParameterId.SelfTestDescription:
                     // AbortSelfTestDescriptionsOnNack is always true, so one NACK ends the
@@ -345,12 +354,9 @@ namespace Torverex.Devices.Rdm.Logic
                     NextLockStateDescription();
                     break;
                 case RdmParameterId.DeviceInfo:
-                    // A DeviceInfo NACK advances only during the sub-device walk, and only for
-                    // SubDeviceOutOfRange. For any other case nothing further is requested.
-                    if (HasRemainingSubDevices && nackReason == RdmNackReason.SubDeviceOutOfRange)
-                    {
-                        NextSubDevice();
-                    }
+                    // Any DeviceInfo NACK moves on past this device or sub-device, so the range
+                    // search goes on.
+                    NextSubDevice();
                     break;
                 case RdmParameterId.ParameterDescription:
                     HandleUnknownParameterDescription(MYA.bwk(request.Payload, 0));
@@ -483,8 +489,8 @@ namespace Torverex.Devices.Rdm.Logic
                     StoreParameterDescription(response);
                     break;
                 case RdmParameterId.SensorDefinition:
-                    // The counter goes down only on an ACK. The loop's next request depends on
-                    // remainingSensors staying above zero.
+                    // The counter goes down on every ACK, NACK or timeout. The loop's next request
+                    // depends on remainingSensors staying above zero.
                     remainingSensors--;
                     RdmModelHelper.H(currentElementId, response, RdmModelManager);
                     NextSensorDefinition();
