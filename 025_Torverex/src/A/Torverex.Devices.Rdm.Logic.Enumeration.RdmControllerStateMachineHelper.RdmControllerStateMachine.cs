@@ -416,6 +416,11 @@ internal class RdmControllerStateMachine : JCY
             case RdmParameterId.LockStateDescription:
                 state = DiscoveryState.GetLockStateDescriptions;
                 break;
+            case RdmParameterId.SlotDescription:
+                // A slot without description goes on to the next slot, so the walk ends with its
+                // count back at -1.
+                state = DiscoveryState.GetSlotDescriptions;
+                break;
             case RdmParameterId.DeviceInfo:
                 // Out-of-range on a sub-device DEVICE_INFO ends the sub-device walk. Any other
                 // DEVICE_INFO NACK skips to the parameter queries.
