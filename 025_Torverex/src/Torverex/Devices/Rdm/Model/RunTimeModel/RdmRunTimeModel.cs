@@ -162,15 +162,20 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
 		{
 			List<RdmTopologyElement> result = new List<RdmTopologyElement>();
+			List<RdmModelElementId> ids = null;
 			lock (model_FixtureTopologyElementsByFixtureUid)
 			{
 				if (model_FixtureTopologyElementsByFixtureUid.ContainsKey(id))
 				{
-					// The fixture lock is held while element lookups take the dictionary lock, the
-					// opposite order to RemoveAncestorElements, so both paths running on different
-					// threads can block each other.
-					result.AddRange(GetTopologyElements(model_FixtureTopologyElementsByFixtureUid[id]));
+					// The ids are copied under the fixture lock; the element lookups take the
+					// dictionary lock only after it is released, so this never holds the locks in
+					// the order opposite to RemoveAncestorElements.
+					ids = new List<RdmModelElementId>(model_FixtureTopologyElementsByFixtureUid[id]);
 				}
+			}
+			if (ids != null)
+			{
+				result.AddRange(GetTopologyElements(ids));
 			}
 			return result;
 		}
@@ -335,10 +340,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		/// </summary>
 		/// <param name="uid">The fixture-id</param>
 		/// <returns>
-		/// The element-ids.
-		/// <b>Attention:</b>
-		///	Do not enumerate the element-ids of the collection while the underlying running model was changed.
-		/// This would cause in an <see cref="InvalidOperationException" />.
+		/// The element-ids, a copy taken under the lock.
 		/// </returns>
 		public ICollection<RdmModelElementId> FindElementIds(RdmIdentifier uid)
 		{
@@ -347,10 +349,9 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 				HashSet<RdmModelElementId> set;
 				if (model_FixtureTopologyElementsByFixtureUid.TryGetValue(uid, out set))
 				{
-					// Returns the live set and not a copy; it is read after the lock is released,
-					// so later additions or removals for this fixture change it while the caller
-					// holds it.
-					return set;
+					// Returns a copy, so later additions or removals for this fixture do not change
+					// it while the caller enumerates it.
+					return new HashSet<RdmModelElementId>(set);
 				}
 			}
 
