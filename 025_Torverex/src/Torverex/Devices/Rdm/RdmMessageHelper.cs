@@ -57,7 +57,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => ((ulong)data[offset] << 8) | data[offset + 1], 
@@ -97,7 +97,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => ((uint)data[offset] << 8) | data[offset + 1], 
@@ -117,7 +117,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => (short)((data[offset] << 8) | data[offset + 1]), 
@@ -131,7 +131,7 @@ namespace Torverex.Devices.Rdm
 			{
 				throw new ArgumentNullException("data", KAE.H(9187));
 			}
-			return (data.Length + offset) switch
+			return (data.Length - offset) switch
 			{
 				1 => data[offset], 
 				2 => (ushort)((data[offset] << 8) | data[offset + 1]), 
