@@ -219,6 +219,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     RequestLockStateDescription();
                     break;
                 case RdmParameterId.SensorValue:
+                    _remainingSensors--;
                     RequestSensorValue();
                     break;
                 // A device that stays silent on FACTORY_DEFAULTS still gets a stored value. A GET
