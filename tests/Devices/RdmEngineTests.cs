@@ -2,13 +2,16 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using Torverex.Contracts.Internal.Rdm.Enum;
 using Torverex.Devices.Contracts.Internal.Interfaces.Rdm;
+using Torverex.Devices.Rdm.Enum;
 using Torverex.Devices.Rdm.Logic;
 using Torverex.Devices.Rdm.Logic.Args;
 using Torverex.Devices.Rdm.Model;
 using Torverex.Devices.Rdm.Model.DesignTimeModel;
 using Torverex.Devices.Rdm.Model.RunTimeModel;
 using Torverex.Devices.Rdm.StateMachine;
+using Torverex.Devices.Rdm.Structs;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -98,6 +101,42 @@ namespace Torverex.Tests.Devices
 
     private static object Value(RdmTopologyElement device, string element, string attribute)
       => device?.GetAttribute(element, attribute)?.GetCurrentValue();
+
+    /// <summary>
+    /// A run-time model with a controller, one port and two root devices on it, as a discovery
+    /// builds it.
+    /// </summary>
+    private static RdmTopologyElement[] PortWithTwoDevices(out RdmTopologyElement port)
+    {
+      var model = new RdmRunTimeModel(null);
+      new RdmModelManager(new RdmDesignTimeModel(), model);
+      var controllerId = Guid.NewGuid();
+      model.AddTopologyElement(new RdmTopologyElement(new RdmModelElementId(controllerId, RdmModelElementTarget.Controller), DateTime.Now, model));
+      port = new RdmTopologyElement(new RdmModelElementId(controllerId, RdmModelElementTarget.Port) { PortId = 0 }, DateTime.Now, model);
+      model.AddTopologyElement(port);
+      var devices = new[] { 0x101u, 0x102u }.Select(id => new RdmTopologyElement(new RdmModelElementId(controllerId, RdmModelElementTarget.RootDevice) { PortId = 0, ManufacturerId = 0x4A4C, DeviceId = id }, DateTime.Now, model)).ToArray();
+      foreach (var device in devices)
+      {
+        model.AddTopologyElement(device);
+      }
+      return devices;
+    }
+
+    private static RdmStatusMessageWrapper StatusMessage(RdmStatusMessageType type)
+      => new RdmStatusMessageWrapper(new RdmStatusMessage { StatusType = type, StatusMessageId = (RdmStatusMessageId)0x8001, Value1 = 3 }, null);
+
+    [Fact]
+    public void PortStatus_StaysErrorWhileOneOfItsDevicesReportsAnError()
+    {
+      var devices = PortWithTwoDevices(out var port);
+      RdmModelHelper.SaveStatusMessage(devices[0], null, StatusMessage(RdmStatusMessageType.Error));
+      RdmModelHelper.SaveStatusMessage(devices[1], null, StatusMessage(RdmStatusMessageType.Error));
+
+      RdmModelHelper.SaveStatusMessage(devices[0], null, StatusMessage(RdmStatusMessageType.ErrorCleared));
+
+      Assert.Equal(RdmFilterStatusType.ShowOk, devices[0].Status);
+      Assert.Equal(RdmFilterStatusType.ShowError, port.Status);
+    }
 
     [Fact]
     public void Discovery_ReadsParametersAndSensors()
