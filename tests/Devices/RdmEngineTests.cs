@@ -139,6 +139,19 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void RepeatedStatusMessageWithoutDescription_IsStoredOnceAndCounted()
+    {
+      var device = PortWithTwoDevices(out _)[0];
+
+      RdmModelHelper.SaveStatusMessage(device, null, StatusMessage(RdmStatusMessageType.Warning));
+      RdmModelHelper.SaveStatusMessage(device, null, StatusMessage(RdmStatusMessageType.Warning));
+
+      var stored = device.GetElement(RdmStaticDefs.StatusMessages).AttributesReadOnly.Values;
+      Assert.Single(stored);
+      Assert.Equal(1UL, ((Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmStatusMessageAttribute)stored.Single()).Value.Occurrences);
+    }
+
+    [Fact]
     public void Discovery_ReadsParametersAndSensors()
     {
       var a = new RdmStandInResponder(0x4A4C, 0x00000101) { Label = "Spot 1", DmxStartAddress = 17, SensorValue = 215 };
