@@ -152,6 +152,22 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void ValueReadForAnAttributeWithoutValue_IsStored()
+    {
+      var device = PortWithTwoDevices(out _)[0];
+      var model = device.RdmRunTimeModel;
+      var empty = new RdmElement(DateTime.Now, "DeviceLabel", RdmParameterPriority.Rare, model, device);
+      empty.AddAttribute(new Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmStringAttribute("DeviceLabel", model, empty, null, DateTime.Now));
+      device.AddElement(empty);
+
+      var read = new RdmElement(DateTime.Now, "DeviceLabel", RdmParameterPriority.Rare, model, device);
+      read.AddAttribute(new Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmStringAttribute("DeviceLabel", model, read, "Spot 1", DateTime.Now));
+      device.AddElement(read);
+
+      Assert.Equal("Spot 1", Value(device, "DeviceLabel", "DeviceLabel"));
+    }
+
+    [Fact]
     public void Discovery_ReadsParametersAndSensors()
     {
       var a = new RdmStandInResponder(0x4A4C, 0x00000101) { Label = "Spot 1", DmxStartAddress = 17, SensorValue = 215 };
