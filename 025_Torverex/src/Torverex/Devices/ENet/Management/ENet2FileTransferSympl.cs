@@ -18,6 +18,7 @@ namespace Torverex.Devices.ENet.Management
 	{
 		private const int MaxRetries = 5;
 		private readonly object _stateAccess = new object();
+		private readonly object _acknowledgeAccess = new object();
 		private readonly Timer _timeoutTimer = new Timer();
 		/// <summary>
 		/// Block size limit. Example: a 2500-byte file goes out as blocks of 1024, 1024 and 452
@@ -278,19 +279,26 @@ namespace Torverex.Devices.ENet.Management
 				}
 				case ENetFileTransferState.AwaitReceiveAcknowledge:
 				{
-					if (--_retriesLeft != 0)
+					// The block's reply and this timeout can come at once on two threads; only
+					// the first of them, under the lock, acts on the block.
+					lock (_acknowledgeAccess)
 					{
-						// Going back to ReadyToSend without advancing the sequence number
-						// makes TransferNextBlock resend the same block.
-						ChangeState(BytesTransferred >= BytesTotal
-							? ENetFileTransferState.SendEndOfData
-							: ENetFileTransferState.ReadyToSend);
-						OnReadyToTransfer();
-					}
-					else
-					{
-						_timeoutTimer.Enabled = false;
-						ChangeState(ENetFileTransferState.Failed);
+						if (GetState() != ENetFileTransferState.AwaitReceiveAcknowledge)
+							break;
+						if (--_retriesLeft != 0)
+						{
+							// Going back to ReadyToSend without advancing the sequence number
+							// makes TransferNextBlock resend the same block.
+							ChangeState(BytesTransferred >= BytesTotal
+								? ENetFileTransferState.SendEndOfData
+								: ENetFileTransferState.ReadyToSend);
+							OnReadyToTransfer();
+						}
+						else
+						{
+							_timeoutTimer.Enabled = false;
+							ChangeState(ENetFileTransferState.Failed);
+						}
 					}
 					break;
 				}
@@ -348,65 +356,68 @@ namespace Torverex.Devices.ENet.Management
 				}
 				case ENetFileTransferState.AwaitReceiveAcknowledge:
 				{
-					if (e.Message is ENetECubeFileWriteResponse writeResult)
+					lock (_acknowledgeAccess)
 					{
-						switch (writeResult.Message)
+						if (e.Message is ENetECubeFileWriteResponse writeResult && GetState() == ENetFileTransferState.AwaitReceiveAcknowledge)
 						{
-							case ENetECubeFileMessage.Ok:
+							switch (writeResult.Message)
 							{
-								// A response for an earlier sequence number is ignored, and the
-								// timer keeps running for the current block.
-								if (writeResult.TransferSequenceNumber != _currentSequenceNumber)
-									break;
-								_timeoutTimer.Enabled = false;
-								_retriesLeft = MaxRetries;
-								var timestamp = Stopwatch.GetTimestamp();
-								// Elapsed ms = tick difference / (Frequency / 1000), converted to
-								// TimeSpan ticks. Example: Frequency 10,000,000 and a difference
-								// of 25,000,000 give 2500 ms. Sub-millisecond remainders are
-								// dropped.
-								TotalTransferTime = TotalTransferTime.Add(new TimeSpan(
-									((timestamp - _transferStartTimestamp) /
-									 (Stopwatch.Frequency / 1000)) *
-									TimeSpan.TicksPerMillisecond));
-								BytesTransferred += _currentBlockSize;
-								_currentBlockSize = 0;
-								_currentSequenceNumber++;
-								OnStatisticsChanged();
-								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
-								OnReadyToTransfer();
-								return;
-							}
-							case ENetECubeFileMessage.Error:
-							{
-								_timeoutTimer.Enabled = false;
-								_lastErrorMessage =
-									"The device did not accept the file. Please verify the target file name and target runlevel.";
-								ChangeState(ENetFileTransferState.Failed);
-								return;
-							}
-							case ENetECubeFileMessage.WrongSeq:
-							{
-								_timeoutTimer.Enabled = false;
-								_lastErrorMessage = "Sequence number mismatch";
-								ChangeState(ENetFileTransferState.Failed);
-								return;
-							}
-							// Busy counts the time spent but not the bytes, so the same block is
-							// sent again with a fresh retry budget.
-							case ENetECubeFileMessage.Busy:
-							{
-								_timeoutTimer.Enabled = false;
-								_retriesLeft = MaxRetries;
-								var timestamp = Stopwatch.GetTimestamp();
-								TotalTransferTime = TotalTransferTime.Add(new TimeSpan(
-									((timestamp - _transferStartTimestamp) /
-									 (Stopwatch.Frequency / 1000)) *
-									TimeSpan.TicksPerMillisecond));
-								OnStatisticsChanged();
-								ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
-								OnReadyToTransfer();
-								return;
+								case ENetECubeFileMessage.Ok:
+								{
+									// A response for an earlier sequence number is ignored, and the
+									// timer keeps running for the current block.
+									if (writeResult.TransferSequenceNumber != _currentSequenceNumber)
+										break;
+									_timeoutTimer.Enabled = false;
+									_retriesLeft = MaxRetries;
+									var timestamp = Stopwatch.GetTimestamp();
+									// Elapsed ms = tick difference / (Frequency / 1000), converted to
+									// TimeSpan ticks. Example: Frequency 10,000,000 and a difference
+									// of 25,000,000 give 2500 ms. Sub-millisecond remainders are
+									// dropped.
+									TotalTransferTime = TotalTransferTime.Add(new TimeSpan(
+										((timestamp - _transferStartTimestamp) /
+										 (Stopwatch.Frequency / 1000)) *
+										TimeSpan.TicksPerMillisecond));
+									BytesTransferred += _currentBlockSize;
+									_currentBlockSize = 0;
+									_currentSequenceNumber++;
+									OnStatisticsChanged();
+									ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
+									OnReadyToTransfer();
+									return;
+								}
+								case ENetECubeFileMessage.Error:
+								{
+									_timeoutTimer.Enabled = false;
+									_lastErrorMessage =
+										"The device did not accept the file. Please verify the target file name and target runlevel.";
+									ChangeState(ENetFileTransferState.Failed);
+									return;
+								}
+								case ENetECubeFileMessage.WrongSeq:
+								{
+									_timeoutTimer.Enabled = false;
+									_lastErrorMessage = "Sequence number mismatch";
+									ChangeState(ENetFileTransferState.Failed);
+									return;
+								}
+								// Busy counts the time spent but not the bytes, so the same block is
+								// sent again with a fresh retry budget.
+								case ENetECubeFileMessage.Busy:
+								{
+									_timeoutTimer.Enabled = false;
+									_retriesLeft = MaxRetries;
+									var timestamp = Stopwatch.GetTimestamp();
+									TotalTransferTime = TotalTransferTime.Add(new TimeSpan(
+										((timestamp - _transferStartTimestamp) /
+										 (Stopwatch.Frequency / 1000)) *
+										TimeSpan.TicksPerMillisecond));
+									OnStatisticsChanged();
+									ChangeState(BytesTransferred >= BytesTotal ? ENetFileTransferState.SendEndOfData : ENetFileTransferState.ReadyToSend);
+									OnReadyToTransfer();
+									return;
+								}
 							}
 						}
 					}
