@@ -15,6 +15,7 @@ namespace Torverex.Devices.ENet.Management
         private const int MaxRetries = 5;
         
         private readonly object _stateAccess = new object();
+        private readonly object _acknowledgeAccess = new object();
         private readonly byte[] _dataBuffer = new byte[1024];
         private readonly Timer _timeoutTimer = new Timer();
         private RemoteENet2DeviceLegacy _device;
@@ -291,18 +292,28 @@ namespace Torverex.Devices.ENet.Management
                     break;
 
                 case ENetFileTransferState.AwaitReceiveAcknowledge:
-                    if (--_retriesLeft == 0)
-                    { 
-                        _timeoutTimer.Enabled = false;
-                        ChangeState(ENetFileTransferState.Failed);
-                    }
-                    else
+                    // The block's reply and this timeout can come at once on two threads; only the
+                    // first of them, under the lock, acts on the block.
+                    lock (_acknowledgeAccess)
                     {
-                        // BytesTransferred only grows on an acknowledgement, so going back to
-                        // ReadyToSend makes the caller's next TransferNextBlock resend the same
-                        // block with the same sequence number.
-                        ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
-                        OnReadyToTransfer();
+                        if (GetState() != ENetFileTransferState.AwaitReceiveAcknowledge)
+                        {
+                            break;
+                        }
+
+                        if (--_retriesLeft == 0)
+                        { 
+                            _timeoutTimer.Enabled = false;
+                            ChangeState(ENetFileTransferState.Failed);
+                        }
+                        else
+                        {
+                            // BytesTransferred only grows on an acknowledgement, so going back to
+                            // ReadyToSend makes the caller's next TransferNextBlock resend the same
+                            // block with the same sequence number.
+                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
+                            OnReadyToTransfer();
+                        }
                     }
                     break;
 
@@ -370,67 +381,75 @@ namespace Torverex.Devices.ENet.Management
                     break;
 
                 case ENetFileTransferState.AwaitReceiveAcknowledge:
-                    ENetStream eNetStream = e.Message as ENetStream;
-                    ENetStreamAck writeResponse = e.Message as ENetStreamAck;
-
-                    if (e.Message is ENetStreamRequest || (writeResponse != null && writeResponse.StatusMessage == ENetFileMessage.Ok))
+                    lock (_acknowledgeAccess)
                     {
-                        // A stream request or an Ok acknowledgement counts as confirming the block
-                        // only when its sequence number matches the block just sent. Anything else
-                        // falls through to the status handling below.
-                        if (eNetStream.SequenceNumber == _currentSequenceNumber)
+                        if (GetState() != ENetFileTransferState.AwaitReceiveAcknowledge)
                         {
-                            _timeoutTimer.Enabled = false;
-                            _retriesLeft = 5;
-
-                            long stop = Stopwatch.GetTimestamp();
-                            // Stopwatch ticks become whole milliseconds and then 100 ns TimeSpan
-                            // ticks, so anything under 1 ms is dropped. For example, Frequency
-                            // 10,000,000 and 25,000,000 elapsed ticks give 2,500 ms, which is
-                            // 25,000,000 TimeSpan ticks or 2.5 s.
-                            TotalTransferTime = TotalTransferTime.Add(new TimeSpan((stop - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
-                            BytesTransferred += _currentBlockSize;
-                            _currentBlockSize = 0;
-
-                            _currentSequenceNumber++;
-                            OnStatisticsChanged();
-
-                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
-                            OnReadyToTransfer();
-
                             break;
                         }
-                    }
 
-                    if (writeResponse == null)
-                    {
-                        break;
-                    }
+                        ENetStream eNetStream = e.Message as ENetStream;
+                        ENetStreamAck writeResponse = e.Message as ENetStreamAck;
 
-                    switch (writeResponse.StatusMessage)
-                    {
-                        case ENetFileMessage.Error:
-                            _lastErrorMessage = "The device did not accept the file. Please verify the target file name and target runlevel.";
-                            _timeoutTimer.Enabled = false;
-                            ChangeState(ENetFileTransferState.Failed);
+                        if (e.Message is ENetStreamRequest || (writeResponse != null && writeResponse.StatusMessage == ENetFileMessage.Ok))
+                        {
+                            // A stream request or an Ok acknowledgement counts as confirming the block
+                            // only when its sequence number matches the block just sent. Anything else
+                            // falls through to the status handling below.
+                            if (eNetStream.SequenceNumber == _currentSequenceNumber)
+                            {
+                                _timeoutTimer.Enabled = false;
+                                _retriesLeft = 5;
+
+                                long stop = Stopwatch.GetTimestamp();
+                                // Stopwatch ticks become whole milliseconds and then 100 ns TimeSpan
+                                // ticks, so anything under 1 ms is dropped. For example, Frequency
+                                // 10,000,000 and 25,000,000 elapsed ticks give 2,500 ms, which is
+                                // 25,000,000 TimeSpan ticks or 2.5 s.
+                                TotalTransferTime = TotalTransferTime.Add(new TimeSpan((stop - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
+                                BytesTransferred += _currentBlockSize;
+                                _currentBlockSize = 0;
+
+                                _currentSequenceNumber++;
+                                OnStatisticsChanged();
+
+                                ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
+                                OnReadyToTransfer();
+
+                                break;
+                            }
+                        }
+
+                        if (writeResponse == null)
+                        {
                             break;
-                        case ENetFileMessage.WrongSeq:
-                            _lastErrorMessage = "Sequence number mismatch";
-                            _timeoutTimer.Enabled = false;
-                            ChangeState(ENetFileTransferState.Failed);
-                            break;
-                        // Busy leaves BytesTransferred unchanged and refills the retries. The time
-                        // spent so far is still counted, and the same block is offered again.
-                        case ENetFileMessage.Busy:
-                            //Retry
-                            _timeoutTimer.Enabled = false;
-                            _retriesLeft = 5;
-                            long abort = Stopwatch.GetTimestamp();
-                            TotalTransferTime = TotalTransferTime.Add(new TimeSpan((abort - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
-                            OnStatisticsChanged();
-                            ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
-                            OnReadyToTransfer();
-                            break;
+                        }
+
+                        switch (writeResponse.StatusMessage)
+                        {
+                            case ENetFileMessage.Error:
+                                _lastErrorMessage = "The device did not accept the file. Please verify the target file name and target runlevel.";
+                                _timeoutTimer.Enabled = false;
+                                ChangeState(ENetFileTransferState.Failed);
+                                break;
+                            case ENetFileMessage.WrongSeq:
+                                _lastErrorMessage = "Sequence number mismatch";
+                                _timeoutTimer.Enabled = false;
+                                ChangeState(ENetFileTransferState.Failed);
+                                break;
+                            // Busy leaves BytesTransferred unchanged and refills the retries. The time
+                            // spent so far is still counted, and the same block is offered again.
+                            case ENetFileMessage.Busy:
+                                //Retry
+                                _timeoutTimer.Enabled = false;
+                                _retriesLeft = 5;
+                                long abort = Stopwatch.GetTimestamp();
+                                TotalTransferTime = TotalTransferTime.Add(new TimeSpan((abort - _transferStartTimestamp) / (Stopwatch.Frequency / 1000) * 10000));
+                                OnStatisticsChanged();
+                                ChangeState(BytesTransferred < BytesTotal ? ENetFileTransferState.ReadyToSend : ENetFileTransferState.SendEndOfData);
+                                OnReadyToTransfer();
+                                break;
+                        }
                     }
 
                     break;
