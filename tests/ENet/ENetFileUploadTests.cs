@@ -72,6 +72,11 @@ namespace Torverex.Tests.ENet
             public uint Checksum { get; set; }
 
             /// <summary>
+            /// When false, the controller never confirms the end of data.
+            /// </summary>
+            public bool AnswerEndOfData { get; set; } = true;
+
+            /// <summary>
             /// Like a controller, announces itself every half second until the event is set.
             /// </summary>
             public void AnnounceUntil(ManualResetEventSlim done)
@@ -100,19 +105,19 @@ namespace Torverex.Tests.ENet
                             Received.AddRange(write.Data.Take(write.Length));
                         StandIn.Send(new ENetECubeFileWriteResponse { TransferSequenceNumber = write.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
                         break;
-                    case ENetECubeFileEndOfData end:
+                    case ENetECubeFileEndOfData end when AnswerEndOfData:
                         StandIn.Send(new ENetECubeFileEndOfData { TransferSequenceNumber = end.TransferSequenceNumber, FileSize = end.FileSize, Checksum = Checksum == 0 ? end.Checksum : Checksum, Message = ENetECubeFileMessage.Ok });
                         break;
                 }
             }
         }
 
-        private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error)
+        private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error, bool answerEndOfData = true)
         {
             error = null;
             var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.0.1"), IPAddress.Parse("255.255.0.0"));
             var local = new TestLocalDevice(localPort);
-            peer = new ControllerPeer(91, new IPEndPoint(localPort.IpAddress, 31772)) { Checksum = wrongChecksum };
+            peer = new ControllerPeer(91, new IPEndPoint(localPort.IpAddress, 31772)) { Checksum = wrongChecksum, AnswerEndOfData = answerEndOfData };
             RemoteENet2DeviceSympl device = null;
             using var found = new ManualResetEventSlim();
             using var connected = new ManualResetEventSlim();
@@ -190,6 +195,22 @@ namespace Torverex.Tests.ENet
 
             Assert.Equal(ENetFileTransferState.Failed, state);
             Assert.Contains("Checksum", error);
+        }
+
+        /// <summary>
+        /// A controller that never confirms the end of data gets it five times, one second apart,
+        /// and the upload then fails.
+        /// </summary>
+        [Fact]
+        public void UnconfirmedEndOfDataFailsTheUploadAfterItsRetries()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            ENetFileTransferState state = Upload(new byte[] { 1, 2, 3 }, 0, out ControllerPeer peer, out _, answerEndOfData: false);
+
+            Assert.Equal(ENetFileTransferState.Failed, state);
+            Assert.Equal(5, peer.Seen.Count(name => name == nameof(ENetECubeFileEndOfData)));
         }
     }
 
