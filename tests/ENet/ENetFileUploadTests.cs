@@ -77,6 +77,11 @@ namespace Torverex.Tests.ENet
             public bool AnswerEndOfData { get; set; } = true;
 
             /// <summary>
+            /// How many block writes the controller confirms; later ones go unanswered.
+            /// </summary>
+            public int WritesAnswered { get; set; } = int.MaxValue;
+
+            /// <summary>
             /// Like a controller, announces itself every half second until the event is set.
             /// </summary>
             public void AnnounceUntil(ManualResetEventSlim done)
@@ -101,6 +106,8 @@ namespace Torverex.Tests.ENet
                         StandIn.Send(new ENetECubeFileOpenResponse { TransferSequenceNumber = open.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
                         break;
                     case ENetECubeFileWrite write:
+                        if (WritesAnswered-- <= 0)
+                            break;
                         lock (Received)
                             Received.AddRange(write.Data.Take(write.Length));
                         StandIn.Send(new ENetECubeFileWriteResponse { TransferSequenceNumber = write.TransferSequenceNumber, Message = ENetECubeFileMessage.Ok });
@@ -112,12 +119,12 @@ namespace Torverex.Tests.ENet
             }
         }
 
-        private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error, bool answerEndOfData = true)
+        private static ENetFileTransferState Upload(byte[] data, uint wrongChecksum, out ControllerPeer peer, out string error, bool answerEndOfData = true, int writesAnswered = int.MaxValue)
         {
             error = null;
             var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.91.0.1"), IPAddress.Parse("255.255.0.0"));
             var local = new TestLocalDevice(localPort);
-            peer = new ControllerPeer(91, new IPEndPoint(localPort.IpAddress, 31772)) { Checksum = wrongChecksum, AnswerEndOfData = answerEndOfData };
+            peer = new ControllerPeer(91, new IPEndPoint(localPort.IpAddress, 31772)) { Checksum = wrongChecksum, AnswerEndOfData = answerEndOfData, WritesAnswered = writesAnswered };
             RemoteENet2DeviceSympl device = null;
             using var found = new ManualResetEventSlim();
             using var connected = new ManualResetEventSlim();
@@ -211,6 +218,23 @@ namespace Torverex.Tests.ENet
 
             Assert.Equal(ENetFileTransferState.Failed, state);
             Assert.Equal(5, peer.Seen.Count(name => name == nameof(ENetECubeFileEndOfData)));
+        }
+
+        /// <summary>
+        /// A controller that stops confirming blocks gets the unconfirmed block five times, half a
+        /// second apart, and the upload then fails.
+        /// </summary>
+        [Fact]
+        public void UnconfirmedBlockFailsTheUploadAfterItsRetries()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            byte[] data = Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray();
+            ENetFileTransferState state = Upload(data, 0, out ControllerPeer peer, out _, writesAnswered: 1);
+
+            Assert.Equal(ENetFileTransferState.Failed, state);
+            Assert.Equal(1 + 5, peer.Seen.Count(name => name == nameof(ENetECubeFileWrite)));
         }
     }
 
