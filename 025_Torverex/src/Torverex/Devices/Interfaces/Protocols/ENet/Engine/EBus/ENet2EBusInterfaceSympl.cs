@@ -87,10 +87,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus
 					};
 				}
 
-				// Same timing rule as the legacy driver. For example, counter 1,000,000 gives
-				// 1,020,000, and a last send at 1,100,000 moves it to 1,130,000.
+				// Same timing rule as the legacy driver: 20 ms ahead and at least 30 ms after the
+				// last send. For example, counter 1,000,000 gives 1,020,000, and a last send at
+				// 1,010,000 moves it to 1,040,000.
 				long now = Base.Utils.HighResolutionCounter.Microseconds + 20000;
-				if (_lastSendTimestamp > (now + 30000))
+				if ((_lastSendTimestamp + 30000) > now)
 				{
 					// We are out of date, but should send a grouped packet ASAP.
 					now = _lastSendTimestamp + 30000;
