@@ -140,12 +140,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.EBus
 					}
 				}
 
-				// Times are in microseconds and target 20 ms ahead. If the last send was scheduled
-				// more than 30 ms past that, this one goes 30 ms after it. For example, counter
-				// 1,000,000 gives 1,020,000, and a last send at 1,100,000 (beyond 1,050,000) moves
-				// it to 1,130,000.
+				// Times are in microseconds and target 20 ms ahead. If that is less than 30 ms after
+				// the last send, this one goes 30 ms after it. For example, counter 1,000,000 gives
+				// 1,020,000, and a last send at 1,010,000 moves it to 1,040,000.
 				long now = Base.Utils.HighResolutionCounter.Microseconds + 20000;
-				if (_lastSendTimestamp > (now + 30000))
+				if ((_lastSendTimestamp + 30000) > now)
 				{
 					// We are out of date, but should send a grouped packet ASAP.
 					now = _lastSendTimestamp + 30000;
