@@ -440,12 +440,12 @@ namespace TorverexInterface.Devices
 					}
 				}
 				
-				// Output is scheduled at least 20 ms ahead. If the previous output is still more
-				// than 30 ms beyond that, it goes 30 ms after the previous one instead. For
-				// example, a counter of 1,000,000 gives 1,020,000, and a previous value of
-				// 1,060,000 moves it to 1,090,000.
+				// Output is scheduled at least 20 ms ahead. If that is less than 30 ms after the
+				// previous output, it goes 30 ms after the previous one instead. For example, a
+				// counter of 1,000,000 gives 1,020,000, and a previous value of 1,010,000 moves it
+				// to 1,040,000.
 				var outputTime = Torverex.Base.Utils.HighResolutionCounter.MicrosValue + 20000;
-				if (_nextOutputTime > outputTime + 30000)
+				if (_nextOutputTime + 30000 > outputTime)
 					outputTime = _nextOutputTime + 30000;
 
 				_nextOutputTime = outputTime;
@@ -651,7 +651,7 @@ namespace TorverexInterface.Devices
 				}
 
 				var outputTime = Torverex.Base.Utils.HighResolutionCounter.MicrosValue + 20000;
-				if (_nextOutputTime > outputTime + 30000)
+				if (_nextOutputTime + 30000 > outputTime)
 					outputTime = _nextOutputTime + 30000;
 
 				_nextOutputTime = outputTime;
