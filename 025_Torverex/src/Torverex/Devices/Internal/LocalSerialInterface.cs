@@ -358,6 +358,8 @@ namespace Torverex.Devices.Internal
                     }
                     else
                     {
+                        LivePort.SetEstablished(false);
+                        LivePort.SetFunctional(false);
                         log.Error("COM port failed to update after open: " + ex.Message);
                     }
                 }
