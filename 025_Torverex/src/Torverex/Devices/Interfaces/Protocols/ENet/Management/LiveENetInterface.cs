@@ -852,13 +852,13 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
                     if (state == ENetFileTransferState.Completed || state == ENetFileTransferState.Failed)
                     {
                         // A retry is a fresh transfer with the same data, placed at the end of the
-                        // queue, so other pending transfers run first. Retrying repeats with no
-                        // limit while the upload keeps failing.
+                        // queue, so other pending transfers run first. The retry itself is not
+                        // retried, so a failing upload is tried twice at most.
                         if (state == ENetFileTransferState.Failed && this.currentFileTransfer.RetryOnError)
                         {
                             var transfer = this.CreateFileUpload(this.currentFileTransfer.Token, this.currentFileTransfer.DisplayName,
                                 this.currentFileTransfer.FileName, this.currentFileTransfer.RequiredRunlevel,
-                                true, this.currentFileTransfer.GetData(), this.currentFileTransfer.InitialWaitTime);
+                                false, this.currentFileTransfer.GetData(), this.currentFileTransfer.InitialWaitTime);
 
                             if (transfer != null)
                                 this.fileTransferQueue.Enqueue(transfer);
