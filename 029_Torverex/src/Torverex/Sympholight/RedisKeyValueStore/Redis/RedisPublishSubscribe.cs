@@ -115,9 +115,19 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
         /// <param name="channel"></param>
         public bool IsSubscribed(IPubSubChannel channel)
         {
-            // Channel names are wrapped in pattern mode everywhere in this class, so a name
-            // containing glob characters matches several channels.
-            return _subscriber.IsConnected(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern));
+            // Channel names are wrapped in pattern mode everywhere in this class, so the check
+            // looks for a queue subscribed under the same pattern.
+            lock (_lock)
+            {
+                foreach (var subscription in _subscriptions.Values)
+                {
+                    if (subscription.Channel.Equals(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -154,12 +164,10 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
             {
                 throw new ArgumentNullException(nameof(handler));
             }
-            // This delegate is used only to build the key and is never registered. Because it is a
-            // new closure on each call, its hash code differs from call to call.
-            Action<RedisChannel, RedisValue> onMessage = (redisChannel, value) => handler(new RedisPubSubChannel(redisChannel), new RedisPubSubValue(value));
-            // The key is the channel hash plus the delegate hash. Two different pairs can add up
-            // to the same int, and the second of those is then skipped as a duplicate.
-            int key = GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), onMessage);
+            // The key is the channel hash plus the handler's hash, so it is the same for the same
+            // handler on every call. Two different pairs can add up to the same int, and the
+            // second of those is then skipped as a duplicate.
+            int key = GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
             
             lock (_lock)
             {
@@ -195,10 +203,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
                 throw new ArgumentNullException(nameof(handler));
             }
 
-            Action<RedisChannel, RedisValue> onMessage = (redisChannel, value) => handler(new RedisPubSubChannel(redisChannel), new RedisPubSubValue(value));
-            // This passes the raw string, which converts implicitly to a RedisChannel that is not
-            // in pattern mode, unlike the key built in Subscribe.
-            int key = GetSubscriptionKey(channel.Name, onMessage);
+            // Built the same way as in Subscribe, so the key of that subscription is found.
+            int key = GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
             
             lock (_lock)
             {
@@ -207,7 +213,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
                 {
                     throw new InvalidOperationException(Resources.InvalidOperationExceptionSubscriptionAlreadyExisting);
                 }
-                _subscriber.Unsubscribe(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), (c, v) => handler(new RedisPubSubChannel(c), new RedisPubSubValue(v)));
+                _subscriptions[key].Unsubscribe();
                 _subscriptions.Remove(key);
             }
         }
@@ -256,7 +262,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
             }
         }
 
-        private static int GetSubscriptionKey(RedisChannel channel, Action<RedisChannel, RedisValue> handler)
+        private static int GetSubscriptionKey(RedisChannel channel, Action<IPubSubChannel, IPubSubValue> handler)
         {
             // The sum can overflow. In the default unchecked context it wraps around instead of
             // throwing. For example, int.MaxValue + 1 becomes int.MinValue.
