@@ -151,9 +151,20 @@ namespace Torverex.Sympholight.RedisKeyValueStore
         /// <inheritdoc />
         public bool IsSubscribed(IPubSubChannel channel)
         {
-            // Channels are always built in pattern mode, so names are treated as glob patterns in
-            // publish, subscribe and unsubscribe alike.
-            return _subscriber.IsConnected(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern));
+            // Channels are always built in pattern mode, so the check looks for a queue subscribed
+            // under the same pattern.
+            lock (_objectLock)
+            {
+                foreach (var messageQueue in _queues.Values)
+                {
+                    if (messageQueue.Channel.Equals(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern)))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
         }
 
         /// <inheritdoc/>
@@ -181,11 +192,9 @@ namespace Torverex.Sympholight.RedisKeyValueStore
                 throw new ArgumentNullException("handler");
             }
 
-            // A new lambda is created on every call, so its hash code is usually different each
-            // time; the same handler subscribed twice then gets two queues.
-            Action<RedisChannel, RedisValue> action = (c, m) => handler.Invoke(new PubSubChannel(c), new PubSubValue(m));
-
-            int hash = ComputeHash(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), action);
+            // The hash is built from the handler itself, so the same handler gives the same hash on
+            // every call.
+            int hash = ComputeHash(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
 
             lock (_objectLock)
             {
@@ -218,12 +227,9 @@ namespace Torverex.Sympholight.RedisKeyValueStore
             {
                 throw new ArgumentNullException("handler");
             }
-            
-            Action<RedisChannel, RedisValue> action = (c, m) => handler.Invoke(new PubSubChannel(c), new PubSubValue(m));
 
-            // The hash comes from a freshly created lambda, so it matches a stored key only if the
-            // hash codes happen to coincide.
-            int hash = ComputeHash(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), action);
+            // Built the same way as in Subscribe, so the hash of that subscription is found.
+            int hash = ComputeHash(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
 
             lock (_objectLock)
             {
@@ -233,7 +239,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
                 }
 
 
-                _subscriber.Unsubscribe(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), action);
+                _queues[hash].Unsubscribe();
                 _queues.Remove(hash);
             }
         }
@@ -302,7 +308,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
         /// <param name="channel">The channel.</param>
         /// <param name="action">The action (subscription handler).</param>
         /// <returns>A hash for the <paramref name="channel"/> and <paramref name="action"/>.</returns>
-        private static int ComputeHash(RedisChannel channel, Action<RedisChannel, RedisValue> action)
+        private static int ComputeHash(RedisChannel channel, Action<IPubSubChannel, IPubSubValue> action)
         {
             // Plain addition can overflow and wrap in an unchecked context; different pairs may
             // share a sum.
