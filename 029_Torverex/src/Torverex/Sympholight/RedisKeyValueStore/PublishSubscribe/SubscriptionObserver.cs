@@ -53,6 +53,10 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PublishSubscribe
 			}
 			_configurationMessageHandler = configurationMessageHandler;
 			_logMessageHandler = new LogMessageHandler(logger);
+			if (_publishSubscribe.IsPublishSubscribeServiceAvailable)
+			{
+				_publishSubscribe.Subscribe(new RedisPubSubChannel("log:???????:"), LoggingSubscriptionHandler);
+			}
 		}
 
 		#endregion Constructors
