@@ -123,6 +123,10 @@ namespace A
 
             this.configurationMessageHandler = configurationMessageHandler;
             this.logger = new BTE(redisLogger);
+            if (this.publishSubscribe.IsPublishSubscribeServiceAvailable)
+            {
+                this.publishSubscribe.Subscribe(new VUE("rsyslog"), this.OnLogMessage);
+            }
         }
 
         /// <summary>
