@@ -114,7 +114,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
         /// </summary>
         protected override bool IsCurrentStageValue(string value)
         {
-            if (_stageValue != null && _stageValue.Length == value.Length)
+            if (_stageValue != null && value != null && _stageValue.Length == value.Length)
             {
                 for (int i = 0; i < value.Length; i++)
                 {
