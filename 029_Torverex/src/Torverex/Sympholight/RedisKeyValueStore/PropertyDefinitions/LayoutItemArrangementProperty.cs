@@ -115,7 +115,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.PropertyDefinitions
 
         protected override bool IsCurrentStageValue(byte[] value)
         {
-            if (_stageValue == null || _stageValue.Length != value.Length)
+            if (_stageValue == null || value == null || _stageValue.Length != value.Length)
                 return false;
 
             for (int i = 0; i < value.Length; i++)
