@@ -7,6 +7,7 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using MQTTnet;
@@ -14,6 +15,7 @@ using Torverex.DistributedData;
 using Torverex.DistributedData.NetCore.Mqtt;
 using Torverex.Fundamentals;
 using Torverex.Fundamentals.Licensing;
+using Torverex.Fundamentals.Logging;
 using Torverex.HostedService;
 using Xunit;
 
@@ -355,6 +357,37 @@ namespace Torverex.Tests.Host
             var logFile = Assert.Single(Directory.GetFiles(logDirectory, "HostedService_*.log"));
             var log = await File.ReadAllTextAsync(logFile);
             Assert.Contains("Host Probe", log);
+        }
+
+        /// <summary>
+        /// The service's file logger on a full disk (/dev/full): writes fail, yet logging goes on returning and the logger stops
+        /// without an error, instead of every call blocking once the queue is full.
+        /// </summary>
+        [Fact]
+        public void FileLoggerKeepsLoggingWhenWritesFail()
+        {
+            if (!OperatingSystem.IsLinux())
+            {
+                return;
+            }
+
+            var factory = LoggerFactory.Create(builder => builder.AddFile(options =>
+            {
+                options.LogDirectory = "/dev";
+                options.FileNameFormatter = _ => "full";
+                options.Append = true;
+            }));
+            var logger = factory.CreateLogger("Disk full");
+            var logging = Task.Run(() =>
+            {
+                for (int i = 0; i < 3000; i++)
+                {
+                    logger.LogInformation("Entry {Index} of a long run", i);
+                }
+            });
+
+            Assert.True(logging.Wait(TimeSpan.FromSeconds(20)), "logging blocked after a failed write");
+            factory.Dispose();
         }
     }
 }
