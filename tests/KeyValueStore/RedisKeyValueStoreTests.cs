@@ -198,6 +198,28 @@ namespace Torverex.Tests.KeyValueStore
     }
 
     [Fact]
+    public void RepositoryRegisteredAfterConnectingReceivesChanges()
+    {
+      string repository = "test" + Guid.NewGuid().ToString("N");
+      var observer = new RecordingObserver(repository);
+      using (IContainer subscriber = Connect())
+      using (IContainer publisher = Connect())
+      {
+        // A repository made while the store is connected registers its observer on the running
+        // connection, which subscribes its channel there.
+        subscriber.Resolve<ISubscriptionObserver>().RegisterRepositoryObserver(observer);
+
+        var accessor = publisher.Resolve<IStoredRepositoryAccessor>();
+        accessor.CreateObject(repository, "Fixture", "o1");
+        accessor.Commit(repository);
+
+        Assert.True(observer.Committed.Wait(Wait), string.Join("; ", observer.Events));
+        Assert.Equal(new[] { "new Fixture o1", "commit" }, observer.Events);
+        accessor.DeleteObject(repository, "o1");
+      }
+    }
+
+    [Fact]
     public void EngineConfigurationChangeIsSeenOnOtherSide()
     {
       var id = new EngineInstanceId(Guid.NewGuid().ToString("N"));
