@@ -411,6 +411,39 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
+        /// An upload enqueued with retry on error that the controller keeps failing (its checksum
+        /// never matches) is tried once more and then given up.
+        /// </summary>
+        [Fact]
+        public void FailingUploadWithRetryIsRetriedOnce()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(95, (live, device, peer) =>
+            {
+                peer.Checksum = 0xBAD;
+                int failures = 0;
+                live.FileTransferStateChanged += (s, e) =>
+                {
+                    if (e.CurrentState == ENetFileTransferState.Failed)
+                        Interlocked.Increment(ref failures);
+                };
+                live.EnqueueFileUpload(new object(), "Device Configuration", "S:\\config.ini", ENetRunlevel.FileServices, true, new byte[] { 1, 2, 3 }, true);
+
+                var deadline = DateTime.UtcNow.AddSeconds(20);
+                while (Volatile.Read(ref failures) < 2 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(50);
+                Assert.Equal(2, Volatile.Read(ref failures));
+                // a further retry would start at once, as the first one did
+                Thread.Sleep(3000);
+                Assert.Equal(2, Volatile.Read(ref failures));
+                Assert.Equal(2, peer.Seen.Count(name => name == nameof(ENetECubeFileOpen)));
+                Assert.False(live.IsFileTransferRunning());
+            });
+        }
+
+        /// <summary>
         /// No firmware images are embedded: the connected controller has no update, and a forced
         /// firmware update reports failure without starting an upload.
         /// </summary>
