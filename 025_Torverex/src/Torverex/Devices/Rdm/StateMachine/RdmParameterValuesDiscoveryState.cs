@@ -128,7 +128,9 @@ namespace Torverex.Devices.Rdm.StateMachine
                         request.RequestStruct.ParameterId != RdmParameterId.DiscoveryUniqueBranch &&
                         request.RequestStruct.ParameterId != RdmParameterId.DiscoveryUnmute)
                     {
-                        RaiseRdmDeviceLost(new RdmDeviceLostEventArgs(deviceId.ToFixtureIdentifier(request.RequestStruct.SubDeviceIndex), PortDevice));
+                        // The request holds the sub-device index in wire order.
+                        ushort subDeviceIndex = Logic.RdmEndian.IsLittleEndian ? Logic.RdmEndian.SwapUInt16(request.RequestStruct.SubDeviceIndex) : request.RequestStruct.SubDeviceIndex;
+                        RaiseRdmDeviceLost(new RdmDeviceLostEventArgs(deviceId.ToFixtureIdentifier(subDeviceIndex), PortDevice));
                     }
             
                     break;
