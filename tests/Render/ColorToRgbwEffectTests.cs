@@ -1,8 +1,13 @@
 using System;
 using Torverex.Base;
+using Torverex.Base.Utils;
 using Torverex.Content.Model;
+using Torverex.Content.Model.IntensityEffects.BlendMethods;
+using Torverex.Content.Model.IntensityEffects.Effects;
+using Torverex.Content.Model.RgbwEffects.Effects;
 using Torverex.Content.Model.RgbwColorMapping;
 using Torverex.OldRenderEngine.Effects.Engine;
+using Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.Effects;
 using Torverex.Scripting.Compatibility;
 using Torverex.Tests.Content;
 using Xunit;
@@ -85,6 +90,48 @@ namespace Torverex.Tests.Render
                 Assert.Equal(0.6f, decolorized.R, 4);
                 Assert.Equal(0.3f, decolorized.G, 4);
                 Assert.Equal(0f, decolorized.B, 4);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ColorAndIntensityAsRgbwGivesItsIntensityBufferBackAndBlendsEveryFrameOverBlack()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var design = new DesignTimeContent("Show");
+                var solid = design.CreateObject(SolidIntensityEffect.Type1D);
+                ((DesignTimeProperty<HdrIntensity>)solid.FindPropertyByIdentifier(SolidChannelValueEffect.PropertyNameValue)).Value = new HdrIntensity(1f);
+                var blended = design.CreateObject(BlendedIntensityEffect.Type1D);
+                blended.FindPropertyByIdentifier(BlendedEffect.PropertyNameEffect).SetValue(solid);
+                blended.FindPropertyByIdentifier(BlendedEffect.PropertyNameBlendmode).SetValue(design.CreateObject(NormalIntensityBlendMethod.Type));
+                blended.SetPropertyValue(BlendedEffect.PropertyOpacity, 50f);
+                var spec = design.CreateObject(ColorAndIntensityAsRgbwEffect.Type1D);
+                spec.FindPropertyByIdentifier(ColorAndIntensityAsRgbwEffect.PropertyIdentifierIntensityEffect).SetValue(blended);
+                var runtime = new RuntimeContent();
+                RegisteredContentTypes.Register(runtime);
+                var intensities = new ValueBufferManager<HdrIntensity>(16);
+                runtime.Register(new ColorAndIntensityAsRgbwEffectFactory<double>(ColorAndIntensityAsRgbwEffect.Type1D, new ValueBufferManager<RgbwColor>(16), intensities, new ValueBufferManager<ProPhotoColor>(16)));
+                var effect = (IRenderEffect<double, RgbwColor>)runtime.Create(spec);
+                effect.UpdateSize(1.0);
+                effect.UpdateTargetPositions(new[] { 0.5 });
+                var pooled = intensities.AllocateBuffer(1);
+                pooled.Release();
+
+                for (var frame = 0; frame < 2; frame++)
+                {
+                    effect.Prepare(0, 1000000);
+                    var buffer = effect.Render(0, 1000000, 0, 1);
+                    effect.AfterUpdate();
+                    // Full intensity at half opacity over black, the same in every frame.
+                    Assert.Equal(0.5f, buffer.Data[0].W, 4);
+                }
+                // The buffer the effect took from the manager went back to it.
+                Assert.Same(pooled, intensities.AllocateBuffer(1));
             }
             finally
             {
