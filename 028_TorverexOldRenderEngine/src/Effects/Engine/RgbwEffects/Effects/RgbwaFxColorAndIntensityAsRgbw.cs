@@ -151,10 +151,12 @@ namespace A
             IValueBuffer<RgbwColor> valueBuffer = this.rgbwBufferManager.AllocateBuffer(channelCount);
             if (this.intensityEffect != null)
             {
-                // The intensity and colour input buffers, and the results they return, are not
-                // released in this method.
+                // The intensity and colour input buffers start cleared, since pooled buffers keep
+                // their last values, and are released with the results they return.
                 IValueBuffer<HdrIntensity> valueBuffer2 = this.intensityBufferManager.AllocateBuffer(channelCount);
+                Array.Clear(valueBuffer2.Data, 0, channelCount);
                 IValueBuffer<HdrIntensity> valueBuffer3 = this.intensityEffect.T(position, length, startChannel, valueBuffer2);
+                valueBuffer2.Release();
                 if (valueBuffer3 != null)
                 {
                     for (int i = 0; i < valueBuffer.Length; i++)
@@ -167,12 +169,15 @@ namespace A
                         rgbwColor.A = hdrIntensity.A;
                         valueBuffer.Data[i] = rgbwColor;
                     }
+                    valueBuffer3.Release();
                 }
             }
             if (this.colorEffect != null)
             {
                 IValueBuffer<ProPhotoColor> valueBuffer4 = this.colorBufferManager.AllocateBuffer(channelCount);
+                Array.Clear(valueBuffer4.Data, 0, channelCount);
                 IValueBuffer<ProPhotoColor> valueBuffer5 = this.colorEffect.T(position, length, startChannel, valueBuffer4);
+                valueBuffer4.Release();
                 if (valueBuffer5 != null)
                 {
                     for (int j = 0; j < valueBuffer.Length; j++)
@@ -187,6 +192,7 @@ namespace A
                         rgbwColor2.A = Math.Max(rgbwColor2.A, proPhotoColor.A);
                         valueBuffer.Data[j] = rgbwColor2;
                     }
+                    valueBuffer5.Release();
                 }
             }
             return valueBuffer;
