@@ -121,14 +121,16 @@ namespace Torverex.OldRenderEngine.Engine.Channels
 
             if (_effectiveIntensityEffect != null)
             {
-                var intensityBuffer = _intensityBufferManager.AllocateBuffer(channelCount);
-                // Render may return null or a different buffer instance, so the local variable is
-                // reassigned. The buffer allocated above is not released in this method.
-                intensityBuffer = _effectiveIntensityEffect?.Render(
+                var intensityInput = _intensityBufferManager.AllocateBuffer(channelCount);
+                // A pooled buffer keeps its last values, so it is cleared first. Render may return
+                // null or a different buffer instance; the input and the result are both released.
+                Array.Clear(intensityInput.Data, 0, channelCount);
+                var intensityBuffer = _effectiveIntensityEffect?.Render(
                                       position,
                                       length,
                                       startChannel,
-                                      intensityBuffer);
+                                      intensityInput);
+                intensityInput.Release();
                 if (intensityBuffer != null)
                 {
                     for (var index = 0; index < result.Length; index++)
@@ -141,17 +143,20 @@ namespace Torverex.OldRenderEngine.Engine.Channels
                         color.A = intensity.A;
                         result.Data[index] = color;
                     }
+                    intensityBuffer.Release();
                 }
             }
 
             if (_effectiveColorEffect != null)
             {
-                var colorBuffer = _colorBufferManager.AllocateBuffer(channelCount);
-                colorBuffer = _effectiveColorEffect?.Render(
+                var colorInput = _colorBufferManager.AllocateBuffer(channelCount);
+                Array.Clear(colorInput.Data, 0, channelCount);
+                var colorBuffer = _effectiveColorEffect?.Render(
                                   position,
                                   length,
                                   startChannel,
-                                  colorBuffer);
+                                  colorInput);
+                colorInput.Release();
                 if (colorBuffer != null)
                 {
                     for (var index = 0; index < result.Length; index++)
@@ -167,6 +172,7 @@ namespace Torverex.OldRenderEngine.Engine.Channels
                         rgbw.A = Math.Max(rgbw.A, color.A);
                         result.Data[index] = rgbw;
                     }
+                    colorBuffer.Release();
                 }
             }
 
