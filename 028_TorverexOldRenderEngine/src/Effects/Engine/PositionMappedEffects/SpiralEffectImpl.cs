@@ -79,11 +79,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
                 unsafe
                 {
-                    // Taking &[0] requires at least one target position; an empty array throws
-                    // here.
-                    fixed (double* positions1DValues = &_positions1D[0])
+                    fixed (double* positions1DValues = _positions1D)
                     {
-                        fixed (double* keyValues = &_keys[0])
+                        fixed (double* keyValues = _keys)
                         {
                             for (var i = 0; i < numTargetPositions; ++i)
                                 positions1DValues[i] = (keyValues[i] + offset) % 1.0;
