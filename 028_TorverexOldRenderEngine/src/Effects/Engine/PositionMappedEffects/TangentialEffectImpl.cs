@@ -68,9 +68,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
                 unsafe
                 {
-                    fixed (double* positions1DValues = &_positions1D[0])
+                    fixed (double* positions1DValues = _positions1D)
                     {
-                        fixed (double* keyValues = &_keys[0])
+                        fixed (double* keyValues = _keys)
                         {
                             for (var i = 0; i < numTargetPositions; ++i)
                                 if (!double.IsNaN(keyValues[i]))
@@ -151,10 +151,14 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
         protected override void DoUpdateSize(Vector2D size)
         {
+            var ratio = size.X / size.Y;
+            lock (_stateAccess)
+            {
+                _ratio = ratio;
+                _keysValid = false;
+            }
             if (_effect1D != null)
             {
-                var ratio = size.X / size.Y;
-                _ratio = ratio;
                 /* the maximum possible perimeter = 2x * PI * radius */
                 _effect1D.UpdateSize(Math.Sqrt(size.X * size.X + size.Y * size.Y) * 2 * Math.PI);
             }
