@@ -292,13 +292,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		/// <param name="size">The size to update the effect to.</param>
         protected override void OY(Vector2D size)
         {
+            // The aspect ratio is stored for the next mapping; a zero height gives an infinite
+            // or NaN ratio.
+            double num = size.X / size.Y;
+            lock (this.syncRoot)
+            {
+                this.sizeRatio = num;
+                this.isMappingValid = false;
+            }
+
             if (this.nestedEffect != null)
             {
-                // The aspect ratio is stored for the next mapping; a zero height gives an infinite
-                // or NaN ratio.
-                double num = size.X / size.Y;
-                this.sizeRatio = num;
-
                 // The size handed to the nested effect is the diagonal times 2π.
                 double positionSize = Math.Sqrt((size.X * size.X) + (size.Y * size.Y)) * 2.0 * Math.PI;
                 this.nestedEffect.UpdateSize(positionSize);
