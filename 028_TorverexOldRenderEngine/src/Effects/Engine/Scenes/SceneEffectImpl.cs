@@ -35,8 +35,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
       lock(_access)
       {
         // Rebuilt only after a target position, scene or scene geometry change has cleared the
-        // flag.
-        if (!_channelMappingValid)
+        // flag, and only once target positions exist.
+        if (!_channelMappingValid && _targetPositions != null)
         {
           int[] channelMapping;
 
