@@ -282,14 +282,13 @@ namespace A
                 case VoronoiNoiseKind.Difference21:
                     r = f2 - f1;
                     break;
-                // Difference32 currently gives the same value as Difference21.
                 case VoronoiNoiseKind.Difference32:
-                    r = f2 - f1;
+                    r = f3 - f2;
                     break;
                 case VoronoiNoiseKind.Crackle:
                     // This recurses once with Difference21, so the whole neighbour search runs twice
                     // for this kind.
-                    r = Math.Max(1.0, 10.0 * CompatibilityVoronoiNoiseEffect.ComputeNoise(x, y, z, distanceFunction, VoronoiNoiseKind.Difference21));
+                    r = Math.Min(1.0, 10.0 * CompatibilityVoronoiNoiseEffect.ComputeNoise(x, y, z, distanceFunction, VoronoiNoiseKind.Difference21));
                     break;
                 default:
                     r = f1;
