@@ -148,5 +148,30 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void VoronoiDifference32AndCrackleReachTheirFormulas()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                const double factor = 0.9805609178109601;
+                var second = Voronoi(VoronoiDistanceMetric.Euclidean, VoronoiNoiseKind.Second);
+                var third = Voronoi(VoronoiDistanceMetric.Euclidean, VoronoiNoiseKind.Third);
+                var difference21 = Voronoi(VoronoiDistanceMetric.Euclidean, VoronoiNoiseKind.Difference21);
+                var difference32 = Voronoi(VoronoiDistanceMetric.Euclidean, VoronoiNoiseKind.Difference32);
+                var crackle = Voronoi(VoronoiDistanceMetric.Euclidean, VoronoiNoiseKind.Crackle);
+                for (var i = 0; i < second.Length; i++)
+                {
+                    Assert.Equal(third[i] - second[i], difference32[i], 4);
+                    // Ten times the distance between the two nearest points, clamped to 1.
+                    Assert.Equal(Math.Min(1, 10 * difference21[i]) * factor, crackle[i], 4);
+                }
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
     }
 }
