@@ -142,5 +142,13 @@ namespace Torverex.Tests.Render
             Assert.Equal(new[] { 0 }, Spiral(RatioUsages.None));
             Assert.Empty(Spiral(RatioUsages.Small));
         }
+
+        [Fact]
+        public void TangentialAndSpiralEffectsRenderALayoutWithoutPositions()
+        {
+            var square = new Vector2D(1, 1);
+            Assert.Empty(Lit(Form(TangentialIntensityEffect.Type, TangentialEffect.PropertyNameEffect, TangentialEffect.PropertyFillExterior, RatioUsages.None), square));
+            Assert.Empty(Lit(Form(IntensitySpiralEffect.Type, "Effect", null, RatioUsages.None), square));
+        }
     }
 }
