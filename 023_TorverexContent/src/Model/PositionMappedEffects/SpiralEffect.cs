@@ -14,7 +14,7 @@ namespace Torverex.Content.Model.PositionMappedEffects
         /// <summary>
         /// Determines the name of the property that refers to the <see cref="ColorEffect"/>.
         /// </summary>
-        public static string PropertyNameEffect;
+        public static string PropertyNameEffect = "Effect";
         
         /// <summary>
         /// Defines the <see cref="ContentPropertyDescriptor"/> of the property that determines the number of spiral
