@@ -625,10 +625,13 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             var deviceInterface = e.Value as ILiveVideoSourceCaptureDeviceInterface;
             // Pauses nothing and keeps _remoteVideoSource, so a device added later with the same
             // identifier can be re-registered through HandleLiveDeviceAddedEvent.
-            if ((deviceInterface != null) && deviceInterface.RemoteVideoSourceDevice == _remoteVideoSource)
+            lock (_videoLock)
             {
-                UnregisterVideoSourceUser(_remoteVideoSource);
-                _mappingValid = false;
+                if ((deviceInterface != null) && deviceInterface.RemoteVideoSourceDevice == _remoteVideoSource)
+                {
+                    UnregisterVideoSourceUser(_remoteVideoSource);
+                    _mappingValid = false;
+                }
             }
         }
 
