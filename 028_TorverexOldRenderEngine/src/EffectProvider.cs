@@ -348,11 +348,11 @@ namespace Torverex.OldRenderEngine
                 }
             }
 
-            // Layers see the shared result buffer in turn; the loop stops if the background
-            // returned null.
+            // Each layer's returned buffer is passed to the next one; the loop stops if the
+            // background returned null.
             for (Int32 x = 0; preparedLayers != null && x < preparedLayers.Count && result != null; x++)
             {
-                preparedLayers[x].RenderLayer(result, position, length, startChannel, channelCount);
+                result = preparedLayers[x].RenderLayer(result, position, length, startChannel, channelCount);
             }
 
             return result;
