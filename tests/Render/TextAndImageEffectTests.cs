@@ -71,6 +71,37 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void RunningTextOnAWideLayoutSpansTheLayoutHeightOnce()
+        {
+            AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var design = new DesignTimeContent("Show");
+                var spec = design.CreateObject(RunningTextModel.Type);
+                spec.SetPropertyValue(RunningTextModel.PropertyText, "HI");
+                spec.SetPropertyValue(RunningTextModel.PropertyFont, "DejaVu Sans");
+                spec.SetPropertyValue(RunningTextModel.PropertyResolution, 20);
+                spec.SetPropertyValue(RunningTextModel.PropertyRenderMode, Torverex.Content.Model.IntensityEffects.Effects.RunningTextRenderModes.Chained);
+                var runtime = new RuntimeContent();
+                runtime.Register(new RunningTextEffectFactory(RunningTextModel.Type, new ValueBufferManager<HdrIntensity>(400)));
+                var effect = (IRenderEffect<Vector2D, HdrIntensity>)runtime.Create(spec);
+                // Twice as wide as high; one row of positions a fifth above and one a fifth below the middle.
+                effect.UpdateSize(new Vector2D(2, 1));
+                effect.UpdateTargetPositions(Enumerable.Range(0, 80).Select(i => new Vector2D((i % 40 + 0.5) / 40, i < 40 ? 0.3 : 0.7)).ToArray());
+
+                var alphas = RenderAlphas(effect, 0, 80);
+                // The letters reach both rows, as they do on a square layout.
+                Assert.Contains(alphas.Take(40), a => a > 0.5f);
+                Assert.Contains(alphas.Skip(40), a => a > 0.5f);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
     }
 }
 
