@@ -125,5 +125,19 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        /// <summary>
+        /// The converter that the DMX renderer builds for a fixture's colour profile: only cyan, magenta and yellow
+        /// channels make a subtractive fixture.
+        /// </summary>
+        [Fact]
+        public void ARedGreenAmberFixtureIsNotTakenForACmyFixture()
+        {
+            var red = new[] { new ProPhotoColor(1f, 0f, 0f, 1f) };
+            var rga = new ColorProfile("Generic Rga", new[] { ColorDefaults.DefaultChannelsRed, ColorDefaults.DefaultChannelsGreen, ColorDefaults.DefaultChannelsAmber });
+
+            Assert.Equal(new[] { 1f, 0f, 0f }, new GenericColorConverter(rga).Convert(red));
+            Assert.Equal(new[] { 0f, 1f, 1f }, new GenericColorConverter(ColorDefaults.GenericCmyProfile).Convert(red));
+        }
     }
 }
