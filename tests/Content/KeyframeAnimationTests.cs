@@ -3,6 +3,7 @@ using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
 using Torverex.OldRenderEngine.Effects.Engine.Animation;
+using Torverex.Scripting.Compatibility;
 using Xunit;
 
 namespace Torverex.Tests.Content
@@ -102,6 +103,20 @@ namespace Torverex.Tests.Content
             Assert.Equal(10, stepRuntime.Animate(9999999L, 0));
             Assert.Equal(20, stepRuntime.Animate(10000000L, 0));
             Assert.Equal(20, stepRuntime.Animate(50000000L, 0));
+        }
+
+        [Fact]
+        public void VectorStepAnimationWithoutKeyframesKeepsThePreviousValue()
+        {
+            var content = new DesignTimeContent("Show");
+            var step = content.CreateObject(KeyFrameAnimationTypes.VectorStepAnimation);
+
+            // The factory as the core registers it (CoreLifetimeManager.RegisterAnimation).
+            var runtime = new RuntimeContent();
+            runtime.Register(new VectorStepAnimationFactory(KeyFrameAnimationTypes.VectorStepAnimation));
+            var stepRuntime = (AnimationDescImpl)runtime.EnforceInstance(step);
+
+            Assert.Equal(new Vector2D(1, 2), stepRuntime.Animate(5000000L, new Vector2D(1, 2)));
         }
     }
 }
