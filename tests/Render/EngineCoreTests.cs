@@ -10,7 +10,9 @@ using Torverex.Contracts.Internal;
 using Torverex.Contracts.Internal.Engine;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Interfaces.Dali;
+using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.OldRenderEngine;
+using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Engine.Core;
 using Xunit;
 using ISystemModel = Torverex.Devices.Contracts.Internal.Configuration.ISystemModel;
@@ -72,14 +74,14 @@ namespace Torverex.Tests.Render
         }
 
         /// <summary>The container as the core builds it, with the render engine's module.</summary>
-        private static IContainer BuildContainer(byte fps, ISystemModel model)
+        private static IContainer BuildContainer(byte fps, ISystemModel model, string root = null)
         {
             EngineSettings.Fps = fps;
             var builder = new ContainerBuilder();
             builder.RegisterModule(new OldRenderEngineModule());
             builder.RegisterInstance(DispatchProxy.Create<ISympholightConfigurationInternal, EngineSettings>()).As<ISympholightConfigurationInternal>();
             builder.RegisterInstance(model).As<ISystemModel>();
-            builder.RegisterInstance(new TemporaryPaths(Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N")))).As<IPathHelper>();
+            builder.RegisterInstance(new TemporaryPaths(root ?? Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N")))).As<IPathHelper>();
             return builder.Build();
         }
 
@@ -177,6 +179,46 @@ namespace Torverex.Tests.Render
             Assert.Contains(model.FixtureDeviceTypes, t => t.Name == "Dot XLQ RGBW");
             Assert.Equal(12, model.FixtureDeviceTypes.Count);
             Assert.All(model.FixtureDeviceTypes, Assert.NotNull);
+        }
+
+        [Fact]
+        public void FixtureLibraryWrittenWithoutWhitespaceLoadsEveryFixtureAndTile()
+        {
+            // The library as one line: Fixtures of two manufacturers, then a horizontal 2x2 tile
+            // of the first dimmer.
+            var root = Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "CommonData"));
+            const string dimmer = "<Fixture DimWidth=\"10\" DimHeight=\"10\" DimDepth=\"1\" Name=\"{0}\" NameShort=\"{1}\" AllocateDmxChannels=\"1\"><ChannelIntensity Name=\"Intensity\" DmxByte0=\"1\" DmxByte1=\"0\"/></Fixture>";
+            const string patch = "&lt;FixturePatch Width=&quot;2&quot; Height=&quot;2&quot; Snake=&quot;0&quot; Orientation=&quot;horizontal&quot; MirrorX=&quot;0&quot; MirrorY=&quot;0&quot; HeadChannels=&quot;0&quot; TailChannels=&quot;0&quot; CustomOffset=&quot;0&quot;/&gt;";
+            File.WriteAllText(Path.Combine(root, "CommonData", "FixtureLibrary.xml"),
+                "<Document TypeVersion=\"2\"><Library><Fixtures>" +
+                "<Manufacturer Name=\"Acme\">" + string.Format(dimmer, "Dimmer A", "DA") + string.Format(dimmer, "Dimmer B", "DB") + "</Manufacturer>" +
+                "<Manufacturer Name=\"Bolt\">" + string.Format(dimmer, "Dimmer C", "DC") + "</Manufacturer>" +
+                "</Fixtures><Tiles><Manufacturer Name=\"Acme\"><Tile DimWidth=\"20\" DimHeight=\"20\" DimDepth=\"1\" BaseFixture=\"DA\" Name=\"Strip\" Fixture=\"" + patch + "\"/></Manufacturer></Tiles>" +
+                "</Library></Document>");
+            RenderTestSupport.Bootstrap();
+            var model = new SystemModel();
+            try
+            {
+                using (var container = BuildContainer(30, model, root))
+                {
+                    container.Resolve<IFixtureDeviceTypeRegistration>().RegisterFixtureDeviceTypes(true);
+                }
+
+                foreach (string name in new[] { "Dimmer A", "Dimmer B", "Dimmer C", "Strip" })
+                {
+                    Assert.Contains(model.FixtureDeviceTypes, t => t.Name == name);
+                }
+                // Patched row by row: the second cell of the first row takes the second address.
+                var cells = model.Create(model.FixtureDeviceTypes.Single(t => t.Name == "Strip"), Guid.NewGuid()).FindSoleInterface(DmxSlaveBusInterface.Type).Functions;
+                var cell = cells.Single(f => f.Descriptor.Mapping2D.PosX == 1 && f.Descriptor.Mapping2D.PosY == 0);
+                Assert.Equal(1u, ((DmxFunctionAddressDescriptor)cell.Descriptor.AddressDescriptor).Offset);
+            }
+            finally
+            {
+                IoC.Dispose();
+                Directory.Delete(root, true);
+            }
         }
     }
 }
