@@ -372,7 +372,7 @@ namespace Torverex.OldRenderEngine
                 {
                     return null;
                 }
-                foreach (XmlElement channelElement in root.ChildNodes)
+                foreach (XmlElement channelElement in root.ChildNodes.OfType<XmlElement>())
                 {
                     switch (channelElement.Name)
                     {
