@@ -409,7 +409,7 @@ namespace A
                 XmlElement documentElement = xmlDocument.DocumentElement;
                 if (documentElement != null)
                 {
-                    foreach (XmlElement xmlNode in documentElement.ChildNodes)
+                    foreach (XmlElement xmlNode in documentElement.ChildNodes.OfType<XmlElement>())
                     {
                         string name = xmlNode.Name;
                         if (!(name == DWX.E(1057)))
