@@ -80,11 +80,9 @@ namespace Torverex.OldRenderEngine.Dmx.Topology
 								switch (reader.Name)
 								{
 									case "DeviceConfigurationGroups":
-										// Step into the group list so ReadToNextSibling walks the
-										// groups as siblings; empty groups are skipped since they
-										// have no end element to read.
-										reader.ReadStartElement();
-										while (reader.ReadToNextSibling("DeviceConfigurationGroup"))
+										// The first group is found as a descendant of the list and the
+										// rest as its siblings; empty groups have nothing to read.
+										if (reader.ReadToDescendant("DeviceConfigurationGroup")) do
 										{
 											if (!reader.IsEmptyElement)
 											{
@@ -93,25 +91,20 @@ namespace Torverex.OldRenderEngine.Dmx.Topology
 													string groupName = reader.Value;
 
 													reader.MoveToElement();
-													reader.ReadStartElement();
-													while (reader.ReadToNextSibling("DeviceConfiguration"))
+													if (reader.ReadToDescendant("DeviceConfiguration")) do
 													{
 														var sys = ParseDeviceConfigurationV2(reader, groupName);
 														if (sys != null) devTypes.Add(sys);
-													}
+													} while (reader.ReadToNextSibling("DeviceConfiguration"));
 												}
-												// Consumes the group end tag so the next sibling
-												// search starts after it.
-												reader.ReadEndElement();
 											}
-										}
+										} while (reader.ReadToNextSibling("DeviceConfigurationGroup"));
 										break;
 									case "DeviceTypeGroups":
-										reader.ReadStartElement();
 										// Groups here share the element name
 										// DeviceConfigurationGroup with the section above; the
 										// section element decides which parser is used.
-										while (reader.ReadToNextSibling("DeviceConfigurationGroup"))
+										if (reader.ReadToDescendant("DeviceConfigurationGroup")) do
 										{
 											if (!reader.IsEmptyElement)
 											{
@@ -120,16 +113,14 @@ namespace Torverex.OldRenderEngine.Dmx.Topology
 													string groupName = reader.Value;
 
 													reader.MoveToElement();
-													reader.ReadStartElement();
-													while (reader.ReadToNextSibling(Xml_DeviceConfig))
+													if (reader.ReadToDescendant(Xml_DeviceConfig)) do
 													{
 														var sys = ParseDeviceTypeV2(reader, groupName);
 														if (sys != null) devTypes.Add(sys);
-													}
+													} while (reader.ReadToNextSibling(Xml_DeviceConfig));
 												}
-												reader.ReadEndElement();
 											}
-										}
+										} while (reader.ReadToNextSibling("DeviceConfigurationGroup"));
 										break;
 								}
 							}
