@@ -8,6 +8,7 @@ using Torverex.Base;
 using Torverex.Content.Model;
 using Torverex.Base.Utils;
 using Torverex.OldRenderEngine.Effects;
+using Torverex.OldRenderEngine.Effects.Engine.Sequencer;
 using Torverex.OldRenderEngine.Engine.Channels;
 using Torverex.OldRenderEngine.Sequencer.Engine;
 using Torverex.OldRenderEngine.Sequencer.LiveModel;
@@ -90,6 +91,35 @@ namespace Torverex.Tests.Render
             runtime.Cleanup();
             Assert.Equal(1, reports);
             Assert.Empty(runtime.GetAllInstances(SequenceCue.Class));
+        }
+
+        [Fact]
+        public void PostRenderStepTakenOffTheShowInformationStaysAliveInTheShow()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var runtime = IoC.Get<RuntimeContent>();
+                runtime.Register(new ShowInformationFactory(IoC.Get<IDateTimeProvider>()));
+                runtime.Register(new PostRenderIntensityEffectFactory());
+                var design = new DesignTimeContent("Show");
+                var live = new LiveModelSequencer(new EngineSequencer("Sequencer", new ChannelsManager[0]), design, runtime);
+                var showSpec = design.CreateObject(ShowInformation.Type);
+                var stepSpec = design.CreateObject(Torverex.Content.Model.Sequencer.PostRenderIntensityEffect.Type);
+                var step = live.GetRuntimeObject(stepSpec);
+                step.Release();
+
+                // The step is put on the show information and taken off again; it is still an
+                // element of the show.
+                showSpec.SetPropertyValue(ShowInformation.PropertyPostRenderSteps, new CollectionPropertyValue<DesignTimeContentObject>(stepSpec));
+                showSpec.SetPropertyValue(ShowInformation.PropertyPostRenderSteps, new CollectionPropertyValue<DesignTimeContentObject>());
+
+                Assert.False(step.IsReleased);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
         }
     }
 }
