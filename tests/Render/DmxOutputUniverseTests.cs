@@ -139,5 +139,55 @@ namespace Torverex.Tests.Render
             Assert.Equal(new[] { 1f, 0f, 0f }, new GenericColorConverter(rga).Convert(red));
             Assert.Equal(new[] { 0f, 1f, 1f }, new GenericColorConverter(ColorDefaults.GenericCmyProfile).Convert(red));
         }
+
+        [Fact]
+        public void UnmappingChannelsOneOfWhichIsNotMappedUnmapsTheOthers()
+        {
+            RenderTestSupport.Bootstrap();
+            var engine = new EngineCore();
+            try
+            {
+                var groups = new ChannelGroupSpecsManager();
+                var specs = new ChannelSpecsManager(IntensityFaderFuncSpec.Class, groups);
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs));
+                var pipeline = new ContentRenderPipeline("Output", engine);
+                var live = pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
+                var type = Fake.Of<IDeviceFunctionType>(m => m == "get_FunctionClass" ? IntensityFaderFuncSpec.Class : null);
+                var descriptor = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Descriptors.IDeviceFunctionDescriptor>(m => m == "get_Type" ? type : null);
+                IDeviceFunction a = Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);
+                IDeviceFunction b = Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);
+                specs.AddChannels(new[] { a, b });
+                engine.ModuleUpdateCoordinator.Update();
+                var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+                dmx.RegisterDataRendererFactory(new IntensityChannelDataRendererFactory());
+                IDmxRenderer renderer = dmx;
+                var universe = renderer.CreateUniverse(Guid.NewGuid());
+                int[] channels = { live.GetChannelIndex(a), live.GetChannelIndex(b) };
+                renderer.MapChannels(universe, channels, new[] { 10, 20 }, new[] { 0, 0 }, Intensity8DmxDataRenderer.Instance);
+
+                // A is not mapped at address 5; B at 20 is unmapped.
+                renderer.UnMapChannels(universe, channels, new[] { 5, 20 }, new[] { 0, 0 }, Intensity8DmxDataRenderer.Instance);
+
+                var state = new StageState();
+                state.SetDetail(live.ChannelsManager.CreateStageStateDetail());
+                foreach (IEngineModule module in new IEngineModule[] { live.ChannelsManager, dmx }) module.BeginStateDetailInit();
+                foreach (IEngineModule module in new IEngineModule[] { live.ChannelsManager, dmx }) module.InitStageStateDetail(state);
+                foreach (IEngineModule module in new IEngineModule[] { live.ChannelsManager, dmx }) module.EndStateDetailInit();
+                var values = ((ChannelsValues<HdrIntensity>)state.FindDetail(live.ChannelsManager.Key)).Values;
+                values[channels[0]] = new HdrIntensity(1f);
+                values[channels[1]] = new HdrIntensity(1f);
+                dmx.RenderOutput(state);
+
+                byte[] rendered = ((ZID)state.FindDetail(ZID.Key)).Buffers[0];
+                Assert.Equal(new[] { 10 }, Enumerable.Range(0, rendered.Length).Where(i => rendered[i] != 0));
+            }
+            finally
+            {
+                engine.Pool.Stop();
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                IoC.Dispose();
+            }
+        }
     }
 }
