@@ -40,7 +40,11 @@ namespace Torverex.OldRenderEngine.Dmx
             if (baseAddressComparison != 0)
                 return baseAddressComparison;
 
-            return Channel - other.Channel;
+            int channelComparison = Channel - other.Channel;
+            if (channelComparison != 0)
+                return channelComparison;
+
+            return ChannelOffset - other.ChannelOffset;
         }
 
         public static bool operator ==(JID lhs, JID rhs)
@@ -51,8 +55,7 @@ namespace Torverex.OldRenderEngine.Dmx
                 return false;
             if (ReferenceEquals(rhs, null))
                 return false;
-            // Equality includes ChannelOffset, so two entries can compare equal in ordering but
-            // still be unequal.
+            // Equality compares the same fields as the ordering.
             return lhs.Channel == rhs.Channel && lhs.BaseAddress == rhs.BaseAddress && lhs.ChannelOffset==rhs.ChannelOffset;
         }
 
