@@ -47,7 +47,11 @@ namespace Torverex.OldRenderEngine.Dmx
 		{
 			// Plain subtraction assumes values small enough not to overflow, as DMX addresses are.
 			var diff = BaseAddress - other.BaseAddress;
-			return diff != 0 ? diff : Channel - other.Channel;
+			if (diff == 0)
+			{
+				diff = Channel - other.Channel;
+			}
+			return diff != 0 ? diff : ChannelOffset - other.ChannelOffset;
 		}
 
 		public static bool operator ==(DmxUniverseChannelRenderMapping a, DmxUniverseChannelRenderMapping b)
