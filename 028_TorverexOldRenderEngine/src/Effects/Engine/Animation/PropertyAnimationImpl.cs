@@ -35,10 +35,13 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 				_targetObject = GetPropertyValue(PropertyKeyframing.PropertyTarget);
 				_targetPropertyID = GetPropertyValue(PropertyKeyframing.PropertyTargetPropertyId);
 				_animationFunction = (AnimationDescImpl)GetPropertyValue(PropertyKeyframing.PropertyAnimationSpec);
-				var property = _targetObject.FindPropertyByIdentifier(_targetPropertyID);
+				var property = _targetObject?.FindPropertyByIdentifier(_targetPropertyID);
 				// The animation gets the current value, which lets vector animations keep the
 				// components they do not animate.
-				property.SetValue(_animationFunction.Animate(time, property.Value));
+				if (property != null)
+				{
+					property.SetValue(_animationFunction.Animate(time, property.Value));
+				}
 			}
 		}
 	}
