@@ -33,9 +33,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         this.target = base.GetPropertyValue<DesignTimeContentObject, RuntimeContentObject>(PropertyKeyframing.PropertyTarget);
         this.targetPropertyId = base.GetPropertyValue<string, string>(PropertyKeyframing.PropertyTargetPropertyId);
         this.animation = (AnimationDescImpl)base.GetPropertyValue<DesignTimeContentObject, RuntimeContentObject>(PropertyKeyframing.PropertyAnimationSpec);
-        RuntimeProperty runtimeProperty = this.target.FindPropertyByIdentifier(this.targetPropertyId);
+        RuntimeProperty runtimeProperty = this.target?.FindPropertyByIdentifier(this.targetPropertyId);
         // The animation receives the current value so it can keep parts it does not animate.
-        runtimeProperty.SetValue(this.animation.Animate(time, runtimeProperty.Value));
+        if (runtimeProperty != null)
+        {
+          runtimeProperty.SetValue(this.animation.Animate(time, runtimeProperty.Value));
+        }
       }
     }
 
