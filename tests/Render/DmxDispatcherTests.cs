@@ -83,5 +83,31 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void DisabledDispatcherSendsNothingUntilEnabledAgain()
+        {
+            IoC.BootstrapApplication();
+            try
+            {
+                var dispatcher = new DmxDispatcher();
+                var dmxInterface = new RecordingDmxInterface();
+                var universe = new DmxOutputUniverse(null, 512, Guid.NewGuid());
+                dispatcher.AddInterface(dmxInterface).MapUniverse(0, universe);
+                var topology = new SID(new ChannelDataRenderer[0], new[] { universe });
+
+                dispatcher.Enabled = false;
+                dispatcher.DispatchOutput(1000, RenderedFrame(topology, 200));
+                Assert.Empty(dmxInterface.Scheduled);
+
+                dispatcher.Enabled = true;
+                dispatcher.DispatchOutput(2000, RenderedFrame(topology, 200));
+                Assert.Equal(2000, Assert.Single(dmxInterface.Scheduled).OutputTime);
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
     }
 }
