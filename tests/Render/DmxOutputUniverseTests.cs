@@ -189,5 +189,53 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void ControllerOutputsAreLinkedToTheirBussesWhenTheDmxRendererIsEnabledLater()
+        {
+            RenderTestSupport.Bootstrap();
+            var engine = new EngineCore();
+            try
+            {
+                var system = new SystemModel();
+                system.RegisterBusType(DmxBus.Type);
+                system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
+                ISystemDevice controller = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid());
+                int busIndex = 0;
+                List<IBus> busses = controller.AssignUniversesToPorts(ref busIndex);
+                var output = new DmxDispatcherTests.RecordingDmxInterface();
+                var interfaces = new DmxInterfaceMap();
+                interfaces.Add(controller, output);
+                var dispatcher = new DmxDispatcher();
+                var groups = new ChannelGroupSpecsManager();
+                var specs = new[] { IntensityFaderFuncSpec.Class, RgbFaderFuncSpec.Class, RgbwFaderFuncSpec.Class, ByteFaderFuncSpec.Class }.Select(c => new ChannelSpecsManager(c, groups)).ToArray();
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs[0]));
+                var pipeline = new ContentRenderPipeline("Output", engine);
+                var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+
+                // The show is built while the renderer is disabled; it is enabled afterwards.
+                dmx.Enabled = false;
+                CoreLifetimeManager.RegisterDmxOutputUniverses(engine, system, new ShowSettingsContainer(), dmx, dispatcher, interfaces, specs[0], specs[1], specs[2], specs[3]);
+                engine.ModuleUpdateCoordinator.Update();
+                dmx.Enabled = true;
+                engine.ModuleUpdateCoordinator.Update();
+
+                var state = new StageState();
+                dmx.BeginStateDetailInit();
+                dmx.InitStageStateDetail(state);
+                dmx.EndStateDetailInit();
+                dmx.RenderOutput(state);
+                dispatcher.DispatchOutput(1000, state);
+                var frame = (ZID)state.FindDetail(ZID.Key);
+                Assert.Equal(busses.Select(b => b.ID), Assert.Single(output.Scheduled).PortMapping.Select(i => i < 0 ? Guid.Empty : frame.UniverseIds[i]));
+            }
+            finally
+            {
+                engine.Pool.Stop();
+                ContentRenderPipeline.ClearChannelManagerFactories();
+                IoC.Dispose();
+            }
+        }
     }
 }
