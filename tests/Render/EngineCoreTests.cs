@@ -134,6 +134,43 @@ namespace Torverex.Tests.Render
             }
         }
 
+        private sealed class SignallingTask : ITask
+        {
+            public readonly ManualResetEventSlim Ran = new ManualResetEventSlim();
+
+            public void Run() { Ran.Set(); }
+        }
+
+        [Fact]
+        public void EngineStoppedAndStartedAgainRunsTheTasksOfItsPool()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                using (var container = BuildContainer(30, new SystemModel()))
+                {
+                    var engine = (EngineCore)container.Resolve<IEngineCoreInternal>();
+                    engine.Start();
+                    engine.Stop();
+                    engine.Start();
+                    try
+                    {
+                        var task = new SignallingTask();
+                        engine.Pool.CreateTask(task, null);
+                        Assert.True(task.Ran.Wait(TimeSpan.FromSeconds(5)));
+                    }
+                    finally
+                    {
+                        engine.Stop();
+                    }
+                }
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
+
         [Theory]
         [InlineData(0, 1000000 / 60)]
         [InlineData(25, 1000000 / 25)]
