@@ -180,5 +180,31 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        [Fact]
+        public void DisposedLiveModelSequencerNoLongerFollowsTheShow()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var runtime = IoC.Get<RuntimeContent>();
+                runtime.Register(new SequenceFactory());
+                var design = new DesignTimeContent("Show");
+                var sequencer = new EngineSequencer("Sequencer", new ChannelsManager[0]);
+                var live = new LiveModelSequencer(sequencer, design, runtime);
+                var created = new List<SequenceImpl>();
+                live.SequenceCreated += (s, e) => created.Add(e.Implementation);
+
+                live.Dispose();
+                design.CreateObject(Sequence.Type);
+
+                Assert.Empty(created);
+                Assert.Empty(sequencer.GetSequences());
+            }
+            finally
+            {
+                IoC.Dispose();
+            }
+        }
     }
 }
