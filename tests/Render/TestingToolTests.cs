@@ -1,9 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Torverex.Base;
+using Torverex.Contracts.Internal.Engine;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration;
+using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
+using Torverex.Devices.Contracts.Internal.Configuration.Types;
+using Torverex.Devices.Interfaces.Dmx;
+using Torverex.Devices.Interfaces.Dmx.Topology;
+using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Torverex.OldRenderEngine.Dmx;
+using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
 using Torverex.OldRenderEngine.Engine;
 using Torverex.OldRenderEngine.Engine.Channels;
@@ -80,6 +90,62 @@ namespace Torverex.Tests.Render
             {
                 engine.Pool.Stop();
                 ContentRenderPipeline.ClearChannelManagerFactories();
+                IoC.Dispose();
+            }
+        }
+
+        private sealed class RecordingRenderer : TestChannelDataRenderer
+        {
+            public readonly List<TestPatternChannelData> Rendered = new List<TestPatternChannelData>();
+
+            public RecordingRenderer(IDeviceFunctionClass functionClass) : base(functionClass, null) { }
+
+            public override void Render(IStageState state, IList<TestPatternChannelData> channelValues) { Rendered.AddRange(channelValues); }
+
+            protected override object GetChannelValues(IStageState state) { return null; }
+        }
+
+        [Fact]
+        public void HighlightPatternLightsSelectedFixturesOfTwoKindsOnOneUniverseFully()
+        {
+            RenderTestSupport.Bootstrap();
+            try
+            {
+                var dimmer = new SystemDeviceType("Test", null, "Dimmer", null, "Dim", false, null);
+                DmxSystemDeviceTypeConfigurator.Configure(dimmer, DmxIntensityFaderFunctionDescriptor.Type, 1, 1, 10, 10, 1, false, false, false, false, 1,
+                    new DmxChannelMapping("8 Bit Intensity DMX Channel Mapping", new[] { new DmxChannelMappingDescriptor(0, 1, IntensityDefaults.DmxChannelEncoding, IntensityDefaults.IntensityChannel) }),
+                    IntensityDefaults.GenericIntensityFaderFunc, 0, 1, null, true);
+                var rgb = new SystemDeviceType("Test", null, "Rgb", null, "Rgb", false, null);
+                DmxSystemDeviceTypeConfigurator.Configure(rgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3,
+                    ColorDefaults.DefaultDmxrgb24ChannelMapping, ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
+                var system = new SystemModel();
+                system.RegisterBusType(DmxBus.Type);
+                system.RegisterFixtureDeviceType(dimmer);
+                system.RegisterFixtureDeviceType(rgb);
+                system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
+                int busIndex = 0;
+                IBus bus = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid()).AssignUniversesToPorts(ref busIndex)[0];
+                ISystemDevice Patch(ISystemDeviceType type, int address)
+                {
+                    ISystemDevice device = system.Create(type, Guid.NewGuid());
+                    IBusInterface slave = device.FindSoleInterface(DmxSlaveBusInterface.Type);
+                    slave.SetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, address);
+                    slave.BusConnection = bus.GetRole(DmxBus.SlaveRole);
+                    return device;
+                }
+                ISystemDevice dim = Patch(dimmer, 7), spot = Patch(rgb, 20);
+                var intensity = new RecordingRenderer(IntensityFaderFuncSpec.Class);
+                var color = new RecordingRenderer(RgbFaderFuncSpec.Class);
+
+                // Both fixtures are selected; nothing else is on their universe.
+                HighlightPatternRenderer.Instance.InitPatternRenderer(new IAttributedElement[] { dim, spot }, new TestChannelDataRenderer[] { intensity, color });
+                HighlightPatternRenderer.Instance.RenderPattern(new StageState { OutputTime = 1000000 });
+
+                Assert.Equal(new[] { ProPhotoColors.White }, intensity.Rendered.Select(c => c.Color));
+                Assert.Equal(new[] { ProPhotoColors.White }, color.Rendered.Select(c => c.Color));
+            }
+            finally
+            {
                 IoC.Dispose();
             }
         }
