@@ -741,8 +741,8 @@ namespace A
             }
         }
         /// <summary>
-        /// Orders by base address first and channel second; the channel offset is not compared, so
-        /// two addresses differing only in offset sort as equal.
+        /// Orders by base address first, channel second and channel offset last, the fields that
+        /// AreEqual compares.
         /// </summary>
         public int CompareTo(ChannelAddress other)
         {
@@ -751,7 +751,12 @@ namespace A
             {
                 return difference;
             }
-            return Channel - other.Channel;
+            difference = Channel - other.Channel;
+            if (difference != 0)
+            {
+                return difference;
+            }
+            return ChannelOffset - other.ChannelOffset;
         }
         public static bool AreEqual(ChannelAddress left, ChannelAddress right)
         {
@@ -873,13 +878,17 @@ namespace A
                 remaining = new List<ChannelAddress>(count);
                 index = 0;
                 nextToRemove = 0;
-                // Both lists are sorted by the same comparison (base address, then channel), so a
-                // single forward pass can match each removal target in turn instead of searching
-                // the whole list.
+                // Both lists are sorted by the same comparison (base address, channel, then channel
+                // offset), so a single forward pass can match each removal target in turn instead
+                // of searching the whole list; targets that are not in the list are passed over.
                 target = toRemove[nextToRemove++];
                 while (index < count)
                 {
                     ChannelAddress existing = addresses[index++];
+                    while (nextToRemove < removeCount && target.CompareTo(existing) < 0)
+                    {
+                        target = toRemove[nextToRemove++];
+                    }
                     if (ChannelAddress.AreEqual(existing, target))
                     {
                         if (nextToRemove < removeCount)
