@@ -417,15 +417,21 @@ namespace Torverex.Tests.ENet
             ISystemDevice node = model.Create(SymplNodeTypes.SymplInput, Guid.NewGuid());
             var analog = Assert.IsType<ENet2AnalogIoInterfaceSympl>(new ENetFunctionalInterfaceFactoryAnalogIo().CreateFunctionalInterface(node, controller.Live));
             using var values = new BlockingCollection<int[]>();
+            using var changed = new BlockingCollection<bool[]>();
             using var slots = new BlockingCollection<(int Slot, int Bits)>();
-            analog.AnalogValuesChanged += (s, e) => values.Add((int[])e.CurrentValues.Clone());
+            analog.AnalogValuesChanged += (s, e) =>
+            {
+                values.Add((int[])e.CurrentValues.Clone());
+                changed.Add((bool[])e.IsValueChanged.Clone());
+            };
             analog.DigitalSlotValueChanged += (s, e) => slots.Add((e.Slot, e.CurrentBitfield));
             try
             {
                 controller.Connect();
 
                 // Input 2 rises above its switching threshold (5000): the virtual digital slot 1
-                // gets bit 2.
+                // gets bit 2. Inputs 0 and 2 change: their own flags are set, not those of the
+                // values' places in the message (0 and 1).
                 controller.StandIn.Send(new ENetECubeAnalogIoResponse
                 {
                     ValueCount = 2,
@@ -438,6 +444,10 @@ namespace Torverex.Tests.ENet
                 Assert.True(values.TryTake(out int[] current, 5000), "analog values not reported");
                 Assert.Equal(1200, current[0]);
                 Assert.Equal(6000, current[2]);
+                Assert.True(changed.TryTake(out bool[] flags, 5000), "analog values not reported");
+                Assert.True(flags[0]);
+                Assert.False(flags[1]);
+                Assert.True(flags[2]);
                 Assert.True(slots.TryTake(out var slot, 5000), "digital slot not reported");
                 Assert.Equal((1, 0b100), slot);
 
@@ -453,48 +463,6 @@ namespace Torverex.Tests.ENet
                 // Polling the inputs needs a licence the dongle stand-in does not give.
                 analog.RefreshInputs();
                 Assert.False(controller.Requests.TryTake(out ENetECube sent, 500), "polled without licence: " + sent?.GetType().Name);
-            }
-            finally
-            {
-                analog.Dispose();
-            }
-        }
-
-        [Fact]
-        public void AnalogChangesAreFlaggedOnTheirOwnInputsAndOtherSlotsLeaveTheVirtualSlotAlone()
-        {
-            if (!OperatingSystem.IsLinux())
-                return;
-
-            using var controller = new SymplController(161, SymplHardwareType.AnalogIo);
-            var model = new SystemModel();
-            model.RegisterControllerDeviceType(SymplNodeTypes.SymplInput);
-            ISystemDevice node = model.Create(SymplNodeTypes.SymplInput, Guid.NewGuid());
-            var analog = Assert.IsType<ENet2AnalogIoInterfaceSympl>(new ENetFunctionalInterfaceFactoryAnalogIo().CreateFunctionalInterface(node, controller.Live));
-            using var changed = new BlockingCollection<bool[]>();
-            using var slots = new BlockingCollection<(int Slot, int Bits)>();
-            analog.AnalogValuesChanged += (s, e) => changed.Add((bool[])e.IsValueChanged.Clone());
-            analog.DigitalSlotValueChanged += (s, e) => slots.Add((e.Slot, e.CurrentBitfield));
-            try
-            {
-                controller.Connect();
-
-                // Inputs 0 and 2 change: their own flags are set, not those of inputs 0 and 1.
-                controller.StandIn.Send(new ENetECubeAnalogIoResponse
-                {
-                    ValueCount = 2,
-                    Values = new[]
-                    {
-                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 0, Value = 1200 },
-                        new ENetECubeAnalogIoValue { SlotNumber = 0, PortNumber = 2, Value = 6000 }
-                    }
-                });
-                Assert.True(changed.TryTake(out bool[] flags, 5000), "analog values not reported");
-                Assert.True(flags[0]);
-                Assert.False(flags[1]);
-                Assert.True(flags[2]);
-                Assert.True(slots.TryTake(out var slot, 5000), "digital slot not reported");
-                Assert.Equal((1, 0b100), slot);
 
                 // A digital input of slot 0 that reads 0 is passed on ...
                 controller.StandIn.Send(new ENetECubeDigitalIoEvent
