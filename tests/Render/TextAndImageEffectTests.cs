@@ -35,6 +35,20 @@ namespace Torverex.Tests.Render
             return alphas;
         }
 
+        /// <summary>The running text "HI" in DejaVu Sans at a resolution of 20, chained.</summary>
+        private static IRenderEffect<Vector2D, HdrIntensity> ChainedRunningText()
+        {
+            var design = new DesignTimeContent("Show");
+            var spec = design.CreateObject(RunningTextModel.Type);
+            spec.SetPropertyValue(RunningTextModel.PropertyText, "HI");
+            spec.SetPropertyValue(RunningTextModel.PropertyFont, "DejaVu Sans");
+            spec.SetPropertyValue(RunningTextModel.PropertyResolution, 20);
+            spec.SetPropertyValue(RunningTextModel.PropertyRenderMode, Torverex.Content.Model.IntensityEffects.Effects.RunningTextRenderModes.Chained);
+            var runtime = new RuntimeContent();
+            runtime.Register(new RunningTextEffectFactory(RunningTextModel.Type, new ValueBufferManager<HdrIntensity>(400)));
+            return (IRenderEffect<Vector2D, HdrIntensity>)runtime.Create(spec);
+        }
+
         [Fact]
         public void RunningTextDrawsItsGlyphsOverTheLayoutAndScrollsThem()
         {
@@ -42,15 +56,7 @@ namespace Torverex.Tests.Render
             RenderTestSupport.Bootstrap();
             try
             {
-                var design = new DesignTimeContent("Show");
-                var spec = design.CreateObject(RunningTextModel.Type);
-                spec.SetPropertyValue(RunningTextModel.PropertyText, "HI");
-                spec.SetPropertyValue(RunningTextModel.PropertyFont, "DejaVu Sans");
-                spec.SetPropertyValue(RunningTextModel.PropertyResolution, 20);
-                spec.SetPropertyValue(RunningTextModel.PropertyRenderMode, Torverex.Content.Model.IntensityEffects.Effects.RunningTextRenderModes.Chained);
-                var runtime = new RuntimeContent();
-                runtime.Register(new RunningTextEffectFactory(RunningTextModel.Type, new ValueBufferManager<HdrIntensity>(400)));
-                var effect = (IRenderEffect<Vector2D, HdrIntensity>)runtime.Create(spec);
+                var effect = ChainedRunningText();
                 effect.UpdateSize(new Vector2D(1, 1));
                 effect.UpdateTargetPositions(Grid(20));
 
@@ -79,15 +85,7 @@ namespace Torverex.Tests.Render
             RenderTestSupport.Bootstrap();
             try
             {
-                var design = new DesignTimeContent("Show");
-                var spec = design.CreateObject(RunningTextModel.Type);
-                spec.SetPropertyValue(RunningTextModel.PropertyText, "HI");
-                spec.SetPropertyValue(RunningTextModel.PropertyFont, "DejaVu Sans");
-                spec.SetPropertyValue(RunningTextModel.PropertyResolution, 20);
-                spec.SetPropertyValue(RunningTextModel.PropertyRenderMode, Torverex.Content.Model.IntensityEffects.Effects.RunningTextRenderModes.Chained);
-                var runtime = new RuntimeContent();
-                runtime.Register(new RunningTextEffectFactory(RunningTextModel.Type, new ValueBufferManager<HdrIntensity>(400)));
-                var effect = (IRenderEffect<Vector2D, HdrIntensity>)runtime.Create(spec);
+                var effect = ChainedRunningText();
                 // Twice as wide as high; one row of positions a fifth above and one a fifth below the middle.
                 effect.UpdateSize(new Vector2D(2, 1));
                 effect.UpdateTargetPositions(Enumerable.Range(0, 80).Select(i => new Vector2D((i % 40 + 0.5) / 40, i < 40 ? 0.3 : 0.7)).ToArray());
