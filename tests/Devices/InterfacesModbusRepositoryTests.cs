@@ -22,21 +22,34 @@ namespace Torverex.Tests.Devices
   /// </summary>
   public class InterfacesModbusRepositoryTests
   {
-    [Fact]
-    public void ModbusTcpDeviceGetsLiveInterfaceAtItsEndpointAndFunctionalInterface()
+    /// <summary>
+    /// A Modbus TCP device of a new model at the loopback address (and at <paramref name="port"/>, where one is
+    /// given), as the devices manager announces it to a new repository. <paramref name="manager"/> stands in for
+    /// the devices manager; <paramref name="recorder"/> is its record of the calls and handlers.
+    /// </summary>
+    private static ModbusTcpInterfaceRepository RepositoryWithLoopbackDevice(int? port, out ISystemDevice device, out IBusInterface tcp,
+      out InterfacesSerialRepositoryTests.IManager manager, out InterfacesSerialRepositoryTests.Recorder recorder)
     {
       var model = new SystemModel();
       model.RegisterEndpointDeviceType(ModbusInterfaceTypes.ModbusTcpType);
-      ISystemDevice device = model.Create(ModbusInterfaceTypes.ModbusTcpType, Guid.NewGuid());
-      IBusInterface tcp = device.FindSoleInterface(ModbusBusTcpInterface.Type);
+      device = model.Create(ModbusInterfaceTypes.ModbusTcpType, Guid.NewGuid());
+      tcp = device.FindSoleInterface(ModbusBusTcpInterface.Type);
       tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, IPAddress.Loopback);
-      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributePort, 1502);
-      var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
-      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
+      if (port != null)
+        tcp.SetAttributeValue(ModbusBusTcpInterface.AttributePort, port.Value);
+      manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
+      recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
 
-      using var repository = new ModbusTcpInterfaceRepository(model, manager, new FunctionalInterfaceProvider());
+      var repository = new ModbusTcpInterfaceRepository(model, manager, new FunctionalInterfaceProvider());
       var added = (EventHandler<ValueEventArgs<ICollection<ISystemDevice>>>)recorder.Handlers["IDevicesManagerInternal.SystemDevicesAdded"];
       added(manager, new ValueEventArgs<ICollection<ISystemDevice>>(new[] { device }));
+      return repository;
+    }
+
+    [Fact]
+    public void ModbusTcpDeviceGetsLiveInterfaceAtItsEndpointAndFunctionalInterface()
+    {
+      using var repository = RepositoryWithLoopbackDevice(1502, out ISystemDevice device, out _, out _, out var recorder);
 
       object[] call = Assert.Single(recorder.AddedLiveDevices);
       var live = Assert.IsType<LiveModbusTcpInterface>(call[0]);
@@ -52,18 +65,8 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void ModbusTcpInterfaceTakesANewAddressAfterItsAddressWasCleared()
     {
-      var model = new SystemModel();
-      model.RegisterEndpointDeviceType(ModbusInterfaceTypes.ModbusTcpType);
-      ISystemDevice device = model.Create(ModbusInterfaceTypes.ModbusTcpType, Guid.NewGuid());
-      IBusInterface tcp = device.FindSoleInterface(ModbusBusTcpInterface.Type);
-      tcp.SetAttributeValue(ModbusBusTcpInterface.AttributeIp, IPAddress.Loopback);
-      var manager = DispatchProxy.Create<InterfacesSerialRepositoryTests.IManager, InterfacesSerialRepositoryTests.Recorder>();
-      var recorder = (InterfacesSerialRepositoryTests.Recorder)(object)manager;
-
-      using var repository = new ModbusTcpInterfaceRepository(model, manager, new FunctionalInterfaceProvider());
+      using var repository = RepositoryWithLoopbackDevice(null, out ISystemDevice device, out IBusInterface tcp, out var manager, out var recorder);
       repository.RegisterInterfaceFactory(new ModbusTcpFunctionalInterfaceFactory());
-      var added = (EventHandler<ValueEventArgs<ICollection<ISystemDevice>>>)recorder.Handlers["IDevicesManagerInternal.SystemDevicesAdded"];
-      added(manager, new ValueEventArgs<ICollection<ISystemDevice>>(new[] { device }));
       var live = (ILiveDevice)Assert.Single(recorder.AddedLiveDevices)[0];
       var managedDevice = DmxInterfaceRepositoryTests.Stub.Create<IManagedDevice>(("get_SystemDevice", device), ("get_LiveDevice", live));
       var interfacesChanged = (EventHandler<Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IManagedDevice>>)recorder.Handlers["IDevicesManager.InterfacesChanged"];
