@@ -36,6 +36,66 @@ namespace Torverex.Tests.Render
     [Collection("IoC")]
     public class DmxOutputUniverseTests
     {
+        /// <summary>
+        /// A system model that knows DMX busses, the LCE2 controller and two fixture types: a dimmer of one DMX channel
+        /// and an RGB fixture of three.
+        /// </summary>
+        internal static SystemModel SystemWithDimmerAndRgb(out SystemDeviceType dimmer, out SystemDeviceType rgb)
+        {
+            dimmer = new SystemDeviceType("Test", null, "Dimmer", null, "Dim", false, null);
+            DmxSystemDeviceTypeConfigurator.Configure(dimmer, DmxIntensityFaderFunctionDescriptor.Type, 1, 1, 10, 10, 1, false, false, false, false, 1,
+                new DmxChannelMapping("8 Bit Intensity DMX Channel Mapping", new[] { new DmxChannelMappingDescriptor(0, 1, IntensityDefaults.DmxChannelEncoding, IntensityDefaults.IntensityChannel) }),
+                IntensityDefaults.GenericIntensityFaderFunc, 0, 1, null, true);
+            rgb = new SystemDeviceType("Test", null, "Rgb", null, "Rgb", false, null);
+            DmxSystemDeviceTypeConfigurator.Configure(rgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3,
+                ColorDefaults.DefaultDmxrgb24ChannelMapping, ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
+            var system = new SystemModel();
+            system.RegisterBusType(DmxBus.Type);
+            system.RegisterFixtureDeviceType(dimmer);
+            system.RegisterFixtureDeviceType(rgb);
+            system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
+            return system;
+        }
+
+        /// <summary>A new fixture of <paramref name="type"/> patched to <paramref name="bus"/> at <paramref name="address"/>: its DMX slave interface.</summary>
+        internal static IBusInterface Patch(SystemModel system, IBus bus, ISystemDeviceType type, int address)
+        {
+            IBusInterface slave = system.Create(type, Guid.NewGuid()).FindSoleInterface(DmxSlaveBusInterface.Type);
+            slave.SetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, address);
+            slave.BusConnection = bus.GetRole(DmxBus.SlaveRole);
+            return slave;
+        }
+
+        /// <summary>
+        /// A new LCE2 controller of <paramref name="system"/> with a DMX bus on each of its output ports
+        /// (<paramref name="busses"/>), and the map that gives it <paramref name="output"/> as its DMX interface.
+        /// </summary>
+        private static DmxInterfaceMap ConnectController(SystemModel system, out List<IBus> busses, out DmxDispatcherTests.RecordingDmxInterface output)
+        {
+            ISystemDevice controller = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid());
+            int busIndex = 0;
+            busses = controller.AssignUniversesToPorts(ref busIndex);
+            output = new DmxDispatcherTests.RecordingDmxInterface();
+            var interfaces = new DmxInterfaceMap();
+            interfaces.Add(controller, output);
+            return interfaces;
+        }
+
+        /// <summary>
+        /// The output pipeline of <paramref name="engine"/> with a channel manager for intensity channels only, and a DMX
+        /// renderer on its channel managers. <paramref name="specs"/> are the channel specs of the intensity, colour, RGBW
+        /// and byte channels, in that order.
+        /// </summary>
+        private static DmxRenderer IntensityOutput(EngineCore engine, out ChannelSpecsManager[] specs, out ContentRenderPipeline pipeline)
+        {
+            var groups = new ChannelGroupSpecsManager();
+            specs = new[] { IntensityFaderFuncSpec.Class, RgbFaderFuncSpec.Class, RgbwFaderFuncSpec.Class, ByteFaderFuncSpec.Class }.Select(c => new ChannelSpecsManager(c, groups)).ToArray();
+            ContentRenderPipeline.ClearChannelManagerFactories();
+            ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs[0]));
+            pipeline = new ContentRenderPipeline("Output", engine);
+            return new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+        }
+
         [Fact]
         public void PatchedFixturesAreRenderedIntoTheirBussesUniverseAndSentToTheControllerOutputOfTheBus()
         {
@@ -43,33 +103,10 @@ namespace Torverex.Tests.Render
             var engine = new EngineCore();
             try
             {
-                var dimmer = new SystemDeviceType("Test", null, "Dimmer", null, "Dim", false, null);
-                DmxSystemDeviceTypeConfigurator.Configure(dimmer, DmxIntensityFaderFunctionDescriptor.Type, 1, 1, 10, 10, 1, false, false, false, false, 1,
-                    new DmxChannelMapping("8 Bit Intensity DMX Channel Mapping", new[] { new DmxChannelMappingDescriptor(0, 1, IntensityDefaults.DmxChannelEncoding, IntensityDefaults.IntensityChannel) }),
-                    IntensityDefaults.GenericIntensityFaderFunc, 0, 1, null, true);
-                var rgb = new SystemDeviceType("Test", null, "Rgb", null, "Rgb", false, null);
-                DmxSystemDeviceTypeConfigurator.Configure(rgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3,
-                    ColorDefaults.DefaultDmxrgb24ChannelMapping, ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
-                var system = new SystemModel();
-                system.RegisterBusType(DmxBus.Type);
-                system.RegisterFixtureDeviceType(dimmer);
-                system.RegisterFixtureDeviceType(rgb);
-                system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
-                ISystemDevice controller = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid());
-                int busIndex = 0;
-                List<IBus> busses = controller.AssignUniversesToPorts(ref busIndex);
+                SystemModel system = SystemWithDimmerAndRgb(out SystemDeviceType dimmer, out SystemDeviceType rgb);
+                DmxInterfaceMap interfaces = ConnectController(system, out List<IBus> busses, out var output);
                 IBus bus = busses[0];
-                var output = new DmxDispatcherTests.RecordingDmxInterface();
-                var interfaces = new DmxInterfaceMap();
-                interfaces.Add(controller, output);
                 var dispatcher = new DmxDispatcher();
-                IDeviceFunction Patch(ISystemDeviceType type, int address)
-                {
-                    IBusInterface slave = system.Create(type, Guid.NewGuid()).FindSoleInterface(DmxSlaveBusInterface.Type);
-                    slave.SetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, address);
-                    slave.BusConnection = bus.GetRole(DmxBus.SlaveRole);
-                    return slave.Functions.Single();
-                }
 
                 var groups = new ChannelGroupSpecsManager();
                 var intensitySpecs = new ChannelSpecsManager(IntensityFaderFuncSpec.Class, groups);
@@ -88,8 +125,8 @@ namespace Torverex.Tests.Render
                 CoreLifetimeManager.RegisterDmxOutputUniverses(engine, system, new ShowSettingsContainer(), dmx, dispatcher, interfaces, intensitySpecs, colorSpecs, rgbwSpecs, byteSpecs);
 
                 // Patched after the universe exists, as a fixture added in a running show; rendered once in a group.
-                IDeviceFunction dim = Patch(dimmer, 7);
-                IDeviceFunction spot = Patch(rgb, 20);
+                IDeviceFunction dim = Patch(system, bus, dimmer, 7).Functions.Single();
+                IDeviceFunction spot = Patch(system, bus, rgb, 20).Functions.Single();
                 intensitySpecs.AddChannels(new[] { dim });
                 colorSpecs.AddChannels(new[] { spot });
                 groups.CreateGroup2D(Guid.NewGuid(), "Dimmers", IntensityFaderFuncSpec.Class, false).Set(new[] { dim }, new[] { new Vector2D(0, 0) });
@@ -147,19 +184,11 @@ namespace Torverex.Tests.Render
             var engine = new EngineCore();
             try
             {
-                var groups = new ChannelGroupSpecsManager();
-                var specs = new ChannelSpecsManager(IntensityFaderFuncSpec.Class, groups);
-                ContentRenderPipeline.ClearChannelManagerFactories();
-                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs));
-                var pipeline = new ContentRenderPipeline("Output", engine);
+                var dmx = IntensityOutput(engine, out ChannelSpecsManager[] specs, out ContentRenderPipeline pipeline);
                 var live = pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
-                var type = Fake.Of<IDeviceFunctionType>(m => m == "get_FunctionClass" ? IntensityFaderFuncSpec.Class : null);
-                var descriptor = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Descriptors.IDeviceFunctionDescriptor>(m => m == "get_Type" ? type : null);
-                IDeviceFunction a = Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);
-                IDeviceFunction b = Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);
-                specs.AddChannels(new[] { a, b });
+                IDeviceFunction a = TestingToolTests.Function(), b = TestingToolTests.Function();
+                specs[0].AddChannels(new[] { a, b });
                 engine.ModuleUpdateCoordinator.Update();
-                var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
                 dmx.RegisterDataRendererFactory(new IntensityChannelDataRendererFactory());
                 IDmxRenderer renderer = dmx;
                 var universe = renderer.CreateUniverse(Guid.NewGuid());
@@ -200,19 +229,9 @@ namespace Torverex.Tests.Render
                 var system = new SystemModel();
                 system.RegisterBusType(DmxBus.Type);
                 system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
-                ISystemDevice controller = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid());
-                int busIndex = 0;
-                List<IBus> busses = controller.AssignUniversesToPorts(ref busIndex);
-                var output = new DmxDispatcherTests.RecordingDmxInterface();
-                var interfaces = new DmxInterfaceMap();
-                interfaces.Add(controller, output);
+                DmxInterfaceMap interfaces = ConnectController(system, out List<IBus> busses, out var output);
                 var dispatcher = new DmxDispatcher();
-                var groups = new ChannelGroupSpecsManager();
-                var specs = new[] { IntensityFaderFuncSpec.Class, RgbFaderFuncSpec.Class, RgbwFaderFuncSpec.Class, ByteFaderFuncSpec.Class }.Select(c => new ChannelSpecsManager(c, groups)).ToArray();
-                ContentRenderPipeline.ClearChannelManagerFactories();
-                ContentRenderPipeline.RegisterChannelManagerFactory(new IntensityChannelManagerFactory(specs[0]));
-                var pipeline = new ContentRenderPipeline("Output", engine);
-                var dmx = new DmxRenderer(pipeline.ChannelsManagers, new List<IConverter<ProPhotoColor>>(), new List<IConverter<RgbwColor>>());
+                var dmx = IntensityOutput(engine, out ChannelSpecsManager[] specs, out _);
 
                 // The show is built while the renderer is disabled; it is enabled afterwards.
                 dmx.Enabled = false;

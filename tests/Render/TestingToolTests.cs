@@ -8,12 +8,8 @@ using Torverex.Devices.Configuration;
 using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Attributes;
-using Torverex.Devices.Contracts.Internal.Configuration.Types;
-using Torverex.Devices.Interfaces.Dmx;
-using Torverex.Devices.Interfaces.Dmx.Topology;
 using Torverex.Devices.Interfaces.Protocols.TiUsb.Topology;
 using Torverex.OldRenderEngine.Dmx;
-using Torverex.OldRenderEngine.Dmx.Topology;
 using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects;
 using Torverex.OldRenderEngine.Engine;
 using Torverex.OldRenderEngine.Engine.Channels;
@@ -111,29 +107,10 @@ namespace Torverex.Tests.Render
             RenderTestSupport.Bootstrap();
             try
             {
-                var dimmer = new SystemDeviceType("Test", null, "Dimmer", null, "Dim", false, null);
-                DmxSystemDeviceTypeConfigurator.Configure(dimmer, DmxIntensityFaderFunctionDescriptor.Type, 1, 1, 10, 10, 1, false, false, false, false, 1,
-                    new DmxChannelMapping("8 Bit Intensity DMX Channel Mapping", new[] { new DmxChannelMappingDescriptor(0, 1, IntensityDefaults.DmxChannelEncoding, IntensityDefaults.IntensityChannel) }),
-                    IntensityDefaults.GenericIntensityFaderFunc, 0, 1, null, true);
-                var rgb = new SystemDeviceType("Test", null, "Rgb", null, "Rgb", false, null);
-                DmxSystemDeviceTypeConfigurator.Configure(rgb, DmxRgbFaderFunctionDescriptor.Type, 1, 1, 80, 80, 5, false, false, false, false, 3,
-                    ColorDefaults.DefaultDmxrgb24ChannelMapping, ColorDefaults.GenericRgbFaderFunc, 0, 3, null, false);
-                var system = new SystemModel();
-                system.RegisterBusType(DmxBus.Type);
-                system.RegisterFixtureDeviceType(dimmer);
-                system.RegisterFixtureDeviceType(rgb);
-                system.RegisterControllerDeviceType(TiUsbInterfaceTypes.Lce2);
+                SystemModel system = DmxOutputUniverseTests.SystemWithDimmerAndRgb(out SystemDeviceType dimmer, out SystemDeviceType rgb);
                 int busIndex = 0;
                 IBus bus = system.Create(TiUsbInterfaceTypes.Lce2, Guid.NewGuid()).AssignUniversesToPorts(ref busIndex)[0];
-                ISystemDevice Patch(ISystemDeviceType type, int address)
-                {
-                    ISystemDevice device = system.Create(type, Guid.NewGuid());
-                    IBusInterface slave = device.FindSoleInterface(DmxSlaveBusInterface.Type);
-                    slave.SetAttributeValue(DmxSlaveBusInterface.AttributeStartAddress, address);
-                    slave.BusConnection = bus.GetRole(DmxBus.SlaveRole);
-                    return device;
-                }
-                ISystemDevice dim = Patch(dimmer, 7), spot = Patch(rgb, 20);
+                ISystemDevice dim = DmxOutputUniverseTests.Patch(system, bus, dimmer, 7).Device, spot = DmxOutputUniverseTests.Patch(system, bus, rgb, 20).Device;
                 var intensity = new RecordingRenderer(IntensityFaderFuncSpec.Class);
                 var color = new RecordingRenderer(RgbFaderFuncSpec.Class);
 
@@ -150,7 +127,7 @@ namespace Torverex.Tests.Render
             }
         }
 
-        private static IDeviceFunction Function()
+        internal static IDeviceFunction Function()
         {
             var type = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Types.IDeviceFunctionType>(m => m == "get_FunctionClass" ? IntensityFaderFuncSpec.Class : null);
             var descriptor = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Descriptors.IDeviceFunctionDescriptor>(m => m == "get_Type" ? type : null);
