@@ -134,9 +134,7 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 throw new ArgumentNullException(StringTable.Get(9515));
             // The key is built from the channel and the handler itself, so it is the same between
             // calls for the same handler.
-            Action<RedisChannel, RedisValue> action = (newChannel, newMessage) =>
-            handler(new PubSubChannel((string)newChannel), new PubSubValue((byte[])newMessage));
-            int key = new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern).GetHashCode() + handler.GetHashCode();
+            int key = RedisPublishSubscribe.GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
             lock (this.syncRoot)
             {
                 // A key that is already present returns quietly, so a repeat call does not add a
@@ -144,8 +142,7 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 if (this.subscriptions.ContainsKey(key))
                     return;
                 ChannelMessageQueue channelMessageQueue = this.subscriber.Subscribe(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), CommandFlags.None);
-                // Messages are delivered through the queue's OnMessage callback. The action built
-                // above is not used.
+                // Messages are delivered through the queue's OnMessage callback.
                 channelMessageQueue.OnMessage((Action<ChannelMessage>)(message => handler(new PubSubChannel((string)message.Channel), new PubSubValue((byte[])message.Message))));
                 this.subscriptions.Add(key, channelMessageQueue);
             }
@@ -157,9 +154,7 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 throw new ArgumentException(Resources.ArgumentExceptionChannelNullOrEmpty, StringTable.Get(9500));
             if (handler == null)
                 throw new ArgumentNullException(StringTable.Get(9515));
-            Action<RedisChannel, RedisValue> action = (newChannel, newMessage) =>
-            handler(new PubSubChannel((string)newChannel), new PubSubValue((byte[])newMessage));
-            int key = new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern).GetHashCode() + handler.GetHashCode();
+            int key = RedisPublishSubscribe.GetSubscriptionKey(new RedisChannel(channel.Name, RedisChannel.PatternMode.Pattern), handler);
             lock (this.syncRoot)
             {
                 // A missing key throws, even though the resource text reads as an already-existing
@@ -216,7 +211,7 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
         /// Addition of the two hashes may overflow, which wraps in unchecked context. Different
         /// pairs can collide and be treated as the same subscription.
         /// </summary>
-        private static int GetSubscriptionKey(RedisChannel channel, Action<RedisChannel, RedisValue> action)
+        private static int GetSubscriptionKey(RedisChannel channel, Action<IPubSubChannel, IPubSubValue> action)
         {
             return channel.GetHashCode() + action.GetHashCode();
         }
