@@ -263,7 +263,8 @@ namespace A
                 return;
             }
 
-            if (Encoding.UTF8.GetString(messageReceived.Message).StartsWith("store.", StringComparison.Ordinal))
+            string messageText = Encoding.UTF8.GetString(messageReceived.Message);
+            if (messageText.StartsWith("store.", StringComparison.Ordinal))
             {
                 if (observer.IsDatabaseManaged)
                 {
@@ -273,7 +274,7 @@ namespace A
                 return;
             }
 
-            if (Encoding.UTF8.GetString(messageReceived.Message).StartsWith("propCommitDone.", StringComparison.Ordinal))
+            if (messageText.StartsWith("propCommitDone.", StringComparison.Ordinal))
             {
                 observer.OnPropertyChangeCommit();
                 return;
