@@ -240,6 +240,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 
 			IPAddress address;
 
+			bool isHostName = false;
+
 			// An empty or missing address falls back to the loopback address.
 			if ( string.IsNullOrEmpty( _configuration.DatabaseAddress ) )
 			{
@@ -249,6 +251,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 			{
 				if ( !IPAddress.TryParse( _configuration.DatabaseAddress, out address ) )
 				{
+					isHostName = true;
+
 					// A host name is resolved to the first address DNS returns. A name that
 					// resolves to nothing falls back to loopback, and a lookup failure throws from
 					// here.
@@ -281,6 +285,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 			ConfigurationOptions configurationOptions = new ConfigurationOptions()
 			{
 				Ssl = useSsl,
+				SslHost = isHostName ? _configuration.DatabaseAddress : null,
 				Password = password
 			};
 
