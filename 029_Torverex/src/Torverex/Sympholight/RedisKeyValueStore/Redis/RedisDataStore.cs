@@ -38,8 +38,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 
 		private void OnDataStoreConnected( object sender, ConnectionEventArgs e )
 		{
-			// The first handle is kept, so later reconnect events do not replace it.
-			if ( null != _database )
+			// A handle whose multiplexer is still connected is kept; one from a closed multiplexer is replaced.
+			if ( null != _database && _database.Multiplexer.IsConnected )
 			{
 				return;
 			}
@@ -187,8 +187,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 		/// <inheritdoc />
 		public void Clear()
 		{
-			// FLUSHALL empties every database on the server, not only the selected one.
-			_database.Execute( "FLUSHALL" );
+			// FLUSHDB empties only the selected database.
+			_database.Execute( "FLUSHDB" );
 		}
 
 		/// <inheritdoc />
