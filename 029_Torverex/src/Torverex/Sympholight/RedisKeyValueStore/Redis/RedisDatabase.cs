@@ -324,7 +324,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
         private Boolean Connect()
         {
             // An existing connected multiplexer is reused. A disconnected one is replaced, and the
-            // handlers stay attached to the old instance.
+            // old instance is detached and disposed once the new one is connected.
             if (_multiplexer != null && _multiplexer.IsConnected)
             {
                 return true;
@@ -389,7 +389,16 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 
             // Blocks until the connection attempt finishes. Failures raised by the library
             // propagate to the caller of Connect.
+            var previous = _multiplexer;
             _multiplexer = ConnectionMultiplexer.Connect(config);
+            if (previous != null)
+            {
+                previous.ConnectionFailed -= Multiplexer_ConnectionRestored;
+                previous.ConnectionRestored -= Multiplexer_ConnectionFailed;
+                previous.ErrorMessage -= Multiplexer_ErrorMessage;
+                previous.InternalError -= Multiplexer_InternalError;
+                previous.Dispose();
+            }
 
             _multiplexer.ConnectionFailed += Multiplexer_ConnectionRestored;
             _multiplexer.ConnectionRestored += Multiplexer_ConnectionFailed;
