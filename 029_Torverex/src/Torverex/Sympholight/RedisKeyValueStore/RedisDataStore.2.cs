@@ -87,7 +87,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
                 value = string.Empty;
             }
             // Add the specified key-value pair into Redis.
-            return this._database.StringSetAsync(key, value, null, When.Always, CommandFlags.FireAndForget);
+            return this._database.StringSetAsync(key, value, null, When.Always, CommandFlags.None);
         }
 
         public void SetRange(KeyValuePair<string, string>[] keyValuePairs)
