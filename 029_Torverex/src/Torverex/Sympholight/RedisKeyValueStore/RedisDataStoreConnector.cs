@@ -376,6 +376,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
             {
                 Ssl = useSsl,
                 Password = password,
+                SslHost = string.IsNullOrEmpty(_configuration.DatabaseAddress) ? null : _configuration.DatabaseAddress,
             };
 
             foreach (var endpoint in _endpoints)
