@@ -185,6 +185,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     {
         public static string Type = typeof(LongStageSet).FullName;
 
+        private readonly HashSet<long> _writtenValues = new HashSet<long>();
+
         public LongStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
         }
@@ -199,6 +201,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
             {
                 AddInternal(element);
                 _storedRepositoryAccessor.AddValueToPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, element);
+                _writtenValues.Add(element);
             }
         }
 
@@ -213,15 +216,17 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         /// <summary>
         /// Stages an empty set, then removes every committed value from the repository one at a
-        /// time. Values added but not yet committed are not removed by this loop.
+        /// time. Values added but not yet committed are removed as well.
         /// </summary>
         public override void Clear()
         {
             ClearInternal();
-            foreach (var x in GetActiveSet())
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
             {
                 _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
             }
+            _writtenValues.Clear();
         }
     }
 
