@@ -301,7 +301,7 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model
             }
             // Logarithmic curve truncated by the cast: 100 gives (2+1)*84.333+1 = 254; 1 gives
             // 85.33, so 85; 50 gives about 228.6, so 228, whose table value is 49.2.
-            return (byte) ((System.Math.Log10(percent) + 1)*84.33333333333333 + 1);
+            return (byte) System.Math.Max(0d, (System.Math.Log10(percent) + 1)*84.33333333333333 + 1);
         }
 
     }
