@@ -208,6 +208,15 @@ namespace Torverex.RenderEngine.Core {
 
             // Only these FrameQueueLength frame states circulate: ready to render, ready for
             // output, finished, then back through GiveBackFrameState on a timer tick.
+            lock (_framesFinishedAccess) {
+              _framesFinished.Clear();
+            }
+            lock (_framesReadyToRenderAccess) {
+              _framesReadyToRender.Clear();
+            }
+            lock (_framesReadyForOutputAccess) {
+              _framesReadyForOutput.Clear();
+            }
             for (int i = 0; i < FrameQueueLength; i++) {
               GiveBackFrameState(CreateFrameState());
             }
@@ -273,10 +282,15 @@ namespace Torverex.RenderEngine.Core {
           return;
         }
         _state = EngineState.Stopping;
+        _updateTimer.Stop();
         // Waking both workers lets them see Stopping and return. They are joined before the
         // modules are deinitialized, so no worker calls a module afterwards.
-        _framesReadyToRenderEvent.Set();
-        _framesReadyForOutputEvent.Set();
+        lock (_framesReadyToRenderAccess) {
+          _framesReadyToRenderEvent.Set();
+        }
+        lock (_framesReadyForOutputAccess) {
+          _framesReadyForOutputEvent.Set();
+        }
         _renderThread.Join();
         _outputThread.Join();
         _renderThread = null;
@@ -346,7 +360,7 @@ namespace Torverex.RenderEngine.Core {
     private void GiveBackFrameState(FrameState frameState) {
       long currentTime = HighResolutionCounter.Microseconds - _start;
       long updateInterval = _currentUpdateInterval;
-      while (currentTime > _nextUpdate + _start + _targetLatency - OutputLatency - MinRenderLatency) {
+      while (currentTime > _nextUpdate + _targetLatency - OutputLatency - MinRenderLatency) {
         _nextUpdate += updateInterval;
       }
       // Slots lie on a grid of whole update intervals. _nextUpdate moves on after the enqueue, so
@@ -384,6 +398,12 @@ namespace Torverex.RenderEngine.Core {
             default:
               FrameState frameState;
               lock (_framesReadyToRenderAccess) {
+                if (_framesReadyToRender.Count == 0) {
+                  if (_state == EngineState.Running) {
+                    _framesReadyToRenderEvent.Reset();
+                  }
+                  continue;
+                }
                 frameState = _framesReadyToRender.Dequeue();
               }
               // A frame with less than OutputLatency plus MinRenderLatency left before its output
@@ -421,6 +441,12 @@ namespace Torverex.RenderEngine.Core {
             default:
               FrameState frameState;
               lock (_framesReadyForOutputAccess) {
+                if (_framesReadyForOutput.Count == 0) {
+                  if (_state == EngineState.Running) {
+                    _framesReadyForOutputEvent.Reset();
+                  }
+                  continue;
+                }
                 frameState = _framesReadyForOutput.Dequeue();
               }
               RenderOutput(frameState);
