@@ -233,6 +233,12 @@ namespace Torverex.RenderEngine {
           this.outputThread.Join();
           this.renderThread = null;
           this.outputThread = null;
+          this.timer.Stop();
+          lock (this.tickLock) {
+            this.outputQueue.Clear();
+            this.renderQueue.Clear();
+            this.dispatchQueue.Clear();
+          }
 
           var js = this.engineModules;
           for (int i = 0; i < js.Length; i++) {
@@ -271,12 +277,15 @@ namespace Torverex.RenderEngine {
         this.configUpdaters[i].LockConfiguration();
       }
 
-      for (int i = 0; i < this.configUpdaters.Length; i++) {
-        this.configUpdaters[i].UpdateEntities();
+      try {
+        for (int i = 0; i < this.configUpdaters.Length; i++) {
+          this.configUpdaters[i].UpdateEntities();
+        }
       }
-
-      for (int i = 0; i < this.configUpdaters.Length; i++) {
-        this.configUpdaters[i].UnlockConfiguration();
+      finally {
+        for (int i = 0; i < this.configUpdaters.Length; i++) {
+          this.configUpdaters[i].UnlockConfiguration();
+        }
       }
 
       frame.UpdateDetails();
@@ -307,22 +316,22 @@ namespace Torverex.RenderEngine {
     }
 
     private void ScheduleFrame(FrameState frame) {
-      // num is the elapsed time since start, while the loop bound adds startTime again. Each pass
-      // moves to the next slot until the bound exceeds num.
-      long num = HighResolutionCounter.MicrosValue - this.startTime;
-      long num2 = this.framePeriod;
-      while (num > this.nextOutputTime + this.startTime + this.renderLeadTime - SchedulingLeadTime - SchedulingSafetyMargin) {
+      lock (this.renderQueueLock) {
+        // num is the elapsed time since start, and the loop bound is the start-relative slot less
+        // the margins. Each pass moves to the next slot until the bound exceeds num.
+        long num = HighResolutionCounter.MicrosValue - this.startTime;
+        long num2 = this.framePeriod;
+        while (num > this.nextOutputTime + this.renderLeadTime - SchedulingLeadTime - SchedulingSafetyMargin) {
+          this.nextOutputTime += num2;
+        }
+
+        frame.OutputTime = this.nextOutputTime;
+        this.renderQueue.Enqueue(frame);
+
+        // Each scheduled frame sets the render signal so the render loop can dequeue it.
+        var signaled = this.renderSignal.Set();
         this.nextOutputTime += num2;
       }
-
-      frame.OutputTime = this.nextOutputTime;
-      lock (this.renderQueueLock) {
-        this.renderQueue.Enqueue(frame);
-      }
-
-      // Each scheduled frame sets the render signal so the render loop can dequeue it.
-      var signaled = this.renderSignal.Set();
-      this.nextOutputTime += num2;
     }
 
     private FrameState CreateFrameState() {
@@ -341,7 +350,7 @@ namespace Torverex.RenderEngine {
 
     private void RenderLoop() {
       try {
-        while (this.state != EngineState.Stopped) {
+        while (this.state != EngineState.Stopped && this.state != EngineState.Stopping) {
           this.renderSignal.WaitOne();
           switch (this.state) {
             case EngineState.Stopped:
@@ -350,6 +359,10 @@ namespace Torverex.RenderEngine {
             case EngineState.Running:
               FrameState frame;
               lock (this.renderQueueLock) {
+                if (this.renderQueue.Count == 0) {
+                  this.renderSignal.Reset();
+                  break;
+                }
                 frame = this.renderQueue.Dequeue();
               }
               // If less than 20000 microseconds (20 ms) remain before the frame's due time plus
@@ -377,7 +390,7 @@ namespace Torverex.RenderEngine {
 
     private void OutputLoop() {
       try {
-        while (this.state != EngineState.Stopped) {
+        while (this.state != EngineState.Stopped && this.state != EngineState.Stopping) {
           this.dispatchSignal.WaitOne();
           switch (this.state) {
             case EngineState.Stopped:
@@ -386,6 +399,10 @@ namespace Torverex.RenderEngine {
             case EngineState.Running: {
                 FrameState frame;
                 lock (this.dispatchQueueLock) {
+                  if (this.dispatchQueue.Count == 0) {
+                    this.dispatchSignal.Reset();
+                    break;
+                  }
                   frame = this.dispatchQueue.Dequeue();
                 }
 
