@@ -57,7 +57,7 @@ namespace Torverex.VideoInput.Providers
                 {
                     deviceIdentifier =
                         busInterface.GetAttributeValue(_videoSourceInterfaceTypes.NetworkStreamBusInterface
-                            .AttributeIp).ToString();
+                            .AttributeIp)?.ToString();
                 }
             }
 
