@@ -108,8 +108,8 @@ namespace Torverex.VideoInput
 				return false;
 			}
 
-			// If the library was already initialised, IsRunning is left as it is and returned
-			// unchanged.
+			// If the library was already initialised, it is not initialised again and IsRunning
+			// follows its state.
 			if (!_inputLibrary.IsInitialized)
 			{
 				_logger.Debug("Starting video input module.");
@@ -131,6 +131,7 @@ namespace Torverex.VideoInput
 				}
 			}
 
+			IsRunning = _inputLibrary.IsInitialized;
 			return IsRunning;
 		}
 
