@@ -120,9 +120,9 @@ namespace Torverex.VideoInput
                 return false;
             }
 
-            // If the library is already initialized but the engine was stopped, IsRunning stays
-            // false and Start returns false. Stop does not uninitialize the library, so a restart
-            // after Stop never succeeds.
+            // If the library is already initialized but the engine was stopped, the engine is
+            // marked running again. Stop does not uninitialize the library, so a restart after
+            // Stop reuses it.
             if (_videoInputLibrary.IsInitialized == false)
             {
                 _logger.Debug(ModuleMessages.VideoInputEngine_Start_Initializing);
@@ -143,6 +143,10 @@ namespace Torverex.VideoInput
 
                     return false;
                 }
+            }
+            else
+            {
+                IsRunning = true;
             }
 
             return IsRunning;
