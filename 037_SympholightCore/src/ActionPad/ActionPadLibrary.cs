@@ -171,8 +171,8 @@ namespace SympholightCore.ActionPad
 
             // Player position is held in milliseconds and shown as minutes:seconds. For example,
             // 125000 becomes "02:05", and 3725000 becomes "62:05" because minutes are not wrapped
-            // into hours. This runs even when no property matched and ret is still empty.
-            if (((ContentObjectPropertyDescriptor)Sequence.PropertyPlayerPosition).DisplayName == propertyName)
+            // into hours. When no property matched, ret stays empty.
+            if (!string.IsNullOrEmpty(ret) && ((ContentObjectPropertyDescriptor)Sequence.PropertyPlayerPosition).DisplayName == propertyName)
             {
                 var tSpan = TimeSpan.FromMilliseconds(Convert.ToInt32(ret, CultureInfo.InvariantCulture));
                 ret =
@@ -385,7 +385,8 @@ namespace SympholightCore.ActionPad
                         {
                             _actionObjects.Remove(ao);
                         }
-                        else
+
+                        ao = null;
                         {
                             foreach (var colorAo in _colorActionObjects)
                             {
