@@ -46,6 +46,12 @@ namespace SympholightCore.ActionPad
         /// </summary>
         private ProPhotoColor _crColor;
 
+        /// <summary>
+        /// Set when the color arrives through the property path, so the next SetColor call is not
+        /// skipped against a cached color that no longer matches Data.
+        /// </summary>
+        private bool _crColorStale;
+
         public ApColorPickerBoxImpl(RuntimeContent owner, ContentObjectType type, Guid id,
             object designTimeObjectIdentificator
         ) : base(owner, type, id, null, designTimeObjectIdentificator)
@@ -59,8 +65,9 @@ namespace SympholightCore.ActionPad
         /// </summary>
         public void SetColor(ProPhotoColor crColor)
         {
-            if (_crColor != crColor)
+            if (_crColorStale || _crColor != crColor)
             {
+                _crColorStale = false;
                 _crColor = crColor;
                 UpdateColor(crColor);
                 SendMappedColor(crColor);
@@ -136,7 +143,10 @@ namespace SympholightCore.ActionPad
             else if (ReferenceEquals(property.Description, ApRect.PropertySize))
                 UpdateSize(((RuntimeProperty<Size2D>)property).Value);
             else if (ReferenceEquals(property.Description, ApBasicColorPicker.PropertyColor))
+            {
+                _crColorStale = true;
                 UpdateColor(((RuntimeProperty<ProPhotoColor>)property).Value);
+            }
             else if (ReferenceEquals(property.Description, ApBasicColorPicker.PropertyHsv))
                 UpdateHsv(((RuntimeProperty<string>)property).Value);
             else if (ReferenceEquals(property.Description, ApAdvanceColorPicker.PropertyMaptoRgb))
