@@ -52,8 +52,7 @@ namespace SympholightCore.ActionPad
             SetPropertyValue( ApRect.PropertyVisible, visible );
         }
         /// <summary>
-        /// Position and size are not copied here, so they are sent only once their properties
-        /// change.
+        /// Position and size are copied here, so they are sent with the initial data.
         /// </summary>
         protected override void OnInitializing( DesignTimeContentObject specification )
         {
@@ -65,6 +64,8 @@ namespace SympholightCore.ActionPad
             // change replaces it.
             Data.Tag = specification.Type.Identifier;
             Data.ZIndex = specification.GetPropertyValue( ApRect.PropertyZIndex );
+            Data.LeftTopPosition = specification.GetPropertyValue( ApRect.PropertyPosition );
+            Data.WidthHeightSize = specification.GetPropertyValue( ApRect.PropertySize );
             // Data.SetImage is used at start, while later updates build a new ApMedia in
             // UpdateImage.
             Data.SetImage( specification.GetPropertyValue( ApImage.PropertyPath ) );
