@@ -98,8 +98,10 @@ using Torverex.Content.ActionPad.Controls;
             Data.TextPadding = specification.GetPropertyValue(ApLabel.PropertyTextPadding);
             Data.SetBorder(specification.GetPropertyValue(ApLabel.PropertyBorderColor));
             
-            // Position and size are not copied here; Data only gets them when those properties
+            // Position and size are copied here as well, and again whenever those properties
             // change.
+            Data.LeftTopPosition = specification.GetPropertyValue(ApRect.PropertyPosition);
+            Data.WidthHeightSize = specification.GetPropertyValue(ApRect.PropertySize);
             Data.IsVisible = specification.GetPropertyValue(ApRect.PropertyVisible);
             
             // Key made of the label class display name, this element's runtime ID and the
