@@ -59,9 +59,11 @@ namespace SympholightCore.AppConfiguration {
 							// The marker is written before the link, so a failing ln is not
 							// retried on the next start.
 							File.WriteAllText(timezoneFilepath, iana);
-							// The ln process is started but not awaited before the restart is
-							// requested.
-							Process.Start("/bin/ln", $"-sf \"{ianaTzFilePath}\" /etc/localtime");
+							// The ln process is awaited before the restart is requested.
+							using (var lnProcess = Process.Start("/bin/ln", $"-sf \"{ianaTzFilePath}\" /etc/localtime"))
+							{
+								lnProcess?.WaitForExit();
+							}
 							_log.Info($"Updated timezone file at {timezoneFilepath}");
 							_log.Info($"Restarting");
 
