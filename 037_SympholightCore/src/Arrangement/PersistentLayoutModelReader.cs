@@ -163,6 +163,11 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
             return false;
         }
 
+        // A layout found by its ID is already in the model.
+        if (_model.Layouts.Contains(layout)) {
+            return true;
+        }
+
         // A negative index (the default -1) appends the layout; otherwise it is inserted at that
         // position.
         if (index >= 0) {
@@ -249,11 +254,12 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
 
     private static bool ReadGroups(PersistentLayout persistentLayout, Layout layout, int[] allItemIndices, List<int>[] itemsInGroups) {
         var layoutGroups = new List<LayoutGroup>(persistentLayout.Groups.Count);
-        // j advances only for non-wildcard groups that are actually created, while i walks every
-        // persistent group. Wildcard groups, skipped groups and groups that already exist do not
-        // consume a slot of itemsInGroups.
+        // i walks every persistent group, and j counts the non-wildcard ones, skipped and existing
+        // groups included: column j of the membership strings belongs to the j-th non-wildcard
+        // group, as the writer lays them out.
         for (int i = 0, j = 0; i < persistentLayout.Groups.Count; ++i) {
             PersistentLayoutGroup persistentLayoutGroup = persistentLayout.Groups[i];
+            int column = persistentLayoutGroup.IsWildcardGroup ? -1 : j++;
             IDeviceFunctionClass functionClass = GetFunctionClass(persistentLayoutGroup.FunctionClass);
 
             // If the specified function class is not in the registry, ignore the layout group.
@@ -293,8 +299,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                     layoutGroup.Add(allItemIndices);
                 }
                 else {
-                    layoutGroup.Add(itemsInGroups[j].ToArray());
-                    ++j;
+                    layoutGroup.Add(itemsInGroups[column].ToArray());
                 }
 
                 // Add the group to the groups which are later batch-added to the layout.
@@ -314,6 +319,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         // user before it is filled.
         for (int i = 0, j = 0; i < persistentLayout.Groups.Count; ++i) {
             PersistentLayoutGroup persistentLayoutGroup = persistentLayout.Groups[i];
+            int column = persistentLayoutGroup.IsWildcardGroup ? -1 : j++;
             IDeviceFunctionClass functionClass = GetFunctionClass(persistentLayoutGroup.FunctionClass);
 
             // If the specified function class is not in the registry, ignore the layout group.
@@ -331,8 +337,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
                     layoutGroup.Add(allItemIndices);
                 }
                 else {
-                    layoutGroup.Add(itemsInGroups[j].ToArray());
-                    ++j;
+                    layoutGroup.Add(itemsInGroups[column].ToArray());
                 }
 
                 // Add the group to the groups which are later batch-added to the layout.
@@ -412,6 +417,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
 
     private int[] ReadItems(PersistentLayout persistentLayout, Layout layout, List<int>[] itemsInGroups) {
         var successCount = 0;
+        int elementsCount = layout.Elements.Count;
         var layoutElements = new List<LayoutElement>();
 
         // Iterate over the specified items.
@@ -431,7 +437,7 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
             layoutElements.Add(new LayoutItem(systemDevice, layout, persistentLayoutItem.PosX, persistentLayoutItem.PosY, persistentLayoutItem.PosZ, persistentLayoutItem.Pan, persistentLayoutItem.Tilt, persistentLayoutItem.Roll, persistentLayoutItem.ScaleX, persistentLayoutItem.ScaleY, persistentLayoutItem.ScaleZ));
 
             // Check all possible flags of the current item and assign them to the appropriate item group.
-            SetGroupMembership(persistentLayoutItem, itemsInGroups, successCount);
+            SetGroupMembership(persistentLayoutItem, itemsInGroups, elementsCount + successCount);
 
             ++successCount;
         }
@@ -439,10 +445,11 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
         // All items go in one batch add instead of one call per item.
         layout.AddItems(skipAutomaticGroups: true, layoutElements.ToArray());
 
-        // This yields 0..successCount-1, matching the indices handed to SetGroupMembership above.
+        // This yields the indices after the existing elements, matching the indices handed to
+        // SetGroupMembership above.
         var result = new int[successCount];
         for (int i = 0; i < successCount; ++i) {
-            result[i] = i;
+            result[i] = elementsCount + i;
         }
 
         return result;
@@ -608,8 +615,8 @@ public sealed class PersistentLayoutModelReader : IPersistentModelReader {
     }
 
     /// <summary>
-    /// Position k of the membership string stands for group k of the persistent layout, and an 'X'
-    /// there adds the given index to that group. Characters past the group count are ignored, as is
+    /// Position k of the membership string stands for the k-th non-wildcard group of the persistent
+    /// layout (slot k), and an 'X' there adds the given index to that slot. Characters past the group count are ignored, as is
     /// a group with no character. For example, "X.X" with two groups adds the index to group 0
     /// only. A null or empty string adds nothing.
     /// </summary>
