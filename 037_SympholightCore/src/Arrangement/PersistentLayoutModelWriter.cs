@@ -109,12 +109,14 @@ namespace SympholightCore.Arrangement
         LayoutGroup group = layout.Groups[i];
 
         // group.Items holds indexes into layout.Elements, not into Items. An index that points at
-        // an image or label reads slot 0 of the mapping and so marks the first item.
+        // an image or label has no membership string and is skipped.
         if (!group.IsWildcardGroup && groupCount > 0)
         {
           for (var j = 0; j < group.Items.Count; j++)
           {
             int j2 = group.Items[j];
+            if (!(layout.Elements[j2] is LayoutItem))
+              continue;
             int j3 = elementMappings[j2];
             // For example, if the second counted group holds the item at Items index 2, that
             // item's string becomes "-X-" (3 groups).
