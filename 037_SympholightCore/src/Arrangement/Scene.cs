@@ -293,10 +293,11 @@ namespace SympholightCore.Arrangement
 		/// <param name="touchedDevices">The new function devices to use.</param>
 		public void RecreateScene(List<Guid> touchedDevices)
 		{
-			// Adds to the current touched set rather than replacing it, then forces a rebuild that
-			// keeps existing content when sufficient.
+			// Replaces the current touched set, then forces a migration so the content matches
+			// the new set.
+			TouchedDevices.Clear();
 			UpdateTouchedSet(new HashSet<Guid>(touchedDevices));
-			UpdateFunctionList(true);
+			UpdateFunctionList(false);
 		}
 
 		/// <summary>
