@@ -78,6 +78,7 @@ namespace SympholightCore.Cache
             try
             {
                 StopAutoSaveThread();
+                _exitTaskEvent.Reset();
                 _cancelAutoSaveThread = false;
                 _autoSaveThread = new Thread(ScheduleAutoSaveThread) { Name = "CacheManager-AutoSave" };
                 _autoSaveThread.Start();
