@@ -409,6 +409,8 @@ namespace SympholightCore.DaliSL
                 Array.Copy(bufferMain, newArray, newLength);
             }
 
+            DaliColor[] shiftedMain = (DaliColor[])bufferMain.Clone();
+
             for (int i = 0; i < daliFunctions.Count; ++i)
             {
                 Guid id = daliFunctions[i].BusInterface.Device.ID;
@@ -417,6 +419,9 @@ namespace SympholightCore.DaliSL
                 lookupDictionary.Remove(id);
                 bufferLength--;
                 bufferIsDirty = true;
+
+                if (!isValid)
+                    continue;
 
                 for (int j = index; j < bufferLength; ++j)
                 {
@@ -428,8 +433,10 @@ namespace SympholightCore.DaliSL
                     }
                     else if (j < newLength)
                     {
-                        newArray[j] = bufferMain[k];
+                        newArray[j] = shiftedMain[k];
                     }
+
+                    shiftedMain[j] = shiftedMain[k];
                 }
 
                 // Update indices
@@ -702,32 +709,31 @@ namespace SympholightCore.DaliSL
         }
 
         /// <summary>
-        /// When the kind is dirty, this copies Main into the inactive buffer and reallocates that
-        /// buffer first if its length differs from targetLength.
+        /// Under _lockObject, when the kind is dirty, this copies Main into the inactive buffer and
+        /// reallocates that buffer first if its length differs from targetLength.
         /// </summary>
         private void UpdateOldBuffer(ref bool isDirty, ref DaliColor[] bufferMain, ref DaliColor[] bufferOne,
             ref DaliColor[] bufferTwo, int targetLength)
         {
-            if (isDirty)
+            lock (_lockObject)
             {
-                var oldLength = _bufferOneIsActive ? bufferTwo.Length : bufferOne.Length;
-
-                if (oldLength != targetLength)
+                if (isDirty)
                 {
-                    if (_bufferOneIsActive)
-                    {
-                        bufferTwo = new DaliColor[targetLength];
-                    }
-                    else
-                    {
-                        bufferOne = new DaliColor[targetLength];
-                    }
-                }
+                    var oldLength = _bufferOneIsActive ? bufferTwo.Length : bufferOne.Length;
 
-                Array.Copy(bufferMain, _bufferOneIsActive ? bufferTwo : bufferOne, targetLength);
+                    if (oldLength != targetLength)
+                    {
+                        if (_bufferOneIsActive)
+                        {
+                            bufferTwo = new DaliColor[targetLength];
+                        }
+                        else
+                        {
+                            bufferOne = new DaliColor[targetLength];
+                        }
+                    }
 
-                lock (_lockObject)
-                {
+                    Array.Copy(bufferMain, _bufferOneIsActive ? bufferTwo : bufferOne, targetLength);
                     isDirty = false;
                 }
             }
