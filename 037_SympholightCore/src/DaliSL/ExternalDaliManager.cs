@@ -232,7 +232,7 @@ namespace SympholightCore.DaliSL
                     "<DevicesSimulator xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" Version=\"2\" " +
                     "ShowId=\"" + Guid.NewGuid().ToString() + "\" " +
                     "SaveId=\"" + Guid.NewGuid().ToString() + "\" " +
-                    "Timestamp=\"" + DateTime.Now.ToString("YYYY-MM-DD") + "\" " +
+                    "Timestamp=\"" + DateTime.Now.ToString("yyyy-MM-dd") + "\" " +
                     "ServerIp=\"127.0.0.1\" ServerPort=\"1199\">\n" +
                     "  <Devices>\n" + this.ExportDevicesSimulatorInterfacesXml() +
                     "  </Devices>\n" +
@@ -2083,6 +2083,7 @@ namespace SympholightCore.DaliSL
                     var ballastFunc = (DeviceFunction)func;
                     members.Add(ballastFunc.BusInterface.Device.ID);
                 }
+                _daliManager.UpdateVirtualGroupMembers(chgs.Id, members, DoUpdateMemberInGroups);
             }
         }
 
