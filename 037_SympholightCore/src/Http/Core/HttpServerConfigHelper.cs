@@ -75,7 +75,7 @@ namespace SympholightCore.Http.Core
                 {
                     string value = $"http://{(webServer.NetworkInterface == "0.0.0.0" ? "+" : webServer.NetworkInterface)}:{webServer.Port}/";
 
-                    if (UrlAclQueryValue(value))
+                    if (!UrlAclQueryValue(value))
                     {
                         UrlAclAddValue(value);
                     }
