@@ -301,6 +301,13 @@ namespace SympholightCore.Http.ShowUploadHandler
 								{
 									_showFileManager.LibraryManager.ImportFromStream(stream);
 								});
+								context.Response.StatusCode = (int) HttpStatusCode.OK;
+								context.SendAndClose("Fixture library file has been received successfully.", "text/plain");
+							}
+							else
+							{
+								context.Response.StatusCode = (int) HttpStatusCode.InternalServerError;
+								context.SendAndClose("Error receiving fixture library file.", "text/plain");
 							}
 						}
 					}
