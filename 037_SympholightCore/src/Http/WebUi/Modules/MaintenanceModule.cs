@@ -76,6 +76,11 @@ namespace SympholightCore.Http.WebUi.Modules
 					if (success)
 					{
 						updateResultMessage = result;
+						sideEffectUpdate = () =>
+						{
+							Thread.Sleep(1000);
+							_platformFeatures.Restart();
+						};
 					}
 					else
 					{
