@@ -212,6 +212,10 @@ namespace SympholightCore.Http.WebUi.Modules
 		private static string GetEnumDescription(System.Enum value)
 		{
 			var fi = value.GetType().GetField(value.ToString());
+			if (fi == null)
+			{
+				return value.ToString();
+			}
 			var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
 			return attributes.Length == 0 ? value.ToString() : attributes[0].Description;
 		}
