@@ -218,13 +218,13 @@ namespace SympholightCore.Http.WebUi.Modules
 			var minTempMain = _controllerTemperatureProvider.GetTemperatureRange(_hardwareBase, TemperatureSensorLocation.Main);
 			var minTempAux = _controllerTemperatureProvider.GetTemperatureRange(_hardwareBase, TemperatureSensorLocation.Assistant);
 
-			// Degrees are scaled by 1000 and tagged with the micro prefix, so 45.5 °C is stored as
+			// Degrees are scaled by 1000 and tagged with the milli prefix, so 45.5 °C is stored as
 			// 45500.
 			var temperatureMain = new ENetTemperature
 			{
 				MinValue = minTempMain != null ? (int)(minTempMain.Item1 * 1000) : 0,
 				MaxValue = minTempMain != null ? (int)(minTempMain.Item2 * 1000) : 0,
-				Prefix = ENetPrefix.Micro,
+				Prefix = ENetPrefix.Milli,
 				Unit = ENetUnit.Celsius
 			};
 
@@ -232,7 +232,7 @@ namespace SympholightCore.Http.WebUi.Modules
 			{
 				MinValue = minTempAux != null ? (int)(minTempAux.Item1 * 1000) : 0,
 				MaxValue = minTempAux != null ? (int)(minTempAux.Item2 * 1000) : 0,
-				Prefix = ENetPrefix.Micro,
+				Prefix = ENetPrefix.Milli,
 				Unit = ENetUnit.Celsius
 			};
 
