@@ -63,6 +63,7 @@ namespace SympholightCore.Modbus
             ModbusDevice = null;
             _liveSerialInterface = null;
             _deviceConfigId = Guid.Empty;
+            _canDoValueProcessing = canDoValueProcessing;
             ProtocolType = ModbusProtocolType.SymlRs485;
             DisplayName = _managedDevice.DisplayName;
             _managedDevice.DisplayNameChanged += HandleManagedDeviceDisplayNameChanged;
