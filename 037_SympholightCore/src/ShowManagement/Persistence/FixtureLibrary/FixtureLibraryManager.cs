@@ -115,8 +115,9 @@ namespace SympholightCore.ShowManagement.Persistence.FixtureLibrary
                 if (string.Equals(zipFileEntry.FileName, FixtureLibraryFileName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     libraryStream = new MemoryStream();
-                    // The returned stream is left positioned at its end after extraction.
+                    // The returned stream is rewound to its start after extraction.
                     zipFileEntry.Extract(libraryStream);
+                    libraryStream.Seek(0, SeekOrigin.Begin);
                     break;
                 }
             }
