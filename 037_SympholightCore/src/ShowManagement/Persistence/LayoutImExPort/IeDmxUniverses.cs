@@ -56,8 +56,8 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
         public string Name { get; }
 
         /// <summary>
-        /// The indexer setter does not update _universeNumbers, so replacing an item with one that
-        /// has a different number leaves the number index out of step.
+        /// The indexer setter keeps _universeNumbers in step and ignores a value whose number is
+        /// already used by another item.
         /// </summary>
         public int Count => _universes.Count;
 
@@ -69,6 +69,13 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
             get => _universes[index];
             set
             {
+                if (value != null &&
+                    _universeNumbers.TryGetValue(value.UniverseNo, out IeDmxUniverse inUse) &&
+                    !ReferenceEquals(inUse, _universes[index]))
+                {
+                    return;
+                }
+
                 if (value != null)
                 {
                     value.Parent = this;
@@ -79,9 +86,20 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                 if (universe != null)
                 {
                     universe.Parent = null;
+
+                    if (_universeNumbers.TryGetValue(universe.UniverseNo, out IeDmxUniverse mapped) &&
+                        ReferenceEquals(mapped, universe))
+                    {
+                        _universeNumbers.Remove(universe.UniverseNo);
+                    }
                 }
 
                 _universes[index] = value;
+
+                if (value != null)
+                {
+                    _universeNumbers[value.UniverseNo] = value;
+                }
             }
         }
 
@@ -159,8 +177,8 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
         }
 
         /// <summary>
-        /// The number key is removed before the list removal, and it is removed even when the item
-        /// is not in the list.
+        /// The number key is removed before the list removal, and only when the item is in the
+        /// list.
         /// </summary>
         public bool Remove(IeDmxUniverse item)
         {
@@ -169,7 +187,8 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                 return false;
             }
 
-            if (_universeNumbers.ContainsKey(item.UniverseNo))
+            if (_universeNumbers.ContainsKey(item.UniverseNo) &&
+                _universes.Contains(item))
             {
                 _universeNumbers.Remove(item.UniverseNo);
             }
