@@ -633,7 +633,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                     {
                         var oldGroup = modelLayout.GetGroupByName(group.OriginName);
                         if (oldGroup != null && oldGroup.FunctionClass == layoutGroup.FunctionClass)
-                            AddLayoutElementsToLayoutGroup(oldGroup, groupLayoutElements.ToArray(), undoRedoItems);
+                            oldGroup.Add(oldGroup.Layout.LayoutElementsToIndices(groupLayoutElements.ToArray()));
                     }
                 }
 
