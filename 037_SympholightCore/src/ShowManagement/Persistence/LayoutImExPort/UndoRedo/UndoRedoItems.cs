@@ -119,7 +119,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort.UndoRedo
                 return exportData;
             }
 
-            // This flag is XmlIgnore'd, so the instance returned after Deserialize has it false.
+            // This flag is XmlIgnore'd, so it is set again on the instance Deserialize returns.
             exportData.IsFileSavedModel = true;
 
             XmlSerializer serializer = null;
@@ -141,6 +141,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort.UndoRedo
             FileStream stream = new FileStream(fileName, FileMode.Open);
             exportData = (UndoRedoItems)serializer.Deserialize(stream);
             stream.Close();
+            exportData.IsFileSavedModel = true;
 
             return exportData;
         }
