@@ -248,6 +248,7 @@ namespace SympholightCore.ShowManagement.Persistence
             _deviceMapping["dmx_sympl_essential_node"] = SymplNodeTypes.SymplEssential;
             _deviceMapping["dmx_sympl_essential2_node"] = SymplNodeTypes.SymplEssential2;
             _deviceMapping["dmx_sympl_pure_node"] = SymplNodeTypes.SymplPure;
+            _deviceMapping["dmx_sympl_fd_node"] = SymplNodeTypes.SymplFastDmx;
             _deviceMapping["dmx_sympl_dmx_node"] = SymplNodeTypes.SymplDmx;
             _deviceMapping["dmx_sympl_dmx_pro_node"] = SymplNodeTypes.SymplProDmx;
             _deviceMapping["dmx_sympl_epix_node"] = SymplNodeTypes.SymplEpix;
@@ -959,11 +960,11 @@ namespace SympholightCore.ShowManagement.Persistence
             var widthStr = itemDataNode.GetAttribute("Width");
             var heightStr = itemDataNode.GetAttribute("Height");
 
-            // AllowDecimalPoint allows no sign, so a negative value such as "-5" fails to parse
+            // Width and height allow no sign, so a negative value such as "-5" fails to parse
             // and becomes 0.
-            double.TryParse(posXStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemData.PosX);
-            double.TryParse(posYStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemData.PosY);
-            double.TryParse(rotationStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemData.Rotation);
+            double.TryParse(posXStr, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out itemData.PosX);
+            double.TryParse(posYStr, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out itemData.PosY);
+            double.TryParse(rotationStr, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out itemData.Rotation);
             double.TryParse(widthStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemData.Width);
             double.TryParse(heightStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemData.Height);
             uint.TryParse(universeIdStr, out itemData.UniverseId);
