@@ -148,7 +148,7 @@ namespace SympholightCore.ShowManagement.Persistence
                    currentModelVersion < TargetWorkflowVersion)
             {
                 ++numSteps;
-                var updateSuccessful = UpdateTemplate(importedTemplate);
+                var updateSuccessful = UpdateTemplate(ref importedTemplate);
 
                 if (updateSuccessful)
                 {
@@ -188,11 +188,11 @@ namespace SympholightCore.ShowManagement.Persistence
 
         /// <summary>
         /// Gets the first compatible IPersistentWorkflowTemplateUpdater and applies it to the
-        /// IPersistentWorkflowTemplate.
+        /// IPersistentWorkflowTemplate, keeping a replacement instance set by the updater.
         /// </summary>
         /// <param name="template">Template to upgrade.</param>
         /// <returns></returns>
-        private bool UpdateTemplate(IPersistentWorkflowTemplate template)
+        private bool UpdateTemplate(ref IPersistentWorkflowTemplate template)
         {
             // Updaters are tried in the order they were registered, and only the first whose
             // supported template and model versions both match is applied.
