@@ -650,7 +650,7 @@ namespace SympholightCore.ShowManagement.Persistence.SystemModel
 
         /// <summary>
         /// Applies a bus like LoadBusConnection does, but does not mark a double patch. The bus
-        /// name is released from the name component, not registered.
+        /// name is registered with the name component without a uniqueness check.
         /// </summary>
         private bool UpdateBusConnection(PersistentSystemModelBusConnection busConnection)
         {
@@ -681,7 +681,7 @@ namespace SympholightCore.ShowManagement.Persistence.SystemModel
                     IUniqueNameComponent uniqueNameComponent = _model.FindUniqueNameComponent(b.Type);
                     if (uniqueNameComponent != null)
                     {
-                        uniqueNameComponent.ReleaseName(b.Name);
+                        uniqueNameComponent.RegisterNameWithoutCheck(b.Name);
                     }
 
                     return true;
