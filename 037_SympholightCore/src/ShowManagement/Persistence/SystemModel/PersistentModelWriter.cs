@@ -154,7 +154,7 @@ namespace SympholightCore.ShowManagement.Persistence.SystemModel
                     {
                         result.Add(new PersistentSystemModelBusInterfaceFunction
                                    {
-                                       Name = busInterface.Descriptor.Name,
+                                       Name = busInterfaceFunction.Descriptor.Name,
                                        Attributes = SaveAttributes(busInterfaceFunction)
                                    });
                     }
