@@ -123,7 +123,8 @@ public class PersistentWorkflowContentUpdater12To13 : IPersistentWorkflowContent
                 : input.Property?.Identifier.Split(':'));
             // Inputs with neither port nor property are skipped and never removed.
             if (splitted == null) continue;
-            var inputGuid = new Guid(splitted[0]);
+            // An input whose prefix is not a Guid is kept, like a property.
+            if (!Guid.TryParse(splitted[0], out var inputGuid)) continue;
             if(!_templatePortBlocks.Contains(inputGuid))
             {
                 block.InterchangeableInputs.Remove(input);
