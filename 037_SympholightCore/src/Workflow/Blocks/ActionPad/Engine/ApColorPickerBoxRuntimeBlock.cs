@@ -481,15 +481,17 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     }
                 }
 
-                // Values are staged only when at least one output flag was raised. A new content
-                // object with no mapping and no connected inputs keeps its own colour.
+                // Values are staged only when at least one output flag was raised or an input is
+                // connected. A new content object with no mapping and no connected inputs keeps
+                // its own colour.
                 if (clipBoard.UpdateOutPortR | clipBoard.UpdateOutPortG | clipBoard.UpdateOutPortB |
-                    clipBoard.UpdateOutPortA)
+                    clipBoard.UpdateOutPortA || csDataUpdated)
                 {
                     CopyProPhotoValues(ref _newColor, clipBoard);
                     // The force makes the next timer tick resend every output for the new content
-                    // object, even if the staged colour equals _lastColor.
-                    _forceNewColorUpdate = true;
+                    // object, even if the staged colour equals _lastColor; it is not raised when
+                    // outputs follow only user interaction, and a pending force is kept.
+                    _forceNewColorUpdate |= updateOutPorts;
                     // The colour is pushed straight to the control only when it came from
                     // connected inputs. A colour taken from the mapped effect reaches the control
                     // on the next timer tick, through the forced update.
