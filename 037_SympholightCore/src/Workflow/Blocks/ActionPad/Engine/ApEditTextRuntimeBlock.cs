@@ -139,7 +139,8 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         {
                             // Panel text arrives escaped, so it is unescaped before the timestamp
                             // prefix is parsed.
-                            string unescapedText = Uri.UnescapeDataString((string)contentObj.GetPropertyValue<string, string>(ApEditText.PropertyText));
+                            string rawText = (string)contentObj.GetPropertyValue<string, string>(ApEditText.PropertyText);
+                            string unescapedText = rawText != null ? Uri.UnescapeDataString(rawText) : null;
                             HandleText(unescapedText);
                         }
                     }
