@@ -216,7 +216,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                             var imageOut = (RuntimeDataPort<string>)GetPort(ApImageBlock.ImageOut.Identifier);
                             // On reschedule, the image output is refreshed from the element's
                             // current path.
-                            imageOut?.SetValueFromOwner(this, RuntimeContentObject.GetProperty(ApImage.PropertyPath));
+                            imageOut?.SetValueFromOwner(this, RuntimeContentObject.GetProperty(ApImage.PropertyPath)?.Value);
                         }   
                     }
                 }
@@ -326,7 +326,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     if (isImageSet)
                     {
                         var imageOut = GetPort(ApImageBlock.ImageOut);
-                        imageOut?.SetValueFromOwner(this, RuntimeContentObject.GetProperty(ApImage.PropertyPath));
+                        imageOut?.SetValueFromOwner(this, RuntimeContentObject.GetProperty(ApImage.PropertyPath)?.Value);
                     }
                 }
 
