@@ -335,11 +335,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                 if (!DateTime.TryParse(timestamp, out tempTimestamp)) 
                     return;
 
-                // A packet is accepted when its timestamp is on or after the start of the day of
-                // the last accepted one, since the comparison uses only the date part; for
-                // example, after 10:30 a packet stamped 09:00 on the same day still passes, but
-                // one from the previous day is dropped.
-                if (!_lastTimestamp.HasValue || DateTime.Compare(tempTimestamp, _lastTimestamp.Value.Date) >= 0)
+                // A packet is accepted only when its timestamp is later than the last accepted
+                // one; older or repeated packets are dropped.
+                if (!_lastTimestamp.HasValue || DateTime.Compare(tempTimestamp, _lastTimestamp.Value) > 0)
                 {
                     _lastTimestamp = tempTimestamp;
                     SetOutPortValue(ApPasswordTextBlock.TextOut, hashedPassword);
