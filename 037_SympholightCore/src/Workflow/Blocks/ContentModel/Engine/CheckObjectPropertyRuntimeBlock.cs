@@ -45,6 +45,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
+                    _targetProperty = null;
+                    ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)?.Value?.Id);
+                    if (targetProperty != null)
+                        _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
                 }
                 else
                 {
@@ -54,8 +58,8 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             else if (property.Descriptor.Identifier == "TargetProperty")
             {
                 _targetProperty = null;
-                // The target is resolved by Id on the current object, so the object property must
-                // have been set before this runs; an unknown Id leaves it null.
+                // The target is resolved by Id on the current object, and again when the object
+                // changes; an unknown Id leaves it null.
                 ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)property).Value?.Id);
                 if (targetProperty != null)
                     _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
