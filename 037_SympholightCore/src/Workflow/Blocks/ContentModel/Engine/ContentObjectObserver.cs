@@ -88,7 +88,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                         lock (_contentObjectLock)
                         {
                             oldInstanceCopy = _runtimeContentObject;
-                            RuntimeContentObject = (TContentType) newInstance;
+                            RuntimeContentObject = GetContentObject(newInstance.ID);
                             newInstanceCopy = _runtimeContentObject;
                         }
                         // The event is raised outside the lock so handlers can read
