@@ -58,6 +58,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
+                    _targetProperty = null;
+                    var objectDescriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
+                    if (objectDescriptor != null)
+                        _targetProperty = _runtimeContentObject.GetProperty(objectDescriptor);
                 }
                 else
                     newObject?.Release();
@@ -65,10 +69,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             else if (property.Descriptor.Identifier == "TargetProperty")
             {
                 _targetProperty = null;
-                // The property is resolved against the current object; if the object setting
-                // changes later, this is not redone until the TargetProperty setting changes
-                // again.
-                var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
+                // The property is resolved against the current object; it is resolved again
+                // when the object setting changes.
+                _targetPropertyId = ((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id;
+                var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
                 if(descriptor != null)
                     _targetProperty = _runtimeContentObject.GetProperty(descriptor);
             }
@@ -82,6 +86,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             if (property.Descriptor.Identifier == "TargetProperty")
             {
                 _targetProperty = null;
+                _targetPropertyId = ((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id;
                 if (_runtimeContentObject != null)
                 {
                     var descriptor = _runtimeContentObject.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
@@ -99,7 +104,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
         {
             base.OnPropertyRemoved(property);
             if (property.Descriptor.Identifier == "TargetProperty")
+            {
                 _targetProperty = null;
+                _targetPropertyId = null;
+            }
         }
 
         protected override bool RunInternal(object initiator, object initiatorDescriptor, RuntimePort remoteInitiator,
@@ -121,6 +129,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
         private readonly RuntimeContent _runtimeContent;
         private RuntimeContentObject _runtimeContentObject;
         private RuntimeProperty _targetProperty;
+        private string _targetPropertyId;
 
         private void PushValue()
         {
