@@ -46,6 +46,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
+                    _targetMethodDescriptor = null;
+                    for (var i = 0; i < Properties.Count; i++)
+                        if (_runtimeContentObject != null && Properties[i].Descriptor.Identifier == "TargetMethod")
+                            _targetMethodDescriptor = _runtimeContentObject.Type.ContentClass.GetMethodDescriptionByName(((StringRuntimeBlockProperty) Properties[i]).Value);
                 }
                 else
                     newObject?.Release();
@@ -54,7 +58,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             {
                 _targetMethodDescriptor = null;
                 // The method is looked up by name on the current object's class; if the object
-                // changes later, it is not looked up again until TargetMethod changes.
+                // changes later, it is looked up again on the new object's class.
                 if (_runtimeContentObject != null)
                     _targetMethodDescriptor = _runtimeContentObject.Type.ContentClass.GetMethodDescriptionByName(((StringRuntimeBlockProperty) property).Value);
             }
@@ -101,7 +105,11 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                     // If an input is not ready yet, return false with waitingForBlocks set, so the
                     // scheduler can run this block again later.
                     if (!port.GetValue(port, out value, out waitingForBlocks))
+                    {
+                        foreach (var input in allInputs.Values)
+                            (input as RuntimeContentObject)?.Release();
                         return false;
+                    }
                     // Shows each input value next to its port, for example " (42)".
                     Ports[i].Postfix = $" ({value})";
                     allInputs[port.PortDescriptor.Identifier] = value;
