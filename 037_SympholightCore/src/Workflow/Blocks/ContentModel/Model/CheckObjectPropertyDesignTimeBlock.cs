@@ -114,6 +114,9 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Model
           // The earlier selection is read before the properties are replaced, so choosing another
           // object keeps the target property when the new class has one with the same id.
           StringDescriptionPair targetPropertyValue = GetTargetPropertyValue();
+          _comparandBlockPropertyDescriptor = null;
+          _comparandDataPortDescriptor = null;
+          _isComparable = false;
           List<StringDescriptionPair> availableProperties = new List<StringDescriptionPair>();
           for (int index = 0; index < _contentObject.Type.ContentClass.InheritedProperties.Count; index++)
           {
