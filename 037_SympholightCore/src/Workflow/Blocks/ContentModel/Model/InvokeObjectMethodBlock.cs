@@ -136,11 +136,18 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Model
             {
               methodNames.Add(method.Name);
               // Parameters are copied only for the method matching the old selection; this branch
-              // never adds the return value, unlike selecting a method below.
+              // also adds the return value, like selecting a method below.
               if (method.Name == oldTargetMethodName)
               {
+                GetPort(InvokeObjectMethodBlock.PortInvokeMethod).Postfix = method.Name;
                 _parameterBlockPropertyDescriptors.AddRange(allProperties);
                 _parameterDataPortDescriptors.AddRange(allPorts);
+                if (method.ReturnType != null)
+                {
+                  CreateInterchangableDescriptors(
+                    _parameterBlockPropertyDescriptors, _parameterDataPortDescriptors, method.ReturnType,
+                    "ReturnValue", ContentObjectMethodArgumentDirection.Out, "Return Value");
+                }
               }
             }
           }
