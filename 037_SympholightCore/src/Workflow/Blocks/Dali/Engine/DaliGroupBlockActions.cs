@@ -42,10 +42,10 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         /// <param name="value">Value</param>
         public void Enqueue(DaliGroupBlockActionType actionType, DaliInstantGroupCommand value)
         {
-            // With the flag off, Ignore actions are dropped and any queued action of the same type
+            // With the flag on, Ignore actions are dropped and any queued action of the same type
             // is removed first. That leaves at most one action per type, placed at the end of the
             // queue.
-            if (!CompressListByActionType)
+            if (CompressListByActionType)
             {
                 if (actionType == DaliGroupBlockActionType.Ignore)
                 {
@@ -55,7 +55,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 RemoveActionByType(actionType);
             }
 
-            // With the flag on, every action is appended, Ignore and duplicates included.
+            // With the flag off, every action is appended, Ignore and duplicates included.
             _actionList.Add(new DaliGroupBlockAction(actionType, value));
         }
 
