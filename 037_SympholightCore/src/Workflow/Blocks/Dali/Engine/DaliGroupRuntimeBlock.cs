@@ -801,7 +801,17 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             base.OnTargetIdChanged(newTargetId, oldTargetId);
 
-            _targetGuid = string.IsNullOrEmpty(newTargetId) ? Guid.Empty : new Guid(newTargetId);
+            // Handlers move to the new group only when the group changes; the constructor sets
+            // the same group and connects on its own.
+            var targetGuid = string.IsNullOrEmpty(newTargetId) ? Guid.Empty : new Guid(newTargetId);
+            if (targetGuid != _targetGuid)
+            {
+                DisconnectEventHandler();
+
+                _targetGuid = targetGuid;
+
+                ConnectEventHandler();
+            }
         }
 
         /// <summary>
@@ -1109,9 +1119,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             // Each component is scaled to 0–255. For example, hue 180 gives 180 × 255/360 = 127.5,
             // and Convert.ToByte rounds that to 128. Saturation 100 gives 255.
             uint colorHslValue = DaliGeneric.AhslToUInt(0,
-                Convert.ToByte(_currentHueValue * (255.0/360.0)),
-                Convert.ToByte(_currentSaturationValue * 2.55),
-                Convert.ToByte(_currentLuminanceValue * 2.55));
+                Convert.ToByte(Math.Max(0.0, Math.Min(255.0, _currentHueValue * (255.0/360.0)))),
+                Convert.ToByte(Math.Max(0.0, Math.Min(255.0, _currentSaturationValue * 2.55))),
+                Convert.ToByte(Math.Max(0.0, Math.Min(255.0, _currentLuminanceValue * 2.55))));
 
             // Identical packed HSL values are not sent again. The comparison is made against the
             // last value this block sent, not against the ballast's reported state.
