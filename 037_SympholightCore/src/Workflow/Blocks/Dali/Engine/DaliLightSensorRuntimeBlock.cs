@@ -122,13 +122,15 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         }
 
         /// <summary>
-        /// Resets stored readings, including the value type, so the ports are not left showing the
+        /// Resets stored readings, keeping the value type, so the ports are not left showing the
         /// previous sensor's values. A target that fails to parse becomes Guid.Empty.
         /// </summary>
         protected override void OnTargetIdChanged(string newTargetId, string oldTargetId)
         {
             base.OnTargetIdChanged(newTargetId, oldTargetId);
+            var valueOutType = _valueOutType;
             ResetLastValues();
+            _valueOutType = valueOutType;
             Guid targetGuid;
             Guid.TryParse(newTargetId, out targetGuid);
             SetTargetDeviceId(targetGuid);
@@ -235,20 +237,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 _lastResolution = e.Resolution;
             }
 
-            // The event can fire both here and again in SetValueOutPorts, so each accepted signal
-            // fires NewValue twice, before the ports are updated and after.
-            if (_doEventingOnlyChanges)
-            {
-                if (changed)
-                {
-                    _newValueEventPort?.FireEvent();
-                }
-            }
-            else
-            {
-                _newValueEventPort?.FireEvent();
-            }
-
+            // The event fires once, in SetValueOutPorts, after the ports are updated.
             bool doFireEvent = !_doEventingOnlyChanges || changed;
             SetValueOutPorts(doFireEvent);
         }
