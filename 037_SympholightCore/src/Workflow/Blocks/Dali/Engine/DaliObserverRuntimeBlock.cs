@@ -157,10 +157,13 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 			{
 				if (property.Descriptor == DaliObserverBlock.PropertyDeviceState)
 				{
-					// Changing the main state resets the sub-state to null; for Connection,
-					// Warning or Error the matching sub-state property has to be set again before
-					// an event arrives, or the unboxing cast in the handler fails.
-					_deviceStateType = new Tuple<DaliDeviceStateEventArgs.DeviceStateType, object>(((EnumRuntimeBlockProperty<DaliDeviceStateEventArgs.DeviceStateType>)property).Value, null);
+					// Changing the main state takes the sub-state from the matching sub-state
+					// property; for Any the sub-state is null.
+					DaliDeviceStateEventArgs.DeviceStateType eType = ((EnumRuntimeBlockProperty<DaliDeviceStateEventArgs.DeviceStateType>)property).Value;
+					_deviceStateType = new Tuple<DaliDeviceStateEventArgs.DeviceStateType, object>(eType,
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Connection ? (object)GetPropertyValue(DaliObserverBlock.PropertyConnectionStates) :
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Warning ? (object)GetPropertyValue(DaliObserverBlock.PropertyWarningStates) :
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Error ? (object)GetPropertyValue(DaliObserverBlock.PropertyErrorStates) : null);
 				}
 				else if (property.Descriptor == DaliObserverBlock.PropertyConnectionStates)
 				{
@@ -176,9 +179,11 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 				}
 				else if (property.Descriptor == DaliObserverBlock.PropertyTargetOfBlock)
 				{
-					// Only the target kind is stored here; the addressed device set is rebuilt
-					// when the device or group property changes, not when the target changes.
+					// The target kind is stored and the addressed device set and group
+					// subscription are rebuilt for it.
 					_blockTarget = GetPropertyValue(DaliObserverBlock.PropertyTargetOfBlock);
+					UpdateAddressedDevicesCollection(_blockTarget);
+					UpdateGroupEventRegistration();
 				}
 				else if (property.Descriptor == DaliObserverBlock.PropertyDaliDevice)
 				{
@@ -375,9 +380,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 						switch (_deviceStateType.Item1)
 						{
 							case DaliDeviceStateEventArgs.DeviceStateType.Connection:
-								// Item2 holds the sub-state enum boxed as object; the cast matches
-								// it to Item1 only if the sub-state property was set after the
-								// state property, otherwise the unboxing throws.
+								// Item2 holds the sub-state enum boxed as object; the unboxing throws
+								// only if a sub-state property of another state was set after the
+								// state property.
 								DaliDeviceInfoStateEventArgs.DeviceStateConnectionType connType = (DaliDeviceInfoStateEventArgs.DeviceStateConnectionType)_deviceStateType.Item2;
 								eventTypeTrigger = connType == DaliDeviceInfoStateEventArgs.DeviceStateConnectionType.Any || connType == ((DaliDeviceInfoStateEventArgs)daliDeviceStateEventArgs).ConnectionState;
 								break;
