@@ -15,9 +15,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
 
         public DaliDevice(string serializedData)
         {
-            // The text form is the ID, a colon and the name, so a name that contains a colon gives
-            // more than two parts and throws here.
-            var data = serializedData.Split(':');
+            // The text form is the ID, a colon and the name; only the first colon separates them,
+            // so a name that contains a colon is kept whole.
+            var data = serializedData.Split(new[] { ':' }, 2);
             if (data.Length != 2)
             {
                 throw new ArgumentException("serializedData");
