@@ -172,7 +172,7 @@ public sealed class DaliGroupDesignTimeBlock : TargetBasedDesignTimeBlock {
             HashSet<Guid> memberIds = _externalDaliManager.GetDeviceIdsFromGroup(Guid.Parse(this.TargetId));
             foreach (Guid memberId in memberIds) {
                 ISystemDevice systemDevice = _topologyObserver.Model.GetDevice(memberId);
-                if (systemDevice.Type == DaliBallastType.DaliBallast) {
+                if (systemDevice != null && systemDevice.Type == DaliBallastType.DaliBallast) {
                     availableDaliBallasts.Add(new DaliDevice(systemDevice.ID, systemDevice.Name));
                 }
             }
