@@ -113,7 +113,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                                 string displayName = externalDaliLine.DisplayName ?? "<unnamed line>";
                                 // A new tree element is assigned, so that listeners on
                                 // TreeHierarchy see the change.
-                                var hierarchyElement = new HierarchyElement(instance.TreeHierarchy);
+                                var hierarchyElement = new HierarchyElement(instance.TreeHierarchy) {DisplayName = displayName};
                                 instance.DisplayName = displayName;
                                 instance.TreeHierarchy = hierarchyElement;
                                 // Stops at the first match; line ids are taken to map to one
