@@ -87,7 +87,10 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
               var name = daliDevice.DisplayName ?? "<unnamed line>";
               // A fresh hierarchy element is assigned instead of editing the existing one in
               // place.
-              var hierarchy = new HierarchyElement(child.TreeHierarchy);
+              var hierarchy = new HierarchyElement(child.TreeHierarchy)
+              {
+                DisplayName = name
+              };
 
               child.DisplayName = name;
               child.TreeHierarchy = hierarchy;
