@@ -205,11 +205,13 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 var ballasts = GetAvailableDaliDevices();
 
                 ((DesignTimeBlockProperty<DaliDevice>)ballastProperty).SetAvailableValues(ballasts);
-                // Keeps the selection only while it is empty and devices exist, then takes the
-                // first device; any other prior value, including a real device, is cleared to
-                // null. Example: value is DaliDevice.Empty and three devices are listed, so the
-                // first of the three becomes the value.
-                ballastProperty.Value = value == DaliDevice.Empty && ballastProperty.AvailableValues.Count > 0 ? ballastProperty.AvailableValues[0] : null;
+                // An empty selection takes the first device when devices exist; a chosen device is
+                // kept, using the listed entry with the same ID when there is one. Example: value
+                // is DaliDevice.Empty and three devices are listed, so the first of the three
+                // becomes the value.
+                ballastProperty.Value = value != null && value != DaliDevice.Empty
+                    ? (ballastProperty.AvailableValues.FirstOrDefault(x => x.ID == value.ID) ?? value)
+                    : (value == DaliDevice.Empty && ballastProperty.AvailableValues.Count > 0 ? ballastProperty.AvailableValues[0] : null);
             }
         }
 
@@ -404,9 +406,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                     {
                         item.Name = e.NewValue;
                         // Reassigning the same item makes the property raise a change, so the
-                        // displayed name of the selected layout is refreshed. This assumes a value
-                        // is set whenever the renamed layout is listed.
-                        var updateProperty = layoutBlockProperty.Value.Id.Equals(layout.ID);
+                        // displayed name of the selected layout is refreshed. Nothing is reassigned
+                        // when no value is set.
+                        var updateProperty = layoutBlockProperty.Value != null && layoutBlockProperty.Value.Id.Equals(layout.ID);
                         if (updateProperty)
                         {
                             layoutBlockProperty.Value = item;
@@ -427,9 +429,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 if (item != null)
                 {
                     item.Name = e.NewValue;
-                    // As with layouts, this assumes the group property holds a value whenever the
-                    // renamed group is among the options.
-                    var updateProperty = groupBlockProperty.Value.Id.Equals(group.ID);
+                    // As with layouts, nothing is reassigned when the group property holds no
+                    // value.
+                    var updateProperty = groupBlockProperty.Value != null && groupBlockProperty.Value.Id.Equals(group.ID);
                     if (updateProperty)
                     {
                         groupBlockProperty.Value = item;
