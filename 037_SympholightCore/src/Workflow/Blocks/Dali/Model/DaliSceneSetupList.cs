@@ -118,12 +118,16 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
             // A null argument becomes an empty string before decoding.
             string xml = Encoding.UTF8.GetString(Convert.FromBase64String(xmlBase64 ?? string.Empty));
             StringReader stringReader = new(xml);
-            DaliSceneSetupList data;
+            DaliSceneSetupList data = new();
             // CheckCharacters is false so that characters XML does not allow can still be read.
-            using (XmlReader reader = XmlReader.Create(stringReader, new XmlReaderSettings { CheckCharacters = false }))
+            // Empty text leaves the list empty, so all 16 entries get their defaults below.
+            if (xml.Length > 0)
             {
-                XmlSerializer xmlSerializer = new(typeof(DaliSceneSetupList));
-                data = (DaliSceneSetupList)xmlSerializer.Deserialize(reader);
+                using (XmlReader reader = XmlReader.Create(stringReader, new XmlReaderSettings { CheckCharacters = false }))
+                {
+                    XmlSerializer xmlSerializer = new(typeof(DaliSceneSetupList));
+                    data = (DaliSceneSetupList)xmlSerializer.Deserialize(reader);
+                }
             }
             // Keeps only the first 16 entries; missing or null entries are filled with the default
             // for that index.
