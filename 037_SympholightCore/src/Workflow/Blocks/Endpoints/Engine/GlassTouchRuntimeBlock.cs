@@ -138,7 +138,7 @@ namespace SympholightCore.Workflow.Blocks.Endpoints.Engine
             // All slots start at their default value. The constructor sends this array so that
             // every LED starts Off.
             _ledStates = new EBusLedState[32];
-            _longPushThreshold = GlassTouchBlock.LongPushThreshold.InitialValue;
+            _longPushThreshold = Math.Max(0, GlassTouchBlock.LongPushThreshold.InitialValue * 1000);
 
             // Setup the block to control the device, set all LEDs to Off, and respond to the device's events.
             _eBusEndpoint = Device?.LiveDevice as IEBusEndpoint;
@@ -495,8 +495,10 @@ namespace SympholightCore.Workflow.Blocks.Endpoints.Engine
 
                 if (doublePress)
                 {
-                    // Double push
+                    // Double push. Both timestamps restart, so the release that follows is still taken
+                    // and a third press starts a new press instead of another double push.
                     currentButton.LastPressTimestamp = 0;
+                    currentButton.LastReleaseTimestamp = 0;
                     currentButton.ScheduledShortPushEvent = 0;
                     currentButton.ScheduledLongPushStartEvent = 0;
                     currentButton.LongPushStarted = false;
