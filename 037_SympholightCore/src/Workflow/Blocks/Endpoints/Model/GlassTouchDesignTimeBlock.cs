@@ -143,7 +143,8 @@ public abstract class GlassTouchDesignTimeBlock : TargetBasedDesignTimeBlock
                 int expectedLedIndex = _portSortOrder[ledStatePort.Identifier];
 
                 // Inserts before the first existing port with a higher sort number. If no such
-                // port exists, the port is not inserted here.
+                // port exists, the port is appended instead.
+                bool added = false;
                 for (int i = 0; i < Ports.Count; i++)
                 {
                     IDesignTimePort checkedPort = Ports[i];
@@ -152,9 +153,14 @@ public abstract class GlassTouchDesignTimeBlock : TargetBasedDesignTimeBlock
                         if (checkedIndex > expectedLedIndex)
                         {
                             InsertPort(i, ledStatePort);
+                            added = true;
                             break;
                         }
                     }
+                }
+                if (!added)
+                {
+                    AddPorts([ledStatePort]);
                 }
             }
         }
