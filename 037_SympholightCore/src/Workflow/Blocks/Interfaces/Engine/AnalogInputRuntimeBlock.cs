@@ -112,9 +112,20 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 
         ExecuteAtomicaly(() =>
         {
+          // A sample whose ranges are not all present yet stays queued for a later run.
+          if (!HasRangesFor(_analogInputQueue.Peek().Item1.Length))
+          {
+            inputValuesCount = 0;
+            return;
+          }
           currentInputSet = _analogInputQueue.Dequeue();
           inputValuesCount = _analogInputQueue.Count;
         });
+
+        if (currentInputSet == null)
+        {
+          break;
+        }
 
         // Only indexes flagged as changed produce output or events.
         for (int inputCount = 0; inputCount < currentInputSet.Item1.Length; inputCount++)
@@ -524,6 +535,17 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
       Interface?.RefreshInputs();
     }
 
+    private bool HasRangesFor(int valueCount)
+    {
+      return valueCount <= _minimumSourceValueProperties.Count &&
+        valueCount <= _maximumSourceValueProperties.Count &&
+        valueCount <= _minimumTargetValueProperties.Count &&
+        valueCount <= _maximumTargetValueProperties.Count &&
+        valueCount <= _analogValueOutputPorts.Count &&
+        valueCount <= _valueUnderflowPorts.Count &&
+        valueCount <= _valueOverflowPorts.Count;
+    }
+
     private void HandleInterfaceDigitalSlotValueChanged(object sender, DigitalSlotValueChangedEventArgs e)
     {
       var inputValues = new Tuple<int, int>(e.Slot, e.CurrentBitfield);
@@ -557,7 +579,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 
       // Until enough range properties exist, the set stays queued. OnPropertyCreated schedules the
       // block later.
-      if (_minimumSourceValueProperties.Count >= inputValues.Length)
+      if (HasRangesFor(inputValues.Length))
       {
         Owner.ScheduleBlock(this);
       }
