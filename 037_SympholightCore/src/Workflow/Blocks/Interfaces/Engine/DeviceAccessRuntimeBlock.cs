@@ -83,7 +83,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
             {
                 // A different live device replaced the old one, so values cached for the old
                 // device no longer apply to this block.
-                _cache.RemoveDataCacheElement(Id);
+                _cache?.RemoveDataCacheElement(Id);
             }
 
             UpdateDeviceConfiguration();
@@ -147,7 +147,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 
             // Flushed once after the whole batch rather than per property; single change events
             // only update the cache in memory.
-            _cache.WriteToDisk();
+            _cache?.WriteToDisk();
         }
 
         private void HandleDevicePropertyChanged(object sender, ValueEventArgs<PropertyDescriptorBase> e)
@@ -173,7 +173,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
             if (propLong != null)
             {
                 propLong.SetValueFromOwner(this, prop.ToInt64());
-                _cache.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToInt64().ToString(CultureInfo.InvariantCulture));
+                _cache?.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToInt64().ToString(CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -191,7 +191,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
                 propDouble.SetValueFromOwner(this, val);
                 // Values are stored as invariant-culture text so they parse back the same whatever
                 // the machine's culture.
-                _cache.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, val.ToString(CultureInfo.InvariantCulture));
+                _cache?.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, val.ToString(CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -199,7 +199,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
             if (propBool != null)
             {
                 propBool.SetValueFromOwner(this, prop.ToBool());
-                _cache.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToBool().ToString(CultureInfo.InvariantCulture));
+                _cache?.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToBool().ToString(CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -207,7 +207,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
             if (propString != null)
             {
                 propString.SetValueFromOwner(this, prop.ToString());
-                _cache.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToString());
+                _cache?.UpdateDataCacheElement(Id, propertyDescriptor.Identifier, prop.ToString());
             }
         }
 
@@ -222,7 +222,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
                 return;
             }
 
-            var cachedData = _cache.GetDataCacheContent(Id);
+            var cachedData = _cache?.GetDataCacheContent(Id);
             if (cachedData == null)
             {
                 return;
