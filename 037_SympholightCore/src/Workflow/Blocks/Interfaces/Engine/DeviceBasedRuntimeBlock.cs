@@ -223,7 +223,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
                 {
                     if (e.NewItems[i].IsShowElement)
                     {
-                        if (e.NewItems[i].SystemDevice.ID.ToString() == TargetId)
+                        if (e.NewItems[i].SystemDevice != null && e.NewItems[i].SystemDevice.ID.ToString() == TargetId)
                         {
                             Device = e.NewItems[i];
                             return;
