@@ -82,7 +82,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
         {
             base.OnPortCreated(port);
 
-            if (_portsToInitialize.Remove(port.Identifier))
+            if (_portsToInitialize.Remove(port.Identifier) && Interface != null)
             {
                 // The digits after "DryContact" are the one-based input number, so "DryContact3"
                 // tests bit 2 of the bitmask.
