@@ -100,16 +100,16 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 
                 int writeTimeoutMilliSeconds = milliSecondTimeout;
                 // A nonzero mark means the text was held back; the display time becomes the
-                // elapsed wait since then, e.g. held at 10000 ms and written at 10800 ms gives
-                // 800.
+                // timeout less the elapsed wait since then, e.g. held at 10000 ms and written at
+                // 10800 ms with a 2500 ms timeout gives 1700.
                 if (_lastAlertWriteTimeMs > 0)
                 {
-                    writeTimeoutMilliSeconds = (int)(now - _lastAlertWriteTimeMs);
+                    writeTimeoutMilliSeconds = milliSecondTimeout - (int)(now - _lastAlertWriteTimeMs);
                 }
 
                 // Skips the write when the held alert has waited longer than the configured
                 // timeout.
-                if (writeTimeoutMilliSeconds <= milliSecondTimeout)
+                if (writeTimeoutMilliSeconds >= 0)
                 {
                     _liveDevice.DisplayAlert(alertText, writeTimeoutMilliSeconds);
                 }
