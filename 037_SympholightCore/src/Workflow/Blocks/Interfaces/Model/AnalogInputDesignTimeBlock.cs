@@ -117,13 +117,13 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
             var newPorts = new List<IDesignTimePort>(this._basePorts);
             // Ports of inputs that still exist are kept in order after the base ports, so existing
             // connections survive; ports past the new count are dropped.
-            newPorts.AddRange(Ports.Take(3*Math.Min(currentPortCount, newInputCount)));
+            newPorts.AddRange(Ports.Skip(this._basePorts.Count).Take(3*Math.Min(currentPortCount, newInputCount)));
 
-            // The property count is offset by the base port count, not the base property count, so
-            // the result only matches the input count when both base counts are equal.
-            int currentPropertiesCount = (Properties.Count - this._basePorts.Count) / 4;
+            // The property count is offset by the base property count, so the result matches the
+            // input count.
+            int currentPropertiesCount = (Properties.Count - this._baseProperties.Count) / 4;
             var newProperties = new List<IDesignTimeBlockProperty>(this._baseProperties);
-            newProperties.AddRange(Properties.Take(4*Math.Min(currentPropertiesCount, newInputCount)));
+            newProperties.AddRange(Properties.Skip(this._baseProperties.Count).Take(4*Math.Min(currentPropertiesCount, newInputCount)));
 
             var newOutputDescriptors = new List<IPortDescriptor>();
             var newPropertyDescriptors = new List<BlockPropertyDescriptor>();
