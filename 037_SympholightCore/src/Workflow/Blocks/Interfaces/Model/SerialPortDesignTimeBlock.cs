@@ -316,9 +316,8 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 counts[interfaces[i].Type.Name]++;
             }
 
-            // Compares the number of list entries with the number of distinct types. With two
-            // interfaces of one type this is 2 against 1, so the block is rebuilt on every call.
-            bool equals = types.Count == _portDescriptorSetByType.Count;
+            // Compares the number of distinct types with the number of types in the current sets.
+            bool equals = counts.Count == _portDescriptorSetByType.Count;
 
             if (equals)
             {
@@ -326,13 +325,16 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 {
                     var type = types[i];
                     List<SerialPortDescriptorSet> descriptorSets;
-                    // A type missing from the dictionary leaves the flag as it was and does not
-                    // force a rebuild here.
+                    // A type missing from the dictionary forces a rebuild.
                     if (_portDescriptorSetByType.TryGetValue(type, out descriptorSets))
                     {
                         var propsCnt = counts[type];
                         var descrCnt = descriptorSets.Count;
                         equals = propsCnt == descrCnt;
+                    }
+                    else
+                    {
+                        equals = false;
                     }
 
                     if (!equals)
@@ -381,8 +383,12 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 for (int i = 0; i < types.Count; i++)
                 {
                     string type = types[i];
-                    var listOfDescrSets = new List<SerialPortDescriptorSet>();
-                    _portDescriptorSetByType.Add(type, listOfDescrSets);
+                    List<SerialPortDescriptorSet> listOfDescrSets;
+                    if (!_portDescriptorSetByType.TryGetValue(type, out listOfDescrSets))
+                    {
+                        listOfDescrSets = new List<SerialPortDescriptorSet>();
+                        _portDescriptorSetByType.Add(type, listOfDescrSets);
+                    }
 
                     // Identifiers use the 1-based list position plus the type, which is the same
                     // scheme OnPreBlockLoading parses back when a workflow is loaded.
