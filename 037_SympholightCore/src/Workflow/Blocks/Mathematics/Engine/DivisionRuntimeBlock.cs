@@ -54,6 +54,10 @@ namespace SympholightCore.Workflow.Blocks.Mathematics.Engine
 			}
 
 			double result = this.GetInPortValue<double, double>(CommonMathBlock.InputOnePort, out waitingForBlocks);
+			if (waitingForBlocks != null && waitingForBlocks.Count > 0)
+			{
+				return true;
+			}
 
             // Only "Input2" is read, whatever InputCount says; if it is missing the divisor stays
             // 1, so the result equals input one.
