@@ -139,15 +139,15 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
 				if (usedRefLimitYesterday && now.Hour == hoursYesterday && now.Minute == minutesYesterday) {
 					result = true;
 				}
-				if (usedRefLimitYesterday && hoursYesterday > now.Hour
-					|| (hoursYesterday == now.Hour && minutesYesterday > now.Minute)) {
+				if (usedRefLimitYesterday && (hoursYesterday > now.Hour
+					|| (hoursYesterday == now.Hour && minutesYesterday > now.Minute))) {
 					// Shows the offset in minutes: +15 gives " (+15m)", -15 gives " (-15m)", and 0
 					// adds nothing.
 					var offsetText = this._timeOffset > 0 ? $" (+{this._timeOffset}m)" : this._timeOffset < 0 ? $" ({this._timeOffset}m)" : string.Empty;
 					info = $"{this._astronomicEvent}{offsetText} today {hoursYesterday:00}:{minutesYesterday:00}";
-					// Two days after yesterday's date, plus the decoded time, is tomorrow at that
+					// One day after yesterday's date, plus the decoded time, is today at that
 					// time.
-					this.NextEventDateTime = this.CalcDateTime(this._sunriseCalculatorYesterday.Date, 2, hoursYesterday, minutesYesterday);
+					this.NextEventDateTime = this.CalcDateTime(this._sunriseCalculatorYesterday.Date, 1, hoursYesterday, minutesYesterday);
 				}
 			}
 
