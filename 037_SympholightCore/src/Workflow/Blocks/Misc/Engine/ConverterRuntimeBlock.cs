@@ -211,8 +211,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 // conversion to Int64.
                 if (value < long.MinValue) {
                     value = long.MinValue;
-                } else if (value > long.MaxValue) {
-                    value = long.MaxValue;
+                } else if (value >= long.MaxValue) {
+                    outPort.SetValueFromOwner(this, long.MaxValue);
+                    return;
                 }
 
                 var currentRule = GetProperty<RoundingRules, RoundingRules>(ConverterBlock.MathRoundingRules).Value;
@@ -269,7 +270,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 var result = Convert.ToDouble((long) inPort.CurrentValue);
                 outPort.SetValueFromOwner(this, result);
             } else if (inPort.DataType == StringDataType.Instance) {
-                var result = Convert.ToDouble((string) inPort.CurrentValue);
+                var result = Convert.ToDouble((string) inPort.CurrentValue, _currentCulture);
                 outPort.SetValueFromOwner(this, result);
             } else if (inPort.DataType == ObjectDataType.Instance && inPort.CurrentValue is DateTime) {
                 // Integer division first, so the double holds whole milliseconds.
