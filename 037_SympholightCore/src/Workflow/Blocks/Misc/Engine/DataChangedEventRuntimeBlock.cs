@@ -98,10 +98,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 
             TCurrentType currentCycleCurrentValue;
             // A change from null or to null fires without a typed comparison. Otherwise the
-            // current value is cast to the tested type and compared; a cast fails if the previous
-            // value had a different type, for example a double followed by an Int64.
+            // current value is cast to the tested type and compared; a previous value of a different
+            // type, for example a double followed by an Int64, counts as a change.
             if ((localLastValue == null && currentValue != null)
                 || (localLastValue != null && currentValue == null)
+                || !(localLastValue is TCurrentType)
                 || ((currentCycleCurrentValue = (TCurrentType)currentValue) is not null ? (currentCycleCurrentValue.CompareTo((TCurrentType)localLastValue) != 0) : true))
             {
                 this._outEvent.FireEvent();
