@@ -198,6 +198,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                         {
                             removedRetainedTopics.Add(topicsKeyValuePair.Value.Topic);
                         }
+                        else
+                        {
+                            newPort.IsPublished = topicsKeyValuePair.Value.IsPublished;
+                        }
                     }
                     else
                     {
@@ -209,8 +213,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     }
                 }
 
-                // The old items are discarded, so IsPublished restarts at false for every port,
-                // including unchanged ones.
+                // The old items are discarded; IsPublished is carried over only for ports whose
+                // retained message was not cleared above.
                 _portIdToTopics.Clear();
                 foreach (var newPortItem in newPortItems) _portIdToTopics.Add(newPortItem.Key, newPortItem.Value);
             }
