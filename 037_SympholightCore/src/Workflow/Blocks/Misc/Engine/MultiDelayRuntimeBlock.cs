@@ -227,10 +227,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             {
                 var identifierIndex = GetIndexFromIdentifier(property.Descriptor.Identifier, "InputValue");
 
-                // This compares the identifier suffix with the mapping count rather than looking
-                // the suffix up, unlike the HoldTime branch.
-                if (identifierIndex >= 0 && identifierIndex < _identifierIndexToHoldTimesIndex.Count &&
-                    _identifierIndexToHoldTimesIndex[identifierIndex] == _currentIndex && _isEnabled)
+                // This looks the identifier suffix up in the mappings, like the HoldTime branch.
+                if (identifierIndex >= 0 && _identifierIndexToHoldTimesIndex.TryGetValue(identifierIndex, out var internalIndex) &&
+                    internalIndex == _currentIndex && _isEnabled)
                 {
                     // The cast assumes the value property is an Int64 property and throws
                     // otherwise.
@@ -304,7 +303,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     else
                     {
                         ExecutionFailed = true;
-                        _logbook.Error($"Block '{Name}' has an invalid port delay value (NaN or Infinity) at port '{_holdTimes[_currentIndex].ValueInProperty.Identifier}'!");
+                        _logbook.Error($"Block '{Name}' has an invalid port delay value (NaN or Infinity) at port '{_holdTimes[_currentIndex].ValueInProperty?.Identifier ?? _holdTimes[_currentIndex].ValueInPort?.PortDescriptor.Identifier}'!");
                     }
                     _intervalEndTime = nextIntervalEndTime;
                     
@@ -400,9 +399,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 {
                     // _isEnabled is set only for a positive hold; with zero, the immediate
                     // OnTimerElapsed call below sees the block disabled and does not advance.
+                    _intervalEndTime = DateTime.Now.AddSeconds(_holdTimes[_currentIndex].HoldTime);
                     if (_holdTimes[_currentIndex].HoldTime > 0)
                     {
-                        _intervalEndTime = DateTime.Now.AddSeconds(_holdTimes[_currentIndex].HoldTime);
                         _isEnabled = true;
                     }
                         
