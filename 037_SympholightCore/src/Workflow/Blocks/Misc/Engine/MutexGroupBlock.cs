@@ -46,7 +46,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
         {
             if (RuntimeContentObject != null)
             {
-                _lastOutSequenceIndex = 0;
+                _lastOutSequenceIndex = -1;
                 // The handler is removed again in OnDestroy and when the content object changes.
                 // This stops a replaced or destroyed block from receiving updates from the group.
                 RuntimeContentObject.PropertyChanged += HandleRuntimeContentObjectPropertyChanged;
@@ -235,13 +235,13 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             {
                 // The published index is reset so that the next content object publishes its
                 // current sequence, even when the index happens to match the old one.
-                _lastOutSequenceIndex = 0;
+                _lastOutSequenceIndex = -1;
                 oldObject.PropertyChanged -= HandleRuntimeContentObjectPropertyChanged;
             }
             base.OnContentObjectChanged (oldObject, newObject);
             if (newObject != null)
             {
-                _lastOutSequenceIndex = 0;
+                _lastOutSequenceIndex = -1;
                 newObject.PropertyChanged += HandleRuntimeContentObjectPropertyChanged;
                 // The new content object does not carry the loop and continue settings itself. The
                 // values cached from earlier port and property events are replayed onto it, and
@@ -275,9 +275,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 
         private void UpdateOutPorts ()
         {
-            // _lastOutSequenceIndex stores the 1-based value that was last published. A value of 0
+            // _lastOutSequenceIndex stores the 1-based value that was last published. A value of -1
             // means nothing has been published yet, so after a reset the next update always
-            // writes, even though -1+1 also equals 0.
+            // writes, even when the current index is -1 and -1+1 equals 0.
             if (_lastOutSequenceIndex == RuntimeContentObject.CurrentSequenceIndex + 1)
             {
                 return;
