@@ -42,9 +42,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
         protected override bool RunInternal(object initiator, object initiatorDescriptor, RuntimePort remoteInitiator,
                                             out List<RuntimeBlock> waitingForBlocks, ref bool blockRequestedReschedule) {
             waitingForBlocks = null;
-            // _calculator may be null here when the properties are not all present yet; every
-            // branch below dereferences it.
+            // _calculator may be null here when the properties are not all present yet; the
+            // event is then ignored.
             lock (this._calculatorAccess) {
+                if (this._calculator == null)
+                    return true;
                 if (initiatorDescriptor == PidControllerBlock.TargetLightLevel.PortDescriptor) {
                     var targetValuePort = (RuntimeDataPort<Double>)initiator;
                     this._calculator.SetPoint = targetValuePort.CurrentValue;
@@ -80,6 +82,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
             // calculator is only created once all of them exist.
             if (property.Descriptor == PidControllerBlock.MinOutputLevel || 
                 property.Descriptor == PidControllerBlock.MaxOutputLevel || 
+                property.Descriptor == PidControllerBlock.ExpertMode ||
                 property.Descriptor == PidControllerBlock.GainProportional ||
                 property.Descriptor == PidControllerBlock.GainIntegral || 
                 property.Descriptor == PidControllerBlock.GainDerivative ||
@@ -92,23 +95,25 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
         protected override void OnPropertyChanged(RuntimeBlockProperty property) {
             base.OnPropertyChanged(property);
             lock (this._calculatorAccess) {
-                // Output limits go to the calculator constructor, so changing them needs a full
-                // rebuild, which also resets integral state.
+                // Output limits go to the calculator constructor and the expert mode selects the
+                // gains, so changing them needs a full rebuild, which also resets integral state.
                 if (property.Descriptor == PidControllerBlock.MinOutputLevel || 
-                    property.Descriptor == PidControllerBlock.MaxOutputLevel)
+                    property.Descriptor == PidControllerBlock.MaxOutputLevel ||
+                    property.Descriptor == PidControllerBlock.ExpertMode)
                     this.UpdateCalculator();
                 else if (this._calculator != null) {
+                    var expertMode = this.GetProperty<Boolean, Boolean>(PidControllerBlock.ExpertMode)?.Value == true;
                     // Gains and set point can be changed in place, which keeps the accumulated
                     // calculator state.
-                    if (property.Descriptor == PidControllerBlock.GainProportional)
+                    if (expertMode && property.Descriptor == PidControllerBlock.GainProportional)
                         this._calculator.GainProportional = this.GetPropertyValue<Double, Double>(PidControllerBlock.GainProportional);
-                    else if (property.Descriptor == PidControllerBlock.GainIntegral)
+                    else if (expertMode && property.Descriptor == PidControllerBlock.GainIntegral)
                         this._calculator.GainIntegral = this.GetPropertyValue<Double, Double>(PidControllerBlock.GainIntegral);
-                    else if (property.Descriptor == PidControllerBlock.GainDerivative)
+                    else if (expertMode && property.Descriptor == PidControllerBlock.GainDerivative)
                         this._calculator.GainDerivative = this.GetPropertyValue<Double, Double>(PidControllerBlock.GainDerivative);
-                    else if (property.Descriptor == PidControllerBlock.Gain)
+                    else if (!expertMode && property.Descriptor == PidControllerBlock.Gain)
                         this._calculator.GainProportional = this.GetPropertyValue<Int64, Int64>(PidControllerBlock.Gain) * 0.001;
-                    else if (property.Descriptor == PidControllerBlock.Attack)
+                    else if (!expertMode && property.Descriptor == PidControllerBlock.Attack)
                         this._calculator.GainIntegral = this.GetPropertyValue<Int64, Int64>(PidControllerBlock.Attack) / 100.0;
                     else if (property.Descriptor.Equals(PidControllerBlock.TargetLightLevel.PropertyDescriptor))
                         this._calculator.SetPoint = ((DoubleRuntimeBlockProperty) property).Value;
