@@ -146,7 +146,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     {
                         // After more than SendExceptionThreshold failures, sends are silently
                         // skipped for SendExceptionTimeout ms, counted from the last trip.
-                        if (_lastSendExceptionTicks + SendExceptionTimeout < Environment.TickCount)
+                        if (unchecked((uint)(Environment.TickCount - _lastSendExceptionTicks)) > SendExceptionTimeout)
                         {
                             _client.SendAsync(subject, body, _propertyTo.Value, _propertyCc.Value,
                                               _propertyBcc.Value, ex =>
