@@ -119,10 +119,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     else //Put the value into the parameterlist
                     {
                         //Determine the index in the parameter list
-                        var parameterIndex = _parametersMapping[port.Identifier];
+                        int parameterIndex;
                         // Several placeholders with the same number share one slot, so each port
                         // writes exactly one array entry.
-                        _parameters[parameterIndex] = generic;
+                        if (_parametersMapping.TryGetValue(port.Identifier, out parameterIndex))
+                            _parameters[parameterIndex] = generic;
                     }
                 }
             }
