@@ -159,14 +159,15 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
         /// <param name="property">The property that was changed</param>
         protected override void OnPropertyChanged(RuntimeBlockProperty property)
         {
-            // When the operators change, the block is not rescheduled, which differs from other
-            // property changes.
+            // When the operators change, the operation lists are rebuilt before the block is
+            // rescheduled.
             if (SumBlock.PortOperators == property.Descriptor)
             {
                 // The count and the operation lists are updated together, so Calculate's count
                 // check passes.
                 _numberOfInputs = _operatorStringProperty.Value.Length;
                 CreateOperationsLists();
+                this.Owner.ScheduleBlock(this);
             }
             else
             {
