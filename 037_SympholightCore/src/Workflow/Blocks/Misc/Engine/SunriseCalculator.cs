@@ -592,9 +592,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             var hours   = (int)(dhr - days * 24);
             var minutes = (int)((dhr - (hours + days * 24)) * 60);
 
-            // This copies the date without milliseconds and with DateTimeKind.Unspecified. The
-            // fractional hours are added on top of the given time of day, not on top of midnight.
-            var                     time2      = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
+            // This copies the calendar day at midnight with DateTimeKind.Unspecified. The
+            // fractional hours are added on top of midnight, not on top of the given time of day.
+            var                     time2      = new DateTime(date.Year, date.Month, date.Day, 0, 0, 0);
             DateTime                returnTime = time2.AddDays(days);
             returnTime = returnTime.AddHours(hours);
             returnTime = returnTime.AddMinutes(minutes);
@@ -857,7 +857,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
         /// <param name="time">The time.</param>
         private double EncodeTime(DateTime time)
         {
-            var difDays = (int)(time.Date - this.Date).Days;
+            var difDays = (int)(time.Date - this.Date.Date).Days;
             // Minutes are scaled by 1/60 and seconds are ignored. For example, 01:30 on the
             // following day gives 25.5.
             return difDays * 24.0 + time.Hour + time.Minute * 0.01666666666666666666666666666667;
