@@ -136,10 +136,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     var targetPort = inputTargetBlock.GetPortById(split[1]);
                     if (targetPort != null)
                     {
-                        // Add throws when the identifier is already mapped, e.g. if the port was
-                        // mapped on creation and again here, whereas CreatePropertyMapping
-                        // overwrites.
-                        _inputIdentifierToInputBlock.Add(port.Identifier, inputTargetBlock);
+                        // The indexer overwrites, so a port mapped on creation and again here is
+                        // harmless, as in CreatePropertyMapping.
+                        _inputIdentifierToInputBlock[port.Identifier] = inputTargetBlock;
                         // With at least two connections on a message-type input, the current port
                         // value is seeded so data-only blocks have a value to start from.
                         if (targetPort.Connections.Count >= 2 && targetPort.PortDescriptor.Direction == PortDirection.In &&
@@ -162,7 +161,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     var targetPort = outputTargetBlock.GetPortById(split[1]);
                     if (targetPort != null)
                     {
-                        _portIdentifierToOutputBlock.Add(port.Identifier, outputTargetBlock);
+                        _portIdentifierToOutputBlock[port.Identifier] = outputTargetBlock;
 
                         // The closure captures this port, so values from the inner output appear
                         // on the outer port as if this block set them.
