@@ -37,7 +37,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 
             // Until _seconds have passed since the first input, e.g. 10 s for a 10 s window, the
             // default is returned instead of a partial average.
-            if (HighResolutionCounter.Microseconds / 1000000 - _firstInputTime < _seconds)
+            if (_firstInputTime == -1 || HighResolutionCounter.Microseconds / 1000000 - _firstInputTime < _seconds)
                 return _defaultValue.Value;
 
             return CalculateMovingAverage();
