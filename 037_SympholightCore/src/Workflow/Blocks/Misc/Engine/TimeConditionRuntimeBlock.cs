@@ -85,10 +85,15 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 
             //Handle transition between days: E.g. enabled from 8 AM till 5 AM next day
             if (endTime <= startTime)
-                endTime = endTime.AddDays(1);
+            {
+                if (_dateTimeProvider.Now < endTime)
+                    startTime = startTime.AddDays(-1);
+                else
+                    endTime = endTime.AddDays(1);
+            }
 
-            // Before today's start time the result is false even if an overnight window began
-            // yesterday, e.g. 22:00–06:00 checked at 03:00.
+            // Before the start time of the current window the result is false; an overnight
+            // window that began yesterday, e.g. 22:00–06:00 checked at 03:00, starts yesterday.
             if (_dateTimeProvider.Now < startTime)
                 return false;
 
