@@ -120,6 +120,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 for (int i = 0; i < _clientContainers.Count; ++i)
                 {
                     UdpClientContainer clientContainer = _clientContainers[i];
+                    lock (clientContainer.Callbacks)
+                    {
                     int callbackIndex = clientContainer.Callbacks.IndexOf(callback);
                     if (callbackIndex > -1)
                     {
@@ -131,6 +133,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                         }
 
                         break;
+                    }
                     }
                 }
             }
