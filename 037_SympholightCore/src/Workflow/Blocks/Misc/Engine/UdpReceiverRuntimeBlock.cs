@@ -144,7 +144,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 				if (_filterStringBinary == null || _filterStringBinary.Length == 0)
 				{
 					_packetDataPort.SetValueFromOwner(this, packet);
-					_senderIpAddressPort.SetValueFromOwner(this, srcAddress.Address);
+					_senderIpAddressPort.SetValueFromOwner(this, srcAddress.Address.ToString());
 					_senderPortPort.SetValueFromOwner(this, srcAddress.Port);
 					_packetReceivedPort.FireEvent();
 				}
