@@ -47,6 +47,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 			// A null endpoint marks an unparsable address; RunInternal then sends nothing and
 			// returns false.
 			_endPoint = _ipAddress != null ? new IPEndPoint(_ipAddress, _port) : null;
+			_senderPort = Math.Max(-1, Math.Min(65535, (int)GetPropertyValue(UdpSenderBlock.PropertySenderPort)));
+			if (_senderPort >= 0)
+			{
+				_udpSendTarget = _udpClientManager.CreateUdpClient(this, IPAddress.Any, _senderPort);
+			}
 		}
 
 		/// <summary>
@@ -64,6 +69,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
 			if (!_isDestroyed)
 			{
 				base.OnDestroy();
+				_udpClientManager.RemoveUdpClient(this);
+				_udpSendTarget = null;
 				_udpClient.Dispose();
 				_isDestroyed = true;
 			}
