@@ -275,11 +275,13 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
                             if (layout.Groups[i].ID.ToString() == targetInstance.Id)
                             {
-                                var visualHierarchy = new HierarchyElement(targetInstance.TreeHierarchy);
+                                // The new layout name is combined with the group name.
+                                var visualHierarchy = new HierarchyElement(targetInstance.TreeHierarchy)
+                                {
+                                    DisplayName = CreateBlockTargetDisplayName(layout.Name, layout.Groups[i].Name)
+                                };
                                 targetInstance.TreeHierarchy = visualHierarchy;
-                                // The new layout name is combined with the existing display name,
-                                // which may already contain the old layout name.
-                                targetInstance.DisplayName = CreateBlockTargetDisplayName(layout.Name, targetInstance.DisplayName);
+                                targetInstance.DisplayName = CreateBlockTargetDisplayName(layout.Name, layout.Groups[i].Name);
                             }
                         }
                     }
