@@ -54,7 +54,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 					var holdTimeInput = FindInputByIdentifier(MultiDelayBlock.CreateHoldTimeInputDescriptorIdentifier(index));
 					// Recovers the point name by cutting " Delay" off the delay input's display
 					// name, e.g. "T3 Delay" gives "T3".
-					var name = holdTimeInput.Displayname.Substring(0, holdTimeInput.Displayname.Length - MultiDelayBlock.HoldTimeDisplayNamePostfix.Length);
+					var name = holdTimeInput.Displayname.EndsWith(MultiDelayBlock.HoldTimeDisplayNamePostfix, StringComparison.Ordinal)
+						? holdTimeInput.Displayname.Substring(0, holdTimeInput.Displayname.Length - MultiDelayBlock.HoldTimeDisplayNamePostfix.Length)
+						: holdTimeInput.Displayname;
 					var newPortDescriptor = MultiDelayBlock.CreateStartedPortDescriptor(index, name);
 
 					var newPortList = CreateDesignTimePorts(new List<IPortDescriptor> { newPortDescriptor });
