@@ -72,6 +72,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
 			// Initialize class and function properties, update ports and properties
 			string persistedClassName = GetPropertyValue(ScriptBlock.PropertyClass);
+			// The persisted function is taken over first, so the class update keeps it when valid.
+			_currentFunctionName = GetPropertyValue(ScriptBlock.PropertyFunction);
 			// A block without a persisted class takes its class from the target ID. Setting the
 			// property goes through OnPropertyChanged.
 			if (string.IsNullOrEmpty(persistedClassName))
