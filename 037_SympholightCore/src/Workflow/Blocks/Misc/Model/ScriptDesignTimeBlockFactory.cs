@@ -50,9 +50,15 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 {
                     types = _scriptModel.ShowScriptsAssembly.GetTypes();
                 }
-                catch (Exception)
+                catch (ReflectionTypeLoadException ex)
                 {
-                    types = new Type[0];
+                    _notifier.Error("Some types of the show scripts assembly could not be loaded: " + ex.Message);
+                    types = Array.FindAll(ex.Types ?? new Type[0], t => t != null);
+                }
+                catch (Exception ex)
+                {
+                    _notifier.Error("The types of the show scripts assembly could not be loaded: " + ex.Message);
+                    return;
                 }
 
                 for (int iType = 0; iType < types.Length; iType++)
