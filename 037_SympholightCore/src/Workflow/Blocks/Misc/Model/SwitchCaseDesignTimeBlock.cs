@@ -66,6 +66,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                     addedPort = FindPortByIdentifier(id);
                     if (addedPort != null)
                     {
+                        _expressionToPortMap.Add(port, addedPort);
                         addedPort.DisplayName = port.Item1;
                         portsWereChanged = true;
                         continue;
@@ -115,9 +116,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 portsWereChanged = true;
             }
 
-            // The model's dirty flag is assigned, not OR-ed, so a call that changes nothing clears
-            // an earlier dirty state.
-            Owner.IsDirty = portsWereChanged;
+            // The model's dirty flag is only set here, never cleared, so an earlier dirty state
+            // is kept.
+            if (portsWereChanged)
+            {
+                Owner.IsDirty = true;
+            }
         }
 
         /// <summary>
