@@ -56,6 +56,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         {
             base.OnPropertyDataTypeChanged(property);
 
+            _outputPort.CurrentDataType = property.CurrentDataType;
+
             for (int index = 0; index < InterchangeableInputs.Count; index++)
             {
                 IDesignTimeInterchangeableInput input = InterchangeableInputs[index];
