@@ -191,6 +191,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                         nameProperty =
                             (StringDesignTimeBlockProperty) block.GetProperty(TemplateOutputBlock.OutputNameProperty);
                         port.BlockPort.DisplayName = nameProperty.Value;
+                        _uniqueOutputNames.SuggestName(block.DisplayName);
+                        nameProperty.PropertyChanging += HandleOutputNamePropertyPropertyChanging;
+                        ((EnumDesignTimeBlockProperty<PortType>) block.GetProperty(TemplateOutputBlock.PortTypeProperty))
+                            .PropertyChanged += HandlePortTypePropertyChanged;
                         var portType = block.GetPropertyValue(TemplateOutputBlock.PortTypeProperty);
                         if (portType == PortType.Data)
                         {
@@ -640,7 +644,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             {
                 inputType = possibleInputType.Value;
                 // The type switch must be observed so the io can be rebuilt as a port, an input or
-                // a property. RemoveTemplateIo detaches this handler again.
+                // a property. Any earlier subscription is dropped first so it is held only once.
+                possibleInputType.PropertyChanged -= HandleInputTypePropertyChanged;
                 possibleInputType.PropertyChanged += HandleInputTypePropertyChanged;
             }
 
@@ -1214,7 +1219,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
         private void HandlePropertyDataTypeChanged(object sender, ValueChangedEventArgs<IBlockDataType> e)
         {
-            if (_ioBlockIdToProperty.TryGetValue(((IDesignTimeBlockProperty) sender).Owner.Id,
+            if (_ioBlockIdToProperty.TryGetValue(GetIoBlockIdFromStringIdentifier(((IDesignTimeBlockProperty) sender).Identifier),
                 out var mappingStructure))
             {
                 // This runs in the other direction: a change on the template property's type is
