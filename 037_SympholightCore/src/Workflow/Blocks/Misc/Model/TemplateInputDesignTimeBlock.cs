@@ -75,7 +75,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                     RemoveProperties(new List<IDesignTimeBlockProperty> { interchangedProperty });
 
                 // create as datatype the input value port of the input TemplateBlock, since that is the input block specific datatype (if the input port exists...)
-                if (_inputTypeProperty.Value == InputType.Property || _inputTypeProperty.Value == InputType.Input)
+                if ((InputType)property.Value == InputType.Property || (InputType)property.Value == InputType.Input)
                 {
                         // This cast assumes the data port is present. Property and Input types
                         // only apply while the block has its data port.
