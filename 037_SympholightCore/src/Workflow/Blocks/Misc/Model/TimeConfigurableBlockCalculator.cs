@@ -270,9 +270,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                     if (selectedMonths[startMonth])
                     {
                         var day = 0;
-                        // Only the current month starts at today's day; this compares month only,
-                        // so in later years the same month also starts there.
-                        if (today.Month == startMonth + 1)
+                        // Only the current month of the current year starts at today's day.
+                        if (t == year && today.Month == startMonth + 1)
                         {
                             day = today.Day - 1;
                         }
@@ -531,8 +530,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // and the current week is searched.
             var weeksToAdd = weekPeriod - residualWeekPeriods - 1;
             var triggerTime = GetEarliestWeeklyTriggerTimePerWeek(currentWeek.AddDays(weeksToAdd * 7), specificWeekdays, startTime, dateTimeProvider);
-            // If the chosen week has no remaining selected day, the week after it is tried.
-            var triggerTimeNextWeek = triggerTime.HasValue ? triggerTime : GetEarliestWeeklyTriggerTimePerWeek(currentWeek.AddDays((weeksToAdd * 7) + 7), specificWeekdays, startTime, dateTimeProvider);
+            // If the chosen week has no remaining selected day, the next active week is tried.
+            var triggerTimeNextWeek = triggerTime.HasValue ? triggerTime : GetEarliestWeeklyTriggerTimePerWeek(currentWeek.AddDays((weeksToAdd + Math.Max(weekPeriod, 1)) * 7), specificWeekdays, startTime, dateTimeProvider);
 
             if (!triggerTimeNextWeek.HasValue)
             {
@@ -556,10 +555,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             var time = startTime;
             var timeHasNot = time.TimeOfDay < dateTimeProvider.Now.TimeOfDay;
 
-            // When today's start time has passed, the trigger moves one day later.
-            if (timeHasNot)
+            // When today is the trigger day and its start time has passed, the trigger moves one
+            // period later.
+            if (timeHasNot && daysToAdd == 0)
             {
-                daysToAdd++;
+                daysToAdd += dayPeriod;
             }
 
             try
