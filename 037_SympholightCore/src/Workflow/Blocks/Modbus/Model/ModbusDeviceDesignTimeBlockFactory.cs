@@ -57,7 +57,7 @@ namespace SympholightCore.Workflow.Blocks.Modbus.Model
                     if (id == targetInstance.Id)
                     {
                         string newDisplayName = extModbusDevice.DisplayName ?? "<unnamed modbus device>";
-                        HierarchyElement newHierarchyElement = new HierarchyElement(targetInstance.TreeHierarchy);
+                        HierarchyElement newHierarchyElement = new HierarchyElement(targetInstance.TreeHierarchy) {DisplayName = newDisplayName};
                         targetInstance.DisplayName = newDisplayName;
                         targetInstance.TreeHierarchy = newHierarchyElement;
                         return;
