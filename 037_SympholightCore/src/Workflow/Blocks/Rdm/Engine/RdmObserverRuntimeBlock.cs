@@ -142,7 +142,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
             {
                 try
                 {
-                    foreach (var element in _savedValues)
+                    while (_savedValues.TryDequeue(out var element))
                     {
                         var port = (RuntimeDataPort)GetPortById("Value " + element.Index);
                         SetSourcePort(element);
@@ -176,9 +176,12 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                 }
                 finally
                 {
-                    // Clearing after the loop can also drop values queued by another thread while
-                    // the loop ran.
-                    _savedValues.Clear();
+                    // The loop removes each value as it is written, so values queued by another
+                    // thread are kept; the queue is cleared only after a failure.
+                    if (!blockRan)
+                    {
+                        _savedValues.Clear();
+                    }
                 }
             }
 
@@ -696,10 +699,10 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Engine
                         var count = wrapper.Index >= 0 ? $" {wrapper.Index}" : string.Empty;
                         var identifier = $"{Enum.GetName(typeof(RdmParameterId), wrapper.RdmParameterId)}{count}";
 
-                        // Plain substring matches on the built parameter name and the attribute
-                        // name, so a shorter identifier can also match a longer one that contains
-                        // it.
-                        if (identifier.Contains(args.Parent.Identifier) && propertyAttribute.Value.Contains(args.ModelElement.Identifier))
+                        // The built parameter name must match exactly; the attribute name is a
+                        // plain substring match, so a shorter attribute identifier can also match
+                        // a longer one that contains it.
+                        if (string.Equals(identifier, args.Parent.Identifier, StringComparison.Ordinal) && propertyAttribute.Value.Contains(args.ModelElement.Identifier))
                         {
                             // Numeric non-enum values go through aggregation; anything else, enums
                             // included, is published unchanged.
