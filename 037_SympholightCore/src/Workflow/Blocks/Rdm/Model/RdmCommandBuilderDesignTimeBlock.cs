@@ -234,7 +234,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
             {
                 var typedEntry = (IRdmCommandTemplateItemComboboxEntry<TValueType>)entry;
                 // String comboboxes keep their values as strings with the display name as text;
-                // all other types are stored as an int index with the entry description as text.
+                // all other types are stored as an int index with the display name as text.
                 if (typeof(TValueType) == typeof(string))
                 {
                     var entryPair = new StringDescriptionPair(typedEntry.Value as string, typedEntry.DisplayName);
@@ -249,7 +249,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
                 {
                     // Numeric entry values and the default are compared as Int32, so two values
                     // that convert to the same Int32 match as equal.
-                    var entryPair = new IndexDescriptionPair(Convert.ToInt32(typedEntry.Value), typedEntry.Description);
+                    var entryPair = new IndexDescriptionPair(Convert.ToInt32(typedEntry.Value), typedEntry.DisplayName);
                     if (entryPair.Index == Convert.ToInt32(combobox.Default))
                     {
                         comboboxDefault = entryPair;
