@@ -736,6 +736,11 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
 			// All dynamic properties are recreated for the new target, so any previous
 			// per-parameter settings are discarded.
 			this._dynamicBlockProperties.Clear();
+			if (targetOfBlock != RdmObserverBlockTarget.LayoutGroup)
+			{
+				this.DestroyBlockUpdater();
+			}
+
 			switch (targetOfBlock)
 			{
 				case RdmObserverBlockTarget.LayoutGroup:
