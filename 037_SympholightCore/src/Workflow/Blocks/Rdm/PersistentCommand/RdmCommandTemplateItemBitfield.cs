@@ -18,11 +18,13 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
         {
             // Starts with an empty mask so Default can return text before anything is set.
             _defaultValueInternal = new BitArray(0);
+            base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
         }
 
         public RdmCommandTemplateItemBitfield(BitArray defaultValue)
         {
             _defaultValueInternal = defaultValue;
+            base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
         }
 
         public RdmCommandTemplateItemBitfield(string displayName, string description, string defaultValue, byte occurrence = 1)
@@ -51,6 +53,8 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
                 {
                     throw new ArgumentException("Invalid string format passed in as bitmask.");
                 }
+
+                base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
             }
         }
 
@@ -64,6 +68,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
             set
             {
                 _defaultValueInternal = value;
+                base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
             }
         }
     }
