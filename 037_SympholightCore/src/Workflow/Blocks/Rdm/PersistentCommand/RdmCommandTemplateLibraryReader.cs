@@ -114,10 +114,12 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
                 var templateFiles = new List<string>(Directory.EnumerateFiles(this._userTemplateLocation, "*." + TemplateFileExtension));
                 foreach (var templateFile in templateFiles)
                 {
-                    // FromXml returns null for unreadable files, and that null is still added, so
-                    // callers must expect null entries in the list.
+                    // FromXml returns null for unreadable files, and those files are skipped.
                     var library = this.FromXml(templateFile);
-                    libraries.Add(library);
+                    if (library != null)
+                    {
+                        libraries.Add(library);
+                    }
                 }
             }
 
