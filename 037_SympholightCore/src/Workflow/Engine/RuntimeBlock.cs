@@ -826,9 +826,8 @@ namespace SympholightCore.Workflow.Engine
             // Disconnect all
             for (int i = 0; i < Ports.Count; i++)
             {
-                // The index moves forward while Disconnect may shrink the same collection, which
-                // can leave every other connection in place.
-                for (int j = 0; j < Ports[i].Connections.Count; j++)
+                // The index moves backward because Disconnect may shrink the same collection.
+                for (int j = Ports[i].Connections.Count - 1; j >= 0; j--)
                 {
                     Ports[i].Disconnect(Ports[i].Connections[j]);
                 }
@@ -1929,7 +1928,7 @@ namespace SympholightCore.Workflow.Engine
                             de.SetValueFromOwner(this, de.CurrentValue);
                         }
                     }
-                    else if ((attr.ResumeAfterPauseBehavior & ResumeAfterPauseBehavior.ScheduleBlock) == 0)
+                    else if ((attr.ResumeAfterPauseBehavior & ResumeAfterPauseBehavior.ScheduleBlock) == ResumeAfterPauseBehavior.ScheduleBlock)
                     {
                         reSchedule = true;
                     }
