@@ -106,10 +106,19 @@ namespace SympholightCore.Workflow.Engine
 				int i;
 				for (i = 0; i < _designTimeWorkflowModel.Blocks.Count; i++)
 				{
+					IDesignTimeBlock designTimeBlock = _designTimeWorkflowModel.Blocks[i];
+					RegisterBlockEventHandlers(designTimeBlock);
+
 					// Initialize non-update blocks
 					NotifyInitialized notifyInitialized = new NotifyInitialized();
 
-					CreateBlock(_designTimeWorkflowModel.Blocks[i], notifyInitialized);
+					RuntimeBlock runtimeBlock = CreateBlock(designTimeBlock, notifyInitialized);
+					if (runtimeBlock != null)
+					{
+						AddPortsToRuntimeBlock(runtimeBlock, designTimeBlock.Ports);
+						AddInputsToRuntimeBlock(runtimeBlock, designTimeBlock.InterchangeableInputs);
+						AddPropertiesToRuntimeBlock(runtimeBlock, designTimeBlock.Properties);
+					}
 
 					notifyInitialized.CallNotifyInitialized();
 				}
@@ -796,6 +805,7 @@ namespace SympholightCore.Workflow.Engine
 			// every design-time block is re-added in one synthetic Add, and only then are
 			// connections replayed.
 			_runtimeWorkflowModel.Clear();
+			_designTimeUpdaters.Clear();
 			// While this flag is set, CreatePort skips connecting, because a port's peer block may
 			// not exist yet during the bulk add; the loop below connects everything once all
 			// blocks exist.
@@ -1522,8 +1532,8 @@ namespace SympholightCore.Workflow.Engine
 						runtimeProperty.PropertyChanged += propertyUpdater.HandlePropertyChanged;
 					}
 
-					// runtimeProperty can be null here. Unregistering such an entry would then
-					// fail when it touches Item1.
+					// runtimeProperty can be null here. Unregistering such an entry then skips
+					// the runtime-side handlers.
 					_updateRuntimePropertiesDictionary[property] =
 						new Tuple<RuntimeBlockProperty, RuntimeToDesignTimePropertyUpdater>(
 							runtimeProperty, propertyUpdater);
@@ -1548,9 +1558,12 @@ namespace SympholightCore.Workflow.Engine
 				if (_updateRuntimePropertiesDictionary.TryGetValue(property,
 					out Tuple<RuntimeBlockProperty, RuntimeToDesignTimePropertyUpdater> values))
 				{
-					values.Item1.PropertyChanged -= values.Item2.HandlePropertyChanged;
-					values.Item1.PrefixChanged -= values.Item2.HandlePropertyPrefixChanged;
-					values.Item1.PostfixChanged -= values.Item2.HandlePropertyPostfixChanged;
+					if (values.Item1 != null)
+					{
+						values.Item1.PropertyChanged -= values.Item2.HandlePropertyChanged;
+						values.Item1.PrefixChanged -= values.Item2.HandlePropertyPrefixChanged;
+						values.Item1.PostfixChanged -= values.Item2.HandlePropertyPostfixChanged;
+					}
 
 					_updateRuntimePropertiesDictionary.Remove(property);
 
