@@ -170,7 +170,7 @@ namespace SympholightCore.Workflow.Engine
                     }
 
                     // Keep waiting until a root is found
-                    if (block == null)
+                    if (block == null && _isActive)
                     {
                         _blockAddedEvent.WaitOne();
                     }
@@ -230,8 +230,9 @@ namespace SympholightCore.Workflow.Engine
                             if (hasActiveActivity)
                             {
                                 // Queues the block again at the end, then repeats the loop with
-                                // the same node, which has just been removed.
+                                // the first root of the graph.
                                 ScheduleBlock(block.NodeObject);
+                                block = _blockReadyList.Roots.Count > 0 ? _blockReadyList.Roots[0] : null;
                                 continue;
                             }
 
