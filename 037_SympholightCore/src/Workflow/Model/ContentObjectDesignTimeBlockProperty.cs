@@ -25,7 +25,7 @@ namespace SympholightCore.Workflow.Model {
 		protected override bool OnAssignPersistentValue(IPersistentWorkflowProperty source) {
 			// special case, content objects always return to an initial value of null
 			bool isValueSet = ((IDesignTimeBlockDataType<DesignTimeContentObject>)this.CurrentDataType).ParseTextValueForDesignTime(source.Value, null, out DesignTimeContentObject pValue) &&
-			                  (_propertyDescriptor.Type.ContentClass == null || pValue.Type.ContentClass.IsKindOf(_propertyDescriptor.Type.ContentClass));
+			                  (_propertyDescriptor.Type.ContentClass == null || pValue == null || pValue.Type.ContentClass.IsKindOf(_propertyDescriptor.Type.ContentClass));
 
 			if (isValueSet) this.Value = pValue;
 			return isValueSet;
