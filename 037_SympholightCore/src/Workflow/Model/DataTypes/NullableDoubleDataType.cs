@@ -40,14 +40,15 @@ namespace SympholightCore.Workflow.Model.DataTypes
         }
 
         /// <summary>
-        /// Only long, int and float are accepted; double is not in the list, and decimal, short and
+        /// Only long, int, float and double are accepted; decimal, short and
         /// others are refused.
         /// </summary>
         protected override bool CheckCanConvert(Type from)
         {
             return from == typeof(long)
                         || from == typeof(int)
-                        || from == typeof(float);
+                        || from == typeof(float)
+                        || from == typeof(double);
         }
 
         protected override double? DoConvert<TOtherType>(TOtherType other)
