@@ -68,14 +68,14 @@ namespace SympholightCore.Workflow.Model.DataTypes
         }
 
         /// <summary>
-        /// The source descriptor is returned as it is; only a null source throws.
+        /// Objects are never block properties, so no suitable descriptor exists; this always throws.
         /// </summary>
         public override BlockPropertyDescriptor CreateSuitableDescriptor(BlockPropertyDescriptor source)
         {
             if (source == null)
                 throw new InvalidOperationException("Objects cannot be used with Workflow properties.");
 
-            return source;
+            throw new InvalidOperationException("Objects cannot be used with Workflow properties.");
         }
     }
 }
