@@ -22,9 +22,9 @@ namespace SympholightCore.Workflow.Model.DataTypes
 
         public override string ToString()
         {
-            // Text form is "time#value", with the value written in invariant culture; for example
-            // a time of 8:30 PM and 0.5 give "8:30:00 PM#0.5".
-            return this.Time.ToLongTimeString() + "#" + this.Value.ToString("", System.Globalization.CultureInfo.InvariantCulture);
+            // Text form is "time#value", with both parts written in invariant culture; for example
+            // a time of 8:30 PM and 0.5 give "20:30:00#0.5".
+            return this.Time.ToString("T", System.Globalization.CultureInfo.InvariantCulture) + "#" + this.Value.ToString("", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static Boolean TryParse(string valueString, out TimeValuePair timeValuePair)
