@@ -465,6 +465,7 @@ namespace SympholightCore.Workflow.Model
                                               "Block loading preparation failed: {3}",
                     source.Type, (!string.IsNullOrEmpty(source.DisplayName) ? source.DisplayName : Type.DisplayName),
                     Id, exc.Message), exc);
+                IsLoading = false;
                 return false;
             }
 
