@@ -190,6 +190,7 @@ namespace SympholightCore.Workflow.Model
 										((IBlockDataTypeInternal)uidProperty.Descriptor.DataTypes[i])
 										.CreateSuitableDescriptor(uidProperty.Descriptor);
 									CurrentContent = suitableBaseProperty.CreateDesignTimeInstance(Owner);
+									CurrentContent.DisplayName = uidProperty.DisplayName;
 									break;
 								}
 							}
