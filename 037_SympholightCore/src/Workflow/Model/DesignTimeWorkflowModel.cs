@@ -733,7 +733,8 @@ namespace SympholightCore.Workflow.Model
         /// <param name="templateId"></param>
         public void AddOrReplaceTemplate(Guid templateId, IPersistentWorkflowTemplate template)
         {
-            bool templateExists = _templateList.ContainsKey(templateId);
+            IPersistentWorkflowTemplate oldTemplate;
+            bool templateExists = _templateList.TryGetValue(templateId, out oldTemplate);
 
             _templateList[templateId] = template;
 
@@ -742,7 +743,7 @@ namespace SympholightCore.Workflow.Model
             {
                 if (templateExists)
                 {
-                    evt(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<IPersistentWorkflowTemplate> { template }, new List<IPersistentWorkflowTemplate> { template }));
+                    evt(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<IPersistentWorkflowTemplate> { template }, new List<IPersistentWorkflowTemplate> { oldTemplate }));
                 }
                 else
                 {
@@ -1571,9 +1572,8 @@ namespace SympholightCore.Workflow.Model
         }
 
         /// <summary>
-        /// Only output ports own flags. For plain ports the loop runs backwards so removal does not
-        /// skip entries. The interchangeable-input loop runs forwards, which relies on
-        /// RemoveSignalFlag not changing port.SignalFlags.
+        /// Only output ports own flags. For plain ports and interchangeable inputs the flag loops
+        /// run backwards so removal does not skip entries.
         /// </summary>
         private void DeleteAllOwnedSignalFlags(IDesignTimeBlock block)
         {
@@ -1597,7 +1597,7 @@ namespace SympholightCore.Workflow.Model
                     IDesignTimePort port = (IDesignTimePort)input.CurrentContent;
                     if (port.Direction == PortDirection.Out)
                     {
-                        for (int j = 0; j < port.SignalFlags.Count; j++)
+                        for (int j = port.SignalFlags.Count - 1; j >= 0; j--)
                         {
                             RemoveSignalFlag(port.SignalFlags[j]);
                         }
