@@ -139,10 +139,14 @@ namespace SympholightCore.Workflow.Model {
 
         /// <summary>
         /// Drops the connection subscription and repository subscriptions. The device's
-        /// LiveDeviceChanged subscription stays in place.
+        /// LiveDeviceChanged subscription is removed as well.
         /// </summary>
         protected override void OnDestroy() {
             base.OnDestroy();
+            if (_device != null) {
+                _device.LiveDeviceChanged -= HandleDeviceLiveDeviceChanged;
+            }
+
             if (_interface?.LiveInterface is IConnectionBasedLiveInterface connectableLiveInterface) {
                 connectableLiveInterface.IsConnectedChanged -= HandleInterfaceIsConnectedChanged;
             }
