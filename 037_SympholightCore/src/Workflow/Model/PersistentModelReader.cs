@@ -580,20 +580,21 @@ namespace SympholightCore.Workflow.Model
                     continue;
                 }
 
-                // The connection itself is kept even when the color fails to parse. Only later
-                // connections are affected.
+                // The connection itself is kept even when the color fails to parse. Only its color
+                // is left unset.
                 if (!string.IsNullOrEmpty(persistentConnection.Color))
                 {
                     try
                     {
                         connection.Color = new Torverex.Scripting.Compatibility.ProPhotoColor(persistentConnection.Color);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         success = false;
-                        // A color that cannot be parsed stops the whole loop. The remaining
-                        // connections are not loaded.
-                        break;
+                        // A color that cannot be parsed is logged. The remaining connections are
+                        // still loaded.
+                        ShowFileManager.Log.Error("Color \"" + persistentConnection.Color + "\" of the connection between out port \"" + outPort.Identifier + "\" and in port \"" + inPort.Identifier + "\" could not be parsed.", ex);
+                        continue;
                     }
                 }
             }
