@@ -11,11 +11,11 @@ namespace SympholightCore.Workflow.Model
         /// <summary>
         /// Blocks are scheduled again
         /// </summary>
-        ScheduleBlock,
+        ScheduleBlock = 1,
 
         /// <summary>
         /// Ports push their values
         /// </summary>
-        PushPortValue
+        PushPortValue = 2
     }
 }
