@@ -89,23 +89,23 @@ namespace SympholightWebApi.Controllers
         /// </returns>
         [HttpPost]
         [SwaggerResponse(HttpStatusCode.OK, typeof(FileDownloadJob))]
-        [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ApiResponse), Description = "Returned if the specified source is null, empty, not a relative sub path of the user storage directory or does not contain a file name with extension.")]
+        [SwaggerResponse(HttpStatusCode.BadRequest, typeof(ApiResponse), Description = "Returned if the specified source is null, empty, not a fully qualified URI or does not contain a file name with extension.")]
         public ActionResult<FileDownloadJob> StartDownload([FromBody] FileDownloadArguments arguments)
         {
-            // Order matters: the empty check runs before path validation and Uri parsing, so a
+            // Order matters: the empty check runs before Uri validation and parsing, so a
             // null source never reaches either.
             if (string.IsNullOrEmpty(arguments.Source))
             {
                 return new ApiBadRequest("The source must not be null or empty.");
             }
             
-            if (!FilePathHelper.ValidateRelativePath(arguments.Source))
+            if (!Uri.TryCreate(arguments.Source, UriKind.Absolute, out _))
             {
-                return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
+                return new ApiBadRequest("The source must be a fully qualified URI.");
             }
 			
-            // The Uri constructor throws on a string that is not absolute, so a source that passed
-            // the relative-path check can still fail here with an exception rather than a 400.
+            // The Uri constructor throws on a string that is not absolute; the check above has
+            // already answered such a source with a 400.
             var source = new Uri(arguments.Source);
             
             // An empty destination is allowed and is passed to GetPath unvalidated; only a
