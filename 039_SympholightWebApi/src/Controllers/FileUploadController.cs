@@ -61,9 +61,8 @@ namespace SympholightWebApi.Controllers
             // The client-supplied name may contain a folder part; it is split into the leaf name
             // and the folder prefix in front of it.
             var fileName = Path.GetFileName(file.FileName);
-            // IndexOf finds the first occurrence, so if the leaf text also appears earlier in the
-            // folder part, e.g. "a/a", the prefix is cut short ("" instead of "a/").
-            var startIndex = file.FileName?.IndexOf(fileName) ?? 0;
+            // The leaf name is always the trailing part, so the prefix ends where it begins.
+            var startIndex = (file.FileName?.Length ?? 0) - (fileName?.Length ?? 0);
             var relativePath = file.FileName?.Substring(0, startIndex) ?? "";
 
             // The folder prefix is validated before it is combined with the storage root; an empty
