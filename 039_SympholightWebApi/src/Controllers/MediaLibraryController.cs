@@ -243,6 +243,11 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
             }
 
+            if (!FilePathHelper.ValidateRelativePath(importVideoArguments.SourceFilename))
+            {
+                return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
+            }
+
             string completeSourcePath = Path.Combine(_storage.GetPath(importVideoArguments.Source),
                 importVideoArguments.SourceFilename);
 
