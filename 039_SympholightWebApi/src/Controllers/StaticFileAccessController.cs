@@ -64,8 +64,8 @@ namespace SympholightWebApi.Controllers
                     FileExtensionContentTypeProvider mimeTypeProvider = new FileExtensionContentTypeProvider();
 
                     // Only files with a known extension are served; an unknown extension gets the
-                    // same 400 as a missing file. Existence itself is not checked here.
-                    if(mimeTypeProvider.TryGetContentType(fullFilePath, out string mimeType))
+                    // same 400 as a missing file.
+                    if(System.IO.File.Exists(fullFilePath) && mimeTypeProvider.TryGetContentType(fullFilePath, out string mimeType))
                     {
                         return PhysicalFile(fullFilePath, mimeType);
                     }
