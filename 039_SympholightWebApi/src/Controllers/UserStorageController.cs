@@ -96,7 +96,7 @@ namespace SympholightWebApi.Controllers
             // when the second is rooted, e.g. "/a" would otherwise resolve to "/a" instead of
             // "<storage>/a". Trailing separators are stripped so an empty result reliably means
             // the root.
-            path = path.TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
             // Backslashes become forward slashes, the form the file provider accepts on every
             // platform.
             path = path.Replace('\\', Path.AltDirectorySeparatorChar);
@@ -207,7 +207,7 @@ namespace SympholightWebApi.Controllers
 
             // Same normalisation as in Delete, so Path.Combine keeps the result under the storage
             // directory.
-            sourceFileName = sourceFileName.TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            sourceFileName = sourceFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
             sourceFileName = sourceFileName.Replace('\\', Path.AltDirectorySeparatorChar);
             var sourceRealPath = Path.Combine(_configuration.UserStorageDirectory, sourceFileName);
             // Read once and reused below to choose between Directory.Move and File.Move.
@@ -220,7 +220,7 @@ namespace SympholightWebApi.Controllers
                 return new ApiNotFound("No file or directory existing at the specified path.");
             }
 
-            destinationFileName = destinationFileName.TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            destinationFileName = destinationFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
             destinationFileName = destinationFileName.Replace('\\', Path.AltDirectorySeparatorChar);
             var destinationRealPath = Path.Combine(_configuration.UserStorageDirectory, destinationFileName);
 
@@ -288,7 +288,7 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest("The path must be a relative sub path of the user storage directory.");
             }
 
-            path = path.TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
             path = path.Replace('\\', Path.AltDirectorySeparatorChar);
             var realPath = Path.Combine(_configuration.UserStorageDirectory, path);
 
