@@ -112,6 +112,7 @@ namespace SympholightWebApi.Extensions
                                 logger.Info($"File successfully received: {filename}");
 
                                 // Move the file to its final destination.
+                                var moved = false;
                                 try
                                 {
                                     var sourceFilePath = Path.Combine(tusDirectory, file.Id);
@@ -126,16 +127,18 @@ namespace SympholightWebApi.Extensions
                                 }
 
                                 File.Move(sourceFilePath, destinationFilePath);
+                                moved = true;
                                 }
                                 catch (IOException)
                                 {
                                     logger.Error($"Unable to move {filename} to the user storage directory.");
+                                    throw;
                                 }
                                 finally
                                 {
-                                    // Runs even when the move fails, so a failed upload's data is
-                                    // discarded rather than kept for retry.
-                                    if (ctx.Store is ITusTerminationStore terminationStore)
+                                    // Only discards the staged data once the move succeeded, so a
+                                    // failed upload's data is kept until it expires.
+                                    if (moved && ctx.Store is ITusTerminationStore terminationStore)
                                     {
                                         await terminationStore.DeleteFileAsync(file.Id, CancellationToken.None);
                                     }
