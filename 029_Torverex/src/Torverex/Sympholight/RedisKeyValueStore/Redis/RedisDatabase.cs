@@ -371,7 +371,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
             var config = new ConfigurationOptions
             {
                 Ssl = useSsl,
-                Password = password
+                Password = password,
+                SslHost = string.IsNullOrEmpty(_configuration.DatabaseAddress) ? null : _configuration.DatabaseAddress
             };
 
             foreach (var endpoint in _endpoints)
