@@ -261,9 +261,9 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 
         private void DataStoreConnected(object sender, ConnectionEventArgs e)
         {
-            // Only the first successful connection sets the database; later connection events keep
-            // the existing handle.
-            if (_database == null)
+            // A handle whose multiplexer is still connected is kept; one from a closed multiplexer is
+            // replaced.
+            if (_database == null || !_database.Multiplexer.IsConnected)
             {
                 // Only a RedisDataStoreConnector can supply a database; other connector types
                 // leave _database unset.
