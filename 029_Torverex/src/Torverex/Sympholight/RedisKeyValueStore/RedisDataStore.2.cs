@@ -327,8 +327,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore
         /// <param name="eventArgs">A <see cref="ConnectionEventArgs" /> that contains the event data.</param>
         private void OnRedisLocalCacheConnected(object sender, ConnectionEventArgs eventArgs)
         {
-            // Check to see if the database client has already been retrieved,
-            if (this._database == null)
+            // Check to see if the database client is missing or belongs to a closed connection,
+            if (this._database == null || !this._database.Multiplexer.IsConnected)
             {
                 // Check to see if the data store connector is proper,
                 if (this._connector is RedisDataStoreConnector)
