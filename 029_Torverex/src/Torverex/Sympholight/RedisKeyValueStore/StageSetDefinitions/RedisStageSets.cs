@@ -234,6 +234,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     {
         public static string Type = typeof(DoubleStageSet).FullName;
 
+        private readonly HashSet<double> _writtenValues = new HashSet<double>();
 
         public DoubleStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -247,6 +248,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
             {
                 AddInternal(element);
                 _storedRepositoryAccessor.AddValueToPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, element);
+                _writtenValues.Add(element);
             }
         }
 
@@ -259,16 +261,20 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         public override void Clear()
         {
             ClearInternal();
-            foreach (var x in GetActiveSet())
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
             {
                 _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
             }
+            _writtenValues.Clear();
         }
     }
 
     public sealed class BoolStageSet : StageSet<bool>
     {
         public static string Type = typeof(BoolStageSet).FullName;
+
+        private readonly HashSet<bool> _writtenValues = new HashSet<bool>();
 
         public BoolStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -282,6 +288,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
             {
                 AddInternal(element);
                 _storedRepositoryAccessor.AddValueToPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, element);
+                _writtenValues.Add(element);
             }
         }
 
@@ -294,16 +301,20 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         public override void Clear()
         {
             ClearInternal();
-            foreach (var x in GetActiveSet())
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
             {
                 _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
             }
+            _writtenValues.Clear();
         }
     }
 
     public sealed class StringStageSet : StageSet<string>
     {
         public static string Type = typeof(StringStageSet).FullName;
+
+        private readonly HashSet<string> _writtenValues = new HashSet<string>();
 
         public StringStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -319,6 +330,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
             {
                 AddInternal(element);
                 _storedRepositoryAccessor.AddValueToPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, element);
+                _writtenValues.Add(element);
             }
         }
 
@@ -331,10 +343,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         public override void Clear()
         {
             ClearInternal();
-            foreach (var x in GetActiveSet())
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
             {
                 _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
             }
+            _writtenValues.Clear();
         }
     }
 }
