@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Torverex.Contracts.Internal.KeyValueStore;
 
 namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
@@ -9,6 +10,8 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     public sealed class BinaryStageSet : StageSet<byte[]>
     {
         public static string Type = typeof(BinaryStageSet).FullName;
+
+        private readonly HashSet<byte[]> _writtenValues = new HashSet<byte[]>();
 
         public BinaryStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -23,6 +26,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
             {
                 AddInternal(element);
                 _storedRepositoryAccessor.AddValueToPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, element);
+                _writtenValues.Add(element);
             }
         }
 
@@ -35,10 +39,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         public override void Clear()
         {
             ClearInternal();
-            foreach (var x in GetActiveSet())
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
             {
                 _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
             }
+            _writtenValues.Clear();
         }
     }
 }
