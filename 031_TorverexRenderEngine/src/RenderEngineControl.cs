@@ -347,7 +347,14 @@ namespace Torverex.RenderEngine
 					this.nextOutputTime = this.frameInterval;
 					this.bufferDuration = this.frameInterval * 2L;
 					// Four frames are created here. They are the only frames that cycle through
-					// the render, output and dispatch queues.
+					// the render, output and dispatch queues; frames left there by an earlier run
+					// are dropped first.
+					lock (this.tickLock)
+					{
+						this.renderQueue.Clear();
+						this.outputQueue.Clear();
+						this.dispatchQueue.Clear();
+					}
 					for (int i = 0; i < 4; i++)
 					{
 						this.ScheduleFrame(this.CreateFrameState());
@@ -492,13 +499,19 @@ namespace Torverex.RenderEngine
 			{
 				this.configUpdaters[i].LockConfiguration();
 			}
-			for (int i = 0; i < this.configUpdaters.Length; i++)
+			try
 			{
-				this.configUpdaters[i].UpdateEntities();
+				for (int i = 0; i < this.configUpdaters.Length; i++)
+				{
+					this.configUpdaters[i].UpdateEntities();
+				}
 			}
-			for (int i = 0; i < this.configUpdaters.Length; i++)
+			finally
 			{
-				this.configUpdaters[i].UnlockConfiguration();
+				for (int i = 0; i < this.configUpdaters.Length; i++)
+				{
+					this.configUpdaters[i].UnlockConfiguration();
+				}
 			}
 			frameState.UpdateDetails();
 			for (int i = 0; i < this.modules.Length; i++)
@@ -532,26 +545,28 @@ namespace Torverex.RenderEngine
 
 		private void ScheduleFrame(FrameState frameState)
 		{
-			long microseconds = HighResolutionCounter.Microseconds;
-			long num = microseconds - this.startTime;
-			long num2 = this.frameInterval;
-			// Pushes the due time forward in whole frame intervals until there is at least a 20 ms
-			// margin before it comes up. For example, at 30 fps the interval is 33333 µs and the
-			// buffer is 66666 µs. A frame is pushed out when its absolute due time plus the buffer
-			// falls less than 20000 µs ahead of now.
-			while (num > this.nextOutputTime + this.startTime + this.bufferDuration - 10000L - 10000L)
-			{
-				this.nextOutputTime += num2;
-			}
-			frameState.OutputTime = this.nextOutputTime;
+			// The timer and the render thread both schedule frames, so nextOutputTime is read and
+			// moved on under the render queue's lock.
 			lock (this.renderQueueLock)
 			{
+				long microseconds = HighResolutionCounter.Microseconds;
+				long num = microseconds - this.startTime;
+				long num2 = this.frameInterval;
+				// Pushes the due time forward in whole frame intervals until there is at least a
+				// 20 ms margin before it comes up. For example, at 30 fps the interval is 33333 µs
+				// and the buffer is 66666 µs. A frame is pushed out when its due time plus the
+				// buffer, both relative to the start, falls less than 20000 µs ahead of now.
+				while (num > this.nextOutputTime + this.bufferDuration - 10000L - 10000L)
+				{
+					this.nextOutputTime += num2;
+				}
+				frameState.OutputTime = this.nextOutputTime;
 				this.renderQueue.Enqueue(frameState);
+				this.renderSignal.Set();
+				// The next frame is scheduled one interval after this one, so frames that are
+				// re-queued or recycled never share a due time.
+				this.nextOutputTime += num2;
 			}
-			this.renderSignal.Set();
-			// The next frame is scheduled one interval after this one, so frames that are
-			// re-queued or recycled never share a due time.
-			this.nextOutputTime += num2;
 		}
 
 		private FrameState CreateFrameState()
@@ -572,7 +587,7 @@ namespace Torverex.RenderEngine
 		{
 			try
 			{
-				while (this.state != EngineState.Stopped)
+				while (this.state != EngineState.Stopped && this.state != EngineState.Stopping)
 				{
 					this.renderSignal.WaitOne();
 					EngineState engineState = this.state;
@@ -588,10 +603,9 @@ namespace Torverex.RenderEngine
 								{
 									if (this.renderQueue.Count == 0)
 									{
-										// Leaving the lock here goes back to waiting on
-										// renderSignal. That signal is manual-reset and is never
-										// reset here, so this loop does not block again once it
-										// has been set.
+										// An empty queue resets renderSignal, so the loop waits
+										// for the next scheduled frame.
+										this.renderSignal.Reset();
 										continue;
 									}
 									frameState = this.renderQueue.Dequeue();
@@ -637,7 +651,7 @@ namespace Torverex.RenderEngine
 		{
 			try
 			{
-				while (this.state != EngineState.Stopped)
+				while (this.state != EngineState.Stopped && this.state != EngineState.Stopping)
 				{
 					this.outputSignal.WaitOne();
 					EngineState engineState = this.state;
@@ -651,6 +665,7 @@ namespace Torverex.RenderEngine
 							{
 								if (this.outputQueue.Count == 0)
 								{
+									this.outputSignal.Reset();
 									continue;
 								}
 								frameState = this.outputQueue.Dequeue();
