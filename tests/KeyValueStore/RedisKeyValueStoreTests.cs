@@ -12,6 +12,7 @@ using Torverex.Contracts.Internal.KeyValueStore;
 using Torverex.Contracts.Internal.PublishSubscribe;
 using Torverex.Contracts.Internal.TypeDefinitions;
 using Torverex.Sympholight.RedisKeyValueStore;
+using Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions;
 using Xunit;
 
 namespace Torverex.Tests.KeyValueStore
@@ -247,6 +248,47 @@ namespace Torverex.Tests.KeyValueStore
         Assert.True(engine.Resolve<IGlobalEngineConfiguration>().GetProperty(EngineConfigurationProperties.MinimumLogLevelPropertyIdentifier, out string global));
         Assert.Equal("debug", global);
         editorSide.DeleteProperty(EngineConfigurationProperties.MinimumLogLevelPropertyIdentifier, true);
+      }
+    }
+
+    [Fact]
+    public void StoreIsUsableAfterClosingAndConnectingAgain()
+    {
+      string key = "test" + Guid.NewGuid().ToString("N");
+      using (IContainer container = Connect())
+      {
+        var connector = container.Resolve<IDataStoreConnector>();
+        connector.Close();
+        Assert.True(connector.Connect());
+        var store = container.Resolve<IKeyValueStoreAccessor<string>>();
+        store.Add(key, "value");
+        Assert.True(store.TryGetValue(key, out string value));
+        Assert.Equal("value", value);
+        store.Remove(key);
+      }
+    }
+
+    [Fact]
+    public void ClearedSetLeavesNoUncommittedValueInTheStore()
+    {
+      string repository = "test" + Guid.NewGuid().ToString("N");
+      using (IContainer container = Connect())
+      {
+        var accessor = container.Resolve<IStoredRepositoryAccessor>();
+        var store = container.Resolve<IKeyValueStoreAccessor<string>>();
+        var tags = new StringStageSet(accessor, repository, "o1", "cfg", "tags");
+        var levels = new LongStageSet(accessor, repository, "o1", "cfg", "levels");
+        tags.Add("red");
+        levels.Add(5);
+        tags.Clear();
+        levels.Clear();
+        tags.Commit();
+        levels.Commit();
+
+        Assert.Empty(tags.GetActiveSet());
+        Assert.False(store.SetContains("set:" + repository + ":o1:cfg:tags", "!red"));
+        Assert.False(store.SetContains("set:" + repository + ":o1:cfg:levels", "$\u0005\0\0\0\0\0\0\0"));
+        accessor.DeleteObject(repository, "o1");
       }
     }
 
