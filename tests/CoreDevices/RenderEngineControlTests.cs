@@ -28,6 +28,7 @@ namespace Torverex.Tests.CoreDevices
       public int Dispatched;
       public long LastDispatchTime = -1;
       public int Faults;
+      public readonly HashSet<FrameState> Frames = new HashSet<FrameState>();
 
       public string Name => "Counting";
 
@@ -57,6 +58,10 @@ namespace Torverex.Tests.CoreDevices
           Interlocked.Increment(ref Faults);
         }
         Volatile.Write(ref LastDispatchTime, absoluteOutputTime);
+        lock (Frames)
+        {
+          Frames.Add(state);
+        }
         Interlocked.Increment(ref Dispatched);
       }
     }
@@ -91,6 +96,43 @@ namespace Torverex.Tests.CoreDevices
       Assert.Equal(1, module.Initialized);
       Assert.Equal(1, module.Deinitialized);
       Assert.Equal(EngineState.Stopped, engine.State);
+    }
+
+    [Fact]
+    public void RestartedEngineCirculatesOnlyTheFramesOfTheNewRun()
+    {
+      LogRepositories.Ensure("LoggerRepository");
+      var module = new CountingModule();
+      var builder = new ContainerBuilder();
+      builder.RegisterModule<RenderEngineModule>();
+      builder.RegisterInstance(module).As<IEngineModule>();
+      builder.RegisterType<ThreadingTimer>().As<Torverex.Base.Timing.ITimer>();
+      builder.RegisterInstance(new RuntimeContent());
+      using IContainer container = builder.Build();
+      var engine = container.Resolve<IRenderEngineControl>();
+      engine.DesiredFramesPerSecond = 50;
+
+      // the first run stops with its frames still in the queues; the second counts what it
+      // dispatches
+      for (int run = 0, frames = 10; run < 2; run++, frames += 30)
+      {
+        lock (module.Frames)
+        {
+          module.Frames.Clear();
+        }
+        Volatile.Write(ref module.LastDispatchTime, -1);
+        engine.Start();
+        var watch = Stopwatch.StartNew();
+        while (Volatile.Read(ref module.Dispatched) < frames && watch.ElapsedMilliseconds < 10000)
+        {
+          Thread.Sleep(20);
+        }
+        engine.Stop();
+      }
+
+      Assert.True(module.Dispatched >= 40, "frames dispatched: " + module.Dispatched);
+      Assert.Equal(4, module.Frames.Count);
+      Assert.Equal(0, module.Faults);
     }
   }
 }
