@@ -102,6 +102,21 @@ namespace Torverex.Tests.VideoInput
         }
 
         [Fact]
+        public void ModuleStop_ThenStart_RunsTheEngineAgain()
+        {
+            using (var setup = new Setup())
+            {
+                var management = setup.Container.Resolve<IModuleManagement>();
+                Assert.True(management.Start());
+                Assert.True(management.Stop());
+                Assert.False(setup.Container.Resolve<IVideoInputEngine>().IsRunning);
+
+                Assert.True(management.Start());
+                Assert.True(setup.Container.Resolve<IVideoInputEngine>().IsRunning);
+            }
+        }
+
+        [Fact]
         public void LiveVideoEffect_RendersThePixelsOfTheTestCardSourceInTheShow()
         {
             using (var setup = new Setup())
