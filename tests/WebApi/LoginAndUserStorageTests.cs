@@ -82,6 +82,17 @@ namespace Torverex.Tests.WebApi
         create.Headers.Add("path", "shows/new");
         Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(create)).StatusCode);
         Assert.True(Directory.Exists(Path.Combine(Storage.Root, "shows", "new")));
+
+        // Paths written with backslashes, as a Windows client sends them, stay in the user storage.
+        var move = new HttpRequestMessage(HttpMethod.Post, "/api/userstorage/move");
+        move.Headers.Add("sourceFileName", "\\shows\\new");
+        move.Headers.Add("destinationFileName", "\\shows\\renamed");
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(move)).StatusCode);
+        Assert.True(Directory.Exists(Path.Combine(Storage.Root, "shows", "renamed")));
+        var delete = new HttpRequestMessage(HttpMethod.Post, "/api/userstorage/delete");
+        delete.Headers.Add("path", "\\shows\\renamed");
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(delete)).StatusCode);
+        Assert.False(Directory.Exists(Path.Combine(Storage.Root, "shows", "renamed")));
       }
       finally
       {
