@@ -72,6 +72,8 @@ namespace Torverex.Tests.WebApi
       Assert.IsType<ApiNotFound>(controller.ImportVideo(new ImportVideoArguments { Name = "clip", SourceFilename = "missing.mp4", Source = UserLocation.UserStorage, MediaLibraryFolder = "Videos" }).Result);
       Assert.True(System.Runtime.InteropServices.NativeLibrary.TryLoad("libvideo_sympholight.so", typeof(MediaManager).Assembly, null, out _), "libvideo_sympholight.so is not on the library path (stubs/VideoLibraryNative)");
       File.WriteAllText(Path.Combine(_root, "clip.mp4"), "not a video");
+      // The source is named relative to its location; a full path is refused.
+      Assert.IsType<ApiBadRequest>(controller.ImportVideo(new ImportVideoArguments { Name = "clip", SourceFilename = Path.Combine(_root, "clip.mp4"), Source = UserLocation.UserStorage, MediaLibraryFolder = "Videos" }).Result);
       var started = (SympholightWebApi.Entities.ImportVideoJob)Assert.IsType<OkObjectResult>(controller.ImportVideo(new ImportVideoArguments { Name = "clip", SourceFilename = "clip.mp4", Source = UserLocation.UserStorage, MediaLibraryFolder = "Videos" }).Result).Value;
       var jobs = (SympholightWebApi.Entities.ImportVideoJob[])Assert.IsType<OkObjectResult>(controller.GetAllImportVideoJobs().Result).Value;
       Assert.Equal(started.JobId, Assert.Single(jobs).JobId);
