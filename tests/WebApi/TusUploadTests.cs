@@ -1,6 +1,7 @@
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -97,6 +98,23 @@ namespace Torverex.Tests.WebApi
         var head = new HttpRequestMessage(HttpMethod.Head, location);
         head.Headers.Add("Tus-Resumable", "1.0.0");
         Assert.Equal(HttpStatusCode.NotFound, (await client.SendAsync(head)).StatusCode);
+
+        // A completed upload that cannot be moved into place (a folder holds its name) is answered
+        // with an error and its data is kept.
+        Directory.CreateDirectory(Path.Combine(UploadStorage.Root, "taken.txt"));
+        var taken = new HttpRequestMessage(HttpMethod.Post, "/files");
+        taken.Headers.Add("Tus-Resumable", "1.0.0");
+        taken.Headers.Add("Upload-Length", "2");
+        taken.Headers.Add("Upload-Metadata", "filename " + Convert.ToBase64String(Encoding.UTF8.GetBytes("taken.txt")));
+        string takenLocation = (await client.SendAsync(taken)).Headers.Location.OriginalString;
+        var last = new HttpRequestMessage(HttpMethod.Patch, takenLocation) { Content = new ByteArrayContent(Encoding.ASCII.GetBytes("ok")) };
+        last.Headers.Add("Tus-Resumable", "1.0.0");
+        last.Headers.Add("Upload-Offset", "0");
+        last.Content.Headers.ContentType = new MediaTypeHeaderValue("application/offset+octet-stream");
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.SendAsync(last)).StatusCode);
+        var kept = new HttpRequestMessage(HttpMethod.Head, takenLocation);
+        kept.Headers.Add("Tus-Resumable", "1.0.0");
+        Assert.Equal("2", (await client.SendAsync(kept)).Headers.GetValues("Upload-Offset").Single());
       }
       finally
       {
