@@ -17,6 +17,11 @@ namespace SympholightCore.ActionPad
         /// so it is not updated by the Color property path in OnPropertyChanged.
         /// </summary>
         ProPhotoColor _crColor;
+        /// <summary>
+        /// Set when the colour arrives through the property path, so the next SetColor call is not
+        /// skipped against a cached colour that no longer matches Data.
+        /// </summary>
+        bool _crColorStale;
         public ApColorPickerWheelImpl(RuntimeContent owner, ContentObjectType type,
                     Guid id, object designTimeObjectIdentificator)
           : base(owner, type, id, null, designTimeObjectIdentificator)
@@ -29,11 +34,12 @@ namespace SympholightCore.ActionPad
         /// <param name="crColor"></param>
         public void SetColor(ProPhotoColor crColor)
         {
-            // Equal colours return early, so the display is not refreshed and the mapped target is
-            // not written again; this also stops a loop if writing the target feeds the same
-            // colour back here.
-            if (_crColor != crColor)
+            // Equal colours return early, unless the Color property path changed the display
+            // since, so the display is not refreshed and the mapped target is not written again;
+            // this also stops a loop if writing the target feeds the same colour back here.
+            if (_crColorStale || _crColor != crColor)
             {
+                _crColorStale = false;
                 _crColor = crColor;
                 // The display is updated before the target is written, so the panel shows the new
                 // colour even when no target is mapped or the target lookup finds nothing.
@@ -142,6 +148,7 @@ namespace SympholightCore.ActionPad
             }
             else if (property.Description == ApBasicColorPicker.PropertyColor)
             {
+                _crColorStale = true;
                 UpdateColor(((RuntimeProperty<ProPhotoColor>)property).Value);
             }
             else if (property.Description == ApBasicColorPicker.PropertyHsv)
