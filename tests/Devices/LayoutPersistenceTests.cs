@@ -89,5 +89,42 @@ namespace Torverex.Tests.Devices
       Assert.Same(IntensityFaderFuncSpec.Class, readGroup.FunctionClass);
       Assert.Equal(new[] { second }, readGroup.Items.Select(i => ((LayoutItem)read.Elements[i]).Device));
     }
+
+    /// <summary>
+    /// Membership columns follow the non-wildcard groups of the file, also past a group that the
+    /// reader skips, and item indices follow the elements that the layout already holds.
+    /// </summary>
+    [Fact]
+    public void GroupsAfterASkippedGroupGetTheirItemsInALayoutThatHoldsElements()
+    {
+      var systemModel = new SystemModel();
+      var dimmer = new SystemDeviceType("Generic", "Generic", "Dimmer", "Dimmer", null, false, new IAttributeDescriptorBase[0])
+      {
+        LayoutDescriptor = new LayoutDescriptor(1, 1, 1, 10, 10, 10, 10, 10, 10, false, false),
+      };
+      dimmer.CreateBusInterface(DmxSlaveBusInterface.Type, "DMX", new[] { IntensityFaderFuncSpec.Class });
+      ISystemDevice first = systemModel.Create(dimmer, Guid.NewGuid());
+      ISystemDevice second = systemModel.Create(dimmer, Guid.NewGuid());
+
+      var model = new LayoutModel();
+      Layout layout = model.CreateLayout(Guid.NewGuid(), "Hall" + Guid.NewGuid().ToString("N").Substring(0, 6) + "z", 2, 100, 100, false);
+      layout.AddItems(false, new LayoutItem(first, layout, 1, 2, 0, 0, 0, 0, 1, 1, 1), new LayoutItem(second, layout, 30, 40, 0, 0, 0, 0, 1, 1, 1));
+      model.CreateGroup(layout, "Front", Guid.NewGuid(), IntensityFaderFuncSpec.Class, false).Add(new[] { 0 });
+      model.CreateGroup(layout, "Back", Guid.NewGuid(), IntensityFaderFuncSpec.Class, false).Add(new[] { 1 });
+      var persistent = (PersistentLayoutModel)new PersistentLayoutModelWriter(model).SaveToPersistentModel();
+      persistent.Layouts[0].Groups.Single(g => g.Name == "Front").FunctionClass = "UnknownFunctionClass";
+      model.Clear();
+
+      // The model already holds this layout with a label in it.
+      var readModel = new LayoutModel();
+      Layout existing = readModel.CreateLayout(layout.ID, "Hall" + Guid.NewGuid().ToString("N").Substring(0, 6) + "z", 2, 100, 100, false);
+      existing.AddItems(true, new LayoutLabel(existing, "Exit", "door", 40, 10));
+      Assert.True(new PersistentLayoutModelReader(readModel, systemModel).LoadFromPersistentModel(persistent));
+
+      Layout read = Assert.Single(readModel.Layouts);
+      LayoutGroup back = read.Groups.Single(g => g.Name == "Back");
+      Assert.Equal(new[] { second }, back.Items.Select(i => ((LayoutItem)read.Elements[i]).Device));
+      Assert.Equal(new[] { first, second }, read.Groups.Single(g => g.IsWildcardGroup).Items.Select(i => ((LayoutItem)read.Elements[i]).Device));
+    }
   }
 }
