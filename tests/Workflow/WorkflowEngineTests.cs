@@ -67,6 +67,37 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void RebuiltWorkflowKeepsOneConnectionPerTargetAndRuns()
+        {
+            var and = _host.Create(AndBlock.Type);
+            var first = _host.Create(InverterBlock.Type);
+            var second = _host.Create(InverterBlock.Type);
+            foreach (var input in and.InterchangeableInputs)
+            {
+                input.CurrentContentType = InterchangeableInputType.Property;
+                ((IDesignTimeBlockProperty<bool>)input.CurrentContent).Value = true;
+            }
+            and.GetPort(AndBlock.Output).Connect(first.GetPort(InverterBlock.Input));
+            and.GetPort(AndBlock.Output).Connect(second.GetPort(InverterBlock.Input));
+
+            // Ending an update transaction replaces the block's runtime twin; the old one leaves no connection behind.
+            and.BeginUpdate();
+            and.EndUpdate();
+            foreach (var inverter in new[] { first, second })
+            {
+                var connection = Assert.Single(_host.Runtime.FindBlock(inverter.Id).GetPortById(InverterBlock.Input.Identifier).Connections);
+                Assert.Same(_host.Runtime.FindBlock(and.Id), connection.OutPort.Owner);
+            }
+
+            // Ending a silent update (as loading does) rebuilds every runtime block, and the workflow still runs.
+            _host.Design.BeginSilentUpdate();
+            _host.Design.EndSilentUpdate();
+            ((IDesignTimeBlockProperty<bool>)and.InterchangeableInputs[0].CurrentContent).Value = false;
+            WaitFor(() => Equals(_host.RuntimeValue(second, InverterBlock.Output.Identifier), true));
+            Assert.Equal(true, _host.RuntimeValue(second, InverterBlock.Output.Identifier));
+        }
+
+        [Fact]
         public void MathFormulaResultIsComparedWithAThreshold()
         {
             var math = _host.Create(MathBlock.Type);
