@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using SympholightCore.ShowManagement.Persistence.WorkflowModel;
+using SympholightCore.Workflow.Blocks.Misc.Model;
+using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using Torverex.Contracts.Internal.ShowManagement.Persistence;
 using Xunit;
@@ -84,6 +86,30 @@ namespace Torverex.Tests.Core
 
             Assert.Equal(4, result.Version);
             Assert.Equal("Char", block.Properties[0].ValueType);
+        }
+
+        /// <summary>
+        /// Version 12 to 13 removes a template block's inputs of a template port block that no longer exists, and keeps
+        /// an input whose property has no block Guid prefix instead of failing the whole model.
+        /// </summary>
+        [Fact]
+        public void Version_12_Template_Block_Keeps_A_Plain_Input_And_Loses_An_Orphan_One()
+        {
+            var plain = new PersistentWorkflowInterchangeableInput { Type = InterchangeableInputType.Property, Property = new PersistentWorkflowProperty { Identifier = "Count", Value = "1" } };
+            var orphan = new PersistentWorkflowInterchangeableInput { Type = InterchangeableInputType.Property, Property = new PersistentWorkflowProperty { Identifier = Guid.NewGuid() + ":Value", Value = "2" } };
+            var template = new PersistentWorkflowBlock
+            {
+                Id = Guid.NewGuid(),
+                Type = TemplateBlock.Type.Identifier,
+                Properties = new List<PersistentWorkflowProperty>(),
+                Ports = new List<PersistentWorkflowPort>(),
+                InterchangeableInputs = new List<PersistentWorkflowInterchangeableInput> { plain, orphan }
+            };
+            var model = new PersistentWorkflowModel { Version = 12, Blocks = new List<PersistentWorkflowBlock> { template }, Connections = new List<PersistentWorkflowConnection>() };
+
+            Assert.Equal(13, new PersistentWorkflowModelUpdater12To13().UpdateModel(model, new List<IPersistentModel> { model }).Version);
+
+            Assert.Equal(new[] { plain }, template.InterchangeableInputs);
         }
     }
 }
