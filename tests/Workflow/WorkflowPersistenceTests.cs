@@ -43,5 +43,26 @@ namespace Torverex.Tests.Workflow
             Assert.NotEqual(ResumeAfterPauseBehavior.ScheduleBlock,
                 ((ResumeAfterPauseBehaviorPortAttribute)loaded.FindBlockByBlockId(second.Id).GetPort(TimeTriggerBlock.NextEventDateTime).GetAttribute(id)).ResumeAfterPauseBehavior);
         }
+
+        [Fact]
+        public void ConnectionsAfterOneWithAnUnreadableColourAreLoaded()
+        {
+            var saved = Model(out Guid tab);
+            saved.RegisterBlockFactory(ToggleDesignTimeBlockFactory.Instance);
+            var trigger = saved.CreateDesignTimeBlock(TimeTriggerBlock.Type, 0, 0, tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
+            for (var i = 0; i < 3; i++)
+            {
+                var toggle = saved.CreateDesignTimeBlock(ToggleBlock.Type, 0, 0, tab, null, Guid.NewGuid(), WorkflowScheduleModes.Automatic, Guid.Empty);
+                trigger.GetPort(TimeTriggerBlock.Trigger).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
+            }
+            var persistent = (PersistentWorkflowModel)new PersistentModelWriter(saved).SaveToPersistentModel();
+            persistent.Connections[0].Color = "not a colour";
+
+            var loaded = Model(out _);
+            loaded.RegisterBlockFactory(ToggleDesignTimeBlockFactory.Instance);
+            new PersistentModelReader(loaded).LoadFromPersistentModel(persistent);
+
+            Assert.Equal(3, loaded.FindBlockByBlockId(trigger.Id).GetPort(TimeTriggerBlock.Trigger).Connections.Count);
+        }
     }
 }
