@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using SympholightCore.ShowManagement.Persistence.WorkflowModel;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
+using SympholightCore.Workflow.Model.DataTypes;
 using Xunit;
 
 namespace Torverex.Tests.Workflow
@@ -63,6 +65,26 @@ namespace Torverex.Tests.Workflow
             new PersistentModelReader(loaded).LoadFromPersistentModel(persistent);
 
             Assert.Equal(3, loaded.FindBlockByBlockId(trigger.Id).GetPort(TimeTriggerBlock.Trigger).Connections.Count);
+        }
+
+        [Fact]
+        public void TimeValuePairsSavedUnderAnotherCultureReadBack()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                // Korean long times read "오후 8:30:00", which no invariant parse takes.
+                CultureInfo.CurrentCulture = new CultureInfo("ko-KR");
+                var text = TimeValuePairArraySerializer.Instance.GetTextValue(new[] { new TimeValuePair { Time = new DateTime(2026, 1, 1, 20, 30, 0), Value = 0.5 } });
+
+                Assert.True(TimeValuePairArraySerializer.Instance.ParseTextValue(text, true, null, out var values));
+                Assert.Equal(new TimeSpan(20, 30, 0), values.Single().Time.TimeOfDay);
+                Assert.Equal(0.5, values.Single().Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
