@@ -436,12 +436,13 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                 }
 
                 if (tmpNewColor.UpdateOutPortR || tmpNewColor.UpdateOutPortG
-                                               || tmpNewColor.UpdateOutPortB || tmpNewColor.UpdateOutPortA)
+                                               || tmpNewColor.UpdateOutPortB || tmpNewColor.UpdateOutPortA || forceColorUpdate)
                 {
                     CopyProPhotoValues(ref _newColor, tmpNewColor);
                     // Forcing the update makes the next timer tick publish every output once, so
-                    // outputs match the new control right after it is attached.
-                    _forceNewColorUpdate = true;
+                    // outputs match the new control right after it is attached; not when outputs
+                    // follow only user interaction.
+                    _forceNewColorUpdate |= outPortFollows;
 
                     // The color is pushed to the control immediately only when a connected input
                     // supplied it; a color taken only from the mapped object waits for the timer
