@@ -358,10 +358,9 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     // follows the machine's locale settings.
                     if (DateTime.TryParse(timestamp, out DateTime parsedDate))
                     {
-                        // The new timestamp is compared against the date part only of the last
-                        // one. Any entry from the same day or later therefore passes, including
-                        // one earlier in the same day.
-                        if (!_lastTimestamp.HasValue || (_lastTimestamp.HasValue && DateTime.Compare(parsedDate, _lastTimestamp.Value.Date) >= 0))
+                        // An entry is accepted only when its timestamp is later than the last
+                        // accepted one; older or repeated entries are dropped.
+                        if (!_lastTimestamp.HasValue || DateTime.Compare(parsedDate, _lastTimestamp.Value) > 0)
                         {
                             _lastTimestamp = parsedDate; 
                             SetOutPortValue(ApEditTextBlock.TextOut, cleanText);
