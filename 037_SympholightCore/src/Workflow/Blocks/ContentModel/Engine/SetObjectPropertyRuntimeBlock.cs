@@ -46,6 +46,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
+                    _targetProperty = null;
+                    var targetDescriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>)?.Value?.Id);
+                    if (targetDescriptor != null)
+                        _targetProperty = _runtimeContentObject.GetProperty(targetDescriptor);
                 }
                 else
                     newObject?.Release();
