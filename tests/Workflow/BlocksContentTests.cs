@@ -83,5 +83,25 @@ namespace Torverex.Tests.Workflow
             WaitFor(() => sequence.Opacity == 40f);
             Assert.Equal(40f, sequence.Opacity);
         }
+
+        [Fact]
+        public void ABlockPlacedBeforeItsSequenceExistsLeavesTheSequenceAliveWhenItGoes()
+        {
+            var spec = _content.CreateObject(Sequence.Type);
+            var block = _host.Create(SequenceBasicBlock.Type, spec.ID.ToString());
+            WaitFor(() => _host.Runtime.FindBlock(block.Id) != null);
+
+            // The sequence is made after the block, and the block takes it up when it is added.
+            var sequence = (SequenceImpl)_runtimeContent.Create(spec);
+            ((IDesignTimeEventInPort)block.GetPort(SequenceBasicBlock.StartSequence)).OnInputEventExecutionRequested();
+            WaitFor(() => sequence.IsActive);
+            Assert.True(sequence.IsActive);
+
+            // The block is deleted; the sequence is still held by its creator.
+            _host.Design.RemoveDesignTimeBlock(block);
+            WaitFor(() => _host.Runtime.FindBlock(block.Id) == null);
+            Assert.Null(_host.Runtime.FindBlock(block.Id));
+            Assert.False(sequence.IsReleased);
+        }
     }
 }
