@@ -165,26 +165,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 _isLastValueSet = true;
             }
 
-            if (_doEventingOnlyChanges)
-            {
-                if (isValueChanged)
-                {
-                    if (_newValueEventPort != null)
-                    {
-                        _newValueEventPort.FireEvent();
-                    }
-                }
-            }
-            else
-            {
-                if (_newValueEventPort != null)
-                {
-                    _newValueEventPort.FireEvent();
-                }
-            }
-
-            // The same rule as the firing above, passed on so the output ports get updated and may
-            // fire as well.
+            // The event fires once, in SetValueOutPorts, after the output ports are updated.
             Boolean doFireNewValuePortEvent = !_doEventingOnlyChanges || isValueChanged;
 
             SetValueOutPorts(doFireNewValuePortEvent);
