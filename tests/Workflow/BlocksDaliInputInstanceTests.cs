@@ -4,6 +4,7 @@ using System.Reflection;
 using SympholightCore.DaliSL;
 using SympholightCore.Workflow.Blocks.Dali.Engine;
 using SympholightCore.Workflow.Blocks.Dali.Model;
+using SympholightCore.Workflow.Blocks.Misc.Engine;
 using SympholightCore.Workflow.Blocks.Misc.Model;
 using SympholightCore.Workflow.Model;
 using Torverex.Contracts.Internal;
@@ -69,6 +70,7 @@ namespace Torverex.Tests.Workflow
         private readonly SimulatedDaliLine _line;
         private readonly ISystemDevice _generic;
         private readonly ISystemDevice _absolute;
+        private readonly ISystemDevice _lightSensor;
         private readonly WorkflowTestHost _host;
 
         public BlocksDaliInputInstanceTests()
@@ -78,6 +80,7 @@ namespace Torverex.Tests.Workflow
             model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputDevice);
             model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputGeneric);
             model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputAbsolute);
+            model.RegisterFixtureDeviceType(DaliStdInputTypes.DaliStdInputLightSensor);
             var devicesManager = new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<ISynchronizationTarget>(),
                 DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
             _daliManager = new ExternalDaliManager(model, new LayoutModel(), DevicesManagerTests.DefaultProxy.Create<IDaliInterfaceRepository>(),
@@ -99,6 +102,7 @@ namespace Torverex.Tests.Workflow
             OnLine(DaliStdInputTypes.DaliStdInputDevice, 255);
             _generic = OnLine(DaliStdInputTypes.DaliStdInputGeneric, 0);
             _absolute = OnLine(DaliStdInputTypes.DaliStdInputAbsolute, 1);
+            _lightSensor = OnLine(DaliStdInputTypes.DaliStdInputLightSensor, 2);
             model.EndUpdate(UpdateCallerType.LoadShowTopology);
             dali.NotifyResynchronizeCompleted();
 
@@ -109,7 +113,8 @@ namespace Torverex.Tests.Workflow
             ((ShowDevicesStandIn)(object)manager).Devices = new[]
             {
                 Managed(_generic, DaliStdInputTypes.DaliStdInputGeneric, 0),
-                Managed(_absolute, DaliStdInputTypes.DaliStdInputAbsolute, 1)
+                Managed(_absolute, DaliStdInputTypes.DaliStdInputAbsolute, 1),
+                Managed(_lightSensor, DaliStdInputTypes.DaliStdInputLightSensor, 2)
             };
             var observer = new WorkflowShowTopologyObserver(model, DevicesManagerTests.DefaultProxy.Create<IShowFileManager>());
             _host = new WorkflowTestHost(design => new (DesignTimeBlockFactory, SympholightCore.Workflow.Engine.RuntimeBlockFactory)[]
@@ -117,7 +122,10 @@ namespace Torverex.Tests.Workflow
                 (new DaliGenericInputDesignTimeBlockFactory(manager, observer, new[] { DaliStdInputTypes.DaliStdInputGeneric }, design, new InlineTarget()),
                  new DaliGenericInputRuntimeBlockFactory(manager, design, _daliManager)),
                 (new DaliAbsoluteInputDesignTimeBlockFactory(manager, observer, new[] { DaliStdInputTypes.DaliStdInputAbsolute }, design, new InlineTarget()),
-                 new DaliAbsoluteInputRuntimeBlockFactory(manager, design, _daliManager))
+                 new DaliAbsoluteInputRuntimeBlockFactory(manager, design, _daliManager)),
+                (new DaliLightSensorDesignTimeBlockFactory(manager, observer, new[] { DaliStdInputTypes.DaliStdInputLightSensor }, design, new InlineTarget()),
+                 new DaliLightSensorRuntimeBlockFactory(model, manager, design, _daliManager)),
+                (ToggleDesignTimeBlockFactory.Instance, ToggleRuntimeBlockFactory.Instance)
             });
             Assert.True(SimulatedDaliLine.WaitUntil(() => _line.Engine.CurrentTaskItem?.Id == TaskItem.ItemId.Monitoring, 20000));
         }
@@ -172,6 +180,28 @@ namespace Torverex.Tests.Workflow
             WaitFor(() => Equals(_host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier), 500.0));
             Assert.Equal(500.0, _host.RuntimeValue(block, DaliGenericInputBlock.ValueOut.Identifier));
             Assert.Equal(10L, _host.RuntimeValue(block, DaliGenericInputBlock.ResolutionOut.Identifier));
+        }
+        [Fact]
+        public void OneEventOfTheGenericOrLightSensorInstanceFiresNewValueOnce()
+        {
+            foreach (var (type, instance, instanceType, newValue) in new[]
+            {
+                (DaliGenericInputBlock.Type, _generic, DaliInputInstanceType.Generic, DaliGenericInputBlock.NewValueEventOut),
+                (DaliLightSensorBlock.Type, _lightSensor, DaliInputInstanceType.LightSensor, DaliLightSensorBlock.NewValueEventOut)
+            })
+            {
+                var block = Create(type, instance);
+                var toggle = _host.Create(ToggleBlock.Type);
+                block.GetPort(newValue).Connect(toggle.GetPort(ToggleBlock.TriggerPort));
+                WaitFor(() => _host.Runtime.FindBlock(toggle.Id)?.GetPortById(ToggleBlock.TriggerPort.Identifier)?.Connections.Count > 0);
+
+                _line.InputDeviceSendsEvent(ShortAddress, (byte)instanceType, 0x2A);
+
+                // Fired twice, the toggle would flip back to off.
+                WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+            }
         }
     }
 }
