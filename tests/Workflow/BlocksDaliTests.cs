@@ -1,11 +1,13 @@
 using System.Linq;
+using SympholightCore.Workflow.Blocks.Dali.Engine;
 using SympholightCore.Workflow.Blocks.Dali.Model;
 using Xunit;
 
 namespace Torverex.Tests.Workflow
 {
     /// <summary>
-    /// The scene setups of the DALI group block: their formulas and how the block stores them.
+    /// The scene setups of the DALI group block: their formulas and how the block stores them; stored
+    /// DALI block values and the group block's command queue.
     /// </summary>
     public sealed class BlocksDaliTests
     {
@@ -32,6 +34,37 @@ namespace Torverex.Tests.Workflow
             Assert.Equal("x1*0.5+x2", loaded[0].Formula);
             Assert.False(loaded[1].Enabled);
             Assert.Equal(DaliSceneSetup.DefaultSceneName + " 15", loaded[15].DisplayName);
+        }
+
+        [Fact]
+        public void StoredDaliValuesReadBackWhole()
+        {
+            // A device name with a colon, and an empty stored scene list, as a show may hold them.
+            var device = new DaliDevice(System.Guid.NewGuid(), "Hall: left");
+            var loaded = new DaliDevice(device.Serialize());
+            Assert.Equal(device.ID, loaded.ID);
+            Assert.Equal("Hall: left", loaded.Name);
+
+            var scenes = new DaliSceneSetupList(string.Empty);
+            Assert.Equal(16, scenes.Count);
+            Assert.Equal(DaliSceneSetup.DefaultSceneName + " 15", scenes[15].DisplayName);
+        }
+
+        [Fact]
+        public void GroupCommandQueueCompressesOnlyWhenAsked()
+        {
+            var queue = new DaliGroupBlockActions();
+            queue.Enqueue(DaliGroupBlockActionType.Ignore, null);
+            queue.Enqueue(DaliGroupBlockActionType.ColorHsl, null);
+            queue.Enqueue(DaliGroupBlockActionType.ColorHsl, null);
+            Assert.Equal(3, queue.Count);
+
+            queue.CompressListByActionType = true;
+            queue.Enqueue(DaliGroupBlockActionType.Ignore, null);
+            queue.Enqueue(DaliGroupBlockActionType.ColorHsl, null);
+            Assert.Equal(2, queue.Count);
+            Assert.Equal(DaliGroupBlockActionType.Ignore, queue.Dequeue().ActionType);
+            Assert.Equal(DaliGroupBlockActionType.ColorHsl, queue.Dequeue().ActionType);
         }
     }
 }
