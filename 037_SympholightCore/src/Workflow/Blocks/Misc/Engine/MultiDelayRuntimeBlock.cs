@@ -430,7 +430,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                 }
                 else
                 {
-                    throw new ArgumentOutOfRangeException($"Block '{Name}' has an invalid port delay value (NaN or Infinity) at port '{_holdTimes[_currentIndex].ValueInProperty.Identifier}'!");
+                    throw new ArgumentOutOfRangeException($"Block '{Name}' has an invalid port delay value (NaN or Infinity) at port '{_holdTimes[_currentIndex].ValueInProperty?.Identifier ?? _holdTimes[_currentIndex].ValueInPort?.PortDescriptor.Identifier}'!");
                 }
             }
         }
