@@ -165,6 +165,11 @@ namespace SympholightCore.Scripting.Model
             {
                 types = assembly.GetTypes();
             }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // The types that did load stay executable.
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
             catch (Exception)
             {
                 return new string[0];
