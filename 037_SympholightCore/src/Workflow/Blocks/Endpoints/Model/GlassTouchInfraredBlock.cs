@@ -183,9 +183,11 @@ public sealed class GlassTouchInfraredDesignTimeBlock : TargetBasedDesignTimeBlo
             isDirty = true;
         }
 
-        // This assigns the flag rather than OR-ing it in. An empty list with nothing removed
-        // therefore sets IsDirty to false.
-        Owner.IsDirty = isDirty;
+        // The flag is only set here, never cleared, so an earlier dirty state is kept.
+        if (isDirty)
+        {
+            Owner.IsDirty = true;
+        }
     }
 
     /// <summary>
