@@ -18,7 +18,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         /// </summary>
         public static readonly string PropertyInitialValueId = "PropertyInitialValue";
 
-        private readonly EnumDesignTimeBlockProperty<InputType> _inputTypeProperty;
         /// <summary>
         /// Holds a copy of the persisted initial value between OnPreBlockLoading and OnBlockLoaded.
         /// It stays null when the saved block had no such property.
@@ -29,9 +28,6 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             Guid tabView, Guid blockId, WorkflowScheduleModes scheduleMode, Guid scheduleInstance)
             : base(owner, TemplateInputBlock.Type, posX, posY, tabView, blockId, scheduleMode, scheduleInstance, 80)
         {
-            // Cached so that the input type can be checked without looking up the property each
-            // time.
-            _inputTypeProperty = (EnumDesignTimeBlockProperty<InputType>)GetProperty<InputType, InputType>(TemplateInputBlock.InputTypeProperty);
             // Keeps the hidden name property in step with the display name from the start.
             SetPropertyValue(TemplateInputBlock.InputNameProperty, DisplayName);
 
@@ -100,7 +96,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
         {
             base.OnPortDataTypeChanged(port);
 
-            if (_inputTypeProperty.Value == InputType.Property || _inputTypeProperty.Value == InputType.Input)
+            // The input type property is looked up each time, since switching the port type re-adds it.
+            var inputType = GetProperty<InputType, InputType>(TemplateInputBlock.InputTypeProperty)?.Value;
+            if (inputType == InputType.Property || inputType == InputType.Input)
             {
                 // remove property value if exists
                 IDesignTimeBlockProperty interchangedProperty = FindPropertyByIdentifier(PropertyInitialValueId);
