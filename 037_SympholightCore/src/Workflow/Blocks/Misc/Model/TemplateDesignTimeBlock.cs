@@ -182,6 +182,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                             port.InterfacePort = block.GetPort(TemplateInputBlock.InputEventPort);
                         }
 
+                        if (_ioBlockIdToPort.ContainsKey(block.Id))
+                            ((EnumDesignTimeBlockProperty<PortType>) block.GetProperty(TemplateInputBlock.PortTypeProperty))
+                                .PropertyChanged += HandlePortTypePropertyChanged;
+                        _uniqueInputNames.SuggestName(block.DisplayName);
                         nameProperty.PropertyChanging += HandleInputNamePropertyPropertyChanging;
                     }
                     // start listening to output changes and set initial output value
