@@ -151,6 +151,32 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void ConverterClampsAHugeDoubleToTheInt64Maximum()
+        {
+            var math = _host.Create(MathBlock.Type);
+            math.GetProperty(MathBlock.Formula).Value = "x0";
+            var value = InputProperty<double>(math, "x0");
+            var converter = _host.Create(ConverterBlock.Type);
+            converter.GetProperty(ConverterBlock.InputPortTypes).Value = DoubleDataType.Instance.Name;
+            converter.GetProperty(ConverterBlock.OutputPortTypes).Value = Int64DataType.Instance.Name;
+            math.GetPort(MathBlock.ResultOutPort).Connect(converter.Ports.First(p => p.Identifier == ConverterBlock.DoublePortIn.Identifier));
+
+            value.Value = 1e19;
+            WaitFor(() => Equals(_host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier), long.MaxValue));
+            Assert.Equal(long.MaxValue, _host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier));
+        }
+
+        [Fact]
+        public void APortListThatChangesNothingKeepsUnsavedChanges()
+        {
+            var switchCase = (SwitchCaseDesignTimeBlock)_host.Create(SwitchCaseBlock.Type);
+            _host.Design.IsDirty = true;
+
+            switchCase.SetNewPortList(new List<Tuple<string, SwitchCaseOutputTypes>>());
+            Assert.True(_host.Design.IsDirty);
+        }
+
+        [Fact]
         public void FadeUpReachesTheUpperTargetAfterTheFadeTime()
         {
             var fade = _host.Create(TimeFadeBlock.Type);
