@@ -148,19 +148,8 @@ namespace Torverex.Tests.Workflow
             value.Value = 7.9;
             WaitFor(() => Equals(_host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier), 7L));
             Assert.Equal(7L, _host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier));
-        }
 
-        [Fact]
-        public void ConverterClampsAHugeDoubleToTheInt64Maximum()
-        {
-            var math = _host.Create(MathBlock.Type);
-            math.GetProperty(MathBlock.Formula).Value = "x0";
-            var value = InputProperty<double>(math, "x0");
-            var converter = _host.Create(ConverterBlock.Type);
-            converter.GetProperty(ConverterBlock.InputPortTypes).Value = DoubleDataType.Instance.Name;
-            converter.GetProperty(ConverterBlock.OutputPortTypes).Value = Int64DataType.Instance.Name;
-            math.GetPort(MathBlock.ResultOutPort).Connect(converter.Ports.First(p => p.Identifier == ConverterBlock.DoublePortIn.Identifier));
-
+            // A double beyond the Int64 range is clamped to its maximum.
             value.Value = 1e19;
             WaitFor(() => Equals(_host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier), long.MaxValue));
             Assert.Equal(long.MaxValue, _host.RuntimeValue(converter, ConverterBlock.Int64PortOut.Identifier));
