@@ -378,13 +378,6 @@ namespace Torverex.Devices.Rdm.Logic
 					// SubDeviceOutOfRange on DEVICE_INFO means the index went past the last sub
 					// device, so the walk moves on. Any other DEVICE_INFO NACK also moves on past
 					// this device or sub device.
-					if (SubDevicesSupported && nackReason.HasValue &&
-						nackReason.Value == RdmNackReason.SubDeviceOutOfRange)
-					{
-						ProcessSubDeviceInfo();
-						return;
-					}
-
 					ProcessSubDeviceInfo();
 					break;
 
