@@ -202,25 +202,10 @@ namespace Torverex.Devices.Rdm
         /// <returns>A collection of topology elements corresponding to all the given ids.</returns>
         public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
         {
-            List<RdmTopologyElement> elements = new List<RdmTopologyElement>();
-            List<RdmModelElementId> ids = null;
-
-            // The ids are copied under the identifier lock, and the element lock is taken
-            // inside GetTopologyElements only after it is released.
-            lock (_topologyElementIdentifier)
-            {
-                // An unknown identifier gives an empty list, never null.
-                if( _topologyElementIdentifier.ContainsKey(id))
-                {
-                    ids = _topologyElementIdentifier[id].ToList();
-                }
-            }
-            if (ids != null)
-            {
-                elements.AddRange(GetTopologyElements(ids));
-            }
-
-            return elements;
+            // FindTopologyElements copies the ids under the identifier lock, and the element lock
+            // is taken inside GetTopologyElements only after it is released. An unknown identifier
+            // gives an empty list, never null.
+            return FindTopologyElements(id);
         }
 
         /// <summary>

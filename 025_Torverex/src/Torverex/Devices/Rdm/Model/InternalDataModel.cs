@@ -162,22 +162,9 @@ namespace Torverex.Devices.Rdm.Model
         /// </summary>
         public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
         {
-            List<RdmTopologyElement> list = new List<RdmTopologyElement>();
-            List<RdmModelElementId> ids = null;
-            lock (this.identifierCache)
-            {
-                if (this.identifierCache.ContainsKey(id))
-                {
-                    // Copies the cache's set while the cache lock is held, so the set cannot be
-                    // changed by AddToIdentifierCache or RemoveFromIdentifierCache during enumeration.
-                    ids = new List<RdmModelElementId>(this.identifierCache[id]);
-                }
-            }
-            if (ids != null)
-            {
-                list.AddRange(this.GetTopologyElements(ids));
-            }
-            return list;
+            // FindElementIds copies the cache's set while the cache lock is held, so the set cannot
+            // be changed by AddToIdentifierCache or RemoveFromIdentifierCache during enumeration.
+            return this.FindTopologyElements(id);
         }
 
         /// <summary>

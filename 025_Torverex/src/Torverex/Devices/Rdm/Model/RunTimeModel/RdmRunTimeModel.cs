@@ -161,23 +161,10 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		/// </returns>
 		public ICollection<RdmTopologyElement> GetTopologyElements(RdmIdentifier id)
 		{
-			List<RdmTopologyElement> result = new List<RdmTopologyElement>();
-			List<RdmModelElementId> ids = null;
-			lock (model_FixtureTopologyElementsByFixtureUid)
-			{
-				if (model_FixtureTopologyElementsByFixtureUid.ContainsKey(id))
-				{
-					// The ids are copied under the fixture lock; the element lookups take the
-					// dictionary lock only after it is released, so this never holds the locks in
-					// the order opposite to RemoveAncestorElements.
-					ids = new List<RdmModelElementId>(model_FixtureTopologyElementsByFixtureUid[id]);
-				}
-			}
-			if (ids != null)
-			{
-				result.AddRange(GetTopologyElements(ids));
-			}
-			return result;
+			// FindElementIds copies the ids under the fixture lock; the element lookups take the
+			// dictionary lock only after it is released, so this never holds the locks in the
+			// order opposite to RemoveAncestorElements.
+			return FindTopologyElements(id);
 		}
 
 
