@@ -301,7 +301,6 @@ namespace A {
                     // the reply slot and expiry are reset, and the engine is asked for more work.
                     // The engine can call E(SFM) inside K(), and that sets the state to M. If no
                     // request was issued, the state stays idle.
-                    this.datagramReceivedEvent.Reset();
                     lock (this.timeoutLock) {
                         this.onTimeout?.Invoke();
                         this.onTimeout = null;
