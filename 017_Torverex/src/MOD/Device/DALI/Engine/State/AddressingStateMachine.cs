@@ -856,20 +856,22 @@ namespace MOD.Device.DALI.Engine.State
     }
 
     /// <summary>
-    /// This runs after a short address was programmed. If two program attempts have failed, the
+    /// This runs after a short address was programmed. A read-back short address equal to the one
+    /// programmed goes on to the type query. Otherwise, if two program attempts have failed, the
     /// whole search is restarted once (verifyRetries). If it fails again, the device is withdrawn
     /// and its search address is remembered. If the same search address fails on a later pass,
-    /// addressing ends instead of looping. Otherwise the read-back short address is compared with
-    /// the one programmed.
+    /// addressing ends instead of looping.
     /// </summary>
     private JH OnVerifying(object sender, KH K)
     {
       UH.BH actionState = (UH.BH) K.State.ActionStateCondition;
       if (actionState == null)
         throw new NullReferenceException(QBY.K(9525));
+      if (this.ReadBackMatches(actionState))
+        return new JH((int) SearchEvent.QueryType, null);
       // programAttempts is reset only in OnAnswered when a new address is picked, so this counts
       // the program attempts for the current device.
-      if (this.programAttempts >= 2U && !this.ReadBackMatches(actionState))
+      if (this.programAttempts >= 2U)
       {
         if (this.verifyRetries < 1)
         {
@@ -911,25 +913,6 @@ namespace MOD.Device.DALI.Engine.State
         this.lastFailedSearchAddress = this.searchAddress;
         return new JH((int) SearchEvent.Withdraw, null);
       }
-      if (actionState.Sequence != null && !actionState.Sequence.HasErrors)
-      {
-        byte N = 0;
-        switch (this.protocol)
-        {
-          case DaliProtocolType.DALI_NORMAL:
-          case DaliProtocolType.DALI_FUN:
-            // For the normal and FUN variants the reply is a coded byte that PG.K must turn into a
-            // short address before the comparison. A reply of 0 is treated as no answer. For the
-            // PHI variant the raw reply byte is compared directly.
-            if (actionState.Sequence.M > 0 && PG.K(actionState.Sequence.M, ref N, false) && N == this.shortAddress)
-              return new JH((int) SearchEvent.QueryType, null);
-            break;
-          case DaliProtocolType.DALI_PHI:
-            if (actionState.Sequence.M == this.shortAddress)
-              return new JH((int) SearchEvent.QueryType, null);
-            break;
-        }
-      }
       // Any other result, including errors, a missing sequence or a wrong address, sends the
       // device back to programming. The attempt counter above limits how often this can happen.
       return new JH((int) SearchEvent.ProgramAddress, null);
@@ -944,6 +927,9 @@ namespace MOD.Device.DALI.Engine.State
       {
         case DaliProtocolType.DALI_NORMAL:
         case DaliProtocolType.DALI_FUN:
+          // For the normal and FUN variants the reply is a coded byte that PG.K must turn into a
+          // short address before the comparison. A reply of 0 is treated as no answer. For the
+          // PHI variant the raw reply byte is compared directly.
           return K.Sequence.M > 0 && PG.K(K.Sequence.M, ref N, false) && N == this.shortAddress;
         case DaliProtocolType.DALI_PHI:
           return K.Sequence.M == this.shortAddress;
