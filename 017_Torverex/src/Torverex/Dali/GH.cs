@@ -313,16 +313,14 @@ namespace Torverex.Dali {
             case PG.DaliStdGenericCommandType.RemoveFromGroup12:
             case PG.DaliStdGenericCommandType.RemoveFromGroup13:
             case PG.DaliStdGenericCommandType.RemoveFromGroup14:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup15: {
+            case PG.DaliStdGenericCommandType.RemoveFromGroup15:
+            case PG.DaliStdGenericCommandType.SetShortAddressFromDtr0:
+            case PG.DaliStdGenericCommandType.EnableWriteMemory: {
               frame.MustSendTwice = true;
               break;
             }
 
             default: {
-              // Command codes 128–129 are configuration commands that are also flagged.
-              if((uint)frame.Command >= 128u && (uint)frame.Command <= 129u) {
-                frame.MustSendTwice = true;
-              }
               break;
             }
           }
