@@ -153,6 +153,11 @@ namespace Torverex.Dali
         };
 
         /// <summary>
+        /// The extended fade time units in milliseconds, indexed by the multiplier 0-4.
+        /// </summary>
+        internal static uint[] DaliExtendedFadeTimeUnitsInMs = new uint[5] { 0, 100, 1000, 10000, 60000 };
+
+        /// <summary>
         /// The standard fade rates in steps per second, indexed by the DALI fade rate code 0-15.
         /// </summary>
         internal static double[] DaliStdFadeRates = new double[16] {

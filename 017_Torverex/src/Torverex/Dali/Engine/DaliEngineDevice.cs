@@ -164,7 +164,7 @@ namespace Torverex.Dali.Engine
                     // A fade time of 0 hands control to the extended fade time. The result is
                     // (base + 1) times the unit the multiplier selects (0, 100 ms, 1 s, 10 s,
                     // 1 min). For example, 0x23 gives base 3 and multiplier 2, so 4000 is returned.
-                    return (uint)(ExtendedFadeTimeBase + 1) * new uint[] { 0, 100, 1000, 10000, 60000 }[ExtendedFadeTimeMultiplier];
+                    return (uint)(ExtendedFadeTimeBase + 1) * DaliGeneric.DaliExtendedFadeTimeUnitsInMs[ExtendedFadeTimeMultiplier];
                 }
                 return DaliCommandHelper.FadeTimeToMilliSeconds(PropObjFadeTime.ObjectValue);
             }

@@ -491,10 +491,7 @@ namespace Torverex.Dali.Engine
                 // extended value is set. The result is (base + 1) times the unit selected by the
                 // multiplier, so 0x23 yields 4 × 1 s = 4000.
                 if (PropObjFadeTime.Value == 0 && PropObjExtendedFadeTime.Value > 0)
-                {
-                    var unitsInMs = new uint[] { 0, 100, 1000, 10000, 60000 };
-                    return (uint)((VarExtendedFadeTimeBase + 1) * unitsInMs[VarExtendedFadeTimeMultiplier]);
-                }
+                    return (uint)((VarExtendedFadeTimeBase + 1) * DaliGeneric.DaliExtendedFadeTimeUnitsInMs[VarExtendedFadeTimeMultiplier]);
                 return DaliCommand.GetStdFadeTimeInMs(PropObjFadeTime.Value);
             }
         }
