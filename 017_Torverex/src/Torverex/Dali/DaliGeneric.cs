@@ -883,11 +883,8 @@ namespace Torverex.Dali
         /// <returns>Returns the RGBW color value as unsigned integer.</returns>
         public static uint RgbwToUInt(byte white, bool setWhiteChannel = true)
         {
-            var value = (uint)white << 24;
-            value += (uint)(setWhiteChannel ? white : (byte)0) << 16;
-            value += (uint)(setWhiteChannel ? white : (byte)0) << 8;
-            value += (setWhiteChannel ? white : (byte)0);
-            return value;
+            var rgb = setWhiteChannel ? white : (byte)0;
+            return RgbwToUInt(rgb, rgb, rgb, white);
         }
         #endregion
 
