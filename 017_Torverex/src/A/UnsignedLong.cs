@@ -184,8 +184,7 @@ namespace A
         public void SetValue(long value, bool force = false)
         {
             DH.YH source = base.L;
-            ulong unsignedValue = value < 0 ? MinValue : (ulong)value;
-            L(L<ulong>(unsignedValue, MinValue, MaxValue, ExceptionalValues), source, force);
+            SetValue(value < 0 ? MinValue : (ulong)value, source, force);
         }
 
         /// <summary>

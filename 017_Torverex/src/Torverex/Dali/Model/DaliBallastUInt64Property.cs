@@ -139,7 +139,7 @@ namespace Torverex.Dali.Model
 		public void SetValue(long value, bool notify = false)
 		{
 			HZ.NW state = base.get_O();
-			base.O(HZ.O<ulong>((value < 0L) ? 0UL : (ulong)value, this.MinValue, this.MaxValue, this.ExceptionalValues), state, notify);
+			this.SetValue((value < 0L) ? 0UL : (ulong)value, state, notify);
 		}
 
 		/// <summary>
