@@ -130,11 +130,7 @@ namespace Torverex.Sympholight.PublicApi.ArtNet
 
 			byte[] universeData = new byte[512];
 			// Reading stops at 512 bytes, one universe; longer bodies are cut off.
-			int universeDataLength = 0;
-			int bytesRead;
-			while (universeDataLength < universeData.Length
-				&& (bytesRead = await Request.Body.ReadAsync(universeData.AsMemory(universeDataLength, universeData.Length - universeDataLength))) > 0)
-				universeDataLength += bytesRead;
+			int universeDataLength = await Request.Body.ReadAtLeastAsync(universeData, universeData.Length, throwOnEndOfStream: false);
 
 			// The buffer is trimmed to the bytes actually read, so an empty body sends a
 			// zero-length payload.

@@ -65,15 +65,9 @@ namespace Torverex.Sympholight.PublicApi.StreamingAcn
             // The buffer is capped at 512 bytes, so any body bytes past that are never read or
             // sent.
             var universeData = new byte[512];
-            // A single ReadAsync may return fewer bytes than are available, so reading repeats
-            // until the buffer is full or the body ends. Zero means an empty body.
-            int bytesRead = 0;
-            int read;
-            while (bytesRead < universeData.Length &&
-                   (read = await Request.Body.ReadAsync(universeData.AsMemory(bytesRead, universeData.Length - bytesRead))) > 0)
-            {
-                bytesRead += read;
-            }
+            // A single ReadAsync may return fewer bytes than are available, so ReadAtLeastAsync
+            // repeats reads until the buffer is full or the body ends. Zero means an empty body.
+            int bytesRead = await Request.Body.ReadAtLeastAsync(universeData, universeData.Length, throwOnEndOfStream: false);
 
             // Make sure to only send the data that was actually read    
             if (bytesRead < universeData.Length)
