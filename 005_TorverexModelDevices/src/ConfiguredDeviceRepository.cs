@@ -85,7 +85,7 @@ namespace Torverex.Model.Devices
             var configuredDevice = liveDevice.ConfiguredDevice;
             liveDevice.SetConfiguredDevice(null);
             // Removes the entry only while it still maps to this device, so a newer device under the same key stays.
-            ((ICollection<KeyValuePair<(string type, string identifier), LiveDevice>>)_liveDevices).Remove(new KeyValuePair<(string type, string identifier), LiveDevice>((liveDevice.Type, liveDevice.Identifier), liveDevice));
+            _liveDevices.TryRemove(KeyValuePair.Create((liveDevice.Type, liveDevice.Identifier), liveDevice));
             Interlocked.Increment(ref _liveDeviceChangeCounter);
 
             if (configuredDevice == null)
