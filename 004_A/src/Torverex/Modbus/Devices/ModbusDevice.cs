@@ -465,10 +465,9 @@ namespace Torverex.Modbus.Devices
                 }
                 newWordValues.Add(modbusWord.WordValue);
 
-                // The run ends and a request is built for a non-contiguous function, an address
-                // jump, or the last word.
+                // The run ends and a request is built for a non-contiguous function or the last
+                // word; an address jump was already sent above.
                 if (isContiguousArray == false ||
-                   currentAddress != modbusWord.Address ||
                    kvp.Key == wordValues.Last().Key)
                 {
                     commandSequence.AddModbusCommand(
