@@ -1478,14 +1478,9 @@ namespace Torverex.Dali
         /// </summary>
         private byte GetQuiescentModeEnabled()
         {
-            if (this.quiescentMicroTime != 0)
+            if (this.quiescentMicroTime != 0 && this.quiescentMicroTime >= HighResolutionCounter.Microseconds)
             {
-                if (this.quiescentMicroTime >= HighResolutionCounter.Microseconds)
-                {
-                    return 255;
-                }
-
-                return 0;
+                return 255;
             }
 
             return 0;

@@ -943,13 +943,9 @@ namespace Torverex.Dali.Engine
 		{
 			// Signal state: 0 means no stop time is set and gives 0. A stop time still in the
 			// future gives 0xFF, and one that has passed gives 0.
-			if (stopSignalTime != 0)
+			if (stopSignalTime != 0 && stopSignalTime >= HighResolutionCounter.Microseconds)
 			{
-				if (stopSignalTime >= HighResolutionCounter.Microseconds)
-				{
-					return 0xFF;
-				}
-				return 0;
+				return 0xFF;
 			}
 			return 0;
 		}

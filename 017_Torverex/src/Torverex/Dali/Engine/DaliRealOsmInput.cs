@@ -1210,12 +1210,8 @@ namespace Torverex.Dali.Engine
         /// </summary>
         private byte BusCmdQueryQuiescentModeEnabled()
         {
-            if (_disableSignalingUntilInMicros != 0)
-            {
-                if (_disableSignalingUntilInMicros >= HighResolutionCounter.Microseconds)
-                    return 255;
-                return 0;
-            }
+            if (_disableSignalingUntilInMicros != 0 && _disableSignalingUntilInMicros >= HighResolutionCounter.Microseconds)
+                return 255;
             return 0;
         }
 
