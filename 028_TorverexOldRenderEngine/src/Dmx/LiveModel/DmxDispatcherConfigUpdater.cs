@@ -286,15 +286,8 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
         {
             lock (m_CfgLock)
             {
-                // The renderer being disabled is unsubscribed here; every renderer is then
-                // subscribed again exactly once, so a later enable is still seen.
-                if (!((IDmxRenderer)sender).Enabled &&
-                    m_Renderer != null &&
-                    ReferenceEquals(m_Renderer.Renderer, sender))
-                {
-                    m_Renderer.Renderer.IsEnabledChanged -= Renderer_IsEnabledChanged;
-                }
-
+                // Every renderer stays subscribed once from the constructor, so a later enable is
+                // still seen.
                 m_Renderer = null;
 
                 for (int i = 0; i < m_Renderers.Length; i++)
@@ -303,12 +296,6 @@ namespace Torverex.OldRenderEngine.Dmx.LiveModel
                     {
                         m_Renderer = m_Renderers[i];
                     }
-                }
-
-                for (int i = 0; i < m_Renderers.Length; i++)
-                {
-                    m_Renderers[i].Renderer.IsEnabledChanged -= Renderer_IsEnabledChanged;
-                    m_Renderers[i].Renderer.IsEnabledChanged += Renderer_IsEnabledChanged;
                 }
 
                 // Dropping all recorded links makes the next update relink every output to the
