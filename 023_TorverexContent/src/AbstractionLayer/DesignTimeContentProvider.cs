@@ -51,7 +51,10 @@ namespace Torverex.Content.AbstractionLayer
 			}
 
 			IEffectInternal root = null;
-			var previousEffects = new HashSet<IEffectInternal>(internalEffects);
+			// Only a channel group sequence item needs the effects held before its children were
+			// converted, so the set is copied for that kind alone.
+			bool isChannelGroupItem = statementItem.Type.ContentClass.IsKindOf(Model.Sequencer.ChannelGroupEffectSequenceItem.Class);
+			var previousEffects = isChannelGroupItem ? new HashSet<IEffectInternal>(internalEffects) : null;
 			foreach (var prop in statementItem.Properties)
 			{
 				var collectionProp = prop as ObjectRefCollectionDesignTimeProperty;
@@ -142,7 +145,7 @@ namespace Torverex.Content.AbstractionLayer
 					root.Length = statementItem.GetProperty(EffectLayer.PropertyLength).Value;
 				}
 			}
-			if (statementItem.Type.ContentClass.IsKindOf(Model.Sequencer.ChannelGroupEffectSequenceItem.Class))
+			if (isChannelGroupItem)
 			{
 				long start = statementItem.GetProperty(SequenceItem.PropertyStart).Value;
 				long offset = statementItem.GetProperty(SequenceItem.PropertyOffset).Value;
