@@ -781,17 +781,18 @@ namespace Torverex.Content.Model
 						else if (property is ObjectRefCollectionDesignTimeProperty collectionProperty)
 						{
 							CollectionPropertyValue<DesignTimeContentObject> valueCollection = collectionProperty.Value;
-							List<DesignTimeContentObject> clones = new List<DesignTimeContentObject>();
+							value = null;
 							// Each item is cloned in order, so the collection keeps its order. A
 							// null item stays null.
 							if (valueCollection != null)
 							{
+								List<DesignTimeContentObject> clones = new List<DesignTimeContentObject>();
 								foreach (DesignTimeContentObject item in valueCollection)
 								{
 									clones.Add(CloneObject(item, mapping, idLookup, targetIdentifiers));
 								}
+								value = new CollectionPropertyValue<DesignTimeContentObject>(clones);
 							}
-							value = valueCollection != null ? new CollectionPropertyValue<DesignTimeContentObject>(clones) : null;
 						}
 						else
 						{
