@@ -210,8 +210,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         {
             YPD currentImage;
             ProPhotoColor[,] currentPixels;
-            int imageColumns = 0;
-            int imageRows = 0;
+            int columns = 0;
+            int rows = 0;
 
             lock (this.syncRoot)
             {
@@ -219,8 +219,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 currentPixels = this.pixels;
                 if (currentImage != null)
                 {
-                    imageColumns = currentImage.Width;
-                    imageRows = currentImage.Height;
+                    columns = currentImage.Width;
+                    rows = currentImage.Height;
                 }
             }
 
@@ -228,9 +228,6 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             {
                 if (this.columnIndices != null && this.rowIndices != null)
                 {
-                    int columns = imageColumns;
-                    int rows = imageRows;
-
                     fixed (ProPhotoColor* colors = result.Data)
                     fixed (int* columnPtr = &this.columnIndices[buffHndl])
                     fixed (int* rowPtr = &this.rowIndices[buffHndl])
