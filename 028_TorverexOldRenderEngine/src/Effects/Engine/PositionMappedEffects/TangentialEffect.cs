@@ -119,7 +119,6 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                     // Released in AfterUpdate; the two calls must stay paired.
                     this.preparedEffect.AddReference();
 
-                    // Fixing element zero requires a non-empty mapping.
                     int num = this.mappedPositions.Length;
                     if (this.targetPositions == null || this.targetPositions.Length != num)
                     {
@@ -144,10 +143,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                         num2 = 1.0 - -num3 * (double)time / (double)length % 1.0;
                     }
 
-                    if (num > 0)
-                    fixed (double* ptr = &this.targetPositions[0])
+                    fixed (double* ptr = this.targetPositions)
                     {
-                        fixed (double* ptr2 = &this.mappedPositions[0])
+                        fixed (double* ptr2 = this.mappedPositions)
                         {
                             for (int i = 0; i < num; i++)
                             {
