@@ -53,8 +53,6 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
 
     /// <inheritdoc />
     public async Task PublishInstanceOnline(bool isNewlyConnected, Guid instanceId, string instanceName, string instanceType, string environmentName, Version version, Dictionary<string, string> additionalInformation) {
-        IsHubMethodRunning = true;
-        
         // The remote address is empty when the transport exposes no connection feature or address,
         // so the value passed on is never null.
         var instanceIpAddress = Context.Features.Get<IHttpConnectionFeature>()?.RemoteIpAddress?.ToString() ?? string.Empty;
@@ -66,16 +64,8 @@ public sealed class DataHub : Hub<IDataHubClient>, IDataHub
         
         // The local pool is updated before the broadcast, so server-side handlers see the instance
         // before other clients do.
-        Task notifyTask;
-        try {
-            _localPool.OnClientOnlineInformationReceived(new DataHubClientOnlineEventArgs(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation));
-
-            notifyTask = Clients.All.NotifyInstanceOnline(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation);
-        } finally {
-            IsHubMethodRunning = false;
-        }
-
-        await notifyTask;
+        CallLocalPool(() => _localPool.OnClientOnlineInformationReceived(new DataHubClientOnlineEventArgs(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation)));
+        await Clients.All.NotifyInstanceOnline(isNewlyConnected, instanceId, instanceName, instanceIpAddress, instanceType, environmentName, version, additionalInformation);
     }
     
     /// <inheritdoc />
