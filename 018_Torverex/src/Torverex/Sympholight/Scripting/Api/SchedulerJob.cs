@@ -134,15 +134,14 @@ namespace Torverex.Sympholight.Scripting.Api
 				try
 				{
 					OnScheduling(out waitTime);
-					// If OnScheduling throws, the loop retries after the minimum wait time.
-					waitTime = CorrectSchedulingWaitTime(waitTime);
 				}
 				catch (Exception e)
 				{
 					torverex.Logging.Fatal($"Job: {Identifier} ( OnScheduling ) - Message: {e.Message} - " +
 					                  $"Source: {e.Source} - StackTrace: {e.StackTrace}", false);
-					waitTime = CorrectSchedulingWaitTime(waitTime);
 				}
+				// If OnScheduling throws, the loop retries after the minimum wait time.
+				waitTime = CorrectSchedulingWaitTime(waitTime);
 
 				if (IsActive)
 					_manualResetEvent.WaitOne(waitTime);
