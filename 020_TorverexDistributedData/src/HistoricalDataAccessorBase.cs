@@ -177,8 +177,7 @@ namespace Torverex.DistributedData
 
 			try
 			{
-				var data = new Dictionary<string, string> { { "q", query }, { "params", parameters } };
-				var content = new StringContent(_authContentPrefix + await new FormUrlEncodedContent(data).ReadAsStringAsync(), Encoding.UTF8, "application/x-www-form-urlencoded");
+				var content = new StringContent(_authContentPrefix + "q=" + EncodeFormUrlData(query) + "&params=" + EncodeFormUrlData(parameters), Encoding.UTF8, "application/x-www-form-urlencoded");
 				// If WaitAsync itself throws, the finally still releases, which can raise the
 				// count above one.
 				await _clientSetupSemaphore.WaitAsync();
