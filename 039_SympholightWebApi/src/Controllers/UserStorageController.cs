@@ -95,11 +95,9 @@ namespace SympholightWebApi.Controllers
             // Leading separators are stripped because Path.Combine discards its first argument
             // when the second is rooted, e.g. "/a" would otherwise resolve to "/a" instead of
             // "<storage>/a". Trailing separators are stripped so an empty result reliably means
-            // the root.
+            // the root. Backslashes become forward slashes first, the form the file provider
+            // accepts on every platform.
             path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
-            // Backslashes become forward slashes, the form the file provider accepts on every
-            // platform.
-            path = path.Replace('\\', Path.AltDirectorySeparatorChar);
 
             // Both lookups use this absolute path; directoryExists is tested first because a
             // directory path would also be handled wrongly as a file.
@@ -208,7 +206,6 @@ namespace SympholightWebApi.Controllers
             // Same normalisation as in Delete, so Path.Combine keeps the result under the storage
             // directory.
             sourceFileName = sourceFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
-            sourceFileName = sourceFileName.Replace('\\', Path.AltDirectorySeparatorChar);
             var sourceRealPath = Path.Combine(_configuration.UserStorageDirectory, sourceFileName);
             // Read once and reused below to choose between Directory.Move and File.Move.
             var isDirectory = Directory.Exists(sourceRealPath);
@@ -221,7 +218,6 @@ namespace SympholightWebApi.Controllers
             }
 
             destinationFileName = destinationFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
-            destinationFileName = destinationFileName.Replace('\\', Path.AltDirectorySeparatorChar);
             var destinationRealPath = Path.Combine(_configuration.UserStorageDirectory, destinationFileName);
 
             // Existing destinations are refused up front so neither Move overwrites or merges; a
@@ -289,7 +285,6 @@ namespace SympholightWebApi.Controllers
             }
 
             path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
-            path = path.Replace('\\', Path.AltDirectorySeparatorChar);
             var realPath = Path.Combine(_configuration.UserStorageDirectory, path);
 
             try
