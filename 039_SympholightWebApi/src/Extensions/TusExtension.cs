@@ -112,7 +112,6 @@ namespace SympholightWebApi.Extensions
                                 logger.Info($"File successfully received: {filename}");
 
                                 // Move the file to its final destination.
-                                var moved = false;
                                 try
                                 {
                                     var sourceFilePath = Path.Combine(tusDirectory, file.Id);
@@ -127,21 +126,18 @@ namespace SympholightWebApi.Extensions
                                 }
 
                                 File.Move(sourceFilePath, destinationFilePath);
-                                moved = true;
                                 }
                                 catch (IOException)
                                 {
                                     logger.Error($"Unable to move {filename} to the user storage directory.");
                                     throw;
                                 }
-                                finally
+
+                                // Only discards the staged data once the move succeeded, so a
+                                // failed upload's data is kept until it expires.
+                                if (ctx.Store is ITusTerminationStore terminationStore)
                                 {
-                                    // Only discards the staged data once the move succeeded, so a
-                                    // failed upload's data is kept until it expires.
-                                    if (moved && ctx.Store is ITusTerminationStore terminationStore)
-                                    {
-                                        await terminationStore.DeleteFileAsync(file.Id, CancellationToken.None);
-                                    }
+                                    await terminationStore.DeleteFileAsync(file.Id, CancellationToken.None);
                                 }
                             }
                         },
