@@ -117,7 +117,6 @@ namespace Torverex.VideoInput
 				if (VideoInputLibrary.IsSupported)
 				{
 					_inputLibrary.Initialize();
-					IsRunning = _inputLibrary.IsInitialized;
 				}
 				else
 				{
