@@ -401,14 +401,8 @@ namespace SympholightCore.DaliSL
             // Assumes every removed function was counted in bufferLength. Otherwise newLength
             // could go negative and the array allocation would throw.
             int newLength = bufferLength - daliFunctions.Count;
-            int oldLength = bufferLength;
 
             DaliColor[] newArray = new DaliColor[newLength];
-            if (oldLength > 0 && newLength > 0)
-            {
-                Array.Copy(bufferMain, newArray, newLength);
-            }
-
             DaliColor[] shiftedMain = (DaliColor[])bufferMain.Clone();
 
             for (int i = 0; i < daliFunctions.Count; ++i)
@@ -425,18 +419,7 @@ namespace SympholightCore.DaliSL
 
                 for (int j = index; j < bufferLength; ++j)
                 {
-                    int k = j + 1;
-
-                    if (k < newLength)
-                    {
-                        newArray[j] = newArray[k];
-                    }
-                    else if (j < newLength)
-                    {
-                        newArray[j] = shiftedMain[k];
-                    }
-
-                    shiftedMain[j] = shiftedMain[k];
+                    shiftedMain[j] = shiftedMain[j + 1];
                 }
 
                 // Update indices
@@ -448,6 +431,9 @@ namespace SympholightCore.DaliSL
                     }
                 }
             }
+
+            // The gaps are closed in shiftedMain; its first newLength slots become the new Main.
+            Array.Copy(shiftedMain, newArray, newLength);
 
             // The copy is handed to the inactive buffer so it does not share storage with Main.
             // Later writes to Main then do not reach the buffer being rendered until the next
