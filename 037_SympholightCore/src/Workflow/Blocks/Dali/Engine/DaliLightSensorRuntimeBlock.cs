@@ -25,7 +25,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         private readonly RuntimeEventOutPort _newValueEventPort;
         private readonly ISystemModel _systemModel;
 
-        private DaliLightSensorValueType _valueOutType;
+        private DaliLightSensorValueType _valueOutType = DaliLightSensorValueType.Percent;
         private ulong _lastValue;
         private ulong _lastValueMin;
         private ulong _lastValueMax;
@@ -128,9 +128,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         protected override void OnTargetIdChanged(string newTargetId, string oldTargetId)
         {
             base.OnTargetIdChanged(newTargetId, oldTargetId);
-            var valueOutType = _valueOutType;
             ResetLastValues();
-            _valueOutType = valueOutType;
             Guid targetGuid;
             Guid.TryParse(newTargetId, out targetGuid);
             SetTargetDeviceId(targetGuid);
@@ -320,7 +318,6 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         /// </summary>
         private void ResetLastValues()
         {
-            _valueOutType = DaliLightSensorValueType.Percent;
             _luxMin = 0;
             _luxMax = 800;
             _lastEventValue = 0;
