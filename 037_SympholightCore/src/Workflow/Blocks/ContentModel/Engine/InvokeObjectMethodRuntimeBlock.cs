@@ -47,9 +47,9 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
                     _targetMethodDescriptor = null;
-                    for (var i = 0; i < Properties.Count; i++)
-                        if (_runtimeContentObject != null && Properties[i].Descriptor.Identifier == "TargetMethod")
-                            _targetMethodDescriptor = _runtimeContentObject.Type.ContentClass.GetMethodDescriptionByName(((StringRuntimeBlockProperty) Properties[i]).Value);
+                    var targetMethod = (StringRuntimeBlockProperty) GetProperty("TargetMethod");
+                    if (_runtimeContentObject != null && targetMethod != null)
+                        _targetMethodDescriptor = _runtimeContentObject.Type.ContentClass.GetMethodDescriptionByName(targetMethod.Value);
                 }
                 else
                     newObject?.Release();
