@@ -89,7 +89,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 _targetPropertyId = ((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id;
                 if (_runtimeContentObject != null)
                 {
-                    var descriptor = _runtimeContentObject.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
+                    var descriptor = _runtimeContentObject.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
                     _targetProperty = descriptor != null
                         ? _runtimeContentObject.GetProperty(descriptor)
                         : null;
