@@ -17,14 +17,12 @@ namespace SympholightCore.Workflow.Blocks.Rdm.PersistentCommand
         public RdmCommandTemplateItemBitfield()
         {
             // Starts with an empty mask so Default can return text before anything is set.
-            _defaultValueInternal = new BitArray(0);
-            base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
+            DefaultValueInternal = new BitArray(0);
         }
 
         public RdmCommandTemplateItemBitfield(BitArray defaultValue)
         {
-            _defaultValueInternal = defaultValue;
-            base.Default = BitArraySerializer.Instance.GetTextValue(_defaultValueInternal);
+            DefaultValueInternal = defaultValue;
         }
 
         public RdmCommandTemplateItemBitfield(string displayName, string description, string defaultValue, byte occurrence = 1)
