@@ -387,21 +387,19 @@ namespace SympholightCore.ActionPad
                         }
 
                         ao = null;
+                        foreach (var colorAo in _colorActionObjects)
                         {
-                            foreach (var colorAo in _colorActionObjects)
+                            if (colorAo.Spec == designTimeContentObject)
                             {
-                                if (colorAo.Spec == designTimeContentObject)
-                                {
-                                    ao = colorAo;
-                                }
+                                ao = colorAo;
                             }
+                        }
 
-                            if (ao != null)
-                            {
-                                // The cast holds because ao was only assigned from
-                                // _colorActionObjects in this branch.
-                                _colorActionObjects.Remove((ColorActionObject)ao);
-                            }
+                        if (ao != null)
+                        {
+                            // The cast holds because ao was reset above and then only
+                            // assigned from _colorActionObjects.
+                            _colorActionObjects.Remove((ColorActionObject)ao);
                         }
                     }
                     break;
