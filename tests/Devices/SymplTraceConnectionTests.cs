@@ -46,7 +46,7 @@ namespace Torverex.Tests.Devices
     }
 
     /// <summary>The live controller at the stand-in's address.</summary>
-    private static LiveSymplTraceController CreateLiveController(IPAddress address)
+    internal static LiveSymplTraceController CreateLiveController(IPAddress address)
     {
       // The configuration logs to a repository named by 025's hidden-string getter.
       LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")

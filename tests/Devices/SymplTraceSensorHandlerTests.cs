@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Torverex.Contracts.Internal.Common;
-using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace;
 using Torverex.Devices.Description;
 using Torverex.Devices.Interfaces.SymplTrace;
@@ -13,21 +12,10 @@ namespace Torverex.Tests.Devices
 {
   public class SymplTraceSensorHandlerTests
   {
-    /// <summary>
-    /// A live SymplTrace controller at the loopback address, with the log repository its connection logs to.
-    /// </summary>
-    private static LiveSymplTraceController LiveController()
-    {
-      LogRepositories.Ensure((string)typeof(SymplTraceConnection).Assembly.GetType("A.LFD")
-        .GetMethod("K", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 5051 }));
-      return new LiveSymplTraceController(new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ISympholightConfigurationInternal>()),
-        DevicesManagerTests.DefaultProxy.Create<ISystemDeviceType>(), "st-1", IPAddress.Parse("127.0.0.1"), "SymplTrace 1");
-    }
-
     [Fact]
     public void SensorData_ReachesTheBoxItWasDescribedFor()
     {
-      var live = LiveController();
+      var live = SymplTraceConnectionTests.CreateLiveController(IPAddress.Parse("127.0.0.1"));
       // Not connected: every message the handler sends is dropped by the connection.
       using var connection = new SymplTraceConnection(live);
       using var handler = new SymplTraceSensorHandler(connection, live, null);
@@ -67,7 +55,7 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void SensorData_ReachesTheBoxOfItsIndex_WhenTheBoxesAreListedOutOfOrder()
     {
-      var live = LiveController();
+      var live = SymplTraceConnectionTests.CreateLiveController(IPAddress.Parse("127.0.0.1"));
       using var connection = new SymplTraceConnection(live);
       using var handler = new SymplTraceSensorHandler(connection, live, null);
       var data = new List<SymplTraceSensorData>();
