@@ -2,7 +2,6 @@ using System.Text;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Torverex.Contracts.Internal;
-using Torverex.Contracts.Internal.Threading;
 using Torverex.Devices.Configuration;
 using Torverex.Devices.Description;
 using Torverex.Devices.DeviceManagement.Handlers;
@@ -53,11 +52,6 @@ namespace Torverex.Tests.CoreDevices
       }
     }
 
-    private sealed class InlineTarget : ISynchronizationTarget
-    {
-      public void ExecuteSynchronized(Action action) => action();
-    }
-
     /// <summary>
     /// A unique ID set on the controller's Sympl bus interface gives the mirrored device its live identifier, the MAC that the ID
     /// carries.
@@ -68,7 +62,7 @@ namespace Torverex.Tests.CoreDevices
       using var pool = new DataHubClient(DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
       var model = new SystemModel();
       var devicesManager = new A.DevicesManager(model, null, DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
-      devicesManager.RegisterAdapter(new SymplInterfaceHandler(devicesManager, new InlineTarget()));
+      devicesManager.RegisterAdapter(new SymplInterfaceHandler(devicesManager, new DevicesManagerTests.InlineTarget()));
       var repository = new ConfiguredDeviceRepositorySympholight(pool, new FunctionRepository[0], devicesManager);
       var observer = new ConfiguredDeviceSystemModelObserver(model, repository, devicesManager);
       observer.Activate();

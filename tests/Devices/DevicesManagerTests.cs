@@ -27,7 +27,7 @@ namespace Torverex.Tests.Devices
         => targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
     }
 
-    private sealed class InlineTarget : ISynchronizationTarget
+    internal sealed class InlineTarget : ISynchronizationTarget
     {
       public void ExecuteSynchronized(Action action) => action();
     }
