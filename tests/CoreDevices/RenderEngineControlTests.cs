@@ -66,18 +66,24 @@ namespace Torverex.Tests.CoreDevices
       }
     }
 
-    [Fact]
-    public void RunningEngineRendersAndDispatchesTheFramesOfItsModulesInOrder()
+    /// <summary>The container with the render engine's module and <paramref name="module"/> as its one engine module.</summary>
+    private static IContainer BuildContainer(CountingModule module)
     {
       // the repository the control logs to, which the program's log configuration creates
       LogRepositories.Ensure("LoggerRepository");
-      var module = new CountingModule();
       var builder = new ContainerBuilder();
       builder.RegisterModule<RenderEngineModule>();
       builder.RegisterInstance(module).As<IEngineModule>();
       builder.RegisterType<ThreadingTimer>().As<Torverex.Base.Timing.ITimer>();
       builder.RegisterInstance(new RuntimeContent());
-      using IContainer container = builder.Build();
+      return builder.Build();
+    }
+
+    [Fact]
+    public void RunningEngineRendersAndDispatchesTheFramesOfItsModulesInOrder()
+    {
+      var module = new CountingModule();
+      using IContainer container = BuildContainer(module);
       var engine = container.Resolve<IRenderEngineControl>();
       engine.DesiredFramesPerSecond = 50;
 
@@ -101,14 +107,8 @@ namespace Torverex.Tests.CoreDevices
     [Fact]
     public void RestartedEngineCirculatesOnlyTheFramesOfTheNewRun()
     {
-      LogRepositories.Ensure("LoggerRepository");
       var module = new CountingModule();
-      var builder = new ContainerBuilder();
-      builder.RegisterModule<RenderEngineModule>();
-      builder.RegisterInstance(module).As<IEngineModule>();
-      builder.RegisterType<ThreadingTimer>().As<Torverex.Base.Timing.ITimer>();
-      builder.RegisterInstance(new RuntimeContent());
-      using IContainer container = builder.Build();
+      using IContainer container = BuildContainer(module);
       var engine = container.Resolve<IRenderEngineControl>();
       engine.DesiredFramesPerSecond = 50;
 
