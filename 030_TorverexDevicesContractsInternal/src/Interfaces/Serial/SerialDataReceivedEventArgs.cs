@@ -9,30 +9,30 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Serial
     /// </summary>
     public sealed class SerialDataReceivedEventArgs : EventArgs
     {
-        readonly int portAND;
-        readonly byte[] dataAND;
-        readonly SerialRxDataFlags[] receiveFlagsAND;
+        readonly int port;
+        readonly byte[] buffer;
+        readonly SerialRxDataFlags[] receiveFlags;
 
         public SerialDataReceivedEventArgs(int port, byte[] buffer, SerialRxDataFlags[] receiveFlags)
         {
-            this.portAND = port;
-            this.dataAND = buffer;
-            this.receiveFlagsAND = receiveFlags;
+            this.port = port;
+            this.buffer = buffer;
+            this.receiveFlags = receiveFlags;
         }
 
         /// <summary>
         /// Gets the port associated with this event.
         /// </summary>
-        public int Port { get { return this.portAND; } }
+        public int Port { get { return this.port; } }
 
         /// <summary>
         /// Gets the received serial data.
         /// </summary>
-        public byte[] Buffer { get { return this.dataAND; } }
+        public byte[] Buffer { get { return this.buffer; } }
 
         /// <summary>
         /// Gets the receive flags of the payload's fragments.
         /// </summary>
-        public SerialRxDataFlags[] ReceiveFlags { get { return this.receiveFlagsAND; } }
+        public SerialRxDataFlags[] ReceiveFlags { get { return this.receiveFlags; } }
     } // class SerialDataReceivedEventArgs
 } // namespace Torverex.Devices.Contracts.Internal.Interfaces.Serial

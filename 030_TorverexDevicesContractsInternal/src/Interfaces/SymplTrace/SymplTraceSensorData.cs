@@ -8,17 +8,17 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
     /// </summary>
     public sealed class SymplTraceSensorData
     {
-        readonly int sensorIndexCN;
-        readonly TorverexSensorType sensorTypeCN;
-        readonly DateTime timestampCN;
-        readonly double valueCN;
-        readonly SensorDataClassification classificationCN;
+        readonly int sensorIndex;
+        readonly TorverexSensorType sensorType;
+        readonly DateTime timestamp;
+        readonly double value;
+        readonly SensorDataClassification classification;
 
         /// <summary>
         /// Index and type are passed separately from this sensor info and are never checked against
         /// it.
         /// </summary>
-        readonly A.SymplTraceSensorInfo deviceCN;
+        readonly A.SymplTraceSensorInfo sensorInfo;
 
         /// <summary>
         /// Only this assembly creates readings. Nothing is validated: Value may be NaN or infinite,
@@ -26,68 +26,68 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.SymplTrace
         /// </summary>
         internal SymplTraceSensorData(int sensorIndex, TorverexSensorType sensorType, DateTime timestamp, double value, SensorDataClassification classification, A.SymplTraceSensorInfo device)
         {
-            this.sensorIndexCN = sensorIndex;
-            this.sensorTypeCN = sensorType;
-            this.timestampCN = timestamp;
-            this.valueCN = value;
-            this.classificationCN = classification;
-            this.deviceCN = device;
+            this.sensorIndex = sensorIndex;
+            this.sensorType = sensorType;
+            this.timestamp = timestamp;
+            this.value = value;
+            this.classification = classification;
+            this.sensorInfo = device;
         }
 
         /// <summary>
         /// The sensor description the reading belongs to; set by the constructor taking a
         /// <see cref="SensorDeviceInfo"/>.
         /// </summary>
-        readonly SensorDeviceInfo sensorDeviceCN;
+        readonly SensorDeviceInfo deviceInfo;
 
         /// <summary>
         /// Creates a reading of the sensor described by <paramref name="device"/>. Nothing is validated.
         /// </summary>
         public SymplTraceSensorData(int sensorIndex, TorverexSensorType sensorType, DateTime timestamp, double value, SensorDataClassification classification, SensorDeviceInfo device)
         {
-            this.sensorIndexCN = sensorIndex;
-            this.sensorTypeCN = sensorType;
-            this.timestampCN = timestamp;
-            this.valueCN = value;
-            this.classificationCN = classification;
-            this.sensorDeviceCN = device;
+            this.sensorIndex = sensorIndex;
+            this.sensorType = sensorType;
+            this.timestamp = timestamp;
+            this.value = value;
+            this.classification = classification;
+            this.deviceInfo = device;
         }
 
         /// <summary>
         /// Gets the logical index of the sensor on the sensor box.
         /// </summary>
-        public int SensorIndex { get { return this.sensorIndexCN; } }
+        public int SensorIndex { get { return this.sensorIndex; } }
 
         /// <summary>
         /// Gets the type of the sensor.
         /// </summary>
-        public TorverexSensorType SensorType { get { return this.sensorTypeCN; } }
+        public TorverexSensorType SensorType { get { return this.sensorType; } }
 
         /// <summary>
         /// Gets the timestamp that the sensor was polled.
         /// </summary>
-        public DateTime Timestamp { get { return this.timestampCN; } }
+        public DateTime Timestamp { get { return this.timestamp; } }
 
         /// <summary>
         /// Gets the value of the sensor.
         /// </summary>
-        public double Value { get { return this.valueCN; } }
+        public double Value { get { return this.value; } }
 
         /// <summary>
         /// Gets an indication of whether the quality of this data point is normal, measurement error, or device error.
         /// </summary>
-        public SensorDataClassification Classification { get { return this.classificationCN; } }
+        public SensorDataClassification Classification { get { return this.classification; } }
 
         /// <summary>
         /// Internal so code outside the assembly sees only index, type, time, value and
         /// classification, not the box description.
         /// </summary>
-        internal A.SymplTraceSensorInfo SensorInfo { get { return this.deviceCN; } }
+        internal A.SymplTraceSensorInfo SensorInfo { get { return this.sensorInfo; } }
 
         /// <summary>
         /// Gets the description of the sensor (and through its parent, the sensor box) that sent
         /// this reading.
         /// </summary>
-        public SensorDeviceInfo DeviceInfo { get { return this.sensorDeviceCN; } }
+        public SensorDeviceInfo DeviceInfo { get { return this.deviceInfo; } }
     }  // class SymplTraceSensorData
 }
