@@ -121,28 +121,28 @@ namespace Torverex.Devices.Contracts.Internal.Interfaces.Dali
             string[] split = input.Split('/');
             if (split.Length >= 3 && split.Length <= 4)
             {
-                Guid le;
-                int p;
-                byte sa;
-                var i = (byte)0xff;
+                Guid lineEngineId;
+                int protocolNumber;
+                byte shortAddress;
+                var instanceNo = (byte)0xff;
                 // The fourth part is parsed only when present; a byte part outside 0..255 fails
                 // the parse.
-                if (Guid.TryParse(split[0], out le) && int.TryParse(split[1], out p) && byte.TryParse(split[2], out sa)
-                    && (split.Length != 4 || byte.TryParse(split[3], out i)))
+                if (Guid.TryParse(split[0], out lineEngineId) && int.TryParse(split[1], out protocolNumber) && byte.TryParse(split[2], out shortAddress)
+                    && (split.Length != 4 || byte.TryParse(split[3], out instanceNo)))
                 {
                     // Protocol number 0 discards the other parts and resets them to Guid.Empty, 0
                     // and 0xff, so every such string yields the same address.
-                    if (p == 0)
+                    if (protocolNumber == 0)
                     {
-                        le = Guid.Empty;
-                        p = 0;
-                        sa = 0;
-                        i = 0xff;
+                        lineEngineId = Guid.Empty;
+                        protocolNumber = 0;
+                        shortAddress = 0;
+                        instanceNo = 0xff;
                     }
 
                     // The protocol number is cast without a range check, so any int that parses is
                     // accepted.
-                    result = new DaliDeviceAddress(le, (DaliProtocolType) p, sa, i);
+                    result = new DaliDeviceAddress(lineEngineId, (DaliProtocolType) protocolNumber, shortAddress, instanceNo);
                     return true;
                 }
             }
