@@ -28,12 +28,12 @@ namespace SympholightCore.TiUsb.Interop {
         public int m_dwCookie;
         
         /// <summary>
-        /// The string is passed by ref, so whatever the handler assigns to c is what goes back to
+        /// The string is passed by ref, so whatever the handler assigns to psSerialNo is what goes back to
         /// the service as the out value.
         /// </summary>
-        public void OnUsbDeviceChange(uint a, uint b, ref string c) {
+        public void OnUsbDeviceChange(uint iChangeAction, uint iType, ref string psSerialNo) {
             if ((this.m_OnUsbDeviceChangeDelegate != null)) {
-                this.m_OnUsbDeviceChangeDelegate(a, b, ref c);
+                this.m_OnUsbDeviceChangeDelegate(iChangeAction, iType, ref psSerialNo);
                 return;
             }
         }
@@ -49,9 +49,9 @@ namespace SympholightCore.TiUsb.Interop {
         /// Both strings go to the handler by ref, so the handler may replace them before they
         /// return to the service.
         /// </summary>
-        public void OnPressDisplayKeyOk(ref string a, ref string b) {
+        public void OnPressDisplayKeyOk(ref string psPageId, ref string psGotoPageId) {
             if ((this.m_OnPressDisplayKeyOkDelegate != null)) {
-                this.m_OnPressDisplayKeyOkDelegate(ref a, ref b);
+                this.m_OnPressDisplayKeyOkDelegate(ref psPageId, ref psGotoPageId);
                 return;
             }
         }
@@ -60,9 +60,9 @@ namespace SympholightCore.TiUsb.Interop {
         /// The return after the delegate call changes nothing, because the method ends there either
         /// way.
         /// </summary>
-        public void OnUsbDeviceFileUpload(uint a, ref string b, int c, ulong d, ulong e) {
+        public void OnUsbDeviceFileUpload(uint iId, ref string psSerialNo, int iUploadState, ulong iTransferredSize, ulong iFileSize) {
             if ((this.m_OnUsbDeviceFileUploadDelegate != null)) {
-                this.m_OnUsbDeviceFileUploadDelegate(a, ref b, c, d, e);
+                this.m_OnUsbDeviceFileUploadDelegate(iId, ref psSerialNo, iUploadState, iTransferredSize, iFileSize);
                 return;
             }
         }
@@ -71,9 +71,9 @@ namespace SympholightCore.TiUsb.Interop {
         /// The handler gets both page ids by ref and may change either one. Any change flows back
         /// to the service, which raises this event before it switches the current page.
         /// </summary>
-        public void OnBeforeChangeCurrentPage(ref string a, ref string b) {
+        public void OnBeforeChangeCurrentPage(ref string psPageId, ref string psText) {
             if ((this.m_OnBeforeChangeCurrentPageDelegate != null)) {
-                this.m_OnBeforeChangeCurrentPageDelegate(ref a, ref b);
+                this.m_OnBeforeChangeCurrentPageDelegate(ref psPageId, ref psText);
                 return;
             }
         }

@@ -34,7 +34,7 @@ namespace SympholightCore.TiUsb.Interop {
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
-        public void add_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler a) {
+        public void add_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler handler) {
             bool lockTaken = false;
             try {
                 // Adds and removes for every event lock on this provider, because they share the
@@ -49,7 +49,7 @@ namespace SympholightCore.TiUsb.Interop {
                 // no cookie needs undoing.
                 this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
                 h.m_dwCookie = cookie;
-                h.m_OnUsbDeviceChangeDelegate = a;
+                h.m_OnUsbDeviceChangeDelegate = handler;
                 this.m_aEventSinkHelpers.Add(((object)(h)));
             }
             finally {
@@ -57,7 +57,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void remove_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler a) {
+        public void remove_OnUsbDeviceChange(ITorverexTiUsbEvent_OnUsbDeviceChangeEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -75,7 +75,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // delegate for the same method still matches. A null handler never
                             // matches, so the call does nothing.
                             if (((null != h.m_OnUsbDeviceChangeDelegate) 
-                                        && (true == h.m_OnUsbDeviceChangeDelegate.Equals(((System.Delegate) (a)))))) {
+                                        && (true == h.m_OnUsbDeviceChangeDelegate.Equals(((System.Delegate) (handler)))))) {
                                 // Only the first match is removed. The loop always breaks right
                                 // after RemoveAt, so the shifted indexes and the stale count are
                                 // never used again.
@@ -107,7 +107,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void add_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler a) {
+        public void add_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -120,7 +120,7 @@ namespace SympholightCore.TiUsb.Interop {
                 // differs.
                 this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
                 h.m_dwCookie = cookie;
-                h.m_OnServiceShutdownDelegate = a;
+                h.m_OnServiceShutdownDelegate = handler;
                 this.m_aEventSinkHelpers.Add(((object)(h)));
             }
             finally {
@@ -128,7 +128,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void remove_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler a) {
+        public void remove_OnServiceShutdown(ITorverexTiUsbEvent_OnServiceShutdownEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -141,7 +141,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the shutdown delegate field.
                             if (((null != h.m_OnServiceShutdownDelegate) 
-                                        && (true == h.m_OnServiceShutdownDelegate.Equals(((System.Delegate) (a)))))) {
+                                        && (true == h.m_OnServiceShutdownDelegate.Equals(((System.Delegate) (handler)))))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
@@ -163,7 +163,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void add_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler a) {
+        public void add_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -175,7 +175,7 @@ namespace SympholightCore.TiUsb.Interop {
                 // Same pattern as add_OnUsbDeviceChange, storing the display OK key delegate.
                 this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
                 h.m_dwCookie = cookie;
-                h.m_OnPressDisplayKeyOkDelegate = a;
+                h.m_OnPressDisplayKeyOkDelegate = handler;
                 this.m_aEventSinkHelpers.Add(((object)(h)));
             }
             finally {
@@ -183,7 +183,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void remove_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler a) {
+        public void remove_OnPressDisplayKeyOk(ITorverexTiUsbEvent_OnPressDisplayKeyOkEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -196,7 +196,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the display OK key delegate field.
                             if (((null != h.m_OnPressDisplayKeyOkDelegate) 
-                                        && (true == h.m_OnPressDisplayKeyOkDelegate.Equals(((System.Delegate) (a)))))) {
+                                        && (true == h.m_OnPressDisplayKeyOkDelegate.Equals(((System.Delegate) (handler)))))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
@@ -218,7 +218,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void add_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler a) {
+        public void add_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -230,7 +230,7 @@ namespace SympholightCore.TiUsb.Interop {
                 // Same pattern as add_OnUsbDeviceChange, storing the file upload delegate.
                 this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
                 h.m_dwCookie = cookie;
-                h.m_OnUsbDeviceFileUploadDelegate = a;
+                h.m_OnUsbDeviceFileUploadDelegate = handler;
                 this.m_aEventSinkHelpers.Add(((object)(h)));
             }
             finally {
@@ -238,7 +238,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void remove_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler a) {
+        public void remove_OnUsbDeviceFileUpload(ITorverexTiUsbEvent_OnUsbDeviceFileUploadEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -251,7 +251,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the file upload delegate field.
                             if (((null != h.m_OnUsbDeviceFileUploadDelegate) 
-                                        && (true == h.m_OnUsbDeviceFileUploadDelegate.Equals(((System.Delegate) (a)))))) {
+                                        && (true == h.m_OnUsbDeviceFileUploadDelegate.Equals(((System.Delegate) (handler)))))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
@@ -273,7 +273,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void add_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler a) {
+        public void add_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -285,7 +285,7 @@ namespace SympholightCore.TiUsb.Interop {
                 // Same pattern as add_OnUsbDeviceChange, storing the page change delegate.
                 this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
                 h.m_dwCookie = cookie;
-                h.m_OnBeforeChangeCurrentPageDelegate = a;
+                h.m_OnBeforeChangeCurrentPageDelegate = handler;
                 this.m_aEventSinkHelpers.Add(((object)(h)));
             }
             finally {
@@ -293,7 +293,7 @@ namespace SympholightCore.TiUsb.Interop {
             }
         }
 
-        public void remove_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler a) {
+        public void remove_OnBeforeChangeCurrentPage(ITorverexTiUsbEvent_OnBeforeChangeCurrentPageEventHandler handler) {
             bool lockTaken = false;
             try {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
@@ -306,7 +306,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the page change delegate field.
                             if (((null != h.m_OnBeforeChangeCurrentPageDelegate) 
-                                        && (true == h.m_OnBeforeChangeCurrentPageDelegate.Equals(((System.Delegate) (a)))))) {
+                                        && (true == h.m_OnBeforeChangeCurrentPageDelegate.Equals(((System.Delegate) (handler)))))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
