@@ -373,11 +373,11 @@ namespace SympholightCore.ActionPad
                         ao = null;
                         // No break, so if several entries share a Spec, the last one is removed,
                         // and only that one.
-                        foreach (var _aos in _actionObjects)
+                        foreach (var actionObject in _actionObjects)
                         {
-                            if (_aos.Spec == designTimeContentObject)
+                            if (actionObject.Spec == designTimeContentObject)
                             {
-                                ao = _aos;
+                                ao = actionObject;
                             }
                         }
 

@@ -798,17 +798,17 @@ namespace SympholightCore.AppConfiguration
         /// </summary>
         private static List<IConverter<ProPhotoColor>> InitColorConverter()
         {
-            var _colorConverter = new List<IConverter<ProPhotoColor>>() { DmxRgbColorConverter.Instance };
+            var colorConverters = new List<IConverter<ProPhotoColor>>() { DmxRgbColorConverter.Instance };
 
             foreach (var colorProfile in ColorDefaults.GenericColorProfiles)
             {
                 if (colorProfile != ProPhotoColorProfile.Profile)
                 {
-                    _colorConverter.Add(new GenericColorConverter(colorProfile));
+                    colorConverters.Add(new GenericColorConverter(colorProfile));
                 }
             }
 
-            return _colorConverter;
+            return colorConverters;
         }
 
         /// <summary>
@@ -816,10 +816,10 @@ namespace SympholightCore.AppConfiguration
         /// </summary>
         private static List<IConverter<RgbwColor>> InitRgbwConverter()
         {
-            var _colorRgbwConverter = new List<IConverter<RgbwColor>>();
-            _colorRgbwConverter.Add(
+            var rgbwConverters = new List<IConverter<RgbwColor>>();
+            rgbwConverters.Add(
                 new DmxRgbwColorConverter(ColorDefaults.GenericRgbwProfile));
-            return _colorRgbwConverter;
+            return rgbwConverters;
         }
     }
 }
