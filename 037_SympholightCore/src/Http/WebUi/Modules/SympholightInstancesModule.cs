@@ -129,21 +129,21 @@ namespace SympholightCore.Http.WebUi.Modules
 					{
 						if ((hardwareVersion & SympholightHardwareBase.UglyIsForTemperature) == SympholightHardwareBase.UglyIsForTemperature)
 						{
-							var temp1 = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.CoreTemperatureProperty, (ENetTemperature)null);
-							var temp2 = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ChassisTemperatureProperty, (ENetTemperature)null);
+							var coreTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.CoreTemperatureProperty, (ENetTemperature)null);
+							var chassisTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ChassisTemperatureProperty, (ENetTemperature)null);
 
 							// Both readings must be present and in Celsius, otherwise no
 							// temperature is shown.
-							if (temp1 != null &&
-								temp2 != null &&
-								temp1.Unit == ENetUnit.Celsius &&
-								temp2.Unit == ENetUnit.Celsius)
+							if (coreTemperature != null &&
+								chassisTemperature != null &&
+								coreTemperature.Unit == ENetUnit.Celsius &&
+								chassisTemperature.Unit == ENetUnit.Celsius)
 							{
-								temperature = temp1.GetTemperatureString(temp1.Value) + " (Core), " + temp2.GetTemperatureString(temp2.Value) + " (Chassis)";
+								temperature = coreTemperature.GetTemperatureString(coreTemperature.Value) + " (Core), " + chassisTemperature.GetTemperatureString(chassisTemperature.Value) + " (Chassis)";
 								// A range with equal minimum and maximum is not checked; otherwise
 								// a value outside it marks an error.
-								temperatureHasError = ((temp1.MinValue != temp1.MaxValue && (temp1.Value < temp1.MinValue || temp1.Value > temp1.MaxValue)) ||
-													   (temp2.MinValue != temp2.MaxValue && (temp2.Value < temp2.MinValue || temp2.Value > temp2.MaxValue)));
+								temperatureHasError = ((coreTemperature.MinValue != coreTemperature.MaxValue && (coreTemperature.Value < coreTemperature.MinValue || coreTemperature.Value > coreTemperature.MaxValue)) ||
+													   (chassisTemperature.MinValue != chassisTemperature.MaxValue && (chassisTemperature.Value < chassisTemperature.MinValue || chassisTemperature.Value > chassisTemperature.MaxValue)));
 							}
 						}
 					}

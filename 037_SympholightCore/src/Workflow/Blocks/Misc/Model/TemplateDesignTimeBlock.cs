@@ -146,11 +146,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                                     port.InterfacePortModesProperty = possiblePortModes;
                                     port.InterfacePort = interfacePort;
                                     port.BlockPort.DisplayName = nameProperty.Value;
-                                    var porttmodes = MapPortMode(possiblePortModes.Value);
+                                    var portModes = MapPortMode(possiblePortModes.Value);
                                     // A difference between the saved port modes and the io block's
                                     // allowed modes means the port must be rebuilt, which happens
                                     // after the handlers are attached.
-                                    revalidate = ((DataPortDescriptor) port.BlockPort.PortDescriptor).PortModes != porttmodes;
+                                    revalidate = ((DataPortDescriptor) port.BlockPort.PortDescriptor).PortModes != portModes;
                                     break;
                                 case InputType.Input:
                                     possiblePortModes = (EnumDesignTimeBlockProperty<PossiblePortModes>) block.GetProperty(TemplateInputBlock.AllowedPortModesProperty);
@@ -162,9 +162,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                                     // keeps its data and needs no rebuild.
                                     if (input.BlockInput.CurrentContentType != InterchangeableInputType.Port)
                                         break;
-                                    var porttmodes1 = MapPortMode(possiblePortModes.Value);
+                                    var inputPortModes = MapPortMode(possiblePortModes.Value);
                                     var dataPort = (IDesignTimeDataPort) input.BlockInput.CurrentContent;
-                                    revalidate = dataPort.PortDescriptor.PortModes != porttmodes1;
+                                    revalidate = dataPort.PortDescriptor.PortModes != inputPortModes;
                                     break;
                                 case InputType.Property:
                                     var property = _ioBlockIdToProperty[block.Id];
