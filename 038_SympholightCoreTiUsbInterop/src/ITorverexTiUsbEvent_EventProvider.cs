@@ -28,9 +28,9 @@ namespace SympholightCore.TiUsb.Interop {
         private void Init() {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint pCPOut = null;
             // The connection point is looked up by the event interface's IID.
-            System.Guid g = new System.Guid(new byte[] { (byte)76, (byte)115, (byte)11, (byte)168, (byte)245, (byte)153, (byte)28, (byte)76, (byte)151, (byte)160, (byte)93, (byte)170, (byte)137, (byte)106, (byte)24, (byte)9});
+            System.Guid g = new System.Guid(new byte[] { 76, 115, 11, 168, 245, 153, 28, 76, 151, 160, 93, 170, 137, 106, 24, 9});
             ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(this.m_wkConnectionPointContainer.Target)).FindConnectionPoint(ref g, out pCPOut);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCPOut));
+            this.m_ConnectionPoint = pCPOut;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -47,10 +47,10 @@ namespace SympholightCore.TiUsb.Interop {
                 int cookie = 0;
                 // Advise runs before the helper is stored. If it throws, the list is unchanged and
                 // no cookie needs undoing.
-                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                this.m_ConnectionPoint.Advise(h, out cookie);
                 h.m_dwCookie = cookie;
                 h.m_OnUsbDeviceChangeDelegate = handler;
-                this.m_aEventSinkHelpers.Add(((object)(h)));
+                this.m_aEventSinkHelpers.Add(h);
             }
             finally {
                 if (lockTaken) System.Threading.Monitor.Exit(this);
@@ -75,7 +75,7 @@ namespace SympholightCore.TiUsb.Interop {
                             // delegate for the same method still matches. A null handler never
                             // matches, so the call does nothing.
                             if (((null != h.m_OnUsbDeviceChangeDelegate) 
-                                        && (true == h.m_OnUsbDeviceChangeDelegate.Equals(((System.Delegate) (handler)))))) {
+                                        && (true == h.m_OnUsbDeviceChangeDelegate.Equals(handler)))) {
                                 // Only the first match is removed. The loop always breaks right
                                 // after RemoveAt, so the shifted indexes and the stale count are
                                 // never used again.
@@ -91,7 +91,7 @@ namespace SympholightCore.TiUsb.Interop {
                                 // Unadvise has already run for this helper, so the connection
                                 // point can be released. Both fields are nulled so the next add_
                                 // call runs Init again and starts a fresh list.
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -118,10 +118,10 @@ namespace SympholightCore.TiUsb.Interop {
                 int cookie = 0;
                 // Same pattern as add_OnUsbDeviceChange; only the delegate field set on the helper
                 // differs.
-                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                this.m_ConnectionPoint.Advise(h, out cookie);
                 h.m_dwCookie = cookie;
                 h.m_OnServiceShutdownDelegate = handler;
-                this.m_aEventSinkHelpers.Add(((object)(h)));
+                this.m_aEventSinkHelpers.Add(h);
             }
             finally {
                 if (lockTaken) System.Threading.Monitor.Exit(this);
@@ -141,13 +141,13 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the shutdown delegate field.
                             if (((null != h.m_OnServiceShutdownDelegate) 
-                                        && (true == h.m_OnServiceShutdownDelegate.Equals(((System.Delegate) (handler)))))) {
+                                        && (true == h.m_OnServiceShutdownDelegate.Equals(handler)))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
                                     break;
                                 }
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -173,10 +173,10 @@ namespace SympholightCore.TiUsb.Interop {
                 SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
                 int cookie = 0;
                 // Same pattern as add_OnUsbDeviceChange, storing the display OK key delegate.
-                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                this.m_ConnectionPoint.Advise(h, out cookie);
                 h.m_dwCookie = cookie;
                 h.m_OnPressDisplayKeyOkDelegate = handler;
-                this.m_aEventSinkHelpers.Add(((object)(h)));
+                this.m_aEventSinkHelpers.Add(h);
             }
             finally {
                 if (lockTaken) System.Threading.Monitor.Exit(this);
@@ -196,13 +196,13 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the display OK key delegate field.
                             if (((null != h.m_OnPressDisplayKeyOkDelegate) 
-                                        && (true == h.m_OnPressDisplayKeyOkDelegate.Equals(((System.Delegate) (handler)))))) {
+                                        && (true == h.m_OnPressDisplayKeyOkDelegate.Equals(handler)))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
                                     break;
                                 }
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -228,10 +228,10 @@ namespace SympholightCore.TiUsb.Interop {
                 SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
                 int cookie = 0;
                 // Same pattern as add_OnUsbDeviceChange, storing the file upload delegate.
-                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                this.m_ConnectionPoint.Advise(h, out cookie);
                 h.m_dwCookie = cookie;
                 h.m_OnUsbDeviceFileUploadDelegate = handler;
-                this.m_aEventSinkHelpers.Add(((object)(h)));
+                this.m_aEventSinkHelpers.Add(h);
             }
             finally {
                 if (lockTaken) System.Threading.Monitor.Exit(this);
@@ -251,13 +251,13 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the file upload delegate field.
                             if (((null != h.m_OnUsbDeviceFileUploadDelegate) 
-                                        && (true == h.m_OnUsbDeviceFileUploadDelegate.Equals(((System.Delegate) (handler)))))) {
+                                        && (true == h.m_OnUsbDeviceFileUploadDelegate.Equals(handler)))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
                                     break;
                                 }
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -283,10 +283,10 @@ namespace SympholightCore.TiUsb.Interop {
                 SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = new SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper();
                 int cookie = 0;
                 // Same pattern as add_OnUsbDeviceChange, storing the page change delegate.
-                this.m_ConnectionPoint.Advise(((object)(h)), out cookie);
+                this.m_ConnectionPoint.Advise(h, out cookie);
                 h.m_dwCookie = cookie;
                 h.m_OnBeforeChangeCurrentPageDelegate = handler;
-                this.m_aEventSinkHelpers.Add(((object)(h)));
+                this.m_aEventSinkHelpers.Add(h);
             }
             finally {
                 if (lockTaken) System.Threading.Monitor.Exit(this);
@@ -306,13 +306,13 @@ namespace SympholightCore.TiUsb.Interop {
                             // Same matching and release rules as remove_OnUsbDeviceChange, applied
                             // to the page change delegate field.
                             if (((null != h.m_OnBeforeChangeCurrentPageDelegate) 
-                                        && (true == h.m_OnBeforeChangeCurrentPageDelegate.Equals(((System.Delegate) (handler)))))) {
+                                        && (true == h.m_OnBeforeChangeCurrentPageDelegate.Equals(handler)))) {
                                 this.m_aEventSinkHelpers.RemoveAt(index);
                                 this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                                 if ((1 < count)) {
                                     break;
                                 }
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
                                 break;
@@ -358,7 +358,7 @@ namespace SympholightCore.TiUsb.Interop {
                         SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper h = ((SympholightCore.TiUsb.Interop.ITorverexTiUsbEvent_SinkHelper)(this.m_aEventSinkHelpers[index]));
                         this.m_ConnectionPoint.Unadvise(h.m_dwCookie);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(((object)(this.m_ConnectionPoint)));
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                 }
             }
             catch (System.Exception) {
