@@ -19,6 +19,16 @@ namespace SympholightCore.Workflow.Model.Descriptors
 
         #endregion Private fields
 
+        /// <summary>
+        /// Minimum connection count of a port that must be connected once.
+        /// </summary>
+        public const int DEFAULT_MIN_CONNECTIONS_1 = 1;
+
+        /// <summary>
+        /// Maximum connection count of a port that takes one connection at most.
+        /// </summary>
+        public const int DEFAULT_MAX_CONNECTIONS_1 = 1;
+
         #region Constructors
 
         /// <summary>
@@ -29,10 +39,6 @@ namespace SympholightCore.Workflow.Model.Descriptors
         /// <param name="direction">The direction of the port.</param>
         /// <param name="portClass">The class of the port (data or event).</param>
         /// <param name="category">The category the port is shown in, or <c>null</c>.</param>
-        /// <summary>
-        /// Minimum connection count of a port that must be connected once.
-        /// </summary>
-        public const int DEFAULT_MIN_CONNECTIONS_1 = 1;
 
         protected PortDescriptor(string id, string name, PortDirection direction, PortClass portClass, string category)
         {

@@ -26,7 +26,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 AllowedPortModes.Active,
                 null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
         public static readonly EventOutPortDescriptor ShortPush =
             new EventOutPortDescriptor("ShortPush",
                 "Short Push");

@@ -72,7 +72,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 PortDirection.Out,
                 AllowedPortModes.Active, null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
 
         internal static readonly string PortIdValueOut = "ValueOut";
         internal static readonly DoublePortDescriptor ValueOut =
@@ -81,7 +81,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 PortDirection.Out,
                 AllowedPortModes.Active, null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
 
         internal static readonly string PortIdValueMinOut = "ValueMinOut";
         internal static readonly DoublePortDescriptor ValueMinOut =
@@ -90,7 +90,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 PortDirection.Out,
                 AllowedPortModes.Active, null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
 
         internal static readonly string PortIdValueMaxOut = "ValueMaxOut";
         internal static readonly DoublePortDescriptor ValueMaxOut =
@@ -99,7 +99,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 PortDirection.Out,
                 AllowedPortModes.Active, null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
 
         internal static readonly string PortIdResolutionOut = "ResolutionOut";
         internal static readonly Int64PortDescriptor ResolutionOut =
@@ -108,7 +108,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Model
                 PortDirection.Out,
                 AllowedPortModes.Active, null,
                 PortDescriptor.DEFAULT_MIN_CONNECTIONS_1,
-                1);
+                PortDescriptor.DEFAULT_MAX_CONNECTIONS_1);
 
         internal static readonly string PortIdNewValueEventOut = "NewValueEventOut";
         internal static readonly EventOutPortDescriptor NewValueEventOut =
