@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
-using GqoIju5lX7Rnp8JsPBV;
+using NativeRecordLayouts;
 using Interop.Structures;
 using NativeHeaderLayouts;
 

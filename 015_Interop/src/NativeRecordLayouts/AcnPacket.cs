@@ -3,7 +3,7 @@ using System.Buffers.Binary;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 
-namespace GqoIju5lX7Rnp8JsPBV
+namespace NativeRecordLayouts
 {
     /// <summary>
     /// Pack 1 leaves no padding, so sizeof is the plain sum of field sizes and matches the wire
