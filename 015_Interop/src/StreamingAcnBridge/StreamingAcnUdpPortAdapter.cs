@@ -72,7 +72,7 @@ namespace StreamingAcnBridge
 			GC.SuppressFinalize(this);
 		}
 
-		public unsafe void HandleReceivedLocalMessage(byte* o, int s)
+		public unsafe void HandleReceivedLocalMessage(byte* buffer, int receivedLength)
 		{
 		}
 
@@ -90,24 +90,24 @@ namespace StreamingAcnBridge
 			return string.Format(ResourceLookup.Strings.Get(0), new IPAddress(IpAddress), DeviceInfo.Name);
 		}
 
-		public unsafe bool SendMessage(SendBuffer* o)
+		public unsafe bool SendMessage(SendBuffer* buffer)
 		{
-			return udpPort.SendMessage(o);
+			return udpPort.SendMessage(buffer);
 		}
 
-		public unsafe bool SendMessageAsync(SendBuffer* o)
+		public unsafe bool SendMessageAsync(SendBuffer* buffer)
 		{
-			return udpPort.SendMessageAsync(o);
+			return udpPort.SendMessageAsync(buffer);
 		}
 
-		public void JoinMulticastGroup(uint o)
+		public void JoinMulticastGroup(uint multicastGroupAddress)
 		{
-			udpPort.JoinMulticastGroup(o);
+			udpPort.JoinMulticastGroup(multicastGroupAddress);
 		}
 
-		public void LeaveMulticastGroup(uint o)
+		public void LeaveMulticastGroup(uint multicastGroupAddress)
 		{
-			udpPort.LeaveMulticastGroup(o);
+			udpPort.LeaveMulticastGroup(multicastGroupAddress);
 		}
 
 		public void ReclaimSendBuffers()
@@ -115,7 +115,7 @@ namespace StreamingAcnBridge
 			udpPort.ReclaimSendBuffers();
 		}
 
-		private void Dispose(bool o)
+		private void Dispose(bool disposing)
 		{
 			if (!disposed)
 			{
@@ -124,17 +124,17 @@ namespace StreamingAcnBridge
 				instanceInformationProvider.InstanceNameChanged -= OnInstanceNameChanged;
 				// The address is read before the port is disposed, so the warning can still show
 				// it afterwards.
-				string s = new IPAddress(udpPort.IpAddress).ToString();
+				string portAddress = new IPAddress(udpPort.IpAddress).ToString();
 				udpPort.Dispose();
 				disposed = true;
 				sendBuffer.Dispose();
 				// Native port and unmanaged send buffer are released on both paths, since the
 				// finalizer must free them too.
-				if (o)
+				if (disposing)
 				{
 					// The warning is logged only on an explicit Dispose, never from the finalizer,
 					// where the logger may already be gone.
-					LoggerExtensions.LogWarning(logger, Resources.DisablingStreamingAcnPort, s, DeviceInfo.Name);
+					LoggerExtensions.LogWarning(logger, Resources.DisablingStreamingAcnPort, portAddress, DeviceInfo.Name);
 				}
 			}
 		}
