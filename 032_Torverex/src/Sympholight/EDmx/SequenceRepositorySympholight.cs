@@ -55,7 +55,7 @@ namespace Torverex.Sympholight.EDmx
 			}
 		}
 
-		private void RuntimeSequencePropertyChanged(object o, DesignTimePropertyEventArgs args)
+		private void RuntimeSequencePropertyChanged(object sender, DesignTimePropertyEventArgs args)
 		{
 			// Only loop and display-name edits are mirrored; every other design-time property
 			// change is ignored.

@@ -155,7 +155,7 @@ namespace Torverex.Sympholight.EDmx
 			CreateOrReconfigureUniverseCredit();
 		}
 
-		private void CreditManagerAssignedCreditsChanged(object? o, ValueEventArgs<(DistributedRepository, IReadOnlyCollection<ICreditConsumer>)> args)
+		private void CreditManagerAssignedCreditsChanged(object? sender, ValueEventArgs<(DistributedRepository, IReadOnlyCollection<ICreditConsumer>)> args)
 		{
 			// The credit manager serves several repositories, so this only reacts to allocations
 			// made for this one.
