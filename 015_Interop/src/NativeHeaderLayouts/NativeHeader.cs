@@ -11,17 +11,17 @@ namespace NativeHeaderLayouts
 	internal unsafe struct NativeHeader
 	{
 		public static readonly int StructSize;
-		public ushort FirstWord;
-		public ushort SecondWord;
-		public fixed byte HeaderBytes[12];
-		public ushort ThirdWord;
-		public uint FirstDword;
-		public Guid Identifier;
-		public ushort FourthWord;
-		public uint SecondDword;
-		public byte Marker;
-		public ushort FifthWord;
-		public ushort SixthWord;
+		public ushort PreambleSize;
+		public ushort PostambleSize;
+		public fixed byte AcnPacketIdentifier[12];
+		public ushort RootFlagsAndLength;
+		public uint RootVector;
+		public Guid Cid;
+		public ushort FramingFlagsAndLength;
+		public uint FramingVector;
+		public byte SequenceNumber;
+		public ushort SynchronizationAddress;
+		public ushort Reserved;
 
 		static unsafe NativeHeader()
 		{

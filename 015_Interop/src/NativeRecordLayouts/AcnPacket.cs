@@ -14,37 +14,37 @@ namespace NativeRecordLayouts
     {
         public static readonly int PayloadLength;
 
-	    public ushort Version;
-	    public ushort Kind;
-	    public fixed byte Reserved[12];
+	    public ushort PreambleSize;
+	    public ushort PostambleSize;
+	    public fixed byte AcnPacketIdentifier[12];
 
-	    public ushort Flags;
+	    public ushort RootFlagsAndLength;
 
-	    public uint Sequence;
+	    public uint RootVector;
 
-	    public Guid SessionId;
+	    public Guid Cid;
 
-	    public ushort Port;
+	    public ushort FramingFlagsAndLength;
 
-	    public uint Timestamp;
+	    public uint FramingVector;
 
-	    public fixed byte Payload[64];
+	    public fixed byte SourceName[64];
 
-	    public uint Checksum;
+	    public uint Reserved;
 
-	    public ushort Count;
+	    public ushort DiscoveryFlagsAndLength;
 
-	    public uint Offset;
+	    public uint DiscoveryVector;
 
-	    public byte Priority;
+	    public byte Page;
 
-	    public byte Channel;
+	    public byte LastPage;
 
-	    public fixed ushort Trailer[1];
+	    public fixed ushort Universes[1];
 
         static AcnPacket()
         {
-            // 122 bytes in all minus the two-byte Trailer, the last field, gives 120.
+            // 122 bytes in all minus the two-byte Universes field, the last one, gives 120.
             PayloadLength = sizeof(AcnPacket) - 2;
         }
     }

@@ -15,46 +15,46 @@ namespace Interop.Structures
         /// </summary>
         public static readonly int MaxIndex = sizeof(PackedHeader) - 1;
 
-        public ushort Signature;
+        public ushort PreambleSize;
 
-        public ushort HeaderSize;
+        public ushort PostambleSize;
 
-        public fixed byte LeadingBlock[12];
+        public fixed byte AcnPacketIdentifier[12];
 
-        public ushort Flags;
+        public ushort RootFlagsAndLength;
 
-        public uint Length;
+        public uint RootVector;
 
-        public Guid Identifier;
+        public Guid Cid;
 
-        public ushort Version;
+        public ushort FramingFlagsAndLength;
 
-        public uint Checksum;
+        public uint FramingVector;
 
-        public fixed byte DataBlock[64];
+        public fixed byte SourceName[64];
 
-        public byte Kind;
+        public byte Priority;
 
-        public ushort Category;
+        public ushort SynchronizationAddress;
 
-        public byte Tag;
+        public byte SequenceNumber;
 
-        public byte Enabled;
+        public byte Options;
 
-        public ushort Offset;
+        public ushort Universe;
 
-        public ushort Span;
+        public ushort DmpFlagsAndLength;
 
-        public byte Mode;
+        public byte DmpVector;
 
-        public byte Option;
+        public byte AddressTypeAndDataType;
 
-        public ushort Count;
+        public ushort FirstPropertyAddress;
 
-        public ushort Stride;
+        public ushort AddressIncrement;
 
-        public ushort Limit;
+        public ushort PropertyValueCount;
 
-        public fixed byte TrailingBlock[1];
+        public fixed byte PropertyValues[1];
     }
 }

@@ -55,29 +55,29 @@ namespace Torverex.StreamingAcn
             var length = DataHeaderSize + slots;
             var header = (PackedHeader*)buffer;
 
-            header->Signature = Swap(PreambleSize);
-            header->HeaderSize = 0;
-            CopyIdentifier(header->LeadingBlock);
-            header->Flags = FlagsAndLength(length - 16);
-            header->Length = Swap(VectorRootE131Data);
-            WriteCid(&header->Identifier, cid);
+            header->PreambleSize = Swap(PreambleSize);
+            header->PostambleSize = 0;
+            CopyIdentifier(header->AcnPacketIdentifier);
+            header->RootFlagsAndLength = FlagsAndLength(length - 16);
+            header->RootVector = Swap(VectorRootE131Data);
+            WriteCid(&header->Cid, cid);
 
-            header->Version = FlagsAndLength(length - 38);
-            header->Checksum = Swap(VectorE131DataPacket);
-            WriteName(header->DataBlock, sourceName);
-            header->Kind = priority;
-            header->Category = Swap(syncAddress);
-            header->Tag = sequence;
-            header->Enabled = 0;
-            header->Offset = Swap(universe);
+            header->FramingFlagsAndLength = FlagsAndLength(length - 38);
+            header->FramingVector = Swap(VectorE131DataPacket);
+            WriteName(header->SourceName, sourceName);
+            header->Priority = priority;
+            header->SynchronizationAddress = Swap(syncAddress);
+            header->SequenceNumber = sequence;
+            header->Options = 0;
+            header->Universe = Swap(universe);
 
-            header->Span = FlagsAndLength(length - 115);
-            header->Mode = VectorDmpSetProperty;
-            header->Option = DmpAddressAndDataType;
-            header->Count = 0;
-            header->Stride = Swap((ushort)1);
-            header->Limit = Swap((ushort)(slots + 1));
-            header->TrailingBlock[0] = startCode;
+            header->DmpFlagsAndLength = FlagsAndLength(length - 115);
+            header->DmpVector = VectorDmpSetProperty;
+            header->AddressTypeAndDataType = DmpAddressAndDataType;
+            header->FirstPropertyAddress = 0;
+            header->AddressIncrement = Swap((ushort)1);
+            header->PropertyValueCount = Swap((ushort)(slots + 1));
+            header->PropertyValues[0] = startCode;
 
             if (slots > 0)
             {
@@ -94,22 +94,22 @@ namespace Torverex.StreamingAcn
             var length = DiscoveryHeaderSize + 2 * count;
             var packet = (AcnPacket*)buffer;
 
-            packet->Version = Swap(PreambleSize);
-            packet->Kind = 0;
-            CopyIdentifier(packet->Reserved);
-            packet->Flags = FlagsAndLength(length - 16);
-            packet->Sequence = Swap(VectorRootE131Extended);
-            WriteCid(&packet->SessionId, cid);
+            packet->PreambleSize = Swap(PreambleSize);
+            packet->PostambleSize = 0;
+            CopyIdentifier(packet->AcnPacketIdentifier);
+            packet->RootFlagsAndLength = FlagsAndLength(length - 16);
+            packet->RootVector = Swap(VectorRootE131Extended);
+            WriteCid(&packet->Cid, cid);
 
-            packet->Port = FlagsAndLength(length - 38);
-            packet->Timestamp = Swap(VectorE131ExtendedDiscovery);
-            WriteName(packet->Payload, sourceName);
-            packet->Checksum = 0;
+            packet->FramingFlagsAndLength = FlagsAndLength(length - 38);
+            packet->FramingVector = Swap(VectorE131ExtendedDiscovery);
+            WriteName(packet->SourceName, sourceName);
+            packet->Reserved = 0;
 
-            packet->Count = FlagsAndLength(length - 112);
-            packet->Offset = Swap(VectorUniverseDiscoveryUniverseList);
-            packet->Priority = page;
-            packet->Channel = lastPage;
+            packet->DiscoveryFlagsAndLength = FlagsAndLength(length - 112);
+            packet->DiscoveryVector = Swap(VectorUniverseDiscoveryUniverseList);
+            packet->Page = page;
+            packet->LastPage = lastPage;
 
             var list = (ushort*)(buffer + DiscoveryHeaderSize);
             for (var i = 0; i < count; i++)
@@ -126,18 +126,18 @@ namespace Torverex.StreamingAcn
         {
             var packet = (NativeHeader*)buffer;
 
-            packet->FirstWord = Swap(PreambleSize);
-            packet->SecondWord = 0;
-            CopyIdentifier(packet->HeaderBytes);
-            packet->ThirdWord = FlagsAndLength(SyncPacketSize - 16);
-            packet->FirstDword = Swap(VectorRootE131Extended);
-            WriteCid(&packet->Identifier, cid);
+            packet->PreambleSize = Swap(PreambleSize);
+            packet->PostambleSize = 0;
+            CopyIdentifier(packet->AcnPacketIdentifier);
+            packet->RootFlagsAndLength = FlagsAndLength(SyncPacketSize - 16);
+            packet->RootVector = Swap(VectorRootE131Extended);
+            WriteCid(&packet->Cid, cid);
 
-            packet->FourthWord = FlagsAndLength(SyncPacketSize - 38);
-            packet->SecondDword = Swap(VectorE131ExtendedSynchronization);
-            packet->Marker = sequence;
-            packet->FifthWord = Swap(syncAddress);
-            packet->SixthWord = 0;
+            packet->FramingFlagsAndLength = FlagsAndLength(SyncPacketSize - 38);
+            packet->FramingVector = Swap(VectorE131ExtendedSynchronization);
+            packet->SequenceNumber = sequence;
+            packet->SynchronizationAddress = Swap(syncAddress);
+            packet->Reserved = 0;
             return SyncPacketSize;
         }
 
