@@ -15,7 +15,7 @@ namespace Network.Packets
 	internal struct PacketHeader
 	{
 		public long Timestamp;
-		public y84oarhCjKsSPUjevV9.aXroUdhMcK0veLOSXnq Options;
+		public RecordKind Options;
 		public byte Reserved1;
 		public byte Reserved2;
 		public byte Reserved3;
