@@ -39,7 +39,7 @@ namespace Torverex.StreamingAcn
         {
             _dmxFunctionRepository = dmxFunctionRepository;
             _dmxUniverses = new[] { UniverseId };
-            _dmxSendLength = new[] { Math.Clamp(DataLength, 0, 512) };
+            _dmxSendLength = new[] { Math.Clamp(DataLength, 0, StreamingAcnPackets.MaxSlots) };
             _isConfiguredAsInput = new[] { IsInput };
             _dataFrame = new Unmanaged<SendBuffer>(1);
             _syncFrame = new Unmanaged<SendBuffer>(1);
@@ -189,7 +189,7 @@ namespace Torverex.StreamingAcn
 
             if (property == DataLengthProperty)
             {
-                _dmxSendLength[0] = Math.Clamp(DataLength, 0, 512);
+                _dmxSendLength[0] = Math.Clamp(DataLength, 0, StreamingAcnPackets.MaxSlots);
                 _dmxFunctionRepository?.IncrementSetupIndex();
             }
 
@@ -203,7 +203,7 @@ namespace Torverex.StreamingAcn
         protected override void OnReload()
         {
             _dmxUniverses[0] = UniverseId;
-            _dmxSendLength[0] = Math.Clamp(DataLength, 0, 512);
+            _dmxSendLength[0] = Math.Clamp(DataLength, 0, StreamingAcnPackets.MaxSlots);
             _isConfiguredAsInput[0] = IsInput;
             Repository.ResolveUniverseIpAndPort(this);
             _dmxFunctionRepository?.IncrementSetupIndex();

@@ -20,7 +20,7 @@ public sealed partial class ArtNetUniverseImplementation
         _dmxFunctionRepository = dmxFunctionRepository;
 
         _dmxUniverses = new[] { UniverseId };
-        _dmxSendLength = new[] { Math.Clamp(DataLength, 0, 512) };
+        _dmxSendLength = new[] { Math.Clamp(DataLength, 0, ArtDmx.MaxDataLength) };
         _isConfiguredAsInput = new[] { IsInput };
 
         _dmxBuffers = new DmxFrameData[RingBufferSize];

@@ -1,3 +1,4 @@
+using Torverex.ArtNet.Protocol;
 using Torverex.Devices;
 using Torverex.Devices.Dmx;
 using Torverex.Devices.Net;
@@ -163,7 +164,7 @@ public sealed partial class ArtNetUniverseImplementation : ArtNetUniverse, IDmxO
         {
             // DMX carries at most 512 channels; a length of 600 becomes 512 and a negative one
             // becomes 0.
-            _dmxSendLength[0] = Math.Clamp(DataLength, 0, 512);
+            _dmxSendLength[0] = Math.Clamp(DataLength, 0, ArtDmx.MaxDataLength);
             _dmxFunctionRepository?.IncrementSetupIndex();
         }
 
@@ -180,7 +181,7 @@ public sealed partial class ArtNetUniverseImplementation : ArtNetUniverse, IDmxO
         ((ArtNetUniverseImplementationRepository)Owner).AllowDmxIn(_dmxUniverses[0], false);
         _dmxUniverses[0] = UniverseId;
 
-        _dmxSendLength[0] = Math.Clamp(DataLength, 0, 512);
+        _dmxSendLength[0] = Math.Clamp(DataLength, 0, ArtDmx.MaxDataLength);
 
         _isConfiguredAsInput[0] = IsInput;
         ((ArtNetUniverseImplementationRepository)Owner).AllowDmxIn(_dmxUniverses[0], IsInput);
