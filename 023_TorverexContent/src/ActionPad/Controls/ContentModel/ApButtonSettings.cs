@@ -47,7 +47,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
             A.HC.K(72410),
             "Shape",
             ContentObjectPropertyAccess.FullAccess,
-            A.PB.K,
+            ApShapeModePropertyType.Type,
             ApShapeMode.RoundRectangle,
             description: A.SE.CY);
 
@@ -84,7 +84,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
                 "Preview",
                 "Preview",
                 ContentObjectPropertyAccess.FullAccess,
-                A.LB.K,
+                ApPreviewModePropertyType.Type,
                 ApPreviewMode.Inactive,
                 description: A.SE.QY);
 

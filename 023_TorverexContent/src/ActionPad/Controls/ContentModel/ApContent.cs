@@ -33,7 +33,7 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         new ObjectRefCollectionPropertyDescriptor("Items",
             "Items",
             ContentObjectPropertyAccess.FullAccess,
-            A.TB.K,
+            ApItemReferenceCollectionType.Instance,
             new CollectionPropertyValue<DesignTimeContentObject>(), description: A.HC.K(73034));
 
         /// <summary>
@@ -103,21 +103,21 @@ namespace Torverex.Content.ActionPad.Controls.ContentModel
         public static readonly EnumPropertyDescriptor<ApHorizontalAlignmentMode> PropertyBackgroundImageHAlign =
             new EnumPropertyDescriptor<ApHorizontalAlignmentMode>("BackgroundImageHAlign",
                 "BackgroundImageHAlign".Localize(),
-                ContentObjectPropertyAccess.FullAccess, A.CB.K,
+                ContentObjectPropertyAccess.FullAccess, ApHorizontalAlignmentType.Instance,
                 ApHorizontalAlignmentMode.Right, description: A.SE.LD,
                 category: A.DE.O);
 
         public static readonly EnumPropertyDescriptor<ApVerticalAlignmentMode> PropertyBackgroundImageVAlign =
             new EnumPropertyDescriptor<ApVerticalAlignmentMode>("BackgroundImageVAlign",
                 "BackgroundImageVAlign".Localize(),
-                ContentObjectPropertyAccess.FullAccess, A.KE.K,
+                ContentObjectPropertyAccess.FullAccess, ApVerticalAlignmentModeEnumeration.Enumeration,
                 ApVerticalAlignmentMode.Center, description: A.SE.PD,
                 category: A.DE.O);
 
         public static readonly EnumPropertyDescriptor<ApArrangementMode> PropertyBackgroundImageStyle =
             new EnumPropertyDescriptor<ApArrangementMode>("BackgroundImageStyle",
                 "BackgroundImageStyle".Localize(),
-                ContentObjectPropertyAccess.FullAccess, A.BB.K,
+                ContentObjectPropertyAccess.FullAccess, ApArrangementModeProperty.Type,
                 ApArrangementMode.Fit, description: A.SE.AD,
                 category: A.DE.O);
 
