@@ -85,7 +85,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 		{
 			if (_logger != null)
 			{
-				_logger.Info(String.Format(KS.ImportOfMediaPackageStarted, _filename));
+				_logger.Info(String.Format(Resources.ImportOfMediaPackageStarted, _filename));
 			}
 
 			// Open the zip file for reading
@@ -105,7 +105,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 				{
 					if (_logger != null)
 					{
-						_logger.Info(KS.MediaPackageImportCancelled);
+						_logger.Info(Resources.MediaPackageImportCancelled);
 					}
 
 					break;
@@ -118,7 +118,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 
 				if (_logger != null)
 				{
-					_logger.Info(String.Format(KS.Importing0, onlyMediaItemFileName));
+					_logger.Info(String.Format(Resources.Importing0, onlyMediaItemFileName));
 				}
 
 				try
@@ -144,7 +144,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 				{
 					if (_logger != null)
 					{
-						_logger.Error(String.Format(KS.ErrorImporting0, onlyMediaItemFileName), ex);
+						_logger.Error(String.Format(Resources.ErrorImporting0, onlyMediaItemFileName), ex);
 					}
 
 					// Report the import as failed
@@ -161,7 +161,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 
 			if (_logger != null)
 			{
-				_logger.Info(String.Format(KS.ImportOfMediaPackageCompleted, _filename));
+				_logger.Info(String.Format(Resources.ImportOfMediaPackageCompleted, _filename));
 			}
 
 			if (ImportCompleted != null)
