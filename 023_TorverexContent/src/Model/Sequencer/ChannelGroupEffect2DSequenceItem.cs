@@ -17,7 +17,7 @@ namespace Torverex.Content.Model.Sequencer
         /// The extra properties handed to every class made through CreateClass. They are filled
         /// once by the static constructor.
         /// </summary>
-        private static readonly ContentObjectPropertyDescriptor[] K;
+        private static readonly ContentObjectPropertyDescriptor[] AdditionalProperties;
 
         public static readonly ContentClass Class;
 
@@ -26,7 +26,7 @@ namespace Torverex.Content.Model.Sequencer
         public static readonly AnglePropertyDescriptor PropertyAngle;
 
         /// <summary>
-        /// The descriptors are created before K is built, because K refers to them. Position
+        /// The descriptors are created before AdditionalProperties is built, because AdditionalProperties refers to them. Position
         /// defaults to (0,0), size to (1,1) and the angle to 0.
         /// </summary>
         static ChannelGroupEffect2DSequenceItem()
@@ -36,7 +36,7 @@ namespace Torverex.Content.Model.Sequencer
             PropertySize = new Vector2DPropertyDescriptor("Torverex.ChannelGroupEffect2DSequenceItem.Size", ContentObjectPropertyAccess.FullAccess, new Vector2D(1, 1), "ChannelGroupEffect2DSequenceItem.Size");
             PropertyAngle = new AnglePropertyDescriptor("Torverex.ChannelGroupEffect2DSequenceItem.Angle", ContentObjectPropertyAccess.FullAccess, 0, "ChannelGroupEffect2DSequenceItem.Angle");
 
-            K = new ContentObjectPropertyDescriptor[]
+            AdditionalProperties = new ContentObjectPropertyDescriptor[]
             {
                 PropertyPosition.AddAttributes(new ContentObjectPropertyInspectableAttribute()),
                 PropertySize.AddAttributes(new ContentObjectPropertyInspectableAttribute()),
@@ -50,7 +50,7 @@ namespace Torverex.Content.Model.Sequencer
         /// </summary>
         public static ContentClass CreateClass(String name, String identifier, String description, ObjectRefPropertyType effectPropertyType)
         {
-            return ChannelGroupEffectSequenceItem.CreateClass(name, identifier, description, Class, effectPropertyType, K);
+            return ChannelGroupEffectSequenceItem.CreateClass(name, identifier, description, Class, effectPropertyType, AdditionalProperties);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Torverex.Content.Model.Sequencer
         /// <summary>
         /// The extra properties handed to every class made through CreateClass.
         /// </summary>
-        private static readonly ContentObjectPropertyDescriptor[] K;
+        private static readonly ContentObjectPropertyDescriptor[] AdditionalProperties;
 
         public static readonly ContentClass Class;
 
@@ -42,7 +42,7 @@ namespace Torverex.Content.Model.Sequencer
 
             // The descriptors listed here, together with the common ones, are what every 3D item
             // class carries.
-            K = new ContentObjectPropertyDescriptor[]
+            AdditionalProperties = new ContentObjectPropertyDescriptor[]
             {
                 PropertyPosition.AddAttributes(new ContentObjectPropertyInspectableAttribute()),
                 PropertySize.AddAttributes(new ContentObjectPropertyInspectableAttribute()),
@@ -58,7 +58,7 @@ namespace Torverex.Content.Model.Sequencer
         /// </summary>
         public static ContentClass CreateClass(String name, String identifier, String description, ObjectRefPropertyType effectPropertyType)
         {
-            return ChannelGroupEffectSequenceItem.CreateClass(name, identifier, description, Class, effectPropertyType, K);
+            return ChannelGroupEffectSequenceItem.CreateClass(name, identifier, description, Class, effectPropertyType, AdditionalProperties);
         }
     }
 }
