@@ -550,22 +550,22 @@ namespace Torverex.RenderEngine
 			lock (this.renderQueueLock)
 			{
 				long microseconds = HighResolutionCounter.Microseconds;
-				long num = microseconds - this.startTime;
-				long num2 = this.frameInterval;
+				long elapsed = microseconds - this.startTime;
+				long interval = this.frameInterval;
 				// Pushes the due time forward in whole frame intervals until there is at least a
 				// 20 ms margin before it comes up. For example, at 30 fps the interval is 33333 µs
 				// and the buffer is 66666 µs. A frame is pushed out when its due time plus the
 				// buffer, both relative to the start, falls less than 20000 µs ahead of now.
-				while (num > this.nextOutputTime + this.bufferDuration - 10000L - 10000L)
+				while (elapsed > this.nextOutputTime + this.bufferDuration - 10000L - 10000L)
 				{
-					this.nextOutputTime += num2;
+					this.nextOutputTime += interval;
 				}
 				frameState.OutputTime = this.nextOutputTime;
 				this.renderQueue.Enqueue(frameState);
 				this.renderSignal.Set();
 				// The next frame is scheduled one interval after this one, so frames that are
 				// re-queued or recycled never share a due time.
-				this.nextOutputTime += num2;
+				this.nextOutputTime += interval;
 			}
 		}
 
@@ -703,7 +703,7 @@ namespace Torverex.RenderEngine
 			{
 				for (;;)
 				{
-					long num;
+					long dueTime;
 					FrameState frameState;
 					lock (this.dispatchQueueLock)
 					{
@@ -715,8 +715,8 @@ namespace Torverex.RenderEngine
 						// Frames are due in queue order, so the first one that is not due ends the
 						// pass.
 						frameState = this.dispatchQueue.Peek();
-						num = frameState.OutputTime + this.startTime;
-						if (microseconds < num)
+						dueTime = frameState.OutputTime + this.startTime;
+						if (microseconds < dueTime)
 						{
 							break;
 						}
@@ -736,14 +736,14 @@ namespace Torverex.RenderEngine
 							// The rate is computed over 15 frame intervals. For example, if 15
 							// frames span 500000 µs of due time, the rate is 1000000 / 500000 * 15
 							// = 30 fps.
-							this.currentFramesPerSecond = (float)(1000000.0 / (double)(num - this.fpsReferenceTime) * 15.0);
+							this.currentFramesPerSecond = (float)(1000000.0 / (double)(dueTime - this.fpsReferenceTime) * 15.0);
 							this.fpsFrameCounter = 0;
 						}
 						// This runs right after a rate sample, so the frame that closed one window
 						// also opens the next.
 						if (this.fpsFrameCounter == 0)
 						{
-							this.fpsReferenceTime = num;
+							this.fpsReferenceTime = dueTime;
 						}
 						this.fpsFrameCounter++;
 					}
