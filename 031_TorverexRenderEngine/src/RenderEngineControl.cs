@@ -736,7 +736,7 @@ namespace Torverex.RenderEngine
 							// The rate is computed over 15 frame intervals. For example, if 15
 							// frames span 500000 µs of due time, the rate is 1000000 / 500000 * 15
 							// = 30 fps.
-							this.currentFramesPerSecond = (float)(1000000.0 / (double)(dueTime - this.fpsReferenceTime) * 15.0);
+							this.currentFramesPerSecond = (float)(1000000.0 / (dueTime - this.fpsReferenceTime) * 15.0);
 							this.fpsFrameCounter = 0;
 						}
 						// This runs right after a rate sample, so the frame that closed one window
