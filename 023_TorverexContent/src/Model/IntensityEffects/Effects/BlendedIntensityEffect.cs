@@ -31,17 +31,17 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
 
             // Order of base classes may matter to how CreateClass resolves inherited properties,
             // so keep Class first.
-            List<ContentClass> list1 = new List<ContentClass>
+            List<ContentClass> parents1D = new List<ContentClass>
             {
                 Class,
                 IntensityEffectContentClasses.TransformEffect1D
             };
-            List<ContentClass> list2 = new List<ContentClass>
+            List<ContentClass> parents2D = new List<ContentClass>
             {
                 Class,
                 IntensityEffectContentClasses.TransformEffect2D
             };
-            List<ContentClass> list3 = new List<ContentClass>
+            List<ContentClass> parents3D = new List<ContentClass>
             {
                 Class,
                 IntensityEffectContentClasses.TransformEffect3D
@@ -53,7 +53,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect1D",
                 identifier: "BlendedEffect1D",
                 description: ContentClassDescriptions.BlendedEffect1D,
-                parents: list1,
+                parents: parents1D,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect1D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );
@@ -62,7 +62,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect2D",
                 identifier: "BlendedEffect2D",
                 description: ContentClassDescriptions.BlendedEffect2D,
-                parents: list2,
+                parents: parents2D,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect2D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );
@@ -71,7 +71,7 @@ namespace Torverex.Content.Model.IntensityEffects.Effects
                 name: "BlendedEffect3D",
                 identifier: "BlendedEffect3D",
                 description: ContentClassDescriptions.BlendedEffect3D,
-                parents: list3,
+                parents: parents3D,
                 effectPropertyType: IntensityEffectPropertyTypes.RenderEffect3D,
                 blendModePropertyType: IntensityEffectPropertyTypes.BlendMode
             );
