@@ -4,9 +4,6 @@ using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.VideoInput.Contracts.DeviceManagement;
 using Torverex.VideoInput.DeviceManagement.Types;
-using VideoCaptureDeviceBusInterfaceType = Torverex.VideoInput.Contracts.DeviceManagement.IVideoSourceCaptureDeviceBusInterface;
-using VideoNetworkStreamBusInterfaceType = Torverex.VideoInput.Contracts.DeviceManagement.IVideoSourceNetworkStreamBusInterface;
-using SystemDeviceTypeMapping = Torverex.VideoInput.VideoSourceInterfaceTypes;
 
 namespace Torverex.VideoInput.DeviceManagement
 {
@@ -17,12 +14,12 @@ namespace Torverex.VideoInput.DeviceManagement
 	internal sealed class VideoSourceCaptureDeviceInterfaceFactory : IFunctionalInterfaceFactory<IVideoSourceInterface>
 	{
 		#region Fields
-		private readonly SystemDeviceTypeMapping _systemDeviceTypeMapping;
-		private readonly VideoCaptureDeviceBusInterfaceType _captureDeviceInterfaceType;
-		private readonly VideoNetworkStreamBusInterfaceType _networkStreamInterfaceType;
+		private readonly VideoSourceInterfaceTypes _systemDeviceTypeMapping;
+		private readonly IVideoSourceCaptureDeviceBusInterface _captureDeviceInterfaceType;
+		private readonly IVideoSourceNetworkStreamBusInterface _networkStreamInterfaceType;
 		#endregion
 
-		public VideoSourceCaptureDeviceInterfaceFactory(SystemDeviceTypeMapping systemDeviceTypeMapping, VideoCaptureDeviceBusInterfaceType captureDeviceInterfaceType, VideoNetworkStreamBusInterfaceType networkStreamInterfaceType)
+		public VideoSourceCaptureDeviceInterfaceFactory(VideoSourceInterfaceTypes systemDeviceTypeMapping, IVideoSourceCaptureDeviceBusInterface captureDeviceInterfaceType, IVideoSourceNetworkStreamBusInterface networkStreamInterfaceType)
 		{
 			if (systemDeviceTypeMapping == null)
 				throw new ArgumentNullException("systemDeviceTypeMapping");
