@@ -8,7 +8,6 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Internal.Content;
 	using Scripting.Compatibility;
 	using Torverex.Content.Model.PositionMappedEffects;
-	using DescriptionHelper = Torverex.Content.Model.ContentDescriptionHelper;
 
 	/// <summary>
 	///   Descriptions of the properties of the Solid Render 1D/2D/3D effect for external use (aka the Content Class Standard Render
@@ -38,7 +37,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 			Class1D = SolidChannelValueEffect.CreateClass<ProPhotoColor>(
 				"Solid color effect",
 				"Effekt Einfarbig",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect1D,
 				ProPhotoColorProperty.Type,
 				ProPhotoColors.Black);
@@ -46,7 +45,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 			Class2D = SolidChannelValueEffect.CreateClass<ProPhotoColor>(
 				"Solid color effect",
 				"Effekt Einfarbig",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect2D,
 				ProPhotoColorProperty.Type,
 				ProPhotoColors.Black);
@@ -54,7 +53,7 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 			Class3D = SolidChannelValueEffect.CreateClass<ProPhotoColor>(
 				"Solid color effect",
 				"Effekt Einfarbig",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect3D,
 				ProPhotoColorProperty.Type,
 				ProPhotoColors.Black);

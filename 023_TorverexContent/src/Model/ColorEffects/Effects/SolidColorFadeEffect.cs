@@ -5,7 +5,6 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 	using Contracts.Content;
 	using Torverex.Content.Properties;
 	using Scripting.Compatibility;
-	using DescriptionHelper = Torverex.Content.Model.ContentDescriptionHelper;
 
 	/// <summary>
 	///   Descriptions of the properties of the Solid Fade Render 1D/2D/3D effect for external use (aka the Content Class Standard
@@ -46,9 +45,9 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 		static SolidColorFadeEffect()
 		{
 			// The gradient defaults to ProPhotoGradient.RgbGradient, and its name comes from
-			// DescriptionHelper.Colors rather than a literal.
+			// ContentDescriptionHelper.Colors rather than a literal.
 			PropertyColors = new ProPhotoGradientPropertyDescriptor(
-				DescriptionHelper.Colors,
+				ContentDescriptionHelper.Colors,
 				ContentObjectPropertyAccess.FullAccess,
 				ProPhotoGradient.RgbGradient,
 				"Farben",
@@ -68,19 +67,19 @@ namespace Torverex.Content.Model.ColorEffects.Effects
 			Class1D = CreateClass(
 				"Solid fade color effect",
 				"Farbeffekt Einfarbiges Verblassen",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect1D);
 
 			Class2D = CreateClass(
 				"Solid fade color effect",
 				"Farbeffekt Einfarbiges Verblassen",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect2D);
 
 			Class3D = CreateClass(
 				"Solid fade color effect",
 				"Farbeffekt Einfarbiges Verblassen",
-				DescriptionHelper.ContentClass,
+				ContentDescriptionHelper.ContentClass,
 				ColorEffectContentClasses.RenderEffect3D);
 
 			// Each type wraps the class of its own dimension. The show reader finds a type by its
