@@ -5,7 +5,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 namespace Torverex.Dali
 {
     /// <summary>
-    /// The short names under which the command library of namespace A (BY.cs, MorphologyCases.cs,
+    /// The short names under which the command library of namespace A (ControlGearCommands.cs, MorphologyCases.cs,
     /// the input-device sequences, ...) reaches this command base; each one hands on to the
     /// readable member it stands for.
     /// </summary>
