@@ -192,29 +192,29 @@ namespace A
 
             // Transitions
             // ===========
-            var resetDeviceIndex = new RH(ResetDeviceIndex);
-            var selectNextDevice = new RH(SelectNextDevice);
-            var noAction = new RH(NoAction);
-            var initMemoryBankRead = new RH(InitMemoryBankRead);
-            var readFirstMemoryByte = new RH(ReadFirstMemoryByte);
-            var readNextMemoryByte = new RH(ReadNextMemoryByte);
-            var advanceMemoryRead = new RH(AdvanceMemoryReadCursor);
-            var initMemoryBankWrite = new RH(InitMemoryBankWrite);
-            var writeFirstMemoryByte = new RH(WriteFirstMemoryByte);
-            var writeNextMemoryByte = new RH(WriteNextMemoryByte);
-            var finishMemoryBankWrite = new RH(FinishMemoryBankWrite);
-            var completeMemoryAccess = new RH(CompleteMemoryAccess);
-            var selectProperty = new RH(SelectProperty);
-            var setProperty = new RH(SetProperty);
-            var getProperty = new RH(GetProperty);
-            var startDiscovery = new RH(StartDiscovery);
-            var completeDeviceTypeQuery = new RH(CompleteDeviceTypeQuery);
-            var queryRandomAddress = new RH(QueryRandomAddress);
-            var queryDeviceTypes = new RH(QueryDeviceTypes);
-            var queryNextDeviceType = new RH(QueryNextDeviceType);
-            var queryInstanceCount = new RH(QueryInstanceCount);
-            var queryNextInstance = new RH(QueryNextInstance);
-            var completeInstanceQuery = new RH(CompleteInstanceQuery);
+            var resetDeviceIndex = new TransitionHandler(ResetDeviceIndex);
+            var selectNextDevice = new TransitionHandler(SelectNextDevice);
+            var noAction = new TransitionHandler(NoAction);
+            var initMemoryBankRead = new TransitionHandler(InitMemoryBankRead);
+            var readFirstMemoryByte = new TransitionHandler(ReadFirstMemoryByte);
+            var readNextMemoryByte = new TransitionHandler(ReadNextMemoryByte);
+            var advanceMemoryRead = new TransitionHandler(AdvanceMemoryReadCursor);
+            var initMemoryBankWrite = new TransitionHandler(InitMemoryBankWrite);
+            var writeFirstMemoryByte = new TransitionHandler(WriteFirstMemoryByte);
+            var writeNextMemoryByte = new TransitionHandler(WriteNextMemoryByte);
+            var finishMemoryBankWrite = new TransitionHandler(FinishMemoryBankWrite);
+            var completeMemoryAccess = new TransitionHandler(CompleteMemoryAccess);
+            var selectProperty = new TransitionHandler(SelectProperty);
+            var setProperty = new TransitionHandler(SetProperty);
+            var getProperty = new TransitionHandler(GetProperty);
+            var startDiscovery = new TransitionHandler(StartDiscovery);
+            var completeDeviceTypeQuery = new TransitionHandler(CompleteDeviceTypeQuery);
+            var queryRandomAddress = new TransitionHandler(QueryRandomAddress);
+            var queryDeviceTypes = new TransitionHandler(QueryDeviceTypes);
+            var queryNextDeviceType = new TransitionHandler(QueryNextDeviceType);
+            var queryInstanceCount = new TransitionHandler(QueryInstanceCount);
+            var queryNextInstance = new TransitionHandler(QueryNextInstance);
+            var completeInstanceQuery = new TransitionHandler(CompleteInstanceQuery);
 
             Transitions.Clear();
 

@@ -115,19 +115,19 @@ namespace A
 
         protected override YH F()
         {
-            YH stateClosed1 = new YH(QBY.K(8167), new GT(LA.Idle));
-            YH stateClosed2 = new YH(QBY.K(11968), new GT(this.SelectNextAddress));
-            YH stateClosed3 = new YH(QBY.K(12005), new GT(this.EvaluateQuery));
-            YH stateClosed4 = new YH(QBY.K(12046), new GT(this.EvaluateSearchAddress));
-            YH stateClosed5 = new YH(QBY.K(12095), new GT(LA.CollisionResolved));
-            YH stateClosed6 = new YH(QBY.K(9402), new GT(this.EvaluateDeviceType));
-            YH stateClosed7 = new YH(QBY.K(8923), new GT(LA.CollisionHandled));
-            YH stateClosed8 = new YH(QBY.K(8970), new GT(this.Finish));
-            YH stateClosed9 = new YH(QBY.K(12146), new GT(this.CheckFollowUp));
-            YH stateClosed10 = new YH(QBY.K(12169), new GT(LA.FollowUpDone));
-            YH stateClosed11 = new YH(QBY.K(12206), new GT(this.EvaluatePresenceQuery));
-            YH stateClosed12 = new YH(QBY.K(12269), new GT(this.EvaluateUnaddressedQuery));
-            YH stateClosed13 = new YH(QBY.K(12330), new GT(this.EvaluateInvalidInputQuery));
+            YH stateClosed1 = new YH(QBY.K(8167), new EventConverter(LA.Idle));
+            YH stateClosed2 = new YH(QBY.K(11968), new EventConverter(this.SelectNextAddress));
+            YH stateClosed3 = new YH(QBY.K(12005), new EventConverter(this.EvaluateQuery));
+            YH stateClosed4 = new YH(QBY.K(12046), new EventConverter(this.EvaluateSearchAddress));
+            YH stateClosed5 = new YH(QBY.K(12095), new EventConverter(LA.CollisionResolved));
+            YH stateClosed6 = new YH(QBY.K(9402), new EventConverter(this.EvaluateDeviceType));
+            YH stateClosed7 = new YH(QBY.K(8923), new EventConverter(LA.CollisionHandled));
+            YH stateClosed8 = new YH(QBY.K(8970), new EventConverter(this.Finish));
+            YH stateClosed9 = new YH(QBY.K(12146), new EventConverter(this.CheckFollowUp));
+            YH stateClosed10 = new YH(QBY.K(12169), new EventConverter(LA.FollowUpDone));
+            YH stateClosed11 = new YH(QBY.K(12206), new EventConverter(this.EvaluatePresenceQuery));
+            YH stateClosed12 = new YH(QBY.K(12269), new EventConverter(this.EvaluateUnaddressedQuery));
+            YH stateClosed13 = new YH(QBY.K(12330), new EventConverter(this.EvaluateInvalidInputQuery));
             
             stateClosed3.ActionStateCondition = new BH(stateClosed3, this, 80L);
             stateClosed4.ActionStateCondition = new BH(stateClosed4, this, 80L);
@@ -142,24 +142,24 @@ namespace A
             
             this.IdleState = stateClosed1;
             
-            RH transitionClosed1 = new RH(LA.OnScanFinished);
-            RH transitionClosed2 = new RH(this.RestartScan);
-            RH transitionClosed3 = new RH(this.QueryShortAddress);
-            RH transitionClosed4 = new RH(this.AddQueriedDevice);
-            RH transitionClosed5 = new RH(this.ReadSearchAddress);
-            RH transitionClosed6 = new RH(this.SkipAddress);
-            RH transitionClosed7 = new RH(this.ResolveCollision);
-            RH transitionClosed8 = new RH(this.SkipResolvedAddress);
-            RH transitionClosed9 = new RH(this.QueryDeviceType);
-            RH transitionClosed10 = new RH(this.StartScan);
-            RH transitionClosed11 = new RH(this.StartFinalization);
-            RH transitionClosed12 = new RH(this.AdvanceAddress);
-            RH transitionClosed13 = new RH(this.StartFollowUp);
-            RH transitionClosed14 = new RH(this.StartPresenceQuery);
-            RH transitionClosed15 = new RH(this.StartUnaddressedQuery);
-            RH transitionClosed16 = new RH(this.StartInvalidInputQuery);
-            RH transitionClosed17 = new RH(LA.OnIdle);
-            RH transitionClosed18 = new RH(this.AddCollidingDevice);
+            TransitionHandler transitionClosed1 = new TransitionHandler(LA.OnScanFinished);
+            TransitionHandler transitionClosed2 = new TransitionHandler(this.RestartScan);
+            TransitionHandler transitionClosed3 = new TransitionHandler(this.QueryShortAddress);
+            TransitionHandler transitionClosed4 = new TransitionHandler(this.AddQueriedDevice);
+            TransitionHandler transitionClosed5 = new TransitionHandler(this.ReadSearchAddress);
+            TransitionHandler transitionClosed6 = new TransitionHandler(this.SkipAddress);
+            TransitionHandler transitionClosed7 = new TransitionHandler(this.ResolveCollision);
+            TransitionHandler transitionClosed8 = new TransitionHandler(this.SkipResolvedAddress);
+            TransitionHandler transitionClosed9 = new TransitionHandler(this.QueryDeviceType);
+            TransitionHandler transitionClosed10 = new TransitionHandler(this.StartScan);
+            TransitionHandler transitionClosed11 = new TransitionHandler(this.StartFinalization);
+            TransitionHandler transitionClosed12 = new TransitionHandler(this.AdvanceAddress);
+            TransitionHandler transitionClosed13 = new TransitionHandler(this.StartFollowUp);
+            TransitionHandler transitionClosed14 = new TransitionHandler(this.StartPresenceQuery);
+            TransitionHandler transitionClosed15 = new TransitionHandler(this.StartUnaddressedQuery);
+            TransitionHandler transitionClosed16 = new TransitionHandler(this.StartInvalidInputQuery);
+            TransitionHandler transitionClosed17 = new TransitionHandler(LA.OnIdle);
+            TransitionHandler transitionClosed18 = new TransitionHandler(this.AddCollidingDevice);
             
             this.Transitions.Clear();
             this.Transitions.K(new FH(stateClosed1, new JH(9), transitionClosed10, stateClosed7));

@@ -1,4 +1,4 @@
-using RH = A.TransitionHandler;
+using TransitionHandler = A.TransitionHandler;
 namespace Torverex.Dali
 {
   /// <summary>
@@ -9,7 +9,7 @@ namespace Torverex.Dali
     private readonly YH initialState;
     private readonly JH eventArgs;
     private readonly YH finalState;
-    private readonly RH action;
+    private readonly TransitionHandler action;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="Transition"/> class.
@@ -18,7 +18,7 @@ namespace Torverex.Dali
     /// <param name="eventArgs">Event arguments.</param>
     /// <param name="action">Optional method of derived state machine to call an event with e.g. device command.</param>
     /// <param name="finalState">Final state.</param>
-    public FH(YH initialState, JH eventArgs, RH action, YH finalState)
+    public FH(YH initialState, JH eventArgs, TransitionHandler action, YH finalState)
     {
       this.initialState = initialState;
       this.eventArgs = eventArgs;
@@ -62,7 +62,7 @@ namespace Torverex.Dali
     /// <summary>
     /// Gets method that can be called by e.g. states manager to notify something.
     /// </summary>
-    public RH Action
+    public TransitionHandler Action
     {
       get
       {

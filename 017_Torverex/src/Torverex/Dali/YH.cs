@@ -1,4 +1,4 @@
-using GT = A.EventConverter;
+using EventConverter = A.EventConverter;
 using System;
 
 namespace Torverex.Dali
@@ -11,14 +11,14 @@ namespace Torverex.Dali
   {
     private readonly string name;
     private DH actionStateCondition;
-    private readonly GT action;
+    private readonly EventConverter action;
 
     /// <summary>
     /// Creates a state.
     /// </summary>
     /// <param name="name">State name.</param>
     /// <param name="action">Optional action callback.</param>
-    public YH(string name, GT action = null)
+    public YH(string name, EventConverter action = null)
     {
       this.name = name;
       this.action = action;
@@ -54,7 +54,7 @@ namespace Torverex.Dali
     /// <summary>
     /// Gets optional action callback.
     /// </summary>
-    public GT Action
+    public EventConverter Action
     {
       get
       {

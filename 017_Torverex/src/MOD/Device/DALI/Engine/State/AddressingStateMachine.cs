@@ -177,22 +177,22 @@ namespace MOD.Device.DALI.Engine.State
     /// </summary>
     protected override YH F()
     {
-      YH idle = new YH(QBY.K(8167), new GT(AddressingStateMachine.OnIdle));
-      YH checkingDevices = new YH(QBY.K(8876), new GT(this.OnCheckingDevices));
-      YH initialising = new YH(QBY.K(8923), new GT(AddressingStateMachine.OnInitialising));
-      YH finishing = new YH(QBY.K(8970), new GT(AddressingStateMachine.OnFinishing));
-      YH startDelay = new YH(QBY.K(9015), new GT(AddressingStateMachine.OnStartDelay));
-      YH searching = new YH(QBY.K(9060), new GT(this.OnSearching));
-      YH reinitialising = new YH(QBY.K(9093), new GT(AddressingStateMachine.OnReinitialising));
-      YH comparing = new YH(QBY.K(9142), new GT(AddressingStateMachine.OnCompared));
-      YH answered = new YH(QBY.K(9183), new GT(this.OnAnswered));
-      YH notAnswered = new YH(QBY.K(9224), new GT(this.OnNotAnswered));
-      YH programming = new YH(QBY.K(9269), new GT(AddressingStateMachine.OnProgramming));
-      YH verifying = new YH(QBY.K(9310), new GT(this.OnVerifying));
-      YH withdrawing = new YH(QBY.K(9373), new GT(this.OnWithdrawing));
-      YH queryingType = new YH(QBY.K(9402), new GT(this.OnTypeQueried));
-      YH checkingAddress = new YH(QBY.K(9445), new GT(this.OnAddressChecked));
-      YH terminating = new YH(QBY.K(9506), new GT(this.OnTerminating));
+      YH idle = new YH(QBY.K(8167), new EventConverter(AddressingStateMachine.OnIdle));
+      YH checkingDevices = new YH(QBY.K(8876), new EventConverter(this.OnCheckingDevices));
+      YH initialising = new YH(QBY.K(8923), new EventConverter(AddressingStateMachine.OnInitialising));
+      YH finishing = new YH(QBY.K(8970), new EventConverter(AddressingStateMachine.OnFinishing));
+      YH startDelay = new YH(QBY.K(9015), new EventConverter(AddressingStateMachine.OnStartDelay));
+      YH searching = new YH(QBY.K(9060), new EventConverter(this.OnSearching));
+      YH reinitialising = new YH(QBY.K(9093), new EventConverter(AddressingStateMachine.OnReinitialising));
+      YH comparing = new YH(QBY.K(9142), new EventConverter(AddressingStateMachine.OnCompared));
+      YH answered = new YH(QBY.K(9183), new EventConverter(this.OnAnswered));
+      YH notAnswered = new YH(QBY.K(9224), new EventConverter(this.OnNotAnswered));
+      YH programming = new YH(QBY.K(9269), new EventConverter(AddressingStateMachine.OnProgramming));
+      YH verifying = new YH(QBY.K(9310), new EventConverter(this.OnVerifying));
+      YH withdrawing = new YH(QBY.K(9373), new EventConverter(this.OnWithdrawing));
+      YH queryingType = new YH(QBY.K(9402), new EventConverter(this.OnTypeQueried));
+      YH checkingAddress = new YH(QBY.K(9445), new EventConverter(this.OnAddressChecked));
+      YH terminating = new YH(QBY.K(9506), new EventConverter(this.OnTerminating));
       // Timing for the states. The start delay and reinitialising states wait 100, the compare
       // state uses 60, and the others use 50. BH states hold the sequence whose result their
       // handler reads.
@@ -205,24 +205,24 @@ namespace MOD.Device.DALI.Engine.State
       queryingType.ActionStateCondition = new UH.BH(queryingType, this, 50L);
       checkingAddress.ActionStateCondition = new UH.BH(checkingAddress, this, 50L);
       this.IdleState = idle;
-      RH noAction = new RH(AddressingStateMachine.NoAction);
-      RH countDevices = new RH(this.CountDevices);
-      RH startInitialise = new RH(this.StartInitialise);
-      RH startFinish = new RH(this.StartFinish);
-      RH startAddressing = new RH(this.StartAddressing);
-      RH sendSearchAddress = new RH(this.SendSearchAddress);
-      RH startCompare = new RH(this.StartCompare);
-      RH lowerUpperBound = new RH(this.LowerUpperBound);
-      RH raiseLowerBound = new RH(this.RaiseLowerBound);
-      RH programAddress = new RH(this.ProgramShortAddress);
-      RH startVerify = new RH(this.StartVerify);
-      RH reinitialise = new RH(this.Reinitialise);
-      RH withdraw = new RH(this.Withdraw);
-      RH startTypeQuery = new RH(this.StartTypeQuery);
-      RH terminate = new RH(this.Terminate);
-      RH afterReinitialise = new RH(AddressingStateMachine.AfterReinitialise);
-      RH startAddressCheck = new RH(this.StartAddressCheck);
-      RH nextAddress = new RH(this.NextAddress);
+      TransitionHandler noAction = new TransitionHandler(AddressingStateMachine.NoAction);
+      TransitionHandler countDevices = new TransitionHandler(this.CountDevices);
+      TransitionHandler startInitialise = new TransitionHandler(this.StartInitialise);
+      TransitionHandler startFinish = new TransitionHandler(this.StartFinish);
+      TransitionHandler startAddressing = new TransitionHandler(this.StartAddressing);
+      TransitionHandler sendSearchAddress = new TransitionHandler(this.SendSearchAddress);
+      TransitionHandler startCompare = new TransitionHandler(this.StartCompare);
+      TransitionHandler lowerUpperBound = new TransitionHandler(this.LowerUpperBound);
+      TransitionHandler raiseLowerBound = new TransitionHandler(this.RaiseLowerBound);
+      TransitionHandler programAddress = new TransitionHandler(this.ProgramShortAddress);
+      TransitionHandler startVerify = new TransitionHandler(this.StartVerify);
+      TransitionHandler reinitialise = new TransitionHandler(this.Reinitialise);
+      TransitionHandler withdraw = new TransitionHandler(this.Withdraw);
+      TransitionHandler startTypeQuery = new TransitionHandler(this.StartTypeQuery);
+      TransitionHandler terminate = new TransitionHandler(this.Terminate);
+      TransitionHandler afterReinitialise = new TransitionHandler(AddressingStateMachine.AfterReinitialise);
+      TransitionHandler startAddressCheck = new TransitionHandler(this.StartAddressCheck);
+      TransitionHandler nextAddress = new TransitionHandler(this.NextAddress);
       this.Transitions.Clear();
       this.Transitions.K(new FH(idle, new JH((int) SearchEvent.Start, null), countDevices, checkingDevices));
       this.Transitions.K(new FH(checkingDevices, new JH((int) SearchEvent.Start, null), startInitialise, initialising));
