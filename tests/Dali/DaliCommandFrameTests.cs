@@ -116,7 +116,7 @@ namespace Torverex.Tests.Dali
         [Fact]
         public void DelayFromAnotherDelayAddsTheSecondsInMilliseconds()
         {
-            Assert.Equal(3000, PG.GetDelayInMillisForCallingFromAnotherDelay(1000, 2));
+            Assert.Equal(3000, DaliCommandBase.GetDelayInMillisForCallingFromAnotherDelay(1000, 2));
         }
     }
 }

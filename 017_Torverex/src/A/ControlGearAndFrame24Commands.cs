@@ -5,13 +5,13 @@ namespace A
 {
   /// <summary>
   /// The query-style commands in this block (this class through QueryRgbwafControlCommand) pass
-  /// protocol type 1 with width 16 and PG.ZG.D. The temporary-set, step and store commands below
-  /// pass PG.ZG.K instead, so the two groups differ in that argument only.
+  /// protocol type 1 with width 16 and DaliCommandBase.ZG.D. The temporary-set, step and store commands below
+  /// pass DaliCommandBase.ZG.K instead, so the two groups differ in that argument only.
   /// </summary>
-  internal sealed class QueryColourTypeFeaturesCommand : PG
+  internal sealed class QueryColourTypeFeaturesCommand : DaliCommandBase
   {
     public QueryColourTypeFeaturesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       // The addressing byte is built by K from the caller's address type and address; the
       // command-specific byte follows in S. Each command in this group differs only in that S
@@ -21,40 +21,40 @@ namespace A
     }
   }
 
-  internal sealed class QueryColourValueCommand : PG
+  internal sealed class QueryColourValueCommand : DaliCommandBase
   {
     public QueryColourValueCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 250;
     }
   }
 
-  internal sealed class QueryExtendedVersionNumberCommand : PG
+  internal sealed class QueryExtendedVersionNumberCommand : DaliCommandBase
   {
     public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 255;
     }
   }
 
-  internal sealed class QueryGearFeaturesStatusCommand : PG
+  internal sealed class QueryGearFeaturesStatusCommand : DaliCommandBase
   {
     public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 247;
     }
   }
 
-  internal sealed class QueryRgbwafControlCommand : PG
+  internal sealed class QueryRgbwafControlCommand : DaliCommandBase
   {
     public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 251;
@@ -62,73 +62,73 @@ namespace A
   }
 
   /// <summary>
-  /// From here on, set and step commands swap PG.ZG.D for PG.ZG.K but keep priority 5, width 16 and
+  /// From here on, set and step commands swap DaliCommandBase.ZG.D for DaliCommandBase.ZG.K but keep priority 5, width 16 and
   /// false for the third argument.
   /// </summary>
-  internal sealed class SetTemporaryColourTemperatureCommand : PG
+  internal sealed class SetTemporaryColourTemperatureCommand : DaliCommandBase
   {
     public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 231;
     }
   }
 
-  internal sealed class SetTemporaryPrimaryDimLevelCommand : PG
+  internal sealed class SetTemporaryPrimaryDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 234;
     }
   }
 
-  internal sealed class SetTemporaryRgbDimLevelCommand : PG
+  internal sealed class SetTemporaryRgbDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 235;
     }
   }
 
-  internal sealed class SetTemporaryRgbwafControlCommand : PG
+  internal sealed class SetTemporaryRgbwafControlCommand : DaliCommandBase
   {
     public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 237;
     }
   }
 
-  internal sealed class SetTemporaryWafDimLevelCommand : PG
+  internal sealed class SetTemporaryWafDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 236;
     }
   }
 
-  internal sealed class SetTemporaryXCoordinateCommand : PG
+  internal sealed class SetTemporaryXCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 224;
     }
   }
 
-  internal sealed class SetTemporaryYCoordinateCommand : PG
+  internal sealed class SetTemporaryYCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 225;
@@ -139,90 +139,90 @@ namespace A
   /// Start and store commands pass true as the third base argument, unlike the temporary-set and
   /// step commands around them. Keep that flag in step with the command kind when adding new ones.
   /// </summary>
-  internal sealed class StartAutoCalibrationCommand : PG
+  internal sealed class StartAutoCalibrationCommand : DaliCommandBase
   {
     public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 246;
     }
   }
 
-  internal sealed class StoreColourTemperatureLimitCommand : PG
+  internal sealed class StoreColourTemperatureLimitCommand : DaliCommandBase
   {
     public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 242;
     }
   }
 
-  internal sealed class StoreGearFeaturesStatusCommand : PG
+  internal sealed class StoreGearFeaturesStatusCommand : DaliCommandBase
   {
     public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 243;
     }
   }
 
-  internal sealed class StoreTyPrimaryCommand : PG
+  internal sealed class StoreTyPrimaryCommand : DaliCommandBase
   {
     public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 240;
     }
   }
 
-  internal sealed class StoreXyCoordinatePrimaryCommand : PG
+  internal sealed class StoreXyCoordinatePrimaryCommand : DaliCommandBase
   {
     public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 241;
     }
   }
 
-  internal sealed class XCoordinateStepDownCommand : PG
+  internal sealed class XCoordinateStepDownCommand : DaliCommandBase
   {
     public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 228;
     }
   }
 
-  internal sealed class XCoordinateStepUpCommand : PG
+  internal sealed class XCoordinateStepUpCommand : DaliCommandBase
   {
     public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 227;
     }
   }
 
-  internal sealed class YCoordinateStepDownCommand : PG
+  internal sealed class YCoordinateStepDownCommand : DaliCommandBase
   {
     public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 230;
     }
   }
 
-  internal sealed class YCoordinateStepUpCommand : PG
+  internal sealed class YCoordinateStepUpCommand : DaliCommandBase
   {
     public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 229;
@@ -233,17 +233,17 @@ namespace A
   /// Priority 2 here, not the 5 used by the colour commands above, so this command is queued with a
   /// different priority from them.
   /// </summary>
-  internal sealed class UpCommand : PG
+  internal sealed class UpCommand : DaliCommandBase
   {
     public UpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 1;
     }
   }
 
-  internal sealed class VerifyShortAddressCommand : PG
+  internal sealed class VerifyShortAddressCommand : DaliCommandBase
   {
     /// <summary>
     /// The short address is masked to 6 bits, shifted left one place and has its low bit set. For
@@ -251,7 +251,7 @@ namespace A
     /// never overflows the byte.
     /// </summary>
     public VerifyShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.M, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.M, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
       this.O = (byte) 185;
       // The mask runs before the shift, so an out-of-range input still produces a well-formed
@@ -266,26 +266,26 @@ namespace A
     }
   }
 
-  internal sealed class WithdrawCommand : PG
+  internal sealed class WithdrawCommand : DaliCommandBase
   {
     /// <summary>
     /// This command takes no address: its first byte is fixed and its second byte is always zero.
     /// </summary>
     public WithdrawCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
       this.O = (byte) 171;
       this.S = (byte) 0;
     }
   }
 
-  internal sealed class WriteMemoryLocationCommand : PG
+  internal sealed class WriteMemoryLocationCommand : DaliCommandBase
   {
     /// <summary>
     /// The caller's data byte goes straight into S without passing through K or D.
     /// </summary>
     public WriteMemoryLocationCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
       this.O = (byte) 199;
       this.S = data;
@@ -295,76 +295,76 @@ namespace A
     }
   }
 
-  internal sealed class GoToLastActiveLevelCommand : PG
+  internal sealed class GoToLastActiveLevelCommand : DaliCommandBase
   {
     /// <summary>
     /// From here on the base gets 1 in the fifth argument instead of the 0 used above. Keep that
     /// argument when copying a command from one group to the other.
     /// </summary>
     public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, false, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 10;
     }
   }
 
-  internal sealed class IdentifyDeviceCommand : PG
+  internal sealed class IdentifyDeviceCommand : DaliCommandBase
   {
     /// <summary>
     /// Priority 4 with true in the third argument. This differs from GoToLastActiveLevelCommand
     /// just above only in that flag and the S value.
     /// </summary>
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 37;
     }
   }
 
-  internal sealed class PingCommand : PG
+  internal sealed class PingCommand : DaliCommandBase
   {
     /// <summary>
-    /// Priority 3 with PG.ZG.D and no address: both bytes are fixed, so every instance builds the
+    /// Priority 3 with DaliCommandBase.ZG.D and no address: both bytes are fixed, so every instance builds the
     /// same frame.
     /// </summary>
     public PingCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 3, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 3, (byte) 1, (byte) 16)
     {
       this.O = (byte) 173;
       this.S = (byte) 0;
     }
   }
 
-  internal sealed class QueryControlGearFailureCommand : PG
+  internal sealed class QueryControlGearFailureCommand : DaliCommandBase
   {
     public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 170;
     }
   }
 
-  internal sealed class QueryExtendedFadeTimeCommand : PG
+  internal sealed class QueryExtendedFadeTimeCommand : DaliCommandBase
   {
     public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 168;
     }
   }
 
-  internal sealed class QueryLightSourceTypeCommand : PG
+  internal sealed class QueryLightSourceTypeCommand : DaliCommandBase
   {
     /// <summary>
     /// This is the only query in this group that sets IsUsingDtr; the other queries beside it leave
     /// it unset.
     /// </summary>
     public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 159;
@@ -372,44 +372,44 @@ namespace A
     }
   }
 
-  internal sealed class QueryManufacturerSpecificModeCommand : PG
+  internal sealed class QueryManufacturerSpecificModeCommand : DaliCommandBase
   {
     public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 166;
     }
   }
 
-  internal sealed class QueryNextDeviceTypeCommand : PG
+  internal sealed class QueryNextDeviceTypeCommand : DaliCommandBase
   {
     public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 167;
     }
   }
 
-  internal sealed class QueryOperatingModeCommand : PG
+  internal sealed class QueryOperatingModeCommand : DaliCommandBase
   {
     public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 158;
     }
   }
 
-  internal sealed class ResetMemoryBankCommand : PG
+  internal sealed class ResetMemoryBankCommand : DaliCommandBase
   {
     /// <summary>
     /// This command combines true in the third argument, priority 2 and IsUsingDtr, so all three
     /// must stay together if the command is changed.
     /// </summary>
     public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 36;
@@ -417,10 +417,10 @@ namespace A
     }
   }
 
-  internal sealed class SavePersistentVariablesCommand : PG
+  internal sealed class SavePersistentVariablesCommand : DaliCommandBase
   {
     public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 34;
@@ -428,34 +428,34 @@ namespace A
     }
   }
 
-  internal sealed class SetExtendedFadeTimeCommand : PG
+  internal sealed class SetExtendedFadeTimeCommand : DaliCommandBase
   {
     public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 48;
     }
   }
 
-  internal sealed class SetOperatingModeCommand : PG
+  internal sealed class SetOperatingModeCommand : DaliCommandBase
   {
     public SetOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 35;
     }
   }
 
-  internal sealed class WriteMemoryLocationNoReplyCommand : PG
+  internal sealed class WriteMemoryLocationNoReplyCommand : DaliCommandBase
   {
     /// <summary>
     /// This differs from WriteMemoryLocationCommand only in the fifth base argument and the fixed
     /// first byte. The data byte is still passed through unchanged.
     /// </summary>
     public WriteMemoryLocationNoReplyCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, PG.ZG.D, false, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
       this.O = (byte) 201;
       this.S = data;
@@ -463,7 +463,7 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value207Command : PG
+  internal sealed class Frame24Value207Command : DaliCommandBase
   {
     /// <summary>
     /// The 24-bit commands pass protocol type 2 and width 24, and write through Address, Instance and
@@ -471,7 +471,7 @@ namespace A
     /// build the wrong frame.
     /// </summary>
     public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 207;
@@ -481,10 +481,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value206Command : PG
+  internal sealed class Frame24Value206Command : DaliCommandBase
   {
     public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 206;
@@ -492,14 +492,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24CompareCommand : PG
+  internal sealed class Frame24CompareCommand : DaliCommandBase
   {
     /// <summary>
     /// The compare command takes no arguments: Address gets a fixed byte, Instance gets byte.MaxValue
     /// and Opcode gets zero.
     /// </summary>
     public Frame24CompareCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 169;
       this.Instance = byte.MaxValue;
@@ -507,14 +507,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode33Command : PG
+  internal sealed class Frame24Opcode33Command : DaliCommandBase
   {
     /// <summary>
     /// The Opcode commands share 192 in Instance and differ only in the fixed byte given to Opcode. The
     /// name of each class matches that byte.
     /// </summary>
     public Frame24Opcode33Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -522,10 +522,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value209Command : PG
+  internal sealed class Frame24Value209Command : DaliCommandBase
   {
     public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 209;
@@ -533,10 +533,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode40Command : PG
+  internal sealed class Frame24Opcode40Command : DaliCommandBase
   {
     public Frame24Opcode40Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -544,14 +544,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24SetDtr0Command : PG
+  internal sealed class Frame24SetDtr0Command : DaliCommandBase
   {
     /// <summary>
     /// The DTR-setting commands differ only in the byte passed to Address. The caller's value reaches
     /// Opcode without passing through D.
     /// </summary>
     public Frame24SetDtr0Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 163;
       this.Instance = byte.MaxValue;
@@ -559,10 +559,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24SetDtr1Command : PG
+  internal sealed class Frame24SetDtr1Command : DaliCommandBase
   {
     public Frame24SetDtr1Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 195;
       this.Instance = byte.MaxValue;
@@ -570,10 +570,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24SetDtr2Command : PG
+  internal sealed class Frame24SetDtr2Command : DaliCommandBase
   {
     public Frame24SetDtr2Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 197;
       this.Instance = byte.MaxValue;
@@ -581,10 +581,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value208Command : PG
+  internal sealed class Frame24Value208Command : DaliCommandBase
   {
     public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 208;
@@ -592,10 +592,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode39Command : PG
+  internal sealed class Frame24Opcode39Command : DaliCommandBase
   {
     public Frame24Opcode39Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -603,10 +603,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode129Command : PG
+  internal sealed class Frame24Opcode129Command : DaliCommandBase
   {
     public Frame24Opcode129Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -614,14 +614,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode12Command : PG
+  internal sealed class Frame24Opcode12Command : DaliCommandBase
   {
     /// <summary>
     /// Priority 4 and false for the third argument, unlike the Address commands above, which pass
     /// priority 2 and true.
     /// </summary>
     public Frame24Opcode12Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -629,10 +629,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode13Command : PG
+  internal sealed class Frame24Opcode13Command : DaliCommandBase
   {
     public Frame24Opcode13Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -640,14 +640,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24InitialiseCommand : PG
+  internal sealed class Frame24InitialiseCommand : DaliCommandBase
   {
     /// <summary>
     /// This is the only command here that calls the two-argument K overload. Its result goes to
     /// Opcode, not Address, because Address already holds the fixed first byte.
     /// </summary>
     public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, true, (CommandPriority) 3, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 3, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 165;
       this.Instance = byte.MaxValue;
@@ -655,10 +655,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24PhysicalSelectionCommand : PG
+  internal sealed class Frame24PhysicalSelectionCommand : DaliCommandBase
   {
     public Frame24PhysicalSelectionCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 189;
       this.Instance = byte.MaxValue;
@@ -666,14 +666,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24ProgramShortAddressCommand : PG
+  internal sealed class Frame24ProgramShortAddressCommand : DaliCommandBase
   {
     /// <summary>
     /// The address type is always Short here, whatever the caller intends. The short address is the
     /// only input, and it goes through K into Opcode.
     /// </summary>
     public Frame24ProgramShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 183;
       this.Instance = byte.MaxValue;
@@ -681,14 +681,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value203Command : PG
+  internal sealed class Frame24Value203Command : DaliCommandBase
   {
     /// <summary>
-    /// The value-carrying queries use PG.ZG.D with priority 5. They differ only in the fixed byte
+    /// The value-carrying queries use DaliCommandBase.ZG.D with priority 5. They differ only in the fixed byte
     /// given to Instance.
     /// </summary>
     public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 203;
@@ -696,10 +696,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value201Command : PG
+  internal sealed class Frame24Value201Command : DaliCommandBase
   {
     public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 201;
@@ -707,10 +707,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value198Command : PG
+  internal sealed class Frame24Value198Command : DaliCommandBase
   {
     public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 198;
@@ -718,10 +718,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value196Command : PG
+  internal sealed class Frame24Value196Command : DaliCommandBase
   {
     public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 196;
@@ -729,10 +729,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value205Command : PG
+  internal sealed class Frame24Value205Command : DaliCommandBase
   {
     public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 205;
@@ -740,10 +740,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value193Command : PG
+  internal sealed class Frame24Value193Command : DaliCommandBase
   {
     public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 193;
@@ -751,10 +751,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value194Command : PG
+  internal sealed class Frame24Value194Command : DaliCommandBase
   {
     public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 194;
@@ -762,14 +762,14 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value199Command : PG
+  internal sealed class Frame24Value199Command : DaliCommandBase
   {
     /// <summary>
     /// Opcode is called twice, and the second call, with 1, is the last one made in this
     /// constructor.
     /// </summary>
     public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 199;
@@ -778,13 +778,13 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value200Command : PG
+  internal sealed class Frame24Value200Command : DaliCommandBase
   {
     /// <summary>
     /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from D.
     /// </summary>
     public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 200;
@@ -793,10 +793,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value204Command : PG
+  internal sealed class Frame24Value204Command : DaliCommandBase
   {
     public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 204;
@@ -804,10 +804,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode154Command : PG
+  internal sealed class Frame24Opcode154Command : DaliCommandBase
   {
     public Frame24Opcode154Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;
@@ -815,10 +815,10 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Value202Command : PG
+  internal sealed class Frame24Value202Command : DaliCommandBase
   {
     public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 202;
@@ -826,13 +826,13 @@ namespace A
     }
   }
 
-  internal sealed class Frame24Opcode158Command : PG
+  internal sealed class Frame24Opcode158Command : DaliCommandBase
   {
     /// <summary>
     /// After the fixed 158, Opcode is called again with 1, so the last call made is the one with 1.
     /// </summary>
     public Frame24Opcode158Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, PG.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
       this.Address = this.K(addressType, address, true);
       this.Instance = (byte) 192;

@@ -7,10 +7,10 @@ namespace A
     /// Per IEC 60929, opcode 159 asks which light source the gear drives. It is answered with one
     /// backward byte.
     /// </summary>
-    internal sealed class QueryLightSourceTypeCommand : PG
+    internal sealed class QueryLightSourceTypeCommand : DaliCommandBase
     {
         public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -24,10 +24,10 @@ namespace A
     /// Reads back the DTR register. Use it to check a value before a command that consumes DTR
     /// (opcode 152).
     /// </summary>
-    internal sealed class QueryContentDtrCommand : PG
+    internal sealed class QueryContentDtrCommand : DaliCommandBase
     {
         public QueryContentDtrCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -41,10 +41,10 @@ namespace A
     /// Reads DTR1 (opcode 156). It pairs with SetDtr1Command when a transfer needs a second data
     /// byte.
     /// </summary>
-    internal sealed class QueryContentDtr1Command : PG
+    internal sealed class QueryContentDtr1Command : DaliCommandBase
     {
         public QueryContentDtr1Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -57,10 +57,10 @@ namespace A
     /// <summary>
     /// Reads DTR2 (opcode 157). It pairs with SetDtr2Command for three-byte memory bank access.
     /// </summary>
-    internal sealed class QueryContentDtr2Command : PG
+    internal sealed class QueryContentDtr2Command : DaliCommandBase
     {
         public QueryContentDtr2Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -73,10 +73,10 @@ namespace A
     /// <summary>
     /// Opcode 145. Gear answers yes only if present, so no reply means no gear at that address.
     /// </summary>
-    internal sealed class QueryControlGearPresentCommand : PG
+    internal sealed class QueryControlGearPresentCommand : DaliCommandBase
     {
         public QueryControlGearPresentCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -89,10 +89,10 @@ namespace A
     /// <summary>
     /// Opcode 160 returns the current arc power level, from 0 to 254.
     /// </summary>
-    internal sealed class QueryActualLevelCommand : PG
+    internal sealed class QueryActualLevelCommand : DaliCommandBase
     {
         public QueryActualLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -101,10 +101,10 @@ namespace A
 
     }
 
-    internal sealed class QueryMaxLevelCommand : PG
+    internal sealed class QueryMaxLevelCommand : DaliCommandBase
     {
         public QueryMaxLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -116,10 +116,10 @@ namespace A
     /// <summary>
     /// Opcode 149 answers yes while the gear still holds its reset values.
     /// </summary>
-    internal sealed class QueryResetStateCommand : PG
+    internal sealed class QueryResetStateCommand : DaliCommandBase
     {
         public QueryResetStateCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -131,10 +131,10 @@ namespace A
     /// <summary>
     /// Opcode 155 answers yes if the gear has not received a level command since power-up.
     /// </summary>
-    internal sealed class QueryPowerFailureCommand : PG
+    internal sealed class QueryPowerFailureCommand : DaliCommandBase
     {
         public QueryPowerFailureCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -147,10 +147,10 @@ namespace A
     /// Opcode 150 answers yes only from gear that has no short address, so it is useful for
     /// broadcast detection.
     /// </summary>
-    internal sealed class QueryMissingShortAddressCommand : PG
+    internal sealed class QueryMissingShortAddressCommand : DaliCommandBase
     {
         public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -160,10 +160,10 @@ namespace A
 
     }
 
-    internal sealed class QueryDeviceTypeCommand : PG
+    internal sealed class QueryDeviceTypeCommand : DaliCommandBase
     {
         public QueryDeviceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -176,10 +176,10 @@ namespace A
     /// <summary>
     /// Opcode 148 answers yes when the last requested level was clamped to the min or max limit.
     /// </summary>
-    internal sealed class QueryLimitErrorCommand : PG
+    internal sealed class QueryLimitErrorCommand : DaliCommandBase
     {
         public QueryLimitErrorCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -192,10 +192,10 @@ namespace A
     /// These three queries (194, 195, 196) return the 24-bit random address one byte at a time.
     /// Combine the results as high, middle, low.
     /// </summary>
-    internal sealed class QueryRandomAddressHighCommand : PG
+    internal sealed class QueryRandomAddressHighCommand : DaliCommandBase
     {
         public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -205,10 +205,10 @@ namespace A
 
     }
 
-    internal sealed class QueryRandomAddressLowCommand : PG
+    internal sealed class QueryRandomAddressLowCommand : DaliCommandBase
     {
         public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -218,10 +218,10 @@ namespace A
 
     }
 
-    internal sealed class QueryRandomAddressMiddleCommand : PG
+    internal sealed class QueryRandomAddressMiddleCommand : DaliCommandBase
     {
         public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -235,10 +235,10 @@ namespace A
     /// Special command 187. During addressing only the selected gear (search address matches)
     /// replies with its short address.
     /// </summary>
-    internal sealed class QueryShortAddressCommand : PG
+    internal sealed class QueryShortAddressCommand : DaliCommandBase
     {
         public QueryShortAddressCommand()
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             M = 187;
             D = 255;
@@ -246,10 +246,10 @@ namespace A
         }
     }
 
-    internal sealed class QueryLampPowerOnCommand : PG
+    internal sealed class QueryLampPowerOnCommand : DaliCommandBase
     {
         public QueryLampPowerOnCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -261,10 +261,10 @@ namespace A
     /// <summary>
     /// Opcode 144 returns a status byte whose bits match DaliBallastDeviceStatus.
     /// </summary>
-    internal sealed class QueryStatusCommand : PG
+    internal sealed class QueryStatusCommand : DaliCommandBase
     {
         public QueryStatusCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -273,10 +273,10 @@ namespace A
 
     }
 
-    internal sealed class QueryVersionNumberCommand : PG
+    internal sealed class QueryVersionNumberCommand : DaliCommandBase
     {
         public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -289,10 +289,10 @@ namespace A
     /// Special command 167. Each initialised gear picks a new random 24-bit address. Send this only
     /// after INITIALISE.
     /// </summary>
-    internal sealed class RandomiseCommand : PG
+    internal sealed class RandomiseCommand : DaliCommandBase
     {
         public RandomiseCommand()
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             M = 167;
             D = 255;
@@ -304,10 +304,10 @@ namespace A
     /// <summary>
     /// Opcode 197 reads the memory cell chosen by DTR1 (bank) and DTR (cell), then advances DTR.
     /// </summary>
-    internal sealed class ReadMemoryLocationCommand : PG
+    internal sealed class ReadMemoryLocationCommand : DaliCommandBase
     {
         public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -319,10 +319,10 @@ namespace A
     /// <summary>
     /// Opcode 32. IEC 60929 requires RESET to arrive twice within 100 ms to take effect.
     /// </summary>
-    internal sealed class ResetCommand : PG
+    internal sealed class ResetCommand : DaliCommandBase
     {
         public ResetCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -335,10 +335,10 @@ namespace A
     /// Special commands 177, 179 and 181 load the three bytes of the search address compared in the
     /// binary search.
     /// </summary>
-    internal sealed class SearchAddressHighCommand : PG
+    internal sealed class SearchAddressHighCommand : DaliCommandBase
     {
         public SearchAddressHighCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 177;
             D = 255;
@@ -346,10 +346,10 @@ namespace A
         }
     }
 
-    internal sealed class SearchAddressLowCommand : PG
+    internal sealed class SearchAddressLowCommand : DaliCommandBase
     {
         public SearchAddressLowCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 181;
             D = 255;
@@ -357,10 +357,10 @@ namespace A
         }
     }
 
-    internal sealed class SearchAddressMiddleCommand : PG
+    internal sealed class SearchAddressMiddleCommand : DaliCommandBase
     {
         public SearchAddressMiddleCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 179;
             D = 255;
@@ -371,10 +371,10 @@ namespace A
     /// <summary>
     /// DTR1 selects the memory bank for ReadMemoryLocationCommand.
     /// </summary>
-    internal sealed class SetDtr1Command : PG
+    internal sealed class SetDtr1Command : DaliCommandBase
     {
         public SetDtr1Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 195;
@@ -386,10 +386,10 @@ namespace A
     /// Opcodes 41 and 42 are configuration commands. Per IEC 60929 these must be repeated within
     /// 100 ms.
     /// </summary>
-    internal sealed class ConfigurationCommand41 : PG
+    internal sealed class ConfigurationCommand41 : DaliCommandBase
     {
         public ConfigurationCommand41(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -397,10 +397,10 @@ namespace A
         }
     }
 
-    internal sealed class ConfigurationCommand42 : PG
+    internal sealed class ConfigurationCommand42 : DaliCommandBase
     {
         public ConfigurationCommand42(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -411,10 +411,10 @@ namespace A
     /// <summary>
     /// DTR2 carries the extra data byte used with memory writes.
     /// </summary>
-    internal sealed class SetDtr2Command : PG
+    internal sealed class SetDtr2Command : DaliCommandBase
     {
         public SetDtr2Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
         {
             J = K(addressType, address, true);
             D = 197;
@@ -426,10 +426,10 @@ namespace A
     /// Opcode 128 stores DTR as the short address. DTR must be loaded first, and 255 deletes the
     /// address.
     /// </summary>
-    internal sealed class StoreDtrAsShortAddressCommand : PG
+    internal sealed class StoreDtrAsShortAddressCommand : DaliCommandBase
     {
         public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
         {
             J = K(addressType, address, true);
             D = 192;
@@ -441,10 +441,10 @@ namespace A
     /// Special command 161 ends the initialise state. Send it after addressing, or gear stays in
     /// addressing mode.
     /// </summary>
-    internal sealed class TerminateCommand : PG
+    internal sealed class TerminateCommand : DaliCommandBase
     {
         public TerminateCommand()
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, 24)
         {
             M = 161;
             D = 255;
@@ -457,10 +457,10 @@ namespace A
     /// Special command 185. Gear answers yes if it owns this short address, which lets you check an
     /// assignment.
     /// </summary>
-    internal sealed class VerifyShortAddressCommand : PG
+    internal sealed class VerifyShortAddressCommand : DaliCommandBase
     {
         public VerifyShortAddressCommand(byte shortAddress)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
         {
             M = 185;
             D = 255;
@@ -471,10 +471,10 @@ namespace A
     /// <summary>
     /// Special command 171 removes the matched gear from later compare rounds in the binary search.
     /// </summary>
-    internal sealed class WithdrawCommand : PG
+    internal sealed class WithdrawCommand : DaliCommandBase
     {
         public WithdrawCommand()
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 171;
             D = 255;
@@ -486,10 +486,10 @@ namespace A
     /// <summary>
     /// Special command 199 writes to the cell selected by DTR1 and DTR. Set both first.
     /// </summary>
-    internal sealed class WriteMemoryLocationCommand : PG
+    internal sealed class WriteMemoryLocationCommand : DaliCommandBase
     {
         public WriteMemoryLocationCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
         {
             M = 199;
             D = 255;

@@ -3,11 +3,11 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace A
 {
-  internal sealed class QueryMinLevelCommand : PG
+  internal sealed class QueryMinLevelCommand : DaliCommandBase
   {
-    public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
-      // Query commands in this file share a pattern: they use kind PG.ZG.D and pass false as the
+      // Query commands in this file share a pattern: they use kind DaliCommandBase.ZG.D and pass false as the
       // third base argument. Most of them also set DestType to 1. QueryMissingShortAddress sets it to 0,
       // and QueryStatus and the Led and Colour queries leave it unset.
       this.O = this.K(addressType, address, true);
@@ -16,9 +16,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryMissingShortAddressCommand : PG
+  internal sealed class QueryMissingShortAddressCommand : DaliCommandBase
   {
-    public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 150;
@@ -28,9 +28,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryPhysicalMinimumCommand : PG
+  internal sealed class QueryPhysicalMinimumCommand : DaliCommandBase
   {
-    public QueryPhysicalMinimumCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryPhysicalMinimumCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 154;
@@ -38,9 +38,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryPowerFailureCommand : PG
+  internal sealed class QueryPowerFailureCommand : DaliCommandBase
   {
-    public QueryPowerFailureCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryPowerFailureCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 155;
@@ -48,9 +48,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryPowerOnLevelCommand : PG
+  internal sealed class QueryPowerOnLevelCommand : DaliCommandBase
   {
-    public QueryPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 163;
@@ -62,9 +62,9 @@ namespace A
   /// The random address is read back in three parts: high (194), middle (195) and low (196). A
   /// caller must send all three queries and put the replies together.
   /// </summary>
-  internal sealed class QueryRandomAddressHighCommand : PG
+  internal sealed class QueryRandomAddressHighCommand : DaliCommandBase
   {
-    public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 194;
@@ -72,9 +72,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryRandomAddressLowCommand : PG
+  internal sealed class QueryRandomAddressLowCommand : DaliCommandBase
   {
-    public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 196;
@@ -82,9 +82,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryRandomAddressMiddleCommand : PG
+  internal sealed class QueryRandomAddressMiddleCommand : DaliCommandBase
   {
-    public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 195;
@@ -92,9 +92,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryResetStateCommand : PG
+  internal sealed class QueryResetStateCommand : DaliCommandBase
   {
-    public QueryResetStateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryResetStateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 149;
@@ -102,9 +102,9 @@ namespace A
     }
   }
 
-  internal sealed class QuerySceneLevelCommand : PG
+  internal sealed class QuerySceneLevelCommand : DaliCommandBase
   {
-    public QuerySceneLevelCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QuerySceneLevelCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       // Scene numbers of 16 or more mark the command invalid, yet it is still built: the mask
       // keeps only the low four bits, so scene 17 becomes scene 1 and its opcode is 177. Code that
@@ -120,13 +120,13 @@ namespace A
     }
   }
 
-  internal sealed class QueryShortAddressCommand : PG
+  internal sealed class QueryShortAddressCommand : DaliCommandBase
   {
     /// <summary>
     /// This command is built with no address argument. Its first byte is a fixed code and not a
     /// device address, so any device that answers does so without being addressed.
     /// </summary>
-    public QueryShortAddressCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
+    public QueryShortAddressCommand() : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The fixed first byte takes the place of an address. The second byte is zero.
       this.O = (byte) 187;
@@ -134,22 +134,22 @@ namespace A
     }
   }
 
-  internal sealed class QueryStatusCommand : PG
+  internal sealed class QueryStatusCommand : DaliCommandBase
   {
     /// <summary>
     /// This query runs at priority2, while most of the other queries run at priority5. It also
     /// leaves DestType at its default value.
     /// </summary>
-    public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
+    public QueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 144;
     }
   }
 
-  internal sealed class QuerySystemFailureLevelCommand : PG
+  internal sealed class QuerySystemFailureLevelCommand : DaliCommandBase
   {
-    public QuerySystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QuerySystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 164;
@@ -157,9 +157,9 @@ namespace A
     }
   }
 
-  internal sealed class QueryVersionNumberCommand : PG
+  internal sealed class QueryVersionNumberCommand : DaliCommandBase
   {
-    public QueryVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public QueryVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 151;
@@ -167,13 +167,13 @@ namespace A
     }
   }
 
-  internal sealed class RandomiseCommand : PG
+  internal sealed class RandomiseCommand : DaliCommandBase
   {
     /// <summary>
     /// This is one of the commands built with the third base argument set to true, like the
     /// stored-setting commands, while the search-address commands pass false.
     /// </summary>
-    public RandomiseCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public RandomiseCommand() : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 167;
       this.S = (byte) 0;
@@ -183,9 +183,9 @@ namespace A
     }
   }
 
-  internal sealed class ReadMemoryLocationCommand : PG
+  internal sealed class ReadMemoryLocationCommand : DaliCommandBase
   {
-    public ReadMemoryLocationCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
+    public ReadMemoryLocationCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The memory location to read is taken from the data transfer register, so that register
       // must be loaded before this command is sent.
@@ -195,27 +195,27 @@ namespace A
     }
   }
 
-  internal sealed class RecallMaxLevelCommand : PG
+  internal sealed class RecallMaxLevelCommand : DaliCommandBase
   {
-    public RecallMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
+    public RecallMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 5;
     }
   }
 
-  internal sealed class RecallMinLevelCommand : PG
+  internal sealed class RecallMinLevelCommand : DaliCommandBase
   {
-    public RecallMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
+    public RecallMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 6;
     }
   }
 
-  internal sealed class RemoveFromGroupCommand : PG
+  internal sealed class RemoveFromGroupCommand : DaliCommandBase
   {
-    public RemoveFromGroupCommand(DaliAddressType addressType, byte address, byte group) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority3, 0, (byte) 16)
+    public RemoveFromGroupCommand(DaliAddressType addressType, byte address, byte group) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority3, 0, (byte) 16)
     {
       // The same rule holds for groups: a group of 16 or more clears IsValid, and the mask still
       // leaves a well-formed byte, so group 20 becomes group 4.
@@ -228,9 +228,9 @@ namespace A
     }
   }
 
-  internal sealed class RemoveFromSceneCommand : PG
+  internal sealed class RemoveFromSceneCommand : DaliCommandBase
   {
-    public RemoveFromSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public RemoveFromSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       // A scene out of range clears IsValid. The masked value still builds an opcode, so the check
       // alone does not stop the frame from being sent.
@@ -243,9 +243,9 @@ namespace A
     }
   }
 
-  internal sealed class ResetCommand : PG
+  internal sealed class ResetCommand : DaliCommandBase
   {
-    public ResetCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public ResetCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 32;
@@ -256,9 +256,9 @@ namespace A
   /// The search address is sent as three separate bytes: high, middle and low. Each class sends one
   /// byte of the 24-bit value, and all three must be set before the value is complete.
   /// </summary>
-  internal sealed class SearchAddressHighCommand : PG
+  internal sealed class SearchAddressHighCommand : DaliCommandBase
   {
-    public SearchAddressHighCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public SearchAddressHighCommand(byte value) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       // The fixed first byte marks which third of the search address is being sent. It is 177 for
       // the high byte, 179 for the middle byte and 181 for the low byte.
@@ -269,32 +269,32 @@ namespace A
     }
   }
 
-  internal sealed class SearchAddressLowCommand : PG
+  internal sealed class SearchAddressLowCommand : DaliCommandBase
   {
-    public SearchAddressLowCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public SearchAddressLowCommand(byte value) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 181;
       this.S = value;
     }
   }
 
-  internal sealed class SearchAddressMiddleCommand : PG
+  internal sealed class SearchAddressMiddleCommand : DaliCommandBase
   {
-    public SearchAddressMiddleCommand(byte value) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public SearchAddressMiddleCommand(byte value) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 179;
       this.S = value;
     }
   }
 
-  internal sealed class StoreDtrAsFadeRateCommand : PG
+  internal sealed class StoreDtrAsFadeRateCommand : DaliCommandBase
   {
     /// <summary>
     /// The stored-setting commands pass true as the third base argument and set IsUsingDtr. The
     /// value is read from the data transfer register, so the order matters: load the register
     /// first, then store.
     /// </summary>
-    public StoreDtrAsFadeRateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsFadeRateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 47;
@@ -302,9 +302,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsFadeTimeCommand : PG
+  internal sealed class StoreDtrAsFadeTimeCommand : DaliCommandBase
   {
-    public StoreDtrAsFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 46;
@@ -312,9 +312,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsMaxLevelCommand : PG
+  internal sealed class StoreDtrAsMaxLevelCommand : DaliCommandBase
   {
-    public StoreDtrAsMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsMaxLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 42;
@@ -322,9 +322,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsMinLevelCommand : PG
+  internal sealed class StoreDtrAsMinLevelCommand : DaliCommandBase
   {
-    public StoreDtrAsMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsMinLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 43;
@@ -332,9 +332,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsPowerOnLevelCommand : PG
+  internal sealed class StoreDtrAsPowerOnLevelCommand : DaliCommandBase
   {
-    public StoreDtrAsPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsPowerOnLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 45;
@@ -342,9 +342,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsSceneCommand : PG
+  internal sealed class StoreDtrAsSceneCommand : DaliCommandBase
   {
-    public StoreDtrAsSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsSceneCommand(DaliAddressType addressType, byte address, byte scene) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       // A scene out of range clears IsValid and is masked the same way as in the other scene
       // commands.
@@ -360,9 +360,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsShortAddressCommand : PG
+  internal sealed class StoreDtrAsShortAddressCommand : DaliCommandBase
   {
-    public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 128;
@@ -370,9 +370,9 @@ namespace A
     }
   }
 
-  internal sealed class StoreDtrAsSystemFailureLevelCommand : PG
+  internal sealed class StoreDtrAsSystemFailureLevelCommand : DaliCommandBase
   {
-    public StoreDtrAsSystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreDtrAsSystemFailureLevelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 44;
@@ -380,44 +380,44 @@ namespace A
     }
   }
 
-  internal sealed class StepDownCommand : PG
+  internal sealed class StepDownCommand : DaliCommandBase
   {
     /// <summary>
     /// The step and recall commands pass false as the third base argument, unlike the store
     /// commands, which pass true.
     /// </summary>
-    public StepDownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public StepDownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 4;
     }
   }
 
-  internal sealed class StepDownAndOffCommand : PG
+  internal sealed class StepDownAndOffCommand : DaliCommandBase
   {
-    public StepDownAndOffCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public StepDownAndOffCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 7;
     }
   }
 
-  internal sealed class StepUpCommand : PG
+  internal sealed class StepUpCommand : DaliCommandBase
   {
-    public StepUpCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public StepUpCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 3;
     }
   }
 
-  internal sealed class StoreActualLevelInDtrCommand : PG
+  internal sealed class StoreActualLevelInDtrCommand : DaliCommandBase
   {
     /// <summary>
     /// This command moves data the other way, from the device into the data transfer register. A
     /// later query or store can then read it from there.
     /// </summary>
-    public StoreActualLevelInDtrCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
+    public StoreActualLevelInDtrCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 33;
@@ -425,12 +425,12 @@ namespace A
     }
   }
 
-  internal sealed class TerminateCommand : PG
+  internal sealed class TerminateCommand : DaliCommandBase
   {
     /// <summary>
     /// Terminate uses a fixed first byte and no device address, like the other discovery commands.
     /// </summary>
-    public TerminateCommand() : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
+    public TerminateCommand() : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, (byte) 16)
     {
       this.O = (byte) 161;
       this.S = (byte) 0;
@@ -442,54 +442,54 @@ namespace A
   /// and 252. The byte alone does not tell the two command sets apart; the gear type of the device
   /// decides how it is read.
   /// </summary>
-  internal sealed class LedDisableCurrentProtectorCommand : PG
+  internal sealed class LedDisableCurrentProtectorCommand : DaliCommandBase
   {
-    public LedDisableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedDisableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 226;
     }
   }
 
-  internal sealed class LedEnableCurrentProtectorCommand : PG
+  internal sealed class LedEnableCurrentProtectorCommand : DaliCommandBase
   {
-    public LedEnableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedEnableCurrentProtectorCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 225;
     }
   }
 
-  internal sealed class LedQueryCurrentProtectorActiveCommand : PG
+  internal sealed class LedQueryCurrentProtectorActiveCommand : DaliCommandBase
   {
-    public LedQueryCurrentProtectorActiveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryCurrentProtectorActiveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 246;
     }
   }
 
-  internal sealed class LedQueryCurrentProtectorEnabledCommand : PG
+  internal sealed class LedQueryCurrentProtectorEnabledCommand : DaliCommandBase
   {
-    public LedQueryCurrentProtectorEnabledCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryCurrentProtectorEnabledCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 251;
     }
   }
 
-  internal sealed class LedQueryDimmingCurveCommand : PG
+  internal sealed class LedQueryDimmingCurveCommand : DaliCommandBase
   {
-    public LedQueryDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 238;
     }
   }
 
-  internal sealed class LedQueryExtendedVersionNumberCommand : PG
+  internal sealed class LedQueryExtendedVersionNumberCommand : DaliCommandBase
   {
-    public LedQueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // byte.MaxValue, which is 255, is the highest second-byte value among the Led queries.
@@ -497,226 +497,226 @@ namespace A
     }
   }
 
-  internal sealed class LedQueryFailureStatusCommand : PG
+  internal sealed class LedQueryFailureStatusCommand : DaliCommandBase
   {
-    public LedQueryFailureStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryFailureStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 241;
     }
   }
 
-  internal sealed class LedQueryFastFadeTimeCommand : PG
+  internal sealed class LedQueryFastFadeTimeCommand : DaliCommandBase
   {
-    public LedQueryFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 253;
     }
   }
 
-  internal sealed class LedQueryFeaturesCommand : PG
+  internal sealed class LedQueryFeaturesCommand : DaliCommandBase
   {
-    public LedQueryFeaturesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryFeaturesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 240;
     }
   }
 
-  internal sealed class LedQueryGearTypeCommand : PG
+  internal sealed class LedQueryGearTypeCommand : DaliCommandBase
   {
-    public LedQueryGearTypeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryGearTypeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 237;
     }
   }
 
-  internal sealed class LedQueryLoadDecreaseCommand : PG
+  internal sealed class LedQueryLoadDecreaseCommand : DaliCommandBase
   {
-    public LedQueryLoadDecreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryLoadDecreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 244;
     }
   }
 
-  internal sealed class LedQueryLoadIncreaseCommand : PG
+  internal sealed class LedQueryLoadIncreaseCommand : DaliCommandBase
   {
-    public LedQueryLoadIncreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryLoadIncreaseCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 245;
     }
   }
 
-  internal sealed class LedQueryMinFastFadeTimeCommand : PG
+  internal sealed class LedQueryMinFastFadeTimeCommand : DaliCommandBase
   {
-    public LedQueryMinFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryMinFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 254;
     }
   }
 
-  internal sealed class LedQueryOpenCircuitCommand : PG
+  internal sealed class LedQueryOpenCircuitCommand : DaliCommandBase
   {
-    public LedQueryOpenCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryOpenCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 243;
     }
   }
 
-  internal sealed class LedQueryOperatingModeCommand : PG
+  internal sealed class LedQueryOperatingModeCommand : DaliCommandBase
   {
-    public LedQueryOperatingModeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryOperatingModeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 252;
     }
   }
 
-  internal sealed class LedQueryPossibleOperatingModesCommand : PG
+  internal sealed class LedQueryPossibleOperatingModesCommand : DaliCommandBase
   {
-    public LedQueryPossibleOperatingModesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryPossibleOperatingModesCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 239;
     }
   }
 
-  internal sealed class LedQueryReferenceMeasurementFailedCommand : PG
+  internal sealed class LedQueryReferenceMeasurementFailedCommand : DaliCommandBase
   {
-    public LedQueryReferenceMeasurementFailedCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryReferenceMeasurementFailedCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 250;
     }
   }
 
-  internal sealed class LedQueryReferenceRunningCommand : PG
+  internal sealed class LedQueryReferenceRunningCommand : DaliCommandBase
   {
-    public LedQueryReferenceRunningCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryReferenceRunningCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 249;
     }
   }
 
-  internal sealed class LedQueryShortCircuitCommand : PG
+  internal sealed class LedQueryShortCircuitCommand : DaliCommandBase
   {
-    public LedQueryShortCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryShortCircuitCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 242;
     }
   }
 
-  internal sealed class LedQueryThermalOverloadCommand : PG
+  internal sealed class LedQueryThermalOverloadCommand : DaliCommandBase
   {
-    public LedQueryThermalOverloadCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryThermalOverloadCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 248;
     }
   }
 
-  internal sealed class LedQueryThermalShutdownCommand : PG
+  internal sealed class LedQueryThermalShutdownCommand : DaliCommandBase
   {
-    public LedQueryThermalShutdownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedQueryThermalShutdownCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 247;
     }
   }
 
-  internal sealed class LedReferenceSystemPowerCommand : PG
+  internal sealed class LedReferenceSystemPowerCommand : DaliCommandBase
   {
-    public LedReferenceSystemPowerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedReferenceSystemPowerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 224;
     }
   }
 
-  internal sealed class LedSelectDimmingCurveCommand : PG
+  internal sealed class LedSelectDimmingCurveCommand : DaliCommandBase
   {
     /// <summary>
     /// Unlike the other Led commands, this one passes true as the third base argument.
     /// </summary>
-    public LedSelectDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
+    public LedSelectDimmingCurveCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 227;
     }
   }
 
-  internal sealed class LedStoreDtrAsFastFadeTimeCommand : PG
+  internal sealed class LedStoreDtrAsFastFadeTimeCommand : DaliCommandBase
   {
-    public LedStoreDtrAsFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public LedStoreDtrAsFastFadeTimeCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 228;
     }
   }
 
-  internal sealed class ColourActivateCommand : PG
+  internal sealed class ColourActivateCommand : DaliCommandBase
   {
     /// <summary>
     /// This is the same second byte, 226, as LedDisableCurrentProtectorCommand. Which command takes
     /// effect depends on the device that receives it.
     /// </summary>
-    public ColourActivateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourActivateCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 226;
     }
   }
 
-  internal sealed class ColourAssignToLinkedChannelCommand : PG
+  internal sealed class ColourAssignToLinkedChannelCommand : DaliCommandBase
   {
     /// <summary>
     /// This is the only Colour command here that passes true as the third base argument.
     /// </summary>
-    public ColourAssignToLinkedChannelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourAssignToLinkedChannelCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 245;
     }
   }
 
-  internal sealed class ColourTemperatureStepCoolerCommand : PG
+  internal sealed class ColourTemperatureStepCoolerCommand : DaliCommandBase
   {
-    public ColourTemperatureStepCoolerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourTemperatureStepCoolerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 232;
     }
   }
 
-  internal sealed class ColourTemperatureStepWarmerCommand : PG
+  internal sealed class ColourTemperatureStepWarmerCommand : DaliCommandBase
   {
-    public ColourTemperatureStepWarmerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourTemperatureStepWarmerCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 233;
     }
   }
 
-  internal sealed class ColourCopyReportToTemporaryCommand : PG
+  internal sealed class ColourCopyReportToTemporaryCommand : DaliCommandBase
   {
-    public ColourCopyReportToTemporaryCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourCopyReportToTemporaryCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       this.S = (byte) 238;
     }
   }
 
-  internal sealed class ColourQueryAssignedColourCommand : PG
+  internal sealed class ColourQueryAssignedColourCommand : DaliCommandBase
   {
-    public ColourQueryAssignedColourCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourQueryAssignedColourCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // This is the same second byte, 252, as LedQueryOperatingModeCommand.
@@ -724,9 +724,9 @@ namespace A
     }
   }
 
-  internal sealed class ColourQueryStatusCommand : PG
+  internal sealed class ColourQueryStatusCommand : DaliCommandBase
   {
-    public ColourQueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, PG.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
+    public ColourQueryStatusCommand(DaliAddressType addressType, byte address) : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, (byte) 16)
     {
       this.O = this.K(addressType, address, true);
       // This is the same second byte, 248, as LedQueryThermalOverloadCommand.

@@ -7,10 +7,10 @@ namespace A
   /// A device in initialisation answers only if its random address is at or below the search
   /// address. The binary search over the SearchAddr commands depends on this.
   /// </summary>
-  internal sealed class CompareCommand : PG
+  internal sealed class CompareCommand : DaliCommandBase
   {
     public CompareCommand()
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 3;
@@ -18,13 +18,13 @@ namespace A
     }
   }
 
-  internal sealed class DirectWriteMemoryCommand : PG
+  internal sealed class DirectWriteMemoryCommand : DaliCommandBase
   {
     /// <summary>
     /// Offset and value are stored without checks, so every byte value from 0 to 255 is accepted.
     /// </summary>
     public DirectWriteMemoryCommand(byte offset, byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 197;
       D = offset;
@@ -32,10 +32,10 @@ namespace A
     }
   }
 
-  internal sealed class SetDtr0Command : PG
+  internal sealed class SetDtr0Command : DaliCommandBase
   {
     public SetDtr0Command(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 48;
@@ -43,14 +43,14 @@ namespace A
     }
   }
 
-  internal sealed class SetDtr1Dtr0Command : PG
+  internal sealed class SetDtr1Dtr0Command : DaliCommandBase
   {
     /// <summary>
     /// The parameters come in dtr0, dtr1 order, but dtr1 is assigned first below. Callers must
     /// follow the parameter names, not the order of the assignments.
     /// </summary>
     public SetDtr1Dtr0Command(byte dtr0, byte dtr1)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 199;
       D = dtr1;
@@ -58,10 +58,10 @@ namespace A
     }
   }
 
-  internal sealed class SetDtr1Command : PG
+  internal sealed class SetDtr1Command : DaliCommandBase
   {
     public SetDtr1Command(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 49;
@@ -69,14 +69,14 @@ namespace A
     }
   }
 
-  internal sealed class SetDtr2Dtr1Command : PG
+  internal sealed class SetDtr2Dtr1Command : DaliCommandBase
   {
     /// <summary>
     /// This has the same reversal as SetDtr1Dtr0Command: dtr1 is the first parameter but is
     /// assigned second.
     /// </summary>
     public SetDtr2Dtr1Command(byte dtr1, byte dtr2)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 201;
       D = dtr2;
@@ -84,10 +84,10 @@ namespace A
     }
   }
 
-  internal sealed class SetDtr2Command : PG
+  internal sealed class SetDtr2Command : DaliCommandBase
   {
     public SetDtr2Command(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 50;
@@ -95,10 +95,10 @@ namespace A
     }
   }
 
-  internal sealed class EnableWriteMemoryCommand : PG
+  internal sealed class EnableWriteMemoryCommand : DaliCommandBase
   {
     public EnableWriteMemoryCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -106,10 +106,10 @@ namespace A
     }
   }
 
-  internal sealed class IdentifyDeviceCommand : PG
+  internal sealed class IdentifyDeviceCommand : DaliCommandBase
   {
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -117,14 +117,14 @@ namespace A
     }
   }
 
-  internal sealed class InitialiseCommand : PG
+  internal sealed class InitialiseCommand : DaliCommandBase
   {
     /// <summary>
     /// Only devices matching the chosen address enter initialisation. The compare, withdraw,
     /// program and verify commands in this file act only on those devices.
     /// </summary>
     public InitialiseCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 1;
@@ -150,14 +150,14 @@ namespace A
     }
   }
 
-  internal sealed class ProgramShortAddressCommand : PG
+  internal sealed class ProgramShortAddressCommand : DaliCommandBase
   {
     /// <summary>
     /// This acts only on the initialised device whose random address equals the search address.
     /// VerifyShortAddressCommand can confirm the result.
     /// </summary>
     public ProgramShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 8;
@@ -165,10 +165,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryDeviceCapabilitiesCommand : PG
+  internal sealed class QueryDeviceCapabilitiesCommand : DaliCommandBase
   {
     public QueryDeviceCapabilitiesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -176,10 +176,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryDeviceStatusCommand : PG
+  internal sealed class QueryDeviceStatusCommand : DaliCommandBase
   {
     public QueryDeviceStatusCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -187,7 +187,7 @@ namespace A
     }
   }
 
-  internal sealed class QueryEventFilter0To7Command : PG
+  internal sealed class QueryEventFilter0To7Command : DaliCommandBase
   {
     /// <summary>
     /// The three event-filter queries each return one byte of the same 24-bit filter. Combine them
@@ -195,7 +195,7 @@ namespace A
     /// and 0x80 from 16To23 give 0x800001.
     /// </summary>
     public QueryEventFilter0To7Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -203,10 +203,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryEventFilter16To23Command : PG
+  internal sealed class QueryEventFilter16To23Command : DaliCommandBase
   {
     public QueryEventFilter16To23Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -214,10 +214,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryEventFilter8To15Command : PG
+  internal sealed class QueryEventFilter8To15Command : DaliCommandBase
   {
     public QueryEventFilter8To15Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -225,10 +225,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryEventPriorityCommand : PG
+  internal sealed class QueryEventPriorityCommand : DaliCommandBase
   {
     public QueryEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -236,10 +236,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryEventSchemeCommand : PG
+  internal sealed class QueryEventSchemeCommand : DaliCommandBase
   {
     public QueryEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -247,10 +247,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryFeatureTypeCommand : PG
+  internal sealed class QueryFeatureTypeCommand : DaliCommandBase
   {
     public QueryFeatureTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -258,10 +258,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryInputValueCommand : PG
+  internal sealed class QueryInputValueCommand : DaliCommandBase
   {
     public QueryInputValueCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -269,14 +269,14 @@ namespace A
     }
   }
 
-  internal sealed class QueryInputValueLatchCommand : PG
+  internal sealed class QueryInputValueLatchCommand : DaliCommandBase
   {
     /// <summary>
     /// This is the only command in this file at CommandPriority.Priority4 and the only one that sets
     /// yp.
     /// </summary>
     public QueryInputValueLatchCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.M, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority4, 0, 24)
     {
       yp = true;
       F = K(addressType, address, false);
@@ -285,10 +285,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryInstanceGroup1Command : PG
+  internal sealed class QueryInstanceGroup1Command : DaliCommandBase
   {
     public QueryInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -296,10 +296,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryInstanceGroup2Command : PG
+  internal sealed class QueryInstanceGroup2Command : DaliCommandBase
   {
     public QueryInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -307,10 +307,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryInstanceStatusCommand : PG
+  internal sealed class QueryInstanceStatusCommand : DaliCommandBase
   {
     public QueryInstanceStatusCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -318,10 +318,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryInstanceTypeCommand : PG
+  internal sealed class QueryInstanceTypeCommand : DaliCommandBase
   {
     public QueryInstanceTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -329,10 +329,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryMissingShortAddressCommand : PG
+  internal sealed class QueryMissingShortAddressCommand : DaliCommandBase
   {
     public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -340,10 +340,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryNumberOfInstancesCommand : PG
+  internal sealed class QueryNumberOfInstancesCommand : DaliCommandBase
   {
     public QueryNumberOfInstancesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -351,10 +351,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryPrimaryInstanceGroupCommand : PG
+  internal sealed class QueryPrimaryInstanceGroupCommand : DaliCommandBase
   {
     public QueryPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -362,14 +362,14 @@ namespace A
     }
   }
 
-  internal sealed class QueryRandomAddressHCommand : PG
+  internal sealed class QueryRandomAddressHCommand : DaliCommandBase
   {
     /// <summary>
     /// H, M and L each return one byte of the 24-bit random address, with H as bits 16 to 23. H
     /// 0x12, M 0x34 and L 0x56 give 0x123456.
     /// </summary>
     public QueryRandomAddressHCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -377,10 +377,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryRandomAddressLCommand : PG
+  internal sealed class QueryRandomAddressLCommand : DaliCommandBase
   {
     public QueryRandomAddressLCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -388,10 +388,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryRandomAddressMCommand : PG
+  internal sealed class QueryRandomAddressMCommand : DaliCommandBase
   {
     public QueryRandomAddressMCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -399,10 +399,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryResolutionCommand : PG
+  internal sealed class QueryResolutionCommand : DaliCommandBase
   {
     public QueryResolutionCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -410,10 +410,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryShortAddressCommand : PG
+  internal sealed class QueryShortAddressCommand : DaliCommandBase
   {
     public QueryShortAddressCommand()
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 10;
@@ -421,10 +421,10 @@ namespace A
     }
   }
 
-  internal sealed class QueryVersionNumberCommand : PG
+  internal sealed class QueryVersionNumberCommand : DaliCommandBase
   {
     public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -432,10 +432,10 @@ namespace A
     }
   }
 
-  internal sealed class RandomiseCommand : PG
+  internal sealed class RandomiseCommand : DaliCommandBase
   {
     public RandomiseCommand()
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 2;
@@ -443,14 +443,14 @@ namespace A
     }
   }
 
-  internal sealed class ReadMemoryLocationCommand : PG
+  internal sealed class ReadMemoryLocationCommand : DaliCommandBase
   {
     /// <summary>
     /// This reads bank DTR1 at location DTR0, and DTR0 then advances by one, so repeated sends walk
     /// through the bank.
     /// </summary>
     public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority3, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -458,10 +458,10 @@ namespace A
     }
   }
 
-  internal sealed class ResetCommand : PG
+  internal sealed class ResetCommand : DaliCommandBase
   {
     public ResetCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -469,14 +469,14 @@ namespace A
     }
   }
 
-  internal sealed class SearchAddrHCommand : PG
+  internal sealed class SearchAddrHCommand : DaliCommandBase
   {
     /// <summary>
     /// SearchAddrH, M and L each set one byte of the 24-bit search address that CompareCommand
     /// tests. Send all three before comparing, because a stale byte shifts the searched range.
     /// </summary>
     public SearchAddrHCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 5;
@@ -484,10 +484,10 @@ namespace A
     }
   }
 
-  internal sealed class SearchAddrLCommand : PG
+  internal sealed class SearchAddrLCommand : DaliCommandBase
   {
     public SearchAddrLCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 7;
@@ -495,10 +495,10 @@ namespace A
     }
   }
 
-  internal sealed class SearchAddrMCommand : PG
+  internal sealed class SearchAddrMCommand : DaliCommandBase
   {
     public SearchAddrMCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 6;
@@ -506,10 +506,10 @@ namespace A
     }
   }
 
-  internal sealed class SendTestframeCommand : PG
+  internal sealed class SendTestframeCommand : DaliCommandBase
   {
     public SendTestframeCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 51;
@@ -517,14 +517,14 @@ namespace A
     }
   }
 
-  internal sealed class SetEventFilterCommand : PG
+  internal sealed class SetEventFilterCommand : DaliCommandBase
   {
     /// <summary>
     /// No filter value is taken here. Under DALI-2 the device reads the new filter from the data
     /// transfer registers, so the DTR commands must be sent just before this one.
     /// </summary>
     public SetEventFilterCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -532,13 +532,13 @@ namespace A
     }
   }
 
-  internal sealed class SetEventPriorityCommand : PG
+  internal sealed class SetEventPriorityCommand : DaliCommandBase
   {
     /// <summary>
     /// The new priority is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -546,13 +546,13 @@ namespace A
     }
   }
 
-  internal sealed class SetEventSchemeCommand : PG
+  internal sealed class SetEventSchemeCommand : DaliCommandBase
   {
     /// <summary>
     /// The new scheme is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -560,13 +560,13 @@ namespace A
     }
   }
 
-  internal sealed class SetInstanceGroup1Command : PG
+  internal sealed class SetInstanceGroup1Command : DaliCommandBase
   {
     /// <summary>
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -574,13 +574,13 @@ namespace A
     }
   }
 
-  internal sealed class SetInstanceGroup2Command : PG
+  internal sealed class SetInstanceGroup2Command : DaliCommandBase
   {
     /// <summary>
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -588,13 +588,13 @@ namespace A
     }
   }
 
-  internal sealed class SetPrimaryInstanceGroupCommand : PG
+  internal sealed class SetPrimaryInstanceGroupCommand : DaliCommandBase
   {
     /// <summary>
     /// The primary group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
@@ -602,13 +602,13 @@ namespace A
     }
   }
 
-  internal sealed class SetShortAddressCommand : PG
+  internal sealed class SetShortAddressCommand : DaliCommandBase
   {
     /// <summary>
     /// The new short address is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -616,10 +616,10 @@ namespace A
     }
   }
 
-  internal sealed class StartQuiescentModeCommand : PG
+  internal sealed class StartQuiescentModeCommand : DaliCommandBase
   {
     public StartQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -627,10 +627,10 @@ namespace A
     }
   }
 
-  internal sealed class StopQuiescentModeCommand : PG
+  internal sealed class StopQuiescentModeCommand : DaliCommandBase
   {
     public StopQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
@@ -638,14 +638,14 @@ namespace A
     }
   }
 
-  internal sealed class TerminateCommand : PG
+  internal sealed class TerminateCommand : DaliCommandBase
   {
     /// <summary>
     /// This ends initialisation for every device. After it, the compare and program commands get no
     /// response until InitialiseCommand is sent again.
     /// </summary>
     public TerminateCommand()
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 0;
@@ -653,10 +653,10 @@ namespace A
     }
   }
 
-  internal sealed class VerifyShortAddressCommand : PG
+  internal sealed class VerifyShortAddressCommand : DaliCommandBase
   {
     public VerifyShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 9;
@@ -664,14 +664,14 @@ namespace A
     }
   }
 
-  internal sealed class WithdrawCommand : PG
+  internal sealed class WithdrawCommand : DaliCommandBase
   {
     /// <summary>
     /// The device whose random address equals the search address leaves the compare process but
     /// stays in initialisation. The next search then finds the remaining devices.
     /// </summary>
     public WithdrawCommand()
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 4;
@@ -679,14 +679,14 @@ namespace A
     }
   }
 
-  internal sealed class WriteMemoryLocationCommand : PG
+  internal sealed class WriteMemoryLocationCommand : DaliCommandBase
   {
     /// <summary>
     /// The value goes into the bank in DTR1 at the location in DTR0, and the device then advances
     /// DTR0 by one. Write access must first be enabled with EnableWriteMemoryCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 32;
@@ -698,10 +698,10 @@ namespace A
   /// This works like WriteMemoryLocationCommand, but no answer is sent, so a failed write is not
   /// reported by a reply.
   /// </summary>
-  internal sealed class WriteMemoryLocationNoReplyCommand : PG
+  internal sealed class WriteMemoryLocationNoReplyCommand : DaliCommandBase
   {
     public WriteMemoryLocationNoReplyCommand(byte value)
-      : base(DaliProtocolType.DaliInput, PG.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 33;
@@ -709,10 +709,10 @@ namespace A
     }
   }
 
-  internal sealed class InstanceSpecificCommand : PG
+  internal sealed class InstanceSpecificCommand : DaliCommandBase
   {
     public InstanceSpecificCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, PG.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
     {
       F = K(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);

@@ -8,7 +8,7 @@ namespace A
 	internal sealed class JL:BX
 	{
 		// Methods
-		internal JL(LH deviceAccessor, int commandNo, byte sceneIndex, PG.FG level)
+		internal JL(LH deviceAccessor, int commandNo, byte sceneIndex, DaliCommandBase.FG level)
 			: base(deviceAccessor, commandNo, null)
 		{
 			if (deviceAccessor == null)

@@ -3,7 +3,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
 namespace A
 {
-	internal sealed class FMY : PG
+	internal sealed class FMY : DaliCommandBase
 	{
 		/// <summary>
 		/// All 24-bit commands in this file share the ExtendedFrame type, High priority, a zero
@@ -19,7 +19,7 @@ namespace A
 			V = 13;
 		}
 	}
-	internal sealed class NMY : PG
+	internal sealed class NMY : DaliCommandBase
 	{
 		public NMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -28,7 +28,7 @@ namespace A
 			V = 14;
 		}
 	}
-	internal sealed class VMY : PG
+	internal sealed class VMY : DaliCommandBase
 	{
 		public VMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -37,7 +37,7 @@ namespace A
 			V = 10;
 		}
 	}
-	internal sealed class BMY : PG
+	internal sealed class BMY : DaliCommandBase
 	{
 		public BMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -46,7 +46,7 @@ namespace A
 			V = 11;
 		}
 	}
-	internal sealed class EMY : PG
+	internal sealed class EMY : DaliCommandBase
 	{
 		public EMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -55,7 +55,7 @@ namespace A
 			V = 15;
 		}
 	}
-	internal sealed class CMY : PG
+	internal sealed class CMY : DaliCommandBase
 	{
 		/// <summary>
 		/// The 24-bit commands that pass ZG.K also pass true as the third base argument, except XMY
@@ -68,7 +68,7 @@ namespace A
 			V = 1;
 		}
 	}
-	internal sealed class UMY : PG
+	internal sealed class UMY : DaliCommandBase
 	{
 		public UMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -77,7 +77,7 @@ namespace A
 			V = 2;
 		}
 	}
-	internal sealed class TMY : PG
+	internal sealed class TMY : DaliCommandBase
 	{
 		public TMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -86,7 +86,7 @@ namespace A
 			V = 0;
 		}
 	}
-	internal sealed class HMY : PG
+	internal sealed class HMY : DaliCommandBase
 	{
 		public HMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -95,7 +95,7 @@ namespace A
 			V = 3;
 		}
 	}
-	internal sealed class XMY : PG
+	internal sealed class XMY : DaliCommandBase
 	{
 		public XMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -104,7 +104,7 @@ namespace A
 			V = 36;
 		}
 	}
-	internal sealed class QMY : PG
+	internal sealed class QMY : DaliCommandBase
 	{
 		public QMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -113,7 +113,7 @@ namespace A
 			V = 32;
 		}
 	}
-	internal sealed class LMY : PG
+	internal sealed class LMY : DaliCommandBase
 	{
 		public LMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -122,7 +122,7 @@ namespace A
 			V = 47;
 		}
 	}
-	internal sealed class PMY : PG
+	internal sealed class PMY : DaliCommandBase
 	{
 		public PMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -131,7 +131,7 @@ namespace A
 			V = 44;
 		}
 	}
-	internal sealed class AMY : PG
+	internal sealed class AMY : DaliCommandBase
 	{
 		public AMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -140,7 +140,7 @@ namespace A
 			V = 45;
 		}
 	}
-	internal sealed class IMY : PG
+	internal sealed class IMY : DaliCommandBase
 	{
 		public IMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -149,7 +149,7 @@ namespace A
 			V = 46;
 		}
 	}
-	internal sealed class WMY : PG
+	internal sealed class WMY : DaliCommandBase
 	{
 		public WMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -158,7 +158,7 @@ namespace A
 			V = 35;
 		}
 	}
-	internal sealed class GMY : PG
+	internal sealed class GMY : DaliCommandBase
 	{
 		public GMY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -167,7 +167,7 @@ namespace A
 			V = 33;
 		}
 	}
-	internal sealed class KSY : PG
+	internal sealed class KSY : DaliCommandBase
 	{
 		public KSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -176,7 +176,7 @@ namespace A
 			V = 34;
 		}
 	}
-	internal sealed class YSY : PG
+	internal sealed class YSY : DaliCommandBase
 	{
 		public YSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -185,7 +185,7 @@ namespace A
 			V = 61;
 		}
 	}
-	internal sealed class DSY : PG
+	internal sealed class DSY : DaliCommandBase
 	{
 		public DSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -194,7 +194,7 @@ namespace A
 			V = 63;
 		}
 	}
-	internal sealed class MSY : PG
+	internal sealed class MSY : DaliCommandBase
 	{
 		public MSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -203,7 +203,7 @@ namespace A
 			V = 60;
 		}
 	}
-	internal sealed class SSY : PG
+	internal sealed class SSY : DaliCommandBase
 	{
 		public SSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -212,7 +212,7 @@ namespace A
 			V = 62;
 		}
 	}
-	internal sealed class OSY : PG
+	internal sealed class OSY : DaliCommandBase
 	{
 		public OSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -221,7 +221,7 @@ namespace A
 			V = 50;
 		}
 	}
-	internal sealed class ZSY : PG
+	internal sealed class ZSY : DaliCommandBase
 	{
 		public ZSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -230,7 +230,7 @@ namespace A
 			V = 49;
 		}
 	}
-	internal sealed class JSY : PG
+	internal sealed class JSY : DaliCommandBase
 	{
 		public JSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -239,7 +239,7 @@ namespace A
 			V = 51;
 		}
 	}
-	internal sealed class RSY : PG
+	internal sealed class RSY : DaliCommandBase
 	{
 		public RSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -248,7 +248,7 @@ namespace A
 			V = 48;
 		}
 	}
-	internal sealed class FSY : PG
+	internal sealed class FSY : DaliCommandBase
 	{
 		public FSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -257,7 +257,7 @@ namespace A
 			V = 29;
 		}
 	}
-	internal sealed class NSY : PG
+	internal sealed class NSY : DaliCommandBase
 	{
 		public NSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -266,7 +266,7 @@ namespace A
 			V = 30;
 		}
 	}
-	internal sealed class VSY : PG
+	internal sealed class VSY : DaliCommandBase
 	{
 		public VSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.D, false, CommandPriority.Priority4, 0, 24)
 		{
@@ -275,7 +275,7 @@ namespace A
 			V = 31;
 		}
 	}
-	internal sealed class BSY : PG
+	internal sealed class BSY : DaliCommandBase
 	{
 		public BSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -284,7 +284,7 @@ namespace A
 			V = 17;
 		}
 	}
-	internal sealed class ESY : PG
+	internal sealed class ESY : DaliCommandBase
 	{
 		public ESY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.ExtendedFrame, ZG.K, true, CommandPriority.Priority4, 0, 24)
 		{
@@ -293,7 +293,7 @@ namespace A
 			V = 16;
 		}
 	}
-	internal sealed class CSY : PG
+	internal sealed class CSY : DaliCommandBase
 	{
 		/// <summary>
 		/// This command is Medium priority and passes true as the third base argument, as do ISY
@@ -314,7 +314,7 @@ namespace A
 			S = (byte)(96 + value);
 		}
 	}
-	internal sealed class USY : PG
+	internal sealed class USY : DaliCommandBase
 	{
 		/// <summary>
 		/// USY is the only 16-bit command here with ZG.D outside the Silent group, and it runs at
@@ -328,7 +328,7 @@ namespace A
 			S = (byte)(0);
 		}
 	}
-	internal sealed class TSY : PG
+	internal sealed class TSY : DaliCommandBase
 	{
 		public TSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
@@ -338,7 +338,7 @@ namespace A
 			S = value;
 		}
 	}
-	internal sealed class HSY : PG
+	internal sealed class HSY : DaliCommandBase
 	{
 		public HSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -349,7 +349,7 @@ namespace A
 			S = (byte)(2);
 		}
 	}
-	internal sealed class XSY : PG
+	internal sealed class XSY : DaliCommandBase
 	{
 		public XSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -360,7 +360,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class QSY : PG
+	internal sealed class QSY : DaliCommandBase
 	{
 		public QSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -369,7 +369,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class LSY : PG
+	internal sealed class LSY : DaliCommandBase
 	{
 		public LSY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -378,7 +378,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class PSY : PG
+	internal sealed class PSY : DaliCommandBase
 	{
 		public PSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
@@ -386,7 +386,7 @@ namespace A
 			S = (byte)(9);
 		}
 	}
-	internal sealed class ASY : PG
+	internal sealed class ASY : DaliCommandBase
 	{
 		public ASY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -400,7 +400,7 @@ namespace A
 			}
 		}
 	}
-	internal sealed class ISY : PG
+	internal sealed class ISY : DaliCommandBase
 	{
 		public ISY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Priority3, 0, 16)
 		{
@@ -408,7 +408,7 @@ namespace A
 			S = (byte)(129);
 		}
 	}
-	internal sealed class WSY : PG
+	internal sealed class WSY : DaliCommandBase
 	{
 		public WSY(DaliAddressType addressType, byte address, byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority4, 0, 16)
 		{
@@ -423,7 +423,7 @@ namespace A
 			S = (byte)(16 + value);
 		}
 	}
-	internal sealed class GSY : PG
+	internal sealed class GSY : DaliCommandBase
 	{
 		public GSY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, true, CommandPriority.Priority3, 0, 16)
 		{
@@ -433,7 +433,7 @@ namespace A
 			S = K(addressType, address);
 		}
 	}
-	internal sealed class KOY : PG
+	internal sealed class KOY : DaliCommandBase
 	{
 		public KOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -441,7 +441,7 @@ namespace A
 			S = (byte)(0);
 		}
 	}
-	internal sealed class YOY : PG
+	internal sealed class YOY : DaliCommandBase
 	{
 		public YOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -449,7 +449,7 @@ namespace A
 			S = (byte)(8);
 		}
 	}
-	internal sealed class DOY : PG
+	internal sealed class DOY : DaliCommandBase
 	{
 		public DOY(byte value) : base(DaliProtocolType.Extended, ZG.K, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -465,7 +465,7 @@ namespace A
 			}
 		}
 	}
-	internal sealed class MOY : PG
+	internal sealed class MOY : DaliCommandBase
 	{
 		/// <summary>
 		/// The commands with ZG.D and Silent priority share one layout: the address in the first
@@ -480,7 +480,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class SOY : PG
+	internal sealed class SOY : DaliCommandBase
 	{
 		public SOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -492,7 +492,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class OOY : PG
+	internal sealed class OOY : DaliCommandBase
 	{
 		public OOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -502,7 +502,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class ZOY : PG
+	internal sealed class ZOY : DaliCommandBase
 	{
 		public ZOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -512,7 +512,7 @@ namespace A
 			IsUsingDtr = true;
 		}
 	}
-	internal sealed class JOY : PG
+	internal sealed class JOY : DaliCommandBase
 	{
 		public JOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -520,7 +520,7 @@ namespace A
 			S = (byte)(145);
 		}
 	}
-	internal sealed class ROY : PG
+	internal sealed class ROY : DaliCommandBase
 	{
 		public ROY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -529,7 +529,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class FOY : PG
+	internal sealed class FOY : DaliCommandBase
 	{
 		public FOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -538,7 +538,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class NOY : PG
+	internal sealed class NOY : DaliCommandBase
 	{
 		public NOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -547,7 +547,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class VOY : PG
+	internal sealed class VOY : DaliCommandBase
 	{
 		public VOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -556,7 +556,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class BOY : PG
+	internal sealed class BOY : DaliCommandBase
 	{
 		public BOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -565,7 +565,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class EOY : PG
+	internal sealed class EOY : DaliCommandBase
 	{
 		public EOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -574,7 +574,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class COY : PG
+	internal sealed class COY : DaliCommandBase
 	{
 		public COY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -583,7 +583,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class UOY : PG
+	internal sealed class UOY : DaliCommandBase
 	{
 		public UOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{
@@ -592,7 +592,7 @@ namespace A
 			K = 1;
 		}
 	}
-	internal sealed class TOY : PG
+	internal sealed class TOY : DaliCommandBase
 	{
 		public TOY(DaliAddressType addressType, byte address) : base(DaliProtocolType.Extended, ZG.D, false, CommandPriority.Priority5, 0, 16)
 		{

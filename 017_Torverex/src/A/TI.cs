@@ -142,23 +142,23 @@ internal sealed class TI: CI {
       /// changes, so an unchanged value raises no write.
       /// </summary>
       protected bool AutoCalibrationSupported {
-            get => PG.O(gearFeaturesStatus.L, 6);
+            get => DaliCommandBase.O(gearFeaturesStatus.L, 6);
             set {
-                  if (PG.K(gearFeaturesStatus.L, value, 6)) {
+                  if (DaliCommandBase.K(gearFeaturesStatus.L, value, 6)) {
                         return;
                   }
 
-                  gearFeaturesStatus.L((byte) PG.K(gearFeaturesStatus.L, 6, value), LH.QH.S, false, default(Guid));
+                  gearFeaturesStatus.L((byte) DaliCommandBase.K(gearFeaturesStatus.L, 6, value), LH.QH.S, false, default(Guid));
             }
       }
       protected bool AutoCalibrationRecoverySupported {
-            get => PG.O(gearFeaturesStatus.L, 7);
+            get => DaliCommandBase.O(gearFeaturesStatus.L, 7);
             set {
-                  if (PG.K(gearFeaturesStatus.L, value, 7)) {
+                  if (DaliCommandBase.K(gearFeaturesStatus.L, value, 7)) {
                         return;
                   }
 
-                  gearFeaturesStatus.L((byte) PG.K(gearFeaturesStatus.L, 7, value), LH.QH.S, false, default(Guid));
+                  gearFeaturesStatus.L((byte) DaliCommandBase.K(gearFeaturesStatus.L, 7, value), LH.QH.S, false, default(Guid));
             }
       }
       protected uint TemporaryColorTemperature {
@@ -197,13 +197,13 @@ internal sealed class TI: CI {
             }
       }
       internal bool AutoActivation {
-            get => PG.O(gearFeaturesStatus.L, 0);
+            get => DaliCommandBase.O(gearFeaturesStatus.L, 0);
             private set {
-                  if (PG.K(gearFeaturesStatus.L, value, 0)) {
+                  if (DaliCommandBase.K(gearFeaturesStatus.L, value, 0)) {
                         return;
                   }
 
-                  gearFeaturesStatus.L((byte) PG.K(gearFeaturesStatus.L, 0, value), LH.QH.S, false, default(Guid));
+                  gearFeaturesStatus.L((byte) DaliCommandBase.K(gearFeaturesStatus.L, 0, value), LH.QH.S, false, default(Guid));
             }
       }
       internal byte ReportColorType {
@@ -214,87 +214,87 @@ internal sealed class TI: CI {
       public override bool K(AH e, AI @as) {
             bool flag = true;
 
-            switch ((PG.VG) e.Command) {
-                  case PG.VG.K: {
+            switch ((DaliCommandBase.VG) e.Command) {
+                  case DaliCommandBase.VG.K: {
                               ResetTemporaryColorType();
                         
                               return true;
                         }
                   
-                  case PG.VG.D: {
+                  case DaliCommandBase.VG.D: {
                               CancelTemporaryColorType();
                         
                               return true;
                         }
                   
-                  case PG.VG.M: {
+                  case DaliCommandBase.VG.M: {
                               Activate(e.TimestampInMicros);
                         
                               return true;
                         }
                   
-                  case PG.VG.N: {
+                  case DaliCommandBase.VG.N: {
                               SetTemporaryColorTemperatureFromData();
                         
                               return true;
                         }
                   
-                  case PG.VG.V: {
+                  case DaliCommandBase.VG.V: {
                               HandleUnusedCommand();
                         
                               return true;
                         }
                   
-                  case PG.VG.E: {
+                  case DaliCommandBase.VG.E: {
                               HandleIgnoredCommand();
                         
                               return true;
                         }
                   
-                  case PG.VG.U: {
+                  case DaliCommandBase.VG.U: {
                               SelectPrimaryColorType();
                         
                               return true;
                         }
                   
-                  case PG.VG.T: {
+                  case DaliCommandBase.VG.T: {
                               SetTemporaryRgb(((QI) qu).NY, ((QI) qu).VY, ((QI) qu).BY);
                         
                               return true;
                         }
                   
-                  case PG.VG.H: {
+                  case DaliCommandBase.VG.H: {
                               SetTemporaryWhite(((QI) qu).NY, ((QI) qu).VY, ((QI) qu).BY);
                         
                               return true;
                         }
                   
-                  case PG.VG.Q: {
+                  case DaliCommandBase.VG.Q: {
                               SelectRgbwColorType();
                         
                               return true;
                         }
                   
-                  case PG.VG.W: {
+                  case DaliCommandBase.VG.W: {
                               SetColorTemperatureLimit(((QI) qu).NY, ((QI) qu).VY, ((QI) qu).BY);
                         
                               return true;
                         }
                   
-                  case PG.VG.MY: {
+                  case DaliCommandBase.VG.MY: {
                         @as.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(gearFeaturesStatus.L, byte.MaxValue);
                   
                         return false;
                   }
                   
-                  case PG.VG.OY: {
+                  case DaliCommandBase.VG.OY: {
                         @as.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(GetColorTypeFeatures(), byte.MaxValue);
                   
                         return false;
                   }
                   
                   // This query always answers 2, whatever the stored state.
-                  case PG.VG.FY: {
+                  case DaliCommandBase.VG.FY: {
                         @as.SendResponseFrame = DaliCommandFrame.CreateBusReflectionFrame8Bit(2, byte.MaxValue);
 
                         return false;
@@ -304,20 +304,20 @@ internal sealed class TI: CI {
                         throw new ArgumentOutOfRangeException();
                   }
                   
-                  case PG.VG.S: 
-                  case PG.VG.O: 
-                  case PG.VG.J: 
-                  case PG.VG.F: 
-                  case PG.VG.L: 
-                  case PG.VG.P: 
-                  case PG.VG.I: 
-                  case PG.VG.KY: 
-                  case PG.VG.YY: 
-                  case PG.VG.DY: 
-                  case PG.VG.SY: 
-                  case PG.VG.ZY: 
-                  case PG.VG.JY: 
-                  case PG.VG.RY: 
+                  case DaliCommandBase.VG.S: 
+                  case DaliCommandBase.VG.O: 
+                  case DaliCommandBase.VG.J: 
+                  case DaliCommandBase.VG.F: 
+                  case DaliCommandBase.VG.L: 
+                  case DaliCommandBase.VG.P: 
+                  case DaliCommandBase.VG.I: 
+                  case DaliCommandBase.VG.KY: 
+                  case DaliCommandBase.VG.YY: 
+                  case DaliCommandBase.VG.DY: 
+                  case DaliCommandBase.VG.SY: 
+                  case DaliCommandBase.VG.ZY: 
+                  case DaliCommandBase.VG.JY: 
+                  case DaliCommandBase.VG.RY: 
                         return flag;
             }
       }
@@ -609,30 +609,30 @@ internal sealed class TI: CI {
       /// mirek. Unknown limit selectors are ignored.
       /// </summary>
       private void SetColorTemperatureLimit(byte low, byte high, byte limit) {
-            switch ((PG.BG) limit) {
+            switch ((DaliCommandBase.BG) limit) {
                   default: {
                         return;
                   }
                   
-                  case PG.BG.K: {
+                  case DaliCommandBase.BG.K: {
                         colorTemperatureCoolest.L((uint) ((high << 8) + low), LH.QH.S, false, default(Guid));
 
                         break;
                   }
                   
-                  case PG.BG.D: {
+                  case DaliCommandBase.BG.D: {
                         colorTemperatureWarmest.L((uint) ((high << 8) + low), LH.QH.S, false, default(Guid));
 
                         break;
                   }
                   
-                  case PG.BG.M: {
+                  case DaliCommandBase.BG.M: {
                         physicalCoolest.L((uint) ((high << 8) + low), LH.QH.S, false, default(Guid));
 
                         break;
                   }
                   
-                  case PG.BG.S: {
+                  case DaliCommandBase.BG.S: {
                         physicalWarmest.L((uint) ((high << 8) + low), LH.QH.S, false, default(Guid));
 
                         break;

@@ -521,49 +521,49 @@ namespace A
 
                 case EDaliCommandQueueType.Std1Dt8SetColorTemperatureTcPhysicalWarmest:
                 {
-                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, PG.BG.K);
+                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, DaliCommandBase.BG.K);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetColorTemperatureTcPhysicalWarmest:
                 {
-                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, PG.EG.K);
+                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, DaliCommandBase.EG.K);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8SetColorTemperatureTcPhysicalCoolest:
                 {
-                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, PG.BG.D);
+                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, DaliCommandBase.BG.D);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetColorTemperatureTcPhysicalCoolest:
                 {
-                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, PG.EG.D);
+                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, DaliCommandBase.EG.D);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8SetColorTemperatureTcWarmest:
                 {
-                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, PG.BG.EY);
+                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, DaliCommandBase.BG.EY);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetColorTemperatureTcWarmest:
                 {
-                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, PG.EG.Q);
+                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, DaliCommandBase.EG.Q);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8SetColorTemperatureTcCoolest:
                 {
-                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, PG.BG.T);
+                    UtilsDali.AddStoreColorTemperatureLimit(retval, pqdCurrent, setValue, DaliCommandBase.BG.T);
                     break;
                 }
 
                 case EDaliCommandQueueType.Std1Dt8GetColorTemperatureTcCoolest:
                 {
-                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, PG.EG.t);
+                    UtilsDali.AddQueryColorValue(retval, pqdCurrent, DaliCommandBase.EG.t);
                     break;
                 }
 
@@ -1156,7 +1156,7 @@ namespace A
         /// then stores it. If pqd is not an A.EI, nothing is queued. A setting that is not a ZW
         /// sends 65535.
         /// </summary>
-        private static void AddStoreColorTemperatureLimit(BX retval, A.QI pqd, A.LH setValue, PG.BG tcVal)
+        private static void AddStoreColorTemperatureLimit(BX retval, A.QI pqd, A.LH setValue, DaliCommandBase.BG tcVal)
         {
             if (pqd is A.EI lel)
             {
@@ -1178,7 +1178,7 @@ namespace A
         /// entries go into hq in the order of the responses. If pqd is not an A.EI, nothing is
         /// queued.
         /// </summary>
-        private static void AddQueryColorValue(BX retval, A.QI pqd, PG.EG emVal)
+        private static void AddQueryColorValue(BX retval, A.QI pqd, DaliCommandBase.EG emVal)
         {
             if (pqd is A.EI lel)
             {

@@ -196,7 +196,7 @@ namespace Torverex.Dali
         {
             byte shortAddress = 0;
 
-            if (IsSimulatorDevice && PG.K(command, ref shortAddress, false))
+            if (IsSimulatorDevice && DaliCommandBase.K(command, ref shortAddress, false))
                 PropObjShortAddress.GetValue = shortAddress;
         }
 
@@ -263,9 +263,9 @@ namespace Torverex.Dali
             bool success = true;
 
             // The command is narrowed to a byte before being matched against single-command types.
-            switch ((PG.TG) (byte) command.Command)
+            switch ((DaliCommandBase.TG) (byte) command.Command)
             {
-                case PG.TG.M:
+                case DaliCommandBase.TG.M:
                     YY();
                     break;
             }
@@ -275,63 +275,63 @@ namespace Torverex.Dali
         {
             bool success = true;
 
-            switch ((PG.DaliInpSpecialCommandType) command.Command)
+            switch ((DaliCommandBase.DaliInpSpecialCommandType) command.Command)
             {
-                case PG.DaliInpSpecialCommandType.Terminate:
+                case DaliCommandBase.DaliInpSpecialCommandType.Terminate:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Initialise:
+                case DaliCommandBase.DaliInpSpecialCommandType.Initialise:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Randomise:
+                case DaliCommandBase.DaliInpSpecialCommandType.Randomise:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Compare:
+                case DaliCommandBase.DaliInpSpecialCommandType.Compare:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Withdraw:
+                case DaliCommandBase.DaliInpSpecialCommandType.Withdraw:
                     break;
 
-                case PG.DaliInpSpecialCommandType.SearchAddressH:
+                case DaliCommandBase.DaliInpSpecialCommandType.SearchAddressH:
                     break;
 
-                case PG.DaliInpSpecialCommandType.SearchAddressM:
+                case DaliCommandBase.DaliInpSpecialCommandType.SearchAddressM:
                     break;
 
-                case PG.DaliInpSpecialCommandType.SearchAddressL:
+                case DaliCommandBase.DaliInpSpecialCommandType.SearchAddressL:
                     break;
 
-                case PG.DaliInpSpecialCommandType.ProgramShortAddress:
+                case DaliCommandBase.DaliInpSpecialCommandType.ProgramShortAddress:
                     break;
 
-                case PG.DaliInpSpecialCommandType.VerifyShortAddress:
+                case DaliCommandBase.DaliInpSpecialCommandType.VerifyShortAddress:
                     break;
 
-                case PG.DaliInpSpecialCommandType.QueryShortAddress:
+                case DaliCommandBase.DaliInpSpecialCommandType.QueryShortAddress:
                     break;
 
-                case PG.DaliInpSpecialCommandType.WriteMemoryLocationByDtr1Dtr0:
+                case DaliCommandBase.DaliInpSpecialCommandType.WriteMemoryLocationByDtr1Dtr0:
                     break;
 
-                case PG.DaliInpSpecialCommandType.WriteMemoryLocationNoReplyByDtr1Dtr0:
+                case DaliCommandBase.DaliInpSpecialCommandType.WriteMemoryLocationNoReplyByDtr1Dtr0:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Dtr0:
+                case DaliCommandBase.DaliInpSpecialCommandType.Dtr0:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Dtr1:
+                case DaliCommandBase.DaliInpSpecialCommandType.Dtr1:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Dtr2:
+                case DaliCommandBase.DaliInpSpecialCommandType.Dtr2:
                     break;
 
-                case PG.DaliInpSpecialCommandType.SendTestFrame:
+                case DaliCommandBase.DaliInpSpecialCommandType.SendTestFrame:
                     break;
 
-                case PG.DaliInpSpecialCommandType.DirectWriteMemory:
+                case DaliCommandBase.DaliInpSpecialCommandType.DirectWriteMemory:
                     break;
 
-                case PG.DaliInpSpecialCommandType.Dtr0Dtr1:
+                case DaliCommandBase.DaliInpSpecialCommandType.Dtr0Dtr1:
                     break;
             }
             return success;
@@ -388,7 +388,7 @@ namespace Torverex.Dali
             if (OY && (_timeCommandShortAddressResend < HighResolutionCounter.Microseconds))
             {
                 DY?.tz?.V(ShortAddress);
-                _timeCommandShortAddressResend = PG.K(HighResolutionCounter.Microseconds, 5000);
+                _timeCommandShortAddressResend = DaliCommandBase.K(HighResolutionCounter.Microseconds, 5000);
             }
         }
 

@@ -89,39 +89,39 @@ namespace Torverex.Dali {
       string sResult = QBY.K(7555) + frame.ProtocolType.ToString() + QBY.K(7584);
       switch(frame.CommandSetType) {
         case AH.PH.S: {
-          sResult += QBY.K(7593) + ((PG.DaliStdGenericCommandType)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.DaliStdGenericCommandType)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.O: {
-          sResult += QBY.K(7593) + ((PG.DaliStdSpecialCommandType)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.DaliStdSpecialCommandType)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.J: {
-          sResult += QBY.K(7593) + ((PG.CG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.CG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.F: {
-          sResult += QBY.K(7593) + ((PG.DaliOsmSpecialCommandType)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.DaliOsmSpecialCommandType)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.N: {
-          sResult += QBY.K(7593) + ((PG.UG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.UG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.U: {
-          sResult += QBY.K(7593) + ((PG.UG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.UG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.T: {
-          sResult += QBY.K(7593) + ((PG.UG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.UG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.H: {
-          sResult += QBY.K(7593) + ((PG.UG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.UG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.Q: {
-          sResult += QBY.K(7593) + ((PG.UG)(uint)frame.Command) + QBY.K(5265);
+          sResult += QBY.K(7593) + ((DaliCommandBase.UG)(uint)frame.Command) + QBY.K(5265);
           break;
         }
         case AH.PH.M: {
@@ -235,87 +235,87 @@ namespace Torverex.Dali {
         }
 
         case AH.PH.S: {
-          PG.DaliStdGenericCommandType command = (PG.DaliStdGenericCommandType)(uint)frame.Command;
+          DaliCommandBase.DaliStdGenericCommandType command = (DaliCommandBase.DaliStdGenericCommandType)(uint)frame.Command;
           switch(command) {
-            case PG.DaliStdGenericCommandType.Reset:
-            case PG.DaliStdGenericCommandType.StoreActualLevelInDtr0:
-            case PG.DaliStdGenericCommandType.SavePersistentVariables:
-            case PG.DaliStdGenericCommandType.SetOperatingModeFromDtr0:
-            case PG.DaliStdGenericCommandType.ResetMemoryBankFromDtr0:
-            case PG.DaliStdGenericCommandType.IdentifyDevice:
-            case PG.DaliStdGenericCommandType.SetMaxLevelFromDtr0:
-            case PG.DaliStdGenericCommandType.SetMinLevelFromDtr0:
-            case PG.DaliStdGenericCommandType.SetSystemFailureLevelFromDtr0:
-            case PG.DaliStdGenericCommandType.SetPowerOnLevelFromDtr0:
-            case PG.DaliStdGenericCommandType.SetFadeTimeFromDtr0:
-            case PG.DaliStdGenericCommandType.SetFadeRateFromDtr0:
-            case PG.DaliStdGenericCommandType.SetExtendedFadeTimeFromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene0FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene1FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene2FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene3FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene4FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene5FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene6FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene7FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene8FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene9FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene10FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene11FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene12FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene13FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene14FromDtr0:
-            case PG.DaliStdGenericCommandType.SetScene15FromDtr0:
-            case PG.DaliStdGenericCommandType.RemoveFromScene0:
-            case PG.DaliStdGenericCommandType.RemoveFromScene1:
-            case PG.DaliStdGenericCommandType.RemoveFromScene2:
-            case PG.DaliStdGenericCommandType.RemoveFromScene3:
-            case PG.DaliStdGenericCommandType.RemoveFromScene4:
-            case PG.DaliStdGenericCommandType.RemoveFromScene5:
-            case PG.DaliStdGenericCommandType.RemoveFromScene6:
-            case PG.DaliStdGenericCommandType.RemoveFromScene7:
-            case PG.DaliStdGenericCommandType.RemoveFromScene8:
-            case PG.DaliStdGenericCommandType.RemoveFromScene9:
-            case PG.DaliStdGenericCommandType.RemoveFromScene10:
-            case PG.DaliStdGenericCommandType.RemoveFromScene11:
-            case PG.DaliStdGenericCommandType.RemoveFromScene12:
-            case PG.DaliStdGenericCommandType.RemoveFromScene13:
-            case PG.DaliStdGenericCommandType.RemoveFromScene14:
-            case PG.DaliStdGenericCommandType.RemoveFromScene15:
-            case PG.DaliStdGenericCommandType.AddToGroup0:
-            case PG.DaliStdGenericCommandType.AddToGroup1:
-            case PG.DaliStdGenericCommandType.AddToGroup2:
-            case PG.DaliStdGenericCommandType.AddToGroup3:
-            case PG.DaliStdGenericCommandType.AddToGroup4:
-            case PG.DaliStdGenericCommandType.AddToGroup5:
-            case PG.DaliStdGenericCommandType.AddToGroup6:
-            case PG.DaliStdGenericCommandType.AddToGroup7:
-            case PG.DaliStdGenericCommandType.AddToGroup8:
-            case PG.DaliStdGenericCommandType.AddToGroup9:
-            case PG.DaliStdGenericCommandType.AddToGroup10:
-            case PG.DaliStdGenericCommandType.AddToGroup11:
-            case PG.DaliStdGenericCommandType.AddToGroup12:
-            case PG.DaliStdGenericCommandType.AddToGroup13:
-            case PG.DaliStdGenericCommandType.AddToGroup14:
-            case PG.DaliStdGenericCommandType.AddToGroup15:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup0:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup1:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup2:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup3:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup4:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup5:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup6:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup7:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup8:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup9:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup10:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup11:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup12:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup13:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup14:
-            case PG.DaliStdGenericCommandType.RemoveFromGroup15:
-            case PG.DaliStdGenericCommandType.SetShortAddressFromDtr0:
-            case PG.DaliStdGenericCommandType.EnableWriteMemory: {
+            case DaliCommandBase.DaliStdGenericCommandType.Reset:
+            case DaliCommandBase.DaliStdGenericCommandType.StoreActualLevelInDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SavePersistentVariables:
+            case DaliCommandBase.DaliStdGenericCommandType.SetOperatingModeFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.ResetMemoryBankFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.IdentifyDevice:
+            case DaliCommandBase.DaliStdGenericCommandType.SetMaxLevelFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetMinLevelFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetSystemFailureLevelFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetPowerOnLevelFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetFadeTimeFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetFadeRateFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetExtendedFadeTimeFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene0FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene1FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene2FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene3FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene4FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene5FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene6FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene7FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene8FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene9FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene10FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene11FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene12FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene13FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene14FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.SetScene15FromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene0:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene1:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene2:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene3:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene4:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene5:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene6:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene7:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene8:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene9:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene10:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene11:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene12:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene13:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene14:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromScene15:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup0:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup1:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup2:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup3:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup4:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup5:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup6:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup7:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup8:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup9:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup10:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup11:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup12:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup13:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup14:
+            case DaliCommandBase.DaliStdGenericCommandType.AddToGroup15:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup0:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup1:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup2:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup3:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup4:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup5:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup6:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup7:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup8:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup9:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup10:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup11:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup12:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup13:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup14:
+            case DaliCommandBase.DaliStdGenericCommandType.RemoveFromGroup15:
+            case DaliCommandBase.DaliStdGenericCommandType.SetShortAddressFromDtr0:
+            case DaliCommandBase.DaliStdGenericCommandType.EnableWriteMemory: {
               frame.MustSendTwice = true;
               break;
             }
@@ -328,10 +328,10 @@ namespace Torverex.Dali {
         }
 
         case AH.PH.O: {
-          PG.DaliStdSpecialCommandType command = (PG.DaliStdSpecialCommandType)(uint)frame.Command;
+          DaliCommandBase.DaliStdSpecialCommandType command = (DaliCommandBase.DaliStdSpecialCommandType)(uint)frame.Command;
           switch(command) {
-            case PG.DaliStdSpecialCommandType.Initialise:
-            case PG.DaliStdSpecialCommandType.Randomise: {
+            case DaliCommandBase.DaliStdSpecialCommandType.Initialise:
+            case DaliCommandBase.DaliStdSpecialCommandType.Randomise: {
               frame.MustSendTwice = true;
               break;
             }
@@ -353,10 +353,10 @@ namespace Torverex.Dali {
         }
 
         case AH.PH.F: {
-          PG.DaliOsmSpecialCommandType command = (PG.DaliOsmSpecialCommandType)(uint)frame.Command;
+          DaliCommandBase.DaliOsmSpecialCommandType command = (DaliCommandBase.DaliOsmSpecialCommandType)(uint)frame.Command;
           switch(command) {
-            case PG.DaliOsmSpecialCommandType.Initialise:
-            case PG.DaliOsmSpecialCommandType.Randomise: {
+            case DaliCommandBase.DaliOsmSpecialCommandType.Initialise:
+            case DaliCommandBase.DaliOsmSpecialCommandType.Randomise: {
               frame.MustSendTwice = true;
               break;
             }
@@ -369,10 +369,10 @@ namespace Torverex.Dali {
         }
 
         case AH.PH.N: {
-          PG.UG command = (PG.UG)(uint)frame.Command;
+          DaliCommandBase.UG command = (DaliCommandBase.UG)(uint)frame.Command;
           // Code 208 or 209, or StoreChannelConfigurationIdFromDtr0Dtr1, marks the frame as
           // send-twice.
-          if(command == PG.UG.StoreChannelConfigurationIdFromDtr0Dtr1 || ((byte)command >= 208 && (byte)command <= 209)) {
+          if(command == DaliCommandBase.UG.StoreChannelConfigurationIdFromDtr0Dtr1 || ((byte)command >= 208 && (byte)command <= 209)) {
             frame.MustSendTwice = true;
           }
           break;
@@ -388,7 +388,7 @@ namespace Torverex.Dali {
     internal static AH.PH K(out byte address, out DaliAddressType addressType, byte addressByte) {
       address = 255;
       addressType = (DaliAddressType)DaliAddressType.Broadcast;
-      if(addressByte >= 161 && addressByte <= 201 && Enum.IsDefined(typeof(PG.DaliStdSpecialCommandType), addressByte)) {
+      if(addressByte >= 161 && addressByte <= 201 && Enum.IsDefined(typeof(DaliCommandBase.DaliStdSpecialCommandType), addressByte)) {
         return AH.PH.O;
       }
       // The top six bits all set selects broadcast or special addressing, with bit1 choosing
@@ -428,7 +428,7 @@ namespace Torverex.Dali {
         t = AH.PH.J;
       } else if(data[1] > 192 && data[1] <= 209) {
         t = AH.PH.N;
-      } else if(data[1] == 255 && Enum.IsDefined(typeof(PG.DaliOsmSpecialCommandType), data[2])) {
+      } else if(data[1] == 255 && Enum.IsDefined(typeof(DaliCommandBase.DaliOsmSpecialCommandType), data[2])) {
         t = AH.PH.F;
       } else if(isLongAddress) {
         t = AH.PH.V;
@@ -627,13 +627,13 @@ namespace Torverex.Dali {
     private static void ParseGenericCommandFrame(AH frame, IDaliCommandFrame source) {
       // Unknown command bytes leave the frame unset, which can make the caller discard it as
       // invalid.
-      if(!Enum.IsDefined(typeof(PG.DaliStdGenericCommandType), source.Data[0])) {
+      if(!Enum.IsDefined(typeof(DaliCommandBase.DaliStdGenericCommandType), source.Data[0])) {
         return;
       }
       frame.K(DaliProtocolType.DaliStandard, AH.PH.S, (uint)source.Data[0]);
     }
     private static void ParseSpecialCommandFrame(AH frame, IDaliCommandFrame source) {
-      if(!Enum.IsDefined(typeof(PG.DaliStdSpecialCommandType), source.Data[1])) {
+      if(!Enum.IsDefined(typeof(DaliCommandBase.DaliStdSpecialCommandType), source.Data[1])) {
         return;
       }
       frame.K(DaliProtocolType.DaliStandard, AH.PH.O, (uint)source.Data[1]);

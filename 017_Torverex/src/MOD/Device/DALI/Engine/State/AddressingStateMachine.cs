@@ -927,10 +927,10 @@ namespace MOD.Device.DALI.Engine.State
       {
         case DaliProtocolType.DALI_NORMAL:
         case DaliProtocolType.DALI_FUN:
-          // For the normal and FUN variants the reply is a coded byte that PG.K must turn into a
+          // For the normal and FUN variants the reply is a coded byte that DaliCommandBase.K must turn into a
           // short address before the comparison. A reply of 0 is treated as no answer. For the
           // PHI variant the raw reply byte is compared directly.
-          return K.Sequence.M > 0 && PG.K(K.Sequence.M, ref N, false) && N == this.shortAddress;
+          return K.Sequence.M > 0 && DaliCommandBase.K(K.Sequence.M, ref N, false) && N == this.shortAddress;
         case DaliProtocolType.DALI_PHI:
           return K.Sequence.M == this.shortAddress;
       }

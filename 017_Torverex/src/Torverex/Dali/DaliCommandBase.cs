@@ -7,7 +7,7 @@ namespace Torverex.Dali
     /// <summary>
     /// class for dali pg command base
     /// </summary>
-    internal abstract partial class PG : IDisposable
+    internal abstract partial class DaliCommandBase : IDisposable
     {
         public static byte Value0;
         public static byte Value1;
@@ -81,7 +81,7 @@ namespace Torverex.Dali
         #endregion
 
         #region Constructor
-        internal PG(DaliProtocolType protocol,
+        internal DaliCommandBase(DaliProtocolType protocol,
                     ExplicitModeType mode,
                     bool replyAck,
                     CommandPriority com,
@@ -393,12 +393,12 @@ namespace Torverex.Dali
         }
 
         /// <summary>
-        /// Gets the value the unique identifier for this PG
+        /// Gets the value the unique identifier for this DaliCommandBase
         /// </summary>
         public uint CommandId => commandId;
 
         /// <summary>
-        /// Gets the value of the bits count of this PG
+        /// Gets the value of the bits count of this DaliCommandBase
         /// </summary>
         public byte BitCount => bitsSize;
 

@@ -9,14 +9,14 @@ namespace Torverex.Dali
     /// the input-device sequences, ...) reaches this command base; each one hands on to the
     /// readable member it stands for.
     /// </summary>
-    internal abstract partial class PG
+    internal abstract partial class DaliCommandBase
     {
         #region Constructor
 
         /// <summary>
         /// Constructor in the form that the command classes of namespace A call.
         /// </summary>
-        internal PG(DaliProtocolType protocol,
+        internal DaliCommandBase(DaliProtocolType protocol,
                     ZG mode,
                     bool replyAck,
                     CommandPriority com,
