@@ -553,7 +553,7 @@ internal abstract class DaliDeviceProperty : BW, IComparable, IDisposable
 	public void UpdateExpireTime()
 	{
 		// Zero timeout stores zero, which IsExpired reads as never expiring.
-		ExpireTimeAfterInMicros = ((CacheTimeoutInMicros == 0) ? 0 : DaliCommandBase.K(HighResolutionCounter.Microseconds, CacheTimeoutInMicros));
+		ExpireTimeAfterInMicros = ((CacheTimeoutInMicros == 0) ? 0 : TimeUtils.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, CacheTimeoutInMicros));
 	}
 
 	public static void PadToLength(List<byte> data, byte length, byte padding = 0)

@@ -49,7 +49,7 @@ internal sealed class DaliRepeatedFrameDetector
 			}
 		}
 		// A new frame is remembered for 100 milliseconds after its timestamp.
-		entries.Add(new Entry(value, DaliCommandBase.K(timestampInMicros, 100L)));
+		entries.Add(new Entry(value, TimeUtils.AddMilliSecondsToMicros(timestampInMicros, 100L)));
 		return false;
 	}
 
@@ -57,7 +57,7 @@ internal sealed class DaliRepeatedFrameDetector
 	{
 		// Entries are kept until 50 milliseconds past their expiry, longer than the match check
 		// itself allows.
-		long limit = DaliCommandBase.K(HighResolutionCounter.Microseconds, -50L);
+		long limit = TimeUtils.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, -50L);
 		for (int i = entries.Count - 1; i >= 0; i--)
 		{
 			Entry entry = entries[i];

@@ -1,4 +1,3 @@
-using Torverex.Base.Utils;
 using Torverex.Devices.Contracts.Internal.Dali.Engine;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 
@@ -80,14 +79,6 @@ namespace Torverex.Dali
         internal byte D(byte b)
         {
             return DaliInpCommand(b);
-        }
-
-        /// <summary>
-        /// Adds milliseconds to a timestamp in microseconds.
-        /// </summary>
-        internal static long K(long timestampInMicros, long milliSeconds)
-        {
-            return TimeUtils.AddMilliSecondsToMicros(timestampInMicros, milliSeconds);
         }
         #endregion
 

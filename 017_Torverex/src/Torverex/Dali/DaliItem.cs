@@ -388,7 +388,7 @@ namespace Torverex.Dali
             if (OY && (_timeCommandShortAddressResend < HighResolutionCounter.Microseconds))
             {
                 DY?.tz?.V(ShortAddress);
-                _timeCommandShortAddressResend = DaliCommandBase.K(HighResolutionCounter.Microseconds, 5000);
+                _timeCommandShortAddressResend = TimeUtils.AddMilliSecondsToMicros(HighResolutionCounter.Microseconds, 5000);
             }
         }
 
