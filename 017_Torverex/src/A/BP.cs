@@ -12,7 +12,7 @@ namespace A
 		{
 			byte queryAddressByte;
 			// When encoding fails, the sequence stays empty.
-			if (DaliCommandBase.K(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Instance, out queryAddressByte))
+			if (DaliCommandBase.GetDaliAddress(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.Instance, out queryAddressByte))
 			{
 				base.AddCommand(new SKY(queryAddressByte));
 				base.AddCommand(new KMY(addressType, address));

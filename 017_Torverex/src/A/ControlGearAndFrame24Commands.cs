@@ -5,133 +5,133 @@ namespace A
 {
   /// <summary>
   /// The query-style commands in this block (this class through QueryRgbwafControlCommand) pass
-  /// protocol type 1 with width 16 and DaliCommandBase.ZG.D. The temporary-set, step and store commands below
-  /// pass DaliCommandBase.ZG.K instead, so the two groups differ in that argument only.
+  /// protocol type 1 with width 16 and DaliCommandBase.ExplicitModeType.Destination. The temporary-set, step and store commands below
+  /// pass DaliCommandBase.ExplicitModeType.None instead, so the two groups differ in that argument only.
   /// </summary>
   internal sealed class QueryColourTypeFeaturesCommand : DaliCommandBase
   {
     public QueryColourTypeFeaturesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      // The addressing byte is built by K from the caller's address type and address; the
-      // command-specific byte follows in S. Each command in this group differs only in that S
+      // The addressing byte is built by GetDaliAddress from the caller's address type and address; the
+      // command-specific byte follows in Opcode. Each command in this group differs only in that Opcode
       // value and in the arguments given to the base.
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 249;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 249;
     }
   }
 
   internal sealed class QueryColourValueCommand : DaliCommandBase
   {
     public QueryColourValueCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 250;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 250;
     }
   }
 
   internal sealed class QueryExtendedVersionNumberCommand : DaliCommandBase
   {
     public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 255;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 255;
     }
   }
 
   internal sealed class QueryGearFeaturesStatusCommand : DaliCommandBase
   {
     public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 247;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 247;
     }
   }
 
   internal sealed class QueryRgbwafControlCommand : DaliCommandBase
   {
     public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 251;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 251;
     }
   }
 
   /// <summary>
-  /// From here on, set and step commands swap DaliCommandBase.ZG.D for DaliCommandBase.ZG.K but keep priority 5, width 16 and
+  /// From here on, set and step commands swap DaliCommandBase.ExplicitModeType.Destination for DaliCommandBase.ExplicitModeType.None but keep priority 5, width 16 and
   /// false for the third argument.
   /// </summary>
   internal sealed class SetTemporaryColourTemperatureCommand : DaliCommandBase
   {
     public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 231;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 231;
     }
   }
 
   internal sealed class SetTemporaryPrimaryDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 234;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 234;
     }
   }
 
   internal sealed class SetTemporaryRgbDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 235;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 235;
     }
   }
 
   internal sealed class SetTemporaryRgbwafControlCommand : DaliCommandBase
   {
     public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 237;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 237;
     }
   }
 
   internal sealed class SetTemporaryWafDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 236;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 236;
     }
   }
 
   internal sealed class SetTemporaryXCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 224;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 224;
     }
   }
 
   internal sealed class SetTemporaryYCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 225;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 225;
     }
   }
 
@@ -142,90 +142,90 @@ namespace A
   internal sealed class StartAutoCalibrationCommand : DaliCommandBase
   {
     public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 246;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 246;
     }
   }
 
   internal sealed class StoreColourTemperatureLimitCommand : DaliCommandBase
   {
     public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 242;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 242;
     }
   }
 
   internal sealed class StoreGearFeaturesStatusCommand : DaliCommandBase
   {
     public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 243;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 243;
     }
   }
 
   internal sealed class StoreTyPrimaryCommand : DaliCommandBase
   {
     public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 240;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 240;
     }
   }
 
   internal sealed class StoreXyCoordinatePrimaryCommand : DaliCommandBase
   {
     public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 241;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 241;
     }
   }
 
   internal sealed class XCoordinateStepDownCommand : DaliCommandBase
   {
     public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 228;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 228;
     }
   }
 
   internal sealed class XCoordinateStepUpCommand : DaliCommandBase
   {
     public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 227;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 227;
     }
   }
 
   internal sealed class YCoordinateStepDownCommand : DaliCommandBase
   {
     public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 230;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 230;
     }
   }
 
   internal sealed class YCoordinateStepUpCommand : DaliCommandBase
   {
     public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 229;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 229;
     }
   }
 
@@ -236,10 +236,10 @@ namespace A
   internal sealed class UpCommand : DaliCommandBase
   {
     public UpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 1;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 1;
     }
   }
 
@@ -251,13 +251,13 @@ namespace A
     /// never overflows the byte.
     /// </summary>
     public VerifyShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.M, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Source, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.O = (byte) 185;
+      this.Destination = (byte) 185;
       // The mask runs before the shift, so an out-of-range input still produces a well-formed
       // byte. For example, 70 is masked to 6 and becomes 13, which is why the range check below is
       // needed separately.
-      this.S = (byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1);
+      this.Opcode = (byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1);
       // Only an input of 64 or more marks the command invalid. The frame bytes are written either
       // way, so callers must check IsValid rather than the bytes.
       if ((int) shortAddress < 64)
@@ -272,23 +272,23 @@ namespace A
     /// This command takes no address: its first byte is fixed and its second byte is always zero.
     /// </summary>
     public WithdrawCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.O = (byte) 171;
-      this.S = (byte) 0;
+      this.Destination = (byte) 171;
+      this.Opcode = (byte) 0;
     }
   }
 
   internal sealed class WriteMemoryLocationCommand : DaliCommandBase
   {
     /// <summary>
-    /// The caller's data byte goes straight into S without passing through K or D.
+    /// The caller's data byte goes straight into Opcode without passing through GetDaliAddress or DaliInpCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 16)
     {
-      this.O = (byte) 199;
-      this.S = data;
+      this.Destination = (byte) 199;
+      this.Opcode = data;
       // IsUsingDtr is set after the bytes, in the constructor body, so it applies to every
       // instance of this command.
       this.IsUsingDtr = true;
@@ -302,10 +302,10 @@ namespace A
     /// argument when copying a command from one group to the other.
     /// </summary>
     public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 10;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 10;
     }
   }
 
@@ -313,47 +313,47 @@ namespace A
   {
     /// <summary>
     /// Priority 4 with true in the third argument. This differs from GoToLastActiveLevelCommand
-    /// just above only in that flag and the S value.
+    /// just above only in that flag and the Opcode value.
     /// </summary>
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 37;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 37;
     }
   }
 
   internal sealed class PingCommand : DaliCommandBase
   {
     /// <summary>
-    /// Priority 3 with DaliCommandBase.ZG.D and no address: both bytes are fixed, so every instance builds the
+    /// Priority 3 with DaliCommandBase.ExplicitModeType.Destination and no address: both bytes are fixed, so every instance builds the
     /// same frame.
     /// </summary>
     public PingCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 3, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 3, (byte) 1, (byte) 16)
     {
-      this.O = (byte) 173;
-      this.S = (byte) 0;
+      this.Destination = (byte) 173;
+      this.Opcode = (byte) 0;
     }
   }
 
   internal sealed class QueryControlGearFailureCommand : DaliCommandBase
   {
     public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 170;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 170;
     }
   }
 
   internal sealed class QueryExtendedFadeTimeCommand : DaliCommandBase
   {
     public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 168;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 168;
     }
   }
 
@@ -364,10 +364,10 @@ namespace A
     /// it unset.
     /// </summary>
     public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 159;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 159;
       this.IsUsingDtr = true;
     }
   }
@@ -375,30 +375,30 @@ namespace A
   internal sealed class QueryManufacturerSpecificModeCommand : DaliCommandBase
   {
     public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 166;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 166;
     }
   }
 
   internal sealed class QueryNextDeviceTypeCommand : DaliCommandBase
   {
     public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 167;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 167;
     }
   }
 
   internal sealed class QueryOperatingModeCommand : DaliCommandBase
   {
     public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 158;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 158;
     }
   }
 
@@ -409,10 +409,10 @@ namespace A
     /// must stay together if the command is changed.
     /// </summary>
     public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 36;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 36;
       this.IsUsingDtr = true;
     }
   }
@@ -420,10 +420,10 @@ namespace A
   internal sealed class SavePersistentVariablesCommand : DaliCommandBase
   {
     public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 4, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 34;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 34;
       this.IsUsingDtr = true;
     }
   }
@@ -431,20 +431,20 @@ namespace A
   internal sealed class SetExtendedFadeTimeCommand : DaliCommandBase
   {
     public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 48;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 48;
     }
   }
 
   internal sealed class SetOperatingModeCommand : DaliCommandBase
   {
     public SetOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.O = this.K(addressType, address, true);
-      this.S = (byte) 35;
+      this.Destination = this.GetDaliAddress(addressType, address, true);
+      this.Opcode = (byte) 35;
     }
   }
 
@@ -455,10 +455,10 @@ namespace A
     /// first byte. The data byte is still passed through unchanged.
     /// </summary>
     public WriteMemoryLocationNoReplyCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 1, (byte) 16)
     {
-      this.O = (byte) 201;
-      this.S = data;
+      this.Destination = (byte) 201;
+      this.Opcode = data;
       this.IsUsingDtr = true;
     }
   }
@@ -467,28 +467,28 @@ namespace A
   {
     /// <summary>
     /// The 24-bit commands pass protocol type 2 and width 24, and write through Address, Instance and
-    /// Opcode instead of O and S. Mixing the two setter sets with the wrong width would
+    /// Opcode instead of Destination and Opcode alone. Mixing the two setter sets with the wrong width would
     /// build the wrong frame.
     /// </summary>
     public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 207;
-      // The value passes through D before reaching Opcode. The Frame24SetDtr commands below write
+      // The value passes through DaliInpCommand before reaching Opcode. The Frame24SetDtr commands below write
       // their value to Opcode unchanged, so the two kinds are not interchangeable.
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value206Command : DaliCommandBase
   {
     public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 206;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
@@ -499,7 +499,7 @@ namespace A
     /// and Opcode gets zero.
     /// </summary>
     public Frame24CompareCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 169;
       this.Instance = byte.MaxValue;
@@ -514,9 +514,9 @@ namespace A
     /// name of each class matches that byte.
     /// </summary>
     public Frame24Opcode33Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 33;
     }
@@ -525,20 +525,20 @@ namespace A
   internal sealed class Frame24Value209Command : DaliCommandBase
   {
     public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 209;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Opcode40Command : DaliCommandBase
   {
     public Frame24Opcode40Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 40;
     }
@@ -548,10 +548,10 @@ namespace A
   {
     /// <summary>
     /// The DTR-setting commands differ only in the byte passed to Address. The caller's value reaches
-    /// Opcode without passing through D.
+    /// Opcode without passing through DaliInpCommand.
     /// </summary>
     public Frame24SetDtr0Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 163;
       this.Instance = byte.MaxValue;
@@ -562,7 +562,7 @@ namespace A
   internal sealed class Frame24SetDtr1Command : DaliCommandBase
   {
     public Frame24SetDtr1Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 195;
       this.Instance = byte.MaxValue;
@@ -573,7 +573,7 @@ namespace A
   internal sealed class Frame24SetDtr2Command : DaliCommandBase
   {
     public Frame24SetDtr2Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 197;
       this.Instance = byte.MaxValue;
@@ -584,20 +584,20 @@ namespace A
   internal sealed class Frame24Value208Command : DaliCommandBase
   {
     public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 208;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Opcode39Command : DaliCommandBase
   {
     public Frame24Opcode39Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 39;
     }
@@ -606,9 +606,9 @@ namespace A
   internal sealed class Frame24Opcode129Command : DaliCommandBase
   {
     public Frame24Opcode129Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 129;
     }
@@ -621,9 +621,9 @@ namespace A
     /// priority 2 and true.
     /// </summary>
     public Frame24Opcode12Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 12;
     }
@@ -632,9 +632,9 @@ namespace A
   internal sealed class Frame24Opcode13Command : DaliCommandBase
   {
     public Frame24Opcode13Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 13;
     }
@@ -643,22 +643,22 @@ namespace A
   internal sealed class Frame24InitialiseCommand : DaliCommandBase
   {
     /// <summary>
-    /// This is the only command here that calls the two-argument K overload. Its result goes to
+    /// This is the only command here that calls DaliAddr. Its result goes to
     /// Opcode, not Address, because Address already holds the fixed first byte.
     /// </summary>
     public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, true, (CommandPriority) 3, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 3, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 165;
       this.Instance = byte.MaxValue;
-      this.Opcode = this.K(addressType, address);
+      this.Opcode = this.DaliAddr(addressType, address);
     }
   }
 
   internal sealed class Frame24PhysicalSelectionCommand : DaliCommandBase
   {
     public Frame24PhysicalSelectionCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.K, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 189;
       this.Instance = byte.MaxValue;
@@ -670,95 +670,95 @@ namespace A
   {
     /// <summary>
     /// The address type is always Short here, whatever the caller intends. The short address is the
-    /// only input, and it goes through K into Opcode.
+    /// only input, and it goes through GetDaliAddress into Opcode.
     /// </summary>
     public Frame24ProgramShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 183;
       this.Instance = byte.MaxValue;
-      this.Opcode = this.K(DaliAddressType.Single, shortAddress, true);
+      this.Opcode = this.GetDaliAddress(DaliAddressType.Single, shortAddress, true);
     }
   }
 
   internal sealed class Frame24Value203Command : DaliCommandBase
   {
     /// <summary>
-    /// The value-carrying queries use DaliCommandBase.ZG.D with priority 5. They differ only in the fixed byte
+    /// The value-carrying queries use DaliCommandBase.ExplicitModeType.Destination with priority 5. They differ only in the fixed byte
     /// given to Instance.
     /// </summary>
     public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 203;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value201Command : DaliCommandBase
   {
     public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 201;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value198Command : DaliCommandBase
   {
     public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 198;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value196Command : DaliCommandBase
   {
     public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 196;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value205Command : DaliCommandBase
   {
     public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 205;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value193Command : DaliCommandBase
   {
     public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 193;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Value194Command : DaliCommandBase
   {
     public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 194;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
@@ -769,11 +769,11 @@ namespace A
     /// constructor.
     /// </summary>
     public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 199;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
       this.Opcode = (byte) 1;
     }
   }
@@ -781,14 +781,14 @@ namespace A
   internal sealed class Frame24Value200Command : DaliCommandBase
   {
     /// <summary>
-    /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from D.
+    /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from DaliInpCommand.
     /// </summary>
     public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 200;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
       this.Opcode = (byte) 1;
     }
   }
@@ -796,20 +796,20 @@ namespace A
   internal sealed class Frame24Value204Command : DaliCommandBase
   {
     public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 204;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
   internal sealed class Frame24Opcode154Command : DaliCommandBase
   {
     public Frame24Opcode154Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 154;
     }
@@ -818,11 +818,11 @@ namespace A
   internal sealed class Frame24Value202Command : DaliCommandBase
   {
     public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 202;
-      this.Opcode = this.D(value);
+      this.Opcode = this.DaliInpCommand(value);
     }
   }
 
@@ -832,9 +832,9 @@ namespace A
     /// After the fixed 158, Opcode is called again with 1, so the last call made is the one with 1.
     /// </summary>
     public Frame24Opcode158Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ZG.D, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
     {
-      this.Address = this.K(addressType, address, true);
+      this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
       this.Opcode = (byte) 158;
       this.Opcode = (byte) 1;

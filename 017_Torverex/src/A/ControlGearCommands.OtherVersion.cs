@@ -10,9 +10,9 @@ namespace A
     internal sealed class QueryLightSourceTypeCommand : DaliCommandBase
     {
         public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 159;
             K = 1;
@@ -27,9 +27,9 @@ namespace A
     internal sealed class QueryContentDtrCommand : DaliCommandBase
     {
         public QueryContentDtrCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 152;
             K = 1;
@@ -44,9 +44,9 @@ namespace A
     internal sealed class QueryContentDtr1Command : DaliCommandBase
     {
         public QueryContentDtr1Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 156;
             K = 1;
@@ -60,9 +60,9 @@ namespace A
     internal sealed class QueryContentDtr2Command : DaliCommandBase
     {
         public QueryContentDtr2Command(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 157;
             K = 1;
@@ -76,9 +76,9 @@ namespace A
     internal sealed class QueryControlGearPresentCommand : DaliCommandBase
     {
         public QueryControlGearPresentCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 145;
             K = 1;
@@ -92,9 +92,9 @@ namespace A
     internal sealed class QueryActualLevelCommand : DaliCommandBase
     {
         public QueryActualLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 160;
         }
@@ -104,9 +104,9 @@ namespace A
     internal sealed class QueryMaxLevelCommand : DaliCommandBase
     {
         public QueryMaxLevelCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 161;
         }
@@ -119,9 +119,9 @@ namespace A
     internal sealed class QueryResetStateCommand : DaliCommandBase
     {
         public QueryResetStateCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 149;
         }
@@ -134,9 +134,9 @@ namespace A
     internal sealed class QueryPowerFailureCommand : DaliCommandBase
     {
         public QueryPowerFailureCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 155;
         }
@@ -150,9 +150,9 @@ namespace A
     internal sealed class QueryMissingShortAddressCommand : DaliCommandBase
     {
         public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 150;
             K = 0;
@@ -163,9 +163,9 @@ namespace A
     internal sealed class QueryDeviceTypeCommand : DaliCommandBase
     {
         public QueryDeviceTypeCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 153;
             K = 1;
@@ -179,9 +179,9 @@ namespace A
     internal sealed class QueryLimitErrorCommand : DaliCommandBase
     {
         public QueryLimitErrorCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 148;
         }
@@ -195,9 +195,9 @@ namespace A
     internal sealed class QueryRandomAddressHighCommand : DaliCommandBase
     {
         public QueryRandomAddressHighCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 194;
             K = 1;
@@ -208,9 +208,9 @@ namespace A
     internal sealed class QueryRandomAddressLowCommand : DaliCommandBase
     {
         public QueryRandomAddressLowCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 196;
             K = 1;
@@ -221,9 +221,9 @@ namespace A
     internal sealed class QueryRandomAddressMiddleCommand : DaliCommandBase
     {
         public QueryRandomAddressMiddleCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 195;
             K = 1;
@@ -238,7 +238,7 @@ namespace A
     internal sealed class QueryShortAddressCommand : DaliCommandBase
     {
         public QueryShortAddressCommand()
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 24)
         {
             M = 187;
             D = 255;
@@ -249,9 +249,9 @@ namespace A
     internal sealed class QueryLampPowerOnCommand : DaliCommandBase
     {
         public QueryLampPowerOnCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 147;
         }
@@ -264,9 +264,9 @@ namespace A
     internal sealed class QueryStatusCommand : DaliCommandBase
     {
         public QueryStatusCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 144;
         }
@@ -276,9 +276,9 @@ namespace A
     internal sealed class QueryVersionNumberCommand : DaliCommandBase
     {
         public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 151;
         }
@@ -292,7 +292,7 @@ namespace A
     internal sealed class RandomiseCommand : DaliCommandBase
     {
         public RandomiseCommand()
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
         {
             M = 167;
             D = 255;
@@ -307,9 +307,9 @@ namespace A
     internal sealed class ReadMemoryLocationCommand : DaliCommandBase
     {
         public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 197;
         }
@@ -322,9 +322,9 @@ namespace A
     internal sealed class ResetCommand : DaliCommandBase
     {
         public ResetCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 32;
         }
@@ -338,7 +338,7 @@ namespace A
     internal sealed class SearchAddressHighCommand : DaliCommandBase
     {
         public SearchAddressHighCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
         {
             M = 177;
             D = 255;
@@ -349,7 +349,7 @@ namespace A
     internal sealed class SearchAddressLowCommand : DaliCommandBase
     {
         public SearchAddressLowCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
         {
             M = 181;
             D = 255;
@@ -360,7 +360,7 @@ namespace A
     internal sealed class SearchAddressMiddleCommand : DaliCommandBase
     {
         public SearchAddressMiddleCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
         {
             M = 179;
             D = 255;
@@ -374,11 +374,11 @@ namespace A
     internal sealed class SetDtr1Command : DaliCommandBase
     {
         public SetDtr1Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 195;
-            K = D(value);
+            K = DaliInpCommand(value);
         }
     }
 
@@ -389,9 +389,9 @@ namespace A
     internal sealed class ConfigurationCommand41 : DaliCommandBase
     {
         public ConfigurationCommand41(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 41;
         }
@@ -400,9 +400,9 @@ namespace A
     internal sealed class ConfigurationCommand42 : DaliCommandBase
     {
         public ConfigurationCommand42(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 42;
         }
@@ -414,11 +414,11 @@ namespace A
     internal sealed class SetDtr2Command : DaliCommandBase
     {
         public SetDtr2Command(DaliAddressType addressType, byte address, byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 197;
-            K = D(value);
+            K = DaliInpCommand(value);
         }
     }
 
@@ -429,9 +429,9 @@ namespace A
     internal sealed class StoreDtrAsShortAddressCommand : DaliCommandBase
     {
         public StoreDtrAsShortAddressCommand(DaliAddressType addressType, byte address)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, true, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
         {
-            J = K(addressType, address, true);
+            J = GetDaliAddress(addressType, address, true);
             D = 192;
             K = 128;
         }
@@ -444,7 +444,7 @@ namespace A
     internal sealed class TerminateCommand : DaliCommandBase
     {
         public TerminateCommand()
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority5, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 24)
         {
             M = 161;
             D = 255;
@@ -460,11 +460,11 @@ namespace A
     internal sealed class VerifyShortAddressCommand : DaliCommandBase
     {
         public VerifyShortAddressCommand(byte shortAddress)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.D, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 24)
         {
             M = 185;
             D = 255;
-            K = K(DaliAddressType.Single, shortAddress, true);
+            K = GetDaliAddress(DaliAddressType.Single, shortAddress, true);
         }
     }
 
@@ -474,7 +474,7 @@ namespace A
     internal sealed class WithdrawCommand : DaliCommandBase
     {
         public WithdrawCommand()
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
         {
             M = 171;
             D = 255;
@@ -489,7 +489,7 @@ namespace A
     internal sealed class WriteMemoryLocationCommand : DaliCommandBase
     {
         public WriteMemoryLocationCommand(byte value)
-            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ZG.K, false, CommandPriority.Priority2, 0, 24)
+            : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
         {
             M = 199;
             D = 255;

@@ -10,7 +10,7 @@ namespace A
   internal sealed class CompareCommand : DaliCommandBase
   {
     public CompareCommand()
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 3;
@@ -24,7 +24,7 @@ namespace A
     /// Offset and value are stored without checks, so every byte value from 0 to 255 is accepted.
     /// </summary>
     public DirectWriteMemoryCommand(byte offset, byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
       M = 197;
       D = offset;
@@ -35,7 +35,7 @@ namespace A
   internal sealed class SetDtr0Command : DaliCommandBase
   {
     public SetDtr0Command(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 48;
@@ -50,7 +50,7 @@ namespace A
     /// follow the parameter names, not the order of the assignments.
     /// </summary>
     public SetDtr1Dtr0Command(byte dtr0, byte dtr1)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 0, 24)
     {
       M = 199;
       D = dtr1;
@@ -61,7 +61,7 @@ namespace A
   internal sealed class SetDtr1Command : DaliCommandBase
   {
     public SetDtr1Command(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 49;
@@ -76,7 +76,7 @@ namespace A
     /// assigned second.
     /// </summary>
     public SetDtr2Dtr1Command(byte dtr1, byte dtr2)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 0, 24)
     {
       M = 201;
       D = dtr2;
@@ -87,7 +87,7 @@ namespace A
   internal sealed class SetDtr2Command : DaliCommandBase
   {
     public SetDtr2Command(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 0, 24)
     {
       M = 193;
       D = 50;
@@ -98,9 +98,9 @@ namespace A
   internal sealed class EnableWriteMemoryCommand : DaliCommandBase
   {
     public EnableWriteMemoryCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 21;
     }
@@ -109,9 +109,9 @@ namespace A
   internal sealed class IdentifyDeviceCommand : DaliCommandBase
   {
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 0;
     }
@@ -124,7 +124,7 @@ namespace A
     /// program and verify commands in this file act only on those devices.
     /// </summary>
     public InitialiseCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 1;
@@ -157,7 +157,7 @@ namespace A
     /// VerifyShortAddressCommand can confirm the result.
     /// </summary>
     public ProgramShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 8;
@@ -168,9 +168,9 @@ namespace A
   internal sealed class QueryDeviceCapabilitiesCommand : DaliCommandBase
   {
     public QueryDeviceCapabilitiesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 70;
     }
@@ -179,9 +179,9 @@ namespace A
   internal sealed class QueryDeviceStatusCommand : DaliCommandBase
   {
     public QueryDeviceStatusCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 48;
     }
@@ -195,9 +195,9 @@ namespace A
     /// and 0x80 from 16To23 give 0x800001.
     /// </summary>
     public QueryEventFilter0To7Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 144;
     }
@@ -206,9 +206,9 @@ namespace A
   internal sealed class QueryEventFilter16To23Command : DaliCommandBase
   {
     public QueryEventFilter16To23Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 146;
     }
@@ -217,9 +217,9 @@ namespace A
   internal sealed class QueryEventFilter8To15Command : DaliCommandBase
   {
     public QueryEventFilter8To15Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 145;
     }
@@ -228,9 +228,9 @@ namespace A
   internal sealed class QueryEventPriorityCommand : DaliCommandBase
   {
     public QueryEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 132;
     }
@@ -239,9 +239,9 @@ namespace A
   internal sealed class QueryEventSchemeCommand : DaliCommandBase
   {
     public QueryEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 139;
     }
@@ -250,9 +250,9 @@ namespace A
   internal sealed class QueryFeatureTypeCommand : DaliCommandBase
   {
     public QueryFeatureTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 142;
     }
@@ -261,9 +261,9 @@ namespace A
   internal sealed class QueryInputValueCommand : DaliCommandBase
   {
     public QueryInputValueCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 140;
     }
@@ -276,10 +276,10 @@ namespace A
     /// yp.
     /// </summary>
     public QueryInputValueLatchCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.M, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority4, 0, 24)
     {
       yp = true;
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 141;
     }
@@ -288,9 +288,9 @@ namespace A
   internal sealed class QueryInstanceGroup1Command : DaliCommandBase
   {
     public QueryInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 137;
     }
@@ -299,9 +299,9 @@ namespace A
   internal sealed class QueryInstanceGroup2Command : DaliCommandBase
   {
     public QueryInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 138;
     }
@@ -310,9 +310,9 @@ namespace A
   internal sealed class QueryInstanceStatusCommand : DaliCommandBase
   {
     public QueryInstanceStatusCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 131;
     }
@@ -321,9 +321,9 @@ namespace A
   internal sealed class QueryInstanceTypeCommand : DaliCommandBase
   {
     public QueryInstanceTypeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 128;
     }
@@ -332,9 +332,9 @@ namespace A
   internal sealed class QueryMissingShortAddressCommand : DaliCommandBase
   {
     public QueryMissingShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 51;
     }
@@ -343,9 +343,9 @@ namespace A
   internal sealed class QueryNumberOfInstancesCommand : DaliCommandBase
   {
     public QueryNumberOfInstancesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 53;
     }
@@ -354,9 +354,9 @@ namespace A
   internal sealed class QueryPrimaryInstanceGroupCommand : DaliCommandBase
   {
     public QueryPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 136;
     }
@@ -369,9 +369,9 @@ namespace A
     /// 0x12, M 0x34 and L 0x56 give 0x123456.
     /// </summary>
     public QueryRandomAddressHCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 57;
     }
@@ -380,9 +380,9 @@ namespace A
   internal sealed class QueryRandomAddressLCommand : DaliCommandBase
   {
     public QueryRandomAddressLCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 59;
     }
@@ -391,9 +391,9 @@ namespace A
   internal sealed class QueryRandomAddressMCommand : DaliCommandBase
   {
     public QueryRandomAddressMCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 58;
     }
@@ -402,9 +402,9 @@ namespace A
   internal sealed class QueryResolutionCommand : DaliCommandBase
   {
     public QueryResolutionCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 129;
     }
@@ -413,7 +413,7 @@ namespace A
   internal sealed class QueryShortAddressCommand : DaliCommandBase
   {
     public QueryShortAddressCommand()
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 10;
@@ -424,9 +424,9 @@ namespace A
   internal sealed class QueryVersionNumberCommand : DaliCommandBase
   {
     public QueryVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 52;
     }
@@ -435,7 +435,7 @@ namespace A
   internal sealed class RandomiseCommand : DaliCommandBase
   {
     public RandomiseCommand()
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 2;
@@ -450,9 +450,9 @@ namespace A
     /// through the bank.
     /// </summary>
     public ReadMemoryLocationCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority3, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority3, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 60;
     }
@@ -461,9 +461,9 @@ namespace A
   internal sealed class ResetCommand : DaliCommandBase
   {
     public ResetCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 16;
     }
@@ -476,7 +476,7 @@ namespace A
     /// tests. Send all three before comparing, because a stale byte shifts the searched range.
     /// </summary>
     public SearchAddrHCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 5;
@@ -487,7 +487,7 @@ namespace A
   internal sealed class SearchAddrLCommand : DaliCommandBase
   {
     public SearchAddrLCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 7;
@@ -498,7 +498,7 @@ namespace A
   internal sealed class SearchAddrMCommand : DaliCommandBase
   {
     public SearchAddrMCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 6;
@@ -509,7 +509,7 @@ namespace A
   internal sealed class SendTestframeCommand : DaliCommandBase
   {
     public SendTestframeCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 51;
@@ -524,9 +524,9 @@ namespace A
     /// transfer registers, so the DTR commands must be sent just before this one.
     /// </summary>
     public SetEventFilterCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 104;
     }
@@ -538,9 +538,9 @@ namespace A
     /// The new priority is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventPriorityCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 97;
     }
@@ -552,9 +552,9 @@ namespace A
     /// The new scheme is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetEventSchemeCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 103;
     }
@@ -566,9 +566,9 @@ namespace A
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup1Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 101;
     }
@@ -580,9 +580,9 @@ namespace A
     /// The group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetInstanceGroup2Command(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 102;
     }
@@ -594,9 +594,9 @@ namespace A
     /// The primary group number is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetPrimaryInstanceGroupCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 100;
     }
@@ -608,9 +608,9 @@ namespace A
     /// The new short address is read from DTR0, so a SetDtr0Command must come first.
     /// </summary>
     public SetShortAddressCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 20;
     }
@@ -619,9 +619,9 @@ namespace A
   internal sealed class StartQuiescentModeCommand : DaliCommandBase
   {
     public StartQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 29;
     }
@@ -630,9 +630,9 @@ namespace A
   internal sealed class StopQuiescentModeCommand : DaliCommandBase
   {
     public StopQuiescentModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, true, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.Device, 0);
       V = 30;
     }
@@ -645,7 +645,7 @@ namespace A
     /// response until InitialiseCommand is sent again.
     /// </summary>
     public TerminateCommand()
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 0;
@@ -656,7 +656,7 @@ namespace A
   internal sealed class VerifyShortAddressCommand : DaliCommandBase
   {
     public VerifyShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 9;
@@ -671,7 +671,7 @@ namespace A
     /// stays in initialisation. The next search then finds the remaining devices.
     /// </summary>
     public WithdrawCommand()
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 4;
@@ -686,7 +686,7 @@ namespace A
     /// DTR0 by one. Write access must first be enabled with EnableWriteMemoryCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 32;
@@ -701,7 +701,7 @@ namespace A
   internal sealed class WriteMemoryLocationNoReplyCommand : DaliCommandBase
   {
     public WriteMemoryLocationNoReplyCommand(byte value)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.K, false, CommandPriority.Priority4, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       M = 193;
       D = 33;
@@ -712,9 +712,9 @@ namespace A
   internal sealed class InstanceSpecificCommand : DaliCommandBase
   {
     public InstanceSpecificCommand(DaliAddressType addressType, byte address, byte instance)
-      : base(DaliProtocolType.DaliInput, DaliCommandBase.ZG.D, false, CommandPriority.Priority5, 0, 24)
+      : base(DaliProtocolType.DaliInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
-      F = K(addressType, address, false);
+      F = GetDaliAddress(addressType, address, false);
       N = K(DaliInpInstanceAddressType.InstanceNumber, instance);
       V = 12;
     }

@@ -12,7 +12,7 @@ namespace A
 		{
 			byte queryAddressByte;
 			// When encoding fails, nothing is queued.
-			if (DaliCommandBase.K(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, out queryAddressByte))
+			if (DaliCommandBase.GetDaliAddress(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliInput, out queryAddressByte))
 			{
 				base.AddCommand(new KNY(queryAddressByte));
 				base.AddCommand(new YBY(addressType, address));

@@ -11,8 +11,8 @@ namespace A
 			: base(deviceAccessor, commandNo, null)
 		{
 			byte queryAddressByte;
-			// When DaliCommandBase.K rejects the query address, nothing is queued and the sequence stays empty.
-			if (DaliCommandBase.K(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard, out queryAddressByte))
+			// When DaliCommandBase.GetDaliAddress rejects the query address, nothing is queued and the sequence stays empty.
+			if (DaliCommandBase.GetDaliAddress(queryAddressType, queryAddress, true, Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType.DaliStandard, out queryAddressByte))
 			{
 				base.AddCommand(new XSY(queryAddressByte));
 				base.AddCommand(new PZY(addressType, address));

@@ -7,7 +7,7 @@ namespace Torverex.Dali
     /// <summary>
     /// class for dali pg command base
     /// </summary>
-    internal abstract partial class DaliCommandBase : IDisposable
+    internal abstract class DaliCommandBase : IDisposable
     {
         public static byte Value0;
         public static byte Value1;
