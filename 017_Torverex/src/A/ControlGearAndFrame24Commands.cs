@@ -5,13 +5,13 @@ namespace A
 {
   /// <summary>
   /// The query-style commands in this block (this class through QueryRgbwafControlCommand) pass
-  /// protocol type 1 with width 16 and DaliCommandBase.ExplicitModeType.Destination. The temporary-set, step and store commands below
+  /// protocol type DaliStandard with width 16 and DaliCommandBase.ExplicitModeType.Destination. The temporary-set, step and store commands below
   /// pass DaliCommandBase.ExplicitModeType.None instead, so the two groups differ in that argument only.
   /// </summary>
   internal sealed class QueryColourTypeFeaturesCommand : DaliCommandBase
   {
     public QueryColourTypeFeaturesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       // The addressing byte is built by GetDaliAddress from the caller's address type and address; the
       // command-specific byte follows in Opcode. Each command in this group differs only in that Opcode
@@ -24,7 +24,7 @@ namespace A
   internal sealed class QueryColourValueCommand : DaliCommandBase
   {
     public QueryColourValueCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 250;
@@ -34,7 +34,7 @@ namespace A
   internal sealed class QueryExtendedVersionNumberCommand : DaliCommandBase
   {
     public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 255;
@@ -44,7 +44,7 @@ namespace A
   internal sealed class QueryGearFeaturesStatusCommand : DaliCommandBase
   {
     public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 247;
@@ -54,7 +54,7 @@ namespace A
   internal sealed class QueryRgbwafControlCommand : DaliCommandBase
   {
     public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 251;
@@ -68,7 +68,7 @@ namespace A
   internal sealed class SetTemporaryColourTemperatureCommand : DaliCommandBase
   {
     public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 231;
@@ -78,7 +78,7 @@ namespace A
   internal sealed class SetTemporaryPrimaryDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 234;
@@ -88,7 +88,7 @@ namespace A
   internal sealed class SetTemporaryRgbDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 235;
@@ -98,7 +98,7 @@ namespace A
   internal sealed class SetTemporaryRgbwafControlCommand : DaliCommandBase
   {
     public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 237;
@@ -108,7 +108,7 @@ namespace A
   internal sealed class SetTemporaryWafDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 236;
@@ -118,7 +118,7 @@ namespace A
   internal sealed class SetTemporaryXCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 224;
@@ -128,7 +128,7 @@ namespace A
   internal sealed class SetTemporaryYCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 225;
@@ -142,7 +142,7 @@ namespace A
   internal sealed class StartAutoCalibrationCommand : DaliCommandBase
   {
     public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 246;
@@ -152,7 +152,7 @@ namespace A
   internal sealed class StoreColourTemperatureLimitCommand : DaliCommandBase
   {
     public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 242;
@@ -162,7 +162,7 @@ namespace A
   internal sealed class StoreGearFeaturesStatusCommand : DaliCommandBase
   {
     public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 243;
@@ -172,7 +172,7 @@ namespace A
   internal sealed class StoreTyPrimaryCommand : DaliCommandBase
   {
     public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 240;
@@ -182,7 +182,7 @@ namespace A
   internal sealed class StoreXyCoordinatePrimaryCommand : DaliCommandBase
   {
     public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 241;
@@ -192,7 +192,7 @@ namespace A
   internal sealed class XCoordinateStepDownCommand : DaliCommandBase
   {
     public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 228;
@@ -202,7 +202,7 @@ namespace A
   internal sealed class XCoordinateStepUpCommand : DaliCommandBase
   {
     public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 227;
@@ -212,7 +212,7 @@ namespace A
   internal sealed class YCoordinateStepDownCommand : DaliCommandBase
   {
     public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 230;
@@ -222,7 +222,7 @@ namespace A
   internal sealed class YCoordinateStepUpCommand : DaliCommandBase
   {
     public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 229;
@@ -236,7 +236,7 @@ namespace A
   internal sealed class UpCommand : DaliCommandBase
   {
     public UpCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 1;
@@ -251,7 +251,7 @@ namespace A
     /// never overflows the byte.
     /// </summary>
     public VerifyShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Source, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
     {
       this.Destination = (byte) 185;
       // The mask runs before the shift, so an out-of-range input still produces a well-formed
@@ -272,7 +272,7 @@ namespace A
     /// This command takes no address: its first byte is fixed and its second byte is always zero.
     /// </summary>
     public WithdrawCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
     {
       this.Destination = (byte) 171;
       this.Opcode = (byte) 0;
@@ -285,7 +285,7 @@ namespace A
     /// The caller's data byte goes straight into Opcode without passing through GetDaliAddress or DaliInpCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
     {
       this.Destination = (byte) 199;
       this.Opcode = data;
@@ -302,7 +302,7 @@ namespace A
     /// argument when copying a command from one group to the other.
     /// </summary>
     public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 10;
@@ -316,7 +316,7 @@ namespace A
     /// just above only in that flag and the Opcode value.
     /// </summary>
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 37;
@@ -330,7 +330,7 @@ namespace A
     /// same frame.
     /// </summary>
     public PingCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 3, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority3, (byte) 1, (byte) 16)
     {
       this.Destination = (byte) 173;
       this.Opcode = (byte) 0;
@@ -340,7 +340,7 @@ namespace A
   internal sealed class QueryControlGearFailureCommand : DaliCommandBase
   {
     public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 170;
@@ -350,7 +350,7 @@ namespace A
   internal sealed class QueryExtendedFadeTimeCommand : DaliCommandBase
   {
     public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 168;
@@ -364,7 +364,7 @@ namespace A
     /// it unset.
     /// </summary>
     public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 159;
@@ -375,7 +375,7 @@ namespace A
   internal sealed class QueryManufacturerSpecificModeCommand : DaliCommandBase
   {
     public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 166;
@@ -385,7 +385,7 @@ namespace A
   internal sealed class QueryNextDeviceTypeCommand : DaliCommandBase
   {
     public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 167;
@@ -395,7 +395,7 @@ namespace A
   internal sealed class QueryOperatingModeCommand : DaliCommandBase
   {
     public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 158;
@@ -409,7 +409,7 @@ namespace A
     /// must stay together if the command is changed.
     /// </summary>
     public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 36;
@@ -420,7 +420,7 @@ namespace A
   internal sealed class SavePersistentVariablesCommand : DaliCommandBase
   {
     public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 34;
@@ -431,7 +431,7 @@ namespace A
   internal sealed class SetExtendedFadeTimeCommand : DaliCommandBase
   {
     public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 48;
@@ -441,7 +441,7 @@ namespace A
   internal sealed class SetOperatingModeCommand : DaliCommandBase
   {
     public SetOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
       this.Opcode = (byte) 35;
@@ -455,7 +455,7 @@ namespace A
     /// first byte. The data byte is still passed through unchanged.
     /// </summary>
     public WriteMemoryLocationNoReplyCommand(byte data)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 1, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 1, (byte) 16)
     {
       this.Destination = (byte) 201;
       this.Opcode = data;
@@ -466,12 +466,12 @@ namespace A
   internal sealed class Frame24Value207Command : DaliCommandBase
   {
     /// <summary>
-    /// The 24-bit commands pass protocol type 2 and width 24, and write through Address, Instance and
+    /// The 24-bit commands pass protocol type SyrovioInput and width 24, and write through Address, Instance and
     /// Opcode instead of Destination and Opcode alone. Mixing the two setter sets with the wrong width would
     /// build the wrong frame.
     /// </summary>
     public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 207;
@@ -484,7 +484,7 @@ namespace A
   internal sealed class Frame24Value206Command : DaliCommandBase
   {
     public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 206;
@@ -499,7 +499,7 @@ namespace A
     /// and Opcode gets zero.
     /// </summary>
     public Frame24CompareCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 169;
       this.Instance = byte.MaxValue;
@@ -514,7 +514,7 @@ namespace A
     /// name of each class matches that byte.
     /// </summary>
     public Frame24Opcode33Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -525,7 +525,7 @@ namespace A
   internal sealed class Frame24Value209Command : DaliCommandBase
   {
     public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 209;
@@ -536,7 +536,7 @@ namespace A
   internal sealed class Frame24Opcode40Command : DaliCommandBase
   {
     public Frame24Opcode40Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -551,7 +551,7 @@ namespace A
     /// Opcode without passing through DaliInpCommand.
     /// </summary>
     public Frame24SetDtr0Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 163;
       this.Instance = byte.MaxValue;
@@ -562,7 +562,7 @@ namespace A
   internal sealed class Frame24SetDtr1Command : DaliCommandBase
   {
     public Frame24SetDtr1Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 195;
       this.Instance = byte.MaxValue;
@@ -573,7 +573,7 @@ namespace A
   internal sealed class Frame24SetDtr2Command : DaliCommandBase
   {
     public Frame24SetDtr2Command(byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 197;
       this.Instance = byte.MaxValue;
@@ -584,7 +584,7 @@ namespace A
   internal sealed class Frame24Value208Command : DaliCommandBase
   {
     public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 208;
@@ -595,7 +595,7 @@ namespace A
   internal sealed class Frame24Opcode39Command : DaliCommandBase
   {
     public Frame24Opcode39Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -606,7 +606,7 @@ namespace A
   internal sealed class Frame24Opcode129Command : DaliCommandBase
   {
     public Frame24Opcode129Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -621,7 +621,7 @@ namespace A
     /// priority 2 and true.
     /// </summary>
     public Frame24Opcode12Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -632,7 +632,7 @@ namespace A
   internal sealed class Frame24Opcode13Command : DaliCommandBase
   {
     public Frame24Opcode13Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 4, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -647,7 +647,7 @@ namespace A
     /// Opcode, not Address, because Address already holds the fixed first byte.
     /// </summary>
     public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, true, (CommandPriority) 3, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority3, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 165;
       this.Instance = byte.MaxValue;
@@ -658,7 +658,7 @@ namespace A
   internal sealed class Frame24PhysicalSelectionCommand : DaliCommandBase
   {
     public Frame24PhysicalSelectionCommand()
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.None, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 189;
       this.Instance = byte.MaxValue;
@@ -673,7 +673,7 @@ namespace A
     /// only input, and it goes through GetDaliAddress into Opcode.
     /// </summary>
     public Frame24ProgramShortAddressCommand(byte shortAddress)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
     {
       this.Address = (byte) 183;
       this.Instance = byte.MaxValue;
@@ -688,7 +688,7 @@ namespace A
     /// given to Instance.
     /// </summary>
     public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 203;
@@ -699,7 +699,7 @@ namespace A
   internal sealed class Frame24Value201Command : DaliCommandBase
   {
     public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 201;
@@ -710,7 +710,7 @@ namespace A
   internal sealed class Frame24Value198Command : DaliCommandBase
   {
     public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 198;
@@ -721,7 +721,7 @@ namespace A
   internal sealed class Frame24Value196Command : DaliCommandBase
   {
     public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 196;
@@ -732,7 +732,7 @@ namespace A
   internal sealed class Frame24Value205Command : DaliCommandBase
   {
     public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 205;
@@ -743,7 +743,7 @@ namespace A
   internal sealed class Frame24Value193Command : DaliCommandBase
   {
     public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 193;
@@ -754,7 +754,7 @@ namespace A
   internal sealed class Frame24Value194Command : DaliCommandBase
   {
     public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 194;
@@ -769,7 +769,7 @@ namespace A
     /// constructor.
     /// </summary>
     public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 199;
@@ -784,7 +784,7 @@ namespace A
     /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from DaliInpCommand.
     /// </summary>
     public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 200;
@@ -796,7 +796,7 @@ namespace A
   internal sealed class Frame24Value204Command : DaliCommandBase
   {
     public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 204;
@@ -807,7 +807,7 @@ namespace A
   internal sealed class Frame24Opcode154Command : DaliCommandBase
   {
     public Frame24Opcode154Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
@@ -818,7 +818,7 @@ namespace A
   internal sealed class Frame24Value202Command : DaliCommandBase
   {
     public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 202;
@@ -832,7 +832,7 @@ namespace A
     /// After the fixed 158, Opcode is called again with 1, so the last call made is the one with 1.
     /// </summary>
     public Frame24Opcode158Command(DaliAddressType addressType, byte address)
-      : base((Torverex.Devices.Contracts.Internal.Interfaces.Dali.DaliProtocolType) 2, DaliCommandBase.ExplicitModeType.Destination, false, (CommandPriority) 5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
       this.Instance = (byte) 192;
