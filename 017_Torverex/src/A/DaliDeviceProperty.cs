@@ -603,7 +603,7 @@ internal abstract class DaliDeviceProperty : BW, IComparable, IDisposable
 		List<byte> list = new List<byte>();
 		for (int i = offset; i <= lastIndex; i++)
 		{
-			JI cell = bank[i];
+			MemoryCell cell = bank[i];
 			if (cell == null || !cell.Value.HasValue)
 			{
 				return;

@@ -10,9 +10,9 @@ namespace EvbeBex.Dali
     /// Memory bank as a list of cells, where the list position is the cell address. Cells 0 to 2
     /// are header cells; configuration cells start at address 3.
     /// </summary>
-    internal sealed class SI : IList<JI>
+    internal sealed class SI : IList<MemoryCell>
     {
-        private readonly List<JI> _memory;
+        private readonly List<MemoryCell> _memory;
         private int _memoryBankSize;
         private int _bankIndex;
         private ZI _relatedBanks;
@@ -20,29 +20,29 @@ namespace EvbeBex.Dali
         /// A null memory builds placeholder cells to be read. Three cells are made, and bank 0 of a
         /// WI device gets six more.
         /// </summary>
-        public SI(ZI relatedBanks, int bankIndex, List<JI> memory)
+        public SI(ZI relatedBanks, int bankIndex, List<MemoryCell> memory)
         {
             BankIndex = bankIndex;
             RelatedBanks = relatedBanks;
             if (memory == null)
             {
-                memory = new List<JI>();
-                memory.Add(new JI(default(byte?), true) { DoRead = true });
-                memory.Add(new JI(default(byte?), true) { DoRead = true });
+                memory = new List<MemoryCell>();
+                memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
                 // The third cell is read-only only in bank 0.
-                memory.Add(new JI(default(byte?), bankIndex == 0) { DoRead = true });
+                memory.Add(new MemoryCell(default(byte?), bankIndex == 0) { DoRead = true });
                 if (bankIndex == 0 && RelatedBanks.RelatedDevice is WI)
                 {
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
-                    memory.Add(new JI(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
+                    memory.Add(new MemoryCell(default(byte?), true) { DoRead = true });
                 }
             }
             // Copies the list, so later changes to the caller's list do not reach this bank.
-            _memory = new List<JI>(memory);
+            _memory = new List<MemoryCell>(memory);
             // Taken from the cell count at construction. It is not updated when cells are added
             // later.
             MemoryBankSize = memory.Count;
@@ -92,15 +92,15 @@ namespace EvbeBex.Dali
             }
         }
 
-        public JI this[int index]
+        public MemoryCell this[int index]
         {
             get => _memory[index];
             set => _memory[index] = value;
         }
 
-        bool ICollection<JI>.IsReadOnly => false;
+        bool ICollection<MemoryCell>.IsReadOnly => false;
 
-        public IEnumerator<JI> GetEnumerator()
+        public IEnumerator<MemoryCell> GetEnumerator()
         {
             return _memory.GetEnumerator();
         }
@@ -108,7 +108,7 @@ namespace EvbeBex.Dali
         /// <summary>
         /// A null item is dropped silently and the count is unchanged.
         /// </summary>
-        public void Add(JI item)
+        public void Add(MemoryCell item)
         {
             if (item == null)
             {
@@ -122,27 +122,27 @@ namespace EvbeBex.Dali
             _memory.Clear();
         }
 
-        public bool Contains(JI item)
+        public bool Contains(MemoryCell item)
         {
             return _memory.Contains(item);
         }
 
-        public void CopyTo(JI[] array, int arrayIndex)
+        public void CopyTo(MemoryCell[] array, int arrayIndex)
         {
             _memory.CopyTo(array, arrayIndex);
         }
 
-        public bool Remove(JI item)
+        public bool Remove(MemoryCell item)
         {
             return _memory.Remove(item);
         }
 
-        public int IndexOf(JI item)
+        public int IndexOf(MemoryCell item)
         {
             return _memory.IndexOf(item);
         }
 
-        public void Insert(int index, JI item)
+        public void Insert(int index, MemoryCell item)
         {
             _memory.Insert(index, item);
         }
@@ -273,7 +273,7 @@ namespace EvbeBex.Dali
         /// <summary>
         /// Builds bank 0 using protocol type 1.
         /// </summary>
-        public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber)
+        public static List<MemoryCell> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber)
         {
             return CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
         }
@@ -284,32 +284,32 @@ namespace EvbeBex.Dali
         /// shifted left 2, plus the low 2 bits of the min value. For example, max 5 and min 1 give
         /// 0x15.
         /// </summary>
-        public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID, byte ratedVoltageMaxCurrent, byte ratedVoltageMinCurrent, byte ratedWorkingVoltageMaxCurrent, byte ratedWorkingVoltageMinCurrent, byte optimalGear, byte optimalGearVoltage, byte optimalGearCurrent, byte optimalGearPower, byte overheatTemperature)
+        public static List<MemoryCell> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID, byte ratedVoltageMaxCurrent, byte ratedVoltageMinCurrent, byte ratedWorkingVoltageMaxCurrent, byte ratedWorkingVoltageMinCurrent, byte optimalGear, byte optimalGearVoltage, byte optimalGearCurrent, byte optimalGearPower, byte overheatTemperature)
         {
             var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
-            ret.Add(new JI((byte)((serialNumber >> 32) & 0xFF), true));
-            ret.Add(new JI((byte)((serialNumber >> 40) & 0xFF), true));
-            ret.Add(new JI((byte)((serialNumber >> 48) & 0xFF), true));
-            ret.Add(new JI((byte)((serialNumber >> 56) & 0xFF), true));
-            ret.Add(new JI((byte)(manufacturerID & 0xFF), true));
-            ret.Add(new JI((byte)((manufacturerID >> 8) & 0xFF), true));
-            ret.Add(new JI((byte)(((ratedVoltageMaxCurrent & 0x3F) << 2) | (ratedVoltageMinCurrent & 0x03)), true));
-            ret.Add(new JI((byte)(((ratedWorkingVoltageMaxCurrent & 0x3F) << 2) | (ratedWorkingVoltageMinCurrent & 0x03)), true));
-            ret.Add(new JI((byte)(((optimalGear & 0x3F) << 2) | (optimalGearVoltage & 0x03)), true));
-            ret.Add(new JI(optimalGearCurrent, true));
-            ret.Add(new JI(optimalGearPower, true));
-            ret.Add(new JI(overheatTemperature, true));
+            ret.Add(new MemoryCell((byte)((serialNumber >> 32) & 0xFF), true));
+            ret.Add(new MemoryCell((byte)((serialNumber >> 40) & 0xFF), true));
+            ret.Add(new MemoryCell((byte)((serialNumber >> 48) & 0xFF), true));
+            ret.Add(new MemoryCell((byte)((serialNumber >> 56) & 0xFF), true));
+            ret.Add(new MemoryCell((byte)(manufacturerID & 0xFF), true));
+            ret.Add(new MemoryCell((byte)((manufacturerID >> 8) & 0xFF), true));
+            ret.Add(new MemoryCell((byte)(((ratedVoltageMaxCurrent & 0x3F) << 2) | (ratedVoltageMinCurrent & 0x03)), true));
+            ret.Add(new MemoryCell((byte)(((ratedWorkingVoltageMaxCurrent & 0x3F) << 2) | (ratedWorkingVoltageMinCurrent & 0x03)), true));
+            ret.Add(new MemoryCell((byte)(((optimalGear & 0x3F) << 2) | (optimalGearVoltage & 0x03)), true));
+            ret.Add(new MemoryCell(optimalGearCurrent, true));
+            ret.Add(new MemoryCell(optimalGearPower, true));
+            ret.Add(new MemoryCell(overheatTemperature, true));
             return ret;
         }
 
-        public static List<JI> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID,
+        public static List<MemoryCell> CreateOpenFieldMemoryBankArray(byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber, ushort manufacturerID,
             byte ratedVoltageMaxCurrent_gear0, byte ratedVoltageMinCurrent_gear0, byte ratedWorkingVoltageMaxCurrent_gear0, byte ratedWorkingVoltageMinCurrent_gear0)
         {
             var ret = CreateOpenFieldMemoryBankArray(DaliProtocolType.DaliStandard, 0, highestAddress, gtin, firmwareVersion, serialNumber);
-            ret.Add(new JI(ratedVoltageMaxCurrent_gear0, true));
-            ret.Add(new JI(ratedVoltageMinCurrent_gear0, true));
-            ret.Add(new JI(ratedWorkingVoltageMaxCurrent_gear0, true));
-            ret.Add(new JI(ratedWorkingVoltageMinCurrent_gear0, true));
+            ret.Add(new MemoryCell(ratedVoltageMaxCurrent_gear0, true));
+            ret.Add(new MemoryCell(ratedVoltageMinCurrent_gear0, true));
+            ret.Add(new MemoryCell(ratedWorkingVoltageMaxCurrent_gear0, true));
+            ret.Add(new MemoryCell(ratedWorkingVoltageMinCurrent_gear0, true));
             return ret;
         }
 
@@ -318,7 +318,7 @@ namespace EvbeBex.Dali
         /// by 6 GTIN bytes, 2 firmware bytes and 4 serial bytes, all least significant first, for
         /// 15 cells in total.
         /// </summary>
-        public static List<JI> CreateOpenFieldMemoryBankArray(DaliProtocolType protocolType, byte bankIndex, byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber)
+        public static List<MemoryCell> CreateOpenFieldMemoryBankArray(DaliProtocolType protocolType, byte bankIndex, byte highestAddress, ulong gtin, ushort firmwareVersion, ulong serialNumber)
         {
             var protocolVersion = default(byte);
             switch (protocolType)
@@ -332,23 +332,23 @@ namespace EvbeBex.Dali
                     protocolVersion = 17;
                     break;
             }
-            var ret = new List<JI>()
+            var ret = new List<MemoryCell>()
             {
-                new JI(protocolVersion, true),
-                new JI(0x00, true),
-                new JI(highestAddress, true),
-                new JI((byte)(gtin & 0xFF), true),
-                new JI((byte)((gtin >> 8) & 0xFF), true),
-                new JI((byte)((gtin >> 16) & 0xFF), true),
-                new JI((byte)((gtin >> 24) & 0xFF), true),
-                new JI((byte)((gtin >> 32) & 0xFF), true),
-                new JI((byte)((gtin >> 40) & 0xFF), true),
-                new JI((byte)(firmwareVersion & 0xFF), true),
-                new JI((byte)((firmwareVersion >> 8) & 0xFF), true),
-                new JI((byte)(serialNumber & 0xFF), true),
-                new JI((byte)((serialNumber >> 8) & 0xFF), true),
-                new JI((byte)((serialNumber >> 16) & 0xFF), true),
-                new JI((byte)((serialNumber >> 24) & 0xFF), true),
+                new MemoryCell(protocolVersion, true),
+                new MemoryCell(0x00, true),
+                new MemoryCell(highestAddress, true),
+                new MemoryCell((byte)(gtin & 0xFF), true),
+                new MemoryCell((byte)((gtin >> 8) & 0xFF), true),
+                new MemoryCell((byte)((gtin >> 16) & 0xFF), true),
+                new MemoryCell((byte)((gtin >> 24) & 0xFF), true),
+                new MemoryCell((byte)((gtin >> 32) & 0xFF), true),
+                new MemoryCell((byte)((gtin >> 40) & 0xFF), true),
+                new MemoryCell((byte)(firmwareVersion & 0xFF), true),
+                new MemoryCell((byte)((firmwareVersion >> 8) & 0xFF), true),
+                new MemoryCell((byte)(serialNumber & 0xFF), true),
+                new MemoryCell((byte)((serialNumber >> 8) & 0xFF), true),
+                new MemoryCell((byte)((serialNumber >> 16) & 0xFF), true),
+                new MemoryCell((byte)((serialNumber >> 24) & 0xFF), true),
             };
             return ret;
         }
@@ -359,7 +359,7 @@ namespace EvbeBex.Dali
         /// <param name="memoryBank">Memory bank from which to calculate the checksum</param>
         /// <param name="result">out; Calculated checksum; only valid when true is returned</param>
         /// <returns>True if the memoryBank value was successfully calcualated.</returns>
-        public static bool TryCalculateBankChecksum(List<JI> memoryBank, out byte result)
+        public static bool TryCalculateBankChecksum(List<MemoryCell> memoryBank, out byte result)
         {
             result = 0;
             if (memoryBank == null) return false;

@@ -166,7 +166,7 @@ namespace EvbeBex.Dali
             return true;
         }
 
-        public JI GetMemoryData(byte bank, byte address)
+        public MemoryCell GetMemoryData(byte bank, byte address)
         {
             if (bank >= _banks.Count) return null;
             var srcBank = _banks[bank];
@@ -324,7 +324,7 @@ namespace EvbeBex.Dali
                 // All new cells are requested when DoRead checking is off.
                 var canRead = (checkAndApplyDoRead == false) || (i < 3);
                 var isReadOnly = bank.BankIndex < 2;
-                bank.Add(new JI(default(byte?), isReadOnly) { DoRead = canRead, });
+                bank.Add(new MemoryCell(default(byte?), isReadOnly) { DoRead = canRead, });
             }
         }
     }

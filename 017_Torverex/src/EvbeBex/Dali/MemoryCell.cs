@@ -4,9 +4,9 @@ namespace EvbeBex.Dali
     /// One memory cell, holding the value read from the device and an optional staged value waiting
     /// to be written.
     /// </summary>
-    internal sealed class JI
+    internal sealed class MemoryCell
     {
-        public JI(byte? data, bool readOnly)
+        public MemoryCell(byte? data, bool readOnly)
         {
             Value = data;
             IsReadOnly = readOnly;
