@@ -69,7 +69,7 @@ namespace Torverex.Dali
         /// <summary>
         /// Raw command value, read through ValueAsUint, ValueAsShort or ValueAsByte.
         /// </summary>
-        private readonly uint K;
+        private readonly uint rawValue;
 
         /// <summary>
         /// StopCurrentGroupJob defaults to true only in this constructor and the next one; every
@@ -79,7 +79,7 @@ namespace Torverex.Dali
         {
             GroupId = groupId;
             CommandType = commandType;
-            K = value;
+            rawValue = value;
             ReferenceBallastId = referenceBallastId;
             StopCurrentGroupJob = stopCurrentGroupJob;
         }
@@ -88,7 +88,7 @@ namespace Torverex.Dali
         {
             GroupId = groupId;
             CommandType = commandType;
-            K = value;
+            rawValue = value;
             RampGradient = rampGradient;
             ReferenceBallastId = referenceBallastId;
             StopCurrentGroupJob = stopCurrentGroupJob;
@@ -96,7 +96,7 @@ namespace Torverex.Dali
         }
 
         /// <summary>
-        /// Takes no value argument, so K stays 0 and StopCurrentGroupJob stays false.
+        /// Takes no value argument, so rawValue stays 0 and StopCurrentGroupJob stays false.
         /// </summary>
         public DaliInstantGroupCommand(Guid groupId, GroupCommandType commandType, Guid referenceBallastId, DaliInitialGroupValues initialGroupValues)
         {
@@ -114,7 +114,7 @@ namespace Torverex.Dali
             GroupId = groupId;
             ReferenceBallastId = referenceBallastId;
             CommandType = commandType;
-            K = value;
+            rawValue = value;
             SceneNo = sceneNo;
         }
 
@@ -133,7 +133,7 @@ namespace Torverex.Dali
         {
             GroupId = groupId;
             CommandType = commandType;
-            K = value;
+            rawValue = value;
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace Torverex.Dali
         /// </summary>
         public short ValueAsShort => (short)(ValueAsUint & 0xffff);
 
-        public uint ValueAsUint => K;
+        public uint ValueAsUint => rawValue;
 
         /// <summary>
         /// Returns the member name; a value outside the enum gives an empty string, never null.
