@@ -2,7 +2,7 @@ using TransitionHandler = A.TransitionHandler;
 namespace Torverex.Dali
 {
   /// <summary>
-  /// This class contains all data needed for the <see cref="NH"/>.
+  /// This class contains all data needed for the <see cref="TransitionsDictionary"/>.
   /// </summary>
   internal sealed class FH
   {

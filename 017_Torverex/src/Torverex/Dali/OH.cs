@@ -19,7 +19,7 @@ namespace Torverex.Dali
     private YH idleState;
     private ZH mainStateCondition;
     protected abstract YH F();
-    private readonly NH transitions = new NH();
+    private readonly TransitionsDictionary transitions = new TransitionsDictionary();
     
     protected OH(string name, ZH mainStateCondition = null)
     {
@@ -88,7 +88,7 @@ namespace Torverex.Dali
     /// <summary>
     /// Gets state transitions.
     /// </summary>
-    public NH Transitions
+    public TransitionsDictionary Transitions
     {
       get
       {

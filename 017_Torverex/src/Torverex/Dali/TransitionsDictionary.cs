@@ -6,7 +6,7 @@ namespace Torverex.Dali
   /// <summary>
   /// Storage for <see cref="FH">transitions</see> assigned to a <see cref="OH">parent/states manager</see>.
   /// </summary>
-  internal sealed class NH : Dictionary<int, FH>
+  internal sealed class TransitionsDictionary : Dictionary<int, FH>
   {
     /// <summary>
     /// Gets an existing transition with specified state and event arguments.
