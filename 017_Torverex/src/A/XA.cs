@@ -6,14 +6,14 @@ namespace A
 {
     internal sealed class XA
     {
-        public readonly HA K;
-        public readonly DaliProtocolType ld;
-        public readonly byte le;
-        public readonly byte D;
-        public readonly System.Guid lf;
-        public readonly DaliDeviceType lg;
-        public readonly List<DaliKeyValuePair> lh;
-        public readonly Dictionary<byte, System.Tuple<DaliInputInstanceType, System.Guid>> li;
+        public readonly HA Kind;
+        public readonly DaliProtocolType ProtocolType;
+        public readonly byte Address;
+        public readonly byte Instance;
+        public readonly System.Guid Id;
+        public readonly DaliDeviceType DeviceType;
+        public readonly List<DaliKeyValuePair> Properties;
+        public readonly Dictionary<byte, System.Tuple<DaliInputInstanceType, System.Guid>> InputInstances;
 
         public XA(
             HA kind,
@@ -25,14 +25,14 @@ namespace A
             Dictionary<byte, System.Tuple<DaliInputInstanceType, System.Guid>> inputInstances,
             List<DaliKeyValuePair> properties)
         {
-            this.K = kind;
-            this.lg = deviceType;
-            this.ld = protocolType;
-            this.le = address;
-            this.D = instance;
-            this.lf = id;
-            this.lh = properties;
-            this.li = inputInstances;
+            this.Kind = kind;
+            this.DeviceType = deviceType;
+            this.ProtocolType = protocolType;
+            this.Address = address;
+            this.Instance = instance;
+            this.Id = id;
+            this.Properties = properties;
+            this.InputInstances = inputInstances;
         }
 
         public enum HA
