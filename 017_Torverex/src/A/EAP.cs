@@ -3,35 +3,35 @@ using Torverex.Base.Utils;
 namespace A
 {
    /// <summary>
-   /// A clock counted from when this class was first initialized. P gives microseconds and K gives
+   /// A clock counted from when this class was first initialized. MicroSeconds gives microseconds and MilliSeconds gives
    /// milliseconds.
    /// </summary>
    internal static class EAP
    {
       private readonly static long startMicroseconds = HighResolutionCounter.Microseconds;
-      public static long P()
+      public static long MicroSeconds()
       {
          return HighResolutionCounter.Microseconds - EAP.startMicroseconds;
       }
 
       /// <summary>
       /// from must be on the same counter as HighResolutionCounter.Microseconds. For example, start
-      /// plus 5000 gives 5000 µs, and K returns 5 ms.
+      /// plus 5000 gives 5000 µs, and MilliSeconds returns 5 ms.
       /// </summary>
-      public static long P(long from)
+      public static long MicroSeconds(long from)
       {
          return from - EAP.startMicroseconds;
       }
 
-      public static long K()
+      public static long MilliSeconds()
       {
          // Integer division truncates, so 1999 µs gives 1 ms.
-         return EAP.P() / 1000L;
+         return EAP.MicroSeconds() / 1000L;
       }
 
-      public static long K(long from)
+      public static long MilliSeconds(long from)
       {
-         return EAP.P(from) / 1000L;
+         return EAP.MicroSeconds(from) / 1000L;
       }
    }
 }

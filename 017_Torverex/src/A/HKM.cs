@@ -15,7 +15,7 @@ private static readonly long startMicroseconds = HighResolutionCounter.Microseco
 ///     Returns absolute elapsed microseconds for monitoring in the DALI device layer.
 /// </summary>
 /// <returns>Elapsed microseconds.</returns>
-public static long E() {
+public static long MicroSeconds() {
 return HighResolutionCounter.Microseconds - startMicroseconds;
 }
 
@@ -24,7 +24,7 @@ return HighResolutionCounter.Microseconds - startMicroseconds;
 /// </summary>
 /// <param name="t">A time in microseconds.</param>
 /// <returns>Elapsed microseconds.</returns>
-public static long E(long t) {
+public static long MicroSeconds(long t) {
 // The parameter is taken as a raw HighResolutionCounter reading in microseconds. A time taken
 // before the class was first used gives a negative result.
 return t - startMicroseconds;
@@ -34,9 +34,9 @@ return t - startMicroseconds;
 ///     Returns absolute elapsed milliseconds for monitoring in the DALI device layer.
 /// </summary>
 /// <returns>Elapsed milliseconds.</returns>
-public static long M() {
+public static long MilliSeconds() {
 // Integer division truncates toward zero, so 1999 µs gives 1 ms.
-return E() / 1000;
+return MicroSeconds() / 1000;
 }
 
 /// <summary>
@@ -44,8 +44,8 @@ return E() / 1000;
 /// </summary>
 /// <param name="t">A time in microseconds.</param>
 /// <returns>Elapsed milliseconds.</returns>
-public static long M(long t) {
-return E(t) / 1000;
+public static long MilliSeconds(long t) {
+return MicroSeconds(t) / 1000;
 }
 }
 }
