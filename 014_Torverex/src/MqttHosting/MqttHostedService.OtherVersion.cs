@@ -30,7 +30,7 @@ using Torverex.HostedService.Properties;
 using Torverex.MqttClient;
 using Microsoft.Extensions.Logging;
 
-namespace R2Kv35ggC97RWmJKbYH
+namespace MqttHosting
 {
   [HostedService]
   internal sealed class MqttHostedService : IHostedService
