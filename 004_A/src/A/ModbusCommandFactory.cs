@@ -28,27 +28,27 @@ namespace A
 				}
 				case ModbusFunctionCode.ReadCoils:
 				{
-					return new UCD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new ReadCoilsRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReadDiscreteInputs:
 				{
-					return new HCD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new ReadDiscreteInputsRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReadHoldingRegisters:
 				{
-					return new QCD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new ReadHoldingRegistersRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReadInputRegister:
 				{
-					return new PCD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new ReadInputRegisterRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.WriteSingleCoil:
 				{
-					return new SUD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new WriteSingleCoilRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.WriteSingleRegister:
 				{
-					return new ZUD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new WriteSingleRegisterRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReadExceptionStatus:
 				case ModbusFunctionCode.Diagnostic:
@@ -59,11 +59,11 @@ namespace A
 				}
 				case ModbusFunctionCode.WriteMultipleCoils:
 				{
-					return new WCD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new WriteMultipleCoilsRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.WriteMultipleRegisters:
 				{
-					return new KUD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new WriteMultipleRegistersRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReportServerId:
 				case ModbusFunctionCode.ReadFileRecord:
@@ -74,7 +74,7 @@ namespace A
 				}
 				case ModbusFunctionCode.WriteReadMultipleRegisters:
 				{
-					return new DUD(modbusCommands, startAdress, addressValues, responseTimeout);
+					return new WriteReadMultipleRegistersRequest(modbusCommands, startAdress, addressValues, responseTimeout);
 				}
 				case ModbusFunctionCode.ReadFifoQueue:
 				case ModbusFunctionCode.Error:

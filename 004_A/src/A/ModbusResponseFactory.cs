@@ -24,27 +24,27 @@ namespace A
 					}
 					case ModbusFunctionCode.ReadCoils:
 					{
-						return new TCD(responseData);
+						return new ReadCoilsResponse(responseData);
 					}
 					case ModbusFunctionCode.ReadDiscreteInputs:
 					{
-						return new XCD(responseData);
+						return new ReadDiscreteInputsResponse(responseData);
 					}
 					case ModbusFunctionCode.ReadHoldingRegisters:
 					{
-						return new LCD(responseData);
+						return new ReadHoldingRegistersResponse(responseData);
 					}
 					case ModbusFunctionCode.ReadInputRegister:
 					{
-						return new ACD(responseData);
+						return new ReadInputRegisterResponse(responseData);
 					}
 					case ModbusFunctionCode.WriteSingleCoil:
 					{
-						return new OUD(responseData);
+						return new WriteSingleCoilResponse(responseData);
 					}
 					case ModbusFunctionCode.WriteSingleRegister:
 					{
-						return new JUD(responseData);
+						return new WriteSingleRegisterResponse(responseData);
 					}
 					case ModbusFunctionCode.ReadExceptionStatus:
 					case ModbusFunctionCode.Diagnostic:
@@ -55,11 +55,11 @@ namespace A
 					}
 					case ModbusFunctionCode.WriteMultipleCoils:
 					{
-						return new GCD(responseData);
+						return new WriteMultipleCoilsResponse(responseData);
 					}
 					case ModbusFunctionCode.WriteMultipleRegisters:
 					{
-						return new YUD(responseData);
+						return new WriteMultipleRegistersResponse(responseData);
 					}
 					case ModbusFunctionCode.ReportServerId:
 					case ModbusFunctionCode.ReadFileRecord:
@@ -70,7 +70,7 @@ namespace A
 					}
 					case ModbusFunctionCode.WriteReadMultipleRegisters:
 					{
-						return new MUD(responseData);
+						return new WriteReadMultipleRegistersResponse(responseData);
 					}
 					case ModbusFunctionCode.ReadFifoQueue:
 					case ModbusFunctionCode.Error:

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Write single register (0x06) request: the register address and its new content.
     /// </summary>
-    internal sealed class ZUD : ModbusCommand
+    internal sealed class WriteSingleRegisterRequest : ModbusCommand
     {
-        public ZUD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public WriteSingleRegisterRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.WriteSingleRegister, startAddress, addressValues, responseTimeout)
         {
         }

@@ -7,9 +7,9 @@ namespace A
     /// Write multiple coils (0x0F) request: start address, quantity, byte count and one bit per
     /// coil (least significant bit of the first byte first); a nonzero register value is on.
     /// </summary>
-    internal sealed class WCD : ModbusCommand
+    internal sealed class WriteMultipleCoilsRequest : ModbusCommand
     {
-        public WCD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public WriteMultipleCoilsRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.WriteMultipleCoils, startAddress, addressValues, responseTimeout)
         {
         }

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read discrete inputs (0x02) request: start address and quantity (at most 2000).
     /// </summary>
-    internal sealed class HCD : ModbusCommand
+    internal sealed class ReadDiscreteInputsRequest : ModbusCommand
     {
-        public HCD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public ReadDiscreteInputsRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.ReadDiscreteInputs, startAddress, addressValues, responseTimeout)
         {
         }

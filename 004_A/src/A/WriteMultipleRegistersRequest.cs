@@ -7,9 +7,9 @@ namespace A
     /// Write multiple registers (0x10) request: start address, quantity, byte count and the
     /// register contents, high byte first.
     /// </summary>
-    internal sealed class KUD : ModbusCommand
+    internal sealed class WriteMultipleRegistersRequest : ModbusCommand
     {
-        public KUD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public WriteMultipleRegistersRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.WriteMultipleRegisters, startAddress, addressValues, responseTimeout)
         {
         }

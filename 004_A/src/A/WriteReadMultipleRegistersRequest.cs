@@ -7,9 +7,9 @@ namespace A
     /// Read/write multiple registers (0x17) request: writes the register contents and reads the
     /// same registers back in one transaction.
     /// </summary>
-    internal sealed class DUD : ModbusCommand
+    internal sealed class WriteReadMultipleRegistersRequest : ModbusCommand
     {
-        public DUD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public WriteReadMultipleRegistersRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.WriteReadMultipleRegisters, startAddress, addressValues, responseTimeout)
         {
         }

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read holding registers (0x03) request: start address and quantity (at most 125).
     /// </summary>
-    internal sealed class QCD : ModbusCommand
+    internal sealed class ReadHoldingRegistersRequest : ModbusCommand
     {
-        public QCD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public ReadHoldingRegistersRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.ReadHoldingRegisters, startAddress, addressValues, responseTimeout)
         {
         }

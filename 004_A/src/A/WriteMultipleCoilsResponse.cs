@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Write multiple coils (0x0F) response: echoes the request's address and quantity.
     /// </summary>
-    internal sealed class GCD : ModbusResponse
+    internal sealed class WriteMultipleCoilsResponse : ModbusResponse
     {
-        public GCD(byte[] responseData) : base(responseData)
+        public WriteMultipleCoilsResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read coils (0x01) request: start address and quantity (at most 2000).
     /// </summary>
-    internal sealed class UCD : ModbusCommand
+    internal sealed class ReadCoilsRequest : ModbusCommand
     {
-        public UCD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public ReadCoilsRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.ReadCoils, startAddress, addressValues, responseTimeout)
         {
         }

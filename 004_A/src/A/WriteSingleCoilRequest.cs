@@ -7,9 +7,9 @@ namespace A
     /// Write single coil (0x05) request: the coil address, then 0xFF00 for on or 0x0000 for off.
     /// Any nonzero register value switches the coil on.
     /// </summary>
-    internal sealed class SUD : ModbusCommand
+    internal sealed class WriteSingleCoilRequest : ModbusCommand
     {
-        public SUD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public WriteSingleCoilRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.WriteSingleCoil, startAddress, addressValues, responseTimeout)
         {
         }

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read/write multiple registers (0x17) response: byte count and data; each requested address gets its register value (the registers read back).
     /// </summary>
-    internal sealed class MUD : ModbusResponse
+    internal sealed class WriteReadMultipleRegistersResponse : ModbusResponse
     {
-        public MUD(byte[] responseData) : base(responseData)
+        public WriteReadMultipleRegistersResponse(byte[] responseData) : base(responseData)
         {
         }
 

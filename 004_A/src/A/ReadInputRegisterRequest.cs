@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read input registers (0x04) request: start address and quantity (at most 125).
     /// </summary>
-    internal sealed class PCD : ModbusCommand
+    internal sealed class ReadInputRegisterRequest : ModbusCommand
     {
-        public PCD(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
+        public ReadInputRegisterRequest(ModbusValueCommands modbusCommands, ushort startAddress, List<ushort> addressValues, int responseTimeout)
             : base(modbusCommands, ModbusFunctionCode.ReadInputRegister, startAddress, addressValues, responseTimeout)
         {
         }

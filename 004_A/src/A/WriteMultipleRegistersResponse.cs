@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Write multiple registers (0x10) response: echoes the request's address and quantity.
     /// </summary>
-    internal sealed class YUD : ModbusResponse
+    internal sealed class WriteMultipleRegistersResponse : ModbusResponse
     {
-        public YUD(byte[] responseData) : base(responseData)
+        public WriteMultipleRegistersResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read holding registers (0x03) response: byte count and data; each requested address gets its register value.
     /// </summary>
-    internal sealed class LCD : ModbusResponse
+    internal sealed class ReadHoldingRegistersResponse : ModbusResponse
     {
-        public LCD(byte[] responseData) : base(responseData)
+        public ReadHoldingRegistersResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Write single coil (0x05) response: echoes the request's address and coil state.
     /// </summary>
-    internal sealed class OUD : ModbusResponse
+    internal sealed class WriteSingleCoilResponse : ModbusResponse
     {
-        public OUD(byte[] responseData) : base(responseData)
+        public WriteSingleCoilResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read discrete inputs (0x02) response: byte count and data; each requested address gets its register value.
     /// </summary>
-    internal sealed class XCD : ModbusResponse
+    internal sealed class ReadDiscreteInputsResponse : ModbusResponse
     {
-        public XCD(byte[] responseData) : base(responseData)
+        public ReadDiscreteInputsResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read coils (0x01) response: byte count and data; each requested address gets its register value.
     /// </summary>
-    internal sealed class TCD : ModbusResponse
+    internal sealed class ReadCoilsResponse : ModbusResponse
     {
-        public TCD(byte[] responseData) : base(responseData)
+        public ReadCoilsResponse(byte[] responseData) : base(responseData)
         {
         }
 

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Write single register (0x06) response: echoes the request's address and new content.
     /// </summary>
-    internal sealed class JUD : ModbusResponse
+    internal sealed class WriteSingleRegisterResponse : ModbusResponse
     {
-        public JUD(byte[] responseData) : base(responseData)
+        public WriteSingleRegisterResponse(byte[] responseData) : base(responseData)
         {
         }
 

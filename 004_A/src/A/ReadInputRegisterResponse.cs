@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Read input registers (0x04) response: byte count and data; each requested address gets its register value.
     /// </summary>
-    internal sealed class ACD : ModbusResponse
+    internal sealed class ReadInputRegisterResponse : ModbusResponse
     {
-        public ACD(byte[] responseData) : base(responseData)
+        public ReadInputRegisterResponse(byte[] responseData) : base(responseData)
         {
         }
 
