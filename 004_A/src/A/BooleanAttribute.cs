@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Two-byte Boolean attribute. Any nonzero raw value reads as true.
 	/// </summary>
-	internal sealed class BooleanAttribute : LED<Boolean>
+	internal sealed class BooleanAttribute : ModbusValue<Boolean>
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="BooleanAttribute" /> class.

@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Four-byte float attribute. The raw value is divided by ScaleFactor when read.
 	/// </summary>
-	internal sealed class FloatAttribute : LED<Single>
+	internal sealed class FloatAttribute : ModbusValue<Single>
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="FloatAttribute" /> class.

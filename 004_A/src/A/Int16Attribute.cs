@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Two-byte signed attribute. Raw values are divided by ScaleFactor and truncated.
 	/// </summary>
-	internal sealed class Int16Attribute : LED<Int16>
+	internal sealed class Int16Attribute : ModbusValue<Int16>
 	{
 		public Int16Attribute(IModbusDevice parent, ModbusValueConfig registerConfig, Int16 defaultValue = 0) : base(parent, registerConfig, defaultValue, 2)
 		{

@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Four-byte signed attribute. Raw values are divided by ScaleFactor and truncated.
 	/// </summary>
-	internal sealed class Int32Attribute : LED<Int32>
+	internal sealed class Int32Attribute : ModbusValue<Int32>
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Int32Attribute" /> class.

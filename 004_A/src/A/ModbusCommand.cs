@@ -118,7 +118,7 @@ namespace A
 
 		private void SetResponseState(ModbusValueResponseState modbusValueResponseState)
 		{
-			BED? modbusValue = this.ModbusValue as BED;
+			IInternalModbusValue? modbusValue = this.ModbusValue as IInternalModbusValue;
 			if (modbusValue is not null)
 			{
 				// The function code name decides whether the read or the write state is updated; a

@@ -19,8 +19,8 @@ namespace A
     /// </summary>
     internal abstract class ModbusDeviceBase : IModbusDevice, INotifyPropertyChanged, IDisposable
     {
-        private readonly IED modbusValues;
-        private readonly LimitedConcurrentQueue<ICD> pendingCommands;
+        private readonly ModbusValues modbusValues;
+        private readonly LimitedConcurrentQueue<WriteModbusValueCommand> pendingCommands;
         private readonly int responseTimeoutInMilliseconds;
         private ModbusValueCommands currentRequest;
         private bool disposed;
@@ -50,11 +50,11 @@ namespace A
             canDoValueProcessing = false;
             valueProcessingBlockedUntilTicks = 0L;
             responseTimeoutInMilliseconds = deviceConfig.ResponseTimeoutInMilliseconds;
-            modbusValues = new IED(this, deviceConfig.ValueConfigs);
+            modbusValues = new ModbusValues(this, deviceConfig.ValueConfigs);
             modbusValues.K();
             // Bounded queues: 10 parsed responses and 100 pending commands.
             responseCommands = new LimitedConcurrentQueue<ModbusResponse>(10, false);
-            pendingCommands = new LimitedConcurrentQueue<ICD>(100, false);
+            pendingCommands = new LimitedConcurrentQueue<WriteModbusValueCommand>(100, false);
         }
 
         /// <summary>
@@ -108,18 +108,18 @@ namespace A
             return (canDoValueProcessing);
         }
         public void RaiseModbusValueChanged(IModbusValue modbusValue)
-        { if (modbusValue == null) return; ModbusValueChanged?.Invoke(this, new PED(modbusValue)); }
+        { if (modbusValue == null) return; ModbusValueChanged?.Invoke(this, new ModbusValueChangedEventArgs(modbusValue)); }
         public void RaiseModbusValueResponseStateChanged(IModbusValue modbusValue, ReadWriteType readWriteType, ModbusValueResponseState responseState)
-        { if (modbusValue == null) return; ModbusValueResponseStateChanged?.Invoke(this, new AED(modbusValue, readWriteType, responseState)); }
+        { if (modbusValue == null) return; ModbusValueResponseStateChanged?.Invoke(this, new ModbusValueResponseStateChangedEventArgs(modbusValue, readWriteType, responseState)); }
         public void ReUpdateAllValues(bool readValues, bool writeValues) { if (IsActive) { if (skipNextUpdate) skipNextUpdate = false; else modbusValues.D(readValues, writeValues); } }
         public void ClearCommands() { pendingCommands.Clear(); currentRequest = null; }
         public void ReceiveDataFrameFromDevice(byte[] data) { if (IsActive) HandleIncomingData(data); }
-        public void EnqueueCommand(ICD command) { pendingCommands.Enqueue(command); WorkAvailable?.Invoke(this, EventArgs.Empty); }
+        public void EnqueueCommand(WriteModbusValueCommand command) { pendingCommands.Enqueue(command); WorkAvailable?.Invoke(this, EventArgs.Empty); }
         public void ProcessOutgoingData(byte[] data) { if (IsActive) HandleOutgoingData(data); }
         public bool TryGetNextValueTime(out long ticks) => modbusValues.K(out ticks);
         public bool TryGetNextCommandTime(out long ticks)
         {
-            if (pendingCommands.TryPeek(out ICD command))
+            if (pendingCommands.TryPeek(out WriteModbusValueCommand command))
             {
                 ticks = command.em;
                 return (true);
@@ -138,7 +138,7 @@ namespace A
         {
             currentRequest = null;
             if (!CanDoValueProcessing()) return (false);
-            if (pendingCommands.TryDequeue(out ICD command)) currentRequest = CreateWriteRequest(command, responseTimeoutInMilliseconds);
+            if (pendingCommands.TryDequeue(out WriteModbusValueCommand command)) currentRequest = CreateWriteRequest(command, responseTimeoutInMilliseconds);
             if (currentRequest != null) return (true);
             IModbusValue modbusValue = modbusValues.fc();
             if (modbusValue != null) currentRequest = CreateReadRequest(modbusValue, responseTimeoutInMilliseconds);
@@ -192,7 +192,7 @@ namespace A
             if (this.canDoValueProcessing) valueProcessingBlockedUntilTicks = DateTime.UtcNow.Ticks + delayInMilliseconds * 10000;
             else valueProcessingBlockedUntilTicks = 0L;
         }
-        private static ModbusValueCommands CreateWriteRequest(ICD command, int argument)
+        private static ModbusValueCommands CreateWriteRequest(WriteModbusValueCommand command, int argument)
         {
             if (command == null) return (null);
             ModbusFunctionCode functionCode = (ModbusFunctionCode)command.K.ValueConfig.WriteFunction;
@@ -206,10 +206,10 @@ namespace A
         private static ModbusValueCommands CreateReadRequest(IModbusValue modbusValue, int argument)
         {
             if (modbusValue == null) return (null);
-            if (modbusValue is BED value) value.D();
+            if (modbusValue is IInternalModbusValue value) value.D();
             ModbusFunctionCode functionCode = (ModbusFunctionCode)modbusValue.ValueConfig.ReadFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
-            ModbusValueCommands request = new ModbusValueCommands((BED)modbusValue, functionCode);
+            ModbusValueCommands request = new ModbusValueCommands((IInternalModbusValue)modbusValue, functionCode);
             // Sorted and deduplicated, so several byte mappings on one register produce one
             // address and AddCommands sees ascending order.
             SortedDictionary<ushort, ModbusRegisterValue> addresses = new SortedDictionary<ushort, ModbusRegisterValue>();

@@ -37,13 +37,13 @@ namespace A
             IValueRefreshTime[] refreshReadValuesOnValueChanged, int responseTimeoutInMilliseconds,
             double scaleFactor, string scaledUnit)
         {
-            List<GED> vals = new List<GED>();
-            // Every mapping must be a GED from CreateByteAddressMapping, and a single other
+            List<ByteAddressMapping> vals = new List<ByteAddressMapping>();
+            // Every mapping must be a ByteAddressMapping from CreateByteAddressMapping, and a single other
             // implementation makes the whole call return null. A null array throws from foreach.
             // An empty array gives a value with no mappings.
             foreach (var item in addressMappings)
             {
-                if (item is GED m)
+                if (item is ByteAddressMapping m)
                 {
                     vals.Add(m);
                 }
@@ -66,7 +66,7 @@ namespace A
 
         public IValueRefreshTime CreateValueRefreshTime(string identifier, long timeInSeconds)
         {
-            return new WED(identifier, timeInSeconds);
+            return new ValueRefreshTime(identifier, timeInSeconds);
         }
 
         public IValueConfigGroup CreateValueConfigGroup(string identifier, string[] valueIdentifiers)
@@ -76,7 +76,7 @@ namespace A
 
         public IByteAddressMapping CreateByteAddressMapping(int address, Torverex.Modbus.HighLow mapToValueByte)
         {
-            return new GED((ushort)address, mapToValueByte);
+            return new ByteAddressMapping((ushort)address, mapToValueByte);
         }
 
         public IDeviceConfig CreateDeviceConfig(Guid id, string name, int responseTimeoutInMilliseconds)
@@ -84,7 +84,7 @@ namespace A
             // Guid.Empty is rejected because devices find their configuration by this id.
             if (id == Guid.Empty) return null;
             
-            return new KCD(id, name, responseTimeoutInMilliseconds);
+            return new DeviceConfig(id, name, responseTimeoutInMilliseconds);
         }
 
         /// <summary>

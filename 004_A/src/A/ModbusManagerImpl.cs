@@ -29,7 +29,7 @@ namespace A
             // The factory receives this manager so that device creation can look up configurations
             // through DeviceConfigs.
             this.fac = new ModbusFactoryImpl(this);
-            this.configs = new YCD();
+            this.configs = new DeviceConfigs();
             this.devices = new ModbusDevices();
         }
 

@@ -19,7 +19,7 @@ namespace A
 			Error
 		}
 
-		public ModbusValueCommands(BED modbusValue, ModbusFunctionCode readFunctionCode)
+		public ModbusValueCommands(IInternalModbusValue modbusValue, ModbusFunctionCode readFunctionCode)
 		{
 			this.ModbusValue = modbusValue;
 			this.functionCode = readFunctionCode;
@@ -30,7 +30,7 @@ namespace A
 			this.isReadFunction = Enum.IsDefined(typeof(ModbusReadFunction), (int)(byte)readFunctionCode);
 		}
 
-		public BED ModbusValue
+		public IInternalModbusValue ModbusValue
 		{
 			get;
 		}

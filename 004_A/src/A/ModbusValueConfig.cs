@@ -19,7 +19,7 @@ namespace A
 			ModbusReadFunction modbusReadFunction,
 			ModbusWriteFunction modbusWriteFunction,
 			int refreshTimeInSeconds,
-			GED[] byteMappings,
+			ByteAddressMapping[] byteMappings,
 			IValueRefreshTime[] refreshReadValuesOnValueChanged,
 			int responseTimeout,
 			double scaleFactor
@@ -54,7 +54,7 @@ namespace A
 			ModbusReadFunction modbusReadFunction,
 			ModbusWriteFunction modbusWriteFunction,
 			int refreshTimeInSeconds,
-			GED[] byteMappings,
+			ByteAddressMapping[] byteMappings,
 			IValueRefreshTime[] refreshReadValuesOnValueChanged,
 			int responseTimeout,
 			double scaleFactor
@@ -157,7 +157,7 @@ namespace A
 
 		public bool IsReadable => ReadFunction != ModbusReadFunction.Unknown;
 
-		private readonly List<GED> ByteMappingList;
+		private readonly List<ByteAddressMapping> ByteMappingList;
 
 		private readonly List<IValueRefreshTime> RefreshReadValuesOnValueChangedList;
 		

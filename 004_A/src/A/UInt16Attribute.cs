@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Two-byte unsigned attribute. Raw values are divided by ScaleFactor and truncated.
 	/// </summary>
-	internal sealed class UInt16Attribute : LED<UInt16>
+	internal sealed class UInt16Attribute : ModbusValue<UInt16>
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="UInt16Attribute" /> class.

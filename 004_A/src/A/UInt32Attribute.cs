@@ -7,7 +7,7 @@ namespace A
 	/// <summary>
 	/// Four-byte unsigned attribute. Raw values are divided by ScaleFactor and truncated.
 	/// </summary>
-	internal sealed class UInt32Attribute : LED<UInt32>
+	internal sealed class UInt32Attribute : ModbusValue<UInt32>
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="UInt32Attribute" /> class.

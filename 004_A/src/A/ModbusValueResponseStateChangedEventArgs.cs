@@ -8,9 +8,9 @@ namespace A
     /// Event arguments carrying a value, whether a read or a write changed state, and the new
     /// response state.
     /// </summary>
-    internal sealed class AED : IModbusValueResponseStateChangedEventArgs
+    internal sealed class ModbusValueResponseStateChangedEventArgs : IModbusValueResponseStateChangedEventArgs
     {
-        public AED(IModbusValue modbusValue, ReadWriteType readWriteType, ModbusValueResponseState responseState)
+        public ModbusValueResponseStateChangedEventArgs(IModbusValue modbusValue, ReadWriteType readWriteType, ModbusValueResponseState responseState)
         {
             this.modbusValue = modbusValue;
             this.readWriteType = readWriteType;

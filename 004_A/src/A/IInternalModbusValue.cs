@@ -6,7 +6,7 @@ namespace A
     /// <summary>
     /// Internal side of a device value, used by the device, its value collection and the commands.
     /// </summary>
-    internal interface BED : IModbusValue
+    internal interface IInternalModbusValue : IModbusValue
     {
         new ModbusValueResponseState ReadResponse { get; set; }
 

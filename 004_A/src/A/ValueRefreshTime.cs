@@ -7,9 +7,9 @@ namespace A
     /// Identifier of a value to be re-read, with the delay in milliseconds after the owning value
     /// changes.
     /// </summary>
-    internal sealed class WED : IValueRefreshTime
+    internal sealed class ValueRefreshTime : IValueRefreshTime
     {
-        public WED(string identifier, long timeInMilliseconds)
+        public ValueRefreshTime(string identifier, long timeInMilliseconds)
         {
             this.identifier = identifier;
             this.timeInMilliseconds = timeInMilliseconds;

@@ -8,12 +8,12 @@ namespace A
     /// A queued write of one value: the register contents to send, by address, and the time the
     /// write was queued, so the oldest write goes first.
     /// </summary>
-    internal sealed class ICD
+    internal sealed class WriteModbusValueCommand
     {
         /// <summary>
         /// The value to write.
         /// </summary>
-        public readonly BED K;
+        public readonly IInternalModbusValue K;
 
         public readonly ModbusWriteFunction WriteFunction;
 
@@ -27,7 +27,7 @@ namespace A
         /// </summary>
         public readonly long em;
 
-        public ICD(BED modbusValue, ModbusWriteFunction writeFunction, SortedDictionary<ushort, ModbusRegisterValue> registerValues)
+        public WriteModbusValueCommand(IInternalModbusValue modbusValue, ModbusWriteFunction writeFunction, SortedDictionary<ushort, ModbusRegisterValue> registerValues)
         {
             K = modbusValue;
             WriteFunction = writeFunction;

@@ -155,9 +155,9 @@ namespace A
                     throw new ArgumentOutOfRangeException("mapToValueByte", mapToValueByte, null);
             }
 
-            // Only EED values receive the mapping record, and other values are recorded in the
+            // Only IModbusValueByteMapping values receive the mapping record, and other values are recorded in the
             // cell alone.
-            if (value is EED md)
+            if (value is IModbusValueByteMapping md)
             {
                 md.J(new Torverex.Modbus.Commands.CellAddressByteMapping(index, address, mapToValueByte));
             }

@@ -17,7 +17,7 @@ namespace A
     /// Base for one typed device value: holds the current value under a lock, keeps its scaled
     /// double form in bx and turns changes into queued writes and change notifications.
     /// </summary>
-    internal abstract class LED<TValue> : BED, IModbusValue, IDisposable, EED, INotifyPropertyChanged where TValue : struct, IComparable
+    internal abstract class ModbusValue<TValue> : IInternalModbusValue, IModbusValue, IDisposable, IModbusValueByteMapping, INotifyPropertyChanged where TValue : struct, IComparable
     {
         private readonly object syncRoot;
         private readonly ModbusValueConfig config;
@@ -30,7 +30,7 @@ namespace A
         /// Values whose next read is rescheduled when this value changes, each paired with its
         /// delay in milliseconds; rebuilt by S.
         /// </summary>
-        protected readonly List<Tuple<BED, long>> br = new List<Tuple<BED, long>>();
+        protected readonly List<Tuple<IInternalModbusValue, long>> br = new List<Tuple<IInternalModbusValue, long>>();
         private TValue currentValue;
         private bool isWritten;
         private int refreshTimeInSeconds;
@@ -98,7 +98,7 @@ namespace A
         /// Each byte address mapping is handed to bp with its position, counting from 0 in config
         /// order, so that position is the byte index of the value.
         /// </summary>
-        internal LED([NotNull] IModbusDevice device, [NotNull] ModbusValueConfig valueConfig, TValue initialValue, int byteCount)
+        internal ModbusValue([NotNull] IModbusDevice device, [NotNull] ModbusValueConfig valueConfig, TValue initialValue, int byteCount)
         {
             syncRoot = new object();
             config = valueConfig ?? throw new ArgumentNullException(@"b");
@@ -262,13 +262,13 @@ namespace A
         {
             br.Clear();
             if (config.RefreshReadValuesOnValueChanged.Count == 0) return;
-            Dictionary<string, Tuple<BED, long>> saveCopy = new Dictionary<string, Tuple<BED, long>>();
+            Dictionary<string, Tuple<IInternalModbusValue, long>> saveCopy = new Dictionary<string, Tuple<IInternalModbusValue, long>>();
             foreach (IValueRefreshTime valueRefreshTime in config.RefreshReadValuesOnValueChanged)
             {
-                BED experimental = (BED)bo.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
+                IInternalModbusValue experimental = (IInternalModbusValue)bo.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
                 if (experimental == null) continue;
                 if (saveCopy.ContainsKey(experimental.Identifier)) continue;
-                saveCopy.Add(experimental.Identifier, new Tuple<BED, long>(experimental, valueRefreshTime.TimeInMilliseconds));
+                saveCopy.Add(experimental.Identifier, new Tuple<IInternalModbusValue, long>(experimental, valueRefreshTime.TimeInMilliseconds));
             }
 
             br.AddRange(saveCopy.Values);
@@ -359,7 +359,7 @@ namespace A
 
             // The write is queued only on ModbusDeviceBase devices, but the value counts as written either way.
             if (bo is ModbusDeviceBase oed)
-                oed.EnqueueCommand(new ICD(this, config.WriteFunction, saveDictionary));
+                oed.EnqueueCommand(new WriteModbusValueCommand(this, config.WriteFunction, saveDictionary));
             isWritten = true;
         }
 
@@ -425,7 +425,7 @@ namespace A
 
         private void UpdateDependentReadTimes()
         {
-            foreach (Tuple<BED, long> tuple in br)
+            foreach (Tuple<IInternalModbusValue, long> tuple in br)
             {
                 if (tuple.Item1.IsReadable)
                 {

@@ -11,7 +11,7 @@ namespace A
     /// The values of one device, indexed by identifier and kept in insertion order; every change to
     /// these collections takes syncRoot.
     /// </summary>
-    internal sealed class IED : IModbusValues
+    internal sealed class ModbusValues : IModbusValues
     {
         private readonly object syncRoot = new object();
         private readonly Dictionary<string, IModbusValue> valuesByIdentifier;
@@ -25,7 +25,7 @@ namespace A
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly IReadOnlyList<IModbusValue> readOnlyValues;
 
-        public IED(IModbusDevice device, IValueConfigs valueConfigs)
+        public ModbusValues(IModbusDevice device, IValueConfigs valueConfigs)
         {
             if (valueConfigs == null)
             {
@@ -191,7 +191,7 @@ namespace A
                             , ModbusReadFunction readFunction
                             , ModbusWriteFunction writeFunction
                             , int byteCount
-                            , GED[] byteAddressMappings
+                            , ByteAddressMapping[] byteAddressMappings
                             , IValueRefreshTime[] refreshReadValues
                             , int refreshTimeInSeconds
                             , double scaleFactor)
@@ -206,7 +206,7 @@ namespace A
         {
             foreach (IModbusValue value in values)
             {
-                if (value is BED bed)
+                if (value is IInternalModbusValue bed)
                 {
                     bed.S();
                 }
@@ -281,7 +281,7 @@ namespace A
                 long utcTicks = DateTime.UtcNow.Ticks;
                 for (var i = 0; i < values.Count; i++)
                 {
-                    if (!(values[i] is BED bed)) continue;
+                    if (!(values[i] is IInternalModbusValue bed)) continue;
                     if (resetReadTimes)
                     {
                         bed.WriteResponse = ModbusValueResponseState.None;

@@ -7,9 +7,9 @@ namespace A
     /// Maps one value byte to the high or low half of a register address; the setters are internal
     /// so only this assembly can change a mapping.
     /// </summary>
-    internal sealed class GED : Torverex.Modbus.Configs.IByteAddressMapping
+    internal sealed class ByteAddressMapping : Torverex.Modbus.Configs.IByteAddressMapping
     {
-        internal GED(ushort address, HighLow mapToValueByte)
+        internal ByteAddressMapping(ushort address, HighLow mapToValueByte)
         {
             Address = address;
             MapToValueByte = mapToValueByte;

@@ -9,7 +9,7 @@ namespace A
     /// Device configurations indexed by id and by name. Both indexes are updated together under
     /// syncRoot and each config appears in both.
     /// </summary>
-    internal sealed class YCD : IDeviceConfigs
+    internal sealed class DeviceConfigs : IDeviceConfigs
     {
         public IReadOnlyList<IDeviceConfig> Configs
         {
@@ -40,10 +40,10 @@ namespace A
                     deviceConfig.Name = baseName + @"_" + appendNumber.ToString();
                 }
 
-                // The cast throws for configs that are not KCD, after the name may already have
+                // The cast throws for configs that are not DeviceConfig, after the name may already have
                 // been changed.
-                configsById.Add(deviceConfig.Id, (KCD)deviceConfig);
-                configsByName.Add(deviceConfig.Name, (KCD)deviceConfig);
+                configsById.Add(deviceConfig.Id, (DeviceConfig)deviceConfig);
+                configsByName.Add(deviceConfig.Name, (DeviceConfig)deviceConfig);
             }
 
             return true;
@@ -54,7 +54,7 @@ namespace A
             if (id == Guid.Empty) return false;
             lock (syncRoot)
             {
-                if (configsById.TryGetValue(id, out KCD experimental))
+                if (configsById.TryGetValue(id, out DeviceConfig experimental))
                 {
                     configsByName.Remove(experimental.Name);
                     configsById.Remove(experimental.Id);
@@ -69,7 +69,7 @@ namespace A
         {
             lock (syncRoot)
             {
-                if (configsByName.TryGetValue(name, out KCD nullable))
+                if (configsByName.TryGetValue(name, out DeviceConfig nullable))
                 {
                     return nullable;
                 }
@@ -82,7 +82,7 @@ namespace A
         {
             lock (syncRoot)
             {
-                if (configsById.TryGetValue(id, out KCD nullable))
+                if (configsById.TryGetValue(id, out DeviceConfig nullable))
                 {
                     return nullable;
                 }
@@ -92,14 +92,14 @@ namespace A
         }
 
         private readonly object syncRoot = new object();
-        private readonly Dictionary<Guid, KCD> configsById;
+        private readonly Dictionary<Guid, DeviceConfig> configsById;
 
-        private readonly Dictionary<string, KCD> configsByName;
+        private readonly Dictionary<string, DeviceConfig> configsByName;
 
-        public YCD()
+        public DeviceConfigs()
         {
-            configsById = new Dictionary<Guid, KCD>();
-            configsByName = new Dictionary<string, KCD>();
+            configsById = new Dictionary<Guid, DeviceConfig>();
+            configsByName = new Dictionary<string, DeviceConfig>();
         }
     }
 }

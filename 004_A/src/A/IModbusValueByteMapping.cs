@@ -5,7 +5,7 @@ namespace A
     /// <summary>
     /// A value that learns which register byte each of its bytes maps to.
     /// </summary>
-    internal interface EED
+    internal interface IModbusValueByteMapping
     {
         bool J(CellAddressByteMapping mapping);
     }

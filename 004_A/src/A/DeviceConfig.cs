@@ -9,9 +9,9 @@ namespace A
     /// A device configuration. The id must not be empty. The response timeout is clamped to
     /// 150..60000 ms, so 50 becomes 150 and 90000 becomes 60000.
     /// </summary>
-    internal sealed class KCD : IDeviceConfig
+    internal sealed class DeviceConfig : IDeviceConfig
     {
-        internal KCD(Guid id, string name, int responseTimeoutInMilliseconds)
+        internal DeviceConfig(Guid id, string name, int responseTimeoutInMilliseconds)
         {
             if (id.Equals(Guid.Empty))
             {

@@ -6,9 +6,9 @@ namespace A
     /// <summary>
     /// Event arguments naming the value whose content changed.
     /// </summary>
-    internal sealed class PED : IModbusValueChangedEventArgs
+    internal sealed class ModbusValueChangedEventArgs : IModbusValueChangedEventArgs
     {
-        public PED(IModbusValue modbusValue)
+        public ModbusValueChangedEventArgs(IModbusValue modbusValue)
         {
             this.modbusValue = modbusValue;
         }
