@@ -24,7 +24,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Boolean.</returns>
-		public override Boolean N(Double value)
+		public override Boolean GetValueFromScaledValue(Double value)
 		{
 			return value != 0;
 		}
@@ -34,7 +34,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(Boolean value)
+		public override Double GetScaledValueFromValue(Boolean value)
 		{
 			// True becomes ScaleFactor in raw form. With a ScaleFactor of 1 the raw value is 1,
 			// and reading it back gives true.
@@ -44,10 +44,10 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
 		    // True is written as 0xFF00 and false as 0.
-		    L(BitConverter.GetBytes(Value ? (UInt16)0xFF00 : UInt16.MinValue));
+		    CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value ? (UInt16)0xFF00 : UInt16.MinValue));
 		}
 		
 		/// <summary>
@@ -56,7 +56,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference Value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(Boolean value, ref Boolean refVal)
+		public override Boolean OnSetValue(Boolean value, ref Boolean refVal)
 		{
 			if (value == refVal)
 			{
@@ -71,15 +71,15 @@ namespace A
 		/// <summary>
 		/// Set values from raw
 		/// </summary>
-		public override void T(ref Boolean value, Boolean isValid)
+		public override void OnValueChanged(ref Boolean value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value ? (UInt16)0xFF00 : UInt16.MinValue));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value ? (UInt16)0xFF00 : UInt16.MinValue));
 			}
 		}
 
-		public override String H(Boolean value)
+		public override String ConvertValueToHexString(Boolean value)
 		{
 			return value ? XUD.K(248) : XUD.K(239);
 		}
@@ -88,7 +88,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -96,8 +96,8 @@ namespace A
 			}
 
 			Boolean value = BitConverter.ToUInt16(bytes, 0) != 0;
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

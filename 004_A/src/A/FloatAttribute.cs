@@ -24,7 +24,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Single.</returns>
-		public override Single N(Double value)
+		public override Single GetValueFromScaledValue(Double value)
 		{
 			// A ScaleFactor of 0 yields 0 rather than infinity or NaN. For example, a raw 2500
 			// with ScaleFactor 100 gives 25.0.
@@ -36,7 +36,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(Single value)
+		public override Double GetScaledValueFromValue(Single value)
 		{
 			return value * ScaleFactor;
 		}
@@ -44,9 +44,9 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
-			L(BitConverter.GetBytes(Value));
+			CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value));
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(Single value, ref Single refVal)
+		public override Boolean OnSetValue(Single value, ref Single refVal)
 		{
 			// Exact float comparison, so any difference at all counts as a change.
 			if (value == refVal)
@@ -66,15 +66,15 @@ namespace A
 			return true;
 		}
 
-		public override void T(ref Single value, Boolean isValid)
+		public override void OnValueChanged(ref Single value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value));
 			}
 		}
 
-		public override String H(Single value)
+		public override String ConvertValueToHexString(Single value)
 		{
 			return value.ToString(XUD.K(257));
 		}
@@ -83,7 +83,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -91,8 +91,8 @@ namespace A
 			}
 
 			Single value = BitConverter.ToSingle(bytes, 0);
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

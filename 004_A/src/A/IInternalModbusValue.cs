@@ -15,26 +15,26 @@ namespace A
         /// <summary>
         /// Schedules the next read one refresh time from now (0 when not polled).
         /// </summary>
-        void D();
+        void RefreshNextReadValueTimeTicks();
 
         /// <summary>
         /// Resolves the values to be read again when this value changes.
         /// </summary>
-        void S();
+        void InitializeRefreshReadValuesOnValueChanged();
 
         /// <summary>
         /// Queues a write of the current value when the value is writable.
         /// </summary>
-        void M();
+        void ForceWriteValue();
 
         /// <summary>
         /// Sets whether the current value counts as written.
         /// </summary>
-        void O(bool written);
+        void SetWritten(bool written);
 
         /// <summary>
         /// Takes the value from the registers read from the device.
         /// </summary>
-        void K(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
+        void UpdateValue(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
     }
 }

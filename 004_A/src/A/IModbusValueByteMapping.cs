@@ -7,6 +7,6 @@ namespace A
     /// </summary>
     internal interface IModbusValueByteMapping
     {
-        bool J(CellAddressByteMapping mapping);
+        bool AddByteToMemoryCellMapping(CellAddressByteMapping mapping);
     }
 }

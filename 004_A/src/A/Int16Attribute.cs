@@ -18,7 +18,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Int16.</returns>
-		public override Int16 N(Double value)
+		public override Int16 GetValueFromScaledValue(Double value)
 		{
 			// The cast truncates toward zero, so a raw 257 with ScaleFactor 10 gives 25. A
 			// ScaleFactor of 0 yields 0.
@@ -30,7 +30,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(Int16 value)
+		public override Double GetScaledValueFromValue(Int16 value)
 		{
 			// The value is scaled back up, so 25 with ScaleFactor 10 becomes a raw 250.
 			return value * ScaleFactor;
@@ -39,9 +39,9 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
-			L(BitConverter.GetBytes(Value));
+			CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value));
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(Int16 value, ref Int16 refVal)
+		public override Boolean OnSetValue(Int16 value, ref Int16 refVal)
 		{
 			if (value == refVal)
 			{
@@ -60,15 +60,15 @@ namespace A
 			return true;
 		}
 
-		public override void T(ref Int16 value, Boolean isValid)
+		public override void OnValueChanged(ref Int16 value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value));
 			}
 		}
 
-		public override String H(Int16 value)
+		public override String ConvertValueToHexString(Int16 value)
 		{
 			return value.ToString(XUD.K(262));
 		}
@@ -77,7 +77,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -85,8 +85,8 @@ namespace A
 			}
 
 			Int16 value = BitConverter.ToInt16(bytes, 0);
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

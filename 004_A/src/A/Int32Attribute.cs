@@ -24,7 +24,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Int32.</returns>
-		public override Int32 N(Double value)
+		public override Int32 GetValueFromScaledValue(Double value)
 		{
 			// The cast truncates, so a raw 1234 with ScaleFactor 100 gives 12. A ScaleFactor of 0
 			// yields 0.
@@ -36,7 +36,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(Int32 value)
+		public override Double GetScaledValueFromValue(Int32 value)
 		{
 			return value * ScaleFactor;
 		}
@@ -44,11 +44,11 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
 			// The four bytes come from BitConverter, so their order follows the machine's
 			// endianness.
-			L(BitConverter.GetBytes(Value));
+			CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value));
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference Value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(Int32 value, ref Int32 refVal)
+		public override Boolean OnSetValue(Int32 value, ref Int32 refVal)
 		{
 			if (value == refVal)
 			{
@@ -67,15 +67,15 @@ namespace A
 			return true;
 		}
 
-		public override void T(ref Int32 value, Boolean isValid)
+		public override void OnValueChanged(ref Int32 value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value));
 			}
 		}
 
-		public override String H(Int32 value)
+		public override String ConvertValueToHexString(Int32 value)
 		{
 			return value.ToString(XUD.K(257));
 		}
@@ -84,7 +84,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -92,8 +92,8 @@ namespace A
 			}
 
 			Int32 value = BitConverter.ToInt32(bytes, 0);
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

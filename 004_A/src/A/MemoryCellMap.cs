@@ -157,9 +157,9 @@ namespace A
 
             // Only IModbusValueByteMapping values receive the mapping record, and other values are recorded in the
             // cell alone.
-            if (value is IModbusValueByteMapping md)
+            if (value is IModbusValueByteMapping byteMappingValue)
             {
-                md.J(new Torverex.Modbus.Commands.CellAddressByteMapping(index, address, mapToValueByte));
+                byteMappingValue.AddByteToMemoryCellMapping(new Torverex.Modbus.Commands.CellAddressByteMapping(index, address, mapToValueByte));
             }
 
             return true;

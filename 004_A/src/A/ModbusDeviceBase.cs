@@ -51,7 +51,7 @@ namespace A
             valueProcessingBlockedUntilTicks = 0L;
             responseTimeoutInMilliseconds = deviceConfig.ResponseTimeoutInMilliseconds;
             modbusValues = new ModbusValues(this, deviceConfig.ValueConfigs);
-            modbusValues.K();
+            modbusValues.InitializeAllRefreshReadValuesOnValueChanged();
             // Bounded queues: 10 parsed responses and 100 pending commands.
             responseCommands = new LimitedConcurrentQueue<ModbusResponse>(10, false);
             pendingCommands = new LimitedConcurrentQueue<WriteModbusValueCommand>(100, false);
@@ -111,17 +111,17 @@ namespace A
         { if (modbusValue == null) return; ModbusValueChanged?.Invoke(this, new ModbusValueChangedEventArgs(modbusValue)); }
         public void RaiseModbusValueResponseStateChanged(IModbusValue modbusValue, ReadWriteType readWriteType, ModbusValueResponseState responseState)
         { if (modbusValue == null) return; ModbusValueResponseStateChanged?.Invoke(this, new ModbusValueResponseStateChangedEventArgs(modbusValue, readWriteType, responseState)); }
-        public void ReUpdateAllValues(bool readValues, bool writeValues) { if (IsActive) { if (skipNextUpdate) skipNextUpdate = false; else modbusValues.D(readValues, writeValues); } }
+        public void ReUpdateAllValues(bool readValues, bool writeValues) { if (IsActive) { if (skipNextUpdate) skipNextUpdate = false; else modbusValues.ReUpdateAllValues(readValues, writeValues); } }
         public void ClearCommands() { pendingCommands.Clear(); currentRequest = null; }
         public void ReceiveDataFrameFromDevice(byte[] data) { if (IsActive) HandleIncomingData(data); }
         public void EnqueueCommand(WriteModbusValueCommand command) { pendingCommands.Enqueue(command); WorkAvailable?.Invoke(this, EventArgs.Empty); }
         public void ProcessOutgoingData(byte[] data) { if (IsActive) HandleOutgoingData(data); }
-        public bool TryGetNextValueTime(out long ticks) => modbusValues.K(out ticks);
+        public bool TryGetNextValueTime(out long ticks) => modbusValues.GetOldestReadValueTimeTicks(out ticks);
         public bool TryGetNextCommandTime(out long ticks)
         {
             if (pendingCommands.TryPeek(out WriteModbusValueCommand command))
             {
-                ticks = command.em;
+                ticks = command.CreatedAtTimeTicks;
                 return (true);
             }
             // With no pending command, long.MaxValue means nothing is due.
@@ -140,7 +140,7 @@ namespace A
             if (!CanDoValueProcessing()) return (false);
             if (pendingCommands.TryDequeue(out WriteModbusValueCommand command)) currentRequest = CreateWriteRequest(command, responseTimeoutInMilliseconds);
             if (currentRequest != null) return (true);
-            IModbusValue modbusValue = modbusValues.fc();
+            IModbusValue modbusValue = modbusValues.GetNextReadableUpdateItem();
             if (modbusValue != null) currentRequest = CreateReadRequest(modbusValue, responseTimeoutInMilliseconds);
             return (currentRequest != null);
         }
@@ -158,7 +158,7 @@ namespace A
                 {
                     case ModbusValueCommands.RequestState.Finished: delay = 0; break;
                     case ModbusValueCommands.RequestState.Pending: delay = 100; break;
-                    case ModbusValueCommands.RequestState.Error: currentRequest?.ModbusValue.D(); currentRequest = null; ResponseCommands.Clear(); return false;
+                    case ModbusValueCommands.RequestState.Error: currentRequest?.ModbusValue.RefreshNextReadValueTimeTicks(); currentRequest = null; ResponseCommands.Clear(); return false;
                 }
             }
             return (true);
@@ -195,10 +195,10 @@ namespace A
         private static ModbusValueCommands CreateWriteRequest(WriteModbusValueCommand command, int argument)
         {
             if (command == null) return (null);
-            ModbusFunctionCode functionCode = (ModbusFunctionCode)command.K.ValueConfig.WriteFunction;
+            ModbusFunctionCode functionCode = (ModbusFunctionCode)command.ModbusValue.ValueConfig.WriteFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
-            ModbusValueCommands request = new ModbusValueCommands(command.K, functionCode);
-            AddCommands(request, command.el, argument);
+            ModbusValueCommands request = new ModbusValueCommands(command.ModbusValue, functionCode);
+            AddCommands(request, command.RegisterValues, argument);
             // Null means there is nothing to send, either because no write function is configured
             // or because no commands resulted.
             return (request.ModbusCommands.Count > 0 ? request : null);
@@ -206,7 +206,7 @@ namespace A
         private static ModbusValueCommands CreateReadRequest(IModbusValue modbusValue, int argument)
         {
             if (modbusValue == null) return (null);
-            if (modbusValue is IInternalModbusValue value) value.D();
+            if (modbusValue is IInternalModbusValue value) value.RefreshNextReadValueTimeTicks();
             ModbusFunctionCode functionCode = (ModbusFunctionCode)modbusValue.ValueConfig.ReadFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
             ModbusValueCommands request = new ModbusValueCommands((IInternalModbusValue)modbusValue, functionCode);

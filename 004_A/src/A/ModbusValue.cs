@@ -15,28 +15,28 @@ namespace A
 {
     /// <summary>
     /// Base for one typed device value: holds the current value under a lock, keeps its scaled
-    /// double form in bx and turns changes into queued writes and change notifications.
+    /// double form in scaledValue and turns changes into queued writes and change notifications.
     /// </summary>
     internal abstract class ModbusValue<TValue> : IInternalModbusValue, IModbusValue, IDisposable, IModbusValueByteMapping, INotifyPropertyChanged where TValue : struct, IComparable
     {
         private readonly object syncRoot;
         private readonly ModbusValueConfig config;
-        public readonly int bn;
+        public readonly int ByteCount;
 
-        public readonly IModbusDevice bo;
-        public readonly MemoryCellMap bp;
-        protected readonly Dictionary<int, CellAddressByteMapping> bq;
+        public readonly IModbusDevice Device;
+        public readonly MemoryCellMap CellMap;
+        protected readonly Dictionary<int, CellAddressByteMapping> byteToCellMappings;
         /// <summary>
         /// Values whose next read is rescheduled when this value changes, each paired with its
-        /// delay in milliseconds; rebuilt by S.
+        /// delay in milliseconds; rebuilt by InitializeRefreshReadValuesOnValueChanged.
         /// </summary>
-        protected readonly List<Tuple<IInternalModbusValue, long>> br = new List<Tuple<IInternalModbusValue, long>>();
+        protected readonly List<Tuple<IInternalModbusValue, long>> refreshReadValuesOnValueChanged = new List<Tuple<IInternalModbusValue, long>>();
         private TValue currentValue;
         private bool isWritten;
         private int refreshTimeInSeconds;
         private ModbusValueResponseState readResponse;
         private ModbusValueResponseState writeResponse;
-        protected double bx;
+        protected double scaledValue;
 
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -81,38 +81,38 @@ namespace A
                 } while (originalHandler != currentHandler);
             }
         }
-        public abstract TValue N(double scaledValue);
+        public abstract TValue GetValueFromScaledValue(double scaledValue);
 
-        public abstract double V(TValue value);
+        public abstract double GetScaledValueFromValue(TValue value);
 
-        public abstract void E();
-        public abstract bool U(TValue newValue, ref TValue storedValue);
+        public abstract void OnForceWriteValue();
+        public abstract bool OnSetValue(TValue newValue, ref TValue storedValue);
 
-        public abstract void T(ref TValue value, bool write);
+        public abstract void OnValueChanged(ref TValue value, bool write);
 
-        public abstract void K(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
+        public abstract void UpdateValue(SortedDictionary<ushort, ModbusRegisterValue> cells, bool write);
 
-        public abstract string H(TValue value);
+        public abstract string ConvertValueToHexString(TValue value);
 
         /// <summary>
-        /// Each byte address mapping is handed to bp with its position, counting from 0 in config
+        /// Each byte address mapping is handed to CellMap with its position, counting from 0 in config
         /// order, so that position is the byte index of the value.
         /// </summary>
         internal ModbusValue([NotNull] IModbusDevice device, [NotNull] ModbusValueConfig valueConfig, TValue initialValue, int byteCount)
         {
             syncRoot = new object();
             config = valueConfig ?? throw new ArgumentNullException(@"b");
-            bo = device ?? throw new ArgumentNullException(@"a");
-            bp = new MemoryCellMap();
-            bx = 0.0d;
+            Device = device ?? throw new ArgumentNullException(@"a");
+            CellMap = new MemoryCellMap();
+            scaledValue = 0.0d;
 
             isReadable = config.ReadFunction != ModbusReadFunction.None;
             isWritable = config.WriteFunction != ModbusWriteFunction.None;
 
-            bn = byteCount;
+            ByteCount = byteCount;
             RefreshTimeInSeconds = config.RefreshTimeInSeconds;
             currentValue = initialValue;
-            bq = new Dictionary<int, CellAddressByteMapping>();
+            byteToCellMappings = new Dictionary<int, CellAddressByteMapping>();
             isWritten = false;
 
             readResponse = ModbusValueResponseState.None;
@@ -121,7 +121,7 @@ namespace A
             var byteIndex = 0;
             foreach (IByteAddressMapping byteAddressMapping in valueConfig.ByteAddressMappings)
             {
-                bp.MapAddress(byteAddressMapping.Address, byteAddressMapping.MapToValueByte, byteIndex, this);
+                CellMap.MapAddress(byteAddressMapping.Address, byteAddressMapping.MapToValueByte, byteIndex, this);
                 byteIndex++;
             }
 
@@ -132,7 +132,7 @@ namespace A
 
         public void Dispose()
         {
-            F();
+            ClearByteToCellMappings();
         }
 
         public long NextReadValueTimeTicks
@@ -165,7 +165,7 @@ namespace A
                 // Repeated equal states are dropped so the device sees only real transitions.
                 if (readResponse == value) return;
                 readResponse = value;
-                if (bo is ModbusDeviceBase med) med.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Read, readResponse);
+                if (Device is ModbusDeviceBase deviceBase) deviceBase.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Read, readResponse);
             }
         }
 
@@ -176,7 +176,7 @@ namespace A
             {
                 if (writeResponse == value) return;
                 writeResponse = value;
-                if (bo is ModbusDeviceBase med) med.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Write, writeResponse);
+                if (Device is ModbusDeviceBase deviceBase) deviceBase.RaiseModbusValueResponseStateChanged(this, ReadWriteType.Write, writeResponse);
             }
         }
 
@@ -198,27 +198,27 @@ namespace A
                     return;
                 }
 
-                // bx is set before L so listeners notified inside L already read the new scaled
-                // value.
-                bx = V(value);
-                L(value, true);
+                // scaledValue is set before SetInternalTypedValue so listeners notified inside it
+                // already read the new scaled value.
+                scaledValue = GetScaledValueFromValue(value);
+                SetInternalTypedValue(value, true);
             }
         }
 
         public double ScaledValue
         {
-            get => bx;
+            get => scaledValue;
             // Exact double comparison; any different value, however small the gap, is converted
-            // back through N and written.
+            // back through GetValueFromScaledValue and written.
             set
             {
-                if (bx == value)
+                if (scaledValue == value)
                 {
                     return;
                 }
 
-                bx = value;
-                L(N(bx), true);
+                scaledValue = value;
+                SetInternalTypedValue(GetValueFromScaledValue(scaledValue), true);
             }
         }
 
@@ -239,7 +239,7 @@ namespace A
             {
                 if (refreshTimeInSeconds == value) return;
                 refreshTimeInSeconds = value;
-                D();
+                RefreshNextReadValueTimeTicks();
             }
         }
 
@@ -249,73 +249,73 @@ namespace A
             set => Value = (TValue)value;
         }
 
-        public void M()
+        public void ForceWriteValue()
         {
-            if (IsWritable) E();
+            if (IsWritable) OnForceWriteValue();
         }
 
         /// <summary>
         /// Resolves the configured identifiers against the device's values. Unknown identifiers are
         /// skipped and a repeated identifier keeps only its first delay.
         /// </summary>
-        public void S()
+        public void InitializeRefreshReadValuesOnValueChanged()
         {
-            br.Clear();
+            refreshReadValuesOnValueChanged.Clear();
             if (config.RefreshReadValuesOnValueChanged.Count == 0) return;
             Dictionary<string, Tuple<IInternalModbusValue, long>> saveCopy = new Dictionary<string, Tuple<IInternalModbusValue, long>>();
             foreach (IValueRefreshTime valueRefreshTime in config.RefreshReadValuesOnValueChanged)
             {
-                IInternalModbusValue experimental = (IInternalModbusValue)bo.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
+                IInternalModbusValue experimental = (IInternalModbusValue)Device.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
                 if (experimental == null) continue;
                 if (saveCopy.ContainsKey(experimental.Identifier)) continue;
                 saveCopy.Add(experimental.Identifier, new Tuple<IInternalModbusValue, long>(experimental, valueRefreshTime.TimeInMilliseconds));
             }
 
-            br.AddRange(saveCopy.Values);
+            refreshReadValuesOnValueChanged.AddRange(saveCopy.Values);
         }
 
-        public void L(object value, bool write)
+        public void SetInternalTypedValue(object value, bool write)
         {
-            bx = V((TValue)value);
-            L((TValue)value, write);
+            scaledValue = GetScaledValueFromValue((TValue)value);
+            SetInternalTypedValue((TValue)value, write);
         }
 
         /// <summary>
-        /// Rejects byte indexes outside 0..bn-1; a mapping for an index already held replaces the
+        /// Rejects byte indexes outside 0..ByteCount-1; a mapping for an index already held replaces the
         /// old one.
         /// </summary>
-        public bool J(CellAddressByteMapping mapping)
+        public bool AddByteToMemoryCellMapping(CellAddressByteMapping mapping)
         {
-            if (mapping == null || mapping.ByteIndex >= bn) return false;
+            if (mapping == null || mapping.ByteIndex >= ByteCount) return false;
             lock (syncRoot)
             {
-                if (bq.ContainsKey(mapping.ByteIndex))
+                if (byteToCellMappings.ContainsKey(mapping.ByteIndex))
                 {
-                    bq.Remove(mapping.ByteIndex);
+                    byteToCellMappings.Remove(mapping.ByteIndex);
                 }
 
-                bq.Add(mapping.ByteIndex, mapping);
+                byteToCellMappings.Add(mapping.ByteIndex, mapping);
             }
 
             return true;
         }
 
-        public void F()
+        public void ClearByteToCellMappings()
         {
             lock (syncRoot)
             {
-                bq.Clear();
+                byteToCellMappings.Clear();
             }
         }
 
-        public void D()
+        public void RefreshNextReadValueTimeTicks()
         {
             // Reads are scheduled only for readable values with a positive refresh time; for
             // example 5 s adds 50,000,000 ticks to now. Zero means not scheduled.
             NextReadValueTimeTicks = IsReadable && RefreshTimeInSeconds > 0 ? DateTime.UtcNow.Ticks + RefreshTimeInSeconds * TimeSpan.TicksPerSecond : 0;
         }
 
-        public void O(bool written)
+        public void SetWritten(bool written)
         {
             isWritten = written;
         }
@@ -323,19 +323,19 @@ namespace A
         /// <summary>
         /// Packs value bytes into register cells: byte i goes to the low or high half of its mapped
         /// address. Nothing is queued if the byte count differs from the mapping count, the value
-        /// is not writable, or any index from 0 to bn-1 has no mapping.
+        /// is not writable, or any index from 0 to ByteCount-1 has no mapping.
         /// </summary>
-        protected void L(byte[] bytes)
+        protected void CreateAndEnqueueWriteModbusValueCommand(byte[] bytes)
         {
             // BitConverter gives the least significant byte first on little-endian machines, while
             // byte index 0 is the most significant byte of the value.
             if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
-            if (bytes.Length != bq.Count || config.WriteFunction == ModbusWriteFunction.None) return;
+            if (bytes.Length != byteToCellMappings.Count || config.WriteFunction == ModbusWriteFunction.None) return;
             // Sorted by address so the cells of one write come out in register order.
             SortedDictionary<ushort, ModbusRegisterValue> saveDictionary = new SortedDictionary<ushort, ModbusRegisterValue>();
-            for (var i = 0; i < bn; i++)
+            for (var i = 0; i < ByteCount; i++)
             {
-                if (!bq.TryGetValue(i, out CellAddressByteMapping cell))
+                if (!byteToCellMappings.TryGetValue(i, out CellAddressByteMapping cell))
                 {
                     return;
                 }
@@ -358,8 +358,8 @@ namespace A
             }
 
             // The write is queued only on ModbusDeviceBase devices, but the value counts as written either way.
-            if (bo is ModbusDeviceBase oed)
-                oed.EnqueueCommand(new WriteModbusValueCommand(this, config.WriteFunction, saveDictionary));
+            if (Device is ModbusDeviceBase deviceBase)
+                deviceBase.EnqueueCommand(new WriteModbusValueCommand(this, config.WriteFunction, saveDictionary));
             isWritten = true;
         }
 
@@ -370,13 +370,13 @@ namespace A
         /// </summary>
         protected bool TryGetValueBytes(SortedDictionary<ushort, ModbusRegisterValue> cells, out byte[] bytes)
         {
-            bytes = new byte[bn];
+            bytes = new byte[ByteCount];
             if (cells == null) return false;
             lock (syncRoot)
             {
-                for (var i = 0; i < bn; i++)
+                for (var i = 0; i < ByteCount; i++)
                 {
-                    if (!bq.TryGetValue(i, out CellAddressByteMapping mapping) || !cells.TryGetValue(mapping.ModbusAddress, out ModbusRegisterValue cell))
+                    if (!byteToCellMappings.TryGetValue(i, out CellAddressByteMapping mapping) || !cells.TryGetValue(mapping.ModbusAddress, out ModbusRegisterValue cell))
                     {
                         return false;
                     }
@@ -389,12 +389,12 @@ namespace A
             return true;
         }
 
-        protected virtual void Q([CallerMemberName] string propertyName = null)
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        internal void L(TValue value, bool write)
+        internal void SetInternalTypedValue(TValue value, bool write)
         {
             // A write request on a value without a write function becomes a plain local update.
             write = write && config.WriteFunction != ModbusWriteFunction.None;
@@ -402,9 +402,9 @@ namespace A
             bool isChanged;
             lock (syncRoot)
             {
-                isChanged = U(value, ref currentValue);
+                isChanged = OnSetValue(value, ref currentValue);
 
-                // The first write after a reset is forced through even when U reports no change,
+                // The first write after a reset is forced through even when OnSetValue reports no change,
                 // so the device gets its initial value.
                 if (write && !isWritten)
                 {
@@ -414,18 +414,18 @@ namespace A
             }
 
             if (!isChanged) return;
-            T(ref currentValue, write);
-            Q(nameof(Value));
-            Q(nameof(ScaledValue));
+            OnValueChanged(ref currentValue, write);
+            OnPropertyChanged(nameof(Value));
+            OnPropertyChanged(nameof(ScaledValue));
             // Dependent reads are rescheduled to run after their configured delays.
             UpdateDependentReadTimes();
-            if (bo is ModbusDeviceBase med)
-                med.RaiseModbusValueChanged(this);
+            if (Device is ModbusDeviceBase deviceBase)
+                deviceBase.RaiseModbusValueChanged(this);
         }
 
         private void UpdateDependentReadTimes()
         {
-            foreach (Tuple<IInternalModbusValue, long> tuple in br)
+            foreach (Tuple<IInternalModbusValue, long> tuple in refreshReadValuesOnValueChanged)
             {
                 if (tuple.Item1.IsReadable)
                 {

@@ -87,7 +87,7 @@ namespace A
 								{
 									if (this.isReadFunction)
 									{
-										this.ModbusValue.K(this.registerValues, false);
+										this.ModbusValue.UpdateValue(this.registerValues, false);
 									}
 
 									return ModbusValueCommands.RequestState.Error;

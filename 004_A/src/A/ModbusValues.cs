@@ -20,7 +20,7 @@ namespace A
 
 
         private readonly Dictionary<string, List<IModbusValue>> compoundValues;
-        public readonly IModbusDevice cj;
+        public readonly IModbusDevice Device;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly IReadOnlyList<IModbusValue> readOnlyValues;
@@ -32,7 +32,7 @@ namespace A
                 throw new ArgumentNullException(@"Config must be set for this device.");
             }
 
-            cj = device;
+            Device = device;
             compoundValues = new Dictionary<string, List<IModbusValue>>();
             valuesByIdentifier = new Dictionary<string, IModbusValue>();
             values = new List<IModbusValue>();
@@ -105,22 +105,22 @@ namespace A
                 switch (valueConfig.ValueType)
                 {
                     case ModbusValueType.Bool:
-                        result = new BooleanAttribute(cj, dataConfig, false);
+                        result = new BooleanAttribute(Device, dataConfig, false);
                         break;
                     case ModbusValueType.UInt16:
-                        result = new UInt16Attribute(cj, dataConfig, default(ushort));
+                        result = new UInt16Attribute(Device, dataConfig, default(ushort));
                         break;
                     case ModbusValueType.Int16:
-                        result = new Int16Attribute(cj, dataConfig, default(short));
+                        result = new Int16Attribute(Device, dataConfig, default(short));
                         break;
                     case ModbusValueType.UInt32:
-                        result = new UInt32Attribute(cj, dataConfig, default(uint));
+                        result = new UInt32Attribute(Device, dataConfig, default(uint));
                         break;
                     case ModbusValueType.Int32:
-                        result = new Int32Attribute(cj, dataConfig, default(int));
+                        result = new Int32Attribute(Device, dataConfig, default(int));
                         break;
                     case ModbusValueType.Float32:
-                        result = new FloatAttribute(cj, dataConfig, default(float));
+                        result = new FloatAttribute(Device, dataConfig, default(float));
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -147,7 +147,7 @@ namespace A
         /// Registers a named group of existing values. Unknown identifiers are left out, so the
         /// group may be shorter than the array or empty. A name can be registered only once.
         /// </summary>
-        public List<IModbusValue> K(string compoundIdentifier, string[] identifiers)
+        public List<IModbusValue> AddCompoundValue(string compoundIdentifier, string[] identifiers)
         {
             if (string.IsNullOrWhiteSpace(compoundIdentifier))
             {
@@ -186,7 +186,7 @@ namespace A
             return saveList;
         }
 
-        public IModbusValue K(string identifier
+        public IModbusValue CreateModbusValueByDataType(string identifier
                             , ModbusValueType valueType
                             , ModbusReadFunction readFunction
                             , ModbusWriteFunction writeFunction
@@ -200,15 +200,15 @@ namespace A
         }
 
         /// <summary>
-        /// Called after all values exist, because S looks up other values by identifier.
+        /// Called after all values exist, because InitializeRefreshReadValuesOnValueChanged looks up other values by identifier.
         /// </summary>
-        public void K()
+        public void InitializeAllRefreshReadValuesOnValueChanged()
         {
             foreach (IModbusValue value in values)
             {
-                if (value is IInternalModbusValue bed)
+                if (value is IInternalModbusValue internalValue)
                 {
-                    bed.S();
+                    internalValue.InitializeRefreshReadValuesOnValueChanged();
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace A
         /// Returns the earliest scheduled read time among readable values, or long.MaxValue if
         /// none, and true only when that time has already passed.
         /// </summary>
-        public bool K(out long nextReadTicks)
+        public bool GetOldestReadValueTimeTicks(out long nextReadTicks)
         {
             var result = false;
             long saveTicksNextRead = long.MaxValue;
@@ -242,7 +242,7 @@ namespace A
         /// Picks the readable value with the earliest scheduled read, returned only if it is
         /// already due; on equal times the first in list order wins.
         /// </summary>
-        internal IModbusValue fc()
+        internal IModbusValue GetNextReadableUpdateItem()
         {
             IModbusValue result = null;
             long saveTicksNextRead = long.MaxValue;
@@ -274,24 +274,24 @@ namespace A
         /// resetReadTimes clears write states and makes every polled value due now; rewriteValues
         /// clears read states and the written flag and queues each writable value again.
         /// </summary>
-        internal void D(bool resetReadTimes, bool rewriteValues)
+        internal void ReUpdateAllValues(bool resetReadTimes, bool rewriteValues)
         {
             lock (syncRoot)
             {
                 long utcTicks = DateTime.UtcNow.Ticks;
                 for (var i = 0; i < values.Count; i++)
                 {
-                    if (!(values[i] is IInternalModbusValue bed)) continue;
+                    if (!(values[i] is IInternalModbusValue internalValue)) continue;
                     if (resetReadTimes)
                     {
-                        bed.WriteResponse = ModbusValueResponseState.None;
-                        values[i].NextReadValueTimeTicks = bed.RefreshTimeInSeconds == 0 ? 0 : utcTicks;
+                        internalValue.WriteResponse = ModbusValueResponseState.None;
+                        values[i].NextReadValueTimeTicks = internalValue.RefreshTimeInSeconds == 0 ? 0 : utcTicks;
                     }
 
                     if (!rewriteValues) continue;
-                    bed.ReadResponse = ModbusValueResponseState.None;
-                    bed.O(false);
-                    bed.M();
+                    internalValue.ReadResponse = ModbusValueResponseState.None;
+                    internalValue.SetWritten(false);
+                    internalValue.ForceWriteValue();
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.UInt16.</returns>
-		public override UInt16 N(Double value)
+		public override UInt16 GetValueFromScaledValue(Double value)
 		{
 			// The cast truncates, so a raw 999 with ScaleFactor 10 gives 99. A ScaleFactor of 0
 			// yields 0.
@@ -36,7 +36,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(UInt16 value)
+		public override Double GetScaledValueFromValue(UInt16 value)
 		{
 			return value * ScaleFactor;
 		}
@@ -44,11 +44,11 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
 			// The two bytes come from BitConverter, so their order follows the machine's
 			// endianness.
-			L(BitConverter.GetBytes(Value));
+			CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value));
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference Value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(UInt16 value, ref UInt16 refVal)
+		public override Boolean OnSetValue(UInt16 value, ref UInt16 refVal)
 		{
 			if (value == refVal)
 			{
@@ -67,15 +67,15 @@ namespace A
 			return true;
 		}
 
-		public override void T(ref UInt16 value, Boolean isValid)
+		public override void OnValueChanged(ref UInt16 value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value));
 			}
 		}
 
-		public override String H(UInt16 value)
+		public override String ConvertValueToHexString(UInt16 value)
 		{
 			return value.ToString(XUD.K(267));
 		}
@@ -84,7 +84,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -92,8 +92,8 @@ namespace A
 			}
 
 			UInt16 value = BitConverter.ToUInt16(bytes, 0);
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

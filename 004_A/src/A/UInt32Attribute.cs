@@ -24,7 +24,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.UInt32.</returns>
-		public override UInt32 N(Double value)
+		public override UInt32 GetValueFromScaledValue(Double value)
 		{
 			// The cast truncates, so a raw 100001 with ScaleFactor 1000 gives 100. A ScaleFactor
 			// of 0 yields 0.
@@ -36,7 +36,7 @@ namespace A
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <returns>System.Double.</returns>
-		public override Double V(UInt32 value)
+		public override Double GetScaledValueFromValue(UInt32 value)
 		{
 			return value * ScaleFactor;
 		}
@@ -44,9 +44,9 @@ namespace A
 		/// <summary>
 		/// Queries raw data
 		/// </summary>
-		public override void E()
+		public override void OnForceWriteValue()
 		{
-			L(BitConverter.GetBytes(Value));
+			CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(Value));
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace A
 		/// <param name="value">The value.</param>
 		/// <param name="refVal">The reference Value.</param>
 		/// <returns>true if the value has changed false otherwise</returns>
-		public override Boolean U(UInt32 value, ref UInt32 refVal)
+		public override Boolean OnSetValue(UInt32 value, ref UInt32 refVal)
 		{
 			if (value == refVal)
 			{
@@ -65,15 +65,15 @@ namespace A
 			return true;
 		}
 
-		public override void T(ref UInt32 value, Boolean isValid)
+		public override void OnValueChanged(ref UInt32 value, Boolean isValid)
 		{
 			if (isValid)
 			{
-				L(BitConverter.GetBytes(value));
+				CreateAndEnqueueWriteModbusValueCommand(BitConverter.GetBytes(value));
 			}
 		}
 
-		public override String H(UInt32 value)
+		public override String ConvertValueToHexString(UInt32 value)
 		{
 			return value.ToString(XUD.K(257));
 		}
@@ -82,7 +82,7 @@ namespace A
 		/// Takes the value from the registers read; nothing changes when a mapped register is
 		/// missing.
 		/// </summary>
-		public override void K(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
+		public override void UpdateValue(System.Collections.Generic.SortedDictionary<UInt16, ModbusRegisterValue> cells, Boolean write)
 		{
 			if (!TryGetValueBytes(cells, out Byte[] bytes))
 			{
@@ -90,8 +90,8 @@ namespace A
 			}
 
 			UInt32 value = BitConverter.ToUInt32(bytes, 0);
-			bx = V(value);
-			L(value, write);
+			scaledValue = GetScaledValueFromValue(value);
+			SetInternalTypedValue(value, write);
 		}
 	}
 }

@@ -13,26 +13,26 @@ namespace A
         /// <summary>
         /// The value to write.
         /// </summary>
-        public readonly IInternalModbusValue K;
+        public readonly IInternalModbusValue ModbusValue;
 
         public readonly ModbusWriteFunction WriteFunction;
 
         /// <summary>
         /// The register contents to send, by address.
         /// </summary>
-        public readonly SortedDictionary<ushort, ModbusRegisterValue> el;
+        public readonly SortedDictionary<ushort, ModbusRegisterValue> RegisterValues;
 
         /// <summary>
         /// When the write was queued (UTC ticks).
         /// </summary>
-        public readonly long em;
+        public readonly long CreatedAtTimeTicks;
 
         public WriteModbusValueCommand(IInternalModbusValue modbusValue, ModbusWriteFunction writeFunction, SortedDictionary<ushort, ModbusRegisterValue> registerValues)
         {
-            K = modbusValue;
+            ModbusValue = modbusValue;
             WriteFunction = writeFunction;
-            el = registerValues;
-            em = DateTime.UtcNow.Ticks;
+            RegisterValues = registerValues;
+            CreatedAtTimeTicks = DateTime.UtcNow.Ticks;
         }
     }
 }
