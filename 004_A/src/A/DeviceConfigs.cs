@@ -54,10 +54,10 @@ namespace A
             if (id == Guid.Empty) return false;
             lock (syncRoot)
             {
-                if (configsById.TryGetValue(id, out DeviceConfig experimental))
+                if (configsById.TryGetValue(id, out DeviceConfig deviceConfig))
                 {
-                    configsByName.Remove(experimental.Name);
-                    configsById.Remove(experimental.Id);
+                    configsByName.Remove(deviceConfig.Name);
+                    configsById.Remove(deviceConfig.Id);
                     return true;
                 }
             }
@@ -69,9 +69,9 @@ namespace A
         {
             lock (syncRoot)
             {
-                if (configsByName.TryGetValue(name, out DeviceConfig nullable))
+                if (configsByName.TryGetValue(name, out DeviceConfig deviceConfig))
                 {
-                    return nullable;
+                    return deviceConfig;
                 }
             }
 
@@ -82,9 +82,9 @@ namespace A
         {
             lock (syncRoot)
             {
-                if (configsById.TryGetValue(id, out DeviceConfig nullable))
+                if (configsById.TryGetValue(id, out DeviceConfig deviceConfig))
                 {
-                    return nullable;
+                    return deviceConfig;
                 }
             }
 

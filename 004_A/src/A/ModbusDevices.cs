@@ -143,9 +143,9 @@ namespace A
 					// disposed.
 					ModbusDeviceRemoved?.Invoke(this, new ModbusDeviceEventArgs(device));
 
-					if (device is SerialBusModbusDevice sed)
+					if (device is SerialBusModbusDevice serialDevice)
 					{
-						serialBusGroups.RemoveDevice(sed.Id, sed.SerialBusId);
+						serialBusGroups.RemoveDevice(serialDevice.Id, serialDevice.SerialBusId);
 					}
 					else if (tcpConnections.Remove(device.Id, out ModbusTcpConnection connection))
 					{

@@ -262,16 +262,16 @@ namespace A
         {
             refreshReadValuesOnValueChanged.Clear();
             if (config.RefreshReadValuesOnValueChanged.Count == 0) return;
-            Dictionary<string, Tuple<IInternalModbusValue, long>> saveCopy = new Dictionary<string, Tuple<IInternalModbusValue, long>>();
+            Dictionary<string, Tuple<IInternalModbusValue, long>> refreshValuesByIdentifier = new Dictionary<string, Tuple<IInternalModbusValue, long>>();
             foreach (IValueRefreshTime valueRefreshTime in config.RefreshReadValuesOnValueChanged)
             {
-                IInternalModbusValue experimental = (IInternalModbusValue)Device.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
-                if (experimental == null) continue;
-                if (saveCopy.ContainsKey(experimental.Identifier)) continue;
-                saveCopy.Add(experimental.Identifier, new Tuple<IInternalModbusValue, long>(experimental, valueRefreshTime.TimeInMilliseconds));
+                IInternalModbusValue modbusValue = (IInternalModbusValue)Device.ModbusValues.GetValueByIdentifier(valueRefreshTime.Identifier);
+                if (modbusValue == null) continue;
+                if (refreshValuesByIdentifier.ContainsKey(modbusValue.Identifier)) continue;
+                refreshValuesByIdentifier.Add(modbusValue.Identifier, new Tuple<IInternalModbusValue, long>(modbusValue, valueRefreshTime.TimeInMilliseconds));
             }
 
-            refreshReadValuesOnValueChanged.AddRange(saveCopy.Values);
+            refreshReadValuesOnValueChanged.AddRange(refreshValuesByIdentifier.Values);
         }
 
         public void SetInternalTypedValue(object value, bool write)
@@ -332,7 +332,7 @@ namespace A
             if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
             if (bytes.Length != byteToCellMappings.Count || config.WriteFunction == ModbusWriteFunction.None) return;
             // Sorted by address so the cells of one write come out in register order.
-            SortedDictionary<ushort, ModbusRegisterValue> saveDictionary = new SortedDictionary<ushort, ModbusRegisterValue>();
+            SortedDictionary<ushort, ModbusRegisterValue> registerValues = new SortedDictionary<ushort, ModbusRegisterValue>();
             for (var i = 0; i < ByteCount; i++)
             {
                 if (!byteToCellMappings.TryGetValue(i, out CellAddressByteMapping cell))
@@ -340,26 +340,26 @@ namespace A
                     return;
                 }
 
-                if (!saveDictionary.TryGetValue(cell.ModbusAddress, out ModbusRegisterValue ccd))
+                if (!registerValues.TryGetValue(cell.ModbusAddress, out ModbusRegisterValue registerValue))
                 {
-                    ccd = new ModbusRegisterValue(cell.ModbusAddress);
-                    saveDictionary.Add(ccd.Address, ccd);
+                    registerValue = new ModbusRegisterValue(cell.ModbusAddress);
+                    registerValues.Add(registerValue.Address, registerValue);
                 }
 
                 switch (cell.ByteMapping)
                 {
                     case HighLow.Low:
-                        ccd.LowByte = bytes[i];
+                        registerValue.LowByte = bytes[i];
                         break;
                     case HighLow.High:
-                        ccd.HighByte = bytes[i];
+                        registerValue.HighByte = bytes[i];
                         break;
                 }
             }
 
             // The write is queued only on ModbusDeviceBase devices, but the value counts as written either way.
             if (Device is ModbusDeviceBase deviceBase)
-                deviceBase.EnqueueCommand(new WriteModbusValueCommand(this, config.WriteFunction, saveDictionary));
+                deviceBase.EnqueueCommand(new WriteModbusValueCommand(this, config.WriteFunction, registerValues));
             isWritten = true;
         }
 

@@ -82,8 +82,8 @@ namespace A
                 {
                     for (var i = 0; i < values.Count; i++)
                     {
-                        IModbusValue nullable = values[i];
-                        if (nullable == null || nullable.Identifier != identifier) continue;
+                        IModbusValue value = values[i];
+                        if (value == null || value.Identifier != identifier) continue;
                         values.RemoveAt(i);
                         return true;
                     }
@@ -134,9 +134,9 @@ namespace A
         {
             lock (syncRoot)
             {
-                if (valuesByIdentifier.TryGetValue(identifier, out IModbusValue nullable))
+                if (valuesByIdentifier.TryGetValue(identifier, out IModbusValue value))
                 {
-                    return nullable;
+                    return value;
                 }
             }
 
@@ -164,7 +164,7 @@ namespace A
                 throw new ArgumentOutOfRangeException(@"compoundIdentifier", @"Array of identifiers cannot be empty.");
             }
 
-            List<IModbusValue> saveList = new List<IModbusValue>();
+            List<IModbusValue> compoundValueList = new List<IModbusValue>();
             lock (syncRoot)
             {
                 if (compoundValues.ContainsKey(compoundIdentifier))
@@ -174,16 +174,16 @@ namespace A
 
                 foreach (string item in identifiers)
                 {
-                    if (valuesByIdentifier.TryGetValue(item, out IModbusValue experimental))
+                    if (valuesByIdentifier.TryGetValue(item, out IModbusValue value))
                     {
-                        saveList.Add(experimental);
+                        compoundValueList.Add(value);
                     }
                 }
 
-                compoundValues.Add(compoundIdentifier, saveList);
+                compoundValues.Add(compoundIdentifier, compoundValueList);
             }
 
-            return saveList;
+            return compoundValueList;
         }
 
         public IModbusValue CreateModbusValueByDataType(string identifier
@@ -220,21 +220,21 @@ namespace A
         public bool GetOldestReadValueTimeTicks(out long nextReadTicks)
         {
             var result = false;
-            long saveTicksNextRead = long.MaxValue;
+            long earliestReadTicks = long.MaxValue;
             lock (syncRoot)
             {
                 foreach (IModbusValue value in Values)
                 {
                     if (!value.IsReadable) continue;
                     if (value.NextReadValueTimeTicks == 0) continue;
-                    if (saveTicksNextRead <= value.NextReadValueTimeTicks) continue;
-                    saveTicksNextRead = value.NextReadValueTimeTicks;
+                    if (earliestReadTicks <= value.NextReadValueTimeTicks) continue;
+                    earliestReadTicks = value.NextReadValueTimeTicks;
                     result = true;
                 }
             }
 
-            nextReadTicks = saveTicksNextRead;
-            return result && saveTicksNextRead < DateTime.UtcNow.Ticks;
+            nextReadTicks = earliestReadTicks;
+            return result && earliestReadTicks < DateTime.UtcNow.Ticks;
         }
 
 
@@ -245,7 +245,7 @@ namespace A
         internal IModbusValue GetNextReadableUpdateItem()
         {
             IModbusValue result = null;
-            long saveTicksNextRead = long.MaxValue;
+            long earliestReadTicks = long.MaxValue;
             lock (syncRoot)
             {
                 foreach (IModbusValue modbusValue in values)
@@ -260,9 +260,9 @@ namespace A
                         continue;
                     }
 
-                    if (saveTicksNextRead <= modbusValue.NextReadValueTimeTicks) continue;
+                    if (earliestReadTicks <= modbusValue.NextReadValueTimeTicks) continue;
                     result = modbusValue;
-                    saveTicksNextRead = modbusValue.NextReadValueTimeTicks;
+                    earliestReadTicks = modbusValue.NextReadValueTimeTicks;
                 }
             }
 
@@ -300,9 +300,9 @@ namespace A
         {
             foreach (IValueConfig valueConfig in valueConfigs.Configs)
             {
-                IModbusValue experimental = CreateModbusValueByValueConfig(valueConfig);
-                if (experimental == null) continue;
-                AddValue(experimental);
+                IModbusValue modbusValue = CreateModbusValueByValueConfig(valueConfig);
+                if (modbusValue == null) continue;
+                AddValue(modbusValue);
             }
         }
     }
