@@ -3,13 +3,11 @@ namespace Torverex.Base.Timing {
     using System.Runtime.InteropServices;
     using System.Threading;
 
-    using Timer = Torverex.Base.Timing.ITimer;
-
     /// <summary>
     /// Timer backed by a Linux timerfd; a dedicated thread polls the timer descriptor and a wake-up
     /// pipe, raising Tick once per readable timer event.
     /// </summary>
-    sealed class LinuxTimer : Timer, IDisposable {
+    sealed class LinuxTimer : ITimer, IDisposable {
         [DllImport("libc", EntryPoint = "timerfd_create")]
         private static extern int timerfd_create(int clockid, int flags);
         [DllImport("libc", EntryPoint = "timerfd_settime", CallingConvention = CallingConvention.Cdecl)]

@@ -2,13 +2,11 @@ namespace Torverex.Base.Timing {
 	using System;
 	using System.Threading;
 
-	using Timer = Torverex.Base.Timing.ITimer;
-
 	/// <summary>
 	/// Fallback timer on the managed thread pool; ticks may overlap if a handler runs longer than
 	/// the period.
 	/// </summary>
-	public sealed class ThreadingTimer : Timer {
+	public sealed class ThreadingTimer : ITimer {
 		// please keep up-to-date with the implementation in LinuxTimer
 		private System.Threading.Timer timer;
 
