@@ -136,7 +136,7 @@ namespace RemoteDataHub {
       if (((cfgService != null) && !String.IsNullOrEmpty(optionKey))) {
         if (((targetInstance == Guid.Empty) || (targetInstance == this.InstanceId))) {
           if (((String.IsNullOrEmpty(instanceType) || (instanceType == this.InstanceType)))) {
-            cfgService.f2opRQKS4w(((String?)optionKey), asList, values);
+            cfgService.UpdateFromPool(((String?)optionKey), asList, values);
           }
         }
       }
@@ -152,7 +152,7 @@ namespace RemoteDataHub {
       if ((cfgService != null)) {
         if (((targetInstance == Guid.Empty) || (targetInstance == this.InstanceId))) {
           if (((String.IsNullOrEmpty(instanceType) || (instanceType == this.InstanceType)))) {
-            cfgService.Sy8pqyAU0F();
+            cfgService.ResetFromPool();
           }
         }
       }
@@ -329,7 +329,7 @@ namespace RemoteDataHub {
       if ((cfgService != null) && !String.IsNullOrEmpty(optionKey)) {
         if ((targetInstance == Guid.Empty) || (targetInstance == this.InstanceId)) {
           if (((String.IsNullOrEmpty(instanceType) || (instanceType == this.InstanceType)))) {
-            cfgService.f2opRQKS4w(((String?)optionKey), asList, values);
+            cfgService.UpdateFromPool(((String?)optionKey), asList, values);
           }
         }
       }
@@ -358,7 +358,7 @@ namespace RemoteDataHub {
       if ((cfgService != null)) {
         if ((targetInstance == Guid.Empty) || (targetInstance == this.InstanceId)) {
           if (((String.IsNullOrEmpty(instanceType) || (instanceType == this.InstanceType)))) {
-            cfgService.Sy8pqyAU0F();
+            cfgService.ResetFromPool();
           }
         }
       }

@@ -36,7 +36,7 @@ namespace Torverex.DistributedData.Pooling
                 (targetInstance == Guid.Empty || targetInstance == InstanceId) && 
                 (string.IsNullOrEmpty(instanceType) || instanceType == InstanceType))
             {
-                configStore.aHAVR6hNWi(optionKey, asList, values);
+                configStore.UpdateFromPool(optionKey, asList, values);
             }
         }
 
@@ -50,7 +50,7 @@ namespace Torverex.DistributedData.Pooling
                 (targetInstance == Guid.Empty || targetInstance == InstanceId) &&
                 (string.IsNullOrEmpty(instanceType) || instanceType == InstanceType))
             {
-                configStore.zCFVOXSt06();
+                configStore.ResetFromPool();
             }
         }
 
