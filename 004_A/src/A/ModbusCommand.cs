@@ -62,7 +62,7 @@ namespace A
 		{
 			// One tick is 100 ns, so 10000 ticks make one millisecond; a 150 ms timeout sets the
 			// deadline 1,500,000 ticks from now.
-			this.responseDeadline = DateTime.UtcNow.Ticks + 10000L * this.timeout;
+			this.responseDeadline = DateTime.UtcNow.Ticks + TimeSpan.TicksPerMillisecond * this.timeout;
 			// The deadline is set before the request is sent, so the time spent sending counts
 			// against the timeout.
 			clientService.ProcessOutgoingData(this.BuildRequest());

@@ -189,7 +189,7 @@ namespace A
             this.canDoValueProcessing = canDoValueProcessing;
             // Milliseconds to ticks: 1 ms is 10000 ticks, so 250 ms blocks processing for
             // 2,500,000 ticks.
-            if (this.canDoValueProcessing) valueProcessingBlockedUntilTicks = DateTime.UtcNow.Ticks + delayInMilliseconds * 10000;
+            if (this.canDoValueProcessing) valueProcessingBlockedUntilTicks = DateTime.UtcNow.Ticks + delayInMilliseconds * TimeSpan.TicksPerMillisecond;
             else valueProcessingBlockedUntilTicks = 0L;
         }
         private static ModbusValueCommands CreateWriteRequest(WriteModbusValueCommand command, int argument)
