@@ -1,5 +1,3 @@
-using A;
-
 namespace Torverex.Modbus
 {
     /// <summary>

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using Torverex.Modbus.Modbus;
+
+namespace Torverex.Modbus
+{
+    /// <summary>
+    /// Read discrete inputs (0x02) response: byte count and data; each requested address gets its register value.
+    /// </summary>
+    internal sealed class ReadDiscreteInputsResponse : ModbusResponse
+    {
+        public ReadDiscreteInputsResponse(byte[] responseData) : base(responseData)
+        {
+        }
+
+        protected override bool TryReadData(ModbusCommand command, SortedDictionary<ushort, ModbusRegisterValue> addressValueDictionary)
+        {
+            return ModbusPduHelper.TryReadBits(responseData, ModbusFunctionCode.ReadDiscreteInputs, command.startAddress, command.addressValues.Count, addressValueDictionary);
+        }
+
+        protected override bool TryReadErrorCode(ModbusCommand command, SortedDictionary<ushort, ModbusRegisterValue> addressValueDictionary)
+        {
+            return ModbusPduHelper.IsExceptionResponse(responseData, ModbusFunctionCode.ReadDiscreteInputs);
+        }
+    }
+}
