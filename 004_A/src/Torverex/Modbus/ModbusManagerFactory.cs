@@ -7,7 +7,7 @@ namespace Torverex.Modbus
     {
         #region Private Fields
 
-        private static ModbusManagerImpl forWinforms;
+        private static ModbusManagerImpl sharedManager;
 
         #endregion Private Fields
 
@@ -15,11 +15,11 @@ namespace Torverex.Modbus
 
         public static IModbusManager GetModbusManager()
         {
-            if (forWinforms == null)
+            if (sharedManager == null)
             {
-                forWinforms = new ModbusManagerImpl();
+                sharedManager = new ModbusManagerImpl();
             }
-            return forWinforms;
+            return sharedManager;
         }
 
         /// <summary>
@@ -31,9 +31,9 @@ namespace Torverex.Modbus
         {
             if (modbusManager != null)
             {
-                if (modbusManager == forWinforms)
+                if (modbusManager == sharedManager)
                 {
-                    forWinforms.Dispose();
+                    sharedManager.Dispose();
                 }
                 else
                 {
@@ -45,10 +45,10 @@ namespace Torverex.Modbus
             }
             else
             {
-                if (forWinforms != null)
+                if (sharedManager != null)
                 {
-                    forWinforms.Dispose();
-                    forWinforms = null;
+                    sharedManager.Dispose();
+                    sharedManager = null;
                 }
             }
         }
