@@ -26,7 +26,7 @@ namespace Torverex.HostedService
         /// The selector ignores the connection and the SNI name, and always returns the current
         /// server certificate. A later change to CurrentCertificate is picked up by new handshakes.
         /// </summary>
-        public static Func<ConnectionContext, string, X509Certificate2?>? ServerCertificateSelector { get; } = (_1, _2) => CurrentCertificate;
+        public static Func<ConnectionContext, string, X509Certificate2?>? ServerCertificateSelector { get; } = (_, _) => CurrentCertificate;
 
         internal static void Initialize(IInstanceInformationProvider dataProvider)
         {
