@@ -193,18 +193,18 @@ namespace Torverex.Modbus
             if (this.canDoValueProcessing) valueProcessingBlockedUntilTicks = DateTime.UtcNow.Ticks + delayInMilliseconds * TimeSpan.TicksPerMillisecond;
             else valueProcessingBlockedUntilTicks = 0L;
         }
-        private static ModbusValueCommands CreateWriteRequest(WriteModbusValueCommand command, int argument)
+        private static ModbusValueCommands CreateWriteRequest(WriteModbusValueCommand command, int responseTimeout)
         {
             if (command == null) return (null);
             ModbusFunctionCode functionCode = (ModbusFunctionCode)command.ModbusValue.ValueConfig.WriteFunction;
             if (functionCode == ModbusFunctionCode.None) return (null);
             ModbusValueCommands request = new ModbusValueCommands(command.ModbusValue, functionCode);
-            AddCommands(request, command.RegisterValues, argument);
+            AddCommands(request, command.RegisterValues, responseTimeout);
             // Null means there is nothing to send, either because no write function is configured
             // or because no commands resulted.
             return (request.ModbusCommands.Count > 0 ? request : null);
         }
-        private static ModbusValueCommands CreateReadRequest(IModbusValue modbusValue, int argument)
+        private static ModbusValueCommands CreateReadRequest(IModbusValue modbusValue, int responseTimeout)
         {
             if (modbusValue == null) return (null);
             if (modbusValue is IInternalModbusValue value) value.RefreshNextReadValueTimeTicks();
@@ -218,7 +218,7 @@ namespace Torverex.Modbus
             {
                 if (!addresses.TryGetValue(mapping.Address, out ModbusRegisterValue address)) { address = new ModbusRegisterValue(mapping.Address); addresses.Add(address.Address, address); }
             }
-            AddCommands(request, addresses, argument);
+            AddCommands(request, addresses, responseTimeout);
             return (request.ModbusCommands.Count > 0 ? request : null);
         }
         /// <summary>
@@ -226,7 +226,7 @@ namespace Torverex.Modbus
         /// example, 10, 11 and 12 become one command starting at 10 with three entries. All other
         /// codes get one command per address.
         /// </summary>
-        private static void AddCommands(ModbusValueCommands request, SortedDictionary<ushort, ModbusRegisterValue> addresses, int argument)
+        private static void AddCommands(ModbusValueCommands request, SortedDictionary<ushort, ModbusRegisterValue> addresses, int responseTimeout)
         {
             ushort expectedAddress = 0;
             ushort startAddress = 0;
@@ -254,7 +254,7 @@ namespace Torverex.Modbus
                     {
                         // The address breaks the sequence: the group so far becomes one command
                         // and this address starts the next group.
-                        request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, argument));
+                        request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, responseTimeout));
                         startAddress = entry.Value.Address; expectedAddress = startAddress; group = new List<ushort>();
                     }
                 }
@@ -263,7 +263,7 @@ namespace Torverex.Modbus
                 // group is never lost.
                 if (!(!singleCommandPerAddress && expectedAddress == entry.Value.Address) || entry.Key == addresses.Last().Key)
                 {
-                    request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, argument));
+                    request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, responseTimeout));
                     startNewGroup = true;
                 }
             }
