@@ -297,19 +297,19 @@ namespace Torverex.Modbus
 
 			lock (syncRoot)
 			{
-				foreach (ModbusDeviceBase kv in devices.Values)
+				foreach (ModbusDeviceBase device in devices.Values)
 				{
-					if (!kv.IsActive || !kv.CanDoValueProcessing())
+					if (!device.IsActive || !device.CanDoValueProcessing())
 					{
 						continue;
 					}
 
-					if (kv.TryGetNextCommandTime(out Int64 timeToDo))
+					if (device.TryGetNextCommandTime(out Int64 timeToDo))
 					{
 						if (timeToDo < best)
 						{
 							best = timeToDo;
-							result = kv;
+							result = device;
 						}
 					}
 				}
@@ -322,19 +322,19 @@ namespace Torverex.Modbus
 
 			lock (syncRoot)
 			{
-				foreach (ModbusDeviceBase kv in devices.Values)
+				foreach (ModbusDeviceBase device in devices.Values)
 				{
-					if (!kv.IsActive || !kv.CanDoValueProcessing())
+					if (!device.IsActive || !device.CanDoValueProcessing())
 					{
 						continue;
 					}
 
-					if (kv.TryGetNextValueTime(out Int64 timeToDo))
+					if (device.TryGetNextValueTime(out Int64 timeToDo))
 					{
 						if (timeToDo < best)
 						{
 							best = timeToDo;
-							result = kv;
+							result = device;
 						}
 					}
 				}
