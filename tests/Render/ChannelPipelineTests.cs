@@ -91,7 +91,7 @@ namespace Torverex.Tests.Render
                 var universe = new DmxOutputUniverse(null, 512, Guid.NewGuid());
                 universe.AddChannelMapping(new[] { live.GetChannelIndex(a), live.GetChannelIndex(b) }, new[] { 0, 9 }, new[] { 0, 1 }, Intensity8DmxDataRenderer.Instance);
                 var renderer = new IntensityChannelDataRenderer(new[] { universe }, channels.Key);
-                var frame = new ZID(new SID(new ChannelDataRenderer[] { renderer }, new[] { universe }));
+                var frame = new DmxRenderResult(new DmxRendererConfiguration(new ChannelDataRenderer[] { renderer }, new[] { universe }));
                 renderer.Render(state, frame);
                 Assert.Equal(255, frame.Buffers[0][0]);
                 Assert.Equal(128, frame.Buffers[0][10]);

@@ -60,7 +60,7 @@ namespace Torverex.Tests.Render
                 var universe = new DmxOutputUniverse(null, 512, Guid.NewGuid());
                 universe.AddChannelMapping(new[] { Live.GetChannelIndex(A) }, new[] { 0 }, new[] { 0 }, Intensity8DmxDataRenderer.Instance);
                 var renderer = new IntensityChannelDataRenderer(new[] { universe }, Channels.Key);
-                var frame = new ZID(new SID(new ChannelDataRenderer[] { renderer }, new[] { universe }));
+                var frame = new DmxRenderResult(new DmxRendererConfiguration(new ChannelDataRenderer[] { renderer }, new[] { universe }));
                 renderer.Render(state, frame);
                 return frame.Buffers[0][0];
             }

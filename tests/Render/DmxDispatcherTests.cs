@@ -35,9 +35,9 @@ namespace Torverex.Tests.Render
             public void UpdatePortTypeFromBusInterface(IBusInterface port) { }
         }
 
-        private static StageState RenderedFrame(SID topology, byte value)
+        private static StageState RenderedFrame(DmxRendererConfiguration topology, byte value)
         {
-            var buffers = new ZID(topology);
+            var buffers = new DmxRenderResult(topology);
             foreach (byte[] buffer in buffers.Buffers)
             {
                 for (int i = 0; i < buffer.Length; i++) buffer[i] = value;
@@ -63,7 +63,7 @@ namespace Torverex.Tests.Render
                 mapping.MapUniverse(5, first); // no such port: ignored
 
                 // The same topology for both frames keeps the snapshot and its frame counter.
-                var topology = new SID(new ChannelDataRenderer[0], new[] { first, second });
+                var topology = new DmxRendererConfiguration(new ChannelDataRenderer[0], new[] { first, second });
                 dispatcher.DispatchOutput(1000, RenderedFrame(topology, 200));
                 dispatcher.DispatchOutput(2000, RenderedFrame(topology, 200));
 
@@ -94,7 +94,7 @@ namespace Torverex.Tests.Render
                 var dmxInterface = new RecordingDmxInterface();
                 var universe = new DmxOutputUniverse(null, 512, Guid.NewGuid());
                 dispatcher.AddInterface(dmxInterface).MapUniverse(0, universe);
-                var topology = new SID(new ChannelDataRenderer[0], new[] { universe });
+                var topology = new DmxRendererConfiguration(new ChannelDataRenderer[0], new[] { universe });
 
                 dispatcher.Enabled = false;
                 dispatcher.DispatchOutput(1000, RenderedFrame(topology, 200));

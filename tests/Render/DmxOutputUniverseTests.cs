@@ -145,7 +145,7 @@ namespace Torverex.Tests.Render
                 ((ChannelsValues<ProPhotoColor>)state.FindDetail(color.ChannelsManager.Key)).Values[color.GetChannelIndex(spot)] = new ProPhotoColor(1f, 0f, 0f, 1f);
                 dmx.RenderOutput(state);
 
-                var frame = (ZID)state.FindDetail(ZID.Key);
+                var frame = (DmxRenderResult)state.FindDetail(DmxRenderResult.Key);
                 byte[] universe = frame.Buffers[Array.IndexOf(frame.UniverseIds, bus.ID)];
                 Assert.Equal(128, universe[6]);
                 Assert.Equal(new byte[] { 255, 0, 0 }, universe[19..22]);
@@ -208,7 +208,7 @@ namespace Torverex.Tests.Render
                 values[channels[1]] = new HdrIntensity(1f);
                 dmx.RenderOutput(state);
 
-                byte[] rendered = ((ZID)state.FindDetail(ZID.Key)).Buffers[0];
+                byte[] rendered = ((DmxRenderResult)state.FindDetail(DmxRenderResult.Key)).Buffers[0];
                 Assert.Equal(new[] { 10 }, Enumerable.Range(0, rendered.Length).Where(i => rendered[i] != 0));
             }
             finally
@@ -246,7 +246,7 @@ namespace Torverex.Tests.Render
                 dmx.EndStateDetailInit();
                 dmx.RenderOutput(state);
                 dispatcher.DispatchOutput(1000, state);
-                var frame = (ZID)state.FindDetail(ZID.Key);
+                var frame = (DmxRenderResult)state.FindDetail(DmxRenderResult.Key);
                 Assert.Equal(busses.Select(b => b.ID), Assert.Single(output.Scheduled).PortMapping.Select(i => i < 0 ? Guid.Empty : frame.UniverseIds[i]));
             }
             finally

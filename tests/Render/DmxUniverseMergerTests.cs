@@ -20,9 +20,9 @@ namespace Torverex.Tests.Render
             return new DmxUniverseMerger(new SystemModel());
         }
 
-        private static (StageState State, ZID Buffers) Frame(SID topology, byte value)
+        private static (StageState State, DmxRenderResult Buffers) Frame(DmxRendererConfiguration topology, byte value)
         {
-            var buffers = new ZID(topology);
+            var buffers = new DmxRenderResult(topology);
             foreach (byte[] buffer in buffers.Buffers)
             {
                 for (int i = 0; i < buffer.Length; i++) buffer[i] = value;
@@ -39,7 +39,7 @@ namespace Torverex.Tests.Render
             var merger = NewMerger();
             var first = new DmxOutputUniverse(null, 4, Guid.NewGuid());
             var second = new DmxOutputUniverse(null, 4, Guid.NewGuid());
-            var topology = new SID(new ChannelDataRenderer[0], new[] { first, second });
+            var topology = new DmxRendererConfiguration(new ChannelDataRenderer[0], new[] { first, second });
 
             var channels = new DmxMergeableChannel[4];
             channels[0].SetChannel(10, DmxChannelMergeType.Ignore);

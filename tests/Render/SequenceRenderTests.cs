@@ -67,7 +67,7 @@ namespace Torverex.Tests.Render
                 var universe = new DmxOutputUniverse(null, 512, Guid.NewGuid());
                 universe.AddChannelMapping(new[] { Live.GetChannelIndex(A), Live.GetChannelIndex(B) }, new[] { 0, 1 }, new[] { 0, 0 }, Intensity8DmxDataRenderer.Instance);
                 var renderer = new IntensityChannelDataRenderer(new[] { universe }, Channels.Key);
-                var frame = new ZID(new SID(new ChannelDataRenderer[] { renderer }, new[] { universe }));
+                var frame = new DmxRenderResult(new DmxRendererConfiguration(new ChannelDataRenderer[] { renderer }, new[] { universe }));
                 renderer.Render(state, frame);
                 return frame.Buffers[0];
             }
@@ -293,7 +293,7 @@ namespace Torverex.Tests.Render
             public override void RenderOutput(IStageState state) { }
             public override void DispatchOutput(long outputTime, IStageState state)
             {
-                if (state.FindDetail(ZID.Key) is ZID frame && frame.Buffers.Length > 0)
+                if (state.FindDetail(DmxRenderResult.Key) is DmxRenderResult frame && frame.Buffers.Length > 0)
                 {
                     Last = new[] { frame.Buffers[0][10], frame.Buffers[0][20] };
                 }

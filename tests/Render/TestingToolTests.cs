@@ -69,7 +69,7 @@ namespace Torverex.Tests.Render
                     tool.InitStageStateDetail(state);
                     tool.EndStateDetailInit();
                     tool.RenderOutput(state);
-                    return (state.FindDetail(ZID.Key) as ZID)?.Buffers[0];
+                    return (state.FindDetail(DmxRenderResult.Key) as DmxRenderResult)?.Buffers[0];
                 }
 
                 // Disabled, the tool leaves the stage alone.

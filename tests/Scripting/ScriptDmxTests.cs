@@ -24,10 +24,10 @@ namespace Torverex.Tests.Scripting
     private byte[] RenderBlackFrame()
     {
       var universe = new DmxOutputUniverse(null, 3, ScriptHostFixture.UniverseId);
-      var topology = new SID(new ChannelDataRenderer[0], new[] { universe });
+      var topology = new DmxRendererConfiguration(new ChannelDataRenderer[0], new[] { universe });
       var state = new StageState();
       state.SetDetail(topology);
-      state.SetDetail(new ZID(topology));
+      state.SetDetail(new DmxRenderResult(topology));
       DmxRenderCompleteEventArgs sent = null;
       EventHandler<DmxRenderCompleteEventArgs> handler = (s, e) => sent = e;
       _host.DmxMerger.Rendered += handler;

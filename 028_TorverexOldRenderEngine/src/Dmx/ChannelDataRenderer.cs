@@ -40,7 +40,7 @@ namespace Torverex.OldRenderEngine.Dmx
             }
         }
 
-        internal void Render(IStageState currentState, ZID frame)
+        internal void Render(IStageState currentState, DmxRenderResult frame)
         {
             // Values are computed once per frame and shared by every renderer. Null skips the
             // whole frame and leaves the buffers untouched.

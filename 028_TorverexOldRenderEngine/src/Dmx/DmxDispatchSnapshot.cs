@@ -29,7 +29,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
     private static readonly byte[] EmptyStartBytes = new byte[0];
 
-    public void Dispatch(ZID outputData, long outputTime)
+    public void Dispatch(DmxRenderResult outputData, long outputTime)
     {
       byte[][] buffers = outputData.Buffers;
       // Below the Staff licence level, every buffer is zeroed before scheduling, so devices

@@ -23,7 +23,7 @@ namespace Torverex.OldRenderEngine.Dmx
     private bool _mappingsChanged;
     private readonly List<DispatchableDmxInterface> _interfaceMappings = new(); // interfaces and their associated universe mappings
     private DmxDispatchSnapshot _currentSnapshot;
-    private SID _lastTopology;
+    private DmxRendererConfiguration _lastTopology;
 
     /// <summary>
     /// Lock order is always _dispatchLock first, then _mappingLock, so mapping edits never block
@@ -115,8 +115,8 @@ namespace Torverex.OldRenderEngine.Dmx
       // interleaving with a dispatch.
       lock (_dispatchLock)
       {
-        SID topology = state.FindDetail(SID.Key) as SID;
-        ZID outputData = state.FindDetail(ZID.Key) as ZID;
+        DmxRendererConfiguration topology = state.FindDetail(DmxRendererConfiguration.Key) as DmxRendererConfiguration;
+        DmxRenderResult outputData = state.FindDetail(DmxRenderResult.Key) as DmxRenderResult;
         // If the stage state lacks either detail, the frame is skipped and the snapshot is left as
         // it is.
         if (topology == null || outputData == null)
@@ -249,7 +249,7 @@ namespace Torverex.OldRenderEngine.Dmx
     /// in topology.Universes. For example, if port 1 maps to the third topology universe, its entry
     /// is 2; a universe not in the topology gives -1.
     /// </summary>
-    private DmxDispatchSnapshot CreateSnapshot(SID topology)
+    private DmxDispatchSnapshot CreateSnapshot(DmxRendererConfiguration topology)
     {
       DmxOutputUniverse[] universes = topology.Universes;
       int num2 = _interfaceMappings.Count;

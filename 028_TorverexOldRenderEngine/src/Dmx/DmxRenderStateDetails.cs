@@ -10,7 +10,7 @@ namespace Torverex.OldRenderEngine.Dmx
     /// <summary>
     /// Stage state detail to hold the universes and renderers.
     /// </summary>
-    internal sealed class SID : StageStateDetail
+    internal sealed class DmxRendererConfiguration : StageStateDetail
     {
         /// <summary>
         /// One key per type, used to find this detail on a stage state.
@@ -21,13 +21,13 @@ namespace Torverex.OldRenderEngine.Dmx
         private readonly DmxOutputUniverse[] _universes;
         private readonly Guid[] _universeIds;
 
-        public SID(ChannelDataRenderer[] renderers, DmxOutputUniverse[] universes)
+        public DmxRendererConfiguration(ChannelDataRenderer[] renderers, DmxOutputUniverse[] universes)
             : base(Key)
         {
             _renderers = renderers;
             _universes = universes;
             _universeIds = new Guid[universes.Length];
-            // Ids are copied in universe order, so UniverseIds[i] matches Universes[i] and ZID
+            // Ids are copied in universe order, so UniverseIds[i] matches Universes[i] and DmxRenderResult
             // buffer i.
             for (int i = 0; i < universes.Length; i++ )
             {
@@ -44,7 +44,7 @@ namespace Torverex.OldRenderEngine.Dmx
             get { return _universeIds; }
         }
 
-        public void Render(ZID dataStateDetail, IStageState state)
+        public void Render(DmxRenderResult dataStateDetail, IStageState state)
         {
             for (int i = 0; i < _renderers.Length; i++)
             {

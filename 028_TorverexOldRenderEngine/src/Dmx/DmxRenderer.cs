@@ -12,7 +12,7 @@ namespace Torverex.OldRenderEngine.Dmx
 {
     /// <summary>
     /// Turns channel data into per-universe DMX byte buffers. Changes under _sync only set
-    /// _areStagesDirty, and the next stage init rebuilds the SID from them.
+    /// _areStagesDirty, and the next stage init rebuilds the DmxRendererConfiguration from them.
     /// </summary>
     public sealed class DmxRenderer : EngineModule, IDmxRenderer
     {
@@ -24,11 +24,11 @@ namespace Torverex.OldRenderEngine.Dmx
 
         private readonly object _stateLock = new object();
         /// <summary>
-        /// Universes created through this renderer. The renderer factories and each new SID read
+        /// Universes created through this renderer. The renderer factories and each new DmxRendererConfiguration read
         /// this list.
         /// </summary>
         private readonly List<DmxOutputUniverse> _unsavedUniverses = new List<DmxOutputUniverse>(1000);
-        private SID _stateDetail;
+        private DmxRendererConfiguration _stateDetail;
         private volatile bool _enabled = true;
         private volatile bool _areStagesDirty = true;
 
@@ -196,21 +196,21 @@ namespace Torverex.OldRenderEngine.Dmx
                 }
 
                 // Don't set the stage state detail to be the same stage as it will cause the buffers to clear.
-                if (state.FindDetail(SID.Key) != _stateDetail)
+                if (state.FindDetail(DmxRendererConfiguration.Key) != _stateDetail)
                 {
                     state.SetDetail(_stateDetail);
                     state.SetDetail(new RgbLiveModelRenderer(ColorConversionUpdater));
                     state.SetDetail(new RgbwLiveModelRenderer(RgbwConversionUpdater));
-                    state.SetDetail(new ZID(_stateDetail));
+                    state.SetDetail(new DmxRenderResult(_stateDetail));
                 }
 
-                ((ZID) state.FindDetail(ZID.Key))?.Clear();
+                ((DmxRenderResult) state.FindDetail(DmxRenderResult.Key))?.Clear();
             }
             else
             {
                 // If a detail was removed while disabled, the stages are marked dirty so enabling
                 // again rebuilds them.
-                bool changed = state.DeleteDetail(SID.Key);
+                bool changed = state.DeleteDetail(DmxRendererConfiguration.Key);
                 _areStagesDirty |= changed;
             }
         }
@@ -228,9 +228,9 @@ namespace Torverex.OldRenderEngine.Dmx
                 // stage was initialised.
                 if (_enabled)
                 {
-                    SID sid = state.FindDetail(SID.Key) as SID;
-                    ZID zid = state.FindDetail(ZID.Key) as ZID;
-                    sid?.Render(zid, state);
+                    DmxRendererConfiguration configuration = state.FindDetail(DmxRendererConfiguration.Key) as DmxRendererConfiguration;
+                    DmxRenderResult result = state.FindDetail(DmxRenderResult.Key) as DmxRenderResult;
+                    configuration?.Render(result, state);
                 }
             }
         }
@@ -297,7 +297,7 @@ namespace Torverex.OldRenderEngine.Dmx
         /// Caller must hold _sync. Managers whose function class has no registered factory produce
         /// no renderer.
         /// </summary>
-        private SID CreateStageStateDetails()
+        private DmxRendererConfiguration CreateStageStateDetails()
         {
             // Create the channel data renderers.
             int count = _channelsManagers.Count;
@@ -310,7 +310,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
             // Snapshots the universes, so later list changes do not affect this detail until the
             // next rebuild.
-            return new SID(channelDataRenderers.ToArray(), _unsavedUniverses.ToArray());
+            return new DmxRendererConfiguration(channelDataRenderers.ToArray(), _unsavedUniverses.ToArray());
         }
     }
 }

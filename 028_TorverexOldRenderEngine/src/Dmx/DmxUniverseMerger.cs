@@ -99,11 +99,11 @@ namespace Torverex.OldRenderEngine.Dmx
     public override void RenderOutput(IStageState state)
     {
       // get dmx stage detail if exists
-      SID dmxStageState = state.FindDetail(SID.Key) as SID;
+      DmxRendererConfiguration dmxStageState = state.FindDetail(DmxRendererConfiguration.Key) as DmxRendererConfiguration;
 
       // get dmx render buffers if exists
-      ZID renderBuffers =
-        state.FindDetail(ZID.Key) as ZID;
+      DmxRenderResult renderBuffers =
+        state.FindDetail(DmxRenderResult.Key) as DmxRenderResult;
 
       // When either detail is missing, nothing is merged and Rendered is not raised for this
       // stage.
@@ -233,7 +233,7 @@ namespace Torverex.OldRenderEngine.Dmx
       }
     }
 
-    private void OnRenderComplete(SID ctx, ZID renderBuffers)
+    private void OnRenderComplete(DmxRendererConfiguration ctx, DmxRenderResult renderBuffers)
     {
       EventHandler<DmxRenderCompleteEventArgs> handler = _renderComplete;
       if (handler != null)

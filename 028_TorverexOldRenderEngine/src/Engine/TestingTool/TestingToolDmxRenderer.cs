@@ -41,7 +41,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         /// </summary>
         private readonly object _universeSyncRoot = new object();
         private readonly List<DmxOutputUniverse> _universes = new List<DmxOutputUniverse>(1000);
-        private SID _stageStateDetail;
+        private DmxRendererConfiguration _stageStateDetail;
         private volatile ICollection<IAttributedElement> _currentSelectedItems;
         private volatile IList<ChannelsManager> _channelManagers;
         private volatile bool _isEnabled;
@@ -173,15 +173,15 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
                 // The details are only replaced when the state holds a different detail than the
                 // last build. The four details are always set together, so the conversion and test
                 // details match the current universes.
-                if (state.FindDetail(SID.Key) != _stageStateDetail && _stageStateDetail != null)
+                if (state.FindDetail(DmxRendererConfiguration.Key) != _stageStateDetail && _stageStateDetail != null)
                 {
                     state.SetDetail(_stageStateDetail);
                     state.SetDetail(new RgbLiveModelRenderer(_conversionUpdater));
                     state.SetDetail(new RgbwLiveModelRenderer(_rgbwConversionUpdater));
-                    state.SetDetail(new ZID(_stageStateDetail));
+                    state.SetDetail(new DmxRenderResult(_stageStateDetail));
                 }
 
-                ZID testStageState = (ZID)state.FindDetail(ZID.Key);
+                DmxRenderResult testStageState = (DmxRenderResult)state.FindDetail(DmxRenderResult.Key);
 
                 // Runs on every init pass while enabled, not only after a rebuild.
                 testStageState?.Clear();
@@ -201,8 +201,8 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
                 // Nothing is rendered while no pattern renderer is set.
                 if (_isEnabled && RenderPattern(state))
                 {
-                    SID stageStateDetail = state.FindDetail(SID.Key) as SID;
-                    ZID testStageState = state.FindDetail(ZID.Key) as ZID;
+                    DmxRendererConfiguration stageStateDetail = state.FindDetail(DmxRendererConfiguration.Key) as DmxRendererConfiguration;
+                    DmxRenderResult testStageState = state.FindDetail(DmxRenderResult.Key) as DmxRenderResult;
 
                     stageStateDetail?.Render(testStageState, state);
                 }
@@ -309,7 +309,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
         /// universes are copied with ToArray, so later universe changes only take effect through
         /// another rebuild.
         /// </summary>
-        private SID BuildDmxStageStateDetail()
+        private DmxRendererConfiguration BuildDmxStageStateDetail()
         {
             int channelCount = _channelManagers.Count;
             List<ChannelDataRenderer> renderers = new List<ChannelDataRenderer>(channelCount);
@@ -317,7 +317,7 @@ namespace Torverex.OldRenderEngine.Engine.TestingTool
             for (int i = 0; i < channelCount; i++)
                 if (_dataRendererRegistry.TryGetValue(_channelManagers[i].FunctionClass, out DataRendererFactory channelRendererFactory))
                     renderers.Add(channelRendererFactory.Create(_universes, _channelManagers[i].Key));
-            return new SID(renderers.ToArray(), _universes.ToArray());
+            return new DmxRendererConfiguration(renderers.ToArray(), _universes.ToArray());
         }
 
         /// <summary>

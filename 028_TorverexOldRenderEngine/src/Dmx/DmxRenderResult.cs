@@ -6,10 +6,10 @@ namespace Torverex.OldRenderEngine.Dmx
     /// <summary>
     /// Stage state detail to hold the buffers that hold the generated data.
     /// </summary>
-    internal sealed class ZID : StageStateDetail
+    internal sealed class DmxRenderResult : StageStateDetail
     {
         /// <summary>
-        /// Hides the base Key so this detail has its own lookup slot, separate from SID's.
+        /// Hides the base Key so this detail has its own lookup slot, separate from DmxRendererConfiguration's.
         /// </summary>
         public new static readonly object Key = new object();
 
@@ -17,10 +17,10 @@ namespace Torverex.OldRenderEngine.Dmx
         private readonly byte[] _startBytes;
         private readonly Guid[] _universeIds;
 
-        public ZID(SID sid) : base(Key)
+        public DmxRenderResult(DmxRendererConfiguration configuration) : base(Key)
         {
-            _universeIds = sid.UniverseIds;
-            var universes = sid.Universes;
+            _universeIds = configuration.UniverseIds;
+            var universes = configuration.Universes;
             int count = universes.Length;
             // With no universes, Buffers and StartBytes stay null, and Clear handles that.
             if (count > 0)
@@ -29,7 +29,7 @@ namespace Torverex.OldRenderEngine.Dmx
                 _startBytes = new byte[count];
                 for (int i = 0; i < count; i++)
                 {
-                    // Each buffer is sized to the universe length taken when the SID was built,
+                    // Each buffer is sized to the universe length taken when the DmxRendererConfiguration was built,
                     // for example 512 bytes for a default universe.
                     Buffers[i] = new byte[universes[i].Length];
                     StartBytes[i] = 0;
