@@ -13,7 +13,7 @@ namespace A
     /// Animated 3D cellular noise. The fixture position gives x and y, and scaled time is the third
     /// axis, so the pattern drifts as time advances.
     /// </summary>
-    internal sealed class CompatibilityVoronoiNoiseEffect : QHD<Vector2D, HdrIntensity>
+    internal sealed class CompatibilityVoronoiNoiseEffect : RenderEffectImpl<Vector2D, HdrIntensity>
     {
         #region Fields
 		
@@ -47,14 +47,14 @@ namespace A
             this.balanced = base.GetPropertyValue<bool, bool>((ContentObjectPropertyDescriptor<bool, bool>)VoronoiNoiseEffect.PropertyBalanced);
         }
 
-        protected override void SY(Vector2D[] positions)
+        protected override void DoUpdateTargetPositions(Vector2D[] positions)
         {
             // The array is kept by reference. Rendering reads buffer.Length entries starting at
             // the block index, so it must hold at least index + buffer.Length positions.
             this.positions = positions;
         }
         
-        protected override bool MY(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
+        protected override bool DoRender(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
         {
             if(this.balanced)
 			{

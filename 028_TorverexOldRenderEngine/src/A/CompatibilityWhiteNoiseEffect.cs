@@ -12,7 +12,7 @@ namespace A
     /// Flickering noise. Each frame copies a window out of a fixed table of random values, starting
     /// at an offset chosen from the frame time.
     /// </summary>
-    internal sealed class CompatibilityWhiteNoiseEffect<TPositionType> : QHD<TPositionType, HdrIntensity>
+    internal sealed class CompatibilityWhiteNoiseEffect<TPositionType> : RenderEffectImpl<TPositionType, HdrIntensity>
     {
         #region Fields
 
@@ -31,7 +31,7 @@ namespace A
 
         #region Methods
 
-        protected override bool MY(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
+        protected override bool DoRender(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
         {
             var randomLength = this.randomValues.Length;
             // Because of the modulo, the start index always lies inside the table.
@@ -46,11 +46,11 @@ namespace A
             return true;
         }
 
-        protected override void OY(TPositionType bounds)
+        protected override void DoUpdateSize(TPositionType bounds)
         {
         }
 
-        protected override void SY(TPositionType[] positions)
+        protected override void DoUpdateTargetPositions(TPositionType[] positions)
         {
             // At least 1024 values, so small fixture counts still get a varied window. The table
             // is rebuilt only when the count changes, which keeps the pattern stable between

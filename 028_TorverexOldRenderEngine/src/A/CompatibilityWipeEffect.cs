@@ -13,7 +13,7 @@ namespace A
     /// A soft edge moves across the positions over the effect length. Positions behind the edge
     /// take the new intensity, and positions ahead of it keep the old one.
     /// </summary>
-    internal sealed class CompatibilityWipeEffect : QHD<double, HdrIntensity>
+    internal sealed class CompatibilityWipeEffect : RenderEffectImpl<double, HdrIntensity>
     {
         #region Fields
 
@@ -48,16 +48,16 @@ namespace A
             this.oldIntensity = base.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)WipeEffect.PropertyOldIntensity);
         }
 
-        protected override void SY(double[] positions)
+        protected override void DoUpdateTargetPositions(double[] positions)
         {
             this.positions = positions;
         }
 
-        protected override void OY(double bounds)
+        protected override void DoUpdateSize(double bounds)
         {
         }
 
-        unsafe protected override bool MY(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
+        unsafe protected override bool DoRender(long time, long length, int index, IValueBuffer<HdrIntensity> buffer)
         {
             var orgCol = this.oldIntensity;
             var newCol = this.newIntensity;

@@ -18,9 +18,9 @@ namespace A
 {
 	/// <summary>
 	/// Renders a video clip onto light points: Prepare picks and decodes the frame for the current
-	/// time, MY samples it per point into the colour buffer.
+	/// time, DoRender samples it per point into the colour buffer.
 	/// </summary>
-	internal sealed class JPD : QHD<Vector2D, ProPhotoColor>
+	internal sealed class JPD : RenderEffectImpl<Vector2D, ProPhotoColor>
 	{
 		#region constructors
 		public JPD(RuntimeContent ownerContent, Guid id, IValueBufferManager<ProPhotoColor> bufferManager, MediaManager mediaManager, object designTimeObjectIdentificator) : base(ownerContent, MediaVideoEffect.Type, id, bufferManager, designTimeObjectIdentificator)
@@ -99,7 +99,7 @@ namespace A
 				}
 				#endregion
 
-				// A length of zero or less leaves frameAvailable false, so MY outputs nothing for
+				// A length of zero or less leaves frameAvailable false, so DoRender outputs nothing for
 				// this cycle.
 				if (videoLength > 0L) // video has length
 				{
@@ -165,7 +165,7 @@ namespace A
 						log.Debug(UWD.K(9076) + busy.ToString() + UWD.K(8981) + time.ToString() + UWD.K(8905) + videoLength.ToString());
 					}
 					#endregion // debug
-					// Only a successful decode over a valid layout lets MY write colours; a failed
+					// Only a successful decode over a valid layout lets DoRender write colours; a failed
 					// one blanks nothing and leaves the previous buffer contents in place.
 					frameAvailable = decoder.GetFrame(time, fps, debugging) && layoutValid;
 				}
@@ -187,7 +187,7 @@ namespace A
 		}
 
 		/// <summary>
-		/// Sets destroying first so MY stops starting new work, then waits for any render in
+		/// Sets destroying first so DoRender stops starting new work, then waits for any render in
 		/// progress to clear busy before disposing the decoder.
 		/// </summary>
 		protected override void OnDestroy()
@@ -214,11 +214,11 @@ namespace A
 			gammaRed = GetPropertyValue(MediaVideoEffect.PropertyGammaRed);
 			gammaGreen = GetPropertyValue(MediaVideoEffect.PropertyGammaGreen);
 			gammaBlue = GetPropertyValue(MediaVideoEffect.PropertyGammaBlue);
-			// Gamma lookup tables are rebuilt whenever a gamma property changes, so MY only reads
+			// Gamma lookup tables are rebuilt whenever a gamma property changes, so DoRender only reads
 			// them.
-			gammaTableRed = BY(gammaRed, 500);
-			gammaTableGreen = BY(gammaGreen, 500);
-			gammaTableBlue = BY(gammaBlue, 500);
+			gammaTableRed = CreateGammaTable(gammaRed, 500);
+			gammaTableGreen = CreateGammaTable(gammaGreen, 500);
+			gammaTableBlue = CreateGammaTable(gammaBlue, 500);
 			// The property is a percentage; 25 becomes 0.25 of full brightness.
 			blackThreshold = GetPropertyValue(MediaVideoEffect.PropertyBlackThreshold) / 100d;
 			blackThresholdEnabled = blackThreshold > 0d;
@@ -286,31 +286,31 @@ namespace A
 			if (property.Description == MediaVideoEffect.PropertyGammaRed)
 			{
 				gammaRed = GetPropertyValue(MediaVideoEffect.PropertyGammaRed);
-				gammaTableRed = BY(gammaRed, 500);
+				gammaTableRed = CreateGammaTable(gammaRed, 500);
 				return;
 			}
 			if (property.Description == MediaVideoEffect.PropertyGammaGreen)
 			{
 				gammaGreen = GetPropertyValue(MediaVideoEffect.PropertyGammaGreen);
-				gammaTableGreen = BY(gammaGreen, 500);
+				gammaTableGreen = CreateGammaTable(gammaGreen, 500);
 				return;
 			}
 			if (property.Description == MediaVideoEffect.PropertyGammaBlue)
 			{
 				gammaBlue = GetPropertyValue(MediaVideoEffect.PropertyGammaBlue);
-				gammaTableBlue = BY(gammaBlue, 500);
+				gammaTableBlue = CreateGammaTable(gammaBlue, 500);
 				return;
 			}
 			#endregion // code
 		}
 
-		protected override void SY(Vector2D[] inputPoints)
+		protected override void DoUpdateTargetPositions(Vector2D[] inputPoints)
 		{
 			this.inputPoints = inputPoints;
 			layoutValid = false;
 		}
 
-		protected override void OY(Vector2D newDestinationSize)
+		protected override void DoUpdateSize(Vector2D newDestinationSize)
 		{
 			// Only the width-to-height ratio matters, so a resize that keeps the ratio does not
 			// force a layout rebuild.
@@ -328,7 +328,7 @@ namespace A
 		/// Returns false, leaving the buffer untouched, when no frame was decoded or the effect is
 		/// being destroyed.
 		/// </summary>
-		protected override unsafe bool MY(long sourceStart, long destinationStart, int destinationDataOffset, IValueBuffer<ProPhotoColor> destinationBuffer)
+		protected override unsafe bool DoRender(long sourceStart, long destinationStart, int destinationDataOffset, IValueBuffer<ProPhotoColor> destinationBuffer)
 		{
 			if ((frameAvailable == false) || destroying)
 			{
@@ -412,15 +412,15 @@ namespace A
 								// Gamma near 1 is skipped to spare the table lookup per channel.
 								if (Math.Abs(gammaRed - 1d) > 0.001)
 								{
-									destinationPtr[i].R = BY(ref gammaTableRed, destinationPtr[i].R, gammaRed);
+									destinationPtr[i].R = GetGammaCorrectedValue(ref gammaTableRed, destinationPtr[i].R, gammaRed);
 								}
 								if (Math.Abs(gammaGreen - 1d) > 0.001)
 								{
-									destinationPtr[i].G = BY(ref gammaTableGreen, destinationPtr[i].G, gammaGreen);
+									destinationPtr[i].G = GetGammaCorrectedValue(ref gammaTableGreen, destinationPtr[i].G, gammaGreen);
 								}
 								if (Math.Abs(gammaBlue - 1d) > 0.001)
 								{
-									destinationPtr[i].B = BY(ref gammaTableBlue, destinationPtr[i].B, gammaBlue);
+									destinationPtr[i].B = GetGammaCorrectedValue(ref gammaTableBlue, destinationPtr[i].B, gammaBlue);
 								}
 
 								#region debug
@@ -623,7 +623,7 @@ namespace A
 		// guarded by syncRoot
 		private readonly object syncRoot = new object();
 		/// <summary>
-		/// Set and cleared by both Prepare and MY without the lock.
+		/// Set and cleared by both Prepare and DoRender without the lock.
 		/// </summary>
 		private volatile bool busy = false; // if true, then the rendering thread may be using the decoder, and thus, the decoder can't be disposed...
 		private volatile bool destroying = false; // if true, no new work should be started...

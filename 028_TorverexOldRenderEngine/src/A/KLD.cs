@@ -19,7 +19,7 @@ namespace A
   /// Renders a text string to an alpha bitmap once, maps each fixture position to a bitmap pixel,
   /// and scrolls the text over the fixtures as time advances.
   /// </summary>
-  internal sealed class KLD : QHD<Vector2D, HdrIntensity>
+  internal sealed class KLD : RenderEffectImpl<Vector2D, HdrIntensity>
   {
     private readonly ILog logger = LogManager.GetLogger("RunningTextEffect");
 
@@ -184,7 +184,7 @@ namespace A
       }
     }
 
-    protected override void SY(Vector2D[] coordinates)
+    protected override void DoUpdateTargetPositions(Vector2D[] coordinates)
     {
       this.coordinates = coordinates;
       this.isLayoutValid = false;
@@ -194,7 +194,7 @@ namespace A
     /// Only a real change of aspect ratio invalidates the layout, which avoids rebuilding the index
     /// maps on every resolution callback.
     /// </summary>
-    protected override void OY(Vector2D resolution)
+    protected override void DoUpdateSize(Vector2D resolution)
     {
       var corRatio = resolution.X / resolution.Y;
 
@@ -209,7 +209,7 @@ namespace A
     /// Returns false, leaving the buffer untouched, until both the bitmap and the layout are ready.
     /// Buffer entry i corresponds to coordinate startIndex + i.
     /// </summary>
-    protected override unsafe bool MY(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
+    protected override unsafe bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
 
       if (!(this.isTextRendered && this.isLayoutValid))
@@ -300,7 +300,7 @@ namespace A
 
     /// <summary>
     /// Any previous bitmap and layout are discarded first, so a failed or skipped render leaves
-    /// nothing stale for MY to draw.
+    /// nothing stale for DoRender to draw.
     /// </summary>
     private void RenderText()
     {

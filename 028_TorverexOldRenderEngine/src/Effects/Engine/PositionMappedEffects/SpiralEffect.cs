@@ -13,7 +13,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
     /// Represents a spiral effect.
     /// </summary>
     /// <typeparam name="TValueType">The type of the values to effect.</typeparam>
-	internal sealed class SpiralEffect<TValueType> : QHD<Vector2D, TValueType>
+	internal sealed class SpiralEffect<TValueType> : RenderEffectImpl<Vector2D, TValueType>
     {
         #region Fields
 
@@ -255,7 +255,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
         /// Stores the positions and remaps them at once; the mapped array is resized only when the
         /// count changes.
         /// </summary>
-        protected override void SY(Vector2D[] positions)
+        protected override void DoUpdateTargetPositions(Vector2D[] positions)
         {
             lock (this.syncRoot)
             {
@@ -275,7 +275,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		/// Updates the mapping size.
 		/// </summary>
 		/// <param name="size">The size to update the effect to.</param>
-        protected override void OY(Vector2D size)
+        protected override void DoUpdateSize(Vector2D size)
         {
             // The aspect ratio is stored for later mappings; a zero height gives an infinite
             // or NaN ratio.

@@ -13,7 +13,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
     /// Represents a tangential effect.
     /// </summary>
     /// <typeparam name="TValueType">The type of the values to effect.</typeparam>
-    internal sealed class TangentialEffect<TValueType> : QHD<Vector2D, TValueType>
+    internal sealed class TangentialEffect<TValueType> : RenderEffectImpl<Vector2D, TValueType>
     {
         #region Fields
 
@@ -268,7 +268,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
         /// Stores and remaps the positions at once; the array is reallocated only when the count
         /// changes.
         /// </summary>
-        protected override void SY(Vector2D[] positions)
+        protected override void DoUpdateTargetPositions(Vector2D[] positions)
         {
             lock (this.syncRoot)
             {
@@ -288,7 +288,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		/// Updates the mapping size.
 		/// </summary>
 		/// <param name="size">The size to update the effect to.</param>
-        protected override void OY(Vector2D size)
+        protected override void DoUpdateSize(Vector2D size)
         {
             // The aspect ratio is stored for the next mapping; a zero height gives an infinite
             // or NaN ratio.

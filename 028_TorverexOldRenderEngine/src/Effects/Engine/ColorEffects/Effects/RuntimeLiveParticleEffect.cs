@@ -13,10 +13,10 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
 
     /// <summary>
     /// Particle effect driven by scripts: CreateParticle adds particles, Prepare moves them and
-    /// drops those that leave the area, and MY blends each live particle as a soft disc onto the
+    /// drops those that leave the area, and DoRender blends each live particle as a soft disc onto the
     /// points near it.
     /// </summary>
-    internal sealed class RuntimeLiveParticleEffect : QHD<Vector2D, ProPhotoColor>
+    internal sealed class RuntimeLiveParticleEffect : RenderEffectImpl<Vector2D, ProPhotoColor>
     {
         private static readonly Vector2D Center = new Vector2D(0.5D, 0.5D);
 
@@ -25,7 +25,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         private readonly Random random = new Random();
         /// <summary>
         /// Every read or write of this list holds particlesLock, because scripts add particles
-        /// while Prepare and MY walk the list.
+        /// while Prepare and DoRender walk the list.
         /// </summary>
         private readonly LinkedList<Particle> particles = new LinkedList<Particle>();
         private readonly ReaderWriterLockSlim particlesLock = new ReaderWriterLockSlim();
@@ -229,13 +229,13 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             this.decay = spec.GetPropertyValue(LiveParticleEffect.PropertyDecay);
             this.fade = spec.GetPropertyValue(LiveParticleEffect.PropertyFade);
 
-            // viewportSize is only set by OY, so this result depends on OY having already run.
+            // viewportSize is only set by DoUpdateSize, so this result depends on DoUpdateSize having already run.
             // Otherwise the division by zero makes the direction NaN.
             this.gravityDirection = new Vector2D(System.Math.Cos(this.gravityAngle) / this.viewportSize.X, System.Math.Sin(this.gravityAngle) / this.viewportSize.Y);
             this.gravityDirection.Normalize();
         }
 
-        protected override void SY(Vector2D[] transformedPoints)
+        protected override void DoUpdateTargetPositions(Vector2D[] transformedPoints)
         {
             var l = transformedPoints.Length;
 
@@ -253,7 +253,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         /// The shorter side of the viewport is 1 and the longer side is the ratio. For example,
         /// 1920×1080 gives scaleX ≈ 1.78 and scaleY = 1.
         /// </summary>
-        protected override void OY(Vector2D size)
+        protected override void DoUpdateSize(Vector2D size)
         {
             this.viewportSize = size;
 
@@ -278,7 +278,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         /// Fills result with the points for buffHndl. The buffer is cleared first, so pixels with
         /// no particle stay transparent black. This always returns true.
         /// </summary>
-        protected override unsafe bool MY(long position, long length, int buffHndl, IValueBuffer<ProPhotoColor> result)
+        protected override unsafe bool DoRender(long position, long length, int buffHndl, IValueBuffer<ProPhotoColor> result)
         {
             Array.Clear(result.Data, 0, result.Length);
 
@@ -417,7 +417,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         }
 
         /// <summary>
-        /// Applies the current scale to the points. It must run after both SY and OY, and it throws
+        /// Applies the current scale to the points. It must run after both DoUpdateTargetPositions and DoUpdateSize, and it throws
         /// away the data handlers that hold the old geometry.
         /// </summary>
         private void UpdateScaledPoints()

@@ -18,7 +18,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
     /// Maps a still image onto the points. The colour of each point is read from a precomputed
     /// column and row index, then gamma and the black threshold are applied.
     /// </summary>
-    internal sealed class RuntimeMediaImageEffect : QHD<Vector2D, ProPhotoColor>
+    internal sealed class RuntimeMediaImageEffect : RenderEffectImpl<Vector2D, ProPhotoColor>
     {
         /// <summary>
         /// Guards image, pixels and the mapping against property changes that arrive while Prepare
@@ -50,7 +50,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         }
 
         /// <summary>
-        /// The pixel mapping and the pixel cache are rebuilt here, so MY only reads state that
+        /// The pixel mapping and the pixel cache are rebuilt here, so DoRender only reads state that
         /// Prepare has built.
         /// </summary>
         public override void Prepare(long time, long length)
@@ -121,9 +121,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             this.gammaBlue = this.GetPropertyValue(MediaImageEffect.PropertyGammaBlue);
             // Gamma lookup tables with 500 entries per channel, rebuilt whenever a gamma value
             // changes.
-            this.gammaTableRed = QHD<Vector2D, ProPhotoColor>.BY(this.gammaRed, 500);
-            this.gammaTableGreen = QHD<Vector2D, ProPhotoColor>.BY(this.gammaGreen, 500);
-            this.gammaTableBlue = QHD<Vector2D, ProPhotoColor>.BY(this.gammaBlue, 500);
+            this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, 500);
+            this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, 500);
+            this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, 500);
             // The property is a percentage. For example, 10 becomes 0.1, so points whose mean RGB
             // is below 0.1 are turned black.
             this.blackThreshold = this.GetPropertyValue(MediaImageEffect.PropertyBlackThreshold) / 100;
@@ -188,17 +188,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             else if (property.Description == MediaImageEffect.PropertyGammaRed)
             {
                 this.gammaRed = this.GetPropertyValue(MediaImageEffect.PropertyGammaRed);
-                this.gammaTableRed = QHD<Vector2D, ProPhotoColor>.BY(this.gammaRed, 500);
+                this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, 500);
             }
             else if (property.Description == MediaImageEffect.PropertyGammaGreen)
             {
                 this.gammaGreen = this.GetPropertyValue(MediaImageEffect.PropertyGammaGreen);
-                this.gammaTableGreen = QHD<Vector2D, ProPhotoColor>.BY(this.gammaGreen, 500);
+                this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, 500);
             }
             else if (property.Description == MediaImageEffect.PropertyGammaBlue)
             {
                 this.gammaBlue = this.GetPropertyValue(MediaImageEffect.PropertyGammaBlue);
-                this.gammaTableBlue = QHD<Vector2D, ProPhotoColor>.BY(this.gammaBlue, 500);
+                this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, 500);
             }
         }
 
@@ -206,7 +206,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         /// Returns false when there is no image, no pixels or no mapping yet, leaving result
         /// unchanged.
         /// </summary>
-        protected override unsafe bool MY(long position, long length, int buffHndl, IValueBuffer<ProPhotoColor> result)
+        protected override unsafe bool DoRender(long position, long length, int buffHndl, IValueBuffer<ProPhotoColor> result)
         {
             YPD currentImage;
             ProPhotoColor[,] currentPixels;
@@ -246,17 +246,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                                 // have no visible effect.
                                 if (System.Math.Abs(this.gammaRed - 1D) > 0.001)
                                 {
-                                    colors[i].R = this.BY(ref this.gammaTableRed, colors[i].R, this.gammaRed);
+                                    colors[i].R = this.GetGammaCorrectedValue(ref this.gammaTableRed, colors[i].R, this.gammaRed);
                                 }
 
                                 if (System.Math.Abs(this.gammaGreen - 1D) > 0.001)
                                 {
-                                    colors[i].G = this.BY(ref this.gammaTableGreen, colors[i].G, this.gammaGreen);
+                                    colors[i].G = this.GetGammaCorrectedValue(ref this.gammaTableGreen, colors[i].G, this.gammaGreen);
                                 }
 
                                 if (System.Math.Abs(this.gammaBlue - 1D) > 0.001)
                                 {
-                                    colors[i].B = this.BY(ref this.gammaTableBlue, colors[i].B, this.gammaBlue);
+                                    colors[i].B = this.GetGammaCorrectedValue(ref this.gammaTableBlue, colors[i].B, this.gammaBlue);
                                 }
 
                                 if (this.blackThreshold > 0D)
@@ -288,7 +288,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             return false;
         }
 
-        protected override void SY(Vector2D[] transformedPoints)
+        protected override void DoUpdateTargetPositions(Vector2D[] transformedPoints)
         {
             this.transformedPoints = transformedPoints;
             this.mappingValid = false;
@@ -298,7 +298,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
         /// Only a real change in aspect ratio invalidates the mapping, so resizing without changing
         /// the ratio costs nothing.
         /// </summary>
-        protected override void OY(Vector2D inSize)
+        protected override void DoUpdateSize(Vector2D inSize)
         {
             var ratio = inSize.X / inSize.Y;
             if (System.Math.Abs(this.aspectRatio - ratio) > double.Epsilon)

@@ -10,7 +10,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
     /// <summary>
     /// Represents a fade effect.
     /// </summary>
-    internal sealed class FadeIntensityEffect<TPositionType> : QHD<TPositionType, HdrIntensity>
+    internal sealed class FadeIntensityEffect<TPositionType> : RenderEffectImpl<TPositionType, HdrIntensity>
     {
         internal FadeIntensityEffect(RuntimeContent owner, ContentObjectType type, Guid id, IValueBufferManager<HdrIntensity> bufferManager, object designTimeObjectIdentificator)
             : base(owner, type, id, bufferManager, designTimeObjectIdentificator)
@@ -22,7 +22,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
         /// Fills every channel with one value interpolated linearly from start to stop over the
         /// playback length.
         /// </summary>
-        protected override unsafe bool MY(long time, long length, int startChannel, IValueBuffer<HdrIntensity> buffer)
+        protected override unsafe bool DoRender(long time, long length, int startChannel, IValueBuffer<HdrIntensity> buffer)
         {
             HdrIntensity propertyValue = this.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)FadeIntensityEffect.PropertyStartintensity);
             HdrIntensity propertyValue2 = this.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)FadeIntensityEffect.PropertyStopintensity);
@@ -41,12 +41,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
         /// <summary>
         /// The fade ignores size and positions, so both overrides do nothing.
         /// </summary>
-        protected override void OY(TPositionType size)
+        protected override void DoUpdateSize(TPositionType size)
         {
             
         }
 
-        protected override void SY(TPositionType[] positions)
+        protected override void DoUpdateTargetPositions(TPositionType[] positions)
         {
             
         }

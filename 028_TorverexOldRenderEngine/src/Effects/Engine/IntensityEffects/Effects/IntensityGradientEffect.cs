@@ -9,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 	/// <summary>
 	/// Represents an intensity gradient effect.
 	/// </summary>
-	internal sealed class IntensityGradientEffect : QHD<double, HdrIntensity>
+	internal sealed class IntensityGradientEffect : RenderEffectImpl<double, HdrIntensity>
     {
 			#region Fields
 		/// <summary>
@@ -78,13 +78,13 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
             this.invertDirection = this.invertDirectionProperty.Value;
         }
 
-        protected override void SY(Double[] positions)
+        protected override void DoUpdateTargetPositions(Double[] positions)
         {
             // The positions array is kept by reference, not copied.
             this.targetPositions = positions;
         }
 
-        protected override unsafe bool MY(long time, long length, int startChannel, IValueBuffer<HdrIntensity> buffer)
+        protected override unsafe bool DoRender(long time, long length, int startChannel, IValueBuffer<HdrIntensity> buffer)
         {
             // Returns false without a gradient, leaving the buffer untouched.
             if (this.gradient != null)

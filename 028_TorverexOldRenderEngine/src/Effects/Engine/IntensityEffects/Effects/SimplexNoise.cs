@@ -24,7 +24,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
   /// <summary>
   /// Renders layered 3D simplex noise over the 2D fixture positions, using time as the third axis.
   /// </summary>
-  internal sealed class SimplexNoiseEffectRenderer : QHD<Vector2D, HdrIntensity>
+  internal sealed class SimplexNoiseEffectRenderer : RenderEffectImpl<Vector2D, HdrIntensity>
   {
     private static readonly Vector3D[] Gradients = new Vector3D[]
     {
@@ -92,12 +92,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
     #region Events
 
-    protected override void SY(Vector2D[] coordinates)
+    protected override void DoUpdateTargetPositions(Vector2D[] coordinates)
     {
       this.coordinates = coordinates;
     }
 
-    protected override void OY(Vector2D resolution)
+    protected override void DoUpdateSize(Vector2D resolution)
     {
       var cor = resolution.X / resolution.Y;
       // Positions are scaled by 200 along Y and by 200 times the aspect ratio along X, so noise
@@ -105,7 +105,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
       this.scale = new Vector2D(cor * 200.0, 200.0);
     }
 
-    protected override unsafe bool MY(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
+    protected override unsafe bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
       var timeOffset = (double)timeStamp / 100000.0 * this.speed;
 

@@ -24,7 +24,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
   /// <summary>
   /// Fills every entry with one constant intensity value, whatever the position type.
   /// </summary>
-  internal sealed class SolidIntensityEffectRenderer<TPositionType> : QHD<TPositionType, HdrIntensity>
+  internal sealed class SolidIntensityEffectRenderer<TPositionType> : RenderEffectImpl<TPositionType, HdrIntensity>
   {
     private readonly RuntimeProperty<HdrIntensity> valueProperty;
     private HdrIntensity value;
@@ -44,7 +44,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
       this.value = this.valueProperty.Value;
     }
 
-    protected override bool MY(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
+    protected override bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
       var data = buffer.Data;
 

@@ -26,7 +26,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
   /// Evaluates a periodic waveform over one-dimensional positions and clamps the result to the
   /// range 0 to 1.
   /// </summary>
-  internal sealed class TrigonometricIntensityEffectRenderer : QHD<double, HdrIntensity>
+  internal sealed class TrigonometricIntensityEffectRenderer : RenderEffectImpl<double, HdrIntensity>
   {
     private double speed, amplitude, frequency;
     private MathEffectFunctionKind functionKind;
@@ -64,12 +64,12 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
     #region Events
 
-    protected override void SY(double[] coordinates)
+    protected override void DoUpdateTargetPositions(double[] coordinates)
     {
       this.coordinates = coordinates;
     }
 
-    protected override unsafe bool MY(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
+    protected override unsafe bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
       var time = (double)timeStamp / 100000.0 * this.speed;
 

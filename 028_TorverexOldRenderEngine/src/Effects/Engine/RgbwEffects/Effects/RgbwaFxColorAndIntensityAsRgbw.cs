@@ -40,7 +40,7 @@ namespace A
     /// Builds RGBW from two optional child effects: intensity goes into W and the colour effect
     /// supplies R, G and B.
     /// </summary>
-    internal sealed class ColorAndIntensityAsRgbwEffectImpl<TPositionType> : QHD<TPositionType, RgbwColor>
+    internal sealed class ColorAndIntensityAsRgbwEffectImpl<TPositionType> : RenderEffectImpl<TPositionType, RgbwColor>
     {
         private readonly IValueBufferManager<HdrIntensity> intensityBufferManager;
         private readonly IValueBufferManager<ProPhotoColor> colorBufferManager;
@@ -64,7 +64,7 @@ namespace A
             this.colorBufferManager = colorBufferManager;
             this.rgbwBufferManager = rgbwBufferManager;
             // The child-effect properties are looked up once here. The effects themselves are
-            // resolved again in SY and OY, because the property values can change.
+            // resolved again in DoUpdateTargetPositions and DoUpdateSize, because the property values can change.
             this.intensityEffectProperty = (RuntimeProperty<RuntimeContentObject>)base.FindPropertyByIdentifier(ColorAndIntensityAsRgbwEffect.PropertyIdentifierIntensityEffect);
             this.colorEffectProperty = (RuntimeProperty<RuntimeContentObject>)base.FindPropertyByIdentifier(ColorAndIntensityAsRgbwEffect.PropertyIdentifierColorEffect);
         }
@@ -106,7 +106,7 @@ namespace A
             this.colorEffect = null;
         }
 
-        protected override void SY(TPositionType[] positions)
+        protected override void DoUpdateTargetPositions(TPositionType[] positions)
         {
             this.UpdateEffects();
             NHD<TPositionType, HdrIntensity> @object = this.intensityEffect;
@@ -119,10 +119,10 @@ namespace A
             {
                 object2.UpdateTargetPositions(positions);
             }
-            base.SY(positions);
+            base.DoUpdateTargetPositions(positions);
         }
 
-        protected override void OY(TPositionType size)
+        protected override void DoUpdateSize(TPositionType size)
         {
             this.UpdateEffects();
             NHD<TPositionType, ProPhotoColor> object2 = this.colorEffect;
@@ -135,7 +135,7 @@ namespace A
             {
                 @object.UpdateSize(size);
             }
-            base.OY(size);
+            base.DoUpdateSize(size);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace A
     /// <summary>
     /// Fills every channel with one RGBW colour that is read from a property.
     /// </summary>
-    internal sealed class SolidRgbwEffectImpl<TPositionType> : QHD<TPositionType, RgbwColor>
+    internal sealed class SolidRgbwEffectImpl<TPositionType> : RenderEffectImpl<TPositionType, RgbwColor>
     {
         private readonly RuntimeProperty<RgbwColor> valueProperty;
         private RgbwColor value;
@@ -56,7 +56,7 @@ namespace A
             this.value = this.valueProperty.Value;
         }
 
-        protected override bool MY(long position, long length, int startChannel, IValueBuffer<RgbwColor> buffer)
+        protected override bool DoRender(long position, long length, int startChannel, IValueBuffer<RgbwColor> buffer)
         {
             RgbwColor[] data = buffer.Data;
             // Fills the whole data array, not just the requested channel range, and always reports
