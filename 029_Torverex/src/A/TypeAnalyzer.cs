@@ -12,7 +12,7 @@ namespace A
     /// <summary>
     /// Detects and encodes types that can be stored within the Key-value store.
     /// </summary>
-    internal class KTE : ITypeAnalyzer
+    internal class TypeAnalyzer : ITypeAnalyzer
     {
         /// <summary>
         /// The types that are supported by the key-value store.
@@ -28,16 +28,16 @@ namespace A
 
         /// <inheritdoc />
         /// <summary>
-        /// Initializes a new instance of the <see cref="KTE" /> class.
+        /// Initializes a new instance of the <see cref="TypeAnalyzer" /> class.
         /// </summary>
-        public KTE()
+        public TypeAnalyzer()
         {
         }
 
         /// <summary>
-        /// Initializes static members of the <see cref="KTE"/> class.
+        /// Initializes static members of the <see cref="TypeAnalyzer"/> class.
         /// </summary>
-        static KTE()
+        static TypeAnalyzer()
         {
             HashSet<char> set = new HashSet<char>
             {

@@ -10,7 +10,7 @@ namespace A
     /// <summary>
     /// Handling related to property persistence.
     /// </summary>
-    internal class ATE : IConfigurationMessageHandler
+    internal class ConfigUpdateMessageHandler : IConfigurationMessageHandler
     {
         /// <summary>
         /// The type analyzer.
@@ -48,10 +48,10 @@ namespace A
         private object propertyValue;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ATE"/> class.
+        /// Initializes a new instance of the <see cref="ConfigUpdateMessageHandler"/> class.
         /// </summary>
         /// <param name="typeAnalyzer">The type analyzer.</param>
-        public ATE(ITypeAnalyzer typeAnalyzer)
+        public ConfigUpdateMessageHandler(ITypeAnalyzer typeAnalyzer)
         {
             if (typeAnalyzer == null)
             {

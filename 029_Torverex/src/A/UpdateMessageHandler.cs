@@ -10,7 +10,7 @@ namespace A
     /// <summary>
     /// Handling related to property modification.
     /// </summary>
-    internal class ITE : IMessageHandler
+    internal class UpdateMessageHandler : IMessageHandler
     {
         /// <summary>
         /// The type analyzer.
@@ -63,11 +63,11 @@ namespace A
         private object value;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ITE"/> class.
+        /// Initializes a new instance of the <see cref="UpdateMessageHandler"/> class.
         /// </summary>
         /// <param name="typeAnalyzer">The type analyzer.</param>
         /// <exception cref="System.ArgumentNullException">typeAnalyzer is null.</exception>
-        public ITE(ITypeAnalyzer typeAnalyzer, ILog redisLogger)
+        public UpdateMessageHandler(ITypeAnalyzer typeAnalyzer, ILog redisLogger)
         {
             if (typeAnalyzer == null)
             {

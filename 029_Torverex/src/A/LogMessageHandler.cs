@@ -9,12 +9,12 @@ namespace A
     /// <summary>
     /// Handles displaying the Redis logs.
     /// </summary>
-    internal class BTE
+    internal class LogMessageHandler
     {
         /// <summary>
         /// Regex to get the engine instance ID; strips that off of the log message to avoid replication of the log messages to Torverex.
         /// </summary>
-        private static readonly Regex engineNuidRegex = new Regex(BTE.EngineNuidPattern, RegexOptions.Compiled);
+        private static readonly Regex engineNuidRegex = new Regex(LogMessageHandler.EngineNuidPattern, RegexOptions.Compiled);
 
         /// <summary>
         /// The logger for Redis logs.
@@ -53,10 +53,10 @@ namespace A
         private const string InfoLogLevel = "INFO";
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="BTE"/> class.
+        /// Initializes a new instance of the <see cref="LogMessageHandler"/> class.
         /// </summary>
         /// <param name="redisLogger">The ILog instance prefixed with Torverex.Sympholight.RedisLogs.</param>
-        public BTE(ILog redisLogger)
+        public LogMessageHandler(ILog redisLogger)
         {
             this.redisLogger = redisLogger;
         }
@@ -76,7 +76,7 @@ namespace A
 
             int startIndex = 0;
 
-            string logLevel = BTE.InfoLogLevel;
+            string logLevel = LogMessageHandler.InfoLogLevel;
 
             Match regexMatch = Regex.Match(redisLogLevel, @"(?<logLevel>FATAL|ERROR|WARNING|INFO)");
 
@@ -108,29 +108,29 @@ namespace A
             startIndex += logArg1Length;
             string logArg2 = Encoding.UTF8.GetString(redisLogMessageEncoded, startIndex, redisLogMessageEncoded.Length - startIndex);
 
-            string message = string.Format(BTE.RedisLogMessageFormat, logArg1, logArg2);
+            string message = string.Format(LogMessageHandler.RedisLogMessageFormat, logArg1, logArg2);
 
             switch (logLevel)
             {
-                case BTE.FatalLogLevel:
+                case LogMessageHandler.FatalLogLevel:
                 {
                     this.redisLogger.Fatal(message);
                     break;
                 }
 
-                case BTE.ErrorLogLevel:
+                case LogMessageHandler.ErrorLogLevel:
                 {
                     this.redisLogger.Error(message);
                     break;
                 }
 
-                case BTE.WarningLogLevel:
+                case LogMessageHandler.WarningLogLevel:
                 {
                     this.redisLogger.Warn(message);
                     break;
                 }
 
-                case BTE.InfoLogLevel:
+                case LogMessageHandler.InfoLogLevel:
                 {
                     this.redisLogger.Info(message);
                     break;

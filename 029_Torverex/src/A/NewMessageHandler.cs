@@ -8,7 +8,7 @@ namespace A
     /// <summary>
     /// Handling related to object creation.
     /// </summary>
-    internal class CTE : IMessageHandler
+    internal class NewMessageHandler : IMessageHandler
     {
         /// <summary>
         /// The type length.

@@ -7,7 +7,7 @@ namespace A
     /// <summary>
     /// Message handling relating to object deletion.
     /// </summary>
-    internal class ETE : IMessageHandler
+    internal class DeleteMessageHandler : IMessageHandler
     {
         /// <summary>
         /// The object identifier.

@@ -12,7 +12,7 @@ namespace A
     /// <summary>
     /// Message handling for the Redis subscription model.
     /// </summary>
-    internal sealed class XTE : ISubscriptionObserver, IDisposable
+    internal sealed class SubscriptionObserver : ISubscriptionObserver, IDisposable
     {
         /// <summary>
         /// The repository observers.
@@ -62,7 +62,7 @@ namespace A
         /// <summary>
         /// The log
         /// </summary>
-        private readonly BTE logger;
+        private readonly LogMessageHandler logger;
 
         /// <summary>
         /// The disposed flag that indicates whether this instance has been disposed already
@@ -70,7 +70,7 @@ namespace A
         private bool disposed;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="XTE"/> class.
+        /// Initializes a new instance of the <see cref="SubscriptionObserver"/> class.
         /// </summary>
         /// <param name="publishSubscribe">The publish subscribe.</param>
         /// <param name="globalConfigurationSubscriptionObserver">The global configuration subscribe observer.</param>
@@ -85,7 +85,7 @@ namespace A
         /// or
         /// configurationMessageHandler is null.
         /// </exception>
-        public XTE(IPublishSubscribe publishSubscribe, IGlobalConfigurationSubscriptionObserver globalConfigurationSubscriptionObserver, IEnumerable<IMessageHandler> repositoryMessageHandlers, IConfigurationMessageHandler configurationMessageHandler, ILog redisLogger)
+        public SubscriptionObserver(IPublishSubscribe publishSubscribe, IGlobalConfigurationSubscriptionObserver globalConfigurationSubscriptionObserver, IEnumerable<IMessageHandler> repositoryMessageHandlers, IConfigurationMessageHandler configurationMessageHandler, ILog redisLogger)
         {
             if (publishSubscribe == null)
             {
@@ -122,7 +122,7 @@ namespace A
             }
 
             this.configurationMessageHandler = configurationMessageHandler;
-            this.logger = new BTE(redisLogger);
+            this.logger = new LogMessageHandler(redisLogger);
             if (this.publishSubscribe.IsPublishSubscribeServiceAvailable)
             {
                 this.publishSubscribe.Subscribe(new VUE("rsyslog"), this.OnLogMessage);
@@ -171,12 +171,12 @@ namespace A
                 throw new ArgumentException(string.Format(MUE.ArgumentExceptionRepoIdentifierNullOrEmpty, nameof(repositoryObserver)));
             }
 
-            if (this.repositoryObservers.ContainsKey(XTE.RepositoryChannelPrefix + repositoryObserver.RepositoryIdentifier))
+            if (this.repositoryObservers.ContainsKey(SubscriptionObserver.RepositoryChannelPrefix + repositoryObserver.RepositoryIdentifier))
             {
                 throw new InvalidOperationException(string.Format(MUE.InvalidOperationExceptionRepoObserverReregistered, nameof(repositoryObserver)));
             }
 
-            IPubSubChannel channel = new VUE(XTE.RepositoryChannelPrefix + repositoryObserver.RepositoryIdentifier);
+            IPubSubChannel channel = new VUE(SubscriptionObserver.RepositoryChannelPrefix + repositoryObserver.RepositoryIdentifier);
 
             if (this.publishSubscribe.IsPublishSubscribeServiceAvailable)
             {
@@ -219,7 +219,7 @@ namespace A
         /// <param name="messageReceived">The message received.</param>
         private void OnConfigurationMessage(IPubSubChannel sender, IPubSubValue messageReceived)
         {
-            if (!XTE.TryGetMessageIdentifier(sender, messageReceived, out string messageIdentifier))
+            if (!SubscriptionObserver.TryGetMessageIdentifier(sender, messageReceived, out string messageIdentifier))
             {
                 return;
             }
@@ -252,7 +252,7 @@ namespace A
         private void OnRepositoryMessage(IPubSubChannel sender, IPubSubValue messageReceived)
         {
             string messageIdentifier;
-            if (!XTE.TryGetMessageIdentifier(sender, messageReceived, out messageIdentifier))
+            if (!SubscriptionObserver.TryGetMessageIdentifier(sender, messageReceived, out messageIdentifier))
             {
                 return;
             }
