@@ -15,7 +15,7 @@ namespace Torverex.OldRenderEngine.Dmx
 
     private volatile int _length;
     private volatile bool _dirty;
-    private volatile OID[] _mergeData;
+    private volatile DmxRenderPart[] _mergeData;
     public Guid Id;
     private readonly IDmxRenderer _renderModule;
     private readonly List<RID> _rendererData = new(4);
@@ -128,15 +128,15 @@ namespace Torverex.OldRenderEngine.Dmx
       }
     }
 
-    internal OID[] GetMergeData()
+    internal DmxRenderPart[] GetMergeData()
     {
       if (_dirty)
       {
         int count = _rendererData.Count;
-        var list = new List<OID>(count);
+        var list = new List<DmxRenderPart>(count);
         for (int i = 0; i < count; i++)
         {
-          OID item = _rendererData[i].GetRenderOID();
+          DmxRenderPart item = _rendererData[i].GetRenderPart();
           if (item != null)
           {
             list.Add(item);

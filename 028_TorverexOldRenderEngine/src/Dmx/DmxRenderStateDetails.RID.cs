@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Torverex.OldRenderEngine.Dmx
 {
     /// <summary>
-    /// Mappings of one renderer in one universe. OID is rebuilt lazily from the sorted JIDs after
+    /// Mappings of one renderer in one universe. DmxRenderPart is rebuilt lazily from the sorted mappings after
     /// each change.
     /// </summary>
     internal sealed class RID
@@ -13,9 +13,9 @@ namespace Torverex.OldRenderEngine.Dmx
         private readonly IDmxDataRenderer _renderer;
 
         private volatile bool _isDirty;
-        private volatile List<JID> _tempJids = new List<JID>();
-        private volatile OID _oid;
-        private volatile bool _jidsSorted = true;
+        private volatile List<DmxUniverseChannelRenderMapping> _mappings = new List<DmxUniverseChannelRenderMapping>();
+        private volatile DmxRenderPart _renderPart;
+        private volatile bool _mappingsSorted = true;
 
         public RID(DmxOutputUniverse universe, IDmxDataRenderer renderer)
         {
@@ -32,18 +32,18 @@ namespace Torverex.OldRenderEngine.Dmx
         {
             for (int i = 0; i < channels.Length; i++)
             {
-                JID jid = new JID(channels[i], baseAddresses[i], offset[i]);
-                _tempJids.Add(jid);
+                DmxUniverseChannelRenderMapping mapping = new DmxUniverseChannelRenderMapping(channels[i], baseAddresses[i], offset[i]);
+                _mappings.Add(mapping);
             }
-            _jidsSorted = false;
+            _mappingsSorted = false;
             MarkForRebuild();
         }
 
         public bool RemoveAll()
         {
-            if (_tempJids.Count > 0)
+            if (_mappings.Count > 0)
             {
-                _tempJids.Clear();
+                _mappings.Clear();
                 MarkForRebuild();
                 return true;
             }
@@ -59,94 +59,94 @@ namespace Torverex.OldRenderEngine.Dmx
             int count = channels.Length;
             if (count > 0)
             {
-                List<JID> removedJids = new List<JID>(count);
+                List<DmxUniverseChannelRenderMapping> removedMappings = new List<DmxUniverseChannelRenderMapping>(count);
                 for (int i = 0; i < count; i++)
-                    removedJids.Add(new JID(channels[i], baseAddresses[i], offsets[i]));
-                removedJids.Sort();
+                    removedMappings.Add(new DmxUniverseChannelRenderMapping(channels[i], baseAddresses[i], offsets[i]));
+                removedMappings.Sort();
                 EnsureSorted();
 
-                int jidCount = _tempJids.Count;
+                int mappingCount = _mappings.Count;
                 
                 // The following detects the presence of an mapping specification with the same renderer, 
                 // channel and base address, but differing start numbers. Otherwise, this code would be simpler and faster.
-                List<JID> list = new List<JID>(jidCount);
+                List<DmxUniverseChannelRenderMapping> list = new List<DmxUniverseChannelRenderMapping>(mappingCount);
                 int j = 0, ri = 0;
-                JID rjid = removedJids[ri++];
-                while (j < jidCount)
+                DmxUniverseChannelRenderMapping removedMapping = removedMappings[ri++];
+                while (j < mappingCount)
                 {
-                    JID jid = _tempJids[j++];
-                    while (ri < count && Comparer<JID>.Default.Compare(rjid, jid) < 0)
-                        rjid = removedJids[ri++];
-                    if (jid == rjid)
+                    DmxUniverseChannelRenderMapping mapping = _mappings[j++];
+                    while (ri < count && Comparer<DmxUniverseChannelRenderMapping>.Default.Compare(removedMapping, mapping) < 0)
+                        removedMapping = removedMappings[ri++];
+                    if (mapping == removedMapping)
                     {
                         // Once every spec is consumed, the rest are copied unchanged.
                         if (ri < count)
                         {
-                            rjid = removedJids[ri++];
+                            removedMapping = removedMappings[ri++];
                             continue;
                         }
-                        while (j < jidCount)
-                            list.Add(_tempJids[j++]);
+                        while (j < mappingCount)
+                            list.Add(_mappings[j++]);
                     }
                     else
                     {
-                        list.Add(jid);
+                        list.Add(mapping);
                     }
                 }
 
                 // Rebuild is only forced when something was actually removed.
-                if (list.Count != jidCount)
+                if (list.Count != mappingCount)
                 {
-                    _tempJids = list;
+                    _mappings = list;
                     MarkForRebuild();
                 }
             }
         }
 
-        public OID GetRenderOID()
+        public DmxRenderPart GetRenderPart()
         {
             if (_isDirty)
             {
                 EnsureSorted();
                 // Build a new set of renderers that match the currently available universes. 
-                int count = _tempJids.Count;
+                int count = _mappings.Count;
                 List<int> channels = new List<int>(count);
                 List<int> baseAddresses = new List<int>(count);
                 List<int> offsets = new List<int>(count);
                 long universeLength = _universe.Length;
                 long renderFootprint = Renderer.FootPrint;
-                for (int i = 0; i < _tempJids.Count; i++)
+                for (int i = 0; i < _mappings.Count; i++)
                 {
-                    JID jid = _tempJids[i];
-                    int baseAddress = jid.BaseAddress;
+                    DmxUniverseChannelRenderMapping mapping = _mappings[i];
+                    int baseAddress = mapping.BaseAddress;
                     // For example, with footprint 3 in a 512 universe, base 510 is dropped because
                     // 513 > 512. Long operands avoid overflow.
                     if (baseAddress + renderFootprint > universeLength)
                         continue; // Drop any assignments that do not fit in the current length of the _universe
-                    channels.Add(jid.Channel);
+                    channels.Add(mapping.Channel);
                     baseAddresses.Add(baseAddress);
-                    offsets.Add(jid.ChannelOffset);
+                    offsets.Add(mapping.ChannelOffset);
                 }
 
                 // Null means this renderer has nothing that fits in the universe.
-                _oid = channels.Count > 0 ? new OID(Renderer, channels.ToArray(), baseAddresses.ToArray(), offsets.ToArray()) : null;
+                _renderPart = channels.Count > 0 ? new DmxRenderPart(Renderer, channels.ToArray(), baseAddresses.ToArray(), offsets.ToArray()) : null;
                 _isDirty = false; 
             }
-            return _oid;
+            return _renderPart;
         }
 
         internal void MarkForRebuild()
         {
-            _oid = null;
+            _renderPart = null;
             _isDirty = true;
         }
 
         private void EnsureSorted()
         {
-            if (!_jidsSorted)
+            if (!_mappingsSorted)
             {
-                _tempJids.Sort();
-                _jidsSorted = true;
+                _mappings.Sort();
+                _mappingsSorted = true;
             }
         }
     }
