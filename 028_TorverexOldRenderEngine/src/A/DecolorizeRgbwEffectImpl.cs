@@ -12,7 +12,7 @@ namespace A
     /// Turns an RGBW colour effect into an intensity effect, one value per channel, keeping each
     /// channel's alpha as the intensity alpha.
     /// </summary>
-    internal sealed class DecolorizeRgbwEffectImpl<TPositionType> : THD<TPositionType>, 
+    internal sealed class DecolorizeRgbwEffectImpl<TPositionType> : NestedPositionDependentEffectImpl<TPositionType>, 
         Torverex.OldRenderEngine.Effects.Engine.IRenderEffect<TPositionType, HdrIntensity>, 
         Torverex.OldRenderEngine.Effects.Engine.IPositionDependentEffect<TPositionType>, 
         Torverex.OldRenderEngine.Effects.Engine.IEffect, 

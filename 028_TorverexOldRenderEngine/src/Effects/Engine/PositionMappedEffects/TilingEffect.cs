@@ -12,7 +12,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 	/// Represents a tiling effect.
 	/// </summary>
 	/// <typeparam name="TRenderType">The type of the values to effect.</typeparam>
-	internal sealed class TilingEffect<TRenderType> : HHD<Vector2D, Vector2D>, IRenderEffect<Vector2D, TRenderType>, IPositionDependentEffect<Vector2D>, IEffect, IRuntimeContentObject
+	internal sealed class TilingEffect<TRenderType> : NestedPositionMappedEffectImpl<Vector2D, Vector2D>, IRenderEffect<Vector2D, TRenderType>, IPositionDependentEffect<Vector2D>, IEffect, IRuntimeContentObject
     {
 		#region Fields
 
@@ -61,16 +61,16 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 
         #region PositionMapped
 
-        protected override void H(RuntimeProperty property)
+        protected override void OnHandlePropertyChanged(RuntimeProperty property)
         {
-            base.H(property);
+            base.OnHandlePropertyChanged(property);
             if (ReferenceEquals(property.Description, TilingEffect.PropertyColumns))
             {
                 this.columns = ((Torverex.Content.Model.RuntimeProperty<Int32>)(object)property).Value;
                 // Changing columns or rows alters both the positions and the size, so both are
                 // recomputed.
-                this.BY();
-                this.EY();
+                this.InvalidatePositions();
+                this.InvalidateSize();
                 return;
             }
 
@@ -80,11 +80,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             }
 
             this.rows = ((Torverex.Content.Model.RuntimeProperty<Int32>)(object)property).Value;
-            this.BY();
-            this.EY();
+            this.InvalidatePositions();
+            this.InvalidateSize();
         }
 
-        protected override Vector2D[] DY(Vector2D[] positions)
+        protected override Vector2D[] MapPositions(Vector2D[] positions)
         {
             // Maps each position into its own tile's local [0,1] range.
             Vector2D[] array = new Vector2D[positions.Length];
@@ -101,7 +101,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             return array;
         }
 
-        protected override Vector2D YY(Vector2D size)
+        protected override Vector2D MapSize(Vector2D size)
         {
             // Each tile gets a fraction of the full size; zero columns or rows yields an infinite
             // size.

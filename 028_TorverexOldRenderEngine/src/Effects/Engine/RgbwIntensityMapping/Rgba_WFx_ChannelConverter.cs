@@ -32,7 +32,7 @@ namespace A
     /// Runs an intensity effect on one chosen channel (A, R, G, B or W) of an RGBW buffer and
     /// writes the result back into that channel in place.
     /// </summary>
-    internal sealed class RgbwaChannelTransformEffectImpl<TPositionType> : THD<TPositionType>, 
+    internal sealed class RgbwaChannelTransformEffectImpl<TPositionType> : NestedPositionDependentEffectImpl<TPositionType>, 
         CHD<TPositionType, RgbwColor>, 
         Torverex.OldRenderEngine.Effects.Engine.IPositionDependentEffect<TPositionType>, 
         Torverex.OldRenderEngine.Effects.Engine.IEffect, 
@@ -157,9 +157,9 @@ namespace A
         /// Reads the channel once per preparation so that T does not query the property on every
         /// render.
         /// </summary>
-        protected override void W(long time, long length)
+        protected override void OnPrepared(long time, long length)
         {
-            base.W(time, length);
+            base.OnPrepared(time, length);
             this.channel = base.GetPropertyValue<RgbwaChannel, RgbwaChannel>((ContentObjectPropertyDescriptor<RgbwaChannel, RgbwaChannel>)RgbwaChannelEffect.PropertyChannel);
         }
         Torverex.Content.Model.ContentObjectType Torverex.OldRenderEngine.Effects.Engine.IEffect.Type

@@ -33,7 +33,7 @@ namespace A
     /// Turns an intensity effect into RGBW with only white lit: R, G and B are 0, W is the clamped
     /// intensity, and alpha is passed through.
     /// </summary>
-    internal sealed class IntensityAsWEffectImpl<TPositionType> : THD<TPositionType>, Torverex.OldRenderEngine.Effects.Engine.IRenderEffect<TPositionType, RgbwColor>,
+    internal sealed class IntensityAsWEffectImpl<TPositionType> : NestedPositionDependentEffectImpl<TPositionType>, Torverex.OldRenderEngine.Effects.Engine.IRenderEffect<TPositionType, RgbwColor>,
         Torverex.OldRenderEngine.Effects.Engine.IPositionDependentEffect<TPositionType>,
         Torverex.OldRenderEngine.Effects.Engine.IEffect, Torverex.Content.Model.IRuntimeContentObject
     {
