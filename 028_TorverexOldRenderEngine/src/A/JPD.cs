@@ -216,9 +216,9 @@ namespace A
 			gammaBlue = GetPropertyValue(MediaVideoEffect.PropertyGammaBlue);
 			// Gamma lookup tables are rebuilt whenever a gamma property changes, so DoRender only reads
 			// them.
-			gammaTableRed = CreateGammaTable(gammaRed, 500);
-			gammaTableGreen = CreateGammaTable(gammaGreen, 500);
-			gammaTableBlue = CreateGammaTable(gammaBlue, 500);
+			gammaTableRed = CreateGammaTable(gammaRed, GammaTableSteps);
+			gammaTableGreen = CreateGammaTable(gammaGreen, GammaTableSteps);
+			gammaTableBlue = CreateGammaTable(gammaBlue, GammaTableSteps);
 			// The property is a percentage; 25 becomes 0.25 of full brightness.
 			blackThreshold = GetPropertyValue(MediaVideoEffect.PropertyBlackThreshold) / 100d;
 			blackThresholdEnabled = blackThreshold > 0d;
@@ -286,19 +286,19 @@ namespace A
 			if (property.Description == MediaVideoEffect.PropertyGammaRed)
 			{
 				gammaRed = GetPropertyValue(MediaVideoEffect.PropertyGammaRed);
-				gammaTableRed = CreateGammaTable(gammaRed, 500);
+				gammaTableRed = CreateGammaTable(gammaRed, GammaTableSteps);
 				return;
 			}
 			if (property.Description == MediaVideoEffect.PropertyGammaGreen)
 			{
 				gammaGreen = GetPropertyValue(MediaVideoEffect.PropertyGammaGreen);
-				gammaTableGreen = CreateGammaTable(gammaGreen, 500);
+				gammaTableGreen = CreateGammaTable(gammaGreen, GammaTableSteps);
 				return;
 			}
 			if (property.Description == MediaVideoEffect.PropertyGammaBlue)
 			{
 				gammaBlue = GetPropertyValue(MediaVideoEffect.PropertyGammaBlue);
-				gammaTableBlue = CreateGammaTable(gammaBlue, 500);
+				gammaTableBlue = CreateGammaTable(gammaBlue, GammaTableSteps);
 				return;
 			}
 			#endregion // code

@@ -121,9 +121,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             this.gammaBlue = this.GetPropertyValue(MediaImageEffect.PropertyGammaBlue);
             // Gamma lookup tables with 500 entries per channel, rebuilt whenever a gamma value
             // changes.
-            this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, 500);
-            this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, 500);
-            this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, 500);
+            this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, GammaTableSteps);
+            this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, GammaTableSteps);
+            this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, GammaTableSteps);
             // The property is a percentage. For example, 10 becomes 0.1, so points whose mean RGB
             // is below 0.1 are turned black.
             this.blackThreshold = this.GetPropertyValue(MediaImageEffect.PropertyBlackThreshold) / 100;
@@ -188,17 +188,17 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
             else if (property.Description == MediaImageEffect.PropertyGammaRed)
             {
                 this.gammaRed = this.GetPropertyValue(MediaImageEffect.PropertyGammaRed);
-                this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, 500);
+                this.gammaTableRed = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaRed, GammaTableSteps);
             }
             else if (property.Description == MediaImageEffect.PropertyGammaGreen)
             {
                 this.gammaGreen = this.GetPropertyValue(MediaImageEffect.PropertyGammaGreen);
-                this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, 500);
+                this.gammaTableGreen = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaGreen, GammaTableSteps);
             }
             else if (property.Description == MediaImageEffect.PropertyGammaBlue)
             {
                 this.gammaBlue = this.GetPropertyValue(MediaImageEffect.PropertyGammaBlue);
-                this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, 500);
+                this.gammaTableBlue = RenderEffectImpl<Vector2D, ProPhotoColor>.CreateGammaTable(this.gammaBlue, GammaTableSteps);
             }
         }
 
