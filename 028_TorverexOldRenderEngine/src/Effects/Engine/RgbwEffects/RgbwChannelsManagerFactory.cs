@@ -20,7 +20,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.RgbwEffects
 
         public override Torverex.OldRenderEngine.Engine.Channels.ChannelsManager CreateChannelManager(string prefix)
         {
-            return new A.RgbwChannelsManager(prefix + "RgbwaChannelsChannelManager");
+            return new RgbwChannelsManager(prefix + "RgbwaChannelsChannelManager");
         }
 
         /// <summary>
