@@ -8,7 +8,7 @@ using Torverex.Devices.Properties;
 using Torverex.Fundamentals.Memory;
 using Microsoft.Extensions.Logging;
 
-namespace ff9fXsSMyvYUUrAWJPD
+namespace Torverex.Devices.Net
 {
     sealed partial class OverlappedUdpPort : Torverex.Devices.Net.NativeUdpPort
     {
