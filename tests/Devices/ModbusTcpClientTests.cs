@@ -17,7 +17,7 @@ namespace Torverex.Tests.Devices
     private sealed class ReadHoldingRegisters : DQA
     {
       public ReadHoldingRegisters(ushort start, ushort count)
-        : base(ITA.U, new byte[] { (byte)(start >> 8), (byte)start, (byte)(count >> 8), (byte)count })
+        : base(ModbusFunctionCode.U, new byte[] { (byte)(start >> 8), (byte)start, (byte)(count >> 8), (byte)count })
       {
       }
     }
@@ -95,7 +95,7 @@ namespace Torverex.Tests.Devices
       ModbusResponseEventArgs e = NextResponse();
       var echo = Assert.IsType<EmptyResponse>(e.Response);
       Assert.Equal(request.TransactionIdentifier, echo.TransactionIdentifier);
-      Assert.Equal(ITA.U, echo.FunctionCode);
+      Assert.Equal(ModbusFunctionCode.U, echo.FunctionCode);
       Assert.False(_responses.TryTake(out _, 2000));
     }
 

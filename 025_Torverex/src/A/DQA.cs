@@ -13,11 +13,11 @@ namespace A
         private readonly bool isValidCommand;
         private readonly ushort transactionIdentifier;
         private readonly byte unitIdentifier;
-        private readonly ITA functionCode;
+        private readonly ModbusFunctionCode functionCode;
         /// <summary>
         /// Empty frame data leaves the request invalid: no identifier is taken and H returns null.
         /// </summary>
-        protected DQA(ITA functionCode, byte[] frameData)
+        protected DQA(ModbusFunctionCode functionCode, byte[] frameData)
         {
             isValidCommand = frameData.Length != 0;
             if (isValidCommand)
@@ -35,7 +35,7 @@ namespace A
         public bool IsValidCommand => isValidCommand;
         public ushort TransactionIdentifier => transactionIdentifier;
         public byte UnitIdentifier => unitIdentifier;
-        public ITA FunctionCode => functionCode;
+        public ModbusFunctionCode FunctionCode => functionCode;
         /// <summary>
         /// The whole frame as it is sent.
         /// </summary>

@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal sealed class EmptyResponse : NoDataResponse
     {
-        public EmptyResponse(ITA functionCode, ushort transactionIdentifier, byte unitIdentifier)
+        public EmptyResponse(ModbusFunctionCode functionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(functionCode, transactionIdentifier, unitIdentifier)
         { }
     }

@@ -6,7 +6,7 @@ namespace A
     internal abstract class ExceptionResponse : NoDataResponse
     {
         private readonly CTA exceptionCode;
-        protected ExceptionResponse(ITA functionCode, CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        protected ExceptionResponse(ModbusFunctionCode functionCode, CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(functionCode, transactionIdentifier, unitIdentifier)
         {
             this.exceptionCode = exceptionCode;

@@ -6,7 +6,7 @@ namespace A
     internal sealed class FunctionDExceptionResponse : ExceptionResponse
     {
         internal FunctionDExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
-            : base(ITA.D, exceptionCode, transactionIdentifier, unitIdentifier)
+            : base(ModbusFunctionCode.D, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }
 }

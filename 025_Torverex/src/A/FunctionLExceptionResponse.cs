@@ -6,7 +6,7 @@ namespace A
     internal sealed class FunctionLExceptionResponse : ExceptionResponse
     {
         internal FunctionLExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
-            : base(ITA.L, exceptionCode, transactionIdentifier, unitIdentifier)
+            : base(ModbusFunctionCode.L, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }
 }

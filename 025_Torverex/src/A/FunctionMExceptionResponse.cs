@@ -6,7 +6,7 @@ namespace A
     internal sealed class FunctionMExceptionResponse : ExceptionResponse
     {
         internal FunctionMExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
-            : base(ITA.M, exceptionCode, transactionIdentifier, unitIdentifier)
+            : base(ModbusFunctionCode.M, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }
 }

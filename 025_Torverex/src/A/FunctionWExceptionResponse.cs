@@ -6,7 +6,7 @@ namespace A
     internal sealed class FunctionWExceptionResponse : ExceptionResponse
     {
         internal FunctionWExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
-            : base(ITA.W, exceptionCode, transactionIdentifier, unitIdentifier)
+            : base(ModbusFunctionCode.W, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }
 }

@@ -15,7 +15,7 @@ namespace A
         public UInt16 ProtocolIdentifier;
         public ushort Length;
         public byte UnitIdentifier;
-        public ITA FunctionCode;
+        public ModbusFunctionCode FunctionCode;
         public ModbusHeader() { }
         public byte[] H()
         {

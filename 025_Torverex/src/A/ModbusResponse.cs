@@ -11,8 +11,8 @@ namespace A
         private readonly UInt16 transactionIdentifier;
         protected readonly byte[] data;
         private readonly byte unitIdentifier;
-        private readonly ITA functionCode;
-        protected ModbusResponse(ITA functionCode, UInt16 transactionIdentifier, byte unitIdentifier, byte[] data)
+        private readonly ModbusFunctionCode functionCode;
+        protected ModbusResponse(ModbusFunctionCode functionCode, UInt16 transactionIdentifier, byte unitIdentifier, byte[] data)
         {
             this.data = data;
             this.transactionIdentifier = transactionIdentifier;
@@ -38,6 +38,6 @@ namespace A
         }
         public UInt16 TransactionIdentifier => transactionIdentifier;
         public byte UnitIdentifier => unitIdentifier;
-        public ITA FunctionCode => functionCode;
+        public ModbusFunctionCode FunctionCode => functionCode;
     }
 }

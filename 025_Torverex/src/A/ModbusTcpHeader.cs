@@ -18,7 +18,7 @@ namespace A {
 
         public byte UnitId;
 
-        public ITA FunctionCode;
+        public ModbusFunctionCode FunctionCode;
 
         /// <summary>
         /// Copies the header into a pinned byte array; the handle is freed right after marshalling.
@@ -37,7 +37,7 @@ namespace A {
             return Marshal.SizeOf(this);
         }
 
-        internal static ModbusTcpHeader Create(ushort transactionId, ITA functionCode, byte[] payload)
+        internal static ModbusTcpHeader Create(ushort transactionId, ModbusFunctionCode functionCode, byte[] payload)
         {
             var header = new ModbusTcpHeader
             {

@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal abstract class NoDataResponse : ModbusResponse
     {
-        protected NoDataResponse(ITA functionCode, ushort transactionIdentifier, byte unitIdentifier) : base(functionCode, transactionIdentifier, unitIdentifier, null)
+        protected NoDataResponse(ModbusFunctionCode functionCode, ushort transactionIdentifier, byte unitIdentifier) : base(functionCode, transactionIdentifier, unitIdentifier, null)
         { }
     }
 }

@@ -6,7 +6,7 @@ namespace A
     internal sealed class ReadCoilsResponse : ModbusResponse
     {
         private readonly DTA[] coilStates;
-        internal ReadCoilsResponse(ushort transactionIdentifier, byte unitIdentifier, byte[] data) : base(ITA.E, transactionIdentifier, unitIdentifier, data)
+        internal ReadCoilsResponse(ushort transactionIdentifier, byte unitIdentifier, byte[] data) : base(ModbusFunctionCode.E, transactionIdentifier, unitIdentifier, data)
         {
             // data[0] is the byte count; it is capped by the bytes actually present, e.g. count 3
             // with 2 bytes present decodes 2 bytes.

@@ -7,7 +7,7 @@ namespace A
     {
         private readonly bool[] inputStates;
         internal ReadDiscreteInputsResponse(ushort transactionIdentifier, byte unitIdentifier, byte[] data)
-            : base(ITA.H, transactionIdentifier, unitIdentifier, data)
+            : base(ModbusFunctionCode.H, transactionIdentifier, unitIdentifier, data)
         {
             // The stated byte count is capped by the bytes present, and an empty payload yields no
             // states.

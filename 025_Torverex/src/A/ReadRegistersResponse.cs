@@ -8,7 +8,7 @@ namespace A
     {
         private readonly ushort[] registerValues;
         internal ReadRegistersResponse(ushort transactionIdentifier, byte unitIdentifier, byte[] data)
-            : base(ITA.U, transactionIdentifier, unitIdentifier, data)
+            : base(ModbusFunctionCode.U, transactionIdentifier, unitIdentifier, data)
         {
             // Capped at length minus 2 so the two-byte read at the last index stays in range; e.g.
             // count 4 reads indexes 1 and 3.

@@ -17,25 +17,25 @@ namespace A
             var exceptionCode = ((byte)header.FunctionCode > 0x80) && (payload.Length != 0) ? (CTA)payload[0] : CTA.None;
             switch (header.FunctionCode)
             {
-                case ITA.E:
+                case ModbusFunctionCode.E:
                     return new ReadCoilsResponse(transactionIdentifier, unitIdentifier, payload);
-                case ITA.H:
+                case ModbusFunctionCode.H:
                     return new ReadDiscreteInputsResponse(transactionIdentifier, unitIdentifier, payload);
-                case ITA.U:
-                case ITA.ReadInputRegisters:
+                case ModbusFunctionCode.U:
+                case ModbusFunctionCode.ReadInputRegisters:
                     return new ReadRegistersResponse(transactionIdentifier, unitIdentifier, payload);
-                case ITA.WriteSingleCoil:
-                case ITA.WriteSingleRegister:
-                case ITA.WriteMultipleCoils:
-                case ITA.WriteMultipleRegisters:
+                case ModbusFunctionCode.WriteSingleCoil:
+                case ModbusFunctionCode.WriteSingleRegister:
+                case ModbusFunctionCode.WriteMultipleCoils:
+                case ModbusFunctionCode.WriteMultipleRegisters:
                     return new EmptyResponse(header.FunctionCode, transactionIdentifier, unitIdentifier);
-                case ITA.D:
+                case ModbusFunctionCode.D:
                     return new FunctionDExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
-                case ITA.L:
+                case ModbusFunctionCode.L:
                     return new FunctionLExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
-                case ITA.M:
+                case ModbusFunctionCode.M:
                     return new FunctionMExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
-                case ITA.W:
+                case ModbusFunctionCode.W:
                     return new FunctionWExceptionResponse(exceptionCode, transactionIdentifier, unitIdentifier);
                 default:
                     return null;

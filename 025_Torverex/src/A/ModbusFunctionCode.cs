@@ -4,7 +4,7 @@ namespace A
     /// Modbus function codes as they stand in the frame; an exception reply sets the high bit of
     /// the function code it answers.
     /// </summary>
-    internal enum ITA : byte
+    internal enum ModbusFunctionCode : byte
     {
         /// <summary>Read coils.</summary>
         E = 0x01,
