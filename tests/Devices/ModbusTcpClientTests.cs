@@ -80,7 +80,7 @@ namespace Torverex.Tests.Devices
       _client.Send(new ReadHoldingRegisters(9999, 1));
 
       var response = Assert.IsType<FunctionDExceptionResponse>(NextResponse().Response);
-      Assert.Equal(CTA.IllegalDataAddress, response.ExceptionsCode);
+      Assert.Equal(ModbusExceptionCode.IllegalDataAddress, response.ExceptionsCode);
     }
 
     [Fact]

@@ -5,12 +5,12 @@ namespace A
     /// </summary>
     internal abstract class ExceptionResponse : NoDataResponse
     {
-        private readonly CTA exceptionCode;
-        protected ExceptionResponse(ModbusFunctionCode functionCode, CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        private readonly ModbusExceptionCode exceptionCode;
+        protected ExceptionResponse(ModbusFunctionCode functionCode, ModbusExceptionCode exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(functionCode, transactionIdentifier, unitIdentifier)
         {
             this.exceptionCode = exceptionCode;
         }
-        public CTA ExceptionsCode => exceptionCode;
+        public ModbusExceptionCode ExceptionsCode => exceptionCode;
     }
 }

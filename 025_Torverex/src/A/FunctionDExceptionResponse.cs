@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal sealed class FunctionDExceptionResponse : ExceptionResponse
     {
-        internal FunctionDExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        internal FunctionDExceptionResponse(ModbusExceptionCode exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(ModbusFunctionCode.D, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }

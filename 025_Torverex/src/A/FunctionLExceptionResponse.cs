@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal sealed class FunctionLExceptionResponse : ExceptionResponse
     {
-        internal FunctionLExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        internal FunctionLExceptionResponse(ModbusExceptionCode exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(ModbusFunctionCode.L, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }

@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal sealed class FunctionMExceptionResponse : ExceptionResponse
     {
-        internal FunctionMExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        internal FunctionMExceptionResponse(ModbusExceptionCode exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(ModbusFunctionCode.M, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }

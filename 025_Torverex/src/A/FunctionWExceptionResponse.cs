@@ -5,7 +5,7 @@ namespace A
     /// </summary>
     internal sealed class FunctionWExceptionResponse : ExceptionResponse
     {
-        internal FunctionWExceptionResponse(CTA exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
+        internal FunctionWExceptionResponse(ModbusExceptionCode exceptionCode, ushort transactionIdentifier, byte unitIdentifier)
             : base(ModbusFunctionCode.W, exceptionCode, transactionIdentifier, unitIdentifier)
         { }
     }

@@ -14,7 +14,7 @@ namespace A
             var transactionIdentifier = header.TransactionIdentifier;
             var unitIdentifier = header.UnitIdentifier;
             // An exception reply carries the exception code as its first data byte.
-            var exceptionCode = ((byte)header.FunctionCode > 0x80) && (payload.Length != 0) ? (CTA)payload[0] : CTA.None;
+            var exceptionCode = ((byte)header.FunctionCode > 0x80) && (payload.Length != 0) ? (ModbusExceptionCode)payload[0] : ModbusExceptionCode.None;
             switch (header.FunctionCode)
             {
                 case ModbusFunctionCode.E:

@@ -3,7 +3,7 @@ namespace A
     /// <summary>
     /// Modbus exception codes, the first data byte of an exception reply.
     /// </summary>
-    internal enum CTA : byte
+    internal enum ModbusExceptionCode : byte
     {
         None = 0x00,
 
