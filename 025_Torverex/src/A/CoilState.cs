@@ -3,7 +3,7 @@ namespace A
     /// <summary>
     /// State of one coil in a read coils reply.
     /// </summary>
-    internal enum DTA
+    internal enum CoilState
     {
         /// <summary>Off.</summary>
         H = 0,
