@@ -14,7 +14,7 @@ namespace Torverex.Tests.Devices
   public class ModbusTcpClientTests : IAsyncLifetime, IDisposable
   {
     /// <summary>A read holding registers request as the client sends it (no request class of its own in 025).</summary>
-    private sealed class ReadHoldingRegisters : DQA
+    private sealed class ReadHoldingRegisters : ModbusRequest
     {
       public ReadHoldingRegisters(ushort start, ushort count)
         : base(ModbusFunctionCode.U, new byte[] { (byte)(start >> 8), (byte)start, (byte)(count >> 8), (byte)count })

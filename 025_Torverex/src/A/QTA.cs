@@ -21,7 +21,7 @@ namespace A
         private Socket socket;
         private CancellationTokenSource cancellationSource;
         private readonly WorkerEvents events = new WorkerEvents();
-        private ConcurrentQueue<DQA> commandQueue;
+        private ConcurrentQueue<ModbusRequest> commandQueue;
         private readonly ConcurrentDictionary<UInt16, PendingRequest> pendingRequests = new ConcurrentDictionary<UInt16, PendingRequest>();
         private volatile bool connected;
         private bool disposed;
@@ -74,7 +74,7 @@ namespace A
                 connected = socket.Connected;
                 // The queue is created only after connecting, so Send before a successful connect
                 // would find no queue; the IsConnected check guards that.
-                commandQueue = new ConcurrentQueue<DQA>();
+                commandQueue = new ConcurrentQueue<ModbusRequest>();
                 cancellationSource = new CancellationTokenSource();
                 var token = cancellationSource.Token;
                 sendTask = Task.Factory.StartNew(() => SendLoop(token), token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
@@ -148,7 +148,7 @@ namespace A
                 events.H();
             }
         }
-        public bool Send(DQA command)
+        public bool Send(ModbusRequest command)
         {
             if (!IsConnected)
                 return false;
@@ -252,7 +252,7 @@ namespace A
                 }
             }
         }
-        private void OnResponseReceived(DQA request, ModbusResponse response)
+        private void OnResponseReceived(ModbusRequest request, ModbusResponse response)
         {
             ResponseReceived?.Invoke(this, new ModbusResponseEventArgs(request, response));
         }
@@ -295,14 +295,14 @@ namespace A
     }
     internal sealed class ModbusResponseEventArgs : EventArgs
     {
-        private readonly DQA request;
+        private readonly ModbusRequest request;
         private readonly ModbusResponse response;
-        public ModbusResponseEventArgs(DQA request, ModbusResponse response)
+        public ModbusResponseEventArgs(ModbusRequest request, ModbusResponse response)
         {
             this.request = request;
             this.response = response;
         }
-        public DQA Request => request;
+        public ModbusRequest Request => request;
         public ModbusResponse Response => response;
     }
     internal sealed class PendingRequest : IDisposable
@@ -310,8 +310,8 @@ namespace A
         private readonly WTA timeoutHandler;
         private readonly Timer timer = new Timer();
         private bool disposed;
-        private readonly DQA command;
-        internal PendingRequest(DQA command, WTA timeoutHandler, double timeout = 1500)
+        private readonly ModbusRequest command;
+        internal PendingRequest(ModbusRequest command, WTA timeoutHandler, double timeout = 1500)
         {
             this.command = command;
             this.timeoutHandler = timeoutHandler;
@@ -337,7 +337,7 @@ namespace A
             }
             disposed = true;
         }
-        public DQA Command => command;
+        public ModbusRequest Command => command;
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
             => timeoutHandler?.Invoke(this, e);
     }

@@ -45,7 +45,7 @@ namespace A
         /// <summary>
         /// An echo of the request: its function code, transaction and unit identifiers, no data.
         /// </summary>
-        internal static ModbusResponse H(DQA command)
+        internal static ModbusResponse H(ModbusRequest command)
         {
             return command == null ? null : new EmptyResponse(command.FunctionCode, command.TransactionIdentifier, command.UnitIdentifier);
         }

@@ -6,7 +6,7 @@ namespace A
     /// Base of a Modbus TCP request: the MBAP header followed by the function's data, with a
     /// transaction identifier taken from a counter shared by all requests.
     /// </summary>
-    internal abstract class DQA
+    internal abstract class ModbusRequest
     {
         private static ushort transactionId;
         private readonly byte[] frameBytes;
@@ -17,7 +17,7 @@ namespace A
         /// <summary>
         /// Empty frame data leaves the request invalid: no identifier is taken and H returns null.
         /// </summary>
-        protected DQA(ModbusFunctionCode functionCode, byte[] frameData)
+        protected ModbusRequest(ModbusFunctionCode functionCode, byte[] frameData)
         {
             isValidCommand = frameData.Length != 0;
             if (isValidCommand)
