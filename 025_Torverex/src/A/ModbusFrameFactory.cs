@@ -4,7 +4,7 @@ namespace A
     /// Builds the response objects: from a received header and its data, or, for a request that
     /// got no reply, from the request alone.
     /// </summary>
-    internal static class XQA
+    internal static class ModbusFrameFactory
     {
         /// <summary>
         /// Returns null for a function code that no response class handles.
