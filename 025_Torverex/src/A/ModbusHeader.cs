@@ -9,7 +9,7 @@ namespace A
     /// the function code byte.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    internal sealed class ModbusHeader : BTA
+    internal sealed class ModbusHeader : IModbusHeader
     {
         public ushort TransactionIdentifier;
         public UInt16 ProtocolIdentifier;

@@ -8,7 +8,7 @@ namespace A {
     /// wire.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    internal sealed class ModbusTcpHeader : BTA
+    internal sealed class ModbusTcpHeader : IModbusHeader
     {
         public ushort TransactionId;
 

@@ -4,7 +4,7 @@ namespace A
     /// A Modbus TCP header that marshals itself: H gives its bytes as laid out on the wire, E its
     /// size.
     /// </summary>
-    internal interface BTA
+    internal interface IModbusHeader
     {
         byte[] H();
 
