@@ -179,7 +179,7 @@ namespace A
                             // no byte was sent is dropped again and never times out.
                             // TryAdd ignores a duplicate transaction identifier, so a second
                             // request with the same number gets no timeout or reply.
-                            var pending = new PendingRequest(command, new WTA(OnRequestTimeout), 1500);
+                            var pending = new PendingRequest(command, new PendingRequestTimeoutHandler(OnRequestTimeout), 1500);
                             if (!pendingRequests.TryAdd(command.TransactionIdentifier, pending))
                                 pending.Dispose();
                             var sent = await socket.SendTaskAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
@@ -307,11 +307,11 @@ namespace A
     }
     internal sealed class PendingRequest : IDisposable
     {
-        private readonly WTA timeoutHandler;
+        private readonly PendingRequestTimeoutHandler timeoutHandler;
         private readonly Timer timer = new Timer();
         private bool disposed;
         private readonly ModbusRequest command;
-        internal PendingRequest(ModbusRequest command, WTA timeoutHandler, double timeout = 1500)
+        internal PendingRequest(ModbusRequest command, PendingRequestTimeoutHandler timeoutHandler, double timeout = 1500)
         {
             this.command = command;
             this.timeoutHandler = timeoutHandler;

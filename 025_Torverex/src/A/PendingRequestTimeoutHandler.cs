@@ -5,5 +5,5 @@ namespace A
     /// <summary>
     /// Called when a pending request got no reply within its timeout.
     /// </summary>
-    internal delegate void WTA(PendingRequest request, ElapsedEventArgs e);
+    internal delegate void PendingRequestTimeoutHandler(PendingRequest request, ElapsedEventArgs e);
 }
