@@ -9,7 +9,7 @@ using Xunit;
 namespace Torverex.Tests.Devices
 {
   /// <summary>
-  /// 025's Modbus TCP client (A.QTA, ModbusTcpClient) against a Modbus TCP server on loopback.
+  /// 025's Modbus TCP client (A.ModbusTcpClient) against a Modbus TCP server on loopback.
   /// </summary>
   public class ModbusTcpClientTests : IAsyncLifetime, IDisposable
   {

@@ -13,7 +13,7 @@ using Xunit;
 namespace Torverex.Tests.Devices
 {
   /// <summary>
-  /// A.ModbusTcpInterface (through A.QTA's ModbusTcpClient) for a Modbus TCP device of the device
+  /// A.ModbusTcpInterface (through A.ModbusTcpClient) for a Modbus TCP device of the device
   /// model, against the Modbus TCP stand-in on loopback.
   /// </summary>
   public class ModbusTcpInterfaceTests : IDisposable
