@@ -1,13 +1,13 @@
 namespace A
 {
     /// <summary>
-    /// A Modbus TCP header that marshals itself: H gives its bytes as laid out on the wire, E its
+    /// A Modbus TCP header that marshals itself: GetBytes gives its bytes as laid out on the wire, GetSize its
     /// size.
     /// </summary>
     internal interface IModbusHeader
     {
-        byte[] H();
+        byte[] GetBytes();
 
-        int E();
+        int GetSize();
     }
 }

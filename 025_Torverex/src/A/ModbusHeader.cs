@@ -17,7 +17,7 @@ namespace A
         public byte UnitIdentifier;
         public ModbusFunctionCode FunctionCode;
         public ModbusHeader() { }
-        public byte[] H()
+        public byte[] GetBytes()
         {
             // Fields are copied in host order, so multi-byte values come out little-endian unless
             // swapped before this call.
@@ -27,7 +27,7 @@ namespace A
             handle.Free();
             return bytes;
         }
-        public int E()
+        public int GetSize()
         {
             return Marshal.SizeOf(this);
         }

@@ -25,7 +25,7 @@ namespace A
                 transactionIdentifier = NextTransactionIdentifier();
                 this.functionCode = functionCode;
                 var header = ModbusTcpHeader.Create(transactionIdentifier, functionCode, frameData);
-                var headerBytes = header.H();
+                var headerBytes = header.GetBytes();
                 frameBytes = new byte[headerBytes.Length + frameData.Length];
                 Array.Copy(headerBytes, frameBytes, headerBytes.Length);
                 Array.Copy(frameData, 0, frameBytes, headerBytes.Length, frameData.Length);

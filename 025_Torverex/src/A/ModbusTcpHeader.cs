@@ -23,7 +23,7 @@ namespace A {
         /// <summary>
         /// Copies the header into a pinned byte array; the handle is freed right after marshalling.
         /// </summary>
-        public byte[] H()
+        public byte[] GetBytes()
         {
             var array = new byte[Marshal.SizeOf(this)];
             var gchandle = GCHandle.Alloc(array, GCHandleType.Pinned);
@@ -32,7 +32,7 @@ namespace A {
             return array;
         }
 
-        public int E()
+        public int GetSize()
         {
             return Marshal.SizeOf(this);
         }
