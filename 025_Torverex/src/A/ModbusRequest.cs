@@ -15,7 +15,7 @@ namespace A
         private readonly byte unitIdentifier;
         private readonly ModbusFunctionCode functionCode;
         /// <summary>
-        /// Empty frame data leaves the request invalid: no identifier is taken and H returns null.
+        /// Empty frame data leaves the request invalid: no identifier is taken and GetBytes returns null.
         /// </summary>
         protected ModbusRequest(ModbusFunctionCode functionCode, byte[] frameData)
         {
@@ -39,7 +39,7 @@ namespace A
         /// <summary>
         /// The whole frame as it is sent.
         /// </summary>
-        public byte[] H()
+        public byte[] GetBytes()
         {
             return frameBytes;
         }

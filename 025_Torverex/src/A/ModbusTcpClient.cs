@@ -173,7 +173,7 @@ namespace A
                     {
                         if ((commandQueue.TryDequeue(out var command)) && (command.IsValidCommand))
                         {
-                            var bytes = command.H();
+                            var bytes = command.GetBytes();
                             // A request is recorded as pending before it is sent, so a reply that
                             // arrives before the send completes still finds it; a request of which
                             // no byte was sent is dropped again and never times out.
