@@ -9,7 +9,7 @@ namespace A
         /// <summary>
         /// Returns null for a function code that no response class handles.
         /// </summary>
-        internal static ModbusResponse H(ModbusHeader header, byte[] payload)
+        internal static ModbusResponse CreateResponse(ModbusHeader header, byte[] payload)
         {
             var transactionIdentifier = header.TransactionIdentifier;
             var unitIdentifier = header.UnitIdentifier;
@@ -45,7 +45,7 @@ namespace A
         /// <summary>
         /// An echo of the request: its function code, transaction and unit identifiers, no data.
         /// </summary>
-        internal static ModbusResponse H(ModbusRequest command)
+        internal static ModbusResponse CreateResponse(ModbusRequest command)
         {
             return command == null ? null : new EmptyResponse(command.FunctionCode, command.TransactionIdentifier, command.UnitIdentifier);
         }

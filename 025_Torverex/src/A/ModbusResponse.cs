@@ -34,7 +34,7 @@ namespace A
                 return null;
             var payload = new byte[dataLength];
             Array.Copy(buffer, headerSize, payload, 0, dataLength);
-            return ModbusFrameFactory.H(header, payload);
+            return ModbusFrameFactory.CreateResponse(header, payload);
         }
         public UInt16 TransactionIdentifier => transactionIdentifier;
         public byte UnitIdentifier => unitIdentifier;

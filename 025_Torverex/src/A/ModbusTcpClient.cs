@@ -271,7 +271,7 @@ namespace A
                 var command = request.Command;
                 // A timed-out request is reported through the same event, with a response built
                 // from the command alone.
-                OnResponseReceived(command, ModbusFrameFactory.H(command));
+                OnResponseReceived(command, ModbusFrameFactory.CreateResponse(command));
                 request.Dispose();
             }
         }
