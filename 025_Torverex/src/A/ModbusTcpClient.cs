@@ -145,7 +145,7 @@ namespace A
                 pendingRequests.Clear();
                 // Resetting both events keeps a stale exit or command signal from ending or waking
                 // loops after the next connect.
-                events.H();
+                events.ResetAll();
             }
         }
         public bool Send(ModbusRequest command)
@@ -411,7 +411,7 @@ namespace A
         public EventWaitHandle[] EventArray => eventArray;
         public EventWaitHandle CommandAddedEvent => commandAddedEvent;
         public EventWaitHandle ExitTaskEvent => exitTaskEvent;
-        public void H()
+        public void ResetAll()
         {
             foreach (var handle in EventArray)
             {
