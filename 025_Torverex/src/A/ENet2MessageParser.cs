@@ -14,7 +14,7 @@ namespace A
     /// is decoded as the class whose selectors match it most specifically (three layers, else two,
     /// else one), and that message is then asked to <see cref="ENet2Message.Refine"/> itself.
     /// </summary>
-    internal static class CWY
+    internal static class ENet2MessageParser
     {
         private static readonly object RegistryLock = new object();
         private static List<Entry> registry;
