@@ -52,7 +52,7 @@ namespace Torverex.Tests.ENet
             send.SequenceNumber = 101;
 
             byte[] datagram = send.ToByteArray();
-            var received = Assert.IsType<ENetECubeDmxSend>(ENet2MessageParser.K(datagram, datagram.Length));
+            var received = Assert.IsType<ENetECubeDmxSend>(ENet2MessageParser.Parse(datagram, datagram.Length));
 
             Assert.Equal(MessageLayer2ECube.Dmx, received.MessageLayer2);
             Assert.Equal(MessageLayer3ECubeDmx.Send, received.MessageLayer3);
@@ -90,8 +90,8 @@ namespace Torverex.Tests.ENet
 
             byte[] d1 = first.ToByteArray();
             byte[] d2 = second.ToByteArray();
-            byte[] p1 = ((ENetECubeDmxSend)ENet2MessageParser.K(d1, d1.Length)).Payload1;
-            byte[] p2 = ((ENetECubeDmxSend)ENet2MessageParser.K(d2, d2.Length)).Payload1;
+            byte[] p1 = ((ENetECubeDmxSend)ENet2MessageParser.Parse(d1, d1.Length)).Payload1;
+            byte[] p2 = ((ENetECubeDmxSend)ENet2MessageParser.Parse(d2, d2.Length)).Payload1;
 
             Assert.Equal(new byte[] { 0, 0 }, p1[..2]);
             Assert.Equal(data[..1335], p1[2..]);
@@ -110,7 +110,7 @@ namespace Torverex.Tests.ENet
             };
             byte[] datagram = message.ToByteArray();
 
-            var received = Assert.IsType<ENetECubeSensorData>(ENet2MessageParser.K(datagram, datagram.Length));
+            var received = Assert.IsType<ENetECubeSensorData>(ENet2MessageParser.Parse(datagram, datagram.Length));
             SensorInfo info = SensorInfo.From("Chassis", new ENetECubeSensorValue(received));
 
             Assert.Equal("Chassis", info.Name);
@@ -140,7 +140,7 @@ namespace Torverex.Tests.ENet
                 Value = 455
             }.ToByteArray();
 
-            configuration.OnSensorData((ENetECubeSensorData)ENet2MessageParser.K(datagram, datagram.Length));
+            configuration.OnSensorData((ENetECubeSensorData)ENet2MessageParser.Parse(datagram, datagram.Length));
 
             ENetECubeSensorValue humidity = configuration.GetPropertyValue(ENet2DeviceConfigurationSymplPro.HumidityChassisProperty);
             Assert.Equal(45.5, humidity.ToDouble(), 6);

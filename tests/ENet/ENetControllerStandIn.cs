@@ -218,7 +218,7 @@ namespace Torverex.Tests.ENet
                             byte[] answer = CreateDeviceInfo().ToByteArray();
                             _unicast.SendTo(answer, new IPEndPoint(((IPEndPoint)from).Address, whoIsThere.AnswerToSocketPort));
                         }
-                        else if (_running && ENet2MessageParser.K(buffer, size) is IENet2Message message)
+                        else if (_running && ENet2MessageParser.Parse(buffer, size) is IENet2Message message)
                         {
                             Take(message, from);
                         }

@@ -27,7 +27,7 @@ namespace Torverex.Tests.ENet
             info.Prepare(31772);
             byte[] datagram = info.ToByteArray();
 
-            var decoded = Assert.IsType<ENetDeviceInfoSymplPro>(ENet2MessageParser.K(datagram, datagram.Length));
+            var decoded = Assert.IsType<ENetDeviceInfoSymplPro>(ENet2MessageParser.Parse(datagram, datagram.Length));
             Assert.Equal("node 1", decoded.DeviceName);
             Assert.Equal(hardwareId, decoded.HardwareUniqueId);
             Assert.Equal(IPAddress.Parse("10.0.0.7"), decoded.AddressIpSender.ManagedAddress);
@@ -36,18 +36,18 @@ namespace Torverex.Tests.ENet
 
             info.SymplHardwareType = SymplHardwareType.Dali;
             datagram = info.ToByteArray();
-            Assert.IsType<ENetDeviceInfoECube>(ENet2MessageParser.K(datagram, datagram.Length));
+            Assert.IsType<ENetDeviceInfoECube>(ENet2MessageParser.Parse(datagram, datagram.Length));
         }
 
         [Fact]
         public void ConnectionAcknowledgeOfTheEstablishStepIsReadAsSecret()
         {
             byte[] answer = new ENetECubeConnectionAnswer { DeviceId = 7, SecretAnswer = 99 }.ToByteArray();
-            var decodedAnswer = Assert.IsType<ENetECubeConnectionAnswer>(ENet2MessageParser.K(answer, answer.Length));
+            var decodedAnswer = Assert.IsType<ENetECubeConnectionAnswer>(ENet2MessageParser.Parse(answer, answer.Length));
             Assert.Equal(99u, decodedAnswer.SecretAnswer);
 
             byte[] secret = new ENetECubeConnectionSecret { SequenceNumber = 5, SessionKey = 1234 }.ToByteArray();
-            var decodedSecret = Assert.IsType<ENetECubeConnectionSecret>(ENet2MessageParser.K(secret, secret.Length));
+            var decodedSecret = Assert.IsType<ENetECubeConnectionSecret>(ENet2MessageParser.Parse(secret, secret.Length));
             Assert.Equal(1234u, decodedSecret.SessionKey);
         }
     }

@@ -23,7 +23,7 @@ namespace Torverex.Tests.ENet
                 ENetDmxDataFlags.Standard, ENetDmxFrametypes.Raw, ENetDmxFrametypes.None, 0, 0, 3, 0, 2, 0, 512, 0, 0, 1, 77);
 
             byte[] datagram = ((ENet2Message)managed.ENet2Message).ToByteArray();
-            ENetDmxData decoded = Assert.IsType<ENetDmxData>(ENet2MessageParser.K(datagram, datagram.Length));
+            ENetDmxData decoded = Assert.IsType<ENetDmxData>(ENet2MessageParser.Parse(datagram, datagram.Length));
 
             Assert.Equal(77u, decoded.DmxFrameNo);
             Assert.Equal(ENetDmxFrametypes.Raw, decoded.DmxFrametype1);

@@ -27,7 +27,7 @@ namespace Torverex.Tests.ENet
             var message = (ENet2Message)ENet2MessageCreator.CreateENetDeviceInfoWhoIsThere(local, "console", networkArea: ENetNetworkArea.Subnet, responseDelayTime: 250);
             byte[] datagram = message.ToByteArray();
 
-            var parsed = Assert.IsType<ENetDeviceInfoWhoIsThere>(ENet2MessageParser.K(datagram, datagram.Length));
+            var parsed = Assert.IsType<ENetDeviceInfoWhoIsThere>(ENet2MessageParser.Parse(datagram, datagram.Length));
             Assert.Equal("console", parsed.DeviceName);
             Assert.Equal(ENetDeviceType.Sympholight, parsed.DeviceTypeSender);
             Assert.Equal(ENetRoutingMode.Broadcast, parsed.RoutingModeSender);

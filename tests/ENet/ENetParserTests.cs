@@ -48,25 +48,25 @@ namespace Torverex.Tests.ENet
         public void UnknownOrShortDatagramGivesNull()
         {
             byte[] unknown = new ENetTestThreeLayerMessage { MessageLayer1 = (MessageLayer1ENet)0x7EFF }.ToByteArray();
-            Assert.Null(ENet2MessageParser.K(unknown, unknown.Length));
+            Assert.Null(ENet2MessageParser.Parse(unknown, unknown.Length));
 
             byte[] known = new ENetTestThreeLayerMessage().ToByteArray();
-            Assert.Null(ENet2MessageParser.K(known, 4 + ENet2Message.HeaderSize + 2));
+            Assert.Null(ENet2MessageParser.Parse(known, 4 + ENet2Message.HeaderSize + 2));
         }
 
         [Fact]
         public void MostSpecificLayersWinAndFamilyRefines()
         {
             byte[] threeLayers = new ENetTestThreeLayerMessage { Value = -5 }.ToByteArray();
-            var decoded = Assert.IsType<ENetTestThreeLayerMessage>(ENet2MessageParser.K(threeLayers, threeLayers.Length));
+            var decoded = Assert.IsType<ENetTestThreeLayerMessage>(ENet2MessageParser.Parse(threeLayers, threeLayers.Length));
             Assert.Equal(-5, decoded.Value);
 
             // A third layer no class registers falls back to the two-layer family.
             byte[] otherThird = new ENetTestThreeLayerMessage { MessageLayer3 = (MessageLayer3ECubeSensor)0x0006 }.ToByteArray();
-            Assert.IsType<ENetTestFamilyMessage>(ENet2MessageParser.K(otherThird, otherThird.Length));
+            Assert.IsType<ENetTestFamilyMessage>(ENet2MessageParser.Parse(otherThird, otherThird.Length));
 
             byte[] member = new ENetTestFamilyMemberMessage { Extra = 513 }.ToByteArray();
-            var refined = Assert.IsType<ENetTestFamilyMemberMessage>(ENet2MessageParser.K(member, member.Length));
+            var refined = Assert.IsType<ENetTestFamilyMemberMessage>(ENet2MessageParser.Parse(member, member.Length));
             Assert.Equal((ushort)513, refined.Extra);
         }
     }

@@ -125,7 +125,7 @@ namespace Torverex.Tests.ENet
         private static void Deliver(IENet2Message message, Instance receiver, ILiveENet2InterfaceSympholight sender)
         {
             byte[] data = ((ENet2Message)message).ToByteArray();
-            receiver.Manager.HandleIncomingMessage(sender, ENet2MessageParser.K(data, data.Length));
+            receiver.Manager.HandleIncomingMessage(sender, ENet2MessageParser.Parse(data, data.Length));
         }
 
         private sealed class Instance

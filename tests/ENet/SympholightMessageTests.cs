@@ -26,7 +26,7 @@ namespace Torverex.Tests.ENet
             };
             byte[] data = withCredits.ToByteArray();
 
-            var parsed = Assert.IsType<ENetSympholightShareLicenseRequestWithCredits>(ENet2MessageParser.K(data, data.Length));
+            var parsed = Assert.IsType<ENetSympholightShareLicenseRequestWithCredits>(ENet2MessageParser.Parse(data, data.Length));
             Assert.Equal(sender, parsed.SenderInstanceId);
             Assert.Equal(target, parsed.TargetInstanceId);
             Assert.Equal(0x11, parsed.LicenseLevel);
@@ -36,7 +36,7 @@ namespace Torverex.Tests.ENet
 
             var plain = new ENetSympholightShareLicenseRequest { SenderInstanceId = sender, LicenseLevel = 0x10 };
             data = plain.ToByteArray();
-            var parsedPlain = Assert.IsType<ENetSympholightShareLicenseRequest>(ENet2MessageParser.K(data, data.Length));
+            var parsedPlain = Assert.IsType<ENetSympholightShareLicenseRequest>(ENet2MessageParser.Parse(data, data.Length));
             Assert.Equal(0x10, parsedPlain.LicenseLevel);
         }
 
@@ -50,7 +50,7 @@ namespace Torverex.Tests.ENet
             };
             byte[] data = response.ToByteArray();
 
-            var parsed = Assert.IsType<ENetSympholightCommandResponse>(ENet2MessageParser.K(data, data.Length));
+            var parsed = Assert.IsType<ENetSympholightCommandResponse>(ENet2MessageParser.Parse(data, data.Length));
             Assert.Equal(MessageLayer2Sympholight.MuteCommand, parsed.CommandMessageType);
             Assert.Equal(ENetSympholightCommandResult.Denied, parsed.Status);
         }

@@ -24,7 +24,7 @@ namespace A
         /// Decodes the first size bytes of data. Returns null when the datagram is too short or
         /// no registered message class matches its layer selectors.
         /// </summary>
-        internal static IENet2Message K(byte[] data, int size)
+        internal static IENet2Message Parse(byte[] data, int size)
         {
             if (data == null || size > data.Length)
             {

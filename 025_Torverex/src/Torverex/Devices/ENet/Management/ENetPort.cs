@@ -597,7 +597,7 @@ namespace Torverex.Devices.ENet.Management
                             case PacketTypeENet2:
                                 // A null result means the payload was not a valid ENet2 message,
                                 // and it is ignored.
-                                IENet2Message message = ENet2MessageParser.K(dataBuffer, size);
+                                IENet2Message message = ENet2MessageParser.Parse(dataBuffer, size);
 
                                 if (message is null)
                                 {
@@ -660,7 +660,7 @@ namespace Torverex.Devices.ENet.Management
                                     break;
 
                                 case PacketTypeENet2:
-                                    IENet2Message message = ENet2MessageParser.K(dataBuffer, size);
+                                    IENet2Message message = ENet2MessageParser.Parse(dataBuffer, size);
 
                                     if (message is null)
                                     {
@@ -727,7 +727,7 @@ namespace Torverex.Devices.ENet.Management
                                 break;
 
                             case PacketTypeENet2:
-                                IENet2Message message = ENet2MessageParser.K(datagram, datagram.Length);
+                                IENet2Message message = ENet2MessageParser.Parse(datagram, datagram.Length);
 
                                 if (message is null)
                                 {
