@@ -20,7 +20,7 @@ namespace A
     /// private implementation of <see cref="IDevicesManager"/> interface
     /// and SystemManager internal interface
     /// </summary>
-    internal sealed partial class DevicesManager : AZD, IDevicesManager
+    internal sealed partial class DevicesManager : IDevicesManagerInternal, IDevicesManager
     {
         #region devices manager private declarations
         /// <summary>
@@ -30,14 +30,14 @@ namespace A
         private readonly ISystemModel _systemModel;
         private readonly ISynchronizationTarget _synchronizationTarget;
         private readonly ISympholightConfigurationInternal _sympholightConfiguration;
-        private readonly List<PZD>
-            _adapters = new List<PZD>();               // adapter list
-        private readonly List<WZD>
-            _interfaces = new List<WZD>();               // managed interfaces lists
-        private readonly Dictionary<ILiveDevice, WZD>
-            _interfacesByLiveDevice = new Dictionary<ILiveDevice, WZD>();
-        private readonly Dictionary<ISystemDevice, WZD>
-            _interfacesBySystemDevice = new Dictionary<ISystemDevice, WZD>();
+        private readonly List<IDeviceHandler>
+            _adapters = new List<IDeviceHandler>();               // adapter list
+        private readonly List<IManagedInterfaceInternal>
+            _interfaces = new List<IManagedInterfaceInternal>();               // managed interfaces lists
+        private readonly Dictionary<ILiveDevice, IManagedInterfaceInternal>
+            _interfacesByLiveDevice = new Dictionary<ILiveDevice, IManagedInterfaceInternal>();
+        private readonly Dictionary<ISystemDevice, IManagedInterfaceInternal>
+            _interfacesBySystemDevice = new Dictionary<ISystemDevice, IManagedInterfaceInternal>();
         /// <summary>
         /// The controller instances live in a concurrent dictionary keyed by Identifier and are
         /// accessed without SyncRoot. Adding an instance with an existing identifier replaces the
@@ -45,12 +45,12 @@ namespace A
         /// </summary>
         private readonly ConcurrentDictionary<Guid, ILiveENet2InterfaceSympholight>
            _sympholightInstances = new ConcurrentDictionary<Guid, ILiveENet2InterfaceSympholight>();
-        private readonly List<IZD>
-            _endpoints = new List<IZD>();               // endpoint device lists
-        private readonly Dictionary<ILiveDevice, IZD>
-            _endpointsByLiveDevice = new Dictionary<ILiveDevice, IZD>();
-        private readonly Dictionary<ISystemDevice, IZD>
-            _endpointsBySystemDevice = new Dictionary<ISystemDevice, IZD>();
+        private readonly List<IManagedDeviceInternal>
+            _endpoints = new List<IManagedDeviceInternal>();               // endpoint device lists
+        private readonly Dictionary<ILiveDevice, IManagedDeviceInternal>
+            _endpointsByLiveDevice = new Dictionary<ILiveDevice, IManagedDeviceInternal>();
+        private readonly Dictionary<ISystemDevice, IManagedDeviceInternal>
+            _endpointsBySystemDevice = new Dictionary<ISystemDevice, IManagedDeviceInternal>();
         /// <summary>
         /// When this flag is set, resolve, attribute and element notifications are suppressed while
         /// CreateSystemDevice runs.
@@ -148,7 +148,7 @@ namespace A
         /// <summary>
         /// Raised when managed interfaces are added, removed or modified.
         /// </summary>
-        public event System.EventHandler<ListChangedEventArgs<IZD>>
+        public event System.EventHandler<ListChangedEventArgs<IManagedDeviceInternal>>
             ManagedInterfacesChanged;
         #endregion
 
@@ -157,7 +157,7 @@ namespace A
         /// <summary>
         /// Raised when managed endpoint devices are added, removed or modified.
         /// </summary>
-        public event System.EventHandler<ListChangedEventArgs<IZD>>
+        public event System.EventHandler<ListChangedEventArgs<IManagedDeviceInternal>>
             ManagedEndpointsChanged;
         #endregion
 
@@ -215,7 +215,7 @@ namespace A
         /// </summary>
         /// <param name="systemDevice">the <see cref="ISystemDevice"/></param>
         /// <returns>the corresponding <see cref="IManagedDevice"/> </returns>
-        public IZD GetManagedDevice(ISystemDevice systemDevice)
+        public IManagedDeviceInternal GetManagedDevice(ISystemDevice systemDevice)
         {
             lock (SyncRoot)
             {
@@ -292,9 +292,9 @@ namespace A
         /// Get an array of all managed interfaces
         /// </summary>
         /// <returns>array of managed interface objects.</returns>
-        public WZD[] GetAllManagedInterfaces()
+        public IManagedInterfaceInternal[] GetAllManagedInterfaces()
         {
-            WZD[] result;
+            IManagedInterfaceInternal[] result;
             lock (SyncRoot)
             {
                 result = _interfaces.ToArray();
@@ -368,7 +368,7 @@ namespace A
         /// </summary>
         /// <param name="attachedEndpointDevice">attachedEndpointDevice</param>
         /// <returns>The currently connected controller, or null</returns>
-        public IManagedDevice GetConnectedController(IManagedDevice attachedEndpointDevice) => LookupController((IZD)attachedEndpointDevice);
+        public IManagedDevice GetConnectedController(IManagedDevice attachedEndpointDevice) => LookupController((IManagedDeviceInternal)attachedEndpointDevice);
         #endregion
 
 
@@ -390,20 +390,20 @@ namespace A
         /// <param name="systemDevice">The system device.</param>
         /// <returns>Returns a boolean value indicating whether or not an adapter matched the devices.</returns>
         public bool MatchLiveDeviceToSystemDevice(IManagedDevice managedDevice, ISystemDevice systemDevice)
-            => MatchManagedDevice((IZD)managedDevice, systemDevice);
+            => MatchManagedDevice((IManagedDeviceInternal)managedDevice, systemDevice);
         #endregion
 
 
         #region public device accessors
 
-        #region public IZD[] GetAllEndpoints()
+        #region public IManagedDeviceInternal[] GetAllEndpoints()
         /// <summary>
         /// Get an array of all endpoints
         /// </summary>
         /// <returns>array of managed endpoint references</returns>
-        public IZD[] GetAllEndpoints()
+        public IManagedDeviceInternal[] GetAllEndpoints()
         {
-            IZD[] busInterfaces;
+            IManagedDeviceInternal[] busInterfaces;
             lock (SyncRoot)
             {
                 busInterfaces = _endpoints.ToArray();
@@ -413,13 +413,13 @@ namespace A
         #endregion
 
 
-        #region public IZD LookupAvailableEndpoint(ILiveDevice)
+        #region public IManagedDeviceInternal LookupAvailableEndpoint(ILiveDevice)
         /// <summary>
         /// Lookup the managed endpoint device for the live endpoint device.
         /// </summary>
         /// <param name="liveDevice">The live device</param>
         /// <returns>Returns the managed device for the live endpoint.</returns>
-        public IZD LookupAvailableEndpoint(ILiveDevice liveDevice)
+        public IManagedDeviceInternal LookupAvailableEndpoint(ILiveDevice liveDevice)
         {
             lock (SyncRoot)
             {
@@ -434,13 +434,13 @@ namespace A
         #endregion
 
 
-        #region public IZD LookupEndpoint(ILiveDevice)
+        #region public IManagedDeviceInternal LookupEndpoint(ILiveDevice)
         /// <summary>
         /// Lookup an endpoint
         /// </summary>
         /// <param name="device">live device</param>
         /// <returns>managed endpoint</returns>
-        public IZD LookupEndpoint(ILiveDevice device)
+        public IManagedDeviceInternal LookupEndpoint(ILiveDevice device)
         {
             lock (SyncRoot)
             {
@@ -460,15 +460,15 @@ namespace A
         #endregion
 
 
-        #region public IZD LookupController(IZD)
+        #region public IManagedDeviceInternal LookupController(IManagedDeviceInternal)
         /// <summary>
         /// Get the controller connected to the specified endpoint.
         /// </summary>
         /// <param name="endpoint">The endpoint device.</param>
         /// <returns>The controller or null if not connected.</returns>
-        public IZD LookupController(IZD endpoint)
+        public IManagedDeviceInternal LookupController(IManagedDeviceInternal endpoint)
         {
-            IZD controller = null;
+            IManagedDeviceInternal controller = null;
 
             lock (SyncRoot)
             {
@@ -498,9 +498,9 @@ namespace A
         /// </summary>
         /// <param name="busInterface">The bus interface of the endpoint device.</param>
         /// <returns>The controller or null if not connected.</returns>
-        private IZD LookupSystemController(IBusInterface busInterface)
+        private IManagedDeviceInternal LookupSystemController(IBusInterface busInterface)
         {
-            IZD controller = null;
+            IManagedDeviceInternal controller = null;
 
             // This helper and LookupLiveController do not lock themselves. Callers inside this
             // class hold SyncRoot. LookupLiveController is public, so outside callers must take
@@ -542,9 +542,9 @@ namespace A
         /// </summary>
         /// <param name="busInterface">The bus interface of the endpoint device.</param>
         /// <returns>The controller or null if not connected.</returns>
-        public IZD LookupLiveController(ILiveBusInterface busInterface)
+        public IManagedDeviceInternal LookupLiveController(ILiveBusInterface busInterface)
         {
-            IZD controller = null;
+            IManagedDeviceInternal controller = null;
 
             if (busInterface?.BusConnection != null)
             {
@@ -577,13 +577,13 @@ namespace A
         #endregion
 
 
-        #region public WZD LookupInterface(ILiveDevice)
+        #region public IManagedInterfaceInternal LookupInterface(ILiveDevice)
         /// <summary>
         /// Lookup the managed interface device for the live device.
         /// </summary>
         /// <param name="liveDevice">The live device</param>
         /// <returns>Returns the managed device for the live endpoint.</returns>
-        public WZD LookupInterface(ILiveDevice liveDevice)
+        public IManagedInterfaceInternal LookupInterface(ILiveDevice liveDevice)
         {
             lock (SyncRoot)
             {
@@ -609,7 +609,7 @@ namespace A
         /// <param name="managedDevice">The managed device.</param>
         /// <param name="systemDevice">The system device.</param>
         /// <returns>true if an adapter matched the devices, otherwise false</returns>
-        public bool MatchManagedDevice(IZD managedDevice, ISystemDevice systemDevice)
+        public bool MatchManagedDevice(IManagedDeviceInternal managedDevice, ISystemDevice systemDevice)
         {
             // Null arguments, a type mismatch or a device with no live device all return false
             // before any adapter is asked.
@@ -651,7 +651,7 @@ namespace A
         /// _adapters itself is changed without SyncRoot. Adapters are expected to be registered
         /// before devices start arriving.
         /// </summary>
-        public void RegisterAdapter(PZD adapter)
+        public void RegisterAdapter(IDeviceHandler adapter)
         {
             if (adapter == null)
             {
@@ -716,10 +716,10 @@ namespace A
             {
                 return;
             }
-            List<IZD> list = new List<IZD>();
-            List<IZD> list2 = new List<IZD>();
-            List<IZD> list3 = new List<IZD>();
-            List<IZD> list4 = new List<IZD>();
+            List<IManagedDeviceInternal> list = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list2 = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list3 = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list4 = new List<IManagedDeviceInternal>();
             ISystemDevice systemDevice = null;
             lock (SyncRoot)
             {
@@ -748,37 +748,37 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                            new ListChangedEventArgs<IZD>(null, list, ListAction.Add));
+                            new ListChangedEventArgs<IManagedDeviceInternal>(null, list, ListAction.Add));
 
                 interfacesChanged?.Invoke(this,
-                            new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                            new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
 
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                            new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                            new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
 
                 interfacesChanged?.Invoke(this,
-                            new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                            new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             if (list3.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                            new ListChangedEventArgs<IZD>(null, list3, ListAction.Add));
+                            new ListChangedEventArgs<IManagedDeviceInternal>(null, list3, ListAction.Add));
 
                 endpointDevicesChanged?.Invoke(this,
-                          new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                          new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
 
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                            new ListChangedEventArgs<IZD>(null, list4, ListAction.Modify));
+                            new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Modify));
 
                 endpointDevicesChanged?.Invoke(this,
-                          new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                          new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             LiveDeviceAdded?.Invoke(this,
@@ -810,10 +810,10 @@ namespace A
             {
                 return;
             }
-            List<IZD> list = new List<IZD>();
-            List<IZD> list2 = new List<IZD>();
-            List<IZD> list3 = new List<IZD>();
-            List<IZD> list4 = new List<IZD>();
+            List<IManagedDeviceInternal> list = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list2 = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list3 = new List<IManagedDeviceInternal>();
+            List<IManagedDeviceInternal> list4 = new List<IManagedDeviceInternal>();
             ILiveInterface liveInterface = liveDevice as ILiveInterface;
             // Endpoints are disconnected from the interface before the adapters update the maps,
             // and outside the lock.
@@ -835,30 +835,30 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(list, null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(list, null, ListAction.Remove));
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                       new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                                       new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
             if (list3.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                       new ListChangedEventArgs<IZD>(list3, null, ListAction.Remove));
+                                       new ListChangedEventArgs<IManagedDeviceInternal>(list3, null, ListAction.Remove));
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                       new ListChangedEventArgs<IZD>(null, list4, ListAction.Modify));
+                                       new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Modify));
                 endpointDevicesChanged?.Invoke(this,
-                                       new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                       new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
             LiveDeviceRemoved?.Invoke(this,
                         new ValueEventArgs<ILiveDevice>(liveDevice));
@@ -926,11 +926,11 @@ namespace A
             {
                 return;
             }
-            var list = new List<IZD>();
+            var list = new List<IManagedDeviceInternal>();
 
-            var list2 = new List<IZD>();
-            var list3 = new List<IZD>();
-            var list4 = new List<IZD>();
+            var list2 = new List<IManagedDeviceInternal>();
+            var list3 = new List<IManagedDeviceInternal>();
+            var list4 = new List<IManagedDeviceInternal>();
             lock (SyncRoot)
             {
                 // Every system device in the set is offered to the adapters in turn, and the first
@@ -950,37 +950,37 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list, ListAction.Add));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
 
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             if (list3.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list3, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list3, ListAction.Add));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
 
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list4, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Modify));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             // UnknownDevicesIdentified fires for any non-empty set, even when no adapter changed a
@@ -992,7 +992,7 @@ namespace A
             }
         }
 
-        void AZD.AddVirtualLiveDevice(ILiveDevice liveDevice, ISystemDevice systemDevice)
+        void IDevicesManagerInternal.AddVirtualLiveDevice(ILiveDevice liveDevice, ISystemDevice systemDevice)
         {
             OnLiveDeviceResolved(liveDevice, systemDevice);
         }
@@ -1004,11 +1004,11 @@ namespace A
         /// <param name="systemDevice">the new systemDevice</param>
         internal void OnLiveDeviceResolved(ILiveDevice liveDevice, ISystemDevice systemDevice)
         {
-            var list = new List<IZD>();
+            var list = new List<IManagedDeviceInternal>();
 
-            var list2 = new List<IZD>();
-            var list3 = new List<IZD>();
-            var list4 = new List<IZD>();
+            var list2 = new List<IManagedDeviceInternal>();
+            var list3 = new List<IManagedDeviceInternal>();
+            var list4 = new List<IManagedDeviceInternal>();
             lock (SyncRoot)
             {
                 for (int i = 0; i < _adapters.Count; i++)
@@ -1025,34 +1025,34 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list, ListAction.Add));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
             if (list3.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list3, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list3, ListAction.Add));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list4, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Modify));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
         }
 
@@ -1070,11 +1070,11 @@ namespace A
             {
                 return;
             }
-            var list = new List<IZD>();
+            var list = new List<IManagedDeviceInternal>();
 
-            var list2 = new List<IZD>();
-            var list3 = new List<IZD>();
-            var list4 = new List<IZD>();
+            var list2 = new List<IManagedDeviceInternal>();
+            var list3 = new List<IManagedDeviceInternal>();
+            var list4 = new List<IManagedDeviceInternal>();
             lock (SyncRoot)
             {
                 foreach (var item in vector)
@@ -1092,37 +1092,37 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(list, null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(list, null, ListAction.Remove));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
 
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             if (list3.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(list3, null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(list3, null, ListAction.Remove));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
 
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list4, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Modify));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
 
             // KnownDevicesReset fires for any non-empty set, even when no adapter changed a
@@ -1138,7 +1138,7 @@ namespace A
         /// Remove the system device of a managed device from its live device and from the model
         /// </summary>
         /// <param name="device">managed device to remove</param>
-        public void RemoveDevice(IZD device)
+        public void RemoveDevice(IManagedDeviceInternal device)
         {
             device.LiveDevice?.RemoveSystemDevice();
             // Unlike LiveDevice, SystemDevice is used here without a null check, so the device
@@ -1151,7 +1151,7 @@ namespace A
         /// </summary>
         /// <param name="device">the managed device</param>
         /// <param name="domain">the domain of the new system device</param>
-        public void CreateSystemDevice(IZD device, Guid domain)
+        public void CreateSystemDevice(IManagedDeviceInternal device, Guid domain)
         {
             // Raising this flag makes OnSystemDevicesResolved, OnAttributeValueChanged and
             // OnElementAdded return early while the model reacts to the new device. It is reset
@@ -1169,10 +1169,10 @@ namespace A
             {
                 _isCreatingDevice = false;
             }
-            // The device counts as an interface only if it is a WZD and is already in the
+            // The device counts as an interface only if it is a IManagedInterfaceInternal and is already in the
             // interface list. Every other device goes to the endpoint map. Dictionary.Add throws
             // if the new system device is already a key in that map.
-            var info = device as WZD;
+            var info = device as IManagedInterfaceInternal;
             bool isInterface;
             lock (SyncRoot)
             {
@@ -1184,12 +1184,12 @@ namespace A
             }
             if (isInterface)
             {
-                ManagedInterfacesChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
+                ManagedInterfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDeviceInternal>(null, new[] { device }, ListAction.Modify));
                 interfacesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
             else
             {
-                ManagedEndpointsChanged?.Invoke(this, new ListChangedEventArgs<IZD>(null, new[] { device }, ListAction.Modify));
+                ManagedEndpointsChanged?.Invoke(this, new ListChangedEventArgs<IManagedDeviceInternal>(null, new[] { device }, ListAction.Modify));
                 endpointDevicesChanged?.Invoke(this, new ListChangedEventArgs<IManagedDevice>(null, new[] { device }, ListAction.Modify));
             }
 
@@ -1246,13 +1246,13 @@ namespace A
                 return;
             }
 
-            var list = new List<IZD>();
+            var list = new List<IManagedDeviceInternal>();
 
-            var list2 = new List<IZD>();
-            var list3 = new List<IZD>();
-            var list4 = new List<IZD>();
-            var list5 = new List<IZD>();
-            var list6 = new List<IZD>();
+            var list2 = new List<IManagedDeviceInternal>();
+            var list3 = new List<IManagedDeviceInternal>();
+            var list4 = new List<IManagedDeviceInternal>();
+            var list5 = new List<IManagedDeviceInternal>();
+            var list6 = new List<IManagedDeviceInternal>();
             lock (SyncRoot)
             {
                 for (int i = 0; i < _adapters.Count; i++)
@@ -1270,50 +1270,50 @@ namespace A
             if (list.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list, ListAction.Add));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
             if (list3.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(list3, null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(list3, null, ListAction.Remove));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list3.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
             if (list2.Count > 0)
             {
                 ManagedInterfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list2, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list2, ListAction.Modify));
 
                 interfacesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list2.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
             if (list4.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list4, ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list4, ListAction.Add));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Add));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list4.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Add));
             }
             if (list6.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(list6, null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(list6, null, ListAction.Remove));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(list6.ConvertAll<IManagedDevice>((IZD x) => x), null, ListAction.Remove));
+                                        new ListChangedEventArgs<IManagedDevice>(list6.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), null, ListAction.Remove));
             }
             if (list5.Count > 0)
             {
                 ManagedEndpointsChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IZD>(null, list5, ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDeviceInternal>(null, list5, ListAction.Modify));
 
                 endpointDevicesChanged?.Invoke(this,
-                                        new ListChangedEventArgs<IManagedDevice>(null, list5.ConvertAll<IManagedDevice>((IZD x) => x), ListAction.Modify));
+                                        new ListChangedEventArgs<IManagedDevice>(null, list5.ConvertAll<IManagedDevice>((IManagedDeviceInternal x) => x), ListAction.Modify));
             }
         }
         #endregion
@@ -1326,7 +1326,7 @@ namespace A
         /// </summary>
         /// <param name="systemDevice"><see cref="ISystemDevice"/></param>
         /// <returns>if found the corresponding managed interface, otherwise null</returns>
-        private WZD FindManagedInterface(ISystemDevice systemDevice)
+        private IManagedInterfaceInternal FindManagedInterface(ISystemDevice systemDevice)
         {
             // A missing key leaves the result null. A null systemDevice makes TryGetValue throw
             // ArgumentNullException.
@@ -1339,7 +1339,7 @@ namespace A
         /// </summary>
         /// <param name="systemDevice"><see cref="ISystemDevice"/></param>
         /// <returns>if found the corresponding managed endpoint device, otherwise null</returns>
-        private IZD FindManagedEndpoint(ISystemDevice systemDevice)
+        private IManagedDeviceInternal FindManagedEndpoint(ISystemDevice systemDevice)
         {
             _endpointsBySystemDevice.TryGetValue(systemDevice, out var result);
             return result;
@@ -1360,25 +1360,25 @@ namespace A
             //
             // keep track of system device that might need to be converted to a live device
             //
-            var converterDevices = new Dictionary<ISystemDeviceType, WZD>();
+            var converterDevices = new Dictionary<ISystemDeviceType, IManagedInterfaceInternal>();
             // This map keys live interfaces outside the show by device type, with the same rule: a
             // second interface of the same type sets the entry to null, which marks the type as
             // ambiguous.
-            var nonConvertDevices = new Dictionary<ISystemDeviceType, WZD>();
+            var nonConvertDevices = new Dictionary<ISystemDeviceType, IManagedInterfaceInternal>();
 
             // The loop works on a snapshot taken under the lock, so the scan itself does not hold
             // SyncRoot.
-            foreach (WZD managedInterface in this.GetAllManagedInterfaces())
+            foreach (IManagedInterfaceInternal managedInterface in this.GetAllManagedInterfaces())
             {
                 var deviceType = ((IManagedDevice)managedInterface).DeviceType;
-                if (((IZD)managedInterface).LiveDevice == null)
+                if (((IManagedDeviceInternal)managedInterface).LiveDevice == null)
                 {
-                    ISystemDevice systemDevice = ((IZD)managedInterface).SystemDevice;
+                    ISystemDevice systemDevice = ((IManagedDeviceInternal)managedInterface).SystemDevice;
                     // Configured interfaces that the adapters report as added to the change are
                     // left out, so they are never offered for replacement.
                     if (systemDevice != null && !this.IsAddedToTheChange(systemDevice))
                     {
-                        WZD existing;
+                        IManagedInterfaceInternal existing;
                         if (!converterDevices.TryGetValue(deviceType, out existing))
                         {
                             converterDevices.Add(deviceType, managedInterface);
@@ -1394,7 +1394,7 @@ namespace A
                 }
                 else if (!((IManagedDevice)managedInterface).IsShowElement)
                 {
-                    WZD existing;
+                    IManagedInterfaceInternal existing;
                     if (!nonConvertDevices.TryGetValue(deviceType, out existing))
                     {
                         nonConvertDevices.Add(deviceType, managedInterface);
@@ -1412,14 +1412,14 @@ namespace A
             // candidates on either side the entry is null and nothing is assigned.
             _synchronizationTarget.ExecuteSynchronized(delegate ()
             {
-                foreach (KeyValuePair<ISystemDeviceType, WZD> keyValuePair in converterDevices)
+                foreach (KeyValuePair<ISystemDeviceType, IManagedInterfaceInternal> keyValuePair in converterDevices)
                 {
                     if (keyValuePair.Value != null)
                     {
-                        WZD liveInterface;
+                        IManagedInterfaceInternal liveInterface;
                         if (nonConvertDevices.TryGetValue(keyValuePair.Key, out liveInterface) && liveInterface != null)
                         {
-                            this.MatchManagedDevice(liveInterface, ((IZD)keyValuePair.Value).SystemDevice);
+                            this.MatchManagedDevice(liveInterface, ((IManagedDeviceInternal)keyValuePair.Value).SystemDevice);
                         }
                     }
                 }

@@ -83,24 +83,24 @@ namespace Torverex.Devices
             builder.RegisterType<ControllerInfos>().As<IControllerInfos>().SingleInstance();
             builder.RegisterType<DeviceManagement.Devices>().As<IDevices>().SingleInstance();
 
-            builder.RegisterType<ENetLegacyInterfaceHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<TiUsbInterfaceHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<SymplInterfaceHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<ENetLegacyInterfaceHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<TiUsbInterfaceHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<SymplInterfaceHandler>().As<IDeviceHandler>().SingleInstance();
 
             // Two VirtualInterfaceHandler singletons share one service type and differ only in the bus
             // interface type passed in. Because they are built by lambda, each is its own
-            // registration and both appear in IEnumerable<PZD>.
+            // registration and both appear in IEnumerable<IDeviceHandler>.
             builder.Register(c => new VirtualInterfaceHandler(
-                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)SerialRs232BusInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<IDeviceHandler>();
             builder.Register(c => new VirtualInterfaceHandler(
-                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<PZD>();
+                c.Resolve<IDevicesManagerInternal>(), (BusInterfaceType)ModbusBusTcpInterface.Type, c.Resolve<ISynchronizationTarget>())).SingleInstance().As<IDeviceHandler>();
 
-            builder.RegisterType<SymplTraceControllerHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<RdmEndpointHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<DaliEndpointHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<EBusEndpointHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<SerialRs485EndpointHandler>().As<PZD>().SingleInstance();
-            builder.RegisterType<Torverex.Devices.DeviceManagement.Handlers.SymplTraceSensorHandler>().As<PZD>().SingleInstance();
+            builder.RegisterType<SymplTraceControllerHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<RdmEndpointHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<DaliEndpointHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<EBusEndpointHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<SerialRs485EndpointHandler>().As<IDeviceHandler>().SingleInstance();
+            builder.RegisterType<Torverex.Devices.DeviceManagement.Handlers.SymplTraceSensorHandler>().As<IDeviceHandler>().SingleInstance();
 
             builder.Register(c => new DevicesManager(
                 c.Resolve<ISystemModel>(),
@@ -108,10 +108,10 @@ namespace Torverex.Devices
                 c.Resolve<ISympholightConfigurationInternal>()
                 )).OnActivated(e =>
             {
-                // The PZD managers resolved here must not depend on DevicesManager themselves;
+                // The IDeviceHandler managers resolved here must not depend on DevicesManager themselves;
                 // each handler already asks for IDevicesManagerInternal, so this relies on Autofac
                 // allowing it while the shared instance is still being activated.
-                foreach (PZD pzd in e.Context.Resolve<IEnumerable<PZD>>())
+                foreach (IDeviceHandler pzd in e.Context.Resolve<IEnumerable<IDeviceHandler>>())
                 {
                     e.Instance.RegisterAdapter(pzd);
                 }
