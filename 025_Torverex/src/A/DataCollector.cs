@@ -309,7 +309,7 @@ namespace A
             dataSetsCollected++;
 
             // Create configuration event
-            var item = new MRD(layouts);
+            var item = new CollectedConfigurationData(layouts);
 
             // Store collected data item
             pendingData.Enqueue(item);
@@ -341,7 +341,7 @@ namespace A
             dataSetsCollected++;
 
             // Create sensor data event
-            var item = new SRD(sourceDevice, sensorType, sensorIndex, timestamp, value);
+            var item = new CollectedSensorData(sourceDevice, sensorType, sensorIndex, timestamp, value);
 
             // Store collected data item
             pendingData.Enqueue(item);
@@ -365,7 +365,7 @@ namespace A
             dataSetsCollected++;
 
             // Create TT device data event
-            var item = new ORD(detectorDevice, tagType, tagAddress, timestamp, distanceIndicator);
+            var item = new CollectedTagData(detectorDevice, tagType, tagAddress, timestamp, distanceIndicator);
 
             // Store collected data item
             pendingData.Enqueue(item);

@@ -80,7 +80,7 @@ namespace A
 
                case CollectedDataType.SensorData:
                {
-                  var x = (SRD)element;
+                  var x = (CollectedSensorData)element;
 
                   // Always UTC
                   csv.Append(x.Timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo));
@@ -104,7 +104,7 @@ namespace A
 
                case CollectedDataType.TrackingTagDetection:
                {
-                  var x = (ORD)element;
+                  var x = (CollectedTagData)element;
 
                   // Always UTC
                   csv.Append(x.Timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo));

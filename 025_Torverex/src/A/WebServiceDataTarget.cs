@@ -73,7 +73,7 @@ namespace A
                case CollectedDataType.SensorData:
                {
                   // The cast assumes that each item's DataType matches its concrete class.
-                  var x = (SRD)element;
+                  var x = (CollectedSensorData)element;
 
                   sensorData.Add(new JObject
                                  {
@@ -89,7 +89,7 @@ namespace A
 
                case CollectedDataType.TrackingTagDetection:
                {
-                  var x = (ORD)element;
+                  var x = (CollectedTagData)element;
 
                   sensorData.Add(new JObject
                                  {
