@@ -20,7 +20,7 @@ namespace A
     /// SaveFinished with the outcome. It subscribes to connection and model events in the
     /// constructor, so Dispose must be called to detach them.
     /// </summary>
-    internal sealed class AnalogInputConfigurationSaver : NNA, IDisposable
+    internal sealed class AnalogInputConfigurationSaver : ISymplConfigurationAdapter, IDisposable
     {
         /// <summary>
         /// Raised with true when the upload completes or when no upload was needed, and with false

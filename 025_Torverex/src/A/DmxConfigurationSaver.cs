@@ -20,7 +20,7 @@ namespace A
     /// with the outcome. Unlike the analog-input saver, it does not declare IDisposable, so a using
     /// block or an IDisposable cast will not reach Dispose.
     /// </summary>
-    internal sealed class DmxConfigurationSaver : NNA
+    internal sealed class DmxConfigurationSaver : ISymplConfigurationAdapter
     {
         /// <summary>
         /// Raised with true when the upload completes or when no upload was needed, and with false
