@@ -74,7 +74,7 @@ namespace Torverex.Tests.Devices
 
       IBusInterface bus = device.FindSoleInterface(ModbusBusInterface.Type);
       bus.SetAttributeValue(ModbusBusInterface.AttributeActive, false);
-      _interface.H(bus.GetAttribute(ModbusBusInterface.AttributeActive));
+      _interface.HandleAttributeChanged(bus.GetAttribute(ModbusBusInterface.AttributeActive));
 
       Assert.False(live.IsOnline);
       Assert.False(_interface.IsActive);

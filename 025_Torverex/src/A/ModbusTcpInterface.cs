@@ -194,7 +194,7 @@ namespace A {
         /// <summary>
         /// Applies changes to the active flag, address and port; other attributes are ignored here.
         /// </summary>
-        internal override void I(AttributeAccessorBase attribute)
+        internal override void ApplyAttributeChange(AttributeAccessorBase attribute)
         {
             if (attribute.Descriptor == ModbusBusInterface.AttributeActive)
             {

@@ -105,11 +105,11 @@ public abstract class ModbusInterface : IModbusInterface, IDisposable
 	/// <summary>
 	/// Hands a changed attribute of the device's bus interface on; a null attribute is ignored.
 	/// </summary>
-	internal void H(IAttributeAccessorBase attribute)
+	internal void HandleAttributeChanged(IAttributeAccessorBase attribute)
 	{
 		if (attribute is AttributeAccessorBase attributeAccessor)
 		{
-			I(attributeAccessor);
+			ApplyAttributeChange(attributeAccessor);
 		}
 	}
 
@@ -119,5 +119,5 @@ public abstract class ModbusInterface : IModbusInterface, IDisposable
 
 	public abstract void Close();
 
-	internal abstract void I(AttributeAccessorBase attribute);
+	internal abstract void ApplyAttributeChange(AttributeAccessorBase attribute);
 }

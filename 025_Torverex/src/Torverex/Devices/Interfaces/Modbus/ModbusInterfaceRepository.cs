@@ -62,7 +62,7 @@ namespace Torverex.Devices.Interfaces.Modbus
                         _interfaces.TryGetValue(busInterface.Device, out @interface);
                     }
 
-                    (@interface as ModbusInterface)?.H(attribute);
+                    (@interface as ModbusInterface)?.HandleAttributeChanged(attribute);
                 }
             }
         }
