@@ -155,21 +155,21 @@ namespace Torverex.Devices.ENet.Management
                     data = this._paddedData;
                 }
 
-                // A per-frame key is sent in the clear in O. The receiver combines it with the
+                // A per-frame key is sent in the clear in FrameKey. The receiver combines it with the
                 // session key, so the rotation differs for every frame.
                 UInt32 frameKey = this.NextRandom ();
                 RemoteENet1Device.EncryptFrame (data, this._encryptedData, this._sessionKey ^ frameKey);
 
-                A.EOD eod = new A.EOD ();
-                eod.D = 1280656217U;
-                eod.M = (UInt32) universe;
-                eod.bbs = (Byte) 10;
-                eod.O = frameKey;
-                eod.bbt = frameId;
-                eod.bbv = startByte;
+                A.ENet1CommandDatagram datagram = new A.ENet1CommandDatagram ();
+                datagram.Magic = 1280656217U;
+                datagram.Universe = (UInt32) universe;
+                datagram.CommandCode = (Byte) 10;
+                datagram.FrameKey = frameKey;
+                datagram.FrameId = frameId;
+                datagram.StartByte = startByte;
 
                 IValueBuffer<Byte> valueBuffer = ((ENetPort) this.DiscoveryDevice.Port).GetBuffer ();
-                eod.K (valueBuffer, this._encryptedData);
+                datagram.WriteTo (valueBuffer, this._encryptedData);
 
                 // The frame goes to the port's scheduler, which sends it between earliest and
                 // deadline rather than at once.
@@ -274,11 +274,11 @@ namespace Torverex.Devices.ENet.Management
             // wrapped sum in range.
             UInt32 index = (seed + 1U + seed * 13U % 30U) & 31U;
 
-            A.EOD eod = new A.EOD ();
-            eod.D = 1280656217U;
-            eod.S = 21U;
-            eod.F = seed;
-            eod.J = this._sessionKey;
+            A.ENet1CommandDatagram datagram = new A.ENet1CommandDatagram ();
+            datagram.Magic = 1280656217U;
+            datagram.RequestCode = 21U;
+            datagram.Seed = seed;
+            datagram.SessionKey = this._sessionKey;
 
             // Remembered so the response can be checked. Each request replaces it, so only an
             // answer to the newest request is accepted.
@@ -286,7 +286,7 @@ namespace Torverex.Devices.ENet.Management
 
             IValueBuffer<Byte> valueBuffer = ((ENetPort) this._owner.Port).GetBuffer();
             
-            eod.K (valueBuffer, (Byte[]) null);
+            datagram.WriteTo (valueBuffer, (Byte[]) null);
 
             this._owner.Port.SendMessage (valueBuffer, this._endPoint, false);
         }

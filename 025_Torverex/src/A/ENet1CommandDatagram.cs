@@ -6,10 +6,10 @@ namespace A
     /// <summary>
     /// Command datagram to a first-generation ENet device: the connect request (seed and session
     /// key) and the encrypted DMX frame (universe, frame key, frame id, start byte and the 512
-    /// encrypted slots) share this layout. <see cref="K"/> writes the 28-byte header, followed by
+    /// encrypted slots) share this layout. <see cref="WriteTo"/> writes the 28-byte header, followed by
     /// the data when there is any, into a send buffer.
     /// </summary>
-    internal sealed class EOD
+    internal sealed class ENet1CommandDatagram
     {
         /// <summary>
         /// Size of the header in front of the data.
@@ -19,53 +19,53 @@ namespace A
         /// <summary>
         /// Magic.
         /// </summary>
-        internal uint D;
+        internal uint Magic;
 
         /// <summary>
         /// Request code of a connect request.
         /// </summary>
-        internal uint S;
+        internal uint RequestCode;
 
         /// <summary>
         /// Seed of a connect request.
         /// </summary>
-        internal uint F;
+        internal uint Seed;
 
         /// <summary>
         /// Session key of a connect request.
         /// </summary>
-        internal uint J;
+        internal uint SessionKey;
 
         /// <summary>
         /// Universe of a DMX frame.
         /// </summary>
-        internal uint M;
+        internal uint Universe;
 
         /// <summary>
         /// Frame key of a DMX frame, sent in the clear.
         /// </summary>
-        internal uint O;
+        internal uint FrameKey;
 
         /// <summary>
         /// Command code of a DMX frame.
         /// </summary>
-        internal byte bbs;
+        internal byte CommandCode;
 
         /// <summary>
         /// Frame id of a DMX frame.
         /// </summary>
-        internal byte bbt;
+        internal byte FrameId;
 
         /// <summary>
         /// DMX start byte.
         /// </summary>
-        internal byte bbv;
+        internal byte StartByte;
 
         /// <summary>
         /// Writes the header and data (may be null) into buffer and sets its length; false when
         /// the buffer is too small.
         /// </summary>
-        internal bool K(IValueBuffer<byte> buffer, byte[] data)
+        internal bool WriteTo(IValueBuffer<byte> buffer, byte[] data)
         {
             int length = HeaderSize + (data?.Length ?? 0);
             if (buffer?.Data == null || buffer.Data.Length < length)
@@ -74,15 +74,15 @@ namespace A
             }
 
             byte[] target = buffer.Data;
-            BitConverter.GetBytes(D).CopyTo(target, 0);
-            BitConverter.GetBytes(S).CopyTo(target, 4);
-            BitConverter.GetBytes(F).CopyTo(target, 8);
-            BitConverter.GetBytes(J).CopyTo(target, 12);
-            BitConverter.GetBytes(M).CopyTo(target, 16);
-            BitConverter.GetBytes(O).CopyTo(target, 20);
-            target[24] = bbs;
-            target[25] = bbt;
-            target[26] = bbv;
+            BitConverter.GetBytes(Magic).CopyTo(target, 0);
+            BitConverter.GetBytes(RequestCode).CopyTo(target, 4);
+            BitConverter.GetBytes(Seed).CopyTo(target, 8);
+            BitConverter.GetBytes(SessionKey).CopyTo(target, 12);
+            BitConverter.GetBytes(Universe).CopyTo(target, 16);
+            BitConverter.GetBytes(FrameKey).CopyTo(target, 20);
+            target[24] = CommandCode;
+            target[25] = FrameId;
+            target[26] = StartByte;
             target[27] = 0;
             data?.CopyTo(target, HeaderSize);
             buffer.Length = length;
