@@ -27,7 +27,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
     /// </summary>
     /// <typeparam name="TIdentifierType">The device type's unique identifier type.</typeparam>
     public abstract class LiveENetInterface<TIdentifierType> : LiveInterface<TIdentifierType>, IManagedENetInterface, ILiveENetInterface<TIdentifierType>, IManagedENetInterfaceInternal,
-            IEnetDeviceUser, A.CHE, IConnectionBasedLiveInterface
+            IEnetDeviceUser, A.IReleasableConnection, IConnectionBasedLiveInterface
     {
         private readonly object lockObject = new object();
         private IEnetDeviceUser latestConnectionOwner;
@@ -680,7 +680,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
                 this.HandleDeviceEvent(ManagedENetDeviceEvent.Offline);
 
-                ((A.CHE)this).L();
+                ((A.IReleasableConnection)this).ReleaseCurrentUser();
                 return;
             }
 
@@ -810,11 +810,11 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
 
         private void HandleIsConnectedChanged(object sender, ValueChangedEventArgs<bool> e)
         {
-            // A lost connection runs the same A.CHE.L step as going offline, before subclasses and
+            // A lost connection runs the same ReleaseCurrentUser step as going offline, before subclasses and
             // listeners are told.
             if (!e.NewValue)
             {
-                ((A.CHE)this).L();
+                ((A.IReleasableConnection)this).ReleaseCurrentUser();
             }
 
             this.OnIsConnectedChanged(e.NewValue);
@@ -980,7 +980,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
         /// <summary>
         /// The connection's current user is let go, as when it hands the connection back.
         /// </summary>
-        void A.CHE.L()
+        void A.IReleasableConnection.ReleaseCurrentUser()
         {
             IEnetDeviceUser latestOwner;
             lock (this.lockObject)
