@@ -137,16 +137,16 @@ namespace Torverex.Devices.ENet.Management
         /// </summary>
         public UInt32 EncryptFrameData(Byte[] src, Byte[] dst)
         {
-            UInt32 key = this._securityHelper.cdh ();
-            this._securityHelper.K (src, dst, key);
+            UInt32 key = this._securityHelper.NewFrameKey ();
+            this._securityHelper.EncryptFrame (src, dst, key);
 
             return key;
         }
 
         public UInt32 EncryptFrameDataNew(Byte[] src, Byte[] dst)
         {
-            UInt32 key = this._securityHelper.cdh ();
-            this._securityHelper.D (src, dst, key);
+            UInt32 key = this._securityHelper.NewFrameKey ();
+            this._securityHelper.EncryptFrameNew (src, dst, key);
 
             return key;
         }

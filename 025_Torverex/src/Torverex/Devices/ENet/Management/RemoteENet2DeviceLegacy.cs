@@ -281,7 +281,7 @@ namespace Torverex.Devices.ENet.Management
                         {
                             this.DisableTimeout ();
 
-                            if (this._securityHelper.K (challenge.ChallengeResponse))
+                            if (this._securityHelper.IsChallengeAnswered (challenge.ChallengeResponse))
                             {
                                 // The challenge must be answered successfully the number of times
                                 // set by the counter of 3 before the device counts as connected.
@@ -323,7 +323,7 @@ namespace Torverex.Devices.ENet.Management
 
         private void SendAuthenticationRequest()
         {
-            this.SendMessage (ENet2MessageCreator.CreateENetConnectionLocalDeviceChallenge (this.DiscoveryDevice, this._securityHelper.K (), ENetChallengeType.None));
+            this.SendMessage (ENet2MessageCreator.CreateENetConnectionLocalDeviceChallenge (this.DiscoveryDevice, this._securityHelper.NewChallenge (), ENetChallengeType.None));
             // Every request, including the first, advances the retry counter that decides when the
             // challenge phase is complete.
             this._authenticationRetries.Decrement ();

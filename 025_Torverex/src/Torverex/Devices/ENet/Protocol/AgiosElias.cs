@@ -7,9 +7,9 @@ namespace Torverex.Devices.ENet.Protocol
     /// Session security of the ENet v2 connections: derives the session secrets from the local
     /// device's session values and a challenge, stamps and checks the session keys of the secured
     /// messages (<see cref="CreateSessionKey"/>), and scrambles DMX frame data with a fresh key
-    /// per frame (<see cref="K(byte[], byte[], uint)"/>, the newer routine
-    /// <see cref="D(byte[], byte[], uint)"/>), and makes and checks the challenges of the legacy
-    /// connections (<see cref="K()"/>, <see cref="K(byte[])"/>). Both ends of a session use this
+    /// per frame (<see cref="EncryptFrame(byte[], byte[], uint)"/>, the newer routine
+    /// <see cref="EncryptFrameNew(byte[], byte[], uint)"/>), and makes and checks the challenges of the legacy
+    /// connections (<see cref="NewChallenge()"/>, <see cref="IsChallengeAnswered(byte[])"/>). Both ends of a session use this
     /// class, so what one end computes the other end computes alike.
     /// </summary>
     public sealed class AgiosElias
@@ -37,7 +37,7 @@ namespace Torverex.Devices.ENet.Protocol
         /// <summary>
         /// A fresh random frame key.
         /// </summary>
-        public uint cdh()
+        public uint NewFrameKey()
         {
             byte[] bytes = new byte[4];
             lock (_random)
@@ -51,7 +51,7 @@ namespace Torverex.Devices.ENet.Protocol
         /// <summary>
         /// A fresh 512 byte challenge for a legacy connection; it replaces the previous one.
         /// </summary>
-        public byte[] K()
+        public byte[] NewChallenge()
         {
             byte[] challenge = new byte[512];
             lock (_random)
@@ -67,7 +67,7 @@ namespace Torverex.Devices.ENet.Protocol
         /// True when response answers the last challenge: a device without password repeats the
         /// challenge it was given.
         /// </summary>
-        public bool K(byte[] response)
+        public bool IsChallengeAnswered(byte[] response)
         {
             byte[] challenge;
             lock (_random)
@@ -81,7 +81,7 @@ namespace Torverex.Devices.ENet.Protocol
         /// <summary>
         /// Scrambles src into dst with the key stream of key; applying it twice gives src back.
         /// </summary>
-        public void K(byte[] src, byte[] dst, uint key)
+        public void EncryptFrame(byte[] src, byte[] dst, uint key)
         {
             uint state = key == 0 ? 0x2545F491u : key;
             int count = Math.Min(src.Length, dst.Length);
@@ -99,7 +99,7 @@ namespace Torverex.Devices.ENet.Protocol
         /// Newer frame routine: scrambles src into dst with a key stream that also depends on the
         /// position; applying it twice gives src back.
         /// </summary>
-        public void D(byte[] src, byte[] dst, uint key)
+        public void EncryptFrameNew(byte[] src, byte[] dst, uint key)
         {
             int count = Math.Min(src.Length, dst.Length);
             for (int i = 0; i < count; i += 4)
