@@ -74,7 +74,7 @@ namespace Torverex.Devices.ENet.Management
         /// Takes the values of a status message: the file name the device reports under, its
         /// extra text and the address it was sent from.
         /// </summary>
-        internal void D(string fileName, ENet1Message message, IPAddress address)
+        internal void UpdateFromStatus(string fileName, ENet1Message message, IPAddress address)
         {
             SetPropertyValueInternal(NameProperty, fileName);
             SetPropertyValueInternal(FileNameProperty, message.FileName);

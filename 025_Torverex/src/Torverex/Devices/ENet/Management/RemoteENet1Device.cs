@@ -312,7 +312,7 @@ namespace Torverex.Devices.ENet.Management
         private void UpdateConfiguration (String fileName, ENet1Message message, IPAddress address)
         {
             lock (this._configuration)
-                this._configuration.D (fileName, message, address);
+                this._configuration.UpdateFromStatus (fileName, message, address);
         }
 
         private void OnConfigurationChanged (Object sender, EventArgs e)
