@@ -120,7 +120,7 @@ namespace A
         private readonly Dictionary<RdmIdentifier, List<FZM>> pendingMessages;
         private readonly HashSet<RdmStatusMessageId> unresolvedStatusIds;
         private readonly List<RdmStatusMessage> statusMessages;
-        private readonly WFM identifierMonitor;
+        private readonly DependentResponseManager identifierMonitor;
         private bool disposed;
         private EventHandler responseProcessed;
 
@@ -130,7 +130,7 @@ namespace A
             this.pendingMessages = new Dictionary<RdmIdentifier, List<FZM>>();
             this.unresolvedStatusIds = new HashSet<RdmStatusMessageId>();
             this.statusMessages = new List<RdmStatusMessage>();
-            this.identifierMonitor = new WFM(this.RdmModelManager.RunTimeModel);
+            this.identifierMonitor = new DependentResponseManager(this.RdmModelManager.RunTimeModel);
             this.RdmModelManager.RunTimeModel.RdmAttributeChanged += new EventHandler<RdmModelAttributeChangedEventArgs>(this.OnRdmAttributeChanged);
             this.RdmModelManager.RunTimeModel.TopologyElementChanged += new EventHandler<RdmModelTopologyElementChangedEventArgs>(this.OnTopologyElementChanged);
             this.RdmModelManager.RunTimeModel.PriorityChanged += new EventHandler<RdmSchedulerPriorityChangedEventArgs>(this.OnPriorityChanged);
