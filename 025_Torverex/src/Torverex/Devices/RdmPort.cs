@@ -85,7 +85,7 @@ namespace Torverex.Devices
 			// order; a PID in 0x8000 to 0xFFDF is treated as manufacturer-specific and may not go
 			// to all manufacturers.
 			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 			
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -111,7 +111,7 @@ namespace Torverex.Devices
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
 			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -136,7 +136,7 @@ namespace Torverex.Devices
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
 			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -157,7 +157,7 @@ namespace Torverex.Devices
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
 			if (manufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{
@@ -182,7 +182,7 @@ namespace Torverex.Devices
 			if (rdmDeviceId == null)
 				throw new ArgumentNullException(nameof(rdmDeviceId));
 			if (rdmDeviceId.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{

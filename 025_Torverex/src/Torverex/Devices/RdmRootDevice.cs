@@ -98,7 +98,7 @@ namespace Torverex.Devices
 			// Same guard as the port's broadcast check, applied even though this command goes to
 			// one device.
 			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			// PortIndex and ControllerId are each a model lookup, so the sender is resolved when
 			// the command is sent.
@@ -115,7 +115,7 @@ namespace Torverex.Devices
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
 			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
-				throw new InvalidOperationException(A.KEY.InvalidOperationExceptionManufacturerPidAsBroadcast);
+				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId
 			{

@@ -146,7 +146,7 @@ namespace Torverex.Devices.Repository
         {
             if (!CreateNamespace(database, propertyFactory, propertySetFactory, repositoryIdentifier, identifier, DefaultNamespace, out _configNamespace))
             {
-                throw new InvalidOperationException(KEY.InvalidOperationExceptionPropertyNamespaceAlreadyExisting);
+                throw new InvalidOperationException(Resources.InvalidOperationExceptionPropertyNamespaceAlreadyExisting);
             }
 
             _configNamespace.CreateProperty<string>(StoredPropertyType.String.Identifier, NameProperty, string.Empty);

@@ -30,7 +30,7 @@ namespace Torverex.Devices.Repository
 
             // Any other type is logged and yields null, so callers of CreateObject must handle a
             // null layout.
-            m_oLog.ErrorFormat(KEY.CouldNotCreateObjectOfType, type);
+            m_oLog.ErrorFormat(Resources.CouldNotCreateObjectOfType, type);
             return null;
         }
     }

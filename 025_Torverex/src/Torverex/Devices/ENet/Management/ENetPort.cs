@@ -384,7 +384,7 @@ namespace Torverex.Devices.ENet.Management
                     // Wait ~5 seconds.
                     if (_receiverThread1 != null && !_receiverThread1.Join(5000))
                     {
-                        Log.Error(A.KEY.ENetReceiveThreadBroadcastJoinFailed);
+                        Log.Error(Resources.ENetReceiveThreadBroadcastJoinFailed);
                         _receiverThread1?.Abort();
                     }
 
@@ -400,7 +400,7 @@ namespace Torverex.Devices.ENet.Management
                     // Shutdown connection to wake listener.
                     try
                     {
-                        Log.Debug(A.KEY.EnetUdpBroadcastUnicastShutdown);
+                        Log.Debug(Resources.EnetUdpBroadcastUnicastShutdown);
                         // Disposing the client makes the blocked Receive return or throw, so the
                         // thread sees _enabled as false.
                         _networkClient?.Dispose();
@@ -414,7 +414,7 @@ namespace Torverex.Devices.ENet.Management
                     // Wait ~5 seconds.
                     if (!_receiverThread.Join(5000))
                     {
-                        Log.Error(A.KEY.ENetReceiveThreadUnicastJoinFailed);
+                        Log.Error(Resources.ENetReceiveThreadUnicastJoinFailed);
                         _receiverThread.Abort();
                     }
 
