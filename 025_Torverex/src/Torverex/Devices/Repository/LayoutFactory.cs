@@ -12,7 +12,7 @@ namespace Torverex.Devices.Repository
         /// <summary Name="m_oLog">
         ///     Log4Net instance.
         /// </summary>
-        private readonly ILog m_oLog = LogManager.GetLogger(KEY.Log4NetRelayName, "Torverex.Devices.Repository.LayoutFactory");
+        private readonly ILog m_oLog = LogManager.GetLogger(RepositoryConstants.Log4NetRelayName, "Torverex.Devices.Repository.LayoutFactory");
 
         public LayoutFactory() { }
 

@@ -180,7 +180,7 @@ namespace Torverex.Devices.Repository
                     return LayoutTypes.LAYOUT_3D;
             }
 
-            throw new ArgumentException(KEY.NotSupportedLayoutDimensions);
+            throw new ArgumentException(RepositoryConstants.NotSupportedLayoutDimensions);
         }
     }
 }

@@ -3,7 +3,7 @@ namespace A
     /// <summary>
     /// Names and texts that the repository classes read and that have no entry in <see cref="Torverex.Devices.Resources"/>.
     /// </summary>
-    internal static class KEY
+    internal static class RepositoryConstants
     {
         /// <summary>
         /// The log4net repository the log configuration creates for the general log.
