@@ -163,7 +163,7 @@ namespace Torverex.Devices.ENet.Management
                 A.ENet1CommandDatagram datagram = new A.ENet1CommandDatagram ();
                 datagram.Magic = 1280656217U;
                 datagram.Universe = (UInt32) universe;
-                datagram.CommandCode = (Byte) 10;
+                datagram.CommandCode = 10;
                 datagram.FrameKey = frameKey;
                 datagram.FrameId = frameId;
                 datagram.StartByte = startByte;
