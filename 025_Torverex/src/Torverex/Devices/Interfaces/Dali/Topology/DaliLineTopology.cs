@@ -16,7 +16,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 using Torverex.Devices.Interfaces.Dali;
 // The DALI line bus, its bus interfaces and the device address attribute types, taken out of
-// TORVEREX.Devices.Contracts.Internal.cfg.cs (whose device configurations wait for the live DALI devices and whose
+// DaliBallastConfiguration.cs (whose device configurations wait for the live DALI devices and whose
 // scene types wait for DaliDeviceSceneDefinition) so they build on their own.
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {

@@ -15,7 +15,7 @@ using Torverex.Devices.Contracts.Internal.Interfaces.Dali;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Model;
 using Torverex.Devices.Contracts.Internal.Interfaces.Dali.Topology;
 // The DALI scene attribute types (serializer, accessor, descriptor), taken out of
-// TORVEREX.Devices.Contracts.Internal.cfg.cs (whose device configurations wait for the live DALI devices)
+// DaliBallastConfiguration.cs (whose device configurations wait for the live DALI devices)
 // so they build on their own.
 namespace Torverex.Devices.Interfaces.Dali.Topology
 {
