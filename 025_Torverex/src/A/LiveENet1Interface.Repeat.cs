@@ -17,7 +17,7 @@ namespace A
     /// Wraps an older ENet1 device, keyed by its MAC address. It has no web interface, no file
     /// upload and no firmware updates.
     /// </summary>
-    internal sealed class DPY : JPY<PhysicalAddress>
+    internal sealed class DPY : Torverex.Devices.Interfaces.Protocols.ENet.Management.LiveENetInterface<PhysicalAddress>
     {
         private string previousName;
 

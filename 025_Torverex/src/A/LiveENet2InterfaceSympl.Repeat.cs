@@ -16,7 +16,7 @@ namespace A
 	/// id. It tracks reachability, firmware state and the configuration adapter that links the
 	/// device to its assigned system device.
 	/// </summary>
-	internal sealed class ZPY : JPY<System.Guid>, Torverex.Devices.Interfaces.Protocols.ENet.Management.ILiveENet2InterfaceSympl, Torverex.Devices.Contracts.Internal.Enet.Management.ILiveENetInterface<System.Guid>, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice<System.Guid>, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice, Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.IManagedENetInterface, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveInterface
+	internal sealed class ZPY : LiveENetInterface<System.Guid>, Torverex.Devices.Interfaces.Protocols.ENet.Management.ILiveENet2InterfaceSympl, Torverex.Devices.Contracts.Internal.Enet.Management.ILiveENetInterface<System.Guid>, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice<System.Guid>, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveDevice, Torverex.Devices.Contracts.Internal.Interfaces.Protocols.ENet.Management.IManagedENetInterface, Torverex.Devices.Contracts.Internal.DeviceManagement.ILiveInterface
 	{
 		/// <summary>
 		/// Display names per hardware type. Types missing here get a null name from N.

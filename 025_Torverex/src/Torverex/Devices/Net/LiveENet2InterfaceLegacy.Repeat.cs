@@ -20,7 +20,7 @@ namespace Torverex.Devices.Net
 	/// Live view of a physical unit keyed by its hardware address. It follows the current remote
 	/// device and rewires its event subscriptions when that device is replaced.
 	/// </summary>
-	internal sealed class MPY : JPY<PhysicalAddress>, ILiveENet2InterfaceLegacy, ILiveENetInterface<PhysicalAddress>, ILiveDevice<PhysicalAddress>, ILiveDevice, IManagedENetInterface,
+	internal sealed class MPY : Torverex.Devices.Interfaces.Protocols.ENet.Management.LiveENetInterface<PhysicalAddress>, ILiveENet2InterfaceLegacy, ILiveENetInterface<PhysicalAddress>, ILiveDevice<PhysicalAddress>, ILiveDevice, IManagedENetInterface,
 		ILiveInterface
 	{
 		private static readonly Dictionary<ENetDeviceType, string> webInterfaceNames;

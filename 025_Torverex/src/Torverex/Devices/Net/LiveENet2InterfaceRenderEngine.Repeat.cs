@@ -14,7 +14,7 @@ namespace Torverex.Devices.Net
 	/// Live view of a render-engine instance, identified by its engine instance id rather than a
 	/// hardware address. It offers no firmware update, file upload or web interface.
 	/// </summary>
-	internal sealed class SPY : JPY<IEngineInstanceId>, ILiveEngineENetInterface
+	internal sealed class SPY : Torverex.Devices.Interfaces.Protocols.ENet.Management.LiveENetInterface<IEngineInstanceId>, ILiveEngineENetInterface
 	{
 		private readonly ENet2DeviceConfigurationRenderEngine engineConfiguration;
 
