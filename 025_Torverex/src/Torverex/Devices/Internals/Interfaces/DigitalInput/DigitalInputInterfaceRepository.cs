@@ -9,7 +9,7 @@ namespace Torverex.Devices.Internals.Interfaces.DigitalInput
     /// Exposes digital input interfaces to the rest of the system. All behaviour comes from the
     /// base class.
     /// </summary>
-    internal sealed class DigitalInputInterfaceRepository : EWM<IDigitalInputInterface>, IDigitalInputInterfaceRepository
+    internal sealed class DigitalInputInterfaceRepository : FunctionalInterfaceRepository<IDigitalInputInterface>, IDigitalInputInterfaceRepository
     {
         public DigitalInputInterfaceRepository(ISystemModel systemModel, IDevicesManager devicesManager, FunctionalInterfaceProvider interfaceProvider)
             : base(systemModel, devicesManager, interfaceProvider)

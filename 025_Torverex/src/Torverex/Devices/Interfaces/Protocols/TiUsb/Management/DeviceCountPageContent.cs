@@ -2,7 +2,7 @@ using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
-    internal sealed class DeviceCountPageContent : DDA
+    internal sealed class DeviceCountPageContent : IDisplayContentProvider
     {
         private int deviceCount;
 

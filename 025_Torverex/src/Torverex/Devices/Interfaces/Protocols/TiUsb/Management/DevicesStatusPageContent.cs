@@ -5,7 +5,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
     /// <summary>
     /// Four-line status page showing total, online and offline device counts.
     /// </summary>
-    internal sealed class DevicesStatusPageContent : DDA
+    internal sealed class DevicesStatusPageContent : IDisplayContentProvider
     {
         private int devicesCount;
         private int devicesOnlineCount;

@@ -6,12 +6,12 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
     internal sealed class DisplayPage
     {
         private readonly TiUsbManager manager;
-        private readonly DDA content;
+        private readonly IDisplayContentProvider content;
         private readonly string pageId;
         private readonly DisplayPage parent;
         private readonly List<DisplayPage> children = new List<DisplayPage>();
 
-        public DisplayPage(TiUsbManager manager, string pageId, DDA content, DisplayPage parent = null)
+        public DisplayPage(TiUsbManager manager, string pageId, IDisplayContentProvider content, DisplayPage parent = null)
         {
             this.manager = manager;
             this.pageId = pageId;

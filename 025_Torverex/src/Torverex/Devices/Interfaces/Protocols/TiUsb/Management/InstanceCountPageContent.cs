@@ -2,7 +2,7 @@ using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
-    internal sealed class InstanceCountPageContent : DDA
+    internal sealed class InstanceCountPageContent : IDisplayContentProvider
     {
         private int instanceCount;
 

@@ -2,7 +2,7 @@ using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
-    internal sealed class OutputPageContent : DDA
+    internal sealed class OutputPageContent : IDisplayContentProvider
     {
         private int endpointsCount;
         private float outputFps;

@@ -2,7 +2,7 @@ using A;
 
 namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
 {
-    internal sealed class ShowInfoPageContent : DDA
+    internal sealed class ShowInfoPageContent : IDisplayContentProvider
     {
         private string versionInfo;
         private string showName;
