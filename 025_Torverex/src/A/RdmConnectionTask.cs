@@ -4,8 +4,8 @@ using Torverex.Base.Utils;
 
 namespace A
 {
-    /// <inheritdoc cref="ZGA"/>
-    internal sealed class RdmConnectionTask : ZGA, IDisposable
+    /// <inheritdoc cref="RdmTaskBase"/>
+    internal sealed class RdmConnectionTask : RdmTaskBase, IDisposable
     {
         /// <summary>
         /// Each task belongs to a single connection and queues both its connect and its disconnect
@@ -81,7 +81,7 @@ namespace A
         /// <summary>
         /// Gets a bool if the connection can connect now.
         /// </summary>
-        public override bool H
+        public override bool CanExecute
         {
             get
             {
@@ -98,7 +98,7 @@ namespace A
         /// <summary>
         /// Executes this RDM Task do was SCHEDULED
         /// </summary>
-        public override bool E()
+        public override bool Run()
         {
             // ConnectStarted is raised before the connect task is queued, so observers see it
             // ahead of any connect activity.

@@ -1109,14 +1109,14 @@ namespace A
         #region Private members
 
         private readonly object                                                                         syncRoot        = new object();
-        private readonly Dictionary<ZGA, RdmTaskList>    taskLists                   = new Dictionary<ZGA, RdmTaskList>();
+        private readonly Dictionary<RdmTaskBase, RdmTaskList>    taskLists                   = new Dictionary<RdmTaskBase, RdmTaskList>();
         private readonly Dictionary<RdmSchedulerPriority, RdmTaskList> priorityLists = new Dictionary<RdmSchedulerPriority, RdmTaskList>();
         /// <summary>
         /// Highest numeric priority value. This assumes the enum values run 0..n-1 without gaps.
         /// </summary>
         private readonly int                                                                            maxPriority               = Enum.GetValues(typeof(RdmSchedulerPriority)).Length - 1;
         private          ushort                                                                         round;
-        private ZGA                                                                           currentTask;
+        private RdmTaskBase                                                                           currentTask;
         private          RdmSchedulerPriority                                                           currentPriority;
         #endregion
 
@@ -1137,7 +1137,7 @@ namespace A
 
         #region Public members
 
-        public ZGA CurrentTask
+        public RdmTaskBase CurrentTask
         {
             get { return currentTask; }
             private set { currentTask = value; }
@@ -1189,7 +1189,7 @@ namespace A
         /// </summary>
         /// <param name="task">Task to be removed</param>
         /// <returns><paramref name="task"/> successfully removed; false if <paramref name="task"/> is not found in this <see cref="RdmTaskQueue"/>.</returns>
-        public bool Remove(ZGA task)
+        public bool Remove(RdmTaskBase task)
         {
             if (task == null)
             {
@@ -1215,7 +1215,7 @@ namespace A
         /// Removes the specified tasks from this <see cref="RdmTaskQueue"/>.
         /// </summary>
         /// <param name="tasks">Tasks to be removed</param>
-        public void RemoveRange(IEnumerable<ZGA> tasks)
+        public void RemoveRange(IEnumerable<RdmTaskBase> tasks)
         {
             // Null items make Remove throw partway through, leaving the earlier items already
             // removed.
@@ -1230,7 +1230,7 @@ namespace A
         /// </summary>
         /// <param name="task">Task to add</param>
         /// <param name="priority">Task priority</param>
-        public void Add(ZGA task, RdmSchedulerPriority priority)
+        public void Add(RdmTaskBase task, RdmSchedulerPriority priority)
         {
             if (task == null)
             {
@@ -1254,7 +1254,7 @@ namespace A
         /// </summary>
         /// <param name="tasks">Tasks to add</param>
         /// <param name="priority">Task priority</param>
-        public void AddRange(IEnumerable<ZGA> tasks, RdmSchedulerPriority priority)
+        public void AddRange(IEnumerable<RdmTaskBase> tasks, RdmSchedulerPriority priority)
         {
             foreach (var task in tasks)
             {
@@ -1267,7 +1267,7 @@ namespace A
         /// </summary>
         /// <param name="task">The task</param>
         /// <param name="priority">New task priority</param>
-        public void ChangePriority(ZGA task, RdmSchedulerPriority priority)
+        public void ChangePriority(RdmTaskBase task, RdmSchedulerPriority priority)
         {
             lock (syncRoot)
             {
@@ -1305,7 +1305,7 @@ namespace A
         /// </summary>
         /// <param name="task">Task to check</param>
         /// <returns>Task is in this <see cref="RdmTaskQueue"/>.</returns>
-        public bool Contains(ZGA task)
+        public bool Contains(RdmTaskBase task)
         {
             lock (syncRoot)
             {
@@ -1349,12 +1349,12 @@ namespace A
     /// The list is its own enumerator: GetEnumerator returns this, so two enumerations share one
     /// cursor. Call Reset before each pass.
     /// </summary>
-    internal sealed class RdmTaskList : IEnumerator<ZGA>, ICollection<ZGA>
+    internal sealed class RdmTaskList : IEnumerator<RdmTaskBase>, ICollection<RdmTaskBase>
     {
         #region Private members
 
         private readonly object      syncRoot     = new object();
-        private readonly List<ZGA>   items = new List<ZGA>(256);
+        private readonly List<RdmTaskBase>   items = new List<RdmTaskBase>(256);
         private          int         index;
         #endregion
 
@@ -1366,13 +1366,13 @@ namespace A
         }
         #endregion
 
-        #region IENumerator<ZGA> implementation
+        #region IENumerator<RdmTaskBase> implementation
 
         public void Dispose()
         {
         }
 
-        public ZGA Current
+        public RdmTaskBase Current
         {
             get
             {
@@ -1422,7 +1422,7 @@ namespace A
 
         #endregion
 
-        #region ICollection<ZGA> implementation
+        #region ICollection<RdmTaskBase> implementation
         /// <summary>
         /// Gets the number of items in this <see cref="RdmTaskList"/>.
         /// </summary>
@@ -1454,7 +1454,7 @@ namespace A
         /// Adds given element to the end of this <see cref="RdmTaskList"/>.
         /// </summary>
         /// <param name="task">The element to add</param>
-        public void Add(ZGA task)
+        public void Add(RdmTaskBase task)
         {
             if (task == null)
             {
@@ -1467,7 +1467,7 @@ namespace A
             }
         }
 
-        public void AddRange(IEnumerable<ZGA> tasks)
+        public void AddRange(IEnumerable<RdmTaskBase> tasks)
         {
             if (tasks == null)
             {
@@ -1495,7 +1495,7 @@ namespace A
             }
         }
 
-        public bool Contains(ZGA item)
+        public bool Contains(RdmTaskBase item)
         {
             lock (syncRoot)
             {
@@ -1503,7 +1503,7 @@ namespace A
             }
         }
 
-        public void CopyTo(ZGA[] array, int arrayIndex)
+        public void CopyTo(RdmTaskBase[] array, int arrayIndex)
         {
             lock (syncRoot)
             {
@@ -1511,7 +1511,7 @@ namespace A
             }
         }
 
-        public bool Remove(ZGA item)
+        public bool Remove(RdmTaskBase item)
         {
             lock (syncRoot)
             {
@@ -1532,9 +1532,9 @@ namespace A
         }
         #endregion
 
-        #region IEnumerable<ZGA> implementation
+        #region IEnumerable<RdmTaskBase> implementation
 
-        public System.Collections.Generic.IEnumerator<ZGA> GetEnumerator()
+        public System.Collections.Generic.IEnumerator<RdmTaskBase> GetEnumerator()
         {
             return this;
         }
@@ -1553,7 +1553,7 @@ namespace A
     /// Base for port-level tasks. The identifier, port and parameter id are fixed when the task is
     /// created.
     /// </summary>
-    internal abstract class RdmPortTask : ZGA
+    internal abstract class RdmPortTask : RdmTaskBase
     {
         #region Private members
 
@@ -1620,7 +1620,7 @@ namespace A
         /// <summary>
         /// Gets always <value>True</value>.
         /// </summary>
-        public override bool get_H()
+        public override bool CanExecute()
         {
             return true;
         }

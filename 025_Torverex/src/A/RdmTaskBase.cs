@@ -16,16 +16,16 @@ namespace A
 	/// Base for queued commands; identity is a GUID made per instance, so two commands with equal
 	/// content stay distinct.
 	/// </summary>
-	internal abstract class ZGA
+	internal abstract class RdmTaskBase
 	{
-		protected ZGA()
+		protected RdmTaskBase()
 		{
 			this.id = Guid.NewGuid();
 		}
 
-		public abstract bool get_H();
+		public abstract bool CanExecute();
 
-		public abstract bool E();
+		public abstract bool Run();
 
 		public Guid Id
 		{
@@ -37,7 +37,7 @@ namespace A
 
 		public override bool Equals(object obj)
 		{
-			return this.I(obj as ZGA);
+			return this.I(obj as RdmTaskBase);
 		}
 
 		public override int GetHashCode()
@@ -45,12 +45,12 @@ namespace A
 			return this.Id.GetHashCode();
 		}
 
-		public static bool I(ZGA left, ZGA right)
+		public static bool I(RdmTaskBase left, RdmTaskBase right)
 		{
 			return object.Equals(left, right);
 		}
 
-		public static bool K(ZGA left, ZGA right)
+		public static bool K(RdmTaskBase left, RdmTaskBase right)
 		{
 			return !object.Equals(left, right);
 		}
@@ -58,7 +58,7 @@ namespace A
 		/// <summary>
 		/// Reference equality first, then GUID; a null other never matches.
 		/// </summary>
-		public bool I(ZGA other)
+		public bool I(RdmTaskBase other)
 		{
 			return this == other || (other != null && this.Id.Equals(other.Id));
 		}
