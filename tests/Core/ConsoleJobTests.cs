@@ -338,7 +338,7 @@ namespace Torverex.Tests.Core
                 // tests/bin/<Configuration>/net10.0 -> the console's output of the same configuration.
                 string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent?.Name ?? "Debug";
                 string root = FindRepositoryRoot();
-                return root == null ? null : Path.Combine(root, "036_SympholightConsole", "bin", configuration, "net10.0", "SympholightConsole.dll");
+                return root == null ? null : Path.Combine(root, "SympholightConsole", "bin", configuration, "net10.0", "SympholightConsole.dll");
             }
         }
     }
