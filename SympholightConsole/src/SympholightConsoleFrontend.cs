@@ -203,12 +203,12 @@ namespace SympholightConsole {
         }
 
         private bool IsProjectDirty() {
-            return Backend.Models.IsDirty || ((IEditableModel)_dataHubClient).IsDirty;
+            return Backend.Models.IsDirty || _dataHubClient.IsDirty;
         }
 
         private void MarkShowDirty(bool isDirty) {
             Backend.Models.IsDirty = isDirty;
-            ((IEditableModel)_dataHubClient).IsDirty = isDirty;
+            _dataHubClient.IsDirty = isDirty;
         }
 
         private static SympholightInstance _sympholightInstance;
