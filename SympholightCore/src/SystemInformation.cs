@@ -101,7 +101,7 @@ namespace SympholightCore
                 // The platform value is divided by 100, so a load of 45 becomes 0.45.
                 return _platformFeatures.CanGetProcessorLoad
                     ? _platformFeatures.GetProcessorLoad() / 100d
-                    : (double?) null;
+                    : null;
             }
         }
 
@@ -126,7 +126,7 @@ namespace SympholightCore
             {
                 return _platformFeatures.CanGetMemoryTotal
                      ? _platformFeatures.GetTotalMemory()
-                     : (double?) null;
+                     : null;
             }
         }
 

@@ -172,7 +172,7 @@ namespace SympholightCore.ActionPad
             // Player position is held in milliseconds and shown as minutes:seconds. For example,
             // 125000 becomes "02:05", and 3725000 becomes "62:05" because minutes are not wrapped
             // into hours. When no property matched, ret stays empty.
-            if (!string.IsNullOrEmpty(ret) && ((ContentObjectPropertyDescriptor)Sequence.PropertyPlayerPosition).DisplayName == propertyName)
+            if (!string.IsNullOrEmpty(ret) && Sequence.PropertyPlayerPosition.DisplayName == propertyName)
             {
                 var tSpan = TimeSpan.FromMilliseconds(Convert.ToInt32(ret, CultureInfo.InvariantCulture));
                 ret =

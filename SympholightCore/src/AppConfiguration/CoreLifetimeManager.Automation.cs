@@ -107,7 +107,7 @@ namespace SympholightCore.AppConfiguration
                 WorkflowTemplateTargetUpdater11To12());
             WorkflowTemplateImporter.RegisterWorkflowTemplateUpdater(new
                 WorkflowTemplateTargetUpdater12To13());
-            ((DesignTimeWorkflowModel) (_modelLifetimeManager.DesignTimeWorkflowModel)).Scheduler =
+            _modelLifetimeManager.DesignTimeWorkflowModel.Scheduler =
                 WorkflowScheduler;
             // The line above casts the design-time model to its concrete type to attach the
             // scheduler, and throws InvalidCastException for any other implementation. The

@@ -1259,7 +1259,7 @@ namespace SympholightCore.DaliSL
                 ILiveDaliInputInstance liveDaliInput = (ILiveDaliInputInstance)GetLiveDaliInputByProtocolTypeAndShortAddress(e.ProtocolType, e.ShortAddress, e.InstanceNo);
                 if (liveDaliInput != null)
                 {
-                    liveDaliInput.SetEventPriority((int)eventPriority);
+                    liveDaliInput.SetEventPriority(eventPriority);
                 }
             }
             else if (e.BasePropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdMemoryBanksInfo && e.ValueType == DaliDevicePropertyEventArgs.PropertyValueType.String)

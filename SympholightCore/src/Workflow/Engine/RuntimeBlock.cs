@@ -166,11 +166,11 @@ namespace SympholightCore.Workflow.Engine
             Initialized = false;
 
             // set enable port, if present.
-            var enablePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.Enable);
+            var enablePort = GetPort(DeactivatableBlock.Enable);
             enablePort?.SetValueFromOwner(this, _enabled);
 
             // set isEnable port, if present.
-            var enableStatePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.IsEnabled);
+            var enableStatePort = GetPort(DeactivatableBlock.IsEnabled);
             enableStatePort?.SetValueFromOwner(this, _enabled);
 
             // This subscription is removed only in Destroy. A block that is never destroyed stays
@@ -1075,8 +1075,8 @@ namespace SympholightCore.Workflow.Engine
                         if (evt.InitiatorDescriptor == DeactivatableBlock.Enable)
                         {
                             var oldValue = _enabled;
-                            var enablePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.Enable);
-                            var enableStatePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.IsEnabled);
+                            var enablePort = GetPort(DeactivatableBlock.Enable);
+                            var enableStatePort = GetPort(DeactivatableBlock.IsEnabled);
 
                             // The value is written straight into the _enabled field and does not
                             // pass through the Enabled setter. If the upstream value is not yet
@@ -1523,8 +1523,8 @@ namespace SympholightCore.Workflow.Engine
                     if (ownPort.PortDescriptor == DeactivatableBlock.Enable && ownPort.Connections.Count == 0)
                     {
                         // clear enable port, if present
-                        var enablePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.Enable);
-                        var enableStatePort = (RuntimeDataPort<bool>)GetPort(DeactivatableBlock.IsEnabled);
+                        var enablePort = GetPort(DeactivatableBlock.Enable);
+                        var enableStatePort = GetPort(DeactivatableBlock.IsEnabled);
 
                         enablePort?.SetValueFromOwner(this, true);
                         _enabled = true;

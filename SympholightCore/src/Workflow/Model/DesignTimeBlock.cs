@@ -2280,7 +2280,7 @@ namespace SympholightCore.Workflow.Model
                 port.DataTypeChanged -= HandleDataPortDataTypeChanged;
             }
 
-			OnInterchangeableInputTypeIsChanging(source, (object)newValue);
+			OnInterchangeableInputTypeIsChanging(source, newValue);
 		}
 
 		void IBlockChangeNotificationTarget.NotifyInterchangeableInputTypeChanged(

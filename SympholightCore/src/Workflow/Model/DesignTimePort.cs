@@ -44,7 +44,7 @@ namespace SympholightCore.Workflow.Model
     /// <summary>
     /// Exposes the descriptor's array itself, null slots included.
     /// </summary>
-    public IReadOnlyCollection<IPortAttribute> Attributes => (IReadOnlyCollection<IPortAttribute>) this._attributes;
+    public IReadOnlyCollection<IPortAttribute> Attributes => _attributes;
 
     public ReadOnlyCollection<IDesignTimeConnection> Connections { get; }
 
@@ -69,7 +69,7 @@ namespace SympholightCore.Workflow.Model
 
     public IPortAttribute GetAttribute(int id)
     {
-      return id >= this._attributes.Length || id < 0 ? (IPortAttribute) null : this._attributes[id];
+      return id >= this._attributes.Length || id < 0 ? null : this._attributes[id];
     }
 
     public Connectable RequestConnect(IDesignTimePort sourcePort)
@@ -84,12 +84,12 @@ namespace SympholightCore.Workflow.Model
 
     public IDesignTimeConnection Connect(IDesignTimePort targetPort, Guid signalFlagId)
     {
-      IDesignTimeConnection timeConnection = (IDesignTimeConnection) null;
+      IDesignTimeConnection timeConnection = null;
       Connectable connectable = this.CheckConnect(targetPort);
-      if (connectable != Connectable.No && targetPort.RequestConnect((IDesignTimePort) this) != Connectable.No)
+      if (connectable != Connectable.No && targetPort.RequestConnect(this) != Connectable.No)
       {
         if (connectable == Connectable.Yes)
-          timeConnection = (this.PortDescriptor.Direction & PortDirection.In) == 0 ? (IDesignTimeConnection) new DesignTimeConnection(targetPort, (IDesignTimePort) this, signalFlagId) : (IDesignTimeConnection) new DesignTimeConnection((IDesignTimePort) this, targetPort, signalFlagId);
+          timeConnection = (this.PortDescriptor.Direction & PortDirection.In) == 0 ? new DesignTimeConnection(targetPort, this, signalFlagId) : new DesignTimeConnection(this, targetPort, signalFlagId);
         if (timeConnection != null)
         {
           this.EstablishConnection(timeConnection);
@@ -133,7 +133,7 @@ namespace SympholightCore.Workflow.Model
               this.Owner.Owner.IsDirty = true;
               NotifyCollectionChangedEventHandler signalFlagListChanged = this.SignalFlagListChanged;
               if (signalFlagListChanged != null)
-                signalFlagListChanged((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList) new List<Guid>()
+                signalFlagListChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Guid>()
                 {
                   source.SignalFlags[index]
                 }));
@@ -141,7 +141,7 @@ namespace SympholightCore.Workflow.Model
           }
           ISignalFlag signalFlag = this.Owner.Owner.GetSignalFlag(source.SignalFlags[index]);
           if (signalFlag != null)
-            signalFlag.AddPort((IDesignTimePort) this);
+            signalFlag.AddPort(this);
         }
       }
       return true;
@@ -186,12 +186,12 @@ namespace SympholightCore.Workflow.Model
         this.Owner.Owner.IsDirty = true;
         NotifyCollectionChangedEventHandler signalFlagListChanged = this.SignalFlagListChanged;
         if (signalFlagListChanged != null)
-          signalFlagListChanged((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList) new List<Guid>()
+          signalFlagListChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Guid>()
           {
             signalFlag.Id
           }));
       }
-      signalFlag.AddPort((IDesignTimePort) this);
+      signalFlag.AddPort(this);
       return signalFlag;
     }
 
@@ -209,7 +209,7 @@ namespace SympholightCore.Workflow.Model
             this.Owner.Owner.IsDirty = true;
             NotifyCollectionChangedEventHandler signalFlagListChanged = this.SignalFlagListChanged;
             if (signalFlagListChanged != null)
-              signalFlagListChanged((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList) new List<Guid>()
+              signalFlagListChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Guid>()
               {
                 signalFlagId
               }));
@@ -217,7 +217,7 @@ namespace SympholightCore.Workflow.Model
         }
         // Links the flag's owning port to this port, tagging the connection with the flag. That
         // Connect may refuse and return null.
-        signalFlag.OwningPort.Connect((IDesignTimePort) this, signalFlagId);
+        signalFlag.OwningPort.Connect(this, signalFlagId);
       }
       return signalFlag;
     }
@@ -239,7 +239,7 @@ namespace SympholightCore.Workflow.Model
             this.Owner.Owner.IsDirty = true;
             NotifyCollectionChangedEventHandler signalFlagListChanged = this.SignalFlagListChanged;
             if (signalFlagListChanged != null)
-              signalFlagListChanged((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, (IList) new List<Guid>()
+              signalFlagListChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new List<Guid>()
               {
                 signalFlag1
               }));
@@ -247,7 +247,7 @@ namespace SympholightCore.Workflow.Model
           ISignalFlag signalFlag2 = this.Owner.Owner.GetSignalFlag(signalFlag1);
           if (signalFlag2 != null)
           {
-            signalFlag2.RemovePort((IDesignTimePort) this);
+            signalFlag2.RemovePort(this);
             // The model drops the flag only when this port owns it and no port still references
             // it.
             if (signalFlag2.OwningPort == this && signalFlag2.Ports.Count == 0)
@@ -272,7 +272,7 @@ namespace SympholightCore.Workflow.Model
 
     public ISignalFlag GetSignalFlag(Guid id)
     {
-      ISignalFlag signalFlag = (ISignalFlag) null;
+      ISignalFlag signalFlag = null;
       for (int index = 0; index < this._signalFlags.Count; ++index)
       {
         if (this._signalFlags[index] == id)
@@ -338,7 +338,7 @@ namespace SympholightCore.Workflow.Model
             this.Owner.Owner.IsDirty = true;
             NotifyCollectionChangedEventHandler signalFlagListChanged = this.SignalFlagListChanged;
             if (signalFlagListChanged != null)
-              signalFlagListChanged((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList) new List<Guid>()
+              signalFlagListChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<Guid>()
               {
                 connection.SignalFlagId
               }));
@@ -348,16 +348,16 @@ namespace SympholightCore.Workflow.Model
         // If the model does not know the flag, this throws before the connection is added to this
         // port. The flag id added just above stays in the list.
         if (signalFlag == null)
-          throw new InvalidOperationException(string.Format("Failed to create a connection for a signal flag. Signal flag not found. Id: {0}", (object) connection.SignalFlagId));
+          throw new InvalidOperationException(string.Format("Failed to create a connection for a signal flag. Signal flag not found. Id: {0}", connection.SignalFlagId));
         signalFlag.AddConnection(connection);
-        signalFlag.AddPort((IDesignTimePort) this);
+        signalFlag.AddPort(this);
       }
       this._connections.Add(connection);
       // SilentUpdate or fireEvent false skips both the event and the dirty mark. The connection
       // itself is still recorded.
       if (this._model.SilentUpdate | !fireEvent)
         return;
-      this.FireConnectionsChanged((IList<IDesignTimeConnection>) null, (IList<IDesignTimeConnection>) new IDesignTimeConnection[1]
+      this.FireConnectionsChanged(null, new IDesignTimeConnection[1]
       {
         connection
       }, Torverex.Contracts.Internal.EventArgs.ListAction.Add);
@@ -370,10 +370,10 @@ namespace SympholightCore.Workflow.Model
       // connection twice is harmless for the list.
       if (this._connections.Remove(connection) && !this._model.SilentUpdate)
       {
-        this.FireConnectionsChanged((IList<IDesignTimeConnection>) new IDesignTimeConnection[1]
+        this.FireConnectionsChanged(new IDesignTimeConnection[1]
         {
           connection
-        }, (IList<IDesignTimeConnection>) null, Torverex.Contracts.Internal.EventArgs.ListAction.Remove);
+        }, null, Torverex.Contracts.Internal.EventArgs.ListAction.Remove);
         this._model.IsDirty = true;
       }
       if (Guid.Empty != connection.SignalFlagId)
@@ -396,7 +396,7 @@ namespace SympholightCore.Workflow.Model
       EventHandler<Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IDesignTimeConnection>> connectionsChanged = this.ConnectionsChanged;
       if (connectionsChanged == null)
         return;
-      connectionsChanged((object) this, new Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IDesignTimeConnection>(oldItems, newItems, action));
+      connectionsChanged(this, new Torverex.Contracts.Internal.EventArgs.ListChangedEventArgs<IDesignTimeConnection>(oldItems, newItems, action));
     }
 
     private void HandleAttributeChanged(object sender, EventArgs e)
@@ -406,7 +406,7 @@ namespace SympholightCore.Workflow.Model
       EventHandler<AttributeChangedEventArgs> attributeChanged = this.AttributeChanged;
       if (attributeChanged == null)
         return;
-      attributeChanged((object) this, new AttributeChangedEventArgs((IPortAttribute) sender));
+      attributeChanged(this, new AttributeChangedEventArgs((IPortAttribute) sender));
     }
   }
 }

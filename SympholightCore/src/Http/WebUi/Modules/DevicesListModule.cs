@@ -66,7 +66,7 @@ namespace SympholightCore.Http.WebUi.Modules
 				{
 					for (int i = 0; i < devices.Length; i++)
 					{
-						ILiveDevice liveDevice = ((IManagedDevice) devices[i]).LiveDevice;
+						ILiveDevice liveDevice = devices[i].LiveDevice;
 						var mge = liveDevice as IManagedENetInterface;
 
 						// Only managed ENet interfaces with a live device can be reset or updated;
@@ -76,7 +76,7 @@ namespace SympholightCore.Http.WebUi.Modules
 							continue;
 						}
 
-						string name = ((IManagedDevice) devices[i]).DisplayName;
+						string name = devices[i].DisplayName;
 						if (string.IsNullOrEmpty(name))
 						{
 							name = "<Anonymous>";
@@ -100,17 +100,17 @@ namespace SympholightCore.Http.WebUi.Modules
 			var module = new DevicesListModuleTemplate(returnMessage);
 			for (int i = 0; i < devices.Length; i++)
 			{
-				ILiveDevice liveDevice = ((IManagedDevice) devices[i]).LiveDevice;
+				ILiveDevice liveDevice = devices[i].LiveDevice;
 
 				// Gray means offline, red means online but unavailable, lime marks a show element
 				// and green any other available device. The runlevel checks below can still
 				// override this colour.
 				string deviceStateColor = "gray";
-				if (((IManagedDevice) devices[i]).IsOnline)
+				if (devices[i].IsOnline)
 				{
-					if (((IManagedDevice) devices[i]).IsAvailable)
+					if (devices[i].IsAvailable)
 					{
-						deviceStateColor = ((IManagedDevice) devices[i]).IsShowElement ? "lime" : "green";
+						deviceStateColor = devices[i].IsShowElement ? "lime" : "green";
 					}
 					else
 					{
@@ -118,13 +118,13 @@ namespace SympholightCore.Http.WebUi.Modules
 					}
 				}
 
-				string name = ((IManagedDevice) devices[i]).DisplayName;
+				string name = devices[i].DisplayName;
 				if (string.IsNullOrEmpty(name))
 				{
 					name = "<Anonymous>";
 				}
 
-				string productKindString = ((IManagedDevice) devices[i]).DeviceType.DisplayName;
+				string productKindString = devices[i].DeviceType.DisplayName;
 
 				string softwareVersionString = null;
 				string temperatureString = null;
@@ -243,7 +243,7 @@ namespace SympholightCore.Http.WebUi.Modules
 				module.DeviceInformation.Add(new DevicesListModuleTemplate.DeviceInfo(
 					deviceStateColor, name, productKindString, softwareVersionString, temperatureString,
 					isTemperatureOutOfRange, deviceIpAddressString, connectedIpAddressString, isUpdateAvailable,
-					forcedUpdate, deviceId, ((IManagedDevice)devices[i]).IsShowElement));
+					forcedUpdate, deviceId, devices[i].IsShowElement));
 			}
 
 			module.PushIndent("\t\t");

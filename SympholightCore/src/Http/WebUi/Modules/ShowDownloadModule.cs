@@ -112,7 +112,7 @@ namespace SympholightCore.Http.WebUi.Modules
 
 			// The page warns about unsaved changes when either the model or the data hub client
 			// reports itself dirty.
-			var template = new ShowDownloadModuleTemplate(_modelLifetimeManager.IsDirty || ((IEditableModel)_dataHubClient).IsDirty);
+			var template = new ShowDownloadModuleTemplate(_modelLifetimeManager.IsDirty || _dataHubClient.IsDirty);
 
 			var result = new WebUiInlineResult(Title, template.TransformText(), System.Net.HttpStatusCode.OK);
 			return new[] { result };

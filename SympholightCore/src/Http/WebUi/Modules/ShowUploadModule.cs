@@ -130,7 +130,7 @@ namespace SympholightCore.Http.WebUi.Modules
 
 			// As on the download page, unsaved changes in either model are flagged before a new
 			// project replaces them.
-			var template = new ShowUploadModuleTemplate(_modelLifetimeManager.IsDirty || ((IEditableModel)_dataHubClient).IsDirty, errorMessage, successMessage);
+			var template = new ShowUploadModuleTemplate(_modelLifetimeManager.IsDirty || _dataHubClient.IsDirty, errorMessage, successMessage);
 
 			return new IWebUiModuleResult[] { new WebUiInlineResult(Title, template.TransformText(), System.Net.HttpStatusCode.OK) };
 		}

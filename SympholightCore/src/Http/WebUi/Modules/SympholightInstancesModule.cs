@@ -102,7 +102,7 @@ namespace SympholightCore.Http.WebUi.Modules
 
 					var systemStatus = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.SystemStatusProperty, ENetSympholightSystemStatus.Failed);
 
-					var name = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(remoteInstances[i].DeviceConfiguration.NameProperty, null as string);
+					var name = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(remoteInstances[i].DeviceConfiguration.NameProperty, null);
 					if (string.IsNullOrEmpty(name))
 					{
 						name = "<Anonymous>";
@@ -110,7 +110,7 @@ namespace SympholightCore.Http.WebUi.Modules
 
 					// An instance that does not report a version is treated as 2.0.0, which also
 					// makes its status green.
-					var softwareVersion = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.SoftwareVersionProperty, (IVersionNo)new VersionNo(2, 0, 0));
+					var softwareVersion = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.SoftwareVersionProperty, new VersionNo(2, 0, 0));
 					var softwareVersionString = string.Format("{0}.{1} ({2})", softwareVersion.Major, softwareVersion.Minor, softwareVersion);
 
 					var hardwareVersionString = GetEnumDescription(hardwareVersion);
@@ -129,8 +129,8 @@ namespace SympholightCore.Http.WebUi.Modules
 					{
 						if ((hardwareVersion & SympholightHardwareBase.UglyIsForTemperature) == SympholightHardwareBase.UglyIsForTemperature)
 						{
-							var coreTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.CoreTemperatureProperty, (ENetTemperature)null);
-							var chassisTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ChassisTemperatureProperty, (ENetTemperature)null);
+							var coreTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.CoreTemperatureProperty, null);
+							var chassisTemperature = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ChassisTemperatureProperty, null);
 
 							// Both readings must be present and in Celsius, otherwise no
 							// temperature is shown.
@@ -148,7 +148,7 @@ namespace SympholightCore.Http.WebUi.Modules
 						}
 					}
 
-					var showName = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ShowNameProperty, null as string);
+					var showName = remoteInstances[i].DeviceConfiguration.GetPropertyValueOrDefault(ENet2DeviceConfigurationSympholight.ShowNameProperty, null);
 					if (string.IsNullOrEmpty(showName))
 					{
 						showName = "<empty>";

@@ -38,7 +38,7 @@ namespace SympholightCore.Workflow.Model.Descriptors
         public IDesignTimeInterchangeableInput CreateDesignTimeInterchangeableInput(IDesignTimeBlock owner, InterchangeableInputType type)
         {
             var content = type == InterchangeableInputType.Port
-                ? (IInterchangeableInputContent)PortDescriptor.CreateDesignTimePort(owner)
+                ? PortDescriptor.CreateDesignTimePort(owner)
                 : (IInterchangeableInputContent)PropertyDescriptor.CreateDesignTimeInstance(owner);
             return new DesignTimeInterchangeableInput(owner, this, content);
         }

@@ -313,7 +313,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         RuntimeDataPort<bool> runtimeDataPortIsVisibleOut = GetPort(ApColorPickerWheelBlock.IsVisibleOut);
                         if (runtimeDataPortIsVisibleOut != null)
                         {
-                            runtimeDataPortIsVisibleOut.SetValueFromOwner(this, ((ApRectData) ((ApColorPickerWheelImpl) contentObject).Data).IsVisible);
+                            runtimeDataPortIsVisibleOut.SetValueFromOwner(this, contentObject.Data.IsVisible);
                         }
                     }
                 }

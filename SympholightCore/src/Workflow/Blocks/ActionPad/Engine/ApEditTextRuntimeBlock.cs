@@ -40,7 +40,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
             _engineCore = engineCore;
             // The out port starts as visible until a property, port or content object supplies the
             // real value.
-            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
             _lastTimestamp = null;
             if (isVisibleOutPort != null)
             {
@@ -78,7 +78,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
             if (property.Descriptor.Identifier == ApEditTextBlock.VisibleIn.PropertyDescriptor.Identifier)
             {
                 RuntimeBlockProperty<bool> isVisibleInProperty = (RuntimeBlockProperty<bool>)property;
-                RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                 if (isVisibleOutPort != null)
                 {
                     isVisibleOutPort.SetValueFromOwner(this, isVisibleInProperty.Value);
@@ -94,7 +94,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                 RuntimeDataPort isVisibleInPort = port as RuntimeDataPort;
                 if (isVisibleInPort != null)
                 {
-                    RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                    RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                     if (isVisibleOutPort != null)
                     {
                         isVisibleOutPort.SetValueFromOwner(this, isVisibleInPort.CurrentValue);
@@ -106,7 +106,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+            RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
             // The visibility already held by the content object wins. If there is no content
             // object, the out port keeps its current value.
             RuntimeProperty isVisibleInProperty = RuntimeContentObject?.GetProperty<bool, bool>(ApRect.PropertyVisible);
@@ -139,7 +139,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         {
                             // Panel text arrives escaped, so it is unescaped before the timestamp
                             // prefix is parsed.
-                            string rawText = (string)contentObj.GetPropertyValue<string, string>(ApEditText.PropertyText);
+                            string rawText = contentObj.GetPropertyValue<string, string>(ApEditText.PropertyText);
                             string unescapedText = rawText != null ? Uri.UnescapeDataString(rawText) : null;
                             HandleText(unescapedText);
                         }
@@ -166,7 +166,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     }
                     if (_isRescheduling)
                     {
-                        RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                        RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                         if (isVisibleOutPort != null)
                         {
                             isVisibleOutPort.SetValueFromOwner(this, isVisibleInPort.CurrentValue);
@@ -182,7 +182,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     {
                         if (_isRescheduling)
                         {
-                            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                             if (isVisibleOutPort != null)
                             {
                                 // The out port takes the content object's own visibility rather
@@ -256,7 +256,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     }
                     if (hasConnections)
                     {
-                        RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                        RuntimeDataPort isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                         if (isVisibleOutPort != null)
                         {
                             isVisibleOutPort.SetValueFromOwner(this, newObject.Data.IsVisible);
@@ -317,7 +317,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         }
                         else if (e.Value.Description == ApRect.PropertyVisible)
                         {
-                            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>((DataPortDescriptor<bool, bool>)ApEditTextBlock.IsVisibleOut);
+                            RuntimeDataPort<bool> isVisibleOutPort = GetPort<bool, bool>(ApEditTextBlock.IsVisibleOut);
                             if (isVisibleOutPort != null)
                             {
                                 var property = e.Value;
@@ -340,7 +340,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                 return; 
             }
 
-            var outPort = GetPort<string, string>((DataPortDescriptor<string, string>)ApEditTextBlock.TextOut);
+            var outPort = GetPort<string, string>(ApEditTextBlock.TextOut);
 
             if (outPort != null)
             {

@@ -37,7 +37,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 				   scheduleMode, scheduleInstance, targetId)
 		{
 			RuntimeDataPort<bool> isVisibleOut =
-				GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+				GetPort(ApIFrameBlock.IsVisibleOut);
 			if (isVisibleOut != null)
 			{
 				// Until the content object reports otherwise, IsVisibleOut starts as true,
@@ -71,7 +71,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 				// OnPropertyChanged, which uses a type test.
 				RuntimeBlockProperty<bool> typedProperty = (RuntimeBlockProperty<bool>)property;
 				RuntimeDataPort outPort =
-					GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+					GetPort(ApIFrameBlock.IsVisibleOut);
 				if (outPort != null)
 				{
 					outPort.SetValueFromOwner(this, typedProperty.Value);
@@ -91,7 +91,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 				if (inPort != null)
 				{
 					RuntimeDataPort outPort =
-						GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+						GetPort(ApIFrameBlock.IsVisibleOut);
 					if (outPort != null)
 					{
 						outPort.SetValueFromOwner(this, inPort.CurrentValue);
@@ -107,12 +107,11 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 			//set propertyvisibility since the content model is already loaded...
 			RuntimeProperty visibleProp =
 				RuntimeContentObject?.GetProperty(
-					Torverex.Content.ActionPad.Controls.ContentModel.ApRect.PropertyVisible as
-					ContentObjectPropertyDescriptor<bool, bool>);
+					Torverex.Content.ActionPad.Controls.ContentModel.ApRect.PropertyVisible);
 			if (visibleProp != null)
 			{
 				RuntimeDataPort isVisibleOut =
-					GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+					GetPort(ApIFrameBlock.IsVisibleOut);
 				if (isVisibleOut != null)
 				{
 					isVisibleOut.SetValueFromOwner(this, visibleProp.Value);
@@ -188,7 +187,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 						if (_isRescheduling)
 						{
 							RuntimeDataPort<bool> outPort =
-								GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+								GetPort(ApIFrameBlock.IsVisibleOut);
 							outPort?.SetValueFromOwner(this, RuntimeContentObject.Data.IsVisible);
 						}
 					}
@@ -197,7 +196,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 						if (_isRescheduling)
 						{
 							RuntimeDataPort<string> outPort =
-								GetPort(ApIFrameBlock.UrlOut as DataPortDescriptor<string, string>);
+								GetPort(ApIFrameBlock.UrlOut);
 							outPort?.SetValueFromOwner(this, RuntimeContentObject.Data.Url);
 						}
 					}
@@ -243,7 +242,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 					if (hasANonInitPortConnection)
 					{
 						RuntimeDataPort urlOutPort =
-							GetPort(ApIFrameBlock.UrlOut as DataPortDescriptor<string, string>);
+							GetPort(ApIFrameBlock.UrlOut);
 						if (urlOutPort != null)
 						{
 							urlOutPort.SetValueFromOwner(this, newObject.Data.Url);
@@ -272,7 +271,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     }
 
                     if (hasANonInitPortConnection) {
-                        RuntimeDataPort isVisibleOutPort = GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+                        RuntimeDataPort isVisibleOutPort = GetPort(ApIFrameBlock.IsVisibleOut);
                         isVisibleOutPort?.SetValueFromOwner(this, newObject.Data.IsVisible);
                     }
                 }
@@ -316,7 +315,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 				if (valueEventArgs.Value.Description == Torverex.Content.ActionPad.Controls.ContentModel.ApIFrame.PropertyUrl)
 				{
 					RuntimeDataPort outPort =
-						GetPort(ApIFrameBlock.UrlOut as DataPortDescriptor<string, string>);
+						GetPort(ApIFrameBlock.UrlOut);
 					if (outPort != null)
 					{
 						RuntimeProperty updatedProp = valueEventArgs.Value;
@@ -326,7 +325,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
 				else if (valueEventArgs.Value.Description == Torverex.Content.ActionPad.Controls.ContentModel.ApRect.PropertyVisible)
 				{
 					RuntimeDataPort outPort =
-						GetPort(ApIFrameBlock.IsVisibleOut as DataPortDescriptor<bool, bool>);
+						GetPort(ApIFrameBlock.IsVisibleOut);
 					if (outPort != null)
 					{
 						RuntimeProperty updatedProp = valueEventArgs.Value;

@@ -132,7 +132,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     {
                         lock (_access)
                         {
-                           HandlePassword(((RuntimeContentObject)apPasswordT).GetPropertyValue<string, string>(ApPasswordText.PropertyPassword));
+                           HandlePassword(apPasswordT.GetPropertyValue<string, string>(ApPasswordText.PropertyPassword));
                         }
                     }
                 }

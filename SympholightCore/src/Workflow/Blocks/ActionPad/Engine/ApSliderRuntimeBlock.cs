@@ -206,7 +206,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                         var portVisibleOut = GetPort<bool, bool>(ApSliderBlock.IsVisibleOut);
                         if (portVisibleOut != null)
                         {
-                            portVisibleOut.SetValueFromOwner(this, ((ApRectData)newObject.Data).IsVisible);
+                            portVisibleOut.SetValueFromOwner(this, newObject.Data.IsVisible);
                         }
                     }
                 }
@@ -242,14 +242,14 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                             {
                                 var inConnection = con as RuntimeDataPort<double>;
                                 {
-                                    ((RuntimeContentObject)newObject).SetPropertyValue(ApSlider.PropertyFaderValue, inConnection.CurrentValue);
+                                    newObject.SetPropertyValue(ApSlider.PropertyFaderValue, inConnection.CurrentValue);
                                 }
                             }
                             else if (con.DataType == Int64DataType.Instance)
                             {
                                 var inConnection = con as RuntimeDataPort<long>;
                                 {
-                                    ((RuntimeContentObject)newObject).SetPropertyValue(ApSlider.PropertyFaderValue, (double)inConnection.CurrentValue);
+                                    newObject.SetPropertyValue(ApSlider.PropertyFaderValue, inConnection.CurrentValue);
                                 }
                             }
                             allPortsAreNotConnected = false;
@@ -270,11 +270,11 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                             if (_doPreventFirstOutValueInitializing)
                             {
                                 // reset value
-                                ((RuntimeContentObject)newObject).SetPropertyValue(ApSlider.PropertyFaderValue, 0.0);
+                                newObject.SetPropertyValue(ApSlider.PropertyFaderValue, 0.0);
                             }
                             else
                             {
-                                val = ((RuntimeContentObject)newObject).GetPropertyValue(ApSlider.PropertyFaderValue);
+                                val = newObject.GetPropertyValue(ApSlider.PropertyFaderValue);
                             }
 
                             if (outPort.DataType == DoubleDataType.Instance)
@@ -433,7 +433,7 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
                     if (_isRescheduling)
                     {
                         var isVisibleOut = GetPort<bool, bool>(ApSliderBlock.IsVisibleOut);
-                        isVisibleOut?.SetValueFromOwner(this, ((ApRectData)rcb.Data).IsVisible);
+                        isVisibleOut?.SetValueFromOwner(this, rcb.Data.IsVisible);
                     }
                 }
                 #endregion

@@ -118,13 +118,13 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Engine
             var visibleProperty = RuntimeContentObject?.GetProperty<bool, bool>(ApRect.PropertyVisible);
             if (isVisibleOutPort != null)
             {
-                isVisibleOutPort.SetValueFromOwner(this, visibleProperty != null ? visibleProperty.Value : (bool)isVisibleOutPort.CurrentValue);
+                isVisibleOutPort.SetValueFromOwner(this, visibleProperty != null ? visibleProperty.Value : isVisibleOutPort.CurrentValue);
             }
 
             var isPressedOutPort = GetPort<bool, bool>(ApToggleButtonBlock.IsPressedOut);
             if (isPressedOutPort != null)
             {
-                isPressedOutPort.SetValueFromOwner(this, (bool)isPressedOutPort.CurrentValue);
+                isPressedOutPort.SetValueFromOwner(this, isPressedOutPort.CurrentValue);
             }
         }
 

@@ -20,13 +20,13 @@ namespace SympholightCore.Workflow.Blocks.ActionPad.Model
 		/// <summary>
 		/// A dynamic port holding a ProPhotoColorBlockTypeProperty value which will be copied to the input of the ColorBox control of the ActionPad.
 		/// </summary>
-		public static readonly DynamicPortDescriptor ColorIn = new DynamicPortDescriptor("ColorIn", "Color In", SympholightCore.Workflow.Model.PortDirection.In, AllowedPortModes.Both, (string)null,
+		public static readonly DynamicPortDescriptor ColorIn = new DynamicPortDescriptor("ColorIn", "Color In", SympholightCore.Workflow.Model.PortDirection.In, AllowedPortModes.Both, null,
 			SympholightCore.Workflow.Model.DataTypes.ProPhotoColorDataType.Instance);
 
 		/// <summary>
 		/// A dynamic port holding a ProPhotoColorBlockTypeProperty value which will be copied from the output of the ColorBox control of the ActionPad.
 		/// </summary>
-		public static readonly DynamicPortDescriptor ColorOut = new DynamicPortDescriptor("ColorOut", "Color Out", SympholightCore.Workflow.Model.PortDirection.Out, AllowedPortModes.Both, (string)null,
+		public static readonly DynamicPortDescriptor ColorOut = new DynamicPortDescriptor("ColorOut", "Color Out", SympholightCore.Workflow.Model.PortDirection.Out, AllowedPortModes.Both, null,
 			SympholightCore.Workflow.Model.DataTypes.ProPhotoColorDataType.Instance);
 
 		/// <summary>

@@ -1003,7 +1003,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 _toggleScenes.Clear();
                 foreach(var newToggleScene in newToggleScenes)
                 {
-                    _toggleScenes.Add((int)newToggleScene);
+                    _toggleScenes.Add(newToggleScene);
                 }
                 _toggleSceneIndex = -1;
             }
@@ -1198,7 +1198,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             if (groupId.Equals(_targetGuid))
             {
-                var port = (RuntimeDataPort<double>)GetPort(DaliGroupBlock.TargetArcValueOut);
+                var port = GetPort(DaliGroupBlock.TargetArcValueOut);
                 _currentTargetLuminanceValue = targetLuminance;
                 if (port != null)
                 {
@@ -1212,7 +1212,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             if (groupId.Equals(_targetGuid))
             {
-                var port = (RuntimeDataPort<double>)GetPort(DaliGroupBlock.TargetHueValueOut);
+                var port = GetPort(DaliGroupBlock.TargetHueValueOut);
                 // The reported hue is scaled by 3.6, so a 0–100 input covers 0–360 degrees.
                 // Results outside that range are shown as 0.
                 var newCurrentTargetHueValue = targetHue * 3.6;
@@ -1229,7 +1229,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
         {
             if (groupId.Equals(_targetGuid))
             {
-                var port = (RuntimeDataPort<double>)GetPort(DaliGroupBlock.TargetSaturationValueOut);
+                var port = GetPort(DaliGroupBlock.TargetSaturationValueOut);
                 _currentTargetSaturationValue = targetSaturation;
                 if (port != null)
                 {
@@ -1246,7 +1246,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             if (groupId.Equals(_targetGuid) && _currentTargetColorTemperatureKelvin != targetTemperature)
             {
                 _currentTargetColorTemperatureKelvin = targetTemperature;
-                var port = (RuntimeDataPort<long>)GetPort(DaliGroupBlock.TargetColorTemperatureOut);
+                var port = GetPort(DaliGroupBlock.TargetColorTemperatureOut);
                 if (port != null)
                 {
                     port.SetValueFromOwner(this, _currentTargetColorTemperatureKelvin);
@@ -1405,7 +1405,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                 text = string.Empty;
             }
 
-            var port = (RuntimeDataPort<string>)GetPort(DaliGroupBlock.StateTextOut);
+            var port = GetPort(DaliGroupBlock.StateTextOut);
             if (port != null)
             {
                 port.SetValueFromOwner(this, text);

@@ -257,7 +257,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     {
                         // Example: value 150 with max 300 gives 50; results above 100 are clamped
                         // to 100.
-                        double percentValue = ((double)_lastValue) / ((double)_lastValueMax) * 100;
+                        double percentValue = _lastValue / ((double)_lastValueMax) * 100;
                         if (percentValue > 100.0)
                         {
                             percentValue = 100.0;
@@ -285,12 +285,12 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
                     else
                     { 
                         /*Gain*/
-                        double value1 = (double)(_luxMax - _luxMin) / (double)(_lastValueMax);
+                        double value1 = (_luxMax - _luxMin) / (double)(_lastValueMax);
 
-                        double value2 = ((double)_lastValue) * value1;
+                        double value2 = _lastValue * value1;
 
                         /*Lux*/
-                        double value3 = ((double)_luxMin) + value2;
+                        double value3 = _luxMin + value2;
 
                         // Clamped only at the top; the result never falls below luxMin because
                         // value and gain are not negative.

@@ -223,7 +223,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.ArcValueIn)
             {
-                var daliLineBallastArcValueInPort = GetPort<double, double>((DataPortDescriptor<double, double>)DaliLineBallastBlock.ArcValueIn);
+                var daliLineBallastArcValueInPort = GetPort<double, double>(DaliLineBallastBlock.ArcValueIn);
                 double arcValue;
                 rv = daliLineBallastArcValueInPort.GetValue(daliLineBallastArcValueInPort, out arcValue, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -240,7 +240,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.HueValueIn)
             {
-                var daliLineBallastHueValueInPort = GetPort<double, double>((DataPortDescriptor<double, double>)DaliLineBallastBlock.HueValueIn);
+                var daliLineBallastHueValueInPort = GetPort<double, double>(DaliLineBallastBlock.HueValueIn);
                 double arcValue;
                 rv = daliLineBallastHueValueInPort.GetValue(daliLineBallastHueValueInPort, out arcValue, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -254,7 +254,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.SaturationValueIn)
             {
-                var daliLineBallastSaturationValueInPort = GetPort<double, double>((DataPortDescriptor<double, double>)DaliLineBallastBlock.SaturationValueIn);
+                var daliLineBallastSaturationValueInPort = GetPort<double, double>(DaliLineBallastBlock.SaturationValueIn);
                 double arcValue;
                 rv = daliLineBallastSaturationValueInPort.GetValue(daliLineBallastSaturationValueInPort, out arcValue, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -268,7 +268,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.ColorTemperatureIn)
             {
-                var daliLineBallastColorTemperatureInPort = GetPort<long, long>((DataPortDescriptor<long, long>)DaliLineBallastBlock.ColorTemperatureIn);
+                var daliLineBallastColorTemperatureInPort = GetPort<long, long>(DaliLineBallastBlock.ColorTemperatureIn);
                 long value;
                 rv = daliLineBallastColorTemperatureInPort.GetValue(daliLineBallastColorTemperatureInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -286,7 +286,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.SceneNumberIn)
             {
-                var daliLineBallastSceneNumberInPort = GetPort<long, long>((DataPortDescriptor<long, long>)DaliLineBallastBlock.SceneNumberIn);
+                var daliLineBallastSceneNumberInPort = GetPort<long, long>(DaliLineBallastBlock.SceneNumberIn);
                 long value;
                 rv = daliLineBallastSceneNumberInPort.GetValue(daliLineBallastSceneNumberInPort, out value, out waitingForBlocks);
                 if(waitingForBlocks == null)
@@ -300,7 +300,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.FadeTimeValueIn)
             {
-                var daliLineBallastFadeTimeValueInPort = GetPort<long, long>((DataPortDescriptor<long, long>)DaliLineBallastBlock.FadeTimeValueIn);
+                var daliLineBallastFadeTimeValueInPort = GetPort<long, long>(DaliLineBallastBlock.FadeTimeValueIn);
                 long value;
                 rv = daliLineBallastFadeTimeValueInPort.GetValue(daliLineBallastFadeTimeValueInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)
@@ -316,7 +316,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
             else if (initiatorDescriptor == DaliLineBallastBlock.FadeRateValueIn)
             {
-                var daliLineBallastFadeRateValueInPort = GetPort<long, long>((DataPortDescriptor<long, long>)DaliLineBallastBlock.FadeRateValueIn);
+                var daliLineBallastFadeRateValueInPort = GetPort<long, long>(DaliLineBallastBlock.FadeRateValueIn);
                 long value;
                 rv = daliLineBallastFadeRateValueInPort.GetValue(daliLineBallastFadeRateValueInPort, out value, out waitingForBlocks);
                 if (waitingForBlocks == null)

@@ -392,7 +392,7 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
             }
 
             SetOutPortValue(DaliLineInputGenericBlock.EventValueOut, _lastEventValue);
-            SetOutPortValue(DaliLineInputGenericBlock.ResolutionOut, (long)_lastResolution);
+            SetOutPortValue(DaliLineInputGenericBlock.ResolutionOut, _lastResolution);
 
             if (_isValueInPercent)
             {

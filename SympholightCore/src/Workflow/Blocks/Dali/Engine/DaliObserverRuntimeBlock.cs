@@ -161,9 +161,9 @@ namespace SympholightCore.Workflow.Blocks.Dali.Engine
 					// property; for Any the sub-state is null.
 					DaliDeviceStateEventArgs.DeviceStateType eType = ((EnumRuntimeBlockProperty<DaliDeviceStateEventArgs.DeviceStateType>)property).Value;
 					_deviceStateType = new Tuple<DaliDeviceStateEventArgs.DeviceStateType, object>(eType,
-						eType == DaliDeviceStateEventArgs.DeviceStateType.Connection ? (object)GetPropertyValue(DaliObserverBlock.PropertyConnectionStates) :
-						eType == DaliDeviceStateEventArgs.DeviceStateType.Warning ? (object)GetPropertyValue(DaliObserverBlock.PropertyWarningStates) :
-						eType == DaliDeviceStateEventArgs.DeviceStateType.Error ? (object)GetPropertyValue(DaliObserverBlock.PropertyErrorStates) : null);
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Connection ? GetPropertyValue(DaliObserverBlock.PropertyConnectionStates) :
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Warning ? GetPropertyValue(DaliObserverBlock.PropertyWarningStates) :
+						eType == DaliDeviceStateEventArgs.DeviceStateType.Error ? GetPropertyValue(DaliObserverBlock.PropertyErrorStates) : null);
 				}
 				else if (property.Descriptor == DaliObserverBlock.PropertyConnectionStates)
 				{

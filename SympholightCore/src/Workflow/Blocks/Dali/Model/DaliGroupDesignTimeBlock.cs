@@ -329,8 +329,8 @@ public sealed class DaliGroupDesignTimeBlock : TargetBasedDesignTimeBlock {
                 .Identifier);
             _referenceBallastTemperatureMaxProperty.Value = Convert.ToInt64(attribute.GetValue());
         } else {
-            _referenceBallastColorTypeProperty.Value = (DaliBallastColorType)0;
-            _referenceBallastDimmingCurveProperty.Value = (DaliBallastDimmingCurveType)0;
+            _referenceBallastColorTypeProperty.Value = 0;
+            _referenceBallastDimmingCurveProperty.Value = 0;
             _referenceBallastTemperatureMinProperty.Value = 2000L;
             _referenceBallastTemperatureMaxProperty.Value = 20000L;
         }

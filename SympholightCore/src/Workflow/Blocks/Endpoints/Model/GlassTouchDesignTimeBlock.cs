@@ -133,8 +133,8 @@ public abstract class GlassTouchDesignTimeBlock : TargetBasedDesignTimeBlock
                 // The On/Off button uses the fixed LedOnOffState descriptor. Numbered buttons get
                 // a per-button descriptor carrying any custom display name.
                 IPortDescriptor descriptor = property.Descriptor == GlassTouchBlock.LedOnOffRepresentsInternalButtonState
-                    ? (IPortDescriptor)GlassTouchBlock.LedOnOffState
-                    : (IPortDescriptor)GlassTouchBlock.GetLedStateDescriptor(buttonName2, customDisplayName);
+                    ? GlassTouchBlock.LedOnOffState
+                    : GlassTouchBlock.GetLedStateDescriptor(buttonName2, customDisplayName);
 
                 var createdPorts = CreateDesignTimePorts([descriptor]);
 

@@ -580,7 +580,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
 
                 // Defaults are used when a set was created without some properties: ANSI encoding,
                 // no separator, 512 threshold, and 500 timeout.
-                var encoding = portSet.EncodingOut != null ? (StringEncoding)portSet.EncodingOut.Value : StringEncoding.ANSI;
+                var encoding = portSet.EncodingOut != null ? portSet.EncodingOut.Value : StringEncoding.ANSI;
                 var seperator = portSet.SeparatorString != null ? portSet.SeparatorString.Value : String.Empty;
                 var threshold = portSet.ReceivedBytesThreshold != null ? (int)portSet.ReceivedBytesThreshold.Value : 512;
                 var timeout = portSet.ReceiveTimeout != null ? (int)portSet.ReceiveTimeout.Value : 500;

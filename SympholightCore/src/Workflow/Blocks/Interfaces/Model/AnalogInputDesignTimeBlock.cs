@@ -196,7 +196,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 // reaching here must have been registered in UpdateInputPortsAndProperties.
                 var maxPropertyDescriptor = this._minMaxPropertyPairs[property.Descriptor];
                 var maxProperty = (IDesignTimeBlockProperty<TValueType>)this.GetProperty(maxPropertyDescriptor);
-                maxValue = (TValueType)maxProperty.Value;
+                maxValue = maxProperty.Value;
 
                 if (minValue.CompareTo(maxValue) > 0)
                 {
@@ -208,7 +208,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
                 maxValue = newValue;
                 var minPropertyDescriptor = this._minMaxPropertyPairs[property.Descriptor];
                 var minProperty = (IDesignTimeBlockProperty<TValueType>)this.GetProperty(minPropertyDescriptor);
-                minValue = (TValueType)minProperty.Value;
+                minValue = minProperty.Value;
 
                 if (minValue.CompareTo(maxValue) > 0)
                 {

@@ -127,7 +127,7 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Model
 				var firstPropertyIndex = newNumberOfOutputs * PropertiesPerOutput + _numberOfProperties;
 
 				properties.RemoveRange(firstPropertyIndex, propertiesToRemove);
-				RemovePorts((int)newNumberOfOutputs + _numberOfPorts, _numberOfOutputs - newNumberOfOutputs);
+				RemovePorts(newNumberOfOutputs + _numberOfPorts, _numberOfOutputs - newNumberOfOutputs);
 
 				SetProperties(properties);
 			}

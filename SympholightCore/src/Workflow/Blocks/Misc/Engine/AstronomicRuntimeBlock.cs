@@ -220,27 +220,27 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
 				case AstronomicEvent.TwilightAm:
 					switch (this._twilight) {
 						case Twilight.Nautic:
-							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightBegin : (double?)null;
+							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightBegin : null;
 						case Twilight.Civil:
-							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightBegin : (double?)null;
+							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightBegin : null;
 						case Twilight.Astronomic:
-							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightBegin : (double?)null;
+							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightBegin : null;
 					}
 					break;
 				case AstronomicEvent.TwilightPm:
 					switch (this._twilight) {
 						case Twilight.Nautic:
-							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightEnd : (double?)null;
+							return sunriseCalculator.HasNauticalTwilightLimit ? sunriseCalculator.NauticalTwilightEnd : null;
 						case Twilight.Civil:
-							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightEnd : (double?)null;
+							return sunriseCalculator.HasCivilTwilightLimit ? sunriseCalculator.CivilTwilightEnd : null;
 						case Twilight.Astronomic:
-							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightEnd : (double?)null;
+							return sunriseCalculator.HasAstronomicalTwilightLimit ? sunriseCalculator.AstronomicalTwilightEnd : null;
 					}
 					break;
 				case AstronomicEvent.Sunrise:
-					return sunriseCalculator.HasSunLimit ? sunriseCalculator.Sunrise : (double?)null;
+					return sunriseCalculator.HasSunLimit ? sunriseCalculator.Sunrise : null;
 				case AstronomicEvent.Sunset:
-					return sunriseCalculator.HasSunLimit ? sunriseCalculator.Sunset : (double?)null;
+					return sunriseCalculator.HasSunLimit ? sunriseCalculator.Sunset : null;
 			}
 
 			return null;

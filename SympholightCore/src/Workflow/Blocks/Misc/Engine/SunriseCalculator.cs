@@ -701,7 +701,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
             if (((int)this._location.LocationLatitudeSign) == -1) latitude *= -1;
 
             var longitude = SunriseCalculator.ConvertDegreesToDecimal(this._location.LongitudeDegrees, this._location.LongitudeMinutes);
-            if (((LongitudeSign)this._location.LocationLongitudeSign) == LongitudeSign.West) longitude *= -1;
+            if (_location.LocationLongitudeSign == LongitudeSign.West) longitude *= -1;
 
             // Arc of day, corrected for horizon dip
             var corStanza = 159.4 / (273 + 1.0 * this._temperature);
@@ -857,7 +857,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
         /// <param name="time">The time.</param>
         private double EncodeTime(DateTime time)
         {
-            var difDays = (int)(time.Date - this.Date.Date).Days;
+            var difDays = (time.Date - Date.Date).Days;
             // Minutes are scaled by 1/60 and seconds are ignored. For example, 01:30 on the
             // following day gives 25.5.
             return difDays * 24.0 + time.Hour + time.Minute * 0.01666666666666666666666666666667;

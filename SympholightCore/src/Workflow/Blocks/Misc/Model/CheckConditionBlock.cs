@@ -57,7 +57,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             ComparandA = new DynamicPortDescriptor("A", "A",
                 PortDirection.In,
                 AllowedPortModes.Both,
-                (string)null, 1, 1,
+                null, 1, 1,
                 AllPrimitiveDataTypes.List);
             // B can be either a port or a property editor. It starts as a port. Both variants use
             // the identifier "DynamicB", so switching between them keeps the same logical input.
@@ -65,7 +65,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 new DynamicPortDescriptor("DynamicB", "B",
                     PortDirection.In, 
                     AllowedPortModes.Both,
-                    (string)null, 1, 1,
+                    null, 1, 1,
                     AllPrimitiveDataTypes.List),
                 new DoubleBlockPropertyDescriptor("DynamicB", "B", 0.0,
                     WorkflowPropertyAccess.DesignTimeRuntimeReadable,

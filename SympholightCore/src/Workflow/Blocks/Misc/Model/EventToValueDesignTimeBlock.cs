@@ -219,7 +219,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 			// The property list is rebuilt in a fixed order: standard properties, the input count,
 			// then value properties by id.
 			var newProps = new List<IDesignTimeBlockProperty>(_standardProperties);
-			newProps.Add((IDesignTimeBlockProperty)this.GetProperty<long, long>(EventToValueBlock.InputCountProperty));
+			newProps.Add(this.GetProperty<long, long>(EventToValueBlock.InputCountProperty));
 			newProps.AddRange(_valueProperties);
 			this.SetProperties(newProps);
 

@@ -7,7 +7,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // Indexes 0 to 25 map to single letters A to Z.
             if (index < 26)
             {
-                return ((char)((int)'A' + index)).ToString();
+                return ((char)('A' + index)).ToString();
             }
 
             // From 26 on the name is "I" plus the index, so 30 gives "I30".

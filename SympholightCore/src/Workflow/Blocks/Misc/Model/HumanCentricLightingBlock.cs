@@ -116,7 +116,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // The range attribute takes IComparable boxes of type double. Both ends must be
             // doubles, which is why the upper bound is written 86400d, so they compare with the
             // double property value. The lower bound 0.1 is already a double literal.
-            PropertySchedulingInterval.AddAttributes(new BlockPropertyValueRangeAttribute((IComparable)0.1, (IComparable)86400d));
+            PropertySchedulingInterval.AddAttributes(new BlockPropertyValueRangeAttribute(0.1, 86400d));
 
             #endregion
 
@@ -396,7 +396,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 
             // The interchangeable-input list is passed as null explicitly. The cast picks the
             // constructor overload.
-            Type = new BlockType("HumanCentricLightingBlock", "Human Centric Lighting", false, ports, properties, (IList<InterchangeableInputDescriptor>)null);
+            Type = new BlockType("HumanCentricLightingBlock", "Human Centric Lighting", false, ports, properties, null);
 
             #endregion
         }

@@ -169,7 +169,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             }
 
             // for backwards-compatibility: set the display name of the input value port if not set...
-            IDesignTimePort tmpPort = (IDesignTimePort)GetPort(TemplateInputBlock.InputValuePort.Identifier);
+            IDesignTimePort tmpPort = GetPort(TemplateInputBlock.InputValuePort.Identifier);
             // Older saves may have ports whose names differ from the block name. An ordinal
             // comparison renames only when they actually differ.
             if ((tmpPort != null) && (string.Compare(tmpPort.DisplayName, DisplayName, StringComparison.Ordinal) != 0)){
@@ -177,7 +177,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             }
             // The same is done for the event port, since either form of the port may have been
             // saved.
-            tmpPort = (IDesignTimePort)GetPort(TemplateInputBlock.InputEventPort.Identifier);
+            tmpPort = GetPort(TemplateInputBlock.InputEventPort.Identifier);
             if ((tmpPort != null) && (string.Compare(tmpPort.DisplayName, DisplayName, StringComparison.Ordinal) != 0))
             {
                 tmpPort.DisplayName = DisplayName;

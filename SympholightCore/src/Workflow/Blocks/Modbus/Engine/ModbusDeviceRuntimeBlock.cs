@@ -281,7 +281,7 @@ namespace SympholightCore.Workflow.Blocks.Modbus.Engine
 					switch (modbusValue.ValueConfig.ValueType)
 					{
 						case ModbusValueType.Boolean:
-							outPort.SetValueFromOwner(this, (object)modbusValue.Value);
+							outPort.SetValueFromOwner(this, modbusValue.Value);
 							break;
 						case ModbusValueType.UInt16:
 						// All integer register types go out as Int64, matching the long data

@@ -310,7 +310,7 @@ namespace SympholightCore.Workflow.Blocks.Rdm.Model
             // an object port.
             if (item.Occurrence > 1)
             {
-                var defaultList = Enumerable.Repeat(Convert.ToInt32(item.Default), (int)item.Occurrence).ToArray();
+                var defaultList = Enumerable.Repeat(Convert.ToInt32(item.Default), item.Occurrence).ToArray();
                 propertyDescriptors.Add(new IntArrayBlockPropertyDescriptor(identifier, displayName, defaultList, WorkflowPropertyAccess.DesignTimeRuntimeReadable, description, category));
                 portDescriptors.Add(new ObjectPortDescriptor(identifier, displayName, PortDirection.In, AllowedPortModes.Both, category));
             }

@@ -282,10 +282,10 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
             for (int i = 0; i < outputs.Count; i++)
             {
                 var output = outputs[i];
-                var index = (int)output.GetDmxOutputIndex();
+                var index = output.GetDmxOutputIndex();
                 // Ports outside 0..255 are skipped, and -1 marks an output with no index. Labels
                 // are one-based, so index 0 is shown as "Port 1".
-                if (index != -1 & index <= (int)byte.MaxValue)
+                if (index != -1 & index <= byte.MaxValue)
                 {
                     availablePorts.Add(new IndexDescriptionPair(index, string.Format("Port {0}", index + 1)));
                 }
@@ -323,7 +323,7 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
 
     private void PopulateRdmDestinationUidCombobox()
     {
-        var targetOfBlockProperty = this.GetProperty(RdmSenderBlock.PropertyTargetOfBlock) as IDesignTimeBlockProperty<RdmSenderBlockTarget>;
+        var targetOfBlockProperty = this.GetProperty(RdmSenderBlock.PropertyTargetOfBlock);
         var destinationUidBlockProperty = this.GetProperty(RdmSenderBlock.PropertyDestinationUid) as StringDesignTimeBlockProperty;
         if (destinationUidBlockProperty == null || targetOfBlockProperty == null)
         {
@@ -340,8 +340,8 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
         switch (targetOfBlockProperty.Value)
         {
             case RdmSenderBlockTarget.SinglePort:
-                var singlePortId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfPort) as IDesignTimeBlockProperty<IndexDescriptionPair>;
-                var singlePortController = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController) as IDesignTimeBlockProperty<GuidDescriptionPair>;
+                var singlePortId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfPort);
+                var singlePortController = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController);
                 if (singlePortId != null && singlePortController != null)
                 {
                     availableUids.AddRange(RdmBlockHelper.GetAvailableDeviceStrings(
@@ -356,7 +356,7 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
                         this._rdmManager.ModelManager, null));
                 break;
             case RdmSenderBlockTarget.ControllerPorts:
-                var ctlPortsControllerId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController) as IDesignTimeBlockProperty<GuidDescriptionPair>;
+                var ctlPortsControllerId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController);
                 if (ctlPortsControllerId != null)
                 {
                     availableUids.AddRange(RdmBlockHelper.GetAvailableManufacturerBroadcastDeviceStrings(
@@ -388,12 +388,12 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
     private bool IsRdmComboboxRefreshNeeded(RdmModelElementId affectedElementId)
     {
         bool result = false;
-        var targetOfBlockProperty = this.GetProperty(RdmSenderBlock.PropertyTargetOfBlock) as IDesignTimeBlockProperty<RdmSenderBlockTarget>;
+        var targetOfBlockProperty = this.GetProperty(RdmSenderBlock.PropertyTargetOfBlock);
         switch (targetOfBlockProperty.Value)
         {
             case RdmSenderBlockTarget.SinglePort:
-                var singlePortId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfPort) as IDesignTimeBlockProperty<IndexDescriptionPair>;
-                var singlePortController = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController) as IDesignTimeBlockProperty<GuidDescriptionPair>;
+                var singlePortId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfPort);
+                var singlePortController = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController);
                 if (singlePortId != null && singlePortController != null)
                 {
                     // Under SinglePort an element is relevant only when both its controller and
@@ -406,7 +406,7 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
                 result = true;
                 break;
             case RdmSenderBlockTarget.ControllerPorts:
-                var ctlPortsControllerId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController) as IDesignTimeBlockProperty<GuidDescriptionPair>;
+                var ctlPortsControllerId = this.GetProperty(RdmSenderBlock.PropertyIdentifierOfController);
                 if (ctlPortsControllerId != null)
                 {
                     result = affectedElementId.ControllerGuid == ctlPortsControllerId.Value.Id;

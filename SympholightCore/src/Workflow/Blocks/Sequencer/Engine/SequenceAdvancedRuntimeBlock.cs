@@ -62,7 +62,7 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Engine
                         var group = (RuntimeDataPort<long>)initiator;
                         // The long value is narrowed to int with an unchecked cast, so values
                         // outside the int range wrap around.
-                        content.SetPropertyValue((ContentObjectPropertyDescriptor<int, int>)Sequence.PropertyExcludeCollection, (int)group.CurrentValue);
+                        content.SetPropertyValue(Sequence.PropertyExcludeCollection, (int)group.CurrentValue);
                     }
                     else if (initiatorDescriptor == SequenceAdvancedBlock.PriorityIn)
                     {

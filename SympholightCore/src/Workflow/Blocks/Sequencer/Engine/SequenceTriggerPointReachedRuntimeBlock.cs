@@ -24,7 +24,7 @@ namespace SympholightCore.Workflow.Blocks.Sequencer.Engine
             Guid blockId, object designTimeBlockIdentifier, WorkflowScheduleModes scheduleMode, Guid scheduleInstance, string targetId)
             : base(owner, notifyInitialized, SequenceTriggerPointReachedBlock.Type, runtimeContent, blockId, designTimeBlockIdentifier, scheduleMode, scheduleInstance, targetId)
         {
-            _portTriggerPointHitCount = (RuntimeDataPort<long>) GetPort(SequenceTriggerPointReachedBlock.TriggerPointHitCount);
+            _portTriggerPointHitCount = GetPort(SequenceTriggerPointReachedBlock.TriggerPointHitCount);
             _portTriggerPointReached = (RuntimeEventOutPort) GetPort(SequenceTriggerPointReachedBlock.TriggerPointReached);
 
             // The target content object may not be resolved yet; OnContentObjectChanged attaches
