@@ -47,7 +47,7 @@ public sealed partial class ArtNetDeviceImplementation
             ipProg->Command = command;
             ipProg->ProgIp = ipAddress;
             ipProg->ProgSubnetMask = subnetMask;
-            ipProg->ProgPortHigh = (byte)(ArtNetPort.ArtNetUdpPort >> 8);
+            ipProg->ProgPortHigh = ArtNetPort.ArtNetUdpPort >> 8;
             ipProg->ProgPortLow = unchecked((byte)ArtNetPort.ArtNetUdpPort);
         });
     }
