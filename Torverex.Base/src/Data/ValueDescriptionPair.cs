@@ -112,7 +112,7 @@ namespace Torverex.Base.Data
         /// Initializes a new instance of the <see cref="ValueDescriptionPair{TValueType}"/> class.
         /// </summary>
         protected ValueDescriptionPair()
-            : this((string)null)
+            : this(null)
         {
         }
 

@@ -190,7 +190,7 @@ namespace Torverex.Base.Timing {
 
                 data[0] = (byte)'*';
 
-                write(pipefd[1], data, (IntPtr)1);
+                write(pipefd[1], data, 1);
             }
 
             // Descriptors are closed only after the thread has exited, so poll and read never run
@@ -235,7 +235,7 @@ namespace Torverex.Base.Timing {
 
             // Poll returns 0 only on timeout, which cannot happen with -1; errors (-1) keep
             // looping.
-            while (poll(pollFds, (IntPtr)pollFdCount, -1) != 0) {
+            while (poll(pollFds, pollFdCount, -1) != 0) {
                 // The stop signal is checked first, so a pending tick is dropped once Stop has
                 // written to the pipe.
                 if ((pollFds[0].revents & (int)EventFlags.Read) != 0) {

@@ -29,11 +29,11 @@ namespace Torverex.Base.Data.Astronomy
             // Degree and minute values above the cap are clamped here rather than rejected. For
             // example, 200 is stored as 180 and 75 minutes as 60. The hemisphere is carried
             // separately by the sign fields, so the numbers stay unsigned.
-            _latitudeDegrees = (uint)Math.Min(latitudeDegrees, 180);
-            _latitudeMinutes = (uint)Math.Min(latitudeMinutes, 60);
+            _latitudeDegrees = Math.Min(latitudeDegrees, 180);
+            _latitudeMinutes = Math.Min(latitudeMinutes, 60);
             _latitudeSign = latitudeSign;
-            _longitudeDegrees = (uint)Math.Min(longitudeDegrees, 180);
-            _longitudeMinutes = (uint)Math.Min(longitudeMinutes, 60);
+            _longitudeDegrees = Math.Min(longitudeDegrees, 180);
+            _longitudeMinutes = Math.Min(longitudeMinutes, 60);
             _longitudeSign = longitudeSign;
             _timeZoneStandardName = timeZoneStandardName;
             _timeZoneDisplayName = timeZoneDisplayName;
