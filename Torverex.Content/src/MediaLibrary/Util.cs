@@ -133,8 +133,8 @@ namespace Torverex.Content.MediaLibrary
 						// Scaling by the smaller ratio fits the image inside the box, e.g.
 						// 1920x1080 into 160x120 gives ratios 0.083 and 0.111, so 0.083 and a
 						// 160x90 thumbnail.
-						Double widthRatio = (Double)dstImageWidth / (Double)originWidth;
-						Double heightRratio = (Double)dstImageHeight / (Double)originHeight;
+						Double widthRatio = dstImageWidth / (Double)originWidth;
+						Double heightRratio = dstImageHeight / (Double)originHeight;
 						Double ratio = heightRratio < widthRatio ? heightRratio : widthRatio;	// choose smaller ratio
 						thumbnailWidth = (int)(originWidth * ratio);
 						// The casts truncate, so a very thin image can scale to zero on one side
@@ -257,8 +257,8 @@ namespace Torverex.Content.MediaLibrary
                 // match the thumbnail size of the existing content in the db. Which is why we have
                 // both versions of withWidth and then this height calculation.
 
-                double withWidth = (double)width / (double)videoInfo.OriginalWidth;
-                double withHeight = (double)height / (double)videoInfo.OriginalHeight;
+                double withWidth = width / (double)videoInfo.OriginalWidth;
+                double withHeight = height / (double)videoInfo.OriginalHeight;
                 double withMinLen = withHeight < withWidth ? withHeight : withWidth;
                 int thumbWidth = (int)(videoInfo.OriginalWidth * withMinLen);
                 int thumbHeight = (int)(videoInfo.OriginalHeight * withMinLen);
@@ -268,8 +268,8 @@ namespace Torverex.Content.MediaLibrary
                 // decoded at 960x540 gives 2.0, so 960x540.
                 if ((videoInfo.OriginalWidth > videoInfo.Width) || (videoInfo.OriginalHeight > videoInfo.Height))
                 {
-                    double withHorizontal = (double)videoInfo.OriginalWidth / (double)videoInfo.Width;
-                    double withVertical = (double)videoInfo.OriginalHeight / (double)videoInfo.Height;
+                    double withHorizontal = videoInfo.OriginalWidth / (double)videoInfo.Width;
+                    double withVertical = videoInfo.OriginalHeight / (double)videoInfo.Height;
                     double withMaxLen = withVertical > withHorizontal ? withVertical : withHorizontal;
                     
                     width = (int)(videoInfo.OriginalWidth / withMaxLen);

@@ -436,7 +436,7 @@ namespace Torverex.Content.MediaLibrary
 
                 if (total != 0)
                 {
-                    return ((double)current * 100.0) / (double)total;
+                    return (current * 100.0) / total;
                 }
 
                 return 0;

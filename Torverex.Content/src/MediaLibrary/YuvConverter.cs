@@ -52,9 +52,9 @@ namespace Torverex.Content.MediaLibrary
             // Fixed-point BT.601-style conversion: luma is scaled by about 74.5 in units of 1/64,
             // and each channel is shifted right by 6 bytes' worth of bits after adding its offset.
             uint scaledLuma = y * 4882229u >> 16;
-            int red = (int)(v * 102 + (long)scaledLuma - 14216L) >> 6;
-            int green = (int)(-(v * 52 + u * 25) + (long)scaledLuma + 8696L) >> 6;
-            int blue = (int)(u * 128 + (long)scaledLuma - 17544L) >> 6;
+            int red = (int)(v * 102 + scaledLuma - 14216L) >> 6;
+            int green = (int)(-(v * 52 + u * 25) + scaledLuma + 8696L) >> 6;
+            int blue = (int)(u * 128 + scaledLuma - 17544L) >> 6;
 
             // Each channel is clamped before packing because the fixed-point results can fall
             // below 0 or above 255.

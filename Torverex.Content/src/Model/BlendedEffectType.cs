@@ -8,7 +8,7 @@ namespace Torverex.Content.Model
         {
             // The description is applied only when the object's type is exactly this instance;
             // other types fall back to the base description.
-            if ((object)spec.Type == this)
+            if (spec.Type == this)
             {
                 // Produces text such as "<blend mode> Blended <effect>" from the two slot
                 // properties.

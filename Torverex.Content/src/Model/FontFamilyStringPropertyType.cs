@@ -22,12 +22,12 @@ namespace Torverex.Content.Model
         {
             // Creation is delegated to the plain string type, so font family properties get the
             // same instances as string properties.
-            return (DesignTimeProperty<string>)((ContentObjectPropertyType)StringProperty.Type).CreateDesignTimeInstance(owner, description);
+            return (DesignTimeProperty<string>)StringProperty.Type.CreateDesignTimeInstance(owner, description);
         }
 
         protected override RuntimeProperty<string> CreateRuntimeInstance(RuntimeContentObject owner, ContentObjectPropertyDescriptor<string, string> description)
         {
-            return (RuntimeProperty<string>)((ContentObjectPropertyType)StringProperty.Type).CreateRuntimeInstance(owner, description);
+            return (RuntimeProperty<string>)StringProperty.Type.CreateRuntimeInstance(owner, description);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Torverex.Content.Model
         /// whose initial value is specified by <paramref name="initialValue"/> and whose description is specified by <paramref name="description"/> and whose category is specified by <paramref name="category"/>.
         /// </summary>
         public HdrIntensityCollectionPropertyDescriptor(string identifier, string displayName, ContentObjectPropertyAccess access, CollectionPropertyValue<HdrIntensity> initialValue = null, string description = null, string category = null)
-            : base(identifier, displayName, (ValueTypePropertyType<CollectionPropertyValue<HdrIntensity>>)HdrIntensityCollectionProperty.Type, initialValue, access, description, category)
+            : base(identifier, displayName, HdrIntensityCollectionProperty.Type, initialValue, access, description, category)
         {            
         }
 
@@ -23,7 +23,7 @@ namespace Torverex.Content.Model
         /// A temporary constructor acts like <c>HdrIntensityCollectionPropertyDescriptor(identifier, displayName)</c>.
         /// </summary>
         public HdrIntensityCollectionPropertyDescriptor(string name, ContentObjectPropertyAccess access, CollectionPropertyValue<HdrIntensity> initialValue = null, string description = null, string category = null)
-            : base(name, (ValueTypePropertyType<CollectionPropertyValue<HdrIntensity>>)HdrIntensityCollectionProperty.Type, initialValue, access, description, category)
+            : base(name, HdrIntensityCollectionProperty.Type, initialValue, access, description, category)
         {
         }
     }

@@ -68,7 +68,7 @@ namespace Torverex.Content.Model
            "RenderEffect",
            "TORVEREX.RenderEffect",
            "Render effect",
-           (IEnumerable<ContentObjectPropertyDescriptor>)null,
-           (IEnumerable<ContentObjectMethodDescriptor>)null);
+           null,
+           null);
     }
 }

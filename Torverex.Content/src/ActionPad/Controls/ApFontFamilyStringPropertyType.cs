@@ -27,7 +27,7 @@ namespace Torverex.Content.ActionPad.Controls
         /// </summary>
         protected override DesignTimeProperty<string> CreateDesignTimeInstance(DesignTimeContentObject owner, ContentObjectPropertyDescriptor<string, string> description)
         {
-            return (DesignTimeProperty<string>)((ContentObjectPropertyType)Model.StringProperty.Type).CreateDesignTimeInstance(owner, description);
+            return (DesignTimeProperty<string>)StringProperty.Type.CreateDesignTimeInstance(owner, description);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Torverex.Content.ActionPad.Controls
         /// </summary>
         protected override RuntimeProperty<string> CreateRuntimeInstance(RuntimeContentObject owner, ContentObjectPropertyDescriptor<string, string> description)
         {
-            return (RuntimeProperty<string>)((ContentObjectPropertyType)Model.StringProperty.Type).CreateRuntimeInstance(owner, description);
+            return (RuntimeProperty<string>)StringProperty.Type.CreateRuntimeInstance(owner, description);
         }
     }
 }

@@ -285,7 +285,7 @@ namespace Torverex.Content.MediaLibrary.Importer
             if (ProgressChanged != null)
             {
                 var args =
-                    new ProgressChangedEventArgs(Convert.ToInt32(((double)extractedBytes / (double)(totalUncompressedBytes) * 100)),
+                    new ProgressChangedEventArgs(Convert.ToInt32((extractedBytes / (double)(totalUncompressedBytes) * 100)),
                         null);
                 ProgressChanged(this, args);
             }

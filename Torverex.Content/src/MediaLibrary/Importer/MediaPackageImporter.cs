@@ -322,7 +322,7 @@ namespace Torverex.Content.MediaLibrary.Importer
 		{
 			if (ProgressChanged != null)
 			{
-				var args = new ProgressChangedEventArgs(Convert.ToInt32(((double)bytesTransferred / (double)sizeOfFilesToExtract) * 100), null);
+				var args = new ProgressChangedEventArgs(Convert.ToInt32((bytesTransferred / (double)sizeOfFilesToExtract) * 100), null);
 				ProgressChanged(this, args);
 			}
 		}

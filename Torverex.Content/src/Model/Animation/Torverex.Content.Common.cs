@@ -400,10 +400,10 @@ namespace Torverex.Content.Internal {
         protected override Torverex.Content.Model.DesignTimeProperty<string> CreateDesignTimeInstance(Torverex.Content.Model.DesignTimeContentObject owner, Torverex.Content.Model.ContentObjectPropertyDescriptor<string, string> description) {
             // The cast to ContentObjectPropertyType gives access to the string type's factory. The
             // result is cast back to the typed property that this override must return.
-            return ((Torverex.Content.Model.DesignTimeProperty<string>)(((Torverex.Content.Model.ContentObjectPropertyType)(Torverex.Content.Model.StringProperty.Type)).CreateDesignTimeInstance(owner, description)));
+            return ((Torverex.Content.Model.DesignTimeProperty<string>)(StringProperty.Type.CreateDesignTimeInstance(owner, description)));
         }
         protected override Torverex.Content.Model.RuntimeProperty<string> CreateRuntimeInstance(Torverex.Content.Model.RuntimeContentObject owner, Torverex.Content.Model.ContentObjectPropertyDescriptor<string, string> description) {
-            return ((Torverex.Content.Model.RuntimeProperty<string>)(((Torverex.Content.Model.ContentObjectPropertyType)(Torverex.Content.Model.StringProperty.Type)).CreateRuntimeInstance(owner, description)));
+            return ((Torverex.Content.Model.RuntimeProperty<string>)(StringProperty.Type.CreateRuntimeInstance(owner, description)));
         }
     }
     /// <summary>

@@ -176,7 +176,7 @@ namespace Torverex.Content.Model.RgbwColorMapping
     {
       // The cast to object forces a reference comparison. Specs of any other type fall back to the
       // base description.
-      if ((object)spec.Type == this)
+      if (spec.Type == this)
       {
         return Resources.Texts.T_EffectTypeNameRGBW_ShortDescriptionPrefix + ContentObjectType.DescribeSlotShort(spec.FindPropertyByIdentifier(ColorToRgbwEffect.PropertyNameEffect));
       }

@@ -50,7 +50,7 @@ namespace Torverex.Content.ActionPad.Controls.Data
 			}
 			Path = item.TranscodedFilePath;
 			// The id is given the prefix "MLI_"; for item id 42 it becomes "MLI_42".
-			ID = "MLI_" + ((IMediaLibraryItemInternal)item).Id;
+			ID = "MLI_" + item.Id;
 		}
 	}
 }

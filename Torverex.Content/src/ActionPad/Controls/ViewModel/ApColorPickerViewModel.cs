@@ -61,31 +61,31 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             {
                 // Each cast must match the type the property was declared with; a mismatch throws
                 // InvalidCastException.
-                SetId((string) ((DesignTimeProperty<string>) property).Value);
+                SetId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApBasic.PropertyParentId)
             {
-                SetParentId((string) ((DesignTimeProperty<string>)property).Value);
+                SetParentId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApBasic.PropertyTag)
             {
-                SetTag((string) ((DesignTimeProperty<string>)property).Value);
+                SetTag(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApRect.PropertyZIndex)
             {
-                SetZIndex((int) ((DesignTimeProperty<int>)property).Value);
+                SetZIndex(((DesignTimeProperty<int>)property).Value);
             }
             else if (property.Description == ApRect.PropertyVisible)
             {
-                SetVisible((bool)((DesignTimeProperty<bool>)property).Value);
+                SetVisible(((DesignTimeProperty<bool>)property).Value);
             }
             else if (property.Description == BaseContentClass.PropertyIdentifier)
             {
-                SetActionPadId((string)((DesignTimeProperty<string>)property).Value);
+                SetActionPadId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == BaseContentClass.PropertyDisplayName)
             {
-                SetActionPadDisplayName((string)((DesignTimeProperty<string>)property).Value);
+                SetActionPadDisplayName(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApRect.PropertyPosition)
             {
@@ -107,7 +107,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             {
                 // The editor holds a ColorActionObject, while Data stores the ApActionObject view
                 // of it.
-                SetActionMaptoRgb((ApActionObject)((DesignTimeProperty<ColorActionObject>)property).Value);
+                SetActionMaptoRgb(((DesignTimeProperty<ColorActionObject>)property).Value);
             }
             else if (property.Description == ApBasicColorPicker.PropertyBackground)
             {
@@ -115,7 +115,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             }
             else if (property.Description == ApBasicColorPicker.PropertyShape)
             {
-                SetShapeMode((ApColorPickerShapeMode)((DesignTimeProperty<ApColorPickerShapeMode>)property).Value);
+                SetShapeMode(((DesignTimeProperty<ApColorPickerShapeMode>)property).Value);
             }
 
             // Sends the ID, the full JSON and the parent ID after every change. Edits to the ID or
@@ -147,7 +147,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             SetDefaultColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApBasicColorPicker.PropertyColor));
             SetHsvColor(Spec.GetPropertyValue<string, string>(ApBasicColorPicker.PropertyHsv));
             // Gives null when Spec has no mapped action; SetMapToRgb receives that null.
-            SetActionMaptoRgb((ApActionObject)Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
+            SetActionMaptoRgb(Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
             SetBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
             SetShapeMode(Spec.GetPropertyValue<ApColorPickerShapeMode, ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
         }

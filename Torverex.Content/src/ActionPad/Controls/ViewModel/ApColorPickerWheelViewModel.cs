@@ -68,31 +68,31 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             {
                 // The cast type in each branch must equal the property's declared type, or an
                 // InvalidCastException is thrown.
-                SetId((string)((DesignTimeProperty<string>)property).Value);
+                SetId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApBasic.PropertyParentId)
             {
-                SetParentId((string)((DesignTimeProperty<string>)property).Value);
+                SetParentId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApBasic.PropertyTag)
             {
-                SetTag((string)((DesignTimeProperty<string>)property).Value);
+                SetTag(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApRect.PropertyZIndex)
             {
-                SetZIndex((int)((DesignTimeProperty<int>)property).Value);
+                SetZIndex(((DesignTimeProperty<int>)property).Value);
             }
             else if (property.Description == ApRect.PropertyVisible)
             {
-                SetVisible((bool)((DesignTimeProperty<bool>)property).Value);
+                SetVisible(((DesignTimeProperty<bool>)property).Value);
             }
             else if (property.Description == BaseContentClass.PropertyIdentifier)
             {
-                SetActionPadId((string)((DesignTimeProperty<string>)property).Value);
+                SetActionPadId(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == BaseContentClass.PropertyDisplayName)
             {
-                SetActionPadDisplayName((string)((DesignTimeProperty<string>)property).Value);
+                SetActionPadDisplayName(((DesignTimeProperty<string>)property).Value);
             }
             else if (property.Description == ApRect.PropertyPosition)
             {
@@ -113,7 +113,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             else if (property.Description == ApAdvanceColorPicker.PropertyMaptoRgb)
             {
                 // The editor holds a ColorActionObject; Data takes the ApActionObject form of it.
-                SetActionMaptoRgb((ApActionObject)((DesignTimeProperty<ColorActionObject>)property).Value);
+                SetActionMaptoRgb(((DesignTimeProperty<ColorActionObject>)property).Value);
             }
             else if (property.Description == ApBasicColorPicker.PropertyBackground)
             {
@@ -121,7 +121,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             }
             else if (property.Description == ApBasicColorPicker.PropertyShape)
             {
-                SetShapeMode((ApColorPickerShapeMode)((DesignTimeProperty<ApColorPickerShapeMode>)property).Value);
+                SetShapeMode(((DesignTimeProperty<ApColorPickerShapeMode>)property).Value);
             }
             else if (property.Description == ApAdvanceColorPickerWheel.PropertyBorderColor)
             {
@@ -166,7 +166,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             SetDefaultColor(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApBasicColorPicker.PropertyColor));
             SetHsvColor(Spec.GetPropertyValue<string, string>(ApBasicColorPicker.PropertyHsv));
             // Gives null when Spec has no mapped action; SetMapToRgb receives that null.
-            SetActionMaptoRgb((ApActionObject)Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
+            SetActionMaptoRgb(Spec.GetPropertyValue<ColorActionObject, ColorActionObject>(ApAdvanceColorPicker.PropertyMaptoRgb));
             SetBackground(Spec.GetPropertyValue<ProPhotoGradient, ProPhotoGradient>(ApBasicColorPicker.PropertyBackground));
             SetShapeMode(Spec.GetPropertyValue<ApColorPickerShapeMode, ApColorPickerShapeMode>(ApBasicColorPicker.PropertyShape));
             SetBorder(Spec.GetPropertyValue<ProPhotoColor, ProPhotoColor>(ApAdvanceColorPickerWheel.PropertyBorderColor));

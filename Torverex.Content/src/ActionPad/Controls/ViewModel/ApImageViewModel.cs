@@ -62,7 +62,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             // The property descriptor is cast to the exact generic descriptor type that
             // GetProperty needs. Media must not be null in the JSON, because reading Media.Path
             // and Media.ID would throw.
-            UpdateImageProperty(Spec.GetProperty<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>((ContentObjectPropertyDescriptor<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>)ApImage.PropertyPath), updatedApImageData.Media.Path, updatedApImageData.Media.ID);
+            UpdateImageProperty(Spec.GetProperty<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>(ApImage.PropertyPath), updatedApImageData.Media.Path, updatedApImageData.Media.ID);
         }
 
         protected override void OnPropertyChanged(DesignTimeProperty property)

@@ -80,7 +80,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             // Properties are matched by reference identity of their description object, not by
             // name or value equality, so a description that is equal but a different instance
             // falls through every branch.
-            if ((object)property.Description == (object)ApBasic.PropertyId)
+            if (property.Description == ApBasic.PropertyId)
             {
                 // Each cast assumes the property carries exactly the value type named here; a
                 // property whose description matches but whose type differs throws
@@ -89,13 +89,13 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
             }
             else
             {
-                if ((object)property.Description == (object)ApBasic.PropertyParentId)
+                if (property.Description == ApBasic.PropertyParentId)
                 {
                     SetParentId(((Model.DesignTimeProperty<string>)property).Value);
                 }
                 else
                 {
-                    if ((object)property.Description == (object)ApBasic.PropertyTag)
+                    if (property.Description == ApBasic.PropertyTag)
                     {
                         SetTag(((Model.DesignTimeProperty<string>)property).Value);
                     }
@@ -104,19 +104,19 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
                         // Identifier and display name come from the shared content model and are
                         // stored as the panel's ID and display name, separate from the tab's own
                         // ID and parent ID.
-                        if ((object)property.Description == (object)Model.BaseContentClass.PropertyIdentifier)
+                        if (property.Description == Model.BaseContentClass.PropertyIdentifier)
                         {
                             SetActionPadId(((Model.DesignTimeProperty<string>)property).Value);
                         }
                         else
                         {
-                            if ((object)property.Description == (object)Model.BaseContentClass.PropertyDisplayName)
+                            if (property.Description == Model.BaseContentClass.PropertyDisplayName)
                             {
                                 SetActionPadDisplayName(((Model.DesignTimeProperty<string>)property).Value);
                             }
                             else
                             {
-                                if ((object)property.Description == (object)ApTab.PropertyText)
+                                if (property.Description == ApTab.PropertyText)
                                 {
                                     SetText(((Model.DesignTimeProperty<string>)property).Value);
                                 }
@@ -125,73 +125,73 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
                                     // PropertyTextColor has no Active suffix but holds the
                                     // active-state text colour, as UpdatePropertyFromJson reads it
                                     // from TextColor.Active.
-                                    if ((object)property.Description == (object)ApTab.PropertyTextColor)
+                                    if (property.Description == ApTab.PropertyTextColor)
                                     {
                                         SetTextColorActive(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                     }
                                     else
                                     {
-                                        if ((object)property.Description == (object)ApTab.PropertyTextColorHover)
+                                        if (property.Description == ApTab.PropertyTextColorHover)
                                         {
                                             SetTextColorHover(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                         }
                                         else
                                         {
-                                            if ((object)property.Description == (object)ApTab.PropertyTextColorInactive)
+                                            if (property.Description == ApTab.PropertyTextColorInactive)
                                             {
                                                 SetTextColorInactive(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                             }
                                             else
                                             {
-                                                if ((object)property.Description == (object)ApTab.PropertyPageBackgroundColorActive)
+                                                if (property.Description == ApTab.PropertyPageBackgroundColorActive)
                                                 {
                                                     SetPageBackgroundActive(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                                 }
                                                 else
                                                 {
-                                                    if ((object)property.Description == (object)ApTab.PropertyPageBackgroundColorInactive)
+                                                    if (property.Description == ApTab.PropertyPageBackgroundColorInactive)
                                                     {
                                                         SetPageBackgroundInactive(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                                     }
                                                     else
                                                     {
-                                                        if ((object)property.Description == (object)ApTab.PropertyPageBackgroundColorHover)
+                                                        if (property.Description == ApTab.PropertyPageBackgroundColorHover)
                                                         {
                                                             SetPageBackgroundHover(((Model.DesignTimeProperty<ProPhotoColor>)property).Value);
                                                         }
                                                         else
                                                         {
-                                                            if ((object)property.Description == (object)ApTab.PropertyPageIcon)
+                                                            if (property.Description == ApTab.PropertyPageIcon)
                                                             {
                                                                 SetPageIcon(((Model.DesignTimeProperty<IMediaLibraryImageItemInternal>)property).Value);
                                                             }
                                                             else
                                                             {
-                                                                if ((object)property.Description == (object)ApTab.PropertyWorkArea)
+                                                                if (property.Description == ApTab.PropertyWorkArea)
                                                                 {
                                                                     SetWorkArea(((Model.DesignTimeProperty<Torverex.Content.ActionPad.Controls.ContentModel.ApWorkAreaMode>)property).Value);
                                                                 }
                                                                 else
                                                                 {
-                                                                    if ((object)property.Description == (object)ApTab.PropertyWorkAreaCustom)
+                                                                    if (property.Description == ApTab.PropertyWorkAreaCustom)
                                                                     {
                                                                         SetWorkAreaPosition(((Model.DesignTimeProperty<Size2D>)property).Value);
                                                                     }
                                                                     else
                                                                     {
-                                                                        if ((object)property.Description == (object)ApTab.PropertyBackground)
+                                                                        if (property.Description == ApTab.PropertyBackground)
                                                                         {
                                                                             SetBackground(((Model.DesignTimeProperty<ProPhotoGradient>)property).Value);
                                                                         }
                                                                         else
                                                                         {
-                                                                            if ((object)property.Description == (object)ApTab.PropertyBackgroundImage)
+                                                                            if (property.Description == ApTab.PropertyBackgroundImage)
                                                                             {
                                                                                 SetBackgroundImage(((Model.DesignTimeProperty<IMediaLibraryImageItemInternal>)property).Value);
                                                                             }
                                                                             else
                                                                             {
-                                                                                if ((object)property.Description == (object)ApTab.PropertyBackgroundImageHAlign)
+                                                                                if (property.Description == ApTab.PropertyBackgroundImageHAlign)
                                                                                 {
                                                                                     SetBackgroundImageHAlign(((Model.DesignTimeProperty<Torverex.Content.ActionPad.Controls.ContentModel.ApHorizontalAlignmentMode>)property).Value);
                                                                                 }
@@ -200,37 +200,37 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
                                                                                     // The image style is typed as a tab alignment mode,
                                                                                     // unlike the horizontal and vertical alignments,
                                                                                     // which use their own alignment enums.
-                                                                                    if ((object)property.Description == (object)ApTab.PropertyBackgroundImageStyle)
+                                                                                    if (property.Description == ApTab.PropertyBackgroundImageStyle)
                                                                                     {
                                                                                         SetBackgroundImageStyle(((Model.DesignTimeProperty<Torverex.Content.ActionPad.Controls.ContentModel.ApTabAlignmentMode>)property).Value);
                                                                                     }
                                                                                     else
                                                                                     {
-                                                                                        if ((object)property.Description == (object)ApTab.PropertyBackgroundImageVAlign)
+                                                                                        if (property.Description == ApTab.PropertyBackgroundImageVAlign)
                                                                                         {
                                                                                             SetBackgroundImageVAlign(((Model.DesignTimeProperty<Torverex.Content.ActionPad.Controls.ContentModel.ApVerticalAlignmentMode>)property).Value);
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                            if ((object)property.Description == (object)ApGridSettings.PropertyShowGrid)
+                                                                                            if (property.Description == ApGridSettings.PropertyShowGrid)
                                                                                             {
                                                                                                 SetShowGrid(((Model.DesignTimeProperty<bool>)property).Value);
                                                                                             }
                                                                                             else
                                                                                             {
-                                                                                                if ((object)property.Description == (object)ApGridSettings.PropertySnapToGrid)
+                                                                                                if (property.Description == ApGridSettings.PropertySnapToGrid)
                                                                                                 {
                                                                                                     SetSnapToGrid(((Model.DesignTimeProperty<bool>)property).Value);
                                                                                                 }
                                                                                                 else
                                                                                                 {
-                                                                                                    if ((object)property.Description == (object)ApGridSettings.PropertyGridWidth)
+                                                                                                    if (property.Description == ApGridSettings.PropertyGridWidth)
                                                                                                     {
                                                                                                         SetGridWidth(((Model.DesignTimeProperty<int>)property).Value);
                                                                                                     }
                                                                                                     else
                                                                                                     {
-                                                                                                        if ((object)property.Description == (object)ApGridSettings.PropertyGridHeight)
+                                                                                                        if (property.Description == ApGridSettings.PropertyGridHeight)
                                                                                                         {
                                                                                                             SetGridHeight(((Model.DesignTimeProperty<int>)property).Value);
                                                                                                         }

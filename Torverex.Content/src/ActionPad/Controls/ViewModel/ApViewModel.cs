@@ -195,7 +195,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
 
         private IMediaLibraryImageItemInternal GetImageByGuid(Guid imageId)
         {
-            return MediaManager.GetMediaItems().FirstOrDefault(item => ((IMediaLibraryItemInternal)item).Id.Equals(imageId));
+            return MediaManager.GetMediaItems().FirstOrDefault(item => item.Id.Equals(imageId));
         }
 
         /// <summary>
