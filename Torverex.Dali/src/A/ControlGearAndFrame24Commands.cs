@@ -11,53 +11,53 @@ namespace A
   internal sealed class QueryColourTypeFeaturesCommand : DaliCommandBase
   {
     public QueryColourTypeFeaturesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 16)
     {
       // The addressing byte is built by GetDaliAddress from the caller's address type and address; the
       // command-specific byte follows in Opcode. Each command in this group differs only in that Opcode
       // value and in the arguments given to the base.
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 249;
+      this.Opcode = 249;
     }
   }
 
   internal sealed class QueryColourValueCommand : DaliCommandBase
   {
     public QueryColourValueCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 250;
+      this.Opcode = 250;
     }
   }
 
   internal sealed class QueryExtendedVersionNumberCommand : DaliCommandBase
   {
     public QueryExtendedVersionNumberCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 255;
+      this.Opcode = 255;
     }
   }
 
   internal sealed class QueryGearFeaturesStatusCommand : DaliCommandBase
   {
     public QueryGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 247;
+      this.Opcode = 247;
     }
   }
 
   internal sealed class QueryRgbwafControlCommand : DaliCommandBase
   {
     public QueryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 251;
+      this.Opcode = 251;
     }
   }
 
@@ -68,70 +68,70 @@ namespace A
   internal sealed class SetTemporaryColourTemperatureCommand : DaliCommandBase
   {
     public SetTemporaryColourTemperatureCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 231;
+      this.Opcode = 231;
     }
   }
 
   internal sealed class SetTemporaryPrimaryDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryPrimaryDimLevelCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 234;
+      this.Opcode = 234;
     }
   }
 
   internal sealed class SetTemporaryRgbDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryRgbDimLevelCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 235;
+      this.Opcode = 235;
     }
   }
 
   internal sealed class SetTemporaryRgbwafControlCommand : DaliCommandBase
   {
     public SetTemporaryRgbwafControlCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 237;
+      this.Opcode = 237;
     }
   }
 
   internal sealed class SetTemporaryWafDimLevelCommand : DaliCommandBase
   {
     public SetTemporaryWafDimLevelCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 236;
+      this.Opcode = 236;
     }
   }
 
   internal sealed class SetTemporaryXCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryXCoordinateCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 224;
+      this.Opcode = 224;
     }
   }
 
   internal sealed class SetTemporaryYCoordinateCommand : DaliCommandBase
   {
     public SetTemporaryYCoordinateCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 225;
+      this.Opcode = 225;
     }
   }
 
@@ -142,90 +142,90 @@ namespace A
   internal sealed class StartAutoCalibrationCommand : DaliCommandBase
   {
     public StartAutoCalibrationCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 246;
+      this.Opcode = 246;
     }
   }
 
   internal sealed class StoreColourTemperatureLimitCommand : DaliCommandBase
   {
     public StoreColourTemperatureLimitCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 242;
+      this.Opcode = 242;
     }
   }
 
   internal sealed class StoreGearFeaturesStatusCommand : DaliCommandBase
   {
     public StoreGearFeaturesStatusCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 243;
+      this.Opcode = 243;
     }
   }
 
   internal sealed class StoreTyPrimaryCommand : DaliCommandBase
   {
     public StoreTyPrimaryCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 240;
+      this.Opcode = 240;
     }
   }
 
   internal sealed class StoreXyCoordinatePrimaryCommand : DaliCommandBase
   {
     public StoreXyCoordinatePrimaryCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 241;
+      this.Opcode = 241;
     }
   }
 
   internal sealed class XCoordinateStepDownCommand : DaliCommandBase
   {
     public XCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 228;
+      this.Opcode = 228;
     }
   }
 
   internal sealed class XCoordinateStepUpCommand : DaliCommandBase
   {
     public XCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 227;
+      this.Opcode = 227;
     }
   }
 
   internal sealed class YCoordinateStepDownCommand : DaliCommandBase
   {
     public YCoordinateStepDownCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 230;
+      this.Opcode = 230;
     }
   }
 
   internal sealed class YCoordinateStepUpCommand : DaliCommandBase
   {
     public YCoordinateStepUpCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority5, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 229;
+      this.Opcode = 229;
     }
   }
 
@@ -236,10 +236,10 @@ namespace A
   internal sealed class UpCommand : DaliCommandBase
   {
     public UpCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 1;
+      this.Opcode = 1;
     }
   }
 
@@ -251,16 +251,16 @@ namespace A
     /// never overflows the byte.
     /// </summary>
     public VerifyShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Source, false, CommandPriority.Priority2, 0, 16)
     {
-      this.Destination = (byte) 185;
+      this.Destination = 185;
       // The mask runs before the shift, so an out-of-range input still produces a well-formed
       // byte. For example, 70 is masked to 6 and becomes 13, which is why the range check below is
       // needed separately.
-      this.Opcode = (byte) ((int) (byte) ((int) shortAddress & 63) << 1 | 1);
+      this.Opcode = (byte) ((byte)(shortAddress & 63) << 1 | 1);
       // Only an input of 64 or more marks the command invalid. The frame bytes are written either
       // way, so callers must check IsValid rather than the bytes.
-      if ((int) shortAddress < 64)
+      if (shortAddress < 64)
         return;
       this.IsValid = false;
     }
@@ -272,10 +272,10 @@ namespace A
     /// This command takes no address: its first byte is fixed and its second byte is always zero.
     /// </summary>
     public WithdrawCommand()
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 16)
     {
-      this.Destination = (byte) 171;
-      this.Opcode = (byte) 0;
+      this.Destination = 171;
+      this.Opcode = 0;
     }
   }
 
@@ -285,9 +285,9 @@ namespace A
     /// The caller's data byte goes straight into Opcode without passing through GetDaliAddress or DaliInpCommand.
     /// </summary>
     public WriteMemoryLocationCommand(byte data)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 16)
     {
-      this.Destination = (byte) 199;
+      this.Destination = 199;
       this.Opcode = data;
       // IsUsingDtr is set after the bytes, in the constructor body, so it applies to every
       // instance of this command.
@@ -302,10 +302,10 @@ namespace A
     /// argument when copying a command from one group to the other.
     /// </summary>
     public GoToLastActiveLevelCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 10;
+      this.Opcode = 10;
     }
   }
 
@@ -316,10 +316,10 @@ namespace A
     /// just above only in that flag and the Opcode value.
     /// </summary>
     public IdentifyDeviceCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 37;
+      this.Opcode = 37;
     }
   }
 
@@ -330,30 +330,30 @@ namespace A
     /// same frame.
     /// </summary>
     public PingCommand()
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority3, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority3, 1, 16)
     {
-      this.Destination = (byte) 173;
-      this.Opcode = (byte) 0;
+      this.Destination = 173;
+      this.Opcode = 0;
     }
   }
 
   internal sealed class QueryControlGearFailureCommand : DaliCommandBase
   {
     public QueryControlGearFailureCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 170;
+      this.Opcode = 170;
     }
   }
 
   internal sealed class QueryExtendedFadeTimeCommand : DaliCommandBase
   {
     public QueryExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 168;
+      this.Opcode = 168;
     }
   }
 
@@ -364,10 +364,10 @@ namespace A
     /// it unset.
     /// </summary>
     public QueryLightSourceTypeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 159;
+      this.Opcode = 159;
       this.IsUsingDtr = true;
     }
   }
@@ -375,30 +375,30 @@ namespace A
   internal sealed class QueryManufacturerSpecificModeCommand : DaliCommandBase
   {
     public QueryManufacturerSpecificModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 166;
+      this.Opcode = 166;
     }
   }
 
   internal sealed class QueryNextDeviceTypeCommand : DaliCommandBase
   {
     public QueryNextDeviceTypeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 167;
+      this.Opcode = 167;
     }
   }
 
   internal sealed class QueryOperatingModeCommand : DaliCommandBase
   {
     public QueryOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 158;
+      this.Opcode = 158;
     }
   }
 
@@ -409,10 +409,10 @@ namespace A
     /// must stay together if the command is changed.
     /// </summary>
     public ResetMemoryBankCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 36;
+      this.Opcode = 36;
       this.IsUsingDtr = true;
     }
   }
@@ -420,10 +420,10 @@ namespace A
   internal sealed class SavePersistentVariablesCommand : DaliCommandBase
   {
     public SavePersistentVariablesCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority4, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 34;
+      this.Opcode = 34;
       this.IsUsingDtr = true;
     }
   }
@@ -431,20 +431,20 @@ namespace A
   internal sealed class SetExtendedFadeTimeCommand : DaliCommandBase
   {
     public SetExtendedFadeTimeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 48;
+      this.Opcode = 48;
     }
   }
 
   internal sealed class SetOperatingModeCommand : DaliCommandBase
   {
     public SetOperatingModeCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 1, 16)
     {
       this.Destination = this.GetDaliAddress(addressType, address, true);
-      this.Opcode = (byte) 35;
+      this.Opcode = 35;
     }
   }
 
@@ -455,9 +455,9 @@ namespace A
     /// first byte. The data byte is still passed through unchanged.
     /// </summary>
     public WriteMemoryLocationNoReplyCommand(byte data)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 1, (byte) 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 1, 16)
     {
-      this.Destination = (byte) 201;
+      this.Destination = 201;
       this.Opcode = data;
       this.IsUsingDtr = true;
     }
@@ -471,10 +471,10 @@ namespace A
     /// build the wrong frame.
     /// </summary>
     public Frame24Value207Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 207;
+      this.Instance = 207;
       // The value passes through DaliInpCommand before reaching Opcode. The Frame24SetDtr commands below write
       // their value to Opcode unchanged, so the two kinds are not interchangeable.
       this.Opcode = this.DaliInpCommand(value);
@@ -484,10 +484,10 @@ namespace A
   internal sealed class Frame24Value206Command : DaliCommandBase
   {
     public Frame24Value206Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 206;
+      this.Instance = 206;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -499,11 +499,11 @@ namespace A
     /// and Opcode gets zero.
     /// </summary>
     public Frame24CompareCommand()
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 169;
+      this.Address = 169;
       this.Instance = byte.MaxValue;
-      this.Opcode = (byte) 0;
+      this.Opcode = 0;
     }
   }
 
@@ -514,21 +514,21 @@ namespace A
     /// name of each class matches that byte.
     /// </summary>
     public Frame24Opcode33Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 33;
+      this.Instance = 192;
+      this.Opcode = 33;
     }
   }
 
   internal sealed class Frame24Value209Command : DaliCommandBase
   {
     public Frame24Value209Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 209;
+      this.Instance = 209;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -536,11 +536,11 @@ namespace A
   internal sealed class Frame24Opcode40Command : DaliCommandBase
   {
     public Frame24Opcode40Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 40;
+      this.Instance = 192;
+      this.Opcode = 40;
     }
   }
 
@@ -551,9 +551,9 @@ namespace A
     /// Opcode without passing through DaliInpCommand.
     /// </summary>
     public Frame24SetDtr0Command(byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 163;
+      this.Address = 163;
       this.Instance = byte.MaxValue;
       this.Opcode = value;
     }
@@ -562,9 +562,9 @@ namespace A
   internal sealed class Frame24SetDtr1Command : DaliCommandBase
   {
     public Frame24SetDtr1Command(byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 195;
+      this.Address = 195;
       this.Instance = byte.MaxValue;
       this.Opcode = value;
     }
@@ -573,9 +573,9 @@ namespace A
   internal sealed class Frame24SetDtr2Command : DaliCommandBase
   {
     public Frame24SetDtr2Command(byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 197;
+      this.Address = 197;
       this.Instance = byte.MaxValue;
       this.Opcode = value;
     }
@@ -584,10 +584,10 @@ namespace A
   internal sealed class Frame24Value208Command : DaliCommandBase
   {
     public Frame24Value208Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 208;
+      this.Instance = 208;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -595,22 +595,22 @@ namespace A
   internal sealed class Frame24Opcode39Command : DaliCommandBase
   {
     public Frame24Opcode39Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 39;
+      this.Instance = 192;
+      this.Opcode = 39;
     }
   }
 
   internal sealed class Frame24Opcode129Command : DaliCommandBase
   {
     public Frame24Opcode129Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority2, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 129;
+      this.Instance = 192;
+      this.Opcode = 129;
     }
   }
 
@@ -621,22 +621,22 @@ namespace A
     /// priority 2 and true.
     /// </summary>
     public Frame24Opcode12Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 12;
+      this.Instance = 192;
+      this.Opcode = 12;
     }
   }
 
   internal sealed class Frame24Opcode13Command : DaliCommandBase
   {
     public Frame24Opcode13Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority4, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 13;
+      this.Instance = 192;
+      this.Opcode = 13;
     }
   }
 
@@ -647,9 +647,9 @@ namespace A
     /// Opcode, not Address, because Address already holds the fixed first byte.
     /// </summary>
     public Frame24InitialiseCommand(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority3, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, true, CommandPriority.Priority3, 0, 24)
     {
-      this.Address = (byte) 165;
+      this.Address = 165;
       this.Instance = byte.MaxValue;
       this.Opcode = this.DaliAddr(addressType, address);
     }
@@ -658,11 +658,11 @@ namespace A
   internal sealed class Frame24PhysicalSelectionCommand : DaliCommandBase
   {
     public Frame24PhysicalSelectionCommand()
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 189;
+      this.Address = 189;
       this.Instance = byte.MaxValue;
-      this.Opcode = (byte) 0;
+      this.Opcode = 0;
     }
   }
 
@@ -673,9 +673,9 @@ namespace A
     /// only input, and it goes through GetDaliAddress into Opcode.
     /// </summary>
     public Frame24ProgramShortAddressCommand(byte shortAddress)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 0, 24)
     {
-      this.Address = (byte) 183;
+      this.Address = 183;
       this.Instance = byte.MaxValue;
       this.Opcode = this.GetDaliAddress(DaliAddressType.Single, shortAddress, true);
     }
@@ -688,10 +688,10 @@ namespace A
     /// given to Instance.
     /// </summary>
     public Frame24Value203Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 203;
+      this.Instance = 203;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -699,10 +699,10 @@ namespace A
   internal sealed class Frame24Value201Command : DaliCommandBase
   {
     public Frame24Value201Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 201;
+      this.Instance = 201;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -710,10 +710,10 @@ namespace A
   internal sealed class Frame24Value198Command : DaliCommandBase
   {
     public Frame24Value198Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 198;
+      this.Instance = 198;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -721,10 +721,10 @@ namespace A
   internal sealed class Frame24Value196Command : DaliCommandBase
   {
     public Frame24Value196Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 196;
+      this.Instance = 196;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -732,10 +732,10 @@ namespace A
   internal sealed class Frame24Value205Command : DaliCommandBase
   {
     public Frame24Value205Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 205;
+      this.Instance = 205;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -743,10 +743,10 @@ namespace A
   internal sealed class Frame24Value193Command : DaliCommandBase
   {
     public Frame24Value193Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 193;
+      this.Instance = 193;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -754,10 +754,10 @@ namespace A
   internal sealed class Frame24Value194Command : DaliCommandBase
   {
     public Frame24Value194Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 194;
+      this.Instance = 194;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -769,12 +769,12 @@ namespace A
     /// constructor.
     /// </summary>
     public Frame24Value199Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 199;
+      this.Instance = 199;
       this.Opcode = this.DaliInpCommand(value);
-      this.Opcode = (byte) 1;
+      this.Opcode = 1;
     }
   }
 
@@ -784,22 +784,22 @@ namespace A
     /// As in Frame24Value199Command, the last Opcode call here writes 1 after the value from DaliInpCommand.
     /// </summary>
     public Frame24Value200Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 200;
+      this.Instance = 200;
       this.Opcode = this.DaliInpCommand(value);
-      this.Opcode = (byte) 1;
+      this.Opcode = 1;
     }
   }
 
   internal sealed class Frame24Value204Command : DaliCommandBase
   {
     public Frame24Value204Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 204;
+      this.Instance = 204;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -807,21 +807,21 @@ namespace A
   internal sealed class Frame24Opcode154Command : DaliCommandBase
   {
     public Frame24Opcode154Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 154;
+      this.Instance = 192;
+      this.Opcode = 154;
     }
   }
 
   internal sealed class Frame24Value202Command : DaliCommandBase
   {
     public Frame24Value202Command(DaliAddressType addressType, byte address, byte value)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 202;
+      this.Instance = 202;
       this.Opcode = this.DaliInpCommand(value);
     }
   }
@@ -832,12 +832,12 @@ namespace A
     /// After the fixed 158, Opcode is called again with 1, so the last call made is the one with 1.
     /// </summary>
     public Frame24Opcode158Command(DaliAddressType addressType, byte address)
-      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, (byte) 0, (byte) 24)
+      : base(DaliProtocolType.SyrovioInput, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority5, 0, 24)
     {
       this.Address = this.GetDaliAddress(addressType, address, true);
-      this.Instance = (byte) 192;
-      this.Opcode = (byte) 158;
-      this.Opcode = (byte) 1;
+      this.Instance = 192;
+      this.Opcode = 158;
+      this.Opcode = 1;
     }
   }
 }

@@ -1048,7 +1048,7 @@ namespace Torverex.Dali
 
         private void LightToggle(byte shortAddress)
         {
-            var currentDevice = (DaliDevice)_devices.GetDeviceFromList(DaliProtocolType.DaliStandard, shortAddress);
+            var currentDevice = _devices.GetDeviceFromList(DaliProtocolType.DaliStandard, shortAddress);
             if (currentDevice == null) return;
 
             currentDevice.ActualLevel.Value = currentDevice.ActualLevel.Value == 0
@@ -1181,7 +1181,7 @@ namespace Torverex.Dali
                         {
                             if (device.MatchesAddress(DaliProtocolType.DaliStandard, command.AddressType, command.Address))
                             {
-                                (device as DaliDevice)?.PropObjMemberOfGroups.SetValueAndSource(command.ValueAsUint, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromConfiguration);
+                                device?.PropObjMemberOfGroups.SetValueAndSource(command.ValueAsUint, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromConfiguration);
                             }
                         }
                         break;

@@ -42,7 +42,7 @@ namespace Torverex.Dali.Engine
 
             // Packs data[0..2] little-endian into one key, e.g. 0x01,0x02,0x03 gives 0x030201;
             // data needs at least three bytes or this throws.
-            var carry = (uint) data[0] | ((uint) data[1] << 8) | ((uint) data[2] << 16);
+            var carry = data[0] | ((uint) data[1] << 8) | ((uint) data[2] << 16);
 
             for (var i = 0; i < _sentTwiceCommandList.Count; i++)
             {

@@ -44,7 +44,7 @@ namespace Torverex.Dali.Simulator
             _isDisposed = true;
             SimulatorEngine.Disconnect();
             SimulatorEngine.StopEngineThread();
-            ((IDisposable)SimulatorEngine).Dispose();
+            SimulatorEngine.Dispose();
         }
 
         public bool IsInitialized { get; }
