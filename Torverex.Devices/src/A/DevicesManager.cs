@@ -1370,10 +1370,10 @@ namespace A
             // SyncRoot.
             foreach (IManagedInterfaceInternal managedInterface in this.GetAllManagedInterfaces())
             {
-                var deviceType = ((IManagedDevice)managedInterface).DeviceType;
-                if (((IManagedDeviceInternal)managedInterface).LiveDevice == null)
+                var deviceType = managedInterface.DeviceType;
+                if (managedInterface.LiveDevice == null)
                 {
-                    ISystemDevice systemDevice = ((IManagedDeviceInternal)managedInterface).SystemDevice;
+                    ISystemDevice systemDevice = managedInterface.SystemDevice;
                     // Configured interfaces that the adapters report as added to the change are
                     // left out, so they are never offered for replacement.
                     if (systemDevice != null && !this.IsAddedToTheChange(systemDevice))
@@ -1392,7 +1392,7 @@ namespace A
                         }
                     }
                 }
-                else if (!((IManagedDevice)managedInterface).IsShowElement)
+                else if (!managedInterface.IsShowElement)
                 {
                     IManagedInterfaceInternal existing;
                     if (!nonConvertDevices.TryGetValue(deviceType, out existing))
@@ -1419,7 +1419,7 @@ namespace A
                         IManagedInterfaceInternal liveInterface;
                         if (nonConvertDevices.TryGetValue(keyValuePair.Key, out liveInterface) && liveInterface != null)
                         {
-                            this.MatchManagedDevice(liveInterface, ((IManagedDeviceInternal)keyValuePair.Value).SystemDevice);
+                            this.MatchManagedDevice(liveInterface, keyValuePair.Value.SystemDevice);
                         }
                     }
                 }

@@ -128,7 +128,7 @@ namespace A
             if (rdmInterface != null)
             {
                 rdmInterface.ConnectedRdmDevicesChanged -= OnConnectedRdmDevicesChanged;
-                rdmManager.RemoveControllerDevice((ITorverexDmxRdmInterface)(TorverexDmxRdmInterface)dmxInterface);
+                rdmManager.RemoveControllerDevice((TorverexDmxRdmInterface)dmxInterface);
                 runTimeModel.RemoveTopologyElement(new RdmModelElementId(dmxInterface.Device.ID, RdmModelElementTarget.Controller));
             }
         }

@@ -93,7 +93,7 @@ namespace A
                     itemData.Id     = item.Id;
                     // Assumes every item has a device that implements IAttributedElement. If it
                     // does not, the cast throws.
-                    itemData.Name   = ((IAttributedElement)item.Device).Name;
+                    itemData.Name   = item.Device.Name;
                     itemData.PosX   = item.PosX;
                     itemData.PosY   = item.PosY;
                     itemData.PosZ   = item.PosZ;

@@ -592,7 +592,7 @@ namespace Torverex.Devices.Arrangement
                 for (int j = 0; j < list.Count; j++)
                 {
                     IDeviceFunction deviceFunction = list[j];
-                    if ((object)deviceFunction.Descriptor.Type.FunctionClass == (object)classFilter)
+                    if (deviceFunction.Descriptor.Type.FunctionClass == classFilter)
                     {
                         functions.Add(deviceFunction);
                     }
@@ -613,7 +613,7 @@ namespace Torverex.Devices.Arrangement
                 Vector3D[] array = this.positionList[index];
                 for (int j = 0; j < array.Length; j++)
                 {
-                    if ((object)list[j].Descriptor.Type.FunctionClass == (object)classFilter)
+                    if (list[j].Descriptor.Type.FunctionClass == classFilter)
                     {
                         positions.Add(new Vector2D(array[j].X, array[j].Y));
                     }
@@ -629,7 +629,7 @@ namespace Torverex.Devices.Arrangement
                 Vector3D[] array = this.positionList[index];
                 for (int j = 0; j < array.Length; j++)
                 {
-                    if ((object)list[j].Descriptor.Type.FunctionClass == (object)classFilter)
+                    if (list[j].Descriptor.Type.FunctionClass == classFilter)
                     {
                         positions.Add(array[j]);
                     }

@@ -17,7 +17,7 @@ namespace Torverex.Devices.Arrangement
 
 
         public LayoutItem(ISystemDevice device, Layout layout, double posX = 0.0, double posY = 0.0,  double posZ = 0.0, double rotZ = 0.0, double rotY = 0.0, double rotX = 0.0, double scaleX = 1.0, double scaleY = 1.0, double scaleZ = 1.0)
-            : base(((IAttributedElement)device).ID, layout, posX, posY, posZ, rotZ, rotY, rotX)
+            : base(device.ID, layout, posX, posY, posZ, rotZ, rotY, rotX)
         {
             _device = device;
             // Only generic device types can be resized, in either 2D or 3D.

@@ -55,7 +55,7 @@ internal sealed class BusRole : IBusRole
                 // the connected event is raised only after both are done.
                 devices.Add(deviceInterface);
 
-                ((IBusConnectionGuard)deviceInterface).NewBusRole = this;
+                deviceInterface.NewBusRole = this;
 
                 Bus.Model.FireConnected(this, deviceInterface);
             }
@@ -74,7 +74,7 @@ internal sealed class BusRole : IBusRole
         if (deviceInterface.BusConnection == this)
         {
             devices.Remove(deviceInterface);
-            ((IBusConnectionGuard)deviceInterface).NewBusRole = null;
+            deviceInterface.NewBusRole = null;
 
             ((SystemModel)Bus.Model).FireDisconnected(this, deviceInterface);
         }

@@ -48,7 +48,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 			var @interface = systemDevice.FindSoleInterface(SerialRs485EndpointBusInterface.Type);
 			if (@interface != null)
 			{
-				address = ((IAttributedElement) @interface).GetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId);
+				address = @interface.GetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId);
 				return true;
 			}
 			address = Guid.Empty;
@@ -62,7 +62,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 			var @interface = systemDevice.FindSoleInterface(SerialRs485EndpointBusInterface.Type);
 			if (@interface != null)
 			{
-				((IAttributedElement) @interface).SetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId, address);
+                @interface.SetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId, address);
 				return true;
 			}
 			return false;
@@ -83,7 +83,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 			List<IManagedDeviceInternal> addedInterfaces, List<IManagedDeviceInternal> changedInterfaces,
 			List<IManagedDeviceInternal> addedEndpointDevices, List<IManagedDeviceInternal> changedEndpointDevices)
 		{
-			var managedDevice = (IManagedDeviceInternal) _parent.GetManagedDevice(systemDevice);
+			var managedDevice = _parent.GetManagedDevice(systemDevice);
 			if (managedDevice != null)
 			{
 				changedEndpointDevices.Add(managedDevice);

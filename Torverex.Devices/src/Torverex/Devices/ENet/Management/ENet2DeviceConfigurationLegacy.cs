@@ -166,7 +166,7 @@ namespace Torverex.Devices.ENet.Management
                                                                         : deviceInfo.AddressMacConnectedTo.PhysicalAddress);
             SetPropertyValueInternal(SoftwareVersionProperty, deviceInfo.VersionSoftware);
             // Only the Build part of the hardware version is shown, cast to int.
-            SetPropertyValueInternal(HardwareVersionProperty, (int)deviceInfo.VersionHardware.Build);
+            SetPropertyValueInternal(HardwareVersionProperty, deviceInfo.VersionHardware.Build);
 
             // Checked in this order and only the first match is used, so a type that derives from
             // two of these gets only the first branch's values.

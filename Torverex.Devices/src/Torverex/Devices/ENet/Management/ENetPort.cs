@@ -575,8 +575,8 @@ namespace Torverex.Devices.ENet.Management
                         continue;
                     }
 
-                    uint puPackType = (uint)(dataBuffer[0] | (uint)(dataBuffer[1] << 8) | (uint)(dataBuffer[2] << 16) |
-                                             (uint)(dataBuffer[3] << 24));
+                    uint puPackType = dataBuffer[0] | (uint)(dataBuffer[1] << 8) | (uint)(dataBuffer[2] << 16) |
+                                             (uint)(dataBuffer[3] << 24);
 
                     // _receiveLock keeps events from the two Unix receiver threads from
                     // interleaving.
@@ -645,7 +645,7 @@ namespace Torverex.Devices.ENet.Management
                             continue;
                         }
 
-                        uint puPackType = (uint)(dataBuffer[0] | (uint)(dataBuffer[1] << 8) | (uint)(dataBuffer[2] << 16) | (uint)(dataBuffer[3] << 24));
+                        uint puPackType = dataBuffer[0] | (uint)(dataBuffer[1] << 8) | (uint)(dataBuffer[2] << 16) | (uint)(dataBuffer[3] << 24);
 
                         lock (_receiveLock)
                         {
@@ -712,7 +712,7 @@ namespace Torverex.Devices.ENet.Management
                         continue;
                     }
 
-                    uint puPackType = (uint)(datagram[0] | (uint)(datagram[1] << 8) | (uint)(datagram[2] << 16) | (uint)(datagram[3] << 24));
+                    uint puPackType = datagram[0] | (uint)(datagram[1] << 8) | (uint)(datagram[2] << 16) | (uint)(datagram[3] << 24);
 
                     lock (_receiveLock)
                     {

@@ -43,7 +43,7 @@ namespace Torverex.Devices.ENet.Management
 
         public override void ForceDispose()
         {
-            DiscoveryDevice.ForceDispose ((IRemoteENet1Device) this);
+            DiscoveryDevice.ForceDispose (this);
         }
 
         public override bool IsConnected =>
@@ -151,7 +151,7 @@ namespace Torverex.Devices.ENet.Management
                     for (Int32 i = 0; i < data.Length; ++i)
                         this._paddedData[i] = data[i];
                     for (Int32 i = data.Length; i < 512; ++i)
-                        this._paddedData[i] = (Byte) 0;
+                        this._paddedData[i] = 0;
                     data = this._paddedData;
                 }
 
@@ -286,7 +286,7 @@ namespace Torverex.Devices.ENet.Management
 
             IValueBuffer<Byte> valueBuffer = ((ENetPort) this._owner.Port).GetBuffer();
             
-            datagram.WriteTo (valueBuffer, (Byte[]) null);
+            datagram.WriteTo (valueBuffer, null);
 
             this._owner.Port.SendMessage (valueBuffer, this._endPoint, false);
         }
@@ -305,7 +305,7 @@ namespace Torverex.Devices.ENet.Management
             // The endpoint is rebuilt only when the address changed, so existing references stay
             // valid otherwise. The port is fixed at 31773.
             if (this._endPoint == null ||
-                !this._endPoint.Address.Equals ((Object) this.IpAddress))
+                !this._endPoint.Address.Equals (IpAddress))
                 this._endPoint = new IPEndPoint (this.IpAddress, 31773);
         }
 
@@ -321,8 +321,8 @@ namespace Torverex.Devices.ENet.Management
             // consistent configuration.
             lock (this._configuration)
             {
-                this.Name = this._configuration.GetPropertyValue<String> ((PropertyDescriptor<String>)
-                   this.DeviceConfiguration.NameProperty);
+                this.Name = this._configuration.GetPropertyValue<String> (
+                   DeviceConfiguration.NameProperty);
 
                 this.IpAddress = this._configuration.GetPropertyValue<IPAddress> (ENet1DeviceConfiguration.IpAddressProperty);
             }

@@ -59,7 +59,7 @@ namespace Torverex.Devices.ENet.Management
 
         public sealed override void ForceDispose ()  
         {
-            DiscoveryDevice.ForceDispose ((IRemoteENet2Device) this);
+            DiscoveryDevice.ForceDispose (this);
         }
        
         public override IDeviceConfiguration DeviceConfiguration => 
@@ -121,7 +121,7 @@ namespace Torverex.Devices.ENet.Management
         {
             try
             {               
-                DiscoveryDevice.Port.SendMessage (msg, alternativeTarget ?? this._receiverEndPoint, 0U, (UInt16) 0, (UInt16) 1);
+                DiscoveryDevice.Port.SendMessage (msg, alternativeTarget ?? this._receiverEndPoint, 0U, 0, 1);
             }
             catch (Exception)
             {
@@ -175,7 +175,7 @@ namespace Torverex.Devices.ENet.Management
             if (enetMessageReceived == null)
                 return;
 
-            enetMessageReceived ((Object) this, new ENet2MessageReceivedEventArgs (message, this.IpAddress));
+            enetMessageReceived (this, new ENet2MessageReceivedEventArgs (message, this.IpAddress));
         }
 
         protected void FireDeviceConnectedToChanged(ENetDeviceConnectedToChangedEventArgs e)
@@ -185,7 +185,7 @@ namespace Torverex.Devices.ENet.Management
             if (connectedTo == null)
                 return;
 
-            connectedTo ((Object) this, e);
+            connectedTo (this, e);
         }
 
         protected abstract void Disconnect ();

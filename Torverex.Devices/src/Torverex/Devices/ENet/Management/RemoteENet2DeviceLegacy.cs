@@ -29,7 +29,7 @@ namespace Torverex.Devices.ENet.Management
            : base (
                localDevice,
                deviceInfo,
-               (DeviceConfiguration) new ENet2DeviceConfigurationLegacy (deviceInfo, nameProperty),
+                new ENet2DeviceConfigurationLegacy(deviceInfo, nameProperty),
                // Two device types of another version lived 40 instead of 20; the ENetDeviceType
                // of this version names neither, so every device gets 20.
                20)
@@ -44,8 +44,8 @@ namespace Torverex.Devices.ENet.Management
                 throw new ArgumentNullException (A.LFD.K(49427));
 
             this._configuration = (ENet2DeviceConfigurationLegacy) this.DeviceConfiguration;
-            this._receiverEndPoint = new IPEndPoint (deviceInfo.AddressIpSender.ManagedAddress, (Int32) deviceInfo.AnswerToSocketPort);
-            this.Name = this._configuration.GetPropertyValue<String> ((PropertyDescriptor<String>) this._configuration.NameProperty);
+            this._receiverEndPoint = new IPEndPoint (deviceInfo.AddressIpSender.ManagedAddress, deviceInfo.AnswerToSocketPort);
+            this.Name = this._configuration.GetPropertyValue<String> (_configuration.NameProperty);
             this.IpAddress = this._configuration.GetPropertyValue<IPAddress> (ENet2DeviceConfigurationLegacy.IpAddressProperty);
 
             // On Unix a different timer implementation is chosen, but both are driven through
@@ -79,8 +79,8 @@ namespace Torverex.Devices.ENet.Management
                earliest,
                alternativeTarget ?? this._receiverEndPoint,
                0U,
-               (UInt16) 0,
-               (UInt16) 1,
+                0,
+                1,
                false);
         }
 
@@ -170,7 +170,7 @@ namespace Torverex.Devices.ENet.Management
 
             // A count of 65535 starts blinking and 0 stops it. UpdateNotificationBlink re-sends
             // the start command periodically while it is enabled.
-            this.SendMessage (ENet2MessageCreator.CreateENetConnectionBlink (this.DiscoveryDevice, (IRemoteENet2Device) this, enable ? UInt16.MaxValue : (UInt16) 0, 100, 500));
+            this.SendMessage (ENet2MessageCreator.CreateENetConnectionBlink (this.DiscoveryDevice, this, enable ? UInt16.MaxValue : (UInt16) 0, 100, 500));
         }
 
         public override Boolean ResetDevice ()
@@ -180,8 +180,8 @@ namespace Torverex.Devices.ENet.Management
             // in that order with a 1 ms window each.
             Int64 deadline = microseconds + 1000L;
 
-            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.ResetDevice, (Byte[]) null), deadline, microseconds);
-            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, (Byte[]) null), TimeUtils.AddMilliSecondsToMicros (deadline, 500L), TimeUtils.AddMilliSecondsToMicros (microseconds, 500L));
+            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.ResetDevice, null), deadline, microseconds);
+            this.ScheduleMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, null), TimeUtils.AddMilliSecondsToMicros (deadline, 500L), TimeUtils.AddMilliSecondsToMicros (microseconds, 500L));
  
             return true;
         }
@@ -191,11 +191,11 @@ namespace Torverex.Devices.ENet.Management
             switch (runlevel)
             {
                 case ENetRunlevel.Bootloader:
-                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.EnterLoader, (Byte[]) null));
+                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.EnterLoader, null));
                     return true;
 
                 case ENetRunlevel.Application:
-                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, (Byte[]) null));
+                    this.SendMessage (ENet2MessageCreator.CreateENetCommandBasic (ENetCommandBasicClass.StartApplication, null));
                     return true;
 
                 default:
@@ -237,7 +237,7 @@ namespace Torverex.Devices.ENet.Management
         }
 
         public override Boolean IsTargetOf(ENetDeviceInfo message) =>
-            message.AddressMacSender.PhysicalAddress.Equals ((Object) this.Mac) && 
+            message.AddressMacSender.PhysicalAddress.Equals (Mac) && 
              message.DeviceTypeSender == this.DeviceType;
 
         public override void HandleENet2Message(IENet2Message msg)
@@ -331,14 +331,14 @@ namespace Torverex.Devices.ENet.Management
 
         private void UpdateDeviceInfo(ENetDeviceInfo deviceInfo)
         {
-            this._receiverEndPoint = new IPEndPoint (deviceInfo.AddressIpSender.ManagedAddress, (Int32) deviceInfo.AnswerToSocketPort);
+            this._receiverEndPoint = new IPEndPoint (deviceInfo.AddressIpSender.ManagedAddress, deviceInfo.AnswerToSocketPort);
             IPAddress managedAddress1 = this._configuration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
             this._configuration.Update (deviceInfo);
             IPAddress managedAddress2 = this._configuration.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
             // ConnectedToChanged fires only when the device reports a different host address.
             // Equal or both-null addresses raise nothing.
-            if (Object.Equals ((Object) managedAddress1, (Object) managedAddress2))
+            if (Object.Equals (managedAddress1, managedAddress2))
                 return;
 
             this.FireDeviceConnectedToChanged (new ENetDeviceConnectedToChangedEventArgs (managedAddress1, managedAddress2, this.Mac));
@@ -346,7 +346,7 @@ namespace Torverex.Devices.ENet.Management
 
         private void OnConfigurationChanged(Object sender, EventArgs e)
         {
-            this.Name = this._configuration.GetPropertyValue<String> ((PropertyDescriptor<String>) this._configuration.NameProperty);
+            this.Name = this._configuration.GetPropertyValue<String> (_configuration.NameProperty);
             this.IpAddress = this._configuration.GetPropertyValue<IPAddress> (ENet2DeviceConfigurationLegacy.IpAddressProperty);
         }
 
@@ -359,7 +359,7 @@ namespace Torverex.Devices.ENet.Management
 
             this._notificationTicks = 0;
             
-            this.SendMessage (ENet2MessageCreator.CreateENetConnectionBlink (this.DiscoveryDevice, (IRemoteENet2Device) this, (UInt16) 65535, 100, 500));
+            this.SendMessage (ENet2MessageCreator.CreateENetConnectionBlink (this.DiscoveryDevice, this, 65535, 100, 500));
         }
 
         private void HandleDeviceInfo(IENet2Message msg)
@@ -412,7 +412,7 @@ namespace Torverex.Devices.ENet.Management
                             // port, it has been taken by another host, so this side drops the
                             // connection without sending anything.
                             if (!enetDeviceInfo.AddressMacConnectedTo.PhysicalAddress.Equals (
-                                    (Object) DiscoveryDevice.Port.PhysicalAddress))
+                                     DiscoveryDevice.Port.PhysicalAddress))
                             {
                                 this._timer.Stop ();
                                 this._currentState = RemoteENet2DeviceState.Disconnected;

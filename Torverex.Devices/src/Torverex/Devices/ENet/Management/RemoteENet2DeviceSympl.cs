@@ -73,9 +73,9 @@ namespace Torverex.Devices.ENet.Management
 			this._deviceConfig = (ENet2DeviceConfigurationSympl)this.DeviceConfiguration;
 			// Replies go to the sender IP at the port the device asks answers to be sent to. This
 			// endpoint is rebuilt on every device info.
-			this._receiverEndPoint = new IPEndPoint(deviceInfo.AddressIpSender.ManagedAddress, (int)deviceInfo.AnswerToSocketPort);
+			this._receiverEndPoint = new IPEndPoint(deviceInfo.AddressIpSender.ManagedAddress, deviceInfo.AnswerToSocketPort);
 
-			this.Name = this._deviceConfig.GetPropertyValue((PropertyDescriptor<string>)this._deviceConfig.NameProperty);
+			this.Name = this._deviceConfig.GetPropertyValue(_deviceConfig.NameProperty);
 			this.IpAddress = this._deviceConfig.GetPropertyValue(ENet2DeviceConfigurationSympl.IpAddressProperty);
 
 			// Timer implementation is chosen per platform. Both implementations are used through
@@ -453,7 +453,7 @@ namespace Torverex.Devices.ENet.Management
 		{
 			// Refreshed on each device info, so replies follow a device whose address or answer
 			// port changed.
-			this._receiverEndPoint = new IPEndPoint(msg.AddressIpSender.ManagedAddress, (int)msg.AnswerToSocketPort);
+			this._receiverEndPoint = new IPEndPoint(msg.AddressIpSender.ManagedAddress, msg.AnswerToSocketPort);
 			var oldIpAddress = this._deviceConfig.CurrentDeviceInfoMessage.AddressIpConnectedTo.ManagedAddress;
 
 			this._deviceConfig.Initialize(msg);
@@ -616,7 +616,7 @@ namespace Torverex.Devices.ENet.Management
 		private void OnDeviceConfigurationChanged(object sender, EventArgs e)
 		{
 			// Kept in sync with the configuration; the constructor sets the same two values once.
-			this.Name = this._deviceConfig.GetPropertyValue((PropertyDescriptor<string>)this._deviceConfig.NameProperty);
+			this.Name = this._deviceConfig.GetPropertyValue(_deviceConfig.NameProperty);
 			this.IpAddress = this._deviceConfig.GetPropertyValue(ENet2DeviceConfigurationSympl.IpAddressProperty);
 		}
 	}

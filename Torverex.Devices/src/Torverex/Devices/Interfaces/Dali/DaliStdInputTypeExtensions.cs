@@ -26,7 +26,7 @@ namespace Torverex.Devices.Interfaces.Dali
 
             // Matches the manufacturer string in either the manufacturer or the name. Both must be
             // non-null, since Contains on null throws.
-            var isHighCoTec = deviceType.Manufacturer.Contains("HighCoTec GmbH") || ((IAttributedElementType)deviceType).Name.Contains("HighCoTec GmbH");
+            var isHighCoTec = deviceType.Manufacturer.Contains("HighCoTec GmbH") || deviceType.Name.Contains("HighCoTec GmbH");
 
             // The 250 x 250 size matches the 2D mapping of the function created above. Keep the
             // two in step.

@@ -97,7 +97,7 @@ public sealed class RemoteControlClient : IRemoteControlClient, ISharedLicensing
         }
 
         var currentClient = this.licenseHandling.GetCurrentSharingSource();
-        if (currentClient is not null && currentClient != (IRemoteControlClient)this)
+        if (currentClient is not null && currentClient != this)
         {
             this.log.Error("Share license request ignored because the license is currently shared with " + currentClient.Name);
             return;
@@ -120,7 +120,7 @@ public sealed class RemoteControlClient : IRemoteControlClient, ISharedLicensing
     /// <summary>
     /// True only while the licence handling records this very client as the sharing one.
     /// </summary>
-    public bool IsCurrentlySharingLicense => this.licenseHandling.GetCurrentSharingSource() == this as IRemoteControlClient;
+    public bool IsCurrentlySharingLicense => this.licenseHandling.GetCurrentSharingSource() == this;
 
     /// <summary>
     /// Local sharing stops at once, before the server acknowledges the release.

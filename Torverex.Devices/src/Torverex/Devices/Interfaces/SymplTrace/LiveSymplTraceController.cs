@@ -106,7 +106,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace {
 
             this._systemDevice = systemDevice;
 
-            IAttributedElement busInterface = (IAttributedElement)systemDevice.FindSoleInterface(MDnsDiscoverableBusInterface.Type);
+            IAttributedElement busInterface = systemDevice.FindSoleInterface(MDnsDiscoverableBusInterface.Type);
             // A system device without the mDNS bus interface is accepted; the attribute is simply
             // not set.
             busInterface?.SetAttributeValue(MDnsDiscoverableBusInterface.AttributeIdentifier, this.Identifier);

@@ -198,7 +198,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         {
             // Every descriptor must be registered before the constructor sets initial values
             // below. The map further down also refers to these same static descriptors.
-            this.RegisterProperty<string>((PropertyDescriptor<string>)this.NameProperty);
+            this.RegisterProperty<string>(NameProperty);
             this.RegisterProperty<string>(IdentifierProperty);
             this.RegisterProperty<IPAddress>(ReachableAddressProperty);
             this.RegisterProperty<string>(VersionProperty);
@@ -225,7 +225,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
             // The initial name, identifier and reachable address are set through the internal
             // setter, which is not subject to the CanWrite check.
-            this.SetPropertyValueInternal((PropertyDescriptor<string>)this.NameProperty, name);
+            this.SetPropertyValueInternal(NameProperty, name);
             this.SetPropertyValueInternal(IdentifierProperty, identifier);
             this.SetPropertyValueInternal(ReachableAddressProperty, reachableAddress);
 
@@ -417,7 +417,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
                         if (name != null)
                         {
-                            this.SetPropertyValueInternal((PropertyDescriptor<string>)this.NameProperty, name);
+                            this.SetPropertyValueInternal(NameProperty, name);
                         }
 
                         if (version != null)
@@ -501,7 +501,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         {
             // Sets the name and address directly. These values come from discovery rather than
             // from the JSON configuration reply.
-            this.SetPropertyValueInternal((PropertyDescriptor<string>)this.NameProperty, name);
+            this.SetPropertyValueInternal(NameProperty, name);
             this.SetPropertyValueInternal(ReachableAddressProperty, reachableAddress);
         }
 
@@ -616,12 +616,12 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private void O_Name(string jSetVal)
         {
-            this.SetPropertyValueInternal((PropertyDescriptor<string>)this.NameProperty, jSetVal);
+            this.SetPropertyValueInternal(NameProperty, jSetVal);
         }
 
         private JToken O_Name()
         {
-            return this.GetPropertyValue((PropertyDescriptor<string>)this.NameProperty);
+            return this.GetPropertyValue(NameProperty);
         }
 
         private void O_EnableAssetTracking(string jSetVal)

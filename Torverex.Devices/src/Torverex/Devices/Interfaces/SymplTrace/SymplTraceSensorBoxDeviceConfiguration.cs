@@ -27,7 +27,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
         internal SymplTraceSensorBoxDeviceConfiguration(LiveSymplTraceSensorBox masterBox)
             : base(DefaultNameProperty)
         {
-            RegisterProperty((PropertyDescriptor<string>)NameProperty);
+            RegisterProperty(NameProperty);
             RegisterProperty(IdentifierProperty);
 
             _masterBox = masterBox;
@@ -47,7 +47,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
             // Initial values are taken after registration so the properties exist before they are
             // set.
-            SetPropertyValueInternal((PropertyDescriptor<string>)NameProperty, _masterBox.Name);
+            SetPropertyValueInternal(NameProperty, _masterBox.Name);
             SetPropertyValueInternal(IdentifierProperty, _masterBox.Identifier);
 
             // Subscriptions keep this configuration reachable from the master box; Dispose must
@@ -104,7 +104,7 @@ namespace Torverex.Devices.Interfaces.SymplTrace
 
         private void OnM_DeviceNameChanged(object sender, ValueChangedEventArgs<string> e)
         {
-            SetPropertyValueInternal((PropertyDescriptor<string>)NameProperty, e.NewValue);
+            SetPropertyValueInternal(NameProperty, e.NewValue);
         }
     }
 }

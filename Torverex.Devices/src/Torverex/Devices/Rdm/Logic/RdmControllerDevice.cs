@@ -57,7 +57,7 @@ namespace Torverex.Devices.Rdm.Logic
             {
                 // Ports are keyed by PortId. A second port with an existing ID is ignored and not
                 // subscribed.
-                if (_rdmPorts.TryAdd((int)portDevice.PortId, portDevice))
+                if (_rdmPorts.TryAdd(portDevice.PortId, portDevice))
                 {
                     portDevice.IsEnabledChanged += HandlePortEnabledStateChanged;
                 }
@@ -69,7 +69,7 @@ namespace Torverex.Devices.Rdm.Logic
             if (portDevice != null && _rdmPorts != null)
             {
                 RdmPortDevice port;
-                if (_rdmPorts.TryRemove((int)portDevice.PortId, out port))
+                if (_rdmPorts.TryRemove(portDevice.PortId, out port))
                 {
                     portDevice.IsEnabledChanged -= HandlePortEnabledStateChanged;
                     portDevice.Dispose();

@@ -61,7 +61,7 @@ namespace Torverex.Devices.Rdm.Logic
                 return null;
             }
             var parameterDefinition = element.RdmRunTimeModel.ModelManager.DesignTimeModel.LookupTable.GetEntry(pid.Value);
-            return parameterDefinition == null ? (RdmAccessibilityClass?)null : parameterDefinition.CommandClass;
+            return parameterDefinition == null ? null : parameterDefinition.CommandClass;
         }
 
         /// <summary>

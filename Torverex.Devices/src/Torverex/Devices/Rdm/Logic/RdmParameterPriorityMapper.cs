@@ -61,7 +61,7 @@ namespace Torverex.Devices.Rdm.Logic
             // Returns null for an unregistered priority, so callers must handle the case with no
             // scheduler priority.
             return _toSchedulerPrioMapping.TryGetValue(prio, out RdmSchedulerPriority schedulerPrio)
-                ? (RdmSchedulerPriority?)schedulerPrio
+                ? schedulerPrio
                 : null;
         }
         #endregion

@@ -49,7 +49,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentException("Can not initialize RdmPortDevice without RdmControllerDevice", nameof(RdmControllerDevice));
             }
 
-            UniqueId = new RdmUniqueId((ushort)17722, deviceId);
+            UniqueId = new RdmUniqueId(17722, deviceId);
 
             Context             = context;
             RdmControllerDevice = controllerDevice;

@@ -41,7 +41,7 @@ namespace Torverex.Devices.Rdm.Model
                 PortId = portId,
                 ManufacturerId = identifier.RdmUniqueId.ManufacturerId,
                 DeviceId = identifier.RdmUniqueId.DeviceId,
-                SubDeviceIndex = (identifier.SubDeviceIndex == 0) ? null : (ushort?)identifier.SubDeviceIndex
+                SubDeviceIndex = (identifier.SubDeviceIndex == 0) ? null : identifier.SubDeviceIndex
             };
         }
 
@@ -200,7 +200,7 @@ namespace Torverex.Devices.Rdm.Model
                 PortId = portId,
                 ManufacturerId = id.ManufacturerId,
                 DeviceId = id.DeviceId,
-                SubDeviceIndex = subdeviceIndex <= 0 ? null : (ushort?)subdeviceIndex
+                SubDeviceIndex = subdeviceIndex <= 0 ? null : subdeviceIndex
             };
         }
 

@@ -563,8 +563,8 @@ namespace Torverex.Devices.Rdm.StateMachine
                     // This count drives the personality description loop. It is 0 when device info
                     // cannot be extracted, which skips that loop.
                     _dmxPersonalityCount =
-                        (byte)(RdmModelHelper.ParseDeviceInfo(response)?.PersonalityCount ??
-                               0);
+                        RdmModelHelper.ParseDeviceInfo(response)?.PersonalityCount ??
+                               0;
                     if (isRootDevice)
                         _currentRequestState = RequestState.RequestSupportedParameters;
                     else if (_firstSubDeviceElementId.HasValue && RdmModelHelper.CopySupportedParameters(

@@ -249,7 +249,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             base.StartSaveConfiguration();
 
             // Get the typed device BallastDevice to write the configuration back into.
-            ILiveDaliBallast ballastDevice = m_daliOwner as ILiveDaliBallast;
+            ILiveDaliBallast ballastDevice = m_daliOwner;
             // Only a live ballast can receive DALI commands; any other owner returns here with
             // every ballast setting left dirty, so the changes are sent on a later save once the
             // owner is live.
@@ -493,7 +493,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             SetPropertyValueInternal(DeviceStatus, DefaultDeviceStatusText);
             // Stores the name of the element's type as text. The cast needs deviceTypeElement.Type
             // to implement IAttributedElementType, and deviceTypeElement must not be null.
-            SetPropertyValueInternal(SystemDeviceType, ((IAttributedElementType)deviceTypeElement.Type).Name);
+            SetPropertyValueInternal(SystemDeviceType, deviceTypeElement.Type.Name);
         }
 
         // Gets or sets the cached SystemDevice wrapping this DaliDeviceConfiguration.

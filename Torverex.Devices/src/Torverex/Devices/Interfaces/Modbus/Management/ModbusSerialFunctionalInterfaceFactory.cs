@@ -17,7 +17,7 @@ public sealed class ModbusSerialFunctionalInterfaceFactory : IFunctionalInterfac
 		IModbusSerialInterface result = null;
 		if (systemDevice != null && liveDevice is LiveModbusSerialInterface && SerialRs485EndpointTypes.IsSupportedType(systemDevice.Type))
 		{
-			result = new ModbusSerialInterface(systemDevice, (ILiveDevice)liveDevice);
+			result = new ModbusSerialInterface(systemDevice, liveDevice);
 		}
 		return result;
 	}

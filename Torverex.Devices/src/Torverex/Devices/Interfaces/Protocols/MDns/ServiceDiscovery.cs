@@ -126,7 +126,7 @@ namespace Torverex.Devices.Interfaces.Protocols.MDns
 					var eventHandler3 = (EventHandler<MDnsServiceFoundEventArgs>) Delegate.Combine(eventHandler2, value);
 					eventHandler1 = Interlocked.CompareExchange(ref this.serviceDiscoveredHandler, eventHandler3, eventHandler2);
 				}
-				while ((object) eventHandler1 != (object) eventHandler2);
+				while (eventHandler1 != (object) eventHandler2);
 			}
 			remove
 			{
@@ -138,7 +138,7 @@ namespace Torverex.Devices.Interfaces.Protocols.MDns
 					var eventHandler3 = (EventHandler<MDnsServiceFoundEventArgs>) Delegate.Remove(eventHandler2, value);
 					eventHandler1 = Interlocked.CompareExchange(ref this.serviceDiscoveredHandler, eventHandler3, eventHandler2);
 				}
-				while ((object) eventHandler1 != (object) eventHandler2);
+				while (eventHandler1 != (object) eventHandler2);
 			}
 		}
 

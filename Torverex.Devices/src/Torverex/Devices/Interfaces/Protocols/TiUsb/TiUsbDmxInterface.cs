@@ -44,7 +44,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
             _rdmScheduler = rdmScheduler;
             _rdmScheduler.TargetHandle = liveDevice.Handle;
             _rdmScheduler.RdmDataReceived += OnRdmDataReceived;
-            UniqueId = new RdmUniqueId((ushort)0x453A);
+            UniqueId = new RdmUniqueId(0x453A);
             // Paired with UnregisterController in OnDispose.
             _tiUsbManager.RegisterSystemDevice(device, liveDevice);
         }

@@ -249,7 +249,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb
                     var payloadBytes = request.Data;
                     var port = request.DestinationPort;
                     var packetId = request.PacketId;
-                    ((ITorverexTiUsbCom)comInterface).DevSetRdmOut(ref targetHandle, ref payloadBytes, (ushort)port, packetId, ref returnBuffer, 1, 0);
+                    ((ITorverexTiUsbCom)comInterface).DevSetRdmOut(ref targetHandle, ref payloadBytes, port, packetId, ref returnBuffer, 1, 0);
                 }
             }
             catch (Exception e)

@@ -313,7 +313,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             this.SetPropertyValueInternal(MaximumLogFileAgeProperty, inDeviceInfo.MaximumLogFileAge);
             // The device reports its time zone as an index, which the provider maps to a
             // TimeZoneInfo. The index is cast to int first.
-            this.SetPropertyValueInternal(TimezoneProperty, this.dateTimeProvider.GetTimeZoneInfo((int)inDeviceInfo.TimezoneIndex));
+            this.SetPropertyValueInternal(TimezoneProperty, this.dateTimeProvider.GetTimeZoneInfo(inDeviceInfo.TimezoneIndex));
             // Only the DateTime part of the device time is kept. DateTimeProperty is ReadOnly, so
             // this value can only change through updates from the device.
             this.SetPropertyValueInternal(DateTimeProperty, inDeviceInfo.DateTime.DateTime);

@@ -273,7 +273,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             // Master bus interface
             for (int i = 0; i < this.dmxBusInterfaces.Count; i++)
             {
-                IAttributedElement bus = (IAttributedElement) this.dmxBusInterfaces[i];
+                IAttributedElement bus = this.dmxBusInterfaces[i];
                 DmxDirection direction = bus.GetAttributeValueOrDefault(DmxMasterBusInterface.AttributeDirection);
                 // The flag is shared across all buses; a single non-default attribute on any bus
                 // makes an upload necessary.

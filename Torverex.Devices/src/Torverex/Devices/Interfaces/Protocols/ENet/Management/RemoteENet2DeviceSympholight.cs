@@ -64,7 +64,7 @@ internal class RemoteENet2DeviceSympholight : Torverex.Devices.ENet.Management.R
         // the message came from.
         _receiverEndPoint = new IPEndPoint(
             deviceInfo.AddressIpSender.ManagedAddress,
-            (int)deviceInfo.AnswerToSocketPort);
+            deviceInfo.AnswerToSocketPort);
         Name = _deviceConfiguration.GetPropertyValue(_deviceConfiguration.NameProperty);
         IpAddress = _deviceConfiguration.GetPropertyValue(
             ENet2DeviceConfigurationSympholight.
@@ -171,7 +171,7 @@ internal class RemoteENet2DeviceSympholight : Torverex.Devices.ENet.Management.R
     {
         _receiverEndPoint = new IPEndPoint(
             deviceInfoMsg.AddressIpSender.ManagedAddress,
-            (int)deviceInfoMsg.AnswerToSocketPort);
+            deviceInfoMsg.AnswerToSocketPort);
 
         // Read before Update, so ConnectedToChanged fires only when the connected-to address
         // really changed.

@@ -146,7 +146,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 // is open; otherwise the interface waits for later updates.
                 if (_container != null && _digitalInputInterface != null && _container.CurrentDigitalInput.Handle != 0)
                 {
-                    _digitalInputInterface.SetDigitalInputValues((int) _container.CurrentDigitalInput.OldInAndOutput,
+                    _digitalInputInterface.SetDigitalInputValues(_container.CurrentDigitalInput.OldInAndOutput,
                                                                  (int) _container.CurrentDigitalInput.NewIn);
                 }
             }

@@ -41,7 +41,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
         /// </summary>
         public static readonly PropertyDescriptor<byte> DryContactStateProperty =
             new PropertyDescriptor<byte>("DiscreteIoValue", PropertyAccess.ReadOnly, false,
-                                         "DiscreteIoLabel", (byte)0);
+                                         "DiscreteIoLabel", 0);
 
         /// <summary>
         /// Device does not write.

@@ -596,7 +596,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 if (sendUpdateToFrontEnd)
                 {
                     LceDevice tDevice = GetDeviceByHandle(item.Handle);
-                    tDevice?.CurrentDigitalInputInterface?.SetDigitalInputValues((int)item.OldInAndOutput, (int)item.NewIn);
+                    tDevice?.CurrentDigitalInputInterface?.SetDigitalInputValues(item.OldInAndOutput, (int)item.NewIn);
                 }
 
                 values.RemoveAt(0);
@@ -929,10 +929,10 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Management
                 eData = new DevSetRdmOutComCommand(handle,
                     firstOut != null ? firstOut.Data : new byte[0],
                     0,
-                    (uint)(firstOut?.PacketId ?? 0),
+                    firstOut?.PacketId ?? 0,
                     secondOut != null ? secondOut.Data : new byte[0],
                     1,
-                    (uint)(secondOut?.PacketId ?? 0));
+                    secondOut?.PacketId ?? 0);
                 return true;
             }
 

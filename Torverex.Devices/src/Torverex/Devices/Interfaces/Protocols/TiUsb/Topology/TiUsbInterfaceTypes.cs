@@ -36,25 +36,25 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Topology
         private static ISystemDeviceType CreateDeviceType(string name, string description, string category, uint dmxPortCount, bool withEpix = false)
         {
             ISystemDeviceType deviceType = new SystemDeviceType(category, null, name, null, description, false, null, null, 0, null);
-            deviceType.CreateBusInterface(TiUsbBusInterface.Type, "USB", (IDeviceFunctionClass[])null, (IEnumerable<IAttributeDescriptorBase>)null, (string)null);
+            deviceType.CreateBusInterface(TiUsbBusInterface.Type, "USB", null, null, null);
 
             // DMX output ports
             List<AttributeDescriptorBase> dmxAttributes = new List<AttributeDescriptorBase>();
             if (withEpix)
             {
-                dmxAttributes.Add((AttributeDescriptorBase)DmxMasterBusInterface.AttributeEpix);
+                dmxAttributes.Add(DmxMasterBusInterface.AttributeEpix);
             }
 
             // The attribute list is built once and shared by every DMX port of the type.
-            dmxAttributes.Add((AttributeDescriptorBase)DmxMasterBusInterface.AttributeIsRdmEnabled);
+            dmxAttributes.Add(DmxMasterBusInterface.AttributeIsRdmEnabled);
             List<AttributeDescriptorBase> relayAttributes;
             for (uint i = 0u; i < dmxPortCount; i++)
             {
-                deviceType.CreateBusInterface(DmxMasterBusInterface.Type, string.Format("DMX {0}", i + 1u), (IDeviceFunctionClass[])null, dmxAttributes, (string)null);
+                deviceType.CreateBusInterface(DmxMasterBusInterface.Type, string.Format("DMX {0}", i + 1u), null, dmxAttributes, null);
             }
 
             // Relays
-            relayAttributes = new List<AttributeDescriptorBase>() { (AttributeDescriptorBase)RelayBusInterface.AttributeInitializeOnLoad };
+            relayAttributes = new List<AttributeDescriptorBase>() { RelayBusInterface.AttributeInitializeOnLoad };
             for (uint i = 0u; i < 2u; i++)
             {
                 // Adds InitialState0 and InitialState1, one default state per relay, both false by
@@ -62,7 +62,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Topology
                 relayAttributes.Add(new BoolAttributeDescriptor(string.Format("{0}{1}", "InitialState", i), AttributeDescriptions.Empty, false));
             }
 
-            deviceType.CreateBusInterface(RelayBusInterface.Type, ((IAttributedElementType)RelayBusInterface.Type).Name, (IDeviceFunctionClass[])null, relayAttributes, "Relays");
+            deviceType.CreateBusInterface(RelayBusInterface.Type, RelayBusInterface.Type.Name, null, relayAttributes, "Relays");
 
             // Digital inputs
             for (uint i = 0u; i < 6u; i++)
@@ -70,7 +70,7 @@ namespace Torverex.Devices.Interfaces.Protocols.TiUsb.Topology
                 // Inputs are numbered from 1 in names and descriptions, while the loop counts from
                 // 0.
                 string inputDescription = string.Format("Digital input {0}", i + 1u);
-                deviceType.CreateBusInterface(DigitalInputBusInterface.Type, string.Format("Input {0}", i + 1u), (IDeviceFunctionClass[])null, (IEnumerable<IAttributeDescriptorBase>)null, inputDescription);
+                deviceType.CreateBusInterface(DigitalInputBusInterface.Type, string.Format("Input {0}", i + 1u), null, null, inputDescription);
             }
 
             return deviceType;

@@ -76,7 +76,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Engine.DMX
             _assistant = new ENet2FunctionalInterfaceAssistantSympl(driver);
             _driver = driver;
 
-            UniqueId = new RdmUniqueId((ushort)0x453A);
+            UniqueId = new RdmUniqueId(0x453A);
             _supportsEpix = driver.HardwareType == SymplHardwareType.DmxEpix
                             || driver.HardwareType == SymplHardwareType.DmxEpixPro;
 #if HARDWARE_TYPES_OF_ANOTHER_VERSION
