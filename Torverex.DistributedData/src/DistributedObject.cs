@@ -381,7 +381,7 @@ namespace Torverex.DistributedData
             var p = new DistributedObjectProperty<TValueType>(this, propertyName, initialValue);
             if (_genericPropertyValues.TryGetValue(propertyName, out var bin))
             {
-                ((IDistributedObjectPropertyInternal)p).UpdateFromPool(bin, true);
+                p.UpdateFromPool(bin, true);
             }
             _namedProperties[propertyName] = p;
             return p;
@@ -415,7 +415,7 @@ namespace Torverex.DistributedData
             var p = new DistributedObjectListProperty<TValueType>(this, propertyName);
             if (_genericPropertyValues.TryGetValue(propertyName, out var bin))
             {
-                ((IDistributedObjectPropertyInternal)p).UpdateFromPool(bin, true);
+                p.UpdateFromPool(bin, true);
             }
             _namedProperties[propertyName] = p;
             return p;
