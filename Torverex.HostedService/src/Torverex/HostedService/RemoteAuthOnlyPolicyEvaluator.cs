@@ -35,7 +35,7 @@ namespace Torverex.HostedService {
 
       this._localCallerTicket = new(principal, new(), JwtBearerDefaults.AuthenticationScheme);
 			// The bypass is off unless SkipAuthenticationForLocalhost is set to true.
-			this._enableLocalNoAuth = (bool)configuration.GetValue("WebServer" + ConfigurationPath.KeyDelimiter + "SkipAuthenticationForLocalhost", false);
+			this._enableLocalNoAuth = configuration.GetValue("WebServer" + ConfigurationPath.KeyDelimiter + "SkipAuthenticationForLocalhost", false);
     }
 
     public override async Task<AuthenticateResult> AuthenticateAsync(AuthorizationPolicy policy, HttpContext context) {
