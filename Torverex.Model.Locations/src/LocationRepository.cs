@@ -22,7 +22,7 @@ namespace Torverex.Model.Locations
         {
             // A new GUID per call gives each location a unique identifier, so two locations may
             // share a name.
-            Location location = (Location) CreateObject(ObjectType, System.Guid.NewGuid().ToString());
+            Location location = CreateObject(ObjectType, System.Guid.NewGuid().ToString());
             // If CreateObject returns null, the null is passed on unchanged and no name is set.
             if (location != null) location.Name = name;
             return location;
