@@ -42,9 +42,9 @@ namespace A
 		public override void Prepare(long time, long length)
         {
 			base.Prepare(time, length);
-            this.distanceFunction = base.GetPropertyValue<VoronoiDistanceMetric, VoronoiDistanceMetric>((ContentObjectPropertyDescriptor<VoronoiDistanceMetric, VoronoiDistanceMetric>)VoronoiNoiseEffect.PropertyDistanceFunction);
-            this.kind = base.GetPropertyValue<VoronoiNoiseKind, VoronoiNoiseKind>((ContentObjectPropertyDescriptor<VoronoiNoiseKind, VoronoiNoiseKind>)VoronoiNoiseEffect.PropertyKind);
-            this.balanced = base.GetPropertyValue<bool, bool>((ContentObjectPropertyDescriptor<bool, bool>)VoronoiNoiseEffect.PropertyBalanced);
+            this.distanceFunction = base.GetPropertyValue<VoronoiDistanceMetric, VoronoiDistanceMetric>(VoronoiNoiseEffect.PropertyDistanceFunction);
+            this.kind = base.GetPropertyValue<VoronoiNoiseKind, VoronoiNoiseKind>(VoronoiNoiseEffect.PropertyKind);
+            this.balanced = base.GetPropertyValue<bool, bool>(VoronoiNoiseEffect.PropertyBalanced);
         }
 
         protected override void DoUpdateTargetPositions(Vector2D[] positions)
@@ -83,7 +83,7 @@ namespace A
             var kind = this.kind;
 			// Scales time to the noise z axis. For example, time 2,000,000 gives t = 1.0, one cell
 			// along z.
-			var t = ((double)time) * 0.0000005;
+			var t = time * 0.0000005;
             fixed(Vector2D* pt = &this.positions[index])
 			fixed(HdrIntensity* arr = buffer.Data)
 			{
@@ -106,7 +106,7 @@ namespace A
 		{
             var distance = this.distanceFunction;
             var kind = this.kind;
-			var t = ((double)time) * 0.0000005;
+			var t = time * 0.0000005;
 			var l = buffer.Length;
 			var min = float.MaxValue;
 			var max = float.MinValue;

@@ -43,9 +43,9 @@ namespace A
         {
             base.Prepare(time, length);
 
-            this.edgeWidth = base.GetPropertyValue<double, double>((ContentObjectPropertyDescriptor<double, double>)WipeEffect.PropertyEdgeWidth);
-            this.newIntensity = base.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)WipeEffect.PropertyNewIntensity);
-            this.oldIntensity = base.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)WipeEffect.PropertyOldIntensity);
+            this.edgeWidth = base.GetPropertyValue<double, double>(WipeEffect.PropertyEdgeWidth);
+            this.newIntensity = base.GetPropertyValue<HdrIntensity, HdrIntensity>(WipeEffect.PropertyNewIntensity);
+            this.oldIntensity = base.GetPropertyValue<HdrIntensity, HdrIntensity>(WipeEffect.PropertyOldIntensity);
         }
 
         protected override void DoUpdateTargetPositions(double[] positions)
@@ -65,7 +65,7 @@ namespace A
             var colorAlphaDiff = orgCol.A - newCol.A;
             var transitionLength = this.edgeWidth;
 
-            var timeFraction = ((double)time) / ((double)length);
+            var timeFraction = time / ((double)length);
             // Maps time 0..length onto -edgeWidth..1, so the whole edge starts below position 0
             // and ends at 1. With edgeWidth 0.1 at the halfway time, startPos is 0.5 * 1.1 - 0.1 =
             // 0.45 and endPos is 0.55.

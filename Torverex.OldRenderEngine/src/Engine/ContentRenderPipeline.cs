@@ -107,7 +107,7 @@ namespace Torverex.OldRenderEngine.Engine
 				// Reference comparison is used, so the same instance gives
 				// InvalidOperationException while a different instance with the same class gives
 				// ArgumentException.
-				if((object)factory == (object)item)
+				if(factory == item)
 					throw new InvalidOperationException("Specified already registered.");
 				if(item.SpecsManager.FunctionClass == functionClass)
 					throw new ArgumentException("Specified class already registered: " + functionClass.Name, "factory");

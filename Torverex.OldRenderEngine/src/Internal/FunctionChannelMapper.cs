@@ -61,13 +61,13 @@ namespace Torverex.OldRenderEngine.Internal
     private static FunctionChannelMapper.ChannelPair[] GetPairs(DeviceFunction function, FunctionChannelMapper.MappingCache cache)
     {
       DmxChannelMapping mapping = FunctionChannelMapper.GetChannelMapping(function);
-      if ((object) mapping != null)
+      if (mapping != null)
       {
         ColorProfile profile = FunctionChannelMapper.GetColorProfile(function);
         if (profile != null)
           return cache.GetPairs(mapping, profile);
       }
-      return (FunctionChannelMapper.ChannelPair[]) null;
+      return null;
     }
 
     private static ColorProfile GetColorProfile(DeviceFunction function)
@@ -121,7 +121,7 @@ namespace Torverex.OldRenderEngine.Internal
 
         internal bool Matches(FunctionChannelMapper.MappingEntry b)
         {
-          return (object) b.Mapping == (object) this.Mapping && (object) b.Profile == (object) this.Profile;
+          return b.Mapping == Mapping && b.Profile == Profile;
         }
       }
     }
@@ -151,7 +151,7 @@ namespace Torverex.OldRenderEngine.Internal
             x.Add(channel.Offset);
           }
         }
-        FunctionChannelMapper.ChannelPair[] pairArray = (FunctionChannelMapper.ChannelPair[]) null;
+        FunctionChannelMapper.ChannelPair[] pairArray = null;
         // Pairs stays null when nothing matched, and the caller counts that as unmapped.
         if (r.Count > 0)
         {

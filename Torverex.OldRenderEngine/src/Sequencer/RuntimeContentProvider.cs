@@ -145,13 +145,13 @@ namespace Torverex.OldRenderEngine.Sequencer
 					float val = value;
 
 					// Make sure it is in the right range.
-					if (value < (float)0)
+					if (value < 0)
 					{
-						val = (float)0;
+						val = 0;
 					}
-					else if (value > (float)100)
+					else if (value > 100)
 					{
-						val = (float)100;
+						val = 100;
 					}
 
 					// Set the value.

@@ -18,7 +18,7 @@ namespace Torverex.OldRenderEngine.Dmx.Topology
           "DMX Value Channel",
           ByteFaderFuncSpec.Class,
           DmxSlaveBusInterface.Type,
-          (IStringAttributeDescriptor)null,
-          (IEnumerable<IAttributeDescriptorBase>)null);
+          null,
+          null);
   }
 }

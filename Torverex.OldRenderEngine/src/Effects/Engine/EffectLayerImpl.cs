@@ -90,7 +90,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 			{
 				_size = size;
 				_sizeValid = true;
-				IPositionDependentEffect<TPositionType> preparedEffect = (IPositionDependentEffect<TPositionType>)_effect;
+				IPositionDependentEffect<TPositionType> preparedEffect = _effect;
 				if (preparedEffect != null)
 				{
 					preparedEffect.UpdateSize(size);
@@ -104,7 +104,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 			{
 				_positions = positions;
 				_positionsValid = true;
-				IPositionDependentEffect<TPositionType> preparedEffect = (IPositionDependentEffect<TPositionType>)_effect;
+				IPositionDependentEffect<TPositionType> preparedEffect = _effect;
 				if (preparedEffect != null)
 				{
 					preparedEffect.UpdateTargetPositions(positions);
@@ -171,11 +171,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 					_effect.Release();
 					if (_sizeValid)
 					{
-						((IPositionDependentEffect<TPositionType>)_effect).UpdateSize(_size);
+                        _effect.UpdateSize(_size);
 					}
 					if (_positionsValid)
 					{
-						((IPositionDependentEffect<TPositionType>)_effect).UpdateTargetPositions(_positions);
+                        _effect.UpdateTargetPositions(_positions);
 					}
 				}
 			}

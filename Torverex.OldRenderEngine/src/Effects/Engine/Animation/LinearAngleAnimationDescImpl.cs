@@ -14,7 +14,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
     {
       // Plain linear blend of the two numbers. Example: from 350, to 10 at half way gives 180; no
       // wrap-around is taken.
-      double progress = (double)elapsed / (double)duration;
+      double progress = elapsed / (double)duration;
       return from * (1.0 - progress) + to * progress;
     }
 

@@ -18,7 +18,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         {
             // range is at least 1 here because the base class only interpolates between two
             // distinct sorted keys. For example, position 25 with range 100 gives 0.25.
-            double fraction = (double)position / (double)range;
+            double fraction = position / (double)range;
             return low * (1 - fraction) + high * fraction;
         }
     }

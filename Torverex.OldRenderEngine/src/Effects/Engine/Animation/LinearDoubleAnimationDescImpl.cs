@@ -13,7 +13,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
     protected override object Interpolate(object previousValue, double from, double to, long elapsed, long duration)
     {
       // Linear blend. Example: 0 to 10 with elapsed 3 of 4 gives 7.5.
-      double progress = (double)elapsed / (double)duration;
+      double progress = elapsed / (double)duration;
       return from * (1.0 - progress) + to * progress;
     }
 

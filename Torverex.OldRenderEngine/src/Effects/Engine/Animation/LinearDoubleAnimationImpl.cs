@@ -16,7 +16,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
         protected override object Interpolate(object previousValue, double low, double high, long position, long range)
         {
-            double fraction = (double)position / (double)range;
+            double fraction = position / (double)range;
             return low * (1 - fraction) + high * fraction;
         }
     }

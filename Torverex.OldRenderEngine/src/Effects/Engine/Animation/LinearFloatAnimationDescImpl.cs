@@ -13,7 +13,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
     protected override object Interpolate(object previousValue, float from, float to, long elapsed, long duration)
     {
       // Linear blend in single precision. Example: 2 to 4 with elapsed 1 of 4 gives 2.5.
-      float progress = (float)elapsed / (float)duration;
+      float progress = elapsed / (float)duration;
       return from * (1f - progress) + to * progress;
     }
 

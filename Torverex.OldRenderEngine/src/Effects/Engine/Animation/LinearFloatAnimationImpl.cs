@@ -17,7 +17,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         protected override object Interpolate(object previousValue, float low, float high, long position, long range)
         {
             // Single-precision division; very large tick values lose precision in the fraction.
-            float fraction = (float)position / (float)range;
+            float fraction = position / (float)range;
             return low * (1 - fraction) + high * fraction;
         }
     }

@@ -23,7 +23,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
     protected override object Interpolate(object previousValue, double from, double to, long elapsed, long duration)
     {
-      double progress = (double)elapsed / (double)duration;
+      double progress = elapsed / (double)duration;
       // Example: from 1 to 3 at half way gives 2 for the chosen component.
       double value = from * (1.0 - progress) + to * progress;
       int dimensionCount = this.dimensions;

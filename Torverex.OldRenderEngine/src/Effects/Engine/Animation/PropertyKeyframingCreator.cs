@@ -191,8 +191,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             {
                 // The range's Min and Max must box to exactly T, otherwise the unboxing cast
                 // throws InvalidCastException (an int range on a float property, for example).
-                min = (T)(object)clampingAttr.Min;
-                max = (T)(object)clampingAttr.Max;
+                min = (T)clampingAttr.Min;
+                max = (T)clampingAttr.Max;
             }
 
             anim.FindPropertyByIdentifier(KeyFrameAnimationDescription.PropertyNameKeyFrames).Value =
@@ -205,7 +205,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             anim.SetPropertyValue(VectorAnimation.PropertyComponent, component);
             anim.SetPropertyValue(VectorAnimation.PropertyDimensions, dimensions);
 
-            SetKeyframes(anim, single, (ContentObjectPropertyValueRangeAttribute)null);
+            SetKeyframes(anim, single, null);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
       if (property.Description == this.keyFramesProperty)
       {
         CollectionPropertyValue<KeyValuePair<long, TValue>> value = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TValue>>>)property).Value;
-        this.keyFrames = (((value != null) ? value.Elements : null) as IList<KeyValuePair<long, TValue>>);
+        this.keyFrames = (value != null) ? value.Elements : null;
       }
     }
   }

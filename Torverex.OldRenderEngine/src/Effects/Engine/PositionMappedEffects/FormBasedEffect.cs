@@ -55,7 +55,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 					// The prepared effect holds a reference until AfterUpdate releases it, so it
 					// stays valid through the render pass.
 					_preparedEffect = _effect;
-					((IRuntimeContentObject)_preparedEffect).AddReference();
+                    _preparedEffect.AddReference();
 				}
 			}
 		}
@@ -64,7 +64,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		{
 			if (_preparedEffect != null)
 			{
-				((IRuntimeContentObject)_preparedEffect).Release();
+                _preparedEffect.Release();
 				_preparedEffect = null;
 			}
 
@@ -84,7 +84,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 				if (property.Description.Identifier == PolygonEffect.PropertyNameEffect)
 				{
 					_effect = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
-					SafeRelease((IRuntimeContentObject)_effect);
+					SafeRelease(_effect);
 
 					_effectPreparationRequired = true;
 				}

@@ -31,7 +31,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 				if (property.Description.Identifier == RectangleEffect.PropertyNameEffect)
 				{
 					_effect = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
-					SafeRelease((IRuntimeContentObject)_effect);
+					SafeRelease(_effect);
 
 					_effectPreparationRequired = true;
 				}

@@ -35,8 +35,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             : base(owner, type, id, TilingEffect.PropertyNameEffect, designTimeObjectIdentificator)
         {
             // Starting columns and rows come from the property values.
-            this.columns = this.GetPropertyValue<Int32, int>((ContentObjectPropertyDescriptor<int, int>)TilingEffect.PropertyColumns);
-            this.rows = this.GetPropertyValue<Int32, int>((ContentObjectPropertyDescriptor<int, int>)TilingEffect.PropertyRows);
+            this.columns = this.GetPropertyValue<Int32, int>(TilingEffect.PropertyColumns);
+            this.rows = this.GetPropertyValue<Int32, int>(TilingEffect.PropertyRows);
         }
         #endregion
 
@@ -92,10 +92,10 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             {
                 // Scaling by 0.9999 keeps an exact 1.0 in the last tile; with 4 columns x=1 gives
                 // tile 3 and local value 1, not tile 4 and 0.
-                int num = (int)(positions[i].X * (double)this.columns * 0.9999);
-                int num2 = (int)(positions[i].Y * (double)this.rows * 0.9999);
+                int num = (int)(positions[i].X * columns * 0.9999);
+                int num2 = (int)(positions[i].Y * rows * 0.9999);
                 // With 4 columns, x=0.3 is in tile 1 and gets local value (0.3-0.25)*4 = 0.2.
-                array[i] = new Vector2D((positions[i].X - (double)num / (double)this.columns) * (double)this.columns, (positions[i].Y - (double)num2 / (double)this.rows) * (double)this.rows);
+                array[i] = new Vector2D((positions[i].X - num / (double)this.columns) * columns, (positions[i].Y - num2 / (double)this.rows) * rows);
             }
 
             return array;
@@ -105,7 +105,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
         {
             // Each tile gets a fraction of the full size; zero columns or rows yields an infinite
             // size.
-            return new Vector2D(size.X / (double)this.columns, size.Y / (double)this.rows);
+            return new Vector2D(size.X / columns, size.Y / rows);
         }
         #endregion
 

@@ -160,7 +160,7 @@ namespace A
         protected override void OnPrepared(long time, long length)
         {
             base.OnPrepared(time, length);
-            this.channel = base.GetPropertyValue<RgbwaChannel, RgbwaChannel>((ContentObjectPropertyDescriptor<RgbwaChannel, RgbwaChannel>)RgbwaChannelEffect.PropertyChannel);
+            this.channel = base.GetPropertyValue<RgbwaChannel, RgbwaChannel>(RgbwaChannelEffect.PropertyChannel);
         }
         Torverex.Content.Model.ContentObjectType Torverex.OldRenderEngine.Effects.Engine.IEffect.Type
         {

@@ -72,7 +72,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
 			{
 				// This cast throws if the property carries a different collection type.
 				var rcpv = (RuntimeProperty<CollectionPropertyValue<Vector3D>>)property;
-				var value = rcpv.Value as CollectionPropertyValue<Vector3D>;
+				var value = rcpv.Value;
 				if (value != null)
 				{
 					FunctionPositions = value.ToArray();
@@ -82,7 +82,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Scenes
 			else if (property.Description == ContentScene.PropertyFunctionSizes)
 			{
 				var rcpv = (RuntimeProperty<CollectionPropertyValue<Size3D>>)property;
-				var value = rcpv.Value as CollectionPropertyValue<Size3D>;
+				var value = rcpv.Value;
 				if (value != null)
 				{
 					FunctionSizes = value.ToArray();

@@ -508,8 +508,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 // 1920x1080 display over 960x1080 encoded gives scale 2 and an image of 960x540.
                 if ((_videoItem.Width > _videoItem.EncodedWidth) || (_videoItem.Height > _videoItem.EncodedHeight))
                 {
-                    double widthRatio  = (double)_videoItem.Width  / (double)_videoItem.EncodedWidth;
-                    double heightRatio = (double)_videoItem.Height / (double)_videoItem.EncodedHeight;
+                    double widthRatio  = _videoItem.Width / (double)_videoItem.EncodedWidth;
+                    double heightRatio = _videoItem.Height / (double)_videoItem.EncodedHeight;
                     double scale = heightRatio > widthRatio ? heightRatio : widthRatio;
 
                     imageWidth  = (int)(_videoItem.Width  / scale);
@@ -552,7 +552,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 {
                     if (format != VideoLibraryImageFormat.Rgb
                         || planeCount != 1
-                        || (!planesSeparated || imageStrides[0] != (uint)(encodedWidth * 4)))
+                        || (!planesSeparated || imageStrides[0] != encodedWidth * 4))
                     {
                         return;
                     }
@@ -634,8 +634,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                                 _offsets[i] = y * (uint)imageStrides[0] + x + (uint)imageOffsets[0];
                                 // In the separate planes each chroma byte covers a 2x2 block of
                                 // luma pixels. Example: x=7, y=5 gives row 2 and column 3.
-                                _offsetsU[i] = (y / 2) * (uint)imageStrides[1] + (uint)(x / 2) + (uint)imageOffsets[1];
-                                _offsetsV[i] = (y / 2) * (uint)imageStrides[2] + (uint)(x / 2) + (uint)imageOffsets[2];
+                                _offsetsU[i] = (y / 2) * (uint)imageStrides[1] + x / 2 + (uint)imageOffsets[1];
+                                _offsetsV[i] = (y / 2) * (uint)imageStrides[2] + x / 2 + (uint)imageOffsets[2];
                             }
                             else
                             {

@@ -24,9 +24,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
         /// </summary>
         protected override unsafe bool DoRender(long time, long length, int startChannel, IValueBuffer<HdrIntensity> buffer)
         {
-            HdrIntensity propertyValue = this.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)FadeIntensityEffect.PropertyStartintensity);
-            HdrIntensity propertyValue2 = this.GetPropertyValue<HdrIntensity, HdrIntensity>((ContentObjectPropertyDescriptor<HdrIntensity, HdrIntensity>)FadeIntensityEffect.PropertyStopintensity);
-            HdrIntensity hdrIntensity = new HdrIntensity(propertyValue.I + (float)((double)time / (double)length * (double)(propertyValue2.I - propertyValue.I)), propertyValue.A + (float)((double)time / (double)length * (double)(propertyValue2.A - propertyValue.A)));
+            HdrIntensity propertyValue = this.GetPropertyValue<HdrIntensity, HdrIntensity>(FadeIntensityEffect.PropertyStartintensity);
+            HdrIntensity propertyValue2 = this.GetPropertyValue<HdrIntensity, HdrIntensity>(FadeIntensityEffect.PropertyStopintensity);
+            HdrIntensity hdrIntensity = new HdrIntensity(propertyValue.I + (float)(time / (double)length * (double)(propertyValue2.I - propertyValue.I)), propertyValue.A + (float)(time / (double)length * (double)(propertyValue2.A - propertyValue.A)));
             fixed (HdrIntensity* ptr = buffer.Data)
             {
                 for (int i = 0; i < buffer.Length; i++)

@@ -107,7 +107,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
     protected override unsafe bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
-      var timeOffset = (double)timeStamp / 100000.0 * this.speed;
+      var timeOffset = timeStamp / 100000.0 * this.speed;
 
       fixed (int* permutation = SimplexNoiseEffectRenderer.Permutation)
       fixed (Vector3D* gradients = SimplexNoiseEffectRenderer.Gradients)

@@ -71,7 +71,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects
 
     protected override unsafe bool DoRender(long timeStamp, long deltaTimeStamp, int startIndex, IValueBuffer<HdrIntensity> buffer)
     {
-      var time = (double)timeStamp / 100000.0 * this.speed;
+      var time = timeStamp / 100000.0 * this.speed;
 
       fixed (double* positions = &this.coordinates[startIndex])
       fixed (HdrIntensity* data = buffer.Data)
