@@ -44,7 +44,7 @@ namespace Torverex.Scripting.Compatibility
         /// Constructor from 8 bit components (0 to 255 map to 0 to 1); the colour is opaque.
         /// </summary>
         public ProPhotoColor(byte r, byte g, byte b)
-            : this(r, g, b, (byte)255)
+            : this(r, g, b, 255)
         {
         }
 
