@@ -75,7 +75,7 @@ namespace Torverex.StreamingAcn
             header->DmpVector = VectorDmpSetProperty;
             header->AddressTypeAndDataType = DmpAddressAndDataType;
             header->FirstPropertyAddress = 0;
-            header->AddressIncrement = Swap((ushort)1);
+            header->AddressIncrement = Swap(1);
             header->PropertyValueCount = Swap((ushort)(slots + 1));
             header->PropertyValues[0] = startCode;
 
