@@ -55,7 +55,7 @@ namespace Torverex.Sympholight.Devices
             {
                 foreach (var device in devices)
                 {
-                    DeleteObject(((IAttributedElement) device).ID.ToString());
+                    DeleteObject(device.ID.ToString());
                 }
             }
             finally
@@ -90,7 +90,7 @@ namespace Torverex.Sympholight.Devices
         /// </summary>
         void CreateDevice(ISystemDevice systemDevice)
         {
-            var newDevice = (ConfiguredDeviceSympholight)CreateObject(SystemModelObserver<ConfiguredDeviceSympholight>.DeviceTypeNameFromSystemDeviceType(systemDevice.Type), ((IAttributedElement) systemDevice).ID.ToString());
+            var newDevice = (ConfiguredDeviceSympholight)CreateObject(SystemModelObserver<ConfiguredDeviceSympholight>.DeviceTypeNameFromSystemDeviceType(systemDevice.Type), systemDevice.ID.ToString());
             // A null result from CreateObject, or one that is not this type, is skipped without
             // configuring it.
             newDevice?.Configure(systemDevice, true);

@@ -94,7 +94,7 @@ namespace Torverex.Sympholight.Devices
         {
             if (IsSupportedType(busInterface.Device))
             {
-                var device = GetObject(((IAttributedElement)(busInterface.Device)).ID.ToString());
+                var device = GetObject(busInterface.Device.ID.ToString());
                 ConfigureDevice(device, busInterface.Device);
             }
         }
@@ -103,7 +103,7 @@ namespace Torverex.Sympholight.Devices
         {
             if (IsSupportedType(busInterface.Device))
             {
-                var device = GetObject(((IAttributedElement)(busInterface.Device)).ID.ToString());
+                var device = GetObject(busInterface.Device.ID.ToString());
                 ConfigureDevice(device, busInterface.Device);
             }
         }
@@ -116,7 +116,7 @@ namespace Torverex.Sympholight.Devices
                 if (attribute.Descriptor == EthernetBusInterface.AttributeMac || attribute.Descriptor == SymplBusInterface.AttributeUniqueId)
                 {
                     var device = busInterface.Device;
-                    var configuredDevice = GetObject(((IAttributedElement)device).ID.ToString());
+                    var configuredDevice = GetObject(device.ID.ToString());
                     // Devices that are not in the repository are skipped.
                     if (configuredDevice != null)
                     {
@@ -129,7 +129,7 @@ namespace Torverex.Sympholight.Devices
                 // A unique ID change reported on the system device itself also reconfigures it.
                 if (attribute.Descriptor == SymplBusInterface.AttributeUniqueId)
                 {
-                    var configuredDevice = GetObject(((IAttributedElement) systemDevice).ID.ToString());
+                    var configuredDevice = GetObject(systemDevice.ID.ToString());
                     if (configuredDevice != null)
                     {
                         ConfigureDevice(configuredDevice, systemDevice);
