@@ -73,7 +73,7 @@ namespace Torverex.Sympholight.EDmx
 		{
 			// During a bulk update, notifications and mapping reloads are skipped so they do not
 			// run once per property.
-			if (((DistributedObject)this).Owner.IsBulkUpdating)
+			if (this.Owner.IsBulkUpdating)
 				return;
 
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property.Name));
@@ -86,7 +86,7 @@ namespace Torverex.Sympholight.EDmx
 
 		protected override void OnReload()
 		{
-			if (((DistributedObject)this).Owner.IsBulkUpdating)
+			if (this.Owner.IsBulkUpdating)
 				return;
 
 			foreach (var name in KnownProperties)
