@@ -14,7 +14,7 @@ public class RdmDeviceInfo
         _device = device;
         // The loop trusts DeviceInfo.SensorCount; if it exceeds the loaded sensor definitions or
         // properties, RdmSensorInfo throws.
-        _sensors = new List<RdmSensorInfo>((int) _device.DeviceInfo.SensorCount);
+        _sensors = new List<RdmSensorInfo>(_device.DeviceInfo.SensorCount);
         // A byte counter suits a count held in a byte; a count of 0 yields an empty sensor list.
         for (byte i = 0; i < _device.DeviceInfo.SensorCount; ++i)
             _sensors.Add(new RdmSensorInfo(_device, i));
