@@ -113,7 +113,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 
 			// The cast requires the wrapped port to implement IRdmRootDeviceProvider. A null
 			// result becomes RdmRootDeviceNotFoundException.
-			var rootDevice = ((IRdmRootDeviceProvider)_rdmPort).GetRootDeviceByUid(manufacturerId, deviceId);
+			var rootDevice = _rdmPort.GetRootDeviceByUid(manufacturerId, deviceId);
 			if (rootDevice != null) {
 				return new RdmRootDevice(rootDevice);
 			}
@@ -140,7 +140,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			((IRdmCommandSender)_rdmPort).SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
+            _rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
 		}
 
 		public void SendBroadcast(IRdmCommand command, ushort manufacturerId) {
@@ -155,7 +155,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			((IRdmCommandSender)_rdmPort).SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
+            _rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId) {
@@ -170,7 +170,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			((IRdmCommandSender)_rdmPort).Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId);
+            _rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId, ushort subDeviceId) {
@@ -185,7 +185,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			((IRdmCommandSender)_rdmPort).Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId, subDeviceId);
+            _rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId, subDeviceId);
 		}
 
 		public void Send(IRdmCommand command, IRdmDeviceId rdmDeviceId) {
@@ -205,7 +205,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			((IRdmCommandSender)_rdmPort).Send(command, rdmDeviceId);
+            _rdmPort.Send(command, rdmDeviceId);
 
 		}
 		#endregion

@@ -65,7 +65,7 @@ namespace Torverex.Sympholight.Scripting.Providers
             // reported even to an unlicensed caller.
             if (command == null) throw new ArgumentNullException(nameof(command));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
-            ((IRdmCommandSender)ScriptServiceLocator.Rdm).SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
+            ScriptServiceLocator.Rdm.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Torverex.Sympholight.Scripting.Providers
         {
             if (command == null) throw new ArgumentNullException(nameof(command));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
-            ((IRdmCommandSender)ScriptServiceLocator.Rdm).SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
+            ScriptServiceLocator.Rdm.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Torverex.Sympholight.Scripting.Providers
         {
             if (command == null) throw new ArgumentNullException(nameof(command));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
-            ((IRdmCommandSender)ScriptServiceLocator.Rdm).Send(
+            ScriptServiceLocator.Rdm.Send(
                 ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId,
                 deviceId);
         }
@@ -95,7 +95,7 @@ namespace Torverex.Sympholight.Scripting.Providers
         {
             if (command == null) throw new ArgumentNullException(nameof(command));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
-            ((IRdmCommandSender)ScriptServiceLocator.Rdm).Send(
+            ScriptServiceLocator.Rdm.Send(
                 ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload),
                 manufacturerId, deviceId, subDeviceId);
         }
@@ -109,7 +109,7 @@ namespace Torverex.Sympholight.Scripting.Providers
             if (command == null) throw new ArgumentNullException(nameof(command));
             if (rdmDeviceId == null) throw new ArgumentNullException(nameof(rdmDeviceId));
             ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Runtime, MethodBase.GetCurrentMethod());
-            ((IRdmCommandSender)ScriptServiceLocator.Rdm).Send(command, rdmDeviceId);
+            ScriptServiceLocator.Rdm.Send(command, rdmDeviceId);
         }
 
         /// <summary>
