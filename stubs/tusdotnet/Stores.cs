@@ -75,7 +75,7 @@ namespace tusdotnet.Stores
         public Task<long?> GetUploadLengthAsync(string fileId, CancellationToken cancellationToken)
         {
             string path = DataPath(fileId) + ".uploadlength";
-            long? length = File.Exists(path) ? long.Parse(File.ReadAllText(path), CultureInfo.InvariantCulture) : (long?)null;
+            long? length = File.Exists(path) ? long.Parse(File.ReadAllText(path), CultureInfo.InvariantCulture) : null;
             return Task.FromResult(length);
         }
 
@@ -142,7 +142,7 @@ namespace tusdotnet.Stores
         public Task<DateTimeOffset?> GetExpirationAsync(string fileId, CancellationToken cancellationToken)
         {
             string path = DataPath(fileId) + ".expiration";
-            DateTimeOffset? expires = File.Exists(path) ? DateTimeOffset.Parse(File.ReadAllText(path), CultureInfo.InvariantCulture) : (DateTimeOffset?)null;
+            DateTimeOffset? expires = File.Exists(path) ? DateTimeOffset.Parse(File.ReadAllText(path), CultureInfo.InvariantCulture) : null;
             return Task.FromResult(expires);
         }
 
