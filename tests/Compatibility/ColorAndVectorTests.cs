@@ -54,7 +54,7 @@ namespace Torverex.Tests.Compatibility
         [Fact]
         public void HtmlStringRoundTrips()
         {
-            var color = new ProPhotoColor((byte)255, (byte)0, (byte)128, (byte)64);
+            var color = new ProPhotoColor(255, 0, 128, 64);
             Assert.Equal("#40FF0080", color.ToHtmlString());
             Assert.Equal(color, new ProPhotoColor(color.ToHtmlString()));
             Assert.Equal(1f, new ProPhotoColor("#FF0000").A);

@@ -77,7 +77,7 @@ namespace Torverex.Tests.Controller
             var data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
             fixed (byte* pointer = data)
             {
-                Assert.True(((IDmxOutputDevice)universe).ScheduleNextFrame(pointer, new[] { 0 }, new byte[] { 0 }, HighResolutionCounter.Microseconds, 1));
+                Assert.True(universe.ScheduleNextFrame(pointer, new[] { 0 }, new byte[] { 0 }, HighResolutionCounter.Microseconds, 1));
             }
 
             var dmx = capture.WaitFor(p => p.OpCode == 0x5000);
@@ -106,7 +106,7 @@ namespace Torverex.Tests.Controller
             var data = new byte[] { 200, 100 };
             fixed (byte* pointer = data)
             {
-                Assert.True(((IDmxOutputDevice)universe).ScheduleNextFrame(pointer, new[] { 0 }, new byte[] { 0 }, HighResolutionCounter.Microseconds, 1));
+                Assert.True(universe.ScheduleNextFrame(pointer, new[] { 0 }, new byte[] { 0 }, HighResolutionCounter.Microseconds, 1));
             }
             var dmx = capture.WaitFor(p => p.OpCode == 0x5000);
             Assert.NotNull(dmx);

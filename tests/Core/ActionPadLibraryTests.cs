@@ -13,7 +13,7 @@ namespace Torverex.Tests.Core
         public void Player_Position_Of_An_Unknown_Sequence_Is_Empty()
         {
             var library = new ActionPadLibrary(new DesignTimeContent("Show"), new RuntimeContent(), null);
-            string playerPosition = ((ContentObjectPropertyDescriptor)Sequence.PropertyPlayerPosition).DisplayName;
+            string playerPosition = Sequence.PropertyPlayerPosition.DisplayName;
 
             Assert.Equal("", library.GetPropertyValue("No such sequence", playerPosition));
         }

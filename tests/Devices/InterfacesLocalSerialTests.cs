@@ -28,7 +28,7 @@ namespace Torverex.Tests.Devices
       int fd = posix_openpt(0x2 | 0x100); // O_RDWR | O_NOCTTY
       if (fd < 0 || grantpt(fd) != 0 || unlockpt(fd) != 0) throw new IOException("no pseudo terminal");
       SlaveName = Marshal.PtrToStringAnsi(ptsname(fd));
-      Master = new FileStream(new SafeFileHandle((IntPtr)fd, true), FileAccess.ReadWrite, 1);
+      Master = new FileStream(new SafeFileHandle(fd, true), FileAccess.ReadWrite, 1);
     }
 
     public string SlaveName { get; }

@@ -47,7 +47,7 @@ namespace Torverex.Tests.Devices
         FontSize = 14,
         HorizontalAlignment = HorizontalAlignment.Right,
         VerticalAlignment = VerticalAlignment.Bottom,
-        ForegroundColor = new ProPhotoColor((byte)255, (byte)0, (byte)0),
+        ForegroundColor = new ProPhotoColor(255, 0, 0),
         FontWeight = FontWeight.Bold,
       };
       layout.AddItems(true, label);

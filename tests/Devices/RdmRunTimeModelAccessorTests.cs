@@ -19,7 +19,7 @@ namespace Torverex.Tests.Devices
     {
       var model = new RdmRunTimeModel(null);
       var controllerId = Guid.NewGuid();
-      model.RdmAccessor = DmxInterfaceRepositoryTests.Stub.Create<IRdmAccessor>(("GetPortIndicesForController", (IList<byte>)new List<byte> { 0, 1 }));
+      model.RdmAccessor = DmxInterfaceRepositoryTests.Stub.Create<IRdmAccessor>(("GetPortIndicesForController", new List<byte> { 0, 1 }));
       model.AddTopologyElement(new RdmTopologyElement(new RdmModelElementId(controllerId, RdmModelElementTarget.Controller), DateTime.Now, model));
       foreach (byte port in new byte[] { 0, 1 })
         model.AddTopologyElement(new RdmTopologyElement(new RdmModelElementId(controllerId, RdmModelElementTarget.Port) { PortId = port }, DateTime.Now, model));

@@ -187,7 +187,7 @@ namespace Torverex.Tests.ENet
             // What the DMX interface repository does with an RDM-capable interface: one RDM
             // controller for the interface and one engine port per DMX output.
             rdmManager.AddControllerDevice(dmx);
-            RdmControllerDevice rdmController = rdmManager.GetControllerDevice((ITorverexDmxRdmInterface)dmx);
+            RdmControllerDevice rdmController = rdmManager.GetControllerDevice(dmx);
             Assert.NotNull(rdmController);
             var port = new RdmPortDevice(new RdmStateContext(), rdmController, 0, rdmManager.NextInternalPropertyId);
             rdmController.AddPort(port);

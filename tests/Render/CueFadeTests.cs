@@ -78,7 +78,7 @@ namespace Torverex.Tests.Render
             ContentRenderPipeline.RegisterChannelManagerFactory(new Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.RgbwChannelsManagerFactory(new ChannelSpecsManager(RgbwFaderFuncSpec.Class, groups)));
             show.Pipeline = new ContentRenderPipeline("Test", show.Engine);
             show.Live = show.Pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
-            show.Channels = (GenericChannelsManager<HdrIntensity>)show.Live.ChannelsManager;
+            show.Channels = show.Live.ChannelsManager;
             var type = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Types.IDeviceFunctionType>(m => m == "get_FunctionClass" ? IntensityFaderFuncSpec.Class : null);
             var descriptor = Fake.Of<Torverex.Devices.Contracts.Internal.Configuration.Descriptors.IDeviceFunctionDescriptor>(m => m == "get_Type" ? type : null);
             show.A = Fake.Of<IDeviceFunction>(m => m == "get_Descriptor" ? descriptor : null);

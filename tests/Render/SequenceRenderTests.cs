@@ -102,7 +102,7 @@ namespace Torverex.Tests.Render
             ContentRenderPipeline.RegisterChannelManagerFactory(new Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.RgbwChannelsManagerFactory(new ChannelSpecsManager(RgbwFaderFuncSpec.Class, groups)));
             show.Pipeline = new ContentRenderPipeline("Test", show.Engine);
             show.Live = show.Pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
-            show.Channels = (GenericChannelsManager<HdrIntensity>)show.Live.ChannelsManager;
+            show.Channels = show.Live.ChannelsManager;
             show.A = IntensityFunction();
             show.B = IntensityFunction();
             specs.AddChannels(new[] { show.A, show.B });

@@ -42,7 +42,7 @@ namespace Torverex.Tests.Render
                 ContentRenderPipeline.RegisterChannelManagerFactory(new Torverex.OldRenderEngine.Effects.Engine.RgbwEffects.RgbwChannelsManagerFactory(new ChannelSpecsManager(RgbwFaderFuncSpec.Class, groups)));
                 var pipeline = new ContentRenderPipeline("Setup", engine);
                 var live = pipeline.GetLiveModelChannelsManager<HdrIntensity>(IntensityFaderFuncSpec.Class);
-                var channels = (GenericChannelsManager<HdrIntensity>)live.ChannelsManager;
+                var channels = live.ChannelsManager;
                 IDeviceFunction a = Function(), b = Function();
                 specs.AddChannels(new[] { a, b });
                 engine.ModuleUpdateCoordinator.Update();

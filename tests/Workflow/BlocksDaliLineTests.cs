@@ -73,7 +73,7 @@ namespace Torverex.Tests.Workflow
         private void ReceiveButtonEvent(ushort eventInfo)
         {
             var engine = (DaliLineEngine)_daliManager.GetDaliLine(_bus.ID).LineEngine;
-            var frame = new DaliCommandFrame((byte)(eventInfo & 0xFF), (byte)((1 << 2) | ((eventInfo >> 8) & 0x03)), (byte)(InputShortAddress << 1), 24,
+            var frame = new DaliCommandFrame((byte)(eventInfo & 0xFF), (byte)((1 << 2) | ((eventInfo >> 8) & 0x03)), InputShortAddress << 1, 24,
                 0, false, CommandPriority.Priority1, BusReflectionState.Bus, 0, engine.LineNo, SignalDirection.ToEngine);
             engine.OnDaliCommandFrameReceived(this, new ValueEventArgs<IDaliCommandFrame>(frame));
         }

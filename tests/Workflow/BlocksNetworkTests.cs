@@ -54,12 +54,12 @@ namespace Torverex.Tests.Workflow
             var port = FreeUdpPort();
             var receiver = _host.Create(UdpReceiverBlock.Type);
             receiver.GetProperty(UdpReceiverBlock.PropertyIpAddress).Value = IPAddress.Loopback.ToString();
-            receiver.GetProperty(UdpReceiverBlock.PropertyListenPort).Value = (long)port;
+            receiver.GetProperty(UdpReceiverBlock.PropertyListenPort).Value = port;
             receiver.GetProperty(UdpReceiverBlock.PropertyFilterString).Value = "lamp";
 
             var sender = _host.Create(UdpSenderBlock.Type);
             sender.GetProperty(UdpSenderBlock.PropertyIpAddress).Value = IPAddress.Loopback.ToString();
-            sender.GetProperty(UdpSenderBlock.PropertyPort).Value = (long)port;
+            sender.GetProperty(UdpSenderBlock.PropertyPort).Value = port;
             var text = _host.Create(StringBuilderBlock.Type);
             text.GetPort(StringBuilderBlock.Output).Connect(sender.Ports.First(p => p.Identifier == UdpSenderBlock.PortPacket.Identifier));
 
@@ -94,7 +94,7 @@ namespace Torverex.Tests.Workflow
             {
                 var mail = _host.Create(SendMailBlock.Type);
                 mail.GetProperty(SendMailBlock.PropertyHost).Value = IPAddress.Loopback.ToString();
-                mail.GetProperty(SendMailBlock.PropertyPort).Value = (long)((IPEndPoint)listener.LocalEndpoint).Port;
+                mail.GetProperty(SendMailBlock.PropertyPort).Value = ((IPEndPoint)listener.LocalEndpoint).Port;
                 mail.GetProperty(SendMailBlock.PropertyEncryption).Value = SendMailEncryption.None;
                 mail.GetProperty(SendMailBlock.PropertyFrom).Value = "show@example.org";
                 mail.GetProperty(SendMailBlock.PropertyTo).Value = "caretaker@example.org; desk@example.org";

@@ -230,7 +230,7 @@ namespace Torverex.Tests.Workflow
             Thread.Sleep(1500);
             Assert.Equal(false, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
 
-            trigger.GetProperty(AstronomicBlock.PropertyTimeOffset).Value = (long)offset;
+            trigger.GetProperty(AstronomicBlock.PropertyTimeOffset).Value = offset;
             WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true));
             Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
         }
