@@ -109,9 +109,7 @@ namespace SympholightCore.AppConfiguration
                 WorkflowTemplateTargetUpdater12To13());
             _modelLifetimeManager.DesignTimeWorkflowModel.Scheduler =
                 WorkflowScheduler;
-            // The line above casts the design-time model to its concrete type to attach the
-            // scheduler, and throws InvalidCastException for any other implementation. The
-            // template input, output and container factories are registered first among the
+            // The template input, output and container factories are registered first among the
             // design-time factories.
             _modelLifetimeManager.DesignTimeWorkflowModel.RegisterBlockFactory(TemplateInputDesignTimeBlockFactory
                 .Instance);

@@ -91,8 +91,7 @@ namespace A
                     }
                     var itemData = new ItemData();
                     itemData.Id     = item.Id;
-                    // Assumes every item has a device that implements IAttributedElement. If it
-                    // does not, the cast throws.
+                    // Assumes every item has a device.
                     itemData.Name   = item.Device.Name;
                     itemData.PosX   = item.PosX;
                     itemData.PosY   = item.PosY;

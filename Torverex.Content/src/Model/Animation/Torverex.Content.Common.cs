@@ -398,8 +398,8 @@ namespace Torverex.Content.Internal {
         }
         public static readonly ApFontFamilyStringPropertyType Instance = new ApFontFamilyStringPropertyType();
         protected override Torverex.Content.Model.DesignTimeProperty<string> CreateDesignTimeInstance(Torverex.Content.Model.DesignTimeContentObject owner, Torverex.Content.Model.ContentObjectPropertyDescriptor<string, string> description) {
-            // The cast to ContentObjectPropertyType gives access to the string type's factory. The
-            // result is cast back to the typed property that this override must return.
+            // The string type's factory makes the property. The result is cast back to the typed
+            // property that this override must return.
             return ((Torverex.Content.Model.DesignTimeProperty<string>)(StringProperty.Type.CreateDesignTimeInstance(owner, description)));
         }
         protected override Torverex.Content.Model.RuntimeProperty<string> CreateRuntimeInstance(Torverex.Content.Model.RuntimeContentObject owner, Torverex.Content.Model.ContentObjectPropertyDescriptor<string, string> description) {

@@ -174,7 +174,7 @@ namespace Torverex.Content.Model.RgbwColorMapping
     /// </summary>
     public override string DescribeShort(DesignTimeContentObject spec)
     {
-      // The cast to object forces a reference comparison. Specs of any other type fall back to the
+      // A reference comparison. Specs of any other type fall back to the
       // base description.
       if (spec.Type == this)
       {

@@ -59,8 +59,7 @@ namespace Torverex.Content.ActionPad.Controls.ViewModel
 
             Data = updatedApImageData;
 
-            // The property descriptor is cast to the exact generic descriptor type that
-            // GetProperty needs. Media must not be null in the JSON, because reading Media.Path
+            // Media must not be null in the JSON, because reading Media.Path
             // and Media.ID would throw.
             UpdateImageProperty(Spec.GetProperty<IMediaLibraryImageItemInternal, IMediaLibraryImageItemInternal>(ApImage.PropertyPath), updatedApImageData.Media.Path, updatedApImageData.Media.ID);
         }

@@ -394,8 +394,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
                 AstronomicBlock.PropertyLocationLatitudeSign, AstronomicBlock.PropertyLocationLongitudeSign
             };
 
-            // The interchangeable-input list is passed as null explicitly. The cast picks the
-            // constructor overload.
+            // The interchangeable-input list is passed as null explicitly.
             Type = new BlockType("HumanCentricLightingBlock", "Human Centric Lighting", false, ports, properties, null);
 
             #endregion

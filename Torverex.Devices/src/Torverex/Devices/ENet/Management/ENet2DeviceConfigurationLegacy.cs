@@ -165,7 +165,7 @@ namespace Torverex.Devices.ENet.Management
                                                                         ? null
                                                                         : deviceInfo.AddressMacConnectedTo.PhysicalAddress);
             SetPropertyValueInternal(SoftwareVersionProperty, deviceInfo.VersionSoftware);
-            // Only the Build part of the hardware version is shown, cast to int.
+            // Only the Build part of the hardware version is shown.
             SetPropertyValueInternal(HardwareVersionProperty, deviceInfo.VersionHardware.Build);
 
             // Checked in this order and only the first match is used, so a type that derives from

@@ -111,8 +111,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Requesting Root-Devices via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-			// The cast requires the wrapped port to implement IRdmRootDeviceProvider. A null
-			// result becomes RdmRootDeviceNotFoundException.
+			// A null result becomes RdmRootDeviceNotFoundException.
 			var rootDevice = _rdmPort.GetRootDeviceByUid(manufacturerId, deviceId);
 			if (rootDevice != null) {
 				return new RdmRootDevice(rootDevice);

@@ -250,9 +250,8 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
 
             // Get the typed device BallastDevice to write the configuration back into.
             ILiveDaliBallast ballastDevice = m_daliOwner;
-            // Only a live ballast can receive DALI commands; any other owner returns here with
-            // every ballast setting left dirty, so the changes are sent on a later save once the
-            // owner is live.
+            // Only a live ballast can receive DALI commands; without one this returns here with
+            // every ballast setting left dirty.
             if (ballastDevice == null)
             {
                 return;
@@ -491,8 +490,7 @@ namespace Torverex.Devices.Interfaces.Dali.Topology
             SetPropertyValueInternal(DeviceType, type);
             SetPropertyValueInternal(NameProperty, identifier);
             SetPropertyValueInternal(DeviceStatus, DefaultDeviceStatusText);
-            // Stores the name of the element's type as text. The cast needs deviceTypeElement.Type
-            // to implement IAttributedElementType, and deviceTypeElement must not be null.
+            // Stores the name of the element's type as text. deviceTypeElement must not be null.
             SetPropertyValueInternal(SystemDeviceType, deviceTypeElement.Type.Name);
         }
 

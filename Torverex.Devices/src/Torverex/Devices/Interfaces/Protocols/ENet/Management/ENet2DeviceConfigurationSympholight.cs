@@ -312,7 +312,7 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Management
             this.SetPropertyValueInternal(AutomaticNodeReplacementModeProperty, inDeviceInfo.AutomaticNodeReplacementMode);
             this.SetPropertyValueInternal(MaximumLogFileAgeProperty, inDeviceInfo.MaximumLogFileAge);
             // The device reports its time zone as an index, which the provider maps to a
-            // TimeZoneInfo. The index is cast to int first.
+            // TimeZoneInfo.
             this.SetPropertyValueInternal(TimezoneProperty, this.dateTimeProvider.GetTimeZoneInfo(inDeviceInfo.TimezoneIndex));
             // Only the DateTime part of the device time is kept. DateTimeProperty is ReadOnly, so
             // this value can only change through updates from the device.
