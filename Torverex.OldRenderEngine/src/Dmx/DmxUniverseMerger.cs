@@ -277,7 +277,7 @@ namespace Torverex.OldRenderEngine.Dmx
       {
         // Clear existing universes.
         foreach (IDmxUniverse universe in _universes.Values)
-                    universe.Dispose();
+          universe.Dispose();
         _universes.Clear();
 
         // Create a universe for each bus.

@@ -171,11 +171,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 					_effect.Release();
 					if (_sizeValid)
 					{
-                        _effect.UpdateSize(_size);
+						_effect.UpdateSize(_size);
 					}
 					if (_positionsValid)
 					{
-                        _effect.UpdateTargetPositions(_positions);
+						_effect.UpdateTargetPositions(_positions);
 					}
 				}
 			}

@@ -55,7 +55,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 					// The prepared effect holds a reference until AfterUpdate releases it, so it
 					// stays valid through the render pass.
 					_preparedEffect = _effect;
-                    _preparedEffect.AddReference();
+					_preparedEffect.AddReference();
 				}
 			}
 		}
@@ -64,7 +64,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
 		{
 			if (_preparedEffect != null)
 			{
-                _preparedEffect.Release();
+				_preparedEffect.Release();
 				_preparedEffect = null;
 			}
 

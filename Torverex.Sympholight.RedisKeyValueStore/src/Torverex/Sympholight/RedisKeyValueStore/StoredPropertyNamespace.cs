@@ -159,7 +159,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore
 			{
 				newPropertySet = (IStagedSetInternal<T>)this._propertySetFactory.Create(type, this._storedRepositoryAccessor, this.RepositoryIdentifier,this.NamespaceIdentifier,this.ObjectIdentifier,propertySetIdentifier);
 				this._propertySets.Add(propertySetIdentifier, newPropertySet);
-                newPropertySet.Add(value);
+				newPropertySet.Add(value);
 				this._dirtyPropertySets.Add(propertySetIdentifier);
 			}
 

@@ -62,7 +62,7 @@ namespace Torverex.Devices.DeviceManagement.Handlers
 			var @interface = systemDevice.FindSoleInterface(SerialRs485EndpointBusInterface.Type);
 			if (@interface != null)
 			{
-                @interface.SetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId, address);
+				@interface.SetAttributeValue(SerialRs485EndpointBusInterface.AttributeModbusDeviceId, address);
 				return true;
 			}
 			return false;

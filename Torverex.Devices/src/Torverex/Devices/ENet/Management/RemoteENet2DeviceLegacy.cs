@@ -29,7 +29,7 @@ namespace Torverex.Devices.ENet.Management
            : base (
                localDevice,
                deviceInfo,
-                new ENet2DeviceConfigurationLegacy(deviceInfo, nameProperty),
+               new ENet2DeviceConfigurationLegacy(deviceInfo, nameProperty),
                // Two device types of another version lived 40 instead of 20; the ENetDeviceType
                // of this version names neither, so every device gets 20.
                20)
@@ -79,8 +79,8 @@ namespace Torverex.Devices.ENet.Management
                earliest,
                alternativeTarget ?? this._receiverEndPoint,
                0U,
-                0,
-                1,
+               0,
+               1,
                false);
         }
 
@@ -412,7 +412,7 @@ namespace Torverex.Devices.ENet.Management
                             // port, it has been taken by another host, so this side drops the
                             // connection without sending anything.
                             if (!enetDeviceInfo.AddressMacConnectedTo.PhysicalAddress.Equals (
-                                     DiscoveryDevice.Port.PhysicalAddress))
+                                    DiscoveryDevice.Port.PhysicalAddress))
                             {
                                 this._timer.Stop ();
                                 this._currentState = RemoteENet2DeviceState.Disconnected;

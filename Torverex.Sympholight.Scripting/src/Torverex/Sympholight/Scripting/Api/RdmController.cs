@@ -107,7 +107,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 			// The script's command is rebuilt through the shared builder, and only the built
 			// command reaches the wrapped controller.
 			var rdmCommand = ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload);
-            _rdmController.SendBroadcast(rdmCommand);
+			_rdmController.SendBroadcast(rdmCommand);
 
 		}
 
@@ -120,7 +120,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 			ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Basic, MethodInfo.GetCurrentMethod());
 
 			var rdmCommand = ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload);
-            _rdmController.SendBroadcast(rdmCommand, manufacturerId);
+			_rdmController.SendBroadcast(rdmCommand, manufacturerId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId) {
@@ -132,7 +132,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 			ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Basic, MethodInfo.GetCurrentMethod());
 
 			var rdmCommand = ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload);
-            _rdmController.Send(rdmCommand, manufacturerId, deviceId);
+			_rdmController.Send(rdmCommand, manufacturerId, deviceId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId, ushort subDeviceId) {
@@ -144,7 +144,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 			ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Basic, MethodInfo.GetCurrentMethod());
 
 			var rdmCommand = ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload);
-            _rdmController.Send(rdmCommand, manufacturerId, deviceId, subDeviceId);
+			_rdmController.Send(rdmCommand, manufacturerId, deviceId, subDeviceId);
 		}
 
 		public void Send(IRdmCommand command, IRdmDeviceId rdmDeviceId) {
@@ -159,7 +159,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 			// Unlike the other overloads, this one forwards the script's command as given, without
 			// RdmCommandBuilder.
 			ScriptServiceLocator.LicenseManager.CheckMethodLicense(LicenseApi.Basic, MethodInfo.GetCurrentMethod());
-            _rdmController.Send(command, rdmDeviceId);
+			_rdmController.Send(command, rdmDeviceId);
 
 		}
 		#endregion

@@ -139,7 +139,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-            _rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
+			_rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload));
 		}
 
 		public void SendBroadcast(IRdmCommand command, ushort manufacturerId) {
@@ -154,7 +154,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-            _rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
+			_rdmPort.SendBroadcast(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId) {
@@ -169,7 +169,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-            _rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId);
+			_rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId);
 		}
 
 		public void Send(IRdmCommand command, ushort manufacturerId, uint deviceId, ushort subDeviceId) {
@@ -184,7 +184,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-            _rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId, subDeviceId);
+			_rdmPort.Send(ScriptServiceLocator.RdmCommandBuilder.BuildCommand(command.Pid, command.IsGetCommand, command.Payload), manufacturerId, deviceId, subDeviceId);
 		}
 
 		public void Send(IRdmCommand command, IRdmDeviceId rdmDeviceId) {
@@ -204,7 +204,7 @@ namespace Torverex.Sympholight.Scripting.Api {
 				throw new InvalidOperationException("Sending commands via RDM is not possible for a port which has not enabled RDM.");
 			}
 
-            _rdmPort.Send(command, rdmDeviceId);
+			_rdmPort.Send(command, rdmDeviceId);
 
 		}
 		#endregion
