@@ -1181,7 +1181,7 @@ namespace Torverex.Dali
                         {
                             if (device.MatchesAddress(DaliProtocolType.DaliStandard, command.AddressType, command.Address))
                             {
-                                device?.PropObjMemberOfGroups.SetValueAndSource(command.ValueAsUint, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromConfiguration);
+                                device.PropObjMemberOfGroups.SetValueAndSource(command.ValueAsUint, DaliInstanceProperty.DaliInstancePropertyValueSource.SourcedFromConfiguration);
                             }
                         }
                         break;
