@@ -45,10 +45,7 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
-                    _targetProperty = null;
-                    ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)?.Value?.Id);
-                    if (targetProperty != null)
-                        _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
+                    ResolveTargetProperty((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)?.Value?.Id);
                 }
                 else
                 {
@@ -57,12 +54,9 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             }
             else if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
                 // The target is resolved by Id on the current object, and again when the object
                 // changes; an unknown Id leaves it null.
-                ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)property).Value?.Id);
-                if (targetProperty != null)
-                    _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
+                ResolveTargetProperty(((ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)property).Value?.Id);
             }
         }
 
@@ -71,11 +65,20 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             base.OnPropertyCreated(property);
             if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
-                ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)property).Value?.Id);
-                if (targetProperty != null)
-                    _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
+                ResolveTargetProperty(((ValueDescriptionPairRuntimeBlockProperty<Torverex.Base.Data.StringDescriptionPair>)property).Value?.Id);
             }
+        }
+
+        /// <summary>
+        /// Looks the target property up by its Id on the current object; no object or an unknown
+        /// Id leaves it null.
+        /// </summary>
+        private void ResolveTargetProperty(string targetPropertyId)
+        {
+            _targetProperty = null;
+            ContentObjectPropertyDescriptor targetProperty = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(targetPropertyId);
+            if (targetProperty != null)
+                _targetProperty = _runtimeContentObject.GetProperty(targetProperty);
         }
 
         protected override void OnPropertyRemoved(RuntimeBlockProperty property)

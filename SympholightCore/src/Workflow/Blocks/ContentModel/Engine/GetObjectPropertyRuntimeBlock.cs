@@ -58,23 +58,17 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
-                    _targetProperty = null;
-                    var objectDescriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
-                    if (objectDescriptor != null)
-                        _targetProperty = _runtimeContentObject.GetProperty(objectDescriptor);
+                    ResolveTargetProperty();
                 }
                 else
                     newObject?.Release();
             }
             else if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
                 // The property is resolved against the current object; it is resolved again
                 // when the object setting changes.
                 _targetPropertyId = ((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id;
-                var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
-                if(descriptor != null)
-                    _targetProperty = _runtimeContentObject.GetProperty(descriptor);
+                ResolveTargetProperty();
             }
             // Runs after any setting change, even one not about object or property.
             PushValue();
@@ -85,14 +79,10 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             base.OnPropertyCreated(property);
             if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
                 _targetPropertyId = ((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id;
+                ResolveTargetProperty();
                 if (_runtimeContentObject != null)
                 {
-                    var descriptor = _runtimeContentObject.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
-                    _targetProperty = descriptor != null
-                        ? _runtimeContentObject.GetProperty(descriptor)
-                        : null;
                     // Pushes only when an object is known; with no object the property stays null
                     // and nothing is sent.
                     PushValue();
@@ -108,6 +98,18 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 _targetProperty = null;
                 _targetPropertyId = null;
             }
+        }
+
+        /// <summary>
+        /// Looks the property named by _targetPropertyId up on the current object; no object or
+        /// an unknown Id leaves it null.
+        /// </summary>
+        private void ResolveTargetProperty()
+        {
+            _targetProperty = null;
+            var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(_targetPropertyId);
+            if (descriptor != null)
+                _targetProperty = _runtimeContentObject.GetProperty(descriptor);
         }
 
         protected override bool RunInternal(object initiator, object initiatorDescriptor, RuntimePort remoteInitiator,

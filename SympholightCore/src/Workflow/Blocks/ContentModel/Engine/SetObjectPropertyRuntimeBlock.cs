@@ -46,20 +46,14 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
                 {
                     _runtimeContentObject?.Release();
                     _runtimeContentObject = newObject;
-                    _targetProperty = null;
-                    var targetDescriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>)?.Value?.Id);
-                    if (targetDescriptor != null)
-                        _targetProperty = _runtimeContentObject.GetProperty(targetDescriptor);
+                    ResolveTargetProperty((GetProperty("TargetProperty") as ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>)?.Value?.Id);
                 }
                 else
                     newObject?.Release();
             }
             else if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
-                var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
-                if (descriptor != null)
-                    _targetProperty = _runtimeContentObject.GetProperty(descriptor);
+                ResolveTargetProperty(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
             }
         }
 
@@ -68,15 +62,20 @@ namespace SympholightCore.Workflow.Blocks.ContentModel.Engine
             base.OnPropertyCreated(property);
             if (property.Descriptor.Identifier == "TargetProperty")
             {
-                _targetProperty = null;
-                if (_runtimeContentObject != null)
-                {
-                    var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
-                    _targetProperty = descriptor != null
-                        ? _runtimeContentObject.GetProperty(descriptor)
-                        : null;
-                }
+                ResolveTargetProperty(((ValueDescriptionPairRuntimeBlockProperty<StringDescriptionPair>) property).Value?.Id);
             }
+        }
+
+        /// <summary>
+        /// Looks the target property up by its Id on the current object; no object or an unknown
+        /// Id leaves it null.
+        /// </summary>
+        private void ResolveTargetProperty(string targetPropertyId)
+        {
+            _targetProperty = null;
+            var descriptor = _runtimeContentObject?.Type.ContentClass.GetPropertyDescriptionByIdentifier(targetPropertyId);
+            if (descriptor != null)
+                _targetProperty = _runtimeContentObject.GetProperty(descriptor);
         }
 
         protected override void OnPropertyRemoved(RuntimeBlockProperty property)
