@@ -92,12 +92,9 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
             }
 
-            // Leading separators are stripped because Path.Combine discards its first argument
-            // when the second is rooted, e.g. "/a" would otherwise resolve to "/a" instead of
-            // "<storage>/a". Trailing separators are stripped so an empty result reliably means
-            // the root. Backslashes become forward slashes first, the form the file provider
-            // accepts on every platform.
-            path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            // Leading and trailing separators are stripped and backslashes become forward slashes,
+            // see NormalizeRelativePath.
+            path = NormalizeRelativePath(path);
 
             // Both lookups use this absolute path; directoryExists is tested first because a
             // directory path would also be handled wrongly as a file.
@@ -205,7 +202,7 @@ namespace SympholightWebApi.Controllers
 
             // Same normalisation as in Delete, so Path.Combine keeps the result under the storage
             // directory.
-            sourceFileName = sourceFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            sourceFileName = NormalizeRelativePath(sourceFileName);
             var sourceRealPath = Path.Combine(_configuration.UserStorageDirectory, sourceFileName);
             // Read once and reused below to choose between Directory.Move and File.Move.
             var isDirectory = Directory.Exists(sourceRealPath);
@@ -217,7 +214,7 @@ namespace SympholightWebApi.Controllers
                 return new ApiNotFound("No file or directory existing at the specified path.");
             }
 
-            destinationFileName = destinationFileName.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            destinationFileName = NormalizeRelativePath(destinationFileName);
             var destinationRealPath = Path.Combine(_configuration.UserStorageDirectory, destinationFileName);
 
             // Existing destinations are refused up front so neither Move overwrites or merges; a
@@ -284,7 +281,7 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest("The path must be a relative sub path of the user storage directory.");
             }
 
-            path = path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            path = NormalizeRelativePath(path);
             var realPath = Path.Combine(_configuration.UserStorageDirectory, path);
 
             try
@@ -315,6 +312,18 @@ namespace SympholightWebApi.Controllers
             {
                 return new ApiBadRequest(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Leading separators are stripped because Path.Combine discards its first argument when
+        /// the second is rooted, e.g. "/a" would otherwise resolve to "/a" instead of
+        /// "&lt;storage&gt;/a". Trailing separators are stripped so an empty result reliably means
+        /// the root. Backslashes become forward slashes first, the form the file provider accepts
+        /// on every platform.
+        /// </summary>
+        private static string NormalizeRelativePath(string path)
+        {
+            return path.Replace('\\', Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar).TrimEnd(Path.AltDirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
         }
     }
 }
