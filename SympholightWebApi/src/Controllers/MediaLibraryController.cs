@@ -238,12 +238,8 @@ namespace SympholightWebApi.Controllers
                 return new ApiBadRequest(Properties.Resources.SourceFilenameMustNotBeNullOrEmpty);
             }
 
-            if (!FilePathHelper.ValidateRelativePath(importVideoArguments.MediaLibraryFolder))
-            {
-                return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
-            }
-
-            if (!FilePathHelper.ValidateRelativePath(importVideoArguments.SourceFilename))
+            if (!FilePathHelper.ValidateRelativePath(importVideoArguments.MediaLibraryFolder) ||
+                !FilePathHelper.ValidateRelativePath(importVideoArguments.SourceFilename))
             {
                 return new ApiBadRequest("The source must be a relative sub path of the user storage directory.");
             }
