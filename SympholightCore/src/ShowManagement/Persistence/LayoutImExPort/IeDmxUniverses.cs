@@ -177,8 +177,7 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
         }
 
         /// <summary>
-        /// The number key is removed before the list removal, and only when the item is in the
-        /// list.
+        /// The number key is removed only when the item was in the list.
         /// </summary>
         public bool Remove(IeDmxUniverse item)
         {
@@ -187,15 +186,15 @@ namespace SympholightCore.ShowManagement.Persistence.LayoutImExPort
                 return false;
             }
 
-            if (_universeNumbers.ContainsKey(item.UniverseNo) &&
-                _universes.Contains(item))
+            item.Parent = null;
+
+            bool removed = _universes.Remove(item);
+            if (removed)
             {
                 _universeNumbers.Remove(item.UniverseNo);
             }
 
-            item.Parent = null;
-
-            return _universes.Remove(item);
+            return removed;
         }
 
         public int IndexOf(IeDmxUniverse item)
