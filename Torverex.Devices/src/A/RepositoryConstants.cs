@@ -6,11 +6,6 @@ namespace A
     internal static class RepositoryConstants
     {
         /// <summary>
-        /// The log4net repository the log configuration creates for the general log.
-        /// </summary>
-        internal const string Log4NetRelayName = "Logger";
-
-        /// <summary>
         /// Message for a layout whose dimension count is neither 2 nor 3.
         /// </summary>
         internal const string NotSupportedLayoutDimensions = "Only layouts with 2 or 3 dimensions can be stored.";

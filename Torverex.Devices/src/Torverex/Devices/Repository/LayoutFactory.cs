@@ -1,5 +1,4 @@
 using Torverex.Contracts.Internal.KeyValueStore;
-using A;
 using log4net;
 
 namespace Torverex.Devices.Repository
@@ -12,7 +11,7 @@ namespace Torverex.Devices.Repository
         /// <summary Name="m_oLog">
         ///     Log4Net instance.
         /// </summary>
-        private readonly ILog m_oLog = LogManager.GetLogger(RepositoryConstants.Log4NetRelayName, "Torverex.Devices.Repository.LayoutFactory");
+        private readonly ILog m_oLog = LogManager.GetLogger(Contracts.LogContext.DefaultName, "Torverex.Devices.Repository.LayoutFactory");
 
         public LayoutFactory() { }
 
