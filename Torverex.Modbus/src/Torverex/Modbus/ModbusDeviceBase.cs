@@ -261,7 +261,7 @@ namespace Torverex.Modbus
                 group.Add(entry.Value.Value);
                 // A group is flushed when ranges are not allowed, or at the last key so the final
                 // group is never lost.
-                if (!(!singleCommandPerAddress && expectedAddress == entry.Value.Address) || entry.Key == addresses.Last().Key)
+                if (singleCommandPerAddress || entry.Key == addresses.Last().Key)
                 {
                     request.AddCommand(ModbusCommandFactory.CreateCommand(request, startAddress, group, responseTimeout));
                     startNewGroup = true;
