@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Torverex.Contracts.Internal.KeyValueStore;
 
 namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
@@ -10,8 +9,6 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     public sealed class BinaryStageSet : StageSet<byte[]>
     {
         public static string Type = typeof(BinaryStageSet).FullName;
-
-        private readonly HashSet<byte[]> _writtenValues = new HashSet<byte[]>();
 
         public BinaryStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -38,13 +35,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         public override void Clear()
         {
-            ClearInternal();
-            _writtenValues.UnionWith(GetActiveSet());
-            foreach (var x in _writtenValues)
-            {
-                _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
-            }
-            _writtenValues.Clear();
+            ClearFromRepository(x => _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x));
         }
     }
 }

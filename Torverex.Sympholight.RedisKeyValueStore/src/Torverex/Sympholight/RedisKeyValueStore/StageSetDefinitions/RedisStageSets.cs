@@ -23,6 +23,12 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         protected readonly IStoredRepositoryAccessor _storedRepositoryAccessor;
 
+        /// <summary>
+        /// Values that the subclass Add wrote to the repository since the last Clear, committed or
+        /// not, so that Clear removes the uncommitted ones as well.
+        /// </summary>
+        protected readonly HashSet<T> _writtenValues = new HashSet<T>();
+
 
         /// <summary>
         /// Set by any Add, Remove or Clear and reset by Commit. While false, the pending set is
@@ -121,6 +127,21 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         }
 
         /// <summary>
+        /// Stages an empty set, then hands every committed value and every value written since the
+        /// last Clear to removeFromRepository, one at a time.
+        /// </summary>
+        protected void ClearFromRepository(Action<T> removeFromRepository)
+        {
+            ClearInternal();
+            _writtenValues.UnionWith(GetActiveSet());
+            foreach (var x in _writtenValues)
+            {
+                removeFromRepository(x);
+            }
+            _writtenValues.Clear();
+        }
+
+        /// <summary>
         /// Commits the staged values.
         /// </summary>
         public void Commit()
@@ -185,8 +206,6 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     {
         public static string Type = typeof(LongStageSet).FullName;
 
-        private readonly HashSet<long> _writtenValues = new HashSet<long>();
-
         public LongStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
         }
@@ -220,13 +239,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
         /// </summary>
         public override void Clear()
         {
-            ClearInternal();
-            _writtenValues.UnionWith(GetActiveSet());
-            foreach (var x in _writtenValues)
-            {
-                _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
-            }
-            _writtenValues.Clear();
+            ClearFromRepository(x => _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x));
         }
     }
 
@@ -234,7 +247,6 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
     {
         public static string Type = typeof(DoubleStageSet).FullName;
 
-        private readonly HashSet<double> _writtenValues = new HashSet<double>();
 
         public DoubleStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -260,21 +272,13 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         public override void Clear()
         {
-            ClearInternal();
-            _writtenValues.UnionWith(GetActiveSet());
-            foreach (var x in _writtenValues)
-            {
-                _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
-            }
-            _writtenValues.Clear();
+            ClearFromRepository(x => _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x));
         }
     }
 
     public sealed class BoolStageSet : StageSet<bool>
     {
         public static string Type = typeof(BoolStageSet).FullName;
-
-        private readonly HashSet<bool> _writtenValues = new HashSet<bool>();
 
         public BoolStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -300,21 +304,13 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         public override void Clear()
         {
-            ClearInternal();
-            _writtenValues.UnionWith(GetActiveSet());
-            foreach (var x in _writtenValues)
-            {
-                _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
-            }
-            _writtenValues.Clear();
+            ClearFromRepository(x => _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x));
         }
     }
 
     public sealed class StringStageSet : StageSet<string>
     {
         public static string Type = typeof(StringStageSet).FullName;
-
-        private readonly HashSet<string> _writtenValues = new HashSet<string>();
 
         public StringStageSet(IStoredRepositoryAccessor storedRepositoryAccessor, string repositoryIdentifier, string objectIdentifier, string namespaceIdentifier, string propertyIdentifier) : base(storedRepositoryAccessor, repositoryIdentifier, objectIdentifier, namespaceIdentifier, propertyIdentifier)
         {
@@ -342,13 +338,7 @@ namespace Torverex.Sympholight.RedisKeyValueStore.StageSetDefinitions
 
         public override void Clear()
         {
-            ClearInternal();
-            _writtenValues.UnionWith(GetActiveSet());
-            foreach (var x in _writtenValues)
-            {
-                _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x);
-            }
-            _writtenValues.Clear();
+            ClearFromRepository(x => _storedRepositoryAccessor.RemoveValueFromPropertySet(RepositoryIdentifier, ObjectIdentifier, NamespaceIdentifier, PropertySetIdentifier, x));
         }
     }
 }
