@@ -32,7 +32,7 @@ namespace Torverex.VideoInput.DeviceManagement
         /// The unassigned addresses None and Any mean the stream has no real endpoint, so the
         /// device is reported offline.
         /// </summary>
-        public override bool IsOnline => RemoteVideoSourceDevice != null && ((IRemoteVideoSourceNetworkStreamDevice)RemoteVideoSourceDevice).RemoteNetworkInterface?.Address != null && !((IRemoteVideoSourceNetworkStreamDevice)RemoteVideoSourceDevice).RemoteNetworkInterface.Address.Equals(IPAddress.None) && !((IRemoteVideoSourceNetworkStreamDevice)RemoteVideoSourceDevice).RemoteNetworkInterface.Address.Equals(IPAddress.Any);
+        public override bool IsOnline => ((IRemoteVideoSourceNetworkStreamDevice)RemoteVideoSourceDevice)?.RemoteNetworkInterface?.Address is IPAddress address && !address.Equals(IPAddress.None) && !address.Equals(IPAddress.Any);
 
         /// <summary>
         /// Unlike the capture device interface, no binding is stored here. Any system device can be
