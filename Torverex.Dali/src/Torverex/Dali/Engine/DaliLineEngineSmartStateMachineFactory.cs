@@ -114,18 +114,15 @@ namespace Torverex.Dali.Engine
                 return this.currentDevice;
             }
 
-            // Disposes the device that is being replaced, so a device assigned here is owned by
-            // this machine until another value or null replaces it.
+            // The device stays owned by the line's device list; replacing it here does not
+            // dispose it.
             protected set
             {
-                // Assigning the same instance again must not dispose the device that stays
-                // current.
                 if (this.currentDevice == value)
                 {
                     return;
                 }
 
-                this.currentDevice?.Dispose();
                 this.currentDevice = value;
             }
         }
@@ -154,8 +151,7 @@ namespace Torverex.Dali.Engine
                 this.forceRefreshPbc = (bool)(preOperationArgs.ContainsKey(DaliLineEngineSmartStateMachineFactory.KeyForceRefreshPbc) ? preOperationArgs[DaliLineEngineSmartStateMachineFactory.KeyForceRefreshPbc] : false);
             }
 
-            // Drops any device and property left over from the previous run; the device setter
-            // disposes the old device.
+            // Drops any device and property left over from the previous run.
             this.CurrentDevice = null;
             this.CurrentProperty = null;
             // Resets device selection so the Update transition below picks the first device in the
@@ -762,7 +758,7 @@ namespace Torverex.Dali.Engine
         }
 
         /// <summary>
-        /// Going idle releases the current device; the setter disposes it.
+        /// Going idle releases the current device.
         /// </summary>
         private TransitionEvent EvaluateIdleState(object args, StateActivation activation)
         {
