@@ -467,9 +467,9 @@ namespace Torverex.Dali.Engine
             byte systemVersionNoMajor, byte systemVersionNoMinor, byte gearVersionNoMajor, byte gearVersionNoMinor, byte devicesVersionNoMajor, 
             byte devicesVersionNoMinor, byte deviceUnits, byte gearUnits, byte indexOfThisLogicalUnit)
         {
-            // Built from the Std1 version-0 layout, so cell 0 still holds 14 although cells up to
-            // 26 are filled.
-            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.DaliStandard, 0, lastBankIndex, gtin, firmware, id);
+            // Built from the Std1 layout of version 1, so cell 0 holds 26, the last cell filled
+            // below.
+            List<DaliMemoryCell> cells = CreateDefaultMemoryBank0(DaliProtocolType.DaliStandard, 1, lastBankIndex, gtin, firmware, id);
             // Adds twelve null slots (indices 15..26), which are then overwritten. The list then
             // holds 27 cells.
             cells.AddRange(new DaliMemoryCell[12]);
