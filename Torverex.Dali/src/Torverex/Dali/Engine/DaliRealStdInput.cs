@@ -455,13 +455,13 @@ namespace Torverex.Dali.Engine
 
         private void BusCmdStopQuiescentMode()
         {
-            _quiescentMode = true;
+            _quiescentMode = false;
             _quiescentModeOffAfterInMicros = HighResolutionCounter.Microseconds;
         }
 
         private void BusCmdStartQuiescentMode()
         {
-            _quiescentMode = false;
+            _quiescentMode = true;
             _quiescentModeOffAfterInMicros = 0;
         }
 
