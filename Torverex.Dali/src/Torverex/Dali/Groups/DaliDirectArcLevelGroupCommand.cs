@@ -38,7 +38,7 @@ namespace Torverex.Dali.Groups
                 if (targetDaliDevice.GroupNr == 0U || targetDaliDevice.GroupNr != this._DaliDeviceGroupNr)
                     return;
                 // The raw arc byte is converted to a percentage before it is stored on the device.
-                targetDaliDevice.ArcLevel = DaliGeneric.ConvertArcByteToPercent(targetDaliDevice.Address, this._ArcLevel, false);
+                targetDaliDevice.ArcLevel = DaliGeneric.ConvertArcByteToPercent(targetDaliDevice.CurrentDimmingCurve, this._ArcLevel, false);
                 // The compensation entry carries the raw byte, not the stored percentage, widened
                 // to uint.
                 GroupManager.AddCompensationEntry(new DaliInstantGroupCommand(this._SchemeGuid, DaliInstantGroupCommand.GroupCommandType.StdSetArcValue, (uint)this._ArcLevel, this._rJob, true));
