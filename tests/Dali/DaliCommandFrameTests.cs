@@ -46,6 +46,13 @@ namespace Torverex.Tests.Dali
         }
 
         [Fact]
+        public void SceneAboveFifteenMakesSceneCommandsInvalid()
+        {
+            Assert.True(new Std1SetSceneLevelFromDtr0(DaliAddressType.Single, 1, 15).IsValid);
+            Assert.False(new Std1SetSceneLevelFromDtr0(DaliAddressType.Single, 1, 17).IsValid);
+        }
+
+        [Fact]
         public void ColourTemperatureCommandIsExtendedCommandToShortAddress()
         {
             var command = new Std1Type8SetTemporaryColorTemperatureTc(DaliAddressType.Single, 5);

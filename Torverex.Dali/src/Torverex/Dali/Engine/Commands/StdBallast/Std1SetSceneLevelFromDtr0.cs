@@ -21,14 +21,11 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
                 0,
                 16)
         {
-            // The mask keeps only the low four bits, so 17 becomes scene 1 and 255 becomes scene
-            // 15 without any error.
-            sceneNo &= 0x0F; // limite ad un valore massimo di 15 (0x0F)
-            // After the mask sceneNo is never 16 or more, so this check never sets IsValid to
-            // false.
-            if (sceneNo >= 16) IsValid = false;
-
             StdAddressCode = GetAddressByte(addressType, address, true);
+            // A scene number of 16 or more clears IsValid, after GetAddressByte has set it. The
+            // mask keeps the opcode within 0x40 to 0x4F, so 17 becomes 1.
+            if (sceneNo >= 16) IsValid = false;
+            sceneNo &= 0x0F; // limite ad un valore massimo di 15 (0x0F)
             // The opcode is 64 plus the scene, so scene 0 gives 64 and scene 15 gives 79.
             StdOpCode = (byte)(0x40 + sceneNo);
             IsUsingDtr = true;
