@@ -50,6 +50,9 @@ namespace Torverex.Tests.Dali
         {
             Assert.True(new Std1SetSceneLevelFromDtr0(DaliAddressType.Single, 1, 15).IsValid);
             Assert.False(new Std1SetSceneLevelFromDtr0(DaliAddressType.Single, 1, 17).IsValid);
+            Assert.False(new Std1GoToScene(DaliAddressType.Single, 1, 16).IsValid);
+            Assert.False(new Std1QuerySceneLevel(DaliAddressType.Single, 1, 20).IsValid);
+            Assert.False(new Std1RemoveFromScene(DaliAddressType.Single, 1, 16).IsValid);
         }
 
         [Fact]

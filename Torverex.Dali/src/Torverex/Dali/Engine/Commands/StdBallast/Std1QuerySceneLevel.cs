@@ -20,14 +20,15 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
         public Std1QuerySceneLevel(DaliAddressType addressType, byte address, byte sceneNo) :
             base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority5, 0, 16)
         {
+            //  Set command data
+            StdAddressCode = GetAddressByte(addressType, address, true);
+
             //  Validate input parameters
             if (sceneNo >= 16) { IsValid = false; }
             // A scene number of 16 or more only clears IsValid. The mask keeps the opcode inside
             // the 0xB0 to 0xBF block, so 20 becomes 4.
             sceneNo &= 0x0F;
 
-            //  Set command data
-            StdAddressCode = GetAddressByte(addressType, address, true);
             // The opcode is 0xB0 plus the scene number, so scene 7 gives 0xB7. The query allows
             // one resend through ResendQueryCountDown.
             StdOpCode = (byte)(0xB0 + sceneNo);
