@@ -454,12 +454,12 @@ namespace A
         // Runs once per protocol, after its last address has passed.
         this.LineEngine.Devices.aah(protocolType);
         // Moves from control gear to control devices only when all protocols are scanned.
-        // ResetScan runs before the increment, so the reset is applied to the protocol that just
-        // finished.
+        // ResetScan runs after the change, so the reset is applied to the protocol about to be
+        // scanned.
         if (scanAllProtocols && protocolType < DaliProtocolType.DaliInput)
         {
-          this.ResetScan();
           protocolType++;
+          this.ResetScan();
           broadcastPending = true;
           found = true;
         }
