@@ -420,7 +420,6 @@ namespace A
                 LineEngine.Devices.adq(this.protocolType);
                 if (this.scanAllProtocols && this.protocolType == DaliProtocolType.DaliStandard)
                 {
-                    this.ResetScan();
                     switch (LineEngine.LineInputType)
                     {
                         case DaliLineInputType.Dalli:
@@ -430,6 +429,7 @@ namespace A
                             this.protocolType = DaliProtocolType.DaliStandard;
                             break;
                     }
+                    this.ResetScan();
                     this.presenceQueryPending = true;
                     by = true;
                 }
