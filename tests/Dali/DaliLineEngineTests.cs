@@ -118,6 +118,20 @@ namespace Torverex.Tests.Dali
         }
 
         [Fact]
+        public void CommandsWithoutReplyAreSentWithoutWaitingForAnAnswer()
+        {
+            using var line = new SimulatedDaliLine();
+            line.Start();
+            var transaction = new DaliTransaction(null, 1, null);
+            transaction.AddCommand(new Torverex.Dali.Engine.Commands.StdBallast.Std2Ping());
+            line.Engine.EnqueueTransaction(transaction);
+
+            Assert.True(SimulatedDaliLine.WaitUntil(() => transaction.IsFinished, 10000));
+            Assert.False(transaction.HasError);
+            Assert.Equal(DaliTransaction.CommandResult.Sent, transaction.GetResult(0));
+        }
+
+        [Fact]
         public void ColourTemperatureReachesTheDt8Lamp()
         {
             using var line = new SimulatedDaliLine(TaskManageType.ScanDevices);

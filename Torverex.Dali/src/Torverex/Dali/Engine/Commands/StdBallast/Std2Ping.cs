@@ -11,11 +11,11 @@ namespace Torverex.Dali.Engine.Commands.StdBallast
     internal class Std2Ping : DaliCommand
     {
         /// <summary>
-        /// This class is a query type but has no address parameter. The frame is fixed, so every
-        /// instance is identical.
+        /// No device answers a ping, so it is sent as a plain command. It has no address parameter;
+        /// the frame is fixed, so every instance is identical.
         /// </summary>
         public Std2Ping()
-                : base(DaliProtocolType.DaliStandard, QueryMode.QueryWithExceptAnswer, false, CommandPriority.Priority2, 1, 16)
+                : base(DaliProtocolType.DaliStandard, QueryMode.Command, false, CommandPriority.Priority2, 1, 16)
         {
             // Address byte 0xAD is fixed, and the class summary says such frames never reach
             // control gear.
