@@ -124,11 +124,13 @@ namespace Torverex.Tests.Dali
             line.Start();
             var transaction = new DaliTransaction(null, 1, null);
             transaction.AddCommand(new Torverex.Dali.Engine.Commands.StdBallast.Std2Ping());
+            transaction.AddCommand(new Torverex.Dali.Engine.Commands.StdBallast.Std2WriteMemoryLocationNoReplyFromDtr0Dtr1(0x12));
             line.Engine.EnqueueTransaction(transaction);
 
             Assert.True(SimulatedDaliLine.WaitUntil(() => transaction.IsFinished, 10000));
             Assert.False(transaction.HasError);
             Assert.Equal(DaliTransaction.CommandResult.Sent, transaction.GetResult(0));
+            Assert.Equal(DaliTransaction.CommandResult.Sent, transaction.GetResult(1));
         }
 
         [Fact]
