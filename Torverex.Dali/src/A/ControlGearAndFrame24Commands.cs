@@ -326,11 +326,11 @@ namespace A
   internal sealed class PingCommand : DaliCommandBase
   {
     /// <summary>
-    /// Priority 3 with DaliCommandBase.ExplicitModeType.Destination and no address: both bytes are fixed, so every instance builds the
-    /// same frame.
+    /// Priority 3 with DaliCommandBase.ExplicitModeType.None, as no device replies to a ping, and no address: both bytes are fixed, so
+    /// every instance builds the same frame.
     /// </summary>
     public PingCommand()
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority3, 1, 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority3, 1, 16)
     {
       this.Destination = 173;
       this.Opcode = 0;
@@ -451,11 +451,12 @@ namespace A
   internal sealed class WriteMemoryLocationNoReplyCommand : DaliCommandBase
   {
     /// <summary>
-    /// This differs from WriteMemoryLocationCommand only in the fifth base argument and the fixed
-    /// first byte. The data byte is still passed through unchanged.
+    /// This differs from WriteMemoryLocationCommand only in the fifth base argument, the fixed
+    /// first byte and ExplicitModeType.None, as no reply comes. The data byte is still passed
+    /// through unchanged.
     /// </summary>
     public WriteMemoryLocationNoReplyCommand(byte data)
-      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.Destination, false, CommandPriority.Priority2, 1, 16)
+      : base(DaliProtocolType.DaliStandard, DaliCommandBase.ExplicitModeType.None, false, CommandPriority.Priority2, 1, 16)
     {
       this.Destination = 201;
       this.Opcode = data;
