@@ -721,7 +721,7 @@ namespace Torverex.Dali.Engine
 
                 // With _scanAll, once ballasts are finished the scan switches to the line's input
                 // protocol and starts again at address 0; if the line input type is neither Syrovio
-                // nor Dali, the protocol stays Standard and the ballast check runs once more.
+                // nor Dali, there is no input protocol to scan and the scan ends.
                 if (_scanAll && (_currentProtocolType == DaliProtocolType.DaliStandard))
                 {
                     switch (LineEngine.LineInputType)
@@ -732,6 +732,8 @@ namespace Torverex.Dali.Engine
                         case DaliLineInputType.Dali:
                             _currentProtocolType = DaliProtocolType.DaliInput;
                             break;
+                        default:
+                            return new TransitionEventArgs((int)TransitionEvents.OnEnableSignaling);
                     }
 
                     SetAddressesAndPrepreDeviceScanConfirmedState();
