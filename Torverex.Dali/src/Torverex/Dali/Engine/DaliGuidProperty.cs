@@ -68,10 +68,9 @@ namespace Torverex.Dali.Engine
         /// <param name="state">New state</param>
         /// <param name="forceChangeEvent">Specifies if event has to be fired even if value does not changed</param>
         /// <param name="deviceId">Id of device</param>
-        public void SetValue(uint value, ValueState state, bool forceChangeEvent = false, System.Guid deviceId = new System.Guid())
+        public void SetValue(System.Guid value, ValueState state, bool forceChangeEvent = false, System.Guid deviceId = new System.Guid())
         {
-            // The uint is boxed and passed on as is, so the stored object is a uint rather than a
-            // Guid.
+            // The Guid is boxed and passed on as is, so Value reads it back unchanged.
             this.SetValue((object)value, state, forceChangeEvent, deviceId);
         }
         /// <summary>
@@ -79,7 +78,7 @@ namespace Torverex.Dali.Engine
         /// </summary>
         /// <param name="value">Value</param>
         /// <param name="forceChangeEvent">Optional flag, if change event is forced</param>
-        public void SetValueWithCurrentState(uint value, bool forceChangeEvent = false)
+        public void SetValueWithCurrentState(System.Guid value, bool forceChangeEvent = false)
         {
             // The current state is read first so only the value changes and the state flag is
             // kept.
