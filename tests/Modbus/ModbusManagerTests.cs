@@ -192,6 +192,17 @@ namespace Torverex.Tests.Modbus
       Assert.False(valueChanged);
     }
 
+    [Fact]
+    public void DisposingTheSharedManagerLetsTheNextRequestCreateANewOne()
+    {
+      IModbusManager disposed = ModbusManagerFactory.GetModbusManager();
+      IModbusManager reference = disposed;
+      ModbusManagerFactory.DisposeModbusManager(ref reference);
+
+      Assert.Null(reference);
+      Assert.NotSame(disposed, ModbusManagerFactory.GetModbusManager());
+    }
+
     private ISerialModbusDevice CreateDevice(out ModbusDeviceStandIn standIn, params IValueConfig[] values)
     {
       IDeviceConfig config = _manager.Factory.CreateDeviceConfig(Guid.NewGuid(), "Test device " + Guid.NewGuid(), 1000);

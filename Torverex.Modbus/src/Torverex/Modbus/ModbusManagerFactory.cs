@@ -23,9 +23,8 @@ namespace Torverex.Modbus
         }
 
         /// <summary>
-        /// Passing the shared manager disposes it but keeps it stored, so GetModbusManager returns
-        /// that same instance afterwards. Passing null disposes the shared manager and clears it,
-        /// so the next request creates a new one.
+        /// Passing the shared manager or null disposes the shared manager and clears it, so the
+        /// next request creates a new one.
         /// </summary>
         public static void DisposeModbusManager(ref IModbusManager modbusManager)
         {
@@ -34,6 +33,7 @@ namespace Torverex.Modbus
                 if (modbusManager == sharedManager)
                 {
                     sharedManager.Dispose();
+                    sharedManager = null;
                 }
                 else
                 {
