@@ -27,29 +27,29 @@ namespace Torverex.Base.Devices
             get { return base.Value; }
             set
             {
-                // Differences no larger than Double.Epsilon are ignored, so only values that
-                // differ in practice are clamped and stored.
-                if (Math.Abs(base.Value - value) > Double.Epsilon)
+                // Limits apply only when the descriptor is a DoublePropertyDescriptor; any
+                // other descriptor stores the value unclamped.
+                DoublePropertyDescriptor descriptor = this.Descriptor as DoublePropertyDescriptor;
+                if (descriptor != null)
                 {
-                    // Limits apply only when the descriptor is a DoublePropertyDescriptor; any
-                    // other descriptor stores the value unclamped.
-                    DoublePropertyDescriptor descriptor = this.Descriptor as DoublePropertyDescriptor;
-                    if (descriptor != null)
+                    if (value < descriptor.MinValue)
                     {
-                        if (value < descriptor.MinValue)
-                        {
-                            value = descriptor.MinValue;
-                        }
-
-                        // Example: with limits 0 and 100, setting 150 stores 100 and setting -3
-                        // stores 0. The min check runs first, so if MinValue is above MaxValue the
-                        // max wins.
-                        if (value > descriptor.MaxValue)
-                        {
-                            value = descriptor.MaxValue;
-                        }
+                        value = descriptor.MinValue;
                     }
 
+                    // Example: with limits 0 and 100, setting 150 stores 100 and setting -3
+                    // stores 0. The min check runs first, so if MinValue is above MaxValue the
+                    // max wins.
+                    if (value > descriptor.MaxValue)
+                    {
+                        value = descriptor.MaxValue;
+                    }
+                }
+
+                // Differences no larger than Double.Epsilon are ignored, so only clamped values
+                // that differ in practice are stored.
+                if (Math.Abs(base.Value - value) > Double.Epsilon)
+                {
                     base.Value = value;
                 }
             }

@@ -8,8 +8,7 @@ namespace Torverex.Base.Devices
     public DoublePropertyAccessor(PropertyDescriptor<double> descriptor)
       : base(descriptor)
     {
-      // Goes through the setter so the initial value is clamped too, but an initial value equal to
-      // the default of 0 skips the setter entirely.
+      // Goes through the setter so the initial value is clamped too.
       Value = descriptor.InitialValue;
     }
 
@@ -18,25 +17,25 @@ namespace Torverex.Base.Devices
       get { return base.Value; }
       set
       {
+        // Values are clamped only for numeric descriptors. For example, with limits 0 to 10,
+        // setting 12 stores 10 and setting -3 stores 0.
+        if (Descriptor is DoublePropertyDescriptor numericValueDescriptor)
+        {
+          if (value < numericValueDescriptor.MinValue)
+          {
+            value = numericValueDescriptor.MinValue;
+          }
+
+          if (value > numericValueDescriptor.MaxValue)
+          {
+            value = numericValueDescriptor.MaxValue;
+          }
+        }
+
         // Changes smaller than double.Epsilon are ignored. NaN also never gets stored, because the
         // comparison is false.
         if (Math.Abs(base.Value - value) > double.Epsilon)
         {
-          // Values are clamped only for numeric descriptors. For example, with limits 0 to 10,
-          // setting 12 stores 10 and setting -3 stores 0.
-          if (Descriptor is DoublePropertyDescriptor numericValueDescriptor)
-          {
-            if (value < numericValueDescriptor.MinValue)
-            {
-              value = numericValueDescriptor.MinValue;
-            }
-
-            if (value > numericValueDescriptor.MaxValue)
-            {
-              value = numericValueDescriptor.MaxValue;
-            }
-          }
-
           base.Value = value;
         }
       }
