@@ -11,6 +11,9 @@ namespace Torverex.Tests.Base
     {
       var doubleAccessor = (PropertyAccessor<double>)new DoublePropertyDescriptor("Gain", PropertyAccess.ReadWrite, true, "gain", 0, 1, 10).GetAccessor();
       Assert.Equal(1.0, doubleAccessor.Value);
+
+      var intAccessor = (PropertyAccessor<int>)new IntPropertyDescriptor("Level", PropertyAccess.ReadWrite, true, "level", 0, 1, 10).GetAccessor();
+      Assert.Equal(1, intAccessor.Value);
     }
   }
 }

@@ -27,27 +27,27 @@ namespace Torverex.Base.Devices
             get { return base.Value; }
             set
             {
+                // Limits apply only when the descriptor is an IntPropertyDescriptor; others
+                // store any int.
+                IntPropertyDescriptor descriptor = this.Descriptor as IntPropertyDescriptor;
+                if (descriptor != null)
+                {
+                    if (value < descriptor.MinValue)
+                    {
+                        value = descriptor.MinValue;
+                    }
+
+                    // Example: with limits 1 and 10, setting 0 stores 1 and setting 42 stores
+                    // 10.
+                    if (value > descriptor.MaxValue)
+                    {
+                        value = descriptor.MaxValue;
+                    }
+                }
+
                 // Setting the value it already holds does nothing.
                 if (base.Value != value)
                 {
-                    // Limits apply only when the descriptor is an IntPropertyDescriptor; others
-                    // store any int.
-                    IntPropertyDescriptor descriptor = this.Descriptor as IntPropertyDescriptor;
-                    if (descriptor != null)
-                    {
-                        if (value < descriptor.MinValue)
-                        {
-                            value = descriptor.MinValue;
-                        }
-
-                        // Example: with limits 1 and 10, setting 0 stores 1 and setting 42 stores
-                        // 10.
-                        if (value > descriptor.MaxValue)
-                        {
-                            value = descriptor.MaxValue;
-                        }
-                    }
-
                     base.Value = value;
                 }
             }

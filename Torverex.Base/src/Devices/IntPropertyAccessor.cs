@@ -7,8 +7,7 @@ namespace Torverex.Base.Devices
     public IntPropertyAccessor(PropertyDescriptor<int> descriptor)
       : base(descriptor)
     {
-      // Goes through the setter so the initial value is clamped, except when it equals the default
-      // of 0.
+      // Goes through the setter so the initial value is clamped.
       Value = descriptor.InitialValue;
     }
 
@@ -17,23 +16,23 @@ namespace Torverex.Base.Devices
       get { return base.Value; }
       set
       {
-        if (base.Value != value)
+        // Values are clamped only for numeric descriptors. For example, with limits 1 to 100,
+        // setting 250 stores 100.
+        if (Descriptor is IntPropertyDescriptor numericValueDescriptor)
         {
-          // Values are clamped only for numeric descriptors. For example, with limits 1 to 100,
-          // setting 250 stores 100.
-          if (Descriptor is IntPropertyDescriptor numericValueDescriptor)
+          if (value < numericValueDescriptor.MinValue)
           {
-            if (value < numericValueDescriptor.MinValue)
-            {
-              value = numericValueDescriptor.MinValue;
-            }
-
-            if (value > numericValueDescriptor.MaxValue)
-            {
-              value = numericValueDescriptor.MaxValue;
-            }
+            value = numericValueDescriptor.MinValue;
           }
 
+          if (value > numericValueDescriptor.MaxValue)
+          {
+            value = numericValueDescriptor.MaxValue;
+          }
+        }
+
+        if (base.Value != value)
+        {
           base.Value = value;
         }
       }
