@@ -1,3 +1,4 @@
+using Torverex.Base.Data;
 using Torverex.Base.Data.Serialization;
 using Xunit;
 
@@ -13,6 +14,15 @@ namespace Torverex.Tests.Base
       Assert.Equal((ushort)51234, value);
       Assert.False(UShortSerializer.Instance.ParseTextValue("not a number", true, 7, out value));
       Assert.Equal((ushort)7, value);
+    }
+
+    [Fact]
+    public void DescriptionPairEmptyTextFailsOnlyWhenAValueIsRequired()
+    {
+      var fallback = new StringDescriptionPair();
+      Assert.False(StringDescriptionPairSerializer.Instance.ParseTextValue("", true, fallback, out StringDescriptionPair value));
+      Assert.Same(fallback, value);
+      Assert.True(StringDescriptionPairSerializer.Instance.ParseTextValue(null, false, fallback, out value));
     }
   }
 }

@@ -55,10 +55,10 @@ namespace Torverex.Base.Data.Serialization
       // The fallback is assigned first so every early return leaves value defined; a failed parse
       // reports false but still hands back the fallback.
       value = fallbackValue;
-      // Unlike the other serializers, empty text succeeds even when requiresValue is true.
+      // Empty text is valid only when no value is required.
       if (String.IsNullOrEmpty(textValue))
       {
-        return true;
+        return !requiresValue;
       }
 
       // A fresh instance is parsed into so a partial failure never alters the fallback object.
