@@ -23,6 +23,7 @@ namespace Torverex.Tests.Base
       Assert.False(StringDescriptionPairSerializer.Instance.ParseTextValue("", true, fallback, out StringDescriptionPair value));
       Assert.Same(fallback, value);
       Assert.True(StringDescriptionPairSerializer.Instance.ParseTextValue(null, false, fallback, out value));
+      Assert.False(IndexDescriptionPairDataTypeSerializer.Instance.ParseTextValue(null, true, null, out _));
     }
   }
 }

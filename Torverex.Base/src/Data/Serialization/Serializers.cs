@@ -980,9 +980,9 @@ namespace Torverex.Base.Data.Serialization
             value = fallbackValue;
             if (String.IsNullOrEmpty(textValue))
             {
-                // An empty or null text always reports success with fallbackValue, regardless of
-                // requiresValue.
-                return true;
+                // An empty or null text gives fallbackValue and reports success only when no value
+                // is required.
+                return !requiresValue;
             }
             // A fresh instance receives the parsed data, so fallbackValue is never modified even
             // when FromTextValue fails partway through.
