@@ -205,6 +205,8 @@ namespace Torverex.Tests.Backend
             Assert.Equal(200, Status(controller.StartSequence(sequence.Identifier)));
             Assert.Equal(200, Status(controller.PauseSequence(sequence.Identifier)));
             Assert.Equal(200, Status(controller.StopSequence(sequence.Identifier)));
+            // the core has not played it, so resume leaves it stopped and says so
+            Assert.Equal(Torverex.Model.Dmx.Content.PlaybackState.Stopped, Value<Torverex.Sympholight.PublicApi.Sequences.SequenceInfoApi>(controller.ResumeSequence(sequence.Identifier)).PlaybackState);
 
             Assert.Equal(new[] { "SetStartTimestamp", "Play", "Pause", "Stop" }, Torverex.Tests.Automation.ActionTests.InvocationsOf(sequence.Identifier).Select(c => c.Method));
         }

@@ -253,16 +253,15 @@ namespace Torverex.Sympholight.PublicApi.Sequences
                 return ApiResponse.ResultFromMessage(404, Resources.SequenceNotFound);
             }
 
-            // Only a paused sequence is resumed; a stopped one is not restarted. The start
-            // timestamp is left as it was.
+            // Only a paused sequence is resumed and reported as Running; any other sequence is
+            // not restarted and its own state is reported. The start timestamp is left as it was.
+            var sequenceInfo = new SequenceInfoApi(sequence);
             if (sequence.PlaybackState == PlaybackState.Paused)
             {
                 sequence.Play();
+                sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Running);
             }
             
-            // Playing is reported even when the sequence was not paused and Play was skipped, so
-            // the response may not match the actual state.
-            var sequenceInfo = new SequenceInfoApi(sequence, PlaybackState.Running);
             return Json(sequenceInfo);
         }
 
