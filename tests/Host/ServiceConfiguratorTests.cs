@@ -101,5 +101,15 @@ namespace Torverex.Tests.Host
             Assert.NotNull(provider.GetService<OptionalScanProbe>());
             Assert.NotNull(provider.GetService<FastModeScanProbe>());
         }
+
+        [Fact]
+        public void OpenApiOptionsHoldTheTitleOfTheirSection()
+        {
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["OpenApi:Title"] = "Show API" }).Build();
+
+            var options = configuration.GetSection(Torverex.HostedService.OpenApiOptions.Position).Get<Torverex.HostedService.OpenApiOptions>();
+
+            Assert.Equal("Show API", options.Title);
+        }
     }
 }

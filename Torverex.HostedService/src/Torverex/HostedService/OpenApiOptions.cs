@@ -12,7 +12,7 @@ namespace Torverex.HostedService {
 
     public bool IsEnabled { get; set; }
 
-    public bool Title { get; set; }
+    public string Title { get; set; }
 
     public bool XmlDocumentationFile { get; set; }
   }
