@@ -103,13 +103,14 @@ namespace Torverex.Tests.Host
         }
 
         [Fact]
-        public void OpenApiOptionsHoldTheTitleOfTheirSection()
+        public void OpenApiOptionsHoldTheTitleAndDocumentationFileOfTheirSection()
         {
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["OpenApi:Title"] = "Show API" }).Build();
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["OpenApi:Title"] = "Show API", ["OpenApi:XmlDocumentationFile"] = "Api.xml" }).Build();
 
             var options = configuration.GetSection(Torverex.HostedService.OpenApiOptions.Position).Get<Torverex.HostedService.OpenApiOptions>();
 
             Assert.Equal("Show API", options.Title);
+            Assert.Equal("Api.xml", options.XmlDocumentationFile);
         }
     }
 }

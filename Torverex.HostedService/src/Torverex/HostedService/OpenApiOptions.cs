@@ -14,6 +14,6 @@ namespace Torverex.HostedService {
 
     public string Title { get; set; }
 
-    public bool XmlDocumentationFile { get; set; }
+    public string XmlDocumentationFile { get; set; }
   }
 }
