@@ -28,7 +28,7 @@ namespace Torverex.Modbus
 		public ModbusResponseResult IsValidResponse(ModbusCommand command, SortedDictionary<ushort, ModbusRegisterValue> addressValueDictionary)
 		{
 			// if the function code of the response doesn't match the request, the response is invalid
-			if (this.IsMatchingFunctionCode(this.responseData))
+			if (this.IsMatchingFunctionCode(this.responseData, command.FunctionCode))
 			{
 				// if the response is valid, save the response data into the value dictionary
 				if (this.TryReadData(command, addressValueDictionary))
@@ -49,7 +49,7 @@ namespace Torverex.Modbus
 
 		protected abstract bool TryReadErrorCode(ModbusCommand command, SortedDictionary<ushort, ModbusRegisterValue> addressValueDictionary);
 
-		protected bool IsMatchingFunctionCode(byte[] responseData)
+		protected bool IsMatchingFunctionCode(byte[] responseData, ModbusFunctionCode requestedFunctionCode)
 		{
 			if (responseData.Length < 1)
 				return false;
@@ -63,10 +63,10 @@ namespace Torverex.Modbus
 			}
 
 			ModbusFunctionCode functionCode = (ModbusFunctionCode)responseData[0];
-			// An Error function code is accepted for every request, so exception replies still
-			// reach TryReadErrorCode.
-			return (this.functionCode == functionCode || functionCode == ModbusFunctionCode.Error) ||
-			       functionCode == ModbusFunctionCode.Error;
+			// An Error function code, or the requested one with the exception bit set, is accepted,
+			// so exception replies still reach TryReadErrorCode.
+			return (requestedFunctionCode == functionCode || functionCode == ModbusFunctionCode.Error) ||
+			       (byte)functionCode == ((byte)requestedFunctionCode | 0x80);
 		}
 
 		public ModbusFunctionCode functionCode;
