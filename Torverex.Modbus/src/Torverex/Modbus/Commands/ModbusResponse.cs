@@ -31,7 +31,7 @@ namespace Torverex.Modbus.Commands
 
         public ModbusResponseResult EvaluateResponse(ModbusRequest modbusRequest, SortedDictionary<ushort, ModbusWordValue> wordValues)
         {
-            if (IsPduFunctionCodeValid(PduData))
+            if (IsPduFunctionCodeValid(PduData, modbusRequest.FunctionCode))
             {
                 if (EvaluateDataResponse(modbusRequest, wordValues))
                 {
@@ -50,7 +50,7 @@ namespace Torverex.Modbus.Commands
         protected abstract bool EvaluateDataResponse(ModbusRequest modbusRequest, SortedDictionary<ushort, ModbusWordValue> wordValues);
         protected abstract bool EvaluateErrorResponse(ModbusRequest modbusRequest, SortedDictionary<ushort, ModbusWordValue> wordValues);
 
-        protected bool IsPduFunctionCodeValid(byte[] pduData)
+        protected bool IsPduFunctionCodeValid(byte[] pduData, ModbusFunctionCode requestFunctionCode)
         {
             if (pduData.Length < 1)
             {
@@ -69,9 +69,10 @@ namespace Torverex.Modbus.Commands
 
             ModbusFunctionCode responseFunctionCode = (ModbusFunctionCode)pduData[0];
 
-            // The reply is accepted when it echoes this response's code or carries the Error code.
-            return (FunctionCode == responseFunctionCode || responseFunctionCode == ModbusFunctionCode.Error) 
-                   || responseFunctionCode == ModbusFunctionCode.Error;
+            // The reply is accepted when it echoes the request's code, carries the Error code or
+            // carries the request's code with the exception bit set.
+            return (requestFunctionCode == responseFunctionCode || responseFunctionCode == ModbusFunctionCode.Error) 
+                   || (byte)responseFunctionCode == ((byte)requestFunctionCode | 0x80);
         }
     }
 }
