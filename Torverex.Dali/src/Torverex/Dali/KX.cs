@@ -15,7 +15,7 @@ namespace Torverex.Dali {
       : base(owner, name, priority, first, second, value, kind, index, flag, address, properties) {
     }
     public KX(string name, ulong value, LH.XH kind, uint index, bool flag, byte address = 255, Dictionary<string, object> properties = null)
-      : base(null, name, LH.QH.K, UX.EX.None, UX.EX.None, value, kind, index, flag, address, properties) {
+      : base(null, name, LH.QH.K, UX.EX.None, UX.EX.None, BitConverter.GetBytes(value), kind, index, flag, address, properties) {
       // Makes sure the value is never null after construction, so later comparisons do not need to
       // null-check it.
       this.L = this.L == null ? new byte[0] : this.L;

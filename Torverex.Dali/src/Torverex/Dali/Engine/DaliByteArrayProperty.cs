@@ -46,10 +46,10 @@ namespace Torverex.Dali.Engine
         /// <param name="instanceNo">optional parameter to specify the instance index, which is used by the ballast firmware</param>
         /// <param name="params">specifies a dictionary with custom parameters for the corresponding dali device class methods</param>
         public DaliByteArrayProperty(string id, ulong value, UpdatePriority priority, uint expirationTimeRangeInMs, bool enableExternalChangeEvent, byte instanceNo = 255, Dictionary<string, object> @params = null)
-            : base(null, id, ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, value, priority, expirationTimeRangeInMs, enableExternalChangeEvent, instanceNo, @params)
+            : base(null, id, ValueState.Initial, DaliCommandSequenceFactory.DaliCommandSequenceType.None, DaliCommandSequenceFactory.DaliCommandSequenceType.None, BitConverter.GetBytes(value), priority, expirationTimeRangeInMs, enableExternalChangeEvent, instanceNo, @params)
         {
-            // The base may hold null after taking a ulong value, so the array is replaced by an
-            // empty one here; later reads then never see null through this property.
+            // The ulong value reaches the base as its 8 bytes (BitConverter order); a null array
+            // is still replaced by an empty one here, so later reads never see null.
             Value = Value ?? new byte[0];
         }
 
@@ -58,8 +58,7 @@ namespace Torverex.Dali.Engine
         /// </summary>
         public byte[] Value
         {
-            // The cast throws if the base ever holds something other than a byte array, such as
-            // the ulong passed by the second constructor when the base keeps it as given.
+            // The cast throws if the base ever holds something other than a byte array.
             get { return (byte[])base.Value; }
             // Null is stored as an empty array, so readers can rely on a non-null value.
             set { base.Value = value ?? new byte[0]; }
