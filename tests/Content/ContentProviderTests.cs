@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Torverex.Content.AbstractionLayer;
 using Torverex.Content.MediaLibrary;
 using Torverex.Content.Model;
@@ -24,6 +26,23 @@ namespace Torverex.Tests.Content
             public void ExecuteSynchronized(Action action)
             {
                 action();
+            }
+        }
+
+        private sealed class ThreadSynchronizationTarget : ISynchronizationTarget
+        {
+            private readonly Action _before;
+
+            public ThreadSynchronizationTarget(Action before)
+            {
+                _before = before;
+            }
+
+            public void ExecuteSynchronized(Action action)
+            {
+                var thread = new Thread(() => { _before(); action(); }) { IsBackground = true };
+                thread.Start();
+                thread.Join();
             }
         }
 
@@ -135,6 +154,22 @@ namespace Torverex.Tests.Content
             Assert.Same(second, effect.GetPropertyValue(MediaImageEffect.PropertyImage));
             Assert.False(exchanger.Apply());
             Assert.Throws<ArgumentException>(() => exchanger.ExchangeMedium(effect.ID, Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void MediaContentExchangerApplyDoesNotDeadlockWhenTheTargetThreadChangesTheShow()
+        {
+            var first = ImportImage("first");
+            var second = ImportImage("second");
+            var content = new DesignTimeContent("Show");
+            var effect = ShowWithImageEffect(content, first);
+            var exchanger = new MediaContentExchanger(content, _media, new ThreadSynchronizationTarget(() => content.CreateObject(Sequence.Type)));
+
+            exchanger.ExchangeMedium(effect.ID, second.Id);
+            var apply = Task.Run(() => exchanger.Apply());
+
+            Assert.True(apply.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Same(second, effect.GetPropertyValue(MediaImageEffect.PropertyImage));
         }
     }
 }

@@ -118,11 +118,11 @@ namespace Torverex.Content.AbstractionLayer
                 {
                     return false;
                 }
-
-                UpdateObjectProperties();
-
-                Reset();
             }
+
+            UpdateObjectProperties();
+
+            Reset();
 
             return true;
         }
