@@ -251,5 +251,26 @@ namespace Torverex.Tests.Content
 
             Assert.Equal(new[] { "changing " + SequenceCue.PropertyLength.InitialValue, "changed 42" }, seen);
         }
+
+        [Fact]
+        public void FadeTimeValidatorKeepsTheFadeInAtTheLengthWhenTheItemShrinksBelowIt()
+        {
+            var content = new DesignTimeContent("Show");
+            var validator = new FadeTimeValidator(content);
+            var item = content.CreateObject(Torverex.Content.Model.Sequencer.ColorEffect2DSequenceItem.Type);
+            item.SetPropertyValue(SequenceItem.PropertyLength, 100L);
+            var fadeIn = content.CreateObject(FadeConfiguration.Type);
+            fadeIn.SetPropertyValue(FadeConfiguration.PropertyLength, 12L);
+            var fadeOut = content.CreateObject(FadeConfiguration.Type);
+            fadeOut.SetPropertyValue(FadeConfiguration.PropertyLength, 8L);
+            item.SetPropertyValue(SequenceItem.PropertyFadeInConfiguration, fadeIn);
+            item.SetPropertyValue(SequenceItem.PropertyFadeOutConfiguration, fadeOut);
+
+            item.SetPropertyValue(SequenceItem.PropertyLength, 10L);
+
+            Assert.Equal(10L, fadeIn.GetPropertyValue(FadeConfiguration.PropertyLength));
+            Assert.Equal(0L, fadeOut.GetPropertyValue(FadeConfiguration.PropertyLength));
+            validator.Cleanup();
+        }
     }
 }

@@ -150,8 +150,8 @@ namespace Torverex.Content.Model
                     // reduced fade out length
                     if (fadeInLength > length)
                     {
-                        fadeIn.SetPropertyValue(FadeConfiguration.PropertyLength, length);
                         fadeOut.SetPropertyValue(FadeConfiguration.PropertyLength, 0L);
+                        fadeIn.SetPropertyValue(FadeConfiguration.PropertyLength, length);
                     }
                     else if (fadeInLength + fadeOutLength > length)
                     {

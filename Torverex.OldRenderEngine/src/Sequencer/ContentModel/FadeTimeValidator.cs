@@ -121,8 +121,8 @@ namespace Torverex.OldRenderEngine.Sequencer.ContentModel
                     // room for a fade-out.
                     if (fadeInLength > length)
                     {
-                        fadeIn.SetPropertyValue(FadeConfiguration.PropertyLength, length);
                         fadeOut.SetPropertyValue(FadeConfiguration.PropertyLength, 0L);
+                        fadeIn.SetPropertyValue(FadeConfiguration.PropertyLength, length);
                     }
                     else if (fadeInLength + fadeOutLength > length)
                     {
