@@ -47,6 +47,13 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void RatioAdaptableEffectsAreKindsOfPositionMappedEffectUnderTheirOwnIdentifier()
+        {
+            Assert.NotEqual(PositionMappedEffect.Class.Identifier, RatioAdaptable.Class.Identifier);
+            Assert.True(RectangleEffect.Class.IsKindOf(PositionMappedEffect.Class));
+        }
+
+        [Fact]
         public void TilingAndTangentialTypesRejectAClassOfAnotherKind()
         {
             Assert.Throws<ArgumentException>(() => TilingEffect.CreateType("x", "x", TangentialColorEffect.Class));

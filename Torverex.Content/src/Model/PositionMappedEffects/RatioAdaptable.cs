@@ -36,9 +36,8 @@ namespace Torverex.Content.Model.PositionMappedEffects
                 #endregion
             };
 
-            // This class reuses PositionMappedEffect's name and identifier but has its own
-            // description and properties, so it is a separate ContentClass object.
-            Class = new ContentClass(PositionMappedEffect.Class.Name, PositionMappedEffect.Class.Identifier, "Base class for all PositionMappedEffects that can adapt to render resolution ratios.", properties);
+            // This class has its own name and identifier and derives from PositionMappedEffect.
+            Class = new ContentClass("RatioAdaptable", "TORVEREX.RatioAdaptable", "Base class for all PositionMappedEffects that can adapt to render resolution ratios.", PositionMappedEffect.Class, properties);
         }
     }
 
