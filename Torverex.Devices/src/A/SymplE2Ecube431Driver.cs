@@ -251,11 +251,14 @@ namespace A
 				{
 					SPA slot = digitalMessage.atq[ i ];
 					// Slot 1 is deduplicated against the stored value. Other slots are always
-					// forwarded, yet they still overwrite digitalSlotValue.
+					// forwarded and leave digitalSlotValue unchanged.
 					if (slot.E != 1u || this.digitalSlotValue != slot.I)
 					{
 						this.J(new DigitalSlotValueChangedEventArgs((int)slot.E, (int)slot.I));
-						this.digitalSlotValue = (int)slot.I;
+						if (slot.E == 1u)
+						{
+							this.digitalSlotValue = (int)slot.I;
+						}
 					}
 				}
 			}

@@ -649,12 +649,15 @@ namespace Torverex.Devices.ENet.Devices
                     var value = messageEvent.MeasurmentEventBlock[ii];
 
                     // For slot 1, repeats of the last known state are dropped; other slots always
-                    // pass and also overwrite the stored state.
+                    // pass and leave the stored state unchanged.
                     if (value.AdcNo != 1 || _lastState != value.BlockDataValue)
                     {
                         OnDigitalDataChanged(new DigitalSlotValueChangedEventArgs((int) value.AdcNo,
                             (int) value.BlockDataValue));
-                        _lastState = (int) value.BlockDataValue;
+                        if (value.AdcNo == 1)
+                        {
+                            _lastState = (int) value.BlockDataValue;
+                        }
                     }
                 }
             }
