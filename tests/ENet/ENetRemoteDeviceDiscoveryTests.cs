@@ -146,6 +146,46 @@ namespace Torverex.Tests.ENet
         }
 
         [Fact]
+        public void DeactivateNoLongerListsADeviceWhenItReportsItLost()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            var localPort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.133.0.1"), IPAddress.Parse("255.255.0.0"));
+            var enginePort = new ENetPort("lo", PhysicalAddress.None, IPAddress.Parse("127.133.1.1"), IPAddress.Parse("255.255.254.0"));
+            var local = new TestLocalDevice(localPort);
+            var listedWhenLost = new List<bool>();
+            local.OnEvent += (s, e) =>
+            {
+                if (e.Event == ENetDiscoveryEvent.DeviceLost)
+                    listedWhenLost.Add(local.Devices.Contains(e.Device));
+            };
+
+            try
+            {
+                localPort.Enable();
+                enginePort.Enable();
+                Assert.True(localPort.Enabled && enginePort.Enabled, "ports did not open their sockets");
+                local.Open();
+
+                var endPoint = new IPEndPoint(localPort.IpAddress, 31772);
+                Assert.True(SendUntil(() => local.Devices.Count > 0, () => enginePort.SendMessage(EngineInfo("02-00-00-00-00-01", new string('1', 32)), endPoint)), "engine not found");
+
+                local.Close();
+            }
+            finally
+            {
+                local.Close();
+                enginePort.Disable();
+                localPort.Disable();
+            }
+
+            // A subscriber looking for another route must not be handed the device it is told
+            // was lost.
+            Assert.Equal(new[] { false }, listedWhenLost);
+        }
+
+        [Fact]
         public void ECubeControllerIsFoundOncePerHardwareIdAndConnectsThroughTheSessionHandshake()
         {
             if (!OperatingSystem.IsLinux())

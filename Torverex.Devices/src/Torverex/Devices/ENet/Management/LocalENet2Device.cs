@@ -200,8 +200,9 @@ namespace Torverex.Devices.ENet.Management
 
         /// <summary>
         /// Detaches both handlers before clearing the lists, so no new device can be added during
-        /// teardown. Each device is disposed and reported as Removed, in reverse order. Subscribers
-        /// are called while the handler lock is held.
+        /// teardown. Each list is emptied under its own lock, then each of its devices is disposed
+        /// and reported as Removed, in reverse order, outside the list locks. Subscribers are called
+        /// while the handler lock is held.
         /// </summary>
         protected void Deactivate()
         {
@@ -213,23 +214,35 @@ namespace Torverex.Devices.ENet.Management
                 Port.ENet2MessageReceived -= OnENet2MessageReceived;
                 _portHandlerActive = false;
 
-                for (int i = _devicesENet1.Count - 1; i >= 0; i--)
+                IRemoteENet1Device[] devicesENet1;
+                lock (_deviceENet1Access)
                 {
-                    IRemoteENet1Device rd = _devicesENet1[i];
+                    devicesENet1 = _devicesENet1.ToArray();
+                    _devicesENet1.Clear();
+                }
+
+                for (int i = devicesENet1.Length - 1; i >= 0; i--)
+                {
+                    IRemoteENet1Device rd = devicesENet1[i];
 
                     rd.Dispose();
                     FireOnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.DeviceLost));
                 }
-                _devicesENet1.Clear();
 
-                for (int i = _devicesENet2.Count - 1; i >= 0; i--)
+                IRemoteENet2Device[] devicesENet2;
+                lock (_deviceENet2Access)
                 {
-                    IRemoteENet2Device rd = _devicesENet2[i];
+                    devicesENet2 = _devicesENet2.ToArray();
+                    _devicesENet2.Clear();
+                }
+
+                for (int i = devicesENet2.Length - 1; i >= 0; i--)
+                {
+                    IRemoteENet2Device rd = devicesENet2[i];
 
                     rd.Dispose();
                     FireOnEvent(new ENetPortDiscoveryEventArgs(rd, ENetDiscoveryEvent.DeviceLost));
                 }
-                _devicesENet2.Clear();
             }
         }
 
