@@ -276,6 +276,20 @@ namespace Torverex.Devices.Interfaces.Dali
       IdentifierLsSendTimeMax = "ECD2E7E0-07E9-11E8-BA89-0ED5F89F718B";
       IdentifierLsHighResolution = "DF1EF012-80CB-4C55-886E-B532626209C6";
 
+      // Display texts, which the descriptors below copy, so they must be set first.
+      DisplayTextInpIsPlugAndPlay = "Hot-Pluggable";
+      DisplayTextBtnShortPress = "Short Press";
+      DisplayTextBtnLongPress = "Long Press";
+      DisplayTextBtnDoublePress = "Double Press";
+      DisplayTextBtnSwitch = "Button as Switch";
+      DisplayTextPirBlockTimeMin = "Minimum Block Time";
+      DisplayTextPirBlockTimeMax = "Maximum Block Time";
+      DisplayTextLsLuxMin = "Minimum Lux";
+      DisplayTextLsLuxMax = "Maximum Lux";
+      DisplayTextLsDelta = "Percentage Change";
+      DisplayTextLsSendTimeMin = "Sampling Time";
+      DisplayTextLsSendTimeMax = "Forced Sampling Time";
+      DisplayTextLsHighResolution = "Increased Range";
 
       // The plug-and-play flag is the one attribute shared by button, PIR and light sensor types,
       // so a single descriptor instance appears in all three lists.
