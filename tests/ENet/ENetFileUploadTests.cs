@@ -411,6 +411,45 @@ namespace Torverex.Tests.ENet
         }
 
         /// <summary>
+        /// A SYMPL pro DMX node's settings file carries the RDM packet spacing and the discovery
+        /// timeout each under its own key.
+        /// </summary>
+        [Fact]
+        public void NodeSettingsUploaderWritesRdmPacketSpacingAndDiscoveryTimeoutUnderTheirOwnKeys()
+        {
+            if (!OperatingSystem.IsLinux())
+                return;
+
+            WithConnectedController(171, (live, device, peer) =>
+            {
+                using var saved = new ManualResetEventSlim();
+                bool success = false;
+                var configuration = (ENet2DeviceConfigurationSympl)device.DeviceConfiguration;
+                var model = new SystemModel();
+                model.RegisterControllerDeviceType(SymplNodeTypes.SymplProDmx);
+                var node = (SystemDevice)model.Create(SymplNodeTypes.SymplProDmx, Guid.NewGuid());
+                node.SetAttributeValue(SymplProNodeTypes.AttributeRdmPacketSpacing, 320);
+                node.SetAttributeValue(SymplProNodeTypes.AttributeRdmDiscTimeout, 3000);
+                using var openGate = new ManualResetEventSlim();
+                peer.OpenGate = openGate;
+                var uploader = new SymplNodeSettingsUploader(live, node, configuration);
+                uploader.SaveFinished += (s, e) =>
+                {
+                    success = e.Value;
+                    saved.Set();
+                };
+                openGate.Set();
+
+                Assert.True(saved.Wait(10000), "save did not finish; controller saw " + string.Join(",", peer.Seen));
+                Assert.True(success);
+                string content = Encoding.Latin1.GetString(peer.Received.ToArray());
+                Assert.Contains("\r\nrdmpacketspacing_100ns=20\r\n", content);
+                Assert.EndsWith("\r\nrdmdisctimeout_seconds=3000", content);
+                uploader.H();
+            });
+        }
+
+        /// <summary>
         /// An upload enqueued with retry on error that the controller keeps failing (its checksum
         /// never matches) is tried once more and then given up.
         /// </summary>
