@@ -52,10 +52,10 @@ namespace Torverex.Devices.Interfaces.Protocols.ENet.Topology
         public static readonly ISystemDeviceType SymplBridge = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplBridgeInterfaceName, Constants.SymplBridgeIdentifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: false, supportsCustomBaudrate: false, supportsOffline: false);
         public static readonly ISystemDeviceType SymplFastDmx = SymplProNodeTypes.CreateSymplProBrisaBexlerType(Constants.SymplFastDmxInterfaceName, Constants.SymplFastDmxIdentifier, Constants.VendorUnknown, 8, supportsEpix: true, supportsRdm: false, supportsCustomBaudrate: true, supportsOffline: true);
         /// <summary>
-        /// The image-set index constant is passed here as the name suffix, so it replaces the
-        /// pixel/plain default suffix in this model's DMX master names.
+        /// The pixel suffix is passed here as the name suffix, the same one the pixel/plain
+        /// default picks for a model with a pixel port, so its DMX master names carry it.
         /// </summary>
-        public static readonly ISystemDeviceType SymplPixel = CreateSymplBrisaBexlerType(Constants.SymplPixelInterfaceName, Constants.SymplPixelIdentifier, Constants.VendorUnknown, 2, hasPixelPort: true, rdmSupport: false, supportsHighOutput: false, supportsDump: false, supportsRedundancy: false, suffix: Constants.SymplImageSetIndex_Essential2);
+        public static readonly ISystemDeviceType SymplPixel = CreateSymplBrisaBexlerType(Constants.SymplPixelInterfaceName, Constants.SymplPixelIdentifier, Constants.VendorUnknown, 2, hasPixelPort: true, rdmSupport: false, supportsHighOutput: false, supportsDump: false, supportsRedundancy: false, suffix: Constants.ENetDmxMasterWithEpixBusInterfaceSuffixFormatString);
         /// <summary>
         /// The Pro factory of this version has no firmware update flags, so this model is built like
         /// the other Pro-based types.
