@@ -288,8 +288,8 @@ namespace Torverex.Devices.Interfaces.SymplTrace
             SymplTraceProtocol client = (SymplTraceProtocol)sender;
             switch (e.MessageType)
             {
-                case SymplTraceMessageType.PingReply:
-                    // A ping reply is answered by sending a ping reply back.
+                case SymplTraceMessageType.PingRequest:
+                    // A ping request is answered by sending a ping reply back.
                     client.SendMessage(SymplTraceMessageType.PingReply);
                     break;
                 case SymplTraceMessageType.UnregisteredLogging:
