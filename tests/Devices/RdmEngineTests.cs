@@ -151,6 +151,50 @@ namespace Torverex.Tests.Devices
       Assert.Equal(1UL, ((Torverex.Devices.Rdm.Model.AttributeDefinitions.RdmStatusMessageAttribute)stored.Single()).Value.Occurrences);
     }
 
+    /// <summary>A STATUS_MESSAGES GET reply frame (E1.20) of one message, parsed as the port parses it.</summary>
+    private static RdmResponse StatusReply(RdmStandInResponder from, byte responseType, byte statusMessageId)
+    {
+      var frame = new byte[24 + 9 + 2];
+      frame[0] = 0xCC;
+      frame[1] = 0x01;
+      frame[2] = 24 + 9;
+      for (int i = 0; i < 6; i++) frame[9 + i] = (byte)(from.Uid >> (8 * (5 - i)));
+      frame[16] = responseType;
+      frame[20] = 0x21; // GET_COMMAND_RESPONSE
+      frame[22] = 0x30; // STATUS_MESSAGES
+      frame[23] = 9;
+      frame[26] = (byte)RdmStatusMessageType.Warning;
+      frame[27] = statusMessageId; // read in host order, as the port reads it
+      return RdmResponseHelper.GetRdmResponseFromResponse(frame, frame.Length, 0, 0);
+    }
+
+    [Fact]
+    public void StatusMessagesOfADeviceWhoseOverflowBrokeOff_AreNotStoredUnderTheNextDevice()
+    {
+      var a = new RdmStandInResponder(0x4A4C, 0x00000101);
+      var b = new RdmStandInResponder(0x4A4C, 0x00000202);
+      var model = new RdmRunTimeModel(null);
+      using (var manager = new RdmManager(new RdmModelManager(new RdmDesignTimeModel(), model)))
+      {
+        var port = new RdmPortDevice(new RdmStateContext(), new RdmStandInController(Guid.NewGuid(), manager), 0, 1);
+        foreach (var responder in new[] { a, b })
+        {
+          model.AddTopologyElement(new RdmTopologyElement(responder.UniqueId.ToRootDeviceModelElementId(port), DateTime.Now, model));
+        }
+        var state = new RdmParameterValuesDiscoveryState(port);
+        var request = new Torverex.Devices.Rdm.RdmRequests.DefaultBytePayloadGetParameterRequest(port)
+          .BuildRequest(a.UniqueId, new byte[] { 0x02 }, (ushort)RdmParameterId.StatusMessages);
+
+        // a sends the first part of its messages (ACK_OVERFLOW) and is not heard again; b then
+        // reports one message (ACK).
+        state.HandleRdmResponse(request, StatusReply(a, 0x03, 0x01));
+        state.HandleRdmResponse(request, StatusReply(b, 0x00, 0x02));
+
+        var stored = model.GetTopologyElement(b.UniqueId.ToRootDeviceModelElementId(port)).GetElement(RdmStaticDefs.StatusMessages).AttributesReadOnly.Values;
+        Assert.Single(stored);
+      }
+    }
+
     [Fact]
     public void ValueReadForAnAttributeWithoutValue_IsStored()
     {

@@ -119,7 +119,7 @@ namespace A
     {
         private readonly Dictionary<RdmIdentifier, List<FZM>> pendingMessages;
         private readonly HashSet<RdmStatusMessageId> unresolvedStatusIds;
-        private readonly List<RdmStatusMessage> statusMessages;
+        private readonly Dictionary<RdmUniqueId, List<RdmStatusMessage>> statusMessages;
         private readonly DependentResponseManager identifierMonitor;
         private bool disposed;
         private EventHandler responseProcessed;
@@ -129,7 +129,7 @@ namespace A
         {
             this.pendingMessages = new Dictionary<RdmIdentifier, List<FZM>>();
             this.unresolvedStatusIds = new HashSet<RdmStatusMessageId>();
-            this.statusMessages = new List<RdmStatusMessage>();
+            this.statusMessages = new Dictionary<RdmUniqueId, List<RdmStatusMessage>>();
             this.identifierMonitor = new DependentResponseManager(this.RdmModelManager.RunTimeModel);
             this.RdmModelManager.RunTimeModel.RdmAttributeChanged += new EventHandler<RdmModelAttributeChangedEventArgs>(this.OnRdmAttributeChanged);
             this.RdmModelManager.RunTimeModel.TopologyElementChanged += new EventHandler<RdmModelTopologyElementChangedEventArgs>(this.OnTopologyElementChanged);
@@ -451,7 +451,11 @@ namespace A
                         RdmStatusMessage[] messages = BFM.E(response);
                         if (messages != null)
                         {
-                            this.statusMessages.AddRange(messages);
+                            if (!this.statusMessages.ContainsKey(target))
+                            {
+                                this.statusMessages[target] = new List<RdmStatusMessage>();
+                            }
+                            this.statusMessages[target].AddRange(messages);
                         }
                         NFM.E(target, this.PortDevice, (ushort)message.cc, request.Payload, (ushort)0);
                         break;
@@ -475,8 +479,12 @@ namespace A
                         this.unresolvedStatusIds.Clear();
                         if (receivedMessages != null)
                         {
-                            this.statusMessages.AddRange(BFM.E(response));
-                            foreach (RdmStatusMessage item in this.statusMessages)
+                            if (!this.statusMessages.ContainsKey(target))
+                            {
+                                this.statusMessages[target] = new List<RdmStatusMessage>();
+                            }
+                            this.statusMessages[target].AddRange(BFM.E(response));
+                            foreach (RdmStatusMessage item in this.statusMessages[target])
                             {
                                 if (RdmStatusMessageIdDescription.FindPredefinedStatusId(item.StatusMessageId) == null ||
                                     RdmModelHelper.E(RdmModelExtensions.E(target, this.PortDevice), item.StatusMessageId, this.RdmModelManager.RunTimeModel) == null)
@@ -600,16 +608,16 @@ namespace A
                 RdmStatusMessageId subId = this.unresolvedStatusIds.First();
                 NFM.K(target, this.PortDevice, (ushort)RdmParameterId.StatusIdDescription, (ushort)subId, (ushort)0);
             }
-            else
+            else if (this.statusMessages.TryGetValue(target, out List<RdmStatusMessage> targetMessages))
             {
-                foreach (RdmStatusMessage item in this.statusMessages)
+                foreach (RdmStatusMessage item in targetMessages)
                 {
                     RdmStatusMessageIdDescription description =
                         RdmModelHelper.E(RdmModelExtensions.E(target, this.PortDevice),
                                          item.StatusMessageId, this.RdmModelManager.RunTimeModel);
                     RdmModelHelper.E(target, this.PortDevice, new RdmStatusMessageWrapper(item, description), this.RdmModelManager);
                 }
-                this.statusMessages.Clear();
+                this.statusMessages.Remove(target);
             }
         }
     }

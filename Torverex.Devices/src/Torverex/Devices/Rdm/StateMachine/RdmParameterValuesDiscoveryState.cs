@@ -38,11 +38,11 @@ namespace Torverex.Devices.Rdm.StateMachine
             new Dictionary<RdmIdentifier, List<RdmDeviceSchedulerTaskBase>>();
 
         /// <summary>
-        /// One set and one buffer serve the whole port, not each device. Status replies from
-        /// different devices therefore share them.
+        /// One set serves the whole port. The buffer keeps each device's messages apart, so they
+        /// are saved only under the device that sent them.
         /// </summary>
         private readonly HashSet<RdmStatusMessageId> _unknownStatusMessageIds = new HashSet<RdmStatusMessageId>();
-        private readonly List<RdmStatusMessage> _pendingStatusMessages = new List<RdmStatusMessage>(); 
+        private readonly Dictionary<RdmUniqueId, List<RdmStatusMessage>> _pendingStatusMessages = new Dictionary<RdmUniqueId, List<RdmStatusMessage>>(); 
 
         #endregion
 
@@ -459,7 +459,11 @@ namespace Torverex.Devices.Rdm.StateMachine
                     {
                         // Overflow chunks of status messages are only buffered. They are saved
                         // once the final Acknowledge arrives and the description chain finishes.
-                        _pendingStatusMessages.AddRange(messages);
+                        if (!_pendingStatusMessages.ContainsKey(uniqueId))
+                        {
+                            _pendingStatusMessages[uniqueId] = new List<RdmStatusMessage>();
+                        }
+                        _pendingStatusMessages[uniqueId].AddRange(messages);
                     }
                     // The original request payload is resent so the follow-up asks for the same
                     // status type.
@@ -491,8 +495,12 @@ namespace Torverex.Devices.Rdm.StateMachine
                     _unknownStatusMessageIds.Clear();
                     if (statusMessages != null)
                     {
-                        _pendingStatusMessages.AddRange(RdmResponseHelper.GetStatusMessages(response));
-                        foreach (var message in _pendingStatusMessages)
+                        if (!_pendingStatusMessages.ContainsKey(deviceId))
+                        {
+                            _pendingStatusMessages[deviceId] = new List<RdmStatusMessage>();
+                        }
+                        _pendingStatusMessages[deviceId].AddRange(RdmResponseHelper.GetStatusMessages(response));
+                        foreach (var message in _pendingStatusMessages[deviceId])
                         {
                             // A status id counts as unknown unless it is both predefined and
                             // already has a description stored under the root device. The check
@@ -748,8 +756,8 @@ namespace Torverex.Devices.Rdm.StateMachine
 
         /// <summary>
         /// Drives a one-at-a-time chain: each StatusIdDescription reply removes one id and calls
-        /// back here for the next. Only when the set is empty are the buffered messages saved with
-        /// their descriptions and the buffer cleared.
+        /// back here for the next. Only when the set is empty are the device's buffered messages
+        /// saved with their descriptions and dropped from the buffer.
         /// </summary>
         private void RequestStatusIdDescriptions(RdmUniqueId deviceId)
         {
@@ -765,10 +773,11 @@ namespace Torverex.Devices.Rdm.StateMachine
             //
             // All unknown status messages handled.
             //
-            else
+            else if (_pendingStatusMessages.TryGetValue(deviceId, out var pendingStatusMessages))
             {
-                // Every pending message is saved, with a description that may still be null.
-                foreach (var message in _pendingStatusMessages)
+                // Every pending message of this device is saved, with a description that may
+                // still be null.
+                foreach (var message in pendingStatusMessages)
                 {
                     var statusIdDescription =
                         deviceId.ToRootDeviceModelElementId(PortDevice)
@@ -776,7 +785,7 @@ namespace Torverex.Devices.Rdm.StateMachine
                     deviceId.ToRootDeviceModelElementId(PortDevice)
                             .SaveStatusMessage(deviceId, PortDevice, new RdmStatusMessageWrapper(message, statusIdDescription), RdmModelManager);
                 }
-                _pendingStatusMessages.Clear();
+                _pendingStatusMessages.Remove(deviceId);
             }
         } 
         #endregion

@@ -37,9 +37,9 @@ namespace Torverex.Devices.Rdm.Logic.Collection
         private readonly HashSet<RdmStatusMessageId> _statusIdsDescriptionPoll = new HashSet<RdmStatusMessageId>();
 
         /// <summary>
-        /// A collection of currently pending status messages.
+        /// A collection of currently pending status messages, kept apart per responder.
         /// </summary>
-        private readonly List<RdmStatusMessage> _statusMessagesPoll = new List<RdmStatusMessage>();
+        private readonly Dictionary<RdmUniqueId, List<RdmStatusMessage>> _statusMessagesPoll = new Dictionary<RdmUniqueId, List<RdmStatusMessage>>();
         private bool _isDisposed;
         /// <summary>
         /// Set when a response is fully handled, letting DoDiscovery return early instead of
@@ -441,7 +441,11 @@ namespace Torverex.Devices.Rdm.Logic.Collection
                     var valuesToReplace = StatusMessageDataFormat.DeserializeFrom(sourceResponse);
                     if (valuesToReplace != null)
                     {
-                        _statusMessagesPoll.AddRange(valuesToReplace);
+                        if (!_statusMessagesPoll.ContainsKey(devCntrlUid))
+                        {
+                            _statusMessagesPoll[devCntrlUid] = new List<RdmStatusMessage>();
+                        }
+                        _statusMessagesPoll[devCntrlUid].AddRange(valuesToReplace);
                     }
 
                     // The originator is dereferenced here, so a status message overflow must come
@@ -476,8 +480,12 @@ namespace Torverex.Devices.Rdm.Logic.Collection
                     _statusIdsDescriptionPoll.Clear();
                     if (result != null)
                     {
-                        _statusMessagesPoll.AddRange(StatusMessageDataFormat.DeserializeFrom(sourceResponse));
-                        foreach (RdmStatusMessage rdmStatusMessage in _statusMessagesPoll)
+                        if (!_statusMessagesPoll.ContainsKey(source))
+                        {
+                            _statusMessagesPoll[source] = new List<RdmStatusMessage>();
+                        }
+                        _statusMessagesPoll[source].AddRange(StatusMessageDataFormat.DeserializeFrom(sourceResponse));
+                        foreach (RdmStatusMessage rdmStatusMessage in _statusMessagesPoll[source])
                         {
                             // A description is fetched for any id that is not predefined or not
                             // yet described in the model for this responder.
@@ -656,7 +664,12 @@ namespace Torverex.Devices.Rdm.Logic.Collection
                 return;
             }
 
-            foreach (RdmStatusMessage statusMessage in _statusMessagesPoll)
+            List<RdmStatusMessage> sourceStatusMessages;
+            if (!_statusMessagesPoll.TryGetValue(source, out sourceStatusMessages))
+            {
+                return;
+            }
+            foreach (RdmStatusMessage statusMessage in sourceStatusMessages)
             {
                 // Send the statuses to the model
                 RdmStatusMessageIdDescription statusIdDescription = RdmModelHelper.GetRdmStatusIdDescription(RdmModelExtensions.ToModelElementId(source, PortDevice), statusMessage.StatusMessageId, RdmModelManager.RunTimeModel);

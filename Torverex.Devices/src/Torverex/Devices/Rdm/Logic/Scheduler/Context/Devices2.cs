@@ -107,7 +107,7 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Context
 		{
 			this.pendingRequests = new Dictionary<RdmIdentifier, List<ATY>>();
 			this.unresolvedStatusIds = new HashSet<RdmStatusMessageId>();
-			this.statusMessages = new List<RdmStatusMessage>();
+			this.statusMessages = new Dictionary<RdmUniqueId, List<RdmStatusMessage>>();
 			this.identifierMonitor = new KTY(base.RdmModelManager.RunTimeModel);
 			// These handlers are removed in Dispose; the model would otherwise keep this context
 			// alive.
@@ -428,7 +428,11 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Context
 				{
 					// Overflowed status messages are buffered; only the final acknowledged reply
 					// resolves and publishes them.
-					this.statusMessages.AddRange(array);
+					if (!this.statusMessages.ContainsKey(rdmUniqueId))
+					{
+						this.statusMessages[rdmUniqueId] = new List<RdmStatusMessage>();
+					}
+					this.statusMessages[rdmUniqueId].AddRange(array);
 				}
 				// The same request payload is sent again to fetch the next part of the overflowed
 				// list.
@@ -466,8 +470,12 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Context
 				this.unresolvedStatusIds.Clear();
 				if (array != null)
 				{
-					this.statusMessages.AddRange(BTY.K(response));
-					foreach (RdmStatusMessage rdmStatusMessage in this.statusMessages)
+					if (!this.statusMessages.ContainsKey(rdmUniqueId))
+					{
+						this.statusMessages[rdmUniqueId] = new List<RdmStatusMessage>();
+					}
+					this.statusMessages[rdmUniqueId].AddRange(BTY.K(response));
+					foreach (RdmStatusMessage rdmStatusMessage in this.statusMessages[rdmUniqueId])
 					{
 						// An id counts as unresolved if it is not predefined or the model has no
 						// description for it on this device.
@@ -622,20 +630,26 @@ namespace Torverex.Devices.Rdm.Logic.Scheduler.Context
 				VTY.M(rdmUniqueId, base.PortDevice, 12544, (ushort)rdmStatusMessageId, 0);
 				return;
 			}
-			foreach (RdmStatusMessage rdmStatusMessage in this.statusMessages)
+			List<RdmStatusMessage> pendingStatusMessages;
+			if (!this.statusMessages.TryGetValue(rdmUniqueId, out pendingStatusMessages))
+			{
+				return;
+			}
+			foreach (RdmStatusMessage rdmStatusMessage in pendingStatusMessages)
 			{
 				RdmStatusMessageIdDescription rdmStatusMessageIdDescription = RdmModelHelper.K(rdmUniqueId.K(base.PortDevice), rdmStatusMessage.StatusMessageId, base.RdmModelManager.RunTimeModel);
 				RdmModelHelper.K(rdmUniqueId, base.PortDevice, new RdmStatusMessageWrapper(rdmStatusMessage, rdmStatusMessageIdDescription), base.RdmModelManager);
 			}
-			// Buffered messages are cleared after publishing so the next round starts empty.
-			this.statusMessages.Clear();
+			// This device's buffered messages are dropped after publishing so its next round starts
+			// empty.
+			this.statusMessages.Remove(rdmUniqueId);
 		}
 
 		private readonly Dictionary<RdmIdentifier, List<ATY>> pendingRequests;
 
 		private readonly HashSet<RdmStatusMessageId> unresolvedStatusIds;
 
-		private readonly List<RdmStatusMessage> statusMessages;
+		private readonly Dictionary<RdmUniqueId, List<RdmStatusMessage>> statusMessages;
 
 		private readonly KTY identifierMonitor;
 
