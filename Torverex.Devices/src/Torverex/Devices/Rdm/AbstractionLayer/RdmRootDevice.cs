@@ -80,9 +80,9 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            // This check does not depend on the target, so manufacturer-range PIDs are refused for
-            // every device sent through this object.
-            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            // Manufacturer-range PIDs are refused only when this device's id is the all-manufacturer
+            // broadcast id.
+            if (this.ManufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
@@ -97,7 +97,7 @@ namespace Torverex.Devices.Rdm.AbstractionLayer {
                 throw new ArgumentNullException("command");
             }
 
-            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
+            if (this.ManufacturerId == RdmDeviceId.BroadcastManufacturerIdAllRdmDevices && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF) {
                 throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
 
