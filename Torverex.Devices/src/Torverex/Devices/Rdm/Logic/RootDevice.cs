@@ -127,8 +127,8 @@ namespace Torverex.Devices.Rdm.Logic
         }
 
         /// <summary>
-        /// Unlike RdmPort.Send, the 0x8000 to 0xFFDF Pid range is rejected here even though the
-        /// target is a single device.
+        /// As in RdmPort.Send, the 0x8000 to 0xFFDF Pid range is rejected only when the manufacturer
+        /// id is the broadcast value 0xFFFF.
         /// </summary>
         public void Send(IRdmCommand command)
         {
@@ -137,7 +137,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (ManufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
@@ -162,7 +162,7 @@ namespace Torverex.Devices.Rdm.Logic
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+            if (ManufacturerId == RdmDeviceId.BroadcastManufacturerID && Logic.RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && Logic.RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
             {
                 throw new InvalidOperationException(Strings.InvalidOperationExceptionManufacturerPidAsBroadcast);
             }
