@@ -73,6 +73,20 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void ManufacturerSpecificPidIsSentToOneDevicesRootDevice()
+    {
+      var accessor = DispatchProxy.Create<IRdmAccessor, Recorder>();
+      var model = DispatchProxy.Create<IRdmRuntimeModelAccessor, Recorder>();
+      var device = new Torverex.Devices.RdmRootDevice(new RdmDeviceId { ManufacturerId = 0x453A, DeviceId = 0x101 }, accessor, model);
+
+      device.Send(new RdmCommand { Pid = 0x0180, Payload = new byte[0] });
+
+      var target = (IRdmDeviceId)((Recorder)(object)accessor).Calls[0][1];
+      Assert.Equal((ushort)0x453A, target.ManufacturerId);
+      Assert.Equal(0x101u, target.DeviceId);
+    }
+
+    [Fact]
     public void StandardPidIsBroadcastToEveryDevice()
     {
       var (controller, accessor) = CreateController();

@@ -95,9 +95,9 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			// Same guard as the port's broadcast check, applied even though this command goes to
-			// one device.
-			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+			// Same guard as the port's checks: refused only when the manufacturer id is the
+			// broadcast value.
+			if (ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			// PortIndex and ControllerId are each a model lookup, so the sender is resolved when
@@ -114,7 +114,7 @@ namespace Torverex.Devices
 		{
 			if (command == null)
 				throw new ArgumentNullException(nameof(command));
-			if (RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
+			if (ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= 0x8000 && RdmEndian.SwapUInt16(command.Pid) <= 0xFFDF)
 				throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
 			IRdmSenderId senderId = new RdmSenderId

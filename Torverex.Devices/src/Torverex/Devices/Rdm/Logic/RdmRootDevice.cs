@@ -101,14 +101,14 @@ namespace Torverex.Devices.Rdm.Logic
         }
 
         /// <summary>
-        /// Unlike the port's Send, this refuses manufacturer PIDs even though the target is a
-        /// single device, not a broadcast.
+        /// Like the port's Send, this refuses manufacturer PIDs only when the manufacturer id is the
+        /// broadcast value.
         /// </summary>
         public void Send(IRdmCommand command)
         {
             if (command == null)
                 throw new ArgumentNullException("command");
-            if(RdmEndian.SwapUInt16(command.Pid) >= ManufacturerPidStart && RdmEndian.SwapUInt16(command.Pid) <= ManufacturerPidEnd)
+            if(this.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= ManufacturerPidStart && RdmEndian.SwapUInt16(command.Pid) <= ManufacturerPidEnd)
                 throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
             // The controller and port are looked up in the model at send time, so the command goes
@@ -125,7 +125,7 @@ namespace Torverex.Devices.Rdm.Logic
         {
             if (command == null)
                 throw new ArgumentNullException("command");
-            if (RdmEndian.SwapUInt16(command.Pid) >= ManufacturerPidStart && RdmEndian.SwapUInt16(command.Pid) <= ManufacturerPidEnd)
+            if (this.ManufacturerId == RdmDeviceId.BroadcastManufacturerID && RdmEndian.SwapUInt16(command.Pid) >= ManufacturerPidStart && RdmEndian.SwapUInt16(command.Pid) <= ManufacturerPidEnd)
                 throw new InvalidOperationException(Resources.InvalidOperationExceptionManufacturerPidAsBroadcast);
 
             IRdmSenderId senderId = new RdmSenderId
