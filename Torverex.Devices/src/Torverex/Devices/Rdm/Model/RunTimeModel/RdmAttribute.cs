@@ -124,9 +124,8 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
             TValueType oldValue = _previousValue;
             lock (_valueLock)
             {
-                // A value equal to the current one is ignored unless forceUpdate is set. While the
-                // current value is null, only a forced update takes effect.
-                if ((_currentValue != null && !_currentValue.Equals(value)) || forceUpdate)
+                // A value equal to the current one is ignored unless forceUpdate is set.
+                if (!EqualityComparer<TValueType>.Default.Equals(_currentValue, value) || forceUpdate)
                 {
                     _previousValue = _currentValue;
                     _currentValue = value;
@@ -201,7 +200,7 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
         internal override void RevertValue()
         {
             Monitor.Enter(_valueLock);
-            if (_previousValue != null && !_previousValue.Equals(_currentValue))
+            if (!EqualityComparer<TValueType>.Default.Equals(_previousValue, _currentValue))
             {
                 Monitor.Exit(_valueLock);
                 Confirm(_previousValue);
