@@ -41,5 +41,17 @@ namespace Torverex.Tests.Devices
       Assert.Equal(id, (RdmModelElementId)id.Clone());
       Assert.NotEqual(id, new RdmModelElementId(id.ControllerGuid, RdmModelElementTarget.SubDevice) { PortId = 2, ManufacturerId = 7, DeviceId = 9, SubDeviceIndex = 4 });
     }
+
+    [Fact]
+    public void DevicesWhoseHashesCollideAreNotEqual()
+    {
+      var controllerGuid = Guid.NewGuid();
+      var first = new RdmModelElementId(controllerGuid, RdmModelElementTarget.RootDevice) { PortId = 0, ManufacturerId = 0x4A4C, DeviceId = 0x101 };
+      // One more in the manufacturer id is undone in the hash by 1521134295 more in the device id.
+      var second = new RdmModelElementId(controllerGuid, RdmModelElementTarget.RootDevice) { PortId = 0, ManufacturerId = 0x4A4D, DeviceId = 0x101 + 1521134295u };
+      Assert.Equal(first.GetHashCode(), second.GetHashCode());
+
+      Assert.NotEqual(first, second);
+    }
   }
 }

@@ -150,14 +150,13 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		}
 
 		/// <summary>
-		/// Equality rests only on the hash value, so two different ids whose hashes collide compare
-		/// as equal.
+		/// Two ids are equal when all six fields are equal.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			if (obj is RdmModelElementId)
+			if (obj is RdmModelElementId other)
 			{
-				return GetHashCode() == ((RdmModelElementId) obj).GetHashCode();
+				return ControllerGuid == other.ControllerGuid && PortId == other.PortId && ManufacturerId == other.ManufacturerId && DeviceId == other.DeviceId && SubDeviceIndex == other.SubDeviceIndex && TargetModelElement == other.TargetModelElement;
 			}
 
 			return false;
