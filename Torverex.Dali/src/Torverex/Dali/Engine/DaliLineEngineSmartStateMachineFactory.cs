@@ -118,11 +118,6 @@ namespace Torverex.Dali.Engine
             // dispose it.
             protected set
             {
-                if (this.currentDevice == value)
-                {
-                    return;
-                }
-
                 this.currentDevice = value;
             }
         }
