@@ -9,13 +9,18 @@ namespace Torverex.Tests.Devices
 {
   public class RdmAttributeTests
   {
-    [Fact]
-    public void AttributeWithoutValueTakesTheValueSet()
+    private static RdmStringAttribute NewLabelWithoutValue()
     {
       var model = new RdmRunTimeModel(null);
       var device = new RdmTopologyElement(new RdmModelElementId(Guid.NewGuid(), RdmModelElementTarget.RootDevice) { PortId = 0, ManufacturerId = 0x4A4C, DeviceId = 0x101 }, DateTime.Now, model);
       var element = new RdmElement(DateTime.Now, "DeviceLabel", RdmParameterPriority.Rare, model, device);
-      var label = new RdmStringAttribute("DeviceLabel", model, element, null, DateTime.Now);
+      return new RdmStringAttribute("DeviceLabel", model, element, null, DateTime.Now);
+    }
+
+    [Fact]
+    public void AttributeWithoutValueTakesTheValueSet()
+    {
+      var label = NewLabelWithoutValue();
 
       label.Value = "Spot 1";
 
@@ -25,10 +30,7 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void RefusedValueOfAnAttributeWithoutValueIsReverted()
     {
-      var model = new RdmRunTimeModel(null);
-      var device = new RdmTopologyElement(new RdmModelElementId(Guid.NewGuid(), RdmModelElementTarget.RootDevice) { PortId = 0, ManufacturerId = 0x4A4C, DeviceId = 0x101 }, DateTime.Now, model);
-      var element = new RdmElement(DateTime.Now, "DeviceLabel", RdmParameterPriority.Rare, model, device);
-      var label = new RdmStringAttribute("DeviceLabel", model, element, null, DateTime.Now);
+      var label = NewLabelWithoutValue();
       label.Value = "Spot 1";
 
       label.RevertValue();

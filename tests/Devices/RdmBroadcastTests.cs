@@ -47,43 +47,24 @@ namespace Torverex.Tests.Devices
     [Fact]
     public void ManufacturerSpecificPidIsSentToOneRootDevice()
     {
-      var accessor = DispatchProxy.Create<IRdmAccessor, Recorder>();
-      var model = DispatchProxy.Create<IRdmRuntimeModelAccessor, Recorder>();
-      var device = new RdmRootDevice(new RdmDeviceId { ManufacturerId = 0x453A, DeviceId = 0x101 }, accessor, model);
+      // Each of the three root device classes guards manufacturer pids on its own.
+      var createDevices = new Func<IRdmDeviceId, IRdmAccessor, IRdmRuntimeModelAccessor, IRdmRootDevice>[]
+      {
+        (id, accessor, model) => new RdmRootDevice(id, accessor, model),
+        (id, accessor, model) => new Torverex.Devices.Rdm.Logic.RootDevice(id, accessor, model),
+        (id, accessor, model) => new Torverex.Devices.RdmRootDevice(id, accessor, model),
+      };
+      foreach (var createDevice in createDevices)
+      {
+        var accessor = DispatchProxy.Create<IRdmAccessor, Recorder>();
+        var device = createDevice(new RdmDeviceId { ManufacturerId = 0x453A, DeviceId = 0x101 }, accessor, DispatchProxy.Create<IRdmRuntimeModelAccessor, Recorder>());
 
-      device.Send(new RdmCommand { Pid = 0x0180, Payload = new byte[0] });
+        device.Send(new RdmCommand { Pid = 0x0180, Payload = new byte[0] });
 
-      var target = (IRdmDeviceId)((Recorder)(object)accessor).Calls[0][1];
-      Assert.Equal((ushort)0x453A, target.ManufacturerId);
-      Assert.Equal(0x101u, target.DeviceId);
-    }
-
-    [Fact]
-    public void ManufacturerSpecificPidIsSentToOneLogicRootDevice()
-    {
-      var accessor = DispatchProxy.Create<IRdmAccessor, Recorder>();
-      var model = DispatchProxy.Create<IRdmRuntimeModelAccessor, Recorder>();
-      var device = new Torverex.Devices.Rdm.Logic.RootDevice(new RdmDeviceId { ManufacturerId = 0x453A, DeviceId = 0x101 }, accessor, model);
-
-      device.Send(new RdmCommand { Pid = 0x0180, Payload = new byte[0] });
-
-      var target = (IRdmDeviceId)((Recorder)(object)accessor).Calls[0][1];
-      Assert.Equal((ushort)0x453A, target.ManufacturerId);
-      Assert.Equal(0x101u, target.DeviceId);
-    }
-
-    [Fact]
-    public void ManufacturerSpecificPidIsSentToOneDevicesRootDevice()
-    {
-      var accessor = DispatchProxy.Create<IRdmAccessor, Recorder>();
-      var model = DispatchProxy.Create<IRdmRuntimeModelAccessor, Recorder>();
-      var device = new Torverex.Devices.RdmRootDevice(new RdmDeviceId { ManufacturerId = 0x453A, DeviceId = 0x101 }, accessor, model);
-
-      device.Send(new RdmCommand { Pid = 0x0180, Payload = new byte[0] });
-
-      var target = (IRdmDeviceId)((Recorder)(object)accessor).Calls[0][1];
-      Assert.Equal((ushort)0x453A, target.ManufacturerId);
-      Assert.Equal(0x101u, target.DeviceId);
+        var target = (IRdmDeviceId)((Recorder)(object)accessor).Calls[0][1];
+        Assert.Equal((ushort)0x453A, target.ManufacturerId);
+        Assert.Equal(0x101u, target.DeviceId);
+      }
     }
 
     [Fact]
