@@ -46,6 +46,26 @@ namespace Torverex.Tests.KeyValueStore
       }
     }
 
+    /// <summary>
+    /// Data store holding the single string key "k" with the value "v".
+    /// </summary>
+    public class OneKeyDataStore : DispatchProxy, IKeyValueStoreEntry<string>, ILazyValue<string>
+    {
+      public string Key => "k";
+      ILazyValue<string> IKeyValueStoreEntry<string>.Value => this;
+      string ILazyValue<string>.Value => "v";
+
+      protected override object Invoke(MethodInfo targetMethod, object[] args)
+      {
+        switch (targetMethod.Name)
+        {
+          case "GetNumberOfKeys": return 1;
+          case "GetRange": args[2] = new IKeyValueStoreEntry<string>[] { this }; return 0UL;
+        }
+        throw new NotSupportedException(targetMethod.Name);
+      }
+    }
+
     private sealed class TestObject : StoredObject
     {
       public TestObject(IStoredRepositoryAccessor database, IStoredPropertyFactory propertyFactory, string repository, string type, string identifier)
@@ -265,6 +285,20 @@ namespace Torverex.Tests.KeyValueStore
         Assert.True(store.TryGetValue(key, out string value));
         Assert.Equal("value", value);
         store.Remove(key);
+      }
+    }
+
+    [Fact]
+    public void CopyToFillsKeyValuePairArray()
+    {
+      var builder = new ContainerBuilder();
+      builder.RegisterModule<RedisKeyValueStoreModule>();
+      builder.RegisterInstance(DispatchProxy.Create<IDataStore, OneKeyDataStore>()).As<IDataStore>();
+      using (IContainer container = builder.Build())
+      {
+        var pairs = new KeyValuePair<string, string>[2];
+        container.Resolve<IKeyValueStoreAccessor<string>>().CopyTo(pairs, 1);
+        Assert.Equal(new KeyValuePair<string, string>("k", "v"), pairs[1]);
       }
     }
 

@@ -106,9 +106,10 @@ namespace Torverex.Sympholight.Interprocess.RedisKeyValueStore
                 while (enumerator.MoveNext())
                 {
                     IKeyValueStoreEntry<string> current = enumerator.Current;
-                    // Array.SetValue throws if the array's element type cannot hold an
-                    // IKeyValueStoreEntry<string>.
-                    array.SetValue(current, index);
+                    // A KeyValuePair array gets the entry as a pair with its value read from the
+                    // store; for any other array Array.SetValue throws if the array's element type
+                    // cannot hold an IKeyValueStoreEntry<string>.
+                    array.SetValue(array is KeyValuePair<string, string>[] ? (object)new KeyValuePair<string, string>(current.Key, current.Value.Value) : current, index);
                     ++index;
                 }
             }

@@ -129,9 +129,9 @@ namespace Torverex.Sympholight.RedisKeyValueStore.Redis
 
 			foreach ( IKeyValueStoreEntry<string> kvPair in this )
 			{
-				// The elements are IKeyValueStoreEntry objects, not KeyValuePairs, so the array
-				// must be able to hold that type or SetValue throws.
-				array.SetValue( kvPair, index );
+				// A KeyValuePair array gets each entry as a pair with its value read from the store;
+				// any other array must be able to hold IKeyValueStoreEntry objects or SetValue throws.
+				array.SetValue( array is KeyValuePair<string, string>[] ? (object) new KeyValuePair<string, string>( kvPair.Key, kvPair.Value.Value ) : kvPair, index );
 
 				++index;
 			}
