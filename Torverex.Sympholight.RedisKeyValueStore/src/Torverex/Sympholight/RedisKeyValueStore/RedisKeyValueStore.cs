@@ -128,10 +128,10 @@ namespace Torverex.Sympholight.RedisKeyValueStore
             }
 
             // Iterates via SCAN, so each entry is a key-value store entry whose value is loaded
-            // lazily.
+            // lazily; a key-value pair array gets the entry as a pair with its value read now.
             foreach (var pair in this)
             {
-                array.SetValue(pair, index);
+                array.SetValue(array is KeyValuePair<string, string>[] ? (object)new KeyValuePair<string, string>(pair.Key, pair.Value.Value) : pair, index);
                 index++;
             }
         }
