@@ -220,6 +220,22 @@ namespace Torverex.Tests.Render
         }
 
         [Fact]
+        public void ANewDmxBusGetsAUniverseOfTheChannelCountOfTheShowSettings()
+        {
+            var system = new SystemModel();
+            system.RegisterBusType(DmxBus.Type);
+            var settings = new ShowSettingsContainer();
+            settings.SaveSetting("dmx.universe.channels", 256);
+            var universes = new DmxOutputUniversesObserver(settings, system, new DmxOutputUniverseSpecs());
+            universes.Activate();
+
+            IBus bus = system.Create(DmxBus.Type);
+
+            Assert.Equal(256, bus.GetAttributeValue(DmxBus.AttributeChannels));
+            Assert.Equal(256, universes.GetUniverseSpec(bus).Length);
+        }
+
+        [Fact]
         public void ControllerOutputsAreLinkedToTheirBussesWhenTheDmxRendererIsEnabledLater()
         {
             RenderTestSupport.Bootstrap();

@@ -126,12 +126,11 @@ namespace Torverex.OldRenderEngine.Dmx
     {
       if (bus.Type == DmxBus.Type)
       {
-        // The default is 512 channels unless the settings container overrides it. The universe is
-        // created before the channel attribute is set, so it starts with the bus's current channel
-        // value.
+        // The default is 512 channels unless the settings container overrides it. The channel
+        // attribute is set before the universe is created, so the universe gets that length.
         _settingsContainer.TryGetValue("dmx.universe.channels", out int b, 512);
-        CreateUniverse(bus);
         bus.SetAttributeValue(DmxBus.AttributeChannels, b);
+        CreateUniverse(bus);
       }
     }
 
