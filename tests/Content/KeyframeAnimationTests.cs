@@ -105,6 +105,58 @@ namespace Torverex.Tests.Content
             Assert.Equal(20, stepRuntime.Animate(50000000L, 0));
         }
 
+        /// <summary>
+        /// Keyframes keep the order they are stored in; the step animations hold the latest one at or before the time
+        /// all the same, as the linear ones interpolate between them.
+        /// </summary>
+        [Fact]
+        public void StepAnimationsHoldTheLatestKeyframeWhateverOrderTheKeyframesAreStoredIn()
+        {
+            var content = new DesignTimeContent("Show");
+            var step = content.CreateObject(KeyFrameAnimationTypes.IntStepAnimation);
+            KeyFrames(step).SetValue(new CollectionPropertyValue<KeyValuePair<long, int>>(new[]
+            {
+                new KeyValuePair<long, int>(20000000L, 30),
+                new KeyValuePair<long, int>(0L, 10),
+                new KeyValuePair<long, int>(10000000L, 20),
+            }));
+            var vector = content.CreateObject(KeyFrameAnimationTypes.VectorStepAnimation);
+            KeyFrames(vector).SetValue(new CollectionPropertyValue<KeyValuePair<long, double>>(new[]
+            {
+                new KeyValuePair<long, double>(20000000L, 30),
+                new KeyValuePair<long, double>(0L, 10),
+                new KeyValuePair<long, double>(10000000L, 20),
+            }));
+
+            var runtime = new RuntimeContent();
+            runtime.Register(new GenericStepAnimationFactory<int>(KeyFrameAnimationTypes.IntStepAnimation));
+            runtime.Register(new VectorStepAnimationFactory(KeyFrameAnimationTypes.VectorStepAnimation));
+            AnimationDescImpl Initialized(AnimationDescImpl animation, DesignTimeContentObject spec)
+            {
+                animation.Initialize(spec);
+                return animation;
+            }
+
+            foreach (var animation in new[]
+            {
+                (AnimationDescImpl)runtime.EnforceInstance(step),
+                Initialized(new GenericStepAnimationImpl<int>(runtime, KeyFrameAnimationTypes.IntStepAnimation, System.Guid.NewGuid(), null), step),
+                Initialized(new StepKeyFrameAnimationDescImpl<int>(runtime, KeyFrameAnimationTypes.IntStepAnimation, System.Guid.NewGuid(), null), step),
+            })
+            {
+                Assert.Equal(new object[] { 10, 20, 30 }, new[] { 5000000L, 15000000L, 25000000L }.Select(time => animation.Animate(time, 0)));
+            }
+
+            foreach (var animation in new[]
+            {
+                (AnimationDescImpl)runtime.EnforceInstance(vector),
+                Initialized(new VectorStepAnimationImpl(runtime, KeyFrameAnimationTypes.VectorStepAnimation, System.Guid.NewGuid(), null), vector),
+            })
+            {
+                Assert.Equal(new object[] { new Vector2D(10, 1), new Vector2D(20, 1), new Vector2D(30, 1) }, new[] { 5000000L, 15000000L, 25000000L }.Select(time => animation.Animate(time, new Vector2D(0, 1))));
+            }
+        }
+
         [Fact]
         public void VectorStepAnimationWithoutKeyframesKeepsThePreviousValue()
         {

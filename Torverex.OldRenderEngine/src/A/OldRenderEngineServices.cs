@@ -160,8 +160,8 @@ namespace A
             double value = keyFrames[0].Value;
             foreach (KeyValuePair<long, double> keyFrame in keyFrames)
             {
-                // Keyframes are assumed to be in ascending time order; the loop stops at the first
-                // one lying in the future.
+                // Keyframes are sorted by time when they are read; the loop stops at the first one
+                // lying in the future.
                 if (keyFrame.Key > time)
                 {
                     break;
@@ -199,14 +199,14 @@ namespace A
         {
             base.OnInitialized(specification);
             keyFrames = specification.GetPropertyValue<
-            CollectionPropertyValue<KeyValuePair<long, double>>, CollectionPropertyValue<KeyValuePair<long, double>>>(keyFramesDescriptor)?.Elements;
+            CollectionPropertyValue<KeyValuePair<long, double>>, CollectionPropertyValue<KeyValuePair<long, double>>>(keyFramesDescriptor)?.Elements.OrderBy(keyFrame => keyFrame.Key).ToList();
         }
         protected override void OnPropertyChanged(RuntimeProperty property)
         {
             base.OnPropertyChanged(property);
             if (property.Description == keyFramesDescriptor)
             {
-                keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements;
+                keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements.OrderBy(keyFrame => keyFrame.Key).ToList();
             }
             if (property.Description == VectorAnimation.PropertyComponent)
             {

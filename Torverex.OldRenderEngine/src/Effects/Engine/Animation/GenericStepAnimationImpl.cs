@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
@@ -24,8 +25,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             }
 
             // Before the first key frame, the first value is held. After that, the latest frame
-            // whose time is less than or equal to the given time wins, and the scan assumes the
-            // frames are in ascending time order.
+            // whose time is less than or equal to the given time wins; the frames are sorted by
+            // time when they are read, so the scan can stop at the first later frame.
             TStepValueType result = _keyFrames[0].Value;
 
             for (int index = 0; index < _keyFrames.Count; index++)
@@ -45,8 +46,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         protected override void OnInitialized(DesignTimeContentObject specification)
         {
             base.OnInitialized(specification);
-            // The element list is held by reference, not copied.
-            _keyFrames = specification.GetPropertyValue<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>, CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>(_keyFramesPropertyDescriptor)?.Elements;
+            // The elements are copied in time order; equal times keep their stored order.
+            _keyFrames = specification.GetPropertyValue<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>, CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>(_keyFramesPropertyDescriptor)?.Elements.OrderBy(keyFrame => keyFrame.Key).ToList();
         }
 
         protected override void OnPropertyChanged(RuntimeProperty property)
@@ -54,7 +55,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             base.OnPropertyChanged(property);
             if (property.Description == _keyFramesPropertyDescriptor)
             {
-                _keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>)property).Value?.Elements;
+                _keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TStepValueType>>>)property).Value?.Elements.OrderBy(keyFrame => keyFrame.Key).ToList();
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
 
@@ -8,7 +9,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 {
     /// <summary>
     /// Stepped animation: holds the value of the latest key frame whose time is at or before the
-    /// current time. The keys are used in stored order and are never sorted here.
+    /// current time. The keys are sorted by time when they are read.
     /// </summary>
     internal sealed class StepKeyFrameAnimationDescImpl<TValue> : AnimationDescImpl
     {
@@ -39,8 +40,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             for (var index = 0; index < _keys.Count; index++)
             {
                 var kv = _keys[index];
-                // The early break only holds if the keys are in ascending time order. Unsorted
-                // keys would stop at the first later time.
+                // The keys are in ascending time order, so the scan stops at the first later
+                // time.
                 if (kv.Key > time)
                 {
                     break;
@@ -62,7 +63,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
             _keys = specification.GetPropertyValue<
                         CollectionPropertyValue<KeyValuePair<long, TValue>>,
-                        CollectionPropertyValue<KeyValuePair<long, TValue>>>(_keysProperty)?.Elements;
+                        CollectionPropertyValue<KeyValuePair<long, TValue>>>(_keysProperty)?.Elements.OrderBy(kv => kv.Key).ToList();
         }
 
         protected override void OnPropertyChanged(RuntimeProperty property)
@@ -72,7 +73,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
             if (property.Description == _keysProperty)
             {
                 _keys = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TValue>>>)property).Value
-                           ?.Elements;
+                           ?.Elements.OrderBy(kv => kv.Key).ToList();
             }
         }
     }

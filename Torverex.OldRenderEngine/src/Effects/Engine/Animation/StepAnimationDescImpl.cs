@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
 
@@ -28,8 +29,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
       }
       // A time before every frame yields the first frame's value.
       TValue value = this.keyFrames[0].Value;
-      // The linear scan relies on the list being ordered by time; an unordered list stops at the
-      // first later frame.
+      // The frames are sorted by time when they are read, so the scan stops at the first later
+      // frame.
       for (int i = 0; i < this.keyFrames.Count; i++)
       {
         KeyValuePair<long, TValue> keyFrame = this.keyFrames[i];
@@ -48,7 +49,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
       CollectionPropertyValue<KeyValuePair<long, TValue>> propertyValue = specification.GetPropertyValue<CollectionPropertyValue<KeyValuePair<long, TValue>>, CollectionPropertyValue<KeyValuePair<long, TValue>>>(this.keyFramesProperty);
       // Frames are also read at initialization, unlike the sorted base class, which reads them
       // only on change.
-      this.keyFrames = ((propertyValue != null) ? propertyValue.Elements : null);
+      this.keyFrames = ((propertyValue != null) ? propertyValue.Elements.OrderBy(keyFrame => keyFrame.Key).ToList() : null);
     }
 
     protected override void OnPropertyChanged(RuntimeProperty property)
@@ -57,7 +58,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
       if (property.Description == this.keyFramesProperty)
       {
         CollectionPropertyValue<KeyValuePair<long, TValue>> value = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, TValue>>>)property).Value;
-        this.keyFrames = (value != null) ? value.Elements : null;
+        this.keyFrames = (value != null) ? value.Elements.OrderBy(keyFrame => keyFrame.Key).ToList() : null;
       }
     }
   }

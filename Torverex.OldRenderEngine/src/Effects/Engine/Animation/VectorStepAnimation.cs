@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
 using Torverex.Scripting.Compatibility;
@@ -41,8 +42,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
         public override Object Animate(long time, Object previousValue)
         {
-            // Before the first keyframe's time, the first value is used. This assumes keyframes
-            // are sorted by time; with no keyframes the previous value is kept.
+            // Before the first keyframe's time, the first value is used. The keyframes are sorted
+            // by time when they are read; with no keyframes the previous value is kept.
             if (animationValues == null || animationValues.Count == 0)
                 return previousValue;
             double value = animationValues[0].Value;
@@ -94,7 +95,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
         {
             base.OnInitialized(specification);
             animationValues =
-                specification.GetPropertyValue(propertyDescriptor)?.Elements;
+                specification.GetPropertyValue(propertyDescriptor)?.Elements.OrderBy(kvp => kvp.Key).ToList();
         }
 
         protected override void OnPropertyChanged(RuntimeProperty property)
@@ -103,7 +104,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 
             if (property.Description == propertyDescriptor)
             {
-                animationValues = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements;
+                animationValues = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements.OrderBy(kvp => kvp.Key).ToList();
             }
 
             if (property.Description == VectorAnimation.PropertyComponent)

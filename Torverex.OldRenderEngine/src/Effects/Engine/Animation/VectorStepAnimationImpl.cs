@@ -2,6 +2,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 
 	using Torverex.Content.Model;
 	using Torverex.Content.Model.Animation;
@@ -47,9 +48,9 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 			var value = _keyFrames[0].Value;
 			foreach (var pair in _keyFrames)
 			{
-				// The scan stops at the first later keyframe, which assumes the keyframes are
-				// sorted by time; for example keyframes at 0, 10 and 20 give the value at 10 for
-				// time 15.
+				// The keyframes are sorted by time when they are read, so the scan stops at the
+				// first later keyframe; for example keyframes at 0, 10 and 20 give the value at 10
+				// for time 15.
 				if (pair.Key > time)
 				{
 					break;
@@ -85,7 +86,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 		{
 			base.OnInitialized(specification);
 			// The keyframe list stays null when the specification holds no collection.
-			_keyFrames = specification.GetPropertyValue(_keyFramesPropertyDescriptor)?.Elements;
+			_keyFrames = specification.GetPropertyValue(_keyFramesPropertyDescriptor)?.Elements.OrderBy(pair => pair.Key).ToList();
 		}
 
 		protected override void OnPropertyChanged(RuntimeProperty property)
@@ -95,7 +96,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine.Animation
 			// constructor is matched.
 			if (ReferenceEquals(property.Description, _keyFramesPropertyDescriptor))
 			{
-				_keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements;
+				_keyFrames = ((RuntimeProperty<CollectionPropertyValue<KeyValuePair<long, double>>>)property).Value.Elements.OrderBy(pair => pair.Key).ToList();
 			}
 			if (ReferenceEquals(property.Description, VectorAnimation.PropertyComponent))
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Torverex.Content.Model;
 using Torverex.Content.Model.Animation;
 using Torverex.OldRenderEngine.Effects.Engine.Animation;
@@ -18,8 +19,8 @@ namespace Torverex.OldRenderEngine.Content.Runtime.Imaging.Effects.Engine.Animat
 
 		/// <summary>
 		/// Returns the value of the last frame whose time is at or before the given time. Before
-		/// the first frame, the first value is used. The frames are scanned in stored order and
-		/// never sorted here.
+		/// the first frame, the first value is used. The frames are sorted by time when they are
+		/// read.
 		/// </summary>
 		public override object Animate(long time, object previousValue)
 		{
@@ -45,7 +46,7 @@ namespace Torverex.OldRenderEngine.Content.Runtime.Imaging.Effects.Engine.Animat
 		protected override void OnInitialized(DesignTimeContentObject specification)
 		{
 			base.OnInitialized(specification);
-			keyFrames = specification.GetPropertyValue<CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>, CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>>(keyFramesDescriptor)?.Elements;
+			keyFrames = specification.GetPropertyValue<CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>, CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>>(keyFramesDescriptor)?.Elements.OrderBy(keyValuePair => keyValuePair.Key).ToList();
 		}
 
 		protected override void OnPropertyChanged(RuntimeProperty property)
@@ -53,7 +54,7 @@ namespace Torverex.OldRenderEngine.Content.Runtime.Imaging.Effects.Engine.Animat
 			base.OnPropertyChanged(property);
 			if (property.Description == keyFramesDescriptor)
 			{
-				keyFrames = ((RuntimeProperty<CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>>)property).Value?.Elements;
+				keyFrames = ((RuntimeProperty<CollectionPropertyValue<System.Collections.Generic.KeyValuePair<long, T>>>)property).Value?.Elements.OrderBy(keyValuePair => keyValuePair.Key).ToList();
 			}
 		}
 	}
