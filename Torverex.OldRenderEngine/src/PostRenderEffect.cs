@@ -99,10 +99,14 @@ namespace Torverex.OldRenderEngine
 
             if (isBlendMode)
             {
-                // The blend mode is read from the property value and then released immediately;
-                // this class keeps the reference without holding a count on it.
+                // The blend mode is read from the property value, which holds it; this class keeps
+                // the reference without holding a count on it. Reading adds a reference only when
+                // ManageReferenceCounterOnValueAccess is set, and only that one is released.
                 blendMode = (VEE<TValue>)((RuntimeProperty<RuntimeContentObject>)property).Value;
-                RuntimeContentObject.SafeRelease((IRuntimeContentObject)blendMode);
+                if (RuntimeContentObject.ManageReferenceCounterOnValueAccess)
+                {
+                    RuntimeContentObject.SafeRelease((IRuntimeContentObject)blendMode);
+                }
             }
             else if (property.Description == BlendedEffect.PropertyOpacity)
             {

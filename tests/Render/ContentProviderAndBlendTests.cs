@@ -3,7 +3,11 @@ using System.Linq;
 using Torverex.Base;
 using Torverex.Base.Utils;
 using Torverex.Content.Model;
+using Torverex.Content.Model.IntensityEffects.BlendMethods;
+using Torverex.Content.Model.IntensityEffects.Effects;
 using Torverex.OldRenderEngine.Effects.Engine.ColorEffects.BlendMethods;
+using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.BlendMethods;
+using Torverex.OldRenderEngine.Effects.Engine.IntensityEffects.Effects;
 using Torverex.OldRenderEngine.Sequencer;
 using Torverex.OldRenderEngine.Sequencer.Engine;
 using Torverex.Scripting.Compatibility;
@@ -76,6 +80,30 @@ namespace Torverex.Tests.Render
             {
                 IoC.Dispose();
             }
+        }
+
+        /// <summary>
+        /// The blend mode property holds the blend method that the blended effect renders with; a replaced one goes.
+        /// </summary>
+        [Fact]
+        public void BlendedEffect_KeepsTheBlendMethodItUsesAndLetsAReplacedOneGo()
+        {
+            var design = new DesignTimeContent("Show");
+            var blended = design.CreateObject(BlendedIntensityEffect.Type2D);
+            blended.FindPropertyByIdentifier(BlendedEffect.PropertyNameBlendmode).SetValue(design.CreateObject(NormalIntensityBlendMethod.Type));
+            var content = new RuntimeContent();
+            content.Register(new BlendedIntensityEffectFactory<Vector2D>(BlendedIntensityEffect.Type2D, new ValueBufferManager<HdrIntensity>(1)));
+            content.Register(NormalIntensityBlendMethodImpl.Factory);
+            var blendMode = (RuntimeProperty<RuntimeContentObject>)content.Create(blended).FindPropertyByIdentifier(BlendedEffect.PropertyNameBlendmode);
+            RuntimeContentObject first = blendMode.Value;
+            Assert.False(first.IsReleased);
+
+            RuntimeContentObject second = content.Create(design.CreateObject(NormalIntensityBlendMethod.Type));
+            blendMode.Value = second;
+            second.Release();
+
+            Assert.False(second.IsReleased);
+            Assert.True(first.IsReleased);
         }
     }
 }

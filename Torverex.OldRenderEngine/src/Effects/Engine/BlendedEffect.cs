@@ -92,7 +92,13 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 			if (property.Description.Identifier == Torverex.Content.Model.BlendedEffect.PropertyNameBlendmode)
 			{
 				_blendMethod = (IBlendMethod<TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
-				RuntimeContentObject.SafeRelease(_blendMethod);
+				// The property holds the blend method and lets the previous one go; reading it adds a
+				// reference only when ManageReferenceCounterOnValueAccess is set, and only that one is
+				// released here.
+				if (RuntimeContentObject.ManageReferenceCounterOnValueAccess)
+				{
+					RuntimeContentObject.SafeRelease(_blendMethod);
+				}
 				return;
 			}
 			if (property.Description == Torverex.Content.Model.BlendedEffect.PropertyOpacity)
