@@ -150,5 +150,24 @@ namespace Torverex.Tests.Render
             Assert.Empty(Lit(Form(TangentialIntensityEffect.Type, TangentialEffect.PropertyNameEffect, TangentialEffect.PropertyFillExterior, RatioUsages.None), square));
             Assert.Empty(Lit(Form(IntensitySpiralEffect.Type, "Effect", null, RatioUsages.None), square));
         }
+
+        /// <summary>
+        /// The effect property holds the nested effect that the tangential effect renders; a replaced one goes.
+        /// </summary>
+        [Fact]
+        public void TangentialEffectKeepsTheNestedEffectItRendersAndLetsAReplacedOneGo()
+        {
+            var spec = Form(TangentialIntensityEffect.Type, TangentialEffect.PropertyNameEffect, TangentialEffect.PropertyFillExterior, RatioUsages.None);
+            var nested = (RuntimeProperty<RuntimeContentObject>)_runtime.Create(spec).FindPropertyByIdentifier(TangentialEffect.PropertyNameEffect);
+            RuntimeContentObject first = nested.Value;
+            Assert.False(first.IsReleased);
+
+            RuntimeContentObject second = _runtime.Create(_design.CreateObject(SolidIntensityEffect.Type1D));
+            nested.Value = second;
+            second.Release();
+
+            Assert.False(second.IsReleased);
+            Assert.True(first.IsReleased);
+        }
     }
 }

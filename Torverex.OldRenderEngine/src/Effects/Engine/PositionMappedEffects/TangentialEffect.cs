@@ -228,9 +228,14 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
             {
                 if (property.Description.Identifier == TangentialEffect.PropertyNameEffect)
                 {
-                    // The reference is released at once; only Prepare holds one for each pass.
+                    // The property holds the nested effect; reading it adds a reference only when
+                    // ManageReferenceCounterOnValueAccess is set, and only that one is released at
+                    // once. Prepare holds one for each pass.
                     this.nestedEffect = (IRenderEffect<double, TValueType>)(object)((Torverex.Content.Model.RuntimeProperty<RuntimeContentObject>)(object)property).Value;
-                    RuntimeContentObject.SafeRelease(this.nestedEffect);
+                    if (RuntimeContentObject.ManageReferenceCounterOnValueAccess)
+                    {
+                        RuntimeContentObject.SafeRelease(this.nestedEffect);
+                    }
                     return;
                 }
 

@@ -114,7 +114,11 @@ namespace Torverex.OldRenderEngine.Effects.Engine.PositionMappedEffects
                 if (property.Description.Identifier == TangentialEffect.PropertyNameEffect)
                 {
                     _effect1D = (IRenderEffect<double, TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
-                    RuntimeContentObject.SafeRelease(_effect1D);
+                    // The property holds the nested effect and lets the previous one go; reading
+                    // it adds a reference only when ManageReferenceCounterOnValueAccess is set,
+                    // and only that one is released here.
+                    if (RuntimeContentObject.ManageReferenceCounterOnValueAccess)
+                        RuntimeContentObject.SafeRelease(_effect1D);
                 }
                 else if (ReferenceEquals(property.Description, TangentialEffect.PropertyFillExterior))
                 {
