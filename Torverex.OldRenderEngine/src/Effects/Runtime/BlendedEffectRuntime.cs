@@ -87,7 +87,13 @@ namespace Torverex.OldRenderEngine.Effects.Runtime
 			{
 				m_blendMode = (BlendModeRuntime<TValueType>)((RuntimeProperty<RuntimeContentObject>)property).Value;
 
-				RuntimeContentObject.SafeRelease(m_blendMode);
+				// The property holds the blend mode and lets the previous one go; reading it adds a
+				// reference only when ManageReferenceCounterOnValueAccess is set, and only that one is
+				// released here.
+				if (RuntimeContentObject.ManageReferenceCounterOnValueAccess)
+				{
+					RuntimeContentObject.SafeRelease(m_blendMode);
+				}
 			}
 			else if (property.Description == BlendedEffect.PropertyOpacity)
 			{
