@@ -58,6 +58,24 @@ namespace Torverex.Tests.CoreDevices
         }
 
         [Fact]
+        public void ReadErrorOfARandomAddressIsReportedAsAShortAddressConflict()
+        {
+            using var line = new SimulatedDaliLine();
+            var devicesManager = new A.DevicesManager(null, DevicesManagerTests.DefaultProxy.Create<ISynchronizationTarget>(),
+                DevicesManagerTests.DefaultProxy.Create<ISympholightConfigurationInternal>());
+            using var externalLine = new ExternalDaliLine(line.Engine, devicesManager, line.Manager, "Line 1", null, null, null);
+            DaliDeviceStateEventArgs reported = null;
+            externalLine.DeviceStateChanged += (_, e) => reported = e;
+
+            line.Engine.TriggerDevicePropertyChangedEvent(new DaliDevicePropertyEventArgs(DaliDevicePropertyEventArgs.PropertyEventType.ValueError,
+                line.LineId, SimulatedDaliLine.LineNo, System.Guid.NewGuid(), DaliProtocolType.SyrovioInput, 10, 255,
+                Torverex.Dali.DaliDevicePropertyIds.PropIdRandomAddress, Torverex.Dali.DaliDevicePropertyIds.PropIdRandomAddress, 0u, true));
+
+            var error = Assert.IsType<DaliDeviceErrorStateEventArgs>(reported);
+            Assert.Equal(DaliDeviceErrorStateEventArgs.DeviceStateErrorType.ShortAddressConflict, error.ErrorState);
+        }
+
+        [Fact]
         public void FactoryGivesEachDali2InputTypeItsLiveClass()
         {
             using var line = new SimulatedDaliLine();

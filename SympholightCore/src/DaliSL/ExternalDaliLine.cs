@@ -972,9 +972,14 @@ namespace SympholightCore.DaliSL
 
         private void HandleLineEngineDevicePropertyChanged(object sender, DaliDevicePropertyEventArgs e)
         {
-            // Only confirmed property values update live devices and data collection; all other
-            // event types are dropped here.
-            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.ValueConfirmed)
+            // Only confirmed property values update live devices and data collection. A read error
+            // passes only for the status and random address properties, whose handlers report it;
+            // all other event types are dropped here.
+            if (e.EventType != DaliDevicePropertyEventArgs.PropertyEventType.ValueConfirmed &&
+                !(e.EventType == DaliDevicePropertyEventArgs.PropertyEventType.ValueError &&
+                  (e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdStatus ||
+                   e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdStatusError ||
+                   e.PropertyId == Torverex.Dali.DaliDevicePropertyIds.PropIdRandomAddress)))
             {
                 return;
             }
