@@ -74,6 +74,8 @@ namespace Torverex.Tests.Core
                 object wrapper = Activator.CreateInstance(lampClass, lamp);
                 lampClass.GetProperty("Level").SetValue(wrapper, 7);
                 Assert.Equal(7, lamp.FindPropertyByIdentifier("Level").GetValue());
+                // The base class's interface declares both of its runtime properties, identifier and display name.
+                Assert.Equal(2, assembly.GetType("Scripting.IRuntimeContentObject").GetProperties().Length);
 
                 // A content method with In, InOut and Out arguments: ref and out come back from the object.
                 Type counterClass = assembly.GetType("Scripting.TESTCounterType");

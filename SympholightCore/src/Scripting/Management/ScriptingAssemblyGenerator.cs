@@ -604,10 +604,7 @@ namespace SympholightCore.Scripting.Management
 			{
 				if (propertyDescriptor.IsRuntimeProperty)
 				{
-					// Assigning rather than appending means each runtime property overwrites the
-					// text built for the one before, so only the last runtime property survives in
-					// the interface.
-					code = CreateSummaryComment(propertyDescriptor.Description ?? propertyDescriptor.DisplayName, indent);
+					code += CreateSummaryComment(propertyDescriptor.Description ?? propertyDescriptor.DisplayName, indent);
 					//Property is scriptable
 					if (!GetPropertyTypeName(propertyDescriptor.Type).Equals(typeof(IMediaLibraryImageItemInternal).FullName) &&
 						!GetPropertyTypeName(propertyDescriptor.Type).Equals(typeof(IMediaLibraryVideoItemInternal).FullName) &&
