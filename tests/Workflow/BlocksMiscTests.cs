@@ -166,6 +166,13 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void SingletonFactoriesPlaceTheirBlockInThePalette()
+        {
+            // The shared instance is built by a static initializer, after the palette entry it is given.
+            Assert.Equal("Toggle", ToggleDesignTimeBlockFactory.Instance.VisualHierarchy?.SubCategory);
+        }
+
+        [Fact]
         public void FadeUpReachesTheUpperTargetAfterTheFadeTime()
         {
             var fade = _host.Create(TimeFadeBlock.Type);

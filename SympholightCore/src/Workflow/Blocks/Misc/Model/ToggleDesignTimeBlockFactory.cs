@@ -5,12 +5,12 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
 {
     internal sealed class ToggleDesignTimeBlockFactory : DesignTimeBlockFactory
     {
+        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Process", "Toggle", 70, 8, String.Empty, "Use this block to achieve a toggle functionality, e.g. first button press: light on, second button press: light off.");
+
         /// <summary>
         /// A single shared instance; the private constructor prevents creating any others.
         /// </summary>
         public static ToggleDesignTimeBlockFactory Instance = new ToggleDesignTimeBlockFactory();
-
-        private static readonly HierarchyElement _hierarchyElement = new HierarchyElement("Process", "Toggle", 70, 8, String.Empty, "Use this block to achieve a toggle functionality, e.g. first button press: light on, second button press: light off.");
 
         private ToggleDesignTimeBlockFactory()
             : base(ToggleBlock.Type, _hierarchyElement)
