@@ -170,6 +170,7 @@ namespace Torverex.Tests.Workflow
         {
             // The shared instance is built by a static initializer, after the palette entry it is given.
             Assert.Equal("Toggle", ToggleDesignTimeBlockFactory.Instance.VisualHierarchy?.SubCategory);
+            Assert.Equal("Value", ValueDesignTimeBlockFactory.Instance.VisualHierarchy?.SubCategory);
         }
 
         [Fact]

@@ -6,11 +6,11 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
     /// </summary>
     internal sealed class ValueDesignTimeBlockFactory : DesignTimeBlockFactory
     {
-        public static ValueDesignTimeBlockFactory Instance = new ValueDesignTimeBlockFactory();
         private static readonly HierarchyElement _hierarchyElement =  new HierarchyElement
                 ("Data", "Value", 30, 2, string.Empty, 
                  "Use this block to add a value to your workflow, e.g. you want to trigger a scene of a DALI Group.\r\n The Value Block can be configured to be triggered manually.",
                  true, true, false);
+        public static ValueDesignTimeBlockFactory Instance = new ValueDesignTimeBlockFactory();
         
         private ValueDesignTimeBlockFactory()
             : base(ValueBlock.Type, _hierarchyElement)
