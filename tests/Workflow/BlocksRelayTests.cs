@@ -20,9 +20,11 @@ using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.Contracts.Internal.Interfaces;
 using Torverex.Devices.Contracts.Internal.Interfaces.Relay;
+using Torverex.Devices.Contracts.Internal.Interfaces.Serial;
 using Torverex.Devices.DeviceManagement;
 using Torverex.Devices.Interfaces;
 using Torverex.Devices.Interfaces.Relay.Topology;
+using Torverex.Devices.Interfaces.Serial.Topology;
 using Torverex.Tests.Devices;
 using Xunit;
 using static Torverex.Tests.Workflow.WorkflowTestHost;
@@ -32,7 +34,8 @@ namespace Torverex.Tests.Workflow
     /// <summary>
     /// The relay block of a running workflow, targeting a relay node of the show with three relays
     /// (the RelayValue attributes of its relay interface): each NO/NC event switches one relay of
-    /// the node's relay interface.
+    /// the node's relay interface. The node also has an RS-485 and an RS-232 port for the serial
+    /// block.
     /// </summary>
     [Collection("IoC")]
     public sealed class BlocksRelayTests : IDisposable
@@ -61,6 +64,19 @@ namespace Torverex.Tests.Workflow
             public void SetHardwareRelays(uint bitmask, uint state) => Switched.Add((bitmask, state));
         }
 
+        /// <summary>The serial interface of the node: hands on what a test receives on one of its ports.</summary>
+        private sealed class StandInSerial : ISerialInterface
+        {
+            public StandInSerial(ISystemDevice device, ILiveDevice live) { Device = device; LiveInterface = live; }
+            public ISystemDevice Device { get; }
+            public ILiveDevice LiveInterface { get; }
+            public event EventHandler<SerialDataReceivedEventArgs> DataReceived;
+            public bool IsAttached => DataReceived != null;
+            public void Receive(int port, string text) => DataReceived?.Invoke(this, new SerialDataReceivedEventArgs(port, System.Text.Encoding.ASCII.GetBytes(text), null));
+            public bool SendData(int port, byte[] buffer, uint receiveTimeoutMs = 0, uint receiveWatermark = 0, uint maxQueueItems = 100) => true;
+            public bool SendString(int port, string stringToSend, Torverex.Contracts.Internal.Data.StringEncoding encoding) => true;
+        }
+
         private sealed class InlineTarget : ISynchronizationTarget
         {
             public void ExecuteSynchronized(Action action) => action();
@@ -68,6 +84,7 @@ namespace Torverex.Tests.Workflow
 
         private readonly ISystemDevice _device;
         private readonly StandInRelays _relays;
+        private readonly StandInSerial _serial;
         private readonly WorkflowTestHost _host;
 
         public BlocksRelayTests()
@@ -80,6 +97,8 @@ namespace Torverex.Tests.Workflow
                 new BoolAttributeDescriptor("RelayValue1", Torverex.Devices.Description.AttributeDescriptions.Empty, false),
                 new BoolAttributeDescriptor("RelayValue2", Torverex.Devices.Description.AttributeDescriptions.Empty, false)
             });
+            type.CreateBusInterface(SerialRs485MasterBusInterface.Type, SerialRs485MasterBusInterface.Type.Name);
+            type.CreateBusInterface(SerialRs232BusInterface.Type, SerialRs232BusInterface.Type.Name);
             var model = new SystemModel();
             model.RegisterEndpointDeviceType(type);
             _device = model.Create(type, Guid.NewGuid());
@@ -96,12 +115,16 @@ namespace Torverex.Tests.Workflow
             _relays = new StandInRelays(_device, node);
             var provider = new FunctionalInterfaceProvider();
             provider.RegisterFunctionalInterface(_relays);
+            _serial = new StandInSerial(_device, node);
+            provider.RegisterFunctionalInterface(_serial);
 
             var observer = new WorkflowShowTopologyObserver(model, DevicesManagerTests.DefaultProxy.Create<IShowFileManager>());
             _host = new WorkflowTestHost(design => new (DesignTimeBlockFactory, SympholightCore.Workflow.Engine.RuntimeBlockFactory)[]
             {
                 (new RelayDesignTimeBlockFactory(manager, observer, new ISystemDeviceType[] { type }, design, new InlineTarget()),
-                 new RelayRuntimeBlockFactory(manager, design, provider, DevicesManagerTests.DefaultProxy.Create<IFunctionalInterfaceRepository<IRelayInterface>>()))
+                 new RelayRuntimeBlockFactory(manager, design, provider, DevicesManagerTests.DefaultProxy.Create<IFunctionalInterfaceRepository<IRelayInterface>>())),
+                (new SerialPortDesignTimeBlockFactory(manager, observer, new ISystemDeviceType[] { type }, design, new InlineTarget()),
+                 new SerialPortRuntimeBlockFactory(manager, design, provider, DevicesManagerTests.DefaultProxy.Create<IFunctionalInterfaceRepository<ISerialInterface>>()))
             });
         }
 
@@ -126,6 +149,20 @@ namespace Torverex.Tests.Workflow
             ((IDesignTimeEventInPort)block.Ports.First(p => p.Identifier == "Relay3NC")).OnInputEventExecutionRequested();
             Assert.True(_relays.Switched.TryTake(out var opened, 5000));
             Assert.Equal((0x4u, 0u), opened);
+        }
+
+        [Fact]
+        public void DataOnALaterSerialPortAfterAnEarlierPortSetIsRemovedDoesNotFail()
+        {
+            var block = _host.Create(SerialPortBlock.Type, _device.ID.ToString());
+            var rs485In = SerialPortBlock.GetDataInportIdentifier(1, SerialRs485MasterBusInterface.Type.Name);
+            Assert.NotNull(block.FindPortByIdentifier(SerialPortBlock.GetDataOutportIdentifier(2, SerialRs232BusInterface.Type.Name)));
+            WaitFor(() => _serial.IsAttached && _host.Runtime.FindBlock(block.Id)?.GetPortById(rs485In) != null);
+
+            // The first port set goes; the second one is now the block's only set.
+            _host.Runtime.FindBlock(block.Id).RemovePort(rs485In);
+
+            Assert.Null(Record.Exception(() => _serial.Receive(1, "ping")));
         }
     }
 }

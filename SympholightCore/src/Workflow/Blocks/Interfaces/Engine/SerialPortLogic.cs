@@ -50,6 +50,11 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
             _bufferedData.Add(String.Empty);
         }
 
+        internal void RemoveBuffer(int port)
+        {
+            _bufferedData.RemoveAt(port);
+        }
+
         internal void AddDataToBuffer(int port, string data)
         {
             _bufferedData[port] += data;

@@ -257,9 +257,10 @@ namespace SympholightCore.Workflow.Blocks.Interfaces.Engine
                 if (port == portSet.MessageInPort
                     || port == portSet.MessageOutPort)
                 {
-                    // Only the port set is removed. The matching _portLogic buffer remains, so
-                    // later port sets no longer line up with their buffer indices.
+                    // The matching _portLogic buffer goes with the port set, so later port sets
+                    // keep lining up with their buffer indices.
                     _serialPortSet.RemoveAt(i);
+                    _portLogic.RemoveBuffer(i);
                     return;
                 }
             }
