@@ -156,6 +156,31 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void ConverterTurnsAnIntensityIntoItsValue()
+        {
+            var math = _host.Create(MathBlock.Type);
+            math.GetProperty(MathBlock.Formula).Value = "x0";
+            var value = InputProperty<double>(math, "x0");
+            var toIntensity = _host.Create(ConverterBlock.Type);
+            toIntensity.GetProperty(ConverterBlock.InputPortTypes).Value = DoubleDataType.Instance.Name;
+            toIntensity.GetProperty(ConverterBlock.OutputPortTypes).Value = HdrIntensityDataType.Instance.Name;
+            var toDouble = _host.Create(ConverterBlock.Type);
+            toDouble.GetProperty(ConverterBlock.InputPortTypes).Value = HdrIntensityDataType.Instance.Name;
+            toDouble.GetProperty(ConverterBlock.OutputPortTypes).Value = DoubleDataType.Instance.Name;
+            math.GetPort(MathBlock.ResultOutPort).Connect(toIntensity.Ports.First(p => p.Identifier == ConverterBlock.DoublePortIn.Identifier));
+            toIntensity.Ports.First(p => p.Identifier == ConverterBlock.ObjectPortOut.Identifier).Connect(toDouble.Ports.First(p => p.Identifier == ConverterBlock.ObjectPortIn.Identifier));
+
+            // The alpha of the intensity is no part of the double.
+            value.Value = 0.25;
+            WaitFor(() => Equals(_host.RuntimeValue(toDouble, ConverterBlock.DoublePortOut.Identifier), 0.25));
+            Assert.Equal(0.25, _host.RuntimeValue(toDouble, ConverterBlock.DoublePortOut.Identifier));
+
+            value.Value = 1.0;
+            WaitFor(() => Equals(_host.RuntimeValue(toDouble, ConverterBlock.DoublePortOut.Identifier), 1.0));
+            Assert.Equal(1.0, _host.RuntimeValue(toDouble, ConverterBlock.DoublePortOut.Identifier));
+        }
+
+        [Fact]
         public void APortListThatChangesNothingKeepsUnsavedChanges()
         {
             var switchCase = (SwitchCaseDesignTimeBlock)_host.Create(SwitchCaseBlock.Type);

@@ -277,10 +277,9 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine {
                 var result = Convert.ToDouble(((DateTime) inPort.CurrentValue).Ticks / 10000);
                 outPort.SetValueFromOwner(this, result);
             } else if (inPort.DataType == ObjectDataType.Instance && inPort.CurrentValue is HdrIntensity) {
-                var result = ((HdrIntensity) inPort.CurrentValue).ToString();
-                // The intensity text has ';' swapped for '.', then is parsed with the invariant
-                // culture.
-                result = result.Replace(';', '.');
+                // Only the intensity, not the alpha, is written with the invariant culture and
+                // parsed back, so the double holds the value as written (0.1f gives 0.1).
+                var result = ((HdrIntensity) inPort.CurrentValue).I.ToString(CultureInfo.InvariantCulture);
                 var resultDouble = Convert.ToDouble(result, CultureInfo.InvariantCulture);
                 outPort.SetValueFromOwner(this, resultDouble);
             }
