@@ -7,6 +7,7 @@ using SympholightCore.Workflow.Blocks.Mathematics.Engine;
 using SympholightCore.Workflow.Blocks.Mathematics.Model;
 using SympholightCore.Workflow.Blocks.Misc.Engine;
 using SympholightCore.Workflow.Blocks.Misc.Model;
+using SympholightCore.Workflow.Engine;
 using SympholightCore.Workflow.Model;
 using SympholightCore.Workflow.Model.DataTypes;
 using Xunit;
@@ -205,14 +206,26 @@ namespace Torverex.Tests.Workflow
             SetInputProperty(fade, TimeFadeBlock.FadeTimeInterchangeableInput.PropertyDescriptor.Identifier, 0.5);
             WaitFor(() => Equals(_host.RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier), 0.0));
 
+            // What a listener to the end of the fade reads.
+            object resultWhenStopped = null;
+            ((RuntimeDataPort)_host.Runtime.FindBlock(fade.Id).GetPortById(TimeFadeBlock.IsFadingUpPort.Identifier)).ValueChanged += (s, e) =>
+            {
+                if (Equals(e.NewValue, false))
+                {
+                    resultWhenStopped = _host.RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier);
+                }
+            };
+
             var started = DateTime.UtcNow;
             ((IDesignTimeEventInPort)fade.GetPort(TimeFadeBlock.FadeUpEventPort)).OnInputEventExecutionRequested();
             WaitFor(() => Equals(_host.RuntimeValue(fade, TimeFadeBlock.IsFadingUpPort.Identifier), true));
             Assert.Equal(true, _host.RuntimeValue(fade, TimeFadeBlock.IsFadingUpPort.Identifier));
 
-            WaitFor(() => Equals(_host.RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier), 100.0));
+            WaitFor(() => Equals(_host.RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier), 100.0) && resultWhenStopped != null);
             Assert.Equal(100.0, _host.RuntimeValue(fade, TimeFadeBlock.ResultValuePort.Identifier));
             Assert.Equal(0.0, _host.RuntimeValue(fade, TimeFadeBlock.InvertedResultValuePort.Identifier));
+            // The final value is written before the fade reports that it stopped.
+            Assert.Equal(100.0, resultWhenStopped);
             // A full sweep takes the fade time, not less.
             Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(0.4));
         }

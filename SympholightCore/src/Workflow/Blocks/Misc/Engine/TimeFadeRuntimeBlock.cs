@@ -345,10 +345,10 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     if (_currentValue + _stepSize >= _upperTargetValue)
                     {
                         // done
-                        StopFading();
-                        // StopFading runs first here, so the stopped event fires before the final
-                        // value is written.
+                        // The final value is written before StopFading, so any listener reacting
+                        // to the stopped event already sees it.
                         SetResult(_upperTargetValue);
+                        StopFading();
                     }
                     else
                     {
@@ -359,8 +359,8 @@ namespace SympholightCore.Workflow.Blocks.Misc.Engine
                     if (_currentValue - _stepSize <= _lowerTargetValue)
                     {
                         // done
-                        StopFading();
                         SetResult(_lowerTargetValue);
+                        StopFading();
                     }
                     else
                     {
