@@ -124,6 +124,23 @@ namespace Torverex.Tests.Workflow
         }
 
         [Fact]
+        public void ComparandATakesTheTypeOfBWhenBSwitchesBetweenPortAndProperty()
+        {
+            var compare = _host.Create(CheckConditionBlock.Type);
+            var a = (IDynamicDesignTimeDataPort)compare.GetPort(CheckConditionBlock.ComparandA);
+            var b = compare.InterchangeableInputs.First(i => i.Identifier == CheckConditionBlock.ComparandB.Identifier);
+            ((IDynamicDesignTimeDataPort)b.CurrentContent).CurrentDataType = Int64DataType.Instance;
+
+            a.CurrentDataType = BoolDataType.Instance;
+            b.CurrentContentType = InterchangeableInputType.Property;
+            Assert.Equal(Int64DataType.Instance, a.CurrentDataType);
+
+            a.CurrentDataType = BoolDataType.Instance;
+            b.CurrentContentType = InterchangeableInputType.Port;
+            Assert.Equal(Int64DataType.Instance, a.CurrentDataType);
+        }
+
+        [Fact]
         public void LastOfManyQuickChangesReachesTheOutput()
         {
             // Changes arrive while the block is still running for the one before: an event that

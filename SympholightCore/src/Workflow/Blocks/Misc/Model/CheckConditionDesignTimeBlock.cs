@@ -80,7 +80,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             // two comparands stay in agreement.
             if (interchangeableInput.CurrentContentType == InterchangeableInputType.Port)
             {
-                interchangeableDataType = (oldContent as IDesignTimeDataPort)?.CurrentDataType;
+                interchangeableDataType = (oldContent as IDesignTimeBlockProperty)?.CurrentDataType;
 
                 if (interchangeableDataType != null)
                     this.ChangeComparandADataType(interchangeableDataType);
@@ -89,7 +89,7 @@ namespace SympholightCore.Workflow.Blocks.Misc.Model
             {
                 // B has just become a property. A takes the type of the previous port content, but
                 // only while A is unconnected. A connected A keeps the type its link supplies.
-                interchangeableDataType = (oldContent as IDesignTimeBlockProperty)?.CurrentDataType;
+                interchangeableDataType = (oldContent as IDesignTimeDataPort)?.CurrentDataType;
                 var portA = (IDynamicDesignTimeDataPort)GetPort(CheckConditionBlock.ComparandA.Identifier);
                 
                 // If the old content had no data type, or was not of the expected kind, A is left
