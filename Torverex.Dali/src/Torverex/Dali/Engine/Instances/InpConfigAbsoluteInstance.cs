@@ -32,5 +32,12 @@ namespace Torverex.Dali.Engine.Instances
             PropObjEventFilter.Value = 1U;
             PropObjEventFilter.State = DaliBaseProperty.ValueState.Initial;
         }
+
+        public override void Dispose()
+        {
+            PropObjReportTimer?.Dispose();
+            PropObjDeadtimeTimer?.Dispose();
+            base.Dispose();
+        }
     }
 }
