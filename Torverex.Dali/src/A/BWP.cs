@@ -233,10 +233,11 @@ namespace A
 
     /// <summary>
     /// Used when a collision is ignored: the address is registered with the generic type of its
-    /// family, since the type was never read.
+    /// family and no device info, since neither was read.
     /// </summary>
     private void OnAddOnlineDevice(object sender, XH transition, UH trigger)
     {
+      deviceInfo = 0;
       DaliDeviceType deviceType = default(DaliDeviceType);
       switch (protocolType)
       {
