@@ -881,8 +881,9 @@ namespace A {
         /// <param name="isSimulatorDevice">Whether the device is a simulator device.</param>
         /// <param name="aDeviceTypeInternal">The device type.</param>
         protected DWP(DaliProtocolType protocolType, byte aShortAddress, uint aRandomAddress, Guid groupId, DaliDeviceState aDeviceState, bool aIsDeviceInScanRange, bool isSimulatorDevice, DaliDeviceType aDeviceTypeInternal) {
-            // Runs through the property setter before the protocol type is assigned, so the
-            // board-availability check here sees the default protocol value.
+            // The protocol type is assigned before the state runs through the property setter, so
+            // the board-availability check here sees the device's protocol.
+            _protocolType = protocolType;
             DeviceState = aDeviceState;
             _isDeviceInRange = aIsDeviceInScanRange;
             DeviceId = Guid.Empty;
@@ -898,7 +899,6 @@ namespace A {
             // not yet set when UWP receives this device.
             MemoryProtocol = new UWP(this);
             _properties = new EH(this);
-            _protocolType = protocolType;
             _isSimulatorDevice = isSimulatorDevice;
             _threadState = ThreadStateTypes.Idle;
             // The property objects need the container created just above and must be built after
