@@ -1804,6 +1804,12 @@ internal sealed class GWP:DWP
 
     private void StepDown()
     {
+        // Like StepUp, this does nothing while the unit is off.
+        if (TargetLevel == 0)
+        {
+            return;
+        }
+
         BeginLevelChange();
         fadeKind = FadeKind.Step;
         ApplyLevel(BP(TargetLevel - 1), HighResolutionCounter.Microseconds, true);

@@ -1735,6 +1735,12 @@ namespace Torverex.Dali.Engine
 
         private void StepDown()
         {
+            // Like StepUp, StepDown does nothing while the target is off.
+            if (TargetLevel == 0)
+            {
+                return;
+            }
+
             PrepareFade();
             this.lookupTableFadeUsage = LookupTableFadeUsageType.NoFade;
             // ClampArcNonZero never yields 0, so StepDown never switches the lamp off. Use

@@ -1286,6 +1286,10 @@ namespace Torverex.Dali.Engine
 
         private void BusCmdStepDown()
         {
+            // Like StepUp, StepDown does nothing while off (target 0).
+            if (VarTargetLevel == 0)
+                return;
+
             StopFading();
             _fadeTimeCalcType = FadeTimeCalcType.ByFadeRateFor200Ms;
             // This clamps to 1..254, not to min..max, so a step down never switches off here.
