@@ -35,6 +35,18 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void DeletingADeviceMakesTheModelDirty()
+    {
+      var model = new SystemModel();
+      var device = model.Create(new SystemDeviceType("Generic", "Generic", "Dimmer", "Dimmer", null, false, new IAttributeDescriptorBase[0]), Guid.NewGuid());
+      model.IsDirty = false;
+
+      model.Delete(device);
+
+      Assert.True(model.IsDirty);
+    }
+
+    [Fact]
     public void BusTypeIsRegisteredOnlyOnceAndUnregisteredTypesHaveNoNames()
     {
       var model = new SystemModel();

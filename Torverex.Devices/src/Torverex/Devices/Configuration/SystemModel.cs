@@ -1078,10 +1078,9 @@ namespace Torverex.Devices.Configuration
 
 		void FireDeviceDeleted(ISystemDevice[] devices)
 		{
-			// Unlike the other Fire* methods, this one does not set IsDirty when it raises its
-			// event.
 			if (_loadCount == 0)
 			{
+				IsDirty = true;
 				_deviceDeleted?.Invoke(this, new EventArgs.SystemDeviceEventArgs(devices));
 			}
 			else
