@@ -6,8 +6,11 @@ using Torverex.Contracts.Internal.Common;
 using Torverex.Contracts.Internal.Devices;
 using Torverex.Contracts.Internal.EventArgs;
 using Torverex.Contracts.Internal.Threading;
+using Torverex.Devices.Configuration;
+using Torverex.Devices.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.Configuration;
 using Torverex.Devices.Contracts.Internal.Configuration.Accessors;
+using Torverex.Devices.Contracts.Internal.Configuration.Descriptors;
 using Torverex.Devices.Contracts.Internal.Configuration.Types;
 using Torverex.Devices.Contracts.Internal.DeviceManagement;
 using Torverex.Devices.DeviceManagement;
@@ -41,6 +44,7 @@ namespace Torverex.Tests.Devices
       public override IDeviceConfiguration DeviceConfiguration { get; protected set; }
       public override void AssignSystemDevice(ISystemDevice systemDevice) { }
       public override void RemoveSystemDevice() { }
+      public void Rename(string oldName, string newName) => OnDeviceNameChanged(new ValueChangedEventArgs<string>(oldName, newName));
     }
 
     private sealed class NameHandler : AddressBasedInterfaceHandler<string>
@@ -91,6 +95,23 @@ namespace Torverex.Tests.Devices
       manager.AddLiveDevice(new NamedLiveDevice(manager, "port-2"), DefaultProxy.Create<ISystemDeviceType>());
 
       Assert.Equal(0, manager.InterfacesCount);
+    }
+
+    [Fact]
+    public void HardwareRenameIsFollowedOnlyByADisplayNameThatWasTheHardwareName()
+    {
+      var model = new SystemModel();
+      var type = new SystemDeviceType("Generic", "Generic", "Node", "Node", null, false, new IAttributeDescriptorBase[0]);
+      var live = new NamedLiveDevice(null, "port-3");
+      var tracking = new ManagedDevice(DefaultProxy.Create<IDevicesManagerInternal>(), model.Create(type, Guid.NewGuid()), new InlineTarget()) { LiveDevice = live };
+      var custom = new ManagedDevice(DefaultProxy.Create<IDevicesManagerInternal>(), model.Create(type, Guid.NewGuid()), new InlineTarget()) { LiveDevice = live };
+      tracking.SystemDevice.Name = live.Name;
+      custom.SystemDevice.Name = "Custom";
+
+      live.Rename(live.Name, "Hardware");
+
+      Assert.Equal("Hardware", tracking.DisplayName);
+      Assert.Equal("Custom", custom.DisplayName);
     }
   }
 }

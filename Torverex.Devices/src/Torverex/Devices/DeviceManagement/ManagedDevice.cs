@@ -387,10 +387,10 @@ namespace Torverex.Devices.DeviceManagement
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void LiveDeviceOnNameChanged(object sender, [NotNull] ValueChangedEventArgs<string> e)
         {
-            // When the old hardware name differs from the current display name, the display name
-            // is updated on the synchronization target. Note that DisplayNameChanged can be raised
+            // When the current display name is the old hardware name, the display name is
+            // updated on the synchronization target. Note that DisplayNameChanged can be raised
             // twice: once inside the DisplayName setter and again here.
-            if (this.SystemDevice != null && string.Compare(this.DisplayName, e.OldValue, StringComparison.InvariantCulture) != 0)
+            if (this.SystemDevice != null && string.Compare(this.DisplayName, e.OldValue, StringComparison.InvariantCulture) == 0)
             {
                 // change events has to be raised on UI thread because of data binding
                 this.synchronizationTarget.ExecuteSynchronized(() =>
