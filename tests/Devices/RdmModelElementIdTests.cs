@@ -35,6 +35,20 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void PortsAndDevicesLieBelowTheControllerAndPortIdsTheModelIsKeyedBy()
+    {
+      var controllerGuid = Guid.NewGuid();
+      var controller = new RdmModelElementId(controllerGuid, RdmModelElementTarget.Controller);
+      var port = new RdmModelElementId(controllerGuid, RdmModelElementTarget.Port) { PortId = 1 };
+      var device = new RdmModelElementId(controllerGuid, RdmModelElementTarget.RootDevice) { PortId = 1, ManufacturerId = 0x1234, DeviceId = 42 };
+
+      Assert.True(controller.IsDescendantFrom(port));
+      Assert.True(controller.IsDescendantFrom(device));
+      Assert.True(port.IsDescendantFrom(device));
+      Assert.False(new RdmModelElementId(controllerGuid, RdmModelElementTarget.Port) { PortId = 2 }.IsDescendantFrom(device));
+    }
+
+    [Fact]
     public void IdsWithTheSameFieldsAreEqual()
     {
       var id = new RdmModelElementId(Guid.NewGuid(), RdmModelElementTarget.SubDevice) { PortId = 2, ManufacturerId = 7, DeviceId = 9, SubDeviceIndex = 3 };

@@ -91,10 +91,9 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		}
 
 		/// <summary>
-		/// Returns true when id lies below this node in the tree. A device has no descendants. At
-		/// the Port level, ManufacturerId and DeviceId are compared too, so a device matches only
-		/// if the port id carries the same values; both null matches a port id built by GetParentId
-		/// on a device.
+		/// Returns true when id lies below this node in the tree. A device has no descendants. Only
+		/// the fields down to this node's own level are compared, so a port matches the devices on
+		/// it and a controller its ports and their devices.
 		/// </summary>
 		public bool IsDescendantFrom(IRdmTopologyElementId id)
 		{
@@ -106,17 +105,12 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 					return
 						id.TargetModelElement == RdmModelElementTarget.RootDevice &&
 						id.ControllerGuid == ControllerGuid &&
-						id.PortId == PortId &&
-						id.ManufacturerId == ManufacturerId &&
-						id.DeviceId == DeviceId;
-				// A Controller id carries a PortId only when it comes from GetParentId on a port,
-				// so matching also requires the same PortId, null included.
+						id.PortId == PortId;
 				case RdmModelElementTarget.Controller:
 					return
 						(id.TargetModelElement == RdmModelElementTarget.RootDevice ||
 						 id.TargetModelElement == RdmModelElementTarget.Port) &&
-						id.ControllerGuid == ControllerGuid &&
-						id.PortId == PortId;
+						id.ControllerGuid == ControllerGuid;
 				case RdmModelElementTarget.All:
 					return
 						(id.TargetModelElement == RdmModelElementTarget.RootDevice ||
