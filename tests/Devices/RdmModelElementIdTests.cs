@@ -16,10 +16,12 @@ namespace Torverex.Tests.Devices
       RdmModelElementId port = device.GetParentId();
       Assert.Equal(RdmModelElementTarget.Port, port.TargetModelElement);
       Assert.Equal((byte?)1, port.PortId);
+      Assert.Equal(new RdmModelElementId(controllerGuid, RdmModelElementTarget.Port) { PortId = 1 }, port);
       Assert.True(port.IsDescendantFrom(device));
 
       RdmModelElementId controller = port.GetParentId();
       Assert.Equal(RdmModelElementTarget.Controller, controller.TargetModelElement);
+      Assert.Equal(new RdmModelElementId(controllerGuid, RdmModelElementTarget.Controller), controller);
       Assert.True(controller.IsDescendantFrom(port));
       Assert.True(controller.IsDescendantFrom(device));
 

@@ -123,8 +123,8 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 		}
 
 		/// <summary>
-		/// Moves up one level and copies only the fields that level keeps. For example, a Device id
-		/// keeps its port, manufacturer and device values but drops SubDeviceIndex.
+		/// Moves up one level and copies only the fields that level keeps. For example, the parent of
+		/// a RootDevice id keeps its controller and port but drops the manufacturer and device ids.
 		/// </summary>
 		public RdmModelElementId GetParentId()
 		{
@@ -135,9 +135,9 @@ namespace Torverex.Devices.Rdm.Model.RunTimeModel
 				case RdmModelElementTarget.Controller:
 					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.All);
 				case RdmModelElementTarget.Port:
-					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Controller) { PortId = PortId };
+					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Controller);
 				case RdmModelElementTarget.RootDevice:
-					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Port) { PortId = PortId, ManufacturerId = ManufacturerId, DeviceId = DeviceId };
+					return new RdmModelElementId(ControllerGuid, RdmModelElementTarget.Port) { PortId = PortId };
 				default:
 					throw new ArgumentException("RdmModelElementTarget unknown! Cannot calculate parent identifier!");
 			}
