@@ -272,5 +272,24 @@ namespace Torverex.Tests.Content
             Assert.Equal(0L, fadeOut.GetPropertyValue(FadeConfiguration.PropertyLength));
             validator.Cleanup();
         }
+
+        [Fact]
+        public void FadeTimeValidatorFitsASharedFadeIntoEveryItemUsingIt()
+        {
+            var content = new DesignTimeContent("Show");
+            var validator = new FadeTimeValidator(content);
+            var fade = content.CreateObject(FadeConfiguration.Type);
+            foreach (var (length, fadeProperty) in new[] { (100L, SequenceItem.PropertyFadeInConfiguration), (50L, SequenceItem.PropertyFadeInConfiguration), (100L, SequenceItem.PropertyFadeOutConfiguration), (10L, SequenceItem.PropertyFadeOutConfiguration) })
+            {
+                var item = content.CreateObject(Torverex.Content.Model.Sequencer.ColorEffect2DSequenceItem.Type);
+                item.SetPropertyValue(SequenceItem.PropertyLength, length);
+                item.SetPropertyValue(fadeProperty, fade);
+            }
+
+            fade.SetPropertyValue(FadeConfiguration.PropertyLength, 60L);
+
+            Assert.Equal(10L, fade.GetPropertyValue(FadeConfiguration.PropertyLength));
+            validator.Cleanup();
+        }
     }
 }

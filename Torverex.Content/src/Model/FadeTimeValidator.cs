@@ -74,32 +74,22 @@ namespace Torverex.Content.Model
             // FadeLength changed
             else if (args.Property.Description == FadeConfiguration.PropertyLength)
             {
-                // The fade-in map is searched first; a configuration found there is not looked up
-                // in the fade-out map.
-                var found = false;
+                // Every item using the configuration as its fade-in or fade-out is validated.
                 foreach (var fadeIn in this.fadeInConfigurations)
                 {
                     if (fadeIn.Value == args.Property.OwnerObject)
                     {
                         // Reduce the length first or the second conguration object
                         ValidateFadeLengths(fadeIn.Key, false);
-                        found = true;
-                        break;
                     }
                 }
 
-                // Only the first matching item is validated; a configuration shared by several
-                // items fixes just one of them.
-                if (!found)
+                foreach (var fadeOut in this.fadeOutConfigurations)
                 {
-                    foreach (var fadeOut in this.fadeOutConfigurations)
+                    if (fadeOut.Value == args.Property.OwnerObject)
                     {
-                        if (fadeOut.Value == args.Property.OwnerObject)
-                        {
-                            // Reduce the length first or the second conguration object
-                            ValidateFadeLengths(fadeOut.Key, true);
-                            break;
-                        }
+                        // Reduce the length first or the second conguration object
+                        ValidateFadeLengths(fadeOut.Key, true);
                     }
                 }
             }

@@ -74,28 +74,20 @@ namespace Torverex.OldRenderEngine.Sequencer.ContentModel
             }
             else if (e.Property.Description == FadeConfiguration.PropertyLength)
             {
-                // Only the first item owning this fade configuration is fixed; fade-outs are
-                // searched only if no fade-in matched.
-                bool foundFadeInObj = false;
+                // Every item owning this fade configuration as its fade-in or fade-out is fixed.
                 foreach (KeyValuePair<DesignTimeContentObject, DesignTimeContentObject> kvp in this.fadeIns)
                 {
                     if (kvp.Value == e.Property.OwnerObject)
                     {
                         FixTimes(kvp.Key);
-                        foundFadeInObj = true;
-                        break;
                     }
                 }
 
-                if (!foundFadeInObj)
+                foreach (KeyValuePair<DesignTimeContentObject, DesignTimeContentObject> kvp in this.fadeOuts)
                 {
-                    foreach (KeyValuePair<DesignTimeContentObject, DesignTimeContentObject> kvp in this.fadeOuts)
+                    if (kvp.Value == e.Property.OwnerObject)
                     {
-                        if (kvp.Value == e.Property.OwnerObject)
-                        {
-                            FixTimes(kvp.Key, true);
-                            break;
-                        }
+                        FixTimes(kvp.Key, true);
                     }
                 }
             }
