@@ -170,6 +170,15 @@ namespace Torverex.Tests.Content
         }
 
         [Fact]
+        public void CueFadeModesConvertHoldLastFrameBothWays()
+        {
+            Assert.Equal(Torverex.Contracts.Content.FadeBehavior.HoldLastFrame, RegularFadeMode.HoldLastFrame.ToFadeBehavior());
+            Assert.Equal(RegularFadeMode.HoldLastFrame, Torverex.Contracts.Content.FadeBehavior.HoldLastFrame.ToRegularFadeMode());
+            Assert.Equal(Torverex.Contracts.Content.CueSkipBehavior.HoldLastFrame, SkipFadeMode.HoldLastFrame.ToCueSkipBehavior());
+            Assert.Equal(SkipFadeMode.HoldLastFrame, Torverex.Contracts.Content.CueSkipBehavior.HoldLastFrame.ToSkipFadeMode());
+        }
+
+        [Fact]
         public void ColorSceneEffectTakesItsSceneValuesAndPositionsToRuntime()
         {
             var content = new DesignTimeContent("Show");

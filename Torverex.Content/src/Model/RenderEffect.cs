@@ -23,6 +23,8 @@ namespace Torverex.Content.Model
                     return Torverex.Contracts.Content.FadeBehavior.FadeFromLastFrame;
                 case RegularFadeMode.MatchSequence:
                     return Torverex.Contracts.Content.FadeBehavior.MatchSequence;
+                case RegularFadeMode.HoldLastFrame:
+                    return Torverex.Contracts.Content.FadeBehavior.HoldLastFrame;
                 // A member added to RegularFadeMode needs a case here, or converting it throws.
                 default:
                     throw new
@@ -33,7 +35,7 @@ namespace Torverex.Content.Model
         }
 
         /// <summary>
-        /// This is the inverse of ToFadeBehavior. Both switches must list the same four members for
+        /// This is the inverse of ToFadeBehavior. Both switches must list the same five members for
         /// a round trip to return the starting value.
         /// </summary>
         public static RegularFadeMode ToRegularFadeMode(
@@ -49,6 +51,8 @@ namespace Torverex.Content.Model
                     return RegularFadeMode.FadeFromLastFrame;
                 case Torverex.Contracts.Content.FadeBehavior.MatchSequence:
                     return RegularFadeMode.MatchSequence;
+                case Torverex.Contracts.Content.FadeBehavior.HoldLastFrame:
+                    return RegularFadeMode.HoldLastFrame;
                 // A member added to FadeBehavior needs a case here, or converting it throws.
                 default:
                     throw new

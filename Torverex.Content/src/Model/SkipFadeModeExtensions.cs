@@ -14,7 +14,7 @@ namespace Torverex.Content.Model
         /// <returns>The converted value.</returns>
         public static CueSkipBehavior ToCueSkipBehavior(this SkipFadeMode skipFadeMode)
         {
-            // Each member maps to the one of the same name; both methods must list the same four
+            // Each member maps to the one of the same name; both methods must list the same five
             // members or a round trip throws.
             switch (skipFadeMode)
             {
@@ -26,8 +26,10 @@ namespace Torverex.Content.Model
                     return CueSkipBehavior.CrossFade;
                 case SkipFadeMode.FadeFromLastFrame:
                     return CueSkipBehavior.FadeFromLastFrame;
+                case SkipFadeMode.HoldLastFrame:
+                    return CueSkipBehavior.HoldLastFrame;
                 default:
-                    // Values outside the four handled members, including undefined casts of
+                    // Values outside the five handled members, including undefined casts of
                     // integers, throw InvalidEnumArgumentException.
                     throw new System.ComponentModel.InvalidEnumArgumentException(string.Format(Resources.SkipFadeModeExtensions.ExceptionMessageFormatInvalidSkipFadeModeValue, skipFadeMode));
             }
@@ -52,6 +54,8 @@ namespace Torverex.Content.Model
                     return SkipFadeMode.CrossFade;
                 case CueSkipBehavior.FadeFromLastFrame:
                     return SkipFadeMode.FadeFromLastFrame;
+                case CueSkipBehavior.HoldLastFrame:
+                    return SkipFadeMode.HoldLastFrame;
                 default:
                     // Any unhandled CueSkipBehavior throws instead of falling back to a default
                     // mode.
