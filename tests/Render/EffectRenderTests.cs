@@ -102,5 +102,24 @@ namespace Torverex.Tests.Render
                 IoC.Dispose();
             }
         }
+
+        /// <summary>An effect that keeps the base DoRender, which renders nothing.</summary>
+        private sealed class NothingRenderedEffect : RenderEffectImpl<double, HdrIntensity>
+        {
+            public NothingRenderedEffect(ValueBufferManager<HdrIntensity> buffers) : base(new RuntimeContent(), null, Guid.NewGuid(), buffers, null)
+            {
+            }
+        }
+
+        [Fact]
+        public void AFrameThatRendersNothingGivesItsBufferBackToThePool()
+        {
+            var buffers = new ValueBufferManager<HdrIntensity>(4);
+            var pooled = buffers.AllocateBuffer(4);
+            pooled.Release();
+
+            Assert.Null(new NothingRenderedEffect(buffers).Render(0, 1000000, 0, 4));
+            Assert.Same(pooled, buffers.AllocateBuffer(4));
+        }
     }
 }

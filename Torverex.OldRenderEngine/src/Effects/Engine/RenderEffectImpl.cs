@@ -63,6 +63,7 @@ namespace Torverex.OldRenderEngine.Effects.Engine
 
       if (!DoRender(position, length, startChannel, result))
       {
+        result.Release();
         return null;
       }
 
