@@ -121,5 +121,30 @@ namespace Torverex.Tests.Render
             Assert.Null(new NothingRenderedEffect(buffers).Render(0, 1000000, 0, 4));
             Assert.Same(pooled, buffers.AllocateBuffer(4));
         }
+
+        [Fact]
+        public void OnePointTreesBuiltInReusedArraysWriteNothingPastTheSizeAsked()
+        {
+            // Pooled arrays as the particles use them: longer than asked and holding old values (1).
+            var handedOut = new System.Collections.Generic.List<Tuple<int[], int>>();
+            int[] ReusedInts(int size, out object context)
+            {
+                context = null;
+                handedOut.Add(Tuple.Create(Enumerable.Repeat(1, size + 1).ToArray(), size));
+                return handedOut[handedOut.Count - 1].Item1;
+            }
+            double[] Doubles(int size, out object context)
+            {
+                context = null;
+                return new double[size];
+            }
+            var point = new[] { new Vector2D(0.5, 0.5) };
+
+            new global::A.PointKdTree(point, 0, 1, ReusedInts, c => { }, Doubles, c => { });
+            new Static2DTree(point, 0, 1, ReusedInts, c => { }, Doubles, c => { });
+
+            Assert.Equal(12, handedOut.Count);
+            Assert.All(handedOut, a => Assert.Equal(1, a.Item1[a.Item2]));
+        }
     }
 }

@@ -210,11 +210,11 @@ namespace A {
                     {
                         // Both index lists start as the identity; one is sorted by X and the other
                         // by Y, so each axis keeps its own ordering of the same points.
-                        dIndices[i] = dIndices2[i] = i;
+                        dIndices[i] = dIndices2[i] = dIndices3[i] = dIndices5[i] = i;
                     }
 
-                    // With a single point both identity orders are already sorted, so the sorts
-                    // and inverse maps are skipped.
+                    // With a single point both identity orders and their inverse maps are already
+                    // right, so the sorts and inverse maps are skipped.
                     if (count > 1)
                     {
                         Sort(dx, dIndices, 0, count - 1);

@@ -262,14 +262,14 @@ namespace A
                         ys[i] = point.Y;
                     }
 
-                    // Start with the original order on both axes.
+                    // Start with the original order and ranks on both axes.
                     for (int i = 0; i < length; i++)
                     {
-                        sortedByX[i] = sortedByY[i] = i;
+                        sortedByX[i] = sortedByY[i] = rankX[i] = rankY[i] = i;
                     }
 
-                    // One point needs no sorting; Build then takes the median at index 0 and never
-                    // reads rankX or rankY.
+                    // One point needs no sorting; Build then takes the median at index 0 and reads
+                    // its rank 0 from above, not a stale value of a reused array.
                     if (length > 1)
                     {
                         Sort(xs, sortedByX, 0, length - 1);

@@ -243,10 +243,11 @@ namespace Torverex.OldRenderEngine.Content.Runtime.Imaging.Imaging
 											{
 												sortedX[i] = i;
 												sortedY[i] = i;
+												rankX[i] = i;
+												rankY[i] = i;
 											}
-											// A single vertex needs no sorting. Its rank entries
-											// stay at whatever the factory returned, and BuildNode
-											// never reads them for a one-element range.
+											// A single vertex needs no sorting. BuildNode reads its
+											// rank 0 set above, not whatever the factory returned.
 											if (vertexCount > 1)
 											{
 												SortIndices(vPtr, sortedX, 0, vertexCount - 1);

@@ -259,6 +259,8 @@ namespace Torverex.OldRenderEngine.Effects.Engine.ColorEffects.Effects
                 {
                     coordIndex[i] = i;
                     otherIndex[i] = i;
+                    xIndexOf[i] = i;
+                    yIndexOf[i] = i;
                 }
 
                 // Sort coordinates
