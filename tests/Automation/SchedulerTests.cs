@@ -169,6 +169,28 @@ namespace Torverex.Tests.Automation
         }
 
         [Fact]
+        public async Task OnceLaterTodayWestOfUtcMakesATrigger()
+        {
+            await using var host = await AutomationHost.StartAsync();
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                // UTC-5: begin and end are stored as local wall-clock times, hours behind the UTC clock.
+                Environment.SetEnvironmentVariable("TZ", "Etc/GMT+5");
+                TimeZoneInfo.ClearCachedData();
+                var begin = DateTime.SpecifyKind(DateTime.Now.AddHours(2), DateTimeKind.Unspecified);
+                var schedulerEvent = NewEvent(host, Period.Once, e => { e.BeginDateTime = begin; e.EndDateTime = begin.AddHours(1); });
+
+                Assert.NotNull(await BeginTriggerOf(host, schedulerEvent));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public async Task DailyRepeatsEvery24HoursTimesDayPeriod()
         {
             await using var host = await AutomationHost.StartAsync();

@@ -100,7 +100,7 @@ namespace Torverex.Automation.Scheduler
             TriggerBuilder triggerBuilder = TriggerBuilder.Create()
                                                           .WithIdentity(_triggerBeginKey);
 
-            if (Period == Period.Once && BeginDateTime < DateTime.UtcNow)
+            if (Period == Period.Once && BeginDateTime < DateTime.Now)
                 return null;
 
             if (IsEndDateTimeValid(EndDateTime))
@@ -320,7 +320,7 @@ namespace Torverex.Automation.Scheduler
         private static bool IsEndDateTimeValid(DateTime? dateTime)
         {
             // A null end means the event has no end date and is always valid.
-            return dateTime is null || dateTime > DateTime.UtcNow;
+            return dateTime is null || dateTime > DateTime.Now;
         }
 
         private bool BuildTimeTrigger(TriggerBuilder triggerBuilder, DateTime startTriggerTime,
