@@ -98,5 +98,19 @@ namespace Torverex.Tests.CoreDevices
                 manager.ModbusManager.DeviceConfigs.RemoveDeviceConfig(config.Id);
             }
         }
+
+        [Fact]
+        public void GeniusPortsShowReactivePowerInVarAndApparentPowerInVa()
+        {
+            using var manager = new ExternalModbusManager(DevicesManagerTests.DefaultProxy.Create<IShowFileManager>(),
+                DispatchProxy.Create<IDevicesManager, EventsStandIn>(), new SystemModel(),
+                DevicesManagerTests.DefaultProxy.Create<IFunctionalInterfaceRepository<ISerialInterface>>());
+            IDeviceConfig genius = manager.ModbusManager.DeviceConfigs.GetDeviceConfigById(Guid.Parse("D45EB20E-C773-4624-9607-865D6887A39F"));
+
+            IValueConfig reactive = genius.ValueConfigs.GetValueConfig("Power Reactive #1");
+            IValueConfig apparent = genius.ValueConfigs.GetValueConfig("Power Apparent #1");
+            Assert.Equal(("mVar", "Var"), (reactive.Unit, reactive.ScaledUnit));
+            Assert.Equal(("mVA", "VA"), (apparent.Unit, apparent.ScaledUnit));
+        }
     }
 }

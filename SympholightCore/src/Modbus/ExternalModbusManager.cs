@@ -1233,7 +1233,7 @@ namespace SympholightCore.Modbus {
 				config.ValueConfigs.AddValueConfig(
 					modbusManager.Factory.CreateValueConfig(
 						valueName,
-						"mVA",
+						"mVar",
 						"",
 						ModbusValueType.Int32,
 						ModbusReadFunction.ReadHoldingRegisters,
@@ -1248,7 +1248,7 @@ namespace SympholightCore.Modbus {
 						new IValueRefreshTime[0],
 						250,
 						supportScaledValues ? 0.001 : 1.0,
-						supportScaledValues ? "VA" : "mVA"
+						supportScaledValues ? "Var" : "mVar"
 					));
 				
 				portValueAnchors.Add(valueName);
@@ -1257,7 +1257,7 @@ namespace SympholightCore.Modbus {
 				config.ValueConfigs.AddValueConfig(
 					modbusManager.Factory.CreateValueConfig(
 						valueName, 
-						"mVar",
+						"mVA",
 						"",
 						ModbusValueType.Int32,
 						ModbusReadFunction.ReadHoldingRegisters,
@@ -1272,7 +1272,7 @@ namespace SympholightCore.Modbus {
 						new IValueRefreshTime[0],
 						250,
 						supportScaledValues ? 0.001 : 1.0,
-						supportScaledValues ? "Var" : "mVar"
+						supportScaledValues ? "VA" : "mVA"
 					));
 				
 				portValueAnchors.Add(valueName);
