@@ -17,8 +17,8 @@ using static Torverex.Tests.Workflow.WorkflowTestHost;
 namespace Torverex.Tests.Workflow
 {
     /// <summary>
-    /// The RDM observer block joined as the console joins it: the RDM model and manager of 025 with
-    /// one controller port on the stand-in RDM line, and the block observing any device.
+    /// The RDM observer and sender blocks joined as the console joins them: the RDM model and manager
+    /// of 025 with one controller port on the stand-in RDM line, and the observer block observing any device.
     /// </summary>
     [Collection("IoC")]
     public sealed class BlocksRdmTests : IDisposable
@@ -45,6 +45,7 @@ namespace Torverex.Tests.Workflow
             _blockUpdaterManager = new RdmObserverBlockUpdaterManager(null, _modelManager);
             _host = new WorkflowTestHost(
                 (new RdmObserverDesignTimeBlockFactory(_blockUpdaterManager, _manager, layoutModel, DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>()), new RdmObserverRuntimeBlockFactory(_blockUpdaterManager, layoutModel, _manager)),
+                (new RdmSenderDesignTimeBlockFactory(_manager, new WorkflowShowTopologyObserver(new Torverex.Devices.Configuration.SystemModel(), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.ShowManagement.Persistence.IShowFileManager>()), DevicesManagerTests.DefaultProxy.Create<Torverex.Contracts.Internal.Threading.ISynchronizationTarget>()), new RdmSenderRuntimeBlockFactory(null, null)),
                 (ToggleDesignTimeBlockFactory.Instance, ToggleRuntimeBlockFactory.Instance));
         }
 
@@ -72,6 +73,23 @@ namespace Torverex.Tests.Workflow
 
             WaitFor(() => Equals(_host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier), true), 15);
             Assert.Equal(true, _host.RuntimeValue(toggle, ToggleBlock.StatePort.Identifier));
+        }
+
+        [Fact]
+        public void ASecondSenderBlockAlsoOffersTheBroadcastDestination()
+        {
+            var first = _host.Create(RdmSenderBlock.Type);
+            var second = _host.Create(RdmSenderBlock.Type);
+            try
+            {
+                // Both are created with the default target, all controllers.
+                Assert.Contains(RdmSenderBlock.BroadcastIdWrapper.ToString(), second.GetProperty(RdmSenderBlock.PropertyDestinationUid).AvailableValues);
+            }
+            finally
+            {
+                _host.Design.RemoveDesignTimeBlock(second);
+                _host.Design.RemoveDesignTimeBlock(first);
+            }
         }
     }
 }

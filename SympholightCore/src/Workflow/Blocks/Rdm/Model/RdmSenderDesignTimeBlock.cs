@@ -81,9 +81,9 @@ internal sealed class RdmSenderDesignTimeBlock : EventTriggeredDesignTimeBlock
                     _controllerGuidDescriptionPairs[device.ID] = new GuidDescriptionPair(device.ID, device.Name);
                 }
             }
-
-            PopulateRdmDestinationUidCombobox();
         }
+
+        PopulateRdmDestinationUidCombobox();
 
         this.SetProperties(this.GetAllProperties());
     }
