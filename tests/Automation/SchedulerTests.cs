@@ -97,6 +97,15 @@ namespace Torverex.Tests.Automation
     }
 
     /// <summary>
+    /// Quartz's default scheduler is one per process, so the automation tests run one after another;
+    /// one test moves the process's time zone, so they run apart from the other tests too.
+    /// </summary>
+    [CollectionDefinition("Automation", DisableParallelization = true)]
+    public sealed class AutomationCollection
+    {
+    }
+
+    /// <summary>
     /// Quartz's default scheduler is one per process, so the automation tests run one after another.
     /// </summary>
     [Collection("Automation")]
