@@ -73,6 +73,20 @@ namespace Torverex.Tests.Devices
     }
 
     [Fact]
+    public void AnswerArrivingInSeveralSegmentsIsDecoded()
+    {
+      _server.Registers[7] = 0x0102;
+      _server.Registers[8] = 0x0304;
+      _server.Segment = 3;
+
+      _client.Send(new ReadHoldingRegisters(7, 2));
+      _client.Send(new ReadHoldingRegisters(8, 1));
+
+      Assert.Equal(new ushort[] { 0x0102, 0x0304 }, Assert.IsType<ReadRegistersResponse>(NextResponse().Response).RegisterValues);
+      Assert.Equal(new ushort[] { 0x0304 }, Assert.IsType<ReadRegistersResponse>(NextResponse().Response).RegisterValues);
+    }
+
+    [Fact]
     public void ExceptionReplyGivesExceptionResponseWithItsCode()
     {
       _server.Answer = request => ModbusTcpStandIn.Exception(request, 0x02);

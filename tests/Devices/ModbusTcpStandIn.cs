@@ -31,6 +31,9 @@ namespace Torverex.Tests.Devices
 
     public Func<byte[], byte[]> Answer { get; set; }
 
+    /// <summary>Bytes per write of an answer; 0 writes it at once.</summary>
+    public int Segment { get; set; }
+
     /// <summary>Drops the connection to the client.</summary>
     public void DropClient() => _client?.Close();
 
@@ -46,6 +49,7 @@ namespace Torverex.Tests.Devices
       try
       {
         _client = await _listener.AcceptTcpClientAsync(_stop.Token);
+        _client.NoDelay = true;
         NetworkStream stream = _client.GetStream();
         while (!_stop.IsCancellationRequested)
         {
@@ -57,7 +61,14 @@ namespace Torverex.Tests.Devices
           if (!await ReadExactly(stream, new Memory<byte>(frame, 7, length - 1))) return;
           Requests.Add(frame);
           byte[] answer = (Answer ?? AnswerFromRegisters)(frame);
-          if (answer != null) await stream.WriteAsync(answer, _stop.Token);
+          // With a segment size, the answer goes out in pieces with a pause between them, as TCP
+          // may deliver it.
+          int segment = Segment > 0 ? Segment : int.MaxValue;
+          for (int sent = 0; answer != null && sent < answer.Length; sent += segment)
+          {
+            if (sent > 0) await Task.Delay(50, _stop.Token);
+            await stream.WriteAsync(answer.AsMemory(sent, Math.Min(answer.Length - sent, segment)), _stop.Token);
+          }
         }
       }
       catch (Exception)

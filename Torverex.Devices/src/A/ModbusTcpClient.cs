@@ -212,6 +212,10 @@ namespace A
                     if (!IsSocketAlive() && connected)
                         OnConnectionLost();
                     var headerBytes = await socket.ReceiveTaskAsync(buffer, 0, headerSize).ConfigureAwait(false);
+                    // TCP may deliver a frame in several segments, so reading goes on until the
+                    // header is complete or the peer closes.
+                    for (var read = headerBytes; (read > 0) && (headerBytes < headerSize); headerBytes += read)
+                        read = await socket.ReceiveTaskAsync(buffer, headerBytes, headerSize - headerBytes).ConfigureAwait(false);
                     if (headerBytes != headerSize)
                         continue;
                     var header = ModbusHeader.Parse(buffer);
@@ -225,8 +229,10 @@ namespace A
                     if ((dataLength < 0) || (dataLength > maxDataLength))
                         continue;
                     var dataBytes = await socket.ReceiveTaskAsync(buffer, headerSize, dataLength).ConfigureAwait(false);
-                    // A short read drops the frame and the stream stays out of step with frame
-                    // boundaries.
+                    // Likewise the data is read until all of it has arrived; only a closed peer
+                    // leaves it short.
+                    for (var read = dataBytes; (read > 0) && (dataBytes < dataLength); dataBytes += read)
+                        read = await socket.ReceiveTaskAsync(buffer, headerSize + dataBytes, dataLength - dataBytes).ConfigureAwait(false);
                     if (dataBytes != dataLength)
                         continue;
                     var response = ModbusResponse.Parse(buffer);
