@@ -38,6 +38,29 @@ namespace Torverex.Tests.Devices
       }
     }
 
+    [Fact]
+    public void TagDetectionRowHasTheSixHeaderColumns()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "filetarget-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      try
+      {
+        var target = new FileDataTarget("{\"DesktopPath\":\"" + dir.Replace("\\", "\\\\") + "\",\"PublishSubfolder\":\"Hall\",\"PublishFormat\":\"hybrid\"}");
+        var detector = Guid.NewGuid();
+        var time = new DateTime(2026, 12, 13, 14, 0, 0, 250, DateTimeKind.Utc);
+
+        Assert.True(target.PushData(new List<CollectedData> { new CollectedTagData(detector, "Beacon", "aa:bb:cc:dd:ee:ff", time, 0.5) }));
+
+        string[] lines = File.ReadAllText(Path.Combine(dir, "SensorData.csv")).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
+        Assert.Equal("2026-12-13T14:00:00.250;Hall;Beacon;" + detector + "/aa-bb-cc-dd-ee-ff;hybrid;0.5", lines[1]);
+      }
+      finally
+      {
+        Directory.Delete(dir, true);
+      }
+    }
+
     private sealed class FailingTarget : DataTarget
     {
       public FailingTarget() : base("test") { }

@@ -108,15 +108,15 @@ namespace A
 
                   // Always UTC
                   csv.Append(x.Timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo));
-                  // Tag rows have seven fields against six header columns, so the columns after
-                  // SourceDevice are shifted for these rows.
+                  // The tag address shares the SourceDevice column with the detector, so tag rows
+                  // keep the six header columns.
                   csv.Append(";");
                   csv.Append(subfolder);
                   csv.Append(";");
                   csv.Append(x.TagType);
                   csv.Append(";");
                   csv.Append(x.DetectorDevice);
-                  csv.Append(";");
+                  csv.Append("/");
                   csv.Append(x.TagAddress.Replace(':', '-'));
                   csv.Append(";");
                   csv.Append(format);
