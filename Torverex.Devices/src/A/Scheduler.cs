@@ -911,9 +911,6 @@ namespace A
 
             while (running)
             {
-                // Lower event flag
-                executeEvent.Reset();
-
                 var index = WaitHandle.WaitAny(waitAllHandles);
 
                 if (index >= 0 && index < waitAllHandles.Length && ReferenceEquals(waitAllHandles[index], stopEvent))
@@ -924,6 +921,10 @@ namespace A
 
                 if (ReferenceEquals(waitAllHandles[index], executeEvent))
                 {
+                    // Lower event flag only once it has been taken, so an Execute that comes
+                    // before the wait or during a tick is kept for the next pass
+                    executeEvent.Reset();
+
                     // Lower update flag
                     updateEvent.Reset();
 
