@@ -97,8 +97,7 @@ namespace Torverex.Tests.Automation
     }
 
     /// <summary>
-    /// Quartz's default scheduler is one per process, so the automation tests run one after another;
-    /// one test moves the process's time zone, so they run apart from the other tests too.
+    /// One automation test moves the process's time zone, so the automation tests run apart from the others.
     /// </summary>
     [CollectionDefinition("Automation", DisableParallelization = true)]
     public sealed class AutomationCollection
